@@ -1,0 +1,28 @@
+namespace Pelrorix.Windows.Controls
+{
+	using System.Diagnostics.CodeAnalysis;
+
+
+	/// <summary>
+	/// Specifies identifiers to indicate the standard and custom buttons that can be displayed in the
+	/// <see cref="TaskDialog"/>.
+	/// </summary>
+	[SuppressMessage("Design", "CA1027:Mark enums with FlagsAttribute")]
+	public enum TaskDialogButton
+	{
+		None,
+		OK,
+		Cancel,
+		/// <summary>
+		/// Combined button sets are single values, not flags; OkCancel cannot be built as OK |
+		/// Cancel.
+		/// </summary>
+		OkCancel,
+		YesNo,
+		YesNoCancel,
+		/// <summary>
+		/// Custom means the dialog shows its own command buttons instead of a standard set.
+		/// </summary>
+		Custom
+	}
+}

@@ -1,0 +1,18 @@
+using Jalvador.CommunicationsLibrary;
+using Jalvador.CommunicationsLibrary.robo_data;
+using Jalvador.PlugIns.RoboTool;
+using Jalvador.PlugIns.RoboTool.RoboDataProviderN;
+using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Converters;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Jalvador.PlugIns.RoboTool
+{
+  #region class Helpers
+  class Helpers
+  {
+    
+  }
+  #endregion
+}

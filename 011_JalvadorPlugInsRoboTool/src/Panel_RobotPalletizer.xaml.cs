@@ -1,0 +1,24 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Jalvador.PlugIns.RoboTool
+{
+    /// <summary>
+    /// Interaction logic for Panel_RobotPalletizer.xaml
+    /// </summary>
+
+    internal partial class Panel_RobotPalletizer : RobotDefPage
+    {
+        /// <summary>
+        /// The style's event setters name handlers that must resolve on RobotDefPage, or the XAML
+        /// load fails.
+        /// </summary>
+        public Panel_RobotPalletizer()
+        {
+            InitializeComponent();
+        }
+
+        private static Type _myType = typeof(Panel_RobotPalletizer);
+    }
+}

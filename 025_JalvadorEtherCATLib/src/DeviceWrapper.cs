@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+using Jalvador.BaseLib;
+using Jalvador.EtherCATLib.Properties;
+using Jalvador.EtherCATLib.EC_EXTEND;
+using Jalvador.EtherCATLib.Interfaces;
+using Jalvador.EtherCATLib.ESI;
+using Jalvador.SharedLibrary;
+
+using Slave = Jalvador.EtherCATLib.EC_EXTEND.Slave_t;
+
+namespace Jalvador.EtherCATLib
+{
+}

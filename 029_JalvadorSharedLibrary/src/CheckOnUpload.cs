@@ -1,0 +1,15 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Chooses how a project is checked against the controller on upload.
+    /// </summary>
+    public enum CheckOnUpload
+    {
+        None,                       // Don't do anything                        MP 4.3 & 4.4
+        /// <summary>
+        /// This is the value the inline note marks as the default.
+        /// </summary>
+        CheckCRCAndSyncFromController, // Check CRC and warn                       Default - MP5
+        CheckCRCAndDiscard          // Check CRC and discard changes in project
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Reports a change in a controller file's state, along with the controller it belongs to.
+    /// </summary>
+    public delegate void ControllerFileStateChangedDelegate(IController sender, ControllerFileStateEventArgs args);
+}

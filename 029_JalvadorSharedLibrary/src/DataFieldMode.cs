@@ -1,0 +1,35 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Modes for a data-entry control, ordered from most restricted to most demanding.
+    /// </summary>
+    public enum DataFieldMode
+    {
+        /// <summary>
+        /// Editing control is hidden.
+        /// </summary>
+        Hidden,
+
+        /// <summary>
+        /// Editing control is read-only, i.e. disabled to prevent modification.
+        /// </summary>
+        ReadOnly,
+
+        /// <summary>
+        /// Editing control is limited to allowed subset
+        /// of values, i.e. it has drop-down list.
+        /// </summary>
+        Limited,
+
+        /// <summary>
+        /// Editing control is enabled to allow for modification.
+        /// </summary>
+        Editable,
+
+        /// <summary>
+        /// Editing control is enabled and has to be filled
+        /// with data (red box) for things to work.
+        /// </summary>
+        Required
+    }
+}

@@ -1,0 +1,14 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Debug commands have explicit values, so the numbers stay fixed if members are reordered.
+    /// </summary>
+    public enum DebugProgramCommandID
+    {
+        Run                     = 0,
+        Stop                    = 1,
+        Step                    = 2,
+        StepInto                = 3,
+        SetLine                 = 4,
+    }
+}

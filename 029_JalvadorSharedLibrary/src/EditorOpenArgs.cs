@@ -1,0 +1,31 @@
+namespace Jalvador.SharedLibrary {
+	/// <summary>
+	/// Options passed when opening an editor. Location is optional and stays null unless the caller
+	/// gives one.
+	/// </summary>
+	public class EditorOpenArgs {
+		public enum Purpose {
+			Default,
+			Debugger,
+		};
+
+		public readonly Purpose DesiredPurpose;
+		public readonly int? Location;
+
+		public EditorOpenArgs(Purpose purpose, int? location = null) {
+			DesiredPurpose = purpose;
+			Location = location;
+		}
+	}
+
+	public class DebuggerEditorOpenArgs : EditorOpenArgs {
+		public int ProcessID;
+
+		/// <summary>
+		/// A debugger request always carries the Debugger purpose and no location.
+		/// </summary>
+		public DebuggerEditorOpenArgs(int processID) : base(Purpose.Debugger) {
+			ProcessID = processID;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Jalvador.SharedLibrary.Functionalities
+{
+	/// <summary>
+	/// ReadOnly is a flag, so it can be combined with functionalities added later.
+	/// </summary>
+	[Flags]
+	public enum KnownFunctionalities
+	{
+		[EnumLocalization(typeof(Properties.Localizable), "None")]
+		None = 0x00,
+
+		[EnumLocalization(typeof(Properties.Localizable), "ReadOnly")]
+		ReadOnly = 0x01
+	}
+}

@@ -1,0 +1,10 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IAddressItemFactory
+    {
+        /// <summary>
+        /// Creates the item for a given address.
+        /// </summary>
+        IAddressItem CreateItem(uint address);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Callback for when a window's docked or floating state changes.
+    /// </summary>
+    public interface IDockedStateChangedHandler
+    {
+        void OnDockedStateChanged();
+    }
+}

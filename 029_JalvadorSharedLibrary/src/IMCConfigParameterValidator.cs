@@ -1,0 +1,10 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// Decides whether a configuration parameter is valid.
+    /// </summary>
+    public interface IMCConfigParameterValidator
+    {
+        bool Validate(IMCConfigParameter parameter);
+    }
+}

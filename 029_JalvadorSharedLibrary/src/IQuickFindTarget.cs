@@ -1,0 +1,7 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface IQuickFindTarget
+    {
+        void QuickFind(Jalvador.SharedLibrary.IFindReplaceTextParams p);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Jalvador.SharedLibrary
+{
+    public interface ISearchProvider
+    {
+        IEnumerable<SearchResult> Search(IFindReplaceTextParams p);
+    }
+}

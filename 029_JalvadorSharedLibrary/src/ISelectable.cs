@@ -1,0 +1,11 @@
+namespace Jalvador.SharedLibrary
+{
+    public interface ISelectable
+    {
+        bool IsSelected
+        {
+            get;
+            set;
+        }
+    }
+}

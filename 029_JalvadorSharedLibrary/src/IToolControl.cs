@@ -1,0 +1,17 @@
+using System.Windows;
+
+namespace Jalvador.SharedLibrary
+{
+    public interface IToolControl : IHelp
+    {
+        ITool Tool
+        {
+            get;
+        }
+
+        IInputElement DefaultFocusedElement
+        {
+            get;
+        }
+    }
+}

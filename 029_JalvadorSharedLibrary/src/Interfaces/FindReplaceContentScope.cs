@@ -1,0 +1,17 @@
+using System;
+
+namespace Jalvador.SharedLibrary.Interfaces
+{
+  [Flags]
+  public enum FindReplaceContentScope : uint
+  {
+    /// <summary>
+    /// Text is an alias for Code with the same bit. Everywhere sets every bit.
+    /// </summary>
+    Code = 0x00000001,
+    Text = Code,
+    Comments = 0x00000002,
+    Tags = 0x00000004,
+    Everywhere = 0xFFFFFFFF
+  }
+}

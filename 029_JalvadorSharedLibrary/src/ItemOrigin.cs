@@ -1,0 +1,19 @@
+using System.Linq;
+
+namespace Jalvador.SharedLibrary
+{
+  /// <summary>
+  /// Records where a project item came from. Imported items came from another project.
+  /// </summary>
+  public enum ItemOrigin
+  {
+    /// <summary>
+    /// Either New or Imported from XML or Raw Text
+    /// </summary>
+    New,
+    /// <summary>
+    /// Imported from existing project
+    /// </summary>
+    Imported
+  }
+}

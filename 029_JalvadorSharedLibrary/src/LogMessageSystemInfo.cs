@@ -1,0 +1,31 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+  /// <summary>
+  /// Contains System Information stored with the log
+  /// </summary>
+  [Flags]
+  public enum LogMessageSystemInfo
+  {
+    /// <summary>
+    /// Bit flags choosing which sections of system information are stored with a log. Combine
+    /// values with bitwise OR.
+    /// </summary>
+    None                    = 0,
+    ConnectionInfo          = 1,
+    DisplayInfo             = 2,
+    GraphicsCard            = 4,
+    LoadedModules           = 8,
+    PluginInfo              = 16,
+    ProcessInfo             = 32,
+    SkinInfo                = 64,
+    EnvironmentVariables    = 128,
+    CPUInfo                 = 256,
+    MemoryInfo              = 512,
+    /// <summary>
+    /// The highest bit in use is 1024. A new flag should take the next power of two, 2048.
+    /// </summary>
+    RegionInfo              = 1024
+  }
+}

@@ -1,0 +1,39 @@
+namespace Jalvador.SharedLibrary
+{
+  /// <summary>
+  /// Types of log messages. These will set the color of the log.
+  /// </summary>
+  /// <remarks>
+  /// Edit <see cref="LogUtils.GetColorFromType(LogMessageType)"/> to change the color
+  /// for the message type.
+  /// </remarks>
+  public enum LogMessageType
+  {
+    /// <summary>
+    /// Normal message
+    /// </summary>
+    Message,
+    /// <summary>
+    /// Error message
+    /// </summary>
+    Error,
+    /// <summary>
+    /// Warning message
+    /// </summary>
+    Warning,
+    /// <summary>
+    /// Do not print the timestamp or prefix
+    /// </summary>
+    RawMessage,
+    /// <summary>
+    /// Debug message, will only show when <see cref="Log.DebugMode"/> is set.
+    /// </summary>
+    Debug,
+    /// <summary>
+    /// Critical error that should be reported. In the UI this
+    /// message type will be enclosed in a border box.
+    /// </summary>
+    CriticalError
+  }
+
+}

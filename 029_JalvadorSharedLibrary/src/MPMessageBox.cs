@@ -1,0 +1,342 @@
+using System.Windows;
+using Pelrorix.Windows.Controls;
+using Jalvador.Themes;
+
+using Jalvador.SharedLibrary.Themes;
+
+using Outlook = Jalvador.SharedLibrary.MPMessageBox.Outlook;
+
+
+namespace Jalvador.SharedLibrary {
+    /// <summary>
+    /// Shows TaskDialog-based message boxes whose header colours, icon and sound follow an Outlook
+    /// value, parented and centered on a window or element.
+    /// </summary>
+    public class MPMessageBox {
+		static string s_appTitle = string.Empty;
+		static ComponentResourceKey s_appIconKey = null;
+        static public ComponentResourceKey AppIconKey { get { return s_appIconKey; } }
+
+		public enum Outlook {
+			Warning,
+			Information,
+			Error,
+			Question,
+		}
+
+		public class Initializer {
+			public readonly TaskDialog dlg;
+			public Outlook outlook;
+
+			public object header;
+			public object content;
+			public object detail;
+			public object footer;
+			public TaskDialogIcon footerIcon;
+			public object button;			
+			public TaskDialogResult defaultResult;
+			public Style customStyle;
+			public bool closeOnDisconnect = true;
+
+			
+
+			public Initializer(TaskDialog td) {
+				dlg = td;
+			}
+		}
+
+        /// <summary>
+        /// Application-wide; affects every dialog created afterwards. An empty title or null key
+        /// leaves the default title and icon in place.
+        /// </summary>
+        static public void SetApplicationStyle(string appTitle, ComponentResourceKey appIconKey) {
+			s_appTitle = appTitle;
+			s_appIconKey = appIconKey;
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, string[] customButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return _Show(outlook, parent, header, content, detail, footer, footerIcon, (object)customButtons, defaultResult, closeOnDisconnect);
+		}
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, string[] customButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return _Show(outlook, sender, header, content, detail, footer, footerIcon, (object)customButtons, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, string customButton, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return _Show(outlook, parent, header, content, detail, footer, footerIcon, (object)customButton, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return _Show(outlook, parent, header, content, detail, footer, footerIcon, (object)button, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return _Show(outlook, sender, header, content, detail, footer, footerIcon, (object)button, defaultResult, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// Returns None without showing anything while the session is ending.
+		/// </summary>
+		public static TaskDialogResult Show(Window parent, MP3MessageBoxInitializationHandler initializer) {
+			if (MPSingletons.App != null && MPSingletons.App.IsSessionEnding)
+				return TaskDialogResult.None;
+
+			Initializer data = CreateAndInitialize(parent, initializer);
+			TaskDialog td = data.dlg;
+			TaskDialogWindow tdw = td.TaskDialogWindow;
+
+			// make sure the window is focused again when dialog closes
+			tdw.Closed += delegate {
+				if (parent != null) parent.Activate();
+			};
+
+			if (MPSingletons.MainWindow != null)
+				MPSingletons.MainWindow.ShowChildDialog(parent, tdw, data.closeOnDisconnect, WindowLocation.CenterOnElement);
+			else
+				tdw.ShowDialog();
+
+			return td.Result;
+		}
+
+		public static TaskDialogResult Show(object sender, MP3MessageBoxInitializationHandler initializer) {
+			if (MPSingletons.App != null && MPSingletons.App.IsSessionEnding)
+				return TaskDialogResult.None;
+
+			// A sender that is not a FrameworkElement yields None and no dialog.
+			var ui = sender as FrameworkElement;
+			if (ui == null)
+				return TaskDialogResult.None;
+
+			Window parent = null;
+
+			// An element not connected to a presentation source has no window to center on, so the
+			// main window is used as both parent and anchor; if that is also null, later calls
+			// receive a null element.
+			if (PresentationSource.FromVisual(ui) != null) {
+				parent = Window.GetWindow(ui);
+			} else {
+				parent = MPSingletons.MainWindow as Window;
+				ui = parent;
+			}
+			
+			Initializer data = CreateAndInitialize(parent, initializer);
+			TaskDialog td = data.dlg;
+			TaskDialogWindow tdw = td.TaskDialogWindow;
+
+			
+			// position and size do not use Onwner with Windowstartuplocation.centerowner
+			// because window is not InteropWindow and don't know about parents Owner
+			tdw.CenterWindowOnFrameworkElement(ui);
+
+
+			// make sure the window is focused again when dialog closes
+			tdw.Closed += delegate {
+				if (Window.GetWindow(ui) != null)
+					Window.GetWindow(ui).Activate();
+			};
+			
+			if (MPSingletons.MainWindow != null)
+				MPSingletons.MainWindow.ShowChildDialog(ui, tdw, data.closeOnDisconnect, WindowLocation.CenterOnElement);
+			else
+				tdw.ShowDialog();
+
+			return td.Result;
+		}
+
+		#region private
+
+
+		static TaskDialogResult _Show(Outlook outlook, Window parent, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, object button, TaskDialogResult defaultResult, bool closeOnDisconnect) {
+			// Routes the flat argument list into the initializer delegate so all overloads share
+			// one creation path.
+			return Show(parent, delegate (Initializer d) {
+				d.outlook = outlook;
+				d.header = header;
+				d.content = content;
+				d.detail = detail;
+				d.footer = footer;
+				d.footerIcon = footerIcon;
+				d.button = button;
+				d.defaultResult = defaultResult;
+				d.closeOnDisconnect = closeOnDisconnect;
+			});
+		}
+		static TaskDialogResult _Show(Outlook outlook, object sender, object header, object content, object detail, object footer, TaskDialogIcon footerIcon, object button, TaskDialogResult defaultResult, bool closeOnDisconnect) {
+			return Show(sender, delegate (Initializer d) {
+				d.outlook = outlook;
+				d.header = header;
+				d.content = content;
+				d.detail = detail;
+				d.footer = footer;
+				d.footerIcon = footerIcon;
+				d.button = button;
+				d.defaultResult = defaultResult;
+				d.closeOnDisconnect = closeOnDisconnect;
+			});
+		}
+		#endregion
+		public delegate void MP3MessageBoxInitializationHandler(Initializer data);
+
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			// Zero footer icon means no footer icon, matching the null detail and footer.
+			return Show(outlook, parent, header, content, null, null, 0, button, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, null, null, 0, button, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, bool closeOnDisconnect = true) {
+			return Show(outlook, parent, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, string[] userButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(outlook, parent, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, string[] userButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
+		}
+		
+		public static void SetOutlook(TaskDialog dialog, Outlook outlook) {
+			ResourceKey foreGroundBrush = null;
+			ResourceKey headerBackGround = null;
+
+			TaskDialogIcon icon = TaskDialogIcon.None;
+			switch (outlook) {
+				case Outlook.Error:
+					foreGroundBrush = Theme.MsgBoxErrorFrgBrush;
+					headerBackGround = Theme.MsgBoxErrorBkgBrush;
+					icon = TaskDialogIcon.Error;
+					break;
+				case Outlook.Warning:
+					foreGroundBrush = Theme.MsgBoxWarningFrgBrush;
+					headerBackGround = Theme.MsgBoxWarningBkgBrush;
+					icon = TaskDialogIcon.Warning;
+					break;
+				case Outlook.Information:
+					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
+					headerBackGround = Theme.MsgBoxInformationBkgBrush;
+					icon = TaskDialogIcon.Information;
+					break;
+				case Outlook.Question:
+					foreGroundBrush = Theme.MsgBoxQuestionFrgBrush;
+					headerBackGround = Theme.MsgBoxQuestionBkgBrush;
+					icon = TaskDialogIcon.Question;
+					break;
+			}
+
+			dialog.HeaderIcon = icon;
+
+			// Resource references, not fixed brushes, so a theme switch recolours a dialog already
+			// shown.
+			dialog.SetResourceReference(TaskDialog.HeaderBackgroundProperty, headerBackGround);
+			dialog.SetResourceReference(TaskDialog.HeaderForegroundProperty, foreGroundBrush);
+			dialog.TaskDialogWindow.Title = LocalizationHelper.StrMotionPerfectV_0_;
+			dialog.TaskDialogWindow.ShowInTaskbar = false;
+			// Each icon gets a fixed sound; None, Information and Shield share the Exclamation
+			// sound.
+			switch (icon) {
+				case TaskDialogIcon.None:
+				case TaskDialogIcon.Information:
+				case TaskDialogIcon.Shield:
+					dialog.SystemSound = TaskDialogSound.Exclamation;
+					break;
+				case TaskDialogIcon.Question:
+					dialog.SystemSound = TaskDialogSound.Beep;
+					break;
+				case TaskDialogIcon.Error:
+					dialog.SystemSound = TaskDialogSound.Asterisk;
+					break;
+				case TaskDialogIcon.Warning:
+					dialog.SystemSound = TaskDialogSound.Question;
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The initializer runs before any dialog property is set, so everything it writes into
+		/// data is copied onto the dialog afterwards.
+		/// </summary>
+		public static Initializer CreateAndInitialize(Window parent, MP3MessageBoxInitializationHandler initializer) {
+            // create default dialog
+            var dlg = new TaskDialog();
+			Initializer data = new Initializer(dlg);
+			initializer(data);
+
+
+            // setup structure
+			dlg.DefaultResult = data.defaultResult;
+			dlg.Header = data.header;
+            dlg.Content = data.content;
+            dlg.Detail = data.detail;
+            dlg.Footer = data.footer;
+            dlg.FooterIcon = data.footerIcon;
+
+            // using outlook, header colors and icons are driven by this.
+			if (data.button is TaskDialogButton) {
+				dlg.TaskDialogButton = (TaskDialogButton)data.button;
+			}
+			else if (data.button is string) {
+				dlg.TaskDialogButton = TaskDialogButton.Close;
+				dlg.Button1Text = data.button as string;
+			}
+			else if (data.button is string[]) {
+				string[] buttons = data.button as string[];
+				if (buttons.Length > 0)
+					dlg.Button1Text = buttons[0];
+				if (buttons.Length > 1)
+					dlg.Button2Text = buttons[1];
+				if (buttons.Length > 2)
+					dlg.Button3Text = buttons[2];
+				dlg.TaskDialogButton = TaskDialogButton.Close;
+			}
+			else {
+				dlg.TaskDialogButton = TaskDialogButton.OK;
+			}
+
+			SetOutlook(dlg, data.outlook);
+
+
+            // build setup parenting
+            TaskDialogWindow dlgWnd = dlg.TaskDialogWindow;
+			// Without a parent handle the dialog becomes a topmost taskbar window so it cannot
+			// hide behind other windows.
+			var dph = parent != null? new System.Windows.Interop.WindowInteropHelper(parent).Handle : System.IntPtr.Zero;
+            dlg.ParentWindowHandle = dph;
+			if (dph == System.IntPtr.Zero) {
+				dlgWnd.ShowInTaskbar = true;
+				dlgWnd.Topmost = true;
+			}
+			else {
+				// setup the user32 stuffs
+				dlgWnd.ParentWindow = dlgWnd.Owner = parent;
+				dlgWnd.ParentWindowHandle = dph;
+				dlgWnd.ShowInTaskbar = false;
+			}
+
+            // overload title and icon
+            if (!string.IsNullOrEmpty(s_appTitle))
+                dlg.TaskDialogWindow.Title = s_appTitle;
+            if (s_appIconKey != null) {
+                // Icon load failures are swallowed; the dialog still shows with the default icon.
+                try {
+                    dlg.TaskDialogWindow.Icon = ImageHelper.LoadCurrentImageFromResources(s_appIconKey);
+                }
+                catch (System.Exception) { }
+            }
+
+			if (data.customStyle != null)
+				dlg.Style = data.customStyle;
+
+			return data;
+		}
+
+
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using Jalvador.CommunicationsLibrary;
+
+namespace Jalvador.SharedLibrary
+{
+  /// <summary>
+  /// Carries the new connection state to handlers. State is set only in the constructor.
+  /// </summary>
+  public class ConnectionStateChangeArgs : EventArgs
+  {
+    public ConnectionStateChangeArgs(ConnectionState state)
+    {
+      State = state;
+    }
+
+    public ConnectionState State { get; private set; }
+  }
+
+  /// <summary>
+  /// Raised whenever the connection state changes.
+  /// </summary>
+  public delegate void OnConnectionStateChange(object sender, ConnectionStateChangeArgs e);
+}

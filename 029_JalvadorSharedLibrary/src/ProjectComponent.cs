@@ -1,0 +1,20 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+	[Flags]
+	public enum ProjectComponent : uint
+	{
+		/// <summary>
+		/// Selects which parts of a project an operation affects. All sets every bit, including any
+		/// not yet defined.
+		/// </summary>
+		ProjectFile = 0x00000001,
+		ItemsContent = 0x00000002,
+		Backups = 0x00000004,
+		ItemContentsFile = 0x00000008,
+		RemoteContentsFile = 0x00000010,
+		DesktopLayoutFile = 0x00000020,
+		All = 0xFFFFFFFF
+	}
+}

@@ -1,0 +1,48 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+	/// <summary>
+	/// Combinable capability flags. Each value has a localized display name through its
+	/// EnumLocalization key.
+	/// </summary>
+	[Flags]
+	[EnumLocalization(typeof(Properties.Localizable))]
+	public enum ProjectItemTypeCapabilities
+	{
+		[EnumLocalization("CapabilityNone")]
+		None = 0x0000,
+		[EnumLocalization("CapabilityCreate")]
+		UserCanCreate = 0x0001,
+		[EnumLocalization("CapabilityInternalStorageAllowed")]
+		InternalStorageAllowed = 0x0002,
+		/// <summary>
+		/// The resource key spelling must match the localized resource exactly. Changing only one
+		/// of them breaks the lookup.
+		/// </summary>
+		[EnumLocalization("CapabilitySDCardSorageAllowed")]
+		SDCardSorageAllowed = 0x0004,
+		[EnumLocalization("CapabilityMerge")]
+		UserCanMerge = 0x0008,
+		[EnumLocalization("CapabilityRename")]
+		UserCanRename = 0x0010,
+		[EnumLocalization("CapabilityImport")]
+		UserCanImport = 0x0020,
+		[EnumLocalization("CapabilityExport")]
+		UserCanExport = 0x0040,
+		[EnumLocalization("CapabilitySingleItem")]
+		SingleItem = 0x0080,
+		[EnumLocalization("CapabilityProjectItemType")]
+		ProjectItemType = 0x0100,
+		[EnumLocalization("CapabilityDelete")]
+		UserCanDelete = 0x0200,
+		[EnumLocalization("CapabilityEdit")]
+		UserCanEdit = 0x0400,
+		[EnumLocalization("CapabilityView")]
+		UserCanView = 0x0800,
+		[EnumLocalization("CapabilityNativeTextEditor")]
+		CanUseNativeTextEditor = 0x1000,
+		[EnumLocalization("CapabilityHidden")]
+		Hidden = 0x2000
+	}
+}

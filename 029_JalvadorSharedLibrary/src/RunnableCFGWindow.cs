@@ -1,0 +1,13 @@
+using Jalvador.SharedLibrary;
+
+namespace Jalvador.SharedLibrary
+{
+	/// <summary>
+	/// Values 0 and 1 select whether a program runs at power-up or on a process.
+	/// </summary>
+	public enum RunnableCFGWindow
+	{
+		RW_AUTORUN,								//	0: Run On powerup
+		RW_RUNONPROCESS							//	1: Run on process
+	}
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using Jalvador.CommunicationsLibrary;
+using Jalvador.CommunicationsLibrary.ProgramProtocol;
+
+namespace Jalvador.SharedLibrary
+{
+  /// <summary>
+  /// Sort order for device lists. The values are explicit so they can be stored.
+  /// </summary>
+  public enum SortEsiDevicesBy
+  {
+    Vendor = 0,
+    Location = 1,
+    Category = 2
+  }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+	/// <summary>
+	/// Where an item may be stored. The value all equals internalStorage combined with
+	/// sdcardStorage.
+	/// </summary>
+	[Flags]
+	public enum StorageMask
+	{
+		internalStorage = 0x01,
+		sdcardStorage = 0x02,
+		all = 0x3
+	}
+}

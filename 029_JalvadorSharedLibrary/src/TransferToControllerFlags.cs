@@ -1,0 +1,20 @@
+using System;
+
+namespace Jalvador.SharedLibrary
+{
+	/// <summary>
+	/// Flags describing additional transfer behavior option, as specified
+	/// by the user
+	/// </summary>
+	[Flags]
+	public enum TransferToControllerFlags
+	{
+		/// <summary>
+		/// None is zero, so combine the other flags with bitwise OR.
+		/// </summary>
+		None = 0x00000000,
+    UpdateRemoteStates = 0x00000001,
+		SyncBack = 0x00000002,
+		CRCCheck = 0x00000004
+	}
+}

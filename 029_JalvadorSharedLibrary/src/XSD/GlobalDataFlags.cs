@@ -1,0 +1,32 @@
+namespace Jalvador.SharedLibrary.XSD
+{
+    using System;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Describes global data flags.
+    /// </summary>
+    [Flags]
+    public enum GlobalDataFlags : uint
+    {
+        /// <summary>
+        /// No flag is selected.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Variable is retained.
+        /// </summary>
+        IsRetain = 1,
+
+        /// <summary>
+        /// Used to view the setting combining two values.
+        /// </summary>
+        APIAccess = 6,
+
+        /// <summary>
+        /// Is auto binded.
+        /// </summary>
+        IsAutoBinding = 8
+    }
+}

@@ -1,0 +1,17 @@
+namespace Jalvador.SharedLibrary.XSD
+{
+using System.Xml.Serialization;
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.7.3081.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="belladex:controllers:commonData")]
+public enum extraDigitalIOConfiguration_t {
+
+    /// <remarks/>
+    Linked,
+
+    /// <remarks/>
+    Separated,
+}
+}

@@ -1,0 +1,10 @@
+namespace Jalvador.HMIComponents
+{
+  public interface INameChangeDependant
+  {
+    /// <summary>
+    /// Lets an object update stored control names when a control is renamed.
+    /// </summary>
+    void ApplyControlNameChange(string oldName, string newName);
+  }
+}

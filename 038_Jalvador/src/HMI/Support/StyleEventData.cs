@@ -1,0 +1,22 @@
+using Jalvador.Communication;
+using Jalvador.Drawing;
+using Jalvador.HMI.Drawing;
+using Jalvador.HMI.Events;
+using Jalvador.HMI.Forms;
+
+namespace Jalvador.HMI.Support
+{
+    /// <summary>
+    /// Separate type lets style events be handled apart from other event data.
+    /// </summary>
+    internal class StyleEventData : EventData
+    {
+        /// <summary>
+        /// Copies every field from an existing event record.
+        /// </summary>
+        public StyleEventData(EventData other)
+            : base(other)
+        {
+        }
+    }
+}

@@ -1,0 +1,47 @@
+namespace Jalvador.PlugIns.AlarmSupport
+{
+    /// <summary>
+    /// Constant product version and build information used for display.
+    /// </summary>
+    public static class EllaRen {
+        
+        public const string MPMajorDotMinor = "5.6";
+        
+        public const int Major = 5;
+
+        public const int Minor = 6;
+
+        public const int Build = 1;
+
+        public const int Revision = 30971;
+
+        public const bool IsOfficial = true;
+
+        public const string BuildType = "MajorRelease";
+
+        public const int BuildYear = 2025;
+
+        public const int BuildMonth = 9;
+
+        public const int BuildDay = 11;
+
+        public const int BuildHour = 12;
+
+        public const int BuildMinute = 59;
+
+        public const long BuildSecondsSince1970UTC = 1757591949;
+
+        public const string SplashVersion = "5.6.1";
+
+        public const string SplashBuild = "Build 30971";
+
+        public const string SplashFeatures = "Advanced LD editor\n\nUnicode support in IEC programming\n\nAction sub-programs for all IEC languages\n\nGlobal data types and global variables for IEC\n\nST 'execute' block in LD";
+
+        public const string SplashLink = "vendor.example";
+        
+        /// <summary>
+        /// Empty for official builds.
+        /// </summary>
+        public const string DevBuildWarning = "";
+    }
+}

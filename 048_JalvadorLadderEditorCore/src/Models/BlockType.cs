@@ -1,0 +1,23 @@
+namespace Jalvador.LadderEditorCore.Models
+{
+  /// <summary>
+  /// Enum that represents block types.
+  /// </summary>
+  public enum BlockType
+  {
+    /// <summary>
+    /// Function block box.
+    /// </summary>
+    Function = 0,
+
+    /// <summary>
+    /// Function block instance box.
+    /// </summary>
+    FunctionBlock = 1,
+
+    /// <summary>
+    /// Execute ST block box.
+    /// </summary>
+    Execute = 2,
+  }
+}

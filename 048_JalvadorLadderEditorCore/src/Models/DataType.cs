@@ -1,0 +1,23 @@
+namespace Jalvador.LadderEditorCore.Models
+{
+  /// <summary>
+  /// Enum that represents data element types.
+  /// </summary>
+  public enum DataType
+  {
+    /// <summary>
+    /// Data in element.
+    /// </summary>
+    INP = 0,
+
+    /// <summary>
+    /// Inverted data in element.
+    /// </summary>
+    NIN = 1,
+
+    /// <summary>
+    /// Data out element.
+    /// </summary>
+    OUT = 2,
+  }
+}

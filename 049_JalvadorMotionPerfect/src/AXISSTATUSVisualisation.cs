@@ -1,0 +1,10 @@
+namespace Jalvador.MotionPerfect
+{
+	public enum AXISSTATUSVisualisation
+	{
+		/// <summary>
+		/// The three ways axis status can be shown.
+		/// </summary>
+		legacy, bitset, combined
+	}
+}

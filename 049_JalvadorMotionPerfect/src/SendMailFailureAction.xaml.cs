@@ -1,0 +1,82 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Pelrorix.Windows.Controls;
+using Jalvador.MotionPerfect.LocalResources;
+using Jalvador.SharedLibrary;
+
+namespace Jalvador.MotionPerfect
+{
+    /// <summary>
+    /// Interaction logic for SendMailFailureAction.xaml
+    /// </summary>
+    public partial class SendMailFailureAction : UserControl
+    {
+        public enum ActionType
+        {
+            OpenFolder,
+            DeleteReport,
+            Cancel
+        }
+
+        readonly TaskDialogWindow _parentWindow;
+        public ActionType Action { get; private set; }
+
+        /// <summary>
+        /// Private; RunSendMailFailure creates and shows the dialog.
+        /// </summary>
+        private SendMailFailureAction(TaskDialogWindow parentWindow)
+        {
+            _parentWindow = parentWindow;
+            Action = ActionType.Cancel;
+            InitializeComponent();
+
+            __buttonOpenFolder.Click += delegate
+            {
+                Action = ActionType.OpenFolder;
+                _parentWindow.DialogResult = true;
+                _parentWindow.Close();
+            };
+
+            __buttonDeleteReport.Click += delegate
+            {
+                Action = ActionType.DeleteReport;
+                _parentWindow.DialogResult = true;
+                _parentWindow.Close();
+            };
+
+            __buttonCancel.Click += delegate
+            {
+                Action = ActionType.Cancel;
+                _parentWindow.DialogResult = false;
+                _parentWindow.Close();
+            };
+        }
+
+        /// <summary>
+        /// Shows the report failure dialog modally, owned by the main window, and returns the
+        /// chosen action.
+        /// </summary>
+        public static ActionType RunSendMailFailure(string error)
+        {
+            TaskDialog td = new TaskDialog();
+            MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Negative);
+            td.Header = String.Format(StringTable.StrFailedToSendReport_0, error);
+
+            td.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;
+            td.TaskDialogWindow.Owner = MainWindow.Instance;
+
+            // The standard task dialog buttons are hidden; the content control's own buttons close
+            // the window.
+            td.TaskDialogButton = TaskDialogButton.None;
+
+            SendMailFailureAction frm = new SendMailFailureAction(td.TaskDialogWindow);
+            td.Content = frm;
+            td.Show();
+
+            // A result that is not true, such as closing the window without a button, counts as
+            // Cancel whatever Action holds.
+            return (td.TaskDialogWindow.DialogResult != true) ? ActionType.Cancel : frm.Action;
+        }
+    }
+}

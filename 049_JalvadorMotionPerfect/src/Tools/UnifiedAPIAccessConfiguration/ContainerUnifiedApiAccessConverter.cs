@@ -1,0 +1,44 @@
+using System;
+using System.Windows.Data;
+
+using Jalvador.BaseLib;
+using Jalvador.SharedLibrary.Global;
+
+namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
+{
+  public class ContainerUnifiedApiAccessConverter : Singleton<ContainerUnifiedApiAccessConverter>, IValueConverter
+  {
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+      ContainerUnifiedApiAccess containerUnifiedApiAccess = ContainerUnifiedApiAccess.Various;
+
+      // A null value, or text that does not parse, leaves the default Various, because
+      // Enum.TryParse resets its out value to the enum default on failure.
+      if (value != null)
+        Enum.TryParse(value.ToString(), out containerUnifiedApiAccess);
+
+      switch (containerUnifiedApiAccess)
+      {
+        case ContainerUnifiedApiAccess.Various:
+          return SharedLibrary.Properties.Localizable.StrVarious;
+        case ContainerUnifiedApiAccess.ReadWrite:
+          return SharedLibrary.Properties.Localizable.StrReadAndWriteAll;
+        case ContainerUnifiedApiAccess.WriteOnly:
+          return SharedLibrary.Properties.Localizable.StrWriteOnlyAll;
+        case ContainerUnifiedApiAccess.ReadOnly:
+          return SharedLibrary.Properties.Localizable.StrReadOnlyAll;
+        case ContainerUnifiedApiAccess.None:
+          return SharedLibrary.Properties.Localizable.StrNoneAll;
+      }
+
+      // Reached only for values outside the listed members, such as a number that parses but is
+      // not defined.
+      return string.Empty;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+      return Binding.DoNothing;
+    }
+  }
+}
