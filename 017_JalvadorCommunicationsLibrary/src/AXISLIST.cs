@@ -1,6 +1,5 @@
 using System;
 
-using CommandDataState;
 
 namespace Jalvador.CommunicationsLibrary
 {

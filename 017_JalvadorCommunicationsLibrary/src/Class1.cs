@@ -328,6 +328,11 @@ namespace Jalvador.CommunicationsLibrary
         /// </summary>
         channel0 = 0,
 
+        /// <summary>
+        /// The channel used while channel mode is off: everything goes over channel 0.
+        /// </summary>
+        channelDefault = channel0,
+
         channel5 = 5,
         channel6 = 6,
         channel7 = 7,

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using System.IO;
 using Jalvador.CommunicationsLibrary;
-using PROJECT_ENCRYPTION = Jalvador.CommunicationsLibrary.ProgramProtocol.PROJECT_ENCRYPTION;
+using PROJECT_ENCRYPTION = Jalvador.CommunicationsLibrary.PROJECT_ENCRYPTION;
 
 namespace Jalvador.CommunicationsLibrary
 {
@@ -974,12 +974,19 @@ namespace Jalvador.CommunicationsLibrary
                 byte[] keepAlive = BitConverter.GetBytes((int)1);
                 int bytesReturned = 0;
                 // This raw socket ioctl is issued on the native handle with a 4-byte integer value
-                // of 1. Its return value and bytesReturned are ignored, so a failure here does not
-                // stop the connect.
-                Win32API.WSAIoctl(socket.Handle, 0x98000017, keepAlive, keepAlive.Length, null,
+                // of 1. Its return value and bytesReturned are ignored, and a host without Winsock
+                // is skipped, so a failure here does not stop the connect.
+                try
+                {
+                    Windows.Native.Winsock.WSAIoctl(socket.Handle, 0x98000017, keepAlive, keepAlive.Length, null,
                                             0, out bytesReturned, IntPtr.Zero, IntPtr.Zero);
+                }
+                catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+                {
+                }
 
-                System.Net.IPEndPoint ep = new System.Net.IPEndPoint(peerAddress, port);
+                // Ports above 32767 arrive as negative shorts; read back as unsigned they are 0..65535.
+                System.Net.IPEndPoint ep = new System.Net.IPEndPoint(peerAddress, (ushort)port);
 
                 try
                 {
@@ -1018,6 +1025,15 @@ namespace Jalvador.CommunicationsLibrary
                     else
                         context.Error.Add(new ErrorContext.MinoLinError(ToString(),
                             Properties.Resources.ErrTimeoutWaitingForConnect));
+                    CloseTCP(ref socket);
+                    return false;
+                }
+
+                // Some hosts also report a refused connect as writable; the socket error tells.
+                int connectError = (int)socket.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.Error);
+                if (connectError != 0)
+                {
+                    context.Error.Add(new ErrorContext.MinoLinError(ToString(), new System.Net.Sockets.SocketException(connectError).Message));
                     CloseTCP(ref socket);
                     return false;
                 }

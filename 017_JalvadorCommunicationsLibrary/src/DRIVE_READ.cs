@@ -1,4 +1,3 @@
-using CommandDataState;
 
 namespace Jalvador.CommunicationsLibrary
 {

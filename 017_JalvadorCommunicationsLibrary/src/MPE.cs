@@ -11,7 +11,11 @@ namespace Jalvador.CommunicationsLibrary
             MpeModeOff,
             MpeModeTool,
             MpeModeSync,
-            MpePacketMode
+            MpePacketMode,
+
+            // Channel mode as MpeProtocol names it: the tool mode, with or without sync
+            MpeModeChannel = MpeModeTool,
+            MpeModeChannelSync = MpeModeSync
         };
 
         public static bool Execute(CommandQueue commandQueue, MpeMode_t mpeMode, ICommunicationsContext context)

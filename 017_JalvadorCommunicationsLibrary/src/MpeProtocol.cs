@@ -342,6 +342,13 @@ namespace Jalvador.CommunicationsLibrary
 			return position == bufferLength;
 		}
 
+		/// <summary>
+		/// Bytes are decoded with the port encoding and written as text.
+		/// </summary>
+		public bool Write(Channel_t channel, byte[] buffer, int offset, int length, ICommunicationsContext context) {
+			return Write(channel, CommunicationsPort.GetEncoding().GetString(buffer, offset, length), context);
+		}
+
 		#endregion
 
 		/// <summary>

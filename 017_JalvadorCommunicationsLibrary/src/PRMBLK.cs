@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CommandDataState;
 using Jalvador.CommunicationsLibrary.Properties;
 
 namespace Jalvador.CommunicationsLibrary
@@ -256,7 +255,7 @@ namespace Jalvador.CommunicationsLibrary
 
             // Values are comma-separated on one line. Changed-value entries have the form
             // "index:value".
-            string[] lineResponse = response?.TrimEnd(split_ch_CR_NL).Split(split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
+            string[] lineResponse = response?.TrimEnd(CommandData.split_ch_CR_NL).Split(CommandData.split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
             int valueCount = response == null ? 0 : lineResponse.Length;
             if (valueCount > 0)
             {
@@ -450,7 +449,7 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
             }
 
-            string[] responseLines = responseStr.Split(split_ch_CR_NL);
+            string[] responseLines = responseStr.Split(CommandData.split_ch_CR_NL);
             int lineCount = responseLines.Length;
 
             // For all values, every axis must return exactly one line. For changed values, one
@@ -463,7 +462,7 @@ namespace Jalvador.CommunicationsLibrary
             var responseByAxis = new string[lineCount][];
             for (int i = 0; i < lineCount; i++)
             {
-                responseByAxis[i] = responseLines[i].Split(split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
+                responseByAxis[i] = responseLines[i].Split(CommandData.split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
             }
             int valueCount = responseByAxis.Sum((string[] sa) => sa.Length);
 
@@ -554,7 +553,7 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
             }
 
-            string[] responseLines = responseStr.TrimEnd(split_ch_CR_NL).Split(split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
+            string[] responseLines = responseStr.TrimEnd(CommandData.split_ch_CR_NL).Split(CommandData.split_ch_comma, StringSplitOptions.RemoveEmptyEntries);
             int valueCount = responseLines.Length;
             int paramAxisIndex = direction != IOSPACE.Direction.Input ? 1 : 0;
 
@@ -648,7 +647,7 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
             }
             return string.IsNullOrEmpty(strItemsList) ? true :
-                itemsList.Init(strItemsList.TrimEnd(split_ch_CR_NL));
+                itemsList.Init(strItemsList.TrimEnd(CommandData.split_ch_CR_NL));
         }
 
         public static bool ExecuteDeleteBlock(CommandQueue commandQueue, int blockIndex, ICommunicationsContext context)

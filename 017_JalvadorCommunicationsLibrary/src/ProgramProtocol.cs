@@ -78,9 +78,9 @@ namespace Jalvador.CommunicationsLibrary
                                     }
                                     else
                                     {
-                                        if (NEW.Execute(commandQueue, "ALL", null))
+                                        if (NEW.Execute(commandQueue, "ALL", context))
                                         {
-                                            if (LOAD_PROJECT.Execute(commandQueue, LOAD_PROJECT.LoadProjectMode_t.dedicatedChannel, null))
+                                            if (LOAD_PROJECT.Execute(commandQueue, LOAD_PROJECT.LoadProjectMode_t.dedicatedChannel, context))
                                             {
                                                 // nothing to do
                                             }
@@ -132,7 +132,7 @@ namespace Jalvador.CommunicationsLibrary
                     else
                     {
                         if (newAll)
-                            success = NEW.Execute(commandQueue, "ALL", null);
+                            success = NEW.Execute(commandQueue, "ALL", context);
                         else
                             success = true;
                     }

@@ -106,16 +106,6 @@ namespace Jalvador.CommunicationsLibrary
         public bool IsExpired => _endTimeMS != -1 && Environment.TickCount > _endTimeMS;
     }
 
-    /// <summary>
-    /// Bit flags: Forced and Timeout can be set together.
-    /// </summary>
-    public enum CancelReasons
-    {
-        None = 0,
-        Forced = 1,
-        Timeout = 2,
-    }
-
     public static class CancelReasonsExtensions
     {
         public static bool IsForced(this CancelReasons reasons)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CommandDataState;
 using Jalvador.CommunicationsLibrary.Properties;
 
 namespace Jalvador.CommunicationsLibrary

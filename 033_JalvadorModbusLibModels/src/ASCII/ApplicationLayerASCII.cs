@@ -239,7 +239,7 @@ namespace Jalvador.ModbusLib.Models.ASCII
         private bool CheckForAbort(System.Threading.EventWaitHandle shutdownEvent, ICommunicationsContext context)
         {
             return shutdownEvent.WaitOne(1)
-                || (context != null && (context.Cancel && context.CancelReasons.HasFlag(CancelReasons.UserCanceled)));
+                || (context != null && (context.Cancel && context.CancelReasons.HasFlag(CancelReasons.Forced)));
         }
 
         /// <summary>

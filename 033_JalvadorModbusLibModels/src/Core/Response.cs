@@ -48,13 +48,13 @@ namespace Jalvador.ModbusLib.Models.Core
         /// </summary>
         public void Wait(ICommunicationsContext context)
         {
-            while ((!context.Cancel || !context.CancelReasons.HasFlag(CancelReasons.UserCanceled))
+            while ((!context.Cancel || !context.CancelReasons.HasFlag(CancelReasons.Forced))
                 && !_result.HasValue)
             {
                 Thread.Sleep(10);
             }
 
-            if (context.Cancel && context.CancelReasons.HasFlag(CancelReasons.UserCanceled))
+            if (context.Cancel && context.CancelReasons.HasFlag(CancelReasons.Forced))
             {
                 throw new OperationCanceledException();
             }

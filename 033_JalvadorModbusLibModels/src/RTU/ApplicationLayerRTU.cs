@@ -169,7 +169,7 @@ namespace Jalvador.ModbusLib.Models.RTU
             if (shutdownEvent.WaitOne(1))
                 return true;
 
-            return (context != null) && context.Cancel && ((context.CancelReasons & CancelReasons.User) == CancelReasons.User);
+            return (context != null) && context.Cancel && ((context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced);
         }
 
         /// <summary>
@@ -197,7 +197,8 @@ namespace Jalvador.ModbusLib.Models.RTU
                     response.Function.DecodeResponse(_reader, true);
 
                     byte[] crc = _reader.Crc; // calculated CRC
-                    adu.CRC = Encoder.ReadWord(_reader, valueBuffer); // receive CRC
+                    Encoder.ReadWord(_reader, valueBuffer); // receive CRC, sent low byte first
+                    adu.CRC = Encoder.Word(valueBuffer[1], valueBuffer[0]);
 
                     // verify
                     if (!CheckCRC(adu, crc))

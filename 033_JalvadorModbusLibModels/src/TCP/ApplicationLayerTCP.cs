@@ -307,7 +307,7 @@ namespace Jalvador.ModbusLib.Models.TCP
             if (shutdownEvent.WaitOne(1))
                 return true;
 
-            return (context != null) && context.Cancel && ((context.CancelReasons & CancelReasons.User) == CancelReasons.User);
+            return (context != null) && context.Cancel && ((context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced);
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Jalvador.ModbusLib.Models.Transport.TCP
 
 			public bool Abort()
 			{
-				return _context != null && _context.Cancel && (_context.CancelReasons & CancelReason.User) == CancelReason.User;
+				return _context != null && _context.Cancel && (_context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced;
 			}
 
 			ICommunicationsContext _context;

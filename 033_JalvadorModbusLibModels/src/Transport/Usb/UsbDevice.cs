@@ -274,10 +274,8 @@ namespace Jalvador.ModbusLib.Models.Transport.Usb
 		public UsbTransport(Int32 vendorID, Int32 productID, string devicePath)
 		{
 			_devicePath = devicePath;
-			// The constructor arguments are not stored; both IDs are set to 0, and CanConnect and
-			// Connect match against these fields.
-			_VendorID = 0;
-			_ProductID = 0;
+			_VendorID = vendorID;
+			_ProductID = productID;
 		}
 
 		public void Dispose()
@@ -414,9 +412,9 @@ namespace Jalvador.ModbusLib.Models.Transport.Usb
 
 			public bool Abort()
 			{
-				// Only a cancel that includes CancelReason.User aborts I/O; cancels for other
+				// Only a cancel that includes CancelReasons.Forced aborts I/O; cancels for other
 				// reasons let transfers continue.
-				return _context != null && _context.Cancel && (_context.CancelReasons & CancelReason.User) == CancelReason.User;
+				return _context != null && _context.Cancel && (_context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced;
 			}
 
 			ICommunicationsContext _context;
