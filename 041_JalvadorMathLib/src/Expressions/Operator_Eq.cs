@@ -36,7 +36,7 @@ namespace Jalvador.MathLib.Expressions
 
         public string Type => BoolValue._Type;
 
-        public int Priority => 0;
+        public int Priority => (int)OperatorPriority.BooleanHighest1;
 
         public bool IsLeftAssociative => true;
 

@@ -126,7 +126,7 @@ namespace Jalvador.MathLib.Expressions
 
         public string Type { get { return BoolValue._Type; } }
 
-        public int Priority { get { return 0; } }
+        public int Priority { get { return (int)OperatorPriority.BooleanHighest1; } }
         public bool IsLeftAssociative { get { return true; } }
 
         public bool IsUnary { get { return false; } }
