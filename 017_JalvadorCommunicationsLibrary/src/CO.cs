@@ -5,7 +5,9 @@ namespace Jalvador.CommunicationsLibrary
 {
     /// <summary>
     /// CANopen over EtherCAT (CoE) object access: reads and writes one entry (index, sub-index) of
-    /// a device's object dictionary through the controller's CO_READ / CO_WRITE commands.
+    /// a device's object dictionary with the ETHERCAT functions EC_GET_SLAVE_CANOPEN_OBJ and
+    /// EC_SET_SLAVE_CANOPEN_OBJ, e.g. "?ETHERCAT($41,0,1001,24641,0,6)". The reply holds the value
+    /// line (reads) and the status line -1 on success.
     /// </summary>
     public class CO : Command
     {
@@ -51,17 +53,34 @@ namespace Jalvador.CommunicationsLibrary
             return dataType == DataType.VISIBLE_STRING || dataType == DataType.OCTET_STRING;
         }
 
-        // e.g. ?CO_READ(0,1001,$6041,0,6)
-        private static string ReadCommand(int slot, uint device, uint index, uint subIndex, DataType dataType)
+        private static object[] ReadParameters(int slot, uint device, uint index, uint subIndex, DataType dataType)
         {
-            return string.Format(CultureInfo.InvariantCulture, "?CO_READ({0},{1},${2:X},{3},{4})", slot, device, index, subIndex, (int)dataType);
+            return new object[] { slot, device, index, subIndex, (int)dataType };
         }
 
-        // e.g. CO_WRITE(0,1001,$6040,0,6,15) or CO_WRITE(0,1001,$2000,0,9,"text")
-        private static string WriteCommand(int slot, uint device, uint index, uint subIndex, DataType dataType, string value)
+        private static string WriteValue(DataType dataType, string value)
         {
-            return string.Format(CultureInfo.InvariantCulture, "CO_WRITE({0},{1},${2:X},{3},{4},{5})", slot, device, index, subIndex, (int)dataType,
-                IsString(dataType) ? "\"" + value + "\"" : value);
+            return IsString(dataType) ? "\"" + value + "\"" : value;
+        }
+
+        /// <summary>
+        /// The value is the first line of the reply, without the status line.
+        /// </summary>
+        private static bool ReadLowLevel(CommandQueue commandQueue, ICommunicationsContext context, out string value, params object[] parameters)
+        {
+            value = null;
+            string[] lines;
+            if (!ETHERCAT.ExecuteLowLevel(commandQueue, context, out lines, true, ETHERCAT.Functions.EC_GET_SLAVE_CANOPEN_OBJ, parameters))
+            {
+                return false;
+            }
+            if (lines.Length == 0)
+            {
+                ReportError(context, ETHERCAT.PrepareCommandString(ETHERCAT.Functions.EC_GET_SLAVE_CANOPEN_OBJ, parameters), Properties.Resources.StrUnexpectedEmptyResponse);
+                return false;
+            }
+            value = lines[0].Trim();
+            return true;
         }
 
         /// <summary>
@@ -111,14 +130,14 @@ namespace Jalvador.CommunicationsLibrary
         {
             value = null;
             string str;
-            string command = ReadCommand(slot, device, index, subIndex, dataType);
-            if (!Execute(commandQueue, command, out str, context))
+            object[] parameters = ReadParameters(slot, device, index, subIndex, dataType);
+            if (!ReadLowLevel(commandQueue, context, out str, parameters))
             {
                 return false;
             }
             if (!ParseValue(str, dataType, out value))
             {
-                ReportError(context, command, Properties.Resources.StrInvalidResponse_ + str);
+                ReportError(context, ETHERCAT.PrepareCommandString(ETHERCAT.Functions.EC_GET_SLAVE_CANOPEN_OBJ, parameters), Properties.Resources.StrInvalidResponse_ + str);
                 return false;
             }
             return true;
@@ -131,12 +150,11 @@ namespace Jalvador.CommunicationsLibrary
         {
             value = null;
             string str;
-            string command = string.Format(CultureInfo.InvariantCulture, "?CO_READ({0},{1},${2:X},{3},{4},{5})", slot, device, index, subIndex, (int)DataType.OCTET_STRING, size);
-            if (!Execute(commandQueue, command, out str, context))
+            if (!ReadLowLevel(commandQueue, context, out str, slot, device, index, subIndex, (int)DataType.OCTET_STRING, size))
             {
                 return false;
             }
-            value = (str ?? string.Empty).Trim();
+            value = str;
             return true;
         }
 
@@ -156,7 +174,7 @@ namespace Jalvador.CommunicationsLibrary
             {
                 if (!ParseValue(strings[i], dataTypes[i], out result[i]))
                 {
-                    ReportError(context, ReadCommand(slot, device, indices[i], subIndices[i], dataTypes[i]), Properties.Resources.StrInvalidResponse_ + strings[i]);
+                    ReportError(context, ETHERCAT.PrepareCommandString(ETHERCAT.Functions.EC_GET_SLAVE_CANOPEN_OBJ, ReadParameters(slot, device, indices[i], subIndices[i], dataTypes[i])), Properties.Resources.StrInvalidResponse_ + strings[i]);
                     return false;
                 }
             }
@@ -170,23 +188,35 @@ namespace Jalvador.CommunicationsLibrary
             var commandDatas = new CommandData[indices.Length];
             for (int i = 0; i < indices.Length; i++)
             {
-                commandDatas[i] = new CommandData(ReadCommand(slot, device, indices[i], subIndices[i], dataTypes[i]));
+                commandDatas[i] = new CommandData(ETHERCAT.PrepareCommandString(ETHERCAT.Functions.EC_GET_SLAVE_CANOPEN_OBJ, ReadParameters(slot, device, indices[i], subIndices[i], dataTypes[i])));
             }
             if (!Execute(commandQueue, commandDatas, context))
             {
                 return false;
             }
-            values = new string[commandDatas.Length];
+            var result = new string[commandDatas.Length];
             for (int i = 0; i < commandDatas.Length; i++)
             {
-                values[i] = (commandDatas[i].data ?? string.Empty).Trim();
+                string[] lines;
+                if (!SplitAnswerToLinesAndCheckForSuccess(commandDatas[i].data, out lines, true, commandDatas[i].command, context))
+                {
+                    return false;
+                }
+                if (lines.Length == 0)
+                {
+                    ReportError(context, commandDatas[i].command, Properties.Resources.StrUnexpectedEmptyResponse);
+                    return false;
+                }
+                result[i] = lines[0].Trim();
             }
+            values = result;
             return true;
         }
 
         public static bool ExecuteCANOpenWrite(CommandQueue commandQueue, int slot, uint device, uint index, uint subIndex, DataType dataType, string value, ICommunicationsContext context)
         {
-            return Execute(commandQueue, WriteCommand(slot, device, index, subIndex, dataType, value), context);
+            return ETHERCAT.ExecuteLowLevel(commandQueue, context, true, ETHERCAT.Functions.EC_SET_SLAVE_CANOPEN_OBJ,
+                slot, device, index, subIndex, (int)dataType, WriteValue(dataType, value));
         }
 
         /// <summary>

@@ -1,0 +1,504 @@
+// Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
+// system variables, TABLE writes, the program commands (NEW, SELECT, DIR, LIST, LOAD_PROJECT, the "!"/"&"
+// program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace MC400SimulatorLib
+{
+    internal sealed class CommandInterpreter
+    {
+        private readonly ControllerMemory memory;
+
+        public CommandInterpreter(ControllerMemory memory)
+        {
+            this.memory = memory;
+        }
+
+        // Runs a whole line; an error ends it and is printed as "%[COMMAND n] text".
+        public string Execute(string line, ControllerSession session)
+        {
+            var output = new StringBuilder();
+            lock (memory.Sync)
+            {
+                try
+                {
+                    ExecuteLine(line, session, output, false);
+                }
+                catch (ControllerError e)
+                {
+                    output.Append("%[COMMAND ").Append(e.Code).Append("] ").Append(e.Message).Append("\r\n");
+                }
+            }
+            return output.ToString();
+        }
+
+        private void ExecuteLine(string line, ControllerSession session, StringBuilder output, bool parseOnly)
+        {
+            string trimmed = line.Trim();
+            if (trimmed.StartsWith("!") || trimmed.StartsWith("&"))
+            {
+                if (!parseOnly)
+                    ProgramEdit(trimmed, session, output);
+                return;
+            }
+            foreach (var statement in SplitStatements(line))
+            {
+                if (statement.Trim().Length != 0)
+                    Statement(statement, session, output, parseOnly);
+            }
+        }
+
+        // Statements are separated by ':' outside quotes.
+        private static IEnumerable<string> SplitStatements(string line)
+        {
+            int start = 0;
+            bool inQuotes = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                if (line[i] == '"')
+                    inQuotes = !inQuotes;
+                else if (line[i] == ':' && !inQuotes)
+                {
+                    yield return line.Substring(start, i - start);
+                    start = i + 1;
+                }
+            }
+            yield return line.Substring(start);
+        }
+
+        private void Statement(string statement, ControllerSession session, StringBuilder output, bool parseOnly)
+        {
+            var s = new Scanner(statement, memory);
+            if (s.Accept('?') || s.AcceptWord("PRINT"))
+            {
+                Print(s, parseOnly ? new StringBuilder() : output);
+                return;
+            }
+            int save = s.Position;
+            string word = s.PeekWord(true);
+            switch (word)
+            {
+                case "NEW": New(s, output, parseOnly); return;
+                case "SELECT": Select(s, output, parseOnly); return;
+                case "DIR": Dir(s, output); return;
+                case "LIST": List(s, output); return;
+                case "LOAD_PROJECT": LoadProject(s, session, parseOnly); return;
+                case "MPE": Mpe(s, session, parseOnly); return;
+                case "FILE": File(s, output, parseOnly); return;
+                case "EXECUTE": Execute(s, session, output, parseOnly); return;
+                case "TABLE":
+                    if (s.Peek() == '(' && !HasAssignment(statement))
+                    {
+                        TableWrite(s, parseOnly);
+                        return;
+                    }
+                    break;
+            }
+            s.Position = save;
+            Assignment(s, parseOnly);
+        }
+
+        // Is there a '=' outside brackets and quotes, i.e. an assignment rather than a TABLE write?
+        private static bool HasAssignment(string statement)
+        {
+            int depth = 0;
+            bool inQuotes = false;
+            foreach (char c in statement)
+            {
+                if (c == '"') inQuotes = !inQuotes;
+                else if (inQuotes) continue;
+                else if (c == '(') depth++;
+                else if (c == ')') depth--;
+                else if (c == '=' && depth == 0) return true;
+            }
+            return false;
+        }
+
+        #region values
+
+        private void Print(Scanner s, StringBuilder output)
+        {
+            bool newLine = true;
+            while (!s.AtEnd)
+            {
+                object value = s.Expression();
+                int width = -1, decimals = -1;
+                if (s.Accept('['))
+                {
+                    decimals = s.ReadInteger();
+                    if (s.Accept(','))
+                    {
+                        width = decimals;
+                        decimals = s.ReadInteger();
+                    }
+                    s.Expect(']');
+                }
+                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? 4 : decimals);
+                if (width > 0)
+                    text = text.PadLeft(width);
+                output.Append(text);
+                newLine = true;
+                if (s.Accept(';') || s.Accept(','))
+                    newLine = false;
+                else if (!s.AtEnd)
+                    throw ControllerError.ExtraCharacters();
+            }
+            if (newLine)
+                output.Append("\r\n");
+        }
+
+        private static string FormatNumber(double value, int decimals)
+        {
+            if (decimals > 15)
+                decimals = 15;
+            return value.ToString("F" + decimals, CultureInfo.InvariantCulture);
+        }
+
+        private void Assignment(Scanner s, bool parseOnly)
+        {
+            string word = s.PeekWord(true);
+            if (word == null)
+                throw ControllerError.NotRecognised();
+            Action<object> store;
+            if (word == "VR")
+            {
+                int index = Scanner.VrIndex(s.ReadIndex());
+                store = v => memory.Vr[index] = Scanner.ToNumber(v);
+            }
+            else if (word == "TABLE")
+            {
+                int index = Scanner.TableIndex(s.ReadIndex());
+                store = v => memory.SetTable(index, Scanner.ToNumber(v));
+            }
+            else
+            {
+                var info = memory.FindSystemVariable(word);
+                if (info == null)
+                    throw ControllerError.NotRecognised();
+                int index = s.SystemVariableIndex(info);
+                if (info.ReadOnly)
+                    throw ControllerError.ReadOnly();
+                store = v => memory.SetSystemVariable(info, index, Scanner.ToNumber(v));
+            }
+            if (!s.Accept('='))
+                throw ControllerError.AssignmentExpected();
+            object value = s.Expression();
+            s.ExpectEnd();
+            if (!parseOnly)
+                store(value);
+        }
+
+        // TABLE(start, v0, v1, ...) writes consecutive entries.
+        private void TableWrite(Scanner s, bool parseOnly)
+        {
+            s.Expect('(');
+            int start = s.ReadInteger();
+            var values = new List<double>();
+            while (s.Accept(','))
+                values.Add(Scanner.ToNumber(s.Expression()));
+            s.Expect(')');
+            s.ExpectEnd();
+            Scanner.TableIndex(start);
+            Scanner.TableIndex(start + Math.Max(0, values.Count - 1));
+            if (!parseOnly)
+                for (int i = 0; i < values.Count; i++)
+                    memory.SetTable(start + i, values[i]);
+        }
+
+        #endregion
+
+        #region programs
+
+        private static string ProgramName(Scanner s)
+        {
+            string name = s.Peek() == '"' ? s.ReadString() : s.PeekWord(true);
+            if (string.IsNullOrEmpty(name) || name.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                throw ControllerError.InvalidProgramName();
+            return name;
+        }
+
+        private void New(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            string name = s.AtEnd ? null : ProgramName(s);
+            s.ExpectEnd();
+            if (parseOnly)
+                return;
+            if (name == null || string.Equals(name, "ALL", StringComparison.OrdinalIgnoreCase))
+                memory.DeleteAllPrograms();
+            else
+            {
+                var program = memory.GetOrCreateProgram(name, 0);
+                program.Lines.Clear();
+                program.Data = null;
+                memory.SelectedProgram = program.Name;
+            }
+            output.Append("OK\r\n");
+        }
+
+        private void Select(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            string name = ProgramName(s);
+            int type = -1;
+            if (s.Accept(','))
+                type = s.ReadInteger();
+            s.ExpectEnd();
+            if (parseOnly)
+                return;
+            var program = memory.GetOrCreateProgram(name, Math.Max(type, 0));
+            if (type >= 0)
+                program.Type = type;
+            memory.SelectedProgram = program.Name;
+            output.Append(name).Append(" selected");
+        }
+
+        private static bool IsEditable(ControllerProgram p)
+        {
+            return p.IsText && p.Type != 1 && p.Type != 13 && p.Type != 23;
+        }
+
+        // The header gives the count, the free memory and whether MC_CONFIG changed; then one line per entry.
+        private void Dir(Scanner s, StringBuilder output)
+        {
+            string mode = s.PeekWord(true);
+            s.ExpectEnd();
+            var lines = new List<string>();
+            switch (mode)
+            {
+                case null:
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,0", p.Name, p.CodeSize)));
+                    break;
+                case "X":
+                case "A":
+                case "B":
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,-1,{2},{3},0", p.Name, p.CodeSize, p.Type, IsEditable(p) ? 1 : 0)));
+                    break;
+                case "S":
+                    break;
+                case "D":
+                case "F":
+                    lines.AddRange(memory.Files.Select(f => string.Format("{0},{1},0,0", f.Key, f.Value.Length)));
+                    break;
+                default:
+                    throw ControllerError.NotRecognised();
+            }
+            lines.Insert(0, string.Format(CultureInfo.InvariantCulture, "{0},{1},0", lines.Count, memory.GetSystemVariable(memory.FindSystemVariable("FREE"), 0)));
+            output.Append(string.Join("\r\n", lines));
+        }
+
+        private void List(Scanner s, StringBuilder output)
+        {
+            string name = s.AtEnd ? memory.SelectedProgram : ProgramName(s);
+            s.ExpectEnd();
+            var program = name == null ? null : memory.FindProgram(name);
+            if (program == null)
+                throw name == null ? ControllerError.NoProgramSelected() : ControllerError.ProgramNotFound();
+            foreach (var line in program.Lines)
+                output.Append(line).Append("\r\n");
+        }
+
+        // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1, (1) erasing first.
+        private void LoadProject(Scanner s, ControllerSession session, bool parseOnly)
+        {
+            int mode = s.ReadIndex();
+            s.ExpectEnd();
+            if (mode < 0 || mode > 2)
+                throw ControllerError.OutOfRange();
+            if (parseOnly)
+                return;
+            if (mode == 1)
+                memory.DeleteAllPrograms();
+            session.AfterReply(() => session.StartFastLoad(session.ChannelMode ? -1 : 0));
+        }
+
+        private static readonly Regex editLine = new Regex(@"^(\d+)([ri]),(.*)$", RegexOptions.Singleline);
+        private static readonly Regex editRange = new Regex(@"^(\d+)(?:,(\d+))?([ldvu])$");
+
+        // "!NAME,args" edits the program NAME, "&args" the selected one.
+        private void ProgramEdit(string command, ControllerSession session, StringBuilder output)
+        {
+            string args;
+            ControllerProgram program = null;
+            string name;
+            if (command[0] == '!')
+            {
+                int comma = command.IndexOf(',');
+                if (comma < 0)
+                    throw ControllerError.NotRecognised();
+                name = command.Substring(1, comma - 1).Trim();
+                args = command.Substring(comma + 1);
+            }
+            else
+            {
+                name = memory.SelectedProgram;
+                args = command.Substring(1);
+            }
+            switch (args)
+            {
+                case "M":   // commit: the memory here needs nothing written
+                    return;
+                case "C":
+                    output.Append(memory.SelectedProgram ?? string.Empty);
+                    return;
+                case "q":
+                    output.Append("0");
+                    return;
+                case "k":
+                    output.Append(memory.Programs.Aggregate(0, (sum, p) => (sum + p.Checksum) & 0x7FFFFFFF));
+                    return;
+            }
+            if (name != null)
+                program = memory.FindProgram(name);
+            if (program == null)
+                throw name == null ? ControllerError.NoProgramSelected() : ControllerError.ProgramNotFound();
+
+            switch (args)
+            {
+                case "z":
+                    output.Append(program.Checksum);
+                    return;
+                case "n":
+                    output.Append(program.IsText ? program.Lines.Count : program.Data.Length);
+                    return;
+                case "T":
+                    output.Append("0");
+                    return;
+                case "v":
+                case "u":
+                case "w":
+                    return;     // programs here hold no variables the controller has compiled
+            }
+
+            var m = editLine.Match(args);
+            if (m.Success)
+            {
+                int n = int.Parse(m.Groups[1].Value);
+                if (!program.IsText || n > program.Lines.Count)
+                    throw ControllerError.InvalidLineNumber();
+                if (m.Groups[2].Value == "r" && n < program.Lines.Count)
+                    program.Lines[n] = m.Groups[3].Value;
+                else
+                    program.Lines.Insert(n, m.Groups[3].Value);
+                return;
+            }
+
+            m = editRange.Match(args);
+            if (!m.Success)
+                throw ControllerError.NotRecognised();
+            int from = int.Parse(m.Groups[1].Value);
+            bool block = m.Groups[2].Success;
+            int to = block ? int.Parse(m.Groups[2].Value) : from;
+            switch (m.Groups[3].Value)
+            {
+                case "l":
+                    if (!block)
+                    {
+                        if (!program.IsText || from >= program.Lines.Count)
+                            throw ControllerError.InvalidLineNumber();
+                        output.Append(program.Lines[from]).Append("\r\n");
+                    }
+                    else
+                    {
+                        string text = ListBlock(program, from, to);
+                        // with channel mode on the block goes on channel -1, framed by STX and ETX
+                        if (session.ChannelMode)
+                            session.Send(-1, "\x02" + text + "\x03");
+                        else
+                            output.Append(text);
+                    }
+                    return;
+                case "d":
+                    if (!program.IsText || from > to || to >= program.Lines.Count)
+                        throw ControllerError.InvalidLineNumber();
+                    program.Lines.RemoveRange(from, to - from + 1);
+                    return;
+                default:
+                    return;     // variable lists by index: none
+            }
+        }
+
+        private static string ListBlock(ControllerProgram program, int from, int to)
+        {
+            if (program.IsText)
+            {
+                var sb = new StringBuilder();
+                for (int i = from; i <= to && i < program.Lines.Count; i++)
+                    sb.Append(program.Lines[i]).Append("\r\n");
+                return sb.ToString();
+            }
+            // bytes of a binary program: the count in two 6-bit characters, then the bytes encoded
+            int count = Math.Max(0, Math.Min(to, program.Data.Length - 1) - from + 1);
+            var bytes = new byte[count];
+            Array.Copy(program.Data, from, bytes, 0, count);
+            return string.Concat((char)((count & 0x3F) + 0x20), (char)(((count >> 6) & 0x3F) + 0x20)) + Crc16.Encode64(bytes, false);
+        }
+
+        #endregion
+
+        private void Mpe(Scanner s, ControllerSession session, bool parseOnly)
+        {
+            int mode = s.ReadIndex();
+            s.ExpectEnd();
+            if (mode < 0 || mode > 5)
+                throw ControllerError.OutOfRange();
+            if (!parseOnly)
+                session.AfterReply(() => session.ChannelMode = mode != 0);
+        }
+
+        private void Execute(Scanner s, ControllerSession session, StringBuilder output, bool parseOnly)
+        {
+            string command = s.ReadString();
+            bool parse = false;
+            if (s.Accept(','))
+                parse = s.ReadInteger() == 0;
+            s.ExpectEnd();
+            ExecuteLine(command, session, output, parseOnly || parse);
+        }
+
+        // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.
+        private void File(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            string action = s.ReadString().ToUpperInvariant();
+            string file = s.AtEnd ? null : s.ReadString();
+            s.ExpectEnd();
+            byte[] data = null;
+            if (file != null && action != "DIR" && !memory.Files.TryGetValue(file, out data))
+                throw ControllerError.FileNotFound();
+            if (parseOnly)
+                return;
+            switch (action)
+            {
+                case "DIR":
+                    output.Append(string.Join("\r\n", memory.Files.Select(f => string.Format("{0} {1}", f.Key, f.Value.Length))));
+                    break;
+                case "PWD":
+                    output.Append("/");
+                    break;
+                case "DEL":
+                    memory.Files.Remove(Required(file));
+                    break;
+                case "TYPE":
+                    Required(file);
+                    output.Append(Crc16.Encoding.GetString(data));
+                    break;
+                case "CRC16":
+                    Required(file);
+                    output.Append(Crc16.OfBytes(data));
+                    break;
+                default:
+                    throw ControllerError.NotRecognised();
+            }
+        }
+
+        private static string Required(string file)
+        {
+            if (file == null)
+                throw ControllerError.QuotesExpected();
+            return file;
+        }
+    }
+}

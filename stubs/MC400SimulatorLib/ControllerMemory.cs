@@ -1,0 +1,152 @@
+// Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
+// system variables, the program directory and the files of its memory card.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MC400SimulatorLib
+{
+    internal sealed class ControllerProgram
+    {
+        public string Name;
+        public int Type;          // the controller's program type number (0 = BASIC)
+        public int Storage;       // 0 = internal, 1 = memory card
+        public List<string> Lines = new List<string>();
+        public byte[] Data;       // content of programs that are not line based
+
+        public bool IsText => Data == null;
+        public int CodeSize => IsText ? Lines.Sum(l => l.Length + 1) : Data.Length;
+        public ushort Checksum => IsText ? Crc16.OfLines(Lines) : Crc16.OfBytes(Data);
+    }
+
+    internal sealed class SystemVariableInfo
+    {
+        public readonly string Name;
+        public readonly bool ReadOnly;
+        public readonly string Modifier;  // AXIS or PROC for per-axis / per-process values, else null
+        public readonly object Default;
+
+        public SystemVariableInfo(string name, object value, bool readOnly = false, string modifier = null)
+        {
+            Name = name;
+            Default = value;
+            ReadOnly = readOnly;
+            Modifier = modifier;
+        }
+    }
+
+    internal sealed class ControllerMemory
+    {
+        public const int VrCount = 65536;
+        public const int TableSize = 512000;
+        public const int AxisCount = 64;
+        public const int ProcessCount = 32;
+
+        public readonly object Sync = new object();
+
+        public readonly double[] Vr = new double[VrCount];
+        private readonly Dictionary<int, double> table = new Dictionary<int, double>();
+        private readonly Dictionary<string, object> systemValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, SystemVariableInfo> systemVariables = new Dictionary<string, SystemVariableInfo>(StringComparer.OrdinalIgnoreCase);
+
+        public readonly List<ControllerProgram> Programs = new List<ControllerProgram>();
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        public string SelectedProgram;
+
+        public ControllerMemory(Func<string> firmwareVersion)
+        {
+            this.firmwareVersion = firmwareVersion;
+            foreach (var v in new[]
+            {
+                new SystemVariableInfo("VERSION", null, true),
+                new SystemVariableInfo("SERIAL_NUMBER", 0.0, true),
+                new SystemVariableInfo("FREE", 0.0, true),
+                new SystemVariableInfo("TICKS", 0.0),
+                new SystemVariableInfo("WDOG", 0.0),
+                new SystemVariableInfo("SCOPE_DELAY", 0.0),
+                new SystemVariableInfo("SCOPE_POS", 0.0, true),
+                new SystemVariableInfo("LIMIT_BUFFERED", 1.0),
+                new SystemVariableInfo("ATYPE", 0.0, false, "AXIS"),
+                new SystemVariableInfo("UNITS", 1.0, false, "AXIS"),
+                new SystemVariableInfo("SPEED", 1000.0, false, "AXIS"),
+                new SystemVariableInfo("ACCEL", 1000.0, false, "AXIS"),
+                new SystemVariableInfo("DECEL", 1000.0, false, "AXIS"),
+                new SystemVariableInfo("CREEP", 200.0, false, "AXIS"),
+                new SystemVariableInfo("JOGSPEED", 200.0, false, "AXIS"),
+                new SystemVariableInfo("FE_LIMIT", 2000.0, false, "AXIS"),
+                new SystemVariableInfo("SERVO", 0.0, false, "AXIS"),
+                new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS"),
+                new SystemVariableInfo("DPOS", 0.0, true, "AXIS"),
+                new SystemVariableInfo("MPOS", 0.0, true, "AXIS"),
+                new SystemVariableInfo("FE", 0.0, true, "AXIS"),
+                new SystemVariableInfo("BASE", 0.0, false, "PROC"),
+            })
+                systemVariables.Add(v.Name, v);
+        }
+
+        private readonly Func<string> firmwareVersion;
+
+        public SystemVariableInfo FindSystemVariable(string name)
+        {
+            SystemVariableInfo info;
+            return systemVariables.TryGetValue(name, out info) ? info : null;
+        }
+
+        private static string Key(SystemVariableInfo info, int index)
+        {
+            return info.Modifier == null ? info.Name : info.Name + "#" + index;
+        }
+
+        public object GetSystemVariable(SystemVariableInfo info, int index)
+        {
+            if (string.Equals(info.Name, "VERSION", StringComparison.OrdinalIgnoreCase))
+            {
+                double d;
+                string version = firmwareVersion() ?? string.Empty;
+                return double.TryParse(version, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? (object)d : version;
+            }
+            if (string.Equals(info.Name, "FREE", StringComparison.OrdinalIgnoreCase))
+                return (double)Math.Max(0, 1000000 - Programs.Sum(p => p.CodeSize));
+            object value;
+            return systemValues.TryGetValue(Key(info, index), out value) ? value : info.Default;
+        }
+
+        public void SetSystemVariable(SystemVariableInfo info, int index, object value)
+        {
+            systemValues[Key(info, index)] = value;
+        }
+
+        public double GetTable(int index)
+        {
+            double value;
+            return table.TryGetValue(index, out value) ? value : 0.0;
+        }
+
+        public void SetTable(int index, double value)
+        {
+            table[index] = value;
+        }
+
+        public ControllerProgram FindProgram(string name)
+        {
+            return Programs.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public ControllerProgram GetOrCreateProgram(string name, int type)
+        {
+            var program = FindProgram(name);
+            if (program == null)
+            {
+                program = new ControllerProgram { Name = name, Type = type };
+                Programs.Add(program);
+            }
+            return program;
+        }
+
+        public void DeleteAllPrograms()
+        {
+            Programs.Clear();
+            SelectedProgram = null;
+        }
+    }
+}

@@ -1,0 +1,175 @@
+// Stands in for the motion controller (a device) and for the simulator engine of the same name: a controller
+// that listens on the address and ports it is given - the command line, optionally the text-file loader and the
+// remote port (which also carries the command line) - and keeps its VR, TABLE, system variables, programs and
+// files in memory for as long as the object lives.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace MC400SimulatorLib
+{
+    public sealed class SimulatedController : IDisposable
+    {
+        private readonly IPAddress address;
+        private readonly ControllerMemory memory;
+        private readonly CommandInterpreter interpreter;
+        private readonly object sync = new object();
+        private readonly List<Action> closers = new List<Action>();
+        private readonly List<TcpListener> listeners = new List<TcpListener>();
+        private readonly List<Thread> acceptThreads = new List<Thread>();
+
+        private int commandPort;
+        private int textFileLoaderPort = -1;
+        private int remotePort = -1;
+
+        public SimulatedController(IPAddress address, int commandPort)
+        {
+            if (address == null)
+                throw new ArgumentNullException(nameof(address));
+            if (commandPort < 0 || commandPort > IPEndPoint.MaxPort)
+                throw new ArgumentOutOfRangeException(nameof(commandPort));
+            this.address = address;
+            this.commandPort = commandPort;
+            FirmwareVersion = "2.0100";
+            memory = new ControllerMemory(() => FirmwareVersion);
+            interpreter = new CommandInterpreter(memory);
+        }
+
+        /// <summary>The command-line port; 0 before Start picks a free one.</summary>
+        public int CommandPort => commandPort;
+
+        /// <summary>The text-file loader port: 0 picks a free one, -1 (default) leaves it off.</summary>
+        public int TextFileLoaderPort
+        {
+            get { return textFileLoaderPort; }
+            set { SetPort(ref textFileLoaderPort, value); }
+        }
+
+        /// <summary>The remote port: 0 picks a free one, -1 (default) leaves it off.</summary>
+        public int RemotePort
+        {
+            get { return remotePort; }
+            set { SetPort(ref remotePort, value); }
+        }
+
+        /// <summary>What the controller reports as its VERSION.</summary>
+        public string FirmwareVersion { get; set; }
+
+        public bool IsRunning { get; private set; }
+
+        private void SetPort(ref int port, int value)
+        {
+            if (value < -1 || value > IPEndPoint.MaxPort)
+                throw new ArgumentOutOfRangeException(nameof(value));
+            if (IsRunning)
+                throw new InvalidOperationException("The controller is running.");
+            port = value;
+        }
+
+        /// <summary>Binds the ports; afterwards the port properties hold the ports actually bound.</summary>
+        public void Start()
+        {
+            lock (sync)
+            {
+                if (IsRunning)
+                    return;
+                try
+                {
+                    commandPort = Listen(commandPort, AcceptCommandLine);
+                    if (textFileLoaderPort >= 0)
+                        textFileLoaderPort = Listen(textFileLoaderPort, AcceptTextFileLoader);
+                    if (remotePort >= 0)
+                        remotePort = Listen(remotePort, AcceptCommandLine);
+                }
+                catch
+                {
+                    StopListeners();
+                    throw;
+                }
+                IsRunning = true;
+            }
+        }
+
+        private int Listen(int port, Action<Socket> accept)
+        {
+            var listener = new TcpListener(address, port);
+            listener.Start();
+            listeners.Add(listener);
+            var thread = new Thread(() => AcceptLoop(listener, accept)) { IsBackground = true, Name = "Controller port " + port };
+            acceptThreads.Add(thread);
+            thread.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        private void AcceptLoop(TcpListener listener, Action<Socket> accept)
+        {
+            try
+            {
+                while (true)
+                {
+                    var socket = listener.AcceptSocket();
+                    socket.NoDelay = true;
+                    accept(socket);
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
+        }
+
+        private void AcceptCommandLine(Socket socket)
+        {
+            var session = new ControllerSession(socket, interpreter, memory);
+            Track(session.Close, h => session.Closed += h);
+            session.Start();
+        }
+
+        private void AcceptTextFileLoader(Socket socket)
+        {
+            var session = new TextFileLoaderSession(socket, memory);
+            Track(session.Close, h => session.Closed += h);
+            session.Start();
+        }
+
+        private void Track(Action close, Action<EventHandler> onClosed)
+        {
+            lock (sync)
+                closers.Add(close);
+            onClosed((s, e) => { lock (sync) closers.Remove(close); });
+        }
+
+        /// <summary>Closes the ports and every connection; what the controller holds in memory stays.</summary>
+        public void Stop()
+        {
+            Action[] open;
+            lock (sync)
+            {
+                if (!IsRunning)
+                    return;
+                IsRunning = false;
+                StopListeners();
+                open = closers.ToArray();
+                closers.Clear();
+            }
+            foreach (var close in open)
+                close();
+            foreach (var thread in acceptThreads)
+                thread.Join(1000);
+            acceptThreads.Clear();
+        }
+
+        private void StopListeners()
+        {
+            foreach (var listener in listeners)
+                listener.Stop();
+            listeners.Clear();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Jalvador.CommunicationsLibrary;
+using MC400SimulatorLib;
+using Xunit;
+
+namespace JalvadorCommunicationsLibrary.Tests
+{
+    /// <summary>
+    /// 017 as a program uses it - a TCP port from its own factory, commands through CommandQueue and the
+    /// command classes - against the controller stand-in on 127.0.0.1 and a free port.
+    /// </summary>
+    public class ControllerLinkTests : IDisposable
+    {
+        private readonly SimulatedController controller;
+        private readonly CommunicationsPort port = new CommunicationsPort();
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "jcl-tests-" + Guid.NewGuid().ToString("N"));
+
+        public ControllerLinkTests()
+        {
+            controller = new SimulatedController(IPAddress.Loopback, 0);
+            controller.Start();
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            port.Close(CommunicationsCapability_t.all);
+            controller.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private static ICommunicationsContext Context()
+        {
+            return new TimeoutCommunicationsContext(5000);
+        }
+
+        private CommandQueue Connect(int mpePort)
+        {
+            var context = Context();
+            // 017 keeps port numbers in a short; ports above 32767 wrap and are read back unsigned
+            Assert.True(port.CreateTCP("127.0.0.1", (short)mpePort, 0, 0, 2000, false, context), context.Error.ErrorString);
+            Assert.True(port.Open(CommunicationsCapability_t.mpe, context), context.Error.ErrorString);
+            return port.CommandQueue;
+        }
+
+        [Fact]
+        public void ConnectsAndReadsTheControllerVersion()
+        {
+            controller.FirmwareVersion = "2.0345";
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+
+            Assert.True(SystemVariable.ExecuteGet(queue, "VERSION", out string version, context), context.Error.ErrorString);
+            Assert.Equal("2.0345", version);
+        }
+
+        [Fact]
+        public void SetsAndReadsVrAndTableValues()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+
+            Assert.True(VR.ExecuteSet(queue, 12, 3.25, context), context.Error.ErrorString);
+            Assert.True(VR.ExecuteGet(queue, 12, out double vr, context), context.Error.ErrorString);
+            Assert.Equal(3.25, vr);
+
+            Assert.True(TABLE.ExecuteSet(queue, new TABLE.RangeSet_t(100, 1.5, -2, 7), context), context.Error.ErrorString);
+            var values = new double?[3];
+            Assert.True(TABLE.ExecuteGet(queue, new TABLE.RangeGet_t(100, 3), values, context), context.Error.ErrorString);
+            Assert.Equal(new double?[] { 1.5, -2, 7 }, values);
+        }
+
+        [Fact]
+        public void RunsACommandLineAndReadsItsOutput()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+            var command = new CommandData("VR(1)=4:PRINT VR(1)*2+1[1]");
+
+            Assert.True(queue.Execute(Channel_t.channel0, ref command, context), context.Error.ErrorString);
+            Assert.Equal("9.0\r\n", command.data);
+        }
+
+        [Fact]
+        public void DownloadsListsUploadsAndComparesAProgram()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+            string source = Path.Combine(folder, "DEMO.BAS");
+            File.WriteAllText(source, "' demo\r\nVR(1)=VR(1)+1\r\nPRINT \"done\"\r\n");
+            var download = new ProgramProtocol.ProgramEntry(source, "DEMO", ProgramType_t.basic);
+
+            Assert.True(port.ProgramFromPcToController(new[] { download }, PROJECT_ENCRYPTION.KeyType_t.NoKey, null, true,
+                ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+
+            context = Context();
+            Assert.True(DIR.Execute(queue, DIR.Extended, out string dir, context), context.Error.ErrorString);
+            Assert.Contains("\r\nDEMO,", dir);
+
+            string copy = Path.Combine(folder, "COPY.BAS");
+            var upload = new ProgramProtocol.ProgramEntry(copy, "DEMO", ProgramType_t.basic);
+            context = Context();
+            Assert.True(port.ProgramFromControllerToPc(new[] { upload }, ProgramProtocol.ProgramTransferType_t.slowEdProg, context), context.Error.ErrorString);
+            Assert.Equal(File.ReadAllText(source), File.ReadAllText(copy));
+
+            context = Context();
+            Assert.True(port.ProgramComparePcAndController(new[] { upload }, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+            Assert.True(upload.success);
+        }
+
+        [Fact]
+        public void ReadsATextStreamThroughTheTextFileLoader()
+        {
+            // the text-file loader port is the one 017 always dials
+            var tflController = new SimulatedController(IPAddress.Loopback, 0) { TextFileLoaderPort = JalvadorData_t.TcpTFLPort };
+            tflController.Start();
+            try
+            {
+                Connect(tflController.CommandPort);
+                string source = Path.Combine(folder, "LOG.TXT");
+                File.WriteAllText(source, "line 1\r\nline 2\r\n");
+                var context = Context();
+                Assert.True(port.ProgramFromPcToController(new[] { new ProgramProtocol.ProgramEntry(source, "LOG", ProgramType_t.textFile) },
+                    PROJECT_ENCRYPTION.KeyType_t.NoKey, null, false, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+
+                var received = new MemoryStream();
+                var done = new ManualResetEvent(false);
+                context = Context();
+                Assert.True(port.TextFileLoader(received, TextFileLoaderProtocol.transfer_mc_area.tm_mc_area_din, "LOG",
+                    TextFileLoaderProtocol.transfer_protocol.tm_protocol_remcom, false, 0, false, true, 5,
+                    TextFileLoaderProtocol.transfer_direction.tm_direction_controller_to_pc, true, context, done), context.Error.ErrorString);
+                Assert.True(done.WaitOne(5000));
+                Assert.Equal("", context.Error.ErrorString);
+                Assert.Equal("line 1\r\nline 2\r\n", CommunicationsPort.GetEncoding().GetString(received.ToArray()));
+            }
+            finally
+            {
+                port.Close(CommunicationsCapability_t.all);
+                tflController.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ReportsTheErrorOfACommandTheControllerRejects()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+
+            Assert.False(SystemVariable.ExecuteSet(queue, "VERSION", "3", context));
+            Assert.Equal((int)CommonErrorCodes.ValueIsReadOnly, context.Error.ErrorNumber);
+        }
+
+        [Fact]
+        public void FailsToConnectToAClosedPort()
+        {
+            int closedPort = controller.CommandPort;
+            controller.Stop();
+            var context = Context();
+
+            Assert.True(port.CreateTCP("127.0.0.1", (short)closedPort, 0, 0, 1000, false, context));
+            Assert.False(port.Open(CommunicationsCapability_t.mpe, context));
+            Assert.NotEqual("", context.Error.ErrorString);
+        }
+    }
+}
