@@ -23,6 +23,14 @@ namespace Pelrorix.Windows.Controls
 		/// <summary>
 		/// Custom means the dialog shows its own command buttons instead of a standard set.
 		/// </summary>
-		Custom
+		Custom,
+		/// <summary>
+		/// No standard button: the dialog closes through its custom buttons (Button1Text to
+		/// Button3Text) or its close box, which gives TaskDialogResult.Close.
+		/// </summary>
+		Close,
+		Ok = OK,
+		OKCancel = OkCancel,
+		Yes_No = YesNo
 	}
 }

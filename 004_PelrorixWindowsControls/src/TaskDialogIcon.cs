@@ -18,6 +18,9 @@ namespace Pelrorix.Windows.Controls
 		/// <summary>
 		/// Error has no IconSet entry with its own name.
 		/// </summary>
-		Shield
+		Shield,
+		Info = Information,
+		Stop = Error,
+		Blank = None
 	}
 }

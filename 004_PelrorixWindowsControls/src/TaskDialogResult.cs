@@ -20,6 +20,25 @@ namespace Pelrorix.Windows.Controls
 		/// </summary>
 		Button1,
 		Button2,
-		Button3
+		Button3,
+		/// <summary>
+		/// The window was closed without a button while the button set has no Cancel.
+		/// </summary>
+		Close,
+		Ok = OK,
+		/// <summary>
+		/// Other names of the custom button results, counted from the first custom button.
+		/// </summary>
+		OtherButtonBase = Button1,
+		First = Button1,
+		Second = Button2,
+		Choice1 = Button1,
+		Choice3 = Button3,
+		CommandButton1 = Button1,
+		CommandButton2 = Button2,
+		CustomButton1 = Button1,
+		CustomButton2 = Button2,
+		Custom1 = Button1,
+		Custom2 = Button2
 	}
 }

@@ -151,7 +151,7 @@ namespace Jalvador.Themes
             }
         }
 
-        public void ThemeToSettings(ApplicationSettingsBase settings, string[] ignored)
+        public void ThemeToSettings(ApplicationSettingsBase settings, string[] ignored = null)
         {
             if (settings == null)
                 throw new ArgumentNullException(nameof(settings));
@@ -174,7 +174,7 @@ namespace Jalvador.Themes
             }
         }
 
-        public void SettingsToTheme(ApplicationSettingsBase settings, string[] ignored)
+        public void SettingsToTheme(ApplicationSettingsBase settings, string[] ignored = null)
         {
             if (settings == null)
                 throw new ArgumentNullException(nameof(settings));

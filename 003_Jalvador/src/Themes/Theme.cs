@@ -15,7 +15,7 @@ namespace Jalvador.Themes
             // The fallback is set before UriPattern because assigning the pattern loads the skin
             // immediately.
             FallbackSkinId = SkinService.LightID;
-            UriPattern = "pack://application:,,,/Jalvador.Themes.{0};component/Theme.xaml";
+            UriPattern = "pack://application:,,,/GarlaVo;component/Themes/{0}/Theme.xaml";
         }
 
         public static Theme Instance
