@@ -115,7 +115,7 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         PerChannelData channel0Data = new PerChannelData(">>", @"BOOT>", "\r\n", @"(BOOT|>)>$");
-        PerChannelData channel8Data = new PerChannelData("\n\x0014", null, "\n\x0014", @"(\r\x0014)?\n\x0014$");
+        PerChannelData channel8Data = new PerChannelData("\n\x0014", null, "\n\x0014", @"(\r\x14)?\n\x14$");
 
         private PerformanceTrackerWithHistory _performanceTrackerCommandQueueCount;
         private PerformanceTrackerWithHistory _performanceTrackerCommandTime;

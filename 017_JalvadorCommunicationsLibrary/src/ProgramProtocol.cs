@@ -845,7 +845,7 @@ namespace Jalvador.CommunicationsLibrary
                             }
 
                             int block_size = 1;
-                            if (programTransferType != ProgramTransferType_t.slowEdProg)
+                            if (programTransferType != ProgramTransferType_t.slowEdProg && programTransferType != ProgramTransferType_t.slowEdProg1)
                                 block_size = 100;
 
                             buffer = null;

@@ -13,6 +13,11 @@ namespace PluginLibrary
       Enable = false;
       // One slot per bank, matching the 128 rows Options lists for channels 0 to 1023.
       IOBank = new Int32[128];
+      RegisterMenu Menu = new RegisterMenu("Plugin IO", null, HoverText);
+      Menu.SubMenu.Add(new RegisterMenu("Options...", Options_Click, null));
+      Menu.SubMenu.Add(new RegisterMenu("Digital I/O...", DigitalIO_Click, null));
+      Menu.SubMenu.Add(new RegisterMenu("Analogue I/O...", AnalogueIO_Click, null));
+      Plugin_RegisterMenu(Menu);
     }
 
     private void DisposeManaged()
@@ -44,6 +49,23 @@ namespace PluginLibrary
       Result = string.Format("Plugin IO\n-> Enable={0}\n", Enable);
       GC.KeepAlive(this);
       return Result;
+    }
+
+    protected void Options_Click(Object sender, EventArgs args)
+    {
+      // The form shows the current settings and they are taken back only on OK.
+      Options Form = new Options();
+      Form.Enable.Checked = Enable;
+      for (Int32 index = 0; index < IOBank.Length; index++) Form[index] = IOBank[index];
+      if (Form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+      {
+        Enable = Form.Enable.Checked;
+        for (Int32 index = 0; index < IOBank.Length; index++) IOBank[index] = Form[index];
+        // The thread is started again so that it runs with the new Enable.
+        if (0 != Plugin_ThreadRun) { Plugin_Stop(); Plugin_Start(); }
+      }
+      Form.Dispose();
+      GC.KeepAlive(this);
     }
 
     protected void DigitalIO_Click(Object sender, EventArgs args)

@@ -103,7 +103,7 @@ namespace JalvadorCommunicationsLibrary.Tests
             string copy = Path.Combine(folder, "COPY.BAS");
             var upload = new ProgramProtocol.ProgramEntry(copy, "DEMO", ProgramType_t.basic);
             context = Context();
-            Assert.True(port.ProgramFromControllerToPc(new[] { upload }, ProgramProtocol.ProgramTransferType_t.slowEdProg, context), context.Error.ErrorString);
+            Assert.True(port.ProgramFromControllerToPc(new[] { upload }, ProgramProtocol.ProgramTransferType_t.slowEdProg1, context), context.Error.ErrorString);
             Assert.Equal(File.ReadAllText(source), File.ReadAllText(copy));
 
             context = Context();

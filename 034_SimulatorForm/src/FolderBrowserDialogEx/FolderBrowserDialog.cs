@@ -42,6 +42,20 @@ namespace FolderBrowserDialogEx
 
 			protected readonly BackgroundWorker path_validator;
 
+			/// <summary>
+			/// Subclasses the browser's edit box (edit) of the dialog parent, so that a typed path is
+			/// checked and selected when Enter is released.
+			/// </summary>
+			public SubclassEditWindow(string name, IntPtr parent, IntPtr edit)
+			{
+				this.name = name;
+				this.parent = parent;
+				me = this;
+				path_validator = new BackgroundWorker();
+				path_validator.DoWork += new DoWorkEventHandler(static_path_validator_dowork);
+				AssignHandle(edit);
+			}
+
 			protected override void WndProc(ref Message m)
 			{
 				switch (m.Msg)
@@ -258,6 +272,53 @@ namespace FolderBrowserDialogEx
 		{
 			Instance = this;
 			subclass_edit_window = null;
+		}
+
+		/// <summary>
+		/// Shows the shell's folder browser, starting at path. On OK, path holds the chosen folder.
+		/// Where the shell has no folder browser (not Windows), the Windows Forms one is shown.
+		/// </summary>
+		public unsafe DialogResult ShowDialog(IWin32Window owner)
+		{
+			DialogResult result = DialogResult.Cancel;
+			BROWSEINFO info = default(BROWSEINFO);
+			info.hwndOwner = (owner != null) ? owner.Handle : IntPtr.Zero;
+			info.pszDisplayName = new string('\0', 260);
+			info.lpszTitle = "Select a folder";
+			// BIF_RETURNONLYFSDIRS | BIF_EDITBOX | BIF_NEWDIALOGSTYLE | BIF_VALIDATE
+			info.ulFlags = 0x1u | 0x10u | 0x40u | 0x20u;
+			info.lpfn = new BrowseCallBackProc(StaticCallBack);
+			Instance = this;
+			try
+			{
+				IntPtr pidl = SHBrowseForFolder(ref info);
+				if (pidl != IntPtr.Zero)
+				{
+					IntPtr buffer = Marshal.AllocHGlobal(Marshal.SystemDefaultCharSize * 260);
+					if (SHGetPathFromIDList(pidl, buffer) != 0)
+					{
+						path = Marshal.PtrToStringUni(buffer);
+						result = DialogResult.OK;
+					}
+					Marshal.FreeHGlobal(buffer);
+					Marshal.FreeCoTaskMem(pidl);
+				}
+			}
+			catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+			{
+				using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+				{
+					dialog.SelectedPath = path;
+					result = dialog.ShowDialog(owner);
+					if (result == DialogResult.OK)
+					{
+						path = dialog.SelectedPath;
+					}
+				}
+			}
+			GC.KeepAlive(info.lpfn);
+			GC.KeepAlive(this);
+			return result;
 		}
 
 		private void ReleaseResources()

@@ -197,6 +197,21 @@ namespace SimulatorForm
 		}
 
 		/// <summary>
+		/// Shows this program's file version and that of the simulator library beside it.
+		/// </summary>
+		private void About_Load(object sender, System.EventArgs e)
+		{
+			string file = System.Reflection.Assembly.GetExecutingAssembly().Location;
+			string lib_path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file),"MC400SimulatorLib.dll");
+			versionText.Text = System.Diagnostics.FileVersionInfo.GetVersionInfo(file).FileVersion.Replace(',','.');
+			if (System.IO.File.Exists(lib_path))
+			{
+				SetDllVersion(System.Diagnostics.FileVersionInfo.GetVersionInfo(lib_path).FileVersion.Replace(',','.'));
+			}
+			System.GC.KeepAlive(this);
+		}
+
+		/// <summary>
 		/// Shows the system text in the read-only box as given.
 		/// </summary>
 		public void SetSystem(string sysString)

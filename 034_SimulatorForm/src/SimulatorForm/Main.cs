@@ -413,6 +413,264 @@ namespace SimulatorForm
         {
             this.WindowState = FormWindowState.Minimized;
         }
+
+        /// <summary>
+        /// The thread running the controller while *run is not 0.
+        /// </summary>
+        private Thread simulator = null;
+        /// <summary>
+        /// True once this run has written the crash marker, so that only this run removes it.
+        /// </summary>
+        private bool crash_marker = false;
+
+        unsafe public Main()
+        {
+            InitializeComponent();
+            // The two native cells the simulation reads: run asks it to keep going, sdcard says
+            // whether the SD card is in.
+            this.run = (Int32*)NativeModule.@new(4U);
+            *this.run = 0;
+            this.sdcard = (Int32*)NativeModule.@new(4U);
+            *this.sdcard = 0;
+            this.mainToolTip = new ToolTip(this.components);
+            // The LED images: stopped, running with the run LED on, running with it off.
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(Main));
+            background_image = new Image[] {
+                (Image)resources.GetObject("led_stopped"),
+                (Image)resources.GetObject("led_running"),
+                (Image)resources.GetObject("led_blink") };
+            this.BackgroundImage = background_image[0];
+            systemVersion = "";
+            PluginHintList = new List<RegisterMenu.HoverTextDelegate>();
+            plugin_manager = new PluginManager(mainPopupMenu, toolStripSeparatorPluginStart, toolStripSeparatorPluginStop, PluginHintList);
+            stopToolStripMenuItem.Enabled = false;
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Puts the window where it was left ("X Y ..." as Main_MouseUp stores it, or "x,y,w,h" as
+        /// 049 gives it), minimized or maximized as asked, loads the plug-ins, writes the crash
+        /// marker and starts the simulation.
+        /// </summary>
+        unsafe private void Main_Load(Object sender, EventArgs e)
+        {
+            string position = parameters.read("position");
+            if (null != position)
+            {
+                int x, y;
+                string[] field = position.Split(new char[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                if ((field.Length >= 2) && Int32.TryParse(field[0], out x) && Int32.TryParse(field[1], out y)
+                    && IsOnScreen(new Point(x, y)))
+                {
+                    this.SetBounds(x, y, 0, 0, BoundsSpecified.Location);
+                }
+            }
+            if ("1" == parameters.read("iconic"))
+            {
+                this.WindowState = FormWindowState.Minimized;
+            }
+            else if ("1" == parameters.read("maximized"))
+            {
+                this.WindowState = FormWindowState.Maximized;
+            }
+            *sdcard = ("0" == parameters.read("sdvard_present")) ? 0 : 1;
+            sdcardToolStripMenuItem.Checked = (0 != *sdcard);
+            plugin_manager.PluginManager_RegisterPlugin("IO");
+            plugin_manager.PluginManager_RegisterPlugin("HTTP");
+            plugin_manager.PluginManager_RegisterPlugin("MinoLin");
+            if (null != crash_file)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(crash_file));
+                File.WriteAllText(crash_file, Process.GetCurrentProcess().Id.ToString());
+                crash_marker = true;
+            }
+            set_hint();
+            startToolStripMenuItem_Click(this, null);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// The left button starts dragging the borderless window; the right one opens the menu.
+        /// </summary>
+        private void Main_MouseDown(Object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+            {
+                track_mouse = true;
+                track_start = e.Location;
+            }
+            else if (e.Button == MouseButtons.Right)
+            {
+                mainPopupMenu.Show(this, e.Location);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Every 500 ms: the run LED blinks while the simulation runs; when it starts or stops the
+        /// menu and hint follow.
+        /// </summary>
+        private void blink_Tick(Object sender, EventArgs e)
+        {
+            int running = controller_running;
+            blink_state = (0 == blink_state) ? 1 : 0;
+            if (running != last_controller_running)
+            {
+                last_controller_running = running;
+                startToolStripMenuItem.Enabled = (0 == running);
+                stopToolStripMenuItem.Enabled = (0 != running);
+                set_hint();
+            }
+            this.BackgroundImage = background_image[(0 == running) ? 0 : 1 + blink_state];
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void startToolStripMenuItem_Click(Object sender, EventArgs e)
+        {
+            if ((null == simulator) || !simulator.IsAlive)
+            {
+                *run = 1;
+                simulator = new Thread(new ParameterizedThreadStart(simulator_thread));
+                simulator.IsBackground = true;
+                simulator.Name = "simulator";
+                simulator.Start(this);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Asks the simulation to end and waits for it, handling window messages meanwhile.
+        /// </summary>
+        unsafe public void stopToolStripMenuItem_Click(Object sender, EventArgs e)
+        {
+            *run = 0;
+            if (null != simulator)
+            {
+                while (simulator.IsAlive)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+                simulator = null;
+            }
+            GC.KeepAlive(this);
+        }
+
+        unsafe private void sdcardToolStripMenuItem_Click(Object sender, EventArgs e)
+        {
+            *sdcard = (0 == *sdcard) ? 1 : 0;
+            sdcardToolStripMenuItem.Checked = (0 != *sdcard);
+            string message = "";
+            if (!parameters.store("sdvard_present", (*sdcard).ToString(), true, message))
+            {
+                MessageBox.Show(message, "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            set_hint();
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Shows the SD card folder in the folder browser and stores the one chosen.
+        /// </summary>
+        private void optionsToolStripMenuItem_Click(Object sender, EventArgs e)
+        {
+            FolderBrowserDialogEx.FolderBrowserDialog dialog = new FolderBrowserDialogEx.FolderBrowserDialog();
+            dialog.path = parameters.read("sdcard_directory");
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                string message = "";
+                if (!parameters.store("sdcard_directory", dialog.path, true, message))
+                {
+                    MessageBox.Show(message, "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                set_hint();
+            }
+            dialog.Dispose();
+            GC.KeepAlive(this);
+        }
+
+        private void ShowHelp()
+        {
+            string help = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "MC400Simulator.chm");
+            if (File.Exists(help))
+            {
+                Help.ShowHelp(this, help);
+            }
+            else
+            {
+                MessageBox.Show("Help file " + help + " not found", "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Ends the simulation, the I/O plug-in and the pipe server, hides the tray icon and removes
+        /// the crash marker this run wrote. Safe to call more than once.
+        /// </summary>
+        private void stop()
+        {
+            stopToolStripMenuItem_Click(this, null);
+            if (null != plugin_manager)
+            {
+                plugin_manager.PluginManager_UnregisterPlugin("IO");
+            }
+            if (null != parameters)
+            {
+                parameters.stop();
+            }
+            if (null != simulatorTray)
+            {
+                simulatorTray.Visible = false;
+            }
+            if (crash_marker)
+            {
+                File.Delete(crash_file);
+                crash_marker = false;
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// A TCP port parameter as the controller takes it: 0 (not served) becomes -1 (off).
+        /// </summary>
+        private int served_port(string name)
+        {
+            int port = Int32.Parse(parameters.read(name));
+            return (0 == port) ? -1 : port;
+        }
+
+        /// <summary>
+        /// Runs the controller on the simulator's address and ports until *run is cleared. The
+        /// firmware version it reports is what the window shows.
+        /// </summary>
+        unsafe private void simulator_thread()
+        {
+            try
+            {
+                System.Net.IPAddress address = communications_parameters.address(parameters.read("ip_address"));
+                using (MC400SimulatorLib.SimulatedController controller =
+                    new MC400SimulatorLib.SimulatedController(address, Int32.Parse(parameters.read("mpe_port"))))
+                {
+                    controller.RemotePort = served_port("remote_port");
+                    controller.TextFileLoaderPort = served_port("text_file_loader_port");
+                    controller.Start();
+                    systemVersion = controller.FirmwareVersion;
+                    controller_running = 1;
+                    while (0 != *run)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    controller.Stop();
+                }
+            }
+            catch (Exception e)
+            {
+                string message = e.Message;
+                this.BeginInvoke(new Action(() => MessageBox.Show(this, message, "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+            }
+            controller_running = 0;
+            GC.KeepAlive(this);
+        }
     }
 }
 

@@ -67,6 +67,26 @@ namespace SimulatorForm
 			}
 		}
 
+		/// <summary>
+		/// The text stored under the current user's key path, or default_value when there is none.
+		/// </summary>
+		public static string read_string(string key,string value,string default_value)
+		{
+			RegistryKey reg_key = open_key(Microsoft.Win32.Registry.CurrentUser,key);
+			string result = default_value;
+
+			if (reg_key != null)
+			{
+				object stored = reg_key.GetValue(value);
+				if (stored != null)
+				{
+					result = stored.ToString();
+				}
+				reg_key.Close();
+			}
+			return(result);
+		}
+
 		public static int read_int32(string key,string value,int default_value)
 		{
 			int rv;
@@ -85,6 +105,79 @@ namespace SimulatorForm
 
 	public partial class application_registration
 	{
+		/// <summary>
+		/// True when this process may write the machine-wide registration. Otherwise the program is
+		/// started again elevated with the same switch, and false is returned so that this process
+		/// does nothing more.
+		/// </summary>
+		protected static bool elevate_uac(string argument)
+		{
+			System.Security.Principal.WindowsPrincipal principal = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
+			if (principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator))
+			{
+				return(true);
+			}
+			try
+			{
+				System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo(Assembly.GetExecutingAssembly().Location,argument);
+				info.UseShellExecute = true;
+				info.Verb = "runas";
+				System.Diagnostics.Process process = System.Diagnostics.Process.Start(info);
+				if (process != null)
+				{
+					process.WaitForExit();
+				}
+			}
+			catch (Exception ex)
+			{
+				string caption = "MC400Simulator";
+				MessageBox.Show(ex.Message, caption);
+			}
+			return(false);
+		}
+
+		/// <summary>
+		/// Deletes the current user's settings of one simulator instance (its subkey).
+		/// </summary>
+		public static bool remove_application_settings(string subkey)
+		{
+			bool result=false;
+			try
+			{
+				Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\BellaDex\MC400\"+subkey,false);
+				result=true;
+			}
+			catch (Exception ex)
+			{
+				string caption = "MC400Simulator";
+				MessageBox.Show(ex.Message, caption);
+			}
+			return(result);
+		}
+
+		/// <summary>
+		/// Unregisters this installation and deletes the current user's settings of every instance.
+		/// </summary>
+		public static bool remove_application(string reason)
+		{
+			bool result=false;
+			if (elevate_uac("/remove"))
+			{
+				unregister_application(reason);
+				try
+				{
+					Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\BellaDex\MC400",false);
+					result=true;
+				}
+				catch (Exception ex)
+				{
+					string format = "{0} deleting registry SubKeyTree {1}\n";
+					reason+=string.Format(format,ex.Message,@"Software\BellaDex\MC400");
+				}
+			}
+			return(result);
+		}
+
 	protected static string version()
 		{
 			string result=null;
@@ -96,10 +189,10 @@ namespace SimulatorForm
 				string temp = System.Diagnostics.FileVersionInfo.GetVersionInfo(file).FileVersion;
 				string lib_path = Path.Combine(Path.GetDirectoryName(file),"MC400SimulatorLib.dll");
 				string needed = System.Diagnostics.FileVersionInfo.GetVersionInfo(lib_path).FileVersion;
-				// Both file versions are split on commas and compared field by field until one
+				// Both file versions are split on commas (or the dots of a .NET file version) and compared field by field until one
 				// differs.
-				r = temp.Split(new char[]{','});
-				v = needed.Split(new char[]{','});
+				r = temp.Split(new char[]{',','.'});
+				v = needed.Split(new char[]{',','.'});
 
 				int j=0;
 				int res = 0;
