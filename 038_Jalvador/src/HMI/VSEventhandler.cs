@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System;
 using Jalvador.HMI.Controls;
-using Jalvador.HMIClient.Support;
 using Jalvador.HMI.Support;
 
 namespace Jalvador.HMI

@@ -5,7 +5,7 @@ using Jalvador.HMI.Support;
 using System.Threading;
 using System.Windows.Forms;
 using Jalvador.HMIClient.Inspector;
-using Jalvador.HMIClient.Inspector.InspectorForm;
+using static Jalvador.HMIClient.Inspector.InspectorForm;
 
 namespace Jalvador.HMIClient
 {

@@ -8,9 +8,9 @@ using System.Windows.Forms;
 using System.Threading;
  
 using Jalvador.TECP;
+using Constants = Jalvador.TECP.Constants;
 using Jalvador.HMI;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Support.Components;
 using Jalvador.HMIClient.Inspector;
 
 namespace Jalvador.HMIClient
@@ -33,7 +33,6 @@ namespace Jalvador.HMIClient
 				double step = 100.0 / n;
 				m_PageManager.Clear(delegate {
 					UpdateProgressUI((int)(p += step), null);
-					return m_PageManager.DownNodes.Count == 0;
 				});
 				ShowMessageUI("Content unloaded.", false);
 			}
@@ -370,12 +369,12 @@ namespace Jalvador.HMIClient
 				}
 			}
 
-			TelteRix.WriteLine(TelteRix.Verbosity.FULL, outFile);
+			TelteRix.WriteLine(TelteRix.LOG_ZIP, outFile);
 
 			using (FileStream outputStream = File.Create(outFile)) {
 				ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inputStream, outputStream, buffer);
 			}
-			TelteRix.WriteLine(TelteRix.Verbosity.FULL, " OK");
+			TelteRix.WriteLine(TelteRix.LOG_ZIP, " OK");
 			return true;
 		}
 
@@ -405,7 +404,7 @@ namespace Jalvador.HMIClient
 							bool doExtract = true;
 							string entry = GetTargetFile(z, targetDir);
 							if (entry == null) {
-								TelteRix.WriteLine(TelteRix.Verbosity.ERROR, "Skipping entry outside target folder: " + z.Name);
+								TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Skipping entry outside target folder: " + z.Name);
 								p += step;
 								continue;
 							}
@@ -428,12 +427,12 @@ namespace Jalvador.HMIClient
 							}
 						}
 						else {
-							if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
+							if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
 								TelteRix.WriteLine("Skipping {0}", z.Name);
 						}
 						p += step;
 					}
-					TelteRix.WriteLine(TelteRix.Verbosity.FULL, "Done");
+					TelteRix.WriteLine(TelteRix.LOG_ZIP, "Done");
 				}
 				finally {
 					if (theZipFile != null)
@@ -505,7 +504,7 @@ namespace Jalvador.HMIClient
 			TGM tgmtmp = new TGM();
 			TGD.ErrorCode tgmResult = tgmtmp.Load(tgmFileName);
 
-			if (tgmResult != TGD.ErrorCode.SUCCESS)
+			if (tgmResult != TGD.ErrorCode.NO_ERROR)
 				throw new Exception("Error loading TGM file");
 
 			if (Constants.ENGINE_VERSION_MAJOR != tgmtmp.MajorVersion)
@@ -628,7 +627,7 @@ namespace Jalvador.HMIClient
 							File.Delete(allFiles[i]);
 						}
 						catch {
-							TelteRix.WriteLine(TelteRix.Verbosity.ERROR, "Failed to remove: " + allFiles[i]);
+							TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Failed to remove: " + allFiles[i]);
 						}
 					}
 
@@ -681,7 +680,7 @@ namespace Jalvador.HMIClient
 									throw new ApplicationException("Disconnected while loading pages");
 
 
-								if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
+								if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
 									TelteRix.WriteLine("Loading page from {0}", pageFile);
 
 								string shortName = Path.GetFileNameWithoutExtension(pageFile);
@@ -699,14 +698,14 @@ namespace Jalvador.HMIClient
 									throw new ApplicationException(string.Format("Error occurred while setting up page: {0}", ex.Message));
 								}
 								j++;
-								if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
+								if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
 									TelteRix.WriteLine("Page {0} loaded in {1} sec", pageFile, (Environment.TickCount - pageLoadTime) / 1000.0);
 							}
 						}
 					}
 				}
 
-				if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
+				if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
 					TelteRix.WriteLine("===>All pages loaded in {0:F2} sec",
 					                     (Environment.TickCount - st) / 1000.0);
 

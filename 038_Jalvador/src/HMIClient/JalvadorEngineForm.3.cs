@@ -19,16 +19,7 @@ using System.Collections.Generic;
 
 using Jalvador.TECP;
 
-using Jalvador.HMI.MachineConfig;
 using Jalvador.HMI.Support;
-using Jalvador.HMIClient.ActiveForms;
-using Jalvador.HMIClient.Designer;
-using Jalvador.HMIClient.Support;
-using Jalvador.HMIClient.Support.ListGroup;
-using Jalvador.TECP.Support;
-using Jalvador.TECP.Support.ListGroup;
-using AllPollingVariables = Jalvador.HMIClient.Support.ListGroup.AllPollingVariables;
-using HMIToMCPollingVariables = Jalvador.HMIClient.Support.ListGroup.HMIToMCPollingVariables;
 using Jalvador.HMIClient.Properties;
 
 namespace Jalvador.HMIClient
@@ -223,7 +214,7 @@ namespace Jalvador.HMIClient
 					    , 0
 					    , out strErrorMessage);
 
-            if (curStatus != TECPErrorCode.TECP_SUCCESS)
+            if (curStatus != TECPErrorCode.NO_ERROR)
             {
                 TelteRix.WriteLine("Setting current status to running failed: ({0}) {1}", curStatus, strErrorMessage);
             }
@@ -556,7 +547,6 @@ namespace Jalvador.HMIClient
             }
         }
 
-        private Dictionary<string, DataProperty> _environmentDataPoints = null;
 
         /// <summary>
         /// Always valid (not thread safe) version of accessing dynamic environment data point
@@ -778,7 +768,6 @@ namespace Jalvador.HMIClient
 
         #region MC Error/Program/AxisData:
 
-        private String _mcCMD_ERROR_MESSAGE;
         [TGTExported]
         public String mcCMD_ERROR_MESSAGE
         {
@@ -795,7 +784,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcCMD_ERROR_MESSAGEChanged { add { onmcCMD_ERROR_MESSAGEChanged += value; } remove { onmcCMD_ERROR_MESSAGEChanged -= value; } }
 
-        private bool _mcCMD_ERROR_CONTINUE;
         [TGTExported]
         public bool mcCMD_ERROR_CONTINUE
         {
@@ -807,7 +795,6 @@ namespace Jalvador.HMIClient
             }
         }
 
-        private String _mcRAW_MESSAGE;
         [TGTExported]
         public String mcRAW_MESSAGE
         {
@@ -824,7 +811,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcRAW_MESSAGEChanged { add { onmcRAW_MESSAGEChanged += value; } remove { onmcRAW_MESSAGEChanged -= value; } }
 
-        private String _mcPROGRAM;
         [TGTExported]
         public String mcPROGRAM
         {
@@ -841,7 +827,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcPROGRAMChanged { add { onmcPROGRAMChanged += value; } remove { onmcPROGRAMChanged -= value; } }
 
-        private int _mcPROCESS;
         [TGTExported]
         public int mcPROCESS
         {
@@ -859,7 +844,6 @@ namespace Jalvador.HMIClient
         public event EventHandler mcPROCESSChanged { add { onmcPROCESSChanged += value; } remove { onmcPROCESSChanged -= value; } }
 
 
-        private String _mcPROGRAM_STATE;
         [TGTExported]
         public String mcPROGRAM_STATE
         {
@@ -876,7 +860,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcPROGRAM_STATEChanged { add { onmcPROGRAM_STATEChanged += value; } remove { onmcPROGRAM_STATEChanged -= value; } }
 
-        private int _mcPROGRAM_LINE;
         [TGTExported]
         public int mcPROGRAM_LINE
         {
@@ -893,7 +876,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcPROGRAM_LINEChanged { add { onmcPROGRAM_LINEChanged += value; } remove { onmcPROGRAM_LINEChanged -= value; } }
 
-        private String _mcPROGRAM_ERROR;
         [TGTExported]
         public String mcPROGRAM_ERROR
         {
@@ -910,7 +892,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcPROGRAM_ERRORChanged { add { onmcPROGRAM_ERRORChanged += value; } remove { onmcPROGRAM_ERRORChanged -= value; } }
 
-        private bool _mcPROGRAM_COMPILED;
         [TGTExported]
         public bool mcPROGRAM_COMPILED
         {
@@ -976,7 +957,6 @@ namespace Jalvador.HMIClient
         /// <summary>
         /// The mc properties raise their change event only when the value actually changes.
         /// </summary>
-        private int _mcROBOT_INDEX;
         [TGTExported]
         public int mcROBOT_INDEX
         {
@@ -993,7 +973,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcROBOT_INDEXChanged { add { onmcROBOT_INDEXChanged += value; } remove { onmcROBOT_INDEXChanged -= value; } }
 
-        private int _mcROBOT_TABLE_OFFSET;
         [TGTExported]
         public int mcROBOT_TABLE_OFFSET
         {
@@ -1010,7 +989,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcROBOT_TABLE_OFFSETChanged { add { onmcROBOT_TABLE_OFFSETChanged += value; } remove { onmcROBOT_TABLE_OFFSETChanged -= value; } }
 
-        private int _mcROBOT_TYPE;
         [TGTExported]
         public int mcROBOT_TYPE
         {
@@ -1027,7 +1005,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcROBOT_TYPEChanged { add { onmcROBOT_TYPEChanged += value; } remove { onmcROBOT_TYPEChanged -= value; } }
 
-        private int _mcROBOT_AXIS1;
         [TGTExported]
         public int mcROBOT_AXIS1
         {
@@ -1044,7 +1021,6 @@ namespace Jalvador.HMIClient
         }
         public event EventHandler mcROBOT_AXIS1Changed { add { onmcROBOT_AXIS1Changed += value; } remove { onmcROBOT_AXIS1Changed -= value; } }
 
-        private int _mcROBOT_AXIS2;
         [TGTExported]
         public int mcROBOT_AXIS2
         {

@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Forms;
 using System.Security.Cryptography;
-using Jalvador.UI;
 using Jalvador.HMI;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Support.LogicExec;
 using Jalvador.TECP;
 using Jalvador.SharedCode;
 

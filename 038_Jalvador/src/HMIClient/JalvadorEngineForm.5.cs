@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Threading;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Serialize;
 using Jalvador.TECP;
 using System.Collections.Generic;
 using Jalvador.HMIClient.Inspector;
@@ -1003,6 +1002,91 @@ namespace Jalvador.HMIClient
 				}
 			}
 			base.Dispose (disposing);
+		}
+
+		#endregion
+
+		#region Page events
+
+		/// <summary>
+		/// Raised on the UI thread just before the pages of a newly loaded design are shown.
+		/// </summary>
+		public event EventHandler LockScreenNotice;
+
+		private Page GetSelectedPage ()
+		{
+			return m_PageManager != null ? m_PageManager.SelectedPage : null;
+		}
+
+		/// <summary>
+		/// Calls the handler for the selected page and each panel that provides asynchronous
+		/// events, on the UI thread.
+		/// </summary>
+		private void Invoke_Event (InvokeEventDelegate handler)
+		{
+			if (NeedsInvoke)
+			{
+				BeginInvoke (new Action<InvokeEventDelegate> (Invoke_Event), handler);
+				return;
+			}
+			foreach (IAsyncEventsProvider provider in m_PageManager.GetAsyncEventsProviders ())
+				handler (provider);
+		}
+
+		/// <summary>
+		/// True when the check is true for any provider of asynchronous events.
+		/// </summary>
+		private bool Has_Listener (PropCheckerDelegate check)
+		{
+			foreach (IAsyncEventsProvider provider in m_PageManager.GetAsyncEventsProviders ())
+			{
+				if (check (provider))
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Receives the controller's channel 9 messages (AR1). Each message reaches the page as
+		/// the raw message and as a user message; a null array means a message came in a format
+		/// that could not be read.
+		/// </summary>
+		private void Channel9Message (string[] messages)
+		{
+			if (messages == null)
+			{
+				TelteRix.WriteLine ("Channel9: unreadable message");
+				return;
+			}
+			foreach (string message in messages)
+			{
+				if (message == null)
+					continue;
+				Event9User evt = new Event9User ();
+				evt.rawMessage = message;
+				evt.message = message;
+				lock (_queue9)
+				{
+					_queue9.Enqueue (evt);
+					while (_queue9.Count > 12)
+						_queue9.Dequeue ();
+				}
+				Raise_mcUserMessage (evt);
+				Invoke_Event (
+					delegate (IAsyncEventsProvider h)
+					{ h.Invoke_mcChannel9Message (); }
+				);
+			}
+		}
+
+		/// <summary>
+		/// The decimal separator messages hooked in the constructor; they go on to the form's own
+		/// handling.
+		/// </summary>
+		private int WndProcCallback (IntPtr hwnd, uint msg, uint wParam, int lParam, ref bool handled)
+		{
+			handled = false;
+			return 0;
 		}
 
 		#endregion

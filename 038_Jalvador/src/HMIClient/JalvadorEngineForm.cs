@@ -11,15 +11,12 @@ namespace Jalvador.HMIClient
 	using System.Xml.Serialization;
 
 	using Jalvador.HMI.Support;
-	using Jalvador.HMI.Specs;
-	using Jalvador.HMI.Content;
 	using Jalvador.HMIClient.Inspector;
 	using Jalvador.HMI.Controls;
 	using Jalvador.TECP;
-	using Jalvador.Win32;
+	using Constants = Jalvador.TECP.Constants;
 	using ICSharpCode.SharpZipLib.GZip;
 	using System.ComponentModel;
-    using Jalvador.GPEmul;
 
 	// HMI application main form
 
@@ -153,6 +150,30 @@ namespace Jalvador.HMIClient
 
 		// Fired when the connection state with the Motion Coordinator changes
 		public event EventHandler ConnectedChanged;
+
+		// Handlers of the exported properties' XXXChanged events
+		private EventHandler onCURRENTPAGEChanged;
+		private EventHandler onIDLEPOPUPChanged;
+		private EventHandler onIDLEPOPUP_MODEChanged;
+		private EventHandler onIDLEPOPUP_TIMEChanged;
+		private EventHandler onLED1Changed;
+		private EventHandler onLED2Changed;
+		private EventHandler onLED3Changed;
+		private EventHandler onLED4Changed;
+		private EventHandler onMC_ADDRESSChanged;
+		private EventHandler onmcCMD_ERROR_MESSAGEChanged;
+		private EventHandler onmcPROCESSChanged;
+		private EventHandler onmcPROGRAMChanged;
+		private EventHandler onmcPROGRAM_COMPILEDChanged;
+		private EventHandler onmcPROGRAM_ERRORChanged;
+		private EventHandler onmcPROGRAM_LINEChanged;
+		private EventHandler onmcPROGRAM_STATEChanged;
+		private EventHandler onmcRAW_MESSAGEChanged;
+		private EventHandler onmcROBOT_AXIS1Changed;
+		private EventHandler onmcROBOT_AXIS2Changed;
+		private EventHandler onmcROBOT_INDEXChanged;
+		private EventHandler onmcROBOT_TABLE_OFFSETChanged;
+		private EventHandler onmcROBOT_TYPEChanged;
 
 		private string _mcCMD_ERROR_MESSAGE = string.Empty;
 		private bool _mcCMD_ERROR_CONTINUE;
@@ -646,6 +667,9 @@ namespace Jalvador.HMIClient
 
 				// Apply window display options
 				Form1_ToolsOnTop.Checked = Program.config.TopmostWindow;
+
+				// A missing or invalid configuration asks for the options dialog first.
+				CheckConfig();
 
 				// The options dialog runs before CheckConfig, which looks at the settings the user
 				// may have just changed.

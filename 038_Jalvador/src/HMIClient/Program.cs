@@ -377,4 +377,86 @@ namespace Jalvador.HMIClient
             return true;
         }
     }
+
+    /// <summary>
+    /// The HMI client program: reads its configuration (JalvadorConfig.tgi beside the program),
+    /// creates the engine form, puts it into the configured casing and runs it. Arguments:
+    /// -designdev (the designer's development mode) and -mcaddress:&lt;ip&gt; (the controller to use).
+    /// </summary>
+    internal static class Program
+    {
+        /// <summary>The folder the client keeps its files in: the program's folder.</summary>
+        public static readonly string DISK_NAME = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+        public static readonly string CONFIG_PATH = Path.Combine(DISK_NAME, JalvadorEngineForm.NEW_TGI_FILENAME);
+        public static readonly string VERSION_PATH = Path.Combine(DISK_NAME, "Uniplay.dat");
+        public static readonly string CONNECTION_LIST_PATH = Path.Combine(DISK_NAME, "MCAddressList.txt");
+
+        public static JalvadorEngineConfig config;
+        public static JalvadorEngineForm MainWindow;
+        /// <summary>True only when the controls run inside the designer, never in this program.</summary>
+        public static bool DesignerMode;
+        public static int exitValue;
+
+        public static Version Version
+        {
+            get { return new Version(Jalvador.SharedCode.VersionInfo.Version); }
+        }
+
+        /// <summary>The date the program file was built (written).</summary>
+        public static DateTime BuildDate
+        {
+            get { return File.GetLastWriteTime(typeof(Program).Assembly.Location); }
+        }
+
+        public static string TECPVersionStr
+        {
+            get { return String.Format("{0}.{1} (TECP {2}.{3})", Jalvador.TECP.Constants.ENGINE_VERSION_MAJOR, Jalvador.TECP.Constants.ENGINE_VERSION_MINOR, 0, 2); }
+        }
+
+        /// <summary>The version the native ECD library reports, or "n/a" where it is missing.</summary>
+        public static string ECDVersionStr
+        {
+            get
+            {
+                try
+                {
+                    return ECD_Helper.GetInfoString("version") ?? "n/a";
+                }
+                catch (Exception ex)
+                {
+                    TelteRix.WriteLine("ECD library not available: " + ex.Message);
+                    return "n/a";
+                }
+            }
+        }
+
+        [STAThread]
+        static int Main(string[] args)
+        {
+            config = new JalvadorEngineConfig();
+            config.Load(CONFIG_PATH);
+            config.ConfigFilename = CONFIG_PATH;
+
+            foreach (string arg in args)
+            {
+                string a = arg.TrimStart('-', '/');
+                if (String.Equals(a, "designdev", StringComparison.OrdinalIgnoreCase))
+                {
+                    config.DesignDeveloperMode = true;
+                }
+                else if (a.StartsWith("mcaddress:", StringComparison.OrdinalIgnoreCase))
+                {
+                    string ip = a.Substring("mcaddress:".Length);
+                    if (JalvadorEngineConfig.ValidateAddress(ip))
+                        config.MCAddress = ip;
+                }
+            }
+
+            Application.EnableVisualStyles();
+            MainWindow = new JalvadorEngineForm(config, Size.Empty);
+            Form form = CasingDLLHelper.LoadCasing(config, MainWindow);
+            Application.Run(form);
+            return exitValue;
+        }
+    }
 } // end of namespace Jalvador.HMIClient

@@ -12,7 +12,6 @@ using Jalvador.HMIClient.Inspector;
 using System.Globalization;
 
 #if !STANDALONE_SERVER
-using Jalvador.HMIClient.ExecutionModelUtilities;
 #endif //STANDALONE_SERVER
 
 namespace Jalvador.TECP

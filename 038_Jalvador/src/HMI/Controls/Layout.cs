@@ -52,7 +52,7 @@ namespace Jalvador.HMI.Controls
 					{
 						switch (r.Name)
 						{
-							case RenderParameters.XML_RENDER:
+							case RenderParameters.s_keyRender:
 								// Create rendering params if it doesn't already exist
 								if (RenderParams == null)
 									RenderParams = new RenderParamDictionary();
@@ -281,7 +281,7 @@ namespace Jalvador.HMI.Controls
 
 					switch(r.Name)
 					{
-						case RenderParameters.XML_RENDER:
+						case RenderParameters.s_keyRender:
 						{
 							// Create rendering params if it doesn't already exist
 							if (renderParams == null)

@@ -5,11 +5,11 @@ using System;
 using System.Windows.Forms;
 using Jalvador.HMI.Support;
 using static Jalvador.HMI.Support.Win32;
+using SolidBrush = System.Drawing.SolidBrush;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Drawing.Design;
-using Jalvador.HMI.Drawing;
 using Jalvador.HMIClient;
 using System.Globalization;
 using Jalvador.HMI.Controls.Rendering;
@@ -1391,7 +1391,7 @@ namespace Jalvador.HMI.Controls
             _inScrollMe = true;
             try
             {
-                int ts = PerfTimer.TickCount;
+                int ts = Environment.TickCount;
                 int newOffXNOT = newOffX;
                 int newOffYNOT = newOffY;
                 int deltaX = newOffXNOT - _scrollX;
@@ -1752,7 +1752,7 @@ namespace Jalvador.HMI.Controls
         protected override void OnPaint(PaintEventArgs pe)
         {
             base.OnPaint(pe);
-            int ts = PerfTimer.TickCount;
+            int ts = Environment.TickCount;
             Rectangle rectClip = pe.ClipRectangle;
             int borderThickness = _borderThickness;
             int captionHeight = EffectiveCaptionHeight;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using Jalvador.HMI.Support;
 using Jalvador.HMI.Controls.Rendering;
-using Jalvador.HMI.Controls.Rendering.Renderer;
+using static Jalvador.HMI.Controls.Rendering.Renderer;
 
 namespace Jalvador.HMI.Controls
 {

@@ -163,7 +163,7 @@ namespace Jalvador.HMI.Controls
       {
         g.Clip = new Region(pr);
         // calculate the correct size of the horizontal bar
-        var maxsize = (_paint.Orientation == ProgressBarOrientation.Horizontal)
+        var maxsize = (_paint.Orientation == Orientation.Horizontal)
           ? cr.Width : cr.Height;
         // The bar length excludes border and padding on both sides; for example, a 150 px wide bar
         // with border 1 and padding 2 leaves 144 px.

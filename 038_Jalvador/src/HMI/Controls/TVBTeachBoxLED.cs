@@ -5,8 +5,6 @@ using System.ComponentModel;
 
 using Jalvador.HMIClient;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.NavigationProvider;
-using Integrator;
 using System.Xml.Serialization;
 
 namespace Jalvador.HMI.Controls
@@ -134,7 +132,7 @@ namespace Jalvador.HMI.Controls
 		
 		private void ApplyStyle()
 		{
-			_styledProperties = _styleProvider( this, _customStyle, NavigationProvider.CustomStyles.For_Mobile );
+			_styledProperties = _styleProvider( this, _customStyle, 0 );
 		}
 		
 		#endregion	

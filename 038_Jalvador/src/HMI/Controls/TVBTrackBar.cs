@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Support.Win32;
+using static Jalvador.HMI.Support.Win32;
 
 namespace Jalvador.HMI.Controls
 {

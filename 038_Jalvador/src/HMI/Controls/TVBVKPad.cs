@@ -25,14 +25,14 @@ namespace Jalvador.HMI.Controls
 		private int _channel = -1;
 		private bool _clearKeyDeletesAll = false;
 		private bool _enableStreamedInput = false;
-		public static readonly Jalvador.HMI.Controls.Rendering.LayoutSet LayoutResource;
+		public static readonly LayoutSet LayoutResource;
 		private static string _lastLayoutFilter = null;
 
 		static TVBVKPad()
 		{
 			// The layout set is created once per process, and the first load runs before any
 			// instance exists.
-			LayoutResource = new Jalvador.HMI.Controls.Rendering.LayoutSet();
+			LayoutResource = new LayoutSet();
 			LoadLayouts();
 		}
 		public TVBVKPad() : base()

@@ -5,7 +5,9 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Support.Win32;
+using static Jalvador.HMI.Support.Win32;
+using SolidBrush = System.Drawing.SolidBrush;
+using Pen = System.Drawing.Pen;
 using Jalvador.HMI.Controls.Rendering;
 using Jalvador.HMIClient;
 
@@ -576,7 +578,7 @@ namespace Jalvador.HMI.Controls
             if (_vv != null && _vv.NeedsValidation)
             {
                ValidationDisplayData[] displayData = null;
-               _valueValid = _vv.ValidateValue(value, out displayData);
+               _valueValid = _vv.ValidateValue(value, ref displayData);
                // Resizing and invalidating happen only when the hint parts actually change, so
                // plain typing inside the range does not repaint them.
                if (!MatchDisplayData(displayData, _displayData))

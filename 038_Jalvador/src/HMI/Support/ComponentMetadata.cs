@@ -251,7 +251,7 @@ namespace Jalvador.HMI.Support
             return null;
         }
 
-        public LocalVariable AddLocalVariable(string name, Type type, object value, EventData valueChanged)
+        public LocalVariable AddLocalVariable(string name, Type type, object value, EventData valueChanged = null)
         {
             if (m_Variables == null)
                 m_Variables = new List<LocalVariable>(2);

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Jalvador.HMI.Controls;
 using Jalvador.HMIClient.Inspector;
 
-using Jalvador.HMIClient.HMIPage;
 
 namespace Jalvador.HMI.Support
 {

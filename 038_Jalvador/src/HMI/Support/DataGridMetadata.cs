@@ -7,7 +7,6 @@ using System.Drawing;
 
 using Jalvador.HMI.Controls;
 
-using ClientResources = Jalvador.HMI.Properties.Resources;
 
 #endregion
 
@@ -133,7 +132,7 @@ namespace Jalvador.HMI.Support
     /// Guards _columnMetadatas. OnDataGrid_ColumnsChanged rebuilds the list under the writer lock,
     /// and every other reader takes the reader lock.
     /// </summary>
-    System.Threading.ReaderWriterLock _columnMetadatasLock;
+    ReaderWriterLock _columnMetadatasLock;
     List<ColumnMetadata> _columnMetadatas;
 
     public DataGridMetadata(TVBDataGrid control, Page page)
@@ -151,7 +150,7 @@ namespace Jalvador.HMI.Support
       _lastRowCount = control.EffectiveRowCount;
       _rowsUpdated = new bool[_lastRowCount];
 
-      _columnMetadatasLock = new System.Threading.ReaderWriterLock();
+      _columnMetadatasLock = new ReaderWriterLock();
       _columnMetadatas = new List<ColumnMetadata>();
 
       // Expressions see the current row and column through the local variables "0" and "1". Both

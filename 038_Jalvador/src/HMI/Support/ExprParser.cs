@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
-using Jalvador.HMI.Common;
-using Jalvador.UIEditor.Common;
-using Jalvador.UIEditor.Data;
-using Jalvador.UIEditor.Forms.Dialogs;
 #if URP
 using Jalvador.UIEditor.URP;
 #endif
@@ -16,10 +12,11 @@ namespace Jalvador.HMI.Support
 	/// <summary>
 	/// Tools for operating with EPL expressions
 	/// </summary>
-	public class ExprParser
+	public partial class ExprParser
 	{
 		#region Operators
 		public static object UndefinedValue = new object();
+		public const char DoubleQuoteChar = '"';
 
 		// Container for all operators
 		public class OpInfo
@@ -1300,7 +1297,7 @@ namespace Jalvador.HMI.Support
 		/// <returns>end position of substring that matched identifier pattern,
 		/// or 0 if no match</returns>
 		public static int DetectWord(string expr, int start,
-			int length, bool startWithLetterOnly)
+			int length, bool startWithLetterOnly = false)
 		{
 			int end = start + length;
 			int i = start;
@@ -1994,7 +1991,7 @@ namespace Jalvador.HMI.Support
 							if(z_digitCount == 0)
 								return ConstNotFound(out z_valueStart, out z_valueLength, out z_parsed);
 
-							typ = dot ? TypeCode.Double : TypeCode.UInt32;
+							typ = dot ? TypeCode.Double : TypeCode.Int32;
 							i += z_digitCount;
 							if(i >= end)
 							{

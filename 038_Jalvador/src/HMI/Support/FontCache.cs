@@ -79,9 +79,9 @@ namespace Jalvador.HMI.Support
             InitFontFamilyMap();
 
             // Get access to the NativeFont Property
-            PropertyInfo pi = typeof(Font).GetProperty(@"NativeFont", BindingFlags.Instance | BindingFlags.NonPublic);
-            // If Font has no non-public NativeFont property, pi is null and this throws, which
-            // fails the whole type initializer.
+            // The property is NativeFont in the .NET Framework and NativeObject in Mono.
+            PropertyInfo pi = typeof(Font).GetProperty(@"NativeFont", BindingFlags.Instance | BindingFlags.NonPublic)
+                ?? typeof(Font).GetProperty(@"NativeObject", BindingFlags.Instance | BindingFlags.NonPublic);
             _NativeFont_Access = pi.GetGetMethod(true);
         }
 

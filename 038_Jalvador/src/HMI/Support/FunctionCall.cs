@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Windows.Forms;
 using Jalvador.HMI.Controls;
-using Jalvador.HMI.Paint;
 using Jalvador.HMIClient;
 
 namespace Jalvador.HMI.Support

@@ -168,6 +168,11 @@ namespace Jalvador.HMI.Support
 		FOR = (0x10000000 | 0xC),
 		NEXT = 0xD,
 		EXIT_LOOP = 0xE,
+		// block markers: they take no part in the chain of actions
+		BEGIN = 0xF,
+		END = 0x11,
+		THEN = 0x12,
+		ENDTHEN = 0x13,
 		/// <summary>
 		/// LoopStart is a flag bit, not a statement of its own; it sets no low bits.
 		/// </summary>

@@ -10,7 +10,7 @@ namespace Jalvador.HMI.Support
 		public delegate XmlNodeReadResult ReadChildNodeDelegate(IJalvadorXmlReader reader);
 		public delegate void ParseTextContentDelegate(string value);
 
-		public static void ReadXmlNode(IJalvadorXmlReader reader, ReadAttributeDelegate attributeParser, ReadChildNodeDelegate nodeParser, ParseTextContentDelegate textContentParser)
+		public static void ReadXmlNode(this IJalvadorXmlReader reader, ReadAttributeDelegate attributeParser, ReadChildNodeDelegate nodeParser, ParseTextContentDelegate textContentParser = null)
 		{
 			if (attributeParser != null)
 			{
@@ -58,7 +58,7 @@ namespace Jalvador.HMI.Support
 					XmlNodeReadResult res = nodeParser(reader);
 					switch (res)
 					{
-						case XmlNodeReadResult.Success:
+						case XmlNodeReadResult.Parsed:
 							// Success requires the parser to leave the reader past the child; an
 							// empty child still under the reader is skipped here.
 							if (isEmpty && reader.IsEmptyElement)
@@ -207,7 +207,7 @@ namespace Jalvador.HMI.Support
 			return null;
 		}
 
-		public static int GetLineNumber(IJalvadorXmlReader r)
+		public static int GetLineNumber(this IJalvadorXmlReader r)
 		{
 			var lineInfo = r as IXmlLineInfo;
 			if (lineInfo == null)

@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Jalvador.TECP;
-using Jalvador.Support;
 
 namespace Jalvador.HMI.Support
 {

@@ -103,7 +103,7 @@ namespace Jalvador.HMI.Support
 						                    m_ProgName, procIndex, out result,
 						                        TECPClient.SyncMode.SYNC_TIMEOUT,
 						                        SharedEnvironment.Instance.TransmitTimeout, out error);
-					if (errorCode != TECPErrorCode.EC_SUCCESS)
+					if (errorCode != TECPErrorCode.NO_ERROR)
 					{
 						var mess = string.Format("Getting variable '{0}' failed: ({1}) {2}",
 							Description, errorCode, error);
@@ -167,7 +167,7 @@ namespace Jalvador.HMI.Support
 			                                                                               out error);
 
 			        }
-			        if (errorCode != TECPErrorCode.EC_SUCCESS)
+			        if (errorCode != TECPErrorCode.NO_ERROR)
 			        {
 			            var mess = string.Format(
 			                "Set variable '{0}' of program '{1}' process '{2}' to value {3} failed: ({4}) {5}",
@@ -657,7 +657,7 @@ namespace Jalvador.HMI.Support
 								                        TECPClient.SyncMode.SYNC_TIMEOUT,
 								                        SharedEnvironment.Instance.TransmitTimeout, out error);
 
-							if (errorCode != TECPErrorCode.EC_SUCCESS || varInfo == null)
+							if (errorCode != TECPErrorCode.NO_ERROR || varInfo == null)
 							{
 							    throw new TGDRuntimeException(owner, string.Format(
 							        "Getting info for variable '{0}' in program '{1}' failed: ({2}) {3}\nIs the program running?",

@@ -193,7 +193,7 @@ namespace Jalvador.HMI.Support
 
             // A failed transfer is logged and thrown, and the cached value and session id are not
             // updated.
-            if (ec != TECPErrorCode.EC_OK)
+            if (ec != TECPErrorCode.NO_ERROR)
             {
               string msg = string.Format("Set '{0}' to {1} failed: ({2}) {3}", _setName, value, ec, emsg);
               TelteRix.WriteLine(msg);
@@ -284,7 +284,7 @@ namespace Jalvador.HMI.Support
     public DataPointCode ContentCode
     {
       // Always marked non-local, plus whatever the index expression contributes.
-      get { return DataPointCode.HasNonLocalComponent | (IndexExpression == null ? 0 : this.IndexExpression.ContentCode); }
+      get { return DataPointCode.MCValue | (IndexExpression == null ? 0 : this.IndexExpression.ContentCode); }
     }
 
     public string SpyName

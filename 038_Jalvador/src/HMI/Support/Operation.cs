@@ -257,7 +257,7 @@ namespace Jalvador.HMI.Support
 
 
 		#region static functions
-		public static IDataPoint ParseExpression(string expr, int startPos, int length, ComponentMetadata context, bool usePolling, uint extraTimeout)
+		public static IDataPoint ParseExpression(string expr, int startPos, int length, ComponentMetadata context, bool usePolling, uint extraTimeout = 0)
 		{
 			List<object> lst = new List<object>(3); // mask for +-*/ operations.
 			int nextPos;
@@ -721,7 +721,7 @@ namespace Jalvador.HMI.Support
 						int localFuncNameStart;
 						int localFuncNameLength;
 						LocalFunc lfIndex = ExprParser.DetectLocalFunc(expr, td.span1.start, td.span1.length, out localFuncNameStart, out localFuncNameLength);
-						if (lfIndex == LocalFunc.NoLocalFunction)
+						if (lfIndex == LocalFunc.Unknown)
 						{
 							nextPos = startPos + length;
 							return MCExecData.MCExecExpr;
@@ -729,7 +729,7 @@ namespace Jalvador.HMI.Support
 						// UI functions must be fully local: any argument that needs controller
 						// execution makes the whole expression MCExecExpr. Other functions wrap
 						// such an argument in its own MCExecData.
-						bool isUIFunc = lfIndex < LocalFunc.Max_UIFunction;
+						bool isUIFunc = lfIndex < LocalFunc._LOCAL_ONLY_;
 						lpos += len;
 						// localFuncNameStart and localFuncNameLength serve as the minimum and
 						// maximum argument counts below, not as text positions.

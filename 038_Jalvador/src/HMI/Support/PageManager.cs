@@ -235,7 +235,7 @@ namespace Jalvador.HMI.Support
 			return null;
 		}
 
-		public int GetPageIndex(string name, int start, int length)
+		public int GetPageIndex(string name, int start = 0, int length = -1)
 		{
 			if (String.IsNullOrEmpty(name))
 			{

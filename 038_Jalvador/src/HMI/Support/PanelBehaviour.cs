@@ -58,7 +58,7 @@ namespace Jalvador.HMI.Support {
                 //Retrieve the PageManager if it exists.
                 PageManager pgMngr = ((m_ControlData != null) && (m_ControlData.Page != null)) ? m_ControlData.Page.Manager : null;
 
-                if (m_Panel.Behavior != TVBPanel.PanelBehavior.Standard) {
+                if (m_Panel.Behavior != TVBPanel.PanelBehavior.Normal) {
                     //Determine if the panel is in our global controls collection
                     bool IsInGlobal = pgMngr.Controls.Contains(m_Panel);
 

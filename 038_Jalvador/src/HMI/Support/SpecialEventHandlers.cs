@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Jalvador.HMI.Controls;
-using Jalvador.HMIClient.Support;
 
 namespace Jalvador.HMI.Support
 {

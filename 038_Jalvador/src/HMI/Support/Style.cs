@@ -55,7 +55,7 @@ namespace Jalvador.HMI.Support
                 switch (r1.Name) {
                     case "name":
                         name = reader.ReadString();
-                        if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
+                        if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                             TelteRix.WriteLine("Name = {0}", name);
                         break;
                     case "setters":
@@ -521,7 +521,7 @@ namespace Jalvador.HMI.Support
                     switch (r2.Name) {
                         case "name":
                             name = reader.ReadString();
-                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
+                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                                 TelteRix.WriteLine("Name = {0}", name);
                             break;
                         case "type":
@@ -536,7 +536,7 @@ namespace Jalvador.HMI.Support
                         case "binding":
                             binding = true;
                             TGD.ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
-                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
+                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                                 TelteRix.WriteLine("Binding in style Prop='{0}' to '{1}' refresh time={2}", name, mcsource, refreshtime);
                             break;
                         default:
@@ -751,7 +751,7 @@ namespace Jalvador.HMI.Support
                     switch (r2.Name) {
                         case "name":
                             name = reader.ReadString();
-                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
+                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                                 TelteRix.WriteLine("Name = {0}", name);
                             break;
                         case "type":
@@ -766,7 +766,7 @@ namespace Jalvador.HMI.Support
                         case "binding":
                             binding = true;
                             TGD.ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
-                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
+                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                                 TelteRix.WriteLine("Binding in style Var='{0}' to '{1}' refresh time={2}", name, mcsource, refreshtime);
                             break;
                         default:

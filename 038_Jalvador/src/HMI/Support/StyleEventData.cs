@@ -1,8 +1,3 @@
-using Jalvador.Communication;
-using Jalvador.Drawing;
-using Jalvador.HMI.Drawing;
-using Jalvador.HMI.Events;
-using Jalvador.HMI.Forms;
 
 namespace Jalvador.HMI.Support
 {

@@ -159,7 +159,7 @@ namespace Jalvador.HMI.Support {
             
             ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
             
-            if(TelteRix.IsLogging(JalvadorLogFlags.verbose))
+            if(TelteRix.IsLogging(TelteRix.LOG_TGD))
             {
                 TelteRix.WriteLine("Binding {0} Prop='{1}' to '{2}' refresh time={3}",
                      target, z_Property, mcsource, refreshtime);
@@ -722,11 +722,11 @@ namespace Jalvador.HMI.Support {
                     LocalFunc localFunc = ExprParser.DetectLocalFunc(expr, data.span1.start, data.span1.length, out minArgs, out maxArgs);
                     
                     // local function: no need to execute the command on the MC.
-                    if(localFunc != LocalFunc.None)
+                    if(localFunc != LocalFunc.Unknown)
                     {
                         // Only local functions from debugBeg onward count as local-only; other
                         // local functions still have their arguments checked but add no count.
-                        if(localFunc >= LocalFunc.debugBeg)
+                        if(localFunc >= LocalFunc._LOCAL_ONLY_)
                         {
                             ++result.localOnlyFunctions;
                             ++result.allTokens;
@@ -886,7 +886,7 @@ namespace Jalvador.HMI.Support {
                     int maxPars;
                     int keywordLen = Utilities.GetKeywordLength(exec, start, end-start);
                     LocalFunc localFunc = ExprParser.DetectLocalFunc(exec, start, keywordLen, out minPars, out maxPars);
-                    if(localFunc != LocalFunc.None)
+                    if(localFunc != LocalFunc.Unknown)
                     {
                         // Example from the comment above: lc*luaChunk(ps = 6, time = 3000) becomes
                         // a local function call handler.
@@ -919,7 +919,7 @@ namespace Jalvador.HMI.Support {
             // created.
             if (commentInd == start)
             {
-                TelteRix.WriteLine(JalvadorLogFlags.verbose, "Comment only action - " + exec.Substring(start));
+                TelteRix.WriteLine(TelteRix.LOG_TGD, "Comment only action - " + exec.Substring(start));
                 return null;
             }
             
@@ -938,7 +938,7 @@ namespace Jalvador.HMI.Support {
             int len = ExprParser.NextToken(exec, opStart, end, false, ref destData);
             // An action that does not start with a plain destination token goes to the controller
             // as written.
-            if (len <= 0 || destData.token == ExprParser.Code.None || destData.op != null)
+            if (len <= 0 || destData.token == ExprParser.Code.Error || destData.op != null)
                 return new ExecEventHandler(exec, start, context, extraTimeout);
 
             opStart += len;
@@ -974,7 +974,7 @@ namespace Jalvador.HMI.Support {
 
                 ExprParser.TokenParsedData bitData = new ExprParser.TokenParsedData();
                 int bitLen = ExprParser.NextToken(exec, opStart, end, false, ref bitData);
-                if (bitLen <= 0 || bitData.token == ExprParser.Code.None)
+                if (bitLen <= 0 || bitData.token == ExprParser.Code.Error)
                 {
                     throw new TGDParseException(context, String.Format("Failed to parse bit accessor: {0}", exec));
                 }
@@ -1092,7 +1092,7 @@ namespace Jalvador.HMI.Support {
                     if(analizableTokens == 1 && analysisResult.constants == 1)
                     {
                         int s, e, constInfo;
-                        if(ExprParser.DetectConst(exec, opStart, end-opStart, out s, out e, out constInfo) != ExprParser.Code.None)
+                        if(ExprParser.DetectConst(exec, opStart, end-opStart, out s, out e, out constInfo) != TypeCode.Empty)
                             return new VSEventHandler(dest, ConstData.RemoveEscaped(exec, s, e));
                     }
                 
@@ -1175,7 +1175,7 @@ namespace Jalvador.HMI.Support {
                                     {
                                         case "name":
                                             propNameStr = reader.ReadString();
-                                            if(TelteRix.IsLogging(JalvadorLogFlags.verbose))
+                                            if(TelteRix.IsLogging(TelteRix.LOG_TGD))
                                                 TelteRix.WriteLine("Name = {0}", propNameStr);
 
                                             break;

@@ -671,15 +671,6 @@ namespace Jalvador.HMI.Support
     }
 
     /// <summary>
-    /// Implemented by loop openers so that EXIT_LOOP can jump to the statement just after the
-    /// loop's closing statement.
-    /// </summary>
-    interface Statement_LoopStart
-    {
-        EventHandlerBase FollowingExitLoop { get; } 
-    }
-
-    /// <summary>
     /// NextFalse is expected to be the matching WEND. When the condition is false, execution goes
     /// past it, to NextFalse.Next.
     /// </summary>

@@ -4,8 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Jalvador.HMIClient;
-using Jalvador.HMIClient.Support; 
-using Jalvador.HMIClient.Serialization;
 
 namespace Jalvador.HMI.Support
 {
@@ -159,7 +157,7 @@ namespace Jalvador.HMI.Support
 				// BasicText.
 				Jalvador.TECP.TECPClient.ProgramType programType = (Jalvador.TECP.TECPClient.ProgramType)(ExprParser.IsValidOperand(param3Value) ?
 					ObjectFactory.ChangeType(param3Value, typeof(Jalvador.TECP.TECPClient.ProgramType), System.Globalization.CultureInfo.InvariantCulture, true) :
-					Jalvador.TECP.TECPClient.ProgramType.BasicText); //default ProgramType.BasicText
+					Jalvador.TECP.TECPClient.ProgramType.basic); //default ProgramType.BasicText
 
 				if(remoteFileName != null)
 				{
@@ -424,14 +422,14 @@ namespace Jalvador.HMI.Support
             {
                 if(ExprParser.IsValidOperand(_lastParam2Value))
                 {
-                    TelteRix.WriteLine(LogLevel.Warning, "Cannot find: {0}", _lastParam2Value.ToString());
+                    TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Cannot find: {0}", _lastParam2Value.ToString());
                     return BoxedBool.False;
                 }
 
                 newParent = _owner as ControlMetadata;
                 if(newParent == null)
                 {
-                    TelteRix.WriteLine(LogLevel.Warning, "Execute for: {0}", _owner.GetType().Name);
+                    TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Execute for: {0}", _owner.GetType().Name);
 					return BoxedBool.False;
                 }
             }

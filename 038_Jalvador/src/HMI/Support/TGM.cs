@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using System.Drawing;
-using Jalvador.HMIComponents.Editor;
 using System.Globalization;
 using System.Security.Cryptography;
 
@@ -77,7 +76,7 @@ namespace Jalvador.HMI.Support
             try
             {
                 {
-                    if (TelteRix.IsLogging(LogFlags.Information))
+                    if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                     {
                         TelteRix.WriteLine("Reading {0}", z_AbsolutePath);
                     }
@@ -101,7 +100,7 @@ namespace Jalvador.HMI.Support
                     m_reader = XmlReader.Create(xmlRead, set);
                     m_reader.MoveToContent();
                     int ourDepth = -1;
-                    if (TelteRix.IsLogging(LogFlags.Information))
+                    if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                     {
                         TelteRix.WriteLine("Reader.Name TGD?{0} Depth={1}", m_reader.Name, m_reader.Depth);
                     }
@@ -158,7 +157,7 @@ namespace Jalvador.HMI.Support
                                 TelteRix.WriteLine("Found unknown tag {0} as child of {1}", m_reader.Name, tagStack.Count > 0 ? tagStack.Peek().m_name : "root");
                                 continue;
                             }
-                            if (TelteRix.IsLogging(LogFlags.Information))
+                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
                             {
                                 TelteRix.WriteLine("Reader.Name 673{0} Depth={1}", m_reader.Name, m_reader.Depth);
                             }

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Jalvador.TECP;
-using Jalvador.HMI.ZipTools;
 using Jalvador.HMI.Support;
 using Jalvador.HMI.Controls;
 
@@ -31,7 +30,7 @@ namespace Jalvador.HMI.Support
                 string error;
                 // The write blocks until it completes or m_TimeOut expires.
                 var r = m_Client.WriteChannel(writeBind.WriteChannel, KeyDisdpatcher.ToChannelCommand(cmd), TECPClient.SyncMode.SYNC_TIMEOUT, m_TimeOut, out error);
-                if (r != TECPErrorCode.E_NOERROR)
+                if (r != TECPErrorCode.NO_ERROR)
                     TelteRix.WriteLine("Sending key {0} to channel {1} failed: ({2}) {3}", cmd, writeBind.WriteChannel, r, error);
             }
         }

@@ -58,7 +58,7 @@ namespace Jalvador.HMI.Support
 			string error;
 			TECPErrorCode rc = tecp.FileGet(useCRC, ref fileCRC, remoteFileName, localFileName, out cmpCrc, null,
 				TECPClient.SyncMode.SYNC_TIMEOUT, timeout, out error);
-			if (rc != TECPErrorCode.TECP_EC_NONE)
+			if (rc != TECPErrorCode.NO_ERROR)
 			{
 				TelteRix.WriteLine("Getting remote file {0} failed: ({1}) {2}", remoteFileName, rc, error);
 				return false;

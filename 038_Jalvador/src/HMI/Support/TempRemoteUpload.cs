@@ -54,7 +54,7 @@ namespace Jalvador.HMI.Support
         {
             string error;
             TECPErrorCode rc = tecp.FileSend(localFile, remoteFileName, type, TECPClient.SyncMode.SYNC_TIMEOUT, timeout, out error);
-            if (rc != TECPErrorCode.TECP_EC_NONE)
+            if (rc != TECPErrorCode.NO_ERROR)
             {
                 TelteRix.WriteLine(string.Format("Puttin remote file '{0}' failed: ({1}) {2}",remoteFileName, rc, error)); 
                 return false;

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Jalvador.HMI;
 using Jalvador.HMI.Controls;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Paint;
 using Jalvador.HMIClient;
 using System.Security;
 
@@ -395,7 +394,7 @@ namespace Jalvador.HMI.Support
 
         public static DataUIDynamicProperty FromString(string expr, int start, int length, ComponentMetadata context)
         {
-            var refParsedData = ExprParser.DetectReferences(expr, start, length);
+            var refParsedData = ExprParser.DetectReferences(expr, start, length, 1, false);
             return FromString(expr, start, length, refParsedData, context);
         }
 
@@ -628,7 +627,7 @@ namespace Jalvador.HMI.Support
             {
                 // Text that fails pending validation is reported as undefined, so downstream
                 // consumers do not use an invalid value.
-                if (tbox.ValidationError != TVBValidationError.Success &&
+                if (tbox.ValidationError != TVBTextBox.ValidateErrorCode.NoError &&
                     tbox.NeedsValidation)
                 {
                     return TGD.UndefinedValue;

@@ -1,4 +1,3 @@
-using Jalvador.Util;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -562,17 +561,17 @@ namespace Jalvador.HMI.Support
             String errMsg;
 
             TECPErrorCode result = tecp.FileGet(
-                forceDownload: (oldBitmap != null),
-                fileCrc: ref fileCrc, 
-                remoteFile: remoteFileName, 
-                sLocalFile: tempFile,
-                loaded: out loaded, 
-                observer: null,
-                blockingMode: TECPClient.SyncMode.SYNC_TIMEOUT, 
-                timeOut: 1000,
-                errMsg: out errMsg);
+                z_CRCSent: (oldBitmap != null),
+                z_CRC: ref fileCrc, 
+                z_FileName: remoteFileName, 
+                z_ToFileName: tempFile,
+                z_fileGot: out loaded, 
+                z_FileTransCallback: null,
+                z_SyncMode: TECPClient.SyncMode.SYNC_TIMEOUT, 
+                z_Timeout: 1000,
+                z_ErrorStr: out errMsg);
             
-            if (result != TECPErrorCode.TECPERR_NO_ERROR)
+            if (result != TECPErrorCode.NO_ERROR)
             {
                 TelteRix.WriteLine("Failed to get remote image '" + remoteFileName + "' :" + errMsg);
                 return null;

@@ -44,7 +44,7 @@ namespace Jalvador.HMI.Support
 		/// </summary>
 		/// <param name="c">Child control that is going to provide paint of transparent parent background</param>
 		/// <param name="e">PaintEventArgs for control graphics and clipping region draw region information</param>
-		public static void ParentEraseBackground(Control c, PaintEventArgs e)
+		public static void ParentEraseBackground(this Control c, PaintEventArgs e)
 		{
 			Control parent = c.Parent;
 			if (parent == null || !parent.IsHandleCreated || parent.IsDisposed)
@@ -77,7 +77,7 @@ namespace Jalvador.HMI.Support
 		/// <summary>
 		/// Same as the PaintEventArgs overload, but the caller owns the DC and its release.
 		/// </summary>
-		public static void ParentEraseBackground(Control c, IntPtr hDC)
+		public static void ParentEraseBackground(this Control c, IntPtr hDC)
 		{
 			Control parent = c.Parent;
 			if (parent == null || !parent.IsHandleCreated || parent.IsDisposed)

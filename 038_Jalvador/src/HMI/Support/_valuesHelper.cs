@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Jalvador.HMI;
 using Jalvador.HMI.Controls;
 using Jalvador.HMI.Support;
-using Jalvador.ConsoleSupport;
 #endregion
 
 namespace Jalvador.HMI.Support
@@ -248,12 +247,12 @@ namespace Jalvador.HMI.Support
         int offset= 0;
         int rowCount= grid.RowCount;
         string fragment;
-        String gridSep= grid.Separator;
+        char gridSep= grid.Separator;
         // Fragments fill the rows in order until the rows or the fragments run out. Rows beyond
         // the last fragment keep their previous values.
         while(k < rowCount)
         {
-          offset= Jalvador.TECP.Utilities.NextSubString(value, offset, -1, gridSep, true, out fragment);
+          offset= Jalvador.HMI.Support.Utilities.NextSubString(value, offset, -1, gridSep, true, out fragment);
           if(offset < 0) break;
 
           column[k]= fragment;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Jalvador.HMI.Support;
+using Padding = System.Windows.Forms.Padding;
 
 namespace Jalvador.HMIClient.Inspector
 {

@@ -6,9 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using Jalvador.HMI.Support;
-using Jalvador.HMI.Support.Collections;
-using Jalvador.HMI.Support.Scripting;
-using Jalvador.HMI.Support.Xml;
 using Jalvador.HMIClient;
 
 namespace Jalvador.HMIClient.Inspector

@@ -721,7 +721,7 @@ namespace Jalvador.HMI.Controls.Rendering
 
             if (p.BorderThickness > 0)
             {
-                if (p.BorderStyle == ThumbBarBorderStyle.Rectangular)
+                if (p.BorderStyle == RenderingStyle.Flat)
                 {
                     dcDrawFrame(rect, p.BorderThickness, p.CornerRadius, 
                         p.BorderColor, Color.Empty, Color.Empty);
