@@ -248,7 +248,7 @@ namespace Jalvador.TGDLib
         /// Returns the first match by exact name. The two flags narrow the search to used or
         /// bindable entries.
         /// </summary>
-        public Property GetProperty(string name, bool availableOnly, bool bindableOnly)
+        public Property GetProperty(string name, bool availableOnly = false, bool bindableOnly = false)
         {
             foreach (Property prop in _properties)
             {

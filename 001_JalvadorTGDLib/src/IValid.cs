@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing.Text;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.TGDLib
 {

@@ -125,7 +125,7 @@ namespace Jalvador.TGDLib
         /// the action runs at once and null is returned, so the same update code can either build a
         /// preview tree or apply directly.
         /// </summary>
-        public static ImportAction Add(ImportAction parent, ImportActionFlags flags, string title, Action action)
+        public static ImportAction Add(ImportAction parent, ImportActionFlags flags, string title, Action action = null)
         {
             if (parent != null)
             {

@@ -8,12 +8,14 @@ using System.Globalization;
 using System.Reflection;
 using Jalvador.HMI.Support;
 using System.Collections.Generic;
-using Jalvador.HMI.CommonControls;
 using FontCollection = System.Drawing.Text.FontCollection;
 using System.Text.RegularExpressions;
 using System.Linq;
 using Jalvador.BaseLib;
 using static Jalvador.TGDLib.TGDData;
+// Jalvador.HMI.Support (the HMI client) has its own BoxedBool and KeyHookList; these are the designer's.
+using BoxedBool = Jalvador.BaseLib.BoxedBool;
+using KeyHookList = Jalvador.TGDLib.TGDData.KeyHookList;
 
 namespace Jalvador.TGDLib
 {

@@ -24,7 +24,7 @@ namespace Jalvador.TGDLib
             _parent = parent;
         }
 
-        public Control FindSiblingControl(string name)
+        public object FindSiblingControl(string name)
         {
             // When a sibling list was given, only it is searched; a name missing from it returns
             // null without asking the parent.

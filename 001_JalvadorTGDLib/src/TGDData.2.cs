@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.TGDLib.Properties;
 
 
@@ -23,7 +23,7 @@ namespace Jalvador.TGDLib
         /// triggers a write.
         /// </summary>
         [DebuggerDisplay("{_mcSource}")]
-        public class Binding : ValidatableBase, IFindReplace, IValidatable, INameChangeDependant
+        public class Binding : ValidatableBase, IFindReplace, IValidatable, INameChangeDependant, IPathNode
         {
             public int _refreshTime;
 
@@ -318,7 +318,7 @@ namespace Jalvador.TGDLib
         /// A named set of setters that can build on another style through BaseStyle; the setters
         /// are property, event and variable setters.
         /// </summary>
-        public class Style : ValidatableBase, IFindReplace, INamed
+        public class Style : ValidatableBase, IFindReplace, INamed, IPathNode
         {
             /// <summary>
             /// The TGD Style
@@ -1311,7 +1311,7 @@ namespace Jalvador.TGDLib
             /// <summary>
             /// Base class for Style Setters
             /// </summary>
-            public interface ISetter : IFindReplace, IValidatable
+            public interface ISetter : IFindReplace, IValidatable, IPathNode
             {
                 string SearchNodeName { get; }
 
@@ -1600,7 +1600,7 @@ namespace Jalvador.TGDLib
         /// <summary>
         /// What should occur when a key is pressed or released
         /// </summary>
-        public class KeyHook : ValidatableBase, IFindReplace, IValidatable
+        public class KeyHook : ValidatableBase, IFindReplace, IValidatable, IPathNode
         {
             public uint KeyCode;
             public ComponentDescriptor.Event UpEvent;

@@ -45,9 +45,8 @@ namespace Jalvador.TGDLib
                             reader.ReadXmlNode(TraverseTGDAttribHandler, TraverseTGDNodeHandler, OnTextValue);
                         else if (code == TGDTraverseCode.Cancel)
                             throw new OperationCanceledException();
-                        // The cast relies on TGDTraverseCode and XmlNodeReadResult sharing values
-                        // in the same order.
-                        return (XmlNodeReadResult) code;
+                        // Continue has read the element; Skip leaves it to be skipped.
+                        return code == TGDTraverseCode.Continue ? XmlNodeReadResult.Read : XmlNodeReadResult.Unknown;
                     }
                 }
                 finally

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.TGDLib.Properties;
 
 namespace Jalvador.TGDLib

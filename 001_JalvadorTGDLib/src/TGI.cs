@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Jalvador.TGDLib.Properties;
-using Jalvador.Base;
 
 namespace Jalvador.TGDLib {
     /// <summary>

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Text; // StringBuilder
 using System.Text.RegularExpressions;
 
-using Jalvador.Base; // JalvadorLib object model
-using Jalvador.Base.UI; // UI support library
 
 namespace Jalvador.TGDLib {
     public static class TypeCheckExtensions {

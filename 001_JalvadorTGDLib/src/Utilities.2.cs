@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.TGDLib
 {
@@ -47,7 +47,7 @@ namespace Jalvador.TGDLib
         /// the reference is unclosed or mismatched. '%' references close on the next '%', while '{'
         /// references close on '}' and may hold nested braces.
         /// </summary>
-        public static int GetUIRefEnd(string str, int refStart, int maxEnd, int depth, UIRefDetected notify)
+        public static int GetUIRefEnd(this string str, int refStart, int maxEnd, int depth = 0, UIRefDetected notify = null)
         {
             if (refStart >= maxEnd)
                 return -1;
@@ -277,7 +277,7 @@ namespace Jalvador.TGDLib
                 }
                 else
                 {
-                    propType = VariableType.Variable; // control referenced, any variable type allowed
+                    propType = VariableType.Invalid; // control referenced, any variable type allowed (VariableType has no "any")
                 }
             }
             return ok && atoms > 0;

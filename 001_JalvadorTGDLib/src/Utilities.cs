@@ -17,7 +17,7 @@ namespace Jalvador.TGDLib
         /// the refs, e.g. "  ab " with start 0 and length 5 becomes start 2, length 2. Nothing is
         /// trimmed for a null or empty string.
         /// </summary>
-        public static void TrimSpaces(string str, ref int startIndex, ref int length)
+        public static void TrimSpaces(this string str, ref int startIndex, ref int length)
         {
             // A negative length, or one running past the string end, is replaced by the whole
             // string length.
@@ -101,7 +101,7 @@ namespace Jalvador.TGDLib
         /// of the span are quotes, e.g. "\"ab\"" becomes start 1, length 2. Spans shorter than 2 or
         /// out of range are left unchanged.
         /// </summary>
-        public static void TrimQuotes(string str, ref int startIndex, ref int length)
+        public static void TrimQuotes(this string str, ref int startIndex, ref int length)
         {
             if (str == null || length < 2 || startIndex < 0
                 || length < 0 || startIndex + length > str.Length)

@@ -22,7 +22,22 @@ namespace Jalvador.BaseLib
         /// <summary>
         /// The entire reading should stop
         /// </summary>
-        Cancel
+        Cancel,
+
+        // Other names the readers of TGDLib and the HMI client use for the same three results.
+        Parsed = Read,
+        Done = Read,
+        Ok = Read,
+        OK = Read,
+        Success = Read,
+        NotFound = Unknown,
+        NotRead = Unknown,
+        ErrorUnknownAttributeOrElement = Unknown,
+        /// <summary>
+        /// Nothing was read: go on with the next node (the node is skipped).
+        /// </summary>
+        Continue = Unknown,
+        StopParsing = Cancel
     }
 
     /// <summary>
