@@ -41,10 +41,10 @@ namespace Jalvador.HMIClient
 
 		#region Settings (stored)
 
-		// connection
-		public string MCAddress = "192.168.0.250";
-		public string LocalAddress = "192.168.0.251";
-		public string Gateway = "192.168.0.1";
+		// connection: without a configuration, a controller (or simulator) on this machine
+		public string MCAddress = "127.0.0.1";
+		public string LocalAddress = "127.0.0.1";
+		public string Gateway = string.Empty;
 		public int Port = 10000;
 		/// <summary>Port of this HMI's own TECP server; 0: no server.</summary>
 		public int ServerPort = 0;

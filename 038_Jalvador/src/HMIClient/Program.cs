@@ -452,6 +452,9 @@ namespace Jalvador.HMIClient
                 }
             }
 
+            // the folder the designs fetched from the controller are kept in
+            Directory.CreateDirectory(config.TGDDirectory);
+
             Application.EnableVisualStyles();
             MainWindow = new JalvadorEngineForm(config, Size.Empty);
             Form form = CasingDLLHelper.LoadCasing(config, MainWindow);

@@ -203,9 +203,13 @@ namespace Jalvador.TECP
                             DataFormat.DF_TRIOSTRING, HMIFileName ?? string.Empty, DataFormat.DF_INT32, HMIFileSize, DataFormat.DF_INT32, PollTimeout);
                     case "CS":
                         return null;
+                    case "AR":
+                    case "AS":
+                        // asynchronous requests are answered when an event occurs; this server
+                        // raises none, so they stay pending
+                        return null;
                     case "PL":
                     case "TS":
-                    case "AR":
                         return Message(request.m_msgID, reply);
                     case "VI":
                         {
@@ -226,8 +230,10 @@ namespace Jalvador.TECP
                             }
                             return ParamBlockReply(request.m_msgID, reply, values);
                         }
+                    case "LP":
+                        return ListPrograms(request.m_msgID);
                     case "FG":
-                        return FileGet(request.m_msgID, Text(d, 3));
+                        return FileGet(request.m_msgID, Text(d, 3), d.Length > 1 && d[0].m_Value is bool && (bool)d[0].m_Value, Int(d, 1));
                     case "FH":
                         return FileNextBlock(request.m_msgID, Int(d, 0), Int(d, 1));
                     default:
@@ -246,12 +252,22 @@ namespace Jalvador.TECP
             return (d.Length > i && d[i].m_Value is int) ? (int)d[i].m_Value : 0;
         }
 
-        private byte[] FileGet(int msgID, string name)
+        /// <summary>
+        /// The first block of a file; when the client sent the CRC of its copy and it matches,
+        /// only "files are same" and the CRC.
+        /// </summary>
+        private byte[] FileGet(int msgID, string name, bool crcSent, int clientCrc)
         {
-            string path = Path.Combine(m_TGDDirectory ?? string.Empty, Path.GetFileName(name ?? string.Empty));
+            string path = LocalFile(name);
             if (!File.Exists(path))
             {
                 return Error(msgID, 3, "File not found: " + name);
+            }
+            UInt16 crc;
+            int fileCrc = Utilities.CalculateFileCrc(path, out crc) ? crc : 0;
+            if (crcSent && clientCrc == fileCrc)
+            {
+                return Message(msgID, "fg", DataFormat.DF_BOOL, true, DataFormat.DF_INT32, fileCrc);
             }
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             int handle = m_NextHandle++;
@@ -268,7 +284,7 @@ namespace Jalvador.TECP
             }
             return Message(msgID, "fg",
                 DataFormat.DF_BOOL, false, DataFormat.DF_INT32, 0, DataFormat.DF_INT32, handle, DataFormat.DF_BOOL, eof,
-                DataFormat.DF_INT32, size, DataFormat.DF_INT32, 0, DataFormat.DF_INT32, (int)File.GetAttributes(path),
+                DataFormat.DF_INT32, size, DataFormat.DF_INT32, fileCrc, DataFormat.DF_INT32, (int)File.GetAttributes(path),
                 DataFormat.DF_TIME, (long)(File.GetLastWriteTimeUtc(path) - new DateTime(1970, 1, 1)).TotalSeconds,
                 DataFormat.DF_RAW, block);
         }
@@ -291,12 +307,47 @@ namespace Jalvador.TECP
                 DataFormat.DF_BOOL, eof, DataFormat.DF_RAW, block);
         }
 
+        /// <summary>
+        /// The design folder's file for a controller file name, without its device ("RAM:")
+        /// and path.
+        /// </summary>
+        private string LocalFile(string name)
+        {
+            name = name ?? string.Empty;
+            name = name.Substring(name.LastIndexOf(':') + 1);
+            return Path.Combine(m_TGDDirectory ?? string.Empty, Path.GetFileName(name.Replace('\\', '/')));
+        }
+
         static byte[] ReadBlock(FileStream fs)
         {
             byte[] block = new byte[Constants.RAW_BLOCK_SIZE];
             int n = fs.Read(block, 0, block.Length);
             Array.Resize(ref block, Math.Max(n, 0));
             return block;
+        }
+
+        /// <summary>
+        /// The files of the design folder, listed as HMI design programs: name, type, source
+        /// size, code size, compiled, running.
+        /// </summary>
+        private byte[] ListPrograms(int msgID)
+        {
+            string[] files = Directory.Exists(m_TGDDirectory ?? string.Empty) ? Directory.GetFiles(m_TGDDirectory) : new string[0];
+            TECPStream data = new TECPStream(100);
+            data.EncodeByte((byte)DataFormat.DF_ARRAY);
+            data.EncodeInt32(files.Length);
+            data.EncodeInt32(6);
+            foreach (string file in files)
+            {
+                int size = (int)new FileInfo(file).Length;
+                EncodeValue(data, DataFormat.DF_TRIOSTRING, Path.GetFileName(file));
+                EncodeValue(data, DataFormat.DF_INT32, (int)TECPClient.ProgramType.hmiDesign);
+                EncodeValue(data, DataFormat.DF_INT32, size);
+                EncodeValue(data, DataFormat.DF_INT32, size);
+                EncodeValue(data, DataFormat.DF_BOOL, true);
+                EncodeValue(data, DataFormat.DF_BOOL, false);
+            }
+            return Frame(msgID, "lp", 1, data);
         }
 
         private static byte[] ParamBlockReply(int msgID, string reply, TECPParamBlockValue[] values)

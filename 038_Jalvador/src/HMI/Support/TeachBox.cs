@@ -5,31 +5,42 @@ using System.Windows.Forms;
 namespace Jalvador.HMI.Support
 {
     /// <summary>
-    /// The teach box of the operator panel: its LEDs. It is present only where a teach box
-    /// configuration file is given and found; otherwise IsInitialized stays false, LEDs read off
-    /// and setting them does nothing.
+    /// The panel's teach box module: the native device module (ECD: device id, licences,
+    /// design decryption) and the panel LEDs. It is initialized only when the native module
+    /// answers with the device id; until then designs are not loaded (DesignLicence) and the
+    /// LEDs read off. The optional configuration file is only checked for presence.
     /// </summary>
     internal static class TeachBox
     {
         public const int LED_COUNT = 8;
 
         private static readonly bool[] s_Leds = new bool[LED_COUNT];
-        private static Form s_Owner;
 
         public static bool IsInitialized { get; private set; }
 
         public static void Init(Form owner, string configFile)
         {
-            s_Owner = owner;
-            IsInitialized = !String.IsNullOrEmpty(configFile) && File.Exists(configFile);
             Array.Clear(s_Leds, 0, s_Leds.Length);
-            TelteRix.WriteLine("Teach box {0}", IsInitialized ? "initialized from " + configFile : "not present");
+            if (!String.IsNullOrEmpty(configFile) && !File.Exists(configFile))
+                TelteRix.WriteLine("Teach box configuration {0} not found", configFile);
+            try
+            {
+                byte[] id = new byte[128];
+                int size = id.Length;
+                IsInitialized = ECD_Helper.__tbox_get_id(id, ref size) == ECD_Status.ECD_OK;
+            }
+            catch (Exception ex)
+            {
+                // DllNotFoundException / EntryPointNotFoundException: the module is missing
+                IsInitialized = false;
+                TelteRix.WriteLine("Teach box module not available: " + ex.Message);
+            }
+            TelteRix.WriteLine("Teach box {0}", IsInitialized ? "initialized" : "not initialized");
         }
 
         public static void Shutdown()
         {
             IsInitialized = false;
-            s_Owner = null;
             Array.Clear(s_Leds, 0, s_Leds.Length);
         }
 

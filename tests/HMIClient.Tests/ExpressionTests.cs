@@ -1,0 +1,56 @@
+using System;
+using Jalvador.HMI.Support;
+using Xunit;
+
+namespace HMIClient.Tests
+{
+    /// <summary>
+    /// The HMI expression language as the pages evaluate it: Operation.ParseExpression and the
+    /// built-in functions (Func*).
+    /// </summary>
+    public class ExpressionTests
+    {
+        static object Eval(string expr)
+        {
+            IDataPoint dp = Operation.ParseExpression(expr, 0, expr.Length, null, false);
+            int session;
+            return dp.GetValue(out session);
+        }
+
+        [Fact]
+        public void StringFunctionsEvaluate()
+        {
+            Assert.Equal("he", Eval("LEFT(\"hello\",2)"));
+            Assert.Equal("llo", Eval("RIGHT(\"hello\",3)"));
+            Assert.Equal("ell", Eval("MID(\"hello\",1,3)"));
+            Assert.Equal("HELLO", Eval("UCASE(\"hello\")"));
+            Assert.Equal(5, Convert.ToInt32(Eval("LEN(\"hello\")")));
+        }
+
+        [Fact]
+        public void DecimalConstantsAreWholeNumbers()
+        {
+            // a plain decimal constant must keep all its digits (it was parsed as hexadecimal-style
+            // text without its first character)
+            Assert.Equal(42.0, Convert.ToDouble(Eval("42")));
+            Assert.Equal(7.0, Convert.ToDouble(Eval("ABS(-7)")));
+        }
+
+        [Fact]
+        public void ArithmeticAndConversions()
+        {
+            Assert.Equal(7.0, Convert.ToDouble(Eval("1+2*3")));
+            Assert.Equal(12.5, Convert.ToDouble(Eval("VAL(\"12.5\")")));
+            Assert.Equal(3.0, Convert.ToDouble(Eval("INT(3.9)")));
+            Assert.Equal(65.0, Convert.ToDouble(Eval("ASC(\"A\")")));
+            Assert.Equal("A", Eval("CHR(65)"));
+        }
+
+        [Fact]
+        public void InstrFindsSubstring()
+        {
+            Assert.Equal(2, Convert.ToInt32(Eval("INSTR(1,\"abcdef\",\"cd\")")));
+            Assert.Equal(-1, Convert.ToInt32(Eval("INSTR(\"abc\",\"x\")")));
+        }
+    }
+}
