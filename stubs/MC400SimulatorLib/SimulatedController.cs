@@ -23,6 +23,7 @@ namespace MC400SimulatorLib
         private int commandPort;
         private int textFileLoaderPort = -1;
         private int remotePort = -1;
+        private int hmiPort = -1;
 
         public SimulatedController(IPAddress address, int commandPort)
         {
@@ -54,6 +55,13 @@ namespace MC400SimulatorLib
             set { SetPort(ref remotePort, value); }
         }
 
+        /// <summary>The HMI port (TECP, see HmiServer): 0 picks a free one, -1 (default) leaves it off.</summary>
+        public int HmiPort
+        {
+            get { return hmiPort; }
+            set { SetPort(ref hmiPort, value); }
+        }
+
         /// <summary>What the controller reports as its VERSION.</summary>
         public string FirmwareVersion { get; set; }
 
@@ -82,6 +90,8 @@ namespace MC400SimulatorLib
                         textFileLoaderPort = Listen(textFileLoaderPort, AcceptTextFileLoader);
                     if (remotePort >= 0)
                         remotePort = Listen(remotePort, AcceptCommandLine);
+                    if (hmiPort >= 0)
+                        hmiPort = Listen(hmiPort, AcceptHmi);
                 }
                 catch
                 {
@@ -131,6 +141,13 @@ namespace MC400SimulatorLib
             var session = new TextFileLoaderSession(socket, memory);
             Track(session.Close, h => session.Closed += h);
             session.Start();
+        }
+
+        private void AcceptHmi(Socket socket)
+        {
+            var server = new HmiServer(socket, interpreter, memory);
+            Track(server.Close, h => server.Closed += h);
+            server.Start();
         }
 
         private void Track(Action close, Action<EventHandler> onClosed)

@@ -653,6 +653,7 @@ namespace SimulatorForm
                 {
                     controller.RemotePort = served_port("remote_port");
                     controller.TextFileLoaderPort = served_port("text_file_loader_port");
+                    controller.HmiPort = served_port("hmi_port");
                     controller.Start();
                     systemVersion = controller.FirmwareVersion;
                     controller_running = 1;
