@@ -42,7 +42,7 @@ namespace MC400Simulator.Tests
             Main main = new Main();
             try
             {
-                Assert.True(main.load_parameters(TestPorts.Arguments(mpe)));
+                Assert.True(main.load_parameters(TestPorts.Arguments(mpe, "/hmi_port=0")));
                 main.startToolStripMenuItem_Click(null, EventArgs.Empty);
                 Assert.True(WaitFor(() => Listening(mpe)));
 
