@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Jalvador.HMI.Support;
 using Jalvador.HMI.Controls;
 using Jalvador.HMI.Controls.Rendering;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Controls {
 

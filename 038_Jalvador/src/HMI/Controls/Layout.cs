@@ -10,6 +10,7 @@ using Jalvador.HMI.Support;
 using Jalvador.HMI.Controls;
 using System.Text;
 using Jalvador.HMI.Controls.Rendering;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Controls
 {

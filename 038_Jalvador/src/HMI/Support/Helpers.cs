@@ -72,11 +72,6 @@ namespace Jalvador.HMI.Support
 	}
 
 	/// <summary>
-	/// Indicate whether the expected result of an XML deserialization read is parsed or unknown
-	/// </summary>
-	public enum XmlNodeReadResult { Parsed, Unknown, Cancel }
-
-	/// <summary>
 	/// Values are meant to be combined bitwise, so a data point can report several content kinds at
 	/// once.
 	/// </summary>

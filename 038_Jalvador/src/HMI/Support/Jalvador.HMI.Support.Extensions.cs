@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using System.Xml;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 
 namespace Jalvador.HMI.Support

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Xml;
 using Jalvador.HMI.Controls;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Support
 {

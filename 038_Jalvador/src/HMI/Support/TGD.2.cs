@@ -11,6 +11,7 @@ namespace Jalvador.HMI.Support {
     using System.Collections.Generic;
     using System.Globalization;
     using System.Runtime.CompilerServices;
+    using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
     // the responsibility of the parse class contains three areas
     // 1) reading the GUI descriptional file (TGD*.xml)

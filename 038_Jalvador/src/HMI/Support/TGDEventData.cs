@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.HMI;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Support
 {

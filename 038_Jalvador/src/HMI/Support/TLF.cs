@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Xml;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Support
 {

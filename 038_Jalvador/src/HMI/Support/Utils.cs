@@ -13,6 +13,7 @@ using Jalvador.TECP;
 using Jalvador.HMI;
 using System.Linq;
 using HMI = Jalvador.HMI;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Support
 {

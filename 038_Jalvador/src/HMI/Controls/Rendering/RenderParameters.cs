@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml;
 
 using Jalvador.HMI.Support;
+using XmlNodeReadResult = Jalvador.BaseLib.XmlNodeReadResult;
 
 namespace Jalvador.HMI.Controls.Rendering {
 	public class PaintColor {
