@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Xml;
+using Jalvador.BaseLib;
 using Jalvador.HMI.Support;
 using Jalvador.TGDLib;
 using Xunit;
