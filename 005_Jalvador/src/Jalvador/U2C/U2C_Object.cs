@@ -7,7 +7,7 @@ namespace Jalvador.U2C
     /// Wraps one native instance handle. A handle of 0 means the instance was released or detached.
     /// Members that copy the handle under the lock treat 0 as invalid.
     /// </summary>
-    public class U2C_Object: IDisposable
+    public partial class U2C_Object: IDisposable
     {
         public System.Int32 Instance
         {

@@ -176,7 +176,7 @@ namespace Jalvador.U2C
 	/// <summary>
 	/// Type metainfo
 	/// </summary>
-	public class U2C_TypeInfo: IDisposable
+	public partial class U2C_TypeInfo: IDisposable
 	{
 		internal unsafe U2N_TypeInfo* TypeInfo() { return _ti; }
 

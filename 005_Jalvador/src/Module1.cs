@@ -1,0 +1,21 @@
+using System;
+
+/// <summary>
+/// Module-level functions of the bridge.
+/// </summary>
+internal static class Module1
+{
+    /// <summary>
+    /// First native API version that refreshes one cached image (U2N_UpdateCachedImage); API 1.0
+    /// only drops the whole cache.
+    /// </summary>
+    private static readonly Version UpdateCachedImageApiVersion = new Version(1, 1);
+
+    /// <summary>
+    /// Whether the native API of that version can update a single cached image.
+    /// </summary>
+    internal static bool fc(Version apiVersion)
+    {
+        return apiVersion != null && apiVersion >= UpdateCachedImageApiVersion;
+    }
+}
