@@ -12,7 +12,6 @@ using System.Windows;
 using Microsoft.VisualBasic.ApplicationServices;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Properties;
-using Jalvador.MotionPerfect.ProjectInterfaces;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Application = System.Windows.Application;

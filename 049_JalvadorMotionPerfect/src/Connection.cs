@@ -5,10 +5,10 @@ using System.Text;
 using System.Threading;
 using FtpLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using Jalvador.SharedLibrary.Properties;
 using Logger = Jalvador.SharedLibrary.Logger;
 
@@ -62,9 +62,9 @@ namespace Jalvador.MotionPerfect
     /// </summary>
     public Connection()
     {
-      this.ProgramTransferMode = ProgramProtocol.ProgramTransferType_t.ZIPPED;
+      this.ProgramTransferMode = ProgramProtocol.ProgramTransferType_t.fast;
       this.Events = new CommEvents();
-      this.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_RAW_DATA, new EventHandler<JalvadorEventArgs>(this.OnRawData));
+      this.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.monitorChannelRaw, new EventHandler<JalvadorEventArgs>(this.OnRawData));
     }
 
     public void Connect(
@@ -106,7 +106,7 @@ namespace Jalvador.MotionPerfect
               CancelableOperation.Progress.LogMessage(string.Format(StringTable.StrFormatConnAttempt_X, (object) (index + 1U)));
             // The returned handle is not kept, but its constructor has already added it to
             // _capLocks, so the commands capability stays recorded as open.
-            if (this.OpenCapability(CommunicationsCapability_t.CAPS_COMMANDS, context) != null)
+            if (this.OpenCapability(CommunicationsCapability_t.mpe, context) != null)
               break;
             if (index == maxConnectionAttempts - 1U)
               throw new ApplicationException(StringTable.ErrEstablishConnection);
@@ -152,8 +152,8 @@ namespace Jalvador.MotionPerfect
         // after disconnect does nothing.
         if (this._comm == null || !this._capLocks.Contains(capabilityLock))
           return;
-        CommunicationsCapability_t capability1 = CommunicationsCapability_t.CAPS_NONE;
-        CommunicationsCapability_t capability2 = CommunicationsCapability_t.CAPS_NONE;
+        CommunicationsCapability_t capability1 = CommunicationsCapability_t.none;
+        CommunicationsCapability_t capability2 = CommunicationsCapability_t.none;
         foreach (Connection.CapabilityLock capLock in this._capLocks)
         {
           capability1 |= capLock.Capability;
@@ -178,7 +178,7 @@ namespace Jalvador.MotionPerfect
           if (this.IsConnected)
           {
             this._capLocks.Clear();
-            this._comm.Close(CommunicationsCapability_t.CAPS_ALL);
+            this._comm.Close(CommunicationsCapability_t.all);
             this._comm.cancel = true;
           }
         }
@@ -201,7 +201,7 @@ namespace Jalvador.MotionPerfect
       get
       {
         CommunicationsPort comm = this._comm;
-        return comm != null && comm.IsAnyOpen(CommunicationsCapability_t.CAPS_ALL);
+        return comm != null && comm.IsAnyOpen(CommunicationsCapability_t.all);
       }
     }
 
@@ -210,7 +210,7 @@ namespace Jalvador.MotionPerfect
       get
       {
         CommunicationsPort comm = this._comm;
-        return comm != null && comm.GetChannelMode() != ChannelMode_t.COMM_TEXT_MODE;
+        return comm != null && comm.GetChannelMode() != ChannelMode_t.off;
       }
     }
 
@@ -246,14 +246,14 @@ namespace Jalvador.MotionPerfect
         context.PollTimeoutMilliSeconds = 250;
         int tickCount = Environment.TickCount;
         // Stops early when a read fails or returns empty text, which reports not flooding.
-        while (!context.IsExpired && this._comm.Read(Channel_t.CHANNEL_ALL, out length, (ICommunicationsContext) context) && length.Length > 0)
+        while (!context.IsExpired && this._comm.Read(Channel_t.channelDefault, out length, (ICommunicationsContext) context) && length.Length > 0)
         {
           if (length.IndexOf("Compiling", StringComparison.OrdinalIgnoreCase) >= 0 || length.IndexOf("Linking", StringComparison.OrdinalIgnoreCase) >= 0)
           {
             if (!flag)
             {
               flag = true;
-              Logger.LogMessage(LogMessageType.TYPE_INFO, StringTable.StrBootSequenceDetected_WaitingToComplete___);
+              Logger.LogMessage(LogMessageType.Message, StringTable.StrBootSequenceDetected_WaitingToComplete___);
               Progress.LogMessage(StringTable.StrBootSequenceDetected_WaitingToComplete___);
             }
             if (Environment.TickCount - tickCount < 10000)
@@ -262,7 +262,7 @@ namespace Jalvador.MotionPerfect
         }
         if (context.IsExpired & flag)
         {
-          Logger.LogMessage(LogMessageType.TYPE_CRITICAL, StringTable.StrBootSequenceIsTakingTooMuchTime_GivingUp___);
+          Logger.LogMessage(LogMessageType.CriticalError, StringTable.StrBootSequenceIsTakingTooMuchTime_GivingUp___);
           Progress.LogMessage(StringTable.StrBootSequenceIsTakingTooMuchTime_GivingUp___);
         }
         return context.IsExpired;
@@ -297,7 +297,7 @@ namespace Jalvador.MotionPerfect
         context.InitTimeout(500);
         for (int index1 = 1; index1 <= retryCount; ++index1)
         {
-          if (!this._comm.Write(Channel_t.CHANNEL_ALL, command, (ICommunicationsContext) context))
+          if (!this._comm.Write(Channel_t.channelDefault, command, (ICommunicationsContext) context))
             throw new ApplicationException(StringTable.ErrSendCmdString + command);
           // The deadline is compared with TickCount directly, so a TickCount wrap can end the wait
           // early or stretch it.
@@ -308,7 +308,7 @@ namespace Jalvador.MotionPerfect
           {
             context.InitTimeout(500);
             int length;
-            if (!this._comm.Read(Channel_t.CHANNEL_ALL, out data, out length, (ICommunicationsContext) context))
+            if (!this._comm.Read(Channel_t.channelDefault, ref data, out length, (ICommunicationsContext) context))
               throw new ApplicationException(Localizable.ErrReceiveCmdResponseTimeout);
             if (length == 0)
             {
@@ -365,7 +365,7 @@ namespace Jalvador.MotionPerfect
       {
         if (!this.IsConnected)
           return false;
-        ChannelMode_t mode = enable ? ChannelMode_t.COMM_BINARY_MODE : ChannelMode_t.COMM_TEXT_MODE;
+        ChannelMode_t mode = enable ? ChannelMode_t.on : ChannelMode_t.off;
         if (internalOnly)
         {
           this._comm.SetInternalChannelMode(mode, sync);
@@ -478,26 +478,26 @@ namespace Jalvador.MotionPerfect
       {
         try
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_FTP_TRANSFER_BEGIN));
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_PROGRESS_REPORT, StringTable.StrInitiateFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressCreate));
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrInitiateFTPTransfer_));
           ftpConnection.Open();
           ftpConnection.Login();
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_PROGRESS_REPORT, StringTable.StrBeginFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrBeginFTPTransfer_));
           // Without a directory the file goes to the login's default directory.
           if (!string.IsNullOrEmpty(directory))
             ftpConnection.SetCurrentDirectory(directory);
           ftpConnection.PutFile(fileName, destination);
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_PROGRESS_REPORT, StringTable.StrCompletedFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrCompletedFTPTransfer_));
         }
         catch (Exception ex)
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_PROGRESS_REPORT, ex.Message));
-          Logger.LogMessage(LogMessageType.TYPE_CRITICAL, ex.Message, ex);
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, ex.Message));
+          Logger.LogMessage(LogMessageType.CriticalError, ex.Message, ex);
           return false;
         }
         finally
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.UI_EVENT_FTP_TRANSFER_END));
+          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressDestroy));
         }
       }
       return true;
@@ -537,13 +537,13 @@ namespace Jalvador.MotionPerfect
     {
       switch (state)
       {
-        case ConnectionState.IDE_STATE_DIRECT_MODE:
+        case ConnectionState.ConnDirect:
           return StringTable.ttDirectMode;
-        case ConnectionState.IDE_STATE_TOOL_MODE:
+        case ConnectionState.ConnTool:
           return StringTable.ttToolMode;
-        case ConnectionState.IDE_STATE_SYNC_MODE:
+        case ConnectionState.ConnSync:
           return StringTable.ttSyncMode;
-        case ConnectionState.IDE_STATE_DISCONNECTED:
+        case ConnectionState.Disconnected:
           return StringTable.ttDisconnected;
         default:
           return (string) null;
@@ -554,7 +554,7 @@ namespace Jalvador.MotionPerfect
     {
       // The message is built lazily on the logger's thread, with control characters made readable
       // and a Tx or Rx prefix.
-      DiagnosticEventsLogger.Instance.AsyncAddEvent(NativeDiagnosticsEvents.IDDiagCommsTransmitReceive, (Func<string>) (() => string.Format("{0}: {1}", e.eventDirection == CommunicationsLibrary.ChannelDirection_t.CHANNEL_DIRECTION_TX ? (object) "Tx" : (object) "Rx", (object) ASCIIControlCharsConverter.Convert(e.eventRawBuffer, e.eventRawBufferOffset, e.eventRawBufferCount))));
+      DiagnosticEventsLogger.Instance.AsyncAddEvent(NativeDiagnosticsEvents.IDDiagCommsTransmitReceive, (Func<string>) (() => string.Format("{0}: {1}", e.eventDirection == CommunicationsLibrary.ChannelDirection_t.PcToController ? (object) "Tx" : (object) "Rx", (object) ASCIIControlCharsConverter.Convert(e.eventRawBuffer, e.eventRawBufferOffset, e.eventRawBufferCount))));
     }
 
     private class CapabilityLock : IDisposable

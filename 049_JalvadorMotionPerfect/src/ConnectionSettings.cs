@@ -161,7 +161,7 @@ namespace Jalvador.MotionPerfect
             // These defaults apply to every new instance, including the one built by
             // CreateFromParams before its fields are replaced.
             Port = "COM1";
-            PortMode = PortMode_t.BAUD_115200;
+            PortMode = PortMode_t.normal;
         }
 
         #region Properties

@@ -5,7 +5,6 @@ using System.Drawing;
 using Windows.Native;
 using static Windows.Native.User32;
 using static Windows.Native.GDIWrapper;
-using static Windows.Native.GDIPlusWrapper;
 using System.Reflection;
 using System.IO;
 
