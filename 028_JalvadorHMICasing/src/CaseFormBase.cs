@@ -168,9 +168,12 @@ namespace Jalvador.HMI.Casing
             }
 
             FieldInfo fiData = mi.GetType().GetField("data", BindingFlags.Instance | BindingFlags.NonPublic);
-            var data = fiData.GetValue(mi);
-            var fi = data.GetType().GetField("onClick", BindingFlags.Instance | BindingFlags.NonPublic);
-            Delegate click = fi.GetValue(data) as Delegate;
+            var data = fiData?.GetValue(mi);
+            var fi = data?.GetType().GetField("onClick", BindingFlags.Instance | BindingFlags.NonPublic);
+            // Mono keeps the handlers in the component's event list, under MenuItem's static ClickEvent key.
+            var events = fi == null ? (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mi) : null;
+            var clickKey = fi == null ? typeof(MenuItem).GetField("ClickEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) : null;
+            Delegate click = fi != null ? fi.GetValue(data) as Delegate : events[clickKey];
 
             ToolStripMenuItem newItem = new ToolStripMenuItem(mi.Text);
 
@@ -183,7 +186,10 @@ namespace Jalvador.HMI.Casing
                 }
                 // The old item's click delegate is cleared after the handlers are moved over, so a
                 // handler is not kept on both items.
-                fi.SetValue(data, null);
+                if (fi != null)
+                    fi.SetValue(data, null);
+                else
+                    events[clickKey] = null;
             }
 
             foreach (MenuItem subMi in mi.MenuItems)

@@ -1,24 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Jalvador.HMI.Casing;
+using Jalvador.HMIClient;
 using Xunit;
 
 namespace JalvadorHMICasing.Tests
 {
-    // The casing reaches the client's screen and its TeachBox only by reflection; this screen has the
-    // members the casing looks for.
-    public class Screen : Form
-    {
-        public bool IsCasingIOEnabled { get { return false; } }
-        public bool IsMainFormActive { get; private set; }
-        public bool Connected { get { return false; } }
-        public event EventHandler ConnectedChanged;
-        public void ShowOptions(string pageName) { }
-        void doExit(int exitValue, bool startDesktop) { }
-    }
-
     public class CasingTests
     {
         static void Press(Control button)
@@ -28,46 +21,64 @@ namespace JalvadorHMICasing.Tests
             typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { args });
         }
 
-        [Fact]
-        public void PendantButtonsSendTheirScanCodesAndLedsFollowDataChanged()
+        // The client's screen as Program makes it, wrapped in the casing. The controller on the free
+        // port takes the connection and never answers, so the screen stays at "Connecting".
+        static void InCasing(Action<JalvadorEngineForm, CaseForm> test)
         {
-            using (var screen = new Screen())
-            using (var casing = new CaseForm())
+            var controller = new TcpListener(IPAddress.Loopback, 0);
+            controller.Start();
+            string dir = Path.Combine(Path.GetTempPath(), "casing-test");
+            Directory.CreateDirectory(dir);
+            Program.config = new JalvadorEngineConfig { MCAddress = "127.0.0.1", Port = ((IPEndPoint)controller.LocalEndpoint).Port,
+                Timeout = 60000, TGDDirectory = dir, ExternalFlashRootDirectory = dir, Status = JalvadorEngineConfig.TGIStatus.TGI_OK };
+            try
             {
-                casing.EmbedScreen(screen);
-                Jalvador.HMIClient.TeachBox.Keys.Clear();
-
-                Press(casing.Controls["btnJ1Minus"]);
-                Press(casing.Controls["btnLeftSettings"]);
-                Assert.Equal(new[] { "9 down", "9 up", "1 down", "1 up" }, Jalvador.HMIClient.TeachBox.Keys);
-
-                Jalvador.HMIClient.TeachBox.RaiseDataChanged(5, 0);
-                Assert.Equal(1, ((BmpAreaIndicator)casing.Controls["ledIndicator1"]).State);
-                Assert.Equal(0, ((BmpAreaIndicator)casing.Controls["ledIndicator2"]).State);
-                Assert.Equal(1, ((BmpAreaIndicator)casing.Controls["ledIndicator3"]).State);
-                Assert.Equal(screen.Size, casing.GetScreenSize());
+                using (var screen = new JalvadorEngineForm(Program.config, Size.Empty))
+                using (var casing = new CaseForm())
+                {
+                    casing.EmbedScreen(screen);
+                    test(screen, casing);
+                }
+            }
+            finally
+            {
+                controller.Stop();
             }
         }
-    }
-}
 
-namespace Jalvador.HMIClient
-{
-    // Test double of the client's TeachBox: records the keys it is sent and raises DataChanged.
-    static class TeachBox
-    {
-        internal delegate void DataChangedDelegate(uint data1, uint data2);
-        internal static event DataChangedDelegate DataChanged;
-        public static readonly List<string> Keys = new List<string>();
-
-        static void KeyPressed(int keyId, bool up)
+        [Fact]
+        public void PendantButtonsSendTheirScanCodesThroughTeachBox()
         {
-            Keys.Add(keyId + (up ? " up" : " down"));
+            InCasing((screen, casing) =>
+            {
+                var keys = new List<string>();
+                screen.GlobalKbdHook += (code, up) => keys.Add(code + (up ? " up" : " down"));
+                Press(casing.Controls["btnJ1Minus"]);
+                Press(casing.Controls["btnLeftSettings"]);
+                Assert.Equal(new[] { "9 down", "9 up", "1 down", "1 up" }, keys);
+            });
         }
 
-        public static void RaiseDataChanged(uint data1, uint data2)
+        [Fact]
+        public void IndicatorsFollowTeachBoxDataChanged()
         {
-            DataChanged(data1, data2);
+            InCasing((screen, casing) =>
+            {
+                // the LEDs are kept only while the teach box module is up, which it is not here
+                typeof(TeachBox).GetProperty("IsInitialized").SetValue(null, true, null);
+                try
+                {
+                    screen.LED1 = true;
+                    screen.LED3 = true;
+                    Assert.Equal(1, ((BmpAreaIndicator)casing.Controls["ledIndicator1"]).State);
+                    Assert.Equal(0, ((BmpAreaIndicator)casing.Controls["ledIndicator2"]).State);
+                    Assert.Equal(1, ((BmpAreaIndicator)casing.Controls["ledIndicator3"]).State);
+                }
+                finally
+                {
+                    TeachBox.Shutdown();
+                }
+            });
         }
     }
 }

@@ -642,5 +642,14 @@ namespace Jalvador.HMIClient {
                 VarChanged(varName, varValue);
         }
         public event GlobalKeyHookHandler GlobalKbdHook;
+        /// <summary>
+        /// A teach box key (TeachBox.KeyPressed, a casing's key): reported to GlobalKbdHook, then
+        /// handed to the key hooks of the selected page and its panels on the UI thread.
+        /// </summary>
+        internal void TeachBoxKey(uint keyCode, bool keyUp) {
+            if (GlobalKbdHook != null)
+                GlobalKbdHook(keyCode, keyUp);
+            Invoke_Event(delegate(IAsyncEventsProvider h) { h.HandleKeyHook(keyCode, keyUp); });
+        }
     }
 }

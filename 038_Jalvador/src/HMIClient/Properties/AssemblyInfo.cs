@@ -7,3 +7,4 @@ using Jalvador.SharedCode;
 [assembly: AssemblyVersion(VersionInfo.Version)]
 [assembly: AssemblyFileVersion(VersionInfo.Version)]
 [assembly: InternalsVisibleTo("HMIClient.Tests")]
+[assembly: InternalsVisibleTo("JalvadorHMICasing.Tests")]
