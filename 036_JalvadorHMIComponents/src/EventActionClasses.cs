@@ -4,7 +4,7 @@ using Jalvador.BaseLib;
 using System.Windows.Input;
 using Jalvador.TGDLib;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.HMIComponents
 {

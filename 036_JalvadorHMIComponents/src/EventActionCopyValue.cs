@@ -78,7 +78,7 @@ namespace Jalvador.HMIComponents
         {
             if (_source is MCSourceToFixedControlProperty)
             {
-                (_source as MCSourceToFixedControlProperty).AllowControlReference = _target?.ValueType == MCSourceValueType.String;
+                (_source as MCSourceToFixedControlProperty).AllowControlReference = _target?.ValueType == Jalvador.CommunicationsLibrary.EDPROG.VariableType.String;
             }
         }
         #endregion [Private Method]

@@ -4,9 +4,9 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Group = System.Text.RegularExpressions.Group;
 using System.Windows.Forms;
 using Jalvador.HMIComponents.Properties;
-using Jalvador.UI.Localization;
 using Jalvador.SharedLibrary;
 using System.ComponentModel;
 using Jalvador.BaseLib;
@@ -76,11 +76,11 @@ namespace Jalvador.HMIComponents
             }
             else if (Utilities.IsIdentifier(_controlName) || Parser.IsPageAndCtrlRef(_controlName))
             {
-                HasValidControlName =  validator.HasPanel(_controlName, out error);
+                HasValidControlName =  validator.HasPanel(_controlName, _error);
             }
             else
             {
-                HasValidControlName = _commandValidationCache.ValidateCommand(validator, _controlName, contextControlName, true, out error);
+                HasValidControlName = _commandValidationCache.ValidateCommand(validator, _controlName, contextControlName, true, _error);
             }
 
             // The action is valid only when a type is chosen and the name check passed.

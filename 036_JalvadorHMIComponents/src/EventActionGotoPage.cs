@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using Group = System.Text.RegularExpressions.Group;
 using System.Linq;
 using Jalvador.BaseLib;
 using Jalvador.TGDLib;
@@ -118,7 +119,7 @@ namespace Jalvador.HMIComponents
 			RefSpan span = default(RefSpan);
 			// For a page reference such as ':"Main"' three characters are stripped: the leading
 			// ':' and both quotes. This leaves Main.
-			if (Utilities.DetectUIReferenceAt(s, name_grp.Index, name_grp.Length, false, ref span) == Utilities.UIRefKind.PageReference)
+			if (Utilities.DetectUIReferenceAt(s, name_grp.Index, name_grp.Length, false, ref span) == Utilities.UIRefKind.Page)
 			{
 				name = s.Substring(name_grp.Index + 1, name_grp.Length - (":\"\"".Length));
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing.Design;
 using System.Text;
 using System.Text.RegularExpressions;
+using Group = System.Text.RegularExpressions.Group;
 using Jalvador.TGDLib;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.BaseLib;
@@ -257,7 +258,7 @@ namespace Jalvador.HMIComponents
                 Match m = _pattern.Match(s, start, count);
                 if (m.Success)
                 {
-                    MCSourceBase mcTargetSource = MCSourceBase.FromExpression(m.Groups["target"].Value);
+                    MCSourceBase mcTargetSource = MCSourceBase.FromExpression(m.Groups["target"].Value, 0);
                     if (mcTargetSource != null)
                     {
                         int valueStart = m.Groups["value"].Index;
@@ -439,7 +440,7 @@ namespace Jalvador.HMIComponents
                 else
                 {
                     // Non-numeric targets always append a quoted string, whatever Operation holds.
-                    return _target.ToExecWrite(_target.ToExecRead() + '+' + '"' + Utilities.EscapeSpecialChars(Value) + '"');
+                    return _target.ToExecWrite(_target.ToExecRead() + '+' + '"' + Utilities.EscapeSpecialChars(Value, false) + '"');
                 }
             }
         }

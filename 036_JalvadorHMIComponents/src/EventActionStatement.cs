@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
+using Group = System.Text.RegularExpressions.Group;
+using GroupCollection = System.Text.RegularExpressions.GroupCollection;
 using Jalvador.TGDLib;
 using Jalvador.HMIComponents.Properties;
 
@@ -64,7 +66,7 @@ namespace Jalvador.HMIComponents
         {
             // Unknown and Max act as sentinels: only values strictly between them are statement
             // types. ValidateNodeData applies the same range test.
-            get { return _type > StatementType.Unknown && _type < StatementType.Max; }
+            get { return _type > StatementType.None && _type < StatementType.Last; }
         }
 
         /// <summary>
@@ -370,7 +372,7 @@ namespace Jalvador.HMIComponents
 
             // With an invalid type the flags keep their previous values and only this error is
             // reported.
-            if (_type <= StatementType.Unknown || _type >= StatementType.Max)
+            if (_type <= StatementType.None || _type >= StatementType.Last)
             {
                 AddError(String.Format(Localizable.StrInvalidStatementType_0_, _type));
                 bRes = false;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
 

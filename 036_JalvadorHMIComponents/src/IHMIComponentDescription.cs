@@ -3,6 +3,7 @@ namespace Jalvador.HMIComponents
     using System;
     using Jalvador.HMIComponents.Editor;
     using Jalvador.TGDLib;
+    using OwnResources = Jalvador.HMIComponents.Editor.Resources;
 
     /// <summary>
     /// Holds information describing a HMI component that is to be added to source

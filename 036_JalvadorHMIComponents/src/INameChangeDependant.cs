@@ -5,6 +5,6 @@ namespace Jalvador.HMIComponents
     /// <summary>
     /// Lets an object update stored control names when a control is renamed.
     /// </summary>
-    void ApplyControlNameChange(string oldName, string newName);
+    bool ApplyControlNameChange(string oldName, string newName);
   }
 }

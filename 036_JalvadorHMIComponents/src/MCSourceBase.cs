@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.BaseLib;
 using Jalvador.TGDLib;
 
@@ -85,7 +85,7 @@ namespace Jalvador.HMIComponents
                             source = match.Groups["lf"].Value;
                             // For a local function only the name is checked; the arguments are not
                             // resolved.
-                            output = validatorContext.MC.IsLocalFunction(source); // ...don't try binding resolution on function or ui string
+                            output = validatorContext.MC.IsLocalFunction(source, true); // ...don't try binding resolution on function or ui string
                         }
                         else
                         {
@@ -236,13 +236,13 @@ namespace Jalvador.HMIComponents
         // IPathNode
         //
         public override IPathNode NextPathNode(SearchPath.Node node) => null; // we don't participate in this
-        public override TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location) => TraverseResult.TraverseNext;
+        public override TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location) => TraverseResult.Continue;
         //
         // Helper properties
         //
-        public virtual bool IsArrayValueType => ValueType.HasFlag((VariableType)VariableType.ARRAY);
-        public virtual bool IsNumericValueType => ValueType == VariableType.REAL || ValueType == VariableType.INTEGER;
-        public virtual bool IsStringValueType => ValueType == VariableType.STRING;
+        public virtual bool IsArrayValueType => ValueType.HasFlag((VariableType)VariableType._F_Array);
+        public virtual bool IsNumericValueType => ValueType == VariableType.Numeric || ValueType == VariableType.Boolean;
+        public virtual bool IsStringValueType => ValueType == VariableType.String;
         //
         // Helper Methods
         //

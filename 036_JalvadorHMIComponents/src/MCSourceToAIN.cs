@@ -2,7 +2,7 @@ namespace Jalvador.HMIComponents
 {
     using System.Text.RegularExpressions;
 
-    using Jalvador.CommunicationsLibrary.EDPROG;
+    using static Jalvador.CommunicationsLibrary.EDPROG;
     using Jalvador.TGDLib;
 
     using _String = System.String;

@@ -3,14 +3,12 @@ using System.Windows;
 using System.Text.RegularExpressions;
 
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.Editor;
 
-using TGXML = Jalvador.TGDLib.Properties.XmlParser;
 using Properties = Jalvador.HMIComponents.Properties;
 
 namespace Jalvador.HMIComponents
 {
-	public class MCSourceToControlProperty : MCSourceBase, INameChangeDependant
+	public class MCSourceToFixedControlProperty : MCSourceBase, INameChangeDependant
 	{
 		#region Implementation
 
@@ -22,6 +20,9 @@ namespace Jalvador.HMIComponents
 		private bool _isGlobalVar;
 
 		public const string PageRef = ":";
+
+		// A control property is set whole, never bit by bit.
+		public override bool CanSetBit => false;
 
 		/// <summary>
 		/// An EDIT file control name.
@@ -248,14 +249,14 @@ namespace Jalvador.HMIComponents
 
 			bool isGlobal = false;
 			bool isControl = false;
-			Jalvador.CommunicationsLibrary.EDPROG.VariableType valueType = Jalvador.CommunicationsLibrary.EDPROG.VariableType.Byte;
+			Jalvador.CommunicationsLibrary.EDPROG.VariableType valueType = Jalvador.CommunicationsLibrary.EDPROG.VariableType.Invalid;
             bool isPropNameEmpty = string.IsNullOrEmpty(PropertyName);
 
 			// A global variable can match only when there is no property part. "name.prop" always
 			// resolves against a control.
 			if (isPropNameEmpty)
 			{
-				isGlobal = validator.MC.HasGlobalHMIVariable(ctrlName, out valueType);
+				isGlobal = validator.MC.HasGlobalHmiVariable(ctrlName, out valueType);
 			}
 
 			// The control lookup runs only when the name is not a global, so a global shadows a
@@ -348,7 +349,7 @@ namespace Jalvador.HMIComponents
 			Match m;
 			if (!(m = _regexMCSourceParser.Match(mcSource)).Success)
 				return null;
-			MCSourceToControlProperty mcs = new MCSourceToControlProperty();
+			MCSourceToFixedControlProperty mcs = new MCSourceToFixedControlProperty();
 			mcs.ControlName = m.Groups[2].Value;
 			mcs.PropertyName = m.Groups[3].Value;
 			// Group 4 holds only digits.
@@ -367,7 +368,7 @@ namespace Jalvador.HMIComponents
 			Match m;
 			if (!(m = _regexBASICSourceParser.Match(s, start)).Success)
 				return null;
-			MCSourceToControlProperty mcs = new MCSourceToControlProperty();
+			MCSourceToFixedControlProperty mcs = new MCSourceToFixedControlProperty();
 			mcs.ControlName = m.Groups[2].Value;
 			mcs.PropertyName = m.Groups[3].Value;
 			if (m.Groups[4].Success)

@@ -4,7 +4,7 @@ namespace Jalvador.HMIComponents
     using System.Linq;
     using System.Text.RegularExpressions;
 
-    using Jalvador.CommunicationsLibrary.EDPROG;
+    using static Jalvador.CommunicationsLibrary.EDPROG;
     using Jalvador.TGDLib;
 
     using static Jalvador.SharedLibrary.Known;

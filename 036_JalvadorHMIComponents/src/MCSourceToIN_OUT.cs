@@ -3,7 +3,7 @@ namespace Jalvador.HMIComponents
     using System;
     using System.Text.RegularExpressions;
 
-    using Jalvador.CommunicationsLibrary.EDPROG;
+    using static Jalvador.CommunicationsLibrary.EDPROG;
     using Jalvador.TGDLib;
 
     using Localizable = Jalvador.HMIComponents.Properties.Localizable;

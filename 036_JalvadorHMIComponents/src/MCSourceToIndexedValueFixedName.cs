@@ -19,7 +19,7 @@ namespace Jalvador.HMIComponents
         {
             // indexed access represents a numeric value, always
             HasValidValueType = true;
-            ValueType = CommunicationsLibrary.EDPROG.VariableType.deftypeNumeric;
+            ValueType = CommunicationsLibrary.EDPROG.VariableType.Numeric;
         }
 
         bool _hasValidName;

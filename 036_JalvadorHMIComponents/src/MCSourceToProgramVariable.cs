@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Group = System.Text.RegularExpressions.Group;
 
 using Jalvador.TGDLib;
-using Jalvador.TGD;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.HMIComponents
 {
@@ -161,7 +161,7 @@ namespace Jalvador.HMIComponents
             {
                 // An element of a string array is a string, so with an index set the array type
                 // reports as a string type.
-                return base.IsStringValueType || ((ValueType == (VariableType.deftypeArrayType | VariableType.deftypeString)) && (_arrayIndex != null));
+                return base.IsStringValueType || ((ValueType == (VariableType._F_Array | VariableType.String)) && (_arrayIndex != null));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Jalvador.HMIComponents
             {
                 // An element of a numeric array (also a numeric-and-string array) is numeric once
                 // an index is set, which also makes CanSetBit true for it.
-                return base.IsNumericValueType || ((ValueType == (VariableType.deftypeArrayType | VariableType.deftypeNumeric) || ValueType == (VariableType.deftypeArrayType | VariableType.deftypeNumeric | VariableType.deftypeString)) && (_arrayIndex != null));
+                return base.IsNumericValueType || ((ValueType == (VariableType._F_Array | VariableType.Numeric) || ValueType == (VariableType._F_Array | VariableType.Numeric | VariableType.String)) && (_arrayIndex != null));
             }
         }
 
@@ -208,17 +208,17 @@ namespace Jalvador.HMIComponents
                     NotifyPropertyChanged("ArrayIndex");
                     // The Is*ValueType getters depend on whether an index is set, so bound
                     // controls are told to re-read them.
-                    if (ValueType.HasFlag(VariableType.deftypeArrayType))
+                    if (ValueType.HasFlag(VariableType._F_Array))
                     {
                         // update this indirectly dependent property because its value most probably has changed
                         NotifyPropertyChanged("IsArrayValueType");
                     }
-                    if (ValueType == (VariableType.deftypeArrayType | VariableType.deftypeNumeric))
+                    if (ValueType == (VariableType._F_Array | VariableType.Numeric))
                     {
                         // update this indirectly dependent property because its value most probably has changed
                         NotifyPropertyChanged("IsNumericValueType");
                     }
-                    if (ValueType == (VariableType.deftypeArrayType | VariableType.deftypeString))
+                    if (ValueType == (VariableType._F_Array | VariableType.String))
                     {
                         // update this indirectly dependent property because its value most probably has changed
                         NotifyPropertyChanged("IsStringValueType");
@@ -232,12 +232,12 @@ namespace Jalvador.HMIComponents
         {
             // A plain string or a variable without dimension sizes takes no index, and a length of
             // zero clears ArrayIndex.
-            if (var == null || var.dimension_size == null || var.type == VariableType.deftypeString)
+            if (var == null || var.dimension_size == null || var.type == VariableType.String)
             {
                 InitArrayIndexing(0);
                 return;
             }
-            if (var.type == (VariableType.deftypeArrayType | VariableType.deftypeString))
+            if (var.type == (VariableType._F_Array | VariableType.String))
                 //
                 // In SMC the last dimension of a multi-dim string array is regarded a syntactic standard for string
                 // length only because all strings in a dapp program are of uniform fixed length.
@@ -531,7 +531,7 @@ namespace Jalvador.HMIComponents
             if (HasValidVariableName)
             {
                 string fileName = String.Empty;
-                VariableEntry var = validator.MC.GetProgramVariable(ProgramName, VariableName, ref fileName);
+                VariableEntry var = validator.MC.GetProgramVariable(ProgramName, VariableName, out fileName);
                 if (var != null)
                 {
                     HasValidValueType = true;
@@ -704,9 +704,9 @@ namespace Jalvador.HMIComponents
                 pbs.UseAssignmentForWrite = false;
                 string varTypeString = vartypeGroup.Value;
                 if (varTypeString == "3")
-                    pbs.ValueType = VariableType.deftypeNumeric;
+                    pbs.ValueType = VariableType.Numeric;
                 else if (varTypeString == "5")
-                    pbs.ValueType = VariableType.deftypeString;
+                    pbs.ValueType = VariableType.String;
             }
 
             return pbs;

@@ -211,7 +211,7 @@ namespace Jalvador.HMIComponents
 		/// </summary>
 		public static HMIBindingMode LimitMode(HMIBindingMode mode, HMIBindingMode limit)
         {
-			// Relies on the enum order, with ReadOnly below Bidirectional: Bidirectional limited
+			// Relies on the enum order, with ReadOnly below ReadWrite: ReadWrite limited
 			// to ReadOnly gives ReadOnly.
 			return mode <= limit ? mode : limit;
         }
@@ -261,9 +261,9 @@ namespace Jalvador.HMIComponents
 
 			if (contextControlName != null)
 			{
-				// The write event has to exist on the control only for Bidirectional bindings with
+				// The write event has to exist on the control only for ReadWrite bindings with
 				// a non-empty event name.
-				HasValidWriteEvent = contextControlName != null && (Mode != HMIBindingMode.Bidirectional || String.IsNullOrEmpty(WriteEvent) || validator.HasControlEvent(contextControlName, WriteEvent, _error));
+				HasValidWriteEvent = contextControlName != null && (Mode != HMIBindingMode.ReadWrite || String.IsNullOrEmpty(WriteEvent) || validator.HasControlEvent(contextControlName, WriteEvent, _error));
 			}
 			else
 			{
@@ -278,7 +278,7 @@ namespace Jalvador.HMIComponents
 			}
 
 			// Mode is checked against the source's editability only, not against AllowedMode.
-			HasValidMode = Mode <= (MCSource == null || MCSource.IsEditable ? HMIBindingMode.Bidirectional : HMIBindingMode.ReadOnly);
+			HasValidMode = Mode <= (MCSource == null || MCSource.IsEditable ? HMIBindingMode.ReadWrite : HMIBindingMode.ReadOnly);
 			if (!HasValidMode)
 			{
 				AddError(String.Format(Localizable.StrWrongModeX, Mode));
@@ -345,7 +345,7 @@ namespace Jalvador.HMIComponents
 		}
 		public override TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location)
 		{
-			return TraverseResult.Proceed;
+			return TraverseResult.Continue;
 		}
 
 		//==============================================================================================

@@ -4,7 +4,7 @@ using System.Drawing.Text;
 using System.Runtime.CompilerServices;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.TGDLib;
 
 namespace Jalvador.HMIComponents

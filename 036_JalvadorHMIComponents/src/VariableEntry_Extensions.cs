@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 
 namespace Jalvador.HMIComponents
 {

@@ -11,7 +11,7 @@ using Jalvador.BaseLib;
 using Jalvador.HMIComponents.Editor.Undo;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 
 
 namespace Jalvador.HMIComponents.Editor

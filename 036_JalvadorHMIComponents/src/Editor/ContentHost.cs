@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Jalvador.BaseLib;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 using System.Reflection;
 using Jalvador.HMIComponents.Editor.Undo;
 using System.Linq;
@@ -16,7 +16,7 @@ using Jalvador.HMIComponents.Properties;
 namespace Jalvador.HMIComponents.Editor
 {
 	[DebuggerDisplay("{ContentName}")]
-	public abstract class ContentHost : TGDLib.IStyleSupport, IContentHost, TGDLib.IPathNode, TGDLib.IControlComponent
+	public abstract class ContentHost : TGDLib.IStyleSupport, IContentHost, TGDLib.IPathNode, TGDLib.IControlComponent, TGDLib.IValidatable, Jalvador.BaseLib.INamed
 	{
 		#region Fields and Properties
 
@@ -747,27 +747,27 @@ namespace Jalvador.HMIComponents.Editor
 				node.SafeSet("property", null, ph.Descriptor.Name);
 				tr = handler(ph, location);
 				// An interrupt stops this group and every remaining group.
-				if (tr == TraverseResult.InterruptTraversal) break;
+				if (tr == TraverseResult.Stop) break;
 			}
-			if (tr != TraverseResult.InterruptTraversal) {
+			if (tr != TraverseResult.Stop) {
 				foreach (var eh in this.EventHosts) {
 					node.SafeSet("event", null, eh.Descriptor.Name);
 					tr = handler(eh, location);
-					if (tr == TraverseResult.InterruptTraversal) break;
+					if (tr == TraverseResult.Stop) break;
 				}
 			}
-			if (tr != TraverseResult.InterruptTraversal) {
+			if (tr != TraverseResult.Stop) {
 				foreach (var uv in this.Variables) {
 					node.SafeSet("variable", null, uv.Name);
 					tr = handler(uv, location);
-					if (tr == TraverseResult.InterruptTraversal) break;
+					if (tr == TraverseResult.Stop) break;
 				}
 			}
-			if (tr != TraverseResult.InterruptTraversal) {
+			if (tr != TraverseResult.Stop) {
 				foreach (var st in this.Styles) {
 					node.SafeSet("style", null, st.Name);
 					tr = handler(st, location);
-					if (tr == TraverseResult.InterruptTraversal) break;
+					if (tr == TraverseResult.Stop) break;
 				}
 			}
 			if (node != null)
@@ -1341,7 +1341,7 @@ namespace Jalvador.HMIComponents.Editor
 					node.SafeSet("binding", null, null);
 					tr = handler(this.Binding, location);
 				}
-				if (tr != TraverseResult.InterruptTraversal && this.ValueHost != null) {
+				if (tr != TraverseResult.Stop && this.ValueHost != null) {
 					if (node == null)
 						node = location.SafeAdd();
 					node.SafeSet("Value", null, null);

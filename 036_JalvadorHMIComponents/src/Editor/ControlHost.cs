@@ -422,18 +422,26 @@ namespace Jalvador.HMIComponents.Editor
         #endregion
 
         [Flags]
-        public enum VisualEffect : byte
+        public enum VisualEffect : ushort
         {
             None = 0,
             ContentHighlight = 1,
             BorderHighlight = 2,
             Frame = 4,
             AnchorIcon = 8,
+            // Editing features a host may be denied (the page, popups, a control in focused edit).
+            Color = 16,
+            Content = 32,
+            Font = 64,
+            Events = 128,
+            PlainMove = 256,
+            NoDraggingOnto = 512,
+            EventConfiguration = 1024,
         }
         /// <summary>
         /// All bits are allowed initially, so EffectiveVisualEffects starts equal to VisualEffects.
         /// </summary>
-        private VisualEffect _allowedVisualEffects = (VisualEffect)255;
+        private VisualEffect _allowedVisualEffects = (VisualEffect)ushort.MaxValue;
         private VisualEffect _visualEffects;
         private bool _isGeneratingEvents;
 
@@ -1345,10 +1353,10 @@ namespace Jalvador.HMIComponents.Editor
         public override TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location)
         {
             var result = base.WalkChildren(handler, location);
-            if (result == TraverseResult.Abort)
+            if (result == TraverseResult.Stop)
                 return result;
 
-            result = TraverseResult.Proceed;
+            result = TraverseResult.Continue;
             
             // One path node is added for the children and reused for each of them. It is removed
             // after the loop even when the walk aborts.
@@ -1359,7 +1367,7 @@ namespace Jalvador.HMIComponents.Editor
                 node.SafeSet("component", null, ch.ContentName);
 
                 result = handler(ch, location);
-                if (result == TraverseResult.Abort)
+                if (result == TraverseResult.Stop)
                     break;
             }
 

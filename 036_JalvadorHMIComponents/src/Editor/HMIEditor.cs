@@ -1587,20 +1587,20 @@ namespace Jalvador.HMIComponents.Editor
       private static TraverseResult HostWalker(ControlHost host, Func<ControlHost, TraverseResult> walker)
       {
          TraverseResult tr = walker(host);
-         if (tr == TraverseResult.StopWalker)
+         if (tr == TraverseResult.Stop)
             return tr;
-         else if (tr == TraverseResult.CheckSubitems)
+         else if (tr == TraverseResult.Continue)
          {
             foreach (ControlHost subhost in host.Children)
             {
                tr = HostWalker(subhost, walker);
-               if (tr == TraverseResult.StopWalker)
+               if (tr == TraverseResult.Stop)
                   return tr;
             }
             return tr;
          }
          else
-            return TraverseResult.CheckSubitems;
+            return TraverseResult.Continue;
       }
 
       public static void WalkHosts(ControlHost host, Func<ControlHost, TraverseResult> walker)

@@ -10,7 +10,6 @@ namespace Jalvador.HMIComponents.Editor
 
     using Jalvador.TGDLib;
     using Jalvador.HMIComponents;
-    using Jalvador.HMIComponents.Undo;
     using Jalvador.HMIComponents.Editor.Undo;
 
     using OwnResources = Jalvador.HMIComponents.Editor.Resources;

@@ -147,7 +147,7 @@ namespace Jalvador.HMIComponents.Editor
 
         public TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location)
         {
-            TraverseResult result = TraverseResult.SearchOnward;
+            TraverseResult result = TraverseResult.Continue;
             SearchPath.Node addedAttrNode = null;
             if (ActionList != null)
             {
@@ -156,7 +156,7 @@ namespace Jalvador.HMIComponents.Editor
                     addedAttrNode = location.SafeAdd("@Actions");
                 }
                 handler(ActionList, location);
-                if (result == TraverseResult.BreakIteration)
+                if (result == TraverseResult.Stop)
                 {
                     return result;
                 }

@@ -7,6 +7,7 @@ namespace Jalvador.HMIComponents.Editor
     using System.Windows.Input;
     using System.Windows.Shapes;
     using System.IO;
+    using Jalvador.HMIComponents.Editor.Undo;
     using Drawing = System.Drawing;
 
     using TGDLib = Jalvador.TGDLib.ComponentDescriptor;
@@ -332,7 +333,7 @@ namespace Jalvador.HMIComponents.Editor
                 // The inverse scale cancels the zoom so the outline's pen width stays constant.
                 dc.PushTransform(_editor.ScaleInvTransform);
                 dc.PushGuidelineSet(_guidelines);
-                dc.DrawRectangle(null, UIElements.PenOutlineComponent.Instance, daemonRect);
+                dc.DrawRectangle(null, (Pen)UIElements.PenOutlineComponent.Instance, daemonRect);
                 dc.Pop();
                 dc.Pop();
 

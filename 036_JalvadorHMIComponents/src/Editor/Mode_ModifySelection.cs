@@ -160,7 +160,7 @@ namespace Jalvador.HMIComponents.Editor
             _guidelines.GuidelinesY[1] = rect.Bottom + 0.5;
             dc.PushTransform(_editor.ScaleInvTransform);
             dc.PushGuidelineSet(_guidelines);
-            dc.DrawRectangle(null, UIElements.PenBoundarySelection.Instance, rect);
+            dc.DrawRectangle(null, (Pen)UIElements.PenBoundarySelection.Instance, rect);
             dc.Pop();
             dc.Pop();
          }

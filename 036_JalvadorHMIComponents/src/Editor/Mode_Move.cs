@@ -125,7 +125,7 @@ namespace Jalvador.HMIComponents.Editor
             _guidelines.GuidelinesY[1] = rect.Bottom + 0.5;
             dc.PushTransform(_editor.ScaleInvTransform);
             dc.PushGuidelineSet(_guidelines);
-            dc.DrawRectangle(null, UIElements.PenBoundarySelection.Instance, rect);
+            dc.DrawRectangle(null, (System.Windows.Media.Pen)UIElements.PenBoundarySelection.Instance, rect);
             dc.Pop();
             dc.Pop();
 

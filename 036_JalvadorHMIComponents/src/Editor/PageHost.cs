@@ -132,10 +132,10 @@ namespace Jalvador.HMIComponents.Editor
             }
 
             //Add hosts
-            _editor.CreateAndAddControlHosts(tgd.Components, false, hostsUIOutofSync: false);
+            _editor.CreateAndAddControlHosts(tgd.Components, false, false);
 
             //Apply descriptor value after hosts have been created (since some might required containers to be created)
-            HMIEditor.ApplyDescriptorValues(tgd, this, new HostsControlContext(_editor.Hosts.Select(h => h), _editor.Environment), allowSetContainer: true);
+            HMIEditor.ApplyDescriptorValues(tgd, this, new HostsControlContext(_editor.Hosts.Select(h => h), _editor.Environment), true);
         }
 
         public override void Clear()
@@ -169,7 +169,7 @@ namespace Jalvador.HMIComponents.Editor
                 // Hosts in the set are skipped, but their children are still visited; every group
                 // id found outside the set is marked for replacement.
                 if (hosts.Contains(h))
-                    return TraverseResult.ContinueToChildren;
+                    return TraverseResult.Continue;
                 for (int i = 0; i < h.GroupMembership.Count; ++i)
                     groupReplace[h.GroupMembership[i]] = null;
                 return TraverseResult.Continue;

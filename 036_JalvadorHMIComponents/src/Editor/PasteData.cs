@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml;
 
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.TGDData;
 
 namespace Jalvador.HMIComponents.Editor
 {

@@ -356,7 +356,7 @@ namespace Jalvador.HMIComponents.Editor
                     v1.Offset(0.5, 0.5);
                     var v2 = _editor.ScaleTransform.Transform(new WPoint(_lastSnapV._base, base1));
                     v2.Offset(0.5, 0.5);
-                    dc.DrawLine((_lastSnapV._nature == Line.Nature.Center ? UIElements.PenSnapCenterLine : UIElements.PenSnapSideLine).Instance, v1, v2);
+                    dc.DrawLine((Pen)(_lastSnapV._nature == Line.Nature.Center ? UIElements.PenSnapCenterLine : UIElements.PenSnapSideLine).Instance, v1, v2);
                 }
                 if (_lastSnapH != null)
                 {
@@ -380,7 +380,7 @@ namespace Jalvador.HMIComponents.Editor
                     v1.Offset(0.5, 0.5);
                     var v2 = _editor.ScaleTransform.Transform(new WPoint(base1, _lastSnapH._base));
                     v2.Offset(0.5, 0.5);
-                    dc.DrawLine((_lastSnapH._nature == Line.Nature.Center ? UIElements.PenSnapCenterLine : UIElements.PenSnapSideLine).Instance, v1, v2);
+                    dc.DrawLine((Pen)(_lastSnapH._nature == Line.Nature.Center ? UIElements.PenSnapCenterLine : UIElements.PenSnapSideLine).Instance, v1, v2);
                 }
             }
             finally

@@ -5,7 +5,6 @@ using Jalvador.BaseLib;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
 
-using Jalvador.HMIComponents.Editor.lib;
 
 namespace Jalvador.HMIComponents.Editor
 {

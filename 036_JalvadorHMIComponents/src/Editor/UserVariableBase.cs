@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
 
@@ -118,12 +118,12 @@ namespace Jalvador.HMIComponents.Editor
 		public static VariableType TypeToVariableType(string typeName)
 		{
 			// A null or empty type name maps to ConstNumber; any type not listed stays Constant.
-			var ttype = VariableType.Constant;
-			if (String.IsNullOrEmpty(typeName)) ttype = VariableType.ConstNumber;
-			else if (typeName == typeof(string).FullName) ttype = VariableType.ConstString;
-			else if (typeName == typeof(System.Drawing.Color).FullName) ttype = VariableType.ConstColor;
-			else if (typeName == typeof(System.Drawing.Image).FullName || typeName == typeof(System.Drawing.Bitmap).FullName) ttype = VariableType.ConstPicture;
-			else if (typeName == typeof(System.Windows.Forms.Control).FullName) ttype = VariableType.ConstControl;
+			var ttype = VariableType.HMI_Value;
+			if (String.IsNullOrEmpty(typeName)) ttype = VariableType.Numeric;
+			else if (typeName == typeof(string).FullName) ttype = VariableType.String;
+			else if (typeName == typeof(System.Drawing.Color).FullName) ttype = VariableType.HMI_Color;
+			else if (typeName == typeof(System.Drawing.Image).FullName || typeName == typeof(System.Drawing.Bitmap).FullName) ttype = VariableType.HMI_Image;
+			else if (typeName == typeof(System.Windows.Forms.Control).FullName) ttype = VariableType.HMI_Control;
 			return ttype;
 		}
 		public virtual object Value { get { return _value; } set { if (value != _value) { _value = value; NotifyPropertyChanged("Value"); } } }
@@ -140,7 +140,7 @@ namespace Jalvador.HMIComponents.Editor
 		{
 			// With no binding, a fresh default binding is returned instead of null, so callers can
 			// edit the copy without checking.
-			return (object)_binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.OneWayToSource, HMIBindingMode.OtherPropertyChanged);
+			return (object)_binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.ReadWrite, HMIBindingMode.ReadWrite, null, 0, null);
 		}
 
 		public virtual EventActionList ActionList

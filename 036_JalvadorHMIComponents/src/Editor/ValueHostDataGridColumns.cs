@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 
 using Jalvador.HMIComponents.Editor;
-using Jalvador.HMIComponents.Editor.lib;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
 

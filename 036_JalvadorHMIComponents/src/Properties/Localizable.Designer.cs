@@ -1035,6 +1035,15 @@ namespace Jalvador.HMIComponents.Properties {
         }
         
         /// <summary>
+        ///   Ищет локализованную строку, похожую на Unknown property or variable: {0}.
+        /// </summary>
+        public static string StrUnknownPropertyOrVariableX {
+            get {
+                return ResourceManager.GetString("StrUnknownPropertyOrVariableX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Ищет локализованную строку, похожую на Unknown syntax for variable indexing: {0}.
         /// </summary>
         public static string StrUnknownVariableIndexingSyntax {

@@ -5,8 +5,7 @@ using Jalvador.BaseLib;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.HMIComponents.Properties;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.TGDData;
-using Jalvador.WindowsNative;
+using static Jalvador.TGDLib.TGDData;
 
 namespace Jalvador.HMIComponents.Editor.Undo
 {
