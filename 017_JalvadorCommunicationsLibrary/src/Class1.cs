@@ -241,6 +241,7 @@ namespace Jalvador.CommunicationsLibrary
         /// No reason, operation in progress
         /// </summary>
         None = 0,
+        NONE = None,
 
         /// <summary>
         /// Forced by the user
@@ -394,7 +395,16 @@ namespace Jalvador.CommunicationsLibrary
         internalStorage,
 
         /// <summary>SD card storage</summary>
-        sdcardStorage
+        sdcardStorage,
+
+        /// <summary>User flash storage</summary>
+        USER_FLASH,
+
+        /// <summary>Other names the project side uses for the storages above.</summary>
+        DEFAULT = internalStorage,
+        Internal = internalStorage,
+        PROGRAM_INTERNAL = internalStorage,
+        SD_Card = sdcardStorage
     };
 
     /// <summary>Type of file to download</summary>
@@ -481,7 +491,64 @@ namespace Jalvador.CommunicationsLibrary
         encryptedIECProgram,
 
         /// <summary>Type of file could not determined (never sent by controller?)</summary>
-        invalid
+        invalid,
+
+        /// <summary>Types the project side knows that have no number of their own above.</summary>
+        STATION,
+        BELLADEX,
+        Custom,
+        Application,
+        OLAdvancedApplication,
+        MotionRoutine,
+        LibraryApplication,
+        Profile,
+        Trans,
+
+        /// <summary>Other names the project side uses for the types above.</summary>
+        Basic = basic,
+        PROG_BASIC = basic,
+        PRG_TYPE_CORINA = basic,
+        Encrypted_Basic_Binary = encryptedBasic,
+        TPROG_FILE_ENCRYPT = encryptedBasic,
+        Gcode = GCode,
+        Macro_File = textFile,
+        IEC_File = iecProgram,
+        Config_File = fifoFile,
+        Temp_File = tempFile,
+        Project_File = project,
+        Compiled_Basic_Binary = binary,
+        Variable_Map = mcConfig,
+        IEC_Library = iecLibrary,
+        ProgramLibIEC = iecLibrary,
+        Hmi_File = hmiDesign,
+        Basic_Lib = basicLibrary,
+        ProgramBasicLibrary = basicLibrary,
+        PRG_TYPE_PLC = basicLibrary,
+        Encrypted_Basic_Lib = encryptedBasicLibrary,
+        ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
+        Hmi_Lib = hmiLibrary,
+        ProgramHmiLibrary = hmiLibrary,
+        Core_File = tempVolatileFile,
+        Robot_Basic = robot,
+        ProgramRobotRobotProgramPlain = robot,
+        Robot_Script = robotBasic,
+        ProgramRobotRobotProgramEncrypted = robotBasic,
+        Robot_Program = tempTextFile,
+        Robot_Lib = robotLibrary,
+        ProgramRobotLibrartyPlain = robotLibrary,
+        Robot_Script_Lib = robotBasicLibrary,
+        ProgramRobotLibrartyEncrypted = robotBasicLibrary,
+        Recipe_File = recipe,
+        ProgramRecipeData = recipe,
+        Alarm_File = alarms,
+        RtLib = realtimeBasicLibrary,
+        ProgramLibRealTime = realtimeBasicLibrary,
+        Encrypted_Rt_Lib = encryptedRealtimeBasicLibrary,
+        ProgramRealTimeKernelLibrary = encryptedRealtimeBasicLibrary,
+        Encrypted_Iec_File = encryptedIECProgram,
+        ProgramIECApplicationProtectedTask = encryptedIECProgram,
+        Error_Type = invalid,
+        UnknownProgram = invalid
     }
 
 

@@ -41,7 +41,9 @@ namespace Jalvador.CommunicationsLibrary
             /// Length is a count sentinel used to size per-direction lists, so new directions must
             /// be added before it.
             /// </summary>
-            Length
+            Length,
+            IN = Input,
+            OUT = Output
         }
 
         public enum EtherCAT_Module_Type

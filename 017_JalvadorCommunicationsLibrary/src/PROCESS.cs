@@ -34,7 +34,9 @@ namespace Jalvador.CommunicationsLibrary
                 ABORT = 5,
                 SUSPEND = 6,
                 SUSPENDED = 7,
-                SLEEPING = 8
+                SLEEPING = 8,
+                Errorstopped = 9,
+                Stopped = STOPPED
             }
 
             public enum ProcessType
@@ -54,6 +56,7 @@ namespace Jalvador.CommunicationsLibrary
                 CPU_TIME_AND_PERCENTAGE = 1,
                 CPU_TIME_PERCENTAGE_AND_CORE = 2,
                 MODULE_NAME = 3,
+                DebugInfo = MODULE_NAME,
             }
             #endregion " Enums "
 

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.DsbSpace;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 using Jalvador.NonJalvadorLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;

@@ -1,7 +1,7 @@
 using System;
 using IOConfigControl;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 
 namespace Jalvador.SharedLibrary
 {

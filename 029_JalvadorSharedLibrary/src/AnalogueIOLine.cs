@@ -1,8 +1,8 @@
 using System;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.IOSPACE;
-using Jalvador.CommunicationsLibrary.SystemVariable;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.SystemVariable;
 
 namespace Jalvador.SharedLibrary
 {

@@ -1,6 +1,6 @@
 using System;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.SystemVariable;
+using static Jalvador.CommunicationsLibrary.SystemVariable;
 
 namespace Jalvador.SharedLibrary
 {

@@ -7,6 +7,7 @@ namespace Jalvador.SharedLibrary
     {
         None,
         AutoOn,
-        All
+        All,
+        AutoOff = None
     }
 }

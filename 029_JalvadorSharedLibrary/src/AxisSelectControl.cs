@@ -3,7 +3,7 @@ namespace Jalvador.SharedLibrary
     using Pelrorix.Windows.Controls;
     using Jalvador.BaseLib;
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.TOKENTABLE;
+    using static Jalvador.CommunicationsLibrary.TOKENTABLE;
     using Jalvador.MathLib;
 
     using Microsoft.Win32;

@@ -133,10 +133,18 @@ namespace Jalvador.SharedLibrary {
 			_contexts = new List<ICommunicationsContext>();
 			_displayReady = false;
 			// The static constructor must first run after the WPF Application exists, because the
-			// UI dispatcher is captured here.
-			_dispatcherController = Application.Current.Dispatcher;
+			// UI dispatcher is captured here. Without WPF (Mono) the dispatcher stays null.
+			try {
+				_dispatcherController = GetApplicationDispatcher();
+			} catch (Exception) {
+				_dispatcherController = null;
+			}
 			_timeToDisplayUI = -1;
 			DisplayReadyAtTheEnd = true;
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static Dispatcher GetApplicationDispatcher() {
+			return Application.Current.Dispatcher;
 		}
 		#endregion
 		#region public interface
@@ -197,7 +205,7 @@ namespace Jalvador.SharedLibrary {
 			}
 			return false;
 		}
-		public static bool DisplayMessageIfAnyOperationsInProgress(Window owner, string customMessage) {
+		public static bool DisplayMessageIfAnyOperationsInProgress(Window owner, string customMessage = null) {
 			return DisplayMessageIfAnyOperationsInProgress(owner, customMessage, () => AnyOperationsInProgress, CancelAllOperations);
 		}
 

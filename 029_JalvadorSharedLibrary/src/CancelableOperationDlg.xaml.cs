@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using Jalvador.SharedLibrary.Windows;
+using Jalvador.Themes;
 using Windows.Native;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 

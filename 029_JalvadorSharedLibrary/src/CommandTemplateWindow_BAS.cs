@@ -10,7 +10,7 @@ namespace Jalvador.SharedLibrary
 		{
 			// The static constructor merges the BAS template resources into the application once,
 			// before the first instance is created.
-			var	uri = new System.Uri("/AlraRen;component/CodeCompletion/BAS/CommandTemplateWindow_BAS.xaml", System.UriKind.RelativeOrAbsolute);
+			var	uri = new System.Uri("/JalvadorSharedLibrary;component/CodeCompletion/BAS/CommandTemplateWindow_BAS.xaml", System.UriKind.RelativeOrAbsolute);
 			var	dict = (ResourceDictionary)Application.LoadComponent(uri);
 			Application.Current.Resources.MergedDictionaries.Add(dict);
 		}

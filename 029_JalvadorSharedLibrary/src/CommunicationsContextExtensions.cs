@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Jalvador.BaseLib.Collections;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.Properties;
 
@@ -22,6 +21,20 @@ namespace Jalvador.SharedLibrary
 					text = Jalvador.SharedLibrary.Properties.Localizable.StrOperationCancelled;
 			}
 			return text;
+		}
+
+		/// <summary>
+		/// Ends an operation whose context was cancelled: a timeout as a TimeoutException, any
+		/// other cancel as a CancelableOperationException.
+		/// </summary>
+		public static void CheckForCancelAndThrow(this ICommunicationsContext oc)
+		{
+			if (oc.Cancel)
+			{
+				if (oc.CancelReasons.IsTimeout())
+					throw new System.TimeoutException(Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout);
+				throw new CancelableOperationException();
+			}
 		}
 	}
 }

@@ -7,7 +7,7 @@ using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using System.Windows.Input;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary
 {
@@ -35,7 +35,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         static CompletionWindowWithFixedItems()
         {
-            var dic = (ResourceDictionary)Application.LoadComponent(new Uri("/AlraRen;component/CodeCompletion/CompletionListWithFixedItems.xaml", UriKind.RelativeOrAbsolute));
+            var dic = (ResourceDictionary)Application.LoadComponent(new Uri("/JalvadorSharedLibrary;component/CodeCompletion/CompletionListWithFixedItems.xaml", UriKind.RelativeOrAbsolute));
             Application.Current.Resources.MergedDictionaries.Add(dic);
         }
 

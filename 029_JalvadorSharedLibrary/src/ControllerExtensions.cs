@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Programming;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq;
 using System.Windows;
 
-using JalvadorCommunicationsLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.SharedLibrary.Properties;
 

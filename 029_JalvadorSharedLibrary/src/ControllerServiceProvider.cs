@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvador.BaseLib.Collections;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;

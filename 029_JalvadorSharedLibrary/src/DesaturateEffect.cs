@@ -38,7 +38,7 @@ namespace Jalvador.SharedLibrary
         {
             // Frozen once and shared by all instances, so every DesaturateEffect uses the same
             // compiled shader.
-            _pixelShader = new PixelShader { UriSource = new Uri("/AlraRen;component/ShaderEffects/DesaturateEffect.ps", UriKind.Relative) };
+            _pixelShader = new PixelShader { UriSource = new Uri("/JalvadorSharedLibrary;component/ShaderEffects/DesaturateEffect.ps", UriKind.Relative) };
             _pixelShader.Freeze();
         }
 

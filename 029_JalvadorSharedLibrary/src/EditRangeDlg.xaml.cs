@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.Project;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.Themes;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.XSDHelpers;
 using System.Windows.Forms;
 
 namespace Jalvador.SharedLibrary

@@ -13,8 +13,6 @@ using Jalvador.CommunicationsLibrary.Properties;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Global.Binding;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.SharedLibrary.UnifiedAPIAccessConfiguration;
-using Jalvador.SharedLibrary.XML;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.SharedLibrary
@@ -794,7 +792,7 @@ namespace Jalvador.SharedLibrary
             GlobalDataChanged?.Invoke(this, new DataSavedEventArgs(modificationType, ct, itemName, oldName));
         }
 
-        public enum ModificationType { Add, Update, Delete, Replace, None };
+        public enum ModificationType { Add, Update, Delete, Replace, None, AddOrUpdate };
         /// <summary>
         /// TaskVariables is an alias of Variables, so listeners cannot tell the two apart.
         /// </summary>

@@ -4,12 +4,8 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Microsoft.Win32;
-using Jalvador.Base;
-using Jalvador.UI.Base;
-using Jalvador.ComponentModel;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.UnifiedAPIAccessConfiguration;
 
 
 namespace Jalvador.SharedLibrary

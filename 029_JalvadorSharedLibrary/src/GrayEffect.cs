@@ -34,7 +34,7 @@ namespace Jalvador.SharedLibrary
 
         static GrayEffect()
         {
-            _pixelShader = new PixelShader { UriSource = new Uri("/AlraRen;component/ShaderEffects/GrayEffect.ps", UriKind.Relative) };
+            _pixelShader = new PixelShader { UriSource = new Uri("/JalvadorSharedLibrary;component/ShaderEffects/GrayEffect.ps", UriKind.Relative) };
             _pixelShader.Freeze();
 
             // Shared instance built once in the static constructor so icons reuse one effect

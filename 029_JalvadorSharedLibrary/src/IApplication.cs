@@ -1,7 +1,6 @@
 using System.Windows.Threading;
 using System.Configuration;
 using System.Windows;
-using JalvadorBaseLib;
 using Jalvador.SharedLibrary.Modules;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.Scripting.Models;

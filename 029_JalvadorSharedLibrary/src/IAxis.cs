@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Jalvador.CommunicationsLibrary.Interfaces;
 
 namespace Jalvador.SharedLibrary
 {

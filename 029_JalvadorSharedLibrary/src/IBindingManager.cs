@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Jalvador.CommunicationsLibrary.PROCESS;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 using Jalvador.SharedLibrary.Global;
 
 namespace Jalvador.SharedLibrary
@@ -33,7 +33,7 @@ namespace Jalvador.SharedLibrary
         /// Returns false with a message in error when there is no room; bindings listed in
         /// excludeBindings are not counted.
         /// </summary>
-        bool HasFreeBindingSpace(VariableBinding binding, int newSize, int oldSize, AutoBindingMode autoBindingMode, IEnumerable<Binding.BindingIndexes> excludeBindings, out string error);
+        bool HasFreeBindingSpace(VariableBinding binding, int newSize, int oldSize, AutoBindingMode autoBindingMode, IEnumerable<Global.Binding.BindingIndexes> excludeBindings, out string error);
         /// <summary>
         /// The tuples are start and count; oldRange is passed so that space the item already holds
         /// counts as free.
@@ -49,6 +49,6 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Checks whether the binding's addresses clash with others, skipping excludeBindings.
         /// </summary>
-        bool CheckForDuplicateAddresses(VariableBinding binding, int size, IEnumerable<Binding.BindingIndexes> excludeBindings);
+        bool CheckForDuplicateAddresses(VariableBinding binding, int size, IEnumerable<Global.Binding.BindingIndexes> excludeBindings);
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.PROCESS;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.SharedLibrary

@@ -10,27 +10,12 @@ using System.ComponentModel;
 
 using System.Diagnostics;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.SharedLibrary.Interop;
-using Jalvador.Language;
-using Jalvador.Language.Editor;
-using Jalvador.SharedLibrary.Intellisense;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PROGRAM;
-using Jalvador.CommunicationsLibrary.DATALOGGING;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
-using Jalvador.MathLibrary;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
-using Jalvador.SharedLibrary.Tools;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.PropsManager;
-using Jalvador.SharedLibrary.Files;
-using Jalvador.SharedLibrary.StartUp;
-using Jalvador.SharedLibrary.View;
 
-using Jalvador.CommunicationsLibrary.CHANNEL;
 
-using Jalvador.SharedLibrary.DiagResultEvents;
-using Jalvador.SharedLibrary.Runtime;
 
 namespace Jalvador.SharedLibrary
 {
@@ -634,7 +619,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         /// <param name="p">The file to normalize</param>
         /// <param name="upload">Set to true if upload else false if download</param>
-        void UnifyEndOfLine(Program p, bool upload);
+        void UnifyEndOfLine(Program p, bool upload = false);
 
         /// <summary>
         /// Removes breakpoints set in program not in controller and set breakpoints set in controller not in program

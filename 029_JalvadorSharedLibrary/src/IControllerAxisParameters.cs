@@ -1,13 +1,9 @@
 using System;
 using System.Linq;
 
-using Jalvador.Language;
-using Jalvador.Language.Editor.Interfaces;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
-using Jalvador.MathLibrary;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
-using Jalvador.SharedLibrary.Runtime;
 
 namespace Jalvador.SharedLibrary
 {

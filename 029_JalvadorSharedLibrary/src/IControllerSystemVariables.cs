@@ -3,9 +3,6 @@ using System.Linq;
 using System.ComponentModel;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Language;
-using Jalvador.Language.Editor.Interfaces;
-using Jalvador.SharedLibrary.Tools;
 namespace Jalvador.SharedLibrary
 {
     /// <summary>

@@ -4,11 +4,6 @@ using System.Linq;
 
 using XmlType = Jalvador.SharedLibrary.XSD.type_t;
 using XmlBaseMember = Jalvador.SharedLibrary.XSD.baseMember_t;
-using XmlDataTypeBitField = Jalvador.SharedLibrary.XSD.type_bitfield_t;
-using XmlDataTypeStructure = Jalvador.SharedLibrary.XSD.type_structure_t;
-using XmlDataTypeStructureMember = Jalvador.SharedLibrary.XSD.type_structure_member_t;
-using XmlDataTypeEnum = Jalvador.SharedLibrary.XSD.type_enum_t;
-using XmlDataTypeEnumMember = Jalvador.SharedLibrary.XSD.type_enum_member_t;
 using Jalvador.SharedLibrary.Global;
 
 
@@ -34,7 +29,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="name">Name of the structure type</param>
         /// <param name="position">Position of the structure type definition in the source code</param>
         /// <returns>Created structure type <see cref="DataTypeStructure"/></returns>
-        DataTypeStructure CreateStructure(string name, int position);
+        DataTypeStructure CreateStructure(string name, int position = -1);
 
         /// <summary>
         /// Creates a union type <see cref="DataTypeUnion"/>
@@ -42,7 +37,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="name">Name of the union type</param>
         /// <param name="position">Position of the union type definition in the source code</param>
         /// <returns>Created union type <see cref="DataTypeUnion"/></returns>
-        DataTypeUnion CreateUnion(string name, int position);
+        DataTypeUnion CreateUnion(string name, int position = -1);
 
         /// <summary>
         /// Creates a structure type <see cref="DataTypeStructure"/> from an existing structure
@@ -66,7 +61,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="name">Name of the enum type</param>
         /// <param name="position">Position of the enum type definition in the source code</param>
         /// <returns>Created enum type <see cref="DataTypeEnum"/></returns>
-        DataTypeEnum CreateEnum(string name, int position);
+        DataTypeEnum CreateEnum(string name, int position = -1);
 
         /// <summary>
         /// Creates a enum type <see cref="DataTypeEnum"/> from an existing enum
@@ -82,7 +77,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="name">Name of the bit field type</param>
         /// <param name="position">Position of the bit field type definition in the source code</param>
         /// <returns>Created bit field type <see cref="DataTypeBitField"/></returns>
-        DataTypeBitField CreateBitField(string name, int position);
+        DataTypeBitField CreateBitField(string name, int position = -1);
 
         /// <summary>
         /// Creates a bit field type <see cref="DataTypeBitField"/> from an existing bit type

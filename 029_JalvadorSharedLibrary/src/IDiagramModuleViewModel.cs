@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using Jalvador.SharedLibrary.Diagram;
 
 namespace Jalvador.SharedLibrary
 {

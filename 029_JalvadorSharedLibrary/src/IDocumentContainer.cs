@@ -5,17 +5,11 @@ using System.Windows;
 using System.Windows.Data;
 
 using System.Xml.Serialization;
-using Jalvador.SharedLibrary.Tools;
 
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ToolBars;
 using Jalvador.CommunicationsLibrary;
 
-using Jalvador.SharedLibrary.View;
-using Jalvador.SharedLibrary.Intellisense;
-using Jalvador.SharedLibrary.Name;
 using System.Windows.Controls;
-using Jalvador.Language.Common;
 
 namespace Jalvador.SharedLibrary
 {

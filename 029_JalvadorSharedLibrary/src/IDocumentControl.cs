@@ -6,13 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.View;
-using Jalvador.SharedLibrary.ToolBars;
-using Jalvador.SharedLibrary.Tools;
-using Jalvador.Language;
-using Jalvador.Language.Editor.Interfaces;
 
-using Jalvador.SharedLibrary.Intellisense;
 using Jalvador.CommunicationsLibrary;
 using ICSharpCode.AvalonEdit.Folding;
 using System.Collections;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Jalvador.SharedLibrary.Tools;
 using System.ComponentModel;
 using System.Windows.Documents;
 using Jalvador.SharedLibrary.Interfaces;

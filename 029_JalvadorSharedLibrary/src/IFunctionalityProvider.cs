@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jalvador.Base.GUI.Config;
 
 namespace Jalvador.SharedLibrary
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.AvalonEdit.Document;
-using Jalvador.Language;
 
 namespace Jalvador.SharedLibrary
 {

@@ -33,7 +33,7 @@ namespace Jalvador.SharedLibrary
         /// canUseAlternative lets the window open the content in an alternate editor.
         /// </summary>
         IDocumentControl OpenDocumentContent(IHibernatedContent hibernated, bool activate, bool canUseAlternative = false);
-        IDocumentControl OpenProgramEditor(IItemBase item, EditorOpenArgs args, IHibernatedContent memo, bool canUseAlternative = false);
+        IDocumentControl OpenProgramEditor(IItemBase item, EditorOpenArgs args = null, IHibernatedContent memo = null, bool canUseAlternative = false);
         IDocumentContainer FindDocumentContent(IHibernatedContent hibernated);
         event DocumentContentOpenedHandler DocumentContentOpened;
         IToolControl OpenToolWindow(ToolFactory factory, bool activate = true);
@@ -91,5 +91,9 @@ namespace Jalvador.SharedLibrary
         /// When no group is given, the scope falls to the implementation.
         /// </summary>
         void DeleteAllPrograms(IItemGroup grp = null);
+        /// <summary>
+        /// Reloads the project from the controller after an operation failed part way.
+        /// </summary>
+        void ResyncProject(Exception reason);
     }
 }

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 
 namespace Jalvador.SharedLibrary
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 
 namespace Jalvador.SharedLibrary
 {

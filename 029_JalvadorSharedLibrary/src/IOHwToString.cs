@@ -1,6 +1,6 @@
 using Pelrorix.Windows.Controls;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 using Bank = Jalvador.CommunicationsLibrary.IOSPACE.Bank;
 
 namespace Jalvador.SharedLibrary

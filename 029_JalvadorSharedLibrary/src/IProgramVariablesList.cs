@@ -3,7 +3,7 @@ namespace Jalvador.SharedLibrary
     using System.Collections.Generic;
 
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.EDPROG;
+    using static Jalvador.CommunicationsLibrary.EDPROG;
 
 
     /// <summary>

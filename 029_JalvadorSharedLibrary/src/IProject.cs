@@ -59,7 +59,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// A null storage leaves the choice to the descriptor, which has its own DefaultStorage.
         /// </summary>
-        IProjectItem CreateAndAddItem(string name, IProjectItemDescriptor descriptor, ProgramStorage_t? storage, SelectItemGroupInfo groupInfo);
+        IProjectItem CreateAndAddItem(string name, IProjectItemDescriptor descriptor, ProgramStorage_t? storage = null, SelectItemGroupInfo groupInfo = null);
         void AddItem(IProjectItem item, SelectItemGroupInfo groupInfo);
         void RemoveItem(IProjectItem item, bool deleteLocalFiles);
         /// <summary>

@@ -30,7 +30,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         void ReadProject(string projectPath, IProject project, out string projectName, ProjectComponent components = ProjectComponent.ProjectFile);
         void DisposeProject(IProject project);
-        void SaveProject(IProject project, ProjectComponent components, bool addToHistory, bool assignFileName = true);
+        void SaveProject(IProject project, ProjectComponent components, bool addToHistory = true, bool assignFileName = true);
         /// <summary>
         /// cleanUpMode decides what happens to files already in the target folder.
         /// </summary>

@@ -1,7 +1,7 @@
 namespace Jalvador.SharedLibrary
 {
     using System;
-    using Jalvador.CommunicationsLibrary.TOKENTABLE;
+    using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
     /// <summary>
     /// An AvalonEdit text segment that can go out of date; check IsValid before using its offsets,

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary.Modules.Views;
 
 namespace Jalvador.SharedLibrary

@@ -1,7 +1,6 @@
 namespace Jalvador.SharedLibrary
 {
     using System.ComponentModel;
-    using Jalvador.BaseLib.Interfaces;
 
     /// <summary>
     /// Tools are, for instance, Calibrator plots, Velocity collector etc

@@ -1,6 +1,5 @@
 namespace Jalvador.SharedLibrary
 {
-    using Stateomat;
     using ICSharpCode.AvalonEdit.Document;
 
     /// <summary>

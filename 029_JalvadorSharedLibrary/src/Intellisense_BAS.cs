@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -184,7 +184,7 @@ namespace Jalvador.SharedLibrary
             }
             // check if Intellisense_BAS is contained in any open project. If user open MacroLibrary for a given project and than open another prohject.
             // to make sure that the functions are up to date (in the current project)
-            var project = Jalvador.BaseLib.MPSingletons.MainWindow == null ? null : Jalvador.BaseLib.MPSingletons.MainWindow.Project;
+            var project = Jalvador.SharedLibrary.MPSingletons.MainWindow == null ? null : Jalvador.SharedLibrary.MPSingletons.MainWindow.Project;
             if (project == null)
             {
                 return null;
@@ -231,7 +231,7 @@ namespace Jalvador.SharedLibrary
 
         public static Intellisense_BAS GetInstance()
         {
-            var project = Jalvador.BaseLib.MPSingletons.MainWindow == null ? null : Jalvador.BaseLib.MPSingletons.MainWindow.Project;
+            var project = Jalvador.SharedLibrary.MPSingletons.MainWindow == null ? null : Jalvador.SharedLibrary.MPSingletons.MainWindow.Project;
             if (project == null || project.Controller == null)
             { return Default; }
             var result = project.Controller.GetAttachedObject("Intellisense_BAS") as Intellisense_BAS;

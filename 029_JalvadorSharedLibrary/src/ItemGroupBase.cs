@@ -44,7 +44,7 @@ namespace Jalvador.SharedLibrary
 		/// Returns an error message or null when the name is valid; the duplicate check ignores
 		/// case and excludes skipGroup, so a group can be renamed to its own name.
 		/// </summary>
-		public static string CheckIfNameIsValid(string name, IEnumerable<IItemGroup> groups, IItemGroup skipGroup)
+		public static string CheckIfNameIsValid(string name, IEnumerable<IItemGroup> groups, IItemGroup skipGroup = null)
 		{
 			if (string.IsNullOrEmpty(name)) return Localizable.ErrEmptyName;
 			if (!ProjectItemNameChecker.IsNameOK(name, true)) return Localizable.StrNameDoesNotConform;

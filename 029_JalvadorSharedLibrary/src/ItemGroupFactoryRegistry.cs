@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Collections.Generic;
-using static Jalvador.SharedLibrary.Extensions;
 using Jalvador.BaseLib;
 using System.Windows.Resources;
 using System.Windows.Controls;
@@ -88,7 +87,7 @@ namespace Jalvador.SharedLibrary
 			else return collection[string.Empty];
 		}
 
-        public static IItemGroup CreateGroup(string id, string groupType, string groupName, IProject project, IController controller)
+        public static IItemGroup CreateGroup(string id, string groupType, string groupName, IProject project, IController controller = null)
             => GetFactory(id, groupType).CreateGroup(id, groupName, project, controller);
     }
 

@@ -1,4 +1,3 @@
-using Jalvador.BaseLib.Navigation;
 
 namespace Jalvador.SharedLibrary
 {
@@ -15,7 +14,9 @@ namespace Jalvador.SharedLibrary
 		/// With the default numbering this is 0 and NoGroup is 1.
 		/// </summary>
 		CreateNewGroup,   // "Create A New Group" - i.e. Create a new group that will reside on the 'object stack' NAV panel
-		NoGroup           // Disables grouping behavior on the select items
+		NoGroup,          // Disables grouping behavior on the select items
+		Error = Invalid,
+		NewGroup = CreateNewGroup
 	}
 
 }

@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary.MC_CONFIG;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary
 {

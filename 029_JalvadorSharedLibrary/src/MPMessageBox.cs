@@ -3,6 +3,7 @@ using Pelrorix.Windows.Controls;
 using Jalvador.Themes;
 
 using Jalvador.SharedLibrary.Themes;
+using Theme = Jalvador.SharedLibrary.Themes.Theme;
 
 using Outlook = Jalvador.SharedLibrary.MPMessageBox.Outlook;
 

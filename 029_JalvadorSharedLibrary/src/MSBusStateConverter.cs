@@ -4,7 +4,7 @@ using System.Resources;
 using System.Windows.Data;
 using System.Windows.Media;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.MS_BUS;
+using static Jalvador.CommunicationsLibrary.MS_BUS;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.SharedLibrary

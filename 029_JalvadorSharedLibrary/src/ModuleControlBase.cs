@@ -1,21 +1,14 @@
-using DiagramWiringAdorner;
+using static Jalvador.SharedLibrary.DiagramWiringAdorner;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Jalvador.CommunicationCore;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.SharedLibrary
 {
-    public interface IIntelligentDevice : IModuleControl
-    {
-
-        IDeviceModuleExtension DeviceExtension { get; }
-    }
-
     public interface IDeviceModuleExtension
     {
         object Upload(string rootElementName, bool uploadAll);
@@ -30,62 +23,6 @@ namespace Jalvador.SharedLibrary
             IModuleControl control, 
             IEnumerable<Action<IDeviceModuleExtension>> setters,
             IEnumerable<Func<IDeviceModuleExtension, ICommunicationsContext, IModuleListViewModel>> creators);
-
-    public interface IBaseModule
-    {
-
-        object View { get; }
-    }
-
-    #region IModuleControl
-    public interface IModuleControl : IBaseModule, IErrorLog,
-        INotifyPropertyChanged, 
-        IHelp, IPeriodicUpdate, IDisposable
-    {
-
-        IModuleControl Parent { get; }
-        /// <summary>
-        /// Gets or sets a value indicating whether this <see cref="IModuleControl"/> is hidden.
-        /// </summary>
-        /// <value>
-        /// 	<c>true</c> if this instance is hidden; otherwise, <c>false</c>.
-        /// </value>
-        /// <remarks>
-        /// Hide means not shown independently, only when shown as a part of a larger composite
-        /// </remarks>
-        bool IsHidden { get; set; }
-        /// <summary>
-        /// Gets or sets a value indicating whether this module is diagnostics enabled.
-        /// </summary>
-        /// <value>
-        /// 	<c>true</c> if diagnostics are enabled; otherwise, <c>false</c>.
-        /// </value>
-        /// <remarks>
-        /// When enabled, the module periodically queries its state in multitasking.
-        /// </remarks>
-        bool IsDiagnosticsEnabled { get; set; }
-        bool IsSelected { get; set; }
-
-        void Initialize(bool remote, bool force, ICommunicationsContext context);
-        // always returns populated value after Initialize is called, unless save
-        // processing happens and the controller is not initialized, in which case it's uncertain
-        // (return null iff IsInitialized == null)
-        IEnumerable<IModuleControl> Children { get; set; }
-        IEnumerable<InterconnectionInfo> InterconnectionInfos { get; }
-        bool? IsInitialized { get; }
-
-        object ToolTip { get; }
-        object ContextMenu { get; }
-        UIElement[] ContextMenuItems { get; }
-
-        // these are transfered directly to tools
-        IToolControl OpenToolWindow(FrameworkElement sender);
-
-        void AddInterconnectionInfo(InterconnectionInfo interconnectionInfo);
-        void RemoveInterconnectionInfo(InterconnectionInfo interconnectionInfo);
-    }
-
-    #endregion
 
     #region IModuleControl implementation
 

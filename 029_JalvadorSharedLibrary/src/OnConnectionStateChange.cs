@@ -10,10 +10,17 @@ namespace Jalvador.SharedLibrary
   {
     public ConnectionStateChangeArgs(ConnectionState state)
     {
-      State = state;
+      NewState = state;
     }
 
-    public ConnectionState State { get; private set; }
+    public ConnectionStateChangeArgs(ConnectionState oldState, ConnectionState newState)
+    {
+      OldState = oldState;
+      NewState = newState;
+    }
+
+    public ConnectionState NewState { get; private set; }
+    public ConnectionState OldState { get; private set; }
   }
 
   /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PRMBLK;
+using static Jalvador.CommunicationsLibrary.PRMBLK;
 
 namespace Jalvador.SharedLibrary
 {

@@ -3907,6 +3907,7 @@ namespace Jalvador.SharedLibrary
             Outside = 0x0,
             InQuotes = 0x1,
             InComment = 0x2,
+            No = Outside,
         }
         /// <summary>
         /// 

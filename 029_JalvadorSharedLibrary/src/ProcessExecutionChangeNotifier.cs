@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PROCESS;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 
 namespace Jalvador.SharedLibrary
 {

@@ -124,7 +124,7 @@ namespace Jalvador.SharedLibrary {
       Breakpoints.Clear();
       // The controller copy is removed only while its port is open and a remote state exists;
       // otherwise only the local list is cleared.
-      if (Controller != null && Controller.ConnectionState >= ConnectionState_t.connected_port_open && RemoteState != null) {
+      if (Controller != null && Controller.ConnectionState >= ConnectionState.ConnDirect && RemoteState != null) {
         Controller.RemoveAllBreakpoints(this);
       }
       // Bookmarks are line-based too and are dropped before the new code is saved.
@@ -366,6 +366,14 @@ namespace Jalvador.SharedLibrary {
 
     public bool CanStepRun(int processNumber) {
       return RemoteState is IRunnableItem cItem && cItem.CanStepRun(processNumber);
+    }
+
+    public void SetLine(string programName, int processNumber, int line) {
+      if (RemoteState is IRunnableItem cItem) cItem.SetLine(programName, processNumber, line);
+    }
+
+    public void StartFromLine(string programName, int line) {
+      if (RemoteState is IRunnableItem cItem) cItem.StartFromLine(programName, line);
     }
 
     public bool IsInStepMode(int processNumber) {

@@ -18,6 +18,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.Themes;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 
 
 namespace Jalvador.SharedLibrary

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Jalvador.SharedLibrary.ControllerServices;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.Text;
-using Jalvador.CommunicationsLibrary.GLOBAL_LIST;
+using static Jalvador.CommunicationsLibrary.GLOBAL_LIST;
 
 namespace Jalvador.SharedLibrary
 {

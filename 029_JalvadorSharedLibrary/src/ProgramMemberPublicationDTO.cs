@@ -1,7 +1,7 @@
 using System.Windows.Interop;
 using Jalvador.BaseLib.Interop.Declarations;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 
 namespace Jalvador.SharedLibrary
 {

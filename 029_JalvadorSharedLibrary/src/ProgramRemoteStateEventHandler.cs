@@ -1,6 +1,6 @@
 using System;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 
 namespace Jalvador.SharedLibrary
 {

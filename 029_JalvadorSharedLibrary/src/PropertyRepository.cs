@@ -184,7 +184,7 @@ namespace Jalvador.SharedLibrary
                 string propertyName = xeProp.GetAttributeValueOrDefault(_keyName, string.Empty);
                 // The default is null so that a missing Value attribute is skipped, while Value=""
                 // is kept.
-                string propertyValue = xeProp.GetAttributeValueOrDefault(_keyValue, null);
+                string propertyValue = xeProp.GetAttributeValueOrDefault(_keyValue, (string)null);
                 if (!string.IsNullOrEmpty(propertyName) && propertyValue != null)
                   dict[propertyName] = propertyValue;
               }

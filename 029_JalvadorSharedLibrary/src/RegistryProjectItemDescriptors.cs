@@ -163,7 +163,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="itemName">Item name, without prefix or suffix.</param>
         /// <param name="storage"></param>
         /// <returns></returns>
-        public static IProjectItemDescriptor GetDescriptorByProgramType(ProgramType_t programType, string itemName, ProgramStorage_t? storage = null)
+        public static IProjectItemDescriptor GetDescriptorByProgramType(ProgramType_t programType, string itemName = null, ProgramStorage_t? storage = null)
         {
             return _dictDescriptors.Where(d => d.Type == programType && d.IsDescriptorOfItem(itemName, programType, storage)).OrderByDescending(d => d.SearchOrder).FirstOrDefault();
         }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System;
 
 using Jalvador.SharedLibrary.Themes;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;
 

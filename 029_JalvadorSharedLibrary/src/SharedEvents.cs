@@ -1,7 +1,6 @@
 using System;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.BasicItems;
 
 namespace Jalvador.SharedLibrary {
 	public class ActiveDocumentChangedEventArgs : EventArgs {

@@ -29,7 +29,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="enable">if set to <c>true</c> [enable].</param>
         /// <param name="indeterminate">if set to <c>true</c> [indeterminate].</param>
         /// <param name="percentage">The percentage.</param>
-        public SimpleProgressHelper(IProgressIndicator progress, bool enable, bool indeterminate, double percentage)
+        public SimpleProgressHelper(IProgressIndicator progress, bool enable, bool indeterminate, double percentage = 0)
             : this(progress)
         {
             // Runs after the chained constructor has pushed a state, so the settings are applied

@@ -8,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Commands;
 using Jalvador.MathLib;
 using Pelrorix.Windows.Controls;
 using Jalvador.Themes;

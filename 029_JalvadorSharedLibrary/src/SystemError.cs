@@ -1,12 +1,9 @@
 using System;
 using System.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.IO;
-using Jalvador.BaseLib.Navigation;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 using System.Windows;
-using Jalvador.BaseLib.Interfaces;
 
 namespace Jalvador.SharedLibrary
 {

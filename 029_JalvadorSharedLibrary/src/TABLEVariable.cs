@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 
 namespace Jalvador.SharedLibrary
 {

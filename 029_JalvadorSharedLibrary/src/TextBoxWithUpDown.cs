@@ -97,7 +97,7 @@ namespace Jalvador.SharedLibrary
     {
       base.OnTemplateChanged(oldTemplate, newTemplate);
       // Inserts the button template around PART_ContentHost each time the template changes.
-      TemplateInserter.InsertTemplateFromResource(this, "PART_ContentHost", @"/AlraRen;component/Resources/TextBoxWithUpDownCTI.xml");
+      TemplateInserter.InsertTemplateFromResource(this, "PART_ContentHost", @"/JalvadorSharedLibrary;component/Resources/TextBoxWithUpDownCTI.xml");
     }
 
 

@@ -32,6 +32,7 @@ namespace Jalvador.SharedLibrary
             RuntimeValue
             , LongVariableName
             , NotAsciiChars
+            , Error = SyntaxError
         }
         #endregion
     }

@@ -40,7 +40,7 @@ namespace Jalvador.SharedLibrary
                 .OrderBy ((d) => d.SearchOrder).FirstOrDefault ();
         }
 
-        protected TextProjectItemBase (IProject project, string itemName, ItemDescriptor descriptor, ProgramStorage_t? storage)
+        protected TextProjectItemBase (IProject project, string itemName, ItemDescriptor descriptor, ProgramStorage_t? storage = null)
             : base (project, itemName, descriptor, storage)
         {
             _bookmarks = new BookmarkCollection ();
@@ -331,7 +331,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         public class ReplaceContext
         {
-            private Text.StringBuilder _documentText;
+            private System.Text.StringBuilder _documentText;
             private int _offsetCorrection;
             private int _lastPosRequested;
             private bool _isDocumentModified;
@@ -340,7 +340,7 @@ namespace Jalvador.SharedLibrary
 
             public ReplaceContext (string docText, int estimatedNewSize)
             {
-                _documentText = new Text.StringBuilder (docText, estimatedNewSize);
+                _documentText = new System.Text.StringBuilder (docText, estimatedNewSize);
                 _offsetCorrection = 0;
             }
 

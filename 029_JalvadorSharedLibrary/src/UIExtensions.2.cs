@@ -40,12 +40,12 @@ namespace Jalvador.SharedLibrary
             new FrameworkPropertyMetadata(uint.MaxValue)
         );
 
-        public static void SetOrder(UIElement element, uint order)
+        public static void SetOrder(this UIElement element, uint order)
         {
             element.SetValue(OrderProperty, order);
         }
 
-        public static uint GetOrder(UIElement element)
+        public static uint GetOrder(this UIElement element)
         {
             return (uint) element.GetValue(OrderProperty);
         }
@@ -77,12 +77,12 @@ namespace Jalvador.SharedLibrary
             new FrameworkPropertyMetadata(null)
         );
 
-        public static void SetVisualGroup(UIElement element, string group)
+        public static void SetVisualGroup(this UIElement element, string group)
         {
             element.SetValue(VisualGroupProperty, group);
         }
 
-        public static string GetVisualGroup(UIElement element)
+        public static string GetVisualGroup(this UIElement element)
         {
             return (string) element.GetValue(VisualGroupProperty);
         }
@@ -808,7 +808,7 @@ namespace Jalvador.SharedLibrary
             return bounds;
         }
 
-        public static FrameworkElement GetTreeViewItemHeaderFromContextMenu(object sender)
+        public static FrameworkElement GetTreeViewItemHeaderFromContextMenu(this object sender)
         {
             var cm = sender as ContextMenu;
             if(cm != null)
@@ -1108,7 +1108,7 @@ namespace Jalvador.SharedLibrary
         /// FrameworkElement nor a FrameworkContentElement. For a value type T that is
         /// indistinguishable from a real zero value.
         /// </summary>
-        public static T GetDataContext<T>(object element)
+        public static T GetDataContext<T>(this object element)
         {
             var fe = element as FrameworkElement;
             if(fe != null)

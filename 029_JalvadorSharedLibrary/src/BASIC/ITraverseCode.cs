@@ -1,5 +1,4 @@
 using Jalvador.SharedLibrary;
-using BaseLib;
 
 namespace Jalvador.SharedLibrary.BASIC
 {

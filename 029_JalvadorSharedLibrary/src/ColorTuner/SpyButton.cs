@@ -161,9 +161,9 @@ namespace Jalvador.SharedLibrary.ColorTuner
 
 		public SpyButton()
 		{
-			// The cursor is loaded from a pack resource of the AlraRen assembly; creating the
+			// The cursor is loaded from a pack resource of the JalvadorSharedLibrary assembly; creating the
 			// button throws if that resource is missing.
-			var streamInfo = Application.GetResourceStream(new Uri("pack://application:,,,/AlraRen;component/ColorTuner/Resources/Spy.cur", UriKind.Absolute));
+			var streamInfo = Application.GetResourceStream(new Uri("pack://application:,,,/JalvadorSharedLibrary;component/ColorTuner/Resources/Spy.cur", UriKind.Absolute));
 			_spyCursor = new Cursor(streamInfo.Stream);
 		}
 		private void SetTrackingOn()

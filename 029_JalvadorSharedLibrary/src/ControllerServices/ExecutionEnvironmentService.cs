@@ -62,7 +62,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
 
         private void Controller_ProgramStateChanged(ProgramStateEvent e)
         {
-            if (e._programState == Jalvador.CommunicationsLibrary.ProgramState_e.ProgramState_Running)
+            if (e._programState == ProgramStateEvent.State.Running)
                 UnvalidateGlobalsListCache();
         }
         

@@ -7,12 +7,8 @@ using System.Xml.Linq;
 using System.Windows.Controls;
 using System.Windows;
 using Jalvador.SharedLibrary;
-using Jalvador.UI.Common.Extensions;
-using CommonLibrary;
 
 using Jalvador.SharedLibrary.Functionalities;
-using Jalvador.SharedLibrary.Functionalities.Common;
-using Jalvador.SharedLibrary.Functionalities.UI;
 using System.Windows.Automation;
 using Jalvador.SharedLibrary.Properties;
 using System.Collections;

@@ -33,6 +33,19 @@ namespace Jalvador.SharedLibrary.Functionalities
             _defaultConfigurationCreator = defaultConfigurationCreator;
         }
 
+        /// <summary>
+        /// The name also serves as the description; the icon is the path's. A configuration check
+        /// may be given; none is kept.
+        /// </summary>
+        public FunctionalityDescriptor(string key, string name, FunctionalityPath path,
+            Func<IFunctionalityConfiguration, IFunctionalityAccessibilityCheck> applyConfiguration,
+            Func<IFunctionalityConfiguration, bool> checkConfiguration,
+            Func<IFunctionality, IFunctionalitySettingsPage> createConfigurationPage,
+            Func<IFunctionality, FunctionalityConfiguration> defaultConfiguration)
+            : this(key, name, name, path?.Icon, path, applyConfiguration, createConfigurationPage, defaultConfiguration)
+        {
+        }
+
         public string Key { get; private set; }
 
         public string Name { get; private set; }

@@ -1,6 +1,5 @@
 #region using
 
-using Jalvador.SharedLibrary.Transforms;
 
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using Jalvador.SharedLibrary.Extensions;
 
 namespace Jalvador.SharedLibrary.Functionalities
 {
@@ -44,7 +43,7 @@ namespace Jalvador.SharedLibrary.Functionalities
             {
                 // The default order comes from the OrderProperty metadata; if that value cannot be
                 // read or cast to uint, the item falls back to uint.MaxValue and so sorts last.
-                this._orderId = (uint)Extensions.UIExtensions.OrderProperty.DefaultMetadata.DefaultValue;
+                this._orderId = (uint)UIExtensions.OrderProperty.DefaultMetadata.DefaultValue;
             }
             catch
             {

@@ -183,7 +183,7 @@ namespace Jalvador.SharedLibrary.Global
 			TypeDefinition typeDefinition, bool isArray, bool includeGlobal = false )
 		{
 			// The dictionary is loaded once and shared by every menu this method initializes.
-			if( _bindingMenuRD == null ) _bindingMenuRD = new ResourceDictionary() { Source = new System.Uri( "/AlraRen;component/Global/Views/BindingsEditor/BindingsControlDictionary.xaml", System.UriKind.RelativeOrAbsolute ) };
+			if( _bindingMenuRD == null ) _bindingMenuRD = new ResourceDictionary() { Source = new System.Uri( "/JalvadorSharedLibrary;component/Global/Views/BindingsEditor/BindingsControlDictionary.xaml", System.UriKind.RelativeOrAbsolute ) };
 			menu.Resources.MergedDictionaries.Add( _bindingMenuRD );
 			menu.ItemContainerStyle = menu.TryFindResource("ValueMenuItemStyle") as Style;
 			menu.Style = menu.TryFindResource("CommonContextMenu") as Style;

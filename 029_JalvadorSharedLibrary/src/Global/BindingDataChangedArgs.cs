@@ -1,4 +1,3 @@
-using Jalvador.CommunicationsLibrary.Data;
 
 namespace Jalvador.SharedLibrary.Global
 {

@@ -1,6 +1,5 @@
 using System;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.DataList;
 
 namespace Jalvador.SharedLibrary.Global
 {

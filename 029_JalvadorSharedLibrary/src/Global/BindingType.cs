@@ -18,6 +18,7 @@ namespace Jalvador.SharedLibrary.Global
 		VR_AUTO,								//	0211: r_auto
 		VR_BIT,									//	0112: r.b
 		Global,									//	2013: gvar		Global VR
-		Unknown
+		Unknown,
+		NoBinding = None
 	}
 }

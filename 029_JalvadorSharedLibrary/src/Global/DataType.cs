@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
-using Editor;
-using Jalvador.ConfigurationEditor;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.SharedLibrary.Global
@@ -239,7 +237,7 @@ namespace Jalvador.SharedLibrary.Global
 
 		public abstract void AddMember(DataTypeMember newMember, int index);
 
-		public abstract DataTypeMember AddMember(string name, int index);
+		public abstract DataTypeMember AddMember(string name, int index = -1);
 
 		public abstract void RemoveMember(DataTypeMember memberToRemove);
 		#region Drag and Drop

@@ -2,8 +2,6 @@ namespace Jalvador.SharedLibrary.Global
 {
     using System.Collections;
     using System.Diagnostics;
-    using XMLLogger = Jalvador.BaseLib.XMLLogger;
-    using XMLLoggerExceptionEnum = Jalvador.BaseLib.XMLLoggerExceptionEnum;
     using XSD = Jalvador.SharedLibrary.XSD;
 
     /// <summary>

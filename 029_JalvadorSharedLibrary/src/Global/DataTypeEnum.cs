@@ -97,7 +97,7 @@ namespace Jalvador.SharedLibrary.Global
       }
     }
 
-    public override DataTypeMember AddMember(string name, int index)
+    public override DataTypeMember AddMember(string name, int index = -1)
     {
       DataTypeEnumMember enumMember = new DataTypeEnumMember(this)
       {

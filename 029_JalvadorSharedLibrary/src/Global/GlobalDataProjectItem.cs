@@ -12,7 +12,6 @@ using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.XmlLib;
 
 namespace Jalvador.SharedLibrary.Global
 {
@@ -244,7 +243,7 @@ namespace Jalvador.SharedLibrary.Global
 
                     if (type.HasMembers)
                     {
-                        foreach (var member in type.Members)
+                        foreach (DataTypeMember member in type.Members)
                         {
                             CreateSearchForList(member, lstToSearchfor, name);
                         }
@@ -321,7 +320,7 @@ namespace Jalvador.SharedLibrary.Global
 
             if (type.HasMembers && !isArray)
             {
-                foreach (var member in type.Members)
+                foreach (DataTypeMember member in type.Members)
                 {
                     CreateSearchForList(member, lstToSearchFor, name);
                 }

@@ -4,7 +4,6 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.XmlLib;
 
 namespace Jalvador.SharedLibrary.Global
 {

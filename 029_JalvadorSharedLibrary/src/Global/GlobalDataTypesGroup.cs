@@ -176,7 +176,7 @@ namespace Jalvador.SharedLibrary.Global
         /// </summary>
         /// <param name="project"></param>
         /// <param name="controller"></param>
-        public static IItemGroup GetOrCreate(IProject project, IController controller)
+        public static IItemGroup GetOrCreate(IProject project, IController controller = null)
         {
             IItemGroup group = null;
             // A project is preferred over a controller; when both are null or have no groups, null

@@ -162,7 +162,7 @@ namespace Jalvador.SharedLibrary.Global
         /// Switches to the Document and tries to select the location represented
         /// by the <see cref="ILocationPresentation"/>.
         /// </summary>
-        public void AttemptTarget(Interfaces.IDocumentControl dc)
+        public void AttemptTarget(IDocumentControl dc)
         {
         }
 

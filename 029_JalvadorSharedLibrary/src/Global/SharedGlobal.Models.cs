@@ -14,9 +14,7 @@ using System.Windows;
 using System.Windows.Data;
 using Jalvador.BaseLib;
 using Jalvador.MathLib;
-using Jalvador.SharedLibrary.Linting;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.SharedLibrary.Validations;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.SharedLibrary.Global

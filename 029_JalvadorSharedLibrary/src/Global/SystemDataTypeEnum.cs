@@ -12,6 +12,15 @@ namespace Jalvador.SharedLibrary.Global
     [DebuggerDisplay("Enum: {Name}")]
     public class SystemDataTypeEnum : SystemDataType<ISystemDataTypeMember>
     {
+        /// <summary>
+        /// Values of the enumeration are parsed by member name, through the type registered
+        /// under the enumeration's name.
+        /// </summary>
+        public SystemDataTypeEnum(string keyword, IDictionary<string, Tuple<ISystemDataType, int, string>> members, string description)
+            : base(keyword, (string expression, out ISystemDataTypeMember value) => TryParseInternal(keyword, expression, out value), members, GetDescription(description, keyword, members))
+        {
+        }
+
         private static string GetDescription(string description, string name, IDictionary<string, Tuple<ISystemDataType, int, string>> members)
         {
             if (!string.IsNullOrWhiteSpace(description))

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.SharedLibrary.Utilities;
 
 namespace Jalvador.SharedLibrary.Global
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.IOSPACE;
+using static Jalvador.CommunicationsLibrary.IOSPACE;
 
 namespace Jalvador.SharedLibrary.Global
 {

@@ -7,6 +7,7 @@ namespace Jalvador.SharedLibrary.Interfaces
     /// </summary>
     Find,
     Replaced,
-    NotValid
+    NotValid,
+    CannotReplace
   }
 }

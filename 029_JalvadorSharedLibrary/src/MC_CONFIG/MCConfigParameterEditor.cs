@@ -11,7 +11,7 @@ using System.Windows;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.LineIterator;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary.MC_CONFIG
 {

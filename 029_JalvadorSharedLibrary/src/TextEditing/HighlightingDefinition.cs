@@ -416,7 +416,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         {
             Groups = new Dictionary<string, ColorSet>();
             // The defaults resource path depends on the active skin when this object is built.
-            string defaultsFileName = string.Format("/AlraRen;component/Themes/{0}/TextEditor.xshd", SkinService.Instance.SkinId);
+            string defaultsFileName = string.Format("/JalvadorSharedLibrary;component/Themes/{0}/TextEditor.xshd", SkinService.Instance.SkinId);
             ColorSet group = new ColorSet(Jalvador.SharedLibrary.Properties.Localizable.StrCommon, s_GroupID_Common, null, new Uri(defaultsFileName, UriKind.RelativeOrAbsolute));
             // Saved user colours are laid over the defaults; a missing or unreadable file returns
             // null and changes nothing.

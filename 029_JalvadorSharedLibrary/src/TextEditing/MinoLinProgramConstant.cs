@@ -4,7 +4,7 @@ using System.Globalization;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.CommandResult;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.MathLib.Expressions;
 using Jalvador.MathLib.Functions;
 

@@ -1,5 +1,5 @@
 using System;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.MathLib.Expressions;
 using System.Linq;
 using System.Collections.Generic;

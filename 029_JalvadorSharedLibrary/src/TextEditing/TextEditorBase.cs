@@ -20,10 +20,7 @@ using System.Printing;
 using Jalvador.Themes;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.WpfControls;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.Snippets;
-using Jalvador.SharedLibrary.Controls;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -32,7 +29,7 @@ using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Utils;
 using ICSharpCode.AvalonEdit.Highlighting;
 
-using TaskDialogInterop;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.SharedLibrary.TextEditing

@@ -384,7 +384,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         /// Returns true when there is no program to save. On failure it logs, optionally shows an
         /// error and returns false.
         /// </summary>
-        public bool SaveProgram(bool messageOnError)
+        public bool SaveProgram(bool messageOnError = true)
         {
             if (Program == null)
             {

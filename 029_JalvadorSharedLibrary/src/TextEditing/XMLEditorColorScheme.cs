@@ -18,7 +18,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         {
             // The path depends on the skin id when the class is first touched, since it is built
             // only from the static constructor.
-            return $"/AlraRen;component/Themes/{SkinService.Instance.SkinId}/XMLEditor.xshd";
+            return $"/JalvadorSharedLibrary;component/Themes/{SkinService.Instance.SkinId}/XMLEditor.xshd";
         }
 
         private static void LoadXMLXshdHighlighting()

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Jalvador.SharedLibrary.Model;
 
 namespace Jalvador.SharedLibrary.Global.Binding
 {

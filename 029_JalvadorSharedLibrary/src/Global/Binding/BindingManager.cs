@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Jalvador.BaseLib;
-using Jalvador.Base.Localizable;
-using Jalvador.Commands;
-using Jalvador.SharedLibrary.Model;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.SharedLibrary.Global.Binding

@@ -1,0 +1,9 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// An event row in a property grid.
+    /// </summary>
+    public interface IEventItemDescriptor : IMemberItemDescriptor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// An intelligent device that is a drive.
+    /// </summary>
+    public interface IIntelligentDrive : IIntelligentDevice
+    {
+    }
+}

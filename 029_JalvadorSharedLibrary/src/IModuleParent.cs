@@ -1,0 +1,9 @@
+namespace Jalvador.SharedLibrary
+{
+    /// <summary>
+    /// What a module control factory creates a module under.
+    /// </summary>
+    public interface IModuleParent
+    {
+    }
+}
