@@ -117,7 +117,7 @@ namespace Jalvador.SharedLibrary
 					error = err.Message;
 				}
 			} while (MPMessageBox.Show(MPMessageBox.Outlook.Warning, MPSingletons.MainWindow.Window, titleOnError, error,
-									   new[] { Localizable.StrRetry, Localizable.StrCancel }, TaskDialogResult.Close, true) == TaskDialogResult.Retry);
+									   new[] { Localizable.StrRetry, Localizable.StrCancel }, TaskDialogResult.Close, true) == TaskDialogResult.Button1);
 
 			// Reached only when the user declines to retry.
 			return OperationResult.UserCancel;

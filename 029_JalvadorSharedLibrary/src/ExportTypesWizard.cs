@@ -283,7 +283,7 @@ namespace Jalvador.SharedLibrary
                     if (i.IsSelected)
                     {
                         // Unselected types are left out even if a selected type depends on them.
-                        XSDHelpers.ParameterRepository.SerializeToXMLWriter(writer, i.Description, false);
+                        ParameterRepository.SerializeToXMLWriter(writer, i.Description, false);
                     }
                 }
             }

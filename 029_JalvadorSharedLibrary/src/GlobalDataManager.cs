@@ -1052,7 +1052,7 @@ namespace Jalvador.SharedLibrary
                 }
             }
 
-            if (typesToDelete.Any() && MPMessageBox.Show(MPMessageBox.Outlook.Warning, MPSingletons.MainWindow.Window, string.Format(Localizable.StrThereAreVariablesAndDataTypesThatDependOn, string.Join(", ",typeNamesToDelete)), Localizable.StrDoNotChangeAnyVariablesOrDependentMembers_MayCauseCompilationErrors_, MPMessageBox.MessageBoxExButtons.YesNo, MessageBoxExResult.Yes) != MessageBoxExResult.Yes)
+            if (typesToDelete.Any() && MPMessageBox.Show(MPMessageBox.Outlook.Warning, MPSingletons.MainWindow.Window, string.Format(Localizable.StrThereAreVariablesAndDataTypesThatDependOn, string.Join(", ",typeNamesToDelete)), Localizable.StrDoNotChangeAnyVariablesOrDependentMembers_MayCauseCompilationErrors_, Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.Yes) != Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                 return false;
 
             return true;

@@ -175,7 +175,7 @@ namespace Jalvador.SharedLibrary
                             if (string.Compare(j.Name.LocalName, "variable_t", true) == 0)
                             {
                                 XSD.variable_t desc = null;
-                                XSDHelpers.ParameterRepository.DeserializeFromXMLReader<XSD.variable_t>(j.CreateReader(), out desc);
+                                ParameterRepository.DeserializeFromXMLReader<XSD.variable_t>(j.CreateReader(), out desc);
                                 // varsFile is always null here, so the new items get no parent.
                                 vars.Add(new ItemVariable(desc, varsFile, true, string.Empty));                                
                             }

@@ -162,7 +162,7 @@ namespace Jalvador.SharedLibrary {
 			// positioned incorrectly or assigned an incorrect size when the top level window
 			// is being moved between monitors.
 
-			if (parent.ShowChildDialog(sender, dlg, locationOption: windowLocation) == true) {
+			if (parent.ShowChildDialog(sender, dlg, windowLocation: windowLocation) == true) {
 				return dlg.ItemName;
 			}
 			return name;

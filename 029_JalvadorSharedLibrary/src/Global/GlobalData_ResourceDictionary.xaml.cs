@@ -252,7 +252,7 @@ namespace Jalvador.SharedLibrary.Global
         {
             // Returns true if API access is already allowed. Otherwise it asks the user, and on
             // Yes switches the mode to All as a side effect inside the expression.
-            return globalDataManager.AutoBindingMode == AutoBindingMode.All || MPMessageBox.Show(MPMessageBox.Outlook.Warning, (object)sender, (object)Jalvador.SharedLibrary.Properties.Localizable.StrEnableAPIAccess, (object)Jalvador.SharedLibrary.Properties.Localizable.StrAreYouSureYouWantToEnableAPIAcessForProjectVariables_, TaskDialogButton.Yes | TaskDialogButton.No, TaskDialogResult.Yes, true) == TaskDialogResult.Yes && (globalDataManager.AutoBindingMode = AutoBindingMode.All) == AutoBindingMode.All;
+            return globalDataManager.AutoBindingMode == AutoBindingMode.All || MPMessageBox.Show(MPMessageBox.Outlook.Warning, (object)sender, (object)Jalvador.SharedLibrary.Properties.Localizable.StrEnableAPIAccess, (object)Jalvador.SharedLibrary.Properties.Localizable.StrAreYouSureYouWantToEnableAPIAcessForProjectVariables_, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) == TaskDialogResult.Yes && (globalDataManager.AutoBindingMode = AutoBindingMode.All) == AutoBindingMode.All;
         }
 
         private static bool CheckAutoFunctionalityEnabled(IProject project)
@@ -263,7 +263,7 @@ namespace Jalvador.SharedLibrary.Global
                 return true;
             // On Yes the assignment switches auto binding on, and the comparison then always
             // evaluates to true.
-            return MPMessageBox.Show(MPMessageBox.Outlook.Warning, (object)project.MainWindow, (object)Jalvador.SharedLibrary.Properties.Localizable.StrEnableAutoFunctionality, (object)Jalvador.SharedLibrary.Properties.Localizable.StrAreYouSureYouWantToEnableAutoBindingFunctionalityForProjectVariables_, TaskDialogButton.Yes | TaskDialogButton.No, TaskDialogResult.Yes, true) == TaskDialogResult.Yes && (project.GlobalData.AutoBindingMode = AutoBindingMode.AutoOn) == AutoBindingMode.AutoOn;
+            return MPMessageBox.Show(MPMessageBox.Outlook.Warning, (object)project.MainWindow, (object)Jalvador.SharedLibrary.Properties.Localizable.StrEnableAutoFunctionality, (object)Jalvador.SharedLibrary.Properties.Localizable.StrAreYouSureYouWantToEnableAutoBindingFunctionalityForProjectVariables_, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) == TaskDialogResult.Yes && (project.GlobalData.AutoBindingMode = AutoBindingMode.AutoOn) == AutoBindingMode.AutoOn;
         }
 
         /// <summary>

@@ -355,7 +355,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                                                     CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(c2 =>
                                                     {
                                                         CancelableOperation.Progress.LogMessage(String.Format(Localizable.StrInsertingLine_0_, edit._lineEditor), MessageDisplayTarget.StatusBar);
-                                                        if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, edit._lineEditor, lineText, ref lineTextOut, c2))
+                                                        if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, edit._lineEditor, lineText, out lineTextOut, c2))
                                                             throw new ApplyEditsException(c2.Error, edit._lineEditor);
                                                     }, new SimpleCommunicationsContext(), 1500);
                                                 }
@@ -364,7 +364,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                                                     CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(c2 =>
                                                     {
                                                         CancelableOperation.Progress.LogMessage(String.Format(Localizable.StrReplacingLine_0_, edit._lineEditor), MessageDisplayTarget.StatusBar);
-                                                        if (!EDPROG.ExecuteReplaceLine(commandQueue, _editor.Program.ItemName, edit._lineEditor, lineText, ref lineTextOut, c2))
+                                                        if (!EDPROG.ExecuteReplaceLine(commandQueue, _editor.Program.ItemName, edit._lineEditor, lineText, out lineTextOut, c2))
                                                             throw new ApplyEditsException(c2.Error, edit._lineEditor);
                                                     }, new SimpleCommunicationsContext(), 1500);
                                                 }
@@ -504,7 +504,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                                                 if (!EDPROG.ExecuteDeleteLine(commandQueue, _editor.Program.ItemName, 0, -1, c))
                                                     throw new ApplyEditsException(c.Error, 0);
                                                 CancelableOperation.Progress.LogMessage(Localizable.StrInsertingLine);
-                                                if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, 0, lineToInsert, ref lineTextOut, c))
+                                                if (!EDPROG.ExecuteInsertLine(commandQueue, _editor.Program.ItemName, 0, lineToInsert, out lineTextOut, c))
                                                     throw new ApplyEditsException(c.Error, 0);
                                             }, new SimpleCommunicationsContext(), 1500);
                                             using (_editor.DisableTrackEditChanges(true))
@@ -628,11 +628,11 @@ namespace Jalvador.SharedLibrary.TextEditing
                         {
                             // if this returns true then discard all unchanged items
                             // otherwise do nothing ... proceed user changing his mind
-                            TaskDialogResult mr = MPMessageBox.Show(MPMessageBox.Outlook.Warning, System.Windows.Window.GetWindow(_editor), Localizable.StrCancelSynchronization, Localizable.StrConfirmEditsCancelLoseUndo, new[] { Localizable.StrDoNotCancel, Localizable.StrYesCancelIt }, MessageDialog.COMMON_BUTTON_CANCEL, true);
+                            TaskDialogResult mr = MPMessageBox.Show(MPMessageBox.Outlook.Warning, System.Windows.Window.GetWindow(_editor), Localizable.StrCancelSynchronization, Localizable.StrConfirmEditsCancelLoseUndo, new[] { Localizable.StrDoNotCancel, Localizable.StrYesCancelIt }, TaskDialogResult.Button1, true);
                             // True means the user chose to drop the sync. The device copy is then
                             // loaded back into the editor, because the controller and the editor
                             // may no longer match.
-                            return mr != MessageDialog.COMMON_BUTTON_CANCEL;
+                            return mr != TaskDialogResult.Button1;
                         }, 0))
                         {
                             // table in the Controller will be out of synchronization ... make changes to editor too

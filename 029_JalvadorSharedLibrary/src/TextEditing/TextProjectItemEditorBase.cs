@@ -291,6 +291,21 @@ namespace Jalvador.SharedLibrary.TextEditing
         }
 
         /// <summary>
+        /// Called once the program's text is in the editor; editors of special files add their
+        /// own set-up here.
+        /// </summary>
+        protected virtual void OnLoadContent()
+        {
+        }
+
+        /// <summary>
+        /// Called on the UI thread when the content is unloaded.
+        /// </summary>
+        protected virtual void OnUnloadContent()
+        {
+        }
+
+        /// <summary>
         /// Unload content.
         /// </summary>
         public void UnloadContent()
