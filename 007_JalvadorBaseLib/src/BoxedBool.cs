@@ -19,7 +19,7 @@ namespace Jalvador.BaseLib {
 		/// <summary>
 		/// Returns one of two shared boxes, so no allocation happens per call.
 		/// </summary>
-		public static object Box( bool value )
+		public static object Box( this bool value )
 		{
 			return value ? _true : _false;
 		}

@@ -15,7 +15,7 @@ namespace Jalvador.BaseLib
         /// </summary>
         /// <param name="objects">IEnumerable with objects that support conversion to a string</param>
         /// <param name="separator">Separator</param>
-        public static string Format(IEnumerable objects, string separator)
+        public static string Format(this IEnumerable objects, string separator)
         {
             // Null input yields an empty string, the same as an empty sequence.
             if (objects == null)
@@ -49,7 +49,7 @@ namespace Jalvador.BaseLib
         /// <param name="objects">IEnumerable with objects</param>
         /// <param name="separator">Separator</param>
         /// <param name="formatter">Transformation predicate</param>
-        public static string Format<T>(IEnumerable<T> objects, string separator, Func<T, string> formatter)
+        public static string Format<T>(this IEnumerable<T> objects, string separator, Func<T, string> formatter)
         {
             if (objects == null)
             {

@@ -37,7 +37,10 @@ namespace Jalvador.BaseLib
         /// Nothing was read: go on with the next node (the node is skipped).
         /// </summary>
         Continue = Unknown,
-        StopParsing = Cancel
+        StopParsing = Cancel,
+        Undef = Unknown,
+        NoError = Read,
+        Stop = Cancel
     }
 
     /// <summary>

@@ -272,6 +272,14 @@ namespace ICSharpCode.AvalonEdit
         }
         #endregion
 
+        #region Document features
+        // The project's own additions to its editor build: the margins that show features of the whole
+        // document, and whether they are shown (a derived editor may narrow it).
+        public System.Collections.Generic.IEnumerable<UIElement> DocumentFeatures { get; set; }
+
+        public virtual Visibility DocumentFeaturesVisibility { get; set; } = Visibility.Visible;
+        #endregion
+
         #region Caret and selection
         public int CaretOffset
         {

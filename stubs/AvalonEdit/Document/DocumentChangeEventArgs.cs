@@ -6,23 +6,23 @@ namespace ICSharpCode.AvalonEdit.Document
     public class DocumentChangeEventArgs : EventArgs
     {
         readonly int offset;
-        readonly string removedText;
-        readonly string insertedText;
+        readonly ITextSource removedText;
+        readonly ITextSource insertedText;
 
         internal DocumentChangeEventArgs(int offset, string removedText, string insertedText)
         {
             if (offset < 0)
                 throw new ArgumentOutOfRangeException("offset", offset, "offset must not be negative");
             this.offset = offset;
-            this.removedText = removedText ?? string.Empty;
-            this.insertedText = insertedText ?? string.Empty;
+            this.removedText = string.IsNullOrEmpty(removedText) ? StringTextSource.Empty : new StringTextSource(removedText);
+            this.insertedText = string.IsNullOrEmpty(insertedText) ? StringTextSource.Empty : new StringTextSource(insertedText);
         }
 
         public int Offset { get { return offset; } }
-        public string RemovedText { get { return removedText; } }
-        public string InsertedText { get { return insertedText; } }
-        public int RemovalLength { get { return removedText.Length; } }
-        public int InsertionLength { get { return insertedText.Length; } }
+        public ITextSource RemovedText { get { return removedText; } }
+        public ITextSource InsertedText { get { return insertedText; } }
+        public int RemovalLength { get { return removedText.TextLength; } }
+        public int InsertionLength { get { return insertedText.TextLength; } }
 
         /// <summary>Where a position of the text before the change is after it.</summary>
         internal int GetNewOffset(int oldOffset, AnchorMovementType movementType)

@@ -311,12 +311,12 @@ namespace ICSharpCode.AvalonEdit.Document
 
             public void Undo()
             {
-                document.Replace(change.Offset, change.InsertionLength, change.RemovedText);
+                document.Replace(change.Offset, change.InsertionLength, change.RemovedText.Text);
             }
 
             public void Redo()
             {
-                document.Replace(change.Offset, change.RemovalLength, change.InsertedText);
+                document.Replace(change.Offset, change.RemovalLength, change.InsertedText.Text);
             }
         }
         #endregion

@@ -12,6 +12,17 @@ namespace ICSharpCode.AvalonEdit.Editing
             DependencyProperty.Register("TextView", typeof(TextView), typeof(AbstractMargin),
                 new FrameworkPropertyMetadata(OnTextViewChanged));
 
+        /// <summary>The project's own addition to its editor build: the margin's background brush (the one of
+        /// Control, so a style setting Control.Background reaches it).</summary>
+        public static readonly DependencyProperty BackgroundProperty =
+            System.Windows.Controls.Control.BackgroundProperty.AddOwner(typeof(AbstractMargin));
+
+        public System.Windows.Media.Brush Background
+        {
+            get { return (System.Windows.Media.Brush)GetValue(BackgroundProperty); }
+            set { SetValue(BackgroundProperty, value); }
+        }
+
         public TextView TextView
         {
             get { return (TextView)GetValue(TextViewProperty); }

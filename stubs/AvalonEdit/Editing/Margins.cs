@@ -8,6 +8,8 @@ namespace ICSharpCode.AvalonEdit.Editing
     /// <summary>Would show the line numbers; draws nothing here.</summary>
     public class LineNumberMargin : AbstractMargin
     {
+        /// <summary>The project's own addition to its editor build: added to each line number shown.</summary>
+        public int NumberOffset { get; set; }
     }
 
     /// <summary>The thin dotted line between the margins and the text.</summary>

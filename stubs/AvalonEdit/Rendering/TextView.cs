@@ -109,6 +109,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
             return new Point(column * WideSpaceWidth, y);
         }
 
+        /// <summary>The project's own addition to its editor build: the typeface of the view's font.</summary>
+        public System.Windows.Media.Typeface CreateTypeface_()
+        {
+            return new System.Windows.Media.Typeface(
+                (System.Windows.Media.FontFamily)GetValue(System.Windows.Controls.TextBlock.FontFamilyProperty),
+                (FontStyle)GetValue(System.Windows.Controls.TextBlock.FontStyleProperty),
+                (FontWeight)GetValue(System.Windows.Controls.TextBlock.FontWeightProperty),
+                (FontStretch)GetValue(System.Windows.Controls.TextBlock.FontStretchProperty));
+        }
+
         internal double DefaultLineHeight { get { return 16; } }
         internal double WideSpaceWidth { get { return 8; } }
 

@@ -35,6 +35,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
             return relativeTextOffset;
         }
 
+        /// <summary>The visual column nearest to a point (relative to the document's top-left); a point past
+        /// the end of the line gives the line's end.</summary>
+        public int GetVisualColumn(System.Windows.Point point)
+        {
+            int column = (int)System.Math.Round(point.X / textView.WideSpaceWidth, System.MidpointRounding.AwayFromZero);
+            if (column < 0)
+                column = 0;
+            return System.Math.Min(column, VisualLength);
+        }
+
         public int GetRelativeOffset(int visualColumn)
         {
             return visualColumn;
@@ -75,6 +85,28 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public int VisualLength { get; internal set; }
         public int VisualColumn { get; internal set; }
         public VisualLineElementTextRunProperties TextRunProperties { get; private set; }
+    }
+
+    /// <summary>An element holding a piece of the line's text.</summary>
+    public class VisualLineText : VisualLineElement
+    {
+        public VisualLineText(VisualLine parentVisualLine, int length)
+        {
+            if (parentVisualLine == null)
+                throw new System.ArgumentNullException("parentVisualLine");
+            VisualLength = length;
+        }
+    }
+
+    /// <summary>A piece of text that is a link; the editor shows its target and follows it on Ctrl+click.</summary>
+    public class VisualLineLinkText : VisualLineText
+    {
+        public VisualLineLinkText(VisualLine parentVisualLine, int length)
+            : base(parentVisualLine, length)
+        {
+        }
+
+        public System.Uri NavigateUri { get; set; }
     }
 
     /// <summary>The brushes a colorizer gives an element's text.</summary>
