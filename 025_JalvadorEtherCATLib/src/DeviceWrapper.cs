@@ -7,7 +7,6 @@ using Jalvador.EtherCATLib.Interfaces;
 using Jalvador.EtherCATLib.ESI;
 using Jalvador.SharedLibrary;
 
-using Slave = Jalvador.EtherCATLib.EC_EXTEND.Slave_t;
 
 namespace Jalvador.EtherCATLib
 {

@@ -24,7 +24,7 @@ namespace Jalvador.EtherCATLib
             // Starts as null; the repository call fills it by reference, so a caller sees null
             // only if that call leaves it unset.
             EtherCAT_t retVal = null;
-            ParameterRepository.DeserializeFromXMLFile(path, ref retVal);
+            ParameterRepository.DeserializeFromXMLFile(path, (System.IO.Stream)null, out retVal);
             return retVal;
         }
 

@@ -42,7 +42,7 @@ namespace Jalvador.EtherCATLib
                 {
                     // No extra type list is passed; the result stays null if the repository call
                     // does not set it.
-                    ParameterRepository.DeserializeFromXMLReader(xr, s_ThisAssembly, null, ref retVal);
+                    ParameterRepository.DeserializeFromXMLReader(xr, out retVal);
                     return retVal;
                 }
             }

@@ -29,7 +29,7 @@ namespace Jalvador.EtherCATLib
         {
             EtherCATInfo retVal = null;
             // The result stays null if the repository call does not set it.
-            ParameterRepository.DeserializeFromXMLFile(path, null, ref retVal);
+            ParameterRepository.DeserializeFromXMLFile(path, (System.IO.Stream)null, out retVal);
 
             return retVal;
         }
@@ -42,7 +42,7 @@ namespace Jalvador.EtherCATLib
         public static DictionaryType LoadDictionary(string path)
         {
             EtherCATDict retVal = null;
-            ParameterRepository.DeserializeFromXMLFile(path, null, ref retVal);
+            ParameterRepository.DeserializeFromXMLFile(path, (System.IO.Stream)null, out retVal);
 
             // Throws NullReferenceException if deserialization leaves the root null; only the
             // inner dictionary is returned.
@@ -56,7 +56,7 @@ namespace Jalvador.EtherCATLib
         public static ModuleType[] LoadExternalModules(string path)
         {
             EtherCATModule retVal = null;
-            ParameterRepository.DeserializeFromXMLFile(path, null, ref retVal);
+            ParameterRepository.DeserializeFromXMLFile(path, (System.IO.Stream)null, out retVal);
 
             // A module file whose root has no Modules element gives null here; callers check for
             // null before iterating.

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Media;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 using Jalvador.EtherCATLib.ESI;
 using Jalvador.EtherCATLib.Interfaces;
 using Jalvador.SharedLibrary;

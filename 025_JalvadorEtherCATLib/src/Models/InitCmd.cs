@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.EtherCATLib.ESI;
 
 namespace Jalvador.EtherCATLib.Models

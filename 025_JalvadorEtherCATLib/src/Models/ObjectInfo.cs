@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 
 
 namespace Jalvador.EtherCATLib.Models

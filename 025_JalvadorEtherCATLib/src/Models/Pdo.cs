@@ -128,7 +128,7 @@ namespace Jalvador.EtherCATLib.Models
         private ObjectEntry BinarySearch(IReadOnlyList<ObjectEntry> entries)
         {
             var index = -1;
-            if(BinarySearch<ObjectEntry>.Find(entries, (e) => { return CompareAddress(e.Address); }, ref index))
+            if(BinarySearch<ObjectEntry>.Find(entries, (e) => { return CompareAddress(e.Address); }, out index))
             {
                 return entries[index];
             }

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Jalvador.BaseLib;
 using Jalvador.EtherCATLib.ENI;
 using Jalvador.SharedLibrary;
-using Jalvador.EtherCATLib.Models.SlaveDevice.CoE;
 using Jalvador.EtherCATLib.Models.EniWrapper;
 using Jalvador.EtherCATLib.Models;
 

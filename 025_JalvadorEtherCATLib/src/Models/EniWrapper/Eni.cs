@@ -4,11 +4,6 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
     using System.Collections.Generic;
     using System.Linq;
     using Jalvador.EtherCATLib.Properties;
-    using Jalvador.Localization;
-    using Jalvador.Resources;
-    using Jalvador.Util;
-    using Jalvador.Util.Resources.MutableResourceWrappers;
-    using IOUtils = Jalvador.Util.IOUtils;
 
     /// <summary>Initialization command helper template.</summary>
     internal class InitCommandsTemplate
