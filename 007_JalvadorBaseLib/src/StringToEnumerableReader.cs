@@ -17,7 +17,7 @@ namespace Jalvador.BaseLib
         /// <param name="separator">Separator</param>
         /// <param name="reader">Function to convert a string slice into the type</param>
         /// <returns>Converted list or null if empty.</returns>
-        public static List<T> TryRead<T>(string formattedString, char separator, Func<string, T> reader)
+        public static List<T> TryRead<T>(this string formattedString, char separator, Func<string, T> reader)
         {
             // Null or empty input returns null rather than an empty list.
             if (string.IsNullOrEmpty(formattedString))
