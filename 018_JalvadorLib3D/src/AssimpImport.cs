@@ -180,7 +180,7 @@ namespace Jalvador.Lib3D
                 CalcLocalTransform(aNode.Parent, ref localTransform);
         }
 
-        private void ImportMesh(Scene aScene, int meshIndex, ref MeshImportData meshData, bool applyTransform)
+        private void ImportMesh(Assimp.Scene aScene, int meshIndex, ref MeshImportData meshData, bool applyTransform)
         {
             if ((meshIndex < 0) ||
                 (meshIndex >= aScene.MeshCount))
@@ -298,7 +298,7 @@ namespace Jalvador.Lib3D
             meshes.Add(thisMesh);
         }
 
-        private void ImportMeshes(Scene aScene, ref MeshImportData meshData, bool applyTransforms)
+        private void ImportMeshes(Assimp.Scene aScene, ref MeshImportData meshData, bool applyTransforms)
         {
             for (int i = 0; i < aScene.MeshCount; i++)
                 ImportMesh(aScene, i, ref meshData, applyTransforms);

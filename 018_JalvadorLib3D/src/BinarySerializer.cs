@@ -122,6 +122,19 @@ namespace Jalvador.Lib3D
 
         public const uint Jalvador_Common_Objects_Id = 0x3000;
 
+        // Section ids under the names the object readers and writers use.
+        public const uint FaceList_SectionId = Jalvador_FaceList_Id;
+        public const uint Int32_ArrayInStorage_SectionId = Int32_Array_Id;
+        public const uint Raw_SectionId_TypeMap_Fields = Jalvador_RawFields_Id;
+        public const string Raw_SectionName_TypeMap_Fields = Jalvador_RawFields_Name;
+
+        public enum Kw : uint
+        {
+            RenderMaterials = Jalvador_ObjectMaterial_Id,
+            Material = Jalvador_RenderMaterial_Id,
+            Materials = Jalvador_RawFields_Id,
+        }
+
 
         public const string Jalvador_Geometry_Name = "%JalvadorGeometryBin";
         public const string Jalvador_RawFields_Name = "%RawFields";

@@ -1,6 +1,5 @@
 using SharpDX;
 using System.IO;
-using Jalvador.Base;
 
 namespace Jalvador.Lib3D
 {

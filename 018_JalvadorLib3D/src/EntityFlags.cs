@@ -59,6 +59,21 @@ namespace Jalvador.Lib3D
             VolumeChanged = 0x40,
             ParentLocked = 0x80,
             SlaveJoint = 0x100,
+            ChildrenChangedBit = 0x200,
+            TransparentBit = 0x400,
+            CountObjectChanged = 0x800,
+            SelectionState = 0x1000,
+            TransparentInXRayModus = 0x2000,
+            UserHighlight = 0x4000,
+            Visibility = 0x8000,
+            Unassigned = 0x10000,
+            CustomState1 = 0x20000,
+            CustomState2 = 0x40000,
+            Reserved0 = 0x80000,
+            Reserved2 = 0x200000,
+            None = 0,
+            Flag0 = Hidden,
+            Flag7 = ParentLocked,
         }
 
         static long s_AllocatedFlags = 0;

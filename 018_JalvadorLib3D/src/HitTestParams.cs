@@ -1,7 +1,6 @@
 using SharpDX;
 using System.Windows;
 using Jalvador.Lib3D.Render;
-using Jalvador.Base;
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Properties;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using Jalvador.BaseLib;
 
 using Jalvador.Lib3D.Render;
-using Jalvador.Lib3D.Render.Widgets;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.Lib3D

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using SharpDX;
-using Jalvador.UasLib;
 
 namespace Jalvador.Lib3D
 {
@@ -483,8 +482,8 @@ namespace Jalvador.Lib3D
 					}
 				}
 			}
-			var facelist = new FaceList(format, indices);
-			var vertexes = new DataSet(positions, normals1);
+			var facelist = new FaceList(format, indices, 3);
+			var vertexes = new DataSet(positions, normals1, null);
 			// Falls back to the file name when the text header had no name or the file was binary.
 			var mesh = new Mesh(name ?? Path.GetFileName(fileName), facelist, vertexes)
 			{

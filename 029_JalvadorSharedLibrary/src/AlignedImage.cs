@@ -29,6 +29,26 @@ namespace Jalvador.SharedLibrary
       LayoutUpdated += OnLayoutUpdated;
     }
 
+    public static readonly DependencyProperty ImageKeyProperty = DependencyProperty.Register("ImageKey", typeof(ResourceKey), typeof(AlignedImage), new PropertyMetadata(null, OnImageKeyChanged));
+
+    /// <summary>
+    /// The icon resource shown; it follows the resource when the skin changes.
+    /// </summary>
+    public ResourceKey ImageKey
+    {
+      get { return (ResourceKey)GetValue(ImageKeyProperty); }
+      set { SetValue(ImageKeyProperty, value); }
+    }
+
+    static void OnImageKeyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+      var image = (AlignedImage)d;
+      if (e.NewValue is ResourceKey key)
+        image.SetResourceReference(SourceProperty, key);
+      else
+        image.ClearValue(SourceProperty);
+    }
+
     void OnLayoutUpdated(object obj, EventArgs args)
     {
       // Only re-renders when the snapped offset really moves. LayoutUpdated fires often, and the

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Jalvador.SharedLibrary.Commands;
 
 namespace Jalvador.SharedLibrary
 {

@@ -23,11 +23,6 @@ namespace Jalvador.SharedLibrary
     }
 
     /// <summary>
-    /// Raised with the factory that was added to or removed from the registry.
-    /// </summary>
-    public delegate void FactoryRegistryChangeHandler<T>(T factory);
-
-    /// <summary>
     /// Registry of all factories
     /// </summary>
     /// <typeparam name="T">Central type of any factory</typeparam>

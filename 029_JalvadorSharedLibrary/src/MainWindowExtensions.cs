@@ -1,4 +1,6 @@
 using System;
+using System.Windows;
+using Jalvador.Themes;
 
 namespace Jalvador.SharedLibrary
 {
@@ -35,6 +37,17 @@ namespace Jalvador.SharedLibrary
             if (activate)
                 documentControl?.Container?.Activate();
             return documentControl;
+        }
+
+        /// <summary>
+        /// Shows a child dialog as IMainWindow.ShowChildDialog does; with isTopMost the dialog stays
+        /// above all other windows while it is open.
+        /// </summary>
+        public static bool? ShowChildDialog(this IMainWindow mainWindow, FrameworkElement sender, Window dlg, bool isTopMost, WindowLocation location, bool closeOnDisconnect = true)
+        {
+            if (isTopMost)
+                dlg.Topmost = true;
+            return mainWindow.ShowChildDialog(sender, dlg, closeOnDisconnect, location);
         }
 
         private static bool RunTryCatchBlock(IMainWindow mainWindow, Action action, string title, Func<Exception, bool> isSilent, bool messageOnError)

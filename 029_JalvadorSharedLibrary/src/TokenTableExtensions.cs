@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Jalvador.CommunicationsLibrary;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 
 namespace Jalvador.SharedLibrary

@@ -587,7 +587,7 @@ namespace Jalvador.SharedLibrary
         /// <typeparam name="T">Type to look for</typeparam>
         /// <param name="child">Item to search from</param>
         /// <returns>null or item found</returns>
-        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             return TryFindParent<T>(child, null);
         }
@@ -599,7 +599,7 @@ namespace Jalvador.SharedLibrary
         /// <param name="child">Item to search from</param>
         /// <param name="foundOrNot">could be null if not necessary to check</param>
         /// <returns>null or item found</returns>
-        public static T TryFindParent<T>(DependencyObject child, Func<T, bool> foundOrNot) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child, Func<T, bool> foundOrNot) where T : DependencyObject
         {
             if (child == null)
                 return null;

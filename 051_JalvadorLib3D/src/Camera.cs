@@ -135,6 +135,22 @@ namespace Jalvador.Lib3D
             }
         }
 
+        CoordPlane _frontViewPlane = CoordPlane.oXY;
+        public CoordPlane FrontViewPlane
+        {
+            get { return this._frontViewPlane; }
+            // Like the up axis, a new front plane resets to the front view and fits the whole scene.
+            set
+            {
+                if (this._frontViewPlane != value)
+                {
+                    this._frontViewPlane = value;
+                    this.SetView(View.Front);
+                    this.ZoomAll();
+                }
+            }
+        }
+
         public float PixelToWorldScale { get { return this._pixelToWorldScale; } }
 
         /// <summary>
@@ -483,7 +499,7 @@ namespace Jalvador.Lib3D
 
         public void SetView(View viewType)
         {
-            var matFrontView = GetFrontMatrix();
+            var matFrontView = GetFrontMatrix() * CameraExtensions.GetFrontMatrix(FrontViewPlane, false);
 
             // Every standard view is the front matrix followed by a fixed rotation, so all views
             // follow the configured up axis.

@@ -38,6 +38,31 @@ namespace Jalvador.Lib3D
 					AddDataName(f);
 		}
 
+		/// <summary>
+		/// Like AddDataName, but a file that cannot be part of the set (outside the root folder) is
+		/// reported in problemLog instead of thrown, when a log is given.
+		/// </summary>
+		public void AddDataName(string file, List<string> problemLog)
+		{
+			try
+			{
+				AddDataName(file);
+			}
+			catch (ArgumentException ex)
+			{
+				if (problemLog == null)
+					throw;
+				problemLog.Add(ex.Message);
+			}
+		}
+
+		public void AddDataNames(IEnumerable<string> files, List<string> problemLog)
+		{
+			if (files != null)
+				foreach (var f in files)
+					AddDataName(f, problemLog);
+		}
+
 		public string RemoveRootPath(string file)
 		{
 			string relativeOrAbsolutePath;

@@ -31,7 +31,7 @@ namespace Jalvador.Lib3D
 	{
 		public readonly string KeyName;
 		public FaceList Faces { get; private set; }
-		public readonly DataSet DataSet;
+		public DataSet DataSet { get; private set; }
 
 		// obsolete: will be moved out to owner
 		public ObjectMaterial Material;
@@ -44,6 +44,88 @@ namespace Jalvador.Lib3D
 			DataSet = dataSet;
 			KeyName = GenerateKey(this);
 		}
+
+		/// <summary>
+		/// An empty mesh, filled in by ReadBinary.
+		/// </summary>
+		public Mesh()
+		{
+			KeyName = GenerateKey(this);
+		}
+
+		/// <summary>
+		/// Bits of CustomState that importers set on the meshes they create.
+		/// </summary>
+		[Flags]
+		public enum CustomStates : long
+		{
+			UseDefaultShadersForThis = 0x40000000L,
+		}
+
+		#region Binary geometry (.tbg3d)
+
+		internal void RegisterCommonObjects(BinarySerializer.ObjectMap register)
+		{
+			if (DataSet != null) DataSet.RegisterCommonObjects(register);
+			if (Faces != null) Faces.RegisterCommonObjects(register);
+			if (Material != null) Material.RegisterCommonObjects(register);
+		}
+
+		/// <summary>
+		/// Writes the mesh section: references to its data set, face list and material, which
+		/// the common-objects section holds, then the rendering flags.
+		/// </summary>
+		internal void WriteBinary(System.IO.BinaryWriter writer, BinarySerializer.ObjectMap shared, string refKey)
+		{
+			uint sectionCount = 1;
+			if (DataSet != null) sectionCount++;
+			if (Faces != null) sectionCount++;
+			if (Material != null) sectionCount++;
+
+			using (new BinarySerializer.SectionWriteContext(writer, BinarySerializer.Jalvador_Mesh_Id, Name ?? string.Empty, sectionCount, refKey))
+			{
+				if (DataSet != null)
+					using (new BinarySerializer.SectionWriteContext(writer, BinarySerializer.Jalvador_DataSet_Id, BinarySerializer.DataSet_Name, 0, BinarySerializer.ObjectMap.GenerateRefKey(DataSet))) { }
+				if (Faces != null)
+					using (new BinarySerializer.SectionWriteContext(writer, BinarySerializer.Jalvador_FaceList_Id, BinarySerializer.FaceList_Name, 0, BinarySerializer.ObjectMap.GenerateRefKey(Faces))) { }
+				if (Material != null)
+					using (new BinarySerializer.SectionWriteContext(writer, BinarySerializer.Jalvador_ObjectMaterial_Id, BinarySerializer.ObjMaterial_Name, 0, BinarySerializer.ObjectMap.GenerateRefKey(Material))) { }
+				using (new BinarySerializer.SectionWriteContext(writer, BinarySerializer.Jalvador_RenderingFlags32_Id, BinarySerializer.Jalvador_RawFields_Name, 0, BinarySerializer.ObjectMap.GenerateRawRefKey(this)))
+					writer.Write((uint)(SmoothShading ? BinarySerializer.RenderFlags32.Smooth : BinarySerializer.RenderFlags32.None));
+			}
+		}
+
+		/// <summary>
+		/// Reads what WriteBinary wrote; the referenced objects are taken from the common map.
+		/// </summary>
+		public void ReadBinary(System.IO.BinaryReader reader, string name, uint sectionCount, BinarySerializer.ObjectMap shared)
+		{
+			Name = string.IsNullOrEmpty(name) ? null : name;
+			BinarySerializer.ReadObjectSequence(reader, (r, h, s) =>
+			{
+				switch (h.SectionId)
+				{
+					case BinarySerializer.Jalvador_DataSet_Id:
+						DataSet = s.Get<DataSet>(h.KeyRef);
+						break;
+					case BinarySerializer.Jalvador_FaceList_Id:
+						Faces = s.Get<FaceList>(h.KeyRef);
+						break;
+					case BinarySerializer.Jalvador_ObjectMaterial_Id:
+						Material = s.Get<ObjectMaterial>(h.KeyRef);
+						break;
+					case BinarySerializer.Jalvador_RenderingFlags32_Id:
+						SmoothShading = (r.ReadUInt32() & (uint)BinarySerializer.RenderFlags32.Smooth) != 0;
+						break;
+					default:
+						BinarySerializer.SkipSection(r, h);
+						break;
+				}
+				return true;
+			}, sectionCount, shared);
+		}
+
+		#endregion
 
 		public static string GenerateKey(Mesh m)
 		{
@@ -83,9 +165,9 @@ namespace Jalvador.Lib3D
 			}
 		}
 
-		public override IRenderTarget CreateRendererTarget(RenderDevice device)
+		public override IRenderTarget CreateRenderTarget(I3DEngine engine)
 		{
-			return new Jalvador.Lib3D.Render.RenderMesh(this, device);
+			return new Jalvador.Lib3D.Render.RenderMesh(this, engine);
 		}
 		#endregion
 	}

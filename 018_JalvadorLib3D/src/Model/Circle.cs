@@ -3,10 +3,8 @@ using SharpDX;
 using System;
 
 using Jalvador.Lib3D.Render;
-using Jalvador.MathConverter;
 using Jalvador.MathLib;
 using Jalvador.Lib3D;
-using Jalvador.ConvertExtensions;
 
 namespace Jalvador.Lib3D.Model {
   public class Circle : SpatialObject, IEditableSpatialObject {

@@ -4,9 +4,7 @@ using Assimp;
 
 using SharpDX;
 
-using Jalvador.ConvertExtensions;
 using Jalvador.Lib3D.Render;
-using Jalvador.MathConverter;
 using Jalvador.MathLib;
 
 namespace Jalvador.Lib3D.Model {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using Jalvador.Lib3D.BaseShapes;
-using Jalvador.Lib3D.Lib3DExtentions;
 using Jalvador.Lib3D.Model.KinematicGroup;
 using Jalvador.Lib3D.Properties;
 using Jalvador.MathLib;

@@ -8,7 +8,6 @@ using SharpDX;
 using Jalvador.MathLib;
 using Jalvador.Lib3D;
 using Jalvador.SharedLibrary;
-using Jalvador.ConvertExtensions;
 
 using Size = System.Drawing.Size;
 using RectangleF = System.Drawing.RectangleF;

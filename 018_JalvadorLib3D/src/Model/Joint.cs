@@ -3,15 +3,13 @@ using SharpDX;
 using System;
 
 using Jalvador.Lib3D.Render;
-using Jalvador.MathConverter;
 using Jalvador.MathLib;
 using Jalvador.Lib3D;
-using Jalvador.ConvertExtensions;
 
 namespace Jalvador.Lib3D.Model {
   public class Joint : Node, IEditableSpatialObject {
 
-    public enum JointType { Rotary, Linear }
+    public enum JointType { Rotary, Linear, Prismatic = Linear }
 
     float _movement;
     public delegate void MovementChangedHandler(Joint sender, float movement);
@@ -57,8 +55,8 @@ namespace Jalvador.Lib3D.Model {
     public bool SlaveJoint {
       get => EntityFlags.IsOn(CustomState, EntityFlags.Reserved.SlaveJoint);
       set {
-        if (value) { CustomState |= EntityFlags.Reserved.SlaveJoint; }
-        else { CustomState &= ~EntityFlags.Reserved.SlaveJoint; }
+        if (value) { CustomState |= (long)EntityFlags.Reserved.SlaveJoint; }
+        else { CustomState &= ~(long)EntityFlags.Reserved.SlaveJoint; }
       }
     }
 

@@ -3,14 +3,14 @@ using SharpDX;
 
 namespace Jalvador.Lib3D.Model
 {
-    public class Vector3Extensions
+    public static class Vector3Extensions
     {
         /// <summary>
         /// Absolute per-component tolerance used by the WithinEpsilon helpers.
         /// </summary>
         public const float Tolerance = 0.0001f;
 
-        public static bool WithinEpsilon (float f, float s, float tol = Tolerance)
+        public static bool WithinEpsilon (this float f, float s, float tol = Tolerance)
         {
             return SharpDX.MathUtil.WithinEpsilon(f, s, tol);
         }
@@ -18,7 +18,7 @@ namespace Jalvador.Lib3D.Model
         /// <summary>
         /// True only when all three components differ by no more than tol.
         /// </summary>
-        public static bool WithinEpsilon (ref Vector3 f, ref Vector3 s, float tol = Tolerance)
+        public static bool WithinEpsilon (this ref Vector3 f, ref Vector3 s, float tol = Tolerance)
         {
             return SharpDX.MathUtil.WithinEpsilon(f.X, s.X, tol) && SharpDX.MathUtil.WithinEpsilon(f.Y, s.Y, tol) && SharpDX.MathUtil.WithinEpsilon(f.Z, s.Z, tol);
         }

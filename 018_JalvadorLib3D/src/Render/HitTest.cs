@@ -9,6 +9,12 @@ namespace Jalvador.Lib3D.Render
 		/// Object mode tests an extent, so UpdateHitExtents applies rather than a single point.
 		/// </summary>
 		Object,					// extent query
+		// names the picking modes use: the object under the cursor, or the point hit there
+		Closest = Object,
+		FirstHit = Object,
+		VisibleFrontMost = Object,
+		BestHit = Point,
+		WithinArea = Point,
 	}
 
 	public interface IHitTest

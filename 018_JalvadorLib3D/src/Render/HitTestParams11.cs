@@ -53,7 +53,7 @@ namespace Jalvador.Lib3D.Render
                 SharpDX.DataStream dataStream;
                 // The buffer is mapped whole, so the copy offsets by rect.X and rect.Y, unlike the
                 // Direct3D 9 path, which locks only the rect.
-                var dataBox = params11._device11.MapSubresource(buf, 0, MapMode.Read, MapFlags.None, out dataStream);
+                var dataBox = params11._device11.MapSubresource(buf, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out dataStream);
 
                 CopyMapData(dataStream, rect.X, rect.Y, rect.Width, rect.Height, dataBox.RowPitch);
                 // The stream is closed before the unmap, so nothing reads the mapped memory

@@ -3,8 +3,7 @@ using SharpDX;
 using SharpDX.Direct3D12;
 using SharpDX.DXGI;
 using Jalvador.Lib3D.Render;
-using Jalvador.Mathematics;
-using static Jalvador.Lib3D.Render.HitTestParams;
+using static Jalvador.Lib3D.HitTestParams;
 
 namespace Jalvador.Lib3D.Render
 {

@@ -5,7 +5,6 @@
 namespace Jalvador.Lib3D.Render
 {
 	using SharpDX;
-	using Math;
 	using System;
 
 	public interface ICameraParameters

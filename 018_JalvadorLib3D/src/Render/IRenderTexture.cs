@@ -1,4 +1,3 @@
-using Jalvador.Base;
 using System.Drawing;
 
 namespace Jalvador.Lib3D.Render

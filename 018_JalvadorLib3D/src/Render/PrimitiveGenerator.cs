@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SharpDX;
-using Jalvador.Lib3D.Math;
 using Jalvador.Lib3D.Properties;
 using static System.Math;
 

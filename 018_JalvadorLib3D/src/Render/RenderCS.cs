@@ -4,7 +4,6 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using SysXMLSer = System.Xml.Serialization;
 using SysXaml = System.Windows.Markup;
-using JalvadorWinUIMediaExt = Jalvador.SharedLibrary.WinUIMediaExt;
 using Device = Jalvador.Lib3D.Render.RenderDevice;
 using static Jalvador.Lib3D.Render.RenderDevice;
 using Jalvador.Lib3D.Themes;

@@ -938,6 +938,7 @@ namespace Jalvador.Lib3D.Render
             Point = 1,
             WireFrame = 2,
             Solid = 3,
+            SolidLines = Solid,
         }
         public enum PrimitiveType
         {

@@ -376,7 +376,7 @@ namespace Jalvador.Lib3D.Render
             var helper = _depthStencilStateHelper._currentDescription;
             helper.IsDepthEnabled = newValue.DepthEnable;
             helper.DepthWriteMask = newValue.DepthWriteEnable ? global::SharpDX.Direct3D11.DepthWriteMask.All : global::SharpDX.Direct3D11.DepthWriteMask.Zero;
-            helper.DepthComparison = newValue.DepthFunc;
+            helper.DepthComparison = (global::SharpDX.Direct3D11.Comparison)newValue.DepthFunc;
 
             helper.IsStencilEnabled = newValue.StencilEnable;
             helper.StencilReadMask = newValue.StencilReadMask;
@@ -390,10 +390,10 @@ namespace Jalvador.Lib3D.Render
         }
         private void UpdateStensilOperation(ref global::SharpDX.Direct3D11.DepthStencilOperationDescription dst, ref DepthStencilOp src)
         {
-            dst.Comparison = src.CompareFunc;
-            dst.DepthFailOperation = src.DepthFailOp;
-            dst.FailOperation = src.FailOp;
-            dst.PassOperation = src.PassOp;
+            dst.Comparison = (global::SharpDX.Direct3D11.Comparison)src.CompareFunc;
+            dst.DepthFailOperation = (global::SharpDX.Direct3D11.StencilOperation)src.DepthFailOp;
+            dst.FailOperation = (global::SharpDX.Direct3D11.StencilOperation)src.FailOp;
+            dst.PassOperation = (global::SharpDX.Direct3D11.StencilOperation)src.PassOp;
         }
 
         protected override void GetDepthStencilState(ref DepthStencilConfig oldValue)
@@ -401,7 +401,7 @@ namespace Jalvador.Lib3D.Render
             var helper = _depthStencilStateHelper._currentDescription;
             oldValue.DepthEnable = helper.IsDepthEnabled;
             oldValue.DepthWriteEnable = (helper.DepthWriteMask == global::SharpDX.Direct3D11.DepthWriteMask.All);
-            oldValue.DepthFunc = helper.DepthComparison;
+            oldValue.DepthFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)helper.DepthComparison;
 
             oldValue.StencilEnable = helper.IsStencilEnabled;
             oldValue.StencilReadMask = helper.StencilReadMask;
@@ -412,17 +412,17 @@ namespace Jalvador.Lib3D.Render
         }
         private void UpdateStensilOp(ref DepthStencilOp dst, ref global::SharpDX.Direct3D11.DepthStencilOperationDescription src)
         {
-            dst.CompareFunc = src.Comparison;
-            dst.DepthFailOp = src.DepthFailOperation;
-            dst.FailOp = src.FailOperation;
-            dst.PassOp = src.PassOperation;
+            dst.CompareFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)src.Comparison;
+            dst.DepthFailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.DepthFailOperation;
+            dst.FailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.FailOperation;
+            dst.PassOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.PassOperation;
         }
 
         #endregion
 
         protected override FillMode GetFillMode()
         {
-            return _drawPoints ? FillMode.Point : _rasterizerStateHelper._currentDescription.FillMode;
+            return _drawPoints ? FillMode.Point : (global::Jalvador.Lib3D.Render.RenderDevice.FillMode)_rasterizerStateHelper._currentDescription.FillMode;
         }
         protected override void SetFillMode(FillMode newValue)
         {
@@ -432,16 +432,16 @@ namespace Jalvador.Lib3D.Render
                 return;
             }
             _drawPoints = false;
-            _rasterizerStateHelper._currentDescription.FillMode = newValue;
+            _rasterizerStateHelper._currentDescription.FillMode = (global::SharpDX.Direct3D11.FillMode)newValue;
             UpdateRasterizerState();
         }
         protected override CullMode GetCullMode()
         {
-            return _rasterizerStateHelper._currentDescription.CullMode;
+            return (global::Jalvador.Lib3D.Render.RenderDevice.CullMode)_rasterizerStateHelper._currentDescription.CullMode;
         }
         protected override void SetCullMode(CullMode newValue)
         {
-            _rasterizerStateHelper._currentDescription.CullMode = newValue;
+            _rasterizerStateHelper._currentDescription.CullMode = (global::SharpDX.Direct3D11.CullMode)newValue;
             UpdateRasterizerState();
 
         }
@@ -477,12 +477,12 @@ namespace Jalvador.Lib3D.Render
         {
             var desc = _blendStateHelper.StateHelper._currentDescription;
             desc.IsBlendEnabled = newValue.Enable;
-            desc.SourceBlend = newValue.SrcBlend;
-            desc.DestinationBlend = newValue.DstBlend;
-            desc.BlendOperation = newValue.BlendOp;
-            desc.SourceAlphaBlend = newValue.SrcBlendAlpha;
-            desc.DestinationAlphaBlend = newValue.DstBlendAlpha;
-            desc.AlphaBlendOperation = newValue.BlendOpAlpha;
+            desc.SourceBlend = (global::SharpDX.Direct3D11.BlendOption)newValue.SrcBlend;
+            desc.DestinationBlend = (global::SharpDX.Direct3D11.BlendOption)newValue.DstBlend;
+            desc.BlendOperation = (global::SharpDX.Direct3D11.BlendOperation)newValue.BlendOp;
+            desc.SourceAlphaBlend = (global::SharpDX.Direct3D11.BlendOption)newValue.SrcBlendAlpha;
+            desc.DestinationAlphaBlend = (global::SharpDX.Direct3D11.BlendOption)newValue.DstBlendAlpha;
+            desc.AlphaBlendOperation = (global::SharpDX.Direct3D11.BlendOperation)newValue.BlendOpAlpha;
             desc.RenderTargetWriteMask = (global::SharpDX.Direct3D11.ColorWriteMaskFlags)newValue.WriteMask;
             _blendStateHelper.StateHelper._currentDescription = desc;
             _deviceContext.OutputMerger.BlendState = _blendStateHelper.StateHelper.GetState();
@@ -491,13 +491,13 @@ namespace Jalvador.Lib3D.Render
         {
             var desc = _blendStateHelper.StateHelper._currentDescription;
             oldValue.Enable = desc.IsBlendEnabled;
-            oldValue.SrcBlend = desc.SourceBlend;
-            oldValue.DstBlend = desc.DestinationBlend;
-            oldValue.BlendOp = desc.BlendOperation;
-            oldValue.SrcBlendAlpha = desc.SourceAlphaBlend;
-            oldValue.DstBlendAlpha = desc.DestinationAlphaBlend;
-            oldValue.BlendOpAlpha = desc.AlphaBlendOperation;
-            oldValue.WriteMask = desc.RenderTargetWriteMask;
+            oldValue.SrcBlend = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)desc.SourceBlend;
+            oldValue.DstBlend = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)desc.DestinationBlend;
+            oldValue.BlendOp = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)desc.BlendOperation;
+            oldValue.SrcBlendAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)desc.SourceAlphaBlend;
+            oldValue.DstBlendAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)desc.DestinationAlphaBlend;
+            oldValue.BlendOpAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)desc.AlphaBlendOperation;
+            oldValue.WriteMask = (global::Jalvador.Lib3D.Render.RenderDevice.ColorWriteMask)desc.RenderTargetWriteMask;
         }
         #endregion BlendState
 
@@ -586,8 +586,8 @@ namespace Jalvador.Lib3D.Render
             bool ccd = flags.HasFlag(ClearFlags.Depth), ccs = flags.HasFlag(ClearFlags.Stensil);
             if (ccd || ccs)
             {
-                var ccFlag = (ccd ? global::SharpDX.Direct3D11.DepthStencilClearFlags.Depth : global::SharpDX.Direct3D11.DepthStencilClearFlags.None)
-                             | (ccs ? global::SharpDX.Direct3D11.DepthStencilClearFlags.Stencil : global::SharpDX.Direct3D11.DepthStencilClearFlags.None);
+                var ccFlag = (ccd ? global::SharpDX.Direct3D11.DepthStencilClearFlags.Depth : (global::SharpDX.Direct3D11.DepthStencilClearFlags)0)
+                             | (ccs ? global::SharpDX.Direct3D11.DepthStencilClearFlags.Stencil : (global::SharpDX.Direct3D11.DepthStencilClearFlags)0);
                 _deviceContext.ClearDepthStencilView(_hitTestRendering ? _depthStencilViewHitTest : _depthStensilView, ccFlag, depth, (byte)(stensil & 0xFF));
             }
 

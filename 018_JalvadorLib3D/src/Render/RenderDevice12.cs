@@ -14,7 +14,6 @@ using Jalvador.MathLib;
 
 using Jalvador.Lib3D.Properties;
 using Jalvador.BaseLib;
-using Jalvador.Utilities;
 using Debug = System.Diagnostics.Debug;
 
 namespace Jalvador.Lib3D.Render
@@ -2008,6 +2007,8 @@ namespace Jalvador.Lib3D.Render
                 }
             }
 
+            public InputElement[] InputElements => _layout;
+
             RenderDevice12 _device;
             RenderShader12 _shaderNormal;
             RenderShader12 _shaderHitTest;
@@ -2248,13 +2249,13 @@ namespace Jalvador.Lib3D.Render
         protected override void GetBlendState(ref BlendingState oldValue)
         {
             oldValue.Enable = (bool)_blendState12.RenderTarget[0].IsBlendEnabled;
-            oldValue.SrcBlend = _blendState12.RenderTarget[0].SourceBlend;
-            oldValue.DstBlend = _blendState12.RenderTarget[0].DestinationBlend;
-            oldValue.BlendOp = _blendState12.RenderTarget[0].BlendOperation;
-            oldValue.SrcBlendAlpha = _blendState12.RenderTarget[0].SourceAlphaBlend;
-            oldValue.DstBlendAlpha = _blendState12.RenderTarget[0].DestinationAlphaBlend;
-            oldValue.BlendOpAlpha = _blendState12.RenderTarget[0].AlphaBlendOperation;
-            oldValue.WriteMask = _blendState12.RenderTarget[0].RenderTargetWriteMask;
+            oldValue.SrcBlend = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)_blendState12.RenderTarget[0].SourceBlend;
+            oldValue.DstBlend = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)_blendState12.RenderTarget[0].DestinationBlend;
+            oldValue.BlendOp = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)_blendState12.RenderTarget[0].BlendOperation;
+            oldValue.SrcBlendAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)_blendState12.RenderTarget[0].SourceAlphaBlend;
+            oldValue.DstBlendAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.Blend)_blendState12.RenderTarget[0].DestinationAlphaBlend;
+            oldValue.BlendOpAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)_blendState12.RenderTarget[0].AlphaBlendOperation;
+            oldValue.WriteMask = (global::Jalvador.Lib3D.Render.RenderDevice.ColorWriteMask)_blendState12.RenderTarget[0].RenderTargetWriteMask;
         }
 
         protected override RenderDevice.CullMode GetCullMode()
@@ -2266,7 +2267,7 @@ namespace Jalvador.Lib3D.Render
         {
             oldValue.DepthEnable = (bool)_depthStencilState12.IsDepthEnabled;
             oldValue.DepthWriteEnable = _depthStencilState12.DepthWriteMask == DepthWriteMask.All;
-            oldValue.DepthFunc = _depthStencilState12.DepthComparison;
+            oldValue.DepthFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)_depthStencilState12.DepthComparison;
             oldValue.StencilEnable = (bool)_depthStencilState12.IsStencilEnabled;
             oldValue.StencilReadMask = _depthStencilState12.StencilReadMask;
             oldValue.StencilWriteMask = _depthStencilState12.StencilWriteMask;
@@ -2276,10 +2277,10 @@ namespace Jalvador.Lib3D.Render
 
         private void UpdateStensilOp(ref RenderDevice.DepthStencilOp dst, ref DepthStencilOperationDescription src)
         {
-            dst.CompareFunc = src.Comparison;
-            dst.DepthFailOp = src.DepthFailOperation;
-            dst.FailOp = src.FailOperation;
-            dst.PassOp = src.PassOperation;
+            dst.CompareFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)src.Comparison;
+            dst.DepthFailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.DepthFailOperation;
+            dst.FailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.FailOperation;
+            dst.PassOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)src.PassOperation;
         }
 
         protected override RenderDevice.FillMode GetFillMode()
@@ -2295,18 +2296,64 @@ namespace Jalvador.Lib3D.Render
         /// </summary>
         Dictionary<Tuple<RenderInputLayout12, PrimitiveTopologyType, int, int, RenderDevice.FillMode, RenderDevice.CullMode, bool>, PipelineState> _psos = new Dictionary<Tuple<RenderInputLayout12, PrimitiveTopologyType, int, int, RenderDevice.FillMode, RenderDevice.CullMode, bool>, PipelineState>();
 
+        /// <summary>
+        /// Takes the cached pipeline state for the current layout, topology class, blend and depth
+        /// states, fill and cull modes and hit-test flag, building it on first use, and sets it on
+        /// the recording command list when it differs from the one set last.
+        /// </summary>
+        private void SelectPipelineObject()
+        {
+            var layout = _currentLayoutAndShaders;
+            if (layout == null || !layout.IsBuilt || _commandListRendering == null)
+                return;
+
+            var key = Tuple.Create(layout, _topology, _blendState12.RenderTarget[0].GetHashCode(), _depthStencilState12.GetHashCode(), _fillMode, _cull, _hitTestRendering);
+            PipelineState pso;
+            if (!_psos.TryGetValue(key, out pso))
+            {
+                var shader = _hitTestRendering ? layout.ShaderHitTest : layout.ShaderNormal;
+                var rasterizer = RasterizerStateDescription.Default();
+                rasterizer.FillMode = _fillMode == RenderDevice.FillMode.WireFrame ? SharpDX.Direct3D12.FillMode.Wireframe : SharpDX.Direct3D12.FillMode.Solid;
+                rasterizer.CullMode = (SharpDX.Direct3D12.CullMode)_cull;
+                var desc = new GraphicsPipelineStateDescription
+                {
+                    RootSignature = _hitTestRendering ? _rootSignatureHitTest : _rootSignatureNormal,
+                    VertexShader = shader.VSBytecode,
+                    PixelShader = shader.PSBytecode,
+                    BlendState = _blendState12,
+                    SampleMask = -1,
+                    RasterizerState = rasterizer,
+                    DepthStencilState = _depthStencilState12,
+                    InputLayout = new InputLayoutDescription(layout.InputElements),
+                    PrimitiveTopologyType = _topology,
+                    RenderTargetCount = 1,
+                    DepthStencilFormat = Format.D32_Float,
+                    SampleDescription = _hitTestRendering ? new SampleDescription(1, 0) : new SampleDescription(settings.MultiSampleCount, settings.MultiSampleQuality),
+                };
+                desc.RenderTargetFormats[0] = _hitTestRendering ? Format.B8G8R8A8_UNorm : Format.B8G8R8A8_UNorm_SRgb;
+                pso = _disposables.Collect(_device.CreateGraphicsPipelineState(desc));
+                _psos[key] = pso;
+            }
+
+            if (pso != _lastPipelineState)
+            {
+                _commandListRendering.PipelineState = pso;
+                _lastPipelineState = pso;
+            }
+        }
+
         protected override void SetBlendState(ref BlendingState newValue)
         {
             // The description starts from defaults so only render target 0 carries the requested
             // blending.
             _blendState12 = BlendStateDescription.Default();
             _blendState12.RenderTarget[0].IsBlendEnabled = newValue.Enable;
-            _blendState12.RenderTarget[0].SourceBlend = newValue.SrcBlend;
-            _blendState12.RenderTarget[0].DestinationBlend = newValue.DstBlend;
-            _blendState12.RenderTarget[0].BlendOperation = newValue.BlendOp;
-            _blendState12.RenderTarget[0].SourceAlphaBlend = newValue.SrcBlendAlpha;
-            _blendState12.RenderTarget[0].DestinationAlphaBlend = newValue.DstBlendAlpha;
-            _blendState12.RenderTarget[0].AlphaBlendOperation = newValue.BlendOpAlpha;
+            _blendState12.RenderTarget[0].SourceBlend = (global::SharpDX.Direct3D12.BlendOption)newValue.SrcBlend;
+            _blendState12.RenderTarget[0].DestinationBlend = (global::SharpDX.Direct3D12.BlendOption)newValue.DstBlend;
+            _blendState12.RenderTarget[0].BlendOperation = (global::SharpDX.Direct3D12.BlendOperation)newValue.BlendOp;
+            _blendState12.RenderTarget[0].SourceAlphaBlend = (global::SharpDX.Direct3D12.BlendOption)newValue.SrcBlendAlpha;
+            _blendState12.RenderTarget[0].DestinationAlphaBlend = (global::SharpDX.Direct3D12.BlendOption)newValue.DstBlendAlpha;
+            _blendState12.RenderTarget[0].AlphaBlendOperation = (global::SharpDX.Direct3D12.BlendOperation)newValue.BlendOpAlpha;
             _blendState12.RenderTarget[0].RenderTargetWriteMask = (ColorWriteMaskFlags)newValue.WriteMask;
         }
 
@@ -2319,7 +2366,7 @@ namespace Jalvador.Lib3D.Render
             _depthStencilState12 = DepthStencilStateDescription.Default();
             _depthStencilState12.IsDepthEnabled = newValue.DepthEnable;
             _depthStencilState12.DepthWriteMask = newValue.DepthWriteEnable ? DepthWriteMask.All : DepthWriteMask.Zero;
-            _depthStencilState12.DepthComparison = newValue.DepthFunc;
+            _depthStencilState12.DepthComparison = (global::SharpDX.Direct3D12.Comparison)newValue.DepthFunc;
             _depthStencilState12.IsStencilEnabled = newValue.StencilEnable;
             _depthStencilState12.StencilReadMask = newValue.StencilReadMask;
             _depthStencilState12.StencilWriteMask = newValue.StencilWriteMask;
@@ -2329,10 +2376,10 @@ namespace Jalvador.Lib3D.Render
 
         private void UpdateStensilOperation(ref DepthStencilOperationDescription dst, ref RenderDevice.DepthStencilOp src)
         {
-            dst.Comparison = src.CompareFunc;
-            dst.DepthFailOperation = src.DepthFailOp;
-            dst.FailOperation = src.FailOp;
-            dst.PassOperation = src.PassOp;
+            dst.Comparison = (global::SharpDX.Direct3D12.Comparison)src.CompareFunc;
+            dst.DepthFailOperation = (global::SharpDX.Direct3D12.StencilOperation)src.DepthFailOp;
+            dst.FailOperation = (global::SharpDX.Direct3D12.StencilOperation)src.FailOp;
+            dst.PassOperation = (global::SharpDX.Direct3D12.StencilOperation)src.PassOp;
         }
 
         protected override void SetFillMode(RenderDevice.FillMode newValue)

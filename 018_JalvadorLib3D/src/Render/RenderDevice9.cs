@@ -91,6 +91,12 @@ namespace Jalvador.Lib3D.Render
 
         public bool SupportsInstancing { get; private set; }
 
+        /// <summary>
+        /// Vertex layouts bind the shaders only when the adapter runs shader model 2 or later, the
+        /// lowest model the embedded shaders are built for.
+        /// </summary>
+        public bool UseShaders => VersionPS != null && VersionPS.Major >= 2 && VersionVS != null && VersionVS.Major >= 2;
+
         public bool HitTestRendering
         {
             get { return _hitTestRendering; }
@@ -618,7 +624,7 @@ namespace Jalvador.Lib3D.Render
         {
             oldValue.DepthEnable = _device.GetRenderState<bool>(D3D9.RenderState.ZEnable);
             oldValue.DepthWriteEnable = _device.GetRenderState<bool>(D3D9.RenderState.ZWriteEnable);
-            oldValue.DepthFunc = _device.GetRenderState<Compare>(D3D9.RenderState.ZFunc);
+            oldValue.DepthFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)_device.GetRenderState<Compare>(D3D9.RenderState.ZFunc);
 
             oldValue.StencilEnable = _device.GetRenderState<bool>(D3D9.RenderState.StencilEnable);
             // Stencil masks are stored as bytes, so only the low 8 bits of the device value are
@@ -626,15 +632,15 @@ namespace Jalvador.Lib3D.Render
             oldValue.StencilReadMask = (byte)_device.GetRenderState(D3D9.RenderState.StencilMask);
             oldValue.StencilWriteMask = (byte)_device.GetRenderState(D3D9.RenderState.StencilWriteMask);
 
-            oldValue.StencilOpCW.CompareFunc = _device.GetRenderState<Compare>(D3D9.RenderState.StencilFunc);
-            oldValue.StencilOpCW.DepthFailOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilZFail);
-            oldValue.StencilOpCW.FailOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilFail);
-            oldValue.StencilOpCW.PassOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilPass);
+            oldValue.StencilOpCW.CompareFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)_device.GetRenderState<Compare>(D3D9.RenderState.StencilFunc);
+            oldValue.StencilOpCW.DepthFailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilZFail);
+            oldValue.StencilOpCW.FailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilFail);
+            oldValue.StencilOpCW.PassOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.StencilPass);
 
-            oldValue.StencilOpCCW.CompareFunc = _device.GetRenderState<Compare>(D3D9.RenderState.CcwStencilFunc);
-            oldValue.StencilOpCCW.DepthFailOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilZFail);
-            oldValue.StencilOpCCW.FailOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilFail);
-            oldValue.StencilOpCCW.PassOp = _device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilPass);
+            oldValue.StencilOpCCW.CompareFunc = (global::Jalvador.Lib3D.Render.RenderDevice.CompareFunc)_device.GetRenderState<Compare>(D3D9.RenderState.CcwStencilFunc);
+            oldValue.StencilOpCCW.DepthFailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilZFail);
+            oldValue.StencilOpCCW.FailOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilFail);
+            oldValue.StencilOpCCW.PassOp = (global::Jalvador.Lib3D.Render.RenderDevice.StencilFunc)_device.GetRenderState<StencilOperation>(D3D9.RenderState.CcwStencilPass);
         }
 
         public bool NormalizeNormals
@@ -645,20 +651,20 @@ namespace Jalvador.Lib3D.Render
 
         protected override FillMode GetFillMode()
         {
-            return _device.GetRenderState<D3D9.FillMode>(D3D9.RenderState.FillMode);
+            return (global::Jalvador.Lib3D.Render.RenderDevice.FillMode)_device.GetRenderState<D3D9.FillMode>(D3D9.RenderState.FillMode);
         }
         protected override void SetFillMode(FillMode newValue)
         {
-            _device.SetRenderState<D3D9.FillMode>(D3D9.RenderState.FillMode, newValue);
+            _device.SetRenderState<D3D9.FillMode>(D3D9.RenderState.FillMode, (global::SharpDX.Direct3D9.FillMode)newValue);
         }
 
         protected override CullMode GetCullMode()
         {
-            return _device.GetRenderState<Cull>(D3D9.RenderState.CullMode);
+            return (global::Jalvador.Lib3D.Render.RenderDevice.CullMode)_device.GetRenderState<Cull>(D3D9.RenderState.CullMode);
         }
         protected override void SetCullMode(CullMode newValue)
         {
-            _device.SetRenderState<Cull>(D3D9.RenderState.CullMode, newValue);
+            _device.SetRenderState<Cull>(D3D9.RenderState.CullMode, (global::SharpDX.Direct3D9.Cull)newValue);
         }
 
         protected override bool GetSmoothShading()
@@ -704,11 +710,11 @@ namespace Jalvador.Lib3D.Render
             oldValue.Enable = _device.GetRenderState<bool>(D3D9.RenderState.AlphaBlendEnable);
             oldValue.SrcBlend = _device.GetRenderState<Blend>(D3D9.RenderState.SourceBlend);
             oldValue.DstBlend = _device.GetRenderState<Blend>(D3D9.RenderState.DestinationBlend);
-            oldValue.BlendOp = _device.GetRenderState<BlendOperation>(D3D9.RenderState.BlendOperation);
+            oldValue.BlendOp = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)_device.GetRenderState<BlendOperation>(D3D9.RenderState.BlendOperation);
             oldValue.SrcBlendAlpha = _device.GetRenderState<Blend>(D3D9.RenderState.SourceBlendAlpha);
             oldValue.DstBlendAlpha = _device.GetRenderState<Blend>(D3D9.RenderState.DestinationBlendAlpha);
-            oldValue.BlendOpAlpha = _device.GetRenderState<BlendOperation>(D3D9.RenderState.BlendOperationAlpha);
-            oldValue.WriteMask = _device.GetRenderState<ColorWriteEnable>(D3D9.RenderState.ColorWriteEnable);
+            oldValue.BlendOpAlpha = (global::Jalvador.Lib3D.Render.RenderDevice.BlendOp)_device.GetRenderState<BlendOperation>(D3D9.RenderState.BlendOperationAlpha);
+            oldValue.WriteMask = (global::Jalvador.Lib3D.Render.RenderDevice.ColorWriteMask)_device.GetRenderState<ColorWriteEnable>(D3D9.RenderState.ColorWriteEnable);
         }
 
         protected override void SetGlobalAmbient(ref Color4 newValue)
@@ -748,7 +754,7 @@ namespace Jalvador.Lib3D.Render
 
             var d3dLight = new D3D9.Light
             {
-                Type = light.Type,
+                Type = (global::SharpDX.Direct3D9.LightType)light.Type,
                 Diffuse = (Color4)light.Diffuse,
                 Ambient = (Color4)light.Ambient,
                 Specular = (Color4)light.Specular,
@@ -893,7 +899,7 @@ namespace Jalvador.Lib3D.Render
                 SetSamplerState(stage,
                                 (ColorBGRA)Color.Black, TextureAddress.Wrap, TextureAddress.Wrap, TextureAddress.Wrap,
                                 TextureFilter.Linear, TextureFilter.Linear, TextureFilter.Linear);
-                SetTextureStageState(stage, SharpDX.Direct3D9.TextureStage.TextureTransformFlags, TextureTransform.Count2);
+                SetTextureStageState(stage, SharpDX.Direct3D9.TextureStage.TextureTransformFlags, SharpDX.Direct3D9.TextureTransform.Count2);
                 // sRGB sampling is enabled only when both the texture and the device settings
                 // request it.
                 _device.SetSamplerState(stage, SharpDX.Direct3D9.SamplerState.SRGBTexture, texture.IsSRGB && settings.UseSRgb ? 1 : 0);
@@ -1271,7 +1277,7 @@ namespace Jalvador.Lib3D.Render
 
                 // Register 0 (global ambient) is overwritten for the hit-test pass: zero for solid
                 // mode, otherwise a fixed color. Dispose restores the real ambient.
-                if (mode == HitMode.Solid)
+                if (mode == HitMode.Point)
                     _device._device.SetPixelShaderConstant(_pscoGlobalAmbientColor, Vector4.Zero.ToArray());
                 else
                     _device._device.SetPixelShaderConstant(_pscoGlobalAmbientColor, new Color4(0.5f, 0.0f, 0.0f, 1.0f).ToArray());

@@ -108,7 +108,7 @@ namespace Jalvador.Lib3D.Render
         public override void Dispose()
         {
             base.Dispose();
-            _disposables.DisposeAndClear(true);
+            _disposables.DisposeAndClear();
         }
         #endregion
 
@@ -369,7 +369,7 @@ namespace Jalvador.Lib3D.Render
             get { return false; }
         }
 
-        public override void SetLight(int index, ref RenderDevice.Light light)
+        public override void SetLight(int index, ref Light light)
         {
             // Only three lights are kept, matching the size of _lights.
             if (index < 0 || index >= 3)

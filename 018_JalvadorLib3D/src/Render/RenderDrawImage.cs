@@ -128,7 +128,7 @@ namespace Jalvador.Lib3D.Render
 					}
 					// Pixels are locked as 32bpp ARGB whatever the bitmap's own format, and Stride
 					// carries any row padding.
-					BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+					BitmapData data = image.LockBits(new System.Drawing.Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 					_texture.SetData(data.Scan0, 0, data.Stride, image.Width, image.Height, 0);
 					image.UnlockBits(data);
 					_realSize = l.RealSize;

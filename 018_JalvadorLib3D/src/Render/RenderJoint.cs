@@ -3,7 +3,6 @@ using System.Linq;
 using SharpDX;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;
-using Jalvador.Utility;
 using Jalvador.Lib3D.Properties;
 
 namespace Jalvador.Lib3D.Render
@@ -114,14 +113,14 @@ namespace Jalvador.Lib3D.Render
                     inheritedStates3 |= po.Validity;
                     // The colour follows the joint type: rotary joints use the rotary material,
                     // and every other type uses the linear one.
-                    po.Apply(device, _jointAxis.Joint.Type == JointType.Rotary ? _materialRenderRotary : _materialRenderLinear);
+                    po.Apply(device, _jointAxis.Joint.Type == Model.Joint.JointType.Rotary ? _materialRenderRotary : _materialRenderLinear);
                     // When an override is present, the override decides which states the children
                     // inherit instead of the material.
                     inheritedStates |= po.InheritByChildren;
                 }
                 else
                 {
-                    if (_jointAxis.Joint.Type == JointType.Rotary)
+                    if (_jointAxis.Joint.Type == Model.Joint.JointType.Rotary)
                         _materialRenderRotary.Set();
                     else
                         _materialRenderLinear.Set();

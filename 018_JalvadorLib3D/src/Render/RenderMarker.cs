@@ -1,15 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using JalvadorWinUIMediaExt = Jalvador.SharedLibrary.WinUIMediaExt;
 using SysXMLSer = System.Xml.Serialization;
 using SysXaml = System.Windows.Markup;
 using Jalvador.SharedLibrary;
 using Jalvador.MathLib;
 using SharpDX;
 using static Jalvador.Lib3D.Render.RenderDevice;
-using Jalvador.Base;
-using Jalvador.Lib3D.Commands;
 
 namespace Jalvador.Lib3D.Render
 {

@@ -100,7 +100,7 @@ namespace Jalvador.Lib3D.Render
                 catch( Exception e )
                 {
                     DisposeTexture( ref texture );
-                    Logger.LogMessage( LogMessageType.FatalError, e.Message );
+                    Logger.LogMessage( LogMessageType.CriticalError, e.Message );
                 }
 
             }

@@ -5,7 +5,6 @@ using SharpDX;
 using D3D = SharpDX.Direct3D11;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;
-using Jalvador.Utility;
 using Jalvador.Lib3D.Properties;
 
 namespace Jalvador.Lib3D.Render

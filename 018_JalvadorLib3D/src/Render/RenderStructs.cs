@@ -11,7 +11,8 @@ namespace Jalvador.Lib3D.Render
 		/// <summary>
 		/// Draws outside the normal hierarchy order so it lands over the rest of the scene.
 		/// </summary>
-		OnTop,								// used to render a large white sphere around everything else to debug lights
+		OnTop,
+		Scene = Normal,								// used to render a large white sphere around everything else to debug lights
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]

@@ -508,8 +508,10 @@ namespace Jalvador.Lib3D.Render
             // Handle User Filtering
             //
             IHitTest ihtNode = node as IHitTest;
-            // The filter can prune a whole subtree (None) or skip this node while still visiting
-            // its children (ChildrenOnly). Any other result tests both.
+            bool descend = true;
+            // The filter can prune a whole subtree (None), skip this node while still visiting
+            // its children (ChildrenOnly) or test this node alone (ContentOnly). Any other result
+            // tests both.
             if (parms.Filter != null)
             {
                 switch (parms.Filter(node))
@@ -518,6 +520,9 @@ namespace Jalvador.Lib3D.Render
                         return false;
                     case TraverseState.ChildrenOnly:
                         ihtNode = null;
+                        break;
+                    case TraverseState.ContentOnly:
+                        descend = false;
                         break;
                 }
             }
@@ -542,7 +547,7 @@ namespace Jalvador.Lib3D.Render
             //
             // May need to search children, also.
             //
-            if (node.HasChildren)
+            if (descend && node.HasChildren)
             {
                 // Every child is tested, even after a hit, so the shared hit object is rewritten
                 // by each later match. Parent is set to the closest ancestor above the last child
@@ -578,6 +583,7 @@ namespace Jalvador.Lib3D.Render
             // Handle Filtering
             //
             IHitTest ihtNode = node as IHitTest;
+            bool descend = true;
             if (parms.Filter != null)
             {
                 switch (parms.Filter(node))
@@ -586,6 +592,9 @@ namespace Jalvador.Lib3D.Render
                         return;
                     case TraverseState.ChildrenOnly:
                         ihtNode = null;
+                        break;
+                    case TraverseState.ContentOnly:
+                        descend = false;
                         break;
                 }
             }
@@ -609,7 +618,7 @@ namespace Jalvador.Lib3D.Render
             //
             // May need to search children, also.
             //
-            if (node.HasChildren)
+            if (descend && node.HasChildren)
             {
                 foreach (var n in node.Children)
                 {

@@ -9,7 +9,20 @@ namespace Jalvador.Lib3D.Render
 		/// but still visits its children.
 		/// </summary>
 		Skip,
+		None = Skip,
 		ChildrenOnly,
 		ContentAndChildren,
+		/// <summary>
+		/// ContentOnly visits the target but none of its children.
+		/// </summary>
+		ContentOnly,
+		// names the picking filters use
+		Stop = ContentOnly,
+		Active = ContentAndChildren,
+		Continue = ContentAndChildren,
+		Descend = ContentAndChildren,
+		ChildrenAndSelf = ContentAndChildren,
+		Inactive = ChildrenOnly,
+		SelectedSkip = Skip,
 	}
 }

@@ -1,5 +1,4 @@
 using Jalvador.SharedLibrary.Global;
-using Jalvador.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-using Jalvador.Communications.Communicator;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.MessageNotificationManager;
 using System.Net.Sockets;
 using System.Windows;
 

@@ -53,6 +53,11 @@ namespace Jalvador
             = Path.Combine(s_AppFolder, "lib");
 
     /// <summary>
+    /// Gets the main program's folder (every assembly of the program is built into it).
+    /// </summary>
+    public static readonly string s_MainAssemblyFolder = s_AppFolder;
+
+    /// <summary>
     /// Gets the pictures sub folder.
     /// </summary>
     /// <revisionId>2</revisionId>

@@ -10,7 +10,6 @@ using System.Windows;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LineIterator;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.SharedLibrary.MC_CONFIG
@@ -121,7 +120,7 @@ namespace Jalvador.SharedLibrary.MC_CONFIG
                 {
                     foreach (TokenBase_t token in _tokenTable.Tokens)
                     {
-                        if (token._type == TokenType_t.SYSTEM_VARIABLE)
+                        if (token._type == TokenType_t.SystemVariable)
                         {
                             TokenSystemVariable_t t = token as TokenSystemVariable_t;
                             if (t != null && t._isAvailableToMC_CONFIG)
@@ -154,7 +153,7 @@ namespace Jalvador.SharedLibrary.MC_CONFIG
                     // first pass collected.
                     foreach (TokenBase_t token in _tokenTable.Tokens)
                     {
-                        if (token._type == TokenType_t.SYSTEM_MODIFIER)
+                        if (token._type == TokenType_t.TokenModifier)
                         {
                             TokenModifier_t t = token as TokenModifier_t;
                             if (t != null)

@@ -1404,6 +1404,15 @@ namespace Jalvador.SharedLibrary.Properties {
                 return ResourceManager.GetString("StrRemoveGlobalVariable", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Click Browse to select the file to import..
+        /// </summary>
+        public static string StrClickBrowseToSelectImportFile {
+            get {
+                return ResourceManager.GetString("StrClickBrowseToSelectImportFile", resourceCulture);
+            }
+        }
     }
 }
 

@@ -353,8 +353,8 @@ namespace Jalvador.SharedLibrary.TextEditing
       int columnNumber,
       FrameworkElement annotation,
       AnnotationBehaviour behaviour,
-      int minLifeTimeMilliseconds,
-      int length)
+      int minLifeTimeMilliseconds = 0,
+      int length = 0)
     {
       // Takes 0-based line and column and converts them to AvalonEdit's 1-based values.
       this.AddAnnotation(

@@ -30,6 +30,48 @@ namespace Jalvador.SharedLibrary.TextEditing
     private readonly object _setDecorationLock = new object();
 
     /// <summary>
+    /// The marks live in a line container of their own, so refilling them leaves the modification
+    /// marks of the editor untouched.
+    /// </summary>
+    public DocumentFindReplaceMargin(TextEditorBase textEditor) : base(textEditor, new LineFeatureContainer(textEditor.Document))
+    {
+      textEditor.PropertyChanged += TextEditor_PropertyChanged;
+      if (textEditor.TextMatches != null)
+      {
+        textEditor.TextMatches.CollectionChanging += TextMatches_CollectionChanging;
+        textEditor.TextMatches.CollectionChanged += TextMatches_CollectionChanged;
+      }
+      _activePresenter = textEditor.ActiveFindReplaceResultPresenter;
+      if (_activePresenter != null)
+        _activePresenter.FindReplaceResultsChanged += ActivePresenter_FindReplaceResultsChanged;
+    }
+
+    public override void Dispose()
+    {
+      _disposed = true;
+      lock (_setDecorationLock)
+      {
+        _cancellationTokenSetDecorations?.Cancel();
+        _cancellationTokenSetDecorations = null;
+      }
+      var textEditor = TextEditor;
+      if (textEditor != null)
+      {
+        textEditor.PropertyChanged -= TextEditor_PropertyChanged;
+        if (textEditor.TextMatches != null)
+        {
+          textEditor.TextMatches.CollectionChanging -= TextMatches_CollectionChanging;
+          textEditor.TextMatches.CollectionChanged -= TextMatches_CollectionChanged;
+        }
+      }
+      if (_activePresenter != null)
+        _activePresenter.FindReplaceResultsChanged -= ActivePresenter_FindReplaceResultsChanged;
+      _activePresenter = null;
+      LinesFeatures?.Dispose();
+      base.Dispose();
+    }
+
+    /// <summary>
     /// Moves the results subscription from the old presenter to the new one before refilling, so
     /// results from a replaced presenter never redraw this margin.
     /// </summary>

@@ -71,7 +71,7 @@ namespace Jalvador.SharedLibrary.XSD
             if(module.Version == null)
                 return true;
 
-            return module.Version.Any(ver => driveFirmwareVersion >= ver.Min && (!ver.MaxSpecified || driveFirmwareVersion <= ver.Max));
+            return module.Version.Any(ver => driveFirmwareVersion >= (double)ver.Min && (!ver.MaxSpecified || driveFirmwareVersion <= (double)ver.Max));
         }
 
         /// <summary>

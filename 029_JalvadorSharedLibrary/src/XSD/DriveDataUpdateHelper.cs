@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
-using Jalvador.SharedLibrary.XSD.DriveDataUpdate;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.SharedLibrary.XSD
@@ -102,7 +101,7 @@ namespace Jalvador.SharedLibrary.XSD
 
             // Ranges are ORed: one matching range is enough. Min is inclusive and Max applies only
             // when specified, e.g. firmware 2.5 against Min 2.0 with no Max is supported.
-            return module.Version.Any(ver => driveFirmwareVersion >= ver.Min && (!ver.MaxSpecified || driveFirmwareVersion <= ver.Max));
+            return module.Version.Any(ver => driveFirmwareVersion >= (double)ver.Min && (!ver.MaxSpecified || driveFirmwareVersion <= (double)ver.Max));
         }
 
 

@@ -27,6 +27,26 @@ namespace Jalvador.SharedLibrary.XSD
         /// <summary>
         /// Is auto binded.
         /// </summary>
-        IsAutoBinding = 8
+        IsAutoBinding = 8,
+
+        /// <summary>
+        /// Variable is retained (same flag as IsRetain).
+        /// </summary>
+        Retain = IsRetain,
+
+        /// <summary>
+        /// Unified API read access.
+        /// </summary>
+        ApiRead = 2,
+
+        /// <summary>
+        /// Unified API write access.
+        /// </summary>
+        ApiWrite = 4,
+
+        /// <summary>
+        /// Is auto binded (same flag as IsAutoBinding).
+        /// </summary>
+        AutoBinding = IsAutoBinding
     }
 }

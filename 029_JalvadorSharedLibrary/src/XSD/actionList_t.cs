@@ -16,5 +16,17 @@ public enum actionList_t {
 
     /// <remarks/>
     UpdateDataBin,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    create = AddData,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    remove = DeleData,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    updateOrCreate = UpdateDataBin,
 }
 }

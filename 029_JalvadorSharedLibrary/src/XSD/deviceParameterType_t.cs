@@ -31,5 +31,47 @@ public enum deviceParameterType_t {
 
     /// <remarks/>
     group,
+
+    /// <remarks/>
+    Direct,
+
+    /// <remarks/>
+    Variable,
+
+    /// <remarks/>
+    Program,
+
+    /// <remarks/>
+    ClassA,
+
+    /// <remarks/>
+    ClassB,
+
+    /// <remarks/>
+    ClassC,
+
+    /// <remarks/>
+    Register,
+
+    /// <remarks/>
+    Status,
+
+    /// <remarks/>
+    dptInteger,
+
+    /// <remarks/>
+    write,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    Parameter = parameter,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    Monitor = monitor,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    Info = info,
 }
 }

@@ -25,5 +25,8 @@ public enum deviceType_t {
 
     /// <remarks/>
     MSBus,
+
+    /// <remarks/>
+    IEC61800_Drive_EtherCAT,
 }
 }

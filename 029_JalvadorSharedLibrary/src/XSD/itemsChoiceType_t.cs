@@ -17,5 +17,9 @@ public enum itemsChoiceType_t {
 
     /// <remarks/>
     task_variable,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    G = variable,
 }
 }

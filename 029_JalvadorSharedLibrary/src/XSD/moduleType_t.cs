@@ -22,5 +22,24 @@ public enum moduleType_t {
 
     /// <remarks/>
     Encoder,
+
+    /// <remarks/>
+    None,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    drive = Drive,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    motor = Motor,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    io = IO,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    encoderMaster = Encoder,
 }
 }

@@ -19,5 +19,13 @@ public enum readWriteAccess_t {
 
     /// <remarks/>
     none,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    ReadOnly = read,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    readOnly = read,
 }
 }

@@ -39,5 +39,29 @@ namespace Jalvador.SharedLibrary.XSD
         [System.Xml.Serialization.XmlEnumAttribute("38400")]
         [SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId="38400", Justification="Optical, mapping")]
         _38400 = 38400,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud1200 = _1200,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud2400 = _2400,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud4800 = _4800,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud9600 = _9600,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud19200 = _19200,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    baud38400 = _38400,
     }
 }

@@ -19,5 +19,19 @@ public enum serialLine_t {
     /// <remarks/>
     [System.Xml.Serialization.XmlEnumAttribute("RS-232")]
     RS_232 = 3,
+
+    /// <remarks/>
+    RS422 = 2,
+
+    /// <remarks/>
+    serialLineDontCare = 4,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialLine4WireRS485 = RS_485_4_wire,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialLine2WireRS485 = RS_485_2_wire,
 }
 }

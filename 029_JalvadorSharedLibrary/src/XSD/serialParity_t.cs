@@ -16,5 +16,17 @@ public enum serialParity_t {
 
     /// <remarks/>
     even,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    parityNone = none,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    parityOdd = odd,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    parityEven = even,
 }
 }

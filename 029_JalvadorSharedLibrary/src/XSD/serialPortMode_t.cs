@@ -47,5 +47,45 @@ public enum serialPortMode_t {
     /// <remarks/>
     [System.Xml.Serialization.XmlEnumAttribute("MODBUS 32 bit int")]
     MODBUS_32_bit_int,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeXONXOFFInactive = No_handshake,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeXONXOFFActive = XON_XOFF_handshake,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeBreakON = Break_On,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeBreakOFF = Break_Off,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeModbusSysIntArea = MODBUS_16_bit_Int,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeHostlinkSlave = Hostlink_Slave,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeHostlinkMaster = Hostlink_Master,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeModbusRealArea = MODBUS_32_bit_IEEE_float,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeRemoteClient = Jalvador_REMOTE,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    serialPortModeModbusDintArea = MODBUS_32_bit_int,
 }
 }

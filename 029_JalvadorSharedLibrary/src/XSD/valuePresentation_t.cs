@@ -19,5 +19,13 @@ public enum valuePresentation_t {
 
     /// <remarks/>
     custom,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    hex = hexadecimal,
+
+    /// <remarks/>
+    [System.Xml.Serialization.XmlIgnoreAttribute()]
+    dec = @decimal,
 }
 }

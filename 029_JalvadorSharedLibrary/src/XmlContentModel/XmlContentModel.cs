@@ -550,10 +550,10 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 					return;
 
 				bool found = false;
-				// The next comment is read after Remove. That still works because a removed node
-				// keeps its value and the loop reads NextNode from it.
-				for (XComment xFirstComment = _rawXML.GetFirstCommentBeforeMe(out _); xFirstComment != null; xFirstComment = xFirstComment.NextNode as XComment)
+				// The next comment is taken before Remove: a removed node has no NextNode.
+				for (XComment xFirstComment = _rawXML.GetFirstCommentBeforeMe(out _), xNext; xFirstComment != null; xFirstComment = xNext)
 				{
+					xNext = xFirstComment.NextNode as XComment;
 					xFirstComment.Remove();
 					found = true;
 				}
@@ -1081,7 +1081,7 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 			/// </summary>
 			private void OnEntries_CollectionChanging(object sender, NotifyCollectionChangingEventArgs args)
 			{
-				if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+				if (args.Action == NotifyCollectionChangingAction.Add)
 				{
 					for (int i = args.StartIndex, end = i + args.Count; i < end; ++i)
 					{

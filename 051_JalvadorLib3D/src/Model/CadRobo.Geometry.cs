@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using SharpDX;
-using Jalvador.Lib3D.Utils;
 
 namespace Jalvador.Lib3D.Model
 {

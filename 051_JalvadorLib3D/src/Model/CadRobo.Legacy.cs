@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using SharpDX;
 using Jalvador.Lib3D.Properties;
-using Jalvador.Lib3D.Utils;
 
 namespace Jalvador.Lib3D.Model
 {
@@ -25,6 +24,7 @@ namespace Jalvador.Lib3D.Model
             string nextDataName = null;
             string namePrefix = null;
             string nameSuffix = null;
+            string hint = null;
             using (TextReader reader = new StreamReader(fileName))
             {
                 string line;
@@ -78,9 +78,10 @@ namespace Jalvador.Lib3D.Model
                         {
                             if (!string.IsNullOrEmpty(nextDataName))
                             {
-                                _geometrySources.Add(GeometrySource.Create(nextDataName, null, namePrefix, nameSuffix));
+                                _geometrySources.Add(GeometrySource.Create(nextDataName, null, namePrefix, nameSuffix, hint));
                                 nameSuffix = null;
                                 namePrefix = null;
+                                hint = null;
                             }
                             nextDataName = line.Substring(8).Trim();
                         }
@@ -92,6 +93,11 @@ namespace Jalvador.Lib3D.Model
                         {
                             nameSuffix = line.Substring(10).Trim();
                         }
+                        else if (tokens[0].Equals("hint"))
+                        {
+                            // WriteAsLegacyText writes the reader hint of a model after its usemodel line.
+                            hint = line.Substring(4).Trim();
+                        }
                         else throw new ApplicationException(Localizable.StrUnknownTag + tokens[0]);
                     }
                 }
@@ -99,10 +105,11 @@ namespace Jalvador.Lib3D.Model
             // The last usemodel is still pending when the file ends and is recorded here.
             if (!string.IsNullOrEmpty(nextDataName))
             {
-                _geometrySources.Add(GeometrySource.Create(nextDataName, null, namePrefix, nameSuffix));
+                _geometrySources.Add(GeometrySource.Create(nextDataName, null, namePrefix, nameSuffix, hint));
                 nameSuffix = null;
                 namePrefix = null;
                 nextDataName = null;
+                hint = null;
             }
 
             var path = Path.GetDirectoryName(fileName);

@@ -50,12 +50,13 @@ namespace Jalvador.Lib3D.Model
             {
                 roboXml = _xmlSerializer.Deserialize(fs) as XML.robo;
             }
+            EnvironmentMap = ResolveEnvironmentMap(fileName, roboXml.environment_map);
             if (roboXml.geometries != null && roboXml.geometries.Count > 0)
             {
                 _geometrySources.AddRange(roboXml.geometries
                                                  .Select(g =>
                                                          GeometrySource.Create(g.file, g.transform, g.prefix,
-                                                                               g.suffix, g.hint)));
+                                                                               g.suffix, HintFromType(g.hint))));
                 var path = Path.GetDirectoryName(fileName);
                 foreach (var modelSource in _geometrySources)
                 {
@@ -138,10 +139,11 @@ namespace Jalvador.Lib3D.Model
         public void WriteAsXML(TextWriter writer)
         {
             XML.robo roboXml = new XML.robo();
+            roboXml.environment_map = EnvironmentMap;
             OnSaveProcessChildren(this, ref roboXml.children);
             if (_geometrySources.Count > 0)
             {
-                roboXml.geometries = _geometrySources.Select(g => new geometry() {file = g.ModelFile, prefix = g.NamePrefix, suffix = g.NameSuffix, hint = g.ReaderHint, transform = g.Transform}).ToList();
+                roboXml.geometries = _geometrySources.Select(g => new geometry() {file = g.ModelFile, prefix = g.NamePrefix, suffix = g.NameSuffix, hint = TypeFromHint(g.ReaderHint), transform = g.Transform.GetValueOrDefault(), hasTransform = g.Transform.HasValue}).ToList();
             }
             using (var xmlWriter = XmlWriter.Create(writer, _xmlSettings))
             {
@@ -339,7 +341,7 @@ namespace Jalvador.Lib3D.Model
             {
                 if ((tokens.Length == 4) && "color".Equals(tokens[0], StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (progress != STLImport.Progress.header)
+                    if (progress != STLImport.Progress.solid)
                         return true;
                     for (int i = 0; i < 3; i++)
                     {
@@ -369,14 +371,14 @@ namespace Jalvador.Lib3D.Model
                     mesh.Material = new ObjectMaterial(null)
                         {
                             Material =
-                                new Jalvador.Lib3D.Render.Material()
+                                new Jalvador.Lib3D.Render.BoxedMaterial(new Jalvador.Lib3D.Render.Material()
                                     {
                                         Alpha = 1f,
                                         Ambient = Color,
                                         Diffuse = Color * 0.25f,
                                         Specular = Color * 0.25f,
                                         Power = 96
-                                    },
+                                    }),
                         };
             }
         }
@@ -395,7 +397,7 @@ namespace Jalvador.Lib3D.Model
                 if (base.ParseTextLine(progress, tokens))
                     return true;
 
-                if (progress == STLImport.Progress.header
+                if (progress == STLImport.Progress.solid
                     && tokens.Length == 7
                     && "H=".Equals(tokens[0], StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -407,7 +409,7 @@ namespace Jalvador.Lib3D.Model
                     return true;
                 }
 
-                if ((progress == STLImport.Progress.header) && // first field
+                if ((progress == STLImport.Progress.solid) && // first field
                     (tokens.Length == 2) &&
                     "toolparts".Equals(tokens[0], StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using SharpDX;
 using Jalvador.Lib3D.Properties;
-using Jalvador.Lib3D.Utils;
 
 namespace Jalvador.Lib3D.Model
 {
@@ -69,7 +68,7 @@ namespace Jalvador.Lib3D.Model
         /// One geometry file that belongs to the robot, together with the transform, name prefix,
         /// suffix and reader hint needed to load it again and to write it back out.
         /// </summary>
-        private class GeometrySource
+        private partial class GeometrySource
         {
             internal enum SrcType
             {
@@ -89,15 +88,12 @@ namespace Jalvador.Lib3D.Model
                 public void ReadData(string fileAndPath, DataFileSet dataFiles, CadRobo target,
                                      SpatialObjectHandler onAdded, List<string> problemLog)
                 {
-                    Node importedObj;
-                    importedObj = OBJImport.FromOBJ(fileAndPath, dataFiles, problemLog);
+                    var importedObj = OBJImport.FromOBJ(fileAndPath, dataFiles, problemLog);
                     if (importedObj != null)
                     {
-                        // Setting Parent moves the child out of importedObj, so the loop ends once
-                        // every imported child has been handed over to target.
-                        while (importedObj.HasChildren)
+                        // Every imported mesh is handed over to target.
+                        foreach (var child in importedObj)
                         {
-                            var child = importedObj.Children.FirstOrDefault();
                             child.Parent = target;
                             if (onAdded != null)
                                 onAdded(target, child);
@@ -145,8 +141,11 @@ namespace Jalvador.Lib3D.Model
             /// Returns null for any extension other than .obj or .stl. LoadContent then throws
             /// NotSupportedException instead of failing here.
             /// </summary>
-            private static SourceReader ReaderFromFile(string fileName, string hint)
+            private static SourceReader ReaderFromFile(string fileName, string hint, bool meshesOnly)
             {
+                var typedReader = ReaderFromHint(fileName, hint, meshesOnly);
+                if (typedReader != null)
+                    return typedReader;
                 string fileLower = Path.GetExtension(fileName).ToLower();
                 if (fileName.EndsWith(".obj", StringComparison.OrdinalIgnoreCase))
                 {
@@ -162,7 +161,8 @@ namespace Jalvador.Lib3D.Model
             internal static bool IsSupportedFile(string fileName)
             {
                 return fileName.EndsWith(".obj", StringComparison.OrdinalIgnoreCase) ||
-                       fileName.EndsWith(".stl", StringComparison.OrdinalIgnoreCase);
+                       fileName.EndsWith(".stl", StringComparison.OrdinalIgnoreCase) ||
+                       ReaderFromHint(fileName, null, false) != null;
             }
 
             private GeometrySource(string modelFile, Matrix? transform, SourceReader reader,
@@ -177,9 +177,9 @@ namespace Jalvador.Lib3D.Model
             }
 
             internal static GeometrySource Create(string modelFile, Matrix? transform = null, 
-                string namePrefix = null, string nameSufix = null, string hint=null)
+                string namePrefix = null, string nameSufix = null, string hint=null, bool meshesOnly = false)
             {
-                var reader = ReaderFromFile(modelFile,hint);
+                var reader = ReaderFromFile(modelFile,hint,meshesOnly);
                 return new GeometrySource(modelFile, transform, reader, namePrefix, nameSufix, hint);
             }
 
@@ -377,9 +377,9 @@ namespace Jalvador.Lib3D.Model
 
         
 
-        public override Jalvador.Lib3D.Render.IRenderTarget CreateRendererTarget(Render.RenderDevice device)
+        public override Jalvador.Lib3D.Render.IRenderTarget CreateRenderTarget(I3DEngine engine)
         {
-            return new Render.RenderNode(this, device);
+            return new Render.RenderNode(this, engine);
         }
 
         public override void AddExtents(ref Extents3D ext)
@@ -468,7 +468,7 @@ namespace Jalvador.Lib3D.Model
             RenameNode(root, prefix, suffix);
             // root itself is renamed separately just above; the traversal callback then handles
             // its descendants.
-            SpatialObject.TraverseNode(root, (p, c) =>
+            SpatialObject.TraverseNode<ISpatialObject>(root, (p, c) =>
             {
                 RenameNode(c, prefix, suffix);
                 return true;
@@ -482,7 +482,7 @@ namespace Jalvador.Lib3D.Model
         /// <param name="fileName">Source file</param>
         /// <param name="problemLog">optional list of string for catching error messages</param>
         /// <returns>CadRobo class as result of import</returns>
-        public static CadRobo FromFile(string fileName, List<string> problemLog)
+        public static CadRobo FromFile(string fileName, List<string> problemLog, bool meshesOnly = false, GeometrySourceType srcType = GeometrySourceType.Undefined)
         {
             // The robot is named after the file name without its directory.
             var cadObj = new CadRobo{Name = Path.GetFileName(fileName)};
@@ -500,13 +500,13 @@ namespace Jalvador.Lib3D.Model
                     cadObj.LoadLegacyRoboFile(fileName, problemLog);
                 }
             }
-            else if(IsRoKiSimRobotFile(fileName))
+            else if(srcType == GeometrySourceType.RoKiSim || IsRoKiSimRobotFile(fileName))
             {
                 cadObj.LoadRoKiSimXMLFile(fileName, problemLog);
             }
             else
             {
-                var geometrySource = GeometrySource.Create(Path.GetFileName(fileName), null );
+                var geometrySource = GeometrySource.Create(Path.GetFileName(fileName), null, null, null, HintFromType(srcType), meshesOnly);
                 if (geometrySource != null)
                 {
                     cadObj._geometrySources.Add(geometrySource);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Jalvador.Lib3D.Utils;
 using SharpDX;
 
 namespace Jalvador.Lib3D.Model

@@ -1,5 +1,4 @@
 using System;
-using Jalvador.Lib3D.Render.D3D9;
 using Drawing = System.Drawing;
 
 using SharpDX;

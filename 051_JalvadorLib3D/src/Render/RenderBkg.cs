@@ -7,7 +7,7 @@ namespace Jalvador.Lib3D.Render
     /// </summary>
     public class RenderBkg : RenderTarget
     {
-        public RenderBkg(RenderDevice device) : base(device) { }
+        public RenderBkg(I3DEngine engine) : base(engine) { }
 
         public override ISpatialObject DataOrigin
         {

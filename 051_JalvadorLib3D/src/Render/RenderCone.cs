@@ -25,8 +25,8 @@ namespace Jalvador.Lib3D.Render
         Matrix _matDirection;
         bool _dataValid;
 
-        public RenderCone(Cone cone, RenderDevice device)
-            : base(device)
+        public RenderCone(Cone cone, I3DEngine engine)
+            : base(engine)
         {
             if (cone == null)
             {
@@ -41,7 +41,7 @@ namespace Jalvador.Lib3D.Render
             }
             // The generated mesh is shared by format and segment count. Only _matDirection is
             // specific to this instance.
-            _vertexData = PrimitiveGenerator<PosAndNormal>.ConeGenerator.GetOrCreate(FaceList.Format.Normal | FaceList.Format.Vertex, _segments);
+            _vertexData = PrimitiveGenerator<PosAndNormal>.ConeGenerator.GetOrCreate(FaceList.Format.Normal | FaceList.Format.Vertex, _segments, true);
             _bodyVtxCount = PrimitiveGenerator<PosAndNormal>.ConeGenerator.GetBodyVtxCount(_segments);
             _capVtxCount = PrimitiveGenerator<PosAndNormal>.ConeGenerator.GetCapVtxCount(_segments);
         }
@@ -131,14 +131,14 @@ namespace Jalvador.Lib3D.Render
                 if (_dataSource.HasCap)
                 {
                     // with cap we cannot reuse the vertices making up the cone
-                    d.DrawIndexedPrimitive(RenderDevice.PrimitiveType.TriangleStrip, 0, 0,
+                    d.DrawIndexedPrimitive(RenderDevice.PrimitiveType.TriangleStrip, 0,
                         _capVtxCount + _bodyVtxCount, 0, _segments * 3 + 2);
                 }
                 else
                 {
                     // Skips the cap vertices and the first segments + 2 indices, drawing the body
                     // only.
-                    d.DrawIndexedPrimitive(RenderDevice.PrimitiveType.TriangleStrip, 0, _capVtxCount,
+                    d.DrawIndexedPrimitive(RenderDevice.PrimitiveType.TriangleStrip, _capVtxCount,
                         _bodyVtxCount, _segments + 2, _segments * 2);
                 }
             }

@@ -7,8 +7,8 @@ namespace Jalvador.Lib3D.Render
 	public class RenderPixel : RenderTarget
 	{
 		PosAndColor[] _vertex = new PosAndColor[] { new PosAndColor() { Color = (ColorBGRA)Color.Green } };
-		public RenderPixel(RenderDevice device)
-			: base(device)
+		public RenderPixel(I3DEngine engine)
+			: base(engine)
 		{
 		}
 

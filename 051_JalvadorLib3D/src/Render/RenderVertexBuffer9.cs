@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media.Media3D;
 using System.Runtime.InteropServices;
-using Jalvador.MathBase;
 using SharpDX;
 using SharpDX.Direct3D9;
 using SharpDX.Direct3D11;

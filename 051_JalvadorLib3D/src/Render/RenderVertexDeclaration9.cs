@@ -1,11 +1,9 @@
-using MathLib;
 using SharpDX;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using SD = SharpDX.Direct3D11;
-using Jalvador.Base;
 using Jalvador.Lib3D.Properties;
 
 namespace Jalvador.Lib3D.Render

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SharpDX;
-using CMaths = Jalvador.MathLib.CMath;
 
 namespace Jalvador.Lib3D.Model.KinematicGroup
 {
@@ -32,7 +31,7 @@ namespace Jalvador.Lib3D.Model.KinematicGroup
                     kgs = new List<KinematicGroupBase>();
                     kgs.Add(kg);
                 }
-                SpatialObject.TraverseNode(root,
+                SpatialObject.TraverseNode<ISpatialObject>(root,
                     (o, ch) =>
                     {
                         var chkg = ch.KinematicGroup as KinematicGroupBase;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
-using Jalvador.BaseLib.Extensions;
+using static Jalvador.BaseLib.Extensions;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Pelrorix.Windows.Controls;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Jalvador.BaseLib.Extensions;
+using static Jalvador.BaseLib.Extensions;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.SharedLibrary.StartupProgram.Generators

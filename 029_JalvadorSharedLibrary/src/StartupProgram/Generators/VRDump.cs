@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Jalvador.BaseLib.Extensions;
+using static Jalvador.BaseLib.Extensions;
 
 namespace Jalvador.SharedLibrary.StartupProgram.Generators
 {

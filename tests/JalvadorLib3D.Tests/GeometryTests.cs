@@ -1,0 +1,34 @@
+using Jalvador.Lib3D.Model;
+using SharpDX;
+using Xunit;
+
+namespace JalvadorLib3D.Tests
+{
+    public class GeometryTests
+    {
+        [Fact]
+        public void SkewLinesGiveTheirClosestPoints()
+        {
+            // the X axis and a line parallel to Y through (1, 0, 2): closest points (1,0,0) and (1,0,2)
+            var b1 = new Vector3(-3, 0, 0); var d1 = new Vector3(2, 0, 0);
+            var b2 = new Vector3(1, 5, 2); var d2 = new Vector3(0, -1, 0);
+
+            Assert.True(Vector3Extensions.IntersectTwoVectors(ref b1, ref d1, ref b2, ref d2, out var r1, out var r2));
+
+            var e1 = new Vector3(1, 0, 0);
+            var e2 = new Vector3(1, 0, 2);
+            Assert.True(r1.WithinEpsilon(ref e1));
+            Assert.True(r2.WithinEpsilon(ref e2));
+        }
+
+        [Fact]
+        public void ParallelLinesHaveNoClosestPointPair()
+        {
+            var b1 = Vector3.Zero; var d1 = Vector3.UnitX;
+            var b2 = Vector3.UnitY; var d2 = -Vector3.UnitX;
+
+            Assert.False(Vector3Extensions.IntersectTwoVectors(ref b1, ref d1, ref b2, ref d2, out var r1, out var r2));
+            Assert.Equal(Vector3.Zero, r1);
+        }
+    }
+}
