@@ -6,6 +6,7 @@ using System.IO;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.ModbusLib.Properties;
+using SelectMode = System.Net.Sockets.SelectMode;
 
 namespace Jalvador.ModbusLib.Models.Transport.TCP
 {
