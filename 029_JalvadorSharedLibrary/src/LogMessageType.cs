@@ -33,7 +33,11 @@ namespace Jalvador.SharedLibrary
     /// Critical error that should be reported. In the UI this
     /// message type will be enclosed in a border box.
     /// </summary>
-    CriticalError
+    CriticalError,
+    /// <summary>
+    /// An exception caught in managed code (031's sector reader): logged as an error.
+    /// </summary>
+    ManagedCode = Error
   }
 
 }

@@ -43,7 +43,7 @@ namespace Jalvador.ProfilesLib.Logic
                 bool isFirstOrLast = (i == 0) || (i == (count - 1));
                 // End points are X-locked unless the move is trapezoidal; a lock already set on
                 // any point is kept.
-                bool xLocked = isFirstOrLast && source.MoveType != MoveType.Trapezoidal || item.IsXLocked;
+                bool xLocked = isFirstOrLast && source.MoveType != MovementType.Trapezoidal || item.IsXLocked;
                 bool yLocked = item.IsYLocked;
                 item.IsXLocked = xLocked;
                 item.IsYLocked = yLocked;

@@ -13,6 +13,6 @@ namespace Jalvador.ProfilesLib.Logic
         /// <summary>
         /// Returns a copy whose read-only and flipped settings come from the arguments.
         /// </summary>
-        ICoordTransform Clone(bool readOnly, bool flipped);
+        ICoordTransform Clone(bool readOnly = false, bool flipped = false);
     }
 }

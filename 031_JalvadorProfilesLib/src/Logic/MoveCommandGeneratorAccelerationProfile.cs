@@ -24,8 +24,8 @@ namespace Jalvador.ProfilesLib.Logic {
         }
 
         public void WriteHeaderTo(XElement stream) {
-            WriteProperty(nameof(Curve.MoveType), MovementType.AccelerationProfile, stream, indentLevel: 1);
-            WriteProperty(nameof(Movement_AccelerationProfile.MoveAxis), _move.MoveAxis, stream, indentLevel: 2);
+            WriteProperty(nameof(Curve.MoveType), MovementType.AccelerationProfile, stream, 1);
+            WriteProperty(nameof(Movement_AccelerationProfile.MoveAxis), _move.MoveAxis, stream, 2);
         }
 
         /// <summary>

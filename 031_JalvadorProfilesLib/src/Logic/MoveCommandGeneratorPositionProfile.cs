@@ -30,8 +30,8 @@ namespace Jalvador.ProfilesLib.Logic {
 
         public void WriteHeaderTo(XElement stream) {
             // The header records the move type and axis, with the axis nested one level deeper.
-            WriteProperty(nameof(Curve.MoveType), MovementType.PositionProfile, stream, indentLevel: 1);
-            WriteProperty(nameof(Movement_PositionProfile.MoveAxis), _move.MoveAxis, stream, indentLevel: 2);
+            WriteProperty(nameof(Curve.MoveType), MovementType.PositionProfile, stream, 1);
+            WriteProperty(nameof(Movement_PositionProfile.MoveAxis), _move.MoveAxis, stream, 2);
         }
 
         public void WriteTo(XElement sw) {

@@ -27,8 +27,8 @@ namespace Jalvador.ProfilesLib.Logic {
         /// The header mirrors the position writer, with the velocity move type.
         /// </summary>
         public void WriteHeaderTo(XElement stream) {
-            WriteProperty(nameof(Curve.MoveType), MovementType.VelocityProfile, stream, indentLevel: 1);
-            WriteProperty(nameof(Movement_VelocityProfile.MoveAxis), _move.MoveAxis, stream, indentLevel: 2);
+            WriteProperty(nameof(Curve.MoveType), MovementType.VelocityProfile, stream, 1);
+            WriteProperty(nameof(Movement_VelocityProfile.MoveAxis), _move.MoveAxis, stream, 2);
         }
 
         public void WriteTo(XElement sw) {

@@ -5,7 +5,6 @@ using System.Windows;
 
 using Jalvador.MathLib;
 
-using MachineType = Jalvador.ProfilesLib.Models.MachineType;
 using ProfilePoint = Jalvador.ProfilesLib.Models.ProfilePoint;
 using PiecewiseCurve = Jalvador.ProfilesLib.Models.PiecewiseCurve;
 using ProfilePointType = Jalvador.ProfilesLib.Models.ProfilePointType;

@@ -19,6 +19,15 @@ namespace Jalvador.ProfilesLib.Logic
         { }
 
         /// <summary>
+        /// Segment lookup is unused here because Generate is overridden and works on the points
+        /// directly.
+        /// </summary>
+        protected override ISegmentInterpolator GetSegmentInterpolator()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Converts the screen point back to graph coordinates and finds the index just after the
         /// last control point whose T is not greater than the converted X.
         /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MachineType = Jalvador.ProfilesLib.Models.MachineType;
 using ProfilePoint = Jalvador.ProfilesLib.Models.ProfilePoint;
 using SinConstCurve = Jalvador.ProfilesLib.Models.SinConstCurve;
 using BaseSinCurveControlPoint = Jalvador.ProfilesLib.Models.BaseSinCurveControlPoint;

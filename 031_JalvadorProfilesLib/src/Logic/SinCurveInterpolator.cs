@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using MachineType = Jalvador.ProfilesLib.Models.MachineType;
 using ProfilePoint = Jalvador.ProfilesLib.Models.ProfilePoint;
 using SinCurve = Jalvador.ProfilesLib.Models.SinCurve;
 using ProfilePointType = Jalvador.ProfilesLib.Models.ProfilePointType;

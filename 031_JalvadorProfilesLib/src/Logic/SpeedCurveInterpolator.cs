@@ -18,6 +18,15 @@ namespace Jalvador.ProfilesLib.Logic
             : base(sector)
         { }
 
+        /// <summary>
+        /// Segment lookup is unused here because Generate is overridden and works on the points
+        /// directly.
+        /// </summary>
+        protected override ISegmentInterpolator GetSegmentInterpolator()
+        {
+            throw new NotSupportedException();
+        }
+
         protected override string InsertControlPointCheckCore(SpeedCurve sector, double inputX, double inputY, ProfilePointType pointType, out int insertIndex, out double x, out double y)
         {
             insertIndex = -1;

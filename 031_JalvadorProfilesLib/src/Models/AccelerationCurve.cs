@@ -69,7 +69,7 @@ namespace Jalvador.ProfilesLib.Models
             // A fixed start uses FixedStart. Otherwise it takes the previous profile's last
             // acceleration, or 0 when there is no previous profile. Last throws if that profile
             // has no points.
-            if (StartAt == StartType.Fixed)
+            if (StartAt == StartInfo.Fixed)
                 return FixedStart;
             else
             {

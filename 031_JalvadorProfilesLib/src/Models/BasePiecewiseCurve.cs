@@ -5,7 +5,6 @@ namespace Jalvador.ProfilesLib.Models {
 
     using Jalvador.SharedLibrary;
 
-    using static Jalvador.ProfilesLib.Properties.Resources;
 
     /// <summary>
     /// Curve defined by an editable collection of control points; any change to a point's shape
@@ -74,8 +73,8 @@ namespace Jalvador.ProfilesLib.Models {
                 e.PropertyName == nameof(ProfileControlPoint.Position) ||
                 e.PropertyName == nameof(ProfileControlPoint.Speed) ||
                 e.PropertyName == nameof(ProfileControlPoint.Acceleration) ||
-                e.PropertyName == nameof(ProfileControlPoint.Type) ||
-                e.PropertyName == nameof(ProfileControlPoint.CustomSegmentType)) {
+                e.PropertyName == nameof(BasePiecewiseProfileControlPoint.Type) ||
+                e.PropertyName == nameof(BasePiecewiseProfileControlPoint.CustomSegmentType)) {
 
                 NotifyPropertyChanged(nameof(ControlPoints));
             }

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Xml.Linq;
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
 using Jalvador.ProfilesLib.Properties;

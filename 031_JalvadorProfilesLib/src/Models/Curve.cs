@@ -379,7 +379,7 @@ namespace Jalvador.ProfilesLib.Models {
             }
         }
 
-        public virtual IDisposable SuppressEvents(bool raiseEventsOnDispose) {
+        public virtual IDisposable SuppressEvents(bool raiseEventsOnDispose = true) {
             return new EventSuppress(this, raiseEventsOnDispose);
         }
 

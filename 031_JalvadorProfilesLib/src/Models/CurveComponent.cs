@@ -23,6 +23,14 @@ namespace Jalvador.ProfilesLib.Models
         /// <summary>
         /// All equals 0xFF, every valid and every control bit.
         /// </summary>
-        All = AllValid | AllControl
+        All = AllValid | AllControl,
+        Position = PositionValid,
+        Speed = SpeedValid,
+        Acceleration = AccelerationValid,
+        PositionDrawnPoints = PositionControl,
+        SpeedDrawnPoints = SpeedControl,
+        Interval = 0x100,
+        Spikes = 0x200,
+        SampledOutput = 0x400
     }
 }

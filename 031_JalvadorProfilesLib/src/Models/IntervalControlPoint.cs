@@ -1,8 +1,6 @@
 using System;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.SharedLibrary;
-using Jalvador.ConfigAspects.AtomProperty;
-using Jalvador.Resources;
 using Jalvador.ProfilesLib.Properties;
 using System.Windows;
 

@@ -11,6 +11,8 @@ namespace Jalvador.ProfilesLib.Models
         CAMBOX, //2
         AccelerationProfile, //3
         VelocityProfile, //4
-        PositionProfile //5
+        PositionProfile, //5
+        SetupMove, //6
+        Trapezoidal //7
     }
 }

@@ -1,6 +1,5 @@
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.SharedLibrary;
-using Jalvador.ConfigAspects.AtomProperty;
 using System.Windows;
 
 namespace Jalvador.ProfilesLib.Models

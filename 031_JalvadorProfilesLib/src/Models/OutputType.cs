@@ -11,6 +11,8 @@ namespace Jalvador.ProfilesLib.Models
         Points,
         Formulae,
         FlexLink,
-        CamLink
+        CamLink,
+        Position,
+        Kinematics = Position
     }
 }

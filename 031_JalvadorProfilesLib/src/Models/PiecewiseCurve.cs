@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.SharedLibrary;
 using Jalvador.ProfilesLib.Properties;
@@ -28,7 +27,12 @@ namespace Jalvador.ProfilesLib.Models
             Deg9 = 2,
             Sine = 3,
             ModifiedSine = 4,
-            Linear = 5
+            Linear = 5,
+            /// <summary>
+            /// A custom point without a type of its own; its segment is built as a degree-5
+            /// polynomial.
+            /// </summary>
+            NotSet = Deg5
         };
         #endregion
 

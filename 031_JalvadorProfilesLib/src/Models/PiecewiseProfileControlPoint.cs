@@ -4,7 +4,6 @@ using System.Windows;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.SharedLibrary;
 using Jalvador.ProfilesLib.Properties;
-using Jalvador.Resources;
 
 namespace Jalvador.ProfilesLib.Models
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.ComponentModel;
 using Jalvador.BaseLib;
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Properties;
 

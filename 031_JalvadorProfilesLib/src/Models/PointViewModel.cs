@@ -1,4 +1,3 @@
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
 using Jalvador.ProfilesLib.Logic;

@@ -70,7 +70,7 @@ namespace Jalvador.ProfilesLib.Models
             // A fixed start uses FixedStart. Otherwise it takes the previous profile's last
             // position, so motion continues from there, or 0 with no previous profile. Last throws
             // if that profile has no points.
-            if (StartAt == StartType.Fixed)
+            if (StartAt == StartInfo.Fixed)
                 return FixedStart;
             else
             {

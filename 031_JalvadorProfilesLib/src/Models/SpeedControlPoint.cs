@@ -1,5 +1,4 @@
 using System;
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Properties;
 

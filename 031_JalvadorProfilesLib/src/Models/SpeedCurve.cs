@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Linq;
-using Jalvador.ConfigAspects.AtomProperty;
 using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
 using Jalvador.ProfilesLib.Properties;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Jalvador.ProfilesLib.Logic;
 
 namespace Jalvador.ProfilesLib.Models
 {

@@ -258,21 +258,21 @@ namespace Jalvador.ProfilesLib.Properties {
 
         private static global::System.Uri GetColorsResourceUri()
         {
-            var name = Themes.SkinService.Instance.SkinId;
+            var name = Jalvador.Themes.SkinService.Instance.SkinId;
 
             return new System.Uri($"pack://application:,,,/GarlaVo;component/Themes/{name}/GarlaVoSkin.dat", System.UriKind.Absolute);
         }
 
         private static string GetColorsCustomizatioFileName()
         {
-            var name = Themes.SkinService.Instance.SkinId;
+            var name = Jalvador.Themes.SkinService.Instance.SkinId;
 
-            return System.IO.Path.Combine(Jalvador.SharedLibrary.AppFolders.s_AppDataAbsFolder, $"GarlaVoSkin.{name}.dat");
+            return System.IO.Path.Combine(Jalvador.AppFolders.s_AppDataAbsFolder, $"GarlaVoSkin.{name}.dat");
         }
 
         protected override void OnSettingsLoaded(object sender, System.Configuration.SettingsLoadedEventArgs e)
         {
-            var colorScheme = Themes.ColorScheme.Load(GetColorsResourceUri(), _isResetting ? null : GetColorsCustomizatioFileName());
+            var colorScheme = Jalvador.Themes.ColorScheme.Load(GetColorsResourceUri(), _isResetting ? null : GetColorsCustomizatioFileName());
             if (colorScheme != null)
                 colorScheme.ThemeToSettings(this);
             base.OnSettingsLoaded(sender, e);
@@ -281,7 +281,7 @@ namespace Jalvador.ProfilesLib.Properties {
         protected override void OnSettingsSaving(object sender, System.ComponentModel.CancelEventArgs e)
         {
             base.OnSettingsSaving(sender, e);
-            var colorScheme = Themes.ColorScheme.Load(GetColorsResourceUri(), GetColorsCustomizatioFileName());
+            var colorScheme = Jalvador.Themes.ColorScheme.Load(GetColorsResourceUri(), GetColorsCustomizatioFileName());
             if (colorScheme != null)
             {
                 colorScheme.SettingsToTheme(this);

@@ -49,7 +49,7 @@ namespace Jalvador.ProfilesLib.Views
             }
             else
             {
-                ForegroundColor = Jalvador.SharedLibrary.ColorTypeConverter.ToDrawingColor(Themes.Theme.Instance[System.Windows.SystemColors.WindowTextColorKey]);
+                ForegroundColor = (Color)Jalvador.SharedLibrary.ColorTypeConverter.ToDrawingColor(Themes.Theme.Instance[System.Windows.SystemColors.WindowTextColorKey]);
             }
         }
         public double Left

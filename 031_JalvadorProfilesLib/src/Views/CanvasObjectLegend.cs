@@ -2,9 +2,7 @@ using System;
 using Jalvador.ProfilesLib.Logic;
 using System.Collections.Generic;
 using System.Drawing;
-using Jalvador.ProfilesLib.Utils;
 using System.Linq;
-using RecipeLib;
 using System.Drawing.Drawing2D;
 
 namespace Jalvador.ProfilesLib.Views {

@@ -4,8 +4,6 @@ using System.Windows.Input;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.ProfilesLib.Logic;
-using Jalvador.ProfilesLib.Logic.ProfileCorrections;
-using Jalvador.ProfilesLib.Views.TensorialQuadrant;
 
 namespace Jalvador.ProfilesLib.Views
 {

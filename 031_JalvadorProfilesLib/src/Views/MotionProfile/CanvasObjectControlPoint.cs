@@ -82,7 +82,7 @@ internal class CanvasObjectControlPoint : CanvasObjectPoint
                 // Only the canvas point on the position curve requests the redraw.
                 if (SourceElement.PropertyName == "Position" && _view != null)
                 {
-                    _view.Invalidate(drawBitmap: false);
+                    _view.Invalidate(false);
                 }
             }
         }

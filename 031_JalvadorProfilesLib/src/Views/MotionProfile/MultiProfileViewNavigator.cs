@@ -87,7 +87,7 @@ public class MultiProfileViewNavigator : CurveViewNavigator<MotionMultiProfileVi
 
         if (e.Handled)
         {
-            View.Invalidate(drawBitmap: false);
+            View.Invalidate(false);
         }
         else
         {
@@ -141,7 +141,7 @@ public class MultiProfileViewNavigator : CurveViewNavigator<MotionMultiProfileVi
 
         if (e.Handled)
         {
-            View.Invalidate(drawBitmap: false);
+            View.Invalidate(false);
         }
         else
         {

@@ -6,7 +6,6 @@ using Jalvador.ProfilesLib.Factories;
 using Jalvador.ProfilesLib.Models;
 using Jalvador.ProfilesLib.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Elements;
 
 namespace Jalvador.ProfilesLib.Views.MotionProfile
 {
