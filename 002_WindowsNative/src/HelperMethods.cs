@@ -78,6 +78,19 @@ namespace Windows.Native
         }
 
         /// <summary>
+        /// Clears the bits of remove, then sets the bits of add, in the window's GWL_EXSTYLE.
+        /// Returns the old extended style.
+        /// </summary>
+        public static int ModifyWindowStyleEx(IntPtr hWnd, int remove, int add)
+        {
+            int style = User32.GetWindowLong(hWnd, (int)GWL.EXSTYLE);
+            int newStyle = (style & ~remove) | add;
+            if (newStyle != style)
+                User32.SetWindowLong(hWnd, (int)GWL.EXSTYLE, newStyle);
+            return style;
+        }
+
+        /// <summary>
         /// The refresh rate of the primary display in Hz, or null when the system does not tell
         /// it (0 and 1 mean "hardware default").
         /// </summary>

@@ -62,6 +62,7 @@ namespace Windows.Native
     {
         WNDPARENT = -8,
         STYLE = -16,
+        EXSTYLE = -20,
     }
 
     /// <summary>

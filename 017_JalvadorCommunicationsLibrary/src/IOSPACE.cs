@@ -28,7 +28,19 @@ namespace Jalvador.CommunicationsLibrary
             /// Length is a count sentinel used to size per-hardware lists, so new hardware values
             /// must be added before it.
             /// </summary>
-            Length
+            Length,
+            BUILTIN = BuiltIn,
+            VIRTUAL = Virtual,
+            RESERVED = Reserved,
+            MODULE = Module,
+            CANOPEN = CANopen,
+            ETHERCAT = ECAT,
+            ECat = ECAT,
+            MSBUS = MSBus,
+            /// <summary>
+            /// A bank with no hardware behind it is the virtual kind.
+            /// </summary>
+            None = Virtual
         }
 
         public enum Direction
@@ -42,8 +54,17 @@ namespace Jalvador.CommunicationsLibrary
             /// be added before it.
             /// </summary>
             Length,
+            /// <summary>
+            /// Unknown comes after Length: it has no per-direction list, so DirectionList does not
+            /// take it.
+            /// </summary>
+            Unknown,
             IN = Input,
-            OUT = Output
+            OUT = Output,
+            In = Input,
+            Out = Output,
+            IO = Input_Output,
+            InputOutput = Input_Output
         }
 
         public enum EtherCAT_Module_Type
@@ -55,7 +76,16 @@ namespace Jalvador.CommunicationsLibrary
             IOMAP_EtherCAT_Module_Input_Output,
             IOMAP_EtherCAT_Module_Input,
             IOMAP_EtherCAT_Module_Slice,
-            IOMAP_EtherCAT_Module_Unknown
+            IOMAP_EtherCAT_Module_Unknown,
+            BC = IOMAP_EtherCAT_Module_Bus_Coupler,
+            SRVO = IOMAP_EtherCAT_Module_Servo,
+            INV = IOMAP_EtherCAT_Module_Inverter,
+            // the three I/O module kinds (output, bi-directional, input), all shown as a module
+            IOB = IOMAP_EtherCAT_Module_Output,
+            BFLD = IOMAP_EtherCAT_Module_Input_Output,
+            AIO = IOMAP_EtherCAT_Module_Input,
+            SLICE = IOMAP_EtherCAT_Module_Slice,
+            Unknown = IOMAP_EtherCAT_Module_Unknown
         }
 
         /// <summary>

@@ -47,6 +47,16 @@ namespace Jalvador.CommunicationsLibrary
             /// All bits set, so it overlaps every type in a bitwise test.
             /// </summary>
             allEvents = 0xffffffff,
+
+            // progress names the connection helpers use
+            COMM_START = progressCreate,
+            COMM_END = progressDestroy,
+            JALVADOR_FILE_PROGRESS = progressSetPos,
+            JALVADOR_MESSAGE_AVAILABLE = message,
+            /// <summary>
+            /// The mask bits of the four events above (no index byte), to subscribe to them at once.
+            /// </summary>
+            COMM_PROGRESS = 4 | 32 | 64 | 128,
         }
 
         public JalvadorEventArgs(JalvadorEventType_t eventType)

@@ -29,7 +29,24 @@ namespace Jalvador.CommunicationsLibrary
             TARGET = 10,
             TARGET_ARRAY = 11,
             TARGETJ = 12,
-            TARGETJ_ARRAY = 13
+            TARGETJ_ARRAY = 13,
+            // names the editors use: NONE/NAN/Unknown for no symbol, ST_VARIANT/Numeric for a
+            // plain numeric variable, INT/INT64 for an integer; DOUBLE, ULONG64 and ALIAS_BOOLEAN
+            // are the array forms that only an indexed read can fetch
+            NONE = INVALID,
+            NAN = INVALID,
+            Unknown = INVALID,
+            ST_VARIANT = SCALAR,
+            Numeric = SCALAR,
+            FLOAT = VECTOR,
+            DOUBLE = ARRAY,
+            String = STRING,
+            INT = INTEGER,
+            INT64 = INTEGER,
+            ULONG64 = INTEGER_ARRAY,
+            Boolean = BOOLEAN,
+            VT_BOOL = BOOLEAN,
+            ALIAS_BOOLEAN = BOOLEAN_ARRAY
         };
 
         /// <summary>

@@ -38,6 +38,22 @@ namespace Jalvador.CommunicationsLibrary
             {
                 sb.Append(name);
             }
+
+            /// <summary>
+            /// Sets this parameter to its value (ExecuteSet with this info).
+            /// </summary>
+            public bool ExecuteSet(CommandQueue commandQueue, ICommunicationsContext context)
+            {
+                return SystemVariable.ExecuteSet(commandQueue, this, context);
+            }
+
+            /// <summary>
+            /// Reads this parameter into its value (ExecuteGet with this info).
+            /// </summary>
+            public bool ExecuteGet(CommandQueue commandQueue, Modifier_t modifierInfo, int numFractionDigits, ICommunicationsContext context)
+            {
+                return SystemVariable.ExecuteGet(commandQueue, this, modifierInfo, numFractionDigits, context);
+            }
         }
 
         public class InfoWithParam_t : Info_t

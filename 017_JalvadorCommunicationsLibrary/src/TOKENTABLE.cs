@@ -86,7 +86,12 @@ namespace Jalvador.CommunicationsLibrary
             Special,
             SystemVariable,
             TokenModifier,
-            Constant
+            Constant,
+            // the editors' names, by the table letters: C function, S keyword, M operator, T type
+            Function = Normal,
+            Keyword = Special,
+            Operator = TokenModifier,
+            Type = Constant
         }
 
         /// <summary>

@@ -8,9 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.DsbSpace;
 using static Jalvador.CommunicationsLibrary.IOSPACE;
-using Jalvador.NonJalvadorLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;
 
@@ -172,7 +170,7 @@ namespace Jalvador.SharedLibrary
           infoWithParam.UpdateParameters((object) index);
           int result;
           if (!SystemVariable.ExecuteGet(controller.CommandQueue, (SystemVariable.Info_t) infoWithParam, (SystemVariable.Modifier_t) null, 0, context) || !int.TryParse(infoWithParam.value, out result))
-            this.Logger.LogMessage(LogMessageType.Error, string.Format(error, (object) index), LogMessageSystemInfo.None);
+            Logger.LogMessage(LogMessageType.Error, string.Format(error, (object) index), LogMessageSystemInfo.None);
           else
             line.RawValue = result;
         }

@@ -1,5 +1,5 @@
 using System;
-using IOConfigControl;
+using static Jalvador.SharedLibrary.IOConfigControl;
 using Jalvador.BaseLib;
 using static Jalvador.CommunicationsLibrary.IOSPACE;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MathLib.Expressions;
-using Jalvador.SharedLibrary.Indirection;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.TextEditing;
 

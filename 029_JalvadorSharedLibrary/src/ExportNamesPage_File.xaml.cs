@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using Jalvador.BaseLib.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.Properties;
 

@@ -14,7 +14,7 @@ namespace Jalvador.SharedLibrary
 	{
 		#region IValueConverter
 
-		object IValueConverter.Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			var bank = value as Bank;
 			return bank == null ? DependencyProperty.UnsetValue : IOHwToString.ToString( bank, true );

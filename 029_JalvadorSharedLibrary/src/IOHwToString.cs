@@ -115,7 +115,7 @@ namespace Jalvador.SharedLibrary
     /// With includeDirection, each hardware label is a format string with a "{0}" slot that the
     /// direction text fills at the end. Without it, the plain label is returned as is.
     /// </summary>
-    public static string ToString(Bank bank, bool includeDirection)
+    public static string ToString(this Bank bank, bool includeDirection)
     {
       // Returns null here, not empty, unlike DeviceName. Callers must allow for a null result.
       if (bank == null || bank.GetType() == typeof(Jalvador.CommunicationsLibrary.IOSPACE.Bank))

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.ComponentModel;
-using Jalvador.BaseLib.Linq;
 
 namespace Jalvador.SharedLibrary
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.LOOKUP;
+using Jalvador.SharedLibrary.TextEditing;
 
 namespace Jalvador.SharedLibrary
 {

@@ -33,5 +33,18 @@ namespace JalvadorSharedLibrary.Tests
             var settings = profile.ToXml("Profile", true);
             Assert.DoesNotContain(settings.Descendants(), e => e.Attribute("Description") != null);
         }
+
+        [Fact]
+        public void AnUnnamedProfileIsSavedWithoutAName()
+        {
+            var profile = new FunctionalitiesConfigurationProfile();
+
+            XElement xml = profile.ToXml("Profile");
+            var read = new FunctionalitiesConfigurationProfile();
+            read.FromXml(xml);
+
+            Assert.Null(xml.Attribute("Name"));
+            Assert.Equal(string.Empty, read.Name);
+        }
     }
 }

@@ -80,7 +80,7 @@ namespace Jalvador.SharedLibrary.Functionalities
         {
             // A null Name is written as a missing attribute, since XAttribute does not accept a
             // null value.
-            var result = new XElement(elementName, new XAttribute(XmlAttribute_Name, Name),
+            var result = new XElement(elementName, Name != null ? new XAttribute(XmlAttribute_Name, Name) : null,
                                       SerializeCollection(XmlName_Functionalities, XmlName_Functionality, Functionalities, onlySettings)
             );
 

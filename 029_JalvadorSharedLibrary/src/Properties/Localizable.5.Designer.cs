@@ -290,6 +290,11 @@ namespace Jalvador.SharedLibrary.Properties
             get => ResourceManager.GetString("StrIOLines", resourceCulture);
         }
 
+        public static string StrIOHardwareDevicesToShow
+        {
+            get => ResourceManager.GetString("StrIOHardwareDevicesToShow", resourceCulture);
+        }
+
         public static string StrIOPoint
         {
             get => ResourceManager.GetString("StrIOPoint", resourceCulture);

@@ -6,7 +6,6 @@ namespace Jalvador.SharedLibrary.TextEditing
 
   using Jalvador.BaseLib;
   using Jalvador.CommunicationsLibrary;
-  using Jalvador.CommunicationsLibrary.OBJ;
   using Jalvador.SharedLibrary.Properties;
   using Jalvador.MathLib.Expressions;
 

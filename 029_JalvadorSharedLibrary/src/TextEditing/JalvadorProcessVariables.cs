@@ -17,7 +17,7 @@ namespace Jalvador.SharedLibrary.TextEditing
     /// <summary>
     /// JalvadorProcessArrayVariable
     /// </summary>
-    public class MinoLinProcessArrayVariable : ProcessVariableBase, IUpdatableRuntimeValue, IRefCountedObject
+    public class MinoLinProcessArrayVariable : ProcessVariableBase, IProcessVariable, IUpdatableRuntimeValue, IRefCountedObject
     {
         #region Class instance variables
         private string _variableValue = Localizable.StrNA;
@@ -486,7 +486,7 @@ namespace Jalvador.SharedLibrary.TextEditing
     /// <summary>
     /// JalvadorProcessVariable
     /// </summary>
-    public class MinoLinProcessVariable : ProcessVariableBase, IUpdatableRuntimeValue, IRefCountedObject
+    public class MinoLinProcessVariable : ProcessVariableBase, IProcessVariable, IUpdatableRuntimeValue, IRefCountedObject
     {
         #region Class instance variables
         private LOOKUP.SymbolType_t _symbolType = LOOKUP.SymbolType_t.NONE;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CommandResult;
 using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.MathLib.Expressions;
-using Jalvador.MathLib.Functions;
 
 namespace Jalvador.SharedLibrary.TextEditing
 {
@@ -62,7 +60,7 @@ namespace Jalvador.SharedLibrary.TextEditing
 
                         if (tokens.Length > 0)
                         {
-                            IValueProvider valueProvider = ArithmeticExpressionBuilder.BuildExpression(tokens, 0, tokens.Length - 1, null, MinoLinLiteralParser.Instance);
+                            IValueProvider valueProvider = ArithmeticExpressionBuilder.BuildExpression(tokens, 0, tokens.Length - 1, null, Singleton<MinoLinLiteralParser>.Instance);
 
                             if (valueProvider != null)
                             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CommandResult;
 using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.MathLib.Expressions;
 using Jalvador.SharedLibrary.Properties;
