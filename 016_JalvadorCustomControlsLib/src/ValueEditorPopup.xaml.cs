@@ -143,7 +143,7 @@ namespace Jalvador.CustomControlsLib
         #endregion Properties
 
         #region Constructor
-        public ValueEditorPopup(string title, IRawValueModel model, Action<IRawValueModel> applyValue, ValuePresenterMask presenter, ValuePresenterMask valuePresenters, List<string> descriptionsCollection, Action<List<string>> applyDescriptions, List<string> enumeratedValuesCollection)
+        public ValueEditorPopup(string title, IRawValueModel model, Action<IRawValueModel> applyValue, ValuePresenterMask presenter = ValuePresenterMask.Decimal, ValuePresenterMask valuePresenters = ValuePresenterMask.All, List<string> descriptionsCollection = null, Action<List<string>> applyDescriptions = null, List<string> enumeratedValuesCollection = null)
         {
             // Mutates the caller's list: an empty entry at index 0 lets the user choose "no value"
             // when the model allows it.

@@ -110,7 +110,7 @@ namespace Jalvador.LadderEditorCore
 		protected System.Windows.Media.ImageSource	_addButtonImage = ImageHelper.LoadCurrentImageFromResources(IconSet.Add8_Overlay);
 		protected System.Windows.Media.ImageSource	_addGreenButtonImage = ImageHelper.LoadCurrentImageFromResources(IconSet.AddGreen8_Overlay);
 
-		internal BaseConnectionPoint(CellView currentView, CellView connecteView)
+		internal BaseConnectionPoint(CellView currentView, CellView connecteView = null)
 		{
 			_sourceView = currentView;
 			_destinationView = connecteView;

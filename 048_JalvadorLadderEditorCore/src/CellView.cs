@@ -17,7 +17,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Jalvador.LadderEditorCore
 {
-  internal class CellView : View, ICellView, IDisposable
+  internal abstract class CellView : View, ICellView, IDisposable
   {
     private bool _subscribed;
     protected IProcessVariable _rightValue;

@@ -8,7 +8,7 @@ using System.ComponentModel;
 
 namespace Jalvador.LadderEditorCore
 {
-    internal class CellViewWithRuntimeValue : CellView
+    internal abstract class CellViewWithRuntimeValue : CellView
     {
         protected CustomGlyph _glyphMeasuresText;
         public override string Text => _currentText;

@@ -15,6 +15,7 @@ using Jalvador.LadderEditorCore.Themes;
 using Jalvador.LadderEditorCore.Views;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 
 namespace Jalvador.LadderEditorCore
 {

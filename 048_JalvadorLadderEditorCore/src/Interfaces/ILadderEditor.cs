@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.LadderEditorCore.Models;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
 namespace Jalvador.LadderEditorCore.Interfaces
 {

@@ -19,5 +19,15 @@ namespace Jalvador.LadderEditorCore.Models
     /// Execute ST block box.
     /// </summary>
     Execute = 2,
+
+    /// <summary>
+    /// A block dropped from the toolbox that needs an instance: a function block instance box.
+    /// </summary>
+    Instance = FunctionBlock,
+
+    /// <summary>
+    /// A block dropped from the toolbox that needs no instance: a function box.
+    /// </summary>
+    Macro = Function,
   }
 }

@@ -19,5 +19,10 @@ namespace Jalvador.LadderEditorCore.Models
     /// Data out element.
     /// </summary>
     OUT = 2,
+
+    /// <summary>
+    /// Data element whose kind is not set yet.
+    /// </summary>
+    Uninitialized = 3,
   }
 }

@@ -18,6 +18,11 @@ namespace Jalvador.LadderEditorCore.Models
     /// Begin rail that the network flow flows from.
     /// </summary>
     Begin,
+
+    /// <summary>
+    /// The left power rail, that is the begin rail: the network flow leaves it and never enters it.
+    /// </summary>
+    PowerRail = Begin,
   }
 
 
