@@ -22,6 +22,38 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// All sets 0xFF, which also covers bits not yet assigned.
     /// </summary>
-    All             = 0xFF
+    All             = 0xFF,
+    /// <summary>
+    /// Names the editors use for the values above: the decimal view, the binary view that shows
+    /// the bits, and the hex and ASCII views; AllValues is All.
+    /// </summary>
+    DecimalPresenter = Decimal,
+    Integer         = Decimal,
+    Dec             = Decimal,
+    DecValue        = Decimal,
+    Real            = Decimal,
+    Bits            = Binary,
+    Hex             = Hexadecimal,
+    HexValue        = Hexadecimal,
+    AsciiValue      = Ascii,
+    BoolValue       = Binary,
+    AllValues       = All,
+    /// <summary>
+    /// Editor popups: a typed or listed value (Input, Button, CustomValueList) is decimal; a
+    /// combo box of formats or unsigned integers offers every integer format; initial values
+    /// and custom values keep every format.
+    /// </summary>
+    Input           = Decimal,
+    Button          = Decimal,
+    CustomValueList = Decimal,
+    ComboBox        = Numerical,
+    UnsignedInts    = Numerical,
+    Values          = Numerical,
+    InitialValue    = All,
+    IncludeCustomValues = All,
+    /// <summary>
+    /// Undefined adds no format.
+    /// </summary>
+    Undefined       = 0
   }
 }
