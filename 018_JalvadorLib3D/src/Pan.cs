@@ -29,7 +29,7 @@ namespace Jalvador.Lib3D
                 // The pan uses the pixel delta since the previous move event, so _lastMousePos
                 // must be updated after every step.
                 _nav.Engine.Camera.Pan((float)(curMousePos.X - _lastMousePos.X),
-                                       (float)(curMousePos.Y - _lastMousePos.Y));
+                                       (float)(curMousePos.Y - _lastMousePos.Y), false);
 
                 _lastMousePos = curMousePos;
                 e.Handled = true;

@@ -96,7 +96,7 @@ namespace Jalvador.Lib3D
         /// </summary>
         /// <param name="mode"> A mode to start </param>
         /// <param name="trackbutton"> A mouse button to start mode-tracking </param>
-        public void StartMode(IViewMode mode, MouseButton? trackbutton)
+        public void StartMode(IViewMode mode, MouseButton? trackbutton = null)
         {
             ModeManager.StartMode(mode, trackbutton);
         }
@@ -155,11 +155,11 @@ namespace Jalvador.Lib3D
             // Any non-positive wheel delta other than a negative one, including zero, zooms in.
             if (e.Delta < 0)
             {
-                _engine.Camera.ZoomOut((float)pixelPos.X, (float)pixelPos.Y);
+                _engine.Camera.ZoomOut((float)pixelPos.X, (float)pixelPos.Y, false);
             }
             else
             {
-                _engine.Camera.ZoomIn((float)pixelPos.X, (float)pixelPos.Y);
+                _engine.Camera.ZoomIn((float)pixelPos.X, (float)pixelPos.Y, false);
             }
 
             // Debounce: each wheel notch restarts the 300 ms timer, so the pivot is corrected

@@ -49,7 +49,7 @@ namespace Jalvador.Lib3D
                 // start factor, and moving back to the anchor restores it exactly.
                 _nav.Engine.Camera.ZoomAt((float)(_startZoom * Math.Pow(1.01, curMousePos.Y - _anchorPos.Y)),
                                           (float)_anchorPos.X,
-                                          (float)_anchorPos.Y);
+                                          (float)_anchorPos.Y, false);
                 e.Handled = true;
             }
             else

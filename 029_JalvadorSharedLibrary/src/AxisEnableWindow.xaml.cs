@@ -12,7 +12,7 @@ namespace Jalvador.SharedLibrary
   /// <summary>
   /// Interaction logic for AxisEnableWindow.xaml
   /// </summary>
-  public partial class AxisEnableWindow : Themes.TWindow, IHelp
+  public partial class AxisEnableWindow : Jalvador.Themes.TWindow, IHelp
   {
     public static readonly RoutedUICommand Cmd_ImportAxesNames = new RoutedUICommand(Localizable.StrImportAxesNames, "Cmd_ImportAxesNames", typeof(AxisEnableWindow));
     public static readonly RoutedUICommand Cmd_ExportAxesNames = new RoutedUICommand(Localizable.StrExportAxesNames, "Cmd_ExportAxesNames", typeof(AxisEnableWindow));

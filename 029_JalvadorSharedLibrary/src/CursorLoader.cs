@@ -52,7 +52,7 @@ namespace Jalvador.SharedLibrary
         /// FrameworkElement whose Cursor is reused. Any other type gives null, and FindResource
         /// throws when the key is not found.
         /// </summary>
-        public static Cursor LoadCursorFromResource(ComponentResourceKey cursorKey, FrameworkElement resourceContext)
+        public static Cursor LoadCursorFromResource(ComponentResourceKey cursorKey, FrameworkElement resourceContext = null)
         {
             Cursor resKey = null;
             if (cursorKey != null)

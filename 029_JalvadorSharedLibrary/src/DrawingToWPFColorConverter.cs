@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using IM.Base.Helpers;
 
 namespace Jalvador.SharedLibrary
 {

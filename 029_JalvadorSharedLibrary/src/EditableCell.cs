@@ -407,7 +407,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private void __contentControl_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.ClickCount == 1 && EditMode == EditableCellEditMode.SingleClick && e.ChangedButton == MouseButton.Left ||
+            if (e.ClickCount == 1 && EditMode == EditableCellEditMode.Click && e.ChangedButton == MouseButton.Left ||
                 (e.ClickCount == 2 && EditMode == EditableCellEditMode.DoubleClick))
             {
                 // An empty string makes BeginEdit start from the current Text.

@@ -13,6 +13,12 @@ namespace Jalvador.SharedLibrary
 
         #endregion
 
+        public EventItemDescriptor(object[] objects, EventDescriptor[] descriptors)
+            : base(objects, descriptors)
+        {
+            _descriptors = descriptors;
+        }
+
         #region Public API
         public IEnumerable<EventDescriptor> PropertyDescriptors { get { return _descriptors; } }
         /// <summary>

@@ -57,7 +57,7 @@ namespace Jalvador.SharedLibrary
       {
         // The root wraps _items, which holds the "Variables" group built below, so export walks
         // root, group, variables.
-        _root = new Item("Variables", _items, null, true);
+        _root = new Item("Variables", _items, null, true, true, string.Empty);
 
         CreateVariablesItems(project, _root, _items, string.IsNullOrEmpty(selectedVariableName), selectedVariableName);
       }
@@ -74,14 +74,14 @@ namespace Jalvador.SharedLibrary
           if (subItems == null)
           {
             subItems = new List<Item>();
-            rootItem = new Item("Variables", subItems, parent, defaultSelectedValue);
+            rootItem = new Item("Variables", subItems, parent, defaultSelectedValue, true, string.Empty);
             items.Add(rootItem);
           }
           // The name match ignores case.
           bool variableSelected = defaultSelectedValue || string.Compare(selectedVariableName, variable.DisplayName, true) == 0;
           // The variable is cast with as, so a variable whose global data is not a variable_t gets
           // a null description.
-          subItems.Add(new ItemVariable(variable.ToGlobalData() as variable_t, rootItem, variableSelected));
+          subItems.Add(new ItemVariable(variable.ToGlobalData() as variable_t, rootItem, variableSelected, string.Empty));
         }
         return subItems;
       }

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Markup;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.MC_CONTROLLER;
-using Jalvador.HLI;
 
 namespace Jalvador.SharedLibrary
 {

@@ -1,5 +1,4 @@
 using System;
-using Jalvador.FileTransfers;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.SharedLibrary

@@ -35,7 +35,7 @@ namespace Jalvador.SharedLibrary
             }
             // Any state ordered below Connected gives false, so the feature is never offered while
             // disconnected.
-            if (state.Value < ConnectionState.Connected)
+            if (state.Value < ConnectionState.ConnDirect)
             {
                 return BoxedBool.False;
             }

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.Windows;
-using Jalvador.SharedLibrary.Controls;
 using Jalvador.SharedLibrary.Modules.Views;
 
 namespace Jalvador.SharedLibrary

@@ -1,10 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Jalvador.Base;
-using Jalvador.Globalization;
-using Jalvador.UI.Imaging;
-using Jalvador.ComponentModel;
 
 namespace Jalvador.SharedLibrary
 {

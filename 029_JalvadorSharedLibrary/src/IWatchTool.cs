@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Jalvador.BaseLib.Interfaces;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.SharedLibrary

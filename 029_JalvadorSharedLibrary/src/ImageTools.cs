@@ -6,7 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Drawing.Imaging;
 using System.Windows.Media.Imaging;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.Runtime.InteropServices;
 
 namespace Jalvador.SharedLibrary
@@ -450,7 +450,7 @@ namespace Jalvador.SharedLibrary
 			int bytesRead;
 			while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
 			{
-				hash.Update(buffer, 0, bytesRead);
+				hash.Update(new ArraySegment<byte>(buffer, 0, bytesRead));
 			}
 			return hash.Value;
 		}

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.ControllerData;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.SharedLibrary

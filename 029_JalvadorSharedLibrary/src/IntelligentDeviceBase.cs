@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Threading;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.ErrorLogging;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.Utilities;
 
 namespace Jalvador.SharedLibrary
 {

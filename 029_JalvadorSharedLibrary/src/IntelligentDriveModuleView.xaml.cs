@@ -4,10 +4,8 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using Jalvador.Base.Dll;
 using Jalvador.CommunicationsLibrary;
 using System.Linq;
-using IM.Base.Helpers;
 
 namespace Jalvador.SharedLibrary
 {

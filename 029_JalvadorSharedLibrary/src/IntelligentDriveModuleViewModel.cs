@@ -7,11 +7,9 @@ using System.ComponentModel;
 using System.Xml.Linq;
 using System.Threading;
 
-using Jalvador.Base.Dll;
 using Jalvador.CommunicationsLibrary;
 using System.Windows.Threading;
 using System.Diagnostics;
-using IM.Base.Helpers;
 using System.Windows;
 
 namespace Jalvador.SharedLibrary

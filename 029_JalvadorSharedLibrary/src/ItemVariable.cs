@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.XSDHelpers;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.SharedLibrary

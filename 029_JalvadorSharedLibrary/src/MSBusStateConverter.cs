@@ -4,7 +4,7 @@ using System.Resources;
 using System.Windows.Data;
 using System.Windows.Media;
 using Jalvador.BaseLib;
-using static Jalvador.CommunicationsLibrary.MS_BUS;
+using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.SharedLibrary
@@ -158,13 +158,13 @@ namespace Jalvador.SharedLibrary
       s_ValuesMap[(MS_BUS.State_e)(-1)] = Tuple.Create(Properties.Localizable.StrUnknown,
                                                       GetBrush(Unknown_Background),
                                                       GetBrush(Unknown_Border));
-      s_ValuesMap[MS_BUS.State_e.Boot] = Tuple.Create(Properties.Localizable.StrBootstrap,
+      s_ValuesMap[MS_BUS.State_e.Bootstrap] = Tuple.Create(Properties.Localizable.StrBootstrap,
                                                       GetBrush(Bootstrap_Background),
                                                       GetBrush(Bootstrap_Border));
       s_ValuesMap[MS_BUS.State_e.Init] = Tuple.Create(Properties.Localizable.StrInit,
                                                       GetBrush(Init_Background),
                                                       GetBrush(Init_Border));
-      s_ValuesMap[MS_BUS.State_e.PreConfigured] = Tuple.Create(Properties.Localizable.StrConfigured,
+      s_ValuesMap[MS_BUS.State_e.Configured] = Tuple.Create(Properties.Localizable.StrConfigured,
                                                                GetBrush(Configured_Background),
                                                                GetBrush(Configured_Border));
       s_ValuesMap[MS_BUS.State_e.Active] = Tuple.Create(Properties.Localizable.StrActive,

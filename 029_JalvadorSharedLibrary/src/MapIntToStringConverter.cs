@@ -7,7 +7,7 @@ namespace Jalvador.SharedLibrary
     ///<summary>
     ///Maps between int and string, e.g. unit types and their short-codes
     ///</summary>
-    public class MapIntToStringConverter : MapConverter<int, string>
+    public class MapIntToStringConverter : MapConverter2Way<int, string>
     {
     }
 }

@@ -117,7 +117,7 @@ namespace Jalvador.SharedLibrary
 			if (d is MultiSelectTreeViewItem multiSelectTreeViewItem 
 				&& multiSelectTreeViewItem.Manager != null 
 				&& multiSelectTreeViewItem.Manager.ObjectInInternalOperation != d
-				&& multiSelectTreeViewItem.Manager.MultiSelectMode != TreeViewMultiSelectMode.Off
+				&& multiSelectTreeViewItem.Manager.MultiSelectMode != SelectMode.NotManaged
 				&& multiSelectTreeViewItem.Manager.Root != multiSelectTreeViewItem)
 			{
 				newValue = true;

@@ -23,6 +23,8 @@ namespace Jalvador.SharedLibrary
 
         public event NotifyCollectionChangingEventHandler CollectionChanging;
 
+        protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+
         protected virtual void OnCollectionChanging(NotifyCollectionChangingEventArgs e)
         {
             CollectionChanging?.Invoke(this, e);

@@ -15,10 +15,10 @@ namespace Jalvador.SharedLibrary
 
         #region Event handling
         private Action<IParamBlock> _updateHandler;
-        private Action<IParamBlock, Jalvador.CommunicationsLibrary.PRMBLK.ParamInfo> _paramUpdatedHandler;
+        private Action<IParamBlock, ParamInfo> _paramUpdatedHandler;
         #endregion
 
-        public ParamBlockHelper(Jalvador.CommunicationsLibrary.ICommunicationsContext context, IParamBlockHandler handler, ItemsList_t items, Action<IParamBlock> updateHandler = null, Action<Jalvador.CommunicationsLibrary.PRMBLK.IParamBlock, Jalvador.CommunicationsLibrary.PRMBLK.ParamInfo> paramUpdatedHandler = null)
+        public ParamBlockHelper(Jalvador.CommunicationsLibrary.ICommunicationsContext context, IParamBlockHandler handler, ItemsList_t items, Action<IParamBlock> updateHandler = null, Action<IParamBlock, ParamInfo> paramUpdatedHandler = null)
         {
             if (handler == null)
             {
@@ -54,7 +54,7 @@ namespace Jalvador.SharedLibrary
             Block.BlockReset += OnParamBlockReset;
         }
 
-        private void OnParamUpdated(Jalvador.CommunicationsLibrary.PRMBLK.IParamBlock block, Jalvador.CommunicationsLibrary.PRMBLK.ParamInfo param)
+        private void OnParamUpdated(IParamBlock block, ParamInfo param)
         {
             if (_paramUpdatedHandler != null)
             {

@@ -49,7 +49,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         protected virtual void OnDispose()
         {
-            foreach (var factory in _factories.Reverse())
+            foreach (var factory in Enumerable.Reverse(_factories))
             {
                 if (factory != null)
                     factory.Unregister();

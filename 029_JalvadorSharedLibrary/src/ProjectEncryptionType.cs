@@ -1,5 +1,3 @@
-using CommunicationsInterface;
-using System.ArrayExtensions;
 
 namespace Jalvador.SharedLibrary
 {

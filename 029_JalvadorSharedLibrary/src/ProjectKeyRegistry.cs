@@ -50,9 +50,9 @@ namespace Jalvador.SharedLibrary
 				&& ((_securityCode == _controller.GetSecurityCode()) || _projectKeyType != 0);
 
 		    /// <summary>
-		    /// Invalid is not sent to the controller; it is mapped to type 0 first.
+		    /// NoKey is not sent to the controller; it is mapped to type 0 first.
 		    /// </summary>
-		    public override void Apply() => _controller.SetProjectKey(_projectKey, (_projectKeyType == KeyType_t.Invalid) ? 0 : _projectKeyType);
+		    public override void Apply() => _controller.SetProjectKey(_projectKey, (_projectKeyType == KeyType_t.NoKey) ? 0 : _projectKeyType);
 
 		    public override bool RequireConfirmation => true;
 		    public override string Key => _projectKey;
@@ -76,7 +76,7 @@ namespace Jalvador.SharedLibrary
 
 				if (!string.IsNullOrEmpty(projectKey) && !string.IsNullOrEmpty(user))
 				{
-					KeyType_t keyTypeParsed = KeyType_t.Invalid;
+					KeyType_t keyTypeParsed = KeyType_t.NoKey;
 					if (!Enum.TryParse(keyType, out keyTypeParsed)) 
                         keyTypeParsed = 0;
 
@@ -169,7 +169,7 @@ namespace Jalvador.SharedLibrary
 					500
 				);
 
-				_controller.SetProjectKey(string.Empty, KeyType_t.Invalid);
+				_controller.SetProjectKey(string.Empty, KeyType_t.NoKey);
 			}
 		}
 
@@ -200,7 +200,7 @@ namespace Jalvador.SharedLibrary
 
 							// Each authority reported by the controller becomes a remote key;
 							// blank names are skipped in AddRemoteKey.
-							if (!ExecuteKeyRegistryList(_controller.CommandQueue, ref authorities, oc))
+							if (!ExecuteKeyRegistryList(_controller.CommandQueue, out authorities, oc))
 							{
 								if (oc.Cancel) throw new OperationCanceledException();
                                 else throw new ApplicationException(string.Format(Localizable.StrFailedToReadStoredProjectKeysOnController_0_, oc.Error.ErrorString));

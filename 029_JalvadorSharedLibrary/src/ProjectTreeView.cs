@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
-using Pelrorix.Windows.Controls.Interfaces;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.SharedLibrary

@@ -224,8 +224,8 @@ namespace Jalvador.SharedLibrary
                 throw new System.ArgumentNullException(nameof(provider));
             }
 
-            var sInstances = instances.Select(obj => new bf<TI, List<TO>>(obj, provider(obj)
-                .Where(pd => filter == null || filter(obj, pd)).ToList())).ToList();
+            var sInstances = instances.Select(obj => new { Instance = obj, PDC = provider(obj)
+                .Where(pd => filter == null || filter(obj, pd)).ToList() }).ToList();
 
             // Despite the name, this picks the instance with the most filtered members. The loop
             // then iterates its members, and the All check drops members that are not shared.

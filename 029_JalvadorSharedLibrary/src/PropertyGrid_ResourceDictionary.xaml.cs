@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Jalvador.SharedLibrary.PropertyGrid;
+using Jalvador.SharedLibrary.PropertyGrid.ContentAlignmentEditor;
 
 namespace Jalvador.SharedLibrary
 {

@@ -59,6 +59,24 @@ namespace Jalvador.SharedLibrary
         private PropertyValueThroughDescriptor _propertyValueService;
         private bool _notificationsAdded;
 
+        /// <summary>
+        /// Instances and descriptors are matched by index; values are read and written through
+        /// propertyValueService, and each instance's value changes refresh Value.
+        /// </summary>
+        public PropertyItemDescriptor(
+            object[] objects,
+            PropertyDescriptor[] descriptors,
+            PropertyValueThroughDescriptor propertyValueService)
+            : base(objects, descriptors)
+        {
+            _descriptors = descriptors;
+            _propertyValueService = propertyValueService;
+            if (objects != null && descriptors != null)
+            {
+                AddValueChangeNotifications(PropertyChangedHandler);
+            }
+        }
+
         public IEnumerable<PropertyDescriptor> PropertyDescriptors 
         {
             get => _descriptors;

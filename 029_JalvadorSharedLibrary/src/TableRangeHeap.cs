@@ -35,9 +35,9 @@ namespace Jalvador.SharedLibrary
                 _excludeList.Clear();
                 _protectedRanges.Clear();
 
-                // The controller's protected ranges are read into _protectedRanges, passed by ref,
-                // so the call may replace the list object.
-                CancelableOperation.ExecuteInThread(context => TABLE_PROTECT.ExecuteGet(MPSingletons.CommandQueue, ref _protectedRanges, context),
+                // The controller's protected ranges are read into _protectedRanges, passed as out,
+                // so the call replaces the list object.
+                CancelableOperation.ExecuteInThread(context => TABLE_PROTECT.ExecuteGet(MPSingletons.CommandQueue, out _protectedRanges, context),
                                                     new SimpleCommunicationsContext(),
                                                     500);
 

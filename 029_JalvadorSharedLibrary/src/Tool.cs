@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Interop;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.Interfaces;
 using Windows.Native;
 
 namespace Jalvador.SharedLibrary
@@ -200,7 +199,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Setting the name also derives the position key, e.g. "Axis1" gives "pos_Axis1".
         /// </summary>
-        public string Name { get => this._name; private set { this._name = value; this._posXmlName = _keyPosNamePrefix + value; } }
+        public string Name { get => this._name; private set { this._name = value; this._posXmlName = ToolPositionSettings._keyPosNamePrefix + value; } }
         public IToolFactory Factory => this._factory;
         public IMainWindow MainWindow => MPSingletons.MainWindow;
         public IController Controller => MPSingletons.Controller;

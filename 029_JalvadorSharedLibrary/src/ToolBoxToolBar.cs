@@ -47,6 +47,16 @@ namespace Jalvador.SharedLibrary
                 }
             }
 
+        private void SubscribeToCategories()
+            {
+            _categories.CollectionChanged += OnCollectionChanged;
+            }
+
+        private void UnsubscribeFromCategories()
+            {
+            _categories.CollectionChanged -= OnCollectionChanged;
+            }
+
         private void OnCollectionChanged(Object sender, NotifyCollectionChangedEventArgs args)
             {
             DefferUpdateButtons();

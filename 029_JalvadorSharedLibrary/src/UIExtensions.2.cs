@@ -360,7 +360,7 @@ namespace Jalvador.SharedLibrary
         /// so a nearer match beats a deeper one under an earlier sibling. When allowInheritors is
         /// false, only the exact type T counts, not subclasses.
         /// </summary>
-        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors) where T : DependencyObject
+        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors = true) where T : DependencyObject
         {
             if(obj == null) throw new ArgumentNullException("obj");
 
@@ -1129,7 +1129,7 @@ namespace Jalvador.SharedLibrary
             return default(T);
         }
 
-        public static void ThrowOnNull(object argument, string argumentName)
+        public static void ThrowOnNull(this object argument, string argumentName)
         {
             if(argument == null)
                 throw new ArgumentNullException(null,

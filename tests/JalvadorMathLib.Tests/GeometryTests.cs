@@ -41,5 +41,25 @@ namespace JalvadorMathLib.Tests
             Assert.False(Construct.SphereByFourPoints(
                 new DVector3(1, 0, 0), new DVector3(0, 1, 0), new DVector3(-1, 0, 0), new DVector3(0, -1, 0), out centre));
         }
+
+        [Fact]
+        public void HitTestDistancesToSegmentAndRectangle()
+        {
+            // the perpendicular foot lies inside the segment (0,0)-(10,0)
+            double hitX = 0, hitY = 0;
+            Assert.Equal(3.0, GeomIntersections.MinimumDistance_PointToLineSegment(0, 0, 10, 0, 4, 3, ref hitX, ref hitY), 9);
+            Assert.Equal(4.0, hitX, 9);
+            Assert.Equal(0.0, hitY, 9);
+
+            // no perpendicular foot on the segment: the nearer end point is the closest one
+            Assert.Equal(5.0, GeomIntersections.MinimumDistance_PointToLineSegment(0, 0, 10, 0, 13, 4, ref hitX, ref hitY), 9);
+            Assert.Equal(10.0, hitX, 9);
+            Assert.Equal(0.0, hitY, 9);
+
+            Assert.Equal(25.0, GeomIntersections.PointToPointDistanceSqr(1, 2, 4, 6), 9);
+
+            Assert.True(GeomIntersections.PointInRect(15, 25, 10, 20, 5, 5));
+            Assert.False(GeomIntersections.PointInRect(16, 25, 10, 20, 5, 5));
+        }
     }
 }

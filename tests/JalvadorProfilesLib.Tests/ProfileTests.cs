@@ -74,5 +74,25 @@ namespace JalvadorProfilesLib.Tests
             Assert.Equal(0.0, entries.First(), 6);
             Assert.Equal(100.0, entries.Last(), 6);
         }
+
+        [Fact]
+        public void BasicCodeOfASectorReadsBackIntoTheSameProfile()
+        {
+            var curve = new PiecewiseCurve(new Container()) { Name = "cam1" };
+            curve.UpdateCurve();
+
+            var generator = new ProfileBasicCodeGenerator();
+            var code = SectorWriter.WriteSector(curve, true, null, generator);
+            var lines = code.Split(new[] { "\r\n" }, StringSplitOptions.None);
+
+            Assert.Equal("'Start CamGen Sector" + curve.Index, lines.First());
+            Assert.Contains("'#ProfileClass=PiecewiseCurve", lines);
+            Assert.Contains(lines, l => l.StartsWith("TABLE(tablestart, 0"));
+            Assert.Contains("'Stop CamGen Sector" + curve.Index, lines);
+
+            var read = Assert.IsType<PiecewiseCurve>(SectorReader.ReadSector(code, generator, new Container()));
+            Assert.Equal("cam1", read.Name);
+            Assert.Equal(curve.ControlPoints.Count, read.ControlPoints.Count);
+        }
     }
 }

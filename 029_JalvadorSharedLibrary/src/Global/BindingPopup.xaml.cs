@@ -80,7 +80,7 @@ namespace Jalvador.SharedLibrary.Global
 		public BindingPopup()
 		{
 			DataContextChanged += OnBindingPopupDataContextChanged;
-			SetDefaultLockedState( false );
+			SetDefaultLockedState( false, true );
 			Title = Properties.Localizable.StrBinding;
 
 			InitializeComponent();

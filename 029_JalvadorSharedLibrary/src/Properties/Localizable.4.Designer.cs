@@ -1190,6 +1190,30 @@ namespace Jalvador.SharedLibrary.Properties {
             }
         }
         
+        public static string ttSelectedFolderDoesNotContainProject {
+            get {
+                return ResourceManager.GetString("ttSelectedFolderDoesNotContainProject", resourceCulture);
+            }
+        }
+        
+        public static string StrSkipTheMemberVariableOnly {
+            get {
+                return ResourceManager.GetString("StrSkipTheMemberVariableOnly", resourceCulture);
+            }
+        }
+        
+        public static string StrSkipTheWholeStructure {
+            get {
+                return ResourceManager.GetString("StrSkipTheWholeStructure", resourceCulture);
+            }
+        }
+        
+        public static string StrCancelTheOperation {
+            get {
+                return ResourceManager.GetString("StrCancelTheOperation", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Fold On.
         /// </summary>

@@ -5,7 +5,6 @@ namespace Jalvador.SharedLibrary.ToolBox
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using Jalvador.BaseLib;
-    using Jalvador.BaseLib.Properties;
 
     /// <summary>
     /// Predefines available sizing for tool box commands visualization.

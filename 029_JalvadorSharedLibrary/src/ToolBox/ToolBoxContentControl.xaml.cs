@@ -631,7 +631,7 @@ namespace Jalvador.SharedLibrary.ToolBox
             {
                 try
                 {
-                    return CursorLoader.LoadCursorFromResource(Themes.IconSet.Cursor_Move);
+                    return CursorLoader.LoadCursorFromResource(Themes.IconSet.Cursor_Move, null);
                 }
                 catch (Exception)
                 {

@@ -44,7 +44,7 @@ namespace Jalvador.SharedLibrary.ToolBox
             foreach (ToolBoxCategory category in target.Categories)
             {
                 SettingsModel.Category catClone = new SettingsModel.Category(category, Tab0);
-                foreach (BaseLib.IToolBoxComponent component in category.Components)
+                foreach (IToolBoxComponent component in category.Components)
                 {
                     SettingsModel.Component compClone = new SettingsModel.Component(component, catClone);
                     // Components start ticked exactly when they are currently visible in the
@@ -69,6 +69,7 @@ namespace Jalvador.SharedLibrary.ToolBox
             Tab0.PropertyChanged += OnTab_PropertyChanged;
 
             InitializeComponent();
+            SetBinding(IsModifiedProperty, new System.Windows.Data.Binding("Tab0.IsModified") { Source = this, Mode = System.Windows.Data.BindingMode.OneWay });
         }
 
         private void OnTab_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -84,7 +85,7 @@ namespace Jalvador.SharedLibrary.ToolBox
         public static bool ShowToolBoxContentControlSettings(FrameworkElement sender, ToolBoxContentControl target)
         {
             ToolBoxContentControlSettings dialog = new ToolBoxContentControlSettings(target) { ShowInTaskbar = false };
-            bool? result = MPSingletons.MainWindow.ShowChildDialog(sender, dialog, modal: true, windowLocation: WindowLocation.Centre);
+            bool? result = MPSingletons.MainWindow.ShowChildDialog(sender, dialog, true, windowLocation: WindowLocation.Centre);
             dialog.Activate();
             // Reports true only when the dialog itself set DialogResult to true (OK) and the host
             // call also returned true; a null from either counts as false.

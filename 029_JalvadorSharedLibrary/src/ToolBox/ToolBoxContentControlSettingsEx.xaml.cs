@@ -408,7 +408,7 @@ namespace Jalvador.SharedLibrary.ToolBox
 			{
 				if (MPMessageBox.Show(MPMessageBox.Outlook.Warning,
 					sender, SharedLibPropertiesLocalizable.StrDeleteToolset,
-					$"{SharedLibPropertiesLocalizable.StrDoYouWantToRemove_0.FormatWith(tab.Name)}", 
+					string.Format(SharedLibPropertiesLocalizable.StrDoYouWantToRemove_0, tab.Name), 
 					TaskDialogButton.YesNo,
 					TaskDialogResult.No) == TaskDialogResult.Yes) 
 				{

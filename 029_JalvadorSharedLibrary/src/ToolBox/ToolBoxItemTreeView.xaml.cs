@@ -170,7 +170,7 @@ namespace Jalvador.SharedLibrary.ToolBox
                 var name = Category.ChooseCategoryName(tab, null, null, Localizable.StrNewCategory, Localizable.StrName, Window.GetWindow(this), sender as FrameworkElement);
                 if(name != null)
                 {
-                    var category = new Category(null, tab) { Name = name, IsSelected = false };
+                    var category = new Category((IToolBoxItem)null, tab) { Name = name, IsSelected = false };
                     tab.Categories.Add(category);
                     // Activated after it has been added to the tab's categories.
                     category.IsActive = true;

@@ -1,4 +1,4 @@
-using CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using System.Windows;
 using System.Windows.Threading;
 using Jalvador.SharedLibrary.Properties;

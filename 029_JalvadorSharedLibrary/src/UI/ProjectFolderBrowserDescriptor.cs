@@ -5,7 +5,7 @@ namespace Jalvador.SharedLibrary.UI
     /// </summary>
     public class ProjectFolderBrowserDescriptor
     {
-        public ProjectFolderBrowserDescriptor(ProjectFolderBrowserDialog.Mode mode, string projectFileAndPath, FolderCleanupMode cleanup, bool loadDesktop, bool loadToolSettings)
+        public ProjectFolderBrowserDescriptor(ProjectFolderBrowserDialog.Mode mode, string projectFileAndPath, FolderCleanupMode cleanup, bool loadDesktop = true, bool loadToolSettings = true)
         {
             Mode = mode;
             ProjectFolderCleanupMode = cleanup;

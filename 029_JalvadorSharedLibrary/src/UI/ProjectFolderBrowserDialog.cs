@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Windows.Native.ShellAPI;
+using Windows.Native;
 using Jalvador.SharedLibrary.Cloud;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;
@@ -36,7 +36,19 @@ namespace Jalvador.SharedLibrary.UI
             Load,
             Open,
             SaveAs,
-            New
+            New,
+            // the names the program's callers use: picking an existing project reads it, the
+            // others pick the folder a project is written to
+            Existing = Load,
+            SyncExisting = Load,
+            LoadProject = Load,
+            OpenExisting = Open,
+            Save = SaveAs,
+            SaveProject = SaveAs,
+            SelectProjectFolder = SaveAs,
+            NewProjectFromController = New,
+            CreateFromController = New,
+            OpenOrCreate = New
         }
 
         #endregion
@@ -437,7 +449,7 @@ namespace Jalvador.SharedLibrary.UI
             InitializeComponent();
 
             this.__FolderTreeView.SelectedItemChanged += SelectedFolderChanged;
-            _waitCursor = new CursorHelper(this, System.Windows.Input.Cursors.AppStarting);
+            _waitCursor = new CursorHelper(this, System.Windows.Input.Cursors.AppStarting, false);
             __FolderTreeView.WaitCursor += delegate(FrameworkElement s, bool set)
             {
                 if (set)
@@ -461,7 +473,7 @@ namespace Jalvador.SharedLibrary.UI
                 }
                 else
                 {
-                    _desktop.ExpandToFolderWithAction(initPath, DesktopExpandCompleted);
+                    _desktop.ExpandToFolderWithAction(initPath, DesktopExpandCompleted, true, true, true);
                 }
 
                 __projectFolderTextBox.Desktop = _desktop;
@@ -542,7 +554,7 @@ namespace Jalvador.SharedLibrary.UI
             String projectPath;
 
             _projectFolderContent = ProjectManager.FolderContainsProjectOfType(path, out projectPath);
-            if (_projectFolderContent != FolderContent.Empty)
+            if (_projectFolderContent != FolderContent.Unknown)
             {
                 // ProjectPath is set before ProjectName. The path starts the preview load, and in
                 // write modes the name then recomputes the target folder.
@@ -920,7 +932,7 @@ namespace Jalvador.SharedLibrary.UI
             ProjectPath = phe.Path;
             ProjectName = Path.GetFileName(folder);
 
-            _desktop.ExpandToFolder(folder);
+            _desktop.ExpandToFolder(folder, true, true, true);
             e.Handled = true;
         }
 
@@ -1225,7 +1237,7 @@ namespace Jalvador.SharedLibrary.UI
                         String absolutePath;
                         // Folder content is checked on every icon request, including cache hits.
                         FolderContent content = ProjectManager.FolderContainsProjectOfType(path.ToString(), out absolutePath);
-                        if (content != FolderContent.Empty)
+                        if (content != FolderContent.Unknown)
                         {
                             // have folder content -- search for already initialized image
                             CacheKey key = new CacheKey(bs, content);

@@ -183,7 +183,7 @@ namespace Jalvador.SharedLibrary.ToolBox.SettingsModel
             if (suggestion == null)
                 return null;
 
-            var cat = new Category(null, this) { Name = suggestion };
+            var cat = new Category((IToolBoxItem)null, this) { Name = suggestion };
             Categories.Add(cat);
             return cat;
         }

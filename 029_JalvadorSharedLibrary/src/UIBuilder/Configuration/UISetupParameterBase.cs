@@ -57,7 +57,9 @@ namespace Jalvador.SharedLibrary.UIBuilder.Configuration
 			/// Monitor parameter.
 			/// </summary>
 			[XmlEnum(@"Monitor")]
-			Monitor
+			Monitor,
+			[XmlEnum(@"Text")]
+			Text
 		}
 
 		#endregion Types

@@ -197,7 +197,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             /// </summary>
             internal bool RefreshValues()
             {
-                if (!_itemManager.ValidateStates(Parameter)) return false;
+                if (!_itemManager.ValidateStates(new[] { Parameter })) return false;
                 _setupParameterValue = _itemManager.GetItemValue(Parameter);
                 _text = _itemManager.GetNameValue(Parameter);
 

@@ -114,7 +114,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
 
         private static Orientation GetGroupOrientation(UISetupParameterGroup group)
         {
-            return group.Orientation == UIOrientation.Horizontal ? Orientation.Horizontal : Orientation.Vertical;
+            return group.Orientation == UISetupParameterGroup.GroupOrientation.Horizontal ? Orientation.Horizontal : Orientation.Vertical;
         }
 
         protected override void OnBuilderExecuting(IUIBuilder<T> builder, IAddChild panel)

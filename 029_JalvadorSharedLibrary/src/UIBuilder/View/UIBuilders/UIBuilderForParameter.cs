@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary.UIBuilder.Configuration;
-using Jalvador.SharedLibrary.UIBuilder.DependencyProperties;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;

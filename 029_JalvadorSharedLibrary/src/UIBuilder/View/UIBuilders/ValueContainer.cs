@@ -222,7 +222,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                 {
                     // A parameter whose state fails validation never counts as selected, whatever
                     // its value.
-                    if (!_itemManager.ValidateStates(Parameter))
+                    if (!_itemManager.ValidateStates(new[] { Parameter }))
                         return false;
 
                     return _itemManager.GetItemValue(Parameter) == SetupParameterValue;

@@ -1,4 +1,4 @@
-namespace Jalvador.UI
+namespace Jalvador.SharedLibrary
 {
     using System;
     using System.Windows;
@@ -11,7 +11,7 @@ namespace Jalvador.UI
     /// Tooltip that closes after a timeout, when the pointer leaves its target, or when WPF closes
     /// it.
     /// </summary>
-    internal class TooltipPopup : ToolTip
+    public class TooltipPopup : ToolTip
     {
         private DispatcherTimer _timerClose;
 
