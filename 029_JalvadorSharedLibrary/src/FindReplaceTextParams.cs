@@ -69,7 +69,7 @@ namespace Jalvador.SharedLibrary
                 // Built once per process on first use: only unencrypted types the user can view,
                 // each starting selected, so the shared selection state survives across every
                 // parameter object.
-                DescriptorItems = new List<ProjectItemDescriptorType>(RegistryProjectItemDescriptors.DescriptorsOfSupportedTypes().Where(d => d.Type.IsEncrypted() == false && d.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView)).Select(d => new ProjectItemDescriptorType(d) { IsSelected = true }));
+                DescriptorItems = new List<ProjectItemDescriptorType>(RegistryProjectItemDescriptors.DescriptorsOfSupportedTypes(null).Where(d => d.Type.IsEncrypted() == false && d.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView)).Select(d => new ProjectItemDescriptorType(d) { IsSelected = true }));
             }
 
             internal static List<ProjectItemDescriptorType> DescriptorItems { get; }

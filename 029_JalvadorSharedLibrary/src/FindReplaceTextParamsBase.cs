@@ -69,6 +69,18 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// Back to the defaults: no searched or replacing text, no case or whole-word matching.
+        /// The scopes stay, as the find/replace provider sets them.
+        /// </summary>
+        public virtual void Reset()
+        {
+            MatchCase = false;
+            MatchWholeWord = false;
+            SearchString = string.Empty;
+            ReplaceString = string.Empty;
+        }
+
+        /// <summary>
         /// Case is ignored unless MatchCase; a backward search runs right to left.
         /// </summary>
         public virtual RegexOptions ToRegexOptions(bool searchForward)

@@ -1,4 +1,3 @@
-using Jalvador.ComponentModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -210,6 +210,30 @@ namespace Jalvador.SharedLibrary
             printDlg.PrintDocument(CreateDocumentPaginatorToPrint(printContentCreator, printContentCreator.SupportPrintSelection), "PrintDirectJob");
         }
 
+        /// <summary>
+        /// Writes the pages (the selection when the content supports one, as PrintDirect) to an
+        /// XPS file, which is replaced; progress goes from 0 to 100 by pages written.
+        /// </summary>
+        public static void PrintToXPSFileDirect(TPrintContentCreator printContentCreator, string fileName, Action<int> progressCallback = null)
+        {
+            InitPageSettings(printContentCreator);
+            var paginator = CreateDocumentPaginatorToPrint(printContentCreator, printContentCreator.SupportPrintSelection);
+            if (File.Exists(fileName))
+                File.Delete(fileName);
+            using (var xpsDocument = new XpsDocument(fileName, FileAccess.ReadWrite))
+            {
+                var xpsWriter = XpsDocument.CreateXpsDocumentWriter(xpsDocument);
+                if (progressCallback != null)
+                {
+                    paginator.ComputePageCount();
+                    int pageCount = Math.Max(1, paginator.PageCount);
+                    xpsWriter.WritingProgressChanged += (s, e) => progressCallback(Math.Min(100, e.Number * 100 / pageCount));
+                }
+                xpsWriter.Write(paginator, m_PrintTicket);
+            }
+            progressCallback?.Invoke(100);
+        }
+
         public static void PrintToPDFFileDirect(TPrintContentCreator printContentCreator, string fileName, Action<int> progressCallback = null)
         {
             var tempFileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -1,5 +1,4 @@
 using System.Windows.Interop;
-using Jalvador.BaseLib.Interop.Declarations;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.ProgramProtocol;
 

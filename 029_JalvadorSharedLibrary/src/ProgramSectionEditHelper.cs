@@ -217,7 +217,7 @@ namespace Jalvador.SharedLibrary
         {
             // The text is split into lines before the overload that marks the helper as modified.
             this.SetSectionContent(sectionName,
-                ProgramSectionEditHelper.SplitProgramCode(newContent));
+                this.SplitProgramCode(newContent));
         }
 
         /// <summary>

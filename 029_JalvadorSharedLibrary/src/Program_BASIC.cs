@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.SpecializedTable;
 using Jalvador.SharedLibrary.Interfaces;
 using Pelrorix.Windows;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ModbusTCP;
-using Jalvador.CommunicationsLibrary.Controllers;
 
 namespace Jalvador.SharedLibrary
 {

@@ -4,7 +4,6 @@ namespace Jalvador.SharedLibrary
     using System.Windows;
     using Jalvador.CommunicationsLibrary;
     using Jalvador.SharedLibrary.Interfaces;
-    using Jalvador.SharedLibrary.Trace;
 
 
     /// <summary>

@@ -1,6 +1,5 @@
 using Jalvador.BaseLib;
 using Pelrorix.Windows;
-using Jalvador.BaseLib.SpecializedTable;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.CommunicationsLibrary;
 

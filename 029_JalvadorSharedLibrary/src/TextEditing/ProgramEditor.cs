@@ -26,7 +26,6 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using Jalvador.SystemLibrary.DebugTrace;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.PrintingLibrary;
 
 namespace Jalvador.SharedLibrary.TextEditing
 {
@@ -45,6 +44,10 @@ namespace Jalvador.SharedLibrary.TextEditing
 
         protected IProgramEditorContext _context;
         protected LineBackgroundDecorator _lineDecorator;
+
+        public ProgramEditor() : base(new MPTextArea())
+        {
+        }
 
         #region Long Variable Warning
 
@@ -594,8 +597,9 @@ namespace Jalvador.SharedLibrary.TextEditing
 
             foreach (RuntimeValueDisplay display in updatingDisplays)
             {
-                display.Subscribe();
-                display.Update(_currentValuePresenter);
+                // no context here: RuntimeValuesPoller reads the values in the background, this only shows them
+                display.Subscribe(null);
+                display.Update(_currentValuePresenter, null);
             }
         }
 
@@ -1462,10 +1466,10 @@ namespace Jalvador.SharedLibrary.TextEditing
 
         private void OnDebugCommandExecution(IProjectItemRemoteState prs, ProgramDebugCommandExecutionEventArgs args)
         {
-            // A Start command is also accepted when nothing is attached and it carries no process
+            // A Run command is also accepted when nothing is attached and it carries no process
             // ID yet (negative), since the process does not exist before the start completes.
             if ((IsEventForThisEditor(DebugCommandToProgramStateEvent(prs, args), true)) ||
-                (args.CommandID == DebugProgramCommandID.Start && RunningProcess == null && args.ProcessID < 0))
+                (args.CommandID == DebugProgramCommandID.Run && RunningProcess == null && args.ProcessID < 0))
             {
                 switch (args.CommandStage)
                 {

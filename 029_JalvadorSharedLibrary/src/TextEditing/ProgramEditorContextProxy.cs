@@ -72,10 +72,10 @@ namespace Jalvador.SharedLibrary.TextEditing
     {
       return ProgramSectionEditHelper.Create
       (
-        owner: MPSingletons.MainWindow,
-        displayName: this.Editor.Program.DisplayName,
-        type: Jalvador.CommunicationsLibrary.ProgramType_t.Transfer,
-        mode: ProgramSectionAccessMode.OpenCreate
+        mw: MPSingletons.MainWindow,
+        programName: this.Editor.Program.DisplayName,
+        programType: Jalvador.CommunicationsLibrary.ProgramType_t.Trans,
+        access: ProgramSectionAccessMode.OpenCreate
       );
     }
 

@@ -2,13 +2,14 @@ using System;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
-using TextSegment = ICSharpCode.AvalonEdit.Document.TextSegment;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Rendering;
 
 namespace Jalvador.SharedLibrary.TextEditing
 {
+    using TextSegment = ICSharpCode.AvalonEdit.Document.TextSegment;   // not Jalvador.SharedLibrary.TextSegment
+
     /// <summary>
     /// Completion-list entry for one snippet; the list filters on its Shortcut and inserts its code
     /// on completion.
