@@ -154,9 +154,9 @@ namespace Jalvador.MotionPerfect
 		/// </summary>
 		public void SetSkin(string skinName)
 		{
-			Properties.Settings.Default.SkinId = skinName;
-			Properties.Settings.Default.Save();
-			Properties.Settings.Default.PropagateSkinSetting();
+			MotionPerfect.Properties.Settings.Default.SkinId = skinName;
+			MotionPerfect.Properties.Settings.Default.Save();
+			MotionPerfect.Properties.Settings.Default.PropagateSkinSetting();
 			Solution.PropagateSettingsChangesCrossDomains<Properties.Settings>();
 		}
 

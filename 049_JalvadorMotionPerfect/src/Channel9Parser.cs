@@ -77,12 +77,12 @@ namespace Jalvador.MotionPerfect
             // nothing arrives with no one to consume it.
             StartProcessing();
             _reader.StartReading();
-            _controller.RegisterChannelClient(Channel_t.Channel9, _inBuffer.PuData);
+            _controller.RegisterChannelClient(Channel_t.channel9, _inBuffer.PuData);
           }
           else
           {
             // Deregister first, because OnDataReceived will try to send asynchronous, parsed events
-            _controller.UnregisterChannelClient(Channel_t.Channel9, _inBuffer.PuData);
+            _controller.UnregisterChannelClient(Channel_t.channel9, _inBuffer.PuData);
             _reader.StopReading();
             StopProcessing();
           }

@@ -1,7 +1,9 @@
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
+using Jalvador.SharedLibrary;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -14,7 +16,7 @@ namespace Jalvador.MotionPerfect
     /// CommunicationsPort; the settings travel as a dictionary, as XML (the solution file) and as a
     /// string (the work history, the other AppDomains).
     /// </summary>
-    public abstract class ConnectionSettings
+    public abstract class ConnectionSettings : IConnectionSettings
     {
         /// <summary>
         /// Key of the connection type in the dictionary.
@@ -46,35 +48,77 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public string UserDescription
         {
-            get;
-            set;
+            get { return _userDescription; }
+            set
+            {
+                if (_userDescription != value)
+                {
+                    _userDescription = value;
+                    NotifyPropertyChanged(nameof(UserDescription));
+                }
+            }
         }
+        private string _userDescription;
 
         /// <summary>
         /// Get/Set the connect timeout (ms).
         /// </summary>
         public int TimeoutConnect
         {
-            get;
-            set;
+            get { return _timeoutConnect; }
+            set
+            {
+                if (_timeoutConnect != value)
+                {
+                    _timeoutConnect = value;
+                    NotifyPropertyChanged(nameof(TimeoutConnect));
+                }
+            }
         }
+        private int _timeoutConnect;
 
         /// <summary>
         /// Get/Set the command timeout (ms).
         /// </summary>
         public int TimeoutCommand
         {
-            get;
-            set;
+            get { return _timeoutCommand; }
+            set
+            {
+                if (_timeoutCommand != value)
+                {
+                    _timeoutCommand = value;
+                    NotifyPropertyChanged(nameof(TimeoutCommand));
+                }
+            }
         }
+        private int _timeoutCommand;
 
         /// <summary>
         /// Get/Set the data timeout (ms).
         /// </summary>
         public int TimeoutData
         {
-            get;
-            set;
+            get { return _timeoutData; }
+            set
+            {
+                if (_timeoutData != value)
+                {
+                    _timeoutData = value;
+                    NotifyPropertyChanged(nameof(TimeoutData));
+                }
+            }
+        }
+        private int _timeoutData;
+
+        /// <summary>
+        /// Raised when a setting changes, so views bound to the settings follow.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
 

@@ -15,7 +15,7 @@ namespace Jalvador.MotionPerfect
     /// which is started (with the settings as /key=value arguments) when none with these settings
     /// runs. The simulator tells its settings over its pipe (SimulatorProxy).
     /// </summary>
-    public class ConnectionSettingsSimulator : ConnectionSettings, INotifyPropertyChanged
+    public class ConnectionSettingsSimulator : ConnectionSettings
     {
         /// <summary>
         /// Default simulator address.
@@ -449,15 +449,6 @@ namespace Jalvador.MotionPerfect
         public override int GetHashCode()
         {
             return base.GetHashCode();
-        }
-        #endregion
-
-        #region INotifyPropertyChanged
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
     }

@@ -8,8 +8,7 @@ using System.Windows;
 using System.Xml.Linq;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.AXIS;
-using Jalvador.CommunicationsLibrary.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect

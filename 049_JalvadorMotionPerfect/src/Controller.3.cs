@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 

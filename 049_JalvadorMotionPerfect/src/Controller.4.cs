@@ -7,26 +7,16 @@ using System.Linq.Expressions;
 using AMC = Jalvador.CommunicationsLibrary;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ErrorContext;
-using Jalvador.CommunicationsLibrary.Gateway;
-using Jalvador.MotionPerfect.AXISFAULTCommand;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Tools.CncSettingsUploader;
-using Jalvador.MotionPerfect.Tools.FirmwareDownload;
-using Jalvador.MotionPerfect.Tools.RecoveryTool;
-using Jalvador.MotionPerfect.Tools.Troubleshooting;
 using Jalvador.ProfilesLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
 using System.Windows.Forms;
 using static Jalvador.CommunicationsLibrary.ProgramProtocol;
-using Jalvador.SharedLibrary.Multiband;
-using Jalvador.SharedLibrary.Plot;
 using System.Windows;
-using Jalvador.MotionPerfect.Dialogs;
 using System.Runtime.CompilerServices;
-using Jalvador.MotionPerfect.Plot;
 
 namespace Jalvador.MotionPerfect
 {

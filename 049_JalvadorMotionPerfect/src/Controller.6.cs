@@ -16,7 +16,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary.UI;
-using Jalvador.BaseLib.Utilities;
 using Jalvador.SharedLibrary.Extensions;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.Themes;

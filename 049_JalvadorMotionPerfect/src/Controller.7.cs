@@ -2,10 +2,8 @@ using System;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using System.Xml.Serialization;
-using Jalvador.Programming;
 using Jalvador.RemoteDeviceLib;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.CommunicationsLibrary.ProcessOutput;
 using System.Linq;
 using System.Windows;
 
@@ -24,7 +22,6 @@ namespace Jalvador.MotionPerfect
 
     public partial class Controller : NotifyPropertyChangedBase, IController, IGroupManager
         {
-        internal delegate void ParsedDIREntryDelegate(String name, ProgramType_t type, int codeSize, int compiledSize, int autorunProces, Boolean isEditable, Boolean isAutorun);
 
         /// <summary>
         /// Reads the feature list from the controller and sets IsEnabled on every known feature to

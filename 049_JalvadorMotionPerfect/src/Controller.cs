@@ -9,16 +9,9 @@ using System.Collections.Specialized;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ChannelSupport;
-using Jalvador.CommunicationsLibrary.ExecutionStatement;
-using Jalvador.CommunicationsLibrary.MotionPerfect;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.DataConverters;
-using Jalvador.SharedLibrary.DeviceFileHandler;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.MotionPerfect.Resources;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.ChannelSupport;
 
 namespace Jalvador.MotionPerfect
 {

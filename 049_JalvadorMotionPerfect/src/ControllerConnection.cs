@@ -24,11 +24,11 @@ namespace Jalvador.MotionPerfect
       {
         if (_comm != null)
         {
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.ChanNr0, MpeReceiveChannelHandler);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel5, MpeReceiveChannelHandler);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel6, MpeReceiveChannelHandler);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel7, MpeReceiveChannelHandler);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel9, MpeReceiveChannelHandler);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel0, MpeReceiveChannelHandler);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, MpeReceiveChannelHandler);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, MpeReceiveChannelHandler);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, MpeReceiveChannelHandler);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, MpeReceiveChannelHandler);
         }
       }
     }
@@ -42,11 +42,11 @@ namespace Jalvador.MotionPerfect
       {
         if (_comm != null)
         {
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.ChanNr0, null);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel5, null);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel6, null);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel7, null);
-          _comm.SetMpeReceiveChannelDispatcher(Channel_t.Channel9, null);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel0, null);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel5, null);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel6, null);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel7, null);
+          _comm.SetMpeReceiveChannelDispatcher(Channel_t.channel9, null);
         }
       }
 

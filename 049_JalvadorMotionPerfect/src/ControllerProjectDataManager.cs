@@ -1,7 +1,7 @@
 namespace Jalvador.MotionPerfect
 {
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.ProgramProtocol;
+    using static Jalvador.CommunicationsLibrary.ProgramProtocol;
     using Jalvador.MotionPerfect.LocalResources;
     using Jalvador.MotionPerfect.ProjectCheck;
     using Jalvador.SharedLibrary;

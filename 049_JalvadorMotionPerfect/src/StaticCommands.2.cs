@@ -4,60 +4,19 @@ using System.IO;
 using System.Windows.Controls.Primitives;
 using File = System.IO.File;
 using Directory = System.IO.Directory;
-using Jalvador.RemoteControl;
 using Jalvador.SharedLibrary;
-using Jalvador.ConfigTool;
-using FMT = Jalvador.FileAndManageTool;
-using Jalvador.Helpers;
 using Jalvador.MotionPerfect.LocalResources;
 using System.Windows.Controls;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Utils;
 using ICSharpCode.AvalonEdit;
 using System.Windows.Threading;
-using Jalvador.MotionPerfect.TerminalUtility;
 
 
 namespace Jalvador.MotionPerfect
 {
         public static partial class StaticCommands
         {
-        /// <summary>
-        /// Commands built with the parameterless constructor get no display text, name or keyboard
-        /// gesture here.
-        /// </summary>
-        public static RoutedUICommand Cmd_SolutionManager { get; } = new RoutedUICommand();
-        /// <summary>
-        /// The process commands take their display text from StringTable and have no keyboard
-        /// gestures.
-        /// </summary>
-        public static RoutedUICommand Cmd_ProcessContinue { get; } = new RoutedUICommand(StringTable.CmdProcessContinue, "Cmd_ProcessContinue", typeof(StaticCommands));
-        public static RoutedUICommand Cmd_ProcessPauseOrStep { get; } = new RoutedUICommand(StringTable.CmdProcessPause, "Cmd_ProcessPauseOrStep", typeof(StaticCommands));
-        public static RoutedUICommand Cmd_ProcessStop { get; } = new RoutedUICommand(StringTable.CmdProcessStop, "Cmd_ProcessStop", typeof(StaticCommands));
-        /// <summary>
-        /// Unlike Cmd_ProcessPauseOrStep, this has no text here; it is bound to the same handlers
-        /// as the step commands.
-        /// </summary>
-        public static RoutedUICommand Cmd_ProgramPauseOrStep { get; } = new RoutedUICommand();
-        /// <summary>
-        /// The owner type is Commands, not StaticCommands. The owner only identifies the command
-        /// and does not limit which windows it is routed to.
-        /// </summary>
-        public static RoutedUICommand Cmd_ProgramSaveToDisk { get; } = new RoutedUICommand(StringTable.CmdSaveToDisk, "Cmd_ProgramSaveToDisk", typeof(Commands));
-        public static RoutedUICommand Cmd_MotionStop { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupCreate { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupDelete { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupDeleteAll { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupManage { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupRename { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_ProjectBackupLoad { get; } = new RoutedUICommand();
-        /// <summary>
-        /// Alt+F4 is attached as an input gesture, so pressing it runs this command through the
-        /// class binding on every Window. The owner type is MainWindow.
-        /// </summary>
-        public static RoutedUICommand Cmd_AppExit { get; } = new RoutedUICommand(StringTable.mhAppExit, "Cmd_AppExit", typeof(MainWindow), new InputGestureCollection() { new KeyGesture(Key.F4, ModifierKeys.Alt) });
-        public static RoutedUICommand Cmd_RunPowerupPrograms { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_CANIOConfig { get; } = new RoutedUICommand();
         /// <summary>
         /// Each connection mode has two equivalent gestures, Alt+Shift and Alt+Control with the
         /// same letter. Example: Alt+Shift+C and Alt+Control+C both connect in sync mode. Keep the
@@ -103,17 +62,7 @@ namespace Jalvador.MotionPerfect
         /// own header.
         /// </summary>
         public static RoutedCommand Cmd_OpenIntelligentDrivesTool { get; } = new RoutedCommand("Cmd_OpenIntelligentDrivesTool", typeof(StaticCommands));
-        public static RoutedUICommand Cmd_OpenProjectFolderInExplorer { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_SystemErrorInfo { get; } = new RoutedUICommand();
-        public static RoutedUICommand Cmd_CreatePackageFromGroup { get; } = new RoutedUICommand();
         
-        /// <summary>
-        /// Both package commands are plain RoutedCommands owned by MainWindow, yet they are
-        /// registered on every Window like the rest.
-        /// </summary>
-        public static RoutedCommand Cmd_AddPackage { get; } = new RoutedCommand("Cmd_AddPackage", typeof(MainWindow));
-        public static RoutedUICommand Cmd_UpdatePackage { get; } = new RoutedUICommand();
-        public static RoutedCommand Cmd_ImportAndAddPackage { get; } = new RoutedCommand("Cmd_ImportAndAddPackage", typeof(MainWindow));
         /// <summary>
         /// The display text comes from StringTable.StrWhatsNew, and the command has no gesture.
         /// </summary>

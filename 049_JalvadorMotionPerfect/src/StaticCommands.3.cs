@@ -13,17 +13,10 @@ using Pelrorix.Windows.Controls;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.Kinematics;
-using Jalvador.SharedLibrary.Projects;
-using Jalvador.SharedLibrary.NodeTestLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Common;
 using Jalvador.Themes;
 
-using Clipboard = Jalvador.SharedLibrary.Clipboard;
-using TextDataFormat = Jalvador.SharedLibrary.TextDataFormat;
 using UserControl = System.Windows.Controls.UserControl;
-using MessageBox = Jalvador.SharedLibrary.MessageBox;
 using StringTable = Jalvador.MotionPerfect.LocalResources.StringTable;
 using Localizable = Jalvador.SharedLibrary.Properties.Localizable;
 using IconSet = Jalvador.SharedLibrary.Themes.IconSet;

@@ -13,25 +13,11 @@ using Aga.Controls.Tree;
 using Aga.Controls.Tree.NodeControls;
 using Pelrorix.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Channel;
-using Jalvador.MPC;
-using Jalvador.MPC.Properties;
 using Jalvador.RemoteDeviceLib;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Communications;
-using Jalvador.SharedLibrary.CommunicationsSharedCompatibility.Channel;
-using Jalvador.SharedLibrary.Drawing;
-using Jalvador.SharedLibrary.FunctionalitiesControls;
-using Jalvador.SharedLibrary.Logging;
-using Jalvador.SharedLibrary.Programs;
 using Jalvador.SharedLibrary.UI;
-using Jalvador.SharedLibrary.UI.Wizard;
-using Jalvador.SharedLibrary.Updates;
-using Jalvador.SharedLibrary.WPF;
-using Jalvador.SharedLibrary.WPF.Commands.SharedCommands;
 using Jalvador.Themes;
 
-using JalvadorCustomControlsLib;
 using System.Text.RegularExpressions;
 using System.Security.Policy;
 

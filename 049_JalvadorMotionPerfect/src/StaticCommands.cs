@@ -1,4 +1,3 @@
-using MotionPerfect.Base;
 using System.Windows.Input;
 
 namespace Jalvador.MotionPerfect
@@ -57,24 +56,6 @@ namespace Jalvador.MotionPerfect
 
         public static RoutedUICommand Cmd_CANIOConfig = new RoutedUICommand("Open CANIO Device Configuration", "Cmd_CANIOConfig", typeof(MainWindow));
 
-        /// <summary>
-        /// The four connection-state commands are separate instances, so each needs its own
-        /// CommandBinding and CanExecute handler.
-        /// </summary>
-        public static RoutedUICommand Cmd_ChangeConnectionState_SyncMode = new RoutedUICommand();
-
-        public static RoutedUICommand Cmd_ChangeConnectionState_ToolMode = new RoutedUICommand();
-
-        public static RoutedUICommand Cmd_ChangeConnectionState_DirectMode = new RoutedUICommand();
-
-        public static RoutedUICommand Cmd_ChangeConnectionState_Disconnected = new RoutedUICommand();
-
-        /// <summary>
-        /// Plain RoutedCommand carries no Text, so a menu item cannot take its header from the
-        /// command.
-        /// </summary>
-        public static RoutedCommand Cmd_OpenIntelligentDrivesTool = new RoutedCommand();
-
         public static RoutedUICommand Cmd_OpenProjectFolderInExplorer = new RoutedUICommand();
 
         public static RoutedUICommand Cmd_SystemErrorInfo = new RoutedUICommand("System Error Information", "Cmd_SystemErrorInfo", typeof(MainWindow));
@@ -96,8 +77,6 @@ namespace Jalvador.MotionPerfect
         public static readonly RoutedUICommand Cmd_UpdatePackage = new RoutedUICommand("Cmd_UpdatePackage", "Cmd_UpdatePackage", typeof(MainWindow));
 
         public static readonly RoutedCommand Cmd_ImportAndAddPackage = new RoutedCommand("Cmd_ImportAndAddPackage", typeof(MainWindow));
-
-        public static readonly RoutedUICommand Cmd_ShowWhatsNew = new RoutedUICommand("What's New", "Cmd_ShowWhatsNew", typeof(MainWindow));
 
         #endregion
     }

@@ -3,20 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Profiles.Altivar;
-using Jalvador.Profiles.Altivar.ScanManagerLib;
 using Jalvador.SharedLibrary;
-using Jalvador.MotionPerfect.Utility;
-using Jalvador.Utility;
+using static Jalvador.MotionPerfect.Utility;
 using LocRes = Jalvador.MotionPerfect.LocalResources.StringTable;
-using Jalvador.UPL;
 using System.Windows.Controls;
 using Jalvador.UI;
 using Size = System.Windows.Size;
-using Jalvador.TaskDialog;
 using System.Windows;
 using Jalvador.MathLib;
-using Jalvador.MotionPerfect.Documents.Controller;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.MotionPerfect
