@@ -32,6 +32,47 @@ namespace Jalvador.TGDLib {
         }
 
         /// <summary>
+        /// An array of typeName with no element set yet; dims as in the file, e.g. "3" or "2,4".
+        /// </summary>
+        public ArrayValueHolder(string dims, string typeName)
+            : this(typeName, dims.Split(',').Select(d => int.Parse(d.Trim())).ToArray(), null) {
+            _items = new ITGDValueHolder[_dims.Aggregate(1, (a, d) => a * d)];
+        }
+
+        /// <summary>
+        /// The elements by flat index; enumerating gives the elements that have a value, in index
+        /// order.
+        /// </summary>
+        public ElementList Elements {
+            get { return new ElementList(_items); }
+        }
+
+        public class ElementList : IEnumerable<KeyValuePair<int, ITGDValueHolder>> {
+            private readonly ITGDValueHolder[] _items;
+
+            internal ElementList(ITGDValueHolder[] items) {
+                _items = items;
+            }
+
+            public ITGDValueHolder this[int index] {
+                get { return _items[index]; }
+                set { _items[index] = value; }
+            }
+
+            public IEnumerator<KeyValuePair<int, ITGDValueHolder>> GetEnumerator() {
+                for (int i = 0; i < _items.Length; i++) {
+                    if (_items[i] != null) {
+                        yield return new KeyValuePair<int, ITGDValueHolder>(i, _items[i]);
+                    }
+                }
+            }
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
+                return GetEnumerator();
+            }
+        }
+
+        /// <summary>
         /// Splits a flat index into one index per dimension the way the HMI client does.
         /// </summary>
         private static int[] GetIndices(int[] dims, int flatIndex) {

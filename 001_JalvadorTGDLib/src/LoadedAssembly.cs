@@ -15,6 +15,13 @@ namespace Jalvador.TGDLib
 
         public Assembly Assembly { get; private set; }
 
+        /// <summary>
+        /// The HMI client's own assembly (its controls): the one registered last, since the
+        /// designer registers the client after the assemblies it depends on. Null before any
+        /// registration.
+        /// </summary>
+        public static LoadedAssembly HMIClientAssembly { get; private set; }
+
         private LoadedAssembly(Assembly assembly)
         {
             Assembly = assembly;
@@ -30,12 +37,20 @@ namespace Jalvador.TGDLib
                 foreach (LoadedAssembly la in s_assemblies)
                 {
                     if (la.Assembly == assembly)
-                        return la;
+                        return HMIClientAssembly = la;
                 }
                 LoadedAssembly result = new LoadedAssembly(assembly);
                 s_assemblies.Add(result);
-                return result;
+                return HMIClientAssembly = result;
             }
+        }
+
+        /// <summary>
+        /// The name a design stores for the assembly of type, the one ResolveType matches.
+        /// </summary>
+        public static string GetAssemblyName(Type type)
+        {
+            return type.Assembly.GetName().Name;
         }
 
         private static bool IsNamed(Assembly assembly, string assemblyName)

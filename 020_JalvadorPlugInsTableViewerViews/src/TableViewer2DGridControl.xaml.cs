@@ -15,10 +15,9 @@ namespace Jalvador.PlugIns.TableViewer.Views
     using System.Xml.Linq;
     using Jalvador.BaseLib;
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.PRMBLK;
+    using static Jalvador.CommunicationsLibrary.PRMBLK;
     using static Jalvador.CommunicationsLibrary.SystemVariable;
     using static Jalvador.CommunicationsLibrary.TABLE;
-    using Jalvador.PlugIns.TableViewer.Properties;
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.Properties;
     using Jalvador.SharedLibrary.StartupProgram.Generators;
@@ -821,7 +820,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             /// constructor
             /// </summary>
             /// <param name="isVR">vr (or table) two dimensional grid control table</param>
-            public MyFactory(bool isVR, ToolPositionSettings defaultPosition) : base(isVR ? "VR2DGridCtrl" : "TABLE2DGridCtrl", defaultPosition, ConnectionState.OnlineSync, (Guid id) => { return new TableViewer2DGridControl(isVR, id); }, Functionalities.KnownFunctionalities.NoTool)
+            public MyFactory(bool isVR, ToolPositionSettings defaultPosition) : base(isVR ? "VR2DGridCtrl" : "TABLE2DGridCtrl", defaultPosition, ConnectionState.ConnSync, (Guid id) => { return new TableViewer2DGridControl(isVR, id); }, SharedLibrary.Functionalities.KnownFunctionalities.None)
             {
                 this.IsVR = isVR;
             }
@@ -1018,7 +1017,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
         {
             var columns = this.__dgTable.Columns;
             int numColumns = this._tool.NumColumns;
-            var scrollViewer = __dgTable.FindVisualChildByType<ScrollViewer>(mustBeDirectChild: true);
+            var scrollViewer = __dgTable.FindVisualChildByType<ScrollViewer>();
             scrollViewer?.ScrollToLeftEnd();
             // When the column count is unchanged, the existing columns are kept and only the
             // visible fetch is redone. Header names then stay bound to the same ColumnName
@@ -1107,7 +1106,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
                         (TimeoutCommunicationsContext context) => { return !TableRangeHeap.Instance.CheckIfAvailable(entry.Address, 1); }, new TimeoutCommunicationsContext(10000), 1000);
                 if (bProtected)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Business | MPMessageBox.Outlook.Warning, Window.GetWindow(this), Localizable.StrReadOnly, Localizable.StrSelectedTableAddressValueIsProtected_);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this), Localizable.StrReadOnly, Localizable.StrSelectedTableAddressValueIsProtected_);
                     return;
                 }
             }
@@ -1368,7 +1367,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             // trigger a fetch.
             if (_dataGridScrollViewerHash == null)
             {
-                _dataGridScrollViewerHash = __dgTable.FindVisualChildByType<ScrollViewer>(mustBeDirectChild: false)?.GetHashCode();
+                _dataGridScrollViewerHash = __dgTable.FindVisualChildByType<ScrollViewer>()?.GetHashCode();
             }
             if (fe.GetHashCode() != _dataGridScrollViewerHash)
             {

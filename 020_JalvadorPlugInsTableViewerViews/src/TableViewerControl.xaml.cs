@@ -475,7 +475,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
 
             if (e.Column == __columnValue)
             {
-                if (entry.State != ToolValueState.FetchingCompleted)
+                if (entry.State != ToolValueState.Normal)
                     return;
 
                 // Check that we are not editting a protected table value
@@ -616,7 +616,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             catch (Exception e)
             {
                 if (!e.IsCancel())
-                    Logger.LogMessage(LogMessageType.Exception, e.Message, e);
+                    Logger.LogMessage(LogMessageType.Error, e.Message, e);
             }
         }
 
@@ -1677,7 +1677,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             private const string toolName = "VRViewerControl";
 
             public TableViewerToolFactory(bool isVR)
-                : base(isVR ? toolName : _myType.Name, _defaultPosition, ConnectionState.Connected, KnownFunctionalities.ReadOnly)
+                : base(isVR ? toolName : _myType.Name, _defaultPosition, ConnectionState.ConnTool, KnownFunctionalities.ReadOnly)
             {
                 _isVR = isVR;
 
@@ -1983,7 +1983,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
                 {
                     if (String.IsNullOrWhiteSpace(_rangeDescription))
                         return Range.RangeText;
-                    return Jalvador.PlugIns.TableViewer.Properties.Localizable.Str_Range_RangeText_OldDescription_Range_Description_NewDescription_rangeDescription_;
+                    return string.Format(Jalvador.PlugIns.TableViewer.Properties.Localizable.Str_Range_RangeText_OldDescription_Range_Description_NewDescription_rangeDescription_, Range.RangeText, Range.Description, _rangeDescription);
                 }
             }
 
@@ -2457,7 +2457,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
                 set
                 {
                     // Any assignment, even to the same value, marks the value as fetched.
-                    State = ToolValueState.FetchingCompleted;
+                    State = ToolValueState.Normal;
 
                     if (_value != value)
                     {

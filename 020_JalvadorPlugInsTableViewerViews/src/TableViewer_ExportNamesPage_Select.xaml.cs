@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Jalvador.SharedLibrary;
 using TableViewer = Jalvador.PlugIns.TableViewer;
-using Jalvador.SharedLibrary.ExportNamesWizard;
+using static Jalvador.SharedLibrary.ExportNamesWizard;
 using Jalvador.BaseLib;
 
 namespace Jalvador.PlugIns.TableViewer.Views {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ImportNamesWizard;
+using static Jalvador.SharedLibrary.ImportNamesWizard;
 
 namespace Jalvador.PlugIns.TableViewer.Views {
     public partial class TableViewer_ImportNamesPage_Preview : WizardPageBase

@@ -1,6 +1,6 @@
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ImportNamesWizard;
+using static Jalvador.SharedLibrary.ImportNamesWizard;
 using System;
 using System.Collections.Generic;
 using System.Linq;

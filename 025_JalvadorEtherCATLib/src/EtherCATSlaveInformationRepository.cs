@@ -53,12 +53,12 @@ namespace Jalvador.EtherCATLib
                         _files.Add(EtherCATSlaveInformationRegistry.RegisterSlaveInformation(file, isReadOnly));
                     }
                     catch (Exception ex)
-                    { Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Exception, ex.Message, ex); }
+                    { Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Error, ex.Message, ex); }
                 }
             }
             catch (Exception ex)
             {
-                Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Exception, ex.Message, ex);
+                Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
             }
         }
 

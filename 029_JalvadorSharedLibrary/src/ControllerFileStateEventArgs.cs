@@ -12,7 +12,8 @@ namespace Jalvador.SharedLibrary
             Change,
             Changed,
             Download,
-            Run
+            Run,
+            Delete
         }
 
         public ControllerFileStateEventArgs(string fileName, State fileState)

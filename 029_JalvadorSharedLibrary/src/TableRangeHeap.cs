@@ -178,7 +178,7 @@ namespace Jalvador.SharedLibrary
             }
         }
 
-        public bool CheckIfAvailable(int start, int size, bool protect)
+        public bool CheckIfAvailable(int start, int size, bool protect = false)
         {
             if (start < 0 || start >= _totalSize)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using Jalvador.SharedLibrary;
-using JalvadorCommunications.SharedLibrary;
 
 namespace Jalvador.PlugIns.RecipeSupport {
 

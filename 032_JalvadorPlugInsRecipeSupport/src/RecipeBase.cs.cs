@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using JalvadorCommunications.SharedLibrary;
 
 namespace Jalvador.PlugIns.RecipeSupport {
 

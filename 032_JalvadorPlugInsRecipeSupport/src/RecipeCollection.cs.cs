@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Jalvador.SharedLibrary;
-using JalvadorCommunications.SharedLibrary;
 
 namespace Jalvador.PlugIns.RecipeSupport {
     /// <summary>

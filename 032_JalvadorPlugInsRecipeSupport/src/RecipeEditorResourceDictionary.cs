@@ -7,6 +7,7 @@ using Jalvador.Themes;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.Properties;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 
 namespace Jalvador.PlugIns.RecipeSupport
 {

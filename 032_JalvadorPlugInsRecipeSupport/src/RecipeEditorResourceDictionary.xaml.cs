@@ -107,7 +107,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
             // Opening needs both a RecipeItem under the element and the CanOpen capability on the
             // recipe item type. Handled stops the query from routing further up the tree.
-            e.CanExecute = fe != null && fe.DataContext is RecipeItem && RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.CanOpen);
+            e.CanExecute = fe != null && fe.DataContext is RecipeItem && RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.UserCanEdit);
             e.Handled = true;
         }
 
@@ -120,7 +120,7 @@ namespace Jalvador.PlugIns.RecipeSupport
         {
             // A double-click without open rights shows a tooltip next to the tree item instead of
             // failing silently.
-            if (RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.CanOpen))
+            if (RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.UserCanEdit))
             {
                 // Uses OriginalSource, not sender, so the DataContext comes from the element that
                 // was actually clicked.
@@ -155,7 +155,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                 dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                 dlg.TaskDialogWindow.ShowInTaskbar = false;
                 dlg.Header = SharedLibrary.Properties.Localizable.StrDeleteItem;
-                SharedLibrary.MPMessageBox.SetOutlook(dlg, SharedLibrary.MPMessageBox.Outlook.Red);
+                SharedLibrary.MPMessageBox.SetOutlook(dlg, SharedLibrary.MPMessageBox.Outlook.Error);
                 dlg.Detail = null;
                 // Owner and ParentWindow are both set to the window that holds the sender, so the
                 // dialog stays above it.
@@ -184,7 +184,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                     SharedLibrary.IProject project = item.Project;
                     if (project.IsProject)
                     {
-                        project.SaveContentToFile(project.FileName, SharedLibrary.ProjectComponent.RobotPrograms, SharedLibrary.FolderCleanupMode.ProjectComponent, false);
+                        project.SaveContentToFile(project.FileName, SharedLibrary.ProjectComponent.ProjectFile, SharedLibrary.FolderCleanupMode.Minimal, false);
                     }
                 }
                 catch (System.Exception ex)
@@ -201,7 +201,7 @@ namespace Jalvador.PlugIns.RecipeSupport
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Event args.</param>
-        private void Cmd_DeleteItem_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) => e.CanExecute = RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.IsDeleteable);
+        private void Cmd_DeleteItem_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e) => e.CanExecute = RecipeItemFactory._recipeItemDescriptor.IsCapabilityEnabled(SharedLibrary.ProjectItemTypeCapabilities.UserCanDelete);
 
         /// <summary>
         /// Command handler for renaming the program item.

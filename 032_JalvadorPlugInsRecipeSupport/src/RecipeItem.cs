@@ -7,7 +7,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using System.IO;
 using Jalvador.SharedLibrary.UI;
-using Jalvador.SharedLibrary.NameDialog;
+using static Jalvador.SharedLibrary.NameDialog;
 using Jalvador.PlugIns.RecipeSupport.Properties;
 using System.Runtime.CompilerServices;
 using Shared = Jalvador.SharedLibrary.Properties.Localizable;
@@ -88,13 +88,13 @@ namespace Jalvador.PlugIns.RecipeSupport
         {
             List<RecipeBase> ings = new List<RecipeBase>();
             for (int i = 0; i < mandatoryNames.Length; i++)
-                ings.Add(new AttributeRecipe(mandatoryNames[i], required: true));
+                ings.Add(new AttributeRecipe(mandatoryNames[i], mandatory: true));
 
             SaveData(FileNameAndPath, ings, null, null);
 
-            // CancelIfOffline makes the transfer give up when the controller is not connected
-            // instead of failing hard.
-            TransferToControllerContext cxt = new TransferToControllerContext(flags: TransferToControllerFlags.CancelIfOffline);
+            // A failed transfer (the controller not connected, say) is only logged; the item is
+            // still created.
+            TransferToControllerContext cxt = new TransferToControllerContext(flags: TransferToControllerFlags.None);
             if (!Controller.TransferToController(this, cxt))
                 Logger.LogMessage(LogMessageType.Error, cxt.error?.ErrorString ?? string.Format(Shared.StrFailedToTransfer_0_ToController, ItemName));
             FileNeedsUpload = false;
@@ -429,7 +429,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
         public void SaveToFile(string fileName)
         {
-            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.Export))
+            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanExport))
                 File.Copy(FileNameAndPath, fileName);
         }
 
@@ -501,7 +501,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                             && RemoteState.Controller.MainWindow != null
                             && RemoteState.Controller.IsConnected
                             && RemoteState.Controller.IsSynchronized
-                            && Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Rename);
+                            && Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename);
             }
         }
 
@@ -512,9 +512,9 @@ namespace Jalvador.PlugIns.RecipeSupport
             // Returns without renaming when the user cancels the name dialog.
             if (!RemoteState.Controller.MainWindow.SelectItemNameUI(
                     sender, Shared.StrRename, ref name,
-                    new List<IItemDescriptorBase> { Descriptor }, ref storage, createOnly: false,
-                    groupInfo: new SelectItemGroupInfo(isMandatory: false, extistingGroup: Group),
-                    initialLocation: Jalvador.Themes.WindowLocation.CenterScreen))
+                    new List<IItemDescriptorBase> { Descriptor }, ref storage, canSelectStorage: false,
+                    itemGroupInfo: new SelectItemGroupInfo(canSelectGroup: false, group: Group),
+                    windowLocation: Jalvador.Themes.WindowLocation.CenterScreen))
                 return;
 
             Project.RenameItem(this, name);
@@ -533,7 +533,7 @@ namespace Jalvador.PlugIns.RecipeSupport
         public override bool IsUnknown => false;
 
 
-        private static readonly string _fileExtWDot = ProgramType_t.Recipe.GetFileExtension();
+        private static readonly string _fileExtWDot = ProgramType_t.recipe.GetFileExtension();
         private static readonly string _fileExtNoDot = _fileExtWDot.TrimStart(new char[] { '.' });
 
         public RecipeItemDescriptor()
@@ -543,17 +543,16 @@ namespace Jalvador.PlugIns.RecipeSupport
             Shared.StrRecipeData,                 // Type name
             false,                                  // Untitled
             RecipeItem._itemType,                // Item type
-            ProgramType_t.Recipe,                // Type
-            ProgramStorage_t.None,               // Storage
-            ProjectItemTypeCapabilities.Add | ProjectItemTypeCapabilities.AddExistingFile
-                | ProjectItemTypeCapabilities.Import | ProjectItemTypeCapabilities.Rename
-                | ProjectItemTypeCapabilities.Delete | ProjectItemTypeCapabilities.Archive
-                | ProjectItemTypeCapabilities.TransferToController | ProjectItemTypeCapabilities.Upload
-                | ProjectItemTypeCapabilities.Export
-                | ProjectItemTypeCapabilities.Commands,            // Capabilities
-            CheckOnUpload.None,
+            ProgramType_t.recipe,                // Type
+            ProgramStorage_t.DEFAULT,             // Storage
+            ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge
+                | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanRename
+                | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.InternalStorageAllowed
+                | ProjectItemTypeCapabilities.SDCardSorageAllowed | ProjectItemTypeCapabilities.UserCanView
+                | ProjectItemTypeCapabilities.UserCanExport
+                | ProjectItemTypeCapabilities.UserCanEdit,            // Capabilities
             new[] { _fileExtWDot }, // file extensions
-            FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.Recipe))
+            FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.recipe))
         { }
 
         public override IProjectItem CreateProjectItem(IProject project, string name, ProgramStorage_t? storage)

@@ -499,7 +499,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                     return null;
                 }
 
-                if (!I.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.RecipeSupport))
+                if (!I.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
                 {
                     container.Close();
                     return null;
@@ -513,7 +513,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
                 // Without the editing capability the editor is still shown but disabled, so it
                 // works as a read-only view.
-                if ((C is RecipeItemEditor) && !I.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.RecipeEditing)) //not allowed = deny
+                if ((C is RecipeItemEditor) && !I.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit)) //not allowed = deny
                 {
                     (C as RecipeItemEditor).IsEnabled = false;
                 }
@@ -679,9 +679,9 @@ namespace Jalvador.PlugIns.RecipeSupport
                     // The first character of each line is its tag; the first field without the tag
                     // is the row name and each remaining field belongs to one ingredient, in
                     // column order.
-                    if (line[0] == (char)RecipeItem.Tag.Ingredients)
+                    if (line[0] == (char)RecipeItem.hdr_info_recp)
                     {
-                        string[] values = line.Split((char)RecipeItem.Sep.Ingredients);
+                        string[] values = line.Split((char)RecipeItem.val_sep);
                         int paramCount = values.Length - 1;
 
                         // Every data line must have as many values as the first one; the first
@@ -701,7 +701,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                         string recipeName = values[0].Substring(1, values[0].Length - 1);
                         // The title row gives the ingredient names rather than values, so it
                         // creates no recipe.
-                        if (recipeName == RecipeItem.NameTitle)
+                        if (recipeName == RecipeItem.keyTitle)
                         {
                             for (int col = 0; col < paramCount; col++)
                                 Ingredients[col].Name = (string)values[col + 1];
@@ -712,7 +712,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                             RecipeBase recipe = new AttributeRecipe(recipeName, RecipeItem.IsMandatoryName(recipeName));
                             Recipes.Add(recipe);
 
-                            bool isType = string.Compare(recipeName, RecipeItem.NameType, true) == 0;
+                            bool isType = string.Compare(recipeName, RecipeItem.keyType, true) == 0;
 
                             for (int col = 0; col < paramCount; col++)
                             {
@@ -729,9 +729,9 @@ namespace Jalvador.PlugIns.RecipeSupport
                         }
                     }
 
-                    else if (line[0] == (char)RecipeItem.Tag.Recipe)
+                    else if (line[0] == (char)RecipeItem.hdr_recp)
                     {
-                        string[] values = line.Split((char)RecipeItem.Sep.Ingredients);
+                        string[] values = line.Split((char)RecipeItem.val_sep);
                         int paramCount = values.Length - 1;
 
                         if (paramCount != Ingredients.Count && Ingredients.Count > 0)
@@ -752,7 +752,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                         Recipes.Add(recipe);
                     }
 
-                    else if (line[0] == (char)RecipeItem.Tag.Header)
+                    else if (line[0] == (char)RecipeItem.hdr_fh)
                     {
                         int dummy1, dummy2;
 
@@ -764,7 +764,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                         // The header keeps the parsed key/value list in _hdrValues so Save can
                         // write back fields it does not know, changing only the recipe index
                         // target.
-                        LoadedRecipeIndexTarget.RawValue = RecipeItem.GetHdrValue(RecipeItem.LBL_ATTR_RCP_IDX_TARGET, _hdrValues);
+                        LoadedRecipeIndexTarget.RawValue = RecipeItem.GetHdrValue(RecipeItem.keyHdr_AppliedRecipeIndexTarget, _hdrValues);
                     }
                 }
             }
@@ -819,7 +819,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
                 // The Type row is always exported and cannot be unticked, and mandatory attributes
                 // start ticked, so an export can be imported back with its types.
-                bool isInvariantType = recipe.Name == RecipeItem.NameType;
+                bool isInvariantType = recipe.Name == RecipeItem.keyType;
 
                 bool isMandatory = RecipeItem.IsMandatoryName(recipe.Name);
 
@@ -846,7 +846,7 @@ namespace Jalvador.PlugIns.RecipeSupport
             // ImportCSVFile requires as the first cell.
             writer.Write(csvAttributeNamePrefix);
 
-            writer.Write(RecipeItem.NameTitle);
+            writer.Write(RecipeItem.keyTitle);
             writer.Write(csvSep[0]);
             bool first = true;
             foreach (RecipeSelectWindow.Item i in itm)
@@ -938,7 +938,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                     using (StreamReader reader = new StreamReader(fileName))
                         lines = ImportCSV(reader);
 
-                    string TitleFieldName = csvAttributeNamePrefix + RecipeItem.NameTitle;
+                    string TitleFieldName = csvAttributeNamePrefix + RecipeItem.keyTitle;
 
                     if (lines.Count == 0)
                     {
@@ -960,11 +960,11 @@ namespace Jalvador.PlugIns.RecipeSupport
                         importAttributes = true;
                     else if (lines.Count != Ingredients.Count + 1) //include '@title' row
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.OKOnly, this, Localizable.StrError, Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrTheImportedRecipeDataHasDifferentNumberOfIngredients_PleaseConsiderImportingItInAnCleanRecipeItem_);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, this, Localizable.StrError, Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrTheImportedRecipeDataHasDifferentNumberOfIngredients_PleaseConsiderImportingItInAnCleanRecipeItem_);
                         return;
                     }
 
-                    string typeRow = csvAttributeNamePrefix + RecipeItem.NameType;
+                    string typeRow = csvAttributeNamePrefix + RecipeItem.keyType;
 
                     int typeRowIdx = IndexOf(lines[0], typeRow);
                     // When the file has a Type column, every existing ingredient's type must match
@@ -1053,7 +1053,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                                 // finally block still closes it.
                                 if (typeRowIdx < 0)
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.OKOnly, this, Localizable.StrError, string.Format(Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrTheImportedRecipeDataDoesNotContain_0_Information_, RecipeItem.NameType));
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this, Localizable.StrError, string.Format(Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrTheImportedRecipeDataDoesNotContain_0_Information_, RecipeItem.keyType));
                                     return;
                                 }
                                 for (int i = 1; i < lines.Count; ++i)
@@ -1227,7 +1227,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                 var missing_mandatories = GetMissingAttributeNames();
                 if (missing_mandatories != null && missing_mandatories.Count > 0)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.OKOnly, this, Localizable.StrMissingData, string.Format(Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrImportantDataAttributeIsMissing_0_RecipeFunctionsMayNotOperateAsExpected_, string.Join("\r\n", missing_mandatories)));
+                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Localizable.StrMissingData, string.Format(Jalvador.PlugIns.RecipeSupport.Properties.Localizable.StrImportantDataAttributeIsMissing_0_RecipeFunctionsMayNotOperateAsExpected_, string.Join("\r\n", missing_mandatories)));
                 }
             }
             catch (Exception ex)
@@ -1279,7 +1279,7 @@ namespace Jalvador.PlugIns.RecipeSupport
             {
                 // The title is a mandatory name but is stored as a line tag rather than an
                 // attribute row, so it is never reported missing.
-                if (name == RecipeItem.NameTitle) continue;
+                if (name == RecipeItem.keyTitle) continue;
 
                 if (!Recipes.Any(x => x.IsAttributeRecipe && x.Name == name))
                 {
@@ -1318,22 +1318,22 @@ namespace Jalvador.PlugIns.RecipeSupport
                 // value.
                 if (!string.IsNullOrWhiteSpace(LoadedRecipeIndexTarget.RawValue))
                 {
-                    RecipeItem.SetHdrValue(RecipeItem.LBL_ATTR_RCP_IDX_TARGET, LoadedRecipeIndexTarget.RawValue, ref _hdrValues);
+                    RecipeItem.SetHdrValue(RecipeItem.keyHdr_AppliedRecipeIndexTarget, LoadedRecipeIndexTarget.RawValue, ref _hdrValues);
                 }
                 else
                 {
                     //delete the field from header if stored
-                    RecipeItem.SetHdrValue(RecipeItem.LBL_ATTR_RCP_IDX_TARGET, null, ref _hdrValues);
+                    RecipeItem.SetHdrValue(RecipeItem.keyHdr_AppliedRecipeIndexTarget, null, ref _hdrValues);
                 }
 
                 RecipeItem.SaveData(Item.FileNameAndPath, Recipes, Ingredients, _hdrValues);
 
-                // The transfer ignores recent transfers so each save is sent again; a failure is
+                // Each save is sent to the controller again; a failure is
                 // only logged and the item is still marked saved.
-                var transferParams = new Jalvador.SharedLibrary.TransferToControllerContext(TransferToControllerFlags.IgnoreRecentTransfer);
+                var transferParams = new Jalvador.SharedLibrary.TransferToControllerContext(TransferToControllerFlags.None);
                 if (!Item.Controller.TransferToController(Item, transferParams))
                 {
-                    Logger.LogMessage(LogMessageType.Info, transferParams.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, Item.ItemName));
+                    Logger.LogMessage(LogMessageType.Message, transferParams.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, Item.ItemName));
                 }
 
                 IsModified = false; //save clears IsModified
@@ -1678,7 +1678,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                     Ingredient ing = target.Ingredient as Ingredient;
                     if (ing != null) //  it always is 
                     {
-                        if (target.Recipe.Name == RecipeItem.NameType)
+                        if (target.Recipe.Name == RecipeItem.keyType)
                         {
                             // A type change opens an undo group only while collecting, so
                             // Model.OnIngredientTypeChanged's follow-up edits undo together with
@@ -1689,7 +1689,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                             if (Model != null)
                                 Model.OnIngredientTypeChanged(target.Ingredient as Ingredient);
                         }
-                        else if (target.Recipe.Name == RecipeItem.NameMin || target.Recipe.Name == RecipeItem.NameMax)
+                        else if (target.Recipe.Name == RecipeItem.keyMinValues || target.Recipe.Name == RecipeItem.keyMaxValues)
                         {
                             //If we can afford less reactive solution, this could be done as Model.UpdateValidator instead and remove all the magic
                             ing.UpdateValidator(target.Recipe.Name, target.RawValue);

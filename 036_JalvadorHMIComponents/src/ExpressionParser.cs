@@ -123,7 +123,7 @@ namespace Jalvador.HMIComponents
                             }
                             if (ch == '$')
                             {
-                                DetectHexiDecimalNumberTag(s, position, end, ref t); //in case of error will fail detected later at some point
+                                DetectHexiDecimalNumberTag(s, position + 1, end, ref t); //digits after the '$'; in case of error will fail detected later at some point
                                 return true;
                             }
                             if (ch == '(')
@@ -136,7 +136,7 @@ namespace Jalvador.HMIComponents
                                 }
                                 else
                                 {
-                                    t.Segment.length = end - position;
+                                    t.Segment.length = npos + 1 - position;
                                     t.TokenType = TokenType.BracketExpr;
                                 }
                                 return true;
@@ -479,12 +479,11 @@ namespace Jalvador.HMIComponents
             t.Segment.start = start;
             t.Segment.length = 0;
             int position = start;
-            // A run of hex digits counts only when a separator follows inside the range. Reaching
-            // end, a non-hex character or an empty run gives ErrHexiDecimalNumber. "1aF " gives
-            // length 3.
-            while (position < end)
+            // A run of hex digits counts when a separator or the end of the range follows. A
+            // non-hex character or an empty run gives ErrHexiDecimalNumber. "1aF " gives length 3.
+            while (position <= end)
             {
-                char ch = s[position];
+                char ch = position < end ? s[position] : ' ';
                 if ((ch >= '0' && ch <= '9') || (ch >= 'a' && ch <= 'f') || (ch >= 'A' && ch <= 'F'))
                     ++position;
                 else if (IsWordSeparator(ch))

@@ -64,7 +64,7 @@ namespace Jalvador.PlugIns.TagFileSupport
 		/// The XAML binds this command by x:Static, so the field must stay public and static under
 		/// this name.
 		/// </summary>
-		public static RoutedCommand Cmd_TagFileExport = new RoutedUICommand(Resources.mhTagFileExport,
+		public static RoutedCommand Cmd_TagFileExport = new RoutedUICommand(Localizable.mhTagFileExport,
 			"Cmd_TagFileExport", typeof(TagFileResourceDictionary));
 	}
 }

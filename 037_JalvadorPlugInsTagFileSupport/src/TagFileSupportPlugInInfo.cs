@@ -9,7 +9,7 @@ namespace Jalvador.PlugIns.TagFileSupport
 	internal class TagFileSupportPlugInInfo : PlugInInfoBase
 	{
 		public TagFileSupportPlugInInfo()
-			: base(Resources.ResourceManager, "FriendlyName", "DescriptionID", () => TagFileSupportPlugInAccessor.Instance)
+			: base(Localizable.ResourceManager, "FriendlyName", "DescriptionID", () => TagFileSupportPlugInAccessor.Instance)
 		{
 		}
 

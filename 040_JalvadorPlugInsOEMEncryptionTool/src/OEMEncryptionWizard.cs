@@ -57,11 +57,11 @@ public class OEMEncryptionWizard : FactoryBase
 
     private static bool CanRunTaskStoreOemSecurityCode(IEncryptionContext context)
     {
-        // The task is offered only when a controller object exists and is either Available or
-        // Attached; any other connection state hides or disables it.
+        // The task is offered only when a controller object exists and is either ConnTool or
+        // ConnSync; any other connection state hides or disables it.
         return context.MainWindow.Controller != null &&
-               (context.MainWindow.Controller.ConnectionState == ConnectionState.Available ||
-                context.MainWindow.Controller.ConnectionState == ConnectionState.Attached);
+               (context.MainWindow.Controller.ConnectionState == ConnectionState.ConnTool ||
+                context.MainWindow.Controller.ConnectionState == ConnectionState.ConnSync);
     }
 
     private static bool TaskStoreOemSecurityCode(IEncryptionContext context)

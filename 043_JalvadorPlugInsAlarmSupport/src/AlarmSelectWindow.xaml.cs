@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Jalvador.BaseLib;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.AlarmSupport
 {

@@ -132,7 +132,7 @@ namespace Jalvador.PlugIns.AlarmSupport
                         {
                             // Unknown elements are skipped, and a missing or unreadable value
                             // falls back to the default given here.
-                            if (element.Name == keyTargetProgramType) { TargetProgramType = element.GetValueOrDefault(ProgramType_t.BELLADEX_PROG); }
+                            if (element.Name == keyTargetProgramType) { TargetProgramType = element.GetValueOrDefault(ProgramType_t.basic); }
                             else if (element.Name == keyGenerateServer) { GenerateServerProgram = element.GetValueOrDefault(false); }
                             else if (element.Name == keyRunOnUpload) { RunOnUpload = element.GetValueOrDefault(false); }
                             else if (element.Name == keyAutoRunOnProcess) { AutoRunOnProcess = element.GetValueOrDefault(-1); }
@@ -185,8 +185,8 @@ namespace Jalvador.PlugIns.AlarmSupport
             {
                 switch (TargetProgramType)
                 {
-                    case ProgramType_t.BELLADEX_PROG: return new AlarmServerGenerator(AlarmServerProgram, TargetProgramType, AutoRunEnabled, AutoRunOnProcess, @"BAS\ALARM_SERVER.BAST", RunOnUpload, PeriodicAlarmWatch, WatchIntervalMs, ActiveAlarmsCountTarget);
-                    case ProgramType_t.BELLADEX_LIB: return new AlarmServerGenerator(AlarmServerLibrary, TargetProgramType, AutoRunEnabled, AutoRunOnProcess, @"BAS\ALARM_SERVER_LIB.BAST", RunOnUpload, PeriodicAlarmWatch, WatchIntervalMs, ActiveAlarmsCountTarget);
+                    case ProgramType_t.basic: return new AlarmServerGenerator(AlarmServerProgram, TargetProgramType, AutoRunEnabled, AutoRunOnProcess, @"BAS\ALARM_SERVER.BAST", RunOnUpload, PeriodicAlarmWatch, WatchIntervalMs, ActiveAlarmsCountTarget);
+                    case ProgramType_t.basicLibrary: return new AlarmServerGenerator(AlarmServerLibrary, TargetProgramType, AutoRunEnabled, AutoRunOnProcess, @"BAS\ALARM_SERVER_LIB.BAST", RunOnUpload, PeriodicAlarmWatch, WatchIntervalMs, ActiveAlarmsCountTarget);
                     default: return null;
                 }
             }
@@ -229,7 +229,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             // file, the controller and the design dialog start out identical.
             Data = AlarmsItemData.CreateEmptyContent(this);
             SaveData();
-            var tc = new TransferToControllerContext(TransferToControllerFlags.TransferEmbedded, null);
+            var tc = new TransferToControllerContext(TransferToControllerFlags.None, null);
             if (!Controller.TransferToController(this, tc))
             {
                 Logger.LogMessage(LogMessageType.Error, (tc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName)), LogMessageSystemInfo.None);
@@ -270,7 +270,7 @@ namespace Jalvador.PlugIns.AlarmSupport
                         {
                             // Defaults are filled in only at save time, so editors that are open
                             // never see values appear while the user is editing.
-                            value.RawValue = value.Alarm.GetDefaultValue(value);
+                            value.RawValue = ((Alarm)value.Alarm).GetDefaultValue(value);
                         }
                     }
                 }
@@ -373,9 +373,9 @@ namespace Jalvador.PlugIns.AlarmSupport
 
         public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
         {
-            if ((action == ProjectItemSyncAction.LoadAllFromController) ||
-                (action == ProjectItemSyncAction.LoadAllFromFile) ||
-                (action == ProjectItemSyncAction.Upload))
+            if ((action == ProjectItemSyncAction.CopyToProject) ||
+                (action == ProjectItemSyncAction.Merged) ||
+                (action == ProjectItemSyncAction.CopyToProject))
             {
                 // After content comes from the controller or a file, the checksum is refreshed to
                 // match the file as it now is.
@@ -398,7 +398,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 
         public void SaveToFile(string fileName)
         {
-            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UploadAndEdit))
+            if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanExport))
             {
                 File.Copy(FileNameAndPath, fileName);
             }
@@ -453,7 +453,7 @@ namespace Jalvador.PlugIns.AlarmSupport
                                 (RemoteState.Controller.MainWindow != null) &&
                                 RemoteState.Controller.IsConnected &&
                                 RemoteState.Controller.IsSynchronized &&
-                                Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.StorageDevice));
+                                Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename));
 
         public override void Rename(FrameworkElement sender)
         {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using TaskDialog = Pelrorix.Windows.Controls.TaskDialog;
-using TaskDialogIcons = Pelrorix.Windows.Controls.TaskDialogIcons;
 using TaskDialogResult = Pelrorix.Windows.Controls.TaskDialogResult;
-using TaskDialogResults = Pelrorix.Windows.Controls.TaskDialogResults;
 
 using Jalvador.BaseLib;
 using Jalvador.PlugIns.AlarmSupport.Properties;

@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.AlarmSupport
         /// Extensions are taken once from the program type, with and without the dot, so file names
         /// and grouping always agree.
         /// </summary>
-        private static readonly string _fileExtWDot = ProgramType_t.ALARMS.GetFileExtension();
+        private static readonly string _fileExtWDot = ProgramType_t.alarms.GetFileExtension();
         private static readonly string _fileExtNoDot = _fileExtWDot.TrimStart('.');
 
         public override IEnumerable<string> Tags => new string[] { "ALARM" };
@@ -24,13 +24,13 @@ namespace Jalvador.PlugIns.AlarmSupport
             _fileExtWDot,
             IconSet.ProgramAlarms,
             SharedLibrary.Properties.Localizable.StrAlarmDefinitions,
-            isSupportedInConnectedMode: false,
+            itemNameIsFileName: false,
             itemType: AlarmsItem._itemType,
-            type: ProgramType_t.ALARMS,
-            storage: 0,
+            remoteType: ProgramType_t.alarms,
+            remoteStorage: 0,
             capabilities: (ProjectItemTypeCapabilities)4071,
-            extList: new string[] { _fileExtWDot },
-            uIGroup: FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.ALARMS))
+            fileExtensions: new string[] { _fileExtWDot },
+            uiGroup: FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.alarms))
         { }
 
         public override IProjectItem CreateProjectItem(IProject project, string name, ProgramStorage_t? storage)
@@ -38,7 +38,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             var controller = project.Controller ?? MPSingletons.Controller;
             // Firmware is checked only once the connection is past the connecting state; an
             // incompatible controller raises an error and no item is created.
-            if (controller != null && (controller.ConnectionState > ConnectionState_t.Connecting))
+            if (controller != null && (controller.ConnectionState > ConnectionState.Disconnected))
             {
                 string error = AlarmsSupportPlugIn.CheckFirmwareCompatibility(controller);
                 if (error != null)

@@ -84,7 +84,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 					container.Close();
 					return null;
 				}
-                if (!item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CreateAsEmptyItem))
+                if (!item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
                 {
                     container.Close();
                     return null;
@@ -97,7 +97,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 
                 if (editor is AlarmsItemEditor ae)
                 {
-                    if (!item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Compilable))
+                    if (!item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
                     {
                         ae.IsEnabled = false;
                     }
@@ -926,7 +926,7 @@ namespace Jalvador.PlugIns.AlarmSupport
                 // The transfer is verified. On failure only a log entry is written, and the item
                 // is still marked unmodified below, so a failed transfer leaves the local file
                 // saved but no retry prompt.
-                TransferToControllerContext ctx = new TransferToControllerContext(TransferToControllerFlags.Verify, null);
+                TransferToControllerContext ctx = new TransferToControllerContext(TransferToControllerFlags.CRCCheck, null);
                 bool success = controller.TransferToController(Item, ctx);
                 if (!success)
                 {
@@ -997,7 +997,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             // Importing replaces all current alarms, so the user must confirm whenever alarms
             // exist; cancelling leaves the data untouched.
             if (Item?.Data?.Alarms?.Count > 0)
-                if (MPMessageBox.Show(MPMessageBox.Outlook.OKCancel, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Jalvador.PlugIns.AlarmSupport.Properties.Localizable.StrTheCurrentAlarmDefinitionsWillBeLost_, TaskDialogButton.Cancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Jalvador.PlugIns.AlarmSupport.Properties.Localizable.StrTheCurrentAlarmDefinitionsWillBeLost_, TaskDialogButton.Cancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
                     return;            
 
             try
@@ -1436,7 +1436,7 @@ namespace Jalvador.PlugIns.AlarmSupport
         {
             // Find process status
             int procNum = ppai.ProcessNum;      
-            var process = Item.Project.Controller.FindProcessOrDefault(ref procNum);
+            var process = Item.Project.Controller.FindProcessOrDefault(ref procNum, null);
             ppai.IsUsed = process != null;
             // Process number is passed by reference and may be changed by the lookup; the entry is
             // marked used only when a process is found.
@@ -1477,10 +1477,10 @@ namespace Jalvador.PlugIns.AlarmSupport
                     // library panel; any other type leaves the panel unchanged.
                     switch ((ProgramType_t)cbi.Tag)
                     {
-                        case ProgramType_t.Bas:
+                        case ProgramType_t.basic:
                             __GenerationPanel.ContentTemplate = Resources["dtGeneratopPanel_BAS"] as DataTemplate;
                             break;
-                        case ProgramType_t.Basic:
+                        case ProgramType_t.basicLibrary:
                             __GenerationPanel.ContentTemplate = Resources["dtGeneratopPanel_BASLIB"] as DataTemplate;
                             break;
                     }

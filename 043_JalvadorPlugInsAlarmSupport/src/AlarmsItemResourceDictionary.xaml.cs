@@ -74,7 +74,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 		{
 			e.CanExecute = sender is FrameworkElement element &&
 						element.DataContext is AlarmsItem &&
-						AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Edit);
+						AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
 			// Marked handled so the routed query stops here and no outer binding decides for alarm
 			// items.
 			e.Handled = true;
@@ -86,7 +86,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 		/// </summary>
 		private void MouseDoubleClickHandler(object sender, MouseButtonEventArgs e)
 		{
-			if (AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Edit))
+			if (AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
 				OpenItem(e.OriginalSource);
 			else
 				ShowNoEditMsg(sender as UIElement, Localizable.ErrCannotOpenNoRights);
@@ -109,7 +109,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 			taskDialog.TaskDialogWindow.ShowInTaskbar = false;
 			taskDialog.Header = Localizable.StrDeleteItem;
 
-			MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Semi);
+			MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Question);
 
 			taskDialog.Detail = null;
 			// The owner is the window of the clicked element, so the dialog stays on top of it.
@@ -133,8 +133,8 @@ namespace Jalvador.PlugIns.AlarmSupport
 				// The removal is written to the project file straight away; any failure is logged,
 				// not shown.
 				if (project.IsProject == true)
-					project.SaveContentToFile(project.FileName, ProjectComponent.INSTALLED_ITEMS
-					   , FolderCleanupMode.Strict, /* saveRouter */false);
+					project.SaveContentToFile(project.FileName, ProjectComponent.ProjectFile
+					   , FolderCleanupMode.Minimal, /* saveRouter */false);
 
 			} catch (Exception ex) {
 				Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
@@ -143,7 +143,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 
 		private void Cmd_DeleteItem_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Delete);
+			e.CanExecute = AlarmItemFactory.ItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);
 		}
 
 		private void Cmd_GenerateServerProgram_Execute(object sender, ExecutedRoutedEventArgs e)

@@ -20,7 +20,7 @@ namespace Jalvador.PlugIns.AlarmSupport
         public AlarmsSupportPlugIn()
             : base(resourceDictionaries
                        : new ResourceDictionary[] {Theme.Instance},
-                   providers: new IFactoryBase[]
+                   factories: new IFactoryBase[]
                               {
                                   Singleton<AlarmItemFactory>.Instance,
                                   new TreeViewItemStyleFactory(AlarmItemFactory.ItemDescriptor,

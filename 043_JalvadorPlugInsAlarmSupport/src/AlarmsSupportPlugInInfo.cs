@@ -24,10 +24,10 @@ namespace Jalvador.PlugIns.AlarmSupport
         /// </summary>
         public AlarmsSupportPlugInInfo()
             : base(resourceManager: Localizable.ResourceManager,
-                   nameResName: nameof(AlarmSupport.Properties.Localizable.PlugInFriendlyName),
-                   descriptionResName: nameof(AlarmSupport.Properties.Localizable.PlugInDescription),
-                   plugInFactory: () => Singleton<AlarmsSupportPlugIn>.Instance,
-                   filters: new object[] {Settings.Default})
+                   friendlyNameID: nameof(AlarmSupport.Properties.Localizable.PlugInFriendlyName),
+                   descriptionID: nameof(AlarmSupport.Properties.Localizable.PlugInDescription),
+                   instanceCreator: () => Singleton<AlarmsSupportPlugIn>.Instance,
+                   optionalParams: new object[] {Settings.Default})
         {
         }
     }

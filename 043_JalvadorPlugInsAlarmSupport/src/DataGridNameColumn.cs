@@ -13,7 +13,7 @@ namespace Jalvador.PlugIns.AlarmSupport
         private DataTemplate _dtNameCell;
 
         public static readonly DependencyProperty IsEditingProperty = DependencyProperty.RegisterAttached(
-            name          : nameof(IsEditing),
+            name          : "IsEditing",
             propertyType  : typeof(bool),
             ownerType     : typeof(DataGridNameColumn),
             defaultMetadata: new UIPropertyMetadata(

@@ -94,6 +94,9 @@ namespace Jalvador.EtherCATLib.ESI {
         [System.Xml.Serialization.XmlElementAttribute("Profile")]
         public DeviceTypeProfile[] Profile;
         
+        [System.Xml.Serialization.XmlElementAttribute("Fmmu")]
+        public DeviceTypeFmmu[] Fmmu;
+        
         [System.Xml.Serialization.XmlElementAttribute("Sm")]
         public DeviceTypeSM[] Sm;
         
@@ -193,9 +196,17 @@ namespace Jalvador.EtherCATLib.ESI {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public class DeviceTypeMailbox {
+        public System.Xml.XmlElement AoE;
+        
+        public System.Xml.XmlElement EoE;
+        
         public DeviceTypeMailboxCoE CoE;
         
+        public System.Xml.XmlElement FoE;
+        
         public DeviceTypeMailboxSoE SoE;
+        
+        public System.Xml.XmlElement VoE;
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public bool DataLinkLayer;
@@ -361,6 +372,74 @@ namespace Jalvador.EtherCATLib.ESI {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public class DeviceTypeDCOpMode {
+        public string Name;
+        
+        [System.Xml.Serialization.XmlElementAttribute("Desc")]
+        public NameType[] Desc;
+        
+        public string AssignActivate;
+        
+        public DeviceTypeDCOpModeCycleTimeSync0 CycleTimeSync0;
+        
+        public DeviceTypeDCOpModeShiftTimeSync0 ShiftTimeSync0;
+        
+        public DeviceTypeDCOpModeCycleTimeSync1 CycleTimeSync1;
+        
+        public DeviceTypeDCOpModeShiftTimeSync1 ShiftTimeSync1;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class DeviceTypeDCOpModeCycleTimeSync0 {
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int Factor;
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool FactorSpecified;
+        
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public int Value;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class DeviceTypeDCOpModeCycleTimeSync1 {
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int Factor;
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool FactorSpecified;
+        
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public int Value;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    public class DeviceTypeFmmu {
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int Sm;
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool SmSpecified;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int Su;
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool SuSpecified;
+        
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public string Value;
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]

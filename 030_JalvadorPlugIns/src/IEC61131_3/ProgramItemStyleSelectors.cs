@@ -1,4 +1,3 @@
-using Aga.Controls.Tree;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.PlugIns.IEC61131_3.Models;

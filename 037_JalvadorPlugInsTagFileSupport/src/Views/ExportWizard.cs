@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
+using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.PlugIns.TagFileSupport.DataModels;
@@ -279,7 +280,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			//若当前未创建工程则弹出消息提示框
 			if (project == null || !project.IsProject)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.OK, mw.Window, SharedLibrary.Properties.Localizable.StrWarning,
+				MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw.Window, SharedLibrary.Properties.Localizable.StrWarning,
 					Localizable.NoSyncStr);
 
 				return false;
@@ -312,7 +313,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			{
 				int value = 0;
 				ETHERNET.ExecuteGetEndpointParameter(MPSingletons.CommandQueue, -2, (int)EETHERNET_COMMAND.FIND_FIRST, -3,
-					ref value, oc);
+					out value, oc);
 				activeValue = value;
 			}, new SimpleCommunicationsContext(), 500);
 
@@ -320,7 +321,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			//但实验证明Active的端口的值在3,8间
 			if (activeValue < 3 || activeValue > 8)
 			{
-				if (MPMessageBox.Show(MPMessageBox.Outlook.OK, mw.Window,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw.Window,
 						SharedLibrary.Properties.Localizable.StrWarning, Localizable.NoActiveStr,
 						Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
 						Pelrorix.Windows.Controls.TaskDialogResult.Cancel) !=

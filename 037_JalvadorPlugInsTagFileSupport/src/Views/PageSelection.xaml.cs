@@ -1,4 +1,4 @@
-using ExportWizard;
+using static Jalvador.PlugIns.TagFileSupport.Views.ExportWizard;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,4 @@
-using ExportWizard;
+using static Jalvador.PlugIns.TagFileSupport.Views.ExportWizard;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.PlugIns.TagFileSupport.Properties;

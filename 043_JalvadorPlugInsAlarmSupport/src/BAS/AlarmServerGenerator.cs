@@ -123,7 +123,7 @@ namespace Jalvador.PlugIns.AlarmSupport.BAS
 
                 int lineCount = 0;
                 // The line count from the split is not used here.
-                return Parser_BAS.SplitLongLines(sb.ToString(), maxBytesPerLine, Encoding.UTF8, ref lineCount);
+                return Parser_BAS.SplitLongLines(sb.ToString(), maxBytesPerLine, Encoding.UTF8, out lineCount);
             }
             return null;
         }
@@ -469,7 +469,7 @@ namespace Jalvador.PlugIns.AlarmSupport.BAS
 
             CancelableOperation.ExecuteWithResultInUIContext<bool>((uiContext) => 
                 {
-                    using (var seh = ProgramSectionEditHelper.Create(MPSingletons.MainWindow, program.ItemName, program.Type, ProgramSectionAccessMode.ReadOnly))
+                    using (var seh = ProgramSectionEditHelper.Create(MPSingletons.MainWindow, program.ItemName, program.Type, ProgramSectionAccessMode.Read))
                     {
                         if (seh != null)
                         {

@@ -71,23 +71,23 @@ namespace Jalvador.PlugIns.LadderEditor.Commands
         {
             switch (coil.CoilType)
             {
-                case CoilType.Normal:
-                    coil.CoilType = _toggleForward ? CoilType.Negated : CoilType.ResetCoil;
+                case CoilType.OTE:
+                    coil.CoilType = _toggleForward ? CoilType.OTO : CoilType.OTR;
                     break;
-                case CoilType.Negated:
-                    coil.CoilType = _toggleForward ? CoilType.RisingEdgeTrigger : CoilType.Normal;
+                case CoilType.OTO:
+                    coil.CoilType = _toggleForward ? CoilType.OTP : CoilType.OTE;
                     break;
-                case CoilType.RisingEdgeTrigger:
-                    coil.CoilType = _toggleForward ? CoilType.FallingEdgeTrigger : CoilType.Negated;
+                case CoilType.OTP:
+                    coil.CoilType = _toggleForward ? CoilType.OTN : CoilType.OTO;
                     break;
-                case CoilType.FallingEdgeTrigger:
-                    coil.CoilType = _toggleForward ? CoilType.SetCoil : CoilType.RisingEdgeTrigger;
+                case CoilType.OTN:
+                    coil.CoilType = _toggleForward ? CoilType.OTS : CoilType.OTP;
                     break;
-                case CoilType.SetCoil:
-                    coil.CoilType = _toggleForward ? CoilType.ResetCoil : CoilType.FallingEdgeTrigger;
+                case CoilType.OTS:
+                    coil.CoilType = _toggleForward ? CoilType.OTR : CoilType.OTN;
                     break;
-                case CoilType.ResetCoil:
-                    coil.CoilType = _toggleForward ? CoilType.Normal : CoilType.SetCoil;
+                case CoilType.OTR:
+                    coil.CoilType = _toggleForward ? CoilType.OTE : CoilType.OTS;
                     break;
             }
             return true;
@@ -106,23 +106,23 @@ namespace Jalvador.PlugIns.LadderEditor.Commands
         {
             switch (contact.ContactType)
             {
-                case ContactType.NormallyOpened:
-                    contact.ContactType = _toggleForward ? ContactType.NormallyClosed : ContactType.ResetContact;
+                case ContactType.XIC:
+                    contact.ContactType = _toggleForward ? ContactType.XIO : ContactType.XOF;
                     break;
-                case ContactType.NormallyClosed:
-                    contact.ContactType = _toggleForward ? ContactType.RisingEdge : ContactType.NormallyOpened;
+                case ContactType.XIO:
+                    contact.ContactType = _toggleForward ? ContactType.XIP : ContactType.XIC;
                     break;
-                case ContactType.RisingEdge:
-                    contact.ContactType = _toggleForward ? ContactType.FallingEdgeTrigger : ContactType.NormallyClosed;
+                case ContactType.XIP:
+                    contact.ContactType = _toggleForward ? ContactType.XIF : ContactType.XIO;
                     break;
-                case ContactType.FallingEdgeTrigger:
-                    contact.ContactType = _toggleForward ? ContactType.SetContact : ContactType.RisingEdge;
+                case ContactType.XIF:
+                    contact.ContactType = _toggleForward ? ContactType.XOP : ContactType.XIP;
                     break;
-                case ContactType.SetContact:
-                    contact.ContactType = _toggleForward ? ContactType.ResetContact : ContactType.FallingEdgeTrigger;
+                case ContactType.XOP:
+                    contact.ContactType = _toggleForward ? ContactType.XOF : ContactType.XIF;
                     break;
-                case ContactType.ResetContact:
-                    contact.ContactType = _toggleForward ? ContactType.NormallyOpened : ContactType.SetContact;
+                case ContactType.XOF:
+                    contact.ContactType = _toggleForward ? ContactType.XIC : ContactType.XOP;
                     break;
             }
             return true;
@@ -134,13 +134,13 @@ namespace Jalvador.PlugIns.LadderEditor.Commands
         /// </summary>
         public bool VisitData(Data data)
         {
-            if (data.DataType == DataType.Move)
+            if (data.DataType == DataType.INP)
             {
-                data.DataType = DataType.MultiMove;
+                data.DataType = DataType.NIN;
             }
-            else if (data.DataType == DataType.MultiMove)
+            else if (data.DataType == DataType.NIN)
             {
-                data.DataType = DataType.Move;
+                data.DataType = DataType.INP;
             }
             return true;
         }

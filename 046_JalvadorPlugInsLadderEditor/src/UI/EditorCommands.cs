@@ -444,7 +444,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
     public String VisitBlock(Block block)
     {
       // A structured-text block keeps the symbol as its code and skips the block-type lookup.
-      if (block.BlockType == BlockType.StructuredText)
+      if (block.BlockType == BlockType.Execute)
       {
         block.STCode = _symbol;
         return _symbol;
@@ -479,7 +479,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
       // an instance become generic and keep the instance name.
       if (!needInstance)
       {
-        block.BlockType = BlockType.Predefined;
+        block.BlockType = BlockType.Function;
         block.Type = blockType;
         block.BlockIOs = blockIos;
         block.Instance = string.Empty;
@@ -487,7 +487,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
       }
       else
       {
-        block.BlockType = BlockType.Generic;
+        block.BlockType = BlockType.FunctionBlock;
         block.Type = blockType;
         block.BlockIOs = blockIos;
         block.Instance = instance;

@@ -21,9 +21,10 @@ namespace Jalvador.PlugIns.LadderEditor.UI
     using Jalvador.LadderEditorCore;
     using Jalvador.LadderEditorCore.Interfaces;
     using Jalvador.LadderEditorCore.Models;
+    using Program = Jalvador.LadderEditorCore.Models.Program;
 
     using Jalvador.SharedLibrary;
-    using Jalvador.SharedLibrary.TextEditing.Snippets;
+    using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
     public partial class FFLDEditor : UserControl, INotifyPropertyChanged, ILadderEditor, IItemDebugView, IItemEditor, IXmlSerializable
     {
@@ -907,7 +908,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
             // A new rung requested without a network is appended below the last network, or at
             // order 0 when there are none. With a network, it is inserted at that network's order,
             // not below it.
-            if (e.Mask == AddElementMask.NewRung)
+            if (e.Mask == AddElementMask.Network)
             {
                 int order;
                 if (e.Network == null)
@@ -1254,21 +1255,21 @@ namespace Jalvador.PlugIns.LadderEditor.UI
             }
 
             var pair = mi.DataContext as Tuple<ICellView, AddCellArgs>;
-            if (mask == AddElementMask.NewRung)
+            if (mask == AddElementMask.Network)
             {
                 // A new rung from the menu uses the network's Row as the insert order and goes
                 // above it (insertBelow false).
                 this.InsertNetwork(pair.Item2.Network.Row, false);
             }
-            else if (mask == AddElementMask.Remove)
+            else if (mask == AddElementMask.RemoveAfter)
             {
                 this.DeleteCells(pair.Item1, pair.Item2);
             }
-            else if (mask == AddElementMask.SetBranchStartPoint)
+            else if (mask == AddElementMask.StartBranch)
             {
                 this.SetBindingBranchStartPoint(pair.Item1);
             }
-            else if (mask == AddElementMask.Paste)
+            else if (mask == AddElementMask.PasteFromClipboard)
             {
                 this.Paste(pair.Item1, pair.Item2.ConnectionPointIndex);
             }
@@ -1285,7 +1286,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
             AddElementMask? mask = e.Parameter as AddElementMask?;
             // Paste is offered only while the clipboard holds data in this editor's format. Every
             // other mask is always enabled.
-            if (mask.HasValue && mask.Value == AddElementMask.Paste)
+            if (mask.HasValue && mask.Value == AddElementMask.PasteFromClipboard)
             {
                 e.CanExecute = Clipboard.ContainsData("K5CF_FFLD");
             }
@@ -1351,7 +1352,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
                 }
                 // SetBranchStartPoint adds a second item, keyed by the bare mask name, next to any
                 // "Add" item.
-                if (mask == AddElementMask.SetBranchStartPoint)
+                if (mask == AddElementMask.StartBranch)
                 {
                     var branchItem = this.Resources[mask.ToString()] as MenuItem;
                     if (branchItem != null)

@@ -31,6 +31,15 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             RaiseEvents();
         }
 
+        /// <summary>
+        /// Errors of a configuration element are found again by every check, so they can be
+        /// cleared.
+        /// </summary>
+        public ErrorEntry RaiseError(string message, LogMessageType type)
+        {
+            return RaiseError(message, type, true);
+        }
+
         public virtual T Save()
         {
             // Saving clears the modified flag and returns the stored config as is.

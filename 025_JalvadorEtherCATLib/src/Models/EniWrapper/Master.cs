@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using Jalvador.BaseLib;
+using Jalvador.SharedLibrary;
 using Jalvador.EtherCATLib.ENI;
 using Jalvador.SharedLibrary.TextEditing;
 

@@ -119,7 +119,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 if (index != 0) {
                     if (PreviousDevice == null) {
                         RaiseError(String.Format(Localizable.StrDeviceAtPosition_0_NotConnectedToAPreviousDeviceOnTheNetwork_, index), 
-                            LogMessageType.ERROR);
+                            LogMessageType.Error);
                     }
 
                    
@@ -127,7 +127,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                     // unattached value ' ' both count as invalid.
                     if (PreviousPort != 'B' && PreviousPort != 'C' && PreviousPort != 'D') {
                         RaiseError(string.Format(Localizable.StrDeviceAtPosition_0_NotConnectedToAValidPortAtThePreviousDeviceOnTheNetwork_, index), 
-                            LogMessageType.ERROR);
+                            LogMessageType.Error);
                     }
                 }
 
@@ -137,7 +137,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                     if (o != this) {
                         if (o.PhysAddr == this.PhysAddr) {
                             RaiseError(String.Format(Localizable.StrDeviceAtPosition_0_HasTheSameConfiguedStationAddressOf_1_, _master.GetIndexOf(o), PhysAddr), 
-                               LogMessageType.ERROR);
+                               LogMessageType.Error);
                         }
                     }
                 }
@@ -156,11 +156,11 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                                     if (entry.Mapping == null)
                                     {
                                         RaiseError(Localizable.StrPDOObjectNotMappedToProcessVariable_,
-                                            LogMessageType.WARNING);
+                                            LogMessageType.Warning);
                                     }
                                     else if (!string.IsNullOrEmpty(entry.MappingError))
                                     {
-                                        RaiseError(entry.MappingError, LogMessageType.WARNING);
+                                        RaiseError(entry.MappingError, LogMessageType.Warning);
                                     }
                                 }
                             }
@@ -1068,7 +1068,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                             }
                             catch (Exception e)
                             {
-                                RaiseError(e.Message, LogMessageType.ERROR);
+                                RaiseError(e.Message, LogMessageType.Error);
                             }
                         }
                     }

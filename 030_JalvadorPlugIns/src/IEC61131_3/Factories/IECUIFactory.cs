@@ -3,7 +3,6 @@ using System;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Models;
-using Jalvador.PlugIns.IEC61131_3.Helpers;
 
 namespace Jalvador.PlugIns.IEC61131_3.Factories
 {

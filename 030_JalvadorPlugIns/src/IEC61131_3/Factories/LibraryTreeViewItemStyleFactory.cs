@@ -1,4 +1,3 @@
-using Jalvador.PlugIns.IEC61131_3.Helpers;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.UI;

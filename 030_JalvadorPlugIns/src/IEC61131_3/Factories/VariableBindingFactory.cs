@@ -8,6 +8,7 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
+using Global = Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Factories

@@ -9,19 +9,16 @@ using System.Text;
 using System.Threading;
 using System.ComponentModel;
 using Pelrorix.Windows.Controls;
-using Jalvador.PlugIns.IEC61131_3.Globals;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views;
-using Jalvador.QA;
 using System.Windows;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Interfaces;
 using System.Windows.Threading;
-using Jalvador.SharedLibrary.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.GlobalDataManager;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models

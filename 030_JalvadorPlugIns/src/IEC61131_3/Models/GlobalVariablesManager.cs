@@ -2,7 +2,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 {
     using Properties;
     using SharedLibrary;
-    using SharedLibrary.AttachedObject;
     using SharedLibrary.Global;
     using SharedLibrary.XSD;
     using System;

@@ -13,18 +13,13 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.PlugIns.IEC61131_3.Displays;
-using Jalvador.PlugIns.IEC61131_3.ExternalViewers;
 using Jalvador.PlugIns.IEC61131_3.Factories;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.Utility;
-using Jalvador.Aga.Controls.Tree;
 using Jalvador.PlugIns.IEC61131_3;
-using Jalvador.PlugIns.IEC61131_3.Editors.DocumentEditors;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

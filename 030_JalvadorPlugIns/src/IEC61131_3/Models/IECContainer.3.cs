@@ -14,16 +14,13 @@ using System.Text.RegularExpressions;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.GlobalDataManager;
-using Jalvador.SharedLibrary.ColumnDefinition;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 
-using Jalvador.CommunicationsLibrary.Data;
 using Jalvador.CommunicationsLibrary;
 
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Views;
-using Jalvador.PlugIns.IEC61131_3.Commands;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
 

@@ -13,10 +13,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
     using Jalvador.PlugIns.IEC61131_3;
     using Jalvador.PlugIns.IEC61131_3.NativeAPI;
-    using Jalvador.PlugIns.IEC61131_3.WCF;
     using Jalvador.PlugIns.IEC61131_3.Views;
     using Jalvador.PlugIns.IEC61131_3.Services;
-    using Jalvador.PlugIns.IEC61131_3.Utilities;
 
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.Global;

@@ -9,14 +9,10 @@ using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.IEC61131_3;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Microsoft.Win32;
-using Jalvador.Controls;
 using Jalvador.Themes;
-using Jalvador.PlugIns.IEC61131_3.Localization;
 using System.Text.RegularExpressions;
-using Jalvador.SharedLibrary.Windows;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
-using Jalvador.PlugIns.IEC61131_3.Utils;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

@@ -7,14 +7,11 @@ using System.Threading;
 using System.Windows;
 using Microsoft.Win32;
 using System.Windows.Controls;
-using Jalvador.ClassLibrary;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
-using Jalvador.PlugIns.IEC61131_3.DataObjects;
-using Jalvador.PlugIns.IEC61131_3.IECEditorModels;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using static Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv;
 using static Jalvador.PlugIns.IEC61131_3.Services.CopaSysMessage;
@@ -23,7 +20,6 @@ using CommandBarButton = Pelrorix.Windows.Controls.CommandBarButton;
 using CommandBarMenuItem = Pelrorix.Windows.Controls.CommandBarMenuItem;
 using Path = System.IO.Path;
 using ServiceManager = Jalvador.PlugIns.IEC61131_3.Services.ServiceManager;
-using Jalvador.SharedLibrary.MVVM;
 using MessageBox = Pelrorix.Windows.Controls.MessageBox;
 using Jalvador.CommunicationsLibrary;
 using System.Windows.Markup;
@@ -31,10 +27,6 @@ using System.Windows.Input;
 using System.ComponentModel.Design;
 using System.Windows.Threading;
 using Jalvador.PlugIns.IEC61131_3.Properties;
-using Jalvador.PlugIns.IEC61131_3.CompareEngine;
-using Jalvador.SharedLibrary.IEC61131_3.Interfaces;
-using Jalvador.SharedLibrary.IEC61131_3.DataObjects;
-using Jalvador.SharedLibrary.IEC61131_3.IECEditorModels;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

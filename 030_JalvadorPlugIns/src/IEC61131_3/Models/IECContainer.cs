@@ -12,7 +12,7 @@ using Jalvador.Themes;
 using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.SharedLibrary;
 using System.ComponentModel;
-using Jalvador.SharedLibrary.GlobalDataManager;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 
 #pragma warning disable 612
 #pragma warning disable 618

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using Jalvador.PlugIns.IEC61131_3.DataTypes;
-using Jalvador.PlugIns.IEC61131_3.Models.IECTypeEditor;
 using Jalvador.PlugIns.IEC61131_3.Services;
-using Jalvador.PlugIns.IEC61131_3.Targets;
 using Jalvador.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models

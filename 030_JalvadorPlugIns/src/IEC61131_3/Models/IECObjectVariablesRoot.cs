@@ -1,4 +1,3 @@
-using Jalvador.PlugIns.IEC61131_3.Editors;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

@@ -5,7 +5,7 @@ using System.Text;
 using Jalvador.SharedLibrary;
 using System.Text.RegularExpressions;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.GlobalDataManager;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.BaseLib;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;

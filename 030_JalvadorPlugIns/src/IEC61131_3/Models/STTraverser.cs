@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Jalvador.PlugIns.IEC61131_3.STparserTypes;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.IEC61131_3.Editors;
 using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using ICSharpCode.AvalonEdit.Document;

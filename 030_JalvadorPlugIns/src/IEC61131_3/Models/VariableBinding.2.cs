@@ -3,7 +3,6 @@ using System.Windows;
 using Jalvador.PlugIns.IEC61131_3.Factories;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
-using SharedLibrary.Controllers.IEC.Profiles;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

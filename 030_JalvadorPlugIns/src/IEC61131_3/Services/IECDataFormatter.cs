@@ -6,6 +6,8 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Global;
+using Global = Jalvador.SharedLibrary.Global;
 
 namespace Jalvador.PlugIns.IEC61131_3.Services
 {

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using Jalvador.PlugIns.IEC61131_3.Models;
-using Jalvador.PlugIns.IEC61131_3.Models.STParser;
+using static Jalvador.PlugIns.IEC61131_3.Models.STParser;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;

@@ -16,7 +16,7 @@ using ICSharpCode.AvalonEdit.Search;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;

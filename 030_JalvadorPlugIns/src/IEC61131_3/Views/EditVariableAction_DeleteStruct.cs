@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.PlugIns.IEC61131_3.Models;
-using Jalvador.UserInterface.Services;
-using Jalvador.UserInterface.Themes;
-using Jalvador.UserInterface.ViewModels;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

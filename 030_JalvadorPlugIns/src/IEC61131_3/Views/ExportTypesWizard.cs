@@ -7,7 +7,6 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.IEC61131_3.Views.ImportExportTypes;
 using Jalvador.PlugIns.IEC61131_3.Services;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

@@ -4,7 +4,7 @@ using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Rendering;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

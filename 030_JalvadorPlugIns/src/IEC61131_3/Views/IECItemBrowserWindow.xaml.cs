@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

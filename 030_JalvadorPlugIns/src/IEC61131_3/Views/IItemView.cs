@@ -1,15 +1,13 @@
-using JalvadorCommunicationsLibrary.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using Jalvador.PlugIns.IEC61131_3.Models;
-using Jalvador.PlugIns.IEC61131_3.Views.Controls;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.SharedLibrary.ToolBox;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

@@ -5,9 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.SharedLibrary;
+using Global = Jalvador.SharedLibrary.Global;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

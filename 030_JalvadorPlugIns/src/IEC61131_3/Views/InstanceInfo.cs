@@ -7,9 +7,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 	using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 	using Jalvador.SharedLibrary;
 	using Jalvador.SharedLibrary.Interfaces;
-	using Jalvador.SharedLibrary.K5_Wrapper;
-	using Jalvador.SharedLibrary.Languages;
-	using Jalvador.SharedLibrary.Types;
 
 	public class InstanceInfo
 	{

@@ -23,7 +23,7 @@ using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

@@ -7,23 +7,20 @@ using System.Collections;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using Jalvador.PlugIns.IEC61131_3.Controls;
 
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using Jalvador.BaseLib.Unification;
 using Jalvador.MathLib.Expressions;
 using Jalvador.CommunicationsLibrary;
 
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Factories;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
-using Jalvador.PlugIns.IEC61131_3.ProgramEditors;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.ToolBox;
 
 using Endianess = Jalvador.MathLib.Expressions.Endianess;

@@ -1,4 +1,3 @@
-using Aga.Controls.Tree;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
@@ -18,12 +17,9 @@ using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CommandManagement;
-using Jalvador.SharedLibrary.Controls;
-using Jalvador.SharedLibrary.GlobalDataManager;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;
-using WpfNativeMessageBox;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

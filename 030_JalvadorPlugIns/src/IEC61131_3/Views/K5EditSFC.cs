@@ -16,7 +16,6 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Factories;
-using Jalvador.PlugIns.IEC61131_3.Manager;
 using Jalvador.PlugIns.IEC61131_3.Themes;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 

@@ -1,4 +1,3 @@
-using EditST;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -11,11 +10,8 @@ using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.IEC61131_3.Models.CodeElement;
 using Jalvador.SharedLibrary.ToolBox;
-using Jalvador.SharedLibrary.ProjectExplorer;
 using Jalvador.PlugIns.IEC61131_3.Properties;
-using Jalvador.SharedLibrary.Controls;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.PlugIns.IEC61131_3.Views.Common;
 using ICSharpCode.AvalonEdit.Document;
 using System.Windows.Threading;
 using Windows.Native;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
-using Jalvador.PlugIns.IEC61131_3.Commands;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties ;
 using Jalvador.PlugIns.IEC61131_3.Services;

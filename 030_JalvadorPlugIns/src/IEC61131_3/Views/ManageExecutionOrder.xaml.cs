@@ -3,7 +3,7 @@ using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

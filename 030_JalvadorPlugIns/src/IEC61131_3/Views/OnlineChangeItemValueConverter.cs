@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using Jalvador.BaseLib;
-using Jalvador.PlugIns.IEC61131_3.Models.ContainerTask;
+using static Jalvador.PlugIns.IEC61131_3.Models.ContainerTask;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;

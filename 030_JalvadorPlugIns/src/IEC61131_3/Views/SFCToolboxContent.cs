@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JalvadorMathLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.ToolBox;
 using Jalvador.PlugIns.IEC61131_3.Models;

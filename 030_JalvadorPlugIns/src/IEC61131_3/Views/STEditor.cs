@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Jalvador.Resources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.TextEditing;
@@ -22,10 +21,7 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using ICSharpCode.AvalonEdit.Rendering;
 using Jalvador.PlugIns.IEC61131_3.Models;
-using Jalvador.SharedLibrary.TextEditing.Decorators;
 using System.Windows.Threading;
-using Jalvador.SharedLibrary.TextEditing.AST;
-using Jalvador.SharedLibrary.TextEditing.Completion;
 using System.Windows.Media.Effects;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

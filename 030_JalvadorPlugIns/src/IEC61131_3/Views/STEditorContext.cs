@@ -1,4 +1,3 @@
-using AvalonDock;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
@@ -8,7 +7,6 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
-using Jalvador.PlugIns.IEC61131_3.Views.CustomEditors;
 using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
@@ -27,9 +25,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Jalvador.PlugIns.IEC61131_3.Models.AbstractSyntaxTree;
-using Jalvador.PlugIns.IEC61131_3.OnlineCommands;
-using Jalvador.JalvadorCommunicationsLibrary.MultiProtocol;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views

@@ -6,7 +6,7 @@ using ICSharpCode.AvalonEdit.CodeCompletion;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

@@ -517,7 +517,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
             {
                 int rowIndex = row.ContainerCollection.IndexOf(row);
                 RecipeBase startRow = row;
-                BaseItem valueItem = cellInfo.Column?.GetCellContent(row)?.DataContext as BaseItem;
+                RawValueBase valueItem = cellInfo.Column?.GetCellContent(row)?.DataContext as RawValueBase;
                 var nextValue = NextValueWithError(valueItem as RecipeValue, row);
                 if (nextValue == null && row != null)
                 {//cycle forward
@@ -551,7 +551,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                                 var o1 = recipeColumn.GetCellContent(row).FindVisualChild((obj, idx, usrData) =>
                                 {
                                     return (obj is TextBoxBase)
-                                        ? UIExtensions.TraverseTree.Stop
+                                        ? UIExtensions.TraverseTree.Match
                                         : UIExtensions.TraverseTree.Continue;
                                 }, null) as FrameworkElement;
                                 if (o1 != null)

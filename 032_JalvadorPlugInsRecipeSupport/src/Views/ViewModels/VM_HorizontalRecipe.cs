@@ -178,13 +178,13 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                 {
                     RecipeBase rbase = column.Recipe;
                     int index = rbase.GetIndex();
-                    if (e.ActiveArea == InsertItemControlBar.Area.Start)
+                    if (e.ActiveArea == InsertItemControlBar.Area.Near)
                     { // at start...
                         isRecipe = true;
                         intIndex = index;
                         e.Reject = false;
                     }
-                    else if (e.ActiveArea == InsertItemControlBar.Area.End && index < rbase.ContainerCollection.Count - 1)
+                    else if (e.ActiveArea == InsertItemControlBar.Area.Far && index < rbase.ContainerCollection.Count - 1)
                     { // in the middle of the row...
                         isRecipe = true;
                         intIndex = index + 1;
@@ -211,7 +211,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                 if (item != null)
                 {
                     var index = item.GetIndex();
-                    if (e.ActiveArea == InsertItemControlBar.Area.Start)
+                    if (e.ActiveArea == InsertItemControlBar.Area.Near)
                     { // at start...
                         // Logic:
                         // 1. Should not allow an attribute recipe before another...
@@ -224,7 +224,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                         intIndex = index;
                         e.Reject = false;
                     }
-                    else if (e.ActiveArea == InsertItemControlBar.Area.End && index < item.ContainerCollection.Count - 1)
+                    else if (e.ActiveArea == InsertItemControlBar.Area.Far && index < item.ContainerCollection.Count - 1)
                     { // at end...
                         var isAttribute = item.ContainerCollection[index].IsAttributeRecipe;
                         var nextIsAttribute = index < item.ContainerCollection.Count - 1

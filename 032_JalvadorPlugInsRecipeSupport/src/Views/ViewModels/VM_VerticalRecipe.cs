@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Jalvador.PlugIns.RecipeSupport.Controls;
 using Jalvador.PlugIns.RecipeSupport.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.DataGridTools;
@@ -265,7 +264,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
 					int filterIndex = recipe.GetIndex();
 					if (filterIndex >= 0)
 					{
-						if (e.ActiveArea == InsertItemControlBar.Area.Left)
+						if (e.ActiveArea == InsertItemControlBar.Area.Near)
 						{
 							// Inserting left of the first column, or next to an attribute recipe,
 							// permits an attribute; a regular recipe is blocked only when
@@ -277,7 +276,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
 							insertPos = filterIndex;
 							e.Reject = false;
 						}
-						else if (e.ActiveArea == InsertItemControlBar.Area.Right && filterIndex < recipe.ContainerCollection.Count - 1)
+						else if (e.ActiveArea == InsertItemControlBar.Area.Far && filterIndex < recipe.ContainerCollection.Count - 1)
 						{
 							bool canInsertLeftAttribute = recipe.ContainerCollection[filterIndex].IsAttributeRecipe;
 							// The bounds check repeats the branch condition, so the else value is
@@ -318,14 +317,14 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
 					// Ingredient
 					int filterIndex = ingredient.GetIndex();
 
-					if (e.ActiveArea == InsertItemControlBar.Area.Left)
+					if (e.ActiveArea == InsertItemControlBar.Area.Near)
 					{
 						// Ingredients have no attribute kind, so only regular inserts are offered.
 						canInsertRegular = true;
 						insertPos = filterIndex;
 						e.Reject = false;
 					}
-					else if (e.ActiveArea == InsertItemControlBar.Area.Right && filterIndex < ingredient.ContainerCollection.Count - 1)
+					else if (e.ActiveArea == InsertItemControlBar.Area.Far && filterIndex < ingredient.ContainerCollection.Count - 1)
 					{
 						canInsertRegular = true;
 						insertPos = filterIndex + 1;

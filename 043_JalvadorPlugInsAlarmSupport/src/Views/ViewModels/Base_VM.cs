@@ -234,7 +234,7 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
                                 var cellContent = dc.GetCellContent(startFrom) as DependencyObject;
                                 var vc = UIExtensions.FindVisualChild(cellContent, (obj, idx, usrData) =>
                                     {
-                                        return obj is TextBoxBase ? UIExtensions.TraverseTree.Deny : UIExtensions.TraverseTree.Skip;
+                                        return obj is TextBoxBase ? UIExtensions.TraverseTree.Match : UIExtensions.TraverseTree.Skip;
                                     }, null);
 
                                 var fe = vc as FrameworkElement;

@@ -10,13 +10,9 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.AlarmSupport.Undo;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.DataGridTools;
-using Jalvador.SharedLibrary.DataGridTools.InsertColumnControlBar;
-using Jalvador.SharedLibrary.DataGridTools.InsertItemControlBar;
-using Jalvador.SharedLibrary.DataGridTools.InsertRowControlBar;
-using Jalvador.SharedLibrary.DataGridTools.ReorderColumnControlBar;
-using Jalvador.SharedLibrary.DataGridTools.ReorderRowControlBar;
-using Jalvador.SharedLibrary.Utils;
-using JalvadorCommunicationsLibrary;
+using static Jalvador.SharedLibrary.DataGridTools.InsertColumnControlBar;
+using static Jalvador.SharedLibrary.DataGridTools.InsertItemControlBar;
+using static Jalvador.SharedLibrary.DataGridTools.InsertRowControlBar;
 using WpfMessageBox = Jalvador.SharedLibrary.MPMessageBox;
 
 namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
@@ -283,7 +279,7 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
             e.Reject = true;
             // Only a splitter between data-field columns allows an insert; the body and
             // non-value-set columns are rejected.
-            if (e.ActiveArea != Area.Body && e.ColumnSplitter >= 0)
+            if (e.ActiveArea != Area.Mid && e.ColumnSplitter >= 0)
             {
                 //  Was separated between two datafields, determin datfield index this way:
                 var referenceColumn = e.Column.Column as DataGridValueSetColumn;
@@ -294,8 +290,8 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
                     {
                         switch (e.ActiveArea)
                         {
-                            case Area.LeftSplitter:
-                            case Area.RightSplitter:
+                            case Area.Near:
+                            case Area.Far:
                                 canInsert = true;
                                 insertPos = index;
                                 e.Reject = false;
@@ -316,7 +312,7 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
             e.Reject = true;
             // Only a splitter between rows allows an insert. Above a row inserts at its index;
             // below inserts at index+1, except under the last row.
-            if (e.ActiveArea != Area.Body && e.RowSplitter >= 0)
+            if (e.ActiveArea != Area.Mid && e.RowSplitter >= 0)
             {
                 // Was separated between two datafields, determin datfield index this way:
                 var item = e.Row.Item as ValueSetBase;
@@ -325,12 +321,12 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
                     var index = item.GetIndex();
                     switch (e.ActiveArea)
                     {
-                        case Area.LeftSplitter:
+                        case Area.Near:
                             canInsert = true;
                             insertPos = index;
                             e.Reject = false;
                             break;
-                        case Area.RightSplitter:
+                        case Area.Far:
                             if (index < (item.ContainerCollection.Count - 1))
                             {
                                 canInsert = true;

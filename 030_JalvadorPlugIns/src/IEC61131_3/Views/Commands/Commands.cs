@@ -2,16 +2,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using IEC61131_3.Controls;
-using Jalvador.PlugIns.IEC61131_3.ExternalControls;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Themes;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
-using Jalvador.JalvadorMathLib.Editor;
-using Jalvador.Jalvador61691FBs;
-using Jalvador.XmlStructures.IEC1131;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Commands
 {

@@ -6,13 +6,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Jalvador.PlugIns.IEC61131_3.UI.Commands;
-using Jalvador.PlugIns.IEC61131_3.Commands;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Commands

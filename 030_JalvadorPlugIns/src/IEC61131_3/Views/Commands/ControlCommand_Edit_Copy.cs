@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Windows.Input;
-using Jalvador.PlugIns.IEC61131_3.UI.Commands;
-using Jalvador.PlugIns.IEC61131_3.Commands;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Commands

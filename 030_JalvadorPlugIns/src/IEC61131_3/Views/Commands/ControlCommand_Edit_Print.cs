@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using Jalvador.PlugIns.IEC61131_3.Properties;
-using Jalvador.PlugIns.IEC61131_3.Commands;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Commands

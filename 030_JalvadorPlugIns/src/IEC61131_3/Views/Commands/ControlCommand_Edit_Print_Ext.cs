@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using Jalvador.PlugIns.IEC61131_3.Properties;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.TextEditing;

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
 using Jalvador.PlugIns.IEC61131_3.Properties;
-using Jalvador.PlugIns.IEC61131_3.Commands;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.SharedLibrary.Themes;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Commands

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Input;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.Themes;
 

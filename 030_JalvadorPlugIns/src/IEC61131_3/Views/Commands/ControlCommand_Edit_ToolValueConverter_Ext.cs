@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Jalvador.PlugIns.IEC61131_3.Interfaces;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
-using Jalvador.SharedLibrary.Known;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.Themes;
 

@@ -7,11 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
-using JalvadorBase.UI;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Known;
+using Global = Jalvador.SharedLibrary.Global;
+using static Jalvador.SharedLibrary.Known;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.Themes;
 

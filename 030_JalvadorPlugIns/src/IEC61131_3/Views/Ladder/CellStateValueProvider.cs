@@ -5,7 +5,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 	using Jalvador.CommunicationsLibrary;
 	using Jalvador.PlugIns.IEC61131_3.Models;
 	using Jalvador.PlugIns.IEC61131_3.Services;
-	using Jalvador.PlugIns.IEC61131_3.SerialTypes;
 	using Jalvador.SharedLibrary;
 
 	/// <summary>

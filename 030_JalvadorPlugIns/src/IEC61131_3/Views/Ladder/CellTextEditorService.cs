@@ -10,13 +10,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 	using Jalvador.CustomControlsLib.ViewModels;
 	using Jalvador.LadderEditorCore.Interfaces;
 	using Jalvador.LadderEditorCore.Models;
-	using Jalvador.PlugIns.IEC61131_3.Interface.Model;
-	using Jalvador.PlugIns.IEC61131_3.Interface.ViewModel;
 	using Jalvador.PlugIns.IEC61131_3.Models;
 	using Jalvador.PlugIns.IEC61131_3.Properties;
 	using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
-	using Jalvador.PlugIns.IEC61131_3.Widgets;
-	using Jalvador.PlugIns.IEC61131_3.Widgets.ViewModels;
 	using Jalvador.SharedLibrary;
 
 	/// <summary>

@@ -6,23 +6,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors
 	using System.Windows.Controls;
 	using ICSharpCode.AvalonEdit;
 	using Jalvador.CommunicationsLibrary;
-	using Jalvador.LadderEditor;
-	using Jalvador.PlugIns.IEC61131_3.Interface.Model;
 	using Jalvador.PlugIns.IEC61131_3.Models;
-	using Jalvador.PlugIns.IEC61131_3.Models.SerialTypes;
 	using Jalvador.PlugIns.IEC61131_3.Properties;
 	using Jalvador.PlugIns.IEC61131_3.Services;
 	using Jalvador.PlugIns.IEC61131_3.ViewModels;
 	using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
-	using Jalvador.PlugIns.IEC61131_3.Views.Widgets;
-	using Jalvador.PlugIns.IEC61131_3.Widgets;
 	using Jalvador.SharedLibrary;
-	using Jalvador.SharedLibrary.Commands;
-	using Jalvador.SharedLibrary.ProjectItems;
-	using Jalvador.SharedLibrary.PropertyEditorsCore;
+	using static Jalvador.SharedLibrary.Commands;
 	using Jalvador.SharedLibrary.TextEditing;
-    using Jalvador.SharedLibrary.CustomControls;
-	using Jalvador.SharedLibrary.WpfClientTasks;
     using System.Linq;
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using Jalvador.PlugIns.IEC61131_3.Themes;
-using Jalvador.PlugIns.IEC61131_3.UI.Commands;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder.Commands

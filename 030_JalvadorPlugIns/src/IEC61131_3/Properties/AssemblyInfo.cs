@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// the IEC data formatter (internal) is tested directly
+[assembly: InternalsVisibleTo("IECProjectProvider.MPPlugIn.Tests")]

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using Jalvador.HMIComponents;
+using Xunit;
+
+namespace HMIComponents.Tests
+{
+    public class BindingAndActionTests
+    {
+        // The designer converts a control's binding between the stored (TGD) form and the
+        // expression the user edits.
+        [Fact]
+        public void BindingsConvertBetweenStoredAndExpressionForms()
+        {
+            var validator = new TGDValidator(null);
+            Assert.Equal("VR(10)", validator.MCSourceToExpression("VR:10"));
+            Assert.Equal("TABLE:5", validator.ExpressionToMCSource("TABLE(5)"));
+        }
+
+        // Device variable bindings take their names from the shared list of known device
+        // variables; only the writable ones can be set.
+        [Fact]
+        public void DeviceVariableBindingsFollowTheKnownList()
+        {
+            var output = MCSourceBase.FromExpression("DV_OUT(2)", 0);
+            Assert.IsType<MCSourceToDV_XXX>(output);
+            Assert.True(output.IsEditable);
+            Assert.Equal("DV_OUT(2)", output.TGDString);
+            Assert.False(MCSourceBase.FromExpression("DV_IN(2)", 0).IsEditable);
+        }
+
+        // A binding expression is writable when it names one target, maybe scaled by constants.
+        [Fact]
+        public void OnlyAssignableExpressionsAreWritable()
+        {
+            Assert.True(MCSourceBase.IsExpressionWritable("VR(1)*10"));
+            Assert.False(MCSourceBase.IsExpressionWritable("10"));
+            Assert.False(MCSourceBase.IsExpressionWritable("(VR(1)"));
+        }
+
+        // Event actions are stored in the design as TGD action strings, with their comment.
+        [Fact]
+        public void EventActionsSerialiseToTheirStoredForms()
+        {
+            Assert.Equal("Exec;VR(3)=5 ' set speed", EventActionBase.FromExpression("VR(3)=5 ' set speed", 0).TGDString);
+            var table = EventActionBase.FromExpression("TABLE(5, 7)", 0);
+            Assert.Equal("VS;TABLE:5;7", table.TGDString);
+            Assert.Equal("TABLE(5,7)", new TGDValidator(null).TGDActionToExpression(table.TGDString));
+        }
+
+        // An IF block left open is reported by the event's action list.
+        [Fact]
+        public void ActionListReportsUnclosedBlock()
+        {
+            var list = new EventActionList();
+            list.Actions.Add(EventActionBase.FromExpression("IF VR(1)=1 THEN", 0));
+            list.Actions.Add(EventActionBase.FromExpression("VR(3)=5", 0));
+            Assert.False(list.ValidateNodeData(null, "Button1", null));
+            Assert.Contains("Missing ENDIF statement", list.PrivateValidationErrors);
+        }
+
+        // A bracketed sub-expression ends at its closing bracket, and "$" starts a hexadecimal
+        // number, also at the end of the text.
+        [Fact]
+        public void ExpressionParserSplitsBracketsAndHexNumbers()
+        {
+            var parser = new ExpressionParser();
+            var tokens = new List<ExpressionParser.TokenType>();
+            var t = new ExpressionParser.Token();
+            const string s = "(1) + $1F";
+            for (int pos = 0; parser.NextToken(s, pos, s.Length, ref t) && !t.IsError; pos = t.Segment.start + t.Segment.length)
+                tokens.Add(t.TokenType);
+            Assert.Equal(new[] { ExpressionParser.TokenType.BracketExpr, ExpressionParser.TokenType.Add, ExpressionParser.TokenType.HexNum }, tokens.ToArray());
+        }
+    }
+}
