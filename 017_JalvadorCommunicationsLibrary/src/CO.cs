@@ -46,6 +46,18 @@ namespace Jalvador.CommunicationsLibrary
             REAL32Type = REAL32,
             REAL64Type = REAL64,
             OCTETSTRINGType = OCTET_STRING,
+            NMCY_BOOLEAN = BOOLEAN,
+            NMCY_BYTE = UNSIGNED8,
+            NMCY_INT8 = INTEGER8,
+            NMCY_INT16 = INTEGER16,
+            NMCY_UINT16 = UNSIGNED16,
+            NMCY_INT32 = INTEGER32,
+            NMCY_UINT32 = UNSIGNED32,
+            NMCY_INT64 = INTEGER64,
+            NMCY_UINT64 = UNSIGNED64,
+            NMCY_REAL32 = REAL32,
+            NMCY_REAL64 = REAL64,
+            NMCY_VISIBLE_STRING = VISIBLE_STRING,
         }
 
         private static bool IsString(DataType dataType)

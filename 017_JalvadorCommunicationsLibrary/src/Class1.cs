@@ -252,6 +252,11 @@ namespace Jalvador.CommunicationsLibrary
         /// Timed out
         /// </summary>
         Timeout = 0x02,
+
+        /// <summary>
+        /// Cancelled by the application layer (a device going offline or being reconfigured)
+        /// </summary>
+        Application = 0x04,
     }
 
     /// <summary>Type of port</summary>

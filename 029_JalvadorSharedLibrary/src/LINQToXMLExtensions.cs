@@ -33,7 +33,7 @@ namespace Jalvador.SharedLibrary
         
         #region XML to Attribute
 
-        public static T GetAttributeValueOrDefault<T>(this XElement element, XName name, T defaultValue)
+        public static T GetAttributeValueOrDefault<T>(this XElement element, XName name, T defaultValue = default(T))
         {
             if(null != element)
             {

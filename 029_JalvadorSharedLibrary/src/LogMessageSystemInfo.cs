@@ -27,6 +27,7 @@ namespace Jalvador.SharedLibrary
     /// The highest bit in use is 1024. A new flag should take the next power of two, 2048.
     /// </summary>
     RegionInfo              = 1024,
+    SystemStack             = 2048,
     /// <summary>
     /// A rule of the program's own data was broken: no system information is stored.
     /// </summary>

@@ -37,7 +37,9 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// An exception caught in managed code (031's sector reader): logged as an error.
     /// </summary>
-    ManagedCode = Error
+    ManagedCode = Error,
+    Fatal = CriticalError,
+    Information = Message
   }
 
 }

@@ -48,7 +48,7 @@ namespace Jalvador.RemoteDeviceLib.ViewModels
                 uint[] ipAddresses = new uint[32];
                 // If the query fails, the list holds one placeholder entry with an empty Id, and
                 // that entry is selected so something is shown.
-                if (!BellaDex.WinECAT.WinECAT.GetAdapterListWinpcap2(ref names, ref comments, ipAddresses, ref deviceType))
+                if (!BellaDex.WinECAT.WinECAT.GetAdapterListWinpcap2(out names, out comments, ipAddresses, out deviceType))
                 {
                     _interfaces.Add(new PCEcatAdapter()
                     {

@@ -115,7 +115,7 @@ namespace Jalvador.DrivesLib.Models
                     // Current is then undefined for the extra alarms, so the descriptor order must
                     // line up.
                     using (var iter = alarms.GetEnumerator()) 
-                    using (var iterSub = hasCurrentSubParams ? currentSubParams.GetEnumerator() : null)
+                    using (var iterSub = hasCurrentSubParams ? ((IEnumerable<deviceParameter_t>)currentSubParams).GetEnumerator() : null)
                     {
                         while (iter.MoveNext())
                         {
@@ -427,7 +427,7 @@ namespace Jalvador.DrivesLib.Models
                 CancelableOperation.Progress.LogMessage(Localizable.StrClearingAlarmsHistory_);
                 _clearAlarmLogCmd.Execute("1", oc);
                 ReadAlarmLog(oc);
-            }, new SimpleCommunicationsContext(), cancelPollDelayMS:500);
+            }, new SimpleCommunicationsContext(), 500);
         }
         public virtual void ClearCurrentAlarm(Alarm currentAlarm, bool updateState = true)
         {
@@ -450,7 +450,7 @@ namespace Jalvador.DrivesLib.Models
                 _clearCurrentAlarmCmd.Execute("1", oc);
                 if (updateState == true)
                     ReadCurrentAlarms(oc);
-            }, new SimpleCommunicationsContext(), cancelPollDelayMS: 500);
+            }, new SimpleCommunicationsContext(), 500);
             // Raised after ExecuteInThread returns, even when updateState is false and no reread
             // happened.
             if (AlarmCleared != null)

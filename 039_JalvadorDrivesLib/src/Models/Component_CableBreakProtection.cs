@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Jalvador.DrivesLib.Properties;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 
 namespace Jalvador.DrivesLib.Models
 {

@@ -183,7 +183,7 @@ namespace Jalvador.DrivesLib.Models
                     }
                     CancelableOperation.Progress.LogMessage(Localizable.StrClearEncoderErrors_);
                     _cmdClearEncoderErrors.Execute(ClearErrorValue, oc);
-                }, new SimpleCommunicationsContext(), cancelPollDelayMS: 500);
+                }, new SimpleCommunicationsContext(), 500);
                 // The success text is returned once ExecuteInThread returns. How a servo-on
                 // exception thrown inside the operation reaches the caller depends on
                 // CancelableOperation.
@@ -246,7 +246,7 @@ namespace Jalvador.DrivesLib.Models
                     }
                     CancelableOperation.Progress.LogMessage(Localizable.StrClearEncoderMultiTurnError_);
                     _cmdClearMultiTurn.Execute(ClearErrorValue, oc);
-                }, new SimpleCommunicationsContext(), cancelPollDelayMS: 500);
+                }, new SimpleCommunicationsContext(), 500);
                 return Localizable.StrAbsoluteEncoderMultiTurnReset;
             }
         }

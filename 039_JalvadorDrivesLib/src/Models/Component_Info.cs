@@ -1,4 +1,3 @@
-using Pelrorix.Windows.Controls.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Text;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DrivesLib.Models.Manager;
-using Jalvador.DrivesLib.Models.Protocol.EtherCAT;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.MathLib;
 using Jalvador.ProfilesLib.Views;

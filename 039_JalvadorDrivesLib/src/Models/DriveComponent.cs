@@ -22,6 +22,17 @@ namespace Jalvador.DrivesLib.Models
             _ioTimeout = ioTimeout;
             _asyncHelper = asyncHelper;
         }
+        /// <summary>
+        /// The parameter access levels a component is limited to; None: no limit.
+        /// </summary>
+        public enum ParameterLevels
+        {
+            None = 0,
+        }
+        protected DriveComponent(string title, Module module, ParameterLevels parameterLevels, SharedLibrary.AsyncActionHelper asyncHelper = null)
+            : this(title, module, 0, asyncHelper)
+        {
+        }
         public abstract T AcceptModuleVisitor<T>(IComponentVisitor<T> visitor);
         
         protected Module _module;

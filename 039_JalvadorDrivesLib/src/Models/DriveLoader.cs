@@ -39,7 +39,7 @@ namespace Jalvador.DrivesLib.Models
                     try
                     {
                         driveData_t driveData = null;
-                        driveDataHelper.Read(file, ref driveData);
+                        driveDataHelper.Read(file, out driveData);
                         // A vendor ID of zero marks a file that is not a usable drive description;
                         // it is skipped without an error.
                         if (driveData.vendorID == 0)
@@ -62,7 +62,7 @@ namespace Jalvador.DrivesLib.Models
                         try
                         {
                             deviceDataUpdate_t deviceUpdate = null;
-                            driveDataUpdateHelper.Read(file, ref deviceUpdate);
+                            driveDataUpdateHelper.Read(file, out deviceUpdate);
                             if (deviceUpdate.vendorID == 0)
                                 continue;
 

@@ -1,6 +1,6 @@
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using System;
 using System.Threading;
 using Jalvador.CommunicationsLibrary;

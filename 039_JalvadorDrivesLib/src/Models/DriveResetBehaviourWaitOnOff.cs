@@ -1,5 +1,5 @@
 using Jalvador.BaseLib;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using System;
 using Jalvador.CommunicationsLibrary;
 

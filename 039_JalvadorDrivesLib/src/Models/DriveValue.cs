@@ -15,7 +15,7 @@ namespace Jalvador.DrivesLib.Models
         public deviceParameter_t Info { get; protected set; }
         public IValue Value { get; protected set; }
 
-        public DriveValue(deviceParameter_t info, IValue value, DriveValueGroup group)
+        public DriveValue(deviceParameter_t info, IValue value, DriveValueGroup group = null)
             :base(info.number, info.name)
         {
             Group = group;

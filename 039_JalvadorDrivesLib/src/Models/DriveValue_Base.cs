@@ -123,7 +123,7 @@ namespace Jalvador.DrivesLib.Models
         private string _displayValue;
         private ValueState _valueState;
 
-        public DriveValue_Base(deviceParameter_t info, IEnumerable<ResourceManager> resourceManagers)
+        public DriveValue_Base(deviceParameter_t info, IEnumerable<ResourceManager> resourceManagers = null)
         {
             Info = info;
             // The listed data types always use the decimal formatter, whatever presentation is

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Properties;
-using Jalvador.MathLib.Converters;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.DrivesLib.Models

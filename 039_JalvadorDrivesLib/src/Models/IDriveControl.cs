@@ -1,7 +1,6 @@
 using System;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Utilities;
 
 namespace Jalvador.DrivesLib.Models
 {

@@ -12,7 +12,7 @@ namespace Jalvador.DrivesLib.Models
     {
         private string _value;
 
-        public ParameterValue_Direct(deviceParameter_t info, IEnumerable<ResourceManager> resourceManagers)
+        public ParameterValue_Direct(deviceParameter_t info, IEnumerable<ResourceManager> resourceManagers = null)
             : base(info, resourceManagers)
         {
         }

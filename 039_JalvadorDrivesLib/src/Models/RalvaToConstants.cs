@@ -22,6 +22,16 @@ namespace Jalvador.DrivesLib.Models
 		/// Value is changed e.g. updated but not sent the drive
 		/// </summary>
 		Modified,
+
+		// Other names the gateways' data links (008) use for the same states
+		Updating = Fetching,
+		Pending = Fetching,
+		Cached = Sync,
+		Loaded = Sync,
+		OK = Sync,
+		Valid = Sync,
+		Invalid = Unknown,
+		Error = Unknown,
 	}
 
 	/// <summary>
@@ -435,6 +445,7 @@ namespace Jalvador.DrivesLib.Models
 		/// 0x0231 write 0x1771 to restart device.
 		/// </summary>
 		SOFTWARE_RESET = 34,
+		Reset = SOFTWARE_RESET, // the name the gateways' drive controls (008) use
 		/// <summary>
 		/// ["0x030E","byte","RW","RW","8-bit Low","Enable/Disable of Scope"], */
 		/// </summary>

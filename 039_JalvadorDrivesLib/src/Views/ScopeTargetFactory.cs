@@ -1,5 +1,5 @@
 using Jalvador.BaseLib;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 

@@ -8,9 +8,9 @@ using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.ModbusLib.Models.Client;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Xml;
 using System.IO;
 using Jalvador.CommunicationsLibrary;
+using Command = Jalvador.DrivesLib.Models.Command;
 
 namespace Jalvador.RemoteDeviceLib.Models.Modbus
 {

@@ -12,7 +12,6 @@ using Jalvador.CommunicationsLibrary;
 using System.IO;
 using Jalvador.ModbusLib.Models.Client;
 using Jalvador.ModbusLib.Models.Core;
-using Jalvador.ModbusLib.Models.Messages;
 using Encoder = Jalvador.ModbusLib.Models.Core.Encoder;
 
 namespace Jalvador.RemoteDeviceLib.Models.Modbus

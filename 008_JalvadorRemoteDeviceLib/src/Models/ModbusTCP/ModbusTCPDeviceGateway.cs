@@ -11,7 +11,6 @@ using Jalvador.RemoteDeviceLib.Models.Modbus;
 using Jalvador.RemoteDeviceLib.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.SharedLibrary.Xml;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.RemoteDeviceLib.Models.ModbusTCP

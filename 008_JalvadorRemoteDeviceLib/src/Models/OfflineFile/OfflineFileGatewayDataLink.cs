@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 using Jalvador.DrivesLib.Models;
 using Jalvador.RemoteDeviceLib.Properties;
 using Jalvador.SharedLibrary;
@@ -281,6 +281,87 @@ namespace Jalvador.RemoteDeviceLib.Models.OfflineFile
         {
             if (!IsMediumAvailable)
                 throw new ApplicationException(Jalvador.DrivesLib.Properties.Localizable.StrCanNotWriteObjectsInThisNetworkState);
+        }
+
+        public void ReadObjectValue(DriveValue pn, ICommunicationsContext context)
+        {
+            if (pn.Value.Info.canOpenAddressInfo == null)
+                throw new ApplicationException(string.Format(Jalvador.DrivesLib.Properties.Localizable.StrMissingCoEConfigurationFor_0_, pn.DisplayName));
+
+            var address = pn.Value.Info.canOpenAddressInfo.index;
+            var subAddress = pn.Value.Info.canOpenAddressInfo.subIndex;
+            var dataType = DriveDataTypeToCoE(pn.Value.Info.dataType);
+
+            // Read the object
+            try
+            {
+                pn.Value.State = ValueState.Fetching;
+                pn.Value.RawValue = LowLevelRead(address, subAddress, dataType, context);
+                pn.Value.State = ValueState.Sync;
+
+                if (_readTracker != null)
+                    _readTracker.Timestamp();
+            }
+            catch (Exception ex)
+            {
+                pn.RaiseError(ex.Message);
+                pn.Value.State = ValueState.Unknown;
+            }
+        }
+
+        public void ReadMultipleValues(IEnumerable<DriveValue> pn, ICommunicationsContext context)
+        {
+            var valCount = pn.Count();
+            var address = new uint[valCount];
+            var subAddress = new uint[valCount];
+            var dataType = new DataType[valCount];
+
+            int index = 0;
+            foreach (var p in pn)
+            {
+                if (p.Info.canOpenAddressInfo == null)
+                    throw new ApplicationException(string.Format(Jalvador.DrivesLib.Properties.Localizable.StrMissingCoEConfigurationFor_0_, p.DisplayName));
+
+                address[index] = p.Info.canOpenAddressInfo.index;
+                subAddress[index] = p.Info.canOpenAddressInfo.subIndex;
+                dataType[index] = DriveDataTypeToCoE(p.Info.dataType);
+                p.Value.State = ValueState.Fetching;
+                index++;
+            }
+
+            try
+            {
+                var values = LowLevelMultipleRead(address, subAddress, dataType, context);
+
+                if (_readTracker != null)
+                    _readTracker.Timestamp();
+
+                index = 0;
+                foreach (var pl in pn)
+                {
+                    // An empty slot is a failed read of that object.
+                    if (!string.IsNullOrEmpty(values[index]))
+                    {
+                        pl.Value.RawValue = values[index];
+                        pl.Value.State = ValueState.Sync;
+                    }
+                    else
+                    {
+                        pl.RaiseError(Jalvador.DrivesLib.Properties.Localizable.StrFailedToReadValueFromDrive);
+                        pl.Value.State = ValueState.Unknown;
+                    }
+
+                    index++;
+                }
+            }
+            catch (Exception ex1)
+            {
+                foreach (var pl in pn)
+                {
+                    pl.RaiseError(ex1.Message);
+                    pl.Value.State = ValueState.Unknown;
+                }
+            }
         }
 
         public void WriteMultipleValues(IEnumerable<DriveValue> pn, ICommunicationsContext context)

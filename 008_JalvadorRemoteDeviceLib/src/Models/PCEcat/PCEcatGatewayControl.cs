@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
@@ -160,7 +161,7 @@ class PCEcatGatewayControl : IDriveControl
             _gateway = gateway;
             // The SDO channel is held until Dispose, so the stream must always be disposed or
             // later SDO users will wait forever.
-            _gateway.AcquireSdoChannel(context);
+            _gateway.AcquireSdoChannel(context, false);
             try
             {
                 // The pipe is given a fixed capacity of 261424 bytes for the whole segmented read.
@@ -278,8 +279,8 @@ class PCEcatGatewayControl : IDriveControl
             Thread.Sleep(3000);
 
             int size = 2;
-            byte[] data;
-            status = WinECAT.EcatReadEscMem(_gateway.Handle, 0, driveData._address, AL_STATUS_REGISTER_ADDR, ref size, out data);
+            byte[] data = new byte[size];
+            status = WinECAT.EcatReadEscMem(_gateway.Handle, 0, driveData._address, AL_STATUS_REGISTER_ADDR, ref size, ref data);
             if (status != 0) throw new ApplicationException(string.Format(Localizable.StrFailedToReadDrive_0_1_State, drive.ProductName, drive.DataLink.ConnectionInfo));
             // If the device did not reach bootstrap, the AL code is read to name the reason; if
             // that read also fails, a plain error is raised.
@@ -287,7 +288,7 @@ class PCEcatGatewayControl : IDriveControl
             {
                 ushort code = 0;
                 size = 2;
-                status = WinECAT.EcatReadEscMem(_gateway.Handle, 0, driveData._address, AL_CODE_REGISTER_ADDR, ref size, out data);
+                status = WinECAT.EcatReadEscMem(_gateway.Handle, 0, driveData._address, AL_CODE_REGISTER_ADDR, ref size, ref data);
                 if (status == 0)
                 {
                     code = BitConverter.ToUInt16(data, 0);
@@ -353,7 +354,7 @@ class PCEcatGatewayControl : IDriveControl
         {
             uint isOnline = 0;
             ushort wkc = 0;
-            int status = WinECAT.EcatIsSlaveOnline(_gateway.Handle, (ushort) address, out isOnline, out wkc);
+            int status = WinECAT.EcatIsSlaveOnline(_gateway.Handle, (ushort) address, ref isOnline, ref wkc);
             if (status != 0) break;
     
             onlineFlag = isOnline != 0;
@@ -375,7 +376,7 @@ class PCEcatGatewayControl : IDriveControl
             uint isOnline = 0;
             ushort wkc = 0;
 
-            int status = WinECAT.EcatIsSlaveOnline(_gateway.Handle, (ushort) address, out isOnline, out wkc);
+            int status = WinECAT.EcatIsSlaveOnline(_gateway.Handle, (ushort) address, ref isOnline, ref wkc);
             if (status != 0) break;
     
             onlineFlag = isOnline != 0;
@@ -442,7 +443,7 @@ class PCEcatGatewayControl : IDriveControl
                 uint bytesTransferred = 0;
                 uint templateType = 0;
 
-                if (WinECAT.FoEFileTransferStatus(_gateway.Handle, 0, address, out status, out error, out bytesTransferred, out templateType) != 0) throw new Exception("Failed to obtain FoE progres.");
+                if (WinECAT.FoEFileTransferStatus(_gateway.Handle, 0, address, ref status, ref error, ref bytesTransferred, ref templateType) != 0) throw new Exception("Failed to obtain FoE progres.");
                 context.CheckForCancelAndThrow();
 
                 // A status of zero ends the loop; a nonzero template type is treated as a failed
@@ -509,7 +510,7 @@ class PCEcatGatewayControl : IDriveControl
                 uint bytesTransferred = 0;
                 uint templateType = 0;
     
-                if (WinECAT.FoEFileTransferStatus(_gateway.Handle, 0, address, out _status, out error, out bytesTransferred, out templateType) != 0) throw new Exception("Failed to obtain FoE progres.");
+                if (WinECAT.FoEFileTransferStatus(_gateway.Handle, 0, address, ref _status, ref error, ref bytesTransferred, ref templateType) != 0) throw new Exception("Failed to obtain FoE progres.");
                 oc.CheckForCancelAndThrow();
 
                 regularFile = (_status != 0);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 using Jalvador.DrivesLib.Models;
 using Jalvador.RemoteDeviceLib.Properties;
 using Jalvador.SharedLibrary;

@@ -1,5 +1,5 @@
 using System.Xml.Linq;
-using Jalvador.DrivesLib.Models.Monitor;
+using static Jalvador.DrivesLib.Models.Monitor;
 using Jalvador.DrivesLib.Models.Tuning;
 using Jalvador.SharedLibrary;
 

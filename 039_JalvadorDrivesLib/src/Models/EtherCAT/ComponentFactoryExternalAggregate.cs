@@ -10,7 +10,7 @@ using Jalvador.SharedLibrary.XSD;
 using System.Windows;
 using Jalvador.DrivesLib.Models.EtherCAT.Architecture;
 using Jalvador.SharedLibrary.Com;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
 { 

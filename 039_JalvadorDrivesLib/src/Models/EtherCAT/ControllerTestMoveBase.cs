@@ -7,10 +7,9 @@ using d = Jalvador.CommunicationsLibrary;
 using m = Jalvador.MathLib;
 using static Jalvador.DrivesLib.Models.EtherCAT.Component_Encoder;
 using g = Jalvador.SharedLibrary.IGeneratedControllerHandle;
-using ethercat = JalvadorEtherCATLib;
 using System.Windows;
 using Jalvador.SharedLibrary.Com;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE.TokenNormal_t;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT

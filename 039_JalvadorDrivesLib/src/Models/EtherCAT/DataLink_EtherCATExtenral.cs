@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.XSD;
 using System.Windows;
 using Jalvador.CommunicationsLibrary;
@@ -120,14 +121,14 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                             // hold fewer values than fields.
                             if (varInfo.Item3 == DataType.STRING)
                             {
-                                if (CO.ExecuteCANOpenRead(ctrl.CommandQueue, moduleControl.Module.Slot, intelligentDevice.Address, varInfo.Item1, varInfo.Item2, 32, ref val, oc))
+                                if (CO.ExecuteCANOpenRead(ctrl.CommandQueue, moduleControl.Module.Slot, intelligentDevice.Address, varInfo.Item1, varInfo.Item2, 32, out val, oc))
                                 {
                                     results.Add(val);
                                 }
                             }
                             else
                             {
-                                if (CO.ExecuteCANOpenRead(ctrl.CommandQueue, moduleControl.Module.Slot, intelligentDevice.Address, varInfo.Item1, varInfo.Item2, varInfo.Item3, ref val, oc))
+                                if (CO.ExecuteCANOpenRead(ctrl.CommandQueue, moduleControl.Module.Slot, intelligentDevice.Address, varInfo.Item1, varInfo.Item2, varInfo.Item3, out val, oc))
                                 {
                                     results.Add(val);
                                 }

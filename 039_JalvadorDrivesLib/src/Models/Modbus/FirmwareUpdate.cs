@@ -34,7 +34,7 @@ namespace Jalvador.DrivesLib.Models.Modbus
         {
             for (int i = 0; i < byteCount / 2; i++)
             {
-                buffer[bufferOffset + i] = Encoder.Word(byteBuffer[byteOffset + 2 * i], byteBuffer[byteOffset + 2 * i + 1]);
+                buffer[bufferOffset + i] = Jalvador.ModbusLib.Models.Core.Encoder.Word(byteBuffer[byteOffset + 2 * i], byteBuffer[byteOffset + 2 * i + 1]);
             }
         }
 

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using Jalvador.BaseLib;
 using Jalvador.DrivesLib.Models;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.ProfilesLib.Views;
 using Jalvador.SharedLibrary;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using Jalvador.BaseLib;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 

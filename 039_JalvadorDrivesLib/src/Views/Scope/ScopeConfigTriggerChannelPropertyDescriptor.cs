@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.DrivesLib.Properties;
 
 namespace Jalvador.DrivesLib.Views.Scope

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.MathLib;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Views;

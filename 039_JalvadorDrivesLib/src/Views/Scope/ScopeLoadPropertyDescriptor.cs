@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using Jalvador.BaseLib;
-using Jalvador.DrivesLib.Models.Component_Scope;
+using static Jalvador.DrivesLib.Models.Component_Scope;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 

@@ -3,7 +3,6 @@ using System.Windows;
 
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Themes.Modules;
 
 namespace Jalvador.DrivesLib.Models.Functions.SwitchTuningMode
 {

@@ -477,7 +477,7 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 				catch (Exception)
 				{
 				}
-				MPMessageBox.Show(MPMessageBox.Outlook.MessageBoxCritical, 
+				MPMessageBox.Show(MPMessageBox.Outlook.Error, 
 					SharedLibrary.MPSingletons.MainWindow as System.Windows.Window,
 					Localizable.StrRestoreValuesFailure_BackupFile_+backupRemainsCopy,
 					e.Message,

@@ -8,7 +8,6 @@ namespace Jalvador.DrivesLib.Models.Parameters.Export
     using Models.Parameters.Export.Basic;
     using Models.Parameters.Export.XML;
     using SharedLibrary;
-    using Constants = SharedLibrary.Constants;
 
     /// <summary>
     /// Export wizard function. It reads the selected parameters from the drive, then writes either
