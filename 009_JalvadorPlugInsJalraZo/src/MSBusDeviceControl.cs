@@ -3,7 +3,7 @@ using Jalvador.SharedLibrary;
 namespace Jalvador.PlugIns.JalraZo
 {
     using Jalvador.CommunicationsLibrary;
-    using Jalvador.CommunicationsLibrary.MS_BUS;
+    using static Jalvador.CommunicationsLibrary.MS_BUS;
     using Jalvador.SharedLibrary.Functionalities;
     using Jalvador.SharedLibrary.Modules.Views;
     using System.Collections.Generic;

@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace Jalvador.PlugIns.JalraZo
 {
-    using CommunicationsLibrary.IOSPACE;
-    using CommunicationsLibrary.MS_BUS;
+    using static CommunicationsLibrary.IOSPACE;
+    using static CommunicationsLibrary.MS_BUS;
     using SharedLibrary;
 
     /// <summary>

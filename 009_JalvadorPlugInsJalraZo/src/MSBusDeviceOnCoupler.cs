@@ -8,8 +8,8 @@ namespace Jalvador.PlugIns.JalraZo
 
     using BaseLib;
     using CommunicationsLibrary;
-    using CommunicationsLibrary.IOSPACE;
-    using CommunicationsLibrary.MS_BUS;
+    using static CommunicationsLibrary.IOSPACE;
+    using static CommunicationsLibrary.MS_BUS;
     using DrivesLib.Views.FirmwareUpgrade;
     using SharedLibrary;
     using SharedLibrary.WPF;

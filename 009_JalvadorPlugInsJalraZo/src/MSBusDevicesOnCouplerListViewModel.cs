@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.MotionNetwork;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using MyView = Jalvador.PlugIns.JalraZo.MSBusDevicesListView;

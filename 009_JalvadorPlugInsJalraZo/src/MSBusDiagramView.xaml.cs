@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Jalvador.PlugIns.JalraZo
 {
-    using Jalvador.CommunicationsLibrary.MS_BUS;
+    using static Jalvador.CommunicationsLibrary.MS_BUS;
     using Jalvador.SharedLibrary;
     using System.Windows.Controls;
 

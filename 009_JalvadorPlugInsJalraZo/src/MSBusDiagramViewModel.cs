@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.MS_BUS;
+using static Jalvador.CommunicationsLibrary.MS_BUS;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.JalraZo

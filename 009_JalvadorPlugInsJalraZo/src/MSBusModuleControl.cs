@@ -11,7 +11,7 @@ namespace Jalvador.PlugIns.JalraZo
     using System.Text;
     using System.Text.RegularExpressions;
     using CommunicationsLibrary;
-    using CommunicationsLibrary.MS_BUS;
+    using static CommunicationsLibrary.MS_BUS;
     using SharedLibrary;
 
     /// <summary>

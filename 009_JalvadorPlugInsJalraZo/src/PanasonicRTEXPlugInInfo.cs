@@ -19,7 +19,7 @@ namespace Jalvador.PlugIns.JalraZo
                 Localizable.ResourceManager,
                 nameof(Localizable.PlugInFriendlyName),
                 nameof(Localizable.PlugInDescription),
-                getInstance: () => MSBusPlugIn.Instance)
+                instanceCreator: () => MSBusPlugIn.Instance)
         {
 
         }

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Jalvador.BaseLib;
-using Jalvador.Lib3D.Model.Joint;
+using static Jalvador.Lib3D.Model.Joint;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
-using RoboData;
+using static Jalvador.PlugIns.RoboTool.RoboData;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using Jalvador.SharedLibrary;
-using RoboData;
+using static Jalvador.PlugIns.RoboTool.RoboData;
 
 namespace Jalvador.PlugIns.RoboTool
 {

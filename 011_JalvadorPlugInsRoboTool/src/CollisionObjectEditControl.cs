@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using RoboData;
+using static Jalvador.PlugIns.RoboTool.RoboData;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary;
 using System.Windows.Controls;
-using RoboData;
+using static Jalvador.PlugIns.RoboTool.RoboData;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Linq;

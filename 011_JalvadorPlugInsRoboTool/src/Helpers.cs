@@ -1,7 +1,7 @@
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool;
-using Jalvador.PlugIns.RoboTool.RoboDataProviderN;
+using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Converters;
 using System.Windows;

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.ComponentModel;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
+using RD = Jalvador.PlugIns.RoboTool.RobotDef;
 using My = Jalvador.PlugIns.RoboTool.Robot6Axis;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -9,11 +9,8 @@ using System.Windows.Threading;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Hardware.Kinematics;
-using Jalvador.Math;
-using Jalvador.Plot;
-using Jalvador.Plot.Legacy;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.PlugIns.RoboTool
 {

@@ -19,7 +19,7 @@ namespace Jalvador.PlugIns.RoboTool
         private const string _extBAS = ".bas";
 
         public const string nameROBOT_DEFINITIONS = "ROBOT_DEFINITIONS";
-        public const ProgramType_t RemoteType = ProgramType_t.typeBASIC;
+        public const ProgramType_t RemoteType = ProgramType_t.basic;
 
         /// <summary>
         /// Created in the field initializer, so it exists before the static constructor sets

@@ -8,7 +8,6 @@ using Pelrorix.Windows.Controls;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.Plot.Legacy;
 using Jalvador.SharedLibrary;
 
 using Localizable = Jalvador.SharedLibrary.Properties.Localizable;

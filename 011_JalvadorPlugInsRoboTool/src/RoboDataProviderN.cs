@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.DataTypes;
 using Jalvador.CommunicationsLibrary.robo_data;
-using Jalvador.MathLibrary;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 

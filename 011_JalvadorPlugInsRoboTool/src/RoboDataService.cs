@@ -262,7 +262,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             using (var helper = MPSingletons.MainWindow.CreateProgramSectionEditHelper(
                        RobotDefinitionsProjectItemName,
-                       ProgramType_t.BASIC,
+                       ProgramType_t.basic,
                        ProgramSectionAccessMode.ReadOnly))
             {
                 if (helper != null)
@@ -279,7 +279,7 @@ namespace Jalvador.PlugIns.RoboTool
                         robots[i] =
                             new RobotDefinitionData(
                                 rr.robot_index,
-                                rr.kinematic_number,
+                                (int)rr.kinematic_number,
                                 rr.axes_infos.Select(a => a.mc_axis).ToArray(),
                                 rr.model_ref_name,
                                 rr.robot_name);

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Collections.Generic;
 using Jalvador.BaseLib;
 using TSL = Jalvador.SharedLibrary;
-using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
-using AD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef.AxisBase;
+using RD = Jalvador.PlugIns.RoboTool.RobotDef;
+using AD = Jalvador.PlugIns.RoboTool.RobotDef.AxisBase;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 

@@ -1009,7 +1009,7 @@ namespace Jalvador.PlugIns.RoboTool
 
 				}
 
-				public override void AddBASCommand(StringBuilder output)
+				internal override void AddBASCommand(StringBuilder output)
 				{
 					output.Append(Name);
 					output.Append(" = ");

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.robo_data;
-using Jalvador.PlugIns.RoboTool.RoboDataProviderN;
+using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.SharedLibrary;
-using Jalvador.JalvadorCore;
 
 namespace Jalvador.PlugIns.RoboTool
 {

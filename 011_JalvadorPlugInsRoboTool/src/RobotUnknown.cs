@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.robo_data;
-using Jalvador.PlugIns.RoboTool.RoboDataProviderN;
+using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.PlugIns.RoboTool.Properties;
-using Jalvador.JalvadorCore;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -1,4 +1,4 @@
-using RoboPreset;
+using static Jalvador.PlugIns.RoboTool.RoboPreset;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.BaseLib;
-using Jalvador.PlugIns.RoboTool.RoboDataProviderN;
+using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 
 namespace Jalvador.PlugIns.RoboTool
 {

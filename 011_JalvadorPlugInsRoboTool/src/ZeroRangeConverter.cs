@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Jalvador.BaseLib;
-using RoboData;
+using static Jalvador.PlugIns.RoboTool.RoboData;
 
 namespace Jalvador.PlugIns.RoboTool
 {

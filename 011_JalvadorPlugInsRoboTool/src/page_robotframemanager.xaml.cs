@@ -14,7 +14,6 @@ using Jalvador;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.CommunicationsLibrary.robo_data;
-using Jalvador.Media;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;

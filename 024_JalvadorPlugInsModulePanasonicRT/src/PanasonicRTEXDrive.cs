@@ -5,8 +5,8 @@ using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.PlugIns.ModulePanasonicRTEX
 {
-    using XSD;
-    using IOSPACE;
+    using SharedLibrary.XSD;
+    using static CommunicationsLibrary.IOSPACE;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.ModulePanasonicRTEX.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.DiagramWiringAdorner;
+using static Jalvador.SharedLibrary.DiagramWiringAdorner;
 
 namespace Jalvador.PlugIns.ModulePanasonicRTEX
 {
@@ -44,7 +44,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 		/// <param name="childrenNeedInit">Out argument specifying if children need initialization. After return, call child.Initialize()</param>
 		/// <param name="context">The communications context.</param>
 		/// <returns>False if the network could not be initialized, otherwise true.</returns>
-		protected override bool InitializeCore(bool remote, bool force, out bool childrenNeedInit, ICommunicationsContext context)
+		protected override bool InitializeCore(bool remote, bool force, ref bool childrenNeedInit, ICommunicationsContext context)
 		{
 			childrenNeedInit = false;
 
