@@ -409,7 +409,10 @@ namespace Jalvador.CommunicationsLibrary
         DEFAULT = internalStorage,
         Internal = internalStorage,
         PROGRAM_INTERNAL = internalStorage,
-        SD_Card = sdcardStorage
+        SD_Card = sdcardStorage,
+
+        /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
+        None = -1
     };
 
     /// <summary>Type of file to download</summary>

@@ -9,6 +9,7 @@ namespace Jalvador.SharedLibrary
         Left,
         Bottom,
         Right,
-        TabbedDocument
+        TabbedDocument,
+        Floating
     }
 }

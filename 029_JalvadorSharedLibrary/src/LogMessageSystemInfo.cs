@@ -31,6 +31,12 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// A rule of the program's own data was broken: no system information is stored.
     /// </summary>
-    BusinessLogic           = None
+    BusinessLogic           = None,
+    /// <summary>
+    /// Every section; AllNonSensitive leaves out the environment variables, which may hold
+    /// private data.
+    /// </summary>
+    All                     = 2047,
+    AllNonSensitive         = All & ~EnvironmentVariables
   }
 }

@@ -39,7 +39,15 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     ManagedCode = Error,
     Fatal = CriticalError,
-    Information = Message
+    Information = Message,
+    /// <summary>
+    /// Logged while the program starts.
+    /// </summary>
+    Startup = CriticalError + 1,
+    /// <summary>
+    /// Logged as the program closes.
+    /// </summary>
+    Exit = CriticalError + 2
   }
 
 }

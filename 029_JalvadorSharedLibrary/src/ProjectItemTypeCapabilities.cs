@@ -43,6 +43,14 @@ namespace Jalvador.SharedLibrary
 		[EnumLocalization("CapabilityNativeTextEditor")]
 		CanUseNativeTextEditor = 0x1000,
 		[EnumLocalization("CapabilityHidden")]
-		Hidden = 0x2000
+		Hidden = 0x2000,
+		/// <summary>
+		/// Flags without a localized name of their own: the item can be read back from the
+		/// controller, sent to it, or named as a startup program; a collection holds other items.
+		/// </summary>
+		CanUpload = 0x4000,
+		CanDownload = 0x8000,
+		CanBeStartupProgram = 0x10000,
+		Collection = 0x20000
 	}
 }

@@ -9,6 +9,7 @@ namespace Jalvador.SharedLibrary
 	[Flags]
 	public enum StorageMask
 	{
+		None = 0x00,
 		internalStorage = 0x01,
 		sdcardStorage = 0x02,
 		all = 0x3

@@ -15,6 +15,7 @@ namespace Jalvador.SharedLibrary
 		None = 0x00000000,
     UpdateRemoteStates = 0x00000001,
 		SyncBack = 0x00000002,
-		CRCCheck = 0x00000004
+		CRCCheck = 0x00000004,
+		SuppressHalt = 0x00000008
 	}
 }

@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using Jalvador.BaseLib.Interfaces;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DataModel;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
@@ -16,6 +14,7 @@ using Jalvador.SharedLibrary.Themes;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
 using Jalvador.Themes;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 
 namespace Jalvador.MotionPerfect
 {
@@ -126,7 +125,7 @@ namespace Jalvador.MotionPerfect
                 // Initial read-only state comes from the ControllerTools access settings; it is
                 // then propagated to the tool by OnContextPropertyChanged.
                 Context.IsReadOnly = fac.IsSettingsChecked(fac.CreateToolName(),
-                                                           fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ControllerTools));
+                                                           fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
             }
 
             private void SetTitle()
@@ -189,7 +188,7 @@ namespace Jalvador.MotionPerfect
             private void FunctionalityConfigurationChangeHandler(object sender, FunctionalityConfigurationEventArgs e)
             {
                 var fac = sender as ToolFactory;
-                Context.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ControllerTools));
+                Context.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
             }
 
             /// <summary>
@@ -356,7 +355,7 @@ namespace Jalvador.MotionPerfect
         public class AnalogueIOToolFactory : ToolFactory<AnalogueIOControl>
         {
             public AnalogueIOToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.ControllerTools)
+                : base(defaultPosition, KnownFunctionalities.ReadOnly)
             {
                 RegisterFunctionality(CreateToolName(),
                                       StringTable.mhAnalogueIOStatus,

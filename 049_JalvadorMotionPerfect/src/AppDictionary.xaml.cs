@@ -1,6 +1,7 @@
 using System.Windows;
 using Jalvador.MotionPerfect.Themes;
 using Jalvador.Themes;
+using IconSet = Jalvador.MotionPerfect.Themes.IconSet;
 
 namespace Jalvador.MotionPerfect
 {

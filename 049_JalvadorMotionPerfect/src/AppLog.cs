@@ -8,6 +8,7 @@ using System.Linq;
 using System.Management;
 using System.Text;
 using Jalvador.SharedLibrary;
+using Jalvador.BaseLib;
 using Jalvador.Themes;
 
 namespace Jalvador.MotionPerfect
@@ -190,23 +191,23 @@ namespace Jalvador.MotionPerfect
             using (StreamWriter sw = new StreamWriter(file, false, Encoding.Unicode))
             {
                 WriteEnvironment(sw, "System", true);
-                WriteSystemInfo(sw, LogMessageSystemInfo.ALL);
+                WriteSystemInfo(sw, LogMessageSystemInfo.All);
             }
         }
 
         private static void WriteSystemInfo(StreamWriter sw, LogMessageSystemInfo sysInfo)
         {
-            if ((sysInfo & LogMessageSystemInfo.COMSchema) != 0) WriteConnectionInfo(sw, MPSingletons.Controller as Controller);
+            if ((sysInfo & LogMessageSystemInfo.ConnectionInfo) != 0) WriteConnectionInfo(sw, MPSingletons.Controller as Controller);
             if ((sysInfo & LogMessageSystemInfo.EnvironmentVariables) != 0) WriteEnvironmentVariables(sw);
-            if ((sysInfo & LogMessageSystemInfo.CPU) != 0) WriteCPUsInfo(sw);
-            if ((sysInfo & LogMessageSystemInfo.Memory) != 0) WriteMemotyInfo(sw);
-            if ((sysInfo & LogMessageSystemInfo.Display) != 0) WriteDisplayInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.CPUInfo) != 0) WriteCPUsInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.MemoryInfo) != 0) WriteMemotyInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.DisplayInfo) != 0) WriteDisplayInfo(sw);
             if ((sysInfo & LogMessageSystemInfo.GraphicsCard) != 0) WriteGraphicsCard(sw);
-            if ((sysInfo & LogMessageSystemInfo.Modules) != 0) WriteLoadedModules(sw);
-            if ((sysInfo & LogMessageSystemInfo.Plugins) != 0) WritePluginInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.LoadedModules) != 0) WriteLoadedModules(sw);
+            if ((sysInfo & LogMessageSystemInfo.PluginInfo) != 0) WritePluginInfo(sw);
             if ((sysInfo & LogMessageSystemInfo.ProcessInfo) != 0) WriteProcessInfo(sw);
-            if ((sysInfo & LogMessageSystemInfo.Regional) != 0) WriteOSLocaleInfo(sw);
-            if ((sysInfo & LogMessageSystemInfo.CurrentSkin) != 0) WriteSkinInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.RegionInfo) != 0) WriteOSLocaleInfo(sw);
+            if ((sysInfo & LogMessageSystemInfo.SkinInfo) != 0) WriteSkinInfo(sw);
         }
         #endregion
 

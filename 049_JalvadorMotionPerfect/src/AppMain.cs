@@ -206,7 +206,7 @@ namespace Jalvador.MotionPerfect
                         cbCustomizedMessageBox.Margin = new Thickness(6, 18, 6, 0);
 
                         a.Resources.MergedDictionaries.Add(new Jalvador.Themes.Theme());
-                        var dlgResult = MPMessageBox.Show(MPMessageBox.Outlook.NoIcon, null, strHeader, spContent,
+                        var dlgResult = MPMessageBox.Show(MPMessageBox.Outlook.Warning, null, strHeader, spContent,
                             new[] {Localizable.StrContinueAnyway, Localizable.StrCancel});
                         // This is read after the modal dialog closes. Opting out is saved
                         // whichever button was pressed.
@@ -216,7 +216,7 @@ namespace Jalvador.MotionPerfect
                             Settings.Default.Save();
                         }
 
-                        if (dlgResult != MPMessageBox.ResultCancel)
+                        if (dlgResult != Pelrorix.Windows.Controls.TaskDialogResult.Button2)
                         {
                             currDomain.SetData("continue_running", false);
                         }

@@ -235,7 +235,7 @@ namespace Jalvador.MotionPerfect
       UpdateNeedsRestartProperty();
 
       // Declining the restart leaves the dialog open with nothing saved.
-      if (NeedsRestart && (MPMessageBox.Show(MPMessageBox.Outlook.Inbox, this, LocalResources.StringTable.StrApplyAndRestart, LocalResources.StringTable.StrSoftwareWillBeRestartedToApplySettings, Pelrorix.Windows.Controls.TaskDialogButton.OKCancel, Pelrorix.Windows.Controls.TaskDialogResult.OK) != Pelrorix.Windows.Controls.TaskDialogResult.OK))
+      if (NeedsRestart && (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, LocalResources.StringTable.StrApplyAndRestart, LocalResources.StringTable.StrSoftwareWillBeRestartedToApplySettings, Pelrorix.Windows.Controls.TaskDialogButton.OKCancel, Pelrorix.Windows.Controls.TaskDialogResult.OK) != Pelrorix.Windows.Controls.TaskDialogResult.OK))
         return;
 
       if (ApplySettings())
@@ -269,7 +269,7 @@ namespace Jalvador.MotionPerfect
     void ButtonReset_Click(object sender, RoutedEventArgs e)
     {
       var dialog = new Pelrorix.Windows.Controls.TaskDialog();
-      MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Outbox);
+      MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
       dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
       dialog.TaskDialogWindow.ShowInTaskbar = false;
       dialog.Header = LocalResources.StringTable.MsgResetSettingsToDefaults;
@@ -277,7 +277,7 @@ namespace Jalvador.MotionPerfect
       dialog.TaskDialogButton = Pelrorix.Windows.Controls.TaskDialogButton.OKCancel;
 
       // Only Yes resets; No is the default button.
-      if (Pelrorix.Windows.Controls.TaskDialogResult.Yes == MPMessageBox.Show(MPMessageBox.Outlook.Outbox, this, LocalResources.StringTable.MsgResetSettingsToDefaults, LocalResources.StringTable.AskResetAllSettings, Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No))
+      if (Pelrorix.Windows.Controls.TaskDialogResult.Yes == MPMessageBox.Show(MPMessageBox.Outlook.Question, this, LocalResources.StringTable.MsgResetSettingsToDefaults, LocalResources.StringTable.AskResetAllSettings, Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No))
         ResetSettings();
     }
 

@@ -110,7 +110,7 @@ namespace Jalvador.MotionPerfect
 
         // For a non-current value, only the foreground override is cleared. The inlines and
         // tooltip keep their last content.
-        if (state != ToolValueState.valueCurrent)
+        if (state != ToolValueState.Normal)
         {
           tb.ClearValue(TextBlock.ForegroundProperty);
           return;

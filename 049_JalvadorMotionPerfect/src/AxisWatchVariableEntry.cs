@@ -1,7 +1,7 @@
 using System;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.BaseLib;
 
 namespace Jalvador.MotionPerfect

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using Jalvador.Profiles;
 using Jalvador.Themes;
 
 using Jalvador.SharedLibrary;
@@ -60,7 +59,7 @@ namespace Jalvador.MotionPerfect
 					}
 				}
 
-				if ( MPMessageBox.Show( MPMessageBox.Outlook.FindAndReplaceGreen , this , LocalResources.StringTable.TitleDeleteBackup , string.Format( LocalResources.StringTable.AskDeleteBackupsOlderThan_0 , oldestSelection.Time.ToString( LocalResources.StringTable.StrDateAndTimeFormat ) ) , TaskDialogButton.OKCancel , TaskDialogResult.Cancel , true ) != TaskDialogResult.OK )
+				if ( MPMessageBox.Show( MPMessageBox.Outlook.Question , this , LocalResources.StringTable.TitleDeleteBackup , string.Format( LocalResources.StringTable.AskDeleteBackupsOlderThan_0 , oldestSelection.Time.ToString( LocalResources.StringTable.StrDateAndTimeFormat ) ) , TaskDialogButton.OKCancel , TaskDialogResult.Cancel , true ) != TaskDialogResult.OK )
 					return;
 
 				try
@@ -91,7 +90,7 @@ namespace Jalvador.MotionPerfect
 
 		private void Cmd_DeleteSelected_Execute( object sender , ExecutedRoutedEventArgs e )
 		{
-			if ( MPMessageBox.Show( MPMessageBox.Outlook.FindAndReplaceGreen , this , LocalResources.StringTable.TitleDeleteBackup , LocalResources.StringTable.AskDeleteSelectedBackups , TaskDialogButton.OKCancel , TaskDialogResult.Cancel , true ) != TaskDialogResult.OK )
+			if ( MPMessageBox.Show( MPMessageBox.Outlook.Question , this , LocalResources.StringTable.TitleDeleteBackup , LocalResources.StringTable.AskDeleteSelectedBackups , TaskDialogButton.OKCancel , TaskDialogResult.Cancel , true ) != TaskDialogResult.OK )
 				return;
 
 			CancelableOperation.ExecuteInUIContext( delegate ( CommunicationsLibrary.ICommunicationsContext oc )
@@ -399,9 +398,9 @@ namespace Jalvador.MotionPerfect
 				ProjectLoadError = string.Empty;
 
 				string projFilePath = string.Empty;
-				// FolderContent.None means the backup folder has no project content. A folder with
+				// FolderContent.Unknown means the backup folder has no project content. A folder with
 				// content but no project file path shows no preview and no error.
-				if(_pm.FolderContainsProjectOfType(backupPath , out projFilePath ) == FolderContent.None  )
+				if(_pm.FolderContainsProjectOfType(backupPath , out projFilePath ) == FolderContent.Unknown  )
 				{
 					ProjectLoadError = LocalResources.StringTable.StrBackupMissingFromDisk;
 				}
@@ -411,7 +410,7 @@ namespace Jalvador.MotionPerfect
 					{
 						try
 						{
-							SelectedProject = _pm.ReadProject( projFilePath , ProjectComponent.Profile );
+							SelectedProject = _pm.ReadProject( projFilePath , ProjectComponent.ProjectFile );
 						}
 						catch ( Exception e )
 						{

@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
-using Jalvador.MotionPerfect.Commands;
 
 namespace Jalvador.MotionPerfect
 {

@@ -454,7 +454,7 @@ namespace Jalvador.MotionPerfect
 
               // Storage names match case-insensitively; anything that is not "SD" is treated as
               // RAM.
-              var storage = ("SD".Equals(groups["storage"].Value, StringComparison.InvariantCultureIgnoreCase)) ? ProgramStorage_t.Storage_SD : ProgramStorage_t.Storage_Ram;
+              var storage = ("SD".Equals(groups["storage"].Value, StringComparison.InvariantCultureIgnoreCase)) ? ProgramStorage_t.sdcardStorage : ProgramStorage_t.internalStorage;
               var fileState = groups["state"].Value;
               var state = ControllerFileStateEventArgs.State.Unknown;
               // State names compare case-sensitively, so lower-case states match the pattern yet
@@ -485,7 +485,7 @@ namespace Jalvador.MotionPerfect
               var groups = m.Groups;
               var dirName = groups["file"].Value;
 
-              var storage = ("SD".Equals(groups["storage"].Value, StringComparison.InvariantCultureIgnoreCase)) ? ProgramStorage_t.Storage_SD : ProgramStorage_t.Storage_Ram;
+              var storage = ("SD".Equals(groups["storage"].Value, StringComparison.InvariantCultureIgnoreCase)) ? ProgramStorage_t.sdcardStorage : ProgramStorage_t.internalStorage;
               var dirState = groups["state"].Value;
               var state = ControllerDirectoryEventArgs.State.Unknown;
               switch (dirState)
@@ -549,7 +549,7 @@ namespace Jalvador.MotionPerfect
             else
             {
               Logger.LogMessage(
-                LogMessageType.Info,
+                LogMessageType.Message,
                 String.Format(StringTable.StrUnsupportedAXISMessageType_0_, g.Value)
                 );
             }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.MotionPerfect.Commands;
 using Jalvador.SharedLibrary;
 
 using static Jalvador.SharedLibrary.LogViewerTextBox;
@@ -36,7 +35,7 @@ namespace Jalvador.MotionPerfect
         void ChannelMonitor(object sender, JalvadorEventArgs e)
         {
             // Arrows mark direction: ◄ for traffic coming in, ► for traffic going out.
-            __Log.AsyncAppendMessage((e.eventDirection == ChannelDirection_t.In ? "◄" : "►") + e.eventString);
+            __Log.AsyncAppendMessage((e.eventDirection == ChannelDirection_t.ControllerToPc ? "◄" : "►") + e.eventString);
         }
 
         public string HelpKeyword { get { return "MotionPerfect/Terminal"; } }

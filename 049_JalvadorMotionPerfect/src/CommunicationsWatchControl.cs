@@ -15,7 +15,6 @@ namespace Jalvador.MotionPerfect
     using Jalvador.ProfilesLib.Views;
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.Functionalities;
-    using MyResources = Jalvador.MotionPerfect.Properties.Resources;
 
     /// <summary>
     /// Communications watch control that can be shown as communications watch.

@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using Jalvador.BaseLib;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Views;
-using MyResources = Jalvador.MotionPerfect.Properties.Resources;
 
 namespace Jalvador.MotionPerfect
 {

@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Views;
 using Jalvador.SharedLibrary;
-using MyResources = Jalvador.MotionPerfect.Properties.Resources;
-using MyLayoutResources = Jalvador.MotionPerfect.Properties.LayoutResources;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.BaseLib;
 

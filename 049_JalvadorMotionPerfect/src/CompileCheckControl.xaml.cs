@@ -182,7 +182,7 @@ namespace Jalvador.MotionPerfect
         public class CompileCheckToolFactory : ToolFactory<CompileCheckControl>
         {
             public CompileCheckToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.Undefined)
+                : base(defaultPosition, KnownFunctionalities.None)
             {
                 RegisterFunctionality(CreateToolName(), StringTable.TitleCompile_Check, StringTable.TitleCompile_Check, IconSet.CompileCheckTool, FunctionalityPath.Build);
             }
@@ -211,7 +211,7 @@ namespace Jalvador.MotionPerfect
 			get;
 		}
 
-		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockedBottom);
+		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
 
 		static CompileCheckControl()
 		{
@@ -303,7 +303,7 @@ namespace Jalvador.MotionPerfect
                 // compiledSize alone chooses the type: non-zero is a message, zero is an error.
                 if (compiledSize != 0)
                 {
-                    Type = CompileCheckEntryType.Information;
+                    Type = CompileCheckEntryType.Message;
                     Info = string.Format(StringTable.StrProgram_0_Compiled, programName);
                 }
                 else
@@ -458,7 +458,7 @@ namespace Jalvador.MotionPerfect
                         return (__btnWarnings.IsChecked == true);
                     case CompileCheckEntryType.Error:
                         return (__btnErrors.IsChecked == true);
-                    case CompileCheckEntryType.Information:
+                    case CompileCheckEntryType.Message:
                         return (__btnMessages.IsChecked == true);
                 }
             }

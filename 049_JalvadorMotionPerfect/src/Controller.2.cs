@@ -25,10 +25,10 @@ namespace Jalvador.MotionPerfect
         public static StorageMask GetStorageMask( Jalvador.CommunicationsLibrary.ProgramStorage_t storage )
         {
             // Any storage other than flash, not only the SD card, maps to the SD card mask.
-            if( storage != ProgramStorage_t.ProgramStorage_FLASH )
-                return StorageMask.SDCard;
+            if( storage != ProgramStorage_t.internalStorage )
+                return StorageMask.sdcardStorage;
             
-            return StorageMask.Flash;
+            return StorageMask.internalStorage;
         }
 
         #endregion
@@ -161,7 +161,7 @@ namespace Jalvador.MotionPerfect
             ExecuteDebugCommand
             (
                 prs,
-                DebugProgramCommandID.debugProgramRun,
+                DebugProgramCommandID.Run,
                 process,
                 ( oc ) =>
                 {
@@ -193,7 +193,7 @@ namespace Jalvador.MotionPerfect
             ExecuteDebugCommand
             (
                 prs,
-                DebugProgramCommandID.debugProgramStop,
+                DebugProgramCommandID.Stop,
                 process,
                 ( oc ) =>
                 {
@@ -244,7 +244,7 @@ namespace Jalvador.MotionPerfect
                     // Outside channel mode nothing is created and no error is raised.
                     if( IsInChannelMode )
                     {
-                        var storageMask = StorageMask.Flash;
+                        var storageMask = StorageMask.internalStorage;
 
                         using( BeginTransfer( name, true, storageMask ) )
                         {
@@ -287,7 +287,7 @@ namespace Jalvador.MotionPerfect
 
                             // A controller-side COPY is used only from flash to flash. Every other
                             // combination uploads the local file, which must therefore be given.
-                            if( targetStorage == ProgramStorage_t.ProgramStorage_FLASH && prs.Storage == ProgramStorage_t.ProgramStorage_FLASH )
+                            if( targetStorage == ProgramStorage_t.internalStorage && prs.Storage == ProgramStorage_t.internalStorage )
                             {
                                 CancelableOperation.Progress.LogMessage( String.Format( Jalvador.MotionPerfect.LocalResources.StringTable.MsgCopyingProgramX, copyName ) );
 
@@ -305,7 +305,7 @@ namespace Jalvador.MotionPerfect
                                 if (string.IsNullOrEmpty(localFile))
                                     throw new ArgumentException(nameof(localFile));
 
-                                this.TransferToControllerAndSync(localFile, copyName, prs.Type, targetStorage, ProgramDownloadType_t.ProgramDownload_Normal);
+                                this.TransferToControllerAndSync(localFile, copyName, prs.Type, targetStorage, ProgramDownloadType_t.remove);
                             }
                         }
                     }
@@ -390,17 +390,17 @@ namespace Jalvador.MotionPerfect
         {
             // A mask with both bits set matches both storages. Storages other than flash or the SD
             // card never match.
-            return ( ( mask & StorageMask.Flash ) == StorageMask.Flash && storage == ProgramStorage_t.ProgramStorage_FLASH ) ||
-                    ( ( mask & StorageMask.SDCard ) == StorageMask.SDCard && storage == ProgramStorage_t.ProgramStorage_SD_CARD );
+            return ( ( mask & StorageMask.internalStorage ) == StorageMask.internalStorage && storage == ProgramStorage_t.internalStorage ) ||
+                    ( ( mask & StorageMask.sdcardStorage ) == StorageMask.sdcardStorage && storage == ProgramStorage_t.sdcardStorage );
         }
 
         public static StorageMask ProgramStorageToMask( StorageMask currentMask, ProgramStorage_t storage )
         {
-            if( storage == ProgramStorage_t.ProgramStorage_FLASH )
-                currentMask |= StorageMask.Flash;
+            if( storage == ProgramStorage_t.internalStorage )
+                currentMask |= StorageMask.internalStorage;
 
-            if( storage == ProgramStorage_t.ProgramStorage_SD_CARD )
-                currentMask |= StorageMask.SDCard;
+            if( storage == ProgramStorage_t.sdcardStorage )
+                currentMask |= StorageMask.sdcardStorage;
 
             return currentMask;
         }
@@ -423,7 +423,7 @@ namespace Jalvador.MotionPerfect
             {
                 // When both bits are set, the containers are cleared wholesale. Otherwise only the
                 // items whose storage matches the mask are removed, one at a time.
-                if( ( mask & ( StorageMask.Flash | StorageMask.SDCard ) ) == ( StorageMask.Flash | StorageMask.SDCard ) )
+                if( ( mask & ( StorageMask.internalStorage | StorageMask.sdcardStorage ) ) == ( StorageMask.internalStorage | StorageMask.sdcardStorage ) )
                 {
                     if( !onlyUnknownItems )
                     {
@@ -489,7 +489,7 @@ namespace Jalvador.MotionPerfect
                     {
                         if( IsInChannelMode )
                         {
-                            if( ( mask & StorageMask.Flash ) == StorageMask.Flash )
+                            if( ( mask & StorageMask.internalStorage ) == StorageMask.internalStorage )
                             {
                                 CancelableOperation.Progress.LogMessage( Jalvador.MotionPerfect.LocalResources.StringTable.MsgRemovingAllPrograms );
 
@@ -501,7 +501,7 @@ namespace Jalvador.MotionPerfect
 
                             // The NEW command does not remove programs from SD card, so explicitly call DEL for them.
 
-                            if( ( mask & StorageMask.SDCard ) == StorageMask.SDCard )
+                            if( ( mask & StorageMask.sdcardStorage ) == StorageMask.sdcardStorage )
                             {
                                 // The SD card step is skipped silently when the card is
                                 // unsupported or absent.
@@ -555,7 +555,7 @@ namespace Jalvador.MotionPerfect
             return CancelableOperation
                     .ExecuteWithResultInThread
                     (
-                            ( oc ) => GetProcessList( oc, this.SupportsFeature( "PROCESS_X2_Supported" ) ? PROCESS.ProcessEntry.ExtendedProperty.Stack : PROCESS.ProcessEntry.ExtendedProperty.Standard ),
+                            ( oc ) => GetProcessList( oc, this.SupportsFeature( "PROCESS_X2_Supported" ) ? PROCESS.ProcessEntry.ExtendedProperty.MODULE_NAME : PROCESS.ProcessEntry.ExtendedProperty.NONE ),
                             new SimpleCommunicationsContext(),
                             _defaultUIDelay
                     )
@@ -567,7 +567,7 @@ namespace Jalvador.MotionPerfect
             PROCESS.ProcessEntry pe = CancelableOperation
                     .ExecuteWithResultInThread
                     (
-                            ( oc ) => GetProcessList( oc, this.SupportsFeature( "PROCESS_X2_Supported" ) ? PROCESS.ProcessEntry.ExtendedProperty.Stack : PROCESS.ProcessEntry.ExtendedProperty.Standard ),
+                            ( oc ) => GetProcessList( oc, this.SupportsFeature( "PROCESS_X2_Supported" ) ? PROCESS.ProcessEntry.ExtendedProperty.MODULE_NAME : PROCESS.ProcessEntry.ExtendedProperty.NONE ),
                             new SimpleCommunicationsContext(),
                             _defaultUIDelay
                     )
@@ -580,11 +580,11 @@ namespace Jalvador.MotionPerfect
                 {
                     // Stepped and breakpoint states count as running. Only waitingForInput sets
                     // the separate flag; any other status is treated as not running.
-                    bool isRunning = pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.running ||
-                                     pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.stepped ||
-                                     pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.breakpoint;
+                    bool isRunning = pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.RUNNING ||
+                                     pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.STEPPING ||
+                                     pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.SUSPENDED;
 
-                    bool waitingForInput = pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.waitingForInput;
+                    bool waitingForInput = pe.processStatus == PROCESS.ProcessEntry.ProcessStatus.SUSPEND;
 
                     RunningProcess running = new RunningProcess( rs, pe.processNumber, isRunning, waitingForInput, pe.programLineNumber, pe.moduleName );
 
@@ -609,7 +609,7 @@ namespace Jalvador.MotionPerfect
                 }
                 if( e._programError == 31 )
                 {
-                    Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
+                    Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
                 }
                 else
                 {
@@ -679,7 +679,7 @@ namespace Jalvador.MotionPerfect
                 case ProgramStateEvent.State.Update:
                     {
                         // Output the "Program Started Successfully Message" directly to avoid it getting duplicated.
-                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
+                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
 
                         RunningProcess rp = FindProcess( e._processID );
 
@@ -704,7 +704,7 @@ namespace Jalvador.MotionPerfect
                 case ProgramStateEvent.State.Stop:
                     {
                         // Output the "Program Stopped Message" directly to avoid it getting duplicated.
-                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
+                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
 
                         RunningProcess rp = FindProcess( e._processID );
 

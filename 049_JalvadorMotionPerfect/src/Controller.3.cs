@@ -112,7 +112,7 @@ namespace Jalvador.MotionPerfect
             var _prs = prs as ProgramRemoteState;
             _prs?.RaiseNotifyApplyCodeChangesEvent(this);
 
-            ExecuteDebugCommand(prs, DebugProgramCommandID.StepLine, process, oc =>
+            ExecuteDebugCommand(prs, DebugProgramCommandID.Step, process, oc =>
             {
                 var success = (process >= StaticData.Programs.FirstProcessIndex)
                     ? ProcessCommand<STEPLINE>.Execute(CommandQueue, prs.ItemName, process, oc)
@@ -143,7 +143,7 @@ namespace Jalvador.MotionPerfect
 
         internal void ProgramPause(ProgramRemoteState prs, int process)
         {
-            ExecuteDebugCommand(prs, DebugProgramCommandID.StepLine, process, oc =>
+            ExecuteDebugCommand(prs, DebugProgramCommandID.Step, process, oc =>
             {
                 var success = (process >= StaticData.Programs.FirstProcessIndex)
                     ? ProcessCommand<TRON>.Execute(CommandQueue, prs.ItemName, process, oc)
@@ -158,7 +158,7 @@ namespace Jalvador.MotionPerfect
         {
             prs.RaiseNotifyApplyCodeChangesEvent(this);
 
-            ExecuteDebugCommand(prs, DebugProgramCommandID.SetNextLine, process, oc =>
+            ExecuteDebugCommand(prs, DebugProgramCommandID.SetLine, process, oc =>
             {
                 var success = SETLINE.ExecuteSetNextLine(CommandQueue, process, line, oc);
 
@@ -173,7 +173,7 @@ namespace Jalvador.MotionPerfect
         {
             prs.RaiseNotifyApplyCodeChangesEvent(this);
 
-            ExecuteDebugCommand(prs, DebugProgramCommandID.SetNextLine, -1, oc =>
+            ExecuteDebugCommand(prs, DebugProgramCommandID.SetLine, -1, oc =>
             {
                 var success = SETLINE.ExecuteStartFromLine(CommandQueue, program, line, oc);
 
@@ -186,7 +186,7 @@ namespace Jalvador.MotionPerfect
 
         public void ProgramContinueRun(IProjectItemRemoteState prs, int process)
         {
-            ExecuteDebugCommand(prs, DebugProgramCommandID.ContinuteRun, process, oc =>
+            ExecuteDebugCommand(prs, DebugProgramCommandID.Run, process, oc =>
             {
                 var success = ProcessCommand<TROFF>.Execute(CommandQueue, prs.ItemName, process, oc);
 
@@ -198,7 +198,7 @@ namespace Jalvador.MotionPerfect
 
         public void UpdateControllerProgramList()
         {
-            UpdateControllerProgramList(StorageMask.Internal | StorageMask.SDCard);
+            UpdateControllerProgramList(StorageMask.internalStorage | StorageMask.sdcardStorage);
         }
 
         public void UpdateControllerProgramList(StorageMask mask)
@@ -213,7 +213,7 @@ namespace Jalvador.MotionPerfect
 
                 ClearRemoteItemsCore(true, mask);
 
-                if ((mask & StorageMask.Internal) == StorageMask.Internal)
+                if ((mask & StorageMask.internalStorage) == StorageMask.internalStorage)
                 {
                     if (IsDirectoryCorrupt())
                         RaiseControllerDirectoryCorrupted();
@@ -297,7 +297,7 @@ namespace Jalvador.MotionPerfect
                     itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.Internal));
                 }
 
-                if ((mask & StorageMask.SDCard) == StorageMask.SDCard)
+                if ((mask & StorageMask.sdcardStorage) == StorageMask.sdcardStorage)
                 {
                     if ((StaticData?.Memory.SupportsSDMemoryCard == true) && IsSDCardPresent)
                     {
@@ -325,7 +325,7 @@ namespace Jalvador.MotionPerfect
                                     var size = Int64.Parse(m.Groups["fs"].Value);
 
                                     var productDescriptor = (RegistryProjectItemDescriptors.GetDescriptorByExtension(Path.GetExtension(name)) as IProjectItemDescriptor)
-                                                            ?? UnknownProjectItemDescriptor.Instance(ProgramType_t.MemoryCard);
+                                                            ?? UnknownProjectItemDescriptor.Instance(ProgramType_t.invalid);
 
                                     name = productDescriptor.GetItemName(name);
 
@@ -339,7 +339,7 @@ namespace Jalvador.MotionPerfect
                                             if (_prs != null)
                                                 RemoveItemCore(_prs);
 
-                                            prs = RemoteStateBase.CreateRemoteState(this, name, productDescriptor, ProgramStorage_t.SD, size) as RemoteStateSDCard;
+                                            prs = RemoteStateBase.CreateRemoteState(this, name, productDescriptor, ProgramStorage_t.sdcardStorage, size) as RemoteStateSDCard;
 
                                             AddItemCore(prs);
                                         }
@@ -352,7 +352,7 @@ namespace Jalvador.MotionPerfect
                                         if (rs != null)
                                             RemoveItemCore(rs);
 
-                                        AddItemCore(RemoteStateBase.CreateRemoteState(this, name, productDescriptor, ProgramStorage_t.SD, size), true);
+                                        AddItemCore(RemoteStateBase.CreateRemoteState(this, name, productDescriptor, ProgramStorage_t.sdcardStorage, size), true);
                                     }
                                 }
                             }
@@ -361,7 +361,7 @@ namespace Jalvador.MotionPerfect
                         {
                             MainWindow.Window.ExecuteInUIContext(() =>
                             {
-                                MPMessageBox.Show(MPMessageBox.Outlook.Critical, MainWindow.Window, LocalResources.StringTable.StrErrorAccessingMemoryCard, string.Format(LocalResources.StringTable.StrThereWasAnErrorAccessingMemoryCard_0_, ex.Message), true);
+                                MPMessageBox.Show(MPMessageBox.Outlook.Error, MainWindow.Window, LocalResources.StringTable.StrErrorAccessingMemoryCard, string.Format(LocalResources.StringTable.StrThereWasAnErrorAccessingMemoryCard_0_, ex.Message), true);
                             });
                         }
                     }
@@ -369,7 +369,7 @@ namespace Jalvador.MotionPerfect
                 else
                 {
                     // keep sd card
-                    itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.SD));
+                    itemsToLeave.AddRange(RemoteStates.Where(rs => rs.Storage == ProgramStorage_t.sdcardStorage));
                 }
 
                 // remieves from SD card and internal memory, since these were lost
@@ -433,17 +433,17 @@ namespace Jalvador.MotionPerfect
         {
             List<PROCESS.ProcessEntry> processes = null;
 
-            if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.StackLevel)
+            if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.CPU_TIME_AND_PERCENTAGE)
             {
                 if (!PROCESS.ExecuteExtended(CommandQueue, out processes, context, PROCESS.X))
                     throw new ApplicationException(string.Format(LocalResources.StringTable.ErrGetProcessListErrorX, context.Error.ErrorString));
             }
-            else if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.ErrorLine)
+            else if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.CPU_TIME_PERCENTAGE_AND_CORE)
             {
                 if (!PROCESS.ExecuteExtended(CommandQueue, out processes, context, PROCESS.X1))
                     throw new ApplicationException(string.Format(LocalResources.StringTable.ErrGetProcessListErrorX, context.Error.ErrorString));
             }
-            else if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.LocalLevel)
+            else if (propertiesToUpdate == PROCESS.ProcessEntry.ExtendedProperty.MODULE_NAME)
             {
                 if (!PROCESS.ExecuteExtended(CommandQueue, out processes, context, PROCESS.X2))
                     throw new ApplicationException(string.Format(LocalResources.StringTable.ErrGetProcessListErrorX, context.Error.ErrorString));
@@ -461,8 +461,8 @@ namespace Jalvador.MotionPerfect
         {
             var processes = CancelableOperation.ExecuteWithResultInThread(
                 oc => GetProcessList(oc, this.SupportsFeature("PROCESS_X2_Supported")
-                    ? PROCESS.ProcessEntry.ExtendedProperty.LocalLevel
-                    : PROCESS.ProcessEntry.ExtendedProperty.None), new SimpleCommunicationsContext(), _defaultUIDelay);
+                    ? PROCESS.ProcessEntry.ExtendedProperty.MODULE_NAME
+                    : PROCESS.ProcessEntry.ExtendedProperty.NONE), new SimpleCommunicationsContext(), _defaultUIDelay);
 
             // update local objects, raise ui events
             CancelableOperation.ExecuteInUIContext(ui =>
@@ -471,11 +471,11 @@ namespace Jalvador.MotionPerfect
                 {
                     if (!string.IsNullOrEmpty(p.programName))
                     {
-                        var isPausedState = p.processStatus == PROCESS.ProcessEntry.ProcessStatus.Paused_running_or_single_step_break ||
-                                            p.processStatus == PROCESS.ProcessEntry.ProcessStatus.Paused_wait_statement ||
-                                            p.processStatus == PROCESS.ProcessEntry.ProcessStatus.Paused_on_breakpoint;
+                        var isPausedState = p.processStatus == PROCESS.ProcessEntry.ProcessStatus.PAUSED ||
+                                            p.processStatus == PROCESS.ProcessEntry.ProcessStatus.SLEEPING ||
+                                            p.processStatus == PROCESS.ProcessEntry.ProcessStatus.SUSPENDED;
 
-                        var isErrorState = p.processStatus == PROCESS.ProcessEntry.ProcessStatus.Stopped_on_error;
+                        var isErrorState = p.processStatus == PROCESS.ProcessEntry.ProcessStatus.Errorstopped;
 
                         var runningProcess = FindProcess(p.processNumber);
                         if (runningProcess != null)

@@ -15,6 +15,7 @@ using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
 using System.Windows.Forms;
 using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+using ProgramEntry = Jalvador.CommunicationsLibrary.ProgramProtocol.ProgramEntry;
 using System.Windows;
 using System.Runtime.CompilerServices;
 
@@ -217,7 +218,7 @@ namespace Jalvador.MotionPerfect
 
                         if (motionstop)
                         {
-                            if (!AMC.RAPIDSTOP.Execute(CommandQueue, AMC.RAPIDSTOP.Mode_t.Enabled, oc))
+                            if (!AMC.RAPIDSTOP.Execute(CommandQueue, AMC.RAPIDSTOP.Mode_t.MTYPEOnly, oc))
                                 throw new ApplicationException(
                                    string.Format(LocalResources.StringTable.ErrControllerRunCommandXErrorY,
                                        "RAPIDSTOP", oc.Error.ErrorString));
@@ -245,7 +246,7 @@ namespace Jalvador.MotionPerfect
 
             if (StaticData.Memory != null &&
                 StaticData.Memory.SupportsSDMemoryCard)
-                return itemsToCheck.Any(i => i.programStorage == ProgramStorage_t.SD);
+                return itemsToCheck.Any(i => i.programStorage == ProgramStorage_t.sdcardStorage);
             return false;
         }
 
@@ -333,7 +334,7 @@ namespace Jalvador.MotionPerfect
                                 else return false;
                             }
 
-                            if ((context.flags & TransferToControllerFlags.FlagCompareCRC) != 0)
+                            if ((context.flags & TransferToControllerFlags.SyncBack) != 0)
                             {
                                 // The comparison runs on a separate list of new entries, so its
                                 // success flags are read from transferredItemList rather than from
@@ -413,7 +414,7 @@ namespace Jalvador.MotionPerfect
             // The SuppressHalt flag is passed to BeginTransfer, together with the storage mask of
             // the item. The project check below runs inside this scope.
             using (BeginTransfer(null,
-                (context.flags & TransferToControllerFlags.SuppressHalt) != TransferToControllerFlags.FlagNone,
+                (context.flags & TransferToControllerFlags.SuppressHalt) != TransferToControllerFlags.None,
                 GetStorageMask(item.Storage)))
             {
                 if ((item.Project == null) || !item.Project.IsProject)
@@ -425,7 +426,7 @@ namespace Jalvador.MotionPerfect
                 };
 
                 bool skipTransfer = false;
-                if ((context.flags & TransferToControllerFlags.FlagSkipTransferIfSameAsController) != 0)
+                if ((context.flags & TransferToControllerFlags.CRCCheck) != 0)
                 {
                     ushort pcCRC = BitConverter.ToUInt16(
                         item.Descriptor.GetSerializedItemCRC(item.DisplayName, null,
@@ -448,7 +449,7 @@ namespace Jalvador.MotionPerfect
         public void TransferTmpFileToController(string pathSourceFile, string itemName, ProgramStorage_t dest)
         {
             TransferToController(pathSourceFile, itemName,
-                ProgramType_t.TMPFILE, dest, ProgramDownloadType_t.NoSpecialDownload);
+                ProgramType_t.tempFile, dest, ProgramDownloadType_t.remove);
         }
 
         /// <summary>
@@ -462,13 +463,13 @@ namespace Jalvador.MotionPerfect
                 new ProgramEntry(pathSourceFile, 0, itemName, itemType, dest, downloadType)
             };
 
-            TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.FlagNone, null);
+            TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.None, null);
             if (!TransferToController_Internal(pr, context))
                 throw new TransferToControllerException(Localizable.StrCannotUploadFileToTheController, context.error);
         }
 
         /// <summary>
-        /// Same as TransferToController, except that FlagCompareCRC makes mismatching files on the
+        /// Same as TransferToController, except that SyncBack makes mismatching files on the
         /// PC be replaced by the controller's copies.
         /// </summary>
         public void TransferToControllerAndSync(string pathSourceFile, string itemName, ProgramType_t itemType, ProgramStorage_t dest, ProgramDownloadType_t downloadType)
@@ -479,7 +480,7 @@ namespace Jalvador.MotionPerfect
             };
 
             TransferToControllerContext context = new TransferToControllerContext(
-                TransferToControllerFlags.FlagCompareCRC, null);
+                TransferToControllerFlags.SyncBack, null);
             if (!TransferToController_Internal(pr, context))
                 throw new TransferToControllerException(Localizable.StrCannotUploadFileToTheController, context.error);
         }

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+using ProgramEntry = Jalvador.CommunicationsLibrary.ProgramProtocol.ProgramEntry;
 using static Jalvador.CommunicationsLibrary.PRMBLK;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -34,14 +35,14 @@ namespace Jalvador.MotionPerfect
 		/// </summary>
 		public void SetProjectKey(string projectKey, PROJECT_ENCRYPTION.KeyType_t keyType)
 		{
-			if (keyType != PROJECT_ENCRYPTION.KeyType_t.Controller)
+			if (keyType != PROJECT_ENCRYPTION.KeyType_t.ControllerKey)
 			{
-				if (keyType == PROJECT_ENCRYPTION.KeyType_t.OEM || keyType == PROJECT_ENCRYPTION.KeyType_t.User)
+				if (keyType == PROJECT_ENCRYPTION.KeyType_t.OemKey || keyType == PROJECT_ENCRYPTION.KeyType_t.UserKey)
 				{
 					if (!this.SupportsFeature("OemAndUserEncryption"))
 					{
 						throw new ApplicationException(string.Format(LocalResources.StringTable.StrOemAndUserEncryptionNotSupported,
-							keyType == PROJECT_ENCRYPTION.KeyType_t.OEM ? LocalResources.StringTable.StrOemSecurityCodeSmall : LocalResources.StringTable.StrUserSecurityCodeSmall));
+							keyType == PROJECT_ENCRYPTION.KeyType_t.OemKey ? LocalResources.StringTable.StrOemSecurityCodeSmall : LocalResources.StringTable.StrUserSecurityCodeSmall));
 					}
 				}
 				CancelableOperation.ExecuteInThread((CommunicationsLibrary.SimpleCommunicationsContext oc) =>
@@ -92,7 +93,7 @@ namespace Jalvador.MotionPerfect
 									// written elsewhere.
 									if (IsPathInsideFolder(path, localFileName))
 									{
-										ProgramProtocol.ProgramEntry progEntry = new ProgramProtocol.ProgramEntry(localFileName, 0, name, type, ProgramStorage_t.Flash);
+										ProgramProtocol.ProgramEntry progEntry = new ProgramProtocol.ProgramEntry(localFileName, 0, name, type, ProgramStorage_t.internalStorage);
 										progs.Add(progEntry);
 									}
 								}
@@ -200,7 +201,7 @@ namespace Jalvador.MotionPerfect
 					CheckIfCancelled();
 					if (controller.UpdateSDCardPresence(context, true))
 					{
-						controller.UpdateControllerProgramList(StorageMask.Removable);
+						controller.UpdateControllerProgramList(StorageMask.sdcardStorage);
 					}
 					if (!controller.IsSDCardPresent)
 					{
@@ -365,7 +366,7 @@ namespace Jalvador.MotionPerfect
 						}
 						string name = string.Empty;
 						int codeSize = -1, compiledSize = -1, autorunProces = -1;
-						ProgramType_t type = ProgramType_t.Unknown;
+						ProgramType_t type = ProgramType_t.invalid;
 						bool isEditable = false, isAutorun = false;
 						DIR.FieldsValidity validity = DIR.FieldsValidity.None;
 						dirMode.ParseLine(arrFields, ref name, ref codeSize, ref compiledSize, ref autorunProces, ref type, ref isEditable, ref isAutorun, ref validity);
@@ -395,7 +396,7 @@ namespace Jalvador.MotionPerfect
 
 					if (upload)
 					{
-						TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.Compile, null);
+						TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.None, null);
 						if (!TransferToController(p, context))
 						{
 							Logger.LogMessage(LogMessageType.Error, context.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, p.ItemName));
@@ -481,12 +482,12 @@ namespace Jalvador.MotionPerfect
 								if (codeSize > 0) {
 									string fileName = Path.Combine(destinationFolder, name);
 									string ext = Path.GetExtension(name);
-									if (string.IsNullOrEmpty(ext) && type != ProgramType_t.Unknown) {
+									if (string.IsNullOrEmpty(ext) && type != ProgramType_t.invalid) {
 										ext = type.GetFileExtension();
 										fileName = Path.ChangeExtension(fileName, ext);
 									}
 									if (IsPathInsideFolder(destinationFolder, fileName)) {
-										this.TransferFromController(fileName, name, type, ProgramStorage_t.Flash);
+										this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
 									}
 								}
 							}, dirMode);
@@ -504,12 +505,12 @@ namespace Jalvador.MotionPerfect
 							ParseDirResponse(dirs, (name, type, codeSize, compiledSize, autorunProces, isEditable, isAutorun) => {
 								string fileName = Path.Combine(destinationFolder, name);
 								string ext = Path.GetExtension(name);
-								if (string.IsNullOrEmpty(ext) && type != ProgramType_t.Unknown) {
+								if (string.IsNullOrEmpty(ext) && type != ProgramType_t.invalid) {
 									ext = type.GetFileExtension();
 									fileName = Path.ChangeExtension(fileName, ext);
 								}
 								if (IsPathInsideFolder(destinationFolder, fileName)) {
-									this.TransferFromController(fileName, name, type, ProgramStorage_t.Flash);
+									this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
 								}
 							}, dirMode);
 						}
@@ -547,7 +548,7 @@ namespace Jalvador.MotionPerfect
 									if (!IsPathInsideFolder(destinationFolder, localFileName)) {
 										continue;
 									}
-									this.TransferFromController(localFileName, fileName, ProgramType_t.Unknown, ProgramStorage_t.MemoryCard);
+									this.TransferFromController(localFileName, fileName, ProgramType_t.invalid, ProgramStorage_t.sdcardStorage);
 								}
 							}
 						}

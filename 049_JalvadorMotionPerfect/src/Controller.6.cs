@@ -551,7 +551,7 @@ namespace Jalvador.MotionPerfect
                         {
                             if (_supportsAbortTransfer && !HMI_SERVER.ExecuteReEnableFileTransfers(_ctrl.CommandQueue, oc))
                                 throw new ApplicationException(oc.Error.ErrorString);
-                            if (_hmiFileTransferred && !HMI_SERVER.ExecuteSetHmiFileEvent(_ctrl.CommandQueue, ProgramType_t.PROGRAM_LOADED, oc))
+                            if (_hmiFileTransferred && !HMI_SERVER.ExecuteSetHmiFileEvent(_ctrl.CommandQueue, ProgramType_t.hmiDesign, oc))
                                 throw new ApplicationException(oc.Error.ErrorString);
                         }, new SimpleCommunicationsContext(), _defaultUIDelay);
                     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CommsLib = Jalvador.CommunicationsLibrary;
 using XML = Jalvador.SharedLibrary.XSD;
 using LocalResources = Jalvador.MotionPerfect.LocalResources;
-using Jalvador.SharedLibrary.IO;
 using Jalvador.BaseLib;
 
 namespace Jalvador.MotionPerfect

@@ -6,7 +6,6 @@ using SI = Jalvador.SharedLibrary;
 using CommsLib = Jalvador.CommunicationsLibrary;
 using XML = Jalvador.SharedLibrary.XSD;
 using LocalResources = Jalvador.MotionPerfect.LocalResources;
-using Jalvador.SharedLibrary.IO;
 
 namespace Jalvador.MotionPerfect
 {

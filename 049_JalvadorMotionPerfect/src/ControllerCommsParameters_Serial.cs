@@ -1,6 +1,6 @@
 using System;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -24,7 +24,7 @@ namespace Jalvador.MotionPerfect
             _params.PortNumber = defaultData.PortNumber;
 
             // SETCOM is looked up by exact, case-sensitive name among command tokens only.
-            TokenNormal_t setCom = controller.TokenTable.FindToken<TokenNormal_t>(token => token._type == TokenType_t.command && String.Compare(token._name, "SETCOM") == 0);
+            TokenNormal_t setCom = controller.TokenTable.FindToken<TokenNormal_t>(token => token._type == TokenType_t.Normal && String.Compare(token._name, "SETCOM") == 0);
             // Reading needs SETCOM to be a command whose minimum numeric count is 1; otherwise the
             // settings keep their defaults.
             CanBeReadFromController = setCom != null && setCom._isCommand && setCom._minNumeric == 1;

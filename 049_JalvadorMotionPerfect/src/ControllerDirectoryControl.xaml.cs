@@ -752,7 +752,7 @@ namespace Jalvador.MotionPerfect
                         }
                         return ((DisplayFilesType & DisplayFiles.DisplayInternal) != 0);
                     }
-                case ProgramStorage_t.SDCard:
+                case ProgramStorage_t.sdcardStorage:
                     {
                         if (progItem.IsHidden && !DisplayHidden)
                         {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
 
-using Jalvador.MotionPerfect.Commands;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.MotionPerfect

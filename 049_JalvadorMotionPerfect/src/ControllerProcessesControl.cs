@@ -18,12 +18,9 @@ using Pelrorix.Windows.Controls;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PROCESS;
-using Jalvador.CommunicationsLibrary.MINOLIN4D;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CompilerController;
 using Jalvador.SharedLibrary.Functionalities;
-using Jalvador.SharedLibrary.HeaderEditor;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.Themes;
 
@@ -609,9 +606,9 @@ namespace Jalvador.MotionPerfect
 
                             foreach (var process in processes)
                             {
-                                // Programs with no remote state get ProgramType_t.Unknown.
+                                // Programs with no remote state get ProgramType_t.invalid.
                                 var ps = c.FindRemoteStateByName(process.programName);
-                                ProcessItem pi = new ProcessItem(process, ps != null ?  ps.Type : ProgramType_t.Unknown, this);
+                                ProcessItem pi = new ProcessItem(process, ps != null ?  ps.Type : ProgramType_t.invalid, this);
                                 // Hidden system processes are filtered here for new entries and by
                                 // the removal loop above for existing ones. A change to
                                 // DisplaySystemProcesses therefore takes effect on the next
@@ -657,7 +654,7 @@ namespace Jalvador.MotionPerfect
             #region Constructors
 
             public ControllerProcessesToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.Bound)
+                : base(defaultPosition, KnownFunctionalities.ReadOnly)
             {
                 this.RegisterFunctionality(CreateToolName(), LocalResources.StringTable.TitleControllerProcesses,
                     LocalResources.StringTable.TitleControllerProcesses, null, FunctionalityPath.Controller);
@@ -1002,7 +999,7 @@ namespace Jalvador.MotionPerfect
                 if (speed == UpdateSpeed.High && Properties.Settings.Default.DisplayHighSpeedWarningForProcessViewer)
                 {
                     TaskDialog dialog = new TaskDialog();
-                    MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Normal);
+                    MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
                     dialog.Header = LocalResources.StringTable.StrDoYouWantToChangeUpdateRate;
                     dialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(Window.GetWindow(this)).Handle;
                     dialog.TaskDialogWindow.Owner = Window.GetWindow(this);

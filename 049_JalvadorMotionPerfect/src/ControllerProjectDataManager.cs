@@ -2,6 +2,7 @@ namespace Jalvador.MotionPerfect
 {
     using Jalvador.CommunicationsLibrary;
     using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+    using ProgramEntry = Jalvador.CommunicationsLibrary.ProgramProtocol.ProgramEntry;
     using Jalvador.MotionPerfect.LocalResources;
     using Jalvador.MotionPerfect.ProjectCheck;
     using Jalvador.SharedLibrary;
@@ -39,10 +40,10 @@ namespace Jalvador.MotionPerfect
 
         private static RemoteStateBase GetRemoteState(Controller controller)
         {
-            // Returns null when the controller has no PROJECT_DATA item of type MPV3RC. Callers
+            // Returns null when the controller has no PROJECT_DATA item of type project. Callers
             // treat null as "nothing on the controller".
             return controller.UnknownRemoteStates.FirstOrDefault(
-                urs => urs.ItemName == PROJECT_DATA_NAME && urs.Type == ProgramType_t.MPV3RC);
+                urs => urs.ItemName == PROJECT_DATA_NAME && urs.Type == ProgramType_t.project);
         }
 
         private RemoteStateBase RemoteState
@@ -147,7 +148,7 @@ namespace Jalvador.MotionPerfect
                     else
                         CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc =>
                             {
-                                var entry = new ProgramEntry(this.localFileName, ControllerProjectDataManager.PROJECT_DATA_NAME, ProgramType_t.MPV3RC);
+                                var entry = new ProgramEntry(this.localFileName, ControllerProjectDataManager.PROJECT_DATA_NAME, ProgramType_t.project);
                                 var entries = new[] { entry };
 
                                 CancelableOperation.Progress.LogMessage(string.Format(StringTable.StrTransferXToController,
@@ -178,7 +179,7 @@ namespace Jalvador.MotionPerfect
                     if (this.RemoteState != null)
                         CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc =>
                             {
-                                var entry = new ProgramEntry(this.localFileName, ControllerProjectDataManager.PROJECT_DATA_NAME, ProgramType_t.MPV3RC);
+                                var entry = new ProgramEntry(this.localFileName, ControllerProjectDataManager.PROJECT_DATA_NAME, ProgramType_t.project);
                                 var entries = new[] { entry };
                                 CancelableOperation.Progress.LogMessage(string.Format(StringTable.StrTransferXFromController,
                                     Path.GetFileName(this.localFileName)));
@@ -306,19 +307,19 @@ namespace Jalvador.MotionPerfect
 
                 switch (action)
                 {
-                    case ProjectCreateMethod.CreateFromController: check.Action = ProjectItemSyncAction.Copy_To_Project; break;
-                    case ProjectCreateMethod.LoadOntoController: check.Action = ProjectItemSyncAction.Copy_To_Controller; break;
+                    case ProjectCreateMethod.CreateFromController: check.Action = ProjectItemSyncAction.CopyToProject; break;
+                    case ProjectCreateMethod.LoadOntoController: check.Action = ProjectItemSyncAction.CopyToController; break;
                     case ProjectCreateMethod.SyncExisting:
                         {
                             // Don't copy project settings when names differ.
                             if ((this.RemoteState == null) || (parent.Project.FriendlyName == this.RemoteState.Controller.ProjectName))
                             {
                                 if (parent.Controller.IsSynchronized)
-                                    check.Action = ProjectItemSyncAction.Use_Merged_File;
+                                    check.Action = ProjectItemSyncAction.Merged;
                                 else if (currentVersion > remoteVersion)
-                                    check.Action = ProjectItemSyncAction.Copy_To_Project;
+                                    check.Action = ProjectItemSyncAction.CopyToProject;
                                 else if (remoteVersion > currentVersion)
-                                    check.Action = ProjectItemSyncAction.Copy_To_Controller;
+                                    check.Action = ProjectItemSyncAction.CopyToController;
                             }
                         }
 
@@ -365,10 +366,10 @@ namespace Jalvador.MotionPerfect
         {
             switch (pc.Action)
             {
-                case ProjectItemSyncAction.Delete_From_Controller:
+                case ProjectItemSyncAction.Remove:
                     this.Remove(pc.Parent.Project);
                     break;
-                case ProjectItemSyncAction.Copy_To_Controller:
+                case ProjectItemSyncAction.CopyToController:
                     try {
                         CopyToController(pc.Parent.Project);
                     }
@@ -377,10 +378,10 @@ namespace Jalvador.MotionPerfect
                         this.Remove(pc.Parent.Project);
                     }
                     break;
-                case ProjectItemSyncAction.Copy_To_Project:
+                case ProjectItemSyncAction.CopyToProject:
                     CopyToProject(pc.Parent.Project);
                     break;
-                case ProjectItemSyncAction.Custom_Resolve:
+                case ProjectItemSyncAction.Ignore:
                     // Nothing is done when no merged file was produced.
                     if (File.Exists(pc.MergedFile))
                     {
@@ -393,8 +394,8 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProjectItemSyncAction.None: break;
-                case ProjectItemSyncAction.Use_Merged_File: break;
+                case ProjectItemSyncAction.Undefined: break;
+                case ProjectItemSyncAction.Merged: break;
             }
         }
 

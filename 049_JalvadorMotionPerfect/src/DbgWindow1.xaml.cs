@@ -1,6 +1,5 @@
 using System.Windows;
 using Jalvador.Themes;
-using Jalvador.MotionPerfect.Utilities;
 
 
 namespace Jalvador.MotionPerfect

@@ -29,7 +29,7 @@ namespace Jalvador.MotionPerfect
             {
                 var fDesktop = Path.ChangeExtension(p.FileName, ext);
                 var fTools = MakeDefaultPathName(p.Controller, AppFolders.s_DefaultAbsFolder,
-                                                 null, ConnectionState.Connected.ToString(), ext);
+                                                 null, ConnectionState.ConnTool.ToString(), ext);
 
                 try
                 {
@@ -56,7 +56,7 @@ namespace Jalvador.MotionPerfect
             {
                 var fDesktop = Path.ChangeExtension(projectFile, ext);
                 var fTools = MakeDefaultPathName(controller, AppFolders.s_DefaultAbsFolder,
-                                                 null, ConnectionState.Connected.ToString(), ext);
+                                                 null, ConnectionState.ConnTool.ToString(), ext);
                 // With an empty extension, "C:\p\A.prj" becomes "C:\p\A.", and the owner goes
                 // through the same call. The comparison therefore ignores extension and case. A
                 // missing owner gives null, which never matches.

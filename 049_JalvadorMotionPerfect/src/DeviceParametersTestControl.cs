@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
         public class DeviceParametersTestToolFactory : ToolFactory<DeviceParametersTestControl>
         {
             public DeviceParametersTestToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.Product)
+                : base(defaultPosition, KnownFunctionalities.None)
             {
                 RegisterFunctionality(CreateToolName(), @"Device Parameters Test", @"Device Parameters Test", IconSet.JogAxes_16, FunctionalityPath.Tools);
             }
@@ -178,7 +178,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Alert, Window.GetWindow(this), @"Error", ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(this), @"Error", ex.Message);
             }
         }
 
@@ -242,7 +242,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Alert, Window.GetWindow(this), @"Error", ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(this), @"Error", ex.Message);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Alert, Window.GetWindow(this), @"Error", ex.Message);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(this), @"Error", ex.Message);
             }
         }
         #endregion

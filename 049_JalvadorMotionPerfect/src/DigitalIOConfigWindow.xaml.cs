@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Automation;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
-using Jalvador.Themes.Converters;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.MotionPerfect

@@ -200,7 +200,7 @@ namespace Jalvador.MotionPerfect
 
                 try
                 {
-                    mainWindow.ProjectSave(mainWindow.Project, ProjectComponent.General, false);
+                    mainWindow.ProjectSave(mainWindow.Project, ProjectComponent.ProjectFile, false);
                 }
                 #region catch
                 catch (System.Exception ex)
@@ -253,7 +253,7 @@ namespace Jalvador.MotionPerfect
             try
             {
                 MainWindow mainWindow = MainWindow.Instance;
-                mainWindow.ProjectSave(mainWindow.Project, ProjectComponent.General, false);
+                mainWindow.ProjectSave(mainWindow.Project, ProjectComponent.ProjectFile, false);
             }
             #region catch
             catch (System.Exception ex)

@@ -14,7 +14,6 @@ using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.SharedLibrary.ProgramBuffer;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.XSD;
 using Loc = Jalvador.SharedLibrary.Properties.Localizable;
@@ -49,13 +48,13 @@ namespace Jalvador.MotionPerfect
 
             if (project == null) throw new ArgumentException("project");
 
-            EncryptionGroupMode = DataFieldMode.FreeChoice;
+            EncryptionGroupMode = DataFieldMode.Editable;
 
             // re-read the project with updated data
             IProjectManager pm = MainWindow.ProjectManager;
             // The project is read again from its file so that the copy saved below reflects what
             // is on disk now, not the caller's in-memory instance.
-            project = pm.ReadProject(project.FileName, ProjectComponent.Data);
+            project = pm.ReadProject(project.FileName, ProjectComponent.ItemsContent);
 
             // Each export gets its own random folder under the temp path, so two exports running
             // at once do not collide. OnDispose deletes the folder recursively.
@@ -63,7 +62,7 @@ namespace Jalvador.MotionPerfect
             string tempProjDir = tempRoot;
             Directory.CreateDirectory(tempProjDir);
             string tempProjFile = Project.FileFromFolder(tempProjDir);
-            pm.SaveProjectAs(project, tempProjFile, ProjectComponent.Source | ProjectComponent.Data,
+            pm.SaveProjectAs(project, tempProjFile, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent,
                 FolderCleanupMode.None, false, true);
 
             // The re-read instance is needed only to produce the temporary copy. From here on the
@@ -594,15 +593,15 @@ namespace Jalvador.MotionPerfect
                     var keyNotes = string.Format("Package Load Key : {0} – This key will be needed to load this encrypted package\r\n", context.ProjectKey);
                     switch (context.ProjectKeyType)
                     {
-                        case PROJECT_ENCRYPTION.KeyType_t.Controller: // Controller
+                        case PROJECT_ENCRYPTION.KeyType_t.ControllerKey: // Controller
                             keyNotes += string.Format("(This key has been generated from a controller security code {0} so will need to be re-generated for other controller serial numbers)\r\n",
                                                       context.ControllerSecurityCode);
                             break;
-                        case PROJECT_ENCRYPTION.KeyType_t.OEM: // OEM
+                        case PROJECT_ENCRYPTION.KeyType_t.OemKey: // OEM
                             keyNotes += string.Format("(This key has been generated from OEM security code {0} so this OEM security code will need to have been installed by Jalvador in each controller that uses this package)\r\n",
                                                       context.OemSecurityCode);
                             break;
-                        case PROJECT_ENCRYPTION.KeyType_t.User: // User
+                        case PROJECT_ENCRYPTION.KeyType_t.UserKey: // User
                             keyNotes += string.Format("(This key has been generated from user security code {0} so this user security code will need to be installed in each controller that uses this package)\r\n",
                                                       context.UserSecurityCode);
                             break;
@@ -620,12 +619,12 @@ namespace Jalvador.MotionPerfect
                 catch
                 {
                 }
-                MPMessageBox.Show(MPMessageBox.Outlook.Inbox, mw, Loc.StrSuccess, Loc.StrSendEmailPrepared, true);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, mw, Loc.StrSuccess, Loc.StrSendEmailPrepared, true);
                 return true;
             }
             catch (Exception)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Exit, mw, Loc.StrError, Loc.StrSendTLRFEmailError,
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, mw, Loc.StrError, Loc.StrSendTLRFEmailError,
                     TaskDialogButton.OK, TaskDialogResult.OK, true);
                 return false;
             }

@@ -1,19 +1,10 @@
-using JalvadorBaseLib;
 using TM = Jalvador.MotionPerfect;
-using PM = Jalvador.MotionPerfect.ProfilesInfoManager;
-using JalvadorProfilesLib;
 using System.Windows;
-using JalvadorProfilesLib.DataXML;
-using Jalvador.JalvadorFile3Lib;
 using System.Diagnostics.CodeAnalysis;
-using JalvadorPackageLib;
-using JalvadorPackageLib.Communication;
 using Jalvador.BaseLib;
-using JalvadorBaseLib.LogDisplay;
 using System.Windows.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using ComponentModel = Jalvador.MotionPerfect.ComponentModel;
 
 namespace Jalvador.MotionPerfect
 {

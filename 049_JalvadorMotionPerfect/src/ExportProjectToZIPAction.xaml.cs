@@ -51,7 +51,7 @@ namespace Jalvador.MotionPerfect
         public static bool AskUserToIncludeBackups()
         {
             Pelrorix.Windows.Controls.TaskDialog dlg = new Pelrorix.Windows.Controls.TaskDialog();
-            dlg.SetOutlook(MPMessageBox.Outlook.CirrusGreen);
+            MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Question);
             dlg.Header = LocalResources.StringTable.TitleExportBackups;
             dlg.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;
 

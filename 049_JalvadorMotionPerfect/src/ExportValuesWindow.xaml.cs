@@ -11,7 +11,6 @@ using Jalvador.SharedLibrary.StartupProgram.Generators;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.Result;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.Themes;
 using System.Runtime.CompilerServices;

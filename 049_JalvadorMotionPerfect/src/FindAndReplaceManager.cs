@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.EventArguments;
 using Jalvador.CommunicationsLibrary;
 
 using LocalResources = Jalvador.MotionPerfect.LocalResources;
@@ -605,7 +604,7 @@ namespace Jalvador.MotionPerfect
 
 			MPMessageBox.Show(MainWindow.Instance, initializer =>
 			{
-				initializer.outlook = failedReplacements == 0 ? MPMessageBox.Outlook.Positive : MPMessageBox.Outlook.Negative;
+				initializer.outlook = failedReplacements == 0 ? MPMessageBox.Outlook.Information : MPMessageBox.Outlook.Warning;
 				initializer.header = msg;
 				initializer.button = Pelrorix.Windows.Controls.TaskDialogButton.OK;
 				// Failures get a detail view listing only the results that were not replaced,

@@ -14,10 +14,9 @@ using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;
 
-using Jalvador.LocalResources;
 
 using Jalvador.MotionPerfect.Themes;
-using Jalvador.MotionPerfect.Views;
+using IconSet = Jalvador.MotionPerfect.Themes.IconSet;
 
 namespace Jalvador.MotionPerfect
 {
@@ -58,10 +57,10 @@ namespace Jalvador.MotionPerfect
 		public class IntelligentDrivesToolFactory : ToolFactory<IntelligentDrivesControl>
 		{
 			public IntelligentDrivesToolFactory(ToolPositionSettings defaultPosition)
-				: base(defaultPosition, KnownFunctionalities.Tools_IntelligentDrives)
+				: base(defaultPosition, KnownFunctionalities.ReadOnly)
 			{
 				this.RegisterFunctionality(this.CreateToolName(),
-					Properties.Localizable.FunctionalityPathIntelligentDrives,
+					Jalvador.SharedLibrary.Properties.Localizable.FunctionalityPathIntelligentDrives,
 					LocalResources.StringTable.StrIntelligentDrives,
 					IconSet.IntelligentDrives_16, FunctionalityPath.Tools);
 			}
@@ -184,7 +183,7 @@ namespace Jalvador.MotionPerfect
 
 				if (!_tool.Controller.IsSynchronized)
 				{
-					MPMessageBox.Show(MPMessageBox.Outlook.Task, mw, LocalResources.StringTable.StrModifySTARTUPProgram,
+					MPMessageBox.Show(MPMessageBox.Outlook.Error, mw, LocalResources.StringTable.StrModifySTARTUPProgram,
 									  Properties.Localizable.ErrCannotOpenProgramWhenNotSynchronized);
 					return;
 				}
@@ -258,7 +257,7 @@ namespace Jalvador.MotionPerfect
 				_moduleViewModels = base.Controller.Modules.Where(cm => cm.StaticData.ControlsDrives).Select(cm => cm.Control.CreateViewModel()).ToArray();
 
 				var factory = IntelligentDrivesControl.Factory;
-				this.IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Tools_IntelligentDrives));
+				this.IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
 			}
 			#endregion
 			#region Public members
@@ -394,7 +393,7 @@ namespace Jalvador.MotionPerfect
 				// and the next call throws.
 				var factory = sender as ToolFactory;
 				this.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(
-					factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Tools_IntelligentDrives));
+					factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
 			}
 
 			protected override bool ToXml(XElement xeContent, bool userSettings)
@@ -512,7 +511,7 @@ namespace Jalvador.MotionPerfect
 
 			private bool NoRemoteAxesConfigError
 			{
-				get { return !base.Controller.SysVars.SystemError.HasFlag(SystemError.RemoteAxesConfigError); }
+				get { return !base.Controller.SysVars.SystemError.HasFlag(SystemError.RemoteAxesConfigurationError); }
 			}
 
 			/// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERNET;
+using static Jalvador.CommunicationsLibrary.ETHERNET;
 using Jalvador.MotionPerfect.StartupProgram;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
@@ -48,11 +48,11 @@ namespace Jalvador.MotionPerfect
                     {
                         case Function_t.IPAddress:
                             return (_defaults.IPAddress);
-                        case Function_t.SubnetMask:
+                        case Function_t.IPSubnetMask:
                             return (_defaults.SubnetMask);
                         case Function_t.DefaultPort:
                             return (_defaults.MPLinkPort.ToString());
-                        case Function_t.DefaultGateway:
+                        case Function_t.IPDefaultGateway:
                             return (_defaults.DefaultGateway);
                         case Function_t.TokenPort:
                             return (_defaults.TokenLinkPort.ToString());

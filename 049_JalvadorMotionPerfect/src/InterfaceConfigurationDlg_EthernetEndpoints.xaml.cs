@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.IO;
 using static Jalvador.CommunicationsLibrary.ETHERNET;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
@@ -98,9 +97,9 @@ namespace Jalvador.MotionPerfect
                 // ApplyChanges writes.
                 this._data = new TabData[]
                 {
-                    new TabData(_slotID, EndpointID_t.EIP_ENDPOINT_205,StringTable.StrModbusTCP, names),
-                    new TabData(_slotID, EndpointID_t.EIP_ENDPOINT_100, StringTable.StrEthernetIpInput100, names),
-                    new TabData(_slotID, EndpointID_t.EIP_ENDPOINT_101, StringTable.StrEthernetIpOutput101, names),
+                    new TabData(_slotID, EndpointID_t.ModbusTCP,StringTable.StrModbusTCP, names),
+                    new TabData(_slotID, EndpointID_t.EthernetIPInput, StringTable.StrEthernetIpInput100, names),
+                    new TabData(_slotID, EndpointID_t.EthernetIPOutput, StringTable.StrEthernetIpOutput101, names),
                 };
 
                 foreach (TabData d in _data)
@@ -166,7 +165,7 @@ namespace Jalvador.MotionPerfect
             var ierFrom = UIExtensions.TryFindParent<InterfaceConfigurationDlg_Ethernet>(this);
             if (ierFrom != null)
             {
-                ierFrom.LoadDefaultValue(Function_t.USE_MODBUS_TCP_NO_REPRODUCE);
+                ierFrom.LoadDefaultValue(Function_t.ModbusTCPPort);
             }
         }
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.SETCOM;
+using static Jalvador.CommunicationsLibrary.SETCOM;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
@@ -294,7 +294,7 @@ namespace Jalvador.MotionPerfect
             {
                 Logger.LogMessage(LogMessageType.Error, ex1.Message, ex1);
                 // unable to apply
-                MPMessageBox.Show(MPMessageBox.Outlook.Disaster, this, StringTable.StrErrorOnApplyingParameters, LogMessageType.Error);
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, StringTable.StrErrorOnApplyingParameters, LogMessageType.Error);
                 return false;
             }
         }

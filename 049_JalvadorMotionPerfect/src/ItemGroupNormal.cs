@@ -29,7 +29,7 @@ namespace Jalvador.MotionPerfect
 			// dropped onto a group. Only groups can be dropped onto the root container.
 			DragDropManager.AddDragDropMapping(typeof(ItemGroupNormal), typeof(IGroupableItem));
 			DragDropManager.AddDragDropMapping(typeof(ItemGroupNormal), typeof(IItemGroup));
-			DragDropManager.AddDragDropMapping(typeof(ItemGroupNormal), typeof(Global.DataType));
+			DragDropManager.AddDragDropMapping(typeof(ItemGroupNormal), typeof(SharedLibrary.Global.DataType));
 
 			DragDropManager.AddDragDropMapping(DragDropManager.RootContainerGroupType, typeof(IItemGroup));
 		}

@@ -10,7 +10,6 @@ namespace Jalvador.MotionPerfect
    using System.Windows.Controls;
    using System.Xml;
    using Jalvador.BaseLib;
-   using Jalvador.BaseLib.Controls;
    using Jalvador.CommunicationsLibrary;
    using Jalvador.SharedLibrary;
    using Jalvador.Themes;

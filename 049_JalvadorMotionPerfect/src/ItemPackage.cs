@@ -213,7 +213,7 @@ namespace Jalvador.MotionPerfect
                using (Project project = new Project())
                {
                   string projectFile = Path.Combine(pkgFolder, DisplayName + ".mpv3prj");
-                  project.SaveContentToFile(projectFile, ProjectComponent.ItemReferencesWithoutSettings, FolderCleanupMode.DeleteTempAndLocked, true);
+                  project.SaveContentToFile(projectFile, ProjectComponent.ProjectFile, FolderCleanupMode.Minimal, true);
 
                   foreach (IItemPackageEntry item in Entries)
                   {
@@ -232,7 +232,7 @@ namespace Jalvador.MotionPerfect
                      }
                   }
 
-                  project.SaveContentToFile(projectFile, ProjectComponent.ItemReferencesWithoutSettings, FolderCleanupMode.DeleteTempAndLocked, false);
+                  project.SaveContentToFile(projectFile, ProjectComponent.ProjectFile, FolderCleanupMode.Minimal, false);
                }
 
                // Now save the package into a zip

@@ -244,14 +244,14 @@ namespace Jalvador.MotionPerfect
                     {
                         if (parent != null)
                         {
-                            SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.ERROR, parent, LocalResources.StringTable.TitleImportPackages, LocalResources.StringTable.StrTheSpecifiedFileDoesNotContainPackacges, Pelrorix.Windows.Controls.TaskDialogButton.Ok, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true);
+                            SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Error, parent, LocalResources.StringTable.TitleImportPackages, LocalResources.StringTable.StrTheSpecifiedFileDoesNotContainPackacges, Pelrorix.Windows.Controls.TaskDialogButton.Ok, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true);
                         }
                     }
                     else
                     {
                         if (parent != null)
                         {
-                            SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.ERROR, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrTheSpecifiedPackagesAlreadyExist_0_, sbExisting.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.Ok, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true);
+                            SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Error, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrTheSpecifiedPackagesAlreadyExist_0_, sbExisting.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.Ok, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true);
                         }
                     }
                 }
@@ -259,14 +259,14 @@ namespace Jalvador.MotionPerfect
                 {
                     if (existing.Count == 0)
                     {
-                        if ((parent != null) && (SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.WARNING, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrTheFollowingPackagesWillBeImported_0_, sbImported.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.OkCancel, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true) != Pelrorix.Windows.Controls.TaskDialogResult.Ok))
+                        if ((parent != null) && (SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Warning, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrTheFollowingPackagesWillBeImported_0_, sbImported.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.OkCancel, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true) != Pelrorix.Windows.Controls.TaskDialogResult.Ok))
                         {
                             return;
                         }
                     }
                     else
                     {
-                        if ((parent != null) && (SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.WARNING, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrImportPackages_0_SkipPackages_1_, sbImported.ToString(), sbExisting.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.OkCancel, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true) != Pelrorix.Windows.Controls.TaskDialogResult.Ok))
+                        if ((parent != null) && (SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Warning, parent, LocalResources.StringTable.TitleImportPackages, string.Format(LocalResources.StringTable.StrImportPackages_0_SkipPackages_1_, sbImported.ToString(), sbExisting.ToString()), Pelrorix.Windows.Controls.TaskDialogButton.OkCancel, Pelrorix.Windows.Controls.TaskDialogResult.Ok, true) != Pelrorix.Windows.Controls.TaskDialogResult.Ok))
                         {
                             return;
                         }

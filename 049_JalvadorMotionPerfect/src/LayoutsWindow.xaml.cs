@@ -204,7 +204,7 @@ namespace Jalvador.MotionPerfect
                 SaveCurrentLayout(layoutToSave.DirPath, layoutToSave.FileName, layoutToSave.FileNameLayout);
             }, true, Localizable.StrError, ex => ex.IsCancel());
 
-            MPMessageBox.Show(MPMessageBox.Outlook.Yes, this, StringTable.StrOverwriteLayout,
+            MPMessageBox.Show(MPMessageBox.Outlook.Information, this, StringTable.StrOverwriteLayout,
                 string.Format(StringTable.StrSuccessfullyOverwriteLayout, layoutToSave.Name));
         }
 
@@ -221,7 +221,7 @@ namespace Jalvador.MotionPerfect
             var layoutToDelete = (e.OriginalSource as Button)?.DataContext as LayoutDir;
             if (layoutToDelete == null) return;
 
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Yes, this, StringTable.StrDeleteLayout,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.StrDeleteLayout,
                                      string.Format(StringTable.StrWarningDeleteLayout, layoutToDelete.Name),
                                      TaskDialogButton.YesNo) == TaskDialogResult.No)
             {

@@ -54,7 +54,7 @@ namespace Jalvador.MotionPerfect
 
 			dialog.Header = StringTable.TitleLoadBackupProject;
 
-			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Yellow_Cream);
+			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
 
 			// Both ParentWindow and Owner are set to the main window in one chained assignment.
 			dialog.ParentWindow

@@ -35,7 +35,7 @@ namespace Jalvador.MotionPerfect
                     // The timeout is reset to -1 in finally so later commands through the same
                     // context are not limited by this value.
                     context.InitTimeout(timeout);
-                    return Execute(commandQueue, Channel_t.CH_IGNORE, command, context);
+                    return Execute(commandQueue, Channel_t.channelDefault, command, context);
                 }
                 finally
                 {
@@ -256,7 +256,7 @@ namespace Jalvador.MotionPerfect
         {
             bool inBootMode = false;
 
-            if (controller.ConnectionState == ConnectionState.Direct)
+            if (controller.ConnectionState == ConnectionState.ConnDirect)
             {
                 CancelableOperation.ExecuteInThread((oc) =>
                 {

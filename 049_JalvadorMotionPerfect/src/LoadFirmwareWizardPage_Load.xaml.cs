@@ -17,7 +17,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Information, message, LogMessageSystemInfo.Output);
+            Logger.LogMessage(LogMessageType.Message, message, LogMessageSystemInfo.None);
         }
 
         public LoadFirmwareWizardPage_Load(WizardDialog dlg)
@@ -169,7 +169,7 @@ namespace Jalvador.MotionPerfect
                 {
                      __message.Visibility = Visibility.Collapsed;
                     __log.Visibility = Visibility.Visible;
-                    CloseButtonText = Properties.Localizable.StrCancel;
+                    CloseButtonText = Jalvador.SharedLibrary.Properties.Localizable.StrCancel;
                 }
 
                 PromptText = promptText;
@@ -205,7 +205,7 @@ namespace Jalvador.MotionPerfect
                     if (!ftpPutter.TransferSystemSoftwareFromPcToController(Context.SystemSoftwareConfig?.UseFtp ?? false, 
                             Controller.ConnectionSettings, Context.FileName, oc))
                     {
-                        __TextBox.AsyncAppendMessage(Properties.Localizable.StrFailed + "\n");
+                        __TextBox.AsyncAppendMessage(Jalvador.SharedLibrary.Properties.Localizable.StrFailed + "\n");
                         throw new ApplicationException(StringTable.ErrLoadingSoftwareToControllerFailed);
                     }
                 }
@@ -250,7 +250,7 @@ namespace Jalvador.MotionPerfect
 
                 if (ex.GetType() != typeof(CancelableOperationException))
                 {
-                    MPErrorReport.ReportError(Wizard, Properties.Localizable.StrError, ex);
+                    MPErrorReport.ReportError(Wizard, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex);
                 }
 
                 Wizard.GotoFinishPage();
@@ -316,7 +316,7 @@ namespace Jalvador.MotionPerfect
 
                 if (ex.GetType() != typeof(CancelableOperationException))
                 {
-                    MPErrorReport.ReportError(Wizard, Properties.Localizable.StrError, ex);
+                    MPErrorReport.ReportError(Wizard, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex);
                 }
 
                 Wizard.GotoFinishPage();
@@ -360,7 +360,7 @@ namespace Jalvador.MotionPerfect
             }
             else
             {
-                __TextBox.AsyncAppendMessage(Properties.Localizable.StrFailed + "\n");
+                __TextBox.AsyncAppendMessage(Jalvador.SharedLibrary.Properties.Localizable.StrFailed + "\n");
                 // errorMessage is read from context.Error, which is filled in on the failure path.
                 errorMessage = context.Error.ErrorString;
             }
@@ -398,11 +398,11 @@ namespace Jalvador.MotionPerfect
                     return true;
                 }
 
-                __TextBox.AsyncAppendMessage(Properties.Localizable.StrFailed + "\n");
+                __TextBox.AsyncAppendMessage(Jalvador.SharedLibrary.Properties.Localizable.StrFailed + "\n");
             }
             catch (ApplicationException ex)
             {
-                __TextBox.AsyncAppendMessage(Properties.Localizable.StrFailed + "\n" + ex.Message);
+                __TextBox.AsyncAppendMessage(Jalvador.SharedLibrary.Properties.Localizable.StrFailed + "\n" + ex.Message);
                 errorMessage = ex.Message;
             }
 

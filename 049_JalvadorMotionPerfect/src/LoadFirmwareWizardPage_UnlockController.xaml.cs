@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect
             
             // An empty hint in direct mode is replaced by an explanatory message rather than
             // leaving the hint blank.
-            if (string.IsNullOrEmpty(lockHint) && controller.ConnectionState == ConnectionState.Direct)
+            if (string.IsNullOrEmpty(lockHint) && controller.ConnectionState == ConnectionState.ConnDirect)
             {
                 lockHint = LocalResources.StringTable.MsgNotAvailableInDirectMode;
             }

@@ -25,7 +25,7 @@ namespace Jalvador.MotionPerfect
 		public ProgressIndicator Progress { get; private set; } = new ProgressIndicator();
 		void OnMessageLogged(string message)
 		{
-			Logger.LogMessage(LogMessageType.Info, message);
+			Logger.LogMessage(LogMessageType.Message, message);
 		}
 		ProgressIndicator nullProgress = new ProgressIndicator();
 		/// <summary>
@@ -196,7 +196,7 @@ namespace Jalvador.MotionPerfect
 				__message.Visibility = Visibility.Hidden;
 				__log.Visibility = Visibility.Visible;
 
-				CloseButtonText = Properties.Localizable.StrCancel;
+				CloseButtonText = Jalvador.SharedLibrary.Properties.Localizable.StrCancel;
 			}
 
 			PromptText = promptText;
@@ -250,7 +250,7 @@ namespace Jalvador.MotionPerfect
 			}
 
 			Context.GeneralError = LocalResources.StringTable.MsgFailedToReconnect;
-			ShowFinalResult(Properties.Localizable.StrOperationCancelled, IconWarningKey);
+			ShowFinalResult(Jalvador.SharedLibrary.Properties.Localizable.StrOperationCancelled, IconWarningKey);
 			Wizard.EnableCancelButton = true;
 		}
 
@@ -362,7 +362,7 @@ namespace Jalvador.MotionPerfect
 							{
 								return LoadFirmwareWizard.CommandWithTimeout.Execute(Connection.CommandQueue, "NEW ALL", NewAllTimeoutMS, oc0);
 							}, oc, 0);
-							__TextBox.AsyncAppendMessage((newAllOk ? LocalResources.StringTable.StrDone : (LoadFirmwareContext.IsUnknownCommand(oc) ? LocalResources.StringTable.StrSkipped : Properties.Localizable.StrFailed)));
+							__TextBox.AsyncAppendMessage((newAllOk ? LocalResources.StringTable.StrDone : (LoadFirmwareContext.IsUnknownCommand(oc) ? LocalResources.StringTable.StrSkipped : Jalvador.SharedLibrary.Properties.Localizable.StrFailed)));
 						}
 					}
 				}
@@ -451,7 +451,7 @@ namespace Jalvador.MotionPerfect
 								// one image is available.
 								if ((ControllerFPGAhasFlash) || (images.Count() > 1))
 								{
-									var outlook = MPMessageBox.Outlook.Star;
+									var outlook = MPMessageBox.Outlook.Question;
 									var button = TaskDialogButton.YesNoCancel;
 									var result = TaskDialogResult.Yes;
 									if (MPMessageBox.Show(outlook, Wizard, LocalResources.StringTable.TitleProgramFPGA, LocalResources.StringTable.StrNewerFPGAVersionAvailable, button, result, true) == TaskDialogResult.Yes)

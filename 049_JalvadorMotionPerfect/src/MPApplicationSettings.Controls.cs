@@ -9,7 +9,6 @@ using Microsoft.Win32;
 
 using Pelrorix.Windows.Controls;
 
-using Jalvador.CustomControlsLibrary;
 using Jalvador.MathLib;
 using Jalvador.SharedLibrary;
 

@@ -1,4 +1,3 @@
-using Pelrorix.Threading;
 using Pelrorix.Windows;
 using Pelrorix.Windows.Controls;
 using System;
@@ -16,15 +15,9 @@ using Jalvador;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Menus;
 using Jalvador.MotionPerfect.Properties;
-using Jalvador.MotionPerfect.Xaml;
-using Jalvador.RemoteDevice;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Remote;
 using Jalvador.UI;
-using Jalvador.UI.Interfaces;
-using Win32Data;
 using Windows.Native;
 using SettingsProxy = Jalvador.SharedLibrary.SharedLib_SettingsProxy;
 
@@ -70,11 +63,11 @@ namespace Jalvador.MotionPerfect
             _isClosing = true;
             // The project is saved only while synchronized. A failed save is logged and closing
             // goes on.
-            if (Controller.ConnectionState == ConnectionState.Synchronized)
+            if (Controller.ConnectionState == ConnectionState.ConnSync)
             {
                 try
                 {
-                    ProjectSave(Project, ProjectComponent.ALL_LOCALLY_CACHED, true);
+                    ProjectSave(Project, ProjectComponent.All, true);
                 }
                 catch (Exception ex)
                 {
@@ -86,7 +79,7 @@ namespace Jalvador.MotionPerfect
             SolutionItem.RaiseItemNeedsSaveEvent = false;
             try
             {
-                SetConnectionState(ConnectionState.None);
+                SetConnectionState(ConnectionState.Disconnected);
             }
             catch (Exception ex)
             {
@@ -116,25 +109,25 @@ namespace Jalvador.MotionPerfect
             _reconnectionCancelled = false;
             var currentState = e.NewState;
             var previousState = e.OldState;
-            if (currentState == ConnectionState.Connected && 
-                previousState == ConnectionState.Synchronized)
+            if (currentState == ConnectionState.ConnTool && 
+                previousState == ConnectionState.ConnSync)
             {
-                // Falling from Synchronized back to Connected means controller-side project data
+                // Falling from ConnSync back to ConnTool means controller-side project data
                 // must be reloaded into the tool-mode cache.
                 Controller.ProjectDataManager.LoadRemoteProjectData(ControllerProjectDataManager.CreateCacheFileHandler(Controller));
             }
 
-            // Contacted is the threshold. The warning appears once when the state rises above it
+            // Disconnected is the threshold. The warning appears once when the state rises above it
             // and is closed when the state falls back to it or below, so repeated changes above
             // the threshold do not show it again.
-            if (currentState > ConnectionState.Contacted && previousState <= ConnectionState.Contacted)
+            if (currentState > ConnectionState.Disconnected && previousState <= ConnectionState.Disconnected)
             {
                 if (Controller.IsTestFirmwareBuild && Settings.Default.ShowTestFirmwareWarning)
                 {
                     ShowTestFirmwareWarning();
                 }
             }
-            else if (currentState <= ConnectionState.Contacted && previousState > ConnectionState.Contacted)
+            else if (currentState <= ConnectionState.Disconnected && previousState > ConnectionState.Disconnected)
             {
                 if (_currentTestFirmwareWarning != null)
                 {
@@ -158,7 +151,7 @@ namespace Jalvador.MotionPerfect
                 }
 
                 TaskDialog dlg = new TaskDialog();
-                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
+                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Warning);
                 dlg.Header = StringTable.StrWarning;
                 dlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 dlg.TaskDialogButton = TaskDialogButton.None;
@@ -219,7 +212,7 @@ namespace Jalvador.MotionPerfect
                     return;
 
                 TaskDialog dlg = new TaskDialog();
-                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
+                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Warning);
                 dlg.Header = StringTable.StrWarning;
                 dlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 dlg.TaskDialogButton = TaskDialogButton.None;
@@ -371,8 +364,8 @@ namespace Jalvador.MotionPerfect
             // This work runs while the change is still in progress, before the state leaves
             // Synchronized. Uploads and saves need the synchronized connection that is about to go
             // away.
-            if (currentState < ConnectionState.Synchronized &&
-                previousState == ConnectionState.Synchronized &&
+            if (currentState < ConnectionState.ConnSync &&
+                previousState == ConnectionState.ConnSync &&
                 Project.IsProject)
             {
                 // Upload all marked down for upload
@@ -417,7 +410,7 @@ namespace Jalvador.MotionPerfect
                 }
             }
 
-            if (currentState <= ConnectionState.Contacted)
+            if (currentState <= ConnectionState.Disconnected)
             {
                 // Close common dialogs
                 try
@@ -461,14 +454,14 @@ namespace Jalvador.MotionPerfect
                 }
             }
 
-            if (currentState == ConnectionState.None)
+            if (currentState == ConnectionState.Disconnected)
             {
                 // The interfaces menu is cleared only on full disconnection. States above None
                 // keep it.
                 __miInterfacesRoot.ItemsSource = null;
             }
 
-            Logger.LogMessage(LogMessageType.Status, currentState.ToLocalize());
+            Logger.LogMessage(LogMessageType.Message, currentState.ToLocalize());
         }
 
         /// <summary>
@@ -494,7 +487,7 @@ namespace Jalvador.MotionPerfect
             // Desktop layout is saved and loaded per project only while synchronized. Otherwise
             // null is passed, which selects the non-project layout.
             Project p = this.Controller.IsSynchronized ? this.Project : null;
-            if (e.SequenceState == ConnectionStateChangeSequenceState.SavingPreviousData)
+            if (e.SequenceState == ConnectionStateChangeSequenceState.Enter)
             {
                 // While closing, the desktop is saved only once. _desktopSavedOnClosing records
                 // that the save already happened during closing, so later sequences skip it.
@@ -508,7 +501,7 @@ namespace Jalvador.MotionPerfect
                         {
                             DesktopLayoutMergeHelper.CopySyncFilesToTools(this.Project, new[] { ".mpv3ic" });
                         }
-                        else if (this.Controller.ConnectionState == ConnectionState.Connected)
+                        else if (this.Controller.ConnectionState == ConnectionState.ConnTool)
                         {
                             DesktopLayoutMergeHelper.CopyToolFilesToSync(this.Controller, this.SolutionItem?.ProjectPath, new[] { ".mpv3ic" });
                         }
@@ -518,7 +511,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // Loading is skipped while closing, because the window is being torn down.
-            if (e.SequenceState == ConnectionStateChangeSequenceState.LoadingNewData && !IsClosing)
+            if (e.SequenceState == ConnectionStateChangeSequenceState.Exit && !IsClosing)
             {
                 this.ExecuteInUIContext(() =>
                 {
@@ -538,17 +531,17 @@ namespace Jalvador.MotionPerfect
                     // A card change matters only if the synchronized state refers to SD card
                     // storage: content on the controller after insertion, or project items on the
                     // card after removal. In those cases the tool drops back to Connected.
-                    if (isSDCardPresent && this.Controller.RemoteStates.Any(rs => rs.Storage == ProgramStorage_t.SDCard) ||
-                        (!isSDCardPresent) && this.Project.Items.Any(p => p.Storage == ProgramStorage_t.SDCard))
+                    if (isSDCardPresent && this.Controller.RemoteStates.Any(rs => rs.Storage == ProgramStorage_t.sdcardStorage) ||
+                        (!isSDCardPresent) && this.Project.Items.Any(p => p.Storage == ProgramStorage_t.sdcardStorage))
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             MPMessageBox.Show(
-                                MPMessageBox.Outlook.Default,
+                                MPMessageBox.Outlook.Warning,
                                 this,
                                 isSDCardPresent ? StringTable.StrSDCardInserted : StringTable.StrSDCardRemoved,
                                 StringTable.StrProjectNoLongerSynchronizedWithControllerSwitchingToToolMode);
-                            this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.Connected));
+                            this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.ConnTool));
                         }));
                     }
                 }
@@ -600,7 +593,7 @@ namespace Jalvador.MotionPerfect
                 msgDlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                 msgDlg.TaskDialogWindow.ShowInTaskbar = false;
                 msgDlg.Header = StringTable.TitleDirectoryCorrupted;
-                MPMessageBox.SetOutlook(msgDlg, MPMessageBox.Outlook.Default);
+                MPMessageBox.SetOutlook(msgDlg, MPMessageBox.Outlook.Error);
                 msgDlg.Detail = null;
                 msgDlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 msgDlg.TaskDialogWindow.Owner = this;
@@ -666,7 +659,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (CancelableOperationException)
                 {
-                    Logger.LogMessage(LogMessageType.Info, StringTable.StrReconnectionWasCancelledByUser);
+                    Logger.LogMessage(LogMessageType.Message, StringTable.StrReconnectionWasCancelledByUser);
                 }
                 catch (Exception)
                 {
@@ -701,7 +694,7 @@ namespace Jalvador.MotionPerfect
                     if (!Solution.Instance.IsSessionEnding)
                     {
                         MPMessageBox.Show(
-                            MPMessageBox.Outlook.ErrorOrWarning,
+                            MPMessageBox.Outlook.Error,
                             this,
                             StringTable.ErrFatalCommError,
                             StringTable.StrFatalCommErrorMessage,

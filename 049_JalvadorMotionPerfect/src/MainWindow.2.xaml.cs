@@ -20,9 +20,7 @@ using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.RemoteDeviceLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.ColorTuner;
-using Jalvador.SharedLibrary.ControlLibrary;
-using Jalvador.SharedLibrary.ImportersExporters;
-using Jalvador.SharedLibrary.MPSingletons;
+using static Jalvador.SharedLibrary.MPSingletons;
 using Jalvador.Themes;
 using Windows.Native;
 using Point = System.Windows.Point;
@@ -41,11 +39,11 @@ namespace Jalvador.MotionPerfect
             App.Current.SetSkin(skinName);
         }
 
-        private void OnThemeChanged(object sender, Themes.SkinService.SkinChangedEventArgs e)
+        private void OnThemeChanged(object sender, Jalvador.Themes.SkinService.SkinChangedEventArgs e)
         {
             // The new skin only takes full effect after the application restarts, so the user is
             // told to restart.
-            MPMessageBox.Show(MPMessageBox.Outlook.OK, this, StringTable.StrSkinChanged, StringTable.StrTheSkinHasBeenChanged_nYouNeedToRestartTheApplicationForTheChangesToTakeEffect, usesMarkdown: true);
+            MPMessageBox.Show(MPMessageBox.Outlook.Information, this, StringTable.StrSkinChanged, StringTable.StrTheSkinHasBeenChanged_nYouNeedToRestartTheApplicationForTheChangesToTakeEffect, true);
         }
 
         private void OnUIThemeTestControls_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using ConnectionState = Jalvador.SharedLibrary.ConnectionState;
 using System.Xml.Linq;
 using System.Linq;
 using System.ComponentModel;
@@ -12,15 +13,10 @@ using System.Windows.Input;
 using Microsoft.VisualBasic;
 
 using MessageBox=Jalvador.SharedLibrary.MPMessageBox;
-using ProjectBrowserItem = Jalvador.MotionPerfect.MPTreeViewItem;
 using Pelrorix.Windows.Controls;
-using System.Windows.Input.Custom;
 using System.Windows.Interop;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using System.Windows.Controls.Custom;
-using System.Windows.Controls.Dock.Custom;
-using Jalvador.SharedLibrary.Native;
 using Jalvador.SharedLibrary.UI;
 
 using Jalvador.MotionPerfect.ProjectCheck;
@@ -30,8 +26,6 @@ using AvalonDock.Layout;
 namespace Jalvador.MotionPerfect
 {
     using WEX = Jalvador.SharedLibrary;
-    using Client = Jalvador.SharedLibrary.BSCommunications.Client<WEX.BSNodeRecipientId>;
-    using ServerInstance = Jalvador.SharedLibrary.BSCommunications.Server<WEX.BSNodeRecipientId>;
 
 
 
@@ -46,7 +40,7 @@ namespace Jalvador.MotionPerfect
     /// <seealso cref="Jalvador.SharedLibrary.IComponentHost" />
     /// <seealso cref="System.Windows.Markup.IComponentConnector" />
     /// <seealso cref="System.Windows.Markup.IStyleConnector" />
-    public partial class MainWindow : Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, System.Windows.Markup.IComponentConnector, Jalvador.SharedLibrary.IMainWindow, Jalvador.SharedLibrary.IComponentHost, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : Jalvador.Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, System.Windows.Markup.IComponentConnector, Jalvador.SharedLibrary.IMainWindow, Jalvador.SharedLibrary.IComponentHost, System.Windows.Markup.IStyleConnector
     {
         static MainWindow _instance;
         /// <summary>
@@ -235,13 +229,13 @@ namespace Jalvador.MotionPerfect
         {
             public static bool IsInBootMode(Controller controller, ICommunicationsContext oc)
             {
-                if (controller.ConnectionState == ConnectionState.Connected)
+                if (controller.ConnectionState >= ConnectionState.ConnDirect)
                 {
                     // The command is sent only to refresh the queue's state. Its reply is not
                     // used, and the boot mode flag is read from the queue afterwards.
                     Command.Execute(
                         controller.CommandQueue,
-                        Channel_t.System,
+                        Channel_t.channelDefault,
                         "?VERSION",
                         oc);
 
@@ -327,7 +321,7 @@ namespace Jalvador.MotionPerfect
                     dlg.TaskDialogWindow.ShowInTaskbar = false;
                     dlg.TaskDialogWindow.Owner = _mainWindow;
                     dlg.Header = LocalResources.StringTable.StrItemInTheProjectFailedToLoad;
-                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Default);
+                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Error);
                     dlg.Detail = null;
                     // The dialog is given both a WPF Owner and a native parent handle so it stays
                     // modal over the main window. This runs inside ExecuteInUIContext because the
@@ -405,7 +399,7 @@ namespace Jalvador.MotionPerfect
                     dlg.TaskDialogWindow.ShowInTaskbar = false;
                     dlg.TaskDialogWindow.Owner = _mainWindow;
                     dlg.Header = isSupported ? string.Format(LocalResources.StringTable.StrProjectCanNotContainItemsOfType_0_, itemType) : LocalResources.StringTable.StrItemInTheProjectIsOfUnknownOrUnsupportedType;
-                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Default);
+                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Warning);
                     dlg.Detail = null;
                     dlg.ParentWindowHandle = new WindowInteropHelper(_mainWindow).Handle;
                     dlg.TaskDialogButton = TaskDialogButton.None;
@@ -437,7 +431,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // Only Yes lets loading continue. No, Cancel and closing the dialog all give
                     // false, and No is the default button.
-                    canContinue = MessageBox.Show(MessageBox.Outlook.YesNoCancel, _mainWindow,
+                    canContinue = MessageBox.Show(MessageBox.Outlook.Question, _mainWindow,
                         string.Format(LocalResources.StringTable.StrPackage_0_IsDamaged, package.DisplayName),
                         LocalResources.StringTable.StrWouldYouLikeToRemoveTheDamagedPackageFromProject_, 
                         TaskDialogButton.YesNoCancel, TaskDialogResult.No, true) == TaskDialogResult.Yes;

@@ -104,7 +104,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception e)
                 {
-                    Logger.LogMessage(LogMessageType.ErrorMessage, e.Message, e);
+                    Logger.LogMessage(LogMessageType.Error, e.Message, e);
 
                     return null;
                 }
@@ -711,10 +711,10 @@ namespace Jalvador.MotionPerfect
         {
             switch (windowType)
             {
-                case RunnableCFGWindow.Autorun:
+                case RunnableCFGWindow.RW_AUTORUN:
                     ShowProgramAutorunDialog(selectedProgram);
                     break;
-                case RunnableCFGWindow.RunOnProcess:
+                case RunnableCFGWindow.RW_RUNONPROCESS:
                     ShowProgramRunOnProcessDialog(selectedProgram);
                     break;
             }

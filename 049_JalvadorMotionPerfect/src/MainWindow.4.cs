@@ -15,7 +15,6 @@ using AvalonDock.Layout.Serialization;
 using Pelrorix.Windows.Controls;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.MacroProgramming;
 using Jalvador.SharedLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador;

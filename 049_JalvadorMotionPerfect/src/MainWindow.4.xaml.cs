@@ -15,16 +15,10 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.CommunicationsLibrary;
-using ControlResources;
 using System.ComponentModel;
 using System.Threading;
-using CCS = Jalvador.SharedLibrary.Properties.ControlsCommonStrings;
-using TextSpan = Jalvador.CommunicationsLibrary.ProfileInterpreter.TextSpan;
 using SystemVariable = Jalvador.CommunicationsLibrary.SystemVariable;
-using DC = Jalvador.SharedLibrary.DocumentEditor;
-using Pelrorix.TaskDialog;
 using ICSharpCode.SharpZipLib.Zip;
-using Jalvador.MotionPerfect.Project;
 using Jalvador.SharedLibrary.XSD;
 using FtpLib;
 using System.Globalization;
@@ -92,7 +86,7 @@ namespace Jalvador.MotionPerfect {
 		/// Execute check of GoToLine Application command
 		/// </summary>
 		private void Cmd_GotoLine_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
-			e.CanExecute = GoToLineWindow.Factory.CanOpen && Controller != null && Controller.ConnectionState == ConnectionState.Synchronized;
+			e.CanExecute = GoToLineWindow.Factory.CanOpen && Controller != null && Controller.ConnectionState == ConnectionState.ConnSync;
 			e.ContinueRouting = false;
 		}
 
@@ -221,7 +215,7 @@ namespace Jalvador.MotionPerfect {
 			try {
 				// The editor is disposed by the using block whether the dialog is accepted or
 				// cancelled; changes are saved only on acceptance.
-				using (var editor = CreateProgramSectionEditHelper(null, ProgramType_t.PROCESS0, ProgramSectionAccessMode.ReadWrite)) {
+				using (var editor = CreateProgramSectionEditHelper(null, ProgramType_t.basic, ProgramSectionAccessMode.ReadWrite)) {
 					// Create the GenerateToolWindow with that controller
 					StartupProgram.StartupProgramGenerationDlg.Section selectedSection = StartupProgram.StartupProgramGenerationDlg.Section.All;
 					if (e.Parameter is StartupProgram.StartupProgramGenerationDlg.Section)
@@ -253,7 +247,7 @@ namespace Jalvador.MotionPerfect {
 		private void Cmd_ModifyStartupProgram_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
 			// Ensure that a controller is present and the menu is enabled then enable the menu item for this state:
 			e.CanExecute = Controller != null
-					&& Controller.ConnectionState == ConnectionState.Synchronized;
+					&& Controller.ConnectionState == ConnectionState.ConnSync;
 			e.ContinueRouting = false;
 		}
 
@@ -433,7 +427,7 @@ namespace Jalvador.MotionPerfect {
 
 			// MDEKK-117 Do not ask for a code in direct mode before all the controllers support 
 			//           MC_GET LOCK_HINT
-			if (string.IsNullOrEmpty(lockHint) && Controller.ConnectionState == ConnectionState.Direct) {
+			if (string.IsNullOrEmpty(lockHint) && Controller.ConnectionState == ConnectionState.ConnDirect) {
 				lockHint = StringTable.MsgNotAvailableInDirectMode;
 			}
 
@@ -496,8 +490,8 @@ namespace Jalvador.MotionPerfect {
 				LockUnlockController(lockController);
 
 				// Switch to synchronized mode if the project was synchronized
-				if (Controller.IsLocked && (Controller.ConnectionState == ConnectionState.Synchronized)) {
-					SetConnectionState(ConnectionState.Connected);
+				if (Controller.IsLocked && (Controller.ConnectionState == ConnectionState.ConnSync)) {
+					SetConnectionState(ConnectionState.ConnTool);
 				}
 			});
 		}
@@ -536,7 +530,7 @@ namespace Jalvador.MotionPerfect {
 
 				// request reset confirmation unless we are sure we are in boot mode (otherwise always ask)
 				if (isInBootMode && askConfirmation) {
-					if (MPMessageBox.Show(MPMessageBox.Outlook.Outlook2003, this, StringTable.StrResetController, StringTable.StrThisWillRunSystem___,
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.StrResetController, StringTable.StrThisWillRunSystem___,
 						TaskDialogButton.YesNo, TaskDialogResult.No) != TaskDialogResult.Yes) {
 						return false;
 					}
@@ -548,7 +542,7 @@ namespace Jalvador.MotionPerfect {
 
 			// Request reset confirmation if we cannot verify we are in boot mode
 			if (!isInBootMode && askConfirmation) {
-				if (MPMessageBox.Show(MPMessageBox.Outlook.Outlook2003, this, StringTable.StrResetController, StringTable.StrThisWillTerminateCommunications___,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.StrResetController, StringTable.StrThisWillTerminateCommunications___,
 					TaskDialogButton.YesNo, TaskDialogResult.No) != TaskDialogResult.Yes) {
 					return false;
 				}
@@ -563,7 +557,7 @@ namespace Jalvador.MotionPerfect {
 				Controller ctrl = Controller;
 				ConnectionState state = ctrl.ConnectionState;
 				// The following interface is out-of-date and there is no point in pursuing any sort of comunication with the controller.
-				bool extraPrompt = state >= ConnectionState.Connected && ctrl.StaticData.ID == 400;
+				bool extraPrompt = state >= ConnectionState.ConnDirect && ctrl.StaticData.ID == 400;
 
 				// Perform the actual reset (on a UI context):
 				bool cleared = CancelableOperation.ExecuteWithResultInUIContext(delegate(ICommunicationsContext oc) {
@@ -622,7 +616,7 @@ namespace Jalvador.MotionPerfect {
 			ShowChildDialog(this, dlg, true, WindowLocation.CenterApp);
 			// Reset the controller if a state has changed
 			if (dlg.HasChangedFeatureState) {
-				if (MPMessageBox.Show(MPMessageBox.Outlook.Outlook2003, this, StringTable.TitleControllerReset,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleControllerReset,
 					StringTable.StrDoYouWantToResetTheControllerNow, TaskDialogButton.YesNo, TaskDialogResult.Yes) == TaskDialogResult.Yes) {
 					ResetController(true);
 				}
@@ -672,7 +666,7 @@ namespace Jalvador.MotionPerfect {
 				// The manager is opened only when the card is detected and, for a project, after
 				// it has been saved and prepared for comparison; any failure stops here.
 				if (!Controller.mcDetect()) {
-					MPMessageBox.Show(MPMessageBox.Outlook.Outlook2003, this, StringTable.StrMemoryCardNotInstalled, StringTable.StrMemoryCardIsNotInstalledOrCannotBeDetectedByTheController);
+					MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrMemoryCardNotInstalled, StringTable.StrMemoryCardIsNotInstalledOrCannotBeDetectedByTheController);
 					return;
 				}
 
@@ -707,7 +701,7 @@ namespace Jalvador.MotionPerfect {
 				// Generic error. Assume failed synchronization.
 				RunTryCatchBlock(delegate () {
 					// Any failure during resynchronization drops the connection back to Connected.
-					SetConnectionState(ConnectionState.Connected);
+					SetConnectionState(ConnectionState.ConnTool);
 				});
 				Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
 			}

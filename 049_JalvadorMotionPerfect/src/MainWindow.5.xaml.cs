@@ -10,7 +10,7 @@ using Jalvador.SharedLibrary.UI;
 using System.IO;
 using Pelrorix.Windows.Controls;
 using Jalvador.MotionPerfect.Templates;
-using Controller = Jalvador.SharedLibrary.Controller;
+using Controller = Jalvador.MotionPerfect.Controller;
 using Outlook = Jalvador.SharedLibrary.MPMessageBox.Outlook;
 
 namespace Jalvador.MotionPerfect
@@ -43,15 +43,15 @@ namespace Jalvador.MotionPerfect
 					// below can close or replace it.
 					if (this.Project != null && this.Project.IsProject && this.Project.IsDirty)
 					{
-						this.Project.SaveContentToFile(this.Project.FileName, ProjectComponent.Settings,
-							FolderCleanupMode.FullCleanUp, true);
+						this.Project.SaveContentToFile(this.Project.FileName, ProjectComponent.ProjectFile,
+							FolderCleanupMode.WipeOut, true);
 					}
 
 					if (action == ProjectCreateMethod.CreateFromController ||
 					    action == ProjectCreateMethod.NewProjectFromController)
 					{
 						if (warnUser &&
-						    MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.TitleCreateProjectFromController,
+						    MPMessageBox.Show(Outlook.Question, this, LocalResources.StringTable.TitleCreateProjectFromController,
 							    LocalResources.StringTable.MsgCreateProjectFromController, TaskDialogButton.OKCancel,
 							    TaskDialogResult.OK, true) != TaskDialogResult.OK)
 						{
@@ -61,9 +61,9 @@ namespace Jalvador.MotionPerfect
 
 					// Raises the connection to at least Ready, since the later steps read program
 					// lists and project values from the controller.
-					if (controller.ConnectionState < ConnectionState.Ready)
+					if (controller.ConnectionState < ConnectionState.ConnTool)
 					{
-						this.SetConnectionState(ConnectionState.Ready);
+						this.SetConnectionState(ConnectionState.ConnTool);
 					}
 
 					#region Enforcing Synchonous Mode
@@ -112,7 +112,7 @@ namespace Jalvador.MotionPerfect
 							{
 								// The default button is Cancel (OtherButtonBase + 1); only Browse
 								// (OtherButtonBase) continues.
-								if (MPMessageBox.Show(Outlook.No, this,
+								if (MPMessageBox.Show(Outlook.Question, this,
 									    string.Format(LocalResources.StringTable.StrProjectPath_0_DoesNotExist,
 										    projectFileLocation),
 									    LocalResources.StringTable.StrMissingProject,
@@ -143,7 +143,7 @@ namespace Jalvador.MotionPerfect
 
 					#region ID110927_74 - Selecting Project Folder
 
-					FolderCleanupMode folderMode = FolderCleanupMode.KeepExisting;
+					FolderCleanupMode folderMode = FolderCleanupMode.None;
 					bool userPromptedToRevertBackup = false;
 					bool revertBackup = false;
 					bool isArchive = false;
@@ -208,11 +208,11 @@ namespace Jalvador.MotionPerfect
 						{
 							// XOR clears these bits only if ComponentsToLoad still has them set;
 							// if a bit were already clear, XOR would set it again.
-							this.ComponentsToLoad ^= ProjectComponent.DesktopSetting;
+							this.ComponentsToLoad ^= ProjectComponent.DesktopLayoutFile;
 						}
 						if (!pfbResult.LoadToolSettings)
 						{
-							this.ComponentsToLoad ^= (ProjectComponent.ItemContents | ProjectComponent.ToolSettings);
+							this.ComponentsToLoad ^= (ProjectComponent.ItemsContent | ProjectComponent.ItemContentsFile);
 						}
 
 						projectFileLocation = pfbResult.ProjectFile;
@@ -264,7 +264,7 @@ namespace Jalvador.MotionPerfect
 								this.Controller.UpdateControllerProgramList();
 								controllerHasItems = this.Controller.RemoteStates.Any();
 								if (controllerHasItems &&
-								    MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.TitleEraseControllerContent,
+								    MPMessageBox.Show(Outlook.Warning, this, LocalResources.StringTable.TitleEraseControllerContent,
 									    LocalResources.StringTable.StrNewProjectProgramsOnTheControllerWillBeLost,
 									    TaskDialogButton.OKCancel, TaskDialogResult.None, true) != TaskDialogResult.OK)
 								{
@@ -300,7 +300,7 @@ namespace Jalvador.MotionPerfect
 							localProject.ControllerToProjectValues(controller);
 							// Settings are saved first so that the project file exists on disk
 							// before synchronization fills in the items.
-							ProjectSave(localProject, projectFileLocation, folderMode, ProjectComponent.Settings, true, true);
+							ProjectSave(localProject, projectFileLocation, folderMode, ProjectComponent.ProjectFile, true, true);
 							ProjectSynchronize(localProject, action, ProjectCheckStatusReport.UseAppSettings);
 							localProject.FireLoaded();
 							break;
@@ -329,7 +329,7 @@ namespace Jalvador.MotionPerfect
 									if (revertBackup)
 									{
 										var restoreWarning = new BackupRestoreWarning();
-										if (MPMessageBox.Show(Outlook.Yes, this, LocalResources.StringTable.StrRestoreProjectFromBackup,
+										if (MPMessageBox.Show(Outlook.Warning, this, LocalResources.StringTable.StrRestoreProjectFromBackup,
 											    restoreWarning, TaskDialogButton.OKCancel, TaskDialogResult.None, true) != TaskDialogResult.OK)
 										{
 											throw new OperationCanceledException();
@@ -339,14 +339,14 @@ namespace Jalvador.MotionPerfect
 										// restore step below reads them back from
 										// ProjectBackupSettings.
 										restoreWarning.UpdateSettings();
-										if (MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.TitleEraseControllerContent,
+										if (MPMessageBox.Show(Outlook.Warning, this, LocalResources.StringTable.TitleEraseControllerContent,
 											    LocalResources.StringTable.StrWARNINGTheCurrentProjectOnTheControllerWillBeLost,
 											    TaskDialogButton.YesNo, TaskDialogResult.None, true) != TaskDialogResult.Yes)
 										{
 											throw new OperationCanceledException();
 										}
 									}
-									else if (MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.StrImportProject,
+									else if (MPMessageBox.Show(Outlook.Question, this, LocalResources.StringTable.StrImportProject,
 										         LocalResources.StringTable.StrImportingTheBackupOntoTheController,
 										         TaskDialogButton.YesNo, TaskDialogResult.None, true) != TaskDialogResult.Yes)
 									{
@@ -354,11 +354,11 @@ namespace Jalvador.MotionPerfect
 									}
 								}
 								else if ((isCurrentFormat &&
-								          MPMessageBox.Show(Outlook.No, this, SharedLibrary.Properties.Localizable.StrOverwrite,
+								          MPMessageBox.Show(Outlook.Question, this, SharedLibrary.Properties.Localizable.StrOverwrite,
 									          LocalResources.StringTable.StrLoadingTheProjectOntoTheController,
 									          TaskDialogButton.YesNo, TaskDialogResult.None, true) != TaskDialogResult.Yes) ||
 								         (!isCurrentFormat &&
-								          MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.StrImportProject,
+								          MPMessageBox.Show(Outlook.Question, this, LocalResources.StringTable.StrImportProject,
 									          LocalResources.StringTable.StrImportingTheProjectOntoTheController,
 									          TaskDialogButton.YesNo, TaskDialogResult.None, true) != TaskDialogResult.Yes))
 								{
@@ -403,7 +403,7 @@ namespace Jalvador.MotionPerfect
 								}
 
 								localProject = new Project();
-								componentsToSave = ProjectComponent.Settings | ProjectComponent.Items;
+								componentsToSave = ProjectComponent.ProjectFile | ProjectComponent.ItemsContent;
 								if (revertBackup)
 								{
 									// Restoring works on the original archive path rather than on
@@ -423,11 +423,11 @@ namespace Jalvador.MotionPerfect
 										componentsToSave = ProjectComponent.All;
 										if (!backupSettings.RestoreFromBackupDesktopLayout)
 										{
-											componentsToSave ^= ProjectComponent.DesktopSetting;
+											componentsToSave ^= ProjectComponent.DesktopLayoutFile;
 										}
 										if (!backupSettings.RestoreFromBackupItemsContents)
 										{
-											componentsToSave ^= ProjectComponent.ItemContents;
+											componentsToSave ^= ProjectComponent.ItemsContent;
 										}
 
 										// A safety backup of the owner project is made before the
@@ -472,7 +472,7 @@ namespace Jalvador.MotionPerfect
 									throw new OperationCanceledException();
 								}
 
-								var keys = PromptForProjectKey(localProject.Items, encryptionGroups, DataFieldMode.Edit);
+								var keys = PromptForProjectKey(localProject.Items, encryptionGroups, DataFieldMode.Editable);
 								if (keys == null)
 								{
 									throw new OperationCanceledException();
@@ -482,7 +482,7 @@ namespace Jalvador.MotionPerfect
 								// controller.
 								if (encryptionGroups.Count == 0)
 								{
-									controller.SetProjectKey(string.Empty, JalvadorComms.PROJECT_ENCRYPTION.KeyType_t.None);
+									controller.SetProjectKey(string.Empty, JalvadorComms.PROJECT_ENCRYPTION.KeyType_t.NoKey);
 								}
 
 								ProjectFolderBrowserDescriptor saveFolder = null;
@@ -556,7 +556,7 @@ namespace Jalvador.MotionPerfect
 									controller.ProjectDataManager.ImportProjectData(localProject.ImportedRemoteContents);
 									controller.ProjectDataManager.SaveRemoteProjectData(
 										ControllerProjectDataManager.CreateLocalFileHandler(localProject.FileName), false);
-									componentsToSave |= ProjectComponent.ItemContents | ProjectComponent.ToolSettings | ProjectComponent.DesktopSetting;
+									componentsToSave |= ProjectComponent.ItemsContent | ProjectComponent.ItemContentsFile | ProjectComponent.DesktopLayoutFile;
 								}
 
 								ProjectStorePathAndName(true);
@@ -673,7 +673,7 @@ namespace Jalvador.MotionPerfect
 			// MC_CONFIG; the reset runs only for the first button.
 			if (c?.IsSynchronized == true &&
 			    c.IsModifiedMC_CONFIG &&
-			    TaskDialogResult.OtherButtonBase == MPMessageBox.Show(Outlook.No, this,
+			    TaskDialogResult.OtherButtonBase == MPMessageBox.Show(Outlook.Question, this,
 				    LocalResources.StringTable.StrMC_CONFIGFileChanged,
 				    LocalResources.StringTable.StrMC_CONFIGFileHasBeenAdded___, new string[] { LocalResources.StringTable.StrResetMC, SharedLibrary.Properties.Localizable.StrClose },
 				    TaskDialogResult.OtherButtonBase, true))
@@ -702,7 +702,7 @@ namespace Jalvador.MotionPerfect
 				if ((fileAssemblyVersion.Major < assemblyVersion.Major) || ((fileAssemblyVersion.Major == assemblyVersion.Major) && (fileAssemblyVersion.Minor < assemblyVersion.Minor)))
 				{
 					if (
-					    MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.StrUpgradingProject,
+					    MPMessageBox.Show(Outlook.Question, this, LocalResources.StringTable.StrUpgradingProject,
 						    string.Format(LocalResources.StringTable.StrTheProjectWasLastModifiedByMotionPerfectV_0_1___Upgrade_case,
 							    fileAssemblyVersion.Major,
 							    fileAssemblyVersion.Minor), TaskDialogButton.OKCancel, TaskDialogResult.None, true) !=
@@ -717,7 +717,7 @@ namespace Jalvador.MotionPerfect
 				else
 				{
 					if (
-					    MPMessageBox.Show(Outlook.No, this, LocalResources.StringTable.StrDowngradingProject,
+					    MPMessageBox.Show(Outlook.Warning, this, LocalResources.StringTable.StrDowngradingProject,
 						    string.Format(LocalResources.StringTable.StrTheProjectWasLastModifiedByMotionPerfectV_0_1___DowngradeCase,
 							    fileAssemblyVersion.Major,
 							    fileAssemblyVersion.Minor), TaskDialogButton.OKCancel, TaskDialogResult.None, true) !=
@@ -783,7 +783,7 @@ namespace Jalvador.MotionPerfect
 				}
 				else if (automaticCheck == false)
 				{
-					MPMessageBox.Show(Outlook.Yes, this,
+					MPMessageBox.Show(Outlook.Information, this,
 						LocalResources.StringTable.StrNoPackagesToUpdate,
 						LocalResources.StringTable.StrThereAreNoUpdatesForThePackagesInTheProject, true);
 				}

@@ -225,7 +225,7 @@ namespace Jalvador.MotionPerfect
 		private void Cmd_ImportExportValues_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
 			Controller controller = Controller;
-			if (controller == null || controller.ConnectionState < ConnectionState.Connected)
+			if (controller == null || controller.ConnectionState < ConnectionState.ConnDirect)
 			{
 				return;
 			}
@@ -254,7 +254,7 @@ namespace Jalvador.MotionPerfect
 		private void Cmd_ImportExportValues_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			Controller controller = Controller;
-			e.CanExecute = controller != null && controller.ConnectionState >= ConnectionState.Connected;
+			e.CanExecute = controller != null && controller.ConnectionState >= ConnectionState.ConnDirect;
 		}
 
 		private void Cmd_FactoryReset_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -434,7 +434,7 @@ namespace Jalvador.MotionPerfect
 			DesktopSave(project);
 			if (project.IsDirty)
 			{
-				ProjectSave(project, ProjectComponent.Project | ProjectComponent.Programs, true, true);
+				ProjectSave(project, ProjectComponent.ProjectFile | ProjectComponent.ItemsContent, true, true);
 			}
 		}
 
@@ -453,9 +453,9 @@ namespace Jalvador.MotionPerfect
 			{
 				return;
 			}
-			// Keep is used when the project already has a file, so existing folder contents are
+			// None is used when the project already has a file, so existing folder contents are
 			// not cleaned.
-			FolderCleanupMode cleanupMode = FolderCleanupMode.Keep;
+			FolderCleanupMode cleanupMode = FolderCleanupMode.None;
 			string fileName = p.FileName;
 			// A project without a file name asks for a folder first; cancelling throws
 			// OperationCanceledException, which callers filter as a cancel rather than an error.
@@ -511,7 +511,7 @@ namespace Jalvador.MotionPerfect
 			using (Project != null ? Project.SuspendProjectLock(fileName) : null)
 			{
 				Project.CreateProjectFolder(fileName, cleanup);
-				if (componentsToSave.HasFlag(ProjectComponent.DesktopLayout))
+				if (componentsToSave.HasFlag(ProjectComponent.DesktopLayoutFile))
 				{
 					string layoutFileName = Path.ChangeExtension(fileName, ".mpv3dlt");
 					DesktopSave(layoutFileName);
@@ -528,11 +528,11 @@ namespace Jalvador.MotionPerfect
 			}
 			// Item contents and remote data are written after the lock is restored and after
 			// IsDirty is cleared, so a failure here leaves the project marked clean.
-			if (componentsToSave.HasFlag(ProjectComponent.ItemsContents))
+			if (componentsToSave.HasFlag(ProjectComponent.ItemsContent))
 			{
 				ItemsContentsSave(Path.ChangeExtension(fileName, ".mpv3ic"));
 			}
-			if (componentsToSave.HasFlag(ProjectComponent.RemoteProjectData))
+			if (componentsToSave.HasFlag(ProjectComponent.RemoteContentsFile))
 			{
 				Controller.ProjectDataManager.SaveRemoteProjectData(ControllerProjectDataManager.CreateLocalFileHandler(fileName), false);
 			}

@@ -11,9 +11,6 @@ using System.Windows.Threading;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.UI;
 using Jalvador.SharedLibrary;
-using JalvadorProfilesLib;
-using JalvadorProfilesLib.DataFormats;
-using JalvadorProfilesLib.Items;
 
 namespace Jalvador.MotionPerfect
 {
@@ -65,7 +62,7 @@ namespace Jalvador.MotionPerfect
             // vversion" on its own line.
             if (unsupported.Length > 0)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Import, this, StringTable.StrTheFollowingPackagesAreNotSupportedByController, unsupported.ToString(), true);
+                MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrTheFollowingPackagesAreNotSupportedByController, unsupported.ToString(), true);
                 return;
             }
 
@@ -84,11 +81,11 @@ namespace Jalvador.MotionPerfect
             {
                 if (!this.HasValidSerialNumber())
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Import, this, StringTable.StrEncryptedPackageContents, StringTable.StrPackagesContainsEncryptedContents_ButControllerDoesNotHaveAValidSerialNumber_, Pelrorix.Windows.Controls.TaskDialogButton.OK, Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this, StringTable.StrEncryptedPackageContents, StringTable.StrPackagesContainsEncryptedContents_ButControllerDoesNotHaveAValidSerialNumber_, Pelrorix.Windows.Controls.TaskDialogButton.OK, Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
                     return;
                 }
 
-                key = PromptForProjectKey(itemsWithEncryptedProperties, checksums, DataFieldMode.Read, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
+                key = PromptForProjectKey(itemsWithEncryptedProperties, checksums, DataFieldMode.ReadOnly, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
                 // A null key means the prompt was cancelled or no key was given, so nothing is
                 // installed.
                 if (key == null)

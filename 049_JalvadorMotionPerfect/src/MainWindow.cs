@@ -17,7 +17,6 @@ using System.Xml.Linq;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.MDI.Documents;
 using Jalvador.MotionPerfect.ProjectCheck;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
@@ -30,8 +29,8 @@ namespace Jalvador.MotionPerfect
     {
         internal void DesktopLoad(string fileName)
         {
-            bool loadTools = ComponentsToLoad.HasFlag(ProjectComponent.Tools);
-            bool loadDocs = ComponentsToLoad.HasFlag(ProjectComponent.Docs);
+            bool loadTools = ComponentsToLoad.HasFlag(ProjectComponent.ItemContentsFile);
+            bool loadDocs = ComponentsToLoad.HasFlag(ProjectComponent.ItemsContent);
             // Nothing happens until the docking manager exists and is loaded, and no
             // desktop-loaded notification is sent in that case.
             if (MainDockingManager != null && MainDockingManager.IsLoaded)
@@ -270,13 +269,13 @@ namespace Jalvador.MotionPerfect
                     case ConnectionState.Disconnected:
                         uri = @"/MotionPerfect;component/DesktopLayouts/Disconnected.xml";
                         break;
-                    case ConnectionState.DirectMode:
+                    case ConnectionState.ConnDirect:
                         uri = @"/MotionPerfect;component/DesktopLayouts/DirectMode.xml";
                         break;
-                    case ConnectionState.ToolMode:
+                    case ConnectionState.ConnTool:
                         uri = @"/MotionPerfect;component/DesktopLayouts/ToolMode.xml";
                         break;
-                    case ConnectionState.SyncMode:
+                    case ConnectionState.ConnSync:
                         uri = @"/MotionPerfect;component/DesktopLayouts/SyncMode.xml";
                         break;
                     default:
@@ -324,7 +323,7 @@ namespace Jalvador.MotionPerfect
                         //using dialogbox
                         {
                             var dialog = new TaskDialog();
-                            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Mail);
+                            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
                             dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
                             if (string.IsNullOrEmpty(group))
                             {
@@ -378,7 +377,7 @@ namespace Jalvador.MotionPerfect
                                     {
                                         //Ask the user if they want to use the existing key
                                         dialog2 = new TaskDialog();
-                                        MPMessageBox.SetOutlook(dialog2, MPMessageBox.Outlook.Mail);
+                                        MPMessageBox.SetOutlook(dialog2, MPMessageBox.Outlook.Question);
                                         dialog2.ParentWindowHandle = (new WindowInteropHelper(this)).Handle;
                                         dialog2.TaskDialogButton = TaskDialogButton.Cancel;
                                         dialog2.TaskDialogWindow.Owner = this;
@@ -420,11 +419,11 @@ namespace Jalvador.MotionPerfect
                                 // for the OEM code and 31 for the user code. Other key types use
                                 // -1 and are not checked.
                                 int code;
-                                if (context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.KEY_TYPE_SECURITY_CODE)
+                                if (context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OemKey)
                                 {
                                     code = 30;
                                 }
-                                else if (context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.KEY_TYPE_USER_SECURITY_CODE)
+                                else if (context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.UserKey)
                                 {
                                     code = 31;
                                 }
@@ -446,7 +445,7 @@ namespace Jalvador.MotionPerfect
                                     {
                                         //The feature is not enabled. Prompt the user
                                         if (MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
-                                            context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.KEY_TYPE_SECURITY_CODE ?
+                                            context.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OemKey ?
                                             string.Format(StringTable.StrOEMSecurityCodeFeatureNotEnabled) :
                                             string.Format(StringTable.StrUserSecurityCodeFeatureNotEnabled),
                                             StringTable.StrYouNeedToEnableThisFeatureFirstOrProjectLoadMightFail_, TaskDialogButton.OK | TaskDialogButton.Cancel, TaskDialogResult.OK, true) != TaskDialogResult.OK)
@@ -489,7 +488,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Unsaved changes are written first so the checks and the backup see what
                         // the user has on screen.
-                        ProjectSave(project, ProjectComponent.Default, true, true);
+                        ProjectSave(project, ProjectComponent.All, true, true);
                     }
 
                     //Resolve controller ID.
@@ -517,8 +516,8 @@ namespace Jalvador.MotionPerfect
                                 projectChecks.SetAction_CopyAllTo(true);
                                 // Controller variables are kept as they are unless variables were
                                 // chosen to be loaded.
-                                bool shouldReset = ComponentsToLoad.HasFlag(ProjectComponent.SomeVariables);
-                                if (!shouldReset) Controller.ProjectDataManager.SetSyncAction(projectChecks, ProjectItemSyncAction.RetainCurrent);
+                                bool shouldReset = ComponentsToLoad.HasFlag(ProjectComponent.RemoteContentsFile);
+                                if (!shouldReset) Controller.ProjectDataManager.SetSyncAction(projectChecks, ProjectItemSyncAction.Ignore);
                             }
                             break;
 
@@ -556,7 +555,7 @@ namespace Jalvador.MotionPerfect
                     }
 
                     //SD Card must be present to do any Sync. if the Project has SD card storage item.
-                    bool sdRequired = project.Items.Any(p => p.Storage == ProgramStorage_t.PROGRAM_STORAGE_SD_CARD) && !Controller.IsSDCardPresent;
+                    bool sdRequired = project.Items.Any(p => p.Storage == ProgramStorage_t.sdcardStorage) && !Controller.IsSDCardPresent;
                     // The check window is shown when no action was chosen automatically, or when
                     // SD card items need a card the controller lacks.
                     if (!projectChecks.HasAction || sdRequired)
@@ -573,7 +572,7 @@ namespace Jalvador.MotionPerfect
                     HashSet<string> groups = new HashSet<string>();
                     foreach (ProgramCheckItem p in projectChecks.ProgChecks)
                     {
-                        if (p.ProjectItem != null && p.ProjectItem.Type.IsEncrypted() && p.Action == ProjectItemSyncAction.UploadToController)
+                        if (p.ProjectItem != null && p.ProjectItem.Type.IsEncrypted() && p.Action == ProjectItemSyncAction.CopyToController)
                         {
                             var group = p.ProjectItem.EncryptionGroup;
                             // A null group is stored as an empty string, so both map to the single
@@ -584,7 +583,7 @@ namespace Jalvador.MotionPerfect
 
                     // Keys are asked for only the groups of encrypted programs that will be
                     // uploaded. Null means the user cancelled.
-                    projectChecks.EncryptionKeys = PromptForProjectKey((IEnumerable<IProjectItem>)project.Items, groups, DataFieldMode.Optional);
+                    projectChecks.EncryptionKeys = PromptForProjectKey((IEnumerable<IProjectItem>)project.Items, groups, DataFieldMode.Editable);
                     if (projectChecks.EncryptionKeys == null)
                     {
                         throw new OperationCanceledException();
@@ -626,7 +625,7 @@ namespace Jalvador.MotionPerfect
                             //Save project with new attributes
                             if (this.Project.IsDirty)
                             {
-                                ProjectSave(this.Project, ProjectComponent.Default, true, true);
+                                ProjectSave(this.Project, ProjectComponent.All, true, true);
                             }
                             else
                             {

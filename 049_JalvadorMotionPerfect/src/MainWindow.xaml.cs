@@ -13,22 +13,17 @@ using System.Windows.Threading;
 using AvalonDock;
 using AvalonDock.Layout;
 using AvalonDock.Layout.Serialization;
-using ICSharpCode.Bites.Controls;
 using Microsoft.VisualBasic;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.MotionPerfect.Desktop;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
-using Jalvador.SharedLibrary.JalvadorDefinitions;
-using Jalvador.SharedLibrary.JalvadorDefinitions.JalvadorExpression;
 using Jalvador.SharedLibrary.UI;
 using Jalvador.Themes;
 using Window = System.Windows.Window;
-using Jalvador.SharedLibrary.JalvadorDefinitions.ForceFirmware;
 
 namespace Jalvador.MotionPerfect
 {

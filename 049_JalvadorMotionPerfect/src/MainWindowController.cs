@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
                         if (package.VersionString == sg_exst.VersionString)
                         {
                             // If the versions are the same, then the exact same package was already imported
-                            MPMessageBox.Show(MPMessageBox.Outlook.Info, this,
+                            MPMessageBox.Show(MPMessageBox.Outlook.Information, this,
                                           Jalvador.MotionPerfect.LocalResources.StringTable.StrExistingPackageDetected,
                                           string.Format(Jalvador.MotionPerfect.LocalResources.StringTable.StrThePackage0HasAlreadyBeenAddedToTheProject, package.DisplayNameAndVersion),
                                           true);
@@ -78,7 +78,7 @@ namespace Jalvador.MotionPerfect
                         else if (Pelrorix.Windows.Controls.TaskDialogResult.Yes != MPMessageBox.Show(MPMessageBox.Outlook.Question, this,
                                           Jalvador.MotionPerfect.LocalResources.StringTable.StrExistingPackageDetected,
                                           string.Format(Jalvador.MotionPerfect.LocalResources.StringTable.StrTheProjectAlreadyContainsAnotherVersionOf0Package___, pkg_exst.DisplayName),
-                                          MPMessageBox.MP3MessageBoxButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No,
+                                          Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No,
                                           true))
                         {
                             return null;
@@ -87,7 +87,7 @@ namespace Jalvador.MotionPerfect
                 }
                 else
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error2, this,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
                                     Jalvador.MotionPerfect.LocalResources.StringTable.StrSourceGroupDetected,
                                     string.Format(Jalvador.MotionPerfect.LocalResources.StringTable.StrItAppearsTheProjectContainsTheSourceGroupFor0Package___, pkg_exst.DisplayName),
                                     true);
@@ -102,7 +102,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!HasValidSerialNumber())
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error2, this,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
                                     StringTable.StrEncryptedPackageContents,
                                     StringTable.StrPackageContainsEncryptedContents_ButControllerDoesNotHaveAValidSerialNumber_);
                     return null;
@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect
                 // Returns null when the user cancels the prompt, which aborts the import before
                 // anything is extracted.
                 keys = PromptForProjectKey(package.Entries, new string[] { package.EncryptingAuthority },
-                                            DataFieldMode.Import, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
+                                            DataFieldMode.ReadOnly, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
                 if (keys == null)
                     return null;
             }
@@ -166,7 +166,7 @@ namespace Jalvador.MotionPerfect
                             sb.Append(item.ItemName);
                         }
                     }
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error2, this,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
                                     StringTable.StrPackageContentsConflict,
                                     sb.ToString());
                     return null;
@@ -192,7 +192,7 @@ namespace Jalvador.MotionPerfect
                 
                 if (!gohead)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error2, this,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
                                 StringTable.StrCanNotAddPackageToProject,
                                 conflicts.ToString(),
                                 true);
@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
                     if (Pelrorix.Windows.Controls.TaskDialogResult.Yes != MPMessageBox.Show(MPMessageBox.Outlook.Question, this,
                                 StringTable.StrFollowingConflictsWereFoundWhenAddingAPackageToTheProject_,
                                 conflicts.ToString(),
-                                MPMessageBox.MP3MessageBoxButton.YesNo,
+                                Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
                                 Pelrorix.Windows.Controls.TaskDialogResult.No,
                                 true))
                     {
@@ -250,7 +250,7 @@ namespace Jalvador.MotionPerfect
                     if (Pelrorix.Windows.Controls.TaskDialogResult.Yes != MPMessageBox.Show(MPMessageBox.Outlook.Question, this,
                                 StringTable.StrFollowingConflictsWereFoundWhenAddingAPackageToTheProject_,
                                 conflicts.ToString(),
-                                MPMessageBox.MP3MessageBoxButton.YesNo,
+                                Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
                                 Pelrorix.Windows.Controls.TaskDialogResult.No,
                                 true))
                     {
@@ -271,7 +271,7 @@ namespace Jalvador.MotionPerfect
                             issuesctrl.ItemResolutionTemplate = TryFindResource("dtGlobalMergeItemResolution") as DataTemplate;
                             // Continuing is only offered when no merge item requires stopping; the
                             // globals are merged only if the user explicitly chooses Ignore.
-                            issuesctrl.CanContinue = !glblresult.Any(x => x.SelectedAction == GlobalDataManager.MergeItem.Action.Stop);
+                            issuesctrl.CanContinue = !glblresult.Any(x => x.SelectedAction == GlobalDataManager.MergeItem.Action.Cancel);
 
                             MPMessageBox.Show(MPSingletons.MainWindow.Window
                                 , dlg =>
@@ -321,7 +321,7 @@ namespace Jalvador.MotionPerfect
                             prj.RemoveGroup(sg_exst, true);
 
                         // Now go through all the items and delete old updated items, build progress list, etc...
-                        using (ctrl.BeginTransfer(null, true, StorageMask.Active))
+                        using (ctrl.BeginTransfer(null, true, StorageMask.all))
                         {
                             // Group purging is deferred until all items are processed so the new
                             // group is not purged while it is still empty or partly filled.
@@ -350,7 +350,7 @@ namespace Jalvador.MotionPerfect
                                         }
 
                                         // Add project item from local file
-                                        var storage = ctrl.IsSDCardPresent ? (ProgramStorage_t?)item.Storage : ProgramStorage_t.ControllerOnly;
+                                        var storage = ctrl.IsSDCardPresent ? (ProgramStorage_t?)item.Storage : ProgramStorage_t.internalStorage;
 
                                         string fileName = System.IO.Path.Combine(extractFolder, item.FileName);
 
@@ -378,7 +378,7 @@ namespace Jalvador.MotionPerfect
 
                                         if (item.Type.IsEncrypted() && loaded.Type.IsEncrypted())
                                         {
-                                            ProjectCheck.ProgramUploadCheck.UploadAndCheck(loaded, false, CheckOnUpload.LoadEncrypted,
+                                            ProjectCheck.ProgramUploadCheck.UploadAndCheck(loaded, false, CheckOnUpload.CheckCRCAndDiscard,
                                                         ctrl, this, keys);
                                             ushort uploadcrc;
                                             if (!ctrl.GetProgramCRC(loaded.ItemName, out uploadcrc))
@@ -404,7 +404,7 @@ namespace Jalvador.MotionPerfect
                                         if (loaded != null)
                                         {
                                             loaded.LoadContent();
-                                            loaded.OnAddedByUser(this, ItemOrigin.Package);
+                                            loaded.OnAddedByUser(this, ItemOrigin.Imported);
 
                                             // The loader is released once content is loaded;
                                             // clearing it keeps the finally block from disposing
@@ -415,7 +415,7 @@ namespace Jalvador.MotionPerfect
                                                 loader = null;
                                             }
 
-                                            loaded.SynchronizeMetadata(ctrl, ProjectItemSyncAction.PreUpload);
+                                            loaded.SynchronizeMetadata(ctrl, ProjectItemSyncAction.Undefined);
 
                                             // Process autorun
                                             if (item.IsAutorun && loaded.Type.IsRunnableType())
@@ -542,14 +542,14 @@ namespace Jalvador.MotionPerfect
             {
                 if (!HasValidSerialNumber())
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error2, this,
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this,
                                     StringTable.StrEncryptedPackageContents,
                                     StringTable.StrPackageContainsEncryptedContents_ButControllerDoesNotHaveAValidSerialNumber_);
                     return;
                 }
                 
                 keys = PromptForProjectKey(newVersionOfPackage.Entries, new string[] { newVersionOfPackage.EncryptingAuthority },
-                                            DataFieldMode.Import, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
+                                            DataFieldMode.ReadOnly, StringTable.StrAProjectKeyIsNeededToImportItemsFromThePackage);
                 if (keys == null)
                     return;
             }
@@ -582,7 +582,7 @@ namespace Jalvador.MotionPerfect
                 // The project is closed and the link taken offline before new connection settings
                 // are applied, then brought online again with them.
                 ProjectClose(true);
-                SetConnectionState(ConnectionState.Offline);
+                SetConnectionState(ConnectionState.Disconnected);
 
                 // A history path that does not parse keeps the current connection settings, but
                 // the controller is still brought online.
@@ -591,7 +591,7 @@ namespace Jalvador.MotionPerfect
                 {
                     Controller.ConnectionSettings = conn;
                 }
-                SetConnectionState(ConnectionState.Online);
+                SetConnectionState(ConnectionState.ConnDirect);
             }
             else if (item.EntryType == WorkHistoryEntry.Type.ProjectFolder)
             {

@@ -7,11 +7,8 @@ using System;
 using System.Windows.Controls;
 using System.IO;
 using System.Collections.Generic;
-using ICSharpCode.Bites;
 using Process = System.Diagnostics.Process;
-using JalvadorObjectLib;
 using System.Xml.Serialization;
-using TcLib;
 using AvalonDock;
 using AvalonDock.Controls;
 using AvalonDock.Layout.Serialization;
@@ -24,7 +21,6 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Editing;
 using System.Diagnostics.CodeAnalysis;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Profiles;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
@@ -67,7 +63,7 @@ namespace Jalvador.MotionPerfect
                     taskDialog.TaskDialogWindow.ShowInTaskbar = false;
                     taskDialog.TaskDialogWindow.Owner = this;
                     taskDialog.Header = StringTable.StrProjectWasCreatedOnADifferentControllerType;
-                    MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Message);
+                    MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Warning);
                     taskDialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
                     taskDialog.TaskDialogButton = TaskDialogButton.OK;
                     ControllerTypeResolveAction action = new ControllerTypeResolveAction(taskDialog.TaskDialogWindow, Controller, project);
@@ -109,7 +105,7 @@ namespace Jalvador.MotionPerfect
         {
             // This is evaluated once. Only the card presence is checked again on each pass of the
             // loop.
-            bool storageItemsOnSDCard = project.Items.Any(p => p.Storage == CommunicationsLibrary.ProgramStorage_t.programStorage_SD_card);
+            bool storageItemsOnSDCard = project.Items.Any(p => p.Storage == CommunicationsLibrary.ProgramStorage_t.sdcardStorage);
             // There is no limit on retries. The loop ends only when the card is found, or when the
             // user continues or cancels.
             while (storageItemsOnSDCard && !Controller.IsSDCardPresent)
@@ -129,7 +125,7 @@ namespace Jalvador.MotionPerfect
                                         : StringTable.
                                               StrSDCardNotSupported;
                 ;
-                MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Message);
+                MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Warning);
                 taskDialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
                 taskDialog.TaskDialogButton = TaskDialogButton.Custom;
                 taskDialog.Button1Text = SharedLibrary.Properties.Localizable.StrRetry;
@@ -141,14 +137,14 @@ namespace Jalvador.MotionPerfect
                 Controller.EnableSDCardCheck = false;
                 TaskDialogResult result = taskDialog.Show();
                 Controller.EnableSDCardCheck = true;
-                // RadioButton2 is taken as cancel and RadioButton1 as continue. Any other result
+                // Button3 (Cancel) is taken as cancel and Button2 (Continue) as continue. Any other result
                 // falls through to a retry.
-                if (result == TaskDialogResult.RadioButton2)
+                if (result == TaskDialogResult.Button3)
                 {
                     // User cancelled the operation.
                     return (false);
                 }
-                if (result == TaskDialogResult.RadioButton1)
+                if (result == TaskDialogResult.Button2)
                 {
                     // User chose to continue without the SD card
                     break;
@@ -157,7 +153,7 @@ namespace Jalvador.MotionPerfect
                 CancelableOperation.ExecuteInThread(oc =>
                                                         {
                                                             _controller.UpdateSDCardPresence(oc, true);
-                                                            _controller.UpdateControllerProgramList(StorageMask.SDCard);
+                                                            _controller.UpdateControllerProgramList(StorageMask.sdcardStorage);
                                                         }, new CommunicationsLibrary.
                                                                 SimpleCommunicationsContext(), 200);
             }
@@ -192,7 +188,7 @@ namespace Jalvador.MotionPerfect
         {
             // Sync mode is chosen whenever a project is open or a project path is remembered.
             // Otherwise the result is plain direct connection.
-            SetConnectionState(Project.IsProject || !String.IsNullOrEmpty(SolutionItem.ProjectPath) ? ConnectionState.SyncMode : ConnectionState.Connected);
+            SetConnectionState(Project.IsProject || !String.IsNullOrEmpty(SolutionItem.ProjectPath) ? ConnectionState.ConnSync : ConnectionState.ConnDirect);
         }
 
         public void SetConnectionState(ConnectionState newState)
@@ -236,7 +232,7 @@ namespace Jalvador.MotionPerfect
                                 controller.IsConnected = true;
                                 // This relies on the enum ordering: ToolMode and every state above
                                 // it, including SyncMode, need channel mode.
-                                controller.IsInChannelMode = (newState >= ConnectionState.ToolMode);
+                                controller.IsInChannelMode = (newState >= ConnectionState.ConnTool);
                                 try
                                 {
                                     // A failure to record the connection in work history must not
@@ -249,14 +245,14 @@ namespace Jalvador.MotionPerfect
                                 }
                                 // A locked controller is downgraded to tool mode. Later passes of
                                 // the loop then aim for ToolMode instead of SyncMode.
-                                if (controller.IsLocked && (newState == ConnectionState.SyncMode))
+                                if (controller.IsLocked && (newState == ConnectionState.ConnSync))
                                 {
-                                    Logger.LogMessage(LogMessageType.Alert, StringTable.StrCannotConnectInSyncModeWhenControllerIsLocked, LogMessageSystemInfo.None);
-                                    newState = ConnectionState.ToolMode;
+                                    Logger.LogMessage(LogMessageType.Warning, StringTable.StrCannotConnectInSyncModeWhenControllerIsLocked, LogMessageSystemInfo.None);
+                                    newState = ConnectionState.ConnTool;
                                 }
                                 if (controller.IsInChannelMode)
                                 {
-                                    if (newState == ConnectionState.SyncMode)
+                                    if (newState == ConnectionState.ConnSync)
                                     {
                                         // Switching State to Sync Mode
                                         String controllerProjectName = String.Empty;
@@ -268,7 +264,7 @@ namespace Jalvador.MotionPerfect
                                         }
                                         catch (Exception ex)
                                         {
-                                            Logger.LogMessage(LogMessageType.Alert, ex.Message, ex, LogMessageSystemInfo.None);
+                                            Logger.LogMessage(LogMessageType.Warning, ex.Message, ex, LogMessageSystemInfo.None);
                                         }
                                         if (!String.IsNullOrEmpty(controllerProjectName))
                                         {
@@ -427,9 +423,9 @@ namespace Jalvador.MotionPerfect
                                         throw new OperationCanceledException();
                                     }
                                 }
-                                else if (newState == ConnectionState.Invalid)
+                                else if (newState == ConnectionState.External)
                                 {
-                                    // User Processed Cancel
+                                    // No comms port (external link): the gateway is set up below
                                     break;
                                 }
                             }
@@ -453,7 +449,7 @@ namespace Jalvador.MotionPerfect
                                                                if (window != null)
                                                                {
                                                                    window.OpenDefaultGateway(newState ==
-                                                                                             ConnectionState.Invalid);
+                                                                                             ConnectionState.External);
                                                                }
                                                            }, 500);
                 }
@@ -471,13 +467,13 @@ namespace Jalvador.MotionPerfect
                     newState = ConnectionState.Disconnected;
                     break;
                 case "DirectMode":
-                    newState = ConnectionState.Connected;
+                    newState = ConnectionState.ConnDirect;
                     break;
                 case "ToolMode":
-                    newState = ConnectionState.ToolMode;
+                    newState = ConnectionState.ConnTool;
                     break;
                 case "SyncMode":
-                    newState = ConnectionState.SyncMode;
+                    newState = ConnectionState.ConnSync;
                     break;
                 default:
                     return;
@@ -540,7 +536,7 @@ namespace Jalvador.MotionPerfect
             if (Controller.RemoteStates.Any(rs => UserRobotProjectManager.RobotProgramDescriptors.Contains(rs.Descriptor)))
             {
                 // One of the Robot programs are present
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Message, this, StringTable.TitleSaveRobotProject,
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleSaveRobotProject,
                                   (createMethod == ProjectCreateMethod.LoadOntoController) ?
                                       StringTable.StrSaveRobotProjectDetails_LoadProject : StringTable.StrSaveRobotProjectDetails_NewProject, 
                                       TaskDialogButton.YesNoCancel, TaskDialogResult.No, true) == TaskDialogResult.No)
@@ -654,7 +650,7 @@ namespace Jalvador.MotionPerfect
                 StackPanel sp = new StackPanel();
                 sp.Children.Add(new TextBlock() { Text = StringTable.StrTheResultProjectWillNotBeLoadedOnOtherControllers, Margin = new Thickness(0, 0, 0, 6), TextWrapping = TextWrapping.Wrap });
                 sp.Children.Add(new TextBlock() { Text = StringTable.StrTheProjectWillNotFunctionOnAnotherMC, Margin = new Thickness(0, 0, 0, 6), Foreground = warningColor as System.Windows.Media.SolidColorBrush, TextWrapping = TextWrapping.Wrap });
-                return MPMessageBox.Show(MPMessageBox.Outlook.Message, this, StringTable.TitleThereAreEncryptedProgramsOnTheController, sp,
+                return MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleThereAreEncryptedProgramsOnTheController, sp,
                                   TaskDialogButton.YesNo, TaskDialogResult.Yes, true) == TaskDialogResult.Yes;
             }
             return true;

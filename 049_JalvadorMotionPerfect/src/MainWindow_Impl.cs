@@ -10,12 +10,12 @@ namespace Jalvador.MotionPerfect
     /// <summary>
     ///  MainWindow
     /// </summary>
-    public partial class MainWindow : Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, SharedLibrary.IMainWindow, SharedLibrary.IComponentHost
+    public partial class MainWindow : Jalvador.Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, SharedLibrary.IMainWindow, SharedLibrary.IComponentHost
     {
 
         #region SharedLibrary.IMainWindow implementation
 
-        public bool SelectNewItemUI(FrameworkElement sender, string title, ref string itemName, System.Collections.Generic.IEnumerable<SharedLibrary.IItemDescriptorBase> possibleDescriptors, System.Collections.Generic.IList<SharedLibrary.IItemDescriptorBase> descriptorChain, ref System.Nullable<CommunicationsLibrary.ProgramStorage_t> itemStorage, bool canSelectStorage, SharedLibrary.SelectItemGroupInfo groupInfo, Themes.WindowLocation windowLocation = Themes.WindowLocation.CenterOwner, SharedLibrary.NameDialog.NameCheckerDelegate? nameCheckerDelegate = null)
+        public bool SelectNewItemUI(FrameworkElement sender, string title, ref string itemName, System.Collections.Generic.IEnumerable<SharedLibrary.IItemDescriptorBase> possibleDescriptors, System.Collections.Generic.IList<SharedLibrary.IItemDescriptorBase> descriptorChain, ref System.Nullable<CommunicationsLibrary.ProgramStorage_t> itemStorage, bool canSelectStorage, SharedLibrary.SelectItemGroupInfo groupInfo, Jalvador.Themes.WindowLocation windowLocation = Jalvador.Themes.WindowLocation.CenterOwner, SharedLibrary.NameDialog.NameCheckerDelegate? nameCheckerDelegate = null)
         {
 
             // The deferral token is disposed on every exit, including the early return to the
@@ -145,7 +145,7 @@ namespace Jalvador.MotionPerfect
                     project.RemoveItems(itemsToDelete);
                     // The change is raised with the id taken before removal, because the group
                     // itself may be removed just below.
-                    project.RaisePackageChanged(SharedLibrary.PackageSupportEventArgs.Actions.GroupDeleted, grpId);
+                    project.RaisePackageChanged(SharedLibrary.PackageSupportEventArgs.Actions.Remove, grpId);
                     if (grp.CanBeDeleted)
                     {
                         project.RemoveGroup(grp);
@@ -153,11 +153,11 @@ namespace Jalvador.MotionPerfect
                 }
                 else
                 {
-                    this.Controller.RemoveControllerPrograms(SharedLibrary.StorageMask.All);
+                    this.Controller.RemoveControllerPrograms(SharedLibrary.StorageMask.all);
                     this.Project.ClearPrograms();
                     SaveRemoteProjectData(true);
                 }
-                ProjectSave(this.Project, SharedLibrary.ProjectComponent.MotionPerfectProject);
+                ProjectSave(this.Project, SharedLibrary.ProjectComponent.All);
             }
             catch (System.Exception ex)
             {
@@ -361,7 +361,7 @@ namespace Jalvador.MotionPerfect
             if (!this.ProjectManager.FolderContainsProject(Jalvador.MotionPerfect.Project.FolderFromFile(projectPath)))
             {
                 this.RunTryCatchBlock(() => { WorkHistory.Remove(entry); WorkHistory.Save(); }, false);
-                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.OKCancel, this,
+                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Question, this,
                     string.Format(LocalResources.StringTable.StrProjectPath_0_DoesNotExist, projectPath),
                         LocalResources.StringTable.StrMissingProjectWasRemoved, new string[] { LocalResources.StringTable.StrBrowse, LocalResources.StringTable.StrClose }, Pelrorix.Windows.Controls.TaskDialogResult.CommandButton2, true)
                         != Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1)
@@ -419,7 +419,7 @@ namespace Jalvador.MotionPerfect
             {
                 // After a failed or cancelled check the connection is put back to the plain
                 // controller state.
-                this.RunTryCatchBlock(() => SetConnectionState(SharedLibrary.ConnectionState.ConnectedToController));
+                this.RunTryCatchBlock(() => SetConnectionState(SharedLibrary.ConnectionState.ConnTool));
                 if (!ex.IsCancel())
                 {
                     SharedLibrary.MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
@@ -473,9 +473,9 @@ namespace Jalvador.MotionPerfect
         {
             var state = this.Controller.ConnectionState;
 
-            if (state != SharedLibrary.ConnectionState.NotConnected)
+            if (state != SharedLibrary.ConnectionState.Disconnected)
             {
-                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.OKCancel, this,
+                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Question, this,
                             LocalResources.StringTable.StrBreakConnection,
                             string.Format(LocalResources.StringTable.AskBreakExistingConnectionX, this.Controller.ConnectionInfo),
                             Pelrorix.Windows.Controls.TaskDialogButton.OKCancel,
@@ -485,9 +485,9 @@ namespace Jalvador.MotionPerfect
                 }
             }
             // A disconnected controller starts the settings dialog at the terminal level.
-            if (state == SharedLibrary.ConnectionState.NotConnected)
+            if (state == SharedLibrary.ConnectionState.Disconnected)
             {
-                state = SharedLibrary.ConnectionState.ConnectedToTerminal;
+                state = SharedLibrary.ConnectionState.ConnDirect;
             }
             try
             {
@@ -507,7 +507,7 @@ namespace Jalvador.MotionPerfect
             {
                 // A state above NotConnected means the user asked for a live connection; otherwise
                 // only the settings changed.
-                if (state > SharedLibrary.ConnectionState.NotConnected)
+                if (state > SharedLibrary.ConnectionState.Disconnected)
                 {
                     try
                     {
@@ -531,12 +531,12 @@ namespace Jalvador.MotionPerfect
                     {
                         break;
                     }
-                    var remoteDeviceTool = this.OpenToolWindow("tool_RemoteDeviceTreeControl", true) as RemoteDevices.RemoteDeviceTreeControl;
+                    var remoteDeviceTool = this.OpenToolWindow("tool_RemoteDeviceTreeControl", true) as RemoteDeviceTreeControl;
                     if (remoteDeviceTool is null)
                     {
                         break;
                     }
-                    remoteDeviceTool.OpenDefaultGateway(state == SharedLibrary.ConnectionState.ConnectedToGateway);
+                    remoteDeviceTool.OpenDefaultGateway(state == SharedLibrary.ConnectionState.External);
                     break;
                 }
             }
@@ -570,7 +570,7 @@ namespace Jalvador.MotionPerfect
                 // in channel mode.
                 if (iChannel == 0 && !this.Controller.IsConnected)
                 {
-                    SetConnectionState(SharedLibrary.ConnectionState.ConnectedToTerminal);
+                    SetConnectionState(SharedLibrary.ConnectionState.ConnDirect);
                 }
                 if (iChannel > 0 && !this.Controller.IsInChannelMode)
                 {
@@ -592,7 +592,7 @@ namespace Jalvador.MotionPerfect
 
         private void Cmd_WatchVariable_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (this.Controller != null) && (!(this.Controller.ConnectionState < SharedLibrary.ConnectionState.ConnectedToController));
+            e.CanExecute = (this.Controller != null) && (!(this.Controller.ConnectionState < SharedLibrary.ConnectionState.ConnTool));
         }
         private void Cmd_WatchVariable_Execute(object sender, ExecutedRoutedEventArgs e)
         {

@@ -15,7 +15,8 @@ using System.Globalization;
 using System.Windows.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ProgramProtocol;
+using static Jalvador.CommunicationsLibrary.ProgramProtocol;
+using ProgramEntry = Jalvador.CommunicationsLibrary.ProgramProtocol.ProgramEntry;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.ProjectCheck;
 using Jalvador.SharedLibrary;
@@ -730,7 +731,7 @@ namespace Jalvador.MotionPerfect
             if (folder != null)
             {
                 if (!folder.IsEmpty && 
-                    MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
+                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) 
                     != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     return;
@@ -756,8 +757,8 @@ namespace Jalvador.MotionPerfect
             Folder folder = __viewFolders.SelectedValue as Folder;
             if (folder != null)
             {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.Yes
-                    | Pelrorix.Windows.Controls.TaskDialogButton.No, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.YesNo
+                    | Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                 {
                     // The selection is copied first because removing a file from folder.Files also
                     // removes it from the ListView's SelectedItems. Iterating SelectedItems
@@ -864,7 +865,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_LoadFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             Folder c = __viewFolders.SelectedValue as Folder;
-            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState == ConnectionState.Connected;
+            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
         }
 
         private void Cmd_LoadFile_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -906,7 +907,7 @@ namespace Jalvador.MotionPerfect
                     StringTable.StrPleaseConfirmYouWantToOverwriteTheseItems);
 
                 if (MPMessageBox.Show(
-                    MPMessageBox.Outlook.Default,
+                    MPMessageBox.Outlook.Question,
                     this,
                     StringTable.TitleOverwriteExistingFiles,
                     content,
@@ -924,7 +925,7 @@ namespace Jalvador.MotionPerfect
 
             List<ProgramEntryEx> toTransfer = new List<ProgramEntryEx>();
 
-            using (c.BeginTransfer(null, true, StorageMask.Remote ))
+            using (c.BeginTransfer(null, true, StorageMask.sdcardStorage ))
             { 
                 using (new Controller.mcLocker(c))
                 {
@@ -962,7 +963,7 @@ namespace Jalvador.MotionPerfect
                             sb.ToString(0, sb.Length - 1),
                             StringTable.StrThoseFilesMayNotBeLoaded);
 
-                        MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleUnsupportedFiles, 
+                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleUnsupportedFiles, 
                             content, null, null, Pelrorix.Windows.Controls.TaskDialogIcon.None, Pelrorix.Windows.Controls.TaskDialogButton.OK,
                             Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
                     }
@@ -991,7 +992,7 @@ namespace Jalvador.MotionPerfect
                             // Only supported types get a transfer entry. Files of other types are
                             // still loaded on the controller by mcLoadFile below, but they are
                             // never pulled into the project.
-                            if (programType != ProgramType_t.Unknown && programType.IsSupportedType())
+                            if (programType != ProgramType_t.invalid && programType.IsSupportedType())
                             {
                                 ex = new ProgramEntryEx(
                                     _mainWindow.Project.GetProgramFullPath(
@@ -1039,9 +1040,9 @@ namespace Jalvador.MotionPerfect
                             //
                             if (programType.IsEncrypted())
                             {
-                                IProjectItem item = description.CreateProjectItem(_mainWindow.Project, ex.programName, ProgramStorage_t.Flash);
+                                IProjectItem item = description.CreateProjectItem(_mainWindow.Project, ex.programName, ProgramStorage_t.internalStorage);
 
-                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
+                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.Editable);
                                 // Cancelling the key prompt throws, so the per-file catch below
                                 // counts the file as an error and it is not loaded.
                                 if (keyRegistry == null)
@@ -1128,7 +1129,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByProgramType(entry.programType, entry.programName, entry.programStorage);
                                 if( description == null )
-                                    description = UnknownProjectItemDescriptor.Instance(ProgramType_t.Unknown); /* Make sure that we'll get proper name change */
+                                    description = UnknownProjectItemDescriptor.Instance(ProgramType_t.invalid); /* Make sure that we'll get proper name change */
 
                                 if (description.IsProjectItemType())
                                 {
@@ -1152,7 +1153,7 @@ namespace Jalvador.MotionPerfect
                                         item.LoadContent();
                                         
                                         // Synchorinize the item
-                                        item.SynchronizeMetadata(c, ProjectItemSyncAction.GetMetadataFromController);
+                                        item.SynchronizeMetadata(c, ProjectItemSyncAction.CopyToProject);
                                         
                                         // Add it to the sync list
                                         projectItems.Add(item);
@@ -1226,7 +1227,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_SaveFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             CanExecuteIfFolderSelected(e, false);
-            e.CanExecute &= _mainWindow.Controller.ConnectionState == ConnectionState.Connected;
+            e.CanExecute &= _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
         }
         private void Cmd_SaveFile_Execute(object sender, ExecutedRoutedEventArgs e)
         {
@@ -1285,7 +1286,7 @@ namespace Jalvador.MotionPerfect
                         }
 
                     if (checkOverwrite
-                        && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
+                        && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
                             Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, 
                             Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     {
@@ -1389,14 +1390,14 @@ namespace Jalvador.MotionPerfect
                         if (programType.IsEncrypted())
                         {
                             string iName = Path.GetFileNameWithoutExtension(i.Name);
-                            IProjectItem item = description.CreateProjectItem(_mainWindow.Project, iName, ProgramStorage_t.Flash);
+                            IProjectItem item = description.CreateProjectItem(_mainWindow.Project, iName, ProgramStorage_t.internalStorage);
                             if (item != null)
                                 items.Add(item);
                         }
                     }
                     if( items.Count > 0)
                     {
-                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
+                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.Editable);
                         if (keyRegistry == null)
                             return;
                         keyRegistry.ApplyProjectKey(string.Empty);
@@ -1405,7 +1406,7 @@ namespace Jalvador.MotionPerfect
                     //
                     // Prompt user if he really wants to reload the project
                     //
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                         return;
@@ -1413,7 +1414,7 @@ namespace Jalvador.MotionPerfect
                     //
                     // Load files
                     //
-                    using (c.BeginTransfer(null, true, StorageMask.Remote ))
+                    using (c.BeginTransfer(null, true, StorageMask.sdcardStorage ))
                     {
                         using (new Controller.mcLocker(c))
                         {
@@ -1475,7 +1476,7 @@ namespace Jalvador.MotionPerfect
                 if (encryptedItem != null)
                 {
                     // The controller doesn't yet allow decrypting project, so warn the user that will will loose access to the encrypted item...
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.OK, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                        return;
@@ -1520,8 +1521,8 @@ namespace Jalvador.MotionPerfect
                         // tree reads its new content again.
                         f = folder.Folders.FirstOrDefault(i => SameNames(i.Name, folderName));
                         if (f != null
-                            && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
-                                Pelrorix.Windows.Controls.TaskDialogButton.Yes | Pelrorix.Windows.Controls.TaskDialogButton.No,
+                            && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
+                                Pelrorix.Windows.Controls.TaskDialogButton.YesNo | Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
                             Pelrorix.Windows.Controls.TaskDialogResult.No, true) != Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                             return;
                     }
@@ -1575,7 +1576,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // Promppt user
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
                 Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true)
                 == Pelrorix.Windows.Controls.TaskDialogResult.Cancel)
                 return;

@@ -7,7 +7,7 @@ namespace Jalvador.MotionPerfect
     /// <summary>
     /// Chooses the files to save (Save Project Wizard)
     /// </summary>
-    public partial class MemoryCardSaveProjectFilesWindow : Themes.TWindow, IHelp
+    public partial class MemoryCardSaveProjectFilesWindow : Jalvador.Themes.TWindow, IHelp
     {
         public string HelpKeyword => "MotionPerfect/Memory_Card_Manager";
 

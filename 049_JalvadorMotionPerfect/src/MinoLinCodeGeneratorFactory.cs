@@ -64,7 +64,7 @@ namespace Jalvador.MotionPerfect
 			var isDuplicate = context.HasDuplicateProgramName;
 			// A context error is tolerated only when ReplaceDuplicate is set and the name clashes
 			// with an existing item, so the old item can be removed and recreated below.
-			if (!string.IsNullOrEmpty(context.Error) && !(options.HasFlag(ProgramFactoryFlags.ReplaceDuplicate) && isDuplicate))
+			if (!string.IsNullOrEmpty(context.Error) && !(options.HasFlag(ProgramFactoryFlags.UpdateExisting) && isDuplicate))
 				throw new ApplicationException(context.Error);
 
 			IProjectItem program = null;
@@ -72,7 +72,7 @@ namespace Jalvador.MotionPerfect
 
 			// The duplicate has to be removed before Generate, because Generate adds a new item
 			// under the same name.
-			if ((options.HasFlag(ProgramFactoryFlags.ReplaceDuplicate) && isDuplicate))
+			if ((options.HasFlag(ProgramFactoryFlags.UpdateExisting) && isDuplicate))
 				context.Project.RemoveItem(context.Project.FindItemByName<IProjectItem>(context.ProgramName));
 
 			//	Generate the program
@@ -90,7 +90,7 @@ namespace Jalvador.MotionPerfect
 		    // TransferToController throws.
 		    using (controller.BeginTransfer())
 		    {
-		        var context2 = new TransferToControllerContext(TransferToControllerFlags.ThrowExceptionIfTransferFails);
+		        var context2 = new TransferToControllerContext(TransferToControllerFlags.None);
 		        if (!controller.TransferToController(program, context2))
 		            throw new TransferToControllerException(StringTable.StrFailedToTransferContentToController, context2.error);
 		    }

@@ -5,21 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.MotionPerfect.HelperDialogs;
 using Jalvador.SharedLibrary;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Jalvador.MotionPerfect.LocalResources;
 using System.ComponentModel;
-using Jalvador.SharedLibrary.Profiles;
-using Jalvador.MotionPerfect.HelperDialogs.DataEntry;
 using System.Reflection;
-using Jalvador.SharedLibrary.OpenFileDialog;
-using Jalvador.SharedLibrary.ProjectItems.FilesAndModules;
-using Jalvador.SharedLibrary.ProjectItems.ProfileItems;
-using Jalvador.SharedLibrary.ProjectItems.Profiles;
-using Jalvador.SharedLibrary.ProjectItems.ProjectMainItem;
-using Jalvador.SharedLibrary.ProjectItems.StartupProgram;
 using Pelrorix.Windows.Controls;
 
 
@@ -312,7 +303,7 @@ namespace Jalvador.MotionPerfect
             //the Wizard got cancelled, ensure the user is aware that all the changes he potentially made will not be applied
             if (_editors.Any(ed => ed.HasChanges))
             {
-              var res = MPMessageBox.Show(MPMessageBox.Outlook.Inbox, _wizard, StringTable.StrModifySTARTUPProgram, StringTable.StrWARNINGAllChangesWillBeDiscarded___, TaskDialogButton.YesNo, TaskDialogResult.No);
+              var res = MPMessageBox.Show(MPMessageBox.Outlook.Warning, _wizard, StringTable.StrModifySTARTUPProgram, StringTable.StrWARNINGAllChangesWillBeDiscarded___, TaskDialogButton.YesNo, TaskDialogResult.No);
               // Only an explicit Yes lets the close go ahead; No, or dismissing the message, keeps
               // the wizard open.
               e.Cancel = (res != TaskDialogResult.Yes);

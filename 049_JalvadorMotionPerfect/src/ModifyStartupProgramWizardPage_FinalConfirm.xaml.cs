@@ -4,10 +4,9 @@ using Jalvador.CommunicationsLibrary;
 using System.Windows;
 using Jalvador.MotionPerfect.LocalResources;
 using System;
-using Jalvador.SharedLibrary.Profiles;
 using Jalvador.BaseLib;
 using Jalvador.MotionPerfect;
-using Jalvador.MotionPerfect.HelperDialogs;
+using Pelrorix.Windows.Controls;
 
 namespace Jalvador.MotionPerfect
 {
@@ -49,7 +48,7 @@ namespace Jalvador.MotionPerfect
 
     void OnFinish(object sender, EventArgs e)
     {
-      if (Jalvador.SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Drafts, Wizard, StringTable.StrModifySTARTUPProgram, StringTable.StrPressOKToModifySTARTUPProgram___, TaskDialogButton.OKCancel, TaskDialogResult.OK) == TaskDialogResult.OK)
+      if (Jalvador.SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Question, Wizard, StringTable.StrModifySTARTUPProgram, StringTable.StrPressOKToModifySTARTUPProgram___, TaskDialogButton.OKCancel, TaskDialogResult.OK) == TaskDialogResult.OK)
       { 
         _drivesContext.ApplyAllChanges();
         // DialogResult is set only after the user confirms. Cancelling the prompt leaves the

@@ -4,7 +4,6 @@ using Jalvador.CommunicationsLibrary;
 using System.Windows;
 using Jalvador.MotionPerfect.LocalResources;
 using System.ComponentModel;
-using Jalvador.SharedLibrary.Profiles;
 using System.Reflection;
 
 

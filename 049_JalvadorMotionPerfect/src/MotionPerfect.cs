@@ -1,4 +1,4 @@
-namespace Jalvador.MotionPerfect{using System;using System.Collections.Generic;using Communications=Jalvador.CommunicationsLibrary;using System.Linq;using System.Text;using Jalvador.SharedLibrary;using IO=System.IO;using System.Windows.Markup;using System.Windows;using Jalvador.CommunicationsLibrary;using Jalvador.MotionPerfect.LocalResources;using Marshal=System.Runtime.InteropServices.Marshal;using ComInterop=System.Runtime.InteropServices.ComTypes;using Jalvador.SharedLibrary.Properties;using System.Windows.Controls;using Pelrorix.Windows.Controls;using Jalvador.BaseLib;using Jalvador.Themes;using Jalvador.CommunicationsLibrary.Remote;using System.ComponentModel;using System.Xml;using System.Threading.Tasks;using System.Diagnostics;using System.Windows.Threading;using Microsoft.Win32;class RemoteProjectDataItem:ProjectItemBase{private XmlRegistry _xmlRegistry;public static readonly FixedNameItemDescriptor _descriptor=new MyDescriptor();public override void SaveAsXml(XmlWriter sw){ }
+namespace Jalvador.MotionPerfect{using System;using System.Collections.Generic;using Communications=Jalvador.CommunicationsLibrary;using System.Linq;using System.Text;using Jalvador.SharedLibrary;using IO=System.IO;using System.Windows.Markup;using System.Windows;using Jalvador.CommunicationsLibrary;using Jalvador.MotionPerfect.LocalResources;using Marshal=System.Runtime.InteropServices.Marshal;using ComInterop=System.Runtime.InteropServices.ComTypes;using Jalvador.SharedLibrary.Properties;using System.Windows.Controls;using Pelrorix.Windows.Controls;using Jalvador.BaseLib;using Jalvador.Themes;using System.ComponentModel;using System.Xml;using System.Threading.Tasks;using System.Diagnostics;using System.Windows.Threading;using Microsoft.Win32;class RemoteProjectDataItem:ProjectItemBase{private XmlRegistry _xmlRegistry;public static readonly FixedNameItemDescriptor _descriptor=new MyDescriptor();public override void SaveAsXml(XmlWriter sw){ }
 public override void LoadFromXml(XmlElement element){ }
 public override bool CreateContent(){ return true;}
 /// <summary>
@@ -18,7 +18,7 @@ public override void PrepareForProjectCheck(UserCancelEventArgs args){ }
 /// it so a later download does not import the same data again. The reference is kept when the
 /// controller is not a Controller, so a later completed download can still import it.
 /// </summary>
-public override void SynchronizeMetadata(IController c,ProjectItemSyncAction action){ if(_xmlRegistry!=null&&action==ProjectItemSyncAction.DownloadCompleted){ Controller ctr=c as Controller;if(ctr!=null){ ctr.ProjectDataManager.ImportProjectData(_xmlRegistry);_xmlRegistry=null;}}
+public override void SynchronizeMetadata(IController c,ProjectItemSyncAction action){ if(_xmlRegistry!=null&&action==ProjectItemSyncAction.CopyToProject){ Controller ctr=c as Controller;if(ctr!=null){ ctr.ProjectDataManager.ImportProjectData(_xmlRegistry);_xmlRegistry=null;}}
 }
 public override bool FileNeedsUpload{get;set;}
 public override void OnAddedByUser(FrameworkElement sender,ItemOrigin origin) { }
@@ -34,8 +34,8 @@ public RemoteProjectDataItem(IProject project):base(project,"PROJECT_DATA",_desc
 /// reports a zero CRC, so its contents never count as a change on upload.
 /// </summary>
 private class MyDescriptor:FixedNameItemDescriptor{public override IEnumerable<string> Tags {get {return new[]{"FILES"};}}
-public MyDescriptor():base("PROJECT_DATA",".prj",FileTypeDescriptor.IconFromProgramType(ProgramType_t.Processes_Configuration),StringTable.StrRemoteProjectData,false,ProgramType_t.Processes_Configuration.ToString(),
-ProgramType_t.Processes_Configuration,ProgramStorage_t.None,ProjectItemTypeCapabilities.FixedName | ProjectItemTypeCapabilities.CopyCapable | ProjectItemTypeCapabilities.SaveAs,new List<string>{".mpv3rc",".prj"}){}
+public MyDescriptor():base("PROJECT_DATA",".prj",FileTypeDescriptor.IconFromProgramType(ProgramType_t.project),StringTable.StrRemoteProjectData,false,ProgramType_t.project.ToString(),
+ProgramType_t.project,ProgramStorage_t.None,ProjectItemTypeCapabilities.SingleItem | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanExport,new List<string>{".mpv3rc",".prj"}){}
 public override IProjectItem CreateProjectItem(IProject project,string name,ProgramStorage_t ?storage){return new RemoteProjectDataItem(project);}
 public override byte[] GetSerializedItemCRC(string itemName,XmlElement serializedItem,string projectFolder){return ZeroCRC;}
 /// <summary>
@@ -70,7 +70,7 @@ this.NotifyPropertyChanged("Group");}
 /// Until a remote state is attached the type is Unknown_Type, and the Is*Type properties below
 /// derive from it.
 /// </summary>
-public ProgramType_t Type {get {if(_remoteItem==null) return ProgramType_t.Unknown_Type;return _remoteItem.Type;}
+public ProgramType_t Type {get {if(_remoteItem==null) return ProgramType_t.invalid;return _remoteItem.Type;}
 }
 public string ItemType {get {return this._itemType;}
 }
@@ -201,7 +201,7 @@ bool IRunnableItem.CanCompile {get {if(_remoteItem==null) return false;return _r
 }
 public bool IsEditableItem {get {return IsEditableType&&!IsItemEncrypted;}
 }
-public virtual bool CanDelete {get {return this.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowedToRecycle);}
+public virtual bool CanDelete {get {return this.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);}
 }
 void IRunnableItem.Resume(int processNumber){if(_remoteItem!=null) _remoteItem.Resume(processNumber);}
 void IRunnableItem.StepRun(int processNumber){if(_remoteItem!=null) _remoteItem.StepRun(processNumber);}
@@ -234,8 +234,8 @@ public override void OnProjectSynchronized(IProject p) { }
 /// The type name is built from the numeric type value, so each unknown type gets its own name. For
 /// example, type 42 becomes "_UnknownType42".
 /// </summary>
-protected UnknownProjectItemDescriptor(ProgramType_t type): base(FileTypeDescriptor.IconFromProgramType(type),FileTypeDescriptor.DescriptionFromProgramType(type),false,string.Format("_UnknownType{0}",(int)type),type,ProgramStorage_t.None,ProjectItemTypeCapabilities.EditorCapable | ProjectItemTypeCapabilities.RenameCapable,0,null,FileTypeDescriptor.UIGroupFromProgramType(type)){}
-protected UnknownProjectItemDescriptor():base(Jalvador.SharedLibrary.Themes.IconSet.Warning_11,StringTable.StrUnsupportedType,true,StringTable.StrUnsupportedType,ProgramType_t.Unknown_Type,ProgramStorage_t.None,ProjectItemTypeCapabilities.EditorCapable | ProjectItemTypeCapabilities.RenameCapable,0,null){}
+protected UnknownProjectItemDescriptor(ProgramType_t type): base(FileTypeDescriptor.IconFromProgramType(type),FileTypeDescriptor.DescriptionFromProgramType(type),false,string.Format("_UnknownType{0}",(int)type),type,ProgramStorage_t.None,ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename,0,null,FileTypeDescriptor.UIGroupFromProgramType(type)){}
+protected UnknownProjectItemDescriptor():base(Jalvador.SharedLibrary.Themes.IconSet.Warning_11,StringTable.StrUnsupportedType,true,StringTable.StrUnsupportedType,ProgramType_t.invalid,ProgramStorage_t.None,ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename,0,null){}
 /// <summary>
 /// Lazily caches one descriptor per type. The dictionary has no locking, so this is meant to run on
 /// a single thread.

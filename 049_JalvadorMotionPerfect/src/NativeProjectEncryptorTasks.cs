@@ -82,8 +82,8 @@ namespace Jalvador.MotionPerfect
         private static bool CanRunTaskStoreUserSecurityCode(IEncryptionContext context)
         {
             return context.MainWindow.Controller != null &&
-                (context.MainWindow.Controller.ConnectionState == ConnectionState.Connected ||
-                 context.MainWindow.Controller.ConnectionState == ConnectionState.ConnectedToolsOnly);
+                (context.MainWindow.Controller.ConnectionState == ConnectionState.ConnSync ||
+                 context.MainWindow.Controller.ConnectionState == ConnectionState.ConnTool);
         }
 
         /// <summary>
@@ -161,8 +161,8 @@ namespace Jalvador.MotionPerfect
         private static bool CanRunTaskEnterProjectKey(IEncryptionContext context)
         {
             return context.MainWindow.Controller != null &&
-                (context.MainWindow.Controller.ConnectionState == ConnectionState.Connected ||
-                 context.MainWindow.Controller.ConnectionState == ConnectionState.ConnectedToolsOnly);
+                (context.MainWindow.Controller.ConnectionState == ConnectionState.ConnSync ||
+                 context.MainWindow.Controller.ConnectionState == ConnectionState.ConnTool);
         }
 
         private static bool TaskEnterProjectKeyWizard(IEncryptionContext context)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Jalvador.DisposableLib;
 using Jalvador.MotionPerfect.Editor.BASIC;
 using Jalvador.MotionPerfect.Editor.MC_CONFIG;
 using Jalvador.MotionPerfect.Editor.ROBOT;
@@ -35,10 +34,10 @@ namespace Jalvador.MotionPerfect
         public static readonly ItemDescriptor _cidTempText = new TempText_ItemDescriptor();
         public static readonly ItemDescriptor _cidBAL = new BASIC_Library_ItemDescriptor();
         public static readonly ItemDescriptor _cidEBAL = new Encrypted_BASIC_Library_ItemDescriptor();
-        public static readonly ItemDescriptor _cidROBOT = new RobotProgram_ItemDescriptor(ProgramType_t.ROBOT);
-        public static readonly ItemDescriptor _cidROBOT_BASIC = new RobotProgram_ItemDescriptor(ProgramType_t.ROBOT_BASIC);
-        public static readonly ItemDescriptor _cidROBOTLibrary = new RobotLibrary_ItemDescriptor(ProgramType_t.ROBOT_LIBRARY);
-        public static readonly ItemDescriptor _cidROBOT_BASICLibrary = new RobotLibrary_ItemDescriptor(ProgramType_t.ROBOT_BASIC_LIBRARY);
+        public static readonly ItemDescriptor _cidROBOT = new RobotProgram_ItemDescriptor(ProgramType_t.robot);
+        public static readonly ItemDescriptor _cidROBOT_BASIC = new RobotProgram_ItemDescriptor(ProgramType_t.robotBasic);
+        public static readonly ItemDescriptor _cidROBOTLibrary = new RobotLibrary_ItemDescriptor(ProgramType_t.robotLibrary);
+        public static readonly ItemDescriptor _cidROBOT_BASICLibrary = new RobotLibrary_ItemDescriptor(ProgramType_t.robotBasicLibrary);
         public static readonly ItemDescriptor _cidRTBL = new Real_Time_BASIC_Library_ItemDescriptor();
         public static readonly ItemDescriptor _cidERTBL = new Encrypted_Real_Time_BASIC_Library_ItemDescriptor();
 
@@ -367,18 +366,18 @@ namespace Jalvador.MotionPerfect
 
             public BASIC_ItemDescriptor()
                 : base(
-                    ProgramType_t.MINOLIN,
+                    ProgramType_t.basic,
                     1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.MINOLIN.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.basic.GetFileExtension() },
                 new IItemDescriptorBase[] { _cidBAL, _cidEBAL })
             {
             }
@@ -394,7 +393,7 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
         }
 
@@ -412,17 +411,17 @@ namespace Jalvador.MotionPerfect
 
             public Encrypted_BASIC_ItemDescriptor()
                 : base(
-                ProgramType_t.MINOLIN_ENCRYPTED,
+                ProgramType_t.encryptedBasic,
                 1,
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.MINOLIN_ENCRYPTED.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.encryptedBasic.GetFileExtension() },
                 new IItemDescriptorBase[] { _cidBAL, _cidEBAL })
             {
             }
@@ -434,7 +433,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.NotCheckAutoupload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -448,18 +447,18 @@ namespace Jalvador.MotionPerfect
 
             public BASIC_Library_ItemDescriptor()
                 : base(
-                ProgramType_t.MINOLIN_LIBRARY,
+                ProgramType_t.basicLibrary,
                 1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.MINOLIN_LIBRARY.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.basicLibrary.GetFileExtension() },
                 null)
             {
             }
@@ -471,7 +470,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
         }
 
@@ -485,17 +484,17 @@ namespace Jalvador.MotionPerfect
 
             public Encrypted_BASIC_Library_ItemDescriptor()
                 : base(
-                ProgramType_t.MINOLIN_LIBRARY_ENCRYPTED,
+                ProgramType_t.encryptedBasicLibrary,
                 1,
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.MINOLIN_LIBRARY_ENCRYPTED.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.encryptedBasicLibrary.GetFileExtension() },
                 null)
             {
             }
@@ -524,7 +523,7 @@ namespace Jalvador.MotionPerfect
             }
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.NotCheckAutoupload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -538,18 +537,18 @@ namespace Jalvador.MotionPerfect
 
             public Real_Time_BASIC_Library_ItemDescriptor()
                 : base(
-                ProgramType_t.JALVADOR_REAL_TIME_BASIC_LIBRARY,
+                ProgramType_t.realtimeBasicLibrary,
                 1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.JALVADOR_REAL_TIME_BASIC_LIBRARY.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.realtimeBasicLibrary.GetFileExtension() },
                 null)
                 {}
 
@@ -560,7 +559,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
         }
 
@@ -574,17 +573,17 @@ namespace Jalvador.MotionPerfect
 
             public Encrypted_Real_Time_BASIC_Library_ItemDescriptor()
                 : base(
-                ProgramType_t.JALVADOR_REAL_TIME_BASIC_LIBRARY_ENCRYPTED,
+                ProgramType_t.encryptedRealtimeBasicLibrary,
                 1,
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.JALVADOR_REAL_TIME_BASIC_LIBRARY_ENCRYPTED.GetFileExtension() },
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.encryptedRealtimeBasicLibrary.GetFileExtension() },
                 null)
             {}
 
@@ -608,7 +607,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.NotCheckAutoupload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -625,18 +624,18 @@ namespace Jalvador.MotionPerfect
 
             public TEXT_ItemDescriptor()
                 : base(
-                ProgramType_t.TEXT,
+                ProgramType_t.textFile,
                 1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
-                new string[] { ProgramType_t.TEXT.GetFileExtension() }, null)
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
+                new string[] { ProgramType_t.textFile.GetFileExtension() }, null)
             {
             }
 
@@ -649,7 +648,7 @@ namespace Jalvador.MotionPerfect
             {
                 // Text and temporary files are never uploaded automatically; the user is asked
                 // instead.
-                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -665,18 +664,18 @@ namespace Jalvador.MotionPerfect
 
             public TEMP_ItemDescriptor()
                 : base(
-                ProgramType_t.TEMP,
+                ProgramType_t.tempFile,
                 1,
-                ProjectItemTypeCapabilities.ReadOnly |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanImport,
-                new string[] { ProgramType_t.TEMP.GetFileExtension() }, null)
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanImport,
+                new string[] { ProgramType_t.tempFile.GetFileExtension() }, null)
             {
             }
 
@@ -687,7 +686,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -700,18 +699,18 @@ namespace Jalvador.MotionPerfect
 
             public TEMPVolatile_ItemDescriptor()
                 : base(
-                ProgramType_t.TEMP_VOLATILE,
+                ProgramType_t.tempVolatileFile,
                 1,
-                ProjectItemTypeCapabilities.ReadOnly |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanImport,
-                new string[] { ProgramType_t.TEMP.GetFileExtension() }, null)
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanImport,
+                new string[] { ProgramType_t.tempFile.GetFileExtension() }, null)
             {
             }
 
@@ -722,7 +721,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -739,14 +738,14 @@ namespace Jalvador.MotionPerfect
 
             public TEMPFIFO_ItemDescriptor()
                 : base(
-                ProgramType_t.FIFO,
+                ProgramType_t.fifoFile,
                 1,
-                ProjectItemTypeCapabilities.ReadOnly |
-                ProjectItemTypeCapabilities.CanExport |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanImport,
-                new string[] { ProgramType_t.FIFO.GetFileExtension() }, null)
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanExport |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanImport,
+                new string[] { ProgramType_t.fifoFile.GetFileExtension() }, null)
             {
             }
 
@@ -757,7 +756,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -770,17 +769,17 @@ namespace Jalvador.MotionPerfect
 
             public TempText_ItemDescriptor()
                 : base(
-                ProgramType_t.TEMP_TEXT,
+                ProgramType_t.tempTextFile,
                 1,
-                ProjectItemTypeCapabilities.ReadOnly |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser,
-                new string[] { ProgramType_t.TEMP.GetFileExtension() }, null)
+                ProjectItemTypeCapabilities.UserCanView,
+                new string[] { ProgramType_t.tempFile.GetFileExtension() }, null)
             {
             }
 
@@ -791,7 +790,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
+                get { return CheckOnUpload.None; }
             }
         }
 
@@ -802,21 +801,21 @@ namespace Jalvador.MotionPerfect
             {
                 // The tags depend on the type given to the constructor. Only ROBOT_BASIC also
                 // carries the BASIC tag.
-                get { return (Type == ProgramType_t.ROBOT_BASIC) ? new string[] { "MINOLIN", "ROBOTICS" } : new string[] { "ROBOTICS" }; }
+                get { return (Type == ProgramType_t.robotBasic) ? new string[] { "MINOLIN", "ROBOTICS" } : new string[] { "ROBOTICS" }; }
             }
 
             public RobotProgram_ItemDescriptor(ProgramType_t type)
                 : base(type,
                        1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
                 new string[] { type.GetFileExtension() },
                 null)
             {
@@ -829,7 +828,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
         }
 
@@ -837,21 +836,21 @@ namespace Jalvador.MotionPerfect
         {
             public override IEnumerable<string> Tags
             {
-                get { return (Type == ProgramType_t.ROBOT_BASIC_LIBRARY) ? new string[] { "LIBRARY", "MINOLIN", "ROBOTICS"  } : new string[] { "LIBRARY", "ROBOTICS" }; }
+                get { return (Type == ProgramType_t.robotBasicLibrary) ? new string[] { "LIBRARY", "MINOLIN", "ROBOTICS"  } : new string[] { "LIBRARY", "ROBOTICS" }; }
             }
 
             public RobotLibrary_ItemDescriptor(ProgramType_t type)
                 : base(type,
                        1,
-                ProjectItemTypeCapabilities.Editable |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanEdit |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
-                ProjectItemTypeCapabilities.CanDeleteFromPC |
-                ProjectItemTypeCapabilities.CanDeleteFromController |
+                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanBeHeld,
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanCreate,
                 new string[] { type.GetFileExtension() },
                 null)
             {
@@ -864,7 +863,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
         }
 
@@ -875,7 +874,7 @@ namespace Jalvador.MotionPerfect
         public class MCConfigItemDescriptor : FixedNameItemDescriptor, ILineAnalyzerFactory
         {
             public const string mcConfigName = "MC_CONFIG";
-            private const ProgramType_t mcConfigType = ProgramType_t.MC_CONFIG;
+            private const ProgramType_t mcConfigType = ProgramType_t.mcConfig;
 
             public override IEnumerable<string> Tags
             {
@@ -891,11 +890,11 @@ namespace Jalvador.MotionPerfect
                 false,
                 mcConfigType.ToString(),
                 mcConfigType,
-                ProgramStorage_t.Ram,
-                ProjectItemTypeCapabilities.Editable |
+                ProgramStorage_t.internalStorage,
+                ProjectItemTypeCapabilities.UserCanEdit |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
-                ProjectItemTypeCapabilities.ShowInRepositoryBrowser |
-                ProjectItemTypeCapabilities.CanExport |
+                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload,
                 new string[] { mcConfigType.GetFileExtension() },
@@ -965,7 +964,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.AutoUpload; }
+                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
             }
             #endregion
         }

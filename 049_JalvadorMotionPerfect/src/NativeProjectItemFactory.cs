@@ -5,16 +5,10 @@ using System.Windows.Threading;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.StartupProgram;
-using Jalvador.SharedLibrary.Filters;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.SharedLibrary.StartupProgram.Helpers;
-using Jalvador.Profiles.Settings.APISettings.Pelrorix;
-using Jalvador.Profiles;
-using Jalvador.SharedLibrary.Messages;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary.StartupProgram.Generators;
-using Jalvador.Profiles.Settings.DefaultValues;
 
 namespace Jalvador.MotionPerfect
 {

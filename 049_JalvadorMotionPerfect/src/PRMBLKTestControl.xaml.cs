@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.MotionPerfect
@@ -14,7 +15,7 @@ namespace Jalvador.MotionPerfect
     /// <summary>
     /// By default the tool floats and sizes itself to its content.
     /// </summary>
-    private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(true, DockHint.Float, SizeToContent.WidthAndHeight);
+    private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(true, DockHint.Floating, SizeToContent.WidthAndHeight);
 
     public static PRMBLKTestToolFactory Factory { get; } = new PRMBLKTestToolFactory(_defaultPosition);
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ErrorContext;
+using static Jalvador.CommunicationsLibrary.ErrorContext;
 using Jalvador.CommunicationsLibrary.Properties;
 
 namespace Jalvador.MotionPerfect
@@ -93,7 +93,7 @@ namespace Jalvador.MotionPerfect
             }
             bool result;
             // Commands always go over the Ethernet channel.
-            result = commandQueue.Execute(Channel_t.ETHERNET_CHANNEL, ref commandData, context);
+            result = commandQueue.Execute(Channel_t.channel8, ref commandData, context);
             data = commandData.data;
             return result;
         }

@@ -210,13 +210,13 @@ namespace Jalvador.MotionPerfect
 			if (packages != null && packages.Count > 0)
 			{
 				Refresh(packages[0].Id);
-				MPMessageBox.Show(MPMessageBox.Outlook.Accept, this, StringTable.TitlePackageImportedSuccessfully, Resources["textBlockPackageUsage"], true);
+				MPMessageBox.Show(MPMessageBox.Outlook.Information, this, StringTable.TitlePackageImportedSuccessfully, Resources["textBlockPackageUsage"], true);
 			}
 		}
 		void UpdatePackages()
 		{
 			TaskDialog dialog = new TaskDialog();
-			dialog.SetOutlook(MPMessageBox.Outlook.Question);
+			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
 			dialog.Header = StringTable.StrUpdateSystemPackages;
 			dialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 			dialog.TaskDialogButton = TaskDialogButton.Cancel;
@@ -253,7 +253,7 @@ namespace Jalvador.MotionPerfect
 				}
 
 				Refresh(null);
-				MPMessageBox.Show(MPMessageBox.Outlook.Accept, this, StringTable.StrPackageUpdateInstalled, StringTable.StrYouHaveSuccessfullyInstalledPackageUpdates, true);
+				MPMessageBox.Show(MPMessageBox.Outlook.Information, this, StringTable.StrPackageUpdateInstalled, StringTable.StrYouHaveSuccessfullyInstalledPackageUpdates, true);
 			}
 		}
 
@@ -291,7 +291,7 @@ namespace Jalvador.MotionPerfect
 				else
 				{
 					TaskDialog dialog = new TaskDialog();
-					dialog.SetOutlook(MPMessageBox.Outlook.Warning);
+					MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
 					dialog.Header = string.Format(StringTable.TitleDeletePackage_0_, package.DisplayName);
 					dialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 					dialog.TaskDialogButton = TaskDialogButton.Cancel;

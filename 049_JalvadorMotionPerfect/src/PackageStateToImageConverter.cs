@@ -1,10 +1,6 @@
 using System;
 
-using Jalvador.Analytics;
-using Jalvador.AppBase;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.Configurations;
-using Jalvador.BaseLib.Packages;
 using Jalvador.MotionPerfect.GroupsAndPackages;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;

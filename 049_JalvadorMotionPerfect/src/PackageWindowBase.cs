@@ -1,9 +1,7 @@
 using System; 
 
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.Packages;
 using Jalvador.MotionPerfect.GroupsAndPackages;
-using Jalvador.Remote;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary;

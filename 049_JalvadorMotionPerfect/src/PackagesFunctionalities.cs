@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using Jalvador.MotionPerfect.Themes;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.Themes;
+using IconSet = Jalvador.MotionPerfect.Themes.IconSet;
 
 namespace Jalvador.MotionPerfect
 {

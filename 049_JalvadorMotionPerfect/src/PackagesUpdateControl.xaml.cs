@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.ControlsLib;
 
 namespace Jalvador.MotionPerfect
 {
@@ -34,7 +33,7 @@ namespace Jalvador.MotionPerfect
             MPMessageBox.Show(mpwOwner,
                 d =>
                     {
-                        d.outlook = MPMessageBox.Outlook.Windows7;
+                        d.outlook = MPMessageBox.Outlook.Question;
                         d.header = title;
                         d.content = content;
                         // No stock buttons; the control's own command buttons close the dialog.

@@ -113,19 +113,19 @@ namespace Jalvador.MotionPerfect
 				}
 			}
 
-			// Mode escalates in order: Hide by default, Optional when a key exists without
-			// confirmation, Allow when the multi-password setting is on, and Show if any marked
+			// Mode escalates in order: Hidden by default, Editable when a key exists without
+			// confirmation or when the multi-password setting is on, and Required if any marked
 			// item needs a group. Later steps override earlier ones.
-			DataFieldMode groupMode = DataFieldMode.Hide;
+			DataFieldMode groupMode = DataFieldMode.Hidden;
 			var projectKey = new Jalvador.SharedLibrary.ProjectKeyRegistry(ProjectEncryptor.MainWindow.Controller).GetKey("JALVADOR");
 			if (projectKey != null && !projectKey.RequireConfirmation)
 			{
-				groupMode = DataFieldMode.Optional;
+				groupMode = DataFieldMode.Editable;
 			}
 
 			if (Settings.Default.EnableMultiPasswordEncryption)
 			{
-				groupMode = DataFieldMode.Allow;
+				groupMode = DataFieldMode.Editable;
 			}
 
 			ProjectEncryptor.EncryptionGroupMode = groupMode;
@@ -137,7 +137,7 @@ namespace Jalvador.MotionPerfect
 					// shown; the rest are not checked.
 					if (p.NeedsEncryptionGroup && p.MarkForEncryption)
 					{
-						ProjectEncryptor.EncryptionGroupMode = DataFieldMode.Show;
+						ProjectEncryptor.EncryptionGroupMode = DataFieldMode.Required;
 						break;
 					}
 				}

@@ -130,8 +130,8 @@ namespace Jalvador.MotionPerfect
 
 		private void __btnBrowse_Click(object sender, RoutedEventArgs e)
 		{
-			FolderCleanupMode cleanupMethod = FolderCleanupMode.Overwrite;
-			// cleanupMethod starts as Overwrite, but the browse call's out argument replaces it,
+			FolderCleanupMode cleanupMethod = FolderCleanupMode.WipeOut;
+			// cleanupMethod starts as WipeOut, but the browse call's out argument replaces it,
 			// and it is stored only when a path was chosen.
 			string projectPath = this.BrowseForProjectPath(this, false, this.ProjectEncryptor.DestinationProjectPath, out cleanupMethod, this.ValidateDestinationProject);
 			if (!string.IsNullOrEmpty(projectPath))

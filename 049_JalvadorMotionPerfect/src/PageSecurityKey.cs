@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect
                 // error; every non-USER type is checked against the OEM fields.
                 switch (ProjectEncryptor.ProjectKeyType)
                 {
-                    case PROJECT_ENCRYPTION.KeyType_t.USER:
+                    case PROJECT_ENCRYPTION.KeyType_t.UserKey:
                         return !string.IsNullOrEmpty(ProjectEncryptor.UserSecurityCode) && string.IsNullOrEmpty(ProjectEncryptor.UserSecurityCodeError);
                     default:
                         return !string.IsNullOrEmpty(ProjectEncryptor.OemSecurityCode) && string.IsNullOrEmpty(ProjectEncryptor.OemSecurityCodeError);
@@ -106,7 +106,7 @@ namespace Jalvador.MotionPerfect
                 {
                     switch (ProjectEncryptor.ProjectKeyType)
                     {
-                        case PROJECT_ENCRYPTION.KeyType_t.OEM:
+                        case PROJECT_ENCRYPTION.KeyType_t.OemKey:
                             return StringTable.StrEnterOemSecurityCode;
                         default:
                             return StringTable.StrEnterUserSecurityCode;
@@ -118,9 +118,9 @@ namespace Jalvador.MotionPerfect
                     // user-code text.
                     switch (ProjectEncryptor.ProjectKeyType)
                     {
-                        case PROJECT_ENCRYPTION.KeyType_t.CONTROLLER:
+                        case PROJECT_ENCRYPTION.KeyType_t.ControllerKey:
                             return StringTable.StrEnterControllerSecurityCodeDescription;
-                        case PROJECT_ENCRYPTION.KeyType_t.OEM:
+                        case PROJECT_ENCRYPTION.KeyType_t.OemKey:
                             return StringTable.StrEnterOemSecurityCodeDescription;
                         default:
                             return StringTable.StrEnterUserSecurityCodeDescription;
@@ -137,12 +137,12 @@ namespace Jalvador.MotionPerfect
         {
             Binding binding = null;
             // label
-            if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.CONTROLLER)
+            if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.ControllerKey)
             {
                 labelSecurityCode.Text = StringTable.StrControllerSecurityCode;
                 binding = new Binding("ControllerSecurityCode");
             }
-            else if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OEM)
+            else if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OemKey)
             {
                 labelSecurityCode.Text = StringTable.StrOemSecurityCode;
                 binding = new Binding("OemSecurityCode");
@@ -217,13 +217,13 @@ namespace Jalvador.MotionPerfect
             // Key types other than these three leave the message empty, so the tooltip is hidden.
             switch (ProjectEncryptor.ProjectKeyType)
             {
-                case PROJECT_ENCRYPTION.KeyType_t.CONTROLLER:
+                case PROJECT_ENCRYPTION.KeyType_t.ControllerKey:
                     errorMessage = ProjectEncryptor.ControllerSecurityCodeError;
                     break;
-                case PROJECT_ENCRYPTION.KeyType_t.OEM:
+                case PROJECT_ENCRYPTION.KeyType_t.OemKey:
                     errorMessage = ProjectEncryptor.OemSecurityCodeError;
                     break;
-                case PROJECT_ENCRYPTION.KeyType_t.USER:
+                case PROJECT_ENCRYPTION.KeyType_t.UserKey:
                     errorMessage = ProjectEncryptor.UserSecurityCodeError;
                     break;
             }

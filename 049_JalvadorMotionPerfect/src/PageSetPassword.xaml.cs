@@ -33,7 +33,7 @@ namespace Jalvador.MotionPerfect
 			// group mode again.
 			if (_forceHiddenEncryptionGroupMode)
 			{
-				this.ProjectEncryptor.EncryptionGroupMode = DataFieldMode.Hide;
+				this.ProjectEncryptor.EncryptionGroupMode = DataFieldMode.Hidden;
 			}
 
 			DataContext = this;

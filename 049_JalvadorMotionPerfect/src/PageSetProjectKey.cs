@@ -23,7 +23,7 @@ namespace Jalvador.MotionPerfect
         public bool ShowControllerSecurityCode
         {
             // The controller security code is shown only for CONTROLLER keys.
-            get { return this.ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.CONTROLLER; }
+            get { return this.ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.ControllerKey; }
         }
 
         #endregion
@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect
             NotifyPropertyChanged("ShowControllerSecurityCode");
 
             // Key caching is turned off for every key type except CONTROLLER.
-            if (ProjectEncryptor.ProjectKeyType != PROJECT_ENCRYPTION.KeyType_t.CONTROLLER)
+            if (ProjectEncryptor.ProjectKeyType != PROJECT_ENCRYPTION.KeyType_t.ControllerKey)
                 ProjectEncryptor.CacheKey = false;
         }
 
@@ -91,7 +91,7 @@ namespace Jalvador.MotionPerfect
             string projectKey = this.controllerKey.Text.Trim();
 
             if (!_onlyEnterKey)
-                ProjectEncryptor.MainWindow.Controller.SetProjectKey(projectKey, ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.NONE ? 0 : ProjectEncryptor.ProjectKeyType);
+                ProjectEncryptor.MainWindow.Controller.SetProjectKey(projectKey, ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.NoKey ? 0 : ProjectEncryptor.ProjectKeyType);
             else
                 ProjectEncryptor.LockProjectKey(projectKey);
             ((Window)Wizard).DialogResult = true;

@@ -9,17 +9,11 @@ using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Rendering;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.BaseLibCE.ControlExtender;
 using Jalvador.MotionPerfect.Editor;
 using Jalvador.MotionPerfect.Editor.BASIC;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Command;
-using Jalvador.SharedLibrary.Data;
-using Jalvador.SharedLibrary.Sdid;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.WindowMessaging;
-using Jalvador.JalvadorIID;
 
 namespace Jalvador.MotionPerfect
 {

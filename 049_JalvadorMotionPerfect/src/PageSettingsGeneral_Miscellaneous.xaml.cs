@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Jalvador.ConfigurationManagement;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary; 

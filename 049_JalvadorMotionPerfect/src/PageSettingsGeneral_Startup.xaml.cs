@@ -6,7 +6,6 @@ using Jalvador.MotionPerfect.Properties;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.BaseLib;
 using Pelrorix.Windows.Controls;
-using Jalvador.MotionPerfect.Dialogs;
 
 namespace Jalvador.MotionPerfect
 {
@@ -99,7 +98,7 @@ namespace Jalvador.MotionPerfect
         {
             if (SyncModeDisabled)
             {
-                TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.OkCancel, Window.GetWindow(this), StringTable.TitleDisableSyncMode, StringTable.StrContentDisableSyncMode, TaskDialogButton.Cancel, TaskDialogResult.OK, true);
+                TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this), StringTable.TitleDisableSyncMode, StringTable.StrContentDisableSyncMode, TaskDialogButton.Cancel, TaskDialogResult.OK, true);
 
                 if (res != TaskDialogResult.OK)
                 {

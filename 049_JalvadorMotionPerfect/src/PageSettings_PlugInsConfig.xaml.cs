@@ -272,7 +272,7 @@ namespace Jalvador.MotionPerfect
 								}
                                 else // we found the same plugin installed, with the same version
                                 {
-									MPMessageBox.Show(MPMessageBox.Outlook.Important, Window.GetWindow(this), StringTable.TitleSamePluginVersion, string.Format(StringTable.StrCanNotAddSameVersion_0_OfPlugin_1, loadVersion, newInfo.FriendlyName), true);
+									MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this), StringTable.TitleSamePluginVersion, string.Format(StringTable.StrCanNotAddSameVersion_0_OfPlugin_1, loadVersion, newInfo.FriendlyName), true);
 									// As above, an identical version stops processing of every
 									// remaining selected file.
 									break; // outer for loop

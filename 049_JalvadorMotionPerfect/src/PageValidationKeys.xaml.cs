@@ -71,7 +71,7 @@ namespace Jalvador.MotionPerfect
         {
             get
             {
-                if (this.ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OEM)
+                if (this.ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OemKey)
                     return StringTable.StrGenerateOemValidationKeys;
                 else
                     return StringTable.StrGenerateUserValidationKeys;
@@ -133,12 +133,12 @@ namespace Jalvador.MotionPerfect
             string code = string.Empty;
             FileEncryptor.GetValidationKeyDelegate pfn = null;
 
-            if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OEM)
+            if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.OemKey)
             {
                 pfn = FileEncryptor.GetOemValidationKey;
                 code = this.ProjectEncryptor.OemSecurityCode;
             }
-            else if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.USER)
+            else if (ProjectEncryptor.ProjectKeyType == PROJECT_ENCRYPTION.KeyType_t.UserKey)
             {
                 pfn = FileEncryptor.GetUserValidationKey;
                 code = this.ProjectEncryptor.UserSecurityCode;

@@ -974,7 +974,7 @@ namespace Jalvador.MotionPerfect
 
                 protected virtual SymbolType_t GetValueType(int paramIndex)
                 {
-                    return SymbolType_t.SYMTYPE_VALUE;
+                    return SymbolType_t.SCALAR;
                 }
 
                 internal bool ExecuteSetValue(string paramAlias, string value, SymbolType_t valueType, int axisIndex, ICommunicationsContext context)
@@ -1106,7 +1106,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // Numeric replies have their first character dropped. Strings and types that
                     // could not be found are passed through unchanged.
-                    return _varTypes[paramIndex] != SymbolType_t.SYMTYPE_VALUE ? value : value.Substring(1);
+                    return _varTypes[paramIndex] != SymbolType_t.SCALAR ? value : value.Substring(1);
                 }
 
                 protected override SymbolType_t GetValueType(int paramIndex)
@@ -1121,7 +1121,7 @@ namespace Jalvador.MotionPerfect
                     _commandBuilder.AppendFormat(_procNum < 0 ? "LOOKUP(\"{0}\",\"{1}\",{2})" : "LOOKUP(\"{0}\",\"{1}\",{2}) PROC({3})",
                         _progName,
                         _block._paramNames[paramIndex].ToLowerInvariant(),
-                        _varTypes[paramIndex] == SymbolType_t.SYMTYPE_STRING ? 5 : 3,
+                        _varTypes[paramIndex] == SymbolType_t.STRING ? 5 : 3,
                         _procNum);
                 }
 
@@ -1130,8 +1130,8 @@ namespace Jalvador.MotionPerfect
                     // Placeholder {2} (the process) is used only in the PROC forms. String values
                     // are quoted and other values are written bare.
                     return string.Format(_procNum < 0
-                        ? (valueType == SymbolType_t.SYMTYPE_STRING ? "LOOKUP(\"{0}\",\"{1}\") = \"{3}\"" : "LOOKUP(\"{0}\",\"{1}\") = {3}")
-                        : (valueType == SymbolType_t.SYMTYPE_STRING ? "LOOKUP(\"{0}\",\"{1}\") PROC({2}) = \"{3}\"" : "LOOKUP(\"{0}\",\"{1}\") PROC({2}) = {3}"),
+                        ? (valueType == SymbolType_t.STRING ? "LOOKUP(\"{0}\",\"{1}\") = \"{3}\"" : "LOOKUP(\"{0}\",\"{1}\") = {3}")
+                        : (valueType == SymbolType_t.STRING ? "LOOKUP(\"{0}\",\"{1}\") PROC({2}) = \"{3}\"" : "LOOKUP(\"{0}\",\"{1}\") PROC({2}) = {3}"),
                         _progName,
                         paramAlias.ToLowerInvariant(),
                         _procNum,

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.TextEditing;

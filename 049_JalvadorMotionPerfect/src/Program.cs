@@ -67,7 +67,7 @@ namespace Jalvador.MotionPerfect
 
 		private void UpdateIncludesFromCodeFile ()
 			{
-			if (Type != ProgramType_t.Program)
+			if (Type != ProgramType_t.basic)
 				return;
 
 			_includes.UpdateFromSourceFile();
@@ -143,7 +143,7 @@ namespace Jalvador.MotionPerfect
 				{
 				// Just mark new matches as disabled
 				foreach (FindReplaceResult match in matches.Skip(oldMatchesCount).OfType<FindReplaceResult>())
-					match.Status = FindReplaceResultStatus.Disabled;
+					match.Status = FindReplaceResultStatus.CannotReplace;
 
 				return;
 				}
@@ -1008,15 +1008,15 @@ namespace Jalvador.MotionPerfect
 			Controller controller = c as Controller;
 			switch(action)
 				{
-				case ProjectItemSyncAction.CheckIn:
-				case ProjectItemSyncAction.CheckOut:
+				case ProjectItemSyncAction.Undefined:
+				case ProjectItemSyncAction.Ignore:
 					controller.UnifyEndOfLine(this, true);
 					controller.SynchBreakpointsWithController(this);
 					SaveMetadata();
 					Includes.UpdateFromSourceFile();
 					break;
 
-				case ProjectItemSyncAction.Upload:
+				case ProjectItemSyncAction.CopyToController:
 					controller.UnifyEndOfLine(this, true);
 					controller.WriteBreakpointsToController(this);
 
@@ -1027,7 +1027,7 @@ namespace Jalvador.MotionPerfect
 						}
 					break;
 
-				case ProjectItemSyncAction.Download:
+				case ProjectItemSyncAction.CopyToProject:
 					controller.UnifyEndOfLine(this, true);
 					controller.ReadBreakpointsFromController(this);
 
@@ -1039,7 +1039,7 @@ namespace Jalvador.MotionPerfect
 					Includes.UpdateFromSourceFile();
 					break;
 
-				case ProjectItemSyncAction.Reset:
+				case ProjectItemSyncAction.Remove:
 					{
 					//
 					// Delete local breakpoints
@@ -1056,7 +1056,7 @@ namespace Jalvador.MotionPerfect
 					}
 					break;
 
-				case ProjectItemSyncAction.Clear:
+				case ProjectItemSyncAction.Merged:
 					controller.UnifyEndOfLine(this, true);
 
 					// Clear all breakpoints
@@ -1236,7 +1236,7 @@ namespace Jalvador.MotionPerfect
 		public void SaveToFile(string fileName)
 			{
 			// Copy does not overwrite, so saving onto an existing file throws.
-			if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.SupportsSaveAsSource))
+			if (Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanExport))
 				System.IO.File.Copy(FileNameAndPath, fileName);
 			}
 
@@ -1386,7 +1386,7 @@ namespace Jalvador.MotionPerfect
 					}
 
 				if (!res)
-					Status =  FindReplaceResultStatus.NotFound;
+					Status =  FindReplaceResultStatus.NotValid;
 
 				return res;
 				}
@@ -1473,7 +1473,7 @@ namespace Jalvador.MotionPerfect
 						}
 					}
 
-				this.Status = isModified ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.NotFound;
+				this.Status = isModified ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.NotValid;
 				return isModified;
 				}
 

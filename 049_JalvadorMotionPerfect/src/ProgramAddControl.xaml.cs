@@ -93,8 +93,8 @@ namespace Jalvador.MotionPerfect
                 // HasFlag with the combined value requires both Storage and ChildToProject to be
                 // set.
                 return _canSelectStorage && null != RootItemDescriptor && RootItemDescriptor.Capabilities.HasFlag(
-                    ProjectItemTypeCapabilities.Storage |
-                    ProjectItemTypeCapabilities.ChildToProject);
+                    ProjectItemTypeCapabilities.SDCardSorageAllowed |
+                    ProjectItemTypeCapabilities.ProjectItemType);
             }
             set
             {
@@ -122,10 +122,10 @@ namespace Jalvador.MotionPerfect
                 // Otherwise an explicit choice beats the root type's default, and CONTROLLER is
                 // the last fallback.
                 if (!Project.Controller.IsSDCardPresent)
-                    return ProgramStorage_t.CONTROLLER;
+                    return ProgramStorage_t.internalStorage;
                 if (_itemStorage.HasValue)
                     return _itemStorage;
-                return RootItemDescriptor?.DefaultStorage ?? ProgramStorage_t.CONTROLLER;
+                return RootItemDescriptor?.DefaultStorage ?? ProgramStorage_t.internalStorage;
             }
         }
 
@@ -358,7 +358,7 @@ namespace Jalvador.MotionPerfect
                 // types contribute tags. Other descriptor kinds are kept and add no tags.
                 if (d is IProjectItemDescriptor descriptorWithTag)
                 {
-                    if (descriptorWithTag.IsCapabilityEnabled(ProjectItemTypeCapabilities.AddItem))
+                    if (descriptorWithTag.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate))
                     {
                         tmp.Add(descriptorWithTag);
                         tags.AddRange(descriptorWithTag.Tags);
@@ -395,7 +395,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // 2021.12.13 A single instance is required.
                     // No more than one project item with the same Descriptor can exist in one project.
-                    if (descriptorWithCaps.Capabilities.IsSet(ProjectItemTypeCapabilities.OnlyOnePerProject))
+                    if (descriptorWithCaps.Capabilities.IsSet(ProjectItemTypeCapabilities.SingleItem))
                     {
                         // Descriptors are compared by reference, so any existing item of exactly
                         // this type blocks a second one.
@@ -700,7 +700,7 @@ namespace Jalvador.MotionPerfect
                 case nameof(IController.IsSDCardPresent):
                     {
                         if ((RootItemDescriptor != null) &&
-                            !RootItemDescriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.Storage))
+                            !RootItemDescriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.SDCardSorageAllowed))
                         {
                             // this item always resides in the default storage. So, displayed items may be changed in InitItemDescriptor.
                             InitItemDescriptor();
@@ -732,7 +732,7 @@ namespace Jalvador.MotionPerfect
                     ItemGroup = group;
                     GroupSelectMode = false;
                 }
-                else if (special == ItemGroupSpecial.Folder)
+                else if (special == ItemGroupSpecial.CreateNewGroup)
                 {
                     var nameDialog = new SharedLibrary.NameDialog(StringTable.StrEnterGroupName,
                         (s, n) => ItemGroupNormal.CheckIfNameIsValid(n, Project.Groups))
@@ -749,7 +749,7 @@ namespace Jalvador.MotionPerfect
                         GroupSelectMode = true;
                     }
                 }
-                else if (special == ItemGroupSpecial.NoFolder)
+                else if (special == ItemGroupSpecial.NoGroup)
                 {
                     ItemGroup = null;
                     GroupSelectMode = false;

@@ -26,6 +26,7 @@ using Jalvador.MotionPerfect.StartupProgram;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.TextEditing;
+using Jalvador.MotionPerfect.Editor;
 using Jalvador.Themes;
 
 namespace Jalvador.MotionPerfect
@@ -661,7 +662,7 @@ namespace Jalvador.MotionPerfect
 		private void OnControllerConnectionStateChanging(object sender, ConnectionStateChangeArgs e)
 		{
 			// Any new connection state other than Downloading closes the editor.
-			if (e.NewState != ConnectionState.Downloading)
+			if (e.NewState != ConnectionState.ConnSync)
 			{
 				ThreadSafeClose();
 			}
@@ -846,7 +847,7 @@ namespace Jalvador.MotionPerfect
 		private void Cmd_InsertControllerData_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			// Controller data can only be inserted into a BASIC program that is not running.
-			e.CanExecute = __Editor?.Program != null && __Editor.Program.Type == ProgramType_t.ProgramTypeBASIC && __Editor.Program.IsRunning == false;
+			e.CanExecute = __Editor?.Program != null && __Editor.Program.Type == ProgramType_t.basic && __Editor.Program.IsRunning == false;
 		}
 
 		private void Cmd_InsertControllerData_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -1359,14 +1360,14 @@ namespace Jalvador.MotionPerfect
 		{
 			if (!Program.Controller.ProgramCRCCheck(this.Program))
 			{
-				Logger.LogMessage(LogMessageType.Info, StringTable.StrProgramInProjectAndControllerDIFFER_);
+				Logger.LogMessage(LogMessageType.Message, StringTable.StrProgramInProjectAndControllerDIFFER_);
 				// On a CRC mismatch the controller's copy is written beside the project file with
 				// ".dbg" appended, for comparison.
 				Program.Controller.TransferFromController(Program.FileNameAndPath + ".dbg", this.Program.ItemName, this.Program.Type, this.Program.Storage);
 			}
 			else
 			{
-				Logger.LogMessage(LogMessageType.Info, StringTable.StrProgramInProjectAndControllerMatch_);
+				Logger.LogMessage(LogMessageType.Message, StringTable.StrProgramInProjectAndControllerMatch_);
 			}
 		}
 		#endregion
@@ -1618,7 +1619,7 @@ namespace Jalvador.MotionPerfect
 			/// </summary>
 			public bool IsDefaultEditorFor(IItemBase item, EditorOpenArgs args) => this.IsEditorFor(item) && !(item is Program_MC_CONFIG);
 
-			public bool IsEditorFor(IItemDescriptorBase item) => item is IProjectItemDescriptor projItem && projItem.Capabilities.HasFlag(ProjectItemTypeCapabilities.Editable);
+			public bool IsEditorFor(IItemDescriptorBase item) => item is IProjectItemDescriptor projItem && projItem.Capabilities.HasFlag(ProjectItemTypeCapabilities.UserCanEdit);
 
 			public bool IsTextEditor => true;
 
@@ -1683,7 +1684,7 @@ namespace Jalvador.MotionPerfect
 				return null;
 			if (program.IsEditableType == false)  // To be here, program needs to be valid.
 				return null;
-			if (program.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CanOnlineEdit) == false)
+			if (program.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit) == false)
 				return null;
 			int processIndex = hibernated._process;
 			var remoteState = program.RemoteState;

@@ -46,7 +46,7 @@ namespace Jalvador.MotionPerfect
                     // stays empty and its code stays null.
                     if (programUri == null)
                     {
-                        if (Type == ProgramType_t.ProgramBAS_t)
+                        if (Type == ProgramType_t.basic)
                         {
                             programUri = new Uri("/MotionPerfect;component/ApplicationSettings/SampleProgram.bas", UriKind.RelativeOrAbsolute);
                         }
@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public void AddOwnRules(IHighlightingDefinition highlighting)
             {
-                if (Type == ProgramType_t.ProgramBAS_t)
+                if (Type == ProgramType_t.basic)
                 {
                     HighlightingRule controllerCommandRule = new();
                     controllerCommandRule.Regex = new Regex(@"\b(?>FOR|TO|NEXT|GOTO|PRINT|VR)\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.ExplicitCapture);
@@ -427,7 +427,7 @@ namespace Jalvador.MotionPerfect
         }
         public void LoadBasicCode(string basicSourceCode, Func<EditorColorSchemeCustomization> colorSchemeCustomizationCreator)
         {
-            var previewProgram = new PreviewProgram(ProgramType_t.ProgramBAS_t, basicSourceCode, false, null, null);
+            var previewProgram = new PreviewProgram(ProgramType_t.basic, basicSourceCode, false, null, null);
             LoadContent(previewProgram);
             // Wrapping makes the colours editable; rules and colours must be applied after this
             // wrap, not before it.
@@ -443,7 +443,7 @@ namespace Jalvador.MotionPerfect
             // Must be set before LoadContent, since SetEditorContext reads it while loading.
             _customContextFactory = contextFactory;
 
-            var previewProgram = new PreviewProgram(ProgramType_t.ProgramBAS_t, string.Empty, true, programUri, null);
+            var previewProgram = new PreviewProgram(ProgramType_t.basic, string.Empty, true, programUri, null);
             LoadContent(previewProgram);
             SyntaxHighlighting = new CustomizeableHighlightingDefinition(SyntaxHighlighting);
 

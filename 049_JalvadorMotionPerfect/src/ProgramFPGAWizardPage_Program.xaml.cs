@@ -48,7 +48,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Information, message);
+            Logger.LogMessage(LogMessageType.Message, message);
         }
 
         public override bool CanMoveToNextPage 

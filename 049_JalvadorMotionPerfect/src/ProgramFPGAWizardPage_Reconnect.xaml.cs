@@ -41,7 +41,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Information, message);
+            Logger.LogMessage(LogMessageType.Message, message);
         }
 
         public override bool CanMoveToNextPage 

@@ -214,7 +214,7 @@ namespace Jalvador.MotionPerfect
             {
                 string title = SharedLibrary.Properties.Localizable.StrError;
                 string meassge = LocalResources.StringTable.StrDuplicateProcessesFoundDoYouWantToResetAll;
-                if (MPMessageBox.Show(MPMessageBox.Outlook.HRPane,
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question,
                     this,
                     title,
                     meassge,

@@ -4,13 +4,12 @@ using System.Windows.Controls;
 
 using WpfAnimatedGif;
 
-using Jalvador.ConfigurationManagement;
 using Jalvador.MotionPerfect;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect
 {
-    public partial class ProgramPropertiesWindow : Themes.TWindow , IHelp
+    public partial class ProgramPropertiesWindow : Jalvador.Themes.TWindow , IHelp
     {
         IProjectItem _item;
 

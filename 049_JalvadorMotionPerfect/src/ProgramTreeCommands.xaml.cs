@@ -14,17 +14,13 @@ using Pelrorix.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Automation;
 using Jalvador.MotionPerfect.Tools.GlobalData;
-using Jalvador.MotionPerfect.RemoteTypes;
-using Jalvador.MotionPerfect.Tools.GlobalData.Base;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.Themes;
-using Jalvador.MotionPerfect.HelpWindows;
-using Jalvador.MotionPerfect.Tools.SystemMonitor;
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 
 using Jalvador.MotionPerfect.ProjectCheck;
 using Jalvador.MotionPerfect.Tools;
 using Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration;
-using Jalvador.ObjectModel;
 
 namespace Jalvador.MotionPerfect {
 	/// <summary>
@@ -198,7 +194,7 @@ namespace Jalvador.MotionPerfect {
 
             // Enabled only for a text-type program held in RAM on a controller that is both
             // connected and synchronized.
-            e.CanExecute = rs != null && rs.Type.IsTextType() && rs.Storage == ProgramStorage_t.RAM &&
+            e.CanExecute = rs != null && rs.Type.IsTextType() && rs.Storage == ProgramStorage_t.internalStorage &&
                     rs.Controller.IsConnected && rs.Controller.IsSynchronized;
 
             e.ContinueRouting = false;
@@ -218,7 +214,7 @@ namespace Jalvador.MotionPerfect {
                     string name = rs.DisplayName;
                     // name and storage start as the remote program's values and are passed by ref,
                     // so the dialog can change both.
-                    ProgramStorage_t? storage = ProgramStorage_t.RAM;
+                    ProgramStorage_t? storage = ProgramStorage_t.internalStorage;
                     SelectItemGroupInfo groupInfo = new SelectItemGroupInfo(
                         true, // Select group
                         null // Initial group
@@ -230,7 +226,7 @@ namespace Jalvador.MotionPerfect {
                             return;
                         }
                     } else {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Yellow, mwnd.Window, StringTable.TitleSaveProgramAsText,
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mwnd.Window, StringTable.TitleSaveProgramAsText,
                                 StringTable.StrAreYouSureYouWantToSaveProgramAsText, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes) {
                             return;
                         }
@@ -259,14 +255,14 @@ namespace Jalvador.MotionPerfect {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
                                 ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller, mwnd);
                                 item.LoadContent();
-                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.User);
+                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
                             }
                         }
 
                         // Metadata is synchronised only after the loader returned by
                         // LoadProjectItem has been disposed.
                         if (item != null) {
-                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.SynchronizeModifiedDate);
+                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.Undefined);
                         }
                     } catch (Exception exc) {
                         // If the failure came before loading, item can still be the existing item
@@ -292,13 +288,13 @@ namespace Jalvador.MotionPerfect {
                 rs = proj == null ? null : proj.RemoteState as RemoteStateBase;
             }
 
-            e.CanExecute = rs != null && !rs.Type.IsTextType() && !rs.Type.IsEncrypted() && rs.Storage == ProgramStorage_t.RAM &&
+            e.CanExecute = rs != null && !rs.Type.IsTextType() && !rs.Type.IsEncrypted() && rs.Storage == ProgramStorage_t.internalStorage &&
                 rs.Controller.IsConnected && rs.Controller.IsSynchronized;
             // The conversion also needs a descriptor registered for this name as BIN in RAM.
             // Without one the command stays disabled.
             if (e.CanExecute) {
                 // Make sure the correct project item type is registered
-                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(rs.DisplayName, ProgramType_t.BIN, ProgramStorage_t.RAM);
+                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(rs.DisplayName, ProgramType_t.binary, ProgramStorage_t.internalStorage);
                 if (descriptor == null) {
                     e.CanExecute = false;
                 }
@@ -317,14 +313,14 @@ namespace Jalvador.MotionPerfect {
                     rs.Controller.IsConnected && rs.Controller.IsSynchronized) {
                 // The descriptor is looked up again because CanExecute may have run while a
                 // different set of descriptors was registered.
-                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(rs.DisplayName, ProgramType_t.BIN, ProgramStorage_t.RAM);
+                var descriptor = RegistryProjectItemDescriptors.FindDescriptor(rs.DisplayName, ProgramType_t.binary, ProgramStorage_t.internalStorage);
                 if (descriptor == null) {
                     return;
                 }
                 MainWindow mwnd = MainWindow.Instance;
                 if (mwnd != null) {
                     string name = rs.DisplayName;
-                    ProgramStorage_t? storage = ProgramStorage_t.RAM;
+                    ProgramStorage_t? storage = ProgramStorage_t.internalStorage;
                     SelectItemGroupInfo groupInfo = new SelectItemGroupInfo(
                         true, // Select group
                         null // Initial group
@@ -355,12 +351,12 @@ namespace Jalvador.MotionPerfect {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
                                 ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller, mwnd);
                                 item.LoadContent();
-                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.User);
+                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
                             }
                         }
 
                         if (item != null) {
-                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.SynchronizeModifiedDate);
+                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.Undefined);
                         }
                     } catch (Exception exc) {
                         try {
@@ -544,13 +540,13 @@ namespace Jalvador.MotionPerfect {
                 DataType deleteType = parameter as DataType;
                 IList items = parameter as IList;
                 if (deleteType != null) {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, sender, StringTable.StrDeleteType,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, sender, StringTable.StrDeleteType,
                             string.Format(StringTable.StrAreYouSureYouWantToDeleteType_0_, deleteType.DisplayName),
                             TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                         return;
                     }
                 } else if (items != null && items.Count > 0 && items[0] is DataType) {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, sender, Localizable.StrDelete,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, sender, Localizable.StrDelete,
                             Localizable.StrAreYouSureYouWantToDeleteSelectedItems,
                             TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                         return;
@@ -712,7 +708,7 @@ namespace Jalvador.MotionPerfect {
             MainWindow mwnd = MainWindow.Instance;
             if (mwnd != null) {
                 Variable variable = parameter as Variable;
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, mwnd, StringTable.StrDeleteType,
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mwnd, StringTable.StrDeleteType,
                         string.Format(StringTable.StrAreYouSureYouWantToDeleteType_0_, variable.DisplayName),
                         TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                     return;
@@ -829,7 +825,7 @@ namespace Jalvador.MotionPerfect {
                             ShowNoEditMsg(element, StringTable.ErrCannotEditEncryptedItems);
                         } else if (!proj.Type.IsEditableType()) {
                             ShowNoEditMsg(element, StringTable.ErrCannotOpenItemFromHere);
-                        } else if (!proj.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.DebuggerReadOnly)) {
+                        } else if (!proj.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView)) {
                             ShowNoEditMsg(element, StringTable.ErrCannotOpenNoRights);
                         } else {
                             // The last argument is true only when no process is involved. For a
@@ -1041,11 +1037,11 @@ namespace Jalvador.MotionPerfect {
                     // A package matches only on the same Id and the exact VersionString.
                     var package = packageManager.GetPackagesById(pkg.Id, false).FirstOrDefault(p => p.VersionString == pkg.VersionString);
                     if (package == null) {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Red, mw.Window, StringTable.StrErrorViewingHelpFile,
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, StringTable.StrErrorViewingHelpFile,
                             StringTable.StrThePackageIsNotInstalledInMotionPerfectSoftware___, true);
                         return;
                     } else if (string.IsNullOrEmpty(package.HelpFile)) {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Red, mw.Window, StringTable.StrErrorViewingHelpFile,
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, StringTable.StrErrorViewingHelpFile,
                             StringTable.StrNoHelpFileWasProvidedWithThePackage___, true);
                         return;
                     }

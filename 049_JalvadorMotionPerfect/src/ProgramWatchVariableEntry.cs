@@ -1,7 +1,7 @@
 using System;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.LOOKUP;
+using static Jalvador.CommunicationsLibrary.LOOKUP;
 using Jalvador.BaseLib;
 
 namespace Jalvador.MotionPerfect
@@ -68,29 +68,29 @@ namespace Jalvador.MotionPerfect
             {
                 switch (symbolType)
                 {
-                    case SymbolType_t.ST_FLOAT:
-                    case SymbolType_t.ST_LOC:
-                    case SymbolType_t.ST_LABEL:
-                    case SymbolType_t.ST_NAMED:
-                    case SymbolType_t.ST_TABLE:
+                    case SymbolType_t.SCALAR:
+                    case SymbolType_t.VECTOR:
+                    case SymbolType_t.LABEL:
+                    case SymbolType_t.INCLUDE:
+                    case SymbolType_t.ARRAY:
                     // Default shares the float branch, so any symbol type not listed elsewhere
                     // shows as FLOAT backed by double.
                     default:
                         VariableType = "FLOAT";
                         Type = typeof(double);
                         break;
-                    case SymbolType_t.ST_STRING:
+                    case SymbolType_t.STRING:
                         VariableType = "STRING";
                         Type = typeof(string);
                         break;
-                    case SymbolType_t.ST_INT:
+                    case SymbolType_t.INTEGER:
                     // ST_TASK is shown as an integer, stored as Int64.
-                    case SymbolType_t.ST_TASK:
+                    case SymbolType_t.INTEGER_ARRAY:
                         VariableType = "INTEGER";
                         Type = typeof(Int64);
                         break;
-                    case SymbolType_t.ST_BIT:
-                    case SymbolType_t.ST_BITFIELD:
+                    case SymbolType_t.BOOLEAN:
+                    case SymbolType_t.BOOLEAN_ARRAY:
                         VariableType = "BOOLEAN";
                         Type = typeof(Boolean);
                         break;

@@ -9,6 +9,7 @@ using Pelrorix.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
+using Interfaces = Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.MC_CONFIG;
 using Jalvador.SharedLibrary.Text;
 using Jalvador.SharedLibrary.TextEditing;
@@ -223,7 +224,7 @@ namespace Jalvador.MotionPerfect
                         MC_CONFIG_IPResolveAction content = null;
                         MPMessageBox.Show(MainWindow.Instance, m =>
                         {
-                            m.outlook = MPMessageBox.Outlook.System;
+                            m.outlook = MPMessageBox.Outlook.Warning;
                             m.content = content = new MC_CONFIG_IPResolveAction(m.dlg.TaskDialogWindow,
                                 file.DisplayName, 
                                 controllerIP, controllerSubNet, controllerGateway, 
@@ -337,7 +338,7 @@ namespace Jalvador.MotionPerfect
                                     CancelableOperation.ExecuteInUIContext(
                                         oc => MPMessageBox.Show(MainWindow.Instance, m =>
                                         {
-                                            m.outlook = MPMessageBox.Outlook.System;
+                                            m.outlook = MPMessageBox.Outlook.Warning;
                                             m.content = new IPSubNetMismatchMessage(file.DisplayName, gatewayInMC_CONFIG, ipIP, ipGateway);
                                             m.button = TaskDialogButton.OK;
                                             m.header = StringTable.TitleIPSubnetMismatch;
@@ -392,10 +393,10 @@ namespace Jalvador.MotionPerfect
         {
             using (StreamWriter writer = new StreamWriter(FileNameAndPath, false))
                 MCConfigParameterBase.Format(parameters, writer);
-            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.IgnoreSnapshot);
+            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.None);
             if (!Controller.TransferToController(this, toc))
             {
-                Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.SystemMem);
+                Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.MemoryInfo);
             }
             RaiseCodeFileChanged(this);
         }
@@ -436,7 +437,7 @@ namespace Jalvador.MotionPerfect
             Controller controller = c as Controller;
             // Setting the project path alone does not trigger the IP consistency check against the
             // controller.
-            if (action != ProjectItemSyncAction.SetProjectPath)
+            if (action != ProjectItemSyncAction.Ignore)
             {
                 Program_MC_CONFIG.EthernetSettingsMismatchDetector.Run(this, controller);
             }

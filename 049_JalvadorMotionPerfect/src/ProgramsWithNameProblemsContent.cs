@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.PROCESS;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
@@ -77,9 +77,9 @@ namespace Jalvador.MotionPerfect
 
         private void OnConnectionStateChanged(object sender, ConnectionStateChangeArgs e)
         {
-            // Any state other than Connected closes the dialog, with the same result as the Close
+            // Any state other than ConnTool closes the dialog, with the same result as the Close
             // button.
-            if (e.NewState != ConnectionState.Connected)
+            if (e.NewState != ConnectionState.ConnTool)
             {
                 _parent.TaskDialogWindow.DialogResult = true;
             }
@@ -122,8 +122,8 @@ namespace Jalvador.MotionPerfect
                 {
                     string lmessage = string.Format(StringTable.AskStopRunningProgramsOnControllerX, lconn.ConnectionInfo);
                     
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.OK, _mw.Window, StringTable.TitleRenameItem, lmessage,
-                        TaskDialogButton.Yes, TaskDialogResult.None) != TaskDialogResult.Yes)
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.TitleRenameItem, lmessage,
+                        TaskDialogButton.YesNo, TaskDialogResult.None) != TaskDialogResult.Yes)
                     {
                         // Any answer other than Yes aborts the whole rename; nothing is halted or
                         // renamed.

@@ -161,7 +161,7 @@ namespace Jalvador.MotionPerfect
 				// and restored around the write.
 				bool dirty = p.IsDirty;
 				// Every component except Controller is written to the backup folder.
-				p.SaveContentToFolder(folder, ~ProjectComponent.Controller);
+				p.SaveContentToFolder(folder, ~ProjectComponent.RemoteContentsFile);
 				p.IsDirty = dirty;
 				pb.TotalCRC = Project.GetProjectCRC(Project.FileFromFolder(folder));
 				pb.UpdateInfo();
@@ -479,10 +479,10 @@ namespace Jalvador.MotionPerfect
 			MoveOrDeleteFileFromBackup(srcFile, dstFile, null, true);
 			// Component files not requested are deleted from the project folder instead of
 			// renamed, since the copy already placed them there.
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3ic", components.HasFlag(ProjectComponent.IO));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".user", components.HasFlag(ProjectComponent.IO));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3rc", components.HasFlag(ProjectComponent.IO));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3dlt", components.HasFlag(ProjectComponent.Files));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3ic", components.HasFlag(ProjectComponent.ItemContentsFile));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".user", components.HasFlag(ProjectComponent.ProjectFile));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3rc", components.HasFlag(ProjectComponent.RemoteContentsFile));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3dlt", components.HasFlag(ProjectComponent.DesktopLayoutFile));
 
 			// remove the backup file
 			File.Delete(Path.ChangeExtension(srcFile, s_BackupExtension));

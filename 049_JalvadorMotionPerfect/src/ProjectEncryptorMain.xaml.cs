@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
 
                     taskDialog.TaskDialogWindow.IsCloseButtonEnabled = true;
                     taskDialog.Header = LocalResources.StringTable.StrManageEncryptionTasks;
-                    MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Door);
+                    MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Information);
                     taskDialog.Detail = null;
                     taskDialog.ParentWindowHandle = windowHelper.Handle;
                     taskDialog.TaskDialogWindow.Owner = context.MainWindow.Window;

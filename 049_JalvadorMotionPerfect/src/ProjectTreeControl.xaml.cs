@@ -40,7 +40,7 @@ namespace Jalvador.MotionPerfect
             {
                 this.RegisterFunctionality(this.CreateToolName(),
                                            MotionPerfect.LocalResources.StringTable.mhProjectTreeWindow, MotionPerfect.LocalResources.StringTable.mhProjectTreeWindow, null,
-                                           SharedLibrary.FunctionalityPath.Window);
+                                           SharedLibrary.Functionalities.FunctionalityPath.Window);
             }
 
             protected override void OnApplyConfiguration(string key)
@@ -61,7 +61,7 @@ namespace Jalvador.MotionPerfect
         }
 
         private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Left);
-        public static ProjectTreeToolFactory Factory { get; } = new ProjectTreeToolFactory(_defaultPosition, ConnectionState.ConnectedOrIdle);
+        public static ProjectTreeToolFactory Factory { get; } = new ProjectTreeToolFactory(_defaultPosition, ConnectionState.Disconnected);
 
         #endregion
 

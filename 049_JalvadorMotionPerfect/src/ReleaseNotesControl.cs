@@ -1,6 +1,7 @@
 namespace Jalvador.MotionPerfect
 {
 	using SharedLibrary;
+	using SharedLibrary.Functionalities;
 	using System;
 	using System.ComponentModel;
 	using System.Diagnostics;
@@ -22,11 +23,11 @@ namespace Jalvador.MotionPerfect
 		/// The menu item and help entry are registered once here, and this setting requires no
 		/// connection to the controller.
 		/// </summary>
-		public static ReleaseNotesToolFactory Factory { get; } = new ReleaseNotesToolFactory( _defaultPosition, ConnectionState.NeverConnected);
+		public static ReleaseNotesToolFactory Factory { get; } = new ReleaseNotesToolFactory( _defaultPosition, ConnectionState.Disconnected);
 		private const string ReleaseNotesMenuItemKey = @"MainWindow.Help.Help.ReleaseNotes";
 		private const string MenuItemResourceKey = "miShowReleaseNotes";
 		private MyTool _tool;
-		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockableRight);
+		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Right);
 
 
 		public string HelpKeyword

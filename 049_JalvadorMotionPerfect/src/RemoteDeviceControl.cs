@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect
         // Refresh period is 250 ms.
         PeriodicUpdateRateMS = 250L;
         var factory = RemoteDeviceControl.Factory;
-        IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Modify));
+        IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
       }
 
       /// <summary>
@@ -152,7 +152,7 @@ namespace Jalvador.MotionPerfect
       private void FunctionalityConfigurationChangeHandler(object sender, FunctionalityConfigurationEventArgs e)
       {
         var toolFactory = sender as ToolFactory;
-        IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(toolFactory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Modify));
+        IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(toolFactory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
       }
 
       /// <summary>
@@ -429,14 +429,14 @@ namespace Jalvador.MotionPerfect
     public class RemoteDeviceControlToolFactory : ToolFactoryWithParam<RemoteDeviceControl, string>
     {
       public RemoteDeviceControlToolFactory()
-        : base(_defaultPosition, displayName => new RemoteDeviceControl(displayName), KnownFunctionalities.Modify)
+        : base(_defaultPosition, displayName => new RemoteDeviceControl(displayName), KnownFunctionalities.ReadOnly)
       {
         RegisterFunctionality(CreateToolName(), "External Device", "External Device", SharedLibrary.Themes.IconSet.UnderConstruction16, FunctionalityPath.Tools);
       }
 
       public override ConnectionState GetRequiredState(string toolName)
       {
-        return ConnectionState.QUIET;
+        return ConnectionState.Disconnected;
       }
     }
 

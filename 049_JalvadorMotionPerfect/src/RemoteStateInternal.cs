@@ -16,7 +16,7 @@ namespace Jalvador.MotionPerfect
         #region Construction
 
         public RemoteStateInternal(Controller controller, string name, IProjectItemDescriptor descriptor) :
-            base(controller, name, descriptor, ProgramStorage_t.Controller)
+            base(controller, name, descriptor, ProgramStorage_t.internalStorage)
         {
         }
         #endregion

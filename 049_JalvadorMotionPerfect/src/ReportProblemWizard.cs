@@ -337,7 +337,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // With empty details the user may go back; choosing the first button
                         // reactivates the last page and leaves the dialog open.
-                        if (string.IsNullOrWhiteSpace(options.Details) && MPFatalErrorMessageBox.Show(MPMessageBox.Outlook.CirrusGreen, ST.StrLeaveEmptyDetails_, ST.StrNoDetailsWarning, new string[] { ST.StrYesIWillHelp, Jalvador.SharedLibrary.Properties.Localizable.StrContinue }, Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1, true) == Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1)
+                        if (string.IsNullOrWhiteSpace(options.Details) && MPFatalErrorMessageBox.Show(MPMessageBox.Outlook.Question, ST.StrLeaveEmptyDetails_, ST.StrNoDetailsWarning, new string[] { ST.StrYesIWillHelp, Jalvador.SharedLibrary.Properties.Localizable.StrContinue }, Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1, true) == Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1)
                         {
                             dialog.GetPage(dialog.Pages.Count() - 1).OnActivatePage();
                             return;
@@ -494,9 +494,9 @@ namespace Jalvador.MotionPerfect
         private static void SaveSessionLog(string folder, bool includeEnvironmentVariables)
         {
             // All system info except environment variables, which are added back only on request.
-            LogMessageSystemInfo flags = LogMessageSystemInfo.ALL ^ LogMessageSystemInfo.EnvAll;
+            LogMessageSystemInfo flags = LogMessageSystemInfo.All ^ LogMessageSystemInfo.EnvironmentVariables;
             if (includeEnvironmentVariables)
-                flags |= LogMessageSystemInfo.EnvAll;
+                flags |= LogMessageSystemInfo.EnvironmentVariables;
 
             // A single solution-wide session log takes precedence; otherwise each solution item
             // writes its own, numbered from 0.
@@ -568,10 +568,10 @@ namespace Jalvador.MotionPerfect
                         if (!includeBackups)
                         {
                             // Clears only the backup bit from the full component set.
-                            pc &= ~ProjectComponent.Backup;
+                            pc &= ~ProjectComponent.Backups;
                         }
 
-                        MainWindow.Instance.Project.SaveContentToFolder(saveFolder, pc, FolderCleanupMode.DoNothing);
+                        MainWindow.Instance.Project.SaveContentToFolder(saveFolder, pc, FolderCleanupMode.None);
 
                     }, 100);
                 }
@@ -587,7 +587,7 @@ namespace Jalvador.MotionPerfect
                     ProjectComponent pc = ProjectComponent.All;
                     if (!includeBackups)
                     {
-                        pc &= ~ProjectComponent.Backup;
+                        pc &= ~ProjectComponent.Backups;
                     }
 
                     foreach (var item in Solution.Instance.Items)
@@ -598,7 +598,7 @@ namespace Jalvador.MotionPerfect
                             string saveFolder = Path.Combine(tempFolder, string.Format("ProjectFiles_{0}", ii));
                             System.IO.Directory.CreateDirectory(saveFolder);
 
-                            item.Project_SaveContentToFolder(saveFolder, pc, FolderCleanupMode.DoNothing);
+                            item.Project_SaveContentToFolder(saveFolder, pc, FolderCleanupMode.None);
                         }
                         catch (Exception ex)
                         {

@@ -21,21 +21,21 @@ namespace Jalvador.MotionPerfect
             {
                 // Each button records its key type and closes with DialogResult true. Closing the
                 // dialog any other way leaves ProjectKeyType at its default.
-                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.CONTROLLER;
+                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.ControllerKey;
                 _parentWindow.DialogResult = true;
                 _parentWindow.Close();
             };
 
             _buttonOEM.Click += (a, b) =>
             {
-                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.OEM;
+                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.OemKey;
                 _parentWindow.DialogResult = true;
                 _parentWindow.Close();
             };
 
             _buttonUser.Click += (a, b) =>
             {
-                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.USER;
+                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.UserKey;
                 _parentWindow.DialogResult = true;
                 _parentWindow.Close();
             };

@@ -1,7 +1,6 @@
 using System; 
 using System.Linq;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.Configurations;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using System.IO;
@@ -63,7 +62,7 @@ namespace Jalvador.MotionPerfect
 				}
 				catch (Exception e)
 				{
-					Logger.LogMessage(LogMessageType.ErrorMessage, e.Message, e);
+					Logger.LogMessage(LogMessageType.Error, e.Message, e);
 				}
 			}
 			if (!contentsOnly)

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Performance;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.UI;
 
@@ -49,7 +48,7 @@ namespace Jalvador.MotionPerfect
         /// to compile.
         /// </summary>
         private static void Cmd_ProgramsCompileAll_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-            => e.CanExecute = ((MainWindow.Instance?.Controller is Controller c) && (c.ConnectionState >= ConnectionState.Online)
+            => e.CanExecute = ((MainWindow.Instance?.Controller is Controller c) && (c.ConnectionState >= ConnectionState.ConnDirect)
                    && (c.RemoteStates.Count(pr => pr.Type.IsExecutableType()) > 0));
 
         private static void Cmd_ProgramsCompileAll_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -149,7 +148,7 @@ namespace Jalvador.MotionPerfect
 
             // The dialog defaults to No so that an accidental Enter does not delete anything.
             if ((mw != null) && (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, title, text,
-               MPMessageBox.Buttons.YesNo, MPMessageBox.Result.No) == MPMessageBox.Result.Yes))
+               Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No) == Pelrorix.Windows.Controls.TaskDialogResult.Yes))
             {
                 try
                 {
@@ -212,7 +211,7 @@ namespace Jalvador.MotionPerfect
                                     // The controller no longer holds a robot project, so its name
                                     // is cleared and the project file is saved with that state.
                                     c.RobotProjectName = string.Empty;
-                                    mw.ProjectSave(mw.Project, ProjectComponent.ProjectFileOnly, false, true);
+                                    mw.ProjectSave(mw.Project, ProjectComponent.ProjectFile, false, true);
                                 }
                             }
                         }
@@ -246,7 +245,7 @@ namespace Jalvador.MotionPerfect
             if (checkIfOKToProceed != null)
                 dlg.CheckIfOKToProceed += checkIfOKToProceed;
             dlg.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-            if (mw.ShowChildDialog(sender, dlg, true, Themes.WindowLocation.CenteredOnParent) != true)
+            if (mw.ShowChildDialog(sender, dlg, true, Jalvador.Themes.WindowLocation.CenteredOnParent) != true)
                 return null;
             return new ProjectFolderBrowserDescriptor(mode, dlg.ProjectPath, dlg.ProjectFolderCleanupMode, dlg.LoadDesktopLayout, dlg.LoadToolSettings);
         }
@@ -286,7 +285,7 @@ namespace Jalvador.MotionPerfect
                         {
                             // Loading goes ahead only if the user confirms with OK; any other
                             // answer cancels the load.
-                            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, StringTable.TitleLoadProject, string.Format(StringTable.AskStopRunningProgramsOnControllerX, c.ConnectionInfo), MPMessageBox.Buttons.OKCancel, MPMessageBox.Result.None) != MPMessageBox.Result.OK)
+                            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, StringTable.TitleLoadProject, string.Format(StringTable.AskStopRunningProgramsOnControllerX, c.ConnectionInfo), Pelrorix.Windows.Controls.TaskDialogButton.OKCancel, Pelrorix.Windows.Controls.TaskDialogResult.None) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                                 return;
                         }
                         c.URPManager.LoadProject(d.ProjectFile, mw);
@@ -427,7 +426,7 @@ namespace Jalvador.MotionPerfect
                         group.Rename(newName);
                         // Only the project file is saved, as the rename changes no program
                         // contents.
-                        mw.ProjectSave(mw.Project, ProjectComponent.ProjectFileOnly, false, true);
+                        mw.ProjectSave(mw.Project, ProjectComponent.ProjectFile, false, true);
                     });
                 }
             }

@@ -1,4 +1,3 @@
-using Aga.Controls.Tree.NodeControls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

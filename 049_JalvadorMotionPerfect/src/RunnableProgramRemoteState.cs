@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.SharedLibrary.ControllerServices;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
@@ -13,7 +13,7 @@ using System.ComponentModel;
 using Jalvador.SharedLibrary.Interfaces;
 using System.Windows;
 using Jalvador.Themes;
-using Jalvador.CommunicationsLibrary.PROCESS;
+using static Jalvador.CommunicationsLibrary.PROCESS;
 
 
 namespace Jalvador.MotionPerfect
@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception x) 
                 {
-                    Logger.LogMessage(LogMessageType.Trace, x.Message, x);
+                    Logger.LogMessage(LogMessageType.Debug, x.Message, x);
                 }
             });
         }
@@ -573,7 +573,7 @@ namespace Jalvador.MotionPerfect
                     for (int i = 0; i < program.DefinedVariables.Count; ++i)
                     {
                         ProgramVariable programVariable = program.DefinedVariables[i];
-                        VariableType varType = VariableType.UNKNOWN;
+                        VariableType varType = VariableType.Invalid;
                         if (EDPROG.ParseSymbolType(GetTypeName(programVariable.Type), out varType))
                         {
                             string name = programVariable.Name;

@@ -61,11 +61,11 @@ namespace Jalvador.MotionPerfect
             Owner = mainWindow;
             InitializeComponent();
             __ErrorList.ItemsSource = _errors;
-            // Any state other than Connected hides the window. The collected errors are not
+            // Any state below ConnDirect hides the window. The collected errors are not
             // cleared. IsLoaded keeps Hide from running before the window was ever shown.
             _mainWindow.Controller.ConnectionStateChanged += delegate (object c, ConnectionStateChangeArgs e)
             {
-                if (IsLoaded && e.NewState != ConnectionState.Connected)
+                if (IsLoaded && e.NewState < ConnectionState.ConnDirect)
                 {
                     Hide();
                 }

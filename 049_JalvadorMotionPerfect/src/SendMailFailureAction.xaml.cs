@@ -60,7 +60,7 @@ namespace Jalvador.MotionPerfect
         public static ActionType RunSendMailFailure(string error)
         {
             TaskDialog td = new TaskDialog();
-            MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Negative);
+            MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Error);
             td.Header = String.Format(StringTable.StrFailedToSendReport_0, error);
 
             td.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;

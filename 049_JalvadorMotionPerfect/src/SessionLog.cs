@@ -7,7 +7,6 @@ using System.IO;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.ControllerLib;
 using System.Threading;
 
 namespace Jalvador.MotionPerfect
@@ -181,37 +180,37 @@ namespace Jalvador.MotionPerfect
                 StreamWriter sw = new StreamWriter(new MemoryStream());
                 try
                 {
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.COMSchema) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.ConnectionInfo) != 0)
                         AppLog.WriteConnectionInfo(sw, MPSingletons.Controller as Controller);
 
                     if ((logMessageSystemInfo & LogMessageSystemInfo.EnvironmentVariables) != 0)
                         AppLog.WriteEnvironmentVariables(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.CPU) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.CPUInfo) != 0)
                         AppLog.WriteCPUsInfo(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.Memory) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.MemoryInfo) != 0)
                         AppLog.WriteMemotyInfo(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.Display) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.DisplayInfo) != 0)
                         AppLog.WriteDisplayInfo(sw);
 
                     if ((logMessageSystemInfo & LogMessageSystemInfo.GraphicsCard) != 0)
                         AppLog.WriteGraphicsCard(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.Modules) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.LoadedModules) != 0)
                         AppLog.WriteLoadedModules(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.Plugins) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.PluginInfo) != 0)
                         AppLog.WritePluginInfo(sw);
 
                     if ((logMessageSystemInfo & LogMessageSystemInfo.ProcessInfo) != 0)
                         AppLog.WriteProcessInfo(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.Regional) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.RegionInfo) != 0)
                         AppLog.WriteOSLocaleInfo(sw);
 
-                    if ((logMessageSystemInfo & LogMessageSystemInfo.CurrentSkin) != 0)
+                    if ((logMessageSystemInfo & LogMessageSystemInfo.SkinInfo) != 0)
                         AppLog.WriteSkinInfo(sw);
 
 
@@ -454,7 +453,7 @@ namespace Jalvador.MotionPerfect
                     // The finalizer path still saves pending entries but skips the modules
                     // section.
                     if (disposing)
-                        AddSystemInfoSection(LogMessageSystemInfo.Modules);              //Closing application => write loaded modules to log file
+                        AddSystemInfoSection(LogMessageSystemInfo.LoadedModules);              //Closing application => write loaded modules to log file
                 }
                 disposedValue = true;
             }

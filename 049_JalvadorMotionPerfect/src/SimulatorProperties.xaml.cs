@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Jalvador.MotionPerfect.Simulator;
-using Jalvador.MotionPerfect.View;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;

@@ -59,7 +59,7 @@ namespace Jalvador.MotionPerfect
 								}
 							}
 							System.Windows.Clipboard.SetText(sb.ToString());
-							MPMessageBox.Show(MPMessageBox.Outlook.Exclaim, this, "Resource", string.Format("{0} resource copied to the Clipboard", key));
+							MPMessageBox.Show(MPMessageBox.Outlook.Information, this, "Resource", string.Format("{0} resource copied to the Clipboard", key));
 						}
 					}
 				}

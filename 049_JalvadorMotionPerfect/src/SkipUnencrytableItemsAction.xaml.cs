@@ -4,14 +4,9 @@ using System;
 using System.IO.Compression;
 using System.Windows;
 using System.Windows.Controls;
-using JalvadorBaseLib;
-using JalvadorBaseLib.PathUtil;
-using JalvadorProfilesLib;
 using TM = Jalvador.MotionPerfect;
-using PM = Jalvador.MotionPerfect.ProfilesInfoManager;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.BaseLib;
-using JalvadorBaseLib.LogDisplay;
 
 namespace Jalvador.MotionPerfect
 {

@@ -15,8 +15,6 @@ using Jalvador.MathLib;
 using Jalvador.RemoteDeviceLib.Models;
 using Pelrorix.Windows.Controls;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Computing;
-using Jalvador.SharedLibrary.Computing.Synchronization;
 using Jalvador.SharedLibrary.Help;
 using Jalvador.UI;
 using Jalvador.MotionPerfect.LocalResources;
@@ -479,7 +477,7 @@ namespace Jalvador.MotionPerfect
         {
             // Only a completed connection updates StartupState, which marks the state for saving
             // unless suspended.
-            if (e.SequenceState == ConnectionStateChangeSequenceState.Connected)
+            if (e.SequenceState == ConnectionStateChangeSequenceState.Exit)
             {
                 StartupState = Controller.ConnectionState;
             }
@@ -666,17 +664,17 @@ namespace Jalvador.MotionPerfect
                     // Fallback when the attribute is missing or invalid: void connection →
                     // Disconnected; no project path → ConnectingPreviousProject; a project path →
                     // ConnectingSync.
-                    if (ConnectionSettings.ConnectionType == ConnectionType.Void)
+                    if (ConnectionSettings.ConnectionType == ConnectionType.Type)
                     {
                         StartupState = ConnectionState.Disconnected;
                     }
                     else if (string.IsNullOrEmpty(ProjectPath))
                     {
-                        StartupState = ConnectionState.ConnectingPreviousProject;
+                        StartupState = ConnectionState.ConnDirect;
                     }
                     else
                     {
-                        StartupState = ConnectionState.ConnectingSync;
+                        StartupState = ConnectionState.ConnSync;
                     }
                 }
 
@@ -701,7 +699,7 @@ namespace Jalvador.MotionPerfect
             dialog.TaskDialogWindow.Title = StringTable.TitleSelectConnectionState;
             dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
             dialog.TaskDialogWindow.ShowInTaskbar = false;
-            dialog.SetOutlook(MPMessageBox.Outlook.QuestionCircle);
+            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
             dialog.Header = StringTable.StrPleaseChooseWhatTheConnectionShouldBe;
             dialog.Detail = null;
             dialog.ParentWindowHandle = new WindowInteropHelper(MainWindow.Instance).Handle;
@@ -728,7 +726,7 @@ namespace Jalvador.MotionPerfect
                     return PromptForConnectionState(out userSelection);
                 }
             }
-            // ConnTool maps to Connected. Unrecognised modes fall back to the saved StartupState.
+            // Each mode maps to the state of the same name. Unrecognised modes fall back to the saved StartupState.
             switch (Properties.Settings.Default.StartupMode)
             {
                 case StartupMode.LastUsed:
@@ -736,11 +734,11 @@ namespace Jalvador.MotionPerfect
                 case StartupMode.Disconnected:
                     return ConnectionState.Disconnected;
                 case StartupMode.ConnDirect:
-                    return ConnectionState.ConnectingPreviousProject;
+                    return ConnectionState.ConnDirect;
                 case StartupMode.ConnTool:
-                    return ConnectionState.Connected;
+                    return ConnectionState.ConnTool;
                 case StartupMode.ConnSync:
-                    return ConnectionState.ConnectingSync;
+                    return ConnectionState.ConnSync;
                 case StartupMode.Prompt:
                     return PromptForConnectionState(out userSelection);
                 default:
@@ -876,7 +874,7 @@ namespace Jalvador.MotionPerfect
                     // type, so subclasses of ConnectionSettingsVoid do not match.
                     if (userSelection == false && controller.ConnectionSettings.GetType() == typeof(ConnectionSettingsVoid))
                     {
-                        state = ConnectionState.ConnectingSync; //last project mode must not be selected by default
+                        state = ConnectionState.ConnSync; //last project mode must not be selected by default
                     }
                     // Disconnected needs no call. A failure to enter the chosen state is logged
                     // and startup continues.

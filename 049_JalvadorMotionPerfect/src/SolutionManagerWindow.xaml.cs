@@ -9,6 +9,7 @@ using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Themes;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
+using IconSet = Jalvador.MotionPerfect.Themes.IconSet;
 using System.Threading;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
@@ -137,7 +138,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_AddController_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             var solution = Solution.Instance;
-            ConnectionState state = ConnectionState.ConnectedWithProject;
+            ConnectionState state = ConnectionState.ConnSync;
             ConnectionSettings settings = null;
             bool isDuplicate = false;
             // Repeats the connect dialog while the chosen connection already exists in the
@@ -147,7 +148,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!solution.IsSolution)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.StrMultipleControllers,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrMultipleControllers,
                              StringTable.StrNeedToSaveAsSolution, TaskDialogButton.Cancel, TaskDialogResult.CommandButton1,
                              true) != TaskDialogResult.CommandButton1)
                         return;
@@ -168,7 +169,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // CommandButton1 abandons the add. Any other answer reopens the connect
                     // dialog.
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.TitleDuplicatedConnection,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleDuplicatedConnection,
                              StringTable.StrSuchConnectionAlreadyExistsInTheSolution, TaskDialogButton.Cancel, TaskDialogResult.None,
                              true) == TaskDialogResult.CommandButton1)
                         return;
@@ -204,7 +205,7 @@ namespace Jalvador.MotionPerfect
         public static RoutedUICommand Cmd_RemoveController = new RoutedUICommand();
         private void Cmd_RemoveController_Execute(object sender, ExecutedRoutedEventArgs e)
         {
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.TitleRemoveControllers,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleRemoveControllers,
                        StringTable.StrDoYouWantToRemoveSelectedControllers, 
                        TaskDialogButton.Cancel, TaskDialogResult.None,
                        true) != TaskDialogResult.CommandButton1)

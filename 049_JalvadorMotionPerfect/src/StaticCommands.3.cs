@@ -46,7 +46,7 @@ namespace Jalvador.MotionPerfect
                     {
                         var item = arg.Item as IProjectItem;
                         // Cannot be modified if it's in a package
-                        arg.Accepted = (item.Group is null || item.Group.CanBeModified) && item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsLocalDeleting);
+                        arg.Accepted = (item.Group is null || item.Group.CanBeModified) && item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);
                     }, selection);
 
                     mw.ShowChildDialog(sender as FrameworkElement, win);
@@ -85,10 +85,10 @@ namespace Jalvador.MotionPerfect
             dialog.TaskDialogWindow.ShowInTaskbar = false;
             dialog.TaskDialogWindow.Owner = mw;
             dialog.Header = Localizable.TitleDeleteProgram_s_;
-            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Exclamation);
+            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
             dialog.Detail = null;
             dialog.ParentWindowHandle = new WindowInteropHelper(mw).Handle;
-            dialog.TaskDialogButton = TaskDialogButton.Yes;
+            dialog.TaskDialogButton = TaskDialogButton.YesNo;
             dialog.DefaultResult = TaskDialogResult.Yes;
             var deleteAction = new DeleteProgramAction(dialog.TaskDialogWindow, pl, warningMessage);
             dialog.Content = deleteAction;
@@ -98,7 +98,7 @@ namespace Jalvador.MotionPerfect
             CancelableOperation.ExecuteInUIContext((oc) =>
             {
                 bool saveProject = false;
-                using var _ = mw.Controller.BeginTransfer(null, true, StorageMask.Temporary | StorageMask.Flash);
+                using var _ = mw.Controller.BeginTransfer(null, true, StorageMask.internalStorage | StorageMask.internalStorage);
                 int i = 0;
                 int progress = CancelableOperation.Progress.PushState();
                 try
@@ -119,12 +119,12 @@ namespace Jalvador.MotionPerfect
                                 {
                                     if (pi is IRunnableItem && ((IRunnableItem)pi).IsRunning)
                                     {
-                                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
+                                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
                                         continue;
                                     }
                                     else if (pi.RemoteState is RemoteStateBase && ((RemoteStateBase)pi.RemoteState).IsEditableType && !((RemoteStateBase)pi.RemoteState).IsEditable)
                                     {
-                                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
+                                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
                                         continue;
                                     }
                                     else if (pi.Group is not null && !pi.Group.CanBeModified)
@@ -143,17 +143,17 @@ namespace Jalvador.MotionPerfect
                                 IProjectItemRemoteState irs = (IProjectItemRemoteState)item;
                                 if (irs is IRunnableItem && ((IRunnableItem)irs).IsRunning)
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
                                     continue;
                                 }
                                 if (irs is RemoteStateBase && ((RemoteStateBase)irs).IsEditableType && !((RemoteStateBase)irs).IsEditable)
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
                                     continue;
                                 }
 
                                 // Delete the remote state program
-                                using (var __ = mw.Controller.BeginTransfer(null, false, irs.Storage == 0 ? StorageMask.Temporary : StorageMask.Flash))
+                                using (var __ = mw.Controller.BeginTransfer(null, false, irs.Storage == 0 ? StorageMask.internalStorage : StorageMask.sdcardStorage))
                                 {
                                     mw.Controller.RemoveItem(irs);
                                 }
@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
             {
                 var ig = GetItemGroupFromDataContext(e.OriginalSource);
                 var p = mw.Project;
-                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
+                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
                 {
                     if (p is object && ig is object && ig.CanBeModified)
                     {
@@ -290,7 +290,7 @@ namespace Jalvador.MotionPerfect
             var ir = rs as IRunnableItem;
             controllerFromParameter = rs?.Controller;
             e.CanExecute = (controllerFromParameter is object && rs is object && descriptor is object && controllerFromParameter.MainWindow is object) && customCheck && controllerFromParameter.IsConnected && controllerFromParameter.IsSynchronized
-                && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning)
+                && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename) && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning)
                 && (item?.Group is null || item.Group.CanBeModified);
         }
 
@@ -315,7 +315,7 @@ namespace Jalvador.MotionPerfect
                         var rsb = item?.RemoteState as RemoteStateBase;
                         var ir = item?.RemoteState as IRunnableItem;
                         var c = item?.Project?.Controller;
-                        arg.Accepted = item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) && c is not null && c.IsConnected && c.IsSynchronized
+                        arg.Accepted = item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename) && c is not null && c.IsConnected && c.IsSynchronized
                                          && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning) && (item.Group is null || item.Group.CanBeModified);
                     }, selection);
 
@@ -379,12 +379,12 @@ namespace Jalvador.MotionPerfect
                     var ir = rs as IRunnableItem;
                     if (ir is not null && ir.IsRunning)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameRunningProgram, true);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameRunningProgram, true);
                         return;
                     }
                     else if (rsb is not null && rsb.IsEditableType && !rsb.IsEditable)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameIncludedProgram, true);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameIncludedProgram, true);
                         return;
                     }
 
@@ -392,7 +392,7 @@ namespace Jalvador.MotionPerfect
                     string programName = rs.DisplayName;
                     var storage = (ProgramStorage_t?)rs.Storage;
                     var selectGroup = descriptor.IsProjectItemType() && item is object ? new SelectItemGroupInfo(false, item.Group) : null;
-                    Themes.WindowLocation location = WindowLocation.MouseOver;
+                    Jalvador.Themes.WindowLocation location = WindowLocation.MouseOver;
                     var validationElement = (e.OriginalSource as TreeViewItem).GetTreeViewItemPartHeader();
                     if (validationElement is null)
                     {
@@ -404,7 +404,7 @@ namespace Jalvador.MotionPerfect
                     descriptor
                 }, ref storage, false, selectGroup, location, (_, name) =>
                   {
-                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) ? item.Project.CanBeItemName(name, descriptor) : string.Format(StringTable.StrCannotRename_0, name);
+                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanRename) ? item.Project.CanBeItemName(name, descriptor) : string.Format(StringTable.StrCannotRename_0, name);
                   }))
                     {
                         if (item is not null)
@@ -469,7 +469,7 @@ namespace Jalvador.MotionPerfect
                 controllerFromParameter = item is object && item.Project is object ? item.Project.Controller : null;
             }
             e.CanExecute = controllerFromParameter is object && rs is not null && descriptor is not null && controllerFromParameter.IsConnected && controllerFromParameter.IsSynchronized && !(item?.IsItemEncrypted ?? false)
-                           && !descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.DoesNotContainAProgramToDownload) && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsRemoteSaveAsViaSendCommand);
+                           && descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.CanDownload) && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport);
         }
         #endregion
         #endregion

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Aga.Controls.Tree;
-using Aga.Controls.Tree.NodeControls;
 using Pelrorix.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.RemoteDeviceLib;
@@ -47,7 +46,7 @@ namespace Jalvador.MotionPerfect
                             // The selector lists an item only if its controller is connected and
                             // synchronized and the item is unencrypted, is not a collection, and
                             // has content enabled.
-                            f.Accepted = itemController != null && itemController.IsConnected && itemController.IsSynchronized && !item.IsItemEncrypted && !item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.Collection) && item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Content);
+                            f.Accepted = itemController != null && itemController.IsConnected && itemController.IsSynchronized && !item.IsItemEncrypted && !item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.Collection) && item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
                         });
                     mainWindow.ShowChildDialog(sender as FrameworkElement, wnd);
                 }
@@ -92,7 +91,7 @@ namespace Jalvador.MotionPerfect
                             remoteState = item.RemoteState;
                             descriptor = item.Descriptor;
                             // Copy of embedded items is not supported
-                            if (remoteState.Storage != ProgramStorage_t.StorageNone)
+                            if (remoteState.Storage != ProgramStorage_t.None)
                             {
                                 return;
                             }
@@ -154,18 +153,18 @@ namespace Jalvador.MotionPerfect
                                     {
                                         project.AddItem(newItem, groupToSelect);
                                         newItem.LoadContent();
-                                        (newItem as ImportableItemBase)?.OnAddedByUser(sender as FrameworkElement, ItemOrigin.ExternalFile);
+                                        (newItem as ImportableItemBase)?.OnAddedByUser(sender as FrameworkElement, ItemOrigin.Imported);
                                     }
                                 }
                                 // The new item is pushed to the controller right away. Items with
                                 // no embedded storage go to Flash, and the rest go to non-volatile
                                 // storage.
-                                using (var context = controller.BeginTransfer((IAskDialogUI)null, true, (newItem.Storage == ProgramStorage_t.StorageNone) ? StorageMask.Flash : StorageMask.NonVolatile))
+                                using (var context = controller.BeginTransfer((IAskDialogUI)null, true, (newItem.Storage == ProgramStorage_t.None) ? StorageMask.internalStorage : StorageMask.all))
                                 {
                                     // The transfer is forced and marked as user-initiated. A
                                     // failure is logged with the controller's error text, or with
                                     // a generic message when none is given.
-                                    TransferToControllerContext c = new TransferToControllerContext(TransferToControllerFlags.User | TransferToControllerFlags.Forced, null);
+                                    TransferToControllerContext c = new TransferToControllerContext(TransferToControllerFlags.None | TransferToControllerFlags.None, null);
                                     if (!controller.TransferToController(newItem, c))
                                     {
                                         Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Error, c.error?.ErrorString ?? String.Format(Jalvador.SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ((INamedItem)newItem).ItemName));
@@ -184,7 +183,7 @@ namespace Jalvador.MotionPerfect
                         }
                         // The project is saved after either path so the new item or remote copy is
                         // kept.
-                        mw.ProjectSave(mw.Project, ProjectComponent.Project);
+                        mw.ProjectSave(mw.Project, ProjectComponent.ProjectFile);
                     }
                     catch (Exception ex)
                     {
@@ -394,10 +393,10 @@ namespace Jalvador.MotionPerfect
                     // The options chosen in the first dialog are stored in ProjectBackupSettings
                     // and read back below.
                     content.UpdateSettings();
-                    // Only the FilesOnly button continues; Cancel or closing the dialog stops the
+                    // Only the OK button continues; Cancel or closing the dialog stops the
                     // restore.
                     if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEraseControllerContent, Jalvador.MotionPerfect.LocalResources.StringTable.StrWARNINGTheCurrentProjectOnTheControllerWillBeLost,
-                        TaskDialogButton.CancelFilesOnly, TaskDialogResult.Cancel, true) != TaskDialogResult.FilesOnly)
+                        TaskDialogButton.OkCancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
                         return;
                     try
                     {
@@ -410,11 +409,11 @@ namespace Jalvador.MotionPerfect
                             // Desktop layout is dropped from the restored components when the user
                             // turned it off.
                             if (!settings.RestoreFromBackupDesktopLayout)
-                                components ^= ProjectComponent.Layout;
+                                components ^= ProjectComponent.DesktopLayoutFile;
                             // Item contents are dropped from the restored components when the user
                             // turned them off.
                             if (!settings.RestoreFromBackupItemsContents)
-                                components ^= ProjectComponent.ItemsContents;
+                                components ^= ProjectComponent.ItemsContent;
                             // Save current project
                             var backupProject = backup.Project;
                             // The file name is captured before the project is closed, because the
@@ -673,11 +672,11 @@ namespace Jalvador.MotionPerfect
                 return;
             // Skipped when the controller is already in Sync mode or a state change is still
             // running, so no second transition starts.
-            if (controller.ConnectionState != ConnectionState.Sync && !controller.IsInConnectionStateChangeSequence)
+            if (controller.ConnectionState != ConnectionState.ConnSync && !controller.IsInConnectionStateChangeSequence)
             {
                 mw.RunTryCatchBlock(() =>
                 {
-                    mw.SetConnectionState(ConnectionState.Sync);
+                    mw.SetConnectionState(ConnectionState.ConnSync);
                 });
             }
         }
@@ -692,11 +691,11 @@ namespace Jalvador.MotionPerfect
             if (controller == null)
                 return;
             // Skipped when already in Tool mode or mid-transition.
-            if (controller.ConnectionState != ConnectionState.Tool && !controller.IsInConnectionStateChangeSequence)
+            if (controller.ConnectionState != ConnectionState.ConnTool && !controller.IsInConnectionStateChangeSequence)
             {
                 mw.RunTryCatchBlock(() =>
                 {
-                    mw.SetConnectionState(ConnectionState.Tool);
+                    mw.SetConnectionState(ConnectionState.ConnTool);
                 });
             }
         }
@@ -711,11 +710,11 @@ namespace Jalvador.MotionPerfect
             if (controller == null)
                 return;
             // Skipped when already in Direct mode or mid-transition.
-            if (controller.ConnectionState != ConnectionState.Direct && !controller.IsInConnectionStateChangeSequence)
+            if (controller.ConnectionState != ConnectionState.ConnDirect && !controller.IsInConnectionStateChangeSequence)
             {
                 mw.RunTryCatchBlock(() =>
                 {
-                    mw.SetConnectionState(ConnectionState.Direct);
+                    mw.SetConnectionState(ConnectionState.ConnDirect);
                 });
             }
         }
@@ -730,11 +729,11 @@ namespace Jalvador.MotionPerfect
             if (controller == null)
                 return;
             // Skipped when already disconnected or mid-transition.
-            if (controller.ConnectionState != ConnectionState.NotConnected && !controller.IsInConnectionStateChangeSequence)
+            if (controller.ConnectionState != ConnectionState.Disconnected && !controller.IsInConnectionStateChangeSequence)
             {
                 mw.RunTryCatchBlock(() =>
                 {
-                    mw.SetConnectionState(ConnectionState.NotConnected);
+                    mw.SetConnectionState(ConnectionState.Disconnected);
                 });
             }
         }

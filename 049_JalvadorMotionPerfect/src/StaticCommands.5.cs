@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
                             if (item.RemoteState != null)
                             {
                                 var dlg = new TaskDialog();
-                                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
+                                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Question);
                                 dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                                 dlg.Header = string.Format(LocalResources.StringTable.StrProgram0AlreadyExists, item.ItemName);
                                 dlg.ParentWindowHandle = new WindowInteropHelper(mw).Handle;
@@ -108,15 +108,15 @@ namespace Jalvador.MotionPerfect
                                 // whole import.
                                 if (descriptor.Type.IsEncrypted() && !mw.HasValidSerialNumber())
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Default, mw,
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Error, mw,
                                                       string.Format(LocalResources.StringTable.StrCannotLoad0, item.FileAndPath),
                                                       LocalResources.StringTable.StrCanNotLoadEncryptedItemWithoutSerialNumber,
                                                       TaskDialogButton.Ok, TaskDialogResult.Ok, true);
                                     continue;
                                 }
 
-                                bool addToProject = (descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CreateProjectFile)
-                                                     || descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AddToProject))
+                                bool addToProject = (descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate)
+                                                     || descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate))
                                                     && descriptor.IsProjectItemType();
 
                                 if (item.RemoteState != null)
@@ -129,7 +129,7 @@ namespace Jalvador.MotionPerfect
                                     // treats as a silent skip.
                                     if (runnable != null && runnable.IsRunning)
                                     {
-                                        if (MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
+                                        if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, MainWindow.MotionPerfectVX,
                                                               string.Format(LocalResources.StringTable.StrProgram0IsRunningAskStopExecution, projectItem.DisplayName),
                                                               TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Ok)
                                             throw new OperationCanceledException();
@@ -150,7 +150,7 @@ namespace Jalvador.MotionPerfect
                                 // The old copy is removed inside a transfer covering all storage,
                                 // either through the project item or directly on the controller
                                 // when the project has no matching item.
-                                using (c.BeginTransfer(null, true, StorageMask.All))
+                                using (c.BeginTransfer(null, true, StorageMask.all))
                                 {
                                     if (projectItem != null)
                                     {
@@ -243,7 +243,7 @@ namespace Jalvador.MotionPerfect
 
                                         keyRegistry = mw.PromptForProjectKey(new IProjectItem[] { projectItem },
                                                                              new string[] { encryptable.EncryptionGroup },
-                                                                             DataFieldMode.Import,
+                                                                             DataFieldMode.ReadOnly,
                                                                              prompt);
                                         if (keyRegistry == null)
                                             throw new OperationCanceledException();
@@ -270,7 +270,7 @@ namespace Jalvador.MotionPerfect
                                         // so only a nonzero value that differs from the
                                         // controller's triggers the warning.
                                         if (fileCRC != 0 && fileCRC != controllerCRC
-                                            && MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
+                                            && MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, MainWindow.MotionPerfectVX,
                                                                  string.Format(LocalResources.StringTable.StrPotentialProblemWithProgramImportX, projectItem.DisplayName),
                                                                  TaskDialogButton.YesNo, TaskDialogResult.Ok, true) == TaskDialogResult.Cancel)
                                             throw new OperationCanceledException();
@@ -305,7 +305,7 @@ namespace Jalvador.MotionPerfect
 
                             // The project reference is saved after each item, so items loaded
                             // before a later failure are kept.
-                            mw.ProjectSave(mw.Project, ProjectComponent.ProjectReference, false, true);
+                            mw.ProjectSave(mw.Project, ProjectComponent.ProjectFile, false, true);
                         }
                     }
                     catch (Exception ex)
@@ -372,7 +372,7 @@ namespace Jalvador.MotionPerfect
             {
                 // When the type cannot be renamed, an error naming the requested name is returned
                 // instead of checking the name.
-                return projectItem.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.RenameItem)
+                return projectItem.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanRename)
                     ? projectItem.Project.CanBeItemName(name, descriptor, false)
                     : string.Format(LocalResources.StringTable.StrCannotRename_0, name);
             }

@@ -98,7 +98,7 @@ namespace Jalvador.MotionPerfect
 			DependencyProperty.Register("SysError",
 			typeof(SystemError),
 			typeof(SystemErrorControl),
-			new PropertyMetadata(SystemError.NoError, new PropertyChangedCallback(SysErrorChanged)));
+			new PropertyMetadata(SystemError.None, new PropertyChangedCallback(SysErrorChanged)));
 
 		#endregion //DependencyProperties
 	}

@@ -3,12 +3,8 @@ using System;
 using System.Windows.Markup;
 using System.Windows;
 using System.Windows.Controls;
-using MotionPerfect.SubForms;
 
-using Jalvador.Themes.Samples;
-using Jalvador.MotionPerfect.Controls;
 using Jalvador.Themes;
-using Jalvador.DataFormats;
 
 namespace Jalvador.MotionPerfect
 {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.ComponentModel;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ImportNamesWizard;
+using static Jalvador.SharedLibrary.ImportNamesWizard;
 
 namespace Jalvador.MotionPerfect
 {

@@ -5,7 +5,7 @@ using System.Windows.Data;
 using System.ComponentModel;
 using System.Linq;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ImportNamesWizard;
+using static Jalvador.SharedLibrary.ImportNamesWizard;
 
 namespace Jalvador.MotionPerfect
 {

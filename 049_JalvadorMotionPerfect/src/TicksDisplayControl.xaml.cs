@@ -132,7 +132,7 @@ namespace Jalvador.MotionPerfect
                     }
                     catch (ApplicationException e)
                     {
-                        Logger.LogMessage(LogMessageType.WARN, String.Format(StringTable.ErrPeriodicUpdateErrorX, e.Message), e);
+                        Logger.LogMessage(LogMessageType.Warning, String.Format(StringTable.ErrPeriodicUpdateErrorX, e.Message), e);
                     }
                 }, fullUpdate ? 0 : -1);
             }

@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using Jalvador.SharedLibrary.ToolBox;
 
-using Jalvador.MotionPerfect.Configuration;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Functionalities;

@@ -11,7 +11,6 @@ using System.Text;
 using System.Xml;
 
 using Jalvador.CommunicationsLibrary;
-using HelperLibrary = Jalvador.CommunicationsLibrary.HelperLibrary;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
@@ -376,7 +375,7 @@ namespace Jalvador.MotionPerfect
             Project.FolderFromFile(FileName);
 
             // save project
-            if (componentsToSave.HasFlag(ProjectComponent.Project))
+            if (componentsToSave.HasFlag(ProjectComponent.ProjectFile))
             {
                 // FileMode.Create truncates any existing project file.
                 using (var fs = new FileStream(projectPath, FileMode.Create, FileAccess.ReadWrite))
@@ -394,7 +393,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // save items
-            if (componentsToSave.HasFlag(ProjectComponent.Content))
+            if (componentsToSave.HasFlag(ProjectComponent.ItemsContent))
             {
                 // Each item is prepared before its content is saved into the project file's
                 // directory.
@@ -540,7 +539,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // The remote item is removed inside a transfer on RAM storage. updateFiles
                         // is passed through to BeginTransfer.
-                        using (Controller.BeginTransfer(null, updateFiles, StorageMask.Ram))
+                        using (Controller.BeginTransfer(null, updateFiles, StorageMask.internalStorage))
                         {
                             Controller.RemoveItem(remoteState);
                         }

@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="projectPath">Path to the urp project file.</param>
         /// <param name="components">Components (i.e. @new/@skip sections) to omit when loading the project.</param>
         /// <returns>The new project.</returns>
-        public override IProject ReadProject(string projectPath, ProjectComponent components = ProjectComponent.Default)
+        public override IProject ReadProject(string projectPath, ProjectComponent components = ProjectComponent.ProjectFile)
         {
             IProject project = null;
             // CreateProject always returns a UserRobotProject, so this cast does not give null
@@ -89,7 +89,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="project">The <see cref="IProject"/> to load.</param>
         /// <param name="projectName">The loaded project name</param>
         /// <param name="components">Components (i.e. @new/@skip sections) to omit when loading the project.</param>
-        public override void ReadProject(string projectPath, IProject project, out string projectName, ProjectComponent components = ProjectComponent.Default)
+        public override void ReadProject(string projectPath, IProject project, out string projectName, ProjectComponent components = ProjectComponent.ProjectFile)
         {
             UserRobotProject userRobotProject = project as UserRobotProject;
             if (userRobotProject == null)
@@ -215,7 +215,7 @@ namespace Jalvador.MotionPerfect
                 //load robot project
                 UserRobotProject robotProject = CreateProject() as UserRobotProject;
                 // Only the robot program group component is passed when loading the file.
-                robotProject.LoadFromFile(projectPath, ProjectComponent.GroupRobotPrograms);
+                robotProject.LoadFromFile(projectPath, ProjectComponent.ItemsContent);
 
                 //transfer project to the controller
                 IProject project = _controller.MainWindow.Project;
@@ -269,11 +269,11 @@ namespace Jalvador.MotionPerfect
                     dstItem.CopyContentFrom(srcItem);
 
                     //transfer robot program to controller
-                    TransferToControllerContext transferContext = new TransferToControllerContext(TransferToControllerFlags.WarningsAsErrors);
+                    TransferToControllerContext transferContext = new TransferToControllerContext(TransferToControllerFlags.None);
                     if (_controller.TransferToController(dstItem, transferContext) == false)
                     {
                         Logger.LogMessage(
-                            LogMessageType.Info,
+                            LogMessageType.Message,
                             transferContext.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, dstItem.ItemName));
                     }
 
@@ -401,10 +401,10 @@ namespace Jalvador.MotionPerfect
         /// <returns>What the folder contains.</returns>
         public override FolderContent FolderContainsProjectOfType(string folder, out string path)
         {
-            FolderContent retVal = FolderContent.None;
+            FolderContent retVal = FolderContent.Unknown;
             path = null;
             // Null or empty input, a root path (for which Path.GetDirectoryName returns null) and
-            // a folder that does not exist all give FolderContent.None with path left null.
+            // a folder that does not exist all give FolderContent.Unknown with path left null.
             if (string.IsNullOrEmpty(folder))
             {
                 return retVal;
@@ -425,7 +425,7 @@ namespace Jalvador.MotionPerfect
                 path = urp;
                 // FolderContent is combined as flags. This manager only ever contributes the
                 // UserRobotProject bit.
-                retVal |= FolderContent.UserRobotProject;
+                retVal |= FolderContent.RobotProject;
             }
             return retVal;
         }

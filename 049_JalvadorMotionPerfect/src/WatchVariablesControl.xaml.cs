@@ -20,9 +20,9 @@ using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MathLib;
 using Jalvador.MathLib.Expressions;
-using Jalvador.MotionPerfect.General;
 using Jalvador.MotionPerfect.Properties;
 using Jalvador.SharedLibrary;
+using Jalvador.BaseLib;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.Themes;
 using LStrings = Jalvador.MotionPerfect.LocalResources.StringTable;
@@ -619,7 +619,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // A value can only be edited when it has been read successfully and the row is
                     // a leaf. Array or structure parents have no single value.
-                    if (variable.State != ToolValueState.Valid || !variable.IsLeaf)
+                    if (variable.State != ToolValueState.Normal || !variable.IsLeaf)
                     {
                         e.Cancel = true;
                         return;
@@ -1825,7 +1825,7 @@ namespace Jalvador.MotionPerfect
                             // or under an expanded parent, get a parameter. Invalid, collapsed or
                             // non-leaf entries take no space in a block.
                             var allValidVariables = varGroups.Where(g =>
-                                g.All(v => v.State != ToolValueState.Invalid && v.IsLeaf && (v.Parent == null || v.Parent.IsExpanded))).ToList();
+                                g.All(v => v.State != ToolValueState.Failed && v.IsLeaf && (v.Parent == null || v.Parent.IsExpanded))).ToList();
                             int first = 0;
                             int blockIndex = 0;
                             int total = allValidVariables.Count();
@@ -1835,7 +1835,7 @@ namespace Jalvador.MotionPerfect
                                 var variablesInSubset = allValidVariables.Skip(first).Take(n);
                                 try
                                 {
-                                    PRMBLK.ItemsList_t itemsList = this.InitItemsList(variablesInSubset.Where(g => g.All(v => v.State != ToolValueState.Invalid)).Select(g => g.Key).ToArray());
+                                    PRMBLK.ItemsList_t itemsList = this.InitItemsList(variablesInSubset.Where(g => g.All(v => v.State != ToolValueState.Failed)).Select(g => g.Key).ToArray());
                                     // A block's slot index is first / maxParams, so the blocks
                                     // fill slots 0, 1, 2 in order. The slot is assigned inside the
                                     // try, so a block whose allocation throws leaves its slot
@@ -4448,7 +4448,7 @@ namespace Jalvador.MotionPerfect
         public class WatchToolFactory : ToolFactoryWithParam<WatchVariablesControl, int>
         {
             public WatchToolFactory()
-                : base(_defaultPosition, (int watchIndex) => new WatchVariablesControl(watchIndex), KnownFunctionalities.AllUsers)
+                : base(_defaultPosition, (int watchIndex) => new WatchVariablesControl(watchIndex), KnownFunctionalities.None)
             {
                 this.RegisterFunctionality(_toolNameBase, LStrings.mhWatchVariables, LStrings.mhWatchVariables,
                     IconSet.WatchVariables_16, FunctionalityPath.Tools);

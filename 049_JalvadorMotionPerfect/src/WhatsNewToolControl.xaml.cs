@@ -3,7 +3,6 @@ using Jalvador.SharedLibrary;
 using System.Windows;
 using Jalvador.SharedLibrary.WhatsNew;
 using System.Windows.Controls;
-using Jalvador.SharedLibrary.Element;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.MotionPerfect.WhatsNew;
 
@@ -26,12 +25,12 @@ namespace Jalvador.MotionPerfect
         /// <summary>
         /// Opens as a document tab rather than a side panel by default.
         /// </summary>
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Document);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.TabbedDocument);
 
         /// <summary>
-        /// ConnectionState.Any lets the panel open whether or not a controller is connected.
+        /// ConnectionState.Disconnected lets the panel open whether or not a controller is connected.
         /// </summary>
-        public static WhatsNewToolFactory Factory { get; } = new WhatsNewToolFactory(_defaultPosition, ConnectionState.Any);
+        public static WhatsNewToolFactory Factory { get; } = new WhatsNewToolFactory(_defaultPosition, ConnectionState.Disconnected);
 
         public string HelpKeyword => "MotionPerfect";
 
@@ -126,7 +125,7 @@ namespace Jalvador.MotionPerfect
                 RegisterFunctionality(
                     CreateToolName(),
                     Jalvador.MotionPerfect.LocalResources.StringTable.StrWhatsNew,
-                    Jalvador.MotionPerfect.LocalResources.StringTable.StrWhatsNew, null, SharedLibrary.FunctionalityPath.Help);
+                    Jalvador.MotionPerfect.LocalResources.StringTable.StrWhatsNew, null, SharedLibrary.Functionalities.FunctionalityPath.Help);
             }
 
             /// <summary>

@@ -4,7 +4,6 @@ namespace Jalvador.MotionPerfect
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
 
-    using Jalvador.Base;
     using Jalvador.Themes;
     using Jalvador.MotionPerfect.LocalResources;
     using Jalvador.SharedLibrary;
@@ -52,7 +51,7 @@ namespace Jalvador.MotionPerfect
             // _uiConnectionProperties exists only after InitializeComponent, so this has to follow
             // it.
             _uiConnectionProperties.LoadSettings(cs);
-            TryToConnect = ConnectionState.no_connect_or_cancel;
+            TryToConnect = ConnectionState.Disconnected;
         }
 
         public ConnectionSettings Settings
@@ -69,21 +68,21 @@ namespace Jalvador.MotionPerfect
         /// <param name="e"></param>
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.no_connect_or_cancel);
+            ApplyConnectionSettings(ConnectionState.Disconnected);
         }
         private void btnApplyAndConnectSync_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.full_connection);
+            ApplyConnectionSettings(ConnectionState.ConnSync);
         }
 
         private void btnApplyAndConnectTool_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.tool_only_connection);
+            ApplyConnectionSettings(ConnectionState.ConnTool);
         }
 
         private void btnApplyAndConnectDirect_Click(object sender, RoutedEventArgs e)
         {
-            ApplyConnectionSettings(ConnectionState.direct_connection);
+            ApplyConnectionSettings(ConnectionState.ConnDirect);
         }
 
         private void ApplyConnectionSettings(ConnectionState cs)
@@ -129,8 +128,8 @@ namespace Jalvador.MotionPerfect
         {
             e.Handled = true;
             // With a comms port, this keeps whatever TryToConnect already holds, which the caller
-            // may set before showing the dialog. Otherwise it uses ConnectionState.none.
-            ApplyConnectionSettings(_uiConnectionProperties.DefinesCommsPort ? TryToConnect : ConnectionState.none);
+            // may set before showing the dialog. Otherwise it uses ConnectionState.External.
+            ApplyConnectionSettings(_uiConnectionProperties.DefinesCommsPort ? TryToConnect : ConnectionState.External);
         }
 
         public ConnectionState TryToConnect { get; set; }

@@ -7,7 +7,6 @@ namespace Jalvador.MotionPerfect
     using System.Linq;
     using System.Xml;
 
-    using Jalvador.Base;
     using Jalvador.MotionPerfect.LocalResources;
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.Properties;

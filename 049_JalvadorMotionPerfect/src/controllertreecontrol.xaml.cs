@@ -523,13 +523,13 @@ namespace Jalvador.MotionPerfect
             // Sync shows the project items node, and Tool shows the controller items node. Any
             // other state hides both. The synchronize link row binds to the tool node's
             // visibility, so it appears only in Tool mode.
-            if (Tool.Controller != null && Tool.Controller.ConnectionState == ConnectionState.Sync)
+            if (Tool.Controller != null && Tool.Controller.ConnectionState == ConnectionState.ConnSync)
             {
                 __tviItemsTool.Visibility = Visibility.Collapsed;
                 __tviItemsSync.Visibility = Visibility.Visible;
                 return;
             }
-            if (Tool.Controller != null && Tool.Controller.ConnectionState == ConnectionState.Tool)
+            if (Tool.Controller != null && Tool.Controller.ConnectionState == ConnectionState.ConnTool)
             {
                 __tviItemsSync.Visibility = Visibility.Collapsed;
                 __tviItemsTool.Visibility = Visibility.Visible;
@@ -544,7 +544,7 @@ namespace Jalvador.MotionPerfect
             MainWindow mainWindow = MainWindow.Instance;
             MainWindowExtensions.RunTryCatchBlock(mainWindow, () =>
             {
-                mainWindow.SetConnectionState(ConnectionState.Sync);
+                mainWindow.SetConnectionState(ConnectionState.ConnSync);
             });
         }
 
@@ -861,25 +861,25 @@ namespace Jalvador.MotionPerfect
 
         private static SelectMode CalculateCurrentSelectMode()
         {
-            SelectMode mode = SelectMode.None;
+            SelectMode mode = SelectMode.NotManaged;
             // Ctrl takes precedence, so Ctrl+Shift+click toggles.
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
-                mode = SelectMode.Toggle;
+                mode = SelectMode.AddSingle;
             }
             else if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
                 if (Keyboard.IsKeyDown(Key.Up))
                 {
-                    mode = SelectMode.RangeUp;
+                    mode = SelectMode.AddPrevVisible;
                 }
                 else if (Keyboard.IsKeyDown(Key.Down))
                 {
-                    mode = SelectMode.RangeDown;
+                    mode = SelectMode.AddNextVisible;
                 }
                 else
                 {
-                    mode = SelectMode.Range;
+                    mode = SelectMode.AddBetween;
                 }
             }
             return mode;
@@ -915,7 +915,7 @@ namespace Jalvador.MotionPerfect
                 SelectMode mode = CalculateCurrentSelectMode();
                 // Shift+Up or Shift+Down extends the range and may mark the key handled, which
                 // stops the tree's own selection move.
-                if (mode == SelectMode.RangeDown || mode == SelectMode.RangeUp)
+                if (mode == SelectMode.AddNextVisible || mode == SelectMode.AddPrevVisible)
                 {
                     e.Handled = _itemsSyncMultiSelectManager.UpdateSelection(mode, item.DataContext);
                     return;
@@ -924,7 +924,7 @@ namespace Jalvador.MotionPerfect
                 // multi-selection, and the tree's normal single selection takes over.
                 if (ResetSelectionKeys(e.Key))
                 {
-                    _itemsSyncMultiSelectManager.SetMultiSelectMode(SelectMode.None);
+                    _itemsSyncMultiSelectManager.SetMultiSelectMode(SelectMode.NotManaged);
                     _itemsSyncMultiSelectManager.ResetSelection(true);
                 }
             }
@@ -935,14 +935,14 @@ namespace Jalvador.MotionPerfect
             if (TreeViewHelper.FindTreeViewItem(e.OriginalSource as DependencyObject) != null)
             {
                 SelectMode mode = CalculateCurrentSelectMode();
-                if (_itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.RangeDown || _itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.RangeUp)
+                if (_itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.AddNextVisible || _itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.AddPrevVisible)
                 {
                     // Range mode ends once the modifier state changes, unless the released key is
                     // the arrow or a Ctrl/Shift key itself. Holding Shift across several arrow
                     // presses therefore keeps extending.
                     if (_itemsSyncMultiSelectManager.MultiSelectMode != mode && e.Key != Key.Up && e.Key != Key.Down && !IsSelectionModeKey(e.Key))
                     {
-                        _itemsSyncMultiSelectManager.SetMultiSelectMode(SelectMode.None);
+                        _itemsSyncMultiSelectManager.SetMultiSelectMode(SelectMode.NotManaged);
                     }
                 }
             }
@@ -952,7 +952,7 @@ namespace Jalvador.MotionPerfect
         {
             // A plain click with no modifier collapses any multi-selection when the button is
             // released.
-            if (TreeViewHelper.FindTreeViewItem(e.OriginalSource as DependencyObject) != null && CalculateCurrentSelectMode() == SelectMode.None)
+            if (TreeViewHelper.FindTreeViewItem(e.OriginalSource as DependencyObject) != null && CalculateCurrentSelectMode() == SelectMode.NotManaged)
             {
                 _itemsSyncMultiSelectManager.ResetSelection(true);
             }
@@ -968,7 +968,7 @@ namespace Jalvador.MotionPerfect
                 // Marking the event handled suppresses the tree's own selection. It also stops the
                 // tunnelling event at the outer item, so the toggle or range update is applied
                 // once.
-                if (mode == SelectMode.Range || mode == SelectMode.Toggle)
+                if (mode == SelectMode.AddBetween || mode == SelectMode.AddSingle)
                 {
                     e.Handled = _itemsSyncMultiSelectManager.UpdateSelection(mode, item.DataContext);
                 }
@@ -977,7 +977,7 @@ namespace Jalvador.MotionPerfect
             IReadOnlyCollection<object> selectedValues = null;
             // Without a multi-select mode the drag payload is just the clicked item. Otherwise it
             // is the whole multi-selection.
-            if (_itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.None)
+            if (_itemsSyncMultiSelectManager.MultiSelectMode == SelectMode.NotManaged)
             {
                 if (item != null)
                 {
@@ -1858,9 +1858,9 @@ namespace Jalvador.MotionPerfect
                 AsyncHelper.AddAction(new AsyncActionHelper.CancelableAction(context =>
                 {
                     Controller controller = base.Controller as Controller;
-                    // Depends on the ConnectionState ordering: every state at or below Connecting
+                    // Depends on the ConnectionState ordering: every state at or below Disconnected
                     // counts as not yet connected, and the whole pass is skipped.
-                    if (controller == null || controller.ConnectionState <= Jalvador.SharedLibrary.ConnectionState.Connecting)
+                    if (controller == null || controller.ConnectionState <= Jalvador.SharedLibrary.ConnectionState.Disconnected)
                     {
                         return;
                     }
@@ -1879,7 +1879,7 @@ namespace Jalvador.MotionPerfect
                             // reports true.
                             if (CheckTrigger(ref _lastSDPresence, Properties.Settings.Default.SDPresenceRefresh) && controller.UpdateSDCardPresence(context, false))
                             {
-                                controller.UpdateControllerProgramList(StorageMask.SDCard);
+                                controller.UpdateControllerProgramList(StorageMask.sdcardStorage);
                             }
                             if (CheckTrigger(ref _lastFreeMemUpdate, Properties.Settings.Default.FreeMemoryRefresh))
                             {
@@ -1912,11 +1912,11 @@ namespace Jalvador.MotionPerfect
                     try
                     {
                         Jalvador.SharedLibrary.ConnectionState connectionState = base.Controller.ConnectionState;
-                        if (connectionState == Jalvador.SharedLibrary.ConnectionState.Tool)
+                        if (connectionState == Jalvador.SharedLibrary.ConnectionState.ConnTool)
                         {
                             ObservableProcessCollection.UpdateRunningPrograms(_control.__tviItemsTool);
                         }
-                        else if (connectionState == Jalvador.SharedLibrary.ConnectionState.Sync)
+                        else if (connectionState == Jalvador.SharedLibrary.ConnectionState.ConnSync)
                         {
                             ObservableProcessCollection.UpdateRunningPrograms(_control.__tviItemsSync);
                         }

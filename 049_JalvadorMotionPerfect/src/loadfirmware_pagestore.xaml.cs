@@ -24,7 +24,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="message">The message logged</param>
         void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Info, message);
+            Logger.LogMessage(LogMessageType.Message, message);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Jalvador.MotionPerfect
                     bool ok = STORE.Execute(Connection.CommandQueue, oc0);
                     // Uses the outer context's expiry to tell a timeout apart from a plain
                     // failure.
-                    __TextBox.AsyncAppendMessage((ok ? LocalResources.StringTable.StrDone : (oc.IsExpired ? LocalResources.StringTable.StrTimedOut : Properties.Localizable.StrFailed)) + "\n");
+                    __TextBox.AsyncAppendMessage((ok ? LocalResources.StringTable.StrDone : (oc.IsExpired ? LocalResources.StringTable.StrTimedOut : Jalvador.SharedLibrary.Properties.Localizable.StrFailed)) + "\n");
                     if (ok)
                     {
                         Context.FlashProgrammed = true;
@@ -142,7 +142,7 @@ namespace Jalvador.MotionPerfect
                     }
                     else
                     {
-                        var err = Properties.Localizable.StrError;
+                        var err = Jalvador.SharedLibrary.Properties.Localizable.StrError;
                         if (oc0.Error != null)
                         {
                             // Error 142 is shown as firmware meant for another controller type.

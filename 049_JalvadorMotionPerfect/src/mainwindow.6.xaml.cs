@@ -21,22 +21,13 @@ namespace Jalvador.MotionPerfect
     using AvalonDock;
     using AvalonDock.Layout;
     using Microsoft.Win32;
-    using Pelrorix.TaskDialog;
     using Pelrorix.Windows.Controls;
     using Jalvador.CommunicationsLibrary;
     using Jalvador.MotionPerfect.LocalResources;
-    using Jalvador.MotionPerfect.MemoryCardManager;
-    using Jalvador.PackageManager;
-    using Jalvador.ProfilesLibrary;
     using Jalvador.RemoteDeviceLib;
-    using Jalvador.RemoteDeviceLib.CANopen;
-    using Jalvador.RemoteDeviceLib.CANopen.Simulation;
-    using Jalvador.ScriptingLibrary;
     using Jalvador.SharedLibrary;
-    using Jalvador.SharedLibrary.Commands;
-    using Jalvador.TemplateManager;
+    using static Jalvador.SharedLibrary.Commands;
     using Jalvador.Themes;
-    using Jalvador.TranslationManager;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml.  Provides support for the main MP window, which contains most of the application UI.
@@ -224,7 +215,7 @@ namespace Jalvador.MotionPerfect
                     // while the overrun message above is still logged.
                     DisableOutputLogging = true; // avoid logging subsequent "Comm sync lost" messages
                                                  // Change the connection state to offline.
-                    this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.FatalError), showMessageBox: false);
+                    this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.Disconnected), showMessageBox: false);
 
                     // Logging has to be turned back on before the blocking dialog, or it would
                     // stay off for as long as the dialog is open.
@@ -273,7 +264,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // The state change is queued through the dispatcher rather than run inline, so
                     // it happens after this settings notification has finished.
-                    this.BeginRunTryCatchBlock(() => SetConnectionState(ConnectionState.Desynchronized));
+                    this.BeginRunTryCatchBlock(() => SetConnectionState(ConnectionState.ConnTool));
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
                 // generate no key here.
                 ControllerSecurityCode = UserSecurityCode = OemSecurityCode = Password = string.Empty;
 
-                DataFieldMode groupMode = DataFieldMode.Disabled;
+                DataFieldMode groupMode = DataFieldMode.Hidden;
 
                 // Only a connected controller can supply its security code and the built-in group
                 // lookup. When disconnected, the built-in group stays unsupported.
@@ -57,7 +57,7 @@ namespace Jalvador.MotionPerfect
 
                 // Multi-password mode wins over the read-only mode set above.
                 if (Settings.Default.EnableMultiPasswordEncryption)
-                    groupMode = DataFieldMode.Optional;
+                    groupMode = DataFieldMode.Editable;
 
                 EncryptionGroupMode = groupMode;
 
@@ -70,7 +70,7 @@ namespace Jalvador.MotionPerfect
 
                 DestinationProjectPath = string.Empty;
                 // The setter regenerates the key only when this differs from the current type.
-                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.CONTROLLER;
+                ProjectKeyType = PROJECT_ENCRYPTION.KeyType_t.ControllerKey;
             }
 
             #endregion
@@ -97,7 +97,7 @@ namespace Jalvador.MotionPerfect
             private string _destinationProjectPath = string.Empty;
             private string _sourceProjectLoadError = StringTable.StrNoProjectSelected;
             private Jalvador.SharedLibrary.IProject? _sourceProject;
-            private FolderCleanupMode _folderCleanupMode = FolderCleanupMode.DeleteAll;
+            private FolderCleanupMode _folderCleanupMode = FolderCleanupMode.WipeOut;
             private string? _builtInPassword = string.Empty;
             private string? _builtInGroup = string.Empty;
             private bool _useBuiltInEncryptionGroup;
@@ -183,15 +183,15 @@ namespace Jalvador.MotionPerfect
             {
                 switch (ProjectKeyType)
                 {
-                    case PROJECT_ENCRYPTION.KeyType_t.CONTROLLER:
+                    case PROJECT_ENCRYPTION.KeyType_t.ControllerKey:
                         GenerateControllerKey();
                         break;
 
-                    case PROJECT_ENCRYPTION.KeyType_t.OEM:
+                    case PROJECT_ENCRYPTION.KeyType_t.OemKey:
                         GenerateOemKey();
                         break;
 
-                    case PROJECT_ENCRYPTION.KeyType_t.USER:
+                    case PROJECT_ENCRYPTION.KeyType_t.UserKey:
                         GenerateUserKey();
                         break;
                 }
@@ -689,7 +689,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 // Any read failure is caught below and its message becomes
                                 // SourceProjectLoadError. SourceProject then stays null.
-                                SourceProject = MainWindow.ProjectManager.ReadProject(_sourceProjectPath, ProjectComponent.READ_CONTENTS);
+                                SourceProject = MainWindow.ProjectManager.ReadProject(_sourceProjectPath, ProjectComponent.All);
 
                                 if (SourceProject != null
                                     && ProjectHasProtectedItems(SourceProject))
@@ -811,9 +811,9 @@ namespace Jalvador.MotionPerfect
 
             private bool CheckForSameEncryptionGroups(IProject project)
             {
-                // This relies on the mode order: modes below Optional never allow encrypted items,
+                // This relies on the mode order: modes below Editable never allow encrypted items,
                 // so there is nothing to compare.
-                if (EncryptionGroupMode < DataFieldMode.Optional)
+                if (EncryptionGroupMode < DataFieldMode.Editable)
                     return false;
 
                 if (!string.IsNullOrWhiteSpace(EncryptionGroup))
@@ -835,9 +835,9 @@ namespace Jalvador.MotionPerfect
 
             private bool ProjectHasProtectedItems(IProject project)
             {
-                // In Optional or Mandatory mode, already encrypted items are allowed, so projects
+                // In Editable or Required mode, already encrypted items are allowed, so projects
                 // can hold several groups.
-                if (EncryptionGroupMode >= DataFieldMode.Optional)
+                if (EncryptionGroupMode >= DataFieldMode.Editable)
                     return false;
 
                 foreach (IProjectItem item in project.Items)
@@ -862,11 +862,11 @@ namespace Jalvador.MotionPerfect
             public void ValidateEncryptionGroup()
             {
                 string message = string.Empty;
-                EncryptionGroupSeverity severity = EncryptionGroupSeverity.StatusMessage;
+                EncryptionGroupSeverity severity = EncryptionGroupSeverity.None;
 
-                if (EncryptionGroupMode >= DataFieldMode.Optional)
+                if (EncryptionGroupMode >= DataFieldMode.Editable)
                 {
-                    if (EncryptionGroupMode >= DataFieldMode.Mandatory 
+                    if (EncryptionGroupMode >= DataFieldMode.Required 
                         && !UseBuiltInEncryptionGroup
                         && string.IsNullOrWhiteSpace(EncryptionGroup))
                     {
@@ -942,7 +942,7 @@ namespace Jalvador.MotionPerfect
 
                         try
                         {
-                            const ProjectComponent projectDepth = ProjectComponent.READ_CONTENTS;
+                            const ProjectComponent projectDepth = ProjectComponent.All;
 
                             // The copy is written to the destination first. The protect and remove
                             // steps below change the same project object and are written by the

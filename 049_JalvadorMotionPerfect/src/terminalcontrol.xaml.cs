@@ -21,6 +21,7 @@ namespace Jalvador.MotionPerfect
     using Jalvador.SharedLibrary.Functionalities;
     using Jalvador.SharedLibrary.Interfaces;
     using Jalvador.Themes;
+    using IconSet = Jalvador.MotionPerfect.Themes.IconSet;
     using DropDownButton = SharedLibrary.DropDownButton;
 
     /// <summary> Terminal tool implementation. </summary>
@@ -870,7 +871,7 @@ namespace Jalvador.MotionPerfect
             void UpdateToolTitle()
             {
                 // Attach channel number to tool title and bind it to controller connection state.
-                if (Controller != null && Controller.ConnectionState >= ConnectionState.Connected)
+                if (Controller != null && Controller.ConnectionState >= ConnectionState.ConnDirect)
                 {
                     Title = string.Format(StringTable.TitleChannelX, _iChannel);
                 }
@@ -1021,7 +1022,7 @@ namespace Jalvador.MotionPerfect
                 CheckToolName(toolName);
 
                 ParseToolName(toolName, out int channel);
-                return channel != 0 ? ConnectionState.Connected : ConnectionState.ConnectPending;
+                return channel != 0 ? ConnectionState.ConnTool : ConnectionState.Disconnected;
             }
 
             public override void OnUninstall()
@@ -1036,7 +1037,7 @@ namespace Jalvador.MotionPerfect
 
         #region Terminal Tool Factory
 
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Document);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.TabbedDocument);
 
         public static TerminalToolFactory Factory { get; } = new TerminalToolFactory(_defaultPosition);
 

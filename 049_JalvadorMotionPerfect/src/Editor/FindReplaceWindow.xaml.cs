@@ -8,12 +8,11 @@ using System.Runtime.CompilerServices;
 using Jalvador.SharedLibrary;
 using System.Xml.Linq;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.SharedLibrary.Commands;
+using static Jalvador.SharedLibrary.Commands;
 using System.Windows.Threading;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.ProjectItems;
 
 namespace Jalvador.MotionPerfect.Editor
 {
@@ -157,7 +156,7 @@ namespace Jalvador.MotionPerfect.Editor
 			/// Initializes a new instance of the <see cref="FindReplaceToolFactory"/> class.
 			/// </summary>
 			public FindReplaceToolFactory(ToolPositionSettings deafultPosition)
-				: base(deafultPosition, ConnectionState.NotConnected)
+				: base(deafultPosition, ConnectionState.Disconnected)
 			{
 				// The same localized title is passed twice, once for each text parameter of the
 				// registration.
@@ -316,13 +315,13 @@ namespace Jalvador.MotionPerfect.Editor
 			protected override bool CheckIfBelowRequiredConnectionState(ConnectionState newState)
 			{
 				// The mode is read from the static field, not from this control. Project-wide
-				// modes need at least Connected, while the quick modes keep the base rule.
+				// modes need at least ConnDirect, while the quick modes keep the base rule.
 				var mode = FindReplaceWindow._mode;
 				bool retval = base.CheckIfBelowRequiredConnectionState(newState);
 				if (!retval)
 				{
 					if (mode == MainMode.FindInProject || mode == MainMode.ReplaceInProject)
-						retval = newState < ConnectionState.Connected;
+						retval = newState < ConnectionState.ConnDirect;
 				}
 				return retval;
 			}

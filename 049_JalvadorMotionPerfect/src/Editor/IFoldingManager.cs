@@ -1,6 +1,7 @@
 namespace Jalvador.MotionPerfect.Editor
 {
     using System.Collections.Generic;
+    using Jalvador.SharedLibrary.TextEditing;
 
     /// <summary>
     /// Tracks folded regions so they can be read back and restored later.

@@ -5,7 +5,7 @@ namespace Jalvador.MotionPerfect.Editor
     using ICSharpCode.AvalonEdit.Rendering;
     using MathLib;
     using Jalvador.SharedLibrary;
-    using Jalvador.Util;
+    using Jalvador.SharedLibrary.TextEditing;
     using System.Windows;
 
     /// <summary>

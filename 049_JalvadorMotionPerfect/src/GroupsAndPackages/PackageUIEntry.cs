@@ -5,10 +5,6 @@ using System.Linq;
 using System.Text;
 using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
-using Jalvador.PropertyPages;
-using Jalvador.UICommon;
-using Jalvador.MPTools;
-using Jalvador.Profiles;
 using Jalvador.MotionPerfect.LocalResources;
 using System.Windows.Media;
 

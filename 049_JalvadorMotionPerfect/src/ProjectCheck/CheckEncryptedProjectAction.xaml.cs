@@ -47,17 +47,17 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 						if (template != null)
 						{
 							template.DataContext = new { Items = this._encryptedZeroSizeItems.ToList() };
-							// Any answer other than Remove, including closing the box, returns
+							// Any answer other than Remove (Button1), including closing the box, returns
 							// here. The task dialog then stays open and Method keeps its earlier
 							// value.
 							if (MPMessageBox.Show(
-									MPMessageBox.Outlook.PRI_ALERT,
+									MPMessageBox.Outlook.Warning,
 									_parentWindow,
 									Jalvador.SharedLibrary.Properties.Localizable.StrFollowingProgramsWillBeDeleted,
 									template,
 									new string[] { Jalvador.SharedLibrary.Properties.Localizable.StrRemove, Jalvador.SharedLibrary.Properties.Localizable.StrCancel },
-									TaskDialogResult.Remove,
-									true) != TaskDialogResult.Remove)
+									TaskDialogResult.Button1,
+									true) != TaskDialogResult.Button1)
 							{
 								return;
 							}

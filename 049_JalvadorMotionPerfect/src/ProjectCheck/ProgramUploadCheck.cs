@@ -252,7 +252,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 
 			// Storage for all groups is reserved in one transfer session, before any group is
 			// sent.
-			StorageMask storageMaskToAllocate = StorageMask.NONE;
+			StorageMask storageMaskToAllocate = StorageMask.None;
 			foreach (var kvp in programsToUpload)
 			{
 				foreach (var pe in kvp.Value)
@@ -307,7 +307,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 							else
 								act = item.Descriptor.ActionOnUpload;
 
-							if (act == CheckOnUpload.SyncBackFromController || act == CheckOnUpload.DiscardUploadedItemIfChanged)
+							if (act == CheckOnUpload.CheckCRCAndSyncFromController || act == CheckOnUpload.CheckCRCAndDiscard)
 							{
 								var cmpEntry = new CompareEntry(item);
 								foundDifferencesOnControllerSyncBack.Add(cmpEntry);
@@ -341,12 +341,12 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 									// mismatch is handled.
 									switch (foundDifferencesOnControllerSyncBack[i].ProjectItem.Descriptor.ActionOnUpload)
 									{
-										case CheckOnUpload.SyncBackFromController:
+										case CheckOnUpload.CheckCRCAndSyncFromController:
 											if (dataToOverwrite == null)
 												dataToOverwrite = new List<CompareEntry>();
 											dataToOverwrite.Add(foundDifferencesOnControllerSyncBack[i]);
 											break;
-										case CheckOnUpload.DiscardUploadedItemIfChanged:
+										case CheckOnUpload.CheckCRCAndDiscard:
 											if (dataToDiscard == null)
 												dataToDiscard = new List<CompareEntry>();
 											dataToDiscard.Add(foundDifferencesOnControllerSyncBack[i]);

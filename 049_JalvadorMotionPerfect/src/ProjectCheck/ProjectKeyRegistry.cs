@@ -87,7 +87,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                     // both cases the registry keeps only the keys added so far.
                     if (!e.IsCancel())
                     {
-                        Logger.LogMessage(LogMessageType.Fail, e.Message, e);
+                        Logger.LogMessage(LogMessageType.Error, e.Message, e);
                     }
                 }
             }
@@ -165,7 +165,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(LogMessageType.Fail, ex.Message, ex);
+                Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
             }
         }
 
@@ -207,7 +207,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(LogMessageType.Fail, ex.Message, ex);
+                Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
             }
         }
 
@@ -354,15 +354,15 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 
             public override bool IsMatch(string user)
             {
-                // A PLAIN key matches only while the controller reports the same security code it
+                // A ControllerKey matches only while the controller reports the same security code it
                 // was stored with. Keys of any other type match by authority alone.
-                return EncryptionAuthority == user && (_securityCode == _controller.GetSecurityCode() || _projectKeyType != KeyType_t.PLAIN);
+                return EncryptionAuthority == user && (_securityCode == _controller.GetSecurityCode() || _projectKeyType != KeyType_t.ControllerKey);
             }
 
             public override void Apply()
             {
-                // An INVALID key type is sent to the controller as PLAIN.
-                _controller.SetProjectKey(_projectKey, _projectKeyType != KeyType_t.INVALID ? _projectKeyType : KeyType_t.PLAIN);
+                // NoKey is sent to the controller as ControllerKey.
+                _controller.SetProjectKey(_projectKey, _projectKeyType != KeyType_t.NoKey ? _projectKeyType : KeyType_t.ControllerKey);
             }
 
             public override bool RequireConfirmation
@@ -390,16 +390,16 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 
                 if (!string.IsNullOrEmpty(projectKey) && !string.IsNullOrEmpty(user))
                 {
-                    KeyType_t keyType = KeyType_t.INVALID;
-                    // A missing or unknown KeyType attribute falls back to PLAIN.
+                    KeyType_t keyType = KeyType_t.NoKey;
+                    // A missing or unknown KeyType attribute falls back to ControllerKey.
                     if (!Enum.TryParse(projectKeyType, out keyType))
                     {
 #pragma warning disable 0612
-                        keyType = KeyType_t.PLAIN;
+                        keyType = KeyType_t.ControllerKey;
 #pragma warning restore 0612
                     }
 
-                    if (!string.IsNullOrEmpty(securityCode) || keyType != KeyType_t.PLAIN)
+                    if (!string.IsNullOrEmpty(securityCode) || keyType != KeyType_t.ControllerKey)
                     {
                         return new LocalProjectKey(projectKey, keyType, securityCode, user, controller);
                     }
@@ -412,7 +412,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             {
                 // Uses the same rules as Load, so every element written here can be read back in.
                 if (!string.IsNullOrEmpty(_projectKey) &&
-                    (!string.IsNullOrEmpty(_securityCode) || _projectKeyType != KeyType_t.PLAIN) &&
+                    (!string.IsNullOrEmpty(_securityCode) || _projectKeyType != KeyType_t.ControllerKey) &&
                     !string.IsNullOrEmpty(EncryptionAuthority))
                 {
                     sw.WriteStartElement(s_keyLocalKey);
@@ -500,7 +500,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                         throw new ApplicationException(string.Format(StringTable.StrFailedToUseStoredProjectKeyForEncryptionAuthority_0_1_, EncryptionAuthority, oc.Error.ErrorString));
                     }
                 }, new SimpleCommunicationsContext(), 500);
-                _controller.SetProjectKey(string.Empty, KeyType_t.INVALID);
+                _controller.SetProjectKey(string.Empty, KeyType_t.NoKey);
             }
         }
 

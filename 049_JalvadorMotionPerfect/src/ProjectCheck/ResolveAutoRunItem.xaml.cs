@@ -1,7 +1,6 @@
 using System;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using Jalvador.Profiles;
 using System.Windows.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 

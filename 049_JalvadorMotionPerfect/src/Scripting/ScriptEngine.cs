@@ -5,6 +5,8 @@ using Jalvador.SharedLibrary.Scripting.Models;
 using Jalvador.SharedLibrary.Scripting.Models.Functions;
 using Jalvador.SharedLibrary.Scripting.Models.Parsers;
 using Jalvador.MotionPerfect.Scripting.Commands;
+using VR = Jalvador.MotionPerfect.Scripting.Commands.VR;
+using TABLE = Jalvador.MotionPerfect.Scripting.Commands.TABLE;
 
 namespace Jalvador.MotionPerfect.Scripting
 {

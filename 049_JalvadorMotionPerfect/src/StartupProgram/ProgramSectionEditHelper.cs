@@ -90,7 +90,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
             {
                 if (_program.IsRunning)
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Stop, mw, LocalResources.StringTable.TitleAccessDenied, LocalResources.StringTable.StrCannotModifyRunningProgram, showMp: true);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, mw, LocalResources.StringTable.TitleAccessDenied, LocalResources.StringTable.StrCannotModifyRunningProgram, true);
                     throw new ApplicationException(LocalResources.StringTable.StrCannotModifyRunningProgram);
                 }
 
@@ -179,7 +179,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
             {
                 if (_program == null)
                 {
-                    _program = prj.CreateAndAddItem(_programName, ProgramType_t.PROGRAM_RUN) as Program;
+                    _program = prj.CreateAndAddItem(_programName, ProgramType_t.basic) as Program;
                     existingProgramSynchronized = false;
                 }
 

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 using Jalvador.Themes;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;

@@ -9,7 +9,6 @@ using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.StartupProgram.Generators;
-using Jalvador.MotionPerfect.FormEditors;
 
 namespace Jalvador.MotionPerfect.StartupProgram
 {

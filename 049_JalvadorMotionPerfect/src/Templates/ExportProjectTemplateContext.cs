@@ -14,7 +14,6 @@ using Jalvador.MotionPerfect.PredefinedObjects;
 using Jalvador.RemoteDeviceLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.SharedLibrary.UIResources;
 
 namespace Jalvador.MotionPerfect.Templates
 {
@@ -738,7 +737,7 @@ namespace Jalvador.MotionPerfect.Templates
             {
                 try
                 {
-                    Project = MainWindow.ProjectManager.ReadProject(SourceProjectPath, ProjectComponent.Project);
+                    Project = MainWindow.ProjectManager.ReadProject(SourceProjectPath, ProjectComponent.ProjectFile);
                     SourceProjectLoadError = string.Empty;
                 }
                 catch (Exception ex)
@@ -914,7 +913,7 @@ namespace Jalvador.MotionPerfect.Templates
 
                 if (template != null)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.MessageBox, MainWindow.Window, StringTable.StrReplace, StringTable.StrTemplateWithThisNameExists, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes)
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, MainWindow.Window, StringTable.StrReplace, StringTable.StrTemplateWithThisNameExists, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes)
                     {
                         // Declining the replacement aborts the save with
                         // OperationCanceledException; callers must catch it apart from real
@@ -929,21 +928,21 @@ namespace Jalvador.MotionPerfect.Templates
             }
 
             // Components
-            ProjectComponent components = ProjectComponent.Project | ProjectComponent.ProjectExtendedData;
+            ProjectComponent components = ProjectComponent.ProjectFile | ProjectComponent.ItemsContent;
 
             if (IncludeLayout)
             {
-                components |= ProjectComponent.MultiPageLayout;
+                components |= ProjectComponent.DesktopLayoutFile;
             }
 
             if (IncludeToolSettings)
             {
-                components |= ProjectComponent.ToolSettings;
+                components |= ProjectComponent.ItemContentsFile;
             }
 
             if (IncludeProjectData)
             {
-                components |= ProjectComponent.ProjectData;
+                components |= ProjectComponent.RemoteContentsFile;
             }
 
             ValidateForceElements();

@@ -44,7 +44,7 @@ namespace Jalvador.MotionPerfect.Templates
                 cleanUp = descriptor.ProjectFolderCleanupMode;
                 return descriptor.ProjectFile;
             }
-            cleanUp = FolderCleanupMode.Default;
+            cleanUp = FolderCleanupMode.None;
             return string.Empty;
         }
 
@@ -60,7 +60,7 @@ namespace Jalvador.MotionPerfect.Templates
             };
 
             // A null dialog result counts as cancel.
-            if (!Context.MainWindow.ShowChildDialog(sender, dlg, true, Themes.WindowLocation.Center).GetValueOrDefault())
+            if (!Context.MainWindow.ShowChildDialog(sender, dlg, true, Jalvador.Themes.WindowLocation.Center).GetValueOrDefault())
                 return null;
 
             return new ProjectFolderBrowserDescriptor(mode, dlg.ProjectPath, dlg.ProjectFolderCleanupMode, dlg.LoadDesktopLayout, dlg.LoadToolSettings);

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.UIResources;
 
 namespace Jalvador.MotionPerfect.Templates
 {

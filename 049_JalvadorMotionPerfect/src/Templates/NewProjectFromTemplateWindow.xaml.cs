@@ -184,8 +184,8 @@ namespace Jalvador.MotionPerfect.Templates
                 }
 				try
 				{
-					template.CreateProject(tempFileName, FolderCleanupMode.NewFilesKeepGUIDs, _mw.Controller);
-					_templateProject.LoadFromFile(tempFileName, ProjectComponent.Application, null);
+					template.CreateProject(tempFileName, FolderCleanupMode.Minimal, _mw.Controller);
+					_templateProject.LoadFromFile(tempFileName, ProjectComponent.All, null);
 				}
 				catch (Exception exc)
 				{

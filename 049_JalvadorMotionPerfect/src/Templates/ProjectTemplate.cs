@@ -215,9 +215,9 @@ namespace Jalvador.MotionPerfect.Templates
 				Project prj = new Project();
 				try
 				{
-					prj.LoadFromFile(projectFileName, ProjectComponent.Application, null);
+					prj.LoadFromFile(projectFileName, ProjectComponent.All, null);
 					prj.ControllerToProjectValues(controller);
-					prj.SaveContentToFile(projectFileName, ProjectComponent.Application, FolderCleanupMode.None,false);
+					prj.SaveContentToFile(projectFileName, ProjectComponent.All, FolderCleanupMode.None,false);
 				}
 				catch (Exception exc)
 				{
@@ -263,10 +263,10 @@ namespace Jalvador.MotionPerfect.Templates
 			}
 			DirectoryInfo tempDirectory = Directory.CreateDirectory(tempFileName);
 			string projectFileName = Project.FileFromFolder(tempFileName);
-			projectManager.SaveProjectAs(project, projectFileName, components, /*cleanup => */FolderCleanupMode.NewFilesKeepGUIDs, false, assignFileName);
+			projectManager.SaveProjectAs(project, projectFileName, components, /*cleanup => */FolderCleanupMode.Minimal, false, assignFileName);
 			if (programFilter != null)
 			{
-				IProject loadedProject = projectManager.ReadProject(projectFileName, ProjectComponent.Application);
+				IProject loadedProject = projectManager.ReadProject(projectFileName, ProjectComponent.All);
 				if (loadedProject == null)
 				{
 					throw new ApplicationException(StringTable.StrFailedToCreateProjectTemplate);

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.MotionPerfect.Controls;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.MotionPerfect.Updates;
 using Jalvador.SharedLibrary;
@@ -21,7 +20,7 @@ namespace Jalvador.MotionPerfect.Templates {
     /// <summary>
     /// TemplatesManagerWindow
     /// </summary>
-    public class TemplatesManagerWindow : Jalvador.MotionPerfect.Templates.TemplatesWindowBase, System.IDisposable, Jalvador.SharedLibrary.IHelp, global::System.Windows.Markup.IComponentConnector {
+    public class TemplatesManagerWindow : Jalvador.MotionPerfect.TemplatesWindowBase, System.IDisposable, Jalvador.SharedLibrary.IHelp, global::System.Windows.Markup.IComponentConnector {
         public static readonly RoutedCommand Cmd_Export = new RoutedUICommand(Localizable.StrExport, "Cmd_Export", typeof(TemplatesManagerWindow));
         public static readonly RoutedCommand Cmd_Import = new RoutedUICommand(Localizable.StrImport, "Cmd_Import", typeof(TemplatesManagerWindow));
         public static readonly RoutedCommand Cmd_Delete = new RoutedUICommand(Localizable.StrDelete, "Cmd_Delete", typeof(TemplatesManagerWindow));
@@ -33,7 +32,7 @@ namespace Jalvador.MotionPerfect.Templates {
         private MainWindow _mw;
         private IDisposable _templateManagerReference;
         private Project _templateProject = new Project();
-        internal Jalvador.MotionPerfect.Controls.GlobalItemFilterControl __filterControl;
+        internal Jalvador.MotionPerfect.GlobalItemFilterControl __filterControl;
         internal System.Windows.Controls.ListBox __templates;
         private bool _contentLoaded;
 
@@ -372,7 +371,7 @@ namespace Jalvador.MotionPerfect.Templates {
             case 6:
             
             #line 52 "..\..\..\..\Project\Templates\TemplatesManagerWindow.xaml"
-            this.__filterControl = ((Jalvador.MotionPerfect.Controls.GlobalItemFilterControl)(target));
+            this.__filterControl = ((Jalvador.MotionPerfect.GlobalItemFilterControl)(target));
             
             #line default
             #line hidden

@@ -85,7 +85,7 @@ namespace Jalvador.MotionPerfect.Tools
         case TempFileRefreshOptions.AlwaysAsk:
         default:
           TaskDialog dlg = new TaskDialog();
-          MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Monotone);
+          MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Question);
           dlg.Header = StringTable.StrFileModified;
           dlg.ParentWindowHandle = new WindowInteropHelper(parent).Handle;
           dlg.TaskDialogButton = TaskDialogButton.OK;

@@ -105,7 +105,7 @@ namespace Jalvador.MotionPerfect.Updates
             }
             else
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Downloads, parent, StringTable.StrNoUpdatesFound, defaultMessage);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, parent, StringTable.StrNoUpdatesFound, defaultMessage);
             }
 
             return false;
@@ -157,7 +157,7 @@ namespace Jalvador.MotionPerfect.Updates
         public bool PromptToInstall(string title, Window parent)
         {
             TaskDialog dialog = new TaskDialog();
-            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Send);
+            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
             dialog.Header = title;
             dialog.ParentWindow = parent;
             dialog.TaskDialogWindow.Owner = parent;

@@ -39,7 +39,7 @@ namespace Jalvador.MotionPerfect.Updates
 
             mw.RunTryCatchBlock(() =>
             {
-                mw.OpenToolWindow(Jalvador.MotionPerfect.Updates.ReleaseNotesControl.Factory, true);
+                mw.OpenToolWindow(Jalvador.MotionPerfect.ReleaseNotesControl.Factory, true);
             });
         }
     }

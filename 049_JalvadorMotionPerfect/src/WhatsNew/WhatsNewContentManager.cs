@@ -8,7 +8,6 @@ namespace Jalvador.MotionPerfect.WhatsNew
 
     using ICSharpCode.SharpZipLib.Zip;
 
-    using Jalvador.Base;
     using Jalvador.MotionPerfect.Properties;
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.Pack;

@@ -303,18 +303,18 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             // Maps the closing word to its folding flag. A word that is not a flag name, or
             // SELECT, is mapped to its opener first. NONE never enables folding, and all of the
             // flag's bits must be set in the enabled mask.
-            EnableFoldingFlags flag = EnableFoldingFlags.NONE;
+            EnableFoldingFlags flag = EnableFoldingFlags.None;
             if (word != "RETURN")
             {
-                if(!Enum.TryParse<EnableFoldingFlags>(word.ToUpper(), out flag) || flag == EnableFoldingFlags.SELECT)
+                if(!Enum.TryParse<EnableFoldingFlags>(word.ToUpper(), out flag) || flag == EnableFoldingFlags.SELECT_CASE)
                     word = IndentationStrategy_BAS_base.IdentScopeFactory.GetOpener(word);                    
                 if (word != null)
                     Enum.TryParse<EnableFoldingFlags>(word.ToUpper(), out flag);
             }
             else
-                flag = EnableFoldingFlags.RETURN;
+                flag = EnableFoldingFlags.FUNCTION;
 
-            if (flag != EnableFoldingFlags.NONE && (flag & (EnableFoldingFlags)_enableSectionsFolding) == flag)
+            if (flag != EnableFoldingFlags.None && (flag & (EnableFoldingFlags)_enableSectionsFolding) == flag)
                 return true;
 
             return false;
@@ -425,7 +425,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                             if (CalculateClosingTagPosition(fold.StartLine, fold.OpeningTag, currLine, SECTION_IN_COMMENT_STOP_TAG, out endLine, out endCol))
                             {
                                 fold.EndOffset = dp.GetOffset(endLine, endCol);
-                                if ((EnableFoldingFlags.COMMENT_IN_CODE & (EnableFoldingFlags)_enableSectionsFolding) == EnableFoldingFlags.COMMENT_IN_CODE)
+                                if ((EnableFoldingFlags.Comment & (EnableFoldingFlags)_enableSectionsFolding) == EnableFoldingFlags.Comment)
                                     _foldMarkers.Add(fold);
                             }
 
@@ -474,7 +474,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                 if (CalculateClosingTagPosition(_currentCommentScope.StartLine, string.Empty, _lastCommentLine, string.Empty, out endLine, out endCol))
                 {
                     _currentCommentScope.EndOffset = _dp.GetOffset(endLine, endCol);
-                    if ((EnableFoldingFlags.MULTILINE_COMMENT & (EnableFoldingFlags)_enableSectionsFolding) == EnableFoldingFlags.MULTILINE_COMMENT)
+                    if ((EnableFoldingFlags.Comment & (EnableFoldingFlags)_enableSectionsFolding) == EnableFoldingFlags.Comment)
                         _foldMarkers.Add(_currentCommentScope);
                 }
             }

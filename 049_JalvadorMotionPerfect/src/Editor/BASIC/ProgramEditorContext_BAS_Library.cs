@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
 

@@ -132,7 +132,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
             this.DataContext = this;
             // CanEdit is set before AddPages so that the IsEditing = false call there takes the
             // branch that matches the item's write capability.
-            this.CanEdit = NativeProjectItemFactory._cidMCConfig.IsCapabilityEnabled(ProjectItemTypeCapabilities.Read_Write);
+            this.CanEdit = NativeProjectItemFactory._cidMCConfig.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
 
             // InitializeComponent must run before AddPages, because AddPages sets CurrentPage,
             // which fills __toolbar, and that field is only assigned by InitializeComponent.
@@ -438,7 +438,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 
                 return MPSingletons.MainWindow.RunTryCatchBlock(delegate ()
                 {
-                    var context = new TransferToControllerContext(TransferToControllerFlags.CheckForBuild);
+                    var context = new TransferToControllerContext(TransferToControllerFlags.CRCCheck);
                     if (!Controller.TransferToController(_mcConfig, context))
                     {
                         Logger.LogMessage(LogMessageType.Warning, context.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, _mcConfig.ItemName));
@@ -458,7 +458,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 
         // this is only used when the app is binding the commandbindings of the ribbon window
         // it has to do with a workaround for the floating toolwindows does not have a way to directly connect the ribbon command bindings
-        public static readonly RoutedUICommand Cmd_Save = new RoutedUICommand(NativeProjectItemFactory._cidProgram.DisplayName, "Cmd_Save", typeof(MC_CONFIGEditor));
+        public static readonly RoutedUICommand Cmd_Save = new RoutedUICommand(NativeProjectItemFactory._cidMCConfig.DisplayName, "Cmd_Save", typeof(MC_CONFIGEditor));
 
         private void Cmd_Save_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {

@@ -56,7 +56,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
         {
             var mw = MainWindow.Instance;
 
-            if(!NativeProjectItemFactory._cidMCConfig.IsCapabilityEnabled(ProjectItemTypeCapabilities.Device))
+            if(!NativeProjectItemFactory._cidMCConfig.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
             {
                 container.Close();
                 return null;
@@ -80,7 +80,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
             if (openContainer != null)
             {
                 // already open... deactivate this one and activate that
-                if (!(openContainer.Content is MC_CONFIGEditor) && MPMessageBox.Show(MPMessageBox.Outlook.EnableCancel, mw.Window, StringTable.StrItemAlreadyEditedHeader, StringTable.StrItemAlreadyEditedPrompt, Pelrorix.Windows.Controls.TaskDialogButton.Yes, Pelrorix.Windows.Controls.TaskDialogResult.Yes) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+                if (!(openContainer.Content is MC_CONFIGEditor) && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw.Window, StringTable.StrItemAlreadyEditedHeader, StringTable.StrItemAlreadyEditedPrompt, Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.Yes) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                     openContainer.Close();
                 else
                 {
@@ -103,7 +103,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                     {
                         var message = string.Format(Localizable.StrCannotDownload_0_ProgramFromController, mcConfig.DisplayName);
                         Logger.LogMessage(LogMessageType.Warning, message);
-                        MPMessageBox.Show(MPMessageBox.Outlook.OkOnly, mw.Window, Localizable.ErrProgramDownloadError, message);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, Localizable.ErrProgramDownloadError, message);
                         container.Close();
                         return null;
                     }

@@ -9,7 +9,7 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Jalvador.MotionPerfect;
 using Jalvador.MotionPerfect.Editor.BASIC;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
 
@@ -29,7 +29,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
         }
         static ProgramEditorContext_MC_CONFIG()
         {
-            String skin = Themes.SkinService.Instance.SkinId;
+            String skin = Jalvador.Themes.SkinService.Instance.SkinId;
             // The loop first tries the active skin. On an IOException it retries once with the
             // default skin. If the default skin also fails, the exception is rethrown and the type
             // initializer fails.
@@ -54,9 +54,9 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                 }
                 catch (IOException)
                 {
-                    if (!Themes.SkinService.Instance.IsDefaultSkin)
+                    if (!Jalvador.Themes.SkinService.Instance.IsDefaultSkin)
                     {
-                        skin = Themes.SkinService.DefaultID;
+                        skin = Jalvador.Themes.SkinService.DefaultID;
                         continue;
                     }
                     throw;
@@ -187,7 +187,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 
         internal static void RegisterColorGroup()
         {
-            String resourceName = Get_XSD_Schema(Themes.SkinService.Instance.SkinId);
+            String resourceName = Get_XSD_Schema(Jalvador.Themes.SkinService.Instance.SkinId);
             EditorColorScheme.Instance.AddGroup(LocalResources.StringTable.StrMinoLin, ID, s_textHighlightingBase.NamedHighlightingColors,
                 ProgramEditorContext.GetUriEditorXSHD(resourceName));
         }

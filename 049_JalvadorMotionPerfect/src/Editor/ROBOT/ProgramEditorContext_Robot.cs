@@ -1,10 +1,6 @@
 using Jalvador.MotionPerfect.Editor.BASIC;
-using Jalvador.MotionPerfect.Editor.BAS.Popups;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.Profile;
-using Jalvador.SharedLibrary.I18N;
-using Jalvador.SharedLibrary.CommunicationEngine;
 
 namespace Jalvador.MotionPerfect.Editor.ROBOT
 {

@@ -10,17 +10,10 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Collections;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.TextEditing;
 using Jalvador.SharedLibrary.XSD;
-using Jalvador.SharedLibrary.ProjectItems;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.XML;
-using Jalvador.MotionPerfect.MenuCommands;
-using Jalvador.CommunicationsLibrary.Tasks;
-using Jalvador.MotionPerfect.Tools.FindInProject;
-using Jalvador.MotionPerfect.MenuCommands.EditCommands;
 
 namespace Jalvador.MotionPerfect.Tools.GlobalData
 {
@@ -223,7 +216,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         {
             // Built-in system types take precedence over user types with the same name; user types
             // are matched ignoring case, and an unknown name still yields a selectable item in
-            // TypeGroup.Unknown rather than null.
+            // TypeGroup.Basic rather than null.
             ISystemDataType dataType = SystemDataTypes.GetTypeByName(name);
             if (dataType != null)
             {
@@ -236,7 +229,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 return DataTypeSelectableItem.FromDataType(item);
             }
 
-            return DataTypeSelectableItem.FromName(name, TypeGroup.Unknown);
+            return DataTypeSelectableItem.FromName(name, TypeGroup.Basic);
         }
 
         public abstract IList<IDataTypeSelectableItem> GetDataTypeSelectables(IGlobalItemWithTypeAndDimensions member);

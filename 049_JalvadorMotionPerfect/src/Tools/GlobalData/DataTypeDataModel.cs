@@ -1624,7 +1624,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(LogMessageType.Error, ex.Message, LogMessageSystemInfo.MotionPerfect);
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, LogMessageSystemInfo.None);
                 }
 
                 return false;

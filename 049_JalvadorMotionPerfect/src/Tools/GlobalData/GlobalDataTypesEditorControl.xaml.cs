@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         public static readonly DependencyProperty DocumentContainerProperty = DependencyProperty.Register(nameof(DocumentContainer), typeof(IDocumentContainer), typeof(GlobalDataTypesEditorControl));
 
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Document);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.TabbedDocument);
 
         public static Jalvador.SharedLibrary.ToolFactory Factory { get; } = new ToolFactory<GlobalDataTypesEditorControl>(_defaultPosition, default(SharedLibrary.Functionalities.KnownFunctionalities));
 
@@ -403,7 +403,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
                 // The tab style is based on the theme's TabItem style, with the header bound to
                 // each tree's Name.
-                Style style = new Style(typeof(TabItem), Theme.Instance[typeof(TabItem)] as Style);
+                Style style = new Style(typeof(TabItem), Jalvador.Themes.Theme.Instance[typeof(TabItem)] as Style);
                 Binding tabHdrBinding = new Binding("Name");
                 style.Setters.Add(new Setter { Property = HeaderedContentControl.HeaderProperty, Value = tabHdrBinding });
 

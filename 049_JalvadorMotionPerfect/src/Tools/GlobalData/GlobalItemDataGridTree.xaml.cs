@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Jalvador.CustomControlsLib;
 using Jalvador.CustomControlsLib.ViewModels;
-using Jalvador.MotionPerfect.Local;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Global.Binding;
@@ -200,7 +199,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -212,7 +211,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -224,7 +223,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -236,7 +235,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -248,7 +247,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -260,7 +259,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -272,7 +271,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -286,7 +285,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception e)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, e);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, e);
             }
         }
 
@@ -456,7 +455,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception ex)
             {
-                MPErrorReport.DisplayWarning(this, Properties.Localizable.StrError, ex);
+                MPErrorReport.DisplayWarning(this, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -492,7 +491,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             Variable var = (sender as CheckBox)?.DataContext as Variable;
             if (var != null)
             {
-                e.CanExecute &= var.Binding == null || var.Binding.VariableBindingType == BindingType.RETAIN || var.Binding.IsAuto;
+                e.CanExecute &= var.Binding == null || var.Binding.VariableBindingType == BindingType.VR || var.Binding.IsAuto;
             }
             else
             {
@@ -512,7 +511,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception)
             {
-                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, TreeViewDataModel?.GlobalDataManager?.Project, BindingType.RETAIN);
+                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, TreeViewDataModel?.GlobalDataManager?.Project, BindingType.VR);
             }
 
             e.Handled = true;
@@ -681,7 +680,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception ex)
             {
-                MPErrorReport.ReportError(MPSingletons.MainWindow.Window, Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(MPSingletons.MainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -773,7 +772,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     // The size from CalculateSizeInBytes is divided by 8 with integer truncation,
                     // so 100 gives 12 and 64 gives 8. A missing Manager gives 0.
                     int newSize = (modelVariable.Manager?.CalculateSizeInBytes(variable.Type, variable.StringLength.ToString(), value) ?? 0) / 8;
-                    if (!HasFreeBindingSpace(modelVariable, newSize, modelVariable.Size, Properties.Localizable.StrCannotChangeArrayDimensions).Item1)
+                    if (!HasFreeBindingSpace(modelVariable, newSize, modelVariable.Size, Jalvador.SharedLibrary.Properties.Localizable.StrCannotChangeArrayDimensions).Item1)
                     {
                         return;
                     }
@@ -912,7 +911,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     // As with dimensions, the new size is checked against the bound memory before
                     // the type changes. A refused change returns without touching the item.
                     int newSize = (modelVariable.Manager?.CalculateSizeInBytes(newType, stringLength, variable.Dimensions) ?? 0) / 8;
-                    if (!HasFreeBindingSpace(modelVariable, newSize, modelVariable.Size, Properties.Localizable.StrCannotChangeDataType).Item1)
+                    if (!HasFreeBindingSpace(modelVariable, newSize, modelVariable.Size, Jalvador.SharedLibrary.Properties.Localizable.StrCannotChangeDataType).Item1)
                     {
                         return;
                     }
@@ -1107,7 +1106,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         {
             // Unbound variables, and variables whose binding kind has no binding manager, always
             // pass. Only bound memory is limited.
-            if (variable != null && variable.Binding != null && variable.Binding.VariableBindingType != BindingType.NOT_BOUND)
+            if (variable != null && variable.Binding != null && variable.Binding.VariableBindingType != BindingType.None)
             {
                 var bindingManager = variable.Manager?.Project?.GetBindingManager(variable.Binding.VariableBindingType);
                 if (bindingManager != null)
@@ -1128,7 +1127,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             }
                             else
                             {
-                                MPMessageBox.Show(MPMessageBox.Outlook.Bar, variable.Manager.Project.MainWindow.Window, errorMessage, availableSizeStr, true);
+                                MPMessageBox.Show(MPMessageBox.Outlook.Error, variable.Manager.Project.MainWindow.Window, errorMessage, availableSizeStr, true);
                             }
                         }
                         return new Tuple<bool, string>(false, availableSizeStr);
@@ -1227,7 +1226,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                                             typeDef.SystemDataType,
                                                             parameter,
                                                             true);
-                var popup = new ValueEditorPopup(Properties.Localizable.StrInitialValue,
+                var popup = new ValueEditorPopup(Jalvador.SharedLibrary.Properties.Localizable.StrInitialValue,
                                                 valueModel,
                                                 OnApplyInitialValue,
                                                 Tool.CurrentValuePresenter.Mask,

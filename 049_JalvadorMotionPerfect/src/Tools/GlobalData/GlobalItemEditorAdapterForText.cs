@@ -6,13 +6,10 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.BaseLib;
 using System.Xml;
-using Jalvador.SharedLibrary.Global.DeclareVar;
 using System.ComponentModel;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.SharedLibrary.CliCommand;
 using Pelrorix.Windows.Controls;
 using System.Windows;
-using Jalvador.SharedLibrary.Snippets;
 using System.IO;
 
 namespace Jalvador.MotionPerfect.Tools.GlobalData

@@ -416,7 +416,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 {
                     // Any exception is logged and reported as no change. The clipboard may already
                     // have been set by then.
-                    Logger.LogMessage(LogMessageType.Error, ex.Message, LogMessageSystemInfo.Unknown);
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, LogMessageSystemInfo.None);
                 }
                 return false;
             }
@@ -887,7 +887,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.PersistentData);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.VR_AUTO);
                         return true;
                     }
                 }
@@ -905,7 +905,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.PersistentData);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.VR_AUTO);
                         return true;
                     }
                 }
@@ -941,7 +941,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Unified);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Table_Auto);
                         return true;
                     }
                 }
@@ -959,7 +959,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Unified);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Table_Auto);
                         return true;
                     }
                 }
@@ -1330,9 +1330,9 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 IDataTypeSelectableItem itemByName = GetItemByName(supportedType);
                 // For Direct and Table bindings, module struct and class types are left out of the
                 // type choices.
-                if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.Direct || bindingTarget.Binding.VariableBindingType == BindingType.Table))
+                if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.VR || bindingTarget.Binding.VariableBindingType == BindingType.Table))
                 {
-                    if (itemByName.Group != TypeGroup.ModuleStruct && itemByName.Group != TypeGroup.ModuleClass)
+                    if (itemByName.Group != TypeGroup.Structure && itemByName.Group != TypeGroup.Union)
                     {
                         list.Add(itemByName);
                     }
@@ -1411,7 +1411,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         public void DeleteVariable(Variable variableToDelete, object uiSender)
         {
-            if (MPMessageBox.Show(MPMessageBox.Outlook.WarningNotice, uiSender, Localizable.StrDelete, Localizable.StrAreYouSureYouWantToDeleteSelectedItems, TaskDialogButton.OKCancel, TaskDialogResult.OK) != TaskDialogResult.OK)
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, uiSender, Localizable.StrDelete, Localizable.StrAreYouSureYouWantToDeleteSelectedItems, TaskDialogButton.OKCancel, TaskDialogResult.OK) != TaskDialogResult.OK)
             {
                 return;
             }
@@ -1530,7 +1530,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         public override void Delete(object sender)
         {
-            if (SelectedItems != null && SelectedItems.Any() && MPMessageBox.Show(MPMessageBox.Outlook.WarningNotice, sender, Localizable.StrDelete, Localizable.StrAreYouSureYouWantToDeleteSelectedItems, TaskDialogButton.OKCancel, TaskDialogResult.OK) == TaskDialogResult.OK)
+            if (SelectedItems != null && SelectedItems.Any() && MPMessageBox.Show(MPMessageBox.Outlook.Warning, sender, Localizable.StrDelete, Localizable.StrAreYouSureYouWantToDeleteSelectedItems, TaskDialogButton.OKCancel, TaskDialogResult.OK) == TaskDialogResult.OK)
             {
                 ExecuteAction(new RemoveVariables_Action(SelectedItems));
             }
@@ -1569,7 +1569,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             apiaccess_t aPIAccess = target.APIAccess;
             // Persistent-data and Retain bindings imply persistence, and every other binding
             // clears it. A change is recorded in the same group so undo restores both.
-            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.PersistentData || target.Binding.VariableBindingType == BindingType.Retain))
+            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.VR_AUTO || target.Binding.VariableBindingType == BindingType.VR))
             {
                 target.IsRetain = true;
             }
@@ -1623,8 +1623,8 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     BaseAction_Group baseAction_Group = new BaseAction_Group();
                     baseAction_Group.PushAction(new ChangeUnifiedAPIAccess_Action(variable, aPIAccess, variable.APIAccess));
                     // The automatic binding is recorded only when the variable had no binding,
-                    // BindingType.None or a Coordinated binding.
-                    if (variable.Binding == null || variable.Binding.VariableBindingType == BindingType.None || variable.Binding.VariableBindingType == BindingType.Coordinated)
+                    // BindingType.None or an Unknown binding.
+                    if (variable.Binding == null || variable.Binding.VariableBindingType == BindingType.None || variable.Binding.VariableBindingType == BindingType.Unknown)
                     {
                         baseAction_Group.PushAction(new ChangeBinding_Action(variable, value.Item1));
                     }

@@ -297,13 +297,13 @@ namespace Jalvador.MotionPerfect.Tools.RemoteDevices
         /// <summary>
         /// A single shared factory; one tool is created per path parameter.
         /// </summary>
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.BottomDockable);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
         public static DeviceComponentControlFactory Factory { get; } = new DeviceComponentControlFactory(_defaultPosition);
         
         public class DeviceComponentControlFactory : ToolFactoryWithParam<DeviceComponentControl, string>
         {
             public DeviceComponentControlFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, ConnectionState.None, (s) => new DeviceComponentControl(s), SharedLibrary.Functionalities.KnownFunctionalities.None)
+                : base(defaultPosition, ConnectionState.Disconnected, (s) => new DeviceComponentControl(s), SharedLibrary.Functionalities.KnownFunctionalities.None)
             {
             }
         }

@@ -58,7 +58,7 @@ namespace Jalvador.MotionPerfect.Tools.RemoteDevices
     }
   }
 
-  public partial class ConfigureGatewayWindow : Themes.TWindow
+  public partial class ConfigureGatewayWindow : Jalvador.Themes.TWindow
   {
     private IRemoteDeviceGateway _gateway;
 

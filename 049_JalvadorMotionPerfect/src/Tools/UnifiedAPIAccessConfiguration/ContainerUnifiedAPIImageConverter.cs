@@ -11,7 +11,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
   {
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      ContainerUnifiedApiAccess containerUnifiedApiAccess = ContainerUnifiedApiAccess.Various;
+      ContainerUnifiedApiAccess containerUnifiedApiAccess = ContainerUnifiedApiAccess.custom;
 
       // Null or unparsable input falls back to Various and shows the Various icon, since a failed
       // TryParse leaves the out value at its default.
@@ -20,16 +20,16 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
 
       switch (containerUnifiedApiAccess)
       {
-        case ContainerUnifiedApiAccess.Various:
+        case ContainerUnifiedApiAccess.custom:
           return ImageHelper.LoadCurrentImageFromResources(SharedLibrary.Themes.IconSet.BindingModeVarious);
-        case ContainerUnifiedApiAccess.ReadWrite:
+        case ContainerUnifiedApiAccess.read_write_all:
           return ImageHelper.LoadCurrentImageFromResources(SharedLibrary.Themes.IconSet.BindingModeReadWrite);
-        case ContainerUnifiedApiAccess.ReadOnly:
+        case ContainerUnifiedApiAccess.read_all:
           return ImageHelper.LoadCurrentImageFromResources(SharedLibrary.Themes.IconSet.BindingModeReadOnly);
-        case ContainerUnifiedApiAccess.WriteOnly:
+        case ContainerUnifiedApiAccess.write_all:
           return ImageHelper.LoadCurrentImageFromResources(SharedLibrary.Themes.IconSet.BindingModeWriteOnly);
         // None deliberately has no icon, so the cell shows only the text.
-        case ContainerUnifiedApiAccess.None:
+        case ContainerUnifiedApiAccess.none:
           return null;
       }
 

@@ -10,7 +10,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
   {
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      ContainerUnifiedApiAccess containerUnifiedApiAccess = ContainerUnifiedApiAccess.Various;
+      ContainerUnifiedApiAccess containerUnifiedApiAccess = ContainerUnifiedApiAccess.custom;
 
       // A null value, or text that does not parse, leaves the default Various, because
       // Enum.TryParse resets its out value to the enum default on failure.
@@ -19,15 +19,15 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
 
       switch (containerUnifiedApiAccess)
       {
-        case ContainerUnifiedApiAccess.Various:
+        case ContainerUnifiedApiAccess.custom:
           return SharedLibrary.Properties.Localizable.StrVarious;
-        case ContainerUnifiedApiAccess.ReadWrite:
+        case ContainerUnifiedApiAccess.read_write_all:
           return SharedLibrary.Properties.Localizable.StrReadAndWriteAll;
-        case ContainerUnifiedApiAccess.WriteOnly:
+        case ContainerUnifiedApiAccess.write_all:
           return SharedLibrary.Properties.Localizable.StrWriteOnlyAll;
-        case ContainerUnifiedApiAccess.ReadOnly:
+        case ContainerUnifiedApiAccess.read_all:
           return SharedLibrary.Properties.Localizable.StrReadOnlyAll;
-        case ContainerUnifiedApiAccess.None:
+        case ContainerUnifiedApiAccess.none:
           return SharedLibrary.Properties.Localizable.StrNoneAll;
       }
 

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.Interfaces;
+using XSD = Jalvador.SharedLibrary.XSD;
 using Jalvador.MotionPerfect.Tools.GlobalData;
 using Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration.DataModel;
 using Jalvador.SharedLibrary;
@@ -32,8 +32,8 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
 
         public static readonly DependencyProperty DocumentContainerProperty =
             DependencyProperty.Register("DocumentContainer", typeof(IDocumentContainer), typeof(UnifiedAPIAccessConfigurationControl));
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.DockBottom);
-        public static ToolFactory Factory { get; } = new ToolFactory<UnifiedAPIAccessConfigurationControl>(_defaultPosition, KnownFunctionalities.MotionPerfect);
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Bottom);
+        public static ToolFactory Factory { get; } = new ToolFactory<UnifiedAPIAccessConfigurationControl>(_defaultPosition, KnownFunctionalities.None);
 
         private UnifiedAPIAccessConfigurationControl.MyTool _tool;
         public IBindingManager TableBindingManager { get; private set; }
@@ -247,12 +247,12 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                 // Add, edit and remove reload only the variable named in the event. A reset
                 // refreshes from the full manager list. Other modification types change nothing
                 // but the visibility check below.
-                if (e.ModificationType == ModificationType.AddOrEdit || e.ModificationType == ModificationType.Removed)
+                if (e.ModificationType == ModificationType.AddOrUpdate || e.ModificationType == ModificationType.Delete)
                 {
                     vc.ReloadVariables(manager.Variables.FirstOrDefault(v => v.Name == e.ItemName),
                                  e.ModificationType);
                 }
-                else if (e.ModificationType == ModificationType.Reset)
+                else if (e.ModificationType == ModificationType.Replace)
                 {
                     vc.RefreshVariables(manager.Variables);
                 }
@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                         // so its later data changes reach this panel.
                         this._varibalesSources.Add(item2);
                         item2.DataChanged += Item_DataChanged;
-                        this.Control.UpdateContent(item2, default, UpdateAction.AddContainer, ModificationType.StateChanged);
+                        this.Control.UpdateContent(item2, default, UpdateAction.AddContainer, ModificationType.Update);
                     }
                 }
             }
@@ -485,7 +485,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                         if (variableBindingInfoService != null)
                         {
                             variableBindingInfoService.DataChanged -= Item_DataChanged;
-                            this.Control.UpdateContent(item2, default, UpdateAction.RemoveContainer, ModificationType.StateChanged);
+                            this.Control.UpdateContent(item2, default, UpdateAction.RemoveContainer, ModificationType.Update);
                             this._varibalesSources.Remove(variableBindingInfoService);
                         }
                     }
@@ -506,7 +506,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
             {
                 // A reset carries no item name, so it is turned into a Reset event and
                 // UpdateGlobalContent refreshes the whole global list.
-                this.Control.UpdateGlobalContent(sender as GlobalDataManager, new GlobalDataManager.DataSavedEventArgs(ModificationType.Reset, ChangedItemType.Variables, null));
+                this.Control.UpdateGlobalContent(sender as GlobalDataManager, new GlobalDataManager.DataSavedEventArgs(ModificationType.Replace, ChangedItemType.Variables, null));
             }
 
             private void GlobalData_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -520,14 +520,14 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                 {
                     // A reset rebuilds the container from the service's current targets. Otherwise
                     // only add, edit and remove of a named target are forwarded.
-                    if (e.ModificationType == ModificationType.Reset)
+                    if (e.ModificationType == ModificationType.Replace)
                     {
                         this.Control.UpdateContent(item, default, UpdateAction.ResetContainer, e.ModificationType);
                         return;
                     }
                     else if (e.BindingTarget is INamedItem named)
                     {
-                        if (e.ModificationType == ModificationType.AddOrEdit || e.ModificationType == ModificationType.Removed)
+                        if (e.ModificationType == ModificationType.AddOrUpdate || e.ModificationType == ModificationType.Delete)
                         {
                             this.Control.UpdateContent(item, named, UpdateAction.UpdateContainer, e.ModificationType);
                         }

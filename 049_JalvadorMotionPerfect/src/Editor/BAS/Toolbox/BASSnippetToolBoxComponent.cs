@@ -1,7 +1,7 @@
 using System.Windows;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.TextEditing.Snippets;
+using static Jalvador.SharedLibrary.TextEditing.Snippets;
 
 namespace Jalvador.MotionPerfect.Editor.BAS.Toolbox
 {

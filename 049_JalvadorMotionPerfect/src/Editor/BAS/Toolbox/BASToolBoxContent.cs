@@ -24,7 +24,7 @@ namespace Jalvador.MotionPerfect.Editor.BAS.Toolbox
         private Program _context;
         private LibraryManager _libraryManager;
         
-        private readonly List<ProgramType_t> _monitoredTypes = new List<ProgramType_t> {ProgramType_t.PROG_PROGRAM, ProgramType_t.PROG_FUNCTION, ProgramType_t.PROG_UFUNCTION};
+        private readonly List<ProgramType_t> _monitoredTypes = new List<ProgramType_t> {ProgramType_t.basic, ProgramType_t.basicLibrary, ProgramType_t.realtimeBasicLibrary};
 
         /// <summary>
         /// Custom toolbox component listener

@@ -10,7 +10,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.MotionPerfect.Controllers;
 
 namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
 {
@@ -236,7 +235,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 if (this._binding == null)
                 {
                     var profile = this.Controller;
-                    VariableBindingFactory f = VariableBindingFactory.GetFactoryFor(BindingType.Auto, GlobalBindingsSupportedBy.GetGlobalBindingIsSupportedBy(profile, this));
+                    VariableBindingFactory f = VariableBindingFactory.GetFactoryFor(BindingType.VR_AUTO, GlobalBindingsSupportedBy.GetGlobalBindingIsSupportedBy(profile, this));
                     this._binding = f.CreateBinding(f.ProfileName, Manager);
                     RaiseBindingChanged();
                 }
@@ -751,10 +750,10 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 foreach (var item in this.AllTypes)
                 {
                     var dataTypeSelectableItem = this.GetItemByName(item);
-                    // The VarsPlc22 and VarsPlc24 bindings are offered no Motion or Custom types.
-                    if (this.Binding.VariableBindingType == BindingType.VarsPlc22 || this.Binding.VariableBindingType == BindingType.VarsPlc24)
+                    // The VR_BIT and TABLE_BIT bindings are offered no Motion or Custom types.
+                    if (this.Binding.VariableBindingType == BindingType.VR_BIT || this.Binding.VariableBindingType == BindingType.TABLE_BIT)
                     {
-                        if (dataTypeSelectableItem.Group != TypeGroup.Motion && dataTypeSelectableItem.Group != TypeGroup.Custom)
+                        if (dataTypeSelectableItem.Group != TypeGroup.Union && dataTypeSelectableItem.Group != TypeGroup.Structure)
                         {
                             typesCollection.Add(dataTypeSelectableItem);
                         }
@@ -1015,7 +1014,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
             catch
             {
                 //check if we had a problem with autobinding
-                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, Manager?.Project, BindingType.Vr);
+                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, Manager?.Project, BindingType.VR);
             }
         }
 
@@ -1127,7 +1126,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 }
 
                 // and as well Retain
-                if (this._binding.VariableBindingType == BindingType.ComPort || this._binding.VariableBindingType == BindingType.DynamicMemory)
+                if (this._binding.VariableBindingType == BindingType.VR || this._binding.VariableBindingType == BindingType.VR_AUTO)
                 {
                     // Automatically Set to retain leave it True
                     this._isRetain = true;
@@ -1161,7 +1160,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
             if (!dispose)
             {
                 // Make new binding from actual profile
-                VariableBindingFactory f = VariableBindingFactory.GetFactoryFor(BindingType.Auto, BindingIsSupported);
+                VariableBindingFactory f = VariableBindingFactory.GetFactoryFor(BindingType.VR_AUTO, BindingIsSupported);
                 _binding = f.CreateBinding(this.ProfileName, this.Manager);
 
                 // Copy all properties to create a binding with original profile values
