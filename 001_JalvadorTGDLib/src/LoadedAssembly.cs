@@ -22,9 +22,21 @@ namespace Jalvador.TGDLib
         /// </summary>
         public static LoadedAssembly HMIClientAssembly { get; private set; }
 
+        /// <summary>
+        /// Whether the designer exports its designs as TGD for this (the client's) assembly.
+        /// </summary>
+        public bool ExportTGD { get; private set; }
+
+        /// <summary>
+        /// The assemblies whose types the client's controls use (a generated client assembly names
+        /// "System.Windows.Forms", "HMIComponents"); ResolveControlType looks in them too.
+        /// </summary>
+        public string[] ReferencedAssemblyNames { get; private set; }
+
         private LoadedAssembly(Assembly assembly)
         {
             Assembly = assembly;
+            ReferencedAssemblyNames = new string[0];
         }
 
         /// <summary>
@@ -43,6 +55,51 @@ namespace Jalvador.TGDLib
                 s_assemblies.Add(result);
                 return HMIClientAssembly = result;
             }
+        }
+
+        /// <summary>
+        /// Registers the HMI client's assembly with the names of the assemblies its controls use;
+        /// like the one-argument version it becomes HMIClientAssembly.
+        /// </summary>
+        public static LoadedAssembly RegisterLoadedAssembly(Assembly assembly, bool exportTGD, params string[] referencedAssemblyNames)
+        {
+            lock (s_assemblies)
+            {
+                LoadedAssembly result = RegisterLoadedAssembly(assembly);
+                result.ExportTGD = exportTGD;
+                result.ReferencedAssemblyNames = referencedAssemblyNames ?? new string[0];
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Finds the type of a control or of a control's property: in the HMI client's assembly and
+        /// the assemblies it names first, then as ResolveType does. Returns null when none has it.
+        /// </summary>
+        public static Type ResolveControlType(string assemblyName, string typeName)
+        {
+            if (String.IsNullOrEmpty(typeName))
+                return null;
+
+            LoadedAssembly client = HMIClientAssembly;
+            if (client != null)
+            {
+                if (IsNamed(client.Assembly, assemblyName))
+                {
+                    Type type = client.Assembly.GetType(typeName, false);
+                    if (type != null)
+                        return type;
+                }
+                foreach (string name in client.ReferencedAssemblyNames)
+                {
+                    if (!String.IsNullOrEmpty(assemblyName) && String.Compare(name, assemblyName, StringComparison.OrdinalIgnoreCase) != 0)
+                        continue;
+                    Type type = ResolveType(name, typeName);
+                    if (type != null)
+                        return type;
+                }
+            }
+            return ResolveType(assemblyName, typeName);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reflection;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.EDPROG;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.HMIComponents.ValidationBase;

@@ -1,5 +1,5 @@
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;

@@ -35,7 +35,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             // The alwaysAccepted name, compared case-insensitively, skips the uniqueness check so
             // a control can keep its own current name.
-            if ((alwaysAccepted == null || string.Compare(alwaysAccepted, name, StringComparison.OrdinalIgnoreCase) != 0) && validator.HasControl(name))
+            if ((alwaysAccepted == null || string.Compare(alwaysAccepted, name, StringComparison.OrdinalIgnoreCase) != 0) && validator.HasControl(name, null))
             {
                 return new ValidationResult(false, Jalvador.SharedLibrary.Properties.Localizable.StrNameAlreadyInUse);
             }

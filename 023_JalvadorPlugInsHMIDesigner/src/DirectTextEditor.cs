@@ -15,7 +15,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.HMIComponents;
 using Jalvador.Interfaces;
 using Jalvador.PlugIns.HMIDesigner.Properties;

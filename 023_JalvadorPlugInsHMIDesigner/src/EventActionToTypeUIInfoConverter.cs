@@ -2,7 +2,6 @@ using Jalvador.BaseLib;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.DocumentManagement;
 using Jalvador.SharedLibrary.Themes;
 using System;
 using System.Globalization;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
-using Jalvador.Localization;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.HMIComponents;
 

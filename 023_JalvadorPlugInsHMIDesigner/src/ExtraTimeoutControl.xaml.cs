@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.BaseLib;
-using Jalvador.UI;
 
 using System.Windows;
 using System.Windows.Controls;

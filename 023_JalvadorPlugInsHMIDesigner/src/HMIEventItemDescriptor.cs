@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
-using Jalvador.HMIComponents.Editor.ContentHost;
+using static Jalvador.HMIComponents.Editor.ContentHost;
 using Jalvador.HMIComponents.Twincat;
 using Jalvador.HMIServerCommands;
 using Jalvador.SharedLibrary;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.ComponentModel;
 using Jalvador.HMIComponents.Editor;
-using Jalvador.HMIComponents.Editor.ContentHost;
+using static Jalvador.HMIComponents.Editor.ContentHost;
 using Jalvador.TGDLib;
 using Jalvador.HMI.Controls;
 using System.Drawing;

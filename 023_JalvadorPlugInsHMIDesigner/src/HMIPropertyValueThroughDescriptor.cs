@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Jalvador.BaseLib;
-using Jalvador.PlugIns.HMIDesigner.PropertyGridEditors;
 using Jalvador.TGDLib;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -16,7 +16,7 @@ using Jalvador.PlugIns.HMIDesigner.Modbus;
 using Jalvador.TGDLib;
 using System.Windows.Media;
 using Jalvador.HMIComponents;
-using Jalvador.CommunicationsLibrary.HMI_SERVER;
+using static Jalvador.CommunicationsLibrary.HMI_SERVER;
 using System.Collections.ObjectModel;
 using Jalvador.Themes;
 using Pelrorix.Windows.Controls;

@@ -20,7 +20,7 @@ namespace Jalvador.PlugIns.HMIDesigner
    using Properties;
    using SharedLibrary;
    using SharedLibrary.Collections;
-   using SharedLibrary.NameControl;
+   using static SharedLibrary.NameControl;
    using SharedLibrary.Project;
    using SharedLibrary.ToolBox;
    using Pelrorix.Windows.Controls;

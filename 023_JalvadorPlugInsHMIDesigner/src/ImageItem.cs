@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Xml;
 using Jalvador.BaseLib;
 using Jalvador.BaseLib.CommonLib;
-using Jalvador.BaseLib.Extensions;
+using static Jalvador.BaseLib.Extensions;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.SharedLibrary;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using HMIComponents;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.ImageLibrary;
 

@@ -12,8 +12,8 @@ using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.EditWindows;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.ComponentDescriptor;
-using Jalvador.TGDLib.TGDData;
+using static Jalvador.TGDLib.ComponentDescriptor;
+using static Jalvador.TGDLib.TGDData;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

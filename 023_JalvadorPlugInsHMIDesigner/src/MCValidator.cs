@@ -7,8 +7,8 @@ using System.Text;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EDPROG;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;

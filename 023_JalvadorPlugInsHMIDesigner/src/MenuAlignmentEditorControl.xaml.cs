@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.EditWindows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 

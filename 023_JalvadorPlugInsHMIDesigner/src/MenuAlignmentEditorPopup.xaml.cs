@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.EditWindows;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

@@ -26,7 +26,7 @@ using Jalvador.PlugIns.HMIDesigner.ComponentLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.ToolBox;
-using Jalvador.SharedLibrary.ToolsRegistry;
+using static Jalvador.SharedLibrary.ToolsRegistry;
 using Jalvador.TGDLib;
 using Jalvador.Themes;
 using Localizable = Jalvador.SharedLibrary.Properties.Localizable;

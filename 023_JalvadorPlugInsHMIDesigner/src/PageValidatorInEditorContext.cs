@@ -5,7 +5,7 @@ using System.Linq;
 using System.Drawing.Text;
 using System.Windows;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.PlugIns.HMIDesigner.Properties;

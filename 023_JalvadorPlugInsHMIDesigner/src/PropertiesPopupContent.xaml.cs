@@ -15,7 +15,7 @@ using Jalvador.BaseLib;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.TGDLib.UILayout;
+using static Jalvador.TGDLib.UILayout;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

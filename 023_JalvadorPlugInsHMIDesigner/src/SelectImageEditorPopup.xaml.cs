@@ -10,7 +10,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
-using Jalvador.TGDLib.SearchPath;
+using static Jalvador.TGDLib.SearchPath;
 using Jalvador.HtmlResources;
 using System.Windows.Ink;
 using System.IO;

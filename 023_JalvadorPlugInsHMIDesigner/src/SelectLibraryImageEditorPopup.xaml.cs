@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
-using Jalvador.TGDLib.SearchPath;
+using static Jalvador.TGDLib.SearchPath;
 using Jalvador.HtmlResources;
 using System.Windows.Ink;
 using System.IO;

@@ -7,8 +7,8 @@ using System.Windows.Input;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.PrivateTGT.PrivateComponent;
-using Jalvador.TGDLib.SearchPath;
+using static Jalvador.TGDLib.PrivateTGT.PrivateComponent;
+using static Jalvador.TGDLib.SearchPath;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 
 namespace Jalvador.PlugIns.HMIDesigner

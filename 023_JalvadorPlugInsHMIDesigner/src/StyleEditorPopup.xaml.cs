@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 using System.Windows.Documents;
-using Jalvador.TGDLib.SearchPath;
+using static Jalvador.TGDLib.SearchPath;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using ContentHost = Jalvador.HMIComponents.Editor.ContentHost;
 

@@ -6,7 +6,7 @@ using TGT = Jalvador.TGDLib.TGT;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.HMIComponents.Editor;
-using Jalvador.TGDLib.ComponentDescriptor;
+using static Jalvador.TGDLib.ComponentDescriptor;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.HMIDesigner {

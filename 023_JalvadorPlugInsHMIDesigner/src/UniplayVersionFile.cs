@@ -199,10 +199,12 @@ namespace Jalvador.PlugIns.HMIDesigner
             xml.WriteString(this.Platform.ToString());
             xml.WriteEndElement();
             xml.WriteStartElement(_keyWindowsVersion);
-            xml.WriteValue(this.WindowsVersion);
+            // Written packed, as LoadFromXml reads it: "Major.Minor" text as Major << 16 | Minor.
+            Version windowsVersion;
+            xml.WriteValue(Version.TryParse(this.WindowsVersion, out windowsVersion) ? (windowsVersion.Major << 16) | windowsVersion.Minor : 0);
             xml.WriteEndElement();
             xml.WriteStartElement(_keyCanvasSize);
-            xml.WriteValue((this.CanvasSize.Height << 16) | (_canvasSize.Width));
+            xml.WriteValue((this.CanvasSize.Width << 16) | (_canvasSize.Height));
             xml.WriteEndElement();
             // The same ClientVersion is written under both names, so a reader of either element
             // gets it.

@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib {
     using Jalvador.SharedLibrary.Pack;
     using Jalvador.SharedLibrary.ToolBox;
     using Jalvador.TGDLib;
-    using Jalvador.TGDLib.TGDData;
+    using static Jalvador.TGDLib.TGDData;
 
     using ICSharpCode.SharpZipLib.Zip;
 

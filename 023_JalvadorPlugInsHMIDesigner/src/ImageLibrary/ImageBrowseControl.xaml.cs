@@ -204,7 +204,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ImageLibrary
         {
             InitializeComponent();
 
-            UIExtensions.FindVisualChildByType<ItemsPresenter>(__lvVariants, recursive: true);
+            UIExtensions.FindVisualChildByType<ItemsPresenter>(__lvVariants, true);
         }
 
         /// <summary>

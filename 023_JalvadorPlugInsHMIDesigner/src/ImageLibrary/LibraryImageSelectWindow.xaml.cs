@@ -1,4 +1,3 @@
-using HMIComponents;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq.Expressions;

@@ -1,6 +1,5 @@
 using System.Windows;
 
-using Jalvador.Resources;
 using Jalvador.Themes;
 
 namespace Jalvador.PlugIns.HMIDesigner.Themes
