@@ -521,7 +521,7 @@ namespace Jalvador.MotionPerfect
             //And save the appdata folder session logs as well.
             try
             {
-                string[] messageFiles = System.IO.Directory.GetFiles(System.IO.Path.Combine(Jalvador.SharedLibrary.AppFolders.s_AppDataAbsFolder, "SessionLogs"), "MPSessionLog_*.mplog");
+                string[] messageFiles = System.IO.Directory.GetFiles(System.IO.Path.Combine(Jalvador.AppFolders.s_AppDataAbsFolder, "SessionLogs"), "MPSessionLog_*.mplog");
                 if (messageFiles != null && messageFiles.Length > 0)
                 {
                     //Find the most recent one

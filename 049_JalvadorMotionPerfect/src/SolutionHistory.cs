@@ -259,7 +259,7 @@ namespace Jalvador.MotionPerfect
 
 		private static readonly string s_HistoryAbsPath = System.IO.Path.Combine
 		(
-			Jalvador.SharedLibrary.AppFolders.s_AppDataAbsFolder,
+			Jalvador.AppFolders.s_AppDataAbsFolder,
 			"Solutions.hry"
 		);
 

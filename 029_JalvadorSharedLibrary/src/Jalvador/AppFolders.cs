@@ -34,6 +34,26 @@ namespace Jalvador
     public static readonly string s_AppDataAbsFolder =
             System.Windows.Forms.Application.UserAppDataPath;
 
+    /// <summary>
+    /// Gets the folder of the files the program keeps without asking (the default solution, the
+    /// default desktop layouts), under the user's application data.
+    /// </summary>
+    public static readonly string s_DefaultAbsFolder =
+            Path.Combine(s_AppDataAbsFolder, "Default");
+
+    /// <summary>
+    /// Gets the folder of the saved window layouts, under the user's application data.
+    /// </summary>
+    public static readonly string s_LayoutsAbsFolder =
+            Path.Combine(s_AppDataAbsFolder, "Layouts");
+
+    /// <summary>
+    /// Gets the program's folder in the user's documents (custom templates and packages, exports).
+    /// </summary>
+    public static readonly string s_AppDocumentsFolder =
+            Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal),
+                         System.Windows.Forms.Application.ProductName);
+
     #endregion
 
     #region Common folder constants

@@ -28,7 +28,7 @@ namespace Jalvador.MotionPerfect.Themes
                 object o = App.Current.Resources[CssResourceKey];
                 // The stored value uses forward slashes; they become backslashes and are joined to
                 // the main assembly folder, so "a/b.css" gives "<folder>\a\b.css".
-                return Path.Combine(Jalvador.SharedLibrary.AppFolders.s_MainAssemblyFolder, o.ToString().Replace('/', '\\'));
+                return Path.Combine(Jalvador.AppFolders.s_MainAssemblyFolder, o.ToString().Replace('/', '\\'));
             }
         }
 
