@@ -145,7 +145,7 @@ namespace Jalvador.PlugIns.JalraZo
 			{
 				// If the unknown-device file cannot be read, the error is swallowed and
 				// _UnknownData stays null, so devices start with no drive data or connectors.
-				driveDataHelper.Read("DriveData\\MSBus\\MSBusUnknown.xml", ref _UnknownData);
+				driveDataHelper.Read("DriveData\\MSBus\\MSBusUnknown.xml", out _UnknownData);
 			}
 			catch (Exception)
 			{

@@ -112,7 +112,7 @@ namespace Jalvador.PlugIns.JalraZo
                 }
                 else
                 {
-                    if (!MS_BUS.ExecutePrintNetwork(controller.CommandQueue, Module.Slot, ref devices, context))
+                    if (!MS_BUS.ExecutePrintNetwork(controller.CommandQueue, Module.Slot, out devices, context))
                     {
                         Logger.LogMessage(LogMessageType.Error, context.Error.ErrorString);
                     }
@@ -280,7 +280,7 @@ namespace Jalvador.PlugIns.JalraZo
                 uint module_mask = 1U << (Math.Abs(Module.Slot));
                 if ((Module.Controller.SysVars.UnitError & module_mask) == module_mask)
                 {
-                    SystemError flags = Module.Controller.SysVars.SystemError & SystemError.MS_BUS_Flags;
+                    SystemError flags = Module.Controller.SysVars.SystemError & SystemError.Unit_Mask;
                     // Flags are raised only when the set changes, so repeated polls do not
                     // duplicate entries.
                     if (flags != _lastSystemError)
@@ -314,11 +314,11 @@ namespace Jalvador.PlugIns.JalraZo
 
             // A full update always reads the error info; otherwise only when the controller flags
             // a bus error.
-            bool downloadErrorInfo = fullUpdate || Module.Controller.SysVars.SystemError.HasFlag(SystemError.MS_BUS_Error);
+            bool downloadErrorInfo = fullUpdate || Module.Controller.SysVars.SystemError.HasFlag(SystemError.MS_Bus);
             if (downloadErrorInfo)
             {
                 ErrorInfo_t errorInfo = default(ErrorInfo_t);
-                if (MS_BUS.ExecutePrintErrors(Module.Controller.CommandQueue, Module.Slot, ref errorInfo, context))
+                if (MS_BUS.ExecutePrintErrors(Module.Controller.CommandQueue, Module.Slot, out errorInfo, context))
                 {
                     // The snapshot value identifies an error set; an unchanged snapshot means
                     // nothing new to report.
@@ -368,7 +368,7 @@ namespace Jalvador.PlugIns.JalraZo
             if (fullUpdate || MasterState == null || _channel9Notifications == false)
             {
                 State_e newState = default(State_e);
-                if (MS_BUS.ExecuteGetBusState(Module.Controller.CommandQueue, Module.Slot, ref newState, context))
+                if (MS_BUS.ExecuteGetBusState(Module.Controller.CommandQueue, Module.Slot, out newState, context))
                 {
                     MasterState = newState;
                 }
@@ -446,9 +446,9 @@ namespace Jalvador.PlugIns.JalraZo
         public override IntelligentDeviceModuleViewModel CreateViewModel()
         {
             return new IntelligentDeviceModuleViewModel(
-                controllerModuleControl: this,
+                control: this,
                 diagramViewModel: new MSBusDiagramViewModel(this),
-                devicesListViewModels: new[] { new MSBusDevicesOnControllerListViewModel(this) }
+                listViewModels: new[] { new MSBusDevicesOnControllerListViewModel(this) }, buttonsBarModel: null
             );
         }
     }

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.GTA;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.GTA;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.SharedLibrary;
 
 using Lcl = Jalvador.PlugIns.RoboTool.Properties.Localizable;
@@ -573,7 +573,7 @@ namespace Jalvador.PlugIns.RoboTool
                             {
                                 for (int i = start; i <= end; ++i)
                                 {
-                                    if (_syncData.Robots[i].RobotType != RobotType.Undefine)
+                                    if (_syncData.Robots[i].RobotType != RobotType.None)
                                     {
                                         using (_container.GetRobotSelectionUpdateLocker())
                                         {

@@ -1,5 +1,5 @@
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool;
 using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.SharedLibrary;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.SharedLibrary.XSD;
 using static Jalvador.SharedLibrary.AxisSelectControl;
 using static Jalvador.PlugIns.RoboTool.ROBOT_DEFINITIONS_ContentModel;
@@ -107,7 +107,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         private static RobotType SafeGetRobotType(RoboPreset data)
         {
-            return data == null ? RobotType.Robot_Type_None : data.RobotType;
+            return data == null ? RobotType.None : data.RobotType;
         }
 
         public List<RoboPreset> PredefinedRobotTemplates { get => RoboDataService.GetSingleton().PredefinedRobotTemplates; }
@@ -374,7 +374,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             List<AxisIntEx> selectedAxes = new List<AxisIntEx>(robotAxisCount);
 
-            if (robotType != RobotType.Robot_Type_None)
+            if (robotType != RobotType.None)
             {
                 int physicalAxis = 0; // Start "scanning" with physical axis despite this not necessarily points to an actual axis .SEE: RobotStaticData.SetAxes
 
@@ -446,7 +446,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         private void OnAxisSelection_Changed(object sender, AxisSelectControl.SelectionChangedEventArgs e)
         {
-            RobotType robotType = PredefinedConfigFile == null ? RobotType.Robot_Type_None : PredefinedConfigFile.RobotType;
+            RobotType robotType = PredefinedConfigFile == null ? RobotType.None : PredefinedConfigFile.RobotType;
             AxisSelectControl senderSelector = (AxisSelectControl)sender;
             // When the first axis is picked into an empty selection, the rest are suggested from
             // it.
@@ -458,7 +458,7 @@ namespace Jalvador.PlugIns.RoboTool
 
 
             // Let's only make changes if Robot_Type is other than Robot Type None
-            if (robotType != RobotType.Robot_Type_None)
+            if (robotType != RobotType.None)
             {
                 // Items are renumbered in list order, so robot axis numbers follow the current
                 // selection order.

@@ -13,7 +13,6 @@ using Jalvador.SharedLibrary;
 using System.ComponentModel;
 using Microsoft.Win32;
 
-using CC = Jalvador.CommunicationsLibrary.robo_ns_constants;
 using System.Collections.Generic;
 
 namespace Jalvador.PlugIns.RoboTool

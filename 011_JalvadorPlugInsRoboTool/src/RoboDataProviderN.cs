@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 
@@ -280,7 +280,7 @@ namespace Jalvador.PlugIns.RoboTool
       var axesData = new List<axis_data>(12);
       Dictionary<string, string> robotParams = null;
       string rawTableAddress = null;
-      RobotType robotType = RobotType.NotDefined;
+      RobotType robotType = RobotType.None;
       int[] axes = null;
       int robotIndex = robot;
       List<string> flatTable = null;
@@ -391,7 +391,7 @@ namespace Jalvador.PlugIns.RoboTool
           GroupCollection groups = matchRobotId.Groups;
           // The capacity is only a size hint. It uses the table span of the kinematic type when
           // the type is already known, and 32 otherwise.
-          var flatTableData = new List<string>(robotType != RobotType.NotDefined ? RobotStaticData.GetRobotDefTableSpan(robotType) : 32);
+          var flatTableData = new List<string>(robotType != RobotType.None ? RobotStaticData.GetRobotDefTableSpan(robotType) : 32);
           // The first item of a TABLE command is its start address, so at least one data value
           // must follow it.
           if (!ParseTable(flatTableData, groups[1].Value) || flatTableData.Count < 2)
@@ -483,7 +483,7 @@ namespace Jalvador.PlugIns.RoboTool
       }
       linesReadOut = i - startLine;
 
-      if (robotType == RobotType.NotDefined)
+      if (robotType == RobotType.None)
       {
         throw new ApplicationException(string.Format(Localizable.StrRobot_0_NoKINEMATIC_GROUPCommand, robot));
       }

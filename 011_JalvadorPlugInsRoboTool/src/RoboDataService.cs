@@ -1107,7 +1107,7 @@ namespace Jalvador.PlugIns.RoboTool
             // A stored name is always kept. An empty name falls back to a localized default looked
             // up by robot type prefix, and an undefined type keeps the empty name.
             if (string.IsNullOrEmpty(currentName)
-                && robotType != CommunicationsLibrary.robo_data.RobotType.UNDEFINED)
+                && robotType != CommunicationsLibrary.robo_data.RobotType.None)
             {
                 string key = NewRobotWindow.EnumRobotTypePrefix + robotType.ToString();
                 s = Localizable.ResourceManager.GetString(key);

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool

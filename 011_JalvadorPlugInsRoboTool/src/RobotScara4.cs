@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.SharedLibrary;
 

@@ -104,7 +104,7 @@ namespace Jalvador.PlugIns.RoboTool
                 GetStaticDefData(kinematic_group);
             }
             int kg = (int)kinematic_group;
-            return kinematic_group != RobotType.RobotType_NONE
+            return kinematic_group != RobotType.None
                 && kg >= 0
                 && s_robotStaticData.Length > kg && s_robotStaticData[kg] != null;
         }
@@ -126,7 +126,7 @@ namespace Jalvador.PlugIns.RoboTool
         internal static AxisType GetAxisType(RobotType robotType, int axis)
         {
             // NONE gets rotary axes directly, bypassing the table.
-            if (robotType == RobotType.RobotType_NONE)
+            if (robotType == RobotType.None)
             {
                 return AxisType.Rotary;
             }

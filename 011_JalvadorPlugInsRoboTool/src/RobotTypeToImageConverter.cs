@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool.Themes;
 
 namespace Jalvador.PlugIns.RoboTool

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;

@@ -13,7 +13,7 @@ namespace Jalvador.PlugIns.RoboTool
       var rb = item as RobotDef;
       // Anything that is not a robot definition, or a definition of type Nothing, gets the
       // empty-slot template.
-      if(null != rb && rb.RobotType != CommunicationsLibrary.robo_data.RobotType.Nothing)
+      if(null != rb && rb.RobotType != CommunicationsLibrary.robo_data.RobotType.None)
         return this.Template;
       return this.VoidTemplate;
 

@@ -13,7 +13,7 @@ using System.Windows.Threading;
 using Jalvador;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;

@@ -2,9 +2,6 @@ using Jalvador.BaseLib;
 using Jalvador.ProfilesLib.Factories;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Models;
-using Jalvador.ProfilesLib.UI.CodeEditors;
-using Pelrorix;
-using Pelrorix.Windows.Controls.PropertyEditor;
 using Jalvador.SharedLibrary;
 using System;
 using System.Collections.Generic;
@@ -104,7 +101,7 @@ namespace Jalvador.PlugIns.CamGenTool
                     {
                         if (activate)
                         {
-                            if (profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.OpenableByUser))
+                            if (profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
                                 doc.Activate();
                             else
                                 doc.Close();
@@ -115,7 +112,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 }
 
                 // check capabilities for the root
-                if (!profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.OpenableByUser))
+                if (!profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
                 {
                     container.Close();
                     return null;
@@ -128,7 +125,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 container.DataContext = profile;
                 // The editor stays read-only unless the library descriptor reports the Editable
                 // capability.
-                editor.IsEnabled = profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Editable);
+                editor.IsEnabled = profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
                 if (activate)
                     container.Activate();
                 else
@@ -180,7 +177,7 @@ namespace Jalvador.PlugIns.CamGenTool
             if (e.PropertyName == nameof(Profile.ProfileType))
             {
                 if (MPMessageBox.Show(
-                    MPMessageBox.Outlook.Yes,
+                    MPMessageBox.Outlook.Question,
                     MPSingletons.MainWindow.Window,
                     Properties.Localizable.StrChangeProfileType,
                     Properties.Localizable.StrChangeProfileTypeWarning,

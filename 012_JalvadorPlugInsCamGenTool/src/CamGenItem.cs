@@ -11,7 +11,6 @@ using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Models;
 using Jalvador.SharedLibrary;
 using System.IO;
-using Jalvador.SharedLibrary.BasicCodeGeneration;
 using System.Windows;
 
 namespace Jalvador.PlugIns.CamGenTool
@@ -302,7 +301,7 @@ namespace Jalvador.PlugIns.CamGenTool
 		public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
 		{
 			// we don't upload anything to XMP so don't do anything on download
-			if (action != ProjectItemSyncAction.DownloadFromController)
+			if (action != ProjectItemSyncAction.CopyToProject)
 			{
 				CancelableOperation.ExecuteInUIContext((ICommunicationsContext oc) =>
 				{

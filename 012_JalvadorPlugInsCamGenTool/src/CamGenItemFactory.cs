@@ -1,6 +1,6 @@
 namespace Jalvador.PlugIns.CamGenTool {
 	using BaseLib;
-	using CamGenEditor;
+	using static CamGenEditor;
 	using SharedLibrary;
 	using SharedLibrary.Help;
 

@@ -183,7 +183,7 @@ namespace Jalvador.PlugIns.CamGenTool
 
         private void Cmd_DeleteAllProfiles_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.Delete);
+            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.UserCanDelete);
         }
 
         private void Cmd_DeleteAllProfiles_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -195,7 +195,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 if (element != null && element.DataContext is CamGenItem)
                 {
                     // Yes is the default button. Any other answer leaves every profile in place.
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default,  mw.Window,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question,  mw.Window,
                         Properties.Localizable.TitleDeleteAllProfiles, Properties.Localizable.StrDoYouWantToDeleteAllProfiles,
                         TaskDialogButton.YesNo, TaskDialogResult.Yes) == TaskDialogResult.Yes)
                     {
@@ -252,7 +252,7 @@ namespace Jalvador.PlugIns.CamGenTool
                                         return false;
                                     }
 
-                                    if (!presetValue.Descriptor.CanBeItemName(presetValue.Project, null, n, ref errorMsg))
+                                    if (!presetValue.Descriptor.CanBeItemName(presetValue.Project, null, n, out errorMsg))
                                     {
                                         s.ShowNameProblemTooltip(errorMsg);
                                         return false;
@@ -312,7 +312,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 }
             }
 
-            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.Rename);
+            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.UserCanRename);
         }
 
         private void Cmd_Rename_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -377,7 +377,7 @@ namespace Jalvador.PlugIns.CamGenTool
 
         private void Cmd_SaveToFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.Export);
+            e.CanExecute = CanExecute(e.OriginalSource, ProjectItemTypeCapabilities.UserCanExport);
         }
 
         private void Cmd_SaveToFile_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -390,7 +390,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 if (profile != null && profile.Parent.Project.IsProject)
                 {
                     // Is Export enabled for this profile?
-                    if(profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Export))
+                    if(profile.Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport))
                     {
                         // Yes...
                         MPSingletons.MainWindow.RunTryCatchBlock(() =>

@@ -4,7 +4,6 @@ namespace Jalvador.PlugIns.CamGenTool
     using System.Collections.Generic;
     using System.Windows;
     using Jalvador.SharedLibrary;
-    using Jalvador.BaseLibrary;
     using Jalvador.ProfilesLib;
     using Jalvador.ProfilesLib.Models;
 

@@ -130,12 +130,12 @@ namespace Jalvador.PlugIns.CamGenTool
                     {
                         if (toggleButton.IsChecked == true)
                         {
-                            profile.LinkOptions |= LinkOptionsValues.LinkOnRegMark;
-                            profile.LinkOptions &= ~(LinkOptionsValues.LinkOnAxisPos | LinkOptionsValues.LinkOnRegMarkB | LinkOptionsValues.LinkOnRegMarkR);
+                            profile.LinkOptions |= LinkOptionsValues.start_on_mark;
+                            profile.LinkOptions &= ~(LinkOptionsValues.start_on_pos | LinkOptionsValues.start_on_markb | LinkOptionsValues.start_on_r_mark);
                         }
                         else
                         {
-                            profile.LinkOptions &= ~(LinkOptionsValues.LinkOnRegMark | LinkOptionsValues.LinkOnAxisPos | LinkOptionsValues.LinkOnRegMarkB | LinkOptionsValues.LinkOnRegMarkR);
+                            profile.LinkOptions &= ~(LinkOptionsValues.start_on_mark | LinkOptionsValues.start_on_pos | LinkOptionsValues.start_on_markb | LinkOptionsValues.start_on_r_mark);
                         }
                     }
                 }
@@ -170,7 +170,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 {
                     if (btn.IsChecked == true && (profile.LinkOptions & valueToSet) == 0)
                     {
-                        profile.LinkOptions &= ~(LinkOptionsValues.LinkOnRegMark | LinkOptionsValues.LinkOnAxisPos | LinkOptionsValues.LinkOnRegMarkB | LinkOptionsValues.LinkOnRegMarkR);
+                        profile.LinkOptions &= ~(LinkOptionsValues.start_on_mark | LinkOptionsValues.start_on_pos | LinkOptionsValues.start_on_markb | LinkOptionsValues.start_on_r_mark);
                         profile.LinkOptions |= valueToSet;
                         return true;
                     }
@@ -183,7 +183,7 @@ namespace Jalvador.PlugIns.CamGenTool
         {
             using (new EditableObjectScopeHelper(DataContext))
             {
-                SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.LinkOnRegMark);
+                SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.start_on_mark);
             }
         }
 
@@ -195,7 +195,7 @@ namespace Jalvador.PlugIns.CamGenTool
         {
             using (new EditableObjectScopeHelper(DataContext))
             {
-                if (SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.LinkOnAxisPos))
+                if (SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.start_on_pos))
                 {
                     var profile = DataContext as BaseSinCurve;
                     if (profile != null)
@@ -213,7 +213,7 @@ namespace Jalvador.PlugIns.CamGenTool
         {
             using (new EditableObjectScopeHelper(DataContext))
             {
-                SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.LinkOnRegMarkB);
+                SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.start_on_markb);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Jalvador.PlugIns.CamGenTool
         {
             using (new EditableObjectScopeHelper(DataContext))
             {
-                if (SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.LinkOnRegMarkR))
+                if (SetStartOptionIfChecked(sender as ToggleButton, LinkOptionsValues.start_on_r_mark))
                 {
                     var profile = DataContext as BaseSinCurve;
                     if (profile != null)
@@ -247,7 +247,7 @@ namespace Jalvador.PlugIns.CamGenTool
             get
             {
                 var profile = DataContext as BaseSinCurve;
-                return profile != null && (profile.LinkOptions & LinkOptionsValues.LinkRepeat) == LinkOptionsValues.LinkRepeat;
+                return profile != null && (profile.LinkOptions & LinkOptionsValues.repeat) == LinkOptionsValues.repeat;
             }
             set
             {
@@ -260,11 +260,11 @@ namespace Jalvador.PlugIns.CamGenTool
                         {
                             if (value)
                             {
-                                profile.LinkOptions |= LinkOptionsValues.LinkRepeat;
+                                profile.LinkOptions |= LinkOptionsValues.repeat;
                             }
                             else
                             {
-                                profile.LinkOptions &= ~(LinkOptionsValues.LinkRepeat);
+                                profile.LinkOptions &= ~(LinkOptionsValues.repeat);
                             }
                         }
                     }
@@ -282,7 +282,7 @@ namespace Jalvador.PlugIns.CamGenTool
             get
             {
                 var profile = DataContext as BaseSinCurve;
-                return profile != null && LinkOptionsValues.DisableVelocityAcceleration == (profile.LinkOptions & LinkOptionsValues.DisableVelocityAcceleration);
+                return profile != null && LinkOptionsValues.disable_ve_link == (profile.LinkOptions & LinkOptionsValues.disable_ve_link);
             }
             set
             {
@@ -295,11 +295,11 @@ namespace Jalvador.PlugIns.CamGenTool
                         {
                             if (value)
                             {
-                                profile.LinkOptions |= LinkOptionsValues.DisableVelocityAcceleration;
+                                profile.LinkOptions |= LinkOptionsValues.disable_ve_link;
                             }
                             else
                             {
-                                profile.LinkOptions &= ~(LinkOptionsValues.DisableVelocityAcceleration);
+                                profile.LinkOptions &= ~(LinkOptionsValues.disable_ve_link);
                             }
                         }
                     }

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows.Data;
 using Jalvador.ProfilesLib.Factories;
 using Jalvador.ProfilesLib.Models;
-using Pelrorix.Windows.Media.Kernel;
 using Jalvador.BaseLib;
 
 namespace Jalvador.PlugIns.CamGenTool
@@ -29,7 +28,7 @@ namespace Jalvador.PlugIns.CamGenTool
                     return Properties.Localizable.MoveType_None;
                 case MovementType.CAM:
                     return Properties.Localizable.MoveType_CAM;
-                case MovementType.CAMBox:
+                case MovementType.CAMBOX:
                     return Properties.Localizable.MoveType_CAMBOX;
                 case MovementType.AccelerationProfile:
                     return Properties.Localizable.MoveType_AccelerationProfile;

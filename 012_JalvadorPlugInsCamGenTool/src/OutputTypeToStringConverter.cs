@@ -4,7 +4,6 @@ using System.Windows.Data;
 using Jalvador.ProfilesLib.Factories;
 using Jalvador.ProfilesLib.Models;
 using Jalvador.BaseLib;
-using Pelrorix.Windows.Media.Kernel;
 
 namespace Jalvador.PlugIns.CamGenTool
 {
@@ -24,13 +23,13 @@ namespace Jalvador.PlugIns.CamGenTool
             {
                 // Any value not listed, including a new enum member, is shown as FixedPoints.
                 default:
-                case OutputType.FixedPoints:
+                case OutputType.Points:
                     return Properties.Localizable.OutputType_FixedPoints;
                 case OutputType.Formulae:
                     return Properties.Localizable.OutputType_Formulae;
-                case OutputType.FLEXLINK:
+                case OutputType.FlexLink:
                     return Properties.Localizable.OutputType_FLEXLINK;
-                case OutputType.CAMLINK:
+                case OutputType.CamLink:
                     return Properties.Localizable.OutputType_CAMLINK;
             }
         }

@@ -6,6 +6,7 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.CamGenTool.Properties;
 using Jalvador.ProfilesLib.Properties;
 using Jalvador.SharedLibrary;
+using Localizable = Jalvador.PlugIns.CamGenTool.Properties.Localizable;
 
 namespace Jalvador.PlugIns.CamGenTool
 {

@@ -11,7 +11,6 @@ using Jalvador.ProfilesLib.Factories;
 using Jalvador.ProfilesLib.Logic;
 using Jalvador.ProfilesLib.Models;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.CommonControls.DesignerCanvas;
 using Jalvador.SharedLibrary.Properties;
 
 namespace Jalvador.PlugIns.CamGenTool
@@ -331,9 +330,9 @@ namespace Jalvador.PlugIns.CamGenTool
 				BasePiecewiseProfileControlPoint lastPnt = profile.ControlPoints.LastOrDefault();
 				if ((firstPnt != null) && (lastPnt != null))
 				{
-					// The first point is checked for MarkEnd while the last is checked for
+					// The first point is checked for LineStart while the last is checked for
 					// LineEnd.
-					if ((firstPnt.Type == ProfilePointType.MarkEnd) && !firstPnt.CanBeLineStart)
+					if ((firstPnt.Type == ProfilePointType.LineStart) && !firstPnt.CanBeLineStart)
 					{
 						if (compatibilityIssues == null)
 							compatibilityIssues = new List<ICompatibilityIssue>();
@@ -584,7 +583,7 @@ namespace Jalvador.PlugIns.CamGenTool
 		/// </summary>
 		public virtual void Rename(FrameworkElement sender)
 		{
-			if (!Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Rename))
+			if (!Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename))
 				return;
 			string newName = RenameDlg.ShowRenameDlg(sender, DisplayName, CheckNewName, MPSingletons.MainWindow);
 
@@ -602,7 +601,7 @@ namespace Jalvador.PlugIns.CamGenTool
 			get
 			{
 				return Parent != null && Parent.Project != null && Parent.Descriptor != null &&
-					   Parent.Project.IsProject && Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Rename);
+					   Parent.Project.IsProject && Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename);
 			}
 		}
 		public void Dispose()
@@ -638,7 +637,7 @@ namespace Jalvador.PlugIns.CamGenTool
 			get
 			{
 				return Parent != null && Parent.Project != null && Parent.Descriptor != null &&
-					   Parent.Project.IsProject && Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Delete);
+					   Parent.Project.IsProject && Parent.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);
 			}
 		}
 
@@ -690,7 +689,7 @@ namespace Jalvador.PlugIns.CamGenTool
 					dialog.ShowNameProblemTooltip(errorMessage);
 					return false;
 				}
-				if (!Descriptor.CanBeItemName(parentPrj.Project, null, newName, ref errorMessage))
+				if (!Descriptor.CanBeItemName(parentPrj.Project, null, newName, out errorMessage))
 				{
 					dialog.ShowNameProblemTooltip(errorMessage);
 					return false;
@@ -704,7 +703,7 @@ namespace Jalvador.PlugIns.CamGenTool
 				{
 					if (string.Compare(item.ItemName, newName, true) == 0)
 					{
-						dialog.ShowNameProblemTooltip(CamGenTool.Properties.Localizable.StrAProfileWithThisNameExists);
+						dialog.ShowNameProblemTooltip(Properties.Localizable.StrAProfileWithThisNameExists);
 						return false;
 					}
 				}

@@ -154,7 +154,7 @@ namespace Jalvador.PlugIns.CamGenTool
                             using EditableObjectScopeHelper curveHelper = new EditableObjectScopeHelper(curve);
                             // When copying to the clipboard fails the point is kept, so nothing is
                             // lost without a copy.
-                            if (putToClipboard && ClipboardHelper.SafeSetText(cpoint.ToString(",")) != OperationResult.Success)
+                            if (putToClipboard && ClipboardHelper.SafeSetText(cpoint.ToString(",")) != OperationResult.OK)
                             {
                                 return;
                             }

@@ -168,7 +168,7 @@ namespace Jalvador.PlugIns.CamGenTool
 						using (new EditableObjectScopeHelper(curve))
 						{
 							// Create point
-							IntervalControlPoint newpoint = curve.Interpolator.InsertControlPoint(newx, newvalue, ProfilePointType.Curved) as IntervalControlPoint;
+							IntervalControlPoint newpoint = curve.Interpolator.InsertControlPoint(newx, newvalue, ProfilePointType.Point) as IntervalControlPoint;
 							if (newpoint != null)
 							{
 								newpoint.Delta = newdelta;
@@ -315,7 +315,7 @@ namespace Jalvador.PlugIns.CamGenTool
 					if (insertAfter != null)
 					{
 						// Insert after selected point (relative point to the last one)
-						ProfileControlPoint point = curve.Interpolator.InsertControlPoint(insertAfter.X, _pointViewModel.GetValue(points[0]), ProfilePointType.Curved);
+						ProfileControlPoint point = curve.Interpolator.InsertControlPoint(insertAfter.X, _pointViewModel.GetValue(points[0]), ProfilePointType.Point);
 						if (point != null)
 						{
 							point.X += points[0].X;
@@ -324,7 +324,7 @@ namespace Jalvador.PlugIns.CamGenTool
 					else
 					{
 						// Add to end (relative to the last point)
-						curve.Interpolator.InsertControlPoint(curve.MaxLogicalX + points[0].X, _pointViewModel.GetValue(points[0]), ProfilePointType.Curved);
+						curve.Interpolator.InsertControlPoint(curve.MaxLogicalX + points[0].X, _pointViewModel.GetValue(points[0]), ProfilePointType.Point);
 					}
 				}
 				else

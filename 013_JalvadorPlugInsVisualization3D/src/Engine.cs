@@ -181,19 +181,19 @@ namespace Jalvador.PlugIns.Visualization3D {
     public override void OnRenderRootNode(IFrameParameters frameParams) {
       Matrix identity = Matrix.Identity;
       if (_showBkg) {
-        _rbkg.Render(frameParams, ref identity, DeviceState.Default);
+        _rbkg.Render(frameParams, ref identity, DeviceState.None);
       }
       // This must run before the grid and the axes are drawn, so they use this frame's transforms.
       UpdateGridAndCS();
       if (!string.IsNullOrEmpty(_cubeMap)) {
-        _rcubemap.Render(frameParams, ref identity, DeviceState.Default);
+        _rcubemap.Render(frameParams, ref identity, DeviceState.None);
       }
       if (_showGrid) {
-        _grid.Render(frameParams, ref _gridTransform, DeviceState.Default);
+        _grid.Render(frameParams, ref _gridTransform, DeviceState.None);
       }
       base.OnRenderRootNode(frameParams);
       if (_showCS) {
-        _cs.Render(frameParams, ref _csTransform, DeviceState.Default);
+        _cs.Render(frameParams, ref _csTransform, DeviceState.None);
       }
     }
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using Jalvador.BaseLib;
 using Jalvador.Lib3D;
-using Jalvador.Lib3D.Collections;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;
 using Jalvador.PlugIns.Visualization3D.Modes;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Windows.Native;
 using System.Windows.Interop;
-using Jalvador.Painting3D;
 using System.Diagnostics;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;

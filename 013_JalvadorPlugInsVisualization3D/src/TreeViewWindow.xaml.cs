@@ -16,7 +16,6 @@ using Jalvador.Lib3D;
 using Jalvador.Lib3D.Render;
 using Jalvador.MathLib;
 using Jalvador.Themes;
-using Jalvador.Themes.PropertyGrid;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.Visualization3D.Modes;
 

@@ -89,15 +89,15 @@ namespace Jalvador.PlugIns.Visualization3D
             _stockModes = new IViewMode[5]
             {
                 null,
-                new Rotate<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrRotateView)
+                new Rotate<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrRotateView, null)
                 {
                     Behaviour = ViewModeBehaviour.iSupportsKeyboard
                 },
-                new Jalvador.Lib3D.Pan<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrPanView)
+                new Jalvador.Lib3D.Pan<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrPanView, null)
                 {
                     Behaviour = ViewModeBehaviour.iSupportsKeyboard
                 },
-                new Jalvador.Lib3D.Zoom<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrZoomView)
+                new Jalvador.Lib3D.Zoom<Jalvador.PlugIns.Visualization3D.Engine>(this, MouseButton.Left, Jalvador.SharedLibrary.Properties.Localizable.StrZoomView, null)
                 {
                     Behaviour = ViewModeBehaviour.iSupportsKeyboard
                 },

@@ -30,7 +30,7 @@ namespace Jalvador.PlugIns.Visualization3D {
     /// </summary>
     /// <param name="itemsSource">If not <c>null</c> then this is set to the <see cref="ContextMenu.ItemsSource"/> property</param>
     public static void OpenDynamicContextMenu(FrameworkElement resources, string menuResourceKey,
-      object dataContext, UIElement placementTarget, IEnumerable itemsSource) {
+      object dataContext, UIElement placementTarget, IEnumerable itemsSource = null) {
       // resources is typically the visual tree element that the menu will be attached to. Placing the menu in this tree
       // gives it access to the resource dictionaries, which might contain resources that (item) templates will reference.
       if (resources.TryFindResource(menuResourceKey) is ContextMenu contextMenu) {

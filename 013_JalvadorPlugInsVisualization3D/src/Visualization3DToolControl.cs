@@ -24,8 +24,8 @@ namespace Jalvador.PlugIns.Visualization3D
 	using Lib3D.Model;
 	using Lib3D.Model.KinematicGroup;
 	using Lib3D.Render;
-	using Math3D;
 	using SharedLibrary;
+	using Functionalities = Jalvador.SharedLibrary.Functionalities;
 	using Pelrorix.Windows.Controls;
 
 	public partial class Visualization3DToolControl : UserControl, IToolControl, IHelp

@@ -14,7 +14,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.OscilloscopeTool.Themes;
 using Jalvador.BaseLib;
 using Jalvador.PlugIns.OscilloscopeTool.Properties;
-using ICSharpCode.Bites;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary.Functionalities;
 using Pelrorix.Windows.Controls;

@@ -6,7 +6,7 @@ using System.Xml.Linq;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.PlugIns.OscilloscopeTool.Properties;
 using Jalvador.SharedLibrary;
 

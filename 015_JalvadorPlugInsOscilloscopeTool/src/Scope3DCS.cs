@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using SharpDX;
-using Jalvador.BaseLib.Diagnostics;
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using SharpDX;
-using Jalvador.BaseLib.Diagnostics;
+using Color = System.Drawing.Color;
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;

@@ -1,7 +1,5 @@
 using System;
-using Jalvador.BaseLib.Diagnostics;
 using Jalvador.Lib3D;
-using Jalvador.Lib3D.Helpers;
 using Jalvador.Lib3D.Render;
 using Jalvador.Lib3D.Model;
 using SharpDX;

@@ -6,7 +6,6 @@ using System.Runtime.ExceptionServices;
 
 using SharpDX;
 using Jalvador.Lib3D.Render;
-using Jalvador.MemoryHelpers;
 using Jalvador.SharedLibrary;
 using Debug = System.Diagnostics.Debug;
 using DrawMode = Jalvador.PlugIns.OscilloscopeTool.Scope3DRenderTraceHelper.DrawMode;

@@ -105,7 +105,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
       {
         // One-shot captures exactly the division samples; other modes add one, for example 20 × 10
         // = 200 versus 201.
-        if (TriggerRepeatMode == TriggerRepeatMode.OneShot)
+        if (TriggerRepeatMode == TriggerRepeatMode.Single)
         {
           return _samplesPerDivision * _numDivisions;
         }

@@ -5,7 +5,7 @@ using Jalvador.BaseLib;
 
 namespace Jalvador.PlugIns.OscilloscopeTool {
 	/// <summary>Encapsulates a description of ValueWithNameFromIOLine or ValueWithNameFromAxis</summary>
-	public interface IValueAndName {
+	public interface IValueAndName : IDisposable {
 		int Value { get; }
 		string Name { get; set; }
 		string Description { get; }

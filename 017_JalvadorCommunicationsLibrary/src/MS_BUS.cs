@@ -242,6 +242,42 @@ namespace Jalvador.CommunicationsLibrary
 			P013_MSDO8P,            // "Digital Output 8 PNP"
 			P014_MSAI4D,            // "Analogue Input 4D"
 			P015_MSAO4DV,           // "Analogue Output 4DV"
+
+			// Module names of the MS-bus plug-in; their codes are not in the name table above,
+			// so they follow on (the unknown module is None).
+			MSBUS_UNKNOWN_MODULE = None,
+			MSBUS_DIGITAL_MODULE_8_8 = 16,
+			MSBUS_DIGITAL_MODULE_2_16,
+			MSBUS_DIGITAL_MODULE_2_16_PLUS,
+			MSBUS_DIGITAL_MODULE_12_12,
+			MSBUS_DIGITAL_MODULE_4_21_INC_ENCODER,
+			MSBUS_DIGITAL_MODULE_8_I,
+			MSBUS_DIGITAL_MODULE_8_D,
+			MSBUS_DIGITAL_MODULE_16_I,
+			MSBUS_DIGITAL_MODULE_16_D,
+			MSBUS_DIGITAL_MODULE_3_16_L,
+			MSBUS_ANALOG_MODULE_2_IN_2_OUT,
+			MSBUS_ANALOG_MODULE_4_IN_2_OUT,
+			MSBUS_ANALOG_MODULE_2_IN_4_OUT,
+			MSBUS_ANALOG_MODULE_2_PWM_OUT,
+			MSBUS_ANALOG_MODULE_2_SIN_COS,
+
+			// Modules behind a bus coupler, as the coupler lists them.
+			MSB_8DI,
+			MSB_16DI,
+			MSB_8DO,
+			MSB_16DO,
+			MSB_4AI,
+			MSB_4AI_TEMP,
+			MSB_4AO,
+			MSB_4AO_CURRENT,
+			MSB_4AO_2,
+			MSB_8DI8DO,
+			MSB_8DI8DO_SR,
+			MSB_8TI,
+			MSB_8TI_2,
+			MSB_8TO,
+			MSB_8TO_2,
 		};
 
 		private static Regex s_NumSlices = new Regex(@"Number of Slices\s*:\s*(\d+)", RegexOptions.Compiled);
@@ -287,6 +323,16 @@ namespace Jalvador.CommunicationsLibrary
 			Configured = 1,
 			Active = 3,
 			Bootstrap = 4,
+
+			// Names of the MS-bus plug-in: the master's states as the module reports them, and
+			// the states offered as targets (pre-operational stops the network, operational
+			// starts it).
+			Stopped = Init,
+			Configuring = Configured,
+			Reset = 2,
+			Operational = Active,
+			PRE_OPERATIONAL = Stopped,
+			OPERATIONAL = Configuring,
 		}
 
 		public static bool ExecutePrintErrors(CommandQueue commandQueue, int slot, out ErrorInfo_t errorInfo, ICommunicationsContext context)

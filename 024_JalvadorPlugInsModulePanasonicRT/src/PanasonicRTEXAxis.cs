@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.ModulePanasonicRTEX.Themes;
-using Jalvador.PlugIns.ModulePanasonicRTEX.ToolWindows;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.SharedLibrary.XSD;

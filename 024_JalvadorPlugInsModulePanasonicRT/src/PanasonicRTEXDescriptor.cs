@@ -8,7 +8,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 
         public bool IsDescriptorOf(int id)
         {
-            return id == (int)ControllerModule.ModuleID.RTEX;
+            return id == (int)KnownModuleIDs.ePanasonicRTEXComms;
         }
 
         public IControllerModuleControl CreateModule(ControllerModule module)

@@ -154,17 +154,17 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
         {
             try
             {
-                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicUnknown.xml", ref _UnknownData);
-                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA4N.xml", ref _A4NData);
+                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicUnknown.xml", out _UnknownData);
+                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA4N.xml", out _A4NData);
 
-                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA5N.xml", ref _A5NData);
-                deviceParamTree_t.Read(@"DriveData\PanasonicRTEX\ParameterTreeA5N.xml", ref _A5NParamTrees);
+                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA5N.xml", out _A5NData);
+                deviceParamTree_t.Read(@"DriveData\PanasonicRTEX\ParameterTreeA5N.xml", out _A5NParamTrees);
                 _A5NParamTrees.AddNewEntry("All", _A5NData.parameters);
 
-                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA6N.xml", ref _A6NData);
-                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA6ND.xml", ref _A6NDualData);
+                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA6N.xml", out _A6NData);
+                driveDataHelper.Read<rtexDriveData_t>(@"DriveData\PanasonicRTEX\PanasonicA6ND.xml", out _A6NDualData);
 
-                deviceParamTree_t.Read(@"DriveData\PanasonicRTEX\ParameterTreeA6N.xml", ref _A6NParamTrees);
+                deviceParamTree_t.Read(@"DriveData\PanasonicRTEX\ParameterTreeA6N.xml", out _A6NParamTrees);
                 _A6NParamTrees.AddNewEntry("All", _A6NData.parameters);
             }
             catch (Exception)

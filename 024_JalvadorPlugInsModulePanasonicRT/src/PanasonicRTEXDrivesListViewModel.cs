@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using Jalvador.PlugIns.ModulePanasonicRTEX.Properties;
-using Jalvador.PlugIns.ModulePanasonicRTEX.ToolWindows;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModulePanasonicRTEX

@@ -83,7 +83,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 				double addAmount = 100.0 / iAxesCount;
 
 				IProgressIndicator pi = CancelableOperation.Progress;
-				using (new SimpleProgressHelper(pi, doCounting : true))
+				using (new SimpleProgressHelper(pi, enable: true, indeterminate: false))
 				{
 					pi.LogMessage(Localizable.StrInitializingPanasonicDrives);
 					iDrives = new List<PanasonicRTEXDrive>();
@@ -96,7 +96,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 
 						//Fetching Drive specific information from RTEX drive
 
-						if (!AxisManipulate.ExecuteGet(cq, "DRIVE_TYPE", axisIndex, 0, ref s, context) || !int.TryParse(s, out int type))
+						if (!AxisManipulate.ExecuteGet(cq, "DRIVE_TYPE", axisIndex, 0, out s, context) || !int.TryParse(s, out int type))
 						{
 							RaiseError(axis.FriendlyName, Localizable.StrFailedToGetDRIVE_TYPE, context.Error.ErrorString, LogMessageType.Error, true);
 							// A drive type that cannot be read or parsed becomes -1, so the axis
@@ -105,7 +105,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 						}
 
 						uint status = 0;
-						if (!AxisManipulate.ExecuteGet(cq, "DRIVE_STATUS", axisIndex, 0, ref s, context) || !long.TryParse(s, out long allStsVal))
+						if (!AxisManipulate.ExecuteGet(cq, "DRIVE_STATUS", axisIndex, 0, out s, context) || !long.TryParse(s, out long allStsVal))
 						{
 							RaiseError(axis.FriendlyName, Localizable.StrFailedToGetDRIVE_STATUS, context.Error.ErrorString, LogMessageType.Error, true);
 						}

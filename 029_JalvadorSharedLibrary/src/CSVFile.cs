@@ -13,7 +13,7 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     public static class CSVFile
     {
-        public static string [][] ImportCSV (string data, char [] delimiters, ImportExportEmptyLineHandler emptyLineHandler)
+        public static string [][] ImportCSV (string data, char [] delimiters, ImportExportEmptyLineHandler emptyLineHandler = null)
         {
             // Only leading and trailing newline and carriage-return characters are stripped, so
             // blank lines at the ends do not reach the handler.

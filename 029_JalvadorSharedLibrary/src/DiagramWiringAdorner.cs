@@ -81,6 +81,11 @@ public class DiagramWiringAdorner : Adorner
 
         SupportsDiagnostics = 0b0100000000,
         NoDiagnostics = 0b1000000000,
+
+        /// <summary>Drawing modifiers that the plug-ins name; the lines are drawn as without them.</summary>
+        NoBreakerCircle = 0b0010000000000,
+        _2ndSubNodeIsTheCenter = 0b0100000000000,
+        _2ndSubNodeHasLeftEdge = 0b1000000000000,
     }
 
     private DiagramControl _diagramControl;

@@ -17,7 +17,24 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     Parent      = 0x00000001,
     FirstChild  = 0x00000002,
-    TopOnly     = 0x00000004
+    TopOnly     = 0x00000004,
+    iSupportsKeyboard = 0x00000008,
+    iSticky     = 0x00000010,
+    Persistent  = 0x00000020,
+    Modal       = 0x00000040,
+    ModeStartTransient = 0x00000080,
+    ModeEndTransient = 0x00000100,
+    CaptureMouse = 0x00000200,
+    KeepFocus   = 0x00000400,
+    TemporaryMode = 0x00000800,
+    ReentrantTemporary = 0x00001000,
+    IgnoreTerminating = 0x00002000,
+    DescribePart = 0x00004000,
+    PickPartSingle = 0x00008000,
+    LocalModeData = 0x00010000,
+    Track       = 0x00020000,
+    Examine     = 0x00040000,
+    ExclusiveTask = 0x00080000
 
   }
   /// <summary>

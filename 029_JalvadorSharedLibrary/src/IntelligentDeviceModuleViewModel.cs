@@ -61,6 +61,16 @@ namespace Jalvador.SharedLibrary
             HookDevicesForErrors(Control);
             Control.PropertyChanged += OnModulePropertyChanged;
         }
+
+        /// <summary>
+        /// For a module with one device list and no buttons bar.
+        /// </summary>
+        public IntelligentDeviceModuleViewModel(IControllerModuleControl control,
+                                                IDiagramViewModel diagramViewModel,
+                                                IModuleListViewModel listViewModel)
+            : this(control, diagramViewModel, listViewModel == null ? null : new[] { listViewModel }, null)
+        {
+        }
         #endregion
 
         /// <summary>

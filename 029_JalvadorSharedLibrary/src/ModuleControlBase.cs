@@ -639,7 +639,7 @@ namespace Jalvador.SharedLibrary
         {
         }
 
-        public void ClearErrorLog(bool delayNotification, bool force = false)
+        public void ClearErrorLog(bool delayNotification = false, bool force = false)
         {
             SafeErrorContext? errorContext = null;
 

@@ -4,11 +4,9 @@ using Jalvador.Lib3D;
 using Jalvador.Lib3D.Render;
 using Jalvador.PlugIns.Visualization3D.Themes;
 using System.Collections.Generic;
-using Jalvador.Lib3D.Entities;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Input;
-using Jalvador.Lib3D.Selections;
 using System.Linq;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes

@@ -4,7 +4,6 @@ using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;
 using Jalvador.SharedLibrary;
-using static Jalvador.PlugIns.Visualization3D.Modes.CadRoboUsageContext;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes
 {

@@ -6,7 +6,6 @@ using Jalvador.Lib3D.Render;
 using Jalvador.MathLib;
 using Jalvador.PlugIns.Visualization3D.Themes;
 using Jalvador.SharedLibrary;
-using static Jalvador.PlugIns.Visualization3D.Modes.CadRoboUsageContext;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalvador.Lib3D.Model;
 using Jalvador.PlugIns.Visualization3D.Properties;
-using static Jalvador.PlugIns.Visualization3D.Modes.CadRoboUsageContext;
-using DS = Jalvador.Lib3D.DataService;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes
 {

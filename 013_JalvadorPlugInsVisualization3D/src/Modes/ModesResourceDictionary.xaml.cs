@@ -3,7 +3,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes {
     using System.Collections;
     using System.Windows;
     using System.Windows.Controls;
-    using Jalvador.Lib3D.Model.Joint;
+    using static Jalvador.Lib3D.Model.Joint;
     using Jalvador.Lib3D.Render;
     using Jalvador.PlugIns.Visualization3D.Properties;
     using Jalvador.SharedLibrary;

@@ -6,7 +6,6 @@ using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Model.KinematicGroup;
 using Jalvador.PlugIns.Visualization3D.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.UserInterface;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes
 {

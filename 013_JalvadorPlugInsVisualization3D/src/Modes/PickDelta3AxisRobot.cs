@@ -7,9 +7,8 @@ using System.Windows.Input;
 using SharpDX;
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
-using Jalvador.Lib3D.Model.Joint;
+using static Jalvador.Lib3D.Model.Joint;
 using Jalvador.PlugIns.Visualization3D.Properties;
-using Jalvador.PlugIns.Visualization3D.ViewModels;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes

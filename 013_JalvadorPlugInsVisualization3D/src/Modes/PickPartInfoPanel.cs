@@ -4,14 +4,11 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Jalvador.Lib3D;
-using Jalvador.Lib3D.Entities;
 using Jalvador.Lib3D.Render;
-using Jalvador.Lib3D.Selections;
 using Jalvador.PlugIns.Visualization3D.Properties;
-using Jalvador.PlugIns.Visualization3D.Resources;
 using Jalvador.PlugIns.Visualization3D.Themes;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ColorPalette;
+using static Jalvador.SharedLibrary.ColorPalette;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes
 {

@@ -1,8 +1,6 @@
 using System;
 using SharpDX;
-using Jalvador.Base;
 using Jalvador.Lib3D;
-using Jalvador.Lib3D.Curves;
 using Jalvador.Lib3D.Model;
 using Jalvador.Lib3D.Render;
 using Jalvador.MathLib;
@@ -11,8 +9,6 @@ using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.Visualization3D.Themes;
 using System.Windows.Input;
 using DX = SharpDX;
-using Jalvador.Visuals;
-using Jalvador.Lib3D.Math;
 using System.Windows.Media.Media3D;
 using Jalvador.BaseLib;
 using System.Windows;

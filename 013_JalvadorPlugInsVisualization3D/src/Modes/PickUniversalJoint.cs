@@ -8,11 +8,11 @@ using System.Windows.Input;
 using SharpDX;
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
-using Jalvador.Lib3D.Model.Joint;
+using static Jalvador.Lib3D.Model.Joint;
 using Jalvador.Lib3D.Model.KinematicGroup;
 using Jalvador.SharedLibrary;
+using Jalvador.PlugIns.Visualization3D.Properties;
 using static System.Math;
-using static Jalvador.Lib3D.Model.MathHelper;
 using Vector3 = SharpDX.Vector3;
 
 namespace Jalvador.PlugIns.Visualization3D.Modes

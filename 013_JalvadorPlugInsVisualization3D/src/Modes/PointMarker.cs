@@ -1,7 +1,6 @@
 using SharpDX;
 using System;
 using Jalvador.Lib3D;
-using Jalvador.Lib3D.Attributes;
 using Jalvador.Lib3D.Render;
 using Jalvador.SharedLibrary;
 

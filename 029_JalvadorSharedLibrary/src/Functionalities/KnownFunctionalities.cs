@@ -12,6 +12,9 @@ namespace Jalvador.SharedLibrary.Functionalities
 		None = 0x00,
 
 		[EnumLocalization(typeof(Properties.Localizable), "ReadOnly")]
-		ReadOnly = 0x01
+		ReadOnly = 0x01,
+
+		[EnumLocalization(typeof(Properties.Localizable), "DeviceCommunicationEM")]
+		DeviceCommunicationEM = 0x02
 	}
 }

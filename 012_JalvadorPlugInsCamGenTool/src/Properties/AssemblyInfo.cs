@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// the compatibility issues (internal) are tested directly
+[assembly: InternalsVisibleTo("CamGenTool.MPPlugIn.Tests")]

@@ -1,0 +1,42 @@
+using System.Xml.Linq;
+using Jalvador.PlugIns.Visualization3D;
+using Xunit;
+
+namespace Visualization3D.MPPlugIn.Tests
+{
+    public class JointToAxisMapTests
+    {
+        [Fact]
+        public void JointToAxisAssignmentSavedInTheLayoutReadsBack()
+        {
+            var saved = new JointToAxisMap();
+            saved.FromXml(new XElement(JointToAxisMap._keyJointToAxisMap,
+                new XAttribute("Axis", 3), new XAttribute("ParamName", "MPOS"),
+                new XAttribute("Offset", 1.5), new XAttribute("Scale", 0.25), new XAttribute("JointID", "Elbow")));
+
+            var read = new JointToAxisMap();
+            read.FromXml(XElement.Parse(saved.ToXml().ToString()));
+
+            Assert.Equal("Elbow", read.JointID);
+            Assert.Equal(3, read.Axis);
+            Assert.Equal("MPOS", read.ParamName);
+            Assert.Equal(1.5, read.Offset);
+            Assert.Equal(0.25, read.Scale);
+            // the text the view shows for the mapped value
+            Assert.Equal("MPOS AXIS(3)", read.ParamAndAxis);
+        }
+
+        [Fact]
+        public void MissingAttributesGiveAxisZeroDemandPositionAndUnitScale()
+        {
+            var read = new JointToAxisMap();
+            read.FromXml(new XElement(JointToAxisMap._keyJointToAxisMap));
+
+            Assert.Equal(0, read.Axis);
+            Assert.Equal(JointToAxisMap.DefaultParamName, read.ParamName);
+            Assert.Equal(0.0, read.Offset);
+            Assert.Equal(1.0, read.Scale);
+            Assert.Equal(string.Empty, read.JointID);
+        }
+    }
+}
