@@ -191,6 +191,11 @@ namespace Jalvador.SharedLibrary
 
     public interface IRemoteDeviceModule : IBaseModule, IBaseDevice
     {
+        string DisplayName
+        {
+            get;
+        }
+
         IEnumerable<IRemoteDeviceComponent> Components
         {
             get;

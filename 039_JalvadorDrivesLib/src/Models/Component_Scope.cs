@@ -812,7 +812,7 @@ namespace Jalvador.DrivesLib.Models
                                                 new System.Xml.Linq.XAttribute("Cursor2", ch.Cursor2),
                                                 new System.Xml.Linq.XAttribute("AutoPosition", ch.AutoLabelPosition),
                                                 new System.Xml.Linq.XAttribute("LabelX", ch.LabelPosX),
-                                                new System.Xml.Linq.XAttribute("LabelY", ch.LabelPosY)));
+                                                new System.Xml.Linq.XAttribute("LabelY", ch.LabelPosY)), "Channel");
                                 })));
         }
 

@@ -263,6 +263,14 @@ namespace Jalvador.DrivesLib.Models
 		/// Encoder Hardware Model ID
 		/// </summary>
 		ENCODER_HW_INFO = 64,
+		/// <summary>
+		/// Register that takes the start offset of a block read from data memory (the scope buffer)
+		/// </summary>
+		DataMemoryModbusRegisterBase = SCOPE_BUFFER_REQUEST_OFFSET_ADDRESS,
+		/// <summary>
+		/// Register that takes the size of a block read from data memory (the scope buffer)
+		/// </summary>
+		DataMemoryModbusRegisterCount = SCOPE_BUFFER_REQUEST_SIZE_ADDRESS,
 	};
 
 	/// <summary>

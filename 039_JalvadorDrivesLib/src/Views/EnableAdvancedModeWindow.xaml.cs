@@ -6,7 +6,7 @@ namespace Jalvador.DrivesLib.Views
     /// <summary>
     /// Interaction logic for EnableAdvancedModeWindow.xaml
     /// </summary>
-    public partial class EnableAdvancedModeWindow : Themes.TWindow, SharedLibrary.IHelp
+    public partial class EnableAdvancedModeWindow : Jalvador.Themes.TWindow, SharedLibrary.IHelp
     {
         public string HelpKeyword => "MotionPerfect/EtherCAT_Device_Info";
         public EnableAdvancedModeWindow(ViewModels.AdvancedViewModel viewModel) {

@@ -58,7 +58,7 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
                         Thread.Sleep(1);
 
                         // recheck GATEWAY connection
-                        if (_client == null || !_client.IsCommsOK() || (context.Cancel && (context.CancelReasons & CancelReason.UserRequest) == CancelReason.UserRequest))
+                        if (_client == null || !_client.IsCommsOK() || (context.Cancel && (context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced))
                         {
                             throw new OperationCanceledException();
                         }
@@ -124,7 +124,7 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
         
         protected virtual bool UseMultiWriteForAddress(uint address)
         {
-            return _client != null && (_client.Capabilities & Capabilities.WriteMultipleRegisters) == Capabilities.WriteMultipleRegisters;
+            return _client != null && (_client.Capabilities & Capabilities.MultipleWrite) == Capabilities.MultipleWrite;
         }
 
         /// <summary>

@@ -633,7 +633,7 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                             throw new OperationCanceledException();
                         }
 
-                        if (context.Cancel && ((context.CancelReasons & KnownCommandResult.CANCELED_BY_USER) == KnownCommandResult.CANCELED_BY_USER))
+                        if (context.Cancel && ((context.CancelReasons & CancelReasons.Forced) == CancelReasons.Forced))
                         {
                             throw new OperationCanceledException();
                         }

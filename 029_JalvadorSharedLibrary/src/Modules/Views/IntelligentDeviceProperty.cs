@@ -26,8 +26,8 @@ namespace Jalvador.SharedLibrary.Modules.Views
         private int _refCount = 1;
 
         public IntelligentDeviceProperty(string id, string displayName, string groupName,
-                                  string propertyName, Func<object> provideValue, INotifyPropertyChanged source,
-                                  IValueConverter converter)
+                                  string propertyName, Func<object> provideValue, INotifyPropertyChanged source = null,
+                                  IValueConverter converter = null)
         {
             ID = id;
             DisplayName = displayName;

@@ -105,7 +105,7 @@ namespace Jalvador.DrivesLib.Views.FirmwareUpgrade
             catch (Exception exc)
             {
                 // Errors are logged only; the page stays as it was and no message is shown.
-                Logger.LogMessage(SharedLibrary.LogMessageType.Error, exc.Message, exc, LogMessageSystemInfo.Unset);
+                Logger.LogMessage(SharedLibrary.LogMessageType.Error, exc.Message, exc, LogMessageSystemInfo.None);
             }
         }
     }
