@@ -37,7 +37,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
     {
         #region IEC DB connection
 
-        protected class DbSrvClient : MessageWindow
+        internal partial class DbSrvClient : MessageWindow
         {
             private const uint PropExtendsId = 4;
 

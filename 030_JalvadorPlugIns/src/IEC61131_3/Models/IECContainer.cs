@@ -37,7 +37,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// </summary>
         public const string s_keyBookmarks = "Bookmarks";
 
-        internal class DbSrvClient
+        internal partial class DbSrvClient
         {
             ~DbSrvClient()
             {
@@ -115,8 +115,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         List<string> _cachedAvailableTypes = null;
         List<string> _cachedAvailableSimpleTypes = null;
 
-        string _id;
-        bool _isBuilding = false;
 
         private ITypeCompletionList _cachedCompletionList;
         #region SharedLibrary.IDocumentContainer
@@ -943,7 +941,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             InGroups = 0x1,
             Groups = 0x3
         } ;
-        public delegate bool ReplaceFilterDelegate(SharedLibrary.IDocumentItem item);
 
         /// <summary>
         /// Finds all matching occurrences in the project and creates a list of Find Replace results.
