@@ -21,7 +21,7 @@ using Jalvador.PlugIns.AgileDrive.Models.EtherCAT;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.PlugIns.AgileDrive.Views;
 using Jalvador.PlugIns.AgileDrive.Views.Converters;
-using Jalvador.SharedLibrary.CancelableOperation;
+using static Jalvador.SharedLibrary.CancelableOperation;
 using Jalvador.RemoteDeviceLib.Models;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;

@@ -93,7 +93,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                         }
                         catch (Exception ex)
                         {
-                            Logger.LogMessage(LogMessageType.ERROR, ex.Message, ex);
+                            Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
                         }
                     }
                     _cmdSafetyParameter.Execute("1", context);
@@ -270,7 +270,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(LogMessageType.ERROR, ex.Message, ex);
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
                     return string.Empty;
                 }
 
@@ -294,7 +294,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(LogMessageType.ERROR, ex.Message, ex);
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
                 }
             }
         }

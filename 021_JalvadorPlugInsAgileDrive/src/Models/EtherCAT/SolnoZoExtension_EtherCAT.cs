@@ -166,7 +166,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.EtherCAT
                   {
                      object value = null;
 
-                     if (!CO.ExecuteCANOpenRead(controller.CommandQueue, moduleSlot, deviceAddress, address, subAddress, CO.DataType.UNSIGNED8, ref value, oc))
+                     if (!CO.ExecuteCANOpenRead(controller.CommandQueue, moduleSlot, deviceAddress, address, subAddress, CO.DataType.UNSIGNED8, out value, oc))
                         throw new ApplicationException(string.IsNullOrEmpty(oc.ErrorStringOrCancelReason()) ? DrivesLib.Properties.Localizable.StrDriveFailedToExecuteCommand : oc.ErrorStringOrCancelReason());
 
                      return value.ToString();
@@ -176,7 +176,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.EtherCAT
                   {
                      object value = null;
 
-                     if (!CO.ExecuteCANOpenRead(controller.CommandQueue, moduleSlot, deviceAddress, address, subAddress, coeDataType, ref value, oc))
+                     if (!CO.ExecuteCANOpenRead(controller.CommandQueue, moduleSlot, deviceAddress, address, subAddress, coeDataType, out value, oc))
                         throw new ApplicationException(string.IsNullOrEmpty(oc.ErrorStringOrCancelReason()) ? DrivesLib.Properties.Localizable.StrDriveFailedToExecuteCommand : oc.ErrorStringOrCancelReason());
 
                      return value.ToString();

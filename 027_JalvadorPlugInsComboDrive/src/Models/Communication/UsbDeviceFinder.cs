@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Channels;
 using Jalvador.ModbusLib.Models;
 using Jalvador.ModbusLib.Models.Client;
 using Jalvador.ModbusLib.Models.Interfaces;

@@ -3,7 +3,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.EtherCAT
     using System.Collections.Generic;
 
     using BaseLib;
-    using CommunicationsLibrary.CO;
+    using static CommunicationsLibrary.CO;
     using DrivesLib;
     using DrivesLib.Models;
     using DrivesLib.Models.EtherCAT;

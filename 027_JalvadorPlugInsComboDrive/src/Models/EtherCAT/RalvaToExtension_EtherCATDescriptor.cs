@@ -6,7 +6,7 @@ using Jalvador.DrivesLib.Models.EtherCAT;
 using Jalvador.PlugIns.ComboDrive.Properties;
 using Jalvador.PlugIns.ComboDrive.Views.Converters;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 using Jalvador.SharedLibrary;
 using static Jalvador.DrivesLib.Models.DriveLoader;
 

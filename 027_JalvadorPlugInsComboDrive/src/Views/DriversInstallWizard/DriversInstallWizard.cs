@@ -12,7 +12,6 @@ using Jalvador.Themes;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 
-using Jalvador.Windows.Native.HID;
 
 using Jalvador.CommunicationsLibrary;
 

@@ -8,7 +8,6 @@ using Jalvador.SharedLibrary;
 
 using Jalvador.CommunicationsLibrary;
 
-using Jalvador.Windows.Native.HID;
 
 using Jalvador.PlugIns.ComboDrive.Properties;
 
