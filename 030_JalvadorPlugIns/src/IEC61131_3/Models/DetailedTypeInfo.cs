@@ -280,7 +280,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
                         // It is a program, the access flags, public/private/in-out block indeces 
                         uint isProject = 0, publicBlockIdx = 0, privateBlockIdx = 0;
-                        DBSrv.GetProgramDesc(clientID, projectID, fbiType, ref isProject, ref publicBlockIdx, ref privateBlockIdx);
+                        DBSrv.GetProgramDesc(clientID, projectID, fbiType, out isProject, out publicBlockIdx, out privateBlockIdx);
 
                         uint length = 0;
                         length = DBSrv.GetCommentLength(clientID, projectID, fbiType, 2u) + 1;
@@ -372,7 +372,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
                                     // Get the varType, varGroup and varOption (input/output/etc) for the value
                                     string varName = Marshal.PtrToStringUni(DBSrv.GetVarDesc(clientID, projectID, groupID, variables[i], ref varType, ref varGroup, ref varIndex, ref varOption));
-                                    string varTypeStr = Marshal.PtrToStringUni(DBSrv.GetTypeDesc(clientID, projectID, varType, ref qType));
+                                    string varTypeStr = Marshal.PtrToStringUni(DBSrv.GetTypeDesc(clientID, projectID, varType, out qType));
 
                                     if (isLockable)
                                     {
@@ -443,7 +443,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             uint userTypeFlags = 0;
                             using(DBSrv.LockStringValueBuffer())
                             {
-                                DBSrv.GetTypeDesc(clientID, projectID, fbiType, ref userTypeFlags);
+                                DBSrv.GetTypeDesc(clientID, projectID, fbiType, out userTypeFlags);
                             }
 
                             // The bit-field check comes before the structured-type check. A type
@@ -493,7 +493,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                             // two tests, so counts and filled slots stay equal.
                                             if (!string.IsNullOrEmpty(varName))
                                             {
-                                                string varTypeStr = PtrToString.PtrToStringUnicode(DBSrv.GetTypeDesc(clientID, projectID, varType, ref userTypeFlags));
+                                                string varTypeStr = PtrToString.PtrToStringUnicode(DBSrv.GetTypeDesc(clientID, projectID, varType, out userTypeFlags));
                                                 if (!string.IsNullOrEmpty(varTypeStr))
                                                 {
                                                     if (isT)
@@ -561,7 +561,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                         // above.
                                         if (!string.IsNullOrEmpty(varName))
                                         {
-                                            string varTypeStr = PtrToString.PtrToStringUnicode(DBSrv.GetTypeDesc(clientID, projectID, varType, ref userTypeFlags));
+                                            string varTypeStr = PtrToString.PtrToStringUnicode(DBSrv.GetTypeDesc(clientID, projectID, varType, out userTypeFlags));
                                             if (!string.IsNullOrEmpty(varTypeStr))
                                             {
                                                 if (isT)

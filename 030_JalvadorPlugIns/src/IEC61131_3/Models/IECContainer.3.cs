@@ -58,7 +58,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             // buffer. It must be converted to a string while the lock is held, or
                             // another call could overwrite it first.
                             using (var lockedHandle = DBSrv.LockStringValueBuffer()) {
-                                typeNamePtr = DBSrv.GetProgramDesc(DbClient, ProjectID, pous[i], ref type, ref linkMode, ref nKeywords);
+                                typeNamePtr = DBSrv.GetProgramDesc(DbClient, ProjectID, pous[i], out type, out linkMode, out nKeywords);
 
                                 // Only programs that describe a generic type (structure or union) are returned
                                 if (!String.IsNullOrEmpty(DBSrv.GetProperty(DbClient, ProjectID, pous[i], (uint)POUProperty.POUPropGenericType)))
@@ -82,7 +82,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
                     uint flags = 0;
                     for (uint i = 0; i < nbTypes; i++) {
-                        string name = Marshal.PtrToStringUni(DBSrv.GetTypeDesc(DbClient, ProjectID, types[i], ref flags));
+                        string name = Marshal.PtrToStringUni(DBSrv.GetTypeDesc(DbClient, ProjectID, types[i], out flags));
                         // With simpleTypesOnly, only types whose flags have a bit in 0x301 are
                         // kept. Otherwise every type passes this test.
                         if (!simpleTypesOnly || ((flags & 0x301u) != 0)) {
@@ -276,7 +276,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             dummy = dummy2 = dummy3 = dummy4 = 0;
             using (var lockedHandle = DBSrv.LockStringValueBuffer()) {
                 string name = PtrToString.PtrToStringUnicode(
-                    DBSrv.GetProgramDesc(DbClient, ProjectID, id, ref dummy, ref dummy2, ref dummy3));
+                    DBSrv.GetProgramDesc(DbClient, ProjectID, id, out dummy, out dummy2, out dummy3));
 
                 if (!String.IsNullOrEmpty(name)) {
                     string prop = DBSrv.GetProperty(DbClient, ProjectID, id, (uint)POUProperty.POUPropGenericType);
@@ -295,7 +295,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     }
                 } else {
                     name = PtrToString.PtrToStringUnicode(
-                        DBSrv.GetTypeDesc(DbClient, ProjectID, id, ref dummy4));
+                        DBSrv.GetTypeDesc(DbClient, ProjectID, id, out dummy4));
 
                     if (!String.IsNullOrEmpty(name)) {
                         // Find the name in the system

@@ -724,9 +724,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     uint kindFlags = 0;
                     // Both names must be keys of the dictionary, or the lookup throws
                     // KeyNotFoundException.
-                    DBSrv.GetTypeDesc(_dbClient, _projectID, _types[a], ref kindFlags);
+                    DBSrv.GetTypeDesc(_dbClient, _projectID, _types[a], out kindFlags);
                     uint kindFlagsB = 0;
-                    DBSrv.GetTypeDesc(_dbClient, _projectID, _types[b], ref kindFlagsB);
+                    DBSrv.GetTypeDesc(_dbClient, _projectID, _types[b], out kindFlagsB);
 
                     bool isStructA = (kindFlags & 0x301u) != 0;
                     bool isStructB = (kindFlagsB & 0x301u) != 0;

@@ -112,7 +112,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 // until the string is copied.
                 using (DBSrv.LockStringValueBuffer())
                 {
-                    return PtrToString.PtrToStringUnicode(DBSrv.GetProgramDesc(Container.DbClient, Container.ProjectID, ItemID, ref tree, ref flags, ref error));
+                    return PtrToString.PtrToStringUnicode(DBSrv.GetProgramDesc(Container.DbClient, Container.ProjectID, ItemID, out tree, out flags, out error));
                 }
             }
 

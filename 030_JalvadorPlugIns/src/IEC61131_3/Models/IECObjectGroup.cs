@@ -557,7 +557,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models {
         IECObjectType classObj = Container.FindUserType(type);
         if (classObj != null) {
           string typeComment = classObj.Comment;
-          DBSrv.SetComment(Container.DbClient, Container.ProjectID, (uint)COMMENT_IDX.COMMENT_VAR, result, typeComment);
+          DBSrv.SetComment(Container.DbClient, Container.ProjectID, result, (uint)COMMENT_IDX.COMMENT_VAR, typeComment);
         }
         return result;
       }
@@ -724,7 +724,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models {
           } else {
             uint groupLength = 0, groupType = 0, groupUser = 0, groupVarCount = 0, username = 0;
             return DBSrv.GetGroupDesc(Container.DbClient, Container.ProjectID, this.ItemID,
-              ref groupLength, ref groupType, ref groupUser, ref groupVarCount, ref username).PtrToStringUnicode();
+              out groupLength, out groupType, out groupUser, out groupVarCount, out username).PtrToStringUnicode();
           }
         }
       }

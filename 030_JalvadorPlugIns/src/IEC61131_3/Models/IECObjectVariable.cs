@@ -140,7 +140,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     _isSysOutput = (dwFlags & 16u) != 0;
                     // GetTypeDesc overwrites dwFlags, so the direction flags must be read from it
                     // before this call.
-                    _sysType = PtrToString.PtrToStringUnicode(Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, dwTypeId, ref dwFlags));
+                    _sysType = PtrToString.PtrToStringUnicode(Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, dwTypeId, out dwFlags));
                     _sysStringLength = (int)dwStringLen;
                 }
             }
@@ -1327,7 +1327,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     if (iTypeID == 0)
                         return string.Empty;
 
-                    IntPtr ptr = Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, iTypeID, ref dwGroupID);
+                    IntPtr ptr = Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, iTypeID, out dwGroupID);
                     if (ptr == IntPtr.Zero)
                         return string.Empty;
 
@@ -1499,7 +1499,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         return (_cachedStringLength = 0).Value;
                     }
 
-                    IntPtr ptr = Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, iTypeID, ref dwGroupID);
+                    IntPtr ptr = Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.GetTypeDesc(Container.DbClient, Container.ProjectID, iTypeID, out dwGroupID);
                     if (ptr == IntPtr.Zero)
                     {
                         return (_cachedStringLength = 0).Value;
