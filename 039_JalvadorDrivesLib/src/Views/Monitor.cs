@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using Jalvador.BaseLib;
 using Jalvador.DrivesLib.Models;
 using Jalvador.SharedLibrary;
 using System.Xml.Linq;

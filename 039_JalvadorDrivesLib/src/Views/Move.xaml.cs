@@ -272,7 +272,7 @@ namespace Jalvador.DrivesLib.Views
                 {
                     string key = isEAll ? jog.DisplayName : jog.DisplayName + " (" + jog.Module.DisplayName + ")";
                     // Dictionary.Add throws if two jogs give the same key.
-                    groupViews.Add(key, ViewFactory.CreateView(jog));
+                    groupViews.Add(key, ViewFactory.CreateView(jog, null));
                 }
 
                 return groupViews;
@@ -287,7 +287,7 @@ namespace Jalvador.DrivesLib.Views
                 foreach (var pjog in _pJogs)
                 {
                     string key = isEAll ? pjog.DisplayName : pjog.DisplayName + " (" + pjog.Module.DisplayName + ")";
-                    groupViews.Add(key, ViewFactory.CreateView(pjog));
+                    groupViews.Add(key, ViewFactory.CreateView(pjog, null));
                 }
                 return groupViews;
             }

@@ -3,17 +3,15 @@ using System.Windows.Controls;
 using Jalvador.DrivesLib.Models;
 using Jalvador.BaseLib;
 using System.Windows.Threading;
-using Jalvador.ComLib;
-using Jalvador.UI;
 
 namespace Jalvador.DrivesLib.Views
 {
     /// <summary>
     /// Interaction logic for BasicSetup.xaml
     /// </summary>
-    public partial class BasicSetup : UserControl
+    public partial class Setup : UserControl
     {
-        public BasicSetup(Component_Setup model)
+        public Setup(Component_Setup model)
         {
             // Assigned before InitializeComponent so that bindings created while loading the XAML
             // resolve against this view model immediately.

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ParameterEditor;
+using static Jalvador.DrivesLib.Views.ParameterEditor;
 using Jalvador.DrivesLib.Views.Parameters;
 using Jalvador.SharedLibrary;
 

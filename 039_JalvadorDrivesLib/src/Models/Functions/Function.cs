@@ -195,17 +195,19 @@ namespace Jalvador.DrivesLib.Models.Functions
         /// Runs an operation of the function on a background thread; IsBusy is true meanwhile and a
         /// failure other than a cancel is kept in LastError.
         /// </summary>
-        public void BeginOperation(Action<ICommunicationsContext> operation)
+        public IBackgroundOperation BeginOperation(Action<ICommunicationsContext> operation)
         {
             IsBusy = true;
+            var backgroundOperation = new BackgroundOperation();
             var thread = new Thread(() =>
             {
                 try
                 {
-                    operation(new SimpleCommunicationsContext());
+                    operation(backgroundOperation.Context);
                 }
                 catch (Exception ex)
                 {
+                    backgroundOperation.Error = ex;
                     if (!ex.IsCancel())
                     {
                         LastError = ex.Message;
@@ -215,10 +217,42 @@ namespace Jalvador.DrivesLib.Models.Functions
                 finally
                 {
                     IsBusy = false;
+                    backgroundOperation.Done = true;
                 }
             });
             thread.IsBackground = true;
             thread.Start();
+            return backgroundOperation;
+        }
+
+        /// <summary>
+        /// The handle BeginOperation returns: aborting cancels the operation's context.
+        /// </summary>
+        private sealed class BackgroundOperation : NotifyPropertyChangedBase, IBackgroundOperation
+        {
+            private bool _done;
+
+            internal readonly SimpleCommunicationsContext Context = new SimpleCommunicationsContext();
+
+            public bool Done
+            {
+                get { return _done; }
+                internal set
+                {
+                    _done = value;
+                    NotifyPropertyChanged("Done");
+                }
+            }
+
+            public bool Aborted { get; private set; }
+
+            public Exception Error { get; internal set; }
+
+            public void Abort()
+            {
+                Aborted = true;
+                Context.Cancel = true;
+            }
         }
 
         /// <summary>

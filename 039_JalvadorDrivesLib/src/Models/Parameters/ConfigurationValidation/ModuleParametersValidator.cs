@@ -94,6 +94,24 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 			SharedLibrary.XSD.paramDataType_t.B_TIME
 		};
 
+		/// <summary>
+		/// The log has one column per index above, headed in that order.
+		/// </summary>
+		internal ModuleParametersValidator(Module module)
+		{
+			_module = module;
+			logColumns = new[]
+			{
+				new ParametersValidationLogger.LogItemInfo { OrderId = PN_IDX, Header = Localizable.StrParameter },
+				new ParametersValidationLogger.LogItemInfo { OrderId = DEFAULT_CONFIGURATION_VALUE_IDX, Header = Localizable.StrConfigurationDefaultValue },
+				new ParametersValidationLogger.LogItemInfo { OrderId = DEFAULT_DRIVE_VALUE_IDX, Header = Localizable.StrDriveDefaultValue },
+				new ParametersValidationLogger.LogItemInfo { OrderId = MIN_VALUE_IDX, Header = Localizable.StrMinimumValueIsRight },
+				new ParametersValidationLogger.LogItemInfo { OrderId = MAX_VALUE_IDX, Header = Localizable.StrMaximumValueIsRight },
+				new ParametersValidationLogger.LogItemInfo { OrderId = WRITE_VALUE_ERROR_IDX, Header = Localizable.StrErrorWriteValue },
+			};
+			_logger = new ParametersValidationLogger(module, logColumns);
+		}
+
 		internal void SaveValidationResultToFile(string filePathName)
 		{
 			_logger.SaveLogTo(filePathName);

@@ -38,6 +38,22 @@ namespace Jalvador.DrivesLib.Models.Parameters.Export
 
         public Module Module { get; private set; }
 
+        /// <summary>
+        /// The export nodes of the sub-modules.
+        /// </summary>
+        public IEnumerable<ModuleExportModel> Modules
+        {
+            get { return _modules; }
+        }
+
+        /// <summary>
+        /// The parameter groups of this module and of every sub-module below it.
+        /// </summary>
+        public IEnumerable<ParameterGroupModel> GetParameterGroups()
+        {
+            return _parameterGroups.Concat(_modules.SelectMany(module => module.GetParameterGroups()));
+        }
+
         private void LoadParameters()
         {
             var parametersComponent = Module.GetComponent<Component_Parameters>();

@@ -33,7 +33,7 @@ namespace Jalvador.DrivesLib.Models.Parameters.Import
         
         public override void Apply()
         {
-            foreach (var item in Children)
+            foreach (ItemImportBase item in Children)
             {
                 // IsSelected is nullable. A null value counts as not selected, so that child is
                 // skipped just like a cleared one.

@@ -3,6 +3,8 @@ using Jalvador.DrivesLib.Models;
 
 namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
 {
+    using Monitor = Jalvador.DrivesLib.Models.Monitor;
+
     internal static class UIBuilderMonitorHelper
     {
         internal static Monitor GetMonitor(uint id, uint idx, Module module)

@@ -1,5 +1,6 @@
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.Parameters.Export;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Views.Parameters.Export
 {

@@ -105,7 +105,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Export
         /// <param name="e">Routing event</param>
         private void OpenFileLocation_Click(object sender, RoutedEventArgs e)
         {
-            if (Context.ExportType == ExportTypes.ExportAsFile)
+            if (Context.ExportType == ExportTypes.File)
             {
                 // Passing /select to Explorer opens the containing folder with the exported file
                 // highlighted; the quotes keep paths with spaces intact.
@@ -117,7 +117,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Export
                 // Startup-program exports are opened in the text editor on the program named
                 // STARTUP in the project.
                 Program program = MPSingletons.MainWindow.Project.FindItemByName<Program>("STARTUP");
-                MPSingletons.MainWindow.OpenTextEditor(program, true);
+                MPSingletons.MainWindow.OpenProgramEditor(program);
             }
 
             // Opening the location also closes the wizard.

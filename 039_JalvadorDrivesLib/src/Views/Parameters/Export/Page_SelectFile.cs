@@ -151,7 +151,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Export
             // this page with the description box focused.
             if (string.IsNullOrWhiteSpace(Context.ExportDescription))
             {
-                TaskDialogResult checkResult = MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, Wizard, Localizable.StrEmptyDescription,
+                TaskDialogResult checkResult = MPMessageBox.Show(MPMessageBox.Outlook.Warning, Wizard, Localizable.StrEmptyDescription,
                     Localizable.StrEmptyDescriptionDesc, new string[] {
                         Localizable.StrYesIWillEnter,
                         Jalvador.SharedLibrary.Properties.Localizable.StrContinue },

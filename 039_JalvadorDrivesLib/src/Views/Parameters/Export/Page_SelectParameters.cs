@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.Parameters.Export;
 using Jalvador.DrivesLib.Properties;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Views.Parameters.Export
 {
