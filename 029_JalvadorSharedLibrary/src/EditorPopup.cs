@@ -114,7 +114,7 @@ namespace Jalvador.SharedLibrary
         /// Default the new editpopup into a locked/unlocked state
         /// editpopup can still change its state via Locked property
         /// </summary>
-        protected bool SetDefaultLockedState(bool defaultState, bool lockWhenModified)
+        protected bool SetDefaultLockedState(bool defaultState, bool lockWhenModified = true)
         {
             var priorLockWhenModified = _lockWhenModified;
             _lockWhenModified = lockWhenModified;

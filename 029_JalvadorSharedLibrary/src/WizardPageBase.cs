@@ -84,7 +84,7 @@ namespace Jalvador.SharedLibrary {
             get => _extraButtonText;
             set => Set(ref _extraButtonText, value);
         }
-        public bool HasExtraButton {
+        public virtual bool HasExtraButton {
             get => _hasExtraButton;
             set => Set(ref _hasExtraButton, value);
         }

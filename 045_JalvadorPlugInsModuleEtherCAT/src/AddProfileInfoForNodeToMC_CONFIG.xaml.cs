@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

@@ -6,13 +6,13 @@ using System.Linq;
 using System.Runtime.Remoting.Contexts;
 using System.Text;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.CO;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 using Jalvador.CommunicationsLibrary.ETHERCAT.EoE;
 using Jalvador.CommunicationsLibrary.ETHERCAT.SoE;
 using Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
+using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 

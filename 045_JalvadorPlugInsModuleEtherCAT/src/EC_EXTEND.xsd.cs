@@ -8,7 +8,6 @@ using System.Windows;
 
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.Messages;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XmlContentModel;

@@ -9,11 +9,7 @@ using System.Xml.Linq;
 
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.EditorUtils;
-using Jalvador.SharedLibrary.Highlighting;
-using Jalvador.SharedLibrary.Intellisense;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.WPF;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.SharedLibrary.XmlContentModel;
 

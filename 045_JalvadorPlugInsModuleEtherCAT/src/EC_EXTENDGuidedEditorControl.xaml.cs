@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
-using Jalvador.Development.Studio.Common.JalvadorAttributes;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;

@@ -11,7 +11,7 @@ using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

@@ -9,7 +9,6 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.Collections;
 using Jalvador.BaseLib;
 using ICSharpCode.AvalonEdit.Snippets;
 using System.Xml.Linq;

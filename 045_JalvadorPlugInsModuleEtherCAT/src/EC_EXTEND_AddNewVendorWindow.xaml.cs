@@ -4,7 +4,6 @@ using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 using System.ComponentModel;
 
-using StrxKey = Jalvador.PlugIns.ModuleEtherCAT.Properties.Resources;
 using StrKey = Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.SharedLibrary.XmlContentModel;
-using Jalvador.SharedLibrary.XmlContentModel.AvalonEdit.Completion;
 using System.Windows;
 using System.Windows.Documents;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Linq;
-using Jalvador.CommunicationsLibrary.CO;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

@@ -5,22 +5,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.CommunicationsLibrary.STARTUP;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.EC_EXTEND;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.VARIABLES;
 using Jalvador.SharedLibrary.XSD;
 
 using Microsoft.Win32;
-using Jalvador.CommunicationsLibrary.CONTAPP;
-using Jalvador.CommunicationsLibrary.PC;
-using Jalvador.CommunicationsLibrary.Configuration;
 using System.Windows.Media;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
-using Jalvador.SharedLibrary.CAM;
 
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

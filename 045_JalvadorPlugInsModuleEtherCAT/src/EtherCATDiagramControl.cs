@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;

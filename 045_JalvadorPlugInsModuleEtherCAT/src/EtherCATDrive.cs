@@ -4,11 +4,9 @@ using System.Linq;
 
 using Jalvador;
 using Jalvador.SharedLibrary;
-using Jalvador.BaseLibrary;
-using Jalvador.BaseLibrary.Hardware;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

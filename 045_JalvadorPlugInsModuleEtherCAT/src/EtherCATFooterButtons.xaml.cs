@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.SharedLibrary;
-using Jalvador.Themes.MotionPerfect.Support;
-using Jalvador.UIControls;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

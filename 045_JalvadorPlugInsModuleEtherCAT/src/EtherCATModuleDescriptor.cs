@@ -1,5 +1,4 @@
 using Jalvador.SharedLibrary;
-using Jalvador.CommunicationsLibrary.EtherCAT;
 using Jalvador.PlugIns.ModuleEtherCAT;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Data;
 
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

@@ -10,7 +10,7 @@ using EC_EXTENDContentModel = Jalvador.PlugIns.ModuleEtherCAT.ESI.Content.EC_EXT
 using Jalvador.PlugIns.ModuleEtherCAT.NewStack;
 using Jalvador.PlugIns.ModuleEtherCAT.Themes;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.TOKENTABLE;
+using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using EtherCATLib = Jalvador.EtherCATLib;
 using Jalvador.SharedLibrary;
 using static Jalvador.CommunicationsLibrary.WP;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Data;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {

@@ -7,8 +7,8 @@ using System.Xml;
 using System.Xml.Linq;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CO;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

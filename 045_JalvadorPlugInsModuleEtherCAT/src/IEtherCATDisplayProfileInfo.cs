@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Jalvador.BaseLib.Interfaces;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT

@@ -8,6 +8,7 @@ namespace Jalvador.SharedLibrary.Interfaces
     Find,
     Replaced,
     NotValid,
-    CannotReplace
+    CannotReplace,
+    NotFound
   }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
+using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;

@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using Jalvador.BaseLib.Interfaces;
-using Jalvador.EtherCATLib.Constants;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog {

@@ -11,7 +11,7 @@ using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
 using System.Xml.Xsl;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.CommunicationsLibrary.Properties;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;

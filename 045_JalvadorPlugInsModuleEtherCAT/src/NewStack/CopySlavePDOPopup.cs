@@ -61,12 +61,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                     // ToArray takes a snapshot so removing commands does not modify the collection
                     // being enumerated.
                     foreach (var cmd in target.Device.InitCmds.ToArray())
-                        if (cmd.Origin == InitCmdOrigin.UserDefined)
+                        if (cmd.Origin == InitCmdOrigin.User)
                             target.Device.InitCmds.Remove(cmd);
                     // Only user-defined init commands are replaced; commands of any other origin
                     // on the target are kept as they are.
                     foreach (var cmd in _source.Device.InitCmds)
-                        if (cmd.Origin == InitCmdOrigin.UserDefined)
+                        if (cmd.Origin == InitCmdOrigin.User)
                             target.Device.InitCmds.Add(cmd);
 
                     if (target.Device.DCSettings != null && _source.Device.DCSettings != null)

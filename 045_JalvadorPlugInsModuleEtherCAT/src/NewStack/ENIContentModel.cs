@@ -13,7 +13,6 @@ using Jalvador.EtherCATLib;
 using Jalvador.EtherCATLib.ENI;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.EtherCATLib.Models.EniWrapper;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
@@ -493,7 +492,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         /// </summary>
         void OnIterator_Reset(object sender, EventArgs e)
         {
-            Status = FindReplaceResultStatus.Invalid;
+            Status = FindReplaceResultStatus.NotValid;
             MatchToDisplay = null;
             _iterator.ResetEvent -= OnIterator_Reset;
         }
@@ -512,7 +511,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
         public bool Select()
         {
-            if (Status == FindReplaceResultStatus.Invalid)
+            if (Status == FindReplaceResultStatus.NotValid)
                 return false;
 
             bool ret = false;
@@ -564,7 +563,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                 _iterator.Model.SelectedResult = this; // generate NotifyPropertyChanged
             }
             else
-                Status = FindReplaceResultStatus.Invalid;
+                Status = FindReplaceResultStatus.NotValid;
 
             return ret;
         }
@@ -575,7 +574,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
         public void Replace()
         {
-            if (Status == FindReplaceResultStatus.Invalid)
+            if (Status == FindReplaceResultStatus.NotValid)
                 return;
 
             Status = FindReplaceResultStatus.Replaced;

@@ -18,7 +18,6 @@ using Jalvador.EtherCATLib;
 using Jalvador.EtherCATLib.Interfaces;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.EtherCATLib.Models.EniWrapper;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.ESI.Views;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.ToolBox;

@@ -18,9 +18,8 @@ using Jalvador.CustomControlsLib;
 using Jalvador.CustomControlsLib.ViewModels;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
-using EtherCATLib.Models;
+using Jalvador.EtherCATLib.Models;
 using ICSharpCode.SharpZipLib.Zip;
-using XMLAccess;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 {

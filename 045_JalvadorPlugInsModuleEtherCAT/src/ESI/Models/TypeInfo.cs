@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
 {

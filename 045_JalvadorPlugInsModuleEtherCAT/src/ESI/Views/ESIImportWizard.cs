@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using Jalvador.EtherCATLib.Models;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.ESI.Views;
 using Jalvador.PlugIns.ModuleEtherCAT.NewStack;
-using Jalvador.PlugIns.ModuleEtherCAT.NewStack.ENIGuidedEditorControl;
+using static Jalvador.PlugIns.ModuleEtherCAT.NewStack.ENIGuidedEditorControl;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;
 

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
+using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Jalvador.EtherCATLib.Models;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
 using Window = System.Windows.Window;

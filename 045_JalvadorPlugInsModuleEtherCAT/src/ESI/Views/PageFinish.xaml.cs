@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
+using Jalvador.EtherCATLib.Models;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
 {

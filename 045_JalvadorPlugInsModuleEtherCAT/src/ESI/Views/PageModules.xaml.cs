@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
+using Jalvador.EtherCATLib.Models;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views

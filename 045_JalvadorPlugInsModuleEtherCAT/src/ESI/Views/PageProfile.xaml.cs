@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Jalvador.EtherCATLib;
-using Jalvador.EtherCATLib.Cfg;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;

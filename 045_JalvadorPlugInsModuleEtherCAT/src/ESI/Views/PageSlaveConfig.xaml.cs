@@ -7,7 +7,6 @@ using System.Windows.Controls;
 
 using Jalvador.SharedLibrary;
 using Jalvador.EtherCATLib.Models;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Models;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
 {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary.ETHERCAT;
+using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Jalvador.SharedLibrary;

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using Jalvador.CustomControlsLib;
 using Jalvador.CustomControlsLib.ViewModels;
 using Jalvador.SharedLibrary;
-using TopologyTreeViewModel;
 using Jalvador.EtherCATLib.Models.EniWrapper;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack.Editor.Pages
