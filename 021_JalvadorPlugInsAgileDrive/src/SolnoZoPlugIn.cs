@@ -650,7 +650,7 @@ namespace Jalvador.PlugIns.AgileDrive
 			//request
 			var result = function();
 			//result handling.
-			MPMessageBox.Show(MPMessageBox.Outlook.Info, Window.GetWindow(element), result, successMessage);
+			MPMessageBox.Show(MPMessageBox.Outlook.Information, Window.GetWindow(element), result, successMessage);
 		}
 
 		public static void CreateDX5DriveEcatProperties(List<IIntelligentDeviceProperty> properties, Module module, AsyncActionHelper dispatcher, Func<IEnumerable<Drive>> enumSameDevices)

@@ -229,7 +229,7 @@ namespace Jalvador.SharedLibrary {
 		/// <param name="operation">action to execute in separate thread</param>
 		/// <param name="context">used to access extra data, and cancel command on thread</param>
 		/// <param name="delayUIforMS">timeout, before forcing to finish call and give control to caller thread</param>
-		public static TRes ExecuteWithResultInThread<TCancelableOperationContext, TRes>(Func<TCancelableOperationContext, TRes> operation, TCancelableOperationContext context, int delayUIforMS)
+		public static TRes ExecuteWithResultInThread<TCancelableOperationContext, TRes>(Func<TCancelableOperationContext, TRes> operation, TCancelableOperationContext context, int delayUIforMS = -1)
 			where TCancelableOperationContext : ICommunicationsContext {
 			TRes res = default(TRes);
 			ExecuteInThreadCore(() => { res = operation(context); }, context, delayUIforMS);

@@ -9,7 +9,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
 using Jalvador.SharedLibrary;
 using Jalvador.DrivesLib.ViewModels;
-using static Jalvador.PlugIns.AgileDrive.Models.Known;
+using Jalvador.PlugIns.AgileDrive.Models.Known;
 
 
 namespace Jalvador.PlugIns.AgileDrive.Models

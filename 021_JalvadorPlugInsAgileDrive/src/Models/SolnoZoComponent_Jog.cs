@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using System.Threading;
-using ViewModelBase = Jalvador.SharedLibrary.ViewModelBase;
 
 namespace Jalvador.PlugIns.AgileDrive.Models
 {

@@ -7,7 +7,6 @@ using Jalvador.DrivesLib.Models.BasicSetup;
 using Jalvador.DrivesLib.Models.Parameters.Export.Basic;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.DrivesLib.Views.BasicSetup;
-using Jalvador.PlugIns.AgileDrive.Interfaces;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.PlugIns.AgileDrive.Properties;
 using Jalvador.SharedLibrary;

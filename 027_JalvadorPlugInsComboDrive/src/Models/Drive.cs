@@ -4,6 +4,7 @@ using System.Linq;
 using Jalvador.SharedLibrary;
 using System.ComponentModel;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.ComboDrive.Models;

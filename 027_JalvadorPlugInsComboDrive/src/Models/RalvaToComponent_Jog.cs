@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.SharedLibrary;
 using DrivesLocalizable = Jalvador.DrivesLib.Properties.Localizable;
 using Localizable = Jalvador.PlugIns.ComboDrive.Properties.Localizable;

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.PlugIns.ComboDrive.Properties;
 using Jalvador.SharedLibrary;
 

@@ -119,6 +119,8 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             get { return _cachedValue; }
         }
 
+        public string DisplayName => _values.FirstOrDefault()?.DisplayName;
+
         IParameterValueFormatter IInfoField.Formatter
         {
             get { return null; }

@@ -1,4 +1,3 @@
-using Jalvador.BaseLib.Support;
 using Jalvador.DrivesLib.Models.Known;
 
 namespace Jalvador.PlugIns.ComboDrive.Models.Known

@@ -56,7 +56,7 @@ namespace Jalvador.PlugIns.ComboDrive.Views.DriversInstallWizard
 
                 if(driversInstalled == true)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Normal,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Information,
                                           Wizard,
                                           Localizable.StrDriversAlreadInstalled,
                                           Localizable.StrDriversAreAlreadyInstalled_AreYouSureYouWantToRe_installTheDrivers_,

@@ -27,7 +27,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia
         private string _resultValue;
         private int _autoTuneProgress;
 
-        private Models.LoadInertia.CircleCount _circleCount;
+        private CircleCount _circleCount;
 
         #endregion
 
@@ -61,7 +61,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia
             }
         }
 
-        public Models.LoadInertia.CircleCount CircleCount
+        public CircleCount CircleCount
         {
             get { return this._circleCount; }
             set

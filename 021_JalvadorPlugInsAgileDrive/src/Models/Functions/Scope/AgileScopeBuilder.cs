@@ -57,7 +57,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.Scope
 
             FunctionState<ScopeRun> stateTransfer = new Jalvador.DrivesLib.Models.Functions.Scope.State_TransferFile(run);
             // No stop command is sent in download-only mode, since no capture was started.
-            FunctionState<ScopeRun> stateCompleted = new Jalvador.DrivesLib.Models.Functions.Scope.State_Completed(run, includeStopCommand: !_downloadLastCaptureOnly);
+            FunctionState<ScopeRun> stateCompleted = new Jalvador.DrivesLib.Models.Functions.Scope.State_Completed(run, hasCaptured: !_downloadLastCaptureOnly);
 
             if (_downloadLastCaptureOnly == false)
             {

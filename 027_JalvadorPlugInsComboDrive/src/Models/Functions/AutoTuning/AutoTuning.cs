@@ -5,6 +5,7 @@ using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.ComboDrive.Models.Functions.LoadInertia;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.DrivesLib.Models.Functions;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ComboDrive.Views.LoadInertia;

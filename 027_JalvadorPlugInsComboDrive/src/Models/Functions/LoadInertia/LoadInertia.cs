@@ -1,6 +1,7 @@
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.DrivesLib.Models.Functions;
 using Jalvador.PlugIns.ComboDrive.Models.Known;
 using Jalvador.SharedLibrary;
