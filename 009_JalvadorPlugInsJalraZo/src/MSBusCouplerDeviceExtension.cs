@@ -10,7 +10,6 @@ namespace Jalvador.PlugIns.JalraZo
     using DrivesLib.Views.FirmwareUpgrade;
     using Properties;
     using SharedLibrary;
-    using SharedLibrary.WPF;
 
     /// <summary>
     /// Extension for one coupler: it exposes its info properties, reads the modules behind it and
@@ -267,7 +266,7 @@ namespace Jalvador.PlugIns.JalraZo
                             DrivesLib.Properties.Localizable.StrLoadFirmware_,
                             DrivesLib.Properties.Localizable.StrUpdateDeviceFirmware_,
                             null,
-                            (w, fe) =>  Wizard.Run(fe, _advancedModule.CreateFirmwareUpgrade_DSP(), w)
+                            (w, fe) =>  Wizard.Run(fe, _advancedModule.CreateFirmwareUpgrade_DSP(null), w)
                         );
                     }
                     return _editor;

@@ -12,7 +12,6 @@ namespace Jalvador.PlugIns.JalraZo
     using static CommunicationsLibrary.MS_BUS;
     using DrivesLib.Views.FirmwareUpgrade;
     using SharedLibrary;
-    using SharedLibrary.WPF;
     using Properties;
 
     /// <summary>
@@ -57,7 +56,7 @@ namespace Jalvador.PlugIns.JalraZo
             {
                 case ModuleType_e.MSB_8DI:
                 case ModuleType_e.MSB_16DI:
-                    _ioDirection = Direction.INPUT;
+                    _ioDirection = Direction.Input;
                     _ioIsDigital = true;
                     _ioOffset = offsets.DI;
                     _ioSize = 2 * 8;    // Digital Input Word size is 16 bytes
@@ -65,7 +64,7 @@ namespace Jalvador.PlugIns.JalraZo
                     break;
                 case ModuleType_e.MSB_8DO:
                 case ModuleType_e.MSB_16DO:
-                    _ioDirection = Direction.OUTPUT;
+                    _ioDirection = Direction.Output;
                     _ioIsDigital = true;
                     _ioOffset = offsets.DO;
                     _ioSize = 2 * 8;    // Digital Output Word size is 16 bytes
@@ -73,7 +72,7 @@ namespace Jalvador.PlugIns.JalraZo
                     break;
                 case ModuleType_e.MSB_4AI:
                 case ModuleType_e.MSB_4AI_TEMP:
-                    _ioDirection = Direction.INPUT;
+                    _ioDirection = Direction.Input;
                     _ioIsDigital = false;
                     _ioOffset = offsets.AI;
                     _ioSize = 2 * 2;    // Analog Input Word size is 4 bytes - 2 Words
@@ -82,7 +81,7 @@ namespace Jalvador.PlugIns.JalraZo
                 case ModuleType_e.MSB_4AO:
                 case ModuleType_e.MSB_4AO_CURRENT:
                 case ModuleType_e.MSB_4AO_2:
-                    _ioDirection = Direction.OUTPUT;
+                    _ioDirection = Direction.Output;
                     _ioIsDigital = false;
                     _ioOffset = offsets.AO;
                     _ioSize = 2 * 2;    // Analog Output Word size is 4 bytes - 2 Words
@@ -92,7 +91,7 @@ namespace Jalvador.PlugIns.JalraZo
                 // and output offsets by the same amount, so later outputs do not overlap.
                 case ModuleType_e.MSB_8DI8DO:
                 case ModuleType_e.MSB_8DI8DO_SR:
-                    _ioDirection = Direction.INPUT_OUTPUT;
+                    _ioDirection = Direction.Input_Output;
                     _ioIsDigital = true;
                     _ioOffset = offsets.DI;
                     _ioSize = 2 * 4;    // Digital Input/Output Word size is 8 bytes - one from InPuts and one for Outputs
@@ -101,7 +100,7 @@ namespace Jalvador.PlugIns.JalraZo
                     break;
                 case ModuleType_e.MSB_8TI:
                 case ModuleType_e.MSB_8TI_2:
-                    _ioDirection = Direction.INPUT;
+                    _ioDirection = Direction.Input;
                     _ioIsDigital = true;
                     _ioOffset = offsets.DI;
                     _ioSize = 2 * 4;    // Digital Input/Output Word size is 8 bytes - one from InPuts and one for Outputs
@@ -109,7 +108,7 @@ namespace Jalvador.PlugIns.JalraZo
                     break;
                 case ModuleType_e.MSB_8TO:
                 case ModuleType_e.MSB_8TO_2:
-                    _ioDirection = Direction.OUTPUT;
+                    _ioDirection = Direction.Output;
                     _ioIsDigital = true;
                     _ioOffset = offsets.DO;
                     _ioSize = 2 * 4;    // Digital Input/Output Word size is 8 bytes - one from InPuts and one for Outputs

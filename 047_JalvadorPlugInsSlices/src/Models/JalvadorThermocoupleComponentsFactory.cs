@@ -6,6 +6,7 @@ using System.Resources;
 using System.Xaml;
 
 using Jalvador.DrivesLib.Models;
+using Module = Jalvador.DrivesLib.Models.Module;
 using Jalvador.DrivesLib.Models.BasicSetup;
 using Jalvador.DrivesLib.Models.Parameters.Export.Basic;
 using Jalvador.DrivesLib.Views.BasicSetup;

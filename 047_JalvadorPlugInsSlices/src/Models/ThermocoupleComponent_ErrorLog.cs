@@ -100,13 +100,13 @@ namespace Jalvador.PlugIns.Slices.Models
 
             try
             {
-                if ((mask & AlarmMask.Current) == AlarmMask.Current)
+                if ((mask & AlarmMask.Active) == AlarmMask.Active)
                 {
                     ReadCurrentAlarms(context);
                 }
                 // The current alarms are read before the log, because the log read takes its
                 // per-group entry counts from the current alarms' values.
-                if ((mask & AlarmMask.Error) == AlarmMask.Error)
+                if ((mask & AlarmMask.History) == AlarmMask.History)
                 {
                     ReadAlarmLog(context);
                 }

@@ -7,12 +7,9 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.Parameters.Export;
 using Jalvador.DrivesLib.Models.Parameters.Export.Basic;
-using Jalvador.DrivesLib.Models.Parameters.Export.Quick;
-using Jalvador.DrivesLib.Models.Parameters.Setup;
 using Jalvador.DrivesLib.Views.BasicSetup;
 using Jalvador.PlugIns.Slices.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Diagnostics;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.PlugIns.Slices.Views {

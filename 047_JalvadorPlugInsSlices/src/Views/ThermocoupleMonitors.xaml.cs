@@ -1,7 +1,6 @@
 using System;
 using Jalvador.DrivesLib.Models;
 
-using Jalvador.SharedLibrary.Diagnostics;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.Slices.Views {

@@ -1,6 +1,5 @@
 using System.Windows;
 
-using Jalvador.DrivesLib.Controllers;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Views;
 using Jalvador.SharedLibrary.Modules.Views;
