@@ -14,7 +14,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
         /// passed to the base class.
         /// </summary>
         public JalvadorDX1DriveComponent_DriveState(Module module, ModuleState state, int pollMonitorTimeoutMS)
-            : base(module, null, new InfoField(module, RalvaToMonitorConstants.iDrvState, null, null, 0), pollMonitorTimeoutMS)
+            : base(module, null, new InfoField(module, RalvaToMonitorConstants.iDrvState, null, null, 0), pollMonitorTimeoutMS, module.AsyncHelper)
         {
             _state = state;
         }

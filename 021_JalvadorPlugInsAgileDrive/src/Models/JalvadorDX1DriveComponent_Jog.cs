@@ -139,7 +139,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 // accepted jog mode.
                 if (UpdateAndGetIsJogOn(context))
                 {
-                    _state = JogState.Stopped;
+                    _state = JogState.Stop;
                 }
             }
             catch (Exception ex)
@@ -211,7 +211,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 // otherwise the drive could move at the previous direction.
                 _parameterEditor.WriteParameters(new Parameter[] { jogSpeedParameter }, context, true, true);
 
-                _state = stopBackward ? JogState.Stopped : JogState.Backward;
+                _state = stopBackward ? JogState.Stop : JogState.Backward;
                 _startStopParameter.Value.DisplayValue = stopBackward ? "0" : "1";
 
                 Module.DataLink.WriteObjectValue(_controlParameter, context);
@@ -255,7 +255,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
                 _parameterEditor.WriteParameters(new Parameter[] { jogSpeedParameter }, context, true, true);
 
-                _state = stopForward ? JogState.Stopped : JogState.Forward;
+                _state = stopForward ? JogState.Stop : JogState.Forward;
                 _startStopParameter.Value.DisplayValue = stopForward ? "0" : "1";
 
                 Module.DataLink.WriteObjectValue(_controlParameter, context);

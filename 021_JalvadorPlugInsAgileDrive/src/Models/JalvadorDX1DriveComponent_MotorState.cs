@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
         }
 
         public JalvadorDX1DriveComponent_MotorState(Module module, ModuleState state, int pollMonitorTimeoutMS)
-            : base(module, CreateStateObjects(module), null, pollMonitorTimeoutMS)
+            : base(module, CreateStateObjects(module), null, pollMonitorTimeoutMS, module.AsyncHelper)
         {
             _state = state;
         }

@@ -33,7 +33,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
 
       public SolnoZoComponent_DriveState( Module module, ModuleState state, int pollMonitorTimeoutMS )
-         : base( module, CreatePSUState( module ), new InfoField( module, RalvaToMonitorConstants.Stop ), pollMonitorTimeoutMS )
+         : base( module, CreatePSUState( module ), new InfoField( module, RalvaToMonitorConstants.Stop ), pollMonitorTimeoutMS, module.AsyncHelper )
       {
          _state = state;
       }

@@ -64,7 +64,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
 
       public SolnoZoComponent_MotorState( Module module, ModuleState state, uint ds402State, int pollMonitorTimeoutMS )
-         : base( module, CreateStateObjects( module, ds402State ), null, pollMonitorTimeoutMS )
+         : base( module, CreateStateObjects( module, ds402State ), null, pollMonitorTimeoutMS, module.AsyncHelper )
       {
          _state = state;
          _ds402Id = ds402State;

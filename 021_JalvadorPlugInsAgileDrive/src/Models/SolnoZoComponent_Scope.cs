@@ -149,7 +149,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
             0,
             1000,
             "0",
-            Component_Scope.TriggerMode.Rising,
+            Component_Scope.TriggerMode.RisingEdge,
             TOTAL_NUMBER_OF_SAMPLES,
             Component_Scope.ScopeCapability.EnableButton | Component_Scope.ScopeCapability.TransferCapturedData,
             false,
@@ -159,7 +159,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
       private static IEnumerable<Component_Scope.TriggerMode> CreateAgileTriggerModes()
       {
-         return new Component_Scope.TriggerMode[] { Component_Scope.TriggerMode.Rising, Component_Scope.TriggerMode.Falling };
+         return new Component_Scope.TriggerMode[] { Component_Scope.TriggerMode.RisingEdge, Component_Scope.TriggerMode.FallingEdge };
       }
 
 
@@ -302,7 +302,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
             Pn_TriggerValue.Value.DisplayValue = Configuration.TriggerThreshold.ToString( );
             // Rising is written as 0 and Falling as 1.
-            Pn_TriggerDirection.Value.DisplayValue = (Configuration.TriggerMode == Component_Scope.TriggerMode.Rising ? "0" : "1");
+            Pn_TriggerDirection.Value.DisplayValue = (Configuration.TriggerMode == Component_Scope.TriggerMode.RisingEdge ? "0" : "1");
             Pn_TriggerPre.Value.DisplayValue = Configuration.PreTriggerCount.ToString( );
             Pn_TriggerChannel.Value.DisplayValue = ( triggerChannel + 1 ).ToString( ); // [0..7] to [1..8]
 

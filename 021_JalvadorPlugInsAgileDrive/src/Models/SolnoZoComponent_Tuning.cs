@@ -90,7 +90,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
             var state = x.State;
             // Any other value state gives "UnknownMode", which falls through to the general help
             // page.
-            TuningMode = state == ValueState.Valid || state == ValueState.NotUpToDate
+            TuningMode = state == ValueState.Valid || state == ValueState.Modified
                          ? x.DisplayValue
                          : "UnknownMode";  // anything
          }
@@ -125,7 +125,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
          _parameterEditor.ReadParameters( new Parameter[] { _tuningModeParameter }, true );
          var x = _tuningModeParameter.Children.First( ).Value;  // Children of _tuningModeParameter should be parsed by the parameter editor dynamically.
          var state = x.State;
-         return state == ValueState.Valid || state == ValueState.NotUpToDate
+         return state == ValueState.Valid || state == ValueState.Modified
                 ? x.DisplayValue
                 : "UnknownMode";  // anything
       }

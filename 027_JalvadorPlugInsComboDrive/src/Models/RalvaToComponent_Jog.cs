@@ -29,7 +29,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         private Command _cmdJogBackward;
         private Component_Parameters _parameterEditor;
         private double _firmwareVersion;
-        private JogState _state = JogState.Stopped;
+        private JogState _state = JogState.Stop;
         private bool _isReadOnly;
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 // returns to Stopped and the safety operation switched on in EnableJog is switched
                 // off again.
                 if (FirmwareVersion <= FirmwareSupportJogUpdate)
-                    _state = JogState.Stopped;
+                    _state = JogState.Stop;
                 _cableBreakProtection?.TurnOnOffSafetyOperation(false, context);
             }
         }
@@ -254,11 +254,11 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                         CancelableOperation.Progress.LogMessage(DrivesLocalizable.StrReadingParameters_);
 
                         //Get the current value of the jog related parameters from the module.
-                        if (parameterJogSpeed.Value.State != ValueState.Updated)
+                        if (parameterJogSpeed.Value.State != ValueState.Sync)
                             Module.DataLink.ReadObjectValue(parameterJogSpeed, oc);
-                        if (parameterSoftStartAcc.Value.State != ValueState.Updated)
+                        if (parameterSoftStartAcc.Value.State != ValueState.Sync)
                             Module.DataLink.ReadObjectValue(parameterSoftStartAcc, oc);
-                        if (parameterSoftStartDec.Value.State != ValueState.Updated)
+                        if (parameterSoftStartDec.Value.State != ValueState.Sync)
                             Module.DataLink.ReadObjectValue(parameterSoftStartDec, oc);
                     }, new SimpleCommunicationsContext(), 500);
 
@@ -298,7 +298,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                         IsJogOn = _cmdStartJog.ExecuteGet(context) == "1";
                         // Newer firmware reports only on or off, so an active jog is recorded as
                         // Forward.
-                        _state = IsJogOn ? JogState.Forward : JogState.Stopped;
+                        _state = IsJogOn ? JogState.Forward : JogState.Stop;
                     }
                     catch
                     {
@@ -306,7 +306,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                     }
                 }
                 else
-                    IsJogOn = _state != JogState.Stopped;
+                    IsJogOn = _state != JogState.Stop;
             }
             // Without a medium, the last known value is returned unchanged.
             return IsJogOn;

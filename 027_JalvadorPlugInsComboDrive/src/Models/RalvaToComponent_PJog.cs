@@ -296,7 +296,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
 
                             // Only values not already marked as read from the drive are written
                             // back.
-                            if (parameter.Value.State != ValueState.ReadFromDrive)
+                            if (parameter.Value.State != ValueState.Sync)
                             {
                                 _module.DataLink.WriteObjectValue(parameter, oc);
                             }
@@ -344,7 +344,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                         // reading from the drive.
                         if (Module.DataLink.IsMediumAvailable)
                         {
-                            if (p.Value.State != ValueState.ReadFromDrive)
+                            if (p.Value.State != ValueState.Sync)
                             {
                                 Module.DataLink.ReadObjectValue(p, oc);
                             }

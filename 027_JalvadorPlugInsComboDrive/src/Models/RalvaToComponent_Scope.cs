@@ -299,17 +299,17 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             // memory block from here.
             _scopeBufferAddress = uint.Parse(parameters["index"]);
 
-            _enable = new Command(module, RalvaToFunctionConstants.Scope_EnableFunctionNumber);
-            _setTriggerMode = new Command(module, RalvaToFunctionConstants.Scope_SetTriggerModeFunctionNumber);
-            _setTriggerThreshold = new Command(module, RalvaToFunctionConstants.Scope_SetTriggerThresholdNumber);
-            _setTriggerThresholdType = new Command(module, RalvaToFunctionConstants.Scope_SetTriggerThresholdTypeNumber);
-            _setSampleTime = new Command(module, RalvaToFunctionConstants.Scope_SetSampleTimeNumber);
+            _enable = new Command(module, RalvaToFunctionConstants.SCOPE_ENABLE);
+            _setTriggerMode = new Command(module, RalvaToFunctionConstants.SCOPE_TRIGGER_MODE);
+            _setTriggerThreshold = new Command(module, RalvaToFunctionConstants.SCOPE_TRIGGER_THRESHOLD);
+            _setTriggerThresholdType = new Command(module, RalvaToFunctionConstants.SCOPE_TRIGGER_THRESHOLD_VALUE_TYPE);
+            _setSampleTime = new Command(module, RalvaToFunctionConstants.SCOPE_SAMPLE_TIME);
             _channelMappings = new Command[NUM_COMBO_PHYSICAL_CHANNELS];
             for (uint i = 0; i < NUM_COMBO_PHYSICAL_CHANNELS; ++i)
             {
                 // Mapping commands use consecutive function numbers starting at the base number,
                 // one per physical channel.
-                _channelMappings[i] =  new Command(module, (RalvaToFunctionConstants)((uint)RalvaToFunctionConstants.Scope_SetChannelMappingBaseFunctionNumber + i));
+                _channelMappings[i] =  new Command(module, (RalvaToFunctionConstants)((uint)RalvaToFunctionConstants.SCOPE_CHANNEL_FIRST + i));
             }
         }
 
@@ -318,7 +318,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             uint numChannels = 0;
             // Probes up to 16 mapping function numbers. Each top-level descriptor found adds one
             // channel, so the channel count follows what the module declares.
-            for (uint numCh = (uint)RalvaToFunctionConstants.Scope_SetChannelMappingBaseFunctionNumber; numCh <= (uint)RalvaToFunctionConstants.Scope_SetChannelMappingBaseFunctionNumber + 0xF; numCh++)
+            for (uint numCh = (uint)RalvaToFunctionConstants.SCOPE_CHANNEL_FIRST; numCh <= (uint)RalvaToFunctionConstants.SCOPE_CHANNEL_FIRST + 0xF; numCh++)
             {
                 if (module.ModuleData.FunctionDescriptors.FirstOrDefault(f => f.number == numCh && f.isSubParameter == false) != null)
                     numChannels++;
@@ -392,9 +392,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                     return ((uint)ComboTriggerModes.Change).ToString();
                 case TriggerMode.Error:
                     return ((uint)ComboTriggerModes.Error).ToString();
-                case TriggerMode.GreaterThan:
+                case TriggerMode.GreaterThanThreshold:
                     return ((uint)ComboTriggerModes.GreaterThan).ToString();
-                case TriggerMode.LesserThan:
+                case TriggerMode.LesserThanThreshold:
                     return ((uint)ComboTriggerModes.LesserThan).ToString();
                 case TriggerMode.NoTrigger:
                 default:

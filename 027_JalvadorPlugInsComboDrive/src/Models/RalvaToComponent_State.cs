@@ -90,7 +90,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
 
         #region Constructor and destructor
         public RalvaToComponent_State(Drive drive, ModuleState state, int pollMonitorTimeoutMS)
-            : base(drive, new IInfoField[] { new InfoField(drive, RalvaToMonitorConstants.DriveState) }, LoadNeedRestart(drive), pollMonitorTimeoutMS)
+            : base(drive, new IInfoField[] { new InfoField(drive, RalvaToMonitorConstants.DRIVE_STATE) }, LoadNeedRestart(drive), pollMonitorTimeoutMS, drive.AsyncHelper)
         {
             _state = state;
         }
@@ -105,7 +105,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         {
             try
             {
-                return new InfoField(drive, RalvaToMonitorConstants.ControlLoopCheckOfRequiredRestart);
+                return new InfoField(drive, RalvaToMonitorConstants.DRIVE_NEED_RESTART_STATE);
             }
             catch (Exception)
             {
@@ -116,7 +116,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         protected override void UpdateDriveStateCore(IEnumerable<IInfoField> driveStates)
         {
             //drive state
-            IInfoField driveState = driveStates.FirstOrDefault(s => s.Id == (uint)RalvaToMonitorConstants.DriveState);
+            IInfoField driveState = driveStates.FirstOrDefault(s => s.Id == (uint)RalvaToMonitorConstants.DRIVE_STATE);
             if (driveState != null)
             {
                 // Throws if the formatted value is not a plain unsigned 16-bit number, so the

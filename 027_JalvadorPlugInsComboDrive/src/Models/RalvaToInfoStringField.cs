@@ -54,7 +54,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
 
                 // make an extra check. MP does not check. So if someone creates bad device file
                 // all of the values will be skipped and no projecte will be produced.
-                var errorV = values.FirstOrDefault(v => v.Value.State != ValueState.Ok);
+                var errorV = values.FirstOrDefault(v => v.Value.State != ValueState.OK);
                 if (errorV != null)
                     throw new ApplicationException(string.Format(Localizable.StrFailedToReadAtLeastOneCharacter_0_, errorV.LastError));
             }

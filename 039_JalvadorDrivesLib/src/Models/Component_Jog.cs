@@ -23,7 +23,9 @@ namespace Jalvador.DrivesLib.Models
             StopForward,
             Backward,
             StopBackward,
-            Stop
+            Stop,
+            Idel,
+            Disabled
         }
 
         protected Component_CableBreakProtection _cableBreakProtection;

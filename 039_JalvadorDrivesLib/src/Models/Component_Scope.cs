@@ -44,6 +44,9 @@ namespace Jalvador.DrivesLib.Models
             CanSetPreTrigger = 2,
             HasTriggerChannel = 4,
             CanChangeTriggerChannel = 8,
+            EnableButton = 0x10,
+            TransferCapturedData = 0x20,
+            LimitedBufferSize = 0x40,
             All = 0xFF
         }
 

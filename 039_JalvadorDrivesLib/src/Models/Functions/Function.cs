@@ -96,6 +96,20 @@ namespace Jalvador.DrivesLib.Models.Functions
             }
         }
 
+        /// <summary>
+        /// Logs the error and keeps its message in LastError (HasError).
+        /// </summary>
+        public void PushError(Exception error)
+        {
+            Logger.LogMessage(LogMessageType.Error, error.Message, error);
+            LastError = error.Message;
+        }
+
+        public void ClearErrors()
+        {
+            LastError = null;
+        }
+
         public string StatusDescription
         {
             get { return _currentState != null ? _currentState.Description : null; }

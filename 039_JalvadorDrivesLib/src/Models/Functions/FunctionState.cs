@@ -141,7 +141,15 @@ namespace Jalvador.DrivesLib.Models.Functions
         public void Finish()
         {
             _isFinished = true;
+            OnFinish();
             NotifyPropertyChanged("CanMoveNext");
+        }
+
+        /// <summary>
+        /// Called when the function finishes in this state (the Finish button).
+        /// </summary>
+        public virtual void OnFinish()
+        {
         }
 
         public void Restart()

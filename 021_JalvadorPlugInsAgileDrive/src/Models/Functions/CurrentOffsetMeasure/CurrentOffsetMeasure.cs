@@ -1,9 +1,6 @@
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
-using Jalvador.DrivesLib.Models.Functions.Helpers;
-using Jalvador.DrivesLib.Models.Protocols;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
-using Jalvador.PlugIns.AgileDrive.Models.Protocols;
 using Jalvador.SharedLibrary;
 using System.Threading;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase;

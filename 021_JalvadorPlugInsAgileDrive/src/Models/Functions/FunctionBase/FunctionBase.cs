@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.Functions;
-using Jalvador.DrivesLib.Models.Protocols;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.AgileDrive.Properties;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
-using Jalvador.PlugIns.AgileDrive.Models.Protocols;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase
@@ -153,7 +151,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase
             var editor = module.GetComponent<Component_Parameters>();
             if (editor != null)
             {
-                parameterEditor = editor.CreateSubSetEditor(parameters, true, openAccordians: false);
+                parameterEditor = editor.CreateSubSetEditor(parameters, true, addGroups: false);
             }
         }
     }

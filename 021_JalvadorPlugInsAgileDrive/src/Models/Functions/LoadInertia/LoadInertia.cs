@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase;
 using Jalvador.PlugIns.AgileDrive.Properties;

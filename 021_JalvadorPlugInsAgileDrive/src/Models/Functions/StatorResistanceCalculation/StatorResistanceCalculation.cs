@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
-using Jalvador.DrivesLib.Models.Extensions;
 using Jalvador.DrivesLib.Models.Functions;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase;
 using Jalvador.PlugIns.AgileDrive.Models.Known;

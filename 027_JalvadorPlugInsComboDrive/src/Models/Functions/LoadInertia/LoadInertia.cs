@@ -83,11 +83,11 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.LoadInertia
             #region Create Commands and Fields
 
             // create commands
-            _cmdInertiaTuning = new Command(Module, RalvaToFunctionConstants._2022_Inertia_Detection);
+            _cmdInertiaTuning = new Command(Module, RalvaToFunctionConstants.INERTIA_CMD_REG_ADDR);
 
             // create info fields
-            _infoInertiaValue = new InfoField(Module, RalvaToInfoConstants.Moment_of_Inertia_Ratio);
-            _infoInertiaState = new InfoField(Module, RalvaToInfoConstants.Inertia_Detection_State);
+            _infoInertiaValue = new InfoField(Module, RalvaToInfoConstants.INERTIA_VAL_REG_ADDR);
+            _infoInertiaState = new InfoField(Module, RalvaToInfoConstants.INERTIA_STATE_REG_ADDR);
             _infoInertiaState.PropertyChanged += OnInertiaStateChanged;
 
             // create poller
