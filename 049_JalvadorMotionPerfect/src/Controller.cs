@@ -333,6 +333,53 @@ namespace Jalvador.MotionPerfect
         }
         #endregion
 
+        /// <summary>
+        /// The name of the project stored on the controller (kept like ROBOT_PROJECT_NAME, in the
+        /// PROJECT_NAME system variable). Reads on each access; failures are logged, not thrown,
+        /// and read as an empty string.
+        /// </summary>
+        public string ProjectName
+        {
+            get
+            {
+                try
+                {
+                    return CancelableOperation.ExecuteWithResultInThread<SimpleCommunicationsContext, string>((oc) =>
+                    {
+                        SystemVariable.Info_t info = new SystemVariable.Info_t("PROJECT_NAME");
+                        if (!SystemVariable.ExecuteGet(this.CommandQueue, info, null, oc))
+                        {
+                            throw oc.CancelReasons.IsForced() ? (Exception)new CancelableOperationException() :
+                                              (Exception)new ApplicationException(oc.Error.ErrorString);
+                        }
+                        return info.value;
+                    }, new SimpleCommunicationsContext(), _defaultUIDelay);
+                }
+                catch (Exception e)
+                {
+                    Logger.LogMessage(LogMessageType.Error, e.Message, e, LogMessageSystemInfo.None);
+                }
+                return string.Empty;
+            }
+            set
+            {
+                try
+                {
+                    CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) =>
+                    {
+                        SystemVariable.Info_t info = new SystemVariable.Info_t("PROJECT_NAME");
+                        info.value = String.Format("\"{0}\"", (value ?? string.Empty).Replace("\"", string.Empty));
+                        SystemVariable.ExecuteSet(this.CommandQueue, info, oc);
+                    }, new SimpleCommunicationsContext(), _defaultUIDelay);
+                }
+                catch (Exception e)
+                {
+                    Logger.LogMessage(LogMessageType.Error, e.Message, e, LogMessageSystemInfo.None);
+                }
+                NotifyPropertyChanged("ProjectName");
+            }
+        }
+
         #region Robot Support
 
         public IProjectManager URPManager

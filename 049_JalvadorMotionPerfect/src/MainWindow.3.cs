@@ -39,8 +39,7 @@ namespace Jalvador.MotionPerfect
     /// <seealso cref="Jalvador.SharedLibrary.IMainWindow" />
     /// <seealso cref="Jalvador.SharedLibrary.IComponentHost" />
     /// <seealso cref="System.Windows.Markup.IComponentConnector" />
-    /// <seealso cref="System.Windows.Markup.IStyleConnector" />
-    public partial class MainWindow : Jalvador.Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, System.Windows.Markup.IComponentConnector, Jalvador.SharedLibrary.IMainWindow, Jalvador.SharedLibrary.IComponentHost, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : Jalvador.Themes.TWindow, System.ComponentModel.INotifyPropertyChanged, AvalonDock.Layout.ILayoutUpdateStrategy, System.Windows.Markup.IComponentConnector, Jalvador.SharedLibrary.IMainWindow, Jalvador.SharedLibrary.IComponentHost
     {
         static MainWindow _instance;
         /// <summary>

@@ -56,7 +56,6 @@ namespace Jalvador.MotionPerfect
         private bool _userCheckingForUpdates;
         private bool _updateNotificationIsDisplayed;
         private bool _updatesWindowOpen;
-        private static MainWindow _instance;
 
         private XmlLayoutSerializer _serializer;
         internal bool _allow4KHiResSupport;
@@ -65,6 +64,29 @@ namespace Jalvador.MotionPerfect
         /// when a window closes.
         /// </summary>
         private static Dictionary<ITool, LayoutAnchorable> _toolsMap = new Dictionary<ITool, LayoutAnchorable>();
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// The documents open in the docking manager.
+        /// </summary>
+        public IEnumerable<IDocumentContainer> OpenDocuments => DocumentContainers;
+
+        /// <summary>
+        /// Reloads the project from the controller after an operation failed part way.
+        /// </summary>
+        public void ResyncProject(Exception reason = null)
+        {
+            if (reason != null)
+                Logger.LogMessage(LogMessageType.Warning, reason.Message, reason);
+            if (Project != null && Project.IsProject && Controller != null)
+                ProjectSynchronize(Project, ProjectCreateMethod.SyncExisting);
+        }
 
         public static DependencyProperty SkipSizeChangedProperty = DependencyProperty.RegisterAttached(
             "SkipSizeChanged", typeof(bool), typeof(MainWindow), new FrameworkPropertyMetadata(BoxedBool._false));
@@ -153,6 +175,7 @@ namespace Jalvador.MotionPerfect
             Logger.LogMessageEvent += AppendTextToOutput;
 
             Settings.Default.PropertyChanged += OnSettingsPropertyChanged;
+            ProjectBackupSettings.Default.PropertyChanged += OnSettingsPropertyChanged;
 
             InitializeComponent();
 

@@ -242,7 +242,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="e">Event arguments</param>
         private void OnSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(Properties.Settings.Default.MaxProjectBackupCount))
+            if (e.PropertyName == nameof(Properties.ProjectBackupSettings.Default.MaxProjectBackupCount))
             {
                 // The max backup count setting has been modified, impose the new limit immediately
                 if (Project != null && Project.IsProject)

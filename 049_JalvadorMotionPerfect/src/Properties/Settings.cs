@@ -84,6 +84,149 @@ namespace Jalvador.MotionPerfect.Properties {
             }
         }
         
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool CheckForPackageUpdates {
+            get {
+                return ((bool)(this["CheckForPackageUpdates"]));
+            }
+            set {
+                this["CheckForPackageUpdates"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ControllerLockEnabled {
+            get {
+                return ((bool)(this["ControllerLockEnabled"]));
+            }
+            set {
+                this["ControllerLockEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool DisplayControllerTypeChangeWarning {
+            get {
+                return ((bool)(this["DisplayControllerTypeChangeWarning"]));
+            }
+            set {
+                this["DisplayControllerTypeChangeWarning"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool DisplayProjectCheckStatusWindow {
+            get {
+                return ((bool)(this["DisplayProjectCheckStatusWindow"]));
+            }
+            set {
+                this["DisplayProjectCheckStatusWindow"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool DoNotShowRightHandWindowSettingWarning {
+            get {
+                return ((bool)(this["DoNotShowRightHandWindowSettingWarning"]));
+            }
+            set {
+                this["DoNotShowRightHandWindowSettingWarning"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("2")]
+        public int MaxDriveToolWindows {
+            get {
+                return ((int)(this["MaxDriveToolWindows"]));
+            }
+            set {
+                this["MaxDriveToolWindows"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool OpenOutputDuringReset {
+            get {
+                return ((bool)(this["OpenOutputDuringReset"]));
+            }
+            set {
+                this["OpenOutputDuringReset"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool SetProjectNameOnController {
+            get {
+                return ((bool)(this["SetProjectNameOnController"]));
+            }
+            set {
+                this["SetProjectNameOnController"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ShowCompileResults {
+            get {
+                return ((bool)(this["ShowCompileResults"]));
+            }
+            set {
+                this["ShowCompileResults"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ShowTestFirmwareWarning {
+            get {
+                return ((bool)(this["ShowTestFirmwareWarning"]));
+            }
+            set {
+                this["ShowTestFirmwareWarning"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ShowWarningForProgramNames {
+            get {
+                return ((bool)(this["ShowWarningForProgramNames"]));
+            }
+            set {
+                this["ShowWarningForProgramNames"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("LastUsed")]
+        public global::Jalvador.MotionPerfect.StartupMode StartupMode {
+            get {
+                return ((global::Jalvador.MotionPerfect.StartupMode)(this["StartupMode"]));
+            }
+            set {
+                this["StartupMode"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SyncModeDisabled {
+            get {
+                return ((bool)(this["SyncModeDisabled"]));
+            }
+            set {
+                this["SyncModeDisabled"] = value;
+            }
+        }
+        
         /// <summary>
         /// Hands the skin setting to the skin service, so the themes loaded from now on use it.
         /// </summary>
