@@ -1,22 +1,22 @@
 using System;
 
 using Jalvador.SharedLibrary;
-using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.CommunicationsLibrary;
 
 namespace Jalvador.MotionPerfect
 {
     /// <summary>
-    /// An item of a type the controller supports, in the controller's own memory: its sizes from
-    /// the directory (a compiled size of 0 means not compiled), the last compile error, and the
-    /// run, step and line commands of a runnable item.
+    /// An item of a type the controller supports, in the controller's own memory: besides what
+    /// every item there has (code size, remove and rename), its compiled size from the directory
+    /// (0 means not compiled), the last compile error, and the run, step and line commands of a
+    /// runnable item.
     /// </summary>
-    public class ProgramRemoteState : RemoteStateBase, IRunnableItem
+    public class ProgramRemoteState : RemoteStateInternal, IRunnableItem
     {
         #region Construction
 
         public ProgramRemoteState(Controller controller, string name, IProjectItemDescriptor descriptor)
-            : base(controller, name, descriptor, ProgramStorage_t.internalStorage)
+            : base(controller, name, descriptor)
         {
         }
 
@@ -24,22 +24,8 @@ namespace Jalvador.MotionPerfect
 
         #region State
 
-        private int _codeSize;
         private int _compiledSize;
         private ProgramError _compileError;
-
-        public int CodeSize
-        {
-            get { return _codeSize; }
-            set
-            {
-                if (_codeSize != value)
-                {
-                    _codeSize = value;
-                    NotifyPropertyChanged("CodeSize");
-                }
-            }
-        }
 
         public int CompiledSize
         {
@@ -113,48 +99,6 @@ namespace Jalvador.MotionPerfect
         public void StartFromLine(string programName, int line)
         {
             Controller.ProgramStartAtLine(this, programName, line);
-        }
-
-        #endregion
-
-        #region Remove and rename on the controller
-
-        /// <summary>
-        /// Removes the program from the controller with NEW; a cancel or a failed command throws.
-        /// </summary>
-        public override void Remove()
-        {
-            CancelableOperation.ExecuteInThread(delegate(SimpleCommunicationsContext oc)
-            {
-                CancelableOperation.Progress.LogMessage(string.Format(StringTable.MsgRemovingProgramX, DisplayName));
-
-                using (Controller.CreateFileTransferHelper(Type.IsHMIType()))
-                {
-                    if (oc.Cancel || !NEW.Execute(Controller.CommandQueue, ItemName, oc))
-                        throw new ApplicationException(string.Format(StringTable.StrFailedToRemoveItem_0_, DisplayName));
-                }
-            },
-            new SimpleCommunicationsContext(),
-            100);
-        }
-
-        /// <summary>
-        /// Renames the program on the controller with RENAME; a cancel or a failed command throws.
-        /// </summary>
-        public override void Rename(string newName)
-        {
-            CancelableOperation.ExecuteInThread(delegate(SimpleCommunicationsContext oc)
-            {
-                CancelableOperation.Progress.LogMessage(string.Format(StringTable.MsgRenamingProgramXtoY, DisplayName, newName));
-
-                using (Controller.CreateFileTransferHelper(Type.IsHMIType()))
-                {
-                    if (oc.Cancel || !RENAME.Execute(Controller.CommandQueue, ItemName, newName, oc))
-                        throw new ApplicationException(string.Format(StringTable.StrFailedToRenameItem_0_To_1_, DisplayName, newName));
-                }
-            },
-            new SimpleCommunicationsContext(),
-            0);
         }
 
         #endregion
