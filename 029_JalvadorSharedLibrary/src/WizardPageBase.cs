@@ -52,15 +52,15 @@ namespace Jalvador.SharedLibrary {
             get => _pageName;
             set => Set(ref _pageName, value);
         }
-        public string Title {
+        public virtual string Title {
             get => _title;
             set => Set(ref _title, value);
         }
-        public string Description {
+        public virtual string Description {
             get => _description;
             set => Set(ref _description, value);
         }
-        public string PromptText {
+        public virtual string PromptText {
             get => _promptText;
             set => Set(ref _promptText, value);
         }

@@ -10,7 +10,7 @@ namespace Jalvador.MotionPerfect
     /// <summary>
     /// Holds tool factories and raises events as they are added or removed.
     /// </summary>
-    class FactoryRegistryBase<T> : IFactoryRegistry<T>
+    class FactoryRegistryBase<T> : IFactoryRegistry<T>, IEnumerable<T>
         where T : IToolFactory
     {
         private List<T> _factories = new List<T>();

@@ -25,7 +25,7 @@ using Jalvador.Themes;
 
 namespace Jalvador.MotionPerfect
 {
-	public partial class FeatureConfigurationWindow : TWindow, INotifyPropertyChanged, IHelp, IComponentConnector, IStyleConnector
+	public partial class FeatureConfigurationWindow : TWindow, INotifyPropertyChanged, IHelp, IComponentConnector
 	{
 		private class FeatureMemo
 		{
