@@ -112,6 +112,11 @@ namespace Jalvador.SharedLibrary
 		eAnyBUSModule91			= 91, 
 		eAnyBUSModule92			= 92, 
 		eAnyBUSModule93			= 93, 
+		/// <summary>
+		/// The comms type EtherCAT drive descriptors register under: their drives hang on the
+		/// EtherCAT comms board.
+		/// </summary>
+		DriveDevice = eEtherCATComms,
 	}
 
 }

@@ -4,12 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Resources;
 using Jalvador.SharedLibrary;
-using g = Jalvador.SharedLibrary.IGeneratedControllerHandle;
 using d = Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary.XSD;
 using System.Windows;
-using Jalvador.DrivesLib.Models.EtherCAT.Architecture;
-using Jalvador.SharedLibrary.Com;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using d = Jalvador.CommunicationsLibrary;
-using g = Jalvador.SharedLibrary.IGeneratedControllerHandle;
 using System.Windows;
-using Jalvador.SharedLibrary.Com;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT

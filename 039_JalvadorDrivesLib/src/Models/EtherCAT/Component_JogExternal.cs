@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ExceptionEx;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
 {
@@ -428,8 +427,8 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			if (e.PropertyName == nameof(IModuleState.IsConnected)
 				|| e.PropertyName == nameof(IModuleState.IsSON)
 				|| e.PropertyName == nameof(IModuleState.AlarmState)
-				|| e.PropertyName == nameof(IModuleState.AxisStatus)
-				|| e.PropertyName == nameof(IModuleState.DriveStatus))
+				|| e.PropertyName == nameof(IAxis.AxisStatus)
+				|| e.PropertyName == nameof(IAxis.DriveStatus))
 			{
 				// Bursts of property changes are folded into a single queued update; the flag is
 				// cleared when that update begins, so changes arriving later queue another one.

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.ControllerMotionLib;
 using Jalvador.DrivesLib.Properties;
-using Jalvador.DrivesProfilesLib;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT

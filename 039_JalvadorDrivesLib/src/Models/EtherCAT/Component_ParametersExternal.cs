@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvador.DrivesLib.Models.EtherCAT.Architecture;
 using Jalvador.SharedLibrary;
 using d = Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.Com;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
 {

@@ -82,7 +82,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             int index = _axisIndex.GetAxisFor(_module).Axis.Index;
             string val = string.Empty;
 
-            if (!AxisManipulate.ExecuteGet(_controller.CommandQueue, "FWD_START", index, ref val, oc))
+            if (!AxisManipulate.ExecuteGet(_controller.CommandQueue, "FWD_START", index, out val, oc))
             {
                 CheckErrorAndThrow(oc);
             }
@@ -113,7 +113,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             int index = _axisIndex.GetAxisFor(_module).Axis.Index;
             string val = string.Empty;
 
-            if (!AxisManipulate.ExecuteGet(_controller.CommandQueue, "REV_START", index, ref val, oc))
+            if (!AxisManipulate.ExecuteGet(_controller.CommandQueue, "REV_START", index, out val, oc))
             {
                 CheckErrorAndThrow(oc);
             }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.BaseLib;
-using Jalvador.SharedLibrary.Com;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
 {
@@ -205,7 +204,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         {
             int axisNum = _axisIndex.GetAxisFor(_module).Axis.Index;
             string present = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "MTYPE", axisNum, ref present, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "MTYPE", axisNum, out present, oc))
             {
                 CheckErrorAndThrow(oc);
             }

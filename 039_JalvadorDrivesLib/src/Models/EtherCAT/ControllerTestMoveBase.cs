@@ -5,10 +5,8 @@ using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
 using d = Jalvador.CommunicationsLibrary;
 using m = Jalvador.MathLib;
-using static Jalvador.DrivesLib.Models.EtherCAT.Component_Encoder;
-using g = Jalvador.SharedLibrary.IGeneratedControllerHandle;
+using static Jalvador.DrivesLib.Models.Component_Encoder;
 using System.Windows;
-using Jalvador.SharedLibrary.Com;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE.TokenNormal_t;
 
@@ -42,7 +40,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         {
             int axisNum = _axisIndex.GetAxisFor(_module).Axis.Index;
             string errorMask = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "ERRORMASK", axisNum, ref errorMask, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "ERRORMASK", axisNum, out errorMask, oc))
             {
                 CheckErrorAndThrow(oc);
             }
@@ -57,7 +55,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         {
             int axisNum = _axisIndex.GetAxisFor(_module).Axis.Index;
             string present = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "AXIS_ENABLE", axisNum, ref present, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "AXIS_ENABLE", axisNum, out present, oc))
             {
                 CheckErrorAndThrow(oc);
             }
@@ -68,7 +66,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             }
 
             present = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "SERVO", axisNum, ref present, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "SERVO", axisNum, out present, oc))
             {
                 CheckErrorAndThrow(oc);
             }
@@ -79,7 +77,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             }
 
             present = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "AXIS_ENABLE_OVERRIDE", axisNum, ref present, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "AXIS_ENABLE_OVERRIDE", axisNum, out present, oc))
             {
                 CheckErrorAndThrow(oc);
             }
@@ -175,7 +173,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             countsPerRev = decimal.Parse(_encoderCountsPerRev.ReadValue(oc));
 
             string unitsStr = string.Empty;
-            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "UNITS", _axisIndex.GetAxisFor(_module).Axis.Index, ref unitsStr, oc))
+            if (!d.AxisManipulate.ExecuteGet(_controller.CommandQueue, "UNITS", _axisIndex.GetAxisFor(_module).Axis.Index, out unitsStr, oc))
             {
                 CheckErrorAndThrow(oc);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DrivesLib.Controls;
 using Jalvador.DrivesLib.Views;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
@@ -797,7 +796,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             {
                 rawValue = string.Empty;
                 string tmp = string.Empty;
-                if (SystemVariable.ExecuteGet(_controller.CommandQueue, NodeCtrlWord(_slot, _position), ref tmp, context))
+                if (SystemVariable.ExecuteGet(_controller.CommandQueue, NodeCtrlWord(_slot, _position), out tmp, context))
                 {
                     int itmp = int.Parse(tmp);
                     rawValue = tmp;

@@ -94,7 +94,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                 }
 
                 if (bsParameter.Presentation.Presentation ==
-                    UISetupParameterPresentation.PresentationType.GraphicSetting)
+                    UISetupParameterPresentation.PresentationType.Graphic)
                 {
                     // A header string for the whole graphic setting replaces the per-graphic
                     // texts; the graphics are localized one by one only when no header is found.

@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DrivesLib.Configuration;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
@@ -298,7 +297,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                 // Besides the listed parameters, the read also covers parameters referenced by
                 // value conditions and by presentation function arguments, so dependent UI has the
                 // values it needs.
-                objectsIds.AddRange(GetObjectIdsForConditionTypes(new[] { UISetupCondition.ConditionType.ParameterValue }));
+                objectsIds.AddRange(GetObjectIdsForConditionTypes(new[] { UISetupCondition.ConditionType.ParameterValues }));
                 objectsIds.AddRange(GetObjectsIdsForFunctionsCalls(new[] { UISetupParameterBase.ParameterType.Parameter }));
                 var parametersComponent = _model.Module.GetComponent<Component_Parameters>();
                 if (parametersComponent != null)
@@ -322,10 +321,10 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                         }, new SimpleCommunicationsContext());
                     }
                 }
-                var encoderIds = _model.Configuration.Parameters.Where(p => p.Type == UISetupParameterBase.ParameterType.Encoder)
+                var encoderIds = _model.Configuration.Parameters.Where(p => p.Type == UISetupParameterBase.ParameterType.InfoEncoder)
                     .Select(p => p.Id).ToList();
-                encoderIds.AddRange(GetObjectIdsForConditionTypes(new[] { UISetupCondition.ConditionType.Encoder }).Distinct());
-                encoderIds.AddRange(GetObjectsIdsForFunctionsCalls(new[] { UISetupParameterBase.ParameterType.Encoder }));
+                encoderIds.AddRange(GetObjectIdsForConditionTypes(new[] { UISetupCondition.ConditionType.InfoEncoderValue }).Distinct());
+                encoderIds.AddRange(GetObjectsIdsForFunctionsCalls(new[] { UISetupParameterBase.ParameterType.InfoEncoder }));
                 var encoderComponent = _model.Module.GetComponent<Component_Encoder>();
                 if (encoderComponent != null && encoderIds.Any())
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.DrivesLib.Models;
+using Jalvador.SharedLibrary.UIBuilder;
 using Jalvador.SharedLibrary.UIBuilder.Configuration;
 using Jalvador.SharedLibrary.UIBuilder.View.UIBuilders;
 using Parameter = Jalvador.DrivesLib.Models.Parameter;
@@ -90,7 +91,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                 case UISetupParameterBase.ParameterType.Parameter:
                     ValidateParameter(item);
                     break;
-                case UISetupParameterBase.ParameterType.EncoderInfo:
+                case UISetupParameterBase.ParameterType.InfoEncoder:
                     ValidateEncoderInfo(item);
                     break;
                 case UISetupParameterBase.ParameterType.Monitor:
@@ -163,11 +164,11 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             {
                 foreach (UISetupCondition condition in conditions)
                 {
-                    // Only Item conditions can be resolved against the drive; any other condition
+                    // Only parameter-value conditions can be resolved against the drive; any other condition
                     // type rejects the whole configuration.
                     switch (condition.TypeOfCondition)
                     {
-                        case UISetupCondition.ConditionType.Item:
+                        case UISetupCondition.ConditionType.ParameterValues:
                             if (GetItem(condition) == null)
                             {
                                 throw new UIBuilderValidationException(condition,

@@ -4,6 +4,9 @@ using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Views.BasicSetup
 {
+    using Encoder = Jalvador.DrivesLib.Models.Encoder;
+    using Monitor = Jalvador.DrivesLib.Models.Monitor;
+
     internal static class UIBuilderEncoderHelper
     {
         internal static Encoder GetEncoderInfo(uint id, uint idx, Module module)

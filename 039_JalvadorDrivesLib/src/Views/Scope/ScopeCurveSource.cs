@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using Jalvador.ProfilesLib.Logic;
-using Jalvador.ProfilesLib.Series;
-using Jalvador.ProfilesLib.Views.Primitives;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.ProfilesLib.Views;
 using static Jalvador.DrivesLib.Models.Component_Scope;

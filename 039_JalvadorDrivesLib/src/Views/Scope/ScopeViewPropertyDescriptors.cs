@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Jalvador.SharedLibrary;
-using Jalvador.ProfilesLib.Series;
 using Jalvador.ProfilesLib.Views;
 using Jalvador.BaseLib;
 using Jalvador.DrivesLib.Properties;

@@ -1,7 +1,6 @@
 using Jalvador.ProfilesLib.Views;
 using System.Windows;
 using System.Windows.Input;
-using Jalvador.SharedLibrary.Contracts.View;
 using Jalvador.DrivesLib.Properties;
 using System.Windows.Media;
 using Jalvador.BaseLib;

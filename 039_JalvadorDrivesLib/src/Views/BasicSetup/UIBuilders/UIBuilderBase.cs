@@ -8,7 +8,6 @@ using System.Windows.Media;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.BasicSetup;
 using Jalvador.DrivesLib.Properties;
-using Jalvador.DrivesLib.Models.Extensions;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders

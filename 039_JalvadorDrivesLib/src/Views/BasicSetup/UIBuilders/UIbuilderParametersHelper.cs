@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.BasicSetup;
-using Jalvador.DrivesLib.Presenters.BasicSetup;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 
