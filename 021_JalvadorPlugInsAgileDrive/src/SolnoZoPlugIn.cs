@@ -20,7 +20,6 @@ using Jalvador.PlugIns.AgileDrive.Models;
 using Jalvador.PlugIns.AgileDrive.Models.EtherCAT;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.PlugIns.AgileDrive.Views;
-using Jalvador.PlugIns.AgileDrive.Views.Converters;
 using static Jalvador.SharedLibrary.CancelableOperation;
 using Jalvador.RemoteDeviceLib.Models;
 using Jalvador.SharedLibrary;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using Pelrorix.TaskDialog;
 
 using Jalvador.BaseLib;
 using Jalvador.DrivesLib.Models;
@@ -10,11 +9,7 @@ using Jalvador.DrivesLib.Views;
 using Jalvador.EtherCATLib;
 using Jalvador.PlugIns.Slices.Models.EtherCAT;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.Commands;
-using Jalvador.SharedLibrary.Diagnostics;
-using Jalvador.SharedLibrary.Documents;
-using Jalvador.SharedLibrary.Modules.Configuration;
-using Jalvador.SharedLibrary.Modules.Menus;
+using static Jalvador.SharedLibrary.Commands;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.SharedLibrary.XSD;
 

@@ -15,7 +15,6 @@ using Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia;
 using Jalvador.PlugIns.AgileDrive.Models.Tuning;
 using Jalvador.PlugIns.AgileDrive.Views.LoadInertia;
 using Jalvador.SharedLibrary;
-using Jalvador.Systems;
 using TaskDialogCommandButton = Pelrorix.Windows.Controls.TaskDialogCommandButton;
 
 namespace Jalvador.PlugIns.AgileDrive.Views

@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.Slices.Views {
 
             IController controller = MPSingletons.MainWindow.Controller;
             MaxVR = controller.StaticData.Memory.MaxVRs;
-            CanExportToStartupProgram = controller.ConnectionState == ConnectionState.Connected;
+            CanExportToStartupProgram = controller.IsConnected;
             // Subscribes to the long-lived controller; the Unloaded handler removes this
             // subscription so the controller does not keep the page alive.
             controller.PropertyChanged += Controller_PropertyChanged;
@@ -51,7 +51,7 @@ namespace Jalvador.PlugIns.Slices.Views {
             if (e.PropertyName == "ConnectionState") {
                 // The sender is checked by type rather than assumed, so an unexpected sender
                 // simply disables export.
-                CanExportToStartupProgram = sender is IController controller && controller.ConnectionState == ConnectionState.Connected;
+                CanExportToStartupProgram = sender is IController controller && controller.IsConnected;
             }
         }
 
@@ -105,7 +105,7 @@ namespace Jalvador.PlugIns.Slices.Views {
                 }, new SimpleCommunicationsContext(), 500);
             } catch (Exception ex) {
                 Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
-                MPMessageBox.Show(MPMessageBox.Outlook.Icon_Information_Blue, this, Localizable.StrSaveToStartupProgram, Localizable.StrErrorSaveBasicSetupToSTARTUP, true);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, this, Localizable.StrSaveToStartupProgram, Localizable.StrErrorSaveBasicSetupToSTARTUP, true);
             }
         }
 

@@ -12,7 +12,6 @@ using Jalvador.Themes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvador.SharedLibrary.CommandQueue;
 
 namespace Jalvador.PlugIns.AgileDrive.Models.EtherCAT
 {

@@ -7,7 +7,6 @@ using Jalvador.PlugIns.AgileDrive.Properties;
 using Jalvador.PlugIns.AgileDrive.Views;
 using Jalvador.SharedLibrary;
 using System.Collections.Generic;
-using Jalvador.DrivesLib.Models.Enums;
 using Jalvador.DrivesLib.Models.Parameters.Export.Basic;
 using Jalvador.DrivesLib.Views.BasicSetup;
 using System.Resources;

@@ -1,14 +1,10 @@
 using Pelrorix.Windows.Controls;
-using Pelrorix.Windows.Controls.Wizard;
 using Jalvador.BaseLib;
 using Jalvador.DrivesLib.Models.EtherCAT;
-using Jalvador.DrivesLib.Models.FetchObject;
 using Jalvador.DrivesLib.Models.Functions;
-using Jalvador.DrivesLib.Models.Wizard;
 using Jalvador.PlugIns.AgileDrive.Models.Functions;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.CurrentOffsetMeasure;
 using Jalvador.PlugIns.AgileDrive.Views;
-using Jalvador.Systems.Errors;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.StatorResistanceCalculation;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.Phasing;

@@ -4,7 +4,7 @@ using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Views;
 
 using Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning;
-using Jalvador.PlugIns.ComboDrive.Models.Component;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ComboDrive.Views.AutoTuning
 {

@@ -12,7 +12,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
     /// </summary>
     public class BasicSetupConfigurationLocalizer : ConfigurationLocalizer<BasicSetupConfiguration>
     {
-        public BasicSetupConfigurationLocalizer(ResourceManager[] resourceManagers) : base(resourceManagers)
+        public BasicSetupConfigurationLocalizer(params ResourceManager[] resourceManagers) : base(resourceManagers)
         {
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Jalvador.DrivesLib.Models;
-using Jalvador.DrivesLib.ViewModels.SimpleIO;
 using Jalvador.PlugIns.Slices.Views;
 using Jalvador.PlugIns.Slices.Properties;
 using Jalvador.SharedLibrary;

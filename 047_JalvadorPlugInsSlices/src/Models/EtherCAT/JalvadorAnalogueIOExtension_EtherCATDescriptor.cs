@@ -5,15 +5,13 @@ using System.Resources;
 using System.Windows;
 
 using Jalvador.CommunicationsLibrary;
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 using Jalvador.DrivesLib;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.BasicSetup;
 using Jalvador.DrivesLib.Models.EtherCAT;
-using Jalvador.DrivesLib.Models.Export;
 using Jalvador.DrivesLib.Models.Parameters;
 using Jalvador.DrivesLib.Models.Parameters.Export.Basic;
-using Jalvador.DrivesLib.ViewModels.SimpleIO;
 using Jalvador.PlugIns.Slices.Models;
 using Jalvador.PlugIns.Slices.Properties;
 using Jalvador.PlugIns.Slices.Views;

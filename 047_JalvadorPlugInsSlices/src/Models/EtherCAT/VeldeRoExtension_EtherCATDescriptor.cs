@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Data;
 
-using Jalvador.CommunicationsLibrary.CO;
+using static Jalvador.CommunicationsLibrary.CO;
 using Jalvador.DrivesLib;
 using Jalvador.DrivesLib.Models;
 using Jalvador.PlugIns.Slices.Properties;
