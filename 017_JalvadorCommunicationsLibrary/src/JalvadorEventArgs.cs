@@ -48,6 +48,11 @@ namespace Jalvador.CommunicationsLibrary
             /// </summary>
             allEvents = 0xffffffff,
 
+            /// <summary>
+            /// No event: no bits set, so it matches no type (channels that have no monitor event).
+            /// </summary>
+            Invalid = 0,
+
             // progress names the connection helpers use
             COMM_START = progressCreate,
             COMM_END = progressDestroy,
@@ -57,6 +62,13 @@ namespace Jalvador.CommunicationsLibrary
             /// The mask bits of the four events above (no index byte), to subscribe to them at once.
             /// </summary>
             COMM_PROGRESS = 4 | 32 | 64 | 128,
+
+            // names the main window subscribes with (mask bits, as COMM_PROGRESS)
+            JALVADOR_EVENT_COMMUNICATIONS_FAILURE = 1 | 2, // a dual port write or read failed
+            JALVADOR_EVENT_ERROR_RECEIVED = message,
+            JALVADOR_EVENT_BUFFER_OVERRUN = bufferOverrun,
+            JALVADOR_EVENT_RECONNECT_START = reconnectionStart,
+            JALVADOR_EVENT_RECONNECT_STOP = reconnectionStop,
         }
 
         public JalvadorEventArgs(JalvadorEventType_t eventType)

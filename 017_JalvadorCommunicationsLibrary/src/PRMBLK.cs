@@ -685,7 +685,10 @@ namespace Jalvador.CommunicationsLibrary
             VR,
             TABLE,
             Locals,
-            IO
+            IO,
+            // upper-case names some callers use
+            AXIS = Axis,
+            SYSTEM = System
         }
 
     }

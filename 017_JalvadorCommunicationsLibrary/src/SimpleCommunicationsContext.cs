@@ -52,6 +52,12 @@ namespace Jalvador.CommunicationsLibrary
 
         public int PollTimeoutMilliSeconds { get; set; }
 
+        /// <summary>
+        /// How the caller treats a failed command of this context: a sequence of commands shows
+        /// only the last failure and ignores those before it.
+        /// </summary>
+        public HandlePolicy ErrorHandlingPolicy { get; set; }
+
         public SimpleCommunicationsContext()
         {
             Error = new ErrorContext();

@@ -240,7 +240,7 @@ namespace Jalvador.SharedLibrary {
 		/// </summary>
 		/// <param name="operation">action to execute</param>
 		/// <param name="delayUIforMS">timeout, before forcing to finish call and give control to caller thread</param>
-		public static void ExecuteInUIContext(Action<ICommunicationsContext> operation, int delayUIforMS) {
+		public static void ExecuteInUIContext(Action<ICommunicationsContext> operation, int delayUIforMS = -1) {
 			ExecuteInUIContextCore(oc => operation(oc), delayUIforMS);
 		}
 		/// <summary>
@@ -248,7 +248,7 @@ namespace Jalvador.SharedLibrary {
 		/// </summary>
 		/// <param name="operation">action to execute</param>
 		/// <param name="delayUIforMS">timeout, before forcing to finish call and give control to caller thread</param>
-		public static TRes ExecuteWithResultInUIContext<TRes>(Func<ICommunicationsContext, TRes> operation, int delayUIforMS) {
+		public static TRes ExecuteWithResultInUIContext<TRes>(Func<ICommunicationsContext, TRes> operation, int delayUIforMS = -1) {
 			TRes res = default(TRes);
 			ExecuteInUIContextCore(oc => { res = operation(oc); }, delayUIforMS);
 			return res;

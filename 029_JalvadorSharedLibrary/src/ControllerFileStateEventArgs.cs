@@ -13,7 +13,10 @@ namespace Jalvador.SharedLibrary
             Changed,
             Download,
             Run,
-            Delete
+            Delete,
+            Unknown,
+            Opened,
+            Closed
         }
 
         public ControllerFileStateEventArgs(string fileName, State fileState)
@@ -22,6 +25,16 @@ namespace Jalvador.SharedLibrary
             FileState = fileState;
         }
 
+        /// <summary>
+        /// A state the controller reports on channel 9 for a file in one of its storages.
+        /// </summary>
+        public ControllerFileStateEventArgs(string fileName, Jalvador.CommunicationsLibrary.ProgramStorage_t storage, State fileState)
+            : this(fileName, fileState)
+        {
+            Storage = storage;
+        }
+
+        public Jalvador.CommunicationsLibrary.ProgramStorage_t Storage { get; private set; }
         public string FileName { get; private set; }
         public State FileState { get; private set; }
     }

@@ -546,7 +546,7 @@ namespace Jalvador.SharedLibrary
         /// it is set to -1.</param>
         /// <param name="rs">Remote state object to match against</param>
         /// <returns>First match for a process number or remote project item, otherwise null.</returns>
-        IRunningProcess FindProcessOrDefault(ref int pid, IProjectItemRemoteState rs);
+        IRunningProcess FindProcessOrDefault(ref int pid, IProjectItemRemoteState rs = null);
 
         /// <summary>
         /// Find a process with a particular process number
@@ -567,7 +567,7 @@ namespace Jalvador.SharedLibrary
         /// block so it also ends on exceptions. updateFiles and storageMask choose what is
         /// refreshed afterwards.
         /// </summary>
-        IDisposable BeginTransfer(string fileName, bool updateFiles, StorageMask storageMask);
+        IDisposable BeginTransfer(string fileName = null, bool updateFiles = true, StorageMask storageMask = StorageMask.all);
 
         /// <summary>
         /// Creates RAII lock for modification of remote project data.

@@ -36,6 +36,14 @@ namespace Jalvador.SharedLibrary
         /// rather than thrown.
         /// </summary>
         bool RemoveSection(string sectionName);
+        /// <summary>
+        /// The variables the section declares ("DIM a, b AS TYPE" lines), names by type.
+        /// </summary>
+        Dictionary<string, HashSet<string>> GetVariables(string sectionName);
+        /// <summary>
+        /// Replaces the section with one "DIM names AS type" line per type.
+        /// </summary>
+        void SetVariables(Dictionary<string, HashSet<string>> variables, string sectionName);
         void SaveChanges();
     }
 }

@@ -120,6 +120,14 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// The name the trees show for the gateway.
+        /// </summary>
+        string DisplayName
+        {
+            get;
+        }
+
+        /// <summary>
         /// With open set to false the gateway is configured but not opened.
         /// </summary>
         void Open(string configuration, bool open, ICommunicationsContext oc);
@@ -189,7 +197,7 @@ namespace Jalvador.SharedLibrary
         void UnregisterPageHost(IDevicePageHostControl host);
     }
 
-    public interface IRemoteDeviceModule : IBaseModule, IBaseDevice
+    public interface IRemoteDeviceModule : IBaseModule, IBaseDevice, INameAndIconInfoProvider
     {
         string DisplayName
         {

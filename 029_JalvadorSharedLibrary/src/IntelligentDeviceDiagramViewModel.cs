@@ -12,5 +12,10 @@ namespace Jalvador.SharedLibrary
             : base(diagramViewModel, device, () => new IntelligentDeviceView())
         {
         }
+
+        /// <summary>
+        /// The help topic of the device.
+        /// </summary>
+        public string HelpKeyword => (Module as IHelp)?.HelpKeyword;
     }
 }

@@ -196,6 +196,37 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
 		}
 
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, TaskDialogButton button) {
+			return Show(outlook, parent, header, content, button, TaskDialogResult.None);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
+			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
+			return Show(outlook, parent, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// With showDontShowAgain the dialog has a "don't show this message again" box; once ticked,
+		/// the same header and content are not shown again in this session (OK is returned).
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, bool showDontShowAgain, bool closeOnDisconnect = true) {
+			if (!showDontShowAgain)
+				return Show(outlook, parent, header, content, closeOnDisconnect);
+			string key = header + "\n" + content;
+			if (s_dontShowAgain.Contains(key))
+				return TaskDialogResult.OK;
+			var dontShowAgain = new System.Windows.Controls.CheckBox() { Content = Properties.Localizable.MsgDontShowThisMessageAgain };
+			TaskDialogResult result = Show(outlook, parent, header, content, null, dontShowAgain, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+			if (dontShowAgain.IsChecked == true)
+				s_dontShowAgain.Add(key);
+			return result;
+		}
+
+		static readonly System.Collections.Generic.HashSet<string> s_dontShowAgain = new System.Collections.Generic.HashSet<string>();
+
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, string[] userButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
 			return Show(outlook, parent, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using Jalvador.Themes;
 
@@ -29,6 +30,14 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// As above, with the general error title.
+        /// </summary>
+        public static bool RunTryCatchBlock(this IMainWindow mainWindow, Action action, Func<Exception, bool> isSilent)
+        {
+            return RunTryCatchBlock(mainWindow, action, Properties.Localizable.StrError, isSilent, true);
+        }
+
+        /// <summary>
         /// Opens the item in its default editor and, when asked, brings that editor to front.
         /// </summary>
         public static IDocumentControl OpenDefaultEditor(this IMainWindow mainWindow, IItemBase item, bool activate = true)
@@ -50,6 +59,20 @@ namespace Jalvador.SharedLibrary
             return mainWindow.ShowChildDialog(sender, dlg, closeOnDisconnect, location);
         }
 
+        /// <summary>
+        /// Asks before programs that already exist are changed; true when none exists or the user
+        /// agrees to overwrite them.
+        /// </summary>
+        public static bool ConfirmProgramOverwite(this Window parent, params IProgramSectionEditHelper[] programs)
+        {
+            var existing = programs.Where(p => p.ProgramExists).Select(p => p.ProgramName).ToArray();
+            if (existing.Length == 0)
+                return true;
+            return MPMessageBox.Show(MPMessageBox.Outlook.Question, parent, Properties.Localizable.StrOverwriteExisting,
+                string.Join(Environment.NewLine, existing), Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
+                Pelrorix.Windows.Controls.TaskDialogResult.No) == Pelrorix.Windows.Controls.TaskDialogResult.Yes;
+        }
+
         private static bool RunTryCatchBlock(IMainWindow mainWindow, Action action, string title, Func<Exception, bool> isSilent, bool messageOnError)
         {
             try
@@ -67,6 +90,29 @@ namespace Jalvador.SharedLibrary
                     Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Runs the action later on the main window's dispatcher, reporting a failure as
+        /// RunTryCatchBlock does.
+        /// </summary>
+        public static void BeginRunTryCatchBlock(this IMainWindow mainWindow, Action action)
+        {
+            var dispatcher = mainWindow?.Window?.Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            dispatcher.BeginInvoke(new Action(() => RunTryCatchBlock(mainWindow, action)));
+        }
+
+        /// <summary>
+        /// Tells that a file was written and offers to open its folder with the file selected.
+        /// </summary>
+        public static void OpenFolderSelectFile(this Window window, string fileName, string header, string content)
+        {
+            var result = MPMessageBox.Show(MPMessageBox.Outlook.Information, window, header, content, null, null,
+                Pelrorix.Windows.Controls.TaskDialogIcon.None,
+                new[] { Properties.Localizable.StrOpenFolderLocation, Properties.Localizable.StrClose },
+                Pelrorix.Windows.Controls.TaskDialogResult.Button2);
+            if (result == Pelrorix.Windows.Controls.TaskDialogResult.Button1)
+                System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + fileName + "\"");
         }
     }
 }

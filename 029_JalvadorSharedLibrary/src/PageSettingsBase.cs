@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +13,7 @@ namespace Jalvador.SharedLibrary
     /// when the window asks, and tells whether a change needs a restart. Search finds the texts
     /// of the page that contain the searched text.
     /// </summary>
-    public class PageSettingsBase : UserControl, ISettingsPage
+    public class PageSettingsBase : UserControl, ISettingsPage, INotifyPropertyChanged
     {
         public const string SearchSettingsPathSeperator = " > ";
 
@@ -54,6 +55,16 @@ namespace Jalvador.SharedLibrary
                 .GroupBy(GetFoundMatchFullName)
                 .SelectMany(gr => gr.Select((text, i) => new SearchResult { FoundedMatch = gr.Key, Location = GetType().FullName, FoundMatchIndex = i }))
                 .ToList();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Tells the page's bindings that a property of the page changed.
+        /// </summary>
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         protected bool IsControlTextContainingSearchText(string controlText, string searchText)

@@ -33,6 +33,7 @@ namespace Jalvador.SharedLibrary
                 IProjectItemDescriptor encryptedType;
                 CanBeMarkedForEncryption = program.Project.CanProtectItem(program, out needsEncryptionGroup, out encryptedTypeIconKey, out encryptedType);
                 NeedsEncryptionGroup = CanBeMarkedForEncryption && needsEncryptionGroup;
+                EncryptedType = CanBeMarkedForEncryption ? encryptedType : null;
             }
         }
 
@@ -49,6 +50,11 @@ namespace Jalvador.SharedLibrary
         /// True when the protected item must be placed in an encryption group.
         /// </summary>
         public bool NeedsEncryptionGroup { get; private set; }
+
+        /// <summary>
+        /// The descriptor the item takes when protected; null when it cannot be protected.
+        /// </summary>
+        public IProjectItemDescriptor EncryptedType { get; private set; }
 
         public virtual bool IsSelected
         {

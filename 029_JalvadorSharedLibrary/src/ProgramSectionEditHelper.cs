@@ -197,6 +197,33 @@ namespace Jalvador.SharedLibrary
             this.IsModified = true;
         }
         /// <summary>
+        /// Reads the "DIM a, b AS TYPE" lines of the section (case-insensitive); other lines are
+        /// ignored. A name without AS is not typed and is left out.
+        /// </summary>
+        public Dictionary<string, HashSet<string>> GetVariables(string sectionName)
+        {
+            var result = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (string line in GetSectionContent(sectionName) ?? new string[0])
+            {
+                var match = System.Text.RegularExpressions.Regex.Match(line, @"^\s*DIM\s+(?<names>.+?)\s+AS\s+(?<type>\S+)\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (!match.Success)
+                    continue;
+                HashSet<string> names;
+                if (!result.TryGetValue(match.Groups["type"].Value, out names))
+                    result[match.Groups["type"].Value] = names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                foreach (string name in match.Groups["names"].Value.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0))
+                    names.Add(name);
+            }
+            return result;
+        }
+
+        public void SetVariables(Dictionary<string, HashSet<string>> variables, string sectionName)
+        {
+            SetSectionContent(sectionName, variables.Where(kv => kv.Value.Count > 0)
+                .Select(kv => string.Format("DIM {0} AS {1}", string.Join(", ", kv.Value), kv.Key)).ToList());
+        }
+
+        /// <summary>
         /// Sets the content of the specified section. If the section does not exist before the call, it is created.
         /// If the section already exists, its current content is replaced
         /// </summary>

@@ -45,6 +45,37 @@ namespace Jalvador.SharedLibrary
             // Goes through the property setter, so a change raises PropertyChanged for bound
             // views.
             SearchUp = _defaultSearchUp;
+            UseRegularExpressions = false;
+        }
+
+        bool _useRegularExpressions;
+
+        /// <summary>
+        /// Gets or sets if the searched text is a regular expression rather than plain text.
+        /// Defaults to <see langword="false"/>.
+        /// </summary>
+        public bool UseRegularExpressions
+        {
+            get => _useRegularExpressions;
+            set
+            {
+                if (value != _useRegularExpressions)
+                {
+                    _useRegularExpressions = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A regular expression is used as typed; plain text is escaped by the base.
+        /// </summary>
+        public override string ToRegexSearchString()
+        {
+            if (!UseRegularExpressions)
+                return base.ToRegexSearchString();
+            string pattern = SearchString ?? string.Empty;
+            return MatchWholeWord ? @"(?<!\w)(?:" + pattern + @")(?!\w)" : pattern;
         }
     }
 

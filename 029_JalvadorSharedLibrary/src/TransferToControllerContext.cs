@@ -11,7 +11,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// error starts as null, and the error handler is optional.
         /// </summary>
-        public TransferToControllerContext(TransferToControllerFlags flags, TransferToControllerErrorHandler errorHandler = null)
+        public TransferToControllerContext(TransferToControllerFlags flags = TransferToControllerFlags.None, TransferToControllerErrorHandler errorHandler = null)
         {
             this.flags = flags;
             error = null;

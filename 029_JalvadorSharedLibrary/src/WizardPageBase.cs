@@ -25,6 +25,15 @@ namespace Jalvador.SharedLibrary {
         public static string DefaultCloseButtonText => Properties.Localizable.StrClose;
         #endregion
 
+        #region Message icons
+        /// <summary>
+        /// Icons of the messages pages show (the task dialog's information, warning and stop icons).
+        /// </summary>
+        public static System.Windows.ResourceKey IconInformationKey => Pelrorix.Windows.Controls.Themes.IconSet.Information;
+        public static System.Windows.ResourceKey IconWarningKey => Pelrorix.Windows.Controls.Themes.IconSet.Warning;
+        public static System.Windows.ResourceKey IconStopKey => Pelrorix.Windows.Controls.Themes.IconSet.Stop;
+        #endregion
+
         #region Constructors
         public WizardPageBase() {
         }

@@ -115,13 +115,13 @@ namespace Jalvador.MotionPerfect
         //
         private class MyTool : ToolWithPeriodicUpdate<AnalogueIOControl>
         {
-            public MyTool(AnalogueIOControl control) : base(control, Factory as ToolFactory)
+            public MyTool(AnalogueIOControl control) : base(control, AnalogueIOControl.Factory as ToolFactory)
             {
                 SetTitle();
                 Context = new AnalogIOContext(Controller, AsyncHelper);
                 Context.PropertyChanged += OnContextPropertyChanged;
                 this.PropertyChanged += OnToolPropertyChanged;
-                var fac = Factory;
+                var fac = AnalogueIOControl.Factory;
                 // Initial read-only state comes from the ControllerTools access settings; it is
                 // then propagated to the tool by OnContextPropertyChanged.
                 Context.IsReadOnly = fac.IsSettingsChecked(fac.CreateToolName(),

@@ -38,6 +38,46 @@ namespace Jalvador.MotionPerfect
 			get { return Application.Current as App; }
 		}
 
+		/// <summary>
+		/// The components of one destination of the calling AppDomain's application, found by key.
+		/// </summary>
+		public class ComponentRegistry<T> where T : class
+		{
+			private readonly string _destination;
+
+			internal ComponentRegistry(string destination)
+			{
+				_destination = destination;
+			}
+
+			public T Find(object key)
+			{
+				App app = Current;
+				return (app == null || key == null) ? null : app.FindInstalledComponent(_destination, key) as T;
+			}
+
+			public bool HasFactory(string key)
+			{
+				return Find(key) != null;
+			}
+
+			public T GetFactory(string key)
+			{
+				return Find(key);
+			}
+		}
+
+		/// <summary>
+		/// The tool factories, by tool name (what ToolFactoryBase installs).
+		/// </summary>
+		public static ComponentRegistry<IToolFactory> ToolFactoryRegistry { get; } = new ComponentRegistry<IToolFactory>(AppTarget.ToolFactory);
+
+		/// <summary>
+		/// The project tree's item styles, by project item descriptor (what TreeViewItemStyleFactory installs).
+		/// </summary>
+		public static ComponentRegistry<Jalvador.SharedLibrary.Interfaces.IItemStyleFactory> TreeViewItemStyleRegistry { get; } =
+			new ComponentRegistry<Jalvador.SharedLibrary.Interfaces.IItemStyleFactory>(AppTarget.TreeViewItemStyle);
+
 		#region IApplication
 		public IController Controller
 		{

@@ -207,7 +207,7 @@ namespace Jalvador.MotionPerfect
 
                         a.Resources.MergedDictionaries.Add(new Jalvador.Themes.Theme());
                         var dlgResult = MPMessageBox.Show(MPMessageBox.Outlook.Warning, null, strHeader, spContent,
-                            new[] {Localizable.StrContinueAnyway, Localizable.StrCancel});
+                            new[] {Localizable.StrContinueAnyway, Localizable.StrCancel}, Pelrorix.Windows.Controls.TaskDialogResult.Button2);
                         // This is read after the modal dialog closes. Opting out is saved
                         // whichever button was pressed.
                         if (cbCustomizedMessageBox.IsChecked.GetValueOrDefault())
@@ -216,7 +216,7 @@ namespace Jalvador.MotionPerfect
                             Settings.Default.Save();
                         }
 
-                        if (dlgResult != Pelrorix.Windows.Controls.TaskDialogResult.Button2)
+                        if (dlgResult != Pelrorix.Windows.Controls.TaskDialogResult.Button1)
                         {
                             currDomain.SetData("continue_running", false);
                         }

@@ -119,8 +119,8 @@ namespace Jalvador.MotionPerfect
 			}
 
 			// These run after plug-ins are loaded and registered.
-			Templates.ProjectTemplateManagerImpl.Instance.InitializeObjects();
-			ItemPackageManagerImpl.Instance.InitializeObjects();
+			Templates.ProjectTemplateManager.Instance.InitializeObjects();
+			ItemPackageManager.Instance.InitializeObjects();
 		}
 
 		protected override void OnStartup(StartupEventArgs e)

@@ -62,40 +62,40 @@ namespace Jalvador.MotionPerfect
             // FLOAT.
             switch (valueType as AxisParametersLayout.DisplayAs?)
             {
-                case AxisParametersLayout.DisplayAs.None:
+                case AxisParametersLayout.DisplayAs.Double:
                     VariableType = "FLOAT";
                     this.Type = typeof(double);
                     break;
 
-                case AxisParametersLayout.DisplayAs.Int:
+                case AxisParametersLayout.DisplayAs.Int32:
                     VariableType = "INTEGER";
                     this.Type = typeof(int);
                     break;
 
                 // Hex and Ulong are unsigned, so high bit patterns are not shown as negative
                 // numbers.
-                case AxisParametersLayout.DisplayAs.Hex:
+                case AxisParametersLayout.DisplayAs.UInt32:
                     VariableType = "INTEGER";
                     this.Type = typeof(uint);
                     break;
 
-                case AxisParametersLayout.DisplayAs.Long:
+                case AxisParametersLayout.DisplayAs.Int64:
                     VariableType = "INTEGER";
                     this.Type = typeof(long);
                     break;
 
-                case AxisParametersLayout.DisplayAs.Ulong:
+                case AxisParametersLayout.DisplayAs.UInt64:
                     VariableType = "INTEGER";
                     this.Type = typeof(ulong);
                     break;
 
                 // Binary is formatted as text, hence a string type rather than an integer.
-                case AxisParametersLayout.DisplayAs.Binary:
+                case AxisParametersLayout.DisplayAs.String:
                     VariableType = "STRING";
                     this.Type = typeof(string);
                     break;
 
-                case AxisParametersLayout.DisplayAs.Bit:
+                case AxisParametersLayout.DisplayAs.Bool:
                     VariableType = "BOOLEAN";
                     this.Type = typeof(bool);
                     break;

@@ -224,8 +224,8 @@ namespace Jalvador.MotionPerfect
 
 		private void OnConnectionStateChanged( object obj , ConnectionStateChangeArgs e )
 		{
-			// Relies on the enum order: any state below Online closes the window.
-			if(e.NewState < ControllerConnectionState.Online )
+			// Relies on the enum order: any state below ConnDirect (not connected) closes the window.
+			if(e.NewState < ConnectionState.ConnDirect )
 			{
 				Close();
 			}

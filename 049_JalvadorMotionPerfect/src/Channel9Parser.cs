@@ -40,7 +40,7 @@ namespace Jalvador.MotionPerfect
         // the buffer was full. We cannot pop data from the front of the buffer,
         // because we are a passive observer.
         // All we can do, is sending an event to be logged.
-        _controller.Events.RaiseEvent(_controller, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.JalvadorEventController | JalvadorEventArgs.JalvadorEventType_t.JalvadorEventComm | JalvadorEventArgs.JalvadorEventType_t.JalvadorEventFlagError,
+        _controller.Events.RaiseEvent(_controller, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.bufferOverrun,
           StringTable.StrBufferOverrunOnChannel9));
 
         // Returning false leaves the buffer contents untouched; the overflowing chunk is discarded
@@ -340,7 +340,7 @@ namespace Jalvador.MotionPerfect
                   state = ProgramStateEvent.State.Paused;
                   break;
                 case "Released":
-                  state = ProgramStateEvent.State.Finished;
+                  state = ProgramStateEvent.State.Released;
                   break;
                 case "Include":
                   state = ProgramStateEvent.State.Include;
@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect
                 case "CLOSED":
                   state = ControllerFileStateEventArgs.State.Closed; break;
                 case "DELETED":
-                  state = ControllerFileStateEventArgs.State.Deleted; break;
+                  state = ControllerFileStateEventArgs.State.Delete; break;
               }
               fileHandler(this, new ControllerFileStateEventArgs(fileName, storage, state));
             }

@@ -54,7 +54,7 @@ namespace Jalvador.MotionPerfect
             /// Indexed by channel number, so only channels 0 to 9 are valid; channels 1 to 4 map to
             /// Invalid and any other channel throws when looked up.
             /// </summary>
-            static readonly JalvadorEventArgs.JalvadorEventType_t[] s_map = { JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice0_In, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice5_In, JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice6_In, JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice7_In, JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice8_In, JalvadorEventArgs.JalvadorEventType_t.CommunicationsDevice9_In };
+            static readonly JalvadorEventArgs.JalvadorEventType_t[] s_map = { JalvadorEventArgs.JalvadorEventType_t.monitorChannel0, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.Invalid, JalvadorEventArgs.JalvadorEventType_t.monitorChannel5, JalvadorEventArgs.JalvadorEventType_t.monitorChannel6, JalvadorEventArgs.JalvadorEventType_t.monitorChannel7, JalvadorEventArgs.JalvadorEventType_t.monitorChannel8, JalvadorEventArgs.JalvadorEventType_t.monitorChannel9 };
             JalvadorEventArgs.JalvadorEventType_t ChannelToEvent(int channel)
             {
                 return s_map[channel];

@@ -469,7 +469,7 @@ namespace Jalvador.MotionPerfect
         /// <summary>
         /// Default floating size of the tool window.
         /// </summary>
-        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings
+        private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(SizeToContent.Manual)
         {
             fwidth = 400,
             fheight = 400

@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
         private class MyTool : Tool<CompileCheckControl>
         {
             internal MyTool(CompileCheckControl control)
-                : base(control, Factory)
+                : base(control, CompileCheckControl.Factory)
             {
 
             }

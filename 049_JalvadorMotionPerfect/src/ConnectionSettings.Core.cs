@@ -214,10 +214,8 @@ namespace Jalvador.MotionPerfect
                     return ConnectionSettingsFINS.CreateFrom(src);
                 case ConnectionType.Simulator:
                     return ConnectionSettingsSimulator.CreateFrom(src);
-#if REMOTE_DEVICE_LIB // ConnectionSettingsExternal needs 008 RemoteDeviceLib; drop the #if when it builds
                 case ConnectionType.External:
                     return ConnectionSettingsExternal.CreateFrom(src);
-#endif
                 default:
                     throw new ApplicationException(StringTable.ErrUnsupportedConnectionType);
             }

@@ -81,7 +81,7 @@ namespace Jalvador.MotionPerfect
                         error.errorText
                     );
 
-                OnCOMPILEStateChanged( this, args );
+                CompileStateChanged?.Invoke( this, args );
             }
             else
             {
@@ -223,7 +223,7 @@ namespace Jalvador.MotionPerfect
             get { return _activeTransferLocks; }
         }
 
-        public IDisposable BeginTransfer( string fileName, bool updateFiles, StorageMask storageMask )
+        public IDisposable BeginTransfer( string fileName = null, bool updateFiles = true, StorageMask storageMask = StorageMask.all )
         {
             return new TransferLock( this, fileName, updateFiles, storageMask );
         }
@@ -367,7 +367,7 @@ namespace Jalvador.MotionPerfect
             CancelableOperation.ExecuteInUIContext(action, _defaultUIDelay);
         }
 
-        private void AddItemCore( RemoteStateBase rsb, bool isUnknownItem )
+        private void AddItemCore( RemoteStateBase rsb, bool isUnknownItem = false )
         {
             // The collections are observable and bound to the UI, so they are only changed through
             // ExecuteInUIContext.
@@ -619,7 +619,7 @@ namespace Jalvador.MotionPerfect
 
             switch( e._programState )
             {
-                case ProgramStateEvent.State.End:
+                case ProgramStateEvent.State.Error:
                     {
                         RunningProcess rp = FindProcess( e._processID );
                         if( rp != null )
@@ -650,7 +650,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Start:
+                case ProgramStateEvent.State.Running:
                     {
                         RunningProcess rp = FindProcess( e._processID );
 
@@ -676,7 +676,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Update:
+                case ProgramStateEvent.State.Include:
                     {
                         // Output the "Program Started Successfully Message" directly to avoid it getting duplicated.
                         Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
@@ -701,7 +701,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Stop:
+                case ProgramStateEvent.State.Released:
                     {
                         // Output the "Program Stopped Message" directly to avoid it getting duplicated.
                         Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);

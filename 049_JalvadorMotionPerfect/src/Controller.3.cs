@@ -513,7 +513,7 @@ namespace Jalvador.MotionPerfect
 
             CancelableOperation.ExecuteInThread(oc =>
             {
-                if (!BREAK.Execute(CommandQueue, out breakPoints, oc))
+                if (!BREAK.ExecuteList(CommandQueue, p.ItemName, out breakPoints, oc))
                     throw new ApplicationException(oc.Error.ErrorString);
             }, new SimpleCommunicationsContext(), 200);
 
@@ -530,14 +530,14 @@ namespace Jalvador.MotionPerfect
 
             CancelableOperation.ExecuteInThread(oc =>
                 {
-                    if (!BREAK.ExecuteClear(CommandQueue, oc))
+                    if (!BREAK.ExecuteReset(CommandQueue, p.ItemName, oc))
                         throw new ApplicationException(oc.Error.ErrorString);
 
                     foreach (var b in p.Breakpoints)
                     {
                         oc.ErrorHandlingPolicy = b == p.Breakpoints.Last() ? HandlePolicy.ShowMessage : HandlePolicy.Ignore;
 
-                        if (b.IsEnabled && !BREAK.ExecuteSet(CommandQueue, Convert.ToInt32(b.LineNumber), out var value, oc))
+                        if (b.IsBkpEnabled && !BREAK.ExecuteAdd(CommandQueue, p.ItemName, Convert.ToInt32(b.Line), out var value, oc))
                             throw new ApplicationException(oc.Error.ErrorString);
                     }
                 },
@@ -552,11 +552,11 @@ namespace Jalvador.MotionPerfect
 
             CancelableOperation.ExecuteInThread(oc =>
             {
-                if (!BREAK.ExecuteSet(CommandQueue, line, out actualLine, oc))
+                if (!BREAK.ExecuteAdd(CommandQueue, p.ItemName, line, out actualLine, oc))
                     throw new ApplicationException(oc.Error.ErrorString);
             }, new SimpleCommunicationsContext(), _defaultUIDelay);
 
-            BreakpointEdit?.Invoke(new BreakpointEventArgs(p, actualLine, BreakpointEventArgs.Action.Add));
+            BreakpointEdit?.Invoke(new BreakpointEventArgs(p, actualLine, BreakpointEventArgs.Action.Set));
         }
 
         #endregion

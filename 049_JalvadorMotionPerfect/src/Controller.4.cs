@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
             // Listeners are notified after the delete operation call returns.
             BreakpointEventDelegate handler = (BreakpointEdit);
             if (handler != null)
-                handler(new BreakpointEventArgs(p, line, BreakpointEventArgs.Action.Delete));
+                handler(new BreakpointEventArgs(p, line, BreakpointEventArgs.Action.Remove));
         }
 
         public void WriteBreakpointsToController(Program p)
@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
 
             BreakpointEventDelegate handler = (BreakpointEdit);
             if (handler != null)
-                handler(new BreakpointEventArgs(p, -1, BreakpointEventArgs.Action.Reset));
+                handler(new BreakpointEventArgs(p, -1, BreakpointEventArgs.Action.RemoveAll));
         }
 
         #endregion

@@ -85,7 +85,7 @@ namespace Jalvador.MotionPerfect
 							string path = Path.GetTempPath();
 							ParseDirResponse(dirs, (name, type, codeSize, compiledSize, autorunProces, isEditable, isAutorun) =>
 							{
-								if (type.IsSupportedType(this))
+								if (RegistryProjectItemDescriptors.IsSupportedType(type, this))
 								{
 									string localFileName = Path.Combine(path, name);
 									// Names come from the controller; an entry whose name would
@@ -211,7 +211,7 @@ namespace Jalvador.MotionPerfect
 					{
 						CommunicationsLibrary.CommandQueue c_q = controller.CommandQueue;
 						CheckIfCancelled();
-						if (!FILE.ExecutePWD(c_q, ref _lastDir, context))
+						if (!FILE.ExecutePWD(c_q, out _lastDir, context))
 						{
 							throw new ApplicationException(LocalResources.StringTable.StrFailedToGetTheCurrentFolderOnSDCard);
 						}
@@ -369,7 +369,7 @@ namespace Jalvador.MotionPerfect
 						ProgramType_t type = ProgramType_t.invalid;
 						bool isEditable = false, isAutorun = false;
 						DIR.FieldsValidity validity = DIR.FieldsValidity.None;
-						dirMode.ParseLine(arrFields, ref name, ref codeSize, ref compiledSize, ref autorunProces, ref type, ref isEditable, ref isAutorun, ref validity);
+						dirMode.ParseLine(arrFields, out name, out codeSize, out compiledSize, out autorunProces, out type, out isEditable, out isAutorun, out validity);
 
 						handler.Invoke(name, type, codeSize, compiledSize, autorunProces, isEditable, isAutorun);
 						++numEntries;
@@ -444,7 +444,7 @@ namespace Jalvador.MotionPerfect
 				ushort res = 0;
 				if (!_conn.GetProgramCRC(programName, out res, oc))
 				{
-					if ((oc.CancelReasons & CancelReason.User) != 0)
+					if ((oc.CancelReasons & CancelReasons.Forced) != 0)
 					{
 						throw new OperationCanceledException();
 					}

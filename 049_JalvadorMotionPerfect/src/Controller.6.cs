@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
                 using (new Locker(this, context))
                 {
                     IProgressIndicator? progressIndicator = CancelableOperation.Progress;
-                    using (SimpleProgressHelper simpleProgress = new(progressIndicator, true))
+                    using (SimpleProgressHelper simpleProgress = new(progressIndicator, true, false))
                     {
                         progressIndicator.LogMessage(StringTable.StrInitializingAxesInfo);
 
@@ -336,7 +336,7 @@ namespace Jalvador.MotionPerfect
                         if (_blockAxisVariables is object && _paramNamesChanged)
                         {
                             _paramNamesChanged = false;
-                            PRMBLK.ItemsList_t paramItemsList = new(PRMBLK.BlockType_t.Unass, _paramNames.Select(p => p.Parameter).Distinct(StringComparer.OrdinalIgnoreCase).ToArray());
+                            PRMBLK.ItemsList_t paramItemsList = new(PRMBLK.BlockType_t.Axis, _paramNames.Select(p => p.Parameter).Distinct(StringComparer.OrdinalIgnoreCase).ToArray());
                             // The block is rebuilt only when the distinct parameter names differ
                             // from its aliases by count or order, ignoring case.
                             if (paramItemsList.names.Length != _blockAxisVariables.NumParams || !paramItemsList.names.SequenceEqual(_blockAxisVariables.Aliases, StringComparer.OrdinalIgnoreCase))

@@ -35,7 +35,7 @@ namespace Jalvador.MotionPerfect
             // Each matching feature is marked as enabled.
 
             FEATURE_ENABLE.Info_t featureCodesInfo = new FEATURE_ENABLE.Info_t();
-            bool success = FEATURE_ENABLE.ExecuteGetInfo(this.CommandQueue, ref featureCodesInfo, oc);
+            bool success = FEATURE_ENABLE.ExecuteGetInfo(this.CommandQueue, out featureCodesInfo, oc);
 
             if (!success)
                 {

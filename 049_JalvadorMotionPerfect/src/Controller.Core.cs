@@ -218,6 +218,19 @@ namespace Jalvador.MotionPerfect
             NotifyPropertyChanged("IsInChannelMode");
             NotifyPropertyChanged("IsSynchronized");
             NotifyPropertyChanged("ConnectionInfo");
+            // The deferred handlers (program errors and variables, axis errors) start with the
+            // first connection; what is still queued at a disconnection is dropped.
+            foreach (AsyncActionHelper handler in new[] { _deferredProgramErrorHandler, _deferredProgramVariablesHandler, _deferredAxisErrorCheckHandler })
+            {
+                if (isConnected)
+                {
+                    handler.Start();
+                }
+                else
+                {
+                    handler.ClearActionList();
+                }
+            }
             ConnectionStateChanged?.Invoke(this, new ConnectionStateChangeArgs(oldState, newState));
         }
 
@@ -432,6 +445,19 @@ namespace Jalvador.MotionPerfect
             _conn.OnDataInChannel[(int)channel] -= handler;
         }
 
+        /// <summary>
+        /// The same, by channel number (the terminal's and the channel 9 log's channel).
+        /// </summary>
+        public void RegisterChannelClient(int channel, DataEventHandler handler)
+        {
+            RegisterChannelClient((Channel_t)channel, handler);
+        }
+
+        public void UnregisterChannelClient(int channel, DataEventHandler handler)
+        {
+            UnregisterChannelClient((Channel_t)channel, handler);
+        }
+
         #endregion
 
         #region Communications
@@ -566,6 +592,7 @@ namespace Jalvador.MotionPerfect
             }
             _productName = _staticData.Name;
             _supportsFPGAProgramming = _staticData.SupportsFPGAProgramming;
+            _versionFPGA = _staticData.HasFPGAVersion ? GetVersionFPGAString(-1, oc) : string.Empty;
             DateTime controllerDate;
             _supportsDateAndTime = DATE.ExecuteGet(CommandQueue, out controllerDate, oc);
 
@@ -589,6 +616,8 @@ namespace Jalvador.MotionPerfect
             _serialNumber = null;
             _isLocked = false;
             _supportsFPGAProgramming = false;
+            _versionFPGA = null;
+            _commInterfaces = null;
             _supportsDateAndTime = false;
             _digitalIOLines = new List<IOLine>();
             _analogueIOLines = new List<IOLine>();
@@ -741,6 +770,241 @@ namespace Jalvador.MotionPerfect
         public bool IsModifiedMC_CONFIG
         {
             get { return _isModifiedMC_CONFIG; }
+            private set { SetIsModifiedMC_CONFIG(value); }
+        }
+
+        /// <summary>
+        /// A program event may have changed the controller's files: the controller's program list
+        /// is read again on a worker thread, one reading at a time; a change noted while a reading
+        /// runs leads to one more reading after it.
+        /// </summary>
+        private void AsyncProcessControllerFilesChanges(bool filesChanged)
+        {
+            lock (_remoteStates)
+            {
+                _controllerFilesChanged |= filesChanged;
+                if (!_controllerFilesChanged || _currentlyCheckingForControllerFileChanges)
+                {
+                    return;
+                }
+                _controllerFilesChanged = false;
+                _currentlyCheckingForControllerFileChanges = true;
+            }
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                try
+                {
+                    if (IsConnected && IsInChannelMode)
+                    {
+                        UpdateControllerProgramList();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
+                }
+                finally
+                {
+                    lock (_remoteStates)
+                    {
+                        _currentlyCheckingForControllerFileChanges = false;
+                    }
+                    AsyncProcessControllerFilesChanges(false);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The FPGA_VERSION of the module in the slot (-1: the controller itself).
+        /// </summary>
+        public int GetFPGAVersion(int slot, ICommunicationsContext context)
+        {
+            SystemVariable.Info_t siI = new SystemVariable.Info_t("FPGA_VERSION");
+            SystemVariable.Modifier_t smI = new SystemVariable.Modifier_t("SLOT", slot);
+            if (!SystemVariable.ExecuteGet(CommandQueue, siI, smI, 0, context))
+            {
+                throw new ApplicationException(context.Error.ErrorString);
+            }
+            int version;
+            if (!int.TryParse(siI.value, out version))
+            {
+                throw new ApplicationException(string.Format(StringTable.MsgInvalidValueOfFPGA_VERSIONReturnedByTheController_0_, siI.value));
+            }
+            return version;
+        }
+
+        /// <summary>
+        /// The FPGA_VERSION of the module in the slot as the controller gives it; empty when the
+        /// module reports none.
+        /// </summary>
+        public string GetVersionFPGAString(int slot, ICommunicationsContext context)
+        {
+            SystemVariable.Info_t siI = new SystemVariable.Info_t("FPGA_VERSION");
+            SystemVariable.Modifier_t smI = new SystemVariable.Modifier_t("SLOT", slot);
+            if (!SystemVariable.ExecuteGet(CommandQueue, siI, smI, 0, context))
+            {
+                return string.Empty;
+            }
+            return (siI.value ?? string.Empty).Trim();
+        }
+
+        /// <summary>
+        /// The controller's clock, interpolated between readings (the time tools show it).
+        /// </summary>
+        public TimeInterpolator TimeInterpolator
+        {
+            get
+            {
+                if (_timeInterpolator == null)
+                {
+                    _timeInterpolator = new TimeInterpolator(this);
+                }
+                return _timeInterpolator;
+            }
+        }
+        private TimeInterpolator _timeInterpolator;
+
+        /// <summary>
+        /// Reads the controller's date and time (DATE, then TIME in seconds since midnight).
+        /// </summary>
+        public bool GetDateTime(out DateTime dateTime, ICommunicationsContext context)
+        {
+            DateTime date;
+            int seconds;
+            dateTime = DateTime.Now;
+            if (!DATE.ExecuteGet(CommandQueue, out date, context) || !TIME.ExecuteGet(CommandQueue, out seconds, context))
+            {
+                return false;
+            }
+            dateTime = date.Date.AddSeconds(seconds);
+            return true;
+        }
+
+        /// <summary>
+        /// Sets the controller's date and time.
+        /// </summary>
+        public void SetDateTime(DateTime dateTime, ICommunicationsContext context)
+        {
+            if (!DATE.ExecuteSet(CommandQueue, dateTime, context) || !TIME.ExecuteSet(CommandQueue, dateTime, context))
+            {
+                throw new ApplicationException(context.Error.ErrorString);
+            }
+        }
+
+        /// <summary>
+        /// Brings the axes' error and warning state (AXISSTATUS, ERRORMASK) up to date: read again
+        /// from the controller when asked (after the errors were cleared); otherwise the values
+        /// have just been read. axes: the axes to read, null for every active axis.
+        /// </summary>
+        internal void UpdateAxesErrorFlag(bool readAgain, int[] axes, ICommunicationsContext context)
+        {
+            if (readAgain)
+            {
+                _axisInfoFetcher.UpdateAxes(axes == null, context);
+            }
+        }
+
+        /// <summary>
+        /// UpdateAxesErrorFlag on the axis error handler's thread.
+        /// </summary>
+        public void AsyncUpdateAxesErrorFlag(bool readAgain, int[] axes)
+        {
+            _deferredAxisErrorCheckHandler.AddAction(oc => UpdateAxesErrorFlag(readAgain, axes, oc));
+        }
+
+        /// <summary>
+        /// The controller's communications interfaces (the built-in interfaces of its static
+        /// data), as EnumCommInterfaces last read them; null before.
+        /// </summary>
+        public IEnumerable<ControllerCommsParameters> ControllerCommInterfaces
+        {
+            get { return _commInterfaces; }
+        }
+
+        /// <summary>
+        /// Reads the controller's communications interfaces; once, or again when forced. An
+        /// interface that cannot be read is logged and left out.
+        /// </summary>
+        public void EnumCommInterfaces(bool forced)
+        {
+            if (_commInterfaces != null && !forced)
+            {
+                return;
+            }
+            List<ControllerCommsParameters> interfaces = new List<ControllerCommsParameters>();
+            communicationsConfig_t comms = (_staticData != null) ? _staticData.Communications : null;
+            if (comms != null && comms.BuiltInInterfaces != null)
+            {
+                foreach (commsInterface_t ci in comms.BuiltInInterfaces)
+                {
+                    try
+                    {
+                        interfaces.Add(ControllerCommsParameters.FromStaticData(this, ci));
+                    }
+                    catch (ApplicationException ex)
+                    {
+                        Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
+                    }
+                }
+            }
+            _commInterfaces = interfaces;
+            NotifyPropertyChanged("ControllerCommInterfaces");
+        }
+
+        /// <summary>
+        /// The controller's own FPGA version (FPGA_VERSION SLOT(-1)); empty when it has none.
+        /// </summary>
+        public string VersionFPGA
+        {
+            get { return _versionFPGA ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// Writes characters straight to a channel (by its number) of the connection (the
+        /// terminal's input).
+        /// </summary>
+        public bool WriteDirect(int channel, char[] data, int length, out string error, ICommunicationsContext context)
+        {
+            return _conn.WriteDirect((Channel_t)channel, data, length, out error, context);
+        }
+
+        /// <summary>
+        /// Name of the remote project data entry that holds the axes' names.
+        /// </summary>
+        private const string _keyRemoteAxes = "Axes";
+
+        /// <summary>
+        /// Writes the project data kept for the controller (the names given to its axes) into the
+        /// registry.
+        /// </summary>
+        internal void SerializeRemoteProjectData(XmlRegistry registry)
+        {
+            System.Xml.Linq.XElement xeAxes = new System.Xml.Linq.XElement(_keyRemoteAxes);
+            foreach (Axis axis in _axes.Where(a => a.FriendlyName != a.DefaultFriendlyName))
+            {
+                xeAxes.Add(new System.Xml.Linq.XElement("Axis",
+                    new System.Xml.Linq.XAttribute("Index", axis.Index),
+                    new System.Xml.Linq.XAttribute("Name", axis.FriendlyName)));
+            }
+            registry.SetXmlContent(_keyRemoteAxes, xeAxes);
+        }
+
+        /// <summary>
+        /// Takes the project data kept for the controller (the names given to its axes) from the
+        /// registry; an axis without an entry gets its default name.
+        /// </summary>
+        internal void DeserializeRemoteProjectData(XmlRegistry registry)
+        {
+            System.Xml.Linq.XElement xeAxes = registry.FindXmlContent(_keyRemoteAxes);
+            using (CreateRemoteProjectDataModifiedEventLock())
+            {
+                foreach (Axis axis in _axes)
+                {
+                    System.Xml.Linq.XElement xeAxis = (xeAxes == null) ? null : xeAxes.Elements("Axis").FirstOrDefault(
+                        xe => (string)xe.Attribute("Index") == axis.Index.ToString(CultureInfo.InvariantCulture));
+                    axis.FriendlyName = (xeAxis == null) ? null : (string)xeAxis.Attribute("Name");
+                }
+            }
         }
 
         /// <summary>
@@ -961,14 +1225,85 @@ namespace Jalvador.MotionPerfect
 
         #region Remote states
 
-        public IEnumerable<IProjectItemRemoteState> RemoteStates
+        public IEnumerable<RemoteStateBase> RemoteStates
         {
             get { return _remoteStates; }
         }
 
-        public IEnumerable<IProjectItemRemoteState> UnknownRemoteStates
+        public IEnumerable<RemoteStateBase> UnknownRemoteStates
         {
             get { return _unknownRemoteStates; }
+        }
+
+        IEnumerable<IProjectItemRemoteState> IController.RemoteStates
+        {
+            get { return _remoteStates; }
+        }
+
+        IEnumerable<IProjectItemRemoteState> IController.UnknownRemoteStates
+        {
+            get { return _unknownRemoteStates; }
+        }
+
+        /// <summary>
+        /// Project items on the SD card.
+        /// </summary>
+        public int SdProjectItemsCount
+        {
+            get { return _remoteStates.Count(rs => rs.Storage == ProgramStorage_t.sdcardStorage); }
+        }
+
+        /// <summary>
+        /// Files on the SD card that are no supported item.
+        /// </summary>
+        public int SdUnsupportedItemsCount
+        {
+            get { return _unknownRemoteStates.Count(rs => rs.Storage == ProgramStorage_t.sdcardStorage); }
+        }
+
+        /// <summary>
+        /// Every item in the controller's memory, supported or not.
+        /// </summary>
+        public int InternalAllItemsCount
+        {
+            get { return InternalProjectItemsCount + InternalHiddenItemsCount + InternalTempItemsCount + InternalUnsupportedItemsCount; }
+        }
+
+        /// <summary>
+        /// Items in the controller's memory that a project holds (not hidden, no temporary file).
+        /// </summary>
+        public int InternalProjectItemsCount
+        {
+            get { return _remoteStates.Count(rs => rs.Storage != ProgramStorage_t.sdcardStorage && !rs.IsHidden && !IsTempType(rs.Type)); }
+        }
+
+        /// <summary>
+        /// Hidden items in the controller's memory.
+        /// </summary>
+        public int InternalHiddenItemsCount
+        {
+            get { return _remoteStates.Count(rs => rs.Storage != ProgramStorage_t.sdcardStorage && rs.IsHidden); }
+        }
+
+        /// <summary>
+        /// Temporary files in the controller's memory.
+        /// </summary>
+        public int InternalTempItemsCount
+        {
+            get { return _remoteStates.Count(rs => rs.Storage != ProgramStorage_t.sdcardStorage && !rs.IsHidden && IsTempType(rs.Type)); }
+        }
+
+        /// <summary>
+        /// Items in the controller's memory of a type this program does not support.
+        /// </summary>
+        public int InternalUnsupportedItemsCount
+        {
+            get { return _unknownRemoteStates.Count(rs => rs.Storage != ProgramStorage_t.sdcardStorage); }
+        }
+
+        private static bool IsTempType(ProgramType_t type)
+        {
+            return type == ProgramType_t.tempFile || type == ProgramType_t.tempVolatileFile || type == ProgramType_t.tempTextFile;
         }
 
         #endregion
@@ -983,6 +1318,9 @@ namespace Jalvador.MotionPerfect
             }
             _processes.CollectionChanged -= Processes_CollectionChanged;
             SetModules(null);
+            _deferredProgramErrorHandler.Stop();
+            _deferredProgramVariablesHandler.Stop();
+            _deferredAxisErrorCheckHandler.Stop();
         }
 
         #endregion

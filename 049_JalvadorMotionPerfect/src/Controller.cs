@@ -266,7 +266,7 @@ namespace Jalvador.MotionPerfect
         /// given, it falls back to the first process containing that module and writes that
         /// process's id back to pid, or -1 if there is none.
         /// </summary>
-        public IRunningProcess FindProcessOrDefault(ref int pid, IProjectItemRemoteState rs)
+        public IRunningProcess FindProcessOrDefault(ref int pid, IProjectItemRemoteState rs = null)
         {
             IRunningProcess prc = null;
 
@@ -724,7 +724,7 @@ namespace Jalvador.MotionPerfect
             IProgressIndicator progress = CancelableOperation.Progress;
             progress.LogMessage(StringTable.StrScanningModules);
 
-            using (new SimpleProgressHelper(progress, labelVisible: true))
+            using (new SimpleProgressHelper(progress, true, false))
             {
                 int internalCommsSlots = summary.InternalCommsSlots;
                 int totalCommsSlots = summary.CommsSlots;
@@ -739,7 +739,7 @@ namespace Jalvador.MotionPerfect
                     int id = 0;
                     progress.Percentage = (i + internalCommsSlots) * percentage;
 
-                    if (!COMMSTYPE.Execute(this.CommandQueue, i, ref id, context))
+                    if (!COMMSTYPE.Execute(this.CommandQueue, i, out id, context))
                     {
                         throw new ApplicationException(string.Format(StringTable.StrCOMMSTYPEError, context.Error.ErrorString));
                     }
@@ -751,7 +751,7 @@ namespace Jalvador.MotionPerfect
 
                         // Positions are queried only on products whose comms bus has that
                         // parameter. Elsewhere pos stays -1.
-                        if (isMPProduct && !COMMSPOSITION.Execute(this.CommandQueue, i, ref pos, context))
+                        if (isMPProduct && !COMMSPOSITION.Execute(this.CommandQueue, i, out pos, context))
                         {
                             throw new ApplicationException(string.Format(StringTable.StrCOMMSPOSITIONError, context.Error.ErrorString));
                         }

@@ -35,7 +35,7 @@ namespace Jalvador.MotionPerfect
 							case CommsLib.ETHERNET.Function_t.SUPPORTED_IF:
 								break;
 							default:
-								if ( CommsLib.ETHERNET.ExecuteGet( controller.CommandQueue , CommsSlot , f , ref val , ref dontcare , oc ) == false )
+								if ( CommsLib.ETHERNET.ExecuteGet( controller.CommandQueue , CommsSlot , f , out val , out dontcare , oc ) == false )
 								{
 									// A failed read throws with the communications error and stops
 									// reading the remaining functions.

@@ -39,7 +39,7 @@ namespace Jalvador.MotionPerfect
                     CommunicationsParameters_t parameters = default(CommunicationsParameters_t);
                     // The port number must be set from the defaults before this query, since it
                     // selects which port is read.
-                    if (!SETCOM.ExecuteGet(controller.CommandQueue, _params.PortNumber, ref parameters, oc))
+                    if (!SETCOM.ExecuteGet(controller.CommandQueue, _params.PortNumber, out parameters, oc))
                     {
                         throw new ApplicationException(oc.Error.ErrorString);
                     }
@@ -105,10 +105,10 @@ namespace Jalvador.MotionPerfect
             @out.DataBits = (serialDataBits_t)@in.dataBits;
             @out.Parity = (serialParity_t)@in.parity;
             @out.StopBits = (serialStopBits_t)@in.stopBits;
-            @out.OperatingMode = @in.mode;
-            @out.ModbusTarget = @in.variable;
+            @out.OperatingMode = (serialPortMode_t)@in.mode;
+            @out.ModbusTarget = (dataArea_t)@in.variable;
             @out.Timeout_ms = @in.timeout;
-            @out.LineType = @in.portMode;
+            @out.LineType = (serialLine_t)@in.portMode;
         }
 
 
@@ -124,10 +124,10 @@ namespace Jalvador.MotionPerfect
                 dataBits = (int)_params.DataBits,
                 stopBits = (int)_params.StopBits,
                 parity = (int)_params.Parity,
-                mode = _params.OperatingMode,
-                variable = _params.ModbusTarget,
+                mode = (CommunicationsMode_t)_params.OperatingMode,
+                variable = (CommunicationsModbusDestination_t)_params.ModbusTarget,
                 timeout = _params.Timeout_ms,
-                portMode = _params.LineType
+                portMode = (CommunicationsRS485Mode_t)_params.LineType
             };
         }
 

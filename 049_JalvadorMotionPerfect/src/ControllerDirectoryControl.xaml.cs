@@ -252,7 +252,7 @@ namespace Jalvador.MotionPerfect
             /// Create a directory viewer tool
             /// </summary>
             /// <param name="control"></param>
-            internal MyTool(ControllerDirectoryControl control) : base(control, Factory)
+            internal MyTool(ControllerDirectoryControl control) : base(control, ControllerDirectoryControl.Factory)
             {
                 Title = StringTable.TitleControllerDirectory;
             }

@@ -44,13 +44,13 @@ namespace Jalvador.MotionPerfect
                 base.OnWakeUp();
                 // Subscribed on wake-up and removed on hibernate, so a sleeping panel logs no
                 // display messages.
-                Controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.ControllerDisplayMsg, _control.OnControllerMessage);
+                Controller.Events.AddEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, _control.OnControllerMessage);
             }
 
             protected override void OnHibernate()
             {
                 base.OnHibernate();
-                Controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.ControllerDisplayMsg, _control.OnControllerMessage);
+                Controller.Events.RemoveEventHandler(JalvadorEventArgs.JalvadorEventType_t.message, _control.OnControllerMessage);
             }
         }
         void OnControllerMessage(object sender, JalvadorEventArgs e)

@@ -96,18 +96,18 @@ namespace Jalvador.MotionPerfect
                 // Each level adds to the one below it. PROCESS_BASE leaves time and CPU as they
                 // were, and any level below PROCESS_X2 keeps the core and module defaults just
                 // set. For example, PROCESS_X shows core "-" and the program name as the module.
-                if (propertiesToUpdate == ProcessEntry.ExtendedProperty.PROCESS_X)
+                if (propertiesToUpdate == ProcessEntry.ExtendedProperty.CPU_TIME_AND_PERCENTAGE)
                 {
                     pi.ProcessTime = process.processTime;
                     pi.CPUPercentage = process.processPercent;
                 }
-                else if (propertiesToUpdate == ProcessEntry.ExtendedProperty.PROCESS_X1)
+                else if (propertiesToUpdate == ProcessEntry.ExtendedProperty.CPU_TIME_PERCENTAGE_AND_CORE)
                 {
                     pi.ProcessTime = process.processTime;
                     pi.CPUPercentage = process.processPercent;
                     pi.ProcessCore = process.core;
                 }
-                else if (propertiesToUpdate == ProcessEntry.ExtendedProperty.PROCESS_X2)
+                else if (propertiesToUpdate == ProcessEntry.ExtendedProperty.MODULE_NAME)
                 {
                     pi.ProcessTime = process.processTime;
                     pi.CPUPercentage = process.processPercent;
@@ -542,18 +542,18 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             private ProcessEntry.ExtendedProperty GetPropertiesToUpdate()
             {
-                ProcessEntry.ExtendedProperty propertiesToUpdate = ProcessEntry.ExtendedProperty.PROCESS_BASE;
+                ProcessEntry.ExtendedProperty propertiesToUpdate = ProcessEntry.ExtendedProperty.NONE;
                 if (ExtendedInfo)
                 {
-                    propertiesToUpdate = ProcessEntry.ExtendedProperty.PROCESS_X;
+                    propertiesToUpdate = ProcessEntry.ExtendedProperty.CPU_TIME_AND_PERCENTAGE;
                 }
                 if (CoreInfo)
                 {
-                    propertiesToUpdate = ProcessEntry.ExtendedProperty.PROCESS_X1;
+                    propertiesToUpdate = ProcessEntry.ExtendedProperty.CPU_TIME_PERCENTAGE_AND_CORE;
                 }
                 if (ModuleInfo)
                 {
-                    propertiesToUpdate = ProcessEntry.ExtendedProperty.PROCESS_X2;
+                    propertiesToUpdate = ProcessEntry.ExtendedProperty.MODULE_NAME;
                 }
                 return propertiesToUpdate;
             }
@@ -644,7 +644,7 @@ namespace Jalvador.MotionPerfect
             }
             private static bool IsSystemType(ProcessEntry.ProcessType processType)
             {
-                return ((processType == ProcessEntry.ProcessType.SYSTEM) || processType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL);
+                return ((processType == ProcessEntry.ProcessType.PROCESS_SYS) || processType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL);
             }
 
         }
@@ -806,7 +806,7 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public static bool IsSystemProcessType(ProcessEntry.ProcessType procType)
             {
-                return (procType == ProcessEntry.ProcessType.SYSTEM);
+                return (procType == ProcessEntry.ProcessType.PROCESS_SYS);
             }
 
             private float _cpuPercentage;
@@ -924,7 +924,7 @@ namespace Jalvador.MotionPerfect
                 }
 
                 // Filter out firmware processes
-                if (ProcessType == ProcessEntry.ProcessType.SYSTEM ||
+                if (ProcessType == ProcessEntry.ProcessType.PROCESS_SYS ||
                     ProcessType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL)
                 {
                     HasCallStackInfo = false;
@@ -1096,7 +1096,7 @@ namespace Jalvador.MotionPerfect
                             IProjectItem progType = Tool.Controller.FindItemByName<IProjectItem>(row.MainModule. ItemName);
                             if (progType is not null)
                             {
-                                IDocumentControl ? docControl = MainWindow.Instance.OpenProgramEditor(progType, new DebuggerEditorOpenArgs(procRunningNo));
+                                IDocumentControl ? docControl = MainWindow.Instance.OpenProgramEditor(progType, new DebuggerEditorOpenArgs(procRunningNo), null);
                                 if (docControl is not null)
                                 {
                                     INavigator<IRunningProcess>? navigator = docControl as INavigator<IRunningProcess>;

@@ -142,7 +142,7 @@ namespace Jalvador.MotionPerfect
                     if (!File.Exists(this.localFileName))
                     {
                         if (remoteStateProjectData != null)
-                            using (this.controller.BeginTransfer(PROJECT_DATA_NAME, true, (StorageMask)ProgramLocation_t.FLASH))
+                            using (this.controller.BeginTransfer(PROJECT_DATA_NAME, true, StorageMask.internalStorage))
                                 this.controller.RemoveItem(remoteStateProjectData);
                     }
                     else
@@ -158,7 +158,7 @@ namespace Jalvador.MotionPerfect
                                 // BeginTransfer argument is true only when the item is new.
                                 if ((remoteStateProjectData == null) || !this.controller.ProgramCRCCheck(entries, false) || !entry.success)
                                 {
-                                    using (this.controller.BeginTransfer(PROJECT_DATA_NAME, remoteStateProjectData == null, (StorageMask)ProgramLocation_t.FLASH))
+                                    using (this.controller.BeginTransfer(PROJECT_DATA_NAME, remoteStateProjectData == null, StorageMask.internalStorage))
                                     {
                                         var context = new TransferToControllerContext(TransferToControllerFlags.None, null);
 
@@ -426,7 +426,7 @@ namespace Jalvador.MotionPerfect
         {
             // Only groups holding no non-group items and that also exist on the controller are
             // cleared first. Groups with real items are kept and matched below.
-            ClearGroups(project.Groups);
+            ClearGroups((Collection<IItemGroup>)project.Groups);
 
             var newGroups = new List<IItemGroup>();
             var newMemberLists = new Dictionary<string, List<string>>();

@@ -36,7 +36,7 @@ namespace Jalvador.MotionPerfect
         private class MyTool : Tool<ControllerTimeControl>
         {
             internal MyTool(ControllerTimeControl control) 
-                : base(control, Factory)
+                : base(control, ControllerTimeControl.Factory)
             {
                 this.Title = LocalResources.StringTable.TitleControllerTimeControl;
 

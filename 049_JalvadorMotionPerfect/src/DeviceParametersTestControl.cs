@@ -32,7 +32,7 @@ namespace Jalvador.MotionPerfect
             private int _axisNo;
             private string _xml = string.Empty;
             public MyTool(DeviceParametersTestControl control)
-                : base(control, Factory)
+                : base(control, DeviceParametersTestControl.Factory)
             {
                 Title = @"Device Parameters Test";
             }
@@ -227,7 +227,7 @@ namespace Jalvador.MotionPerfect
                             // the module's children.
                             foreach (var intelligentDevice in devices.Reverse<IIntelligentDevice>())
                             {
-                                intelligentDevice.Restart(false);
+                                intelligentDevice.Restart(false, new SimpleCommunicationsContext());
                             }
 
                             // The restart requests are sent first; Initialize then runs on a

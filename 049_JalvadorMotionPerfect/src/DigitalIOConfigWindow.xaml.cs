@@ -17,7 +17,7 @@ namespace Jalvador.MotionPerfect
         private DigitalIOContext _context;
 
         #region IHelp
-        public string HelpKeyword => HelpContent.DigitalIOViewer_KeywordDigitalIOConfig;
+        public string HelpKeyword => "MotionPerfect/" + Known.MotionPerfectTools_HelpKeywords.DigitalIOViewer;
         #endregion
         #endregion
 

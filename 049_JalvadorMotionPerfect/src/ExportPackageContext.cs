@@ -488,7 +488,7 @@ namespace Jalvador.MotionPerfect
                 // Only variables of choice type G that were collected are exported. With no
                 // referenced globals, null is passed and no globals section is added.
                 global_t globals = globalVars.Count > 0 ? project.GlobalData.ExportGlobalData(
-                    (v, ct) => (ct == itemsChoiceType_t.G) ? globalVars.Contains(v) : false) : null;
+                    (v, ct) => (ct == itemsChoiceType_t.G) ? globalVars.Contains(v) : false, null) : null;
 
                 // A password and an encryption service are set up only when at least one
                 // encryptable entry is marked for encryption.
@@ -540,7 +540,7 @@ namespace Jalvador.MotionPerfect
             return entry != null && entry.CanBeMarkedForEncryption && entry.MarkForEncryption;
         }
 
-        public static bool ExportToFile(IMainWindow mw, ItemPackage package, bool rawContentsOnly)
+        public static bool ExportToFile(IMainWindow mw, ItemPackage package, bool rawContentsOnly = false)
         {
             try
             {
@@ -572,7 +572,7 @@ namespace Jalvador.MotionPerfect
             return false;
         }
 
-        public static bool ExportViaEmail(IMainWindow mw, ItemPackage package, ExportPackageContext context)
+        public static bool ExportViaEmail(IMainWindow mw, ItemPackage package, ExportPackageContext context = null)
         {
             try
             {

@@ -49,13 +49,13 @@ namespace Jalvador.MotionPerfect
 				int width = 0;
 				int height = 0;
 
-				ImageTools.GetImageInfo(dlg.FileName, ref width, ref height);
+				ImageTools.GetImageInfo(dlg.FileName, out width, out height);
 
 				// Any size other than 32 by 32 asks the user first; only a Cancel answer keeps the
 				// chosen image, any other answer leaves the icon unchanged.
 				if (width != 32 || height != 32)
 				{
-					if (MPMessageBox.Show(Wizard, StringTable.StrResizeImage, string.Format(StringTable.StrRecommendedIconSizeIs_0_x_1___, 32, 32), TaskDialogButton.Cancel, TaskDialogResult.Cancel) !=
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Question, Wizard, StringTable.StrResizeImage, string.Format(StringTable.StrRecommendedIconSizeIs_0_x_1___, 32, 32), TaskDialogButton.Cancel, TaskDialogResult.Cancel) !=
 					    TaskDialogResult.Cancel)
 					{
 						return;

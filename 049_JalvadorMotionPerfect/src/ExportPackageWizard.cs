@@ -80,7 +80,7 @@ namespace Jalvador.MotionPerfect
 					ExportPackageContext.ExportToFile(mw, package, true);
                 };
 
-				Show(Outlook.Information, mw.Window, LocalResources.StringTable.TitlePackageCreatedSuccessfully, msgContent, new[] {SharedLibrary.Properties.Localizable.StrClose});
+				Show(Outlook.Information, mw.Window, LocalResources.StringTable.TitlePackageCreatedSuccessfully, msgContent, new[] {SharedLibrary.Properties.Localizable.StrClose}, Pelrorix.Windows.Controls.TaskDialogResult.CustomButton1);
 			};
 
 			// wizard pages

@@ -156,13 +156,13 @@ namespace Jalvador.MotionPerfect
             /// Check MC Object
             if (MCObject == ControllerObject.NotSelected)
             {
-                _tooltipFieldError.Show(__MCSourcePanel, StringTable.ErrMCObjectNotSeletced, isOpen: false, useMouse: true, toggled: 0);
+                _tooltipFieldError.Show(__MCSourcePanel, StringTable.ErrMCObjectNotSeletced, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                 return false;
             }
             /// Check the validity of StartIndex
             if(StartIndex < 0 || StartIndex > MaxIndex)
             {
-                _tooltipFieldError.Show(__StartAt, string.Format(StringTable.ErrValueOutOfRange0_1, 0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
+                _tooltipFieldError.Show(__StartAt, string.Format(StringTable.ErrValueOutOfRange0_1, 0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                 return false;
             }
             /// Check the value of Value count or End index
@@ -170,24 +170,24 @@ namespace Jalvador.MotionPerfect
             {
                 if(ValueCount <= 0)
                 {
-                    _tooltipFieldError.Show(__Count, StringTable.ErrCountCannotBeLessOrEqualToZero, isOpen: false, useMouse: true, toggled: 0);
+                    _tooltipFieldError.Show(__Count, StringTable.ErrCountCannotBeLessOrEqualToZero, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                     return false;
                 }
                 else if(StartIndex + ValueCount - 1 > MaxIndex)
                 {
-                    _tooltipFieldError.Show(__Count, string.Format(StringTable.ErrCountTooBigExceeds0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
+                    _tooltipFieldError.Show(__Count, string.Format(StringTable.ErrCountTooBigExceeds0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                     return false;
                 }
             }else
             {
                 if(EndIndex < StartIndex)
                 {
-                    _tooltipFieldError.Show(__EndAt, StringTable.MsgInvalidValue, isOpen: false, useMouse: true, toggled: 0);
+                    _tooltipFieldError.Show(__EndAt, StringTable.MsgInvalidValue, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                     return false;
                 }
                 else if(EndIndex > MaxIndex)
                 {
-                    _tooltipFieldError.Show(__EndAt, string.Format(StringTable.MsgValueExceeds0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
+                    _tooltipFieldError.Show(__EndAt, string.Format(StringTable.MsgValueExceeds0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
                     return false;
                 }
             }
@@ -397,7 +397,7 @@ namespace Jalvador.MotionPerfect
                     case ControllerObject.TABLE:
                         // All table values go out in one dump, wrapped to the controller's maximum
                         // program line length.
-                        TABLEDump.DumpTableValues(l => tw.WriteLine(l), range.Start, values, 0, range.Count, _controller.StaticData.Programs.MaxCharsPerLine, TABLEDump.Options.LineNumber);
+                        TABLEDump.DumpTableValues(l => tw.WriteLine(l), range.Start, values, 0, range.Count, _controller.StaticData.Programs.MaxCharsPerLine, range.Count);
                         break;
                     case ControllerObject.VR:
                         // VR values are written one statement per variable.

@@ -296,7 +296,7 @@ namespace Jalvador.MotionPerfect
 			catch (System.ApplicationException ex)
 			{
 				Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
-				MPErrorReport.DisplayWarning(MainWindow.Instance, LocalResources.StringTable.TitleFindReplace, ex.Message, exception: ex);
+				MPErrorReport.DisplayWarning(MainWindow.Instance, LocalResources.StringTable.TitleFindReplace, ex.Message, null, ex);
 			}
 			catch (System.Exception ex)
 			{
@@ -331,7 +331,7 @@ namespace Jalvador.MotionPerfect
 			catch (System.ApplicationException ex)
 			{
 				Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
-				MPErrorReport.DisplayWarning(MainWindow.Instance, LocalResources.StringTable.TitleFindReplace, ex.Message, exception: ex);
+				MPErrorReport.DisplayWarning(MainWindow.Instance, LocalResources.StringTable.TitleFindReplace, ex.Message, null, ex);
 			}
 			catch (System.Exception ex)
 			{

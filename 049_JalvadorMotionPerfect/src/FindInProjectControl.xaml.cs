@@ -36,7 +36,7 @@ namespace Jalvador.MotionPerfect
 
         class MyTool : Tool<FindInProjectControl>
         {
-            public MyTool(FindInProjectControl control) : base(control, Factory)
+            public MyTool(FindInProjectControl control) : base(control, FindInProjectControl.Factory)
             {
                 Title = LocalResources.StringTable.SearchResultsWindow;
             }
@@ -63,6 +63,11 @@ namespace Jalvador.MotionPerfect
         public IInputElement DefaultFocusedElement
         {
             get { return null; }
+        }
+
+        public string HelpKeyword
+        {
+            get { return @"MotionPerfect"; }
         }
 
         private List<IFindReplaceResult> _searchResults;

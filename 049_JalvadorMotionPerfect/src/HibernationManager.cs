@@ -97,8 +97,8 @@ namespace Jalvador.MotionPerfect
         public static IHibernatedContent CreateDefaultEditorFor(IItemBase prs, object parameter)
         {
             foreach (var h in Instance._hibernators.Values)
-                if (h.IsDefaultEditorFor(prs))
-                    return h.CreateHibernation(prs, parameter);
+                if (h.IsDefaultEditorFor(prs, parameter as EditorOpenArgs))
+                    return h.CreateHibernation(prs, parameter as EditorOpenArgs);
             return null;
         }
 

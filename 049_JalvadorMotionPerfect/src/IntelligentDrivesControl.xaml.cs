@@ -78,11 +78,11 @@ namespace Jalvador.MotionPerfect
 			{
 				FunctionalityItem desc = base.CreateDescription(functionalityKey);
 
-				var menuItem = desc.AddUIComponent(MenuToolIntelligentDrivesKey, resource: MyResources[MenuItemResourceKey] as MenuItem,
-					location: "MainWindow.Menu.Tools");
+				var menuItem = desc.AddUIComponent(MenuToolIntelligentDrivesKey, null, MyResources[MenuItemResourceKey] as MenuItem,
+					"MainWindow.Menu.Tools");
 
-				desc.AddUIComponent(ToolbarIntelligentDrivesKey, menuItem.Text, resource: MyResources[ToolbarButtonResourceKey] as Button,
-					location: "MainWindow.ToolBar");
+				desc.AddUIComponent(ToolbarIntelligentDrivesKey, menuItem.Text, MyResources[ToolbarButtonResourceKey] as Button,
+					"MainWindow.ToolBar");
 
 				return desc;
 			}
@@ -184,13 +184,13 @@ namespace Jalvador.MotionPerfect
 				if (!_tool.Controller.IsSynchronized)
 				{
 					MPMessageBox.Show(MPMessageBox.Outlook.Error, mw, LocalResources.StringTable.StrModifySTARTUPProgram,
-									  Properties.Localizable.ErrCannotOpenProgramWhenNotSynchronized);
+									  Jalvador.SharedLibrary.Properties.Localizable.ErrCannotOpenProgramWhenNotSynchronized);
 					return;
 				}
 
 				// The helper is disposed on every path out of this block. Changes are saved only
 				// when the dialog returns exactly true; a false or null result discards the edits.
-				using (IProgramSectionEditHelper helper = mw.CreateProgramSectionEditHelper())
+				using (IProgramSectionEditHelper helper = mw.CreateProgramSectionEditHelper(null, ProgramType_t.basic, ProgramSectionAccessMode.ReadWrite))
 				{
 					WizardDialog wizard = ModifyStartupProgramWizard.CreateWizardDialog(helper, _tool.Controller);
 
@@ -492,9 +492,8 @@ namespace Jalvador.MotionPerfect
 
 			public override void AsyncUpdate(bool fullUpdate)
 			{
-				// A full update is tagged with AsyncActionHelper.Flags.Full; a partial update
-				// passes no flags.
-				base.AsyncHelper.AddAction((oc) => SyncUpdate(fullUpdate, oc), fullUpdate ? AsyncActionHelper.Flags.Full : 0);
+				// A full update is queued with priority 1, ahead of partial updates (priority 0).
+				base.AsyncHelper.AddAction((oc) => SyncUpdate(fullUpdate, oc), fullUpdate ? 1 : 0);
 			}
 
 			private void SyncUpdate(bool fullUpdate, ICommunicationsContext context)

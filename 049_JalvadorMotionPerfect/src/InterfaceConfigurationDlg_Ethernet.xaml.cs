@@ -409,7 +409,7 @@ namespace Jalvador.MotionPerfect
             var section = StartupProgramGenerationDlg.Section.Ethernet;
 
             // Section is fixed to Ethernet here, so this check currently always passes.
-            if (section != StartupProgramGenerationDlg.Section.None)
+            if (section != 0)
             {
                 // CanExecute is checked just to be sure at the off chance the user managed 
                 // to trigger an export when the command wasn't available.

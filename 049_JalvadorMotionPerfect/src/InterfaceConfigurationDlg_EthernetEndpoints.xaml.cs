@@ -318,7 +318,7 @@ namespace Jalvador.MotionPerfect
                     Int32 data = 0;
                     foreach (KeyValuePair<Parameter, DependencyProperty> p in s_properties)
                     {
-                        if (ETHERNET.ExecuteGetEndpointParameter(c.CommandQueue, _slotID, (int)_endpointID, (int)p.Key, ref data, oc))
+                        if (ETHERNET.ExecuteGetEndpointParameter(c.CommandQueue, _slotID, (int)_endpointID, (int)p.Key, out data, oc))
                         {
                             // The first read sets both the base and the current value. A later
                             // read updates only the current value, so a controller value that

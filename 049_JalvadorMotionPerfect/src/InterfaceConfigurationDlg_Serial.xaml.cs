@@ -250,7 +250,7 @@ namespace Jalvador.MotionPerfect
         //==================================
         private bool ApplyChanges()
         {
-            ControllerCommsParameters interface1 = _params.Controller;
+            ControllerCommsParameters interface1 = _params;
             try
             {
                 // Re-evaluated here because the dialog may be applied from Export without any

@@ -340,7 +340,7 @@ namespace Jalvador.MotionPerfect
 
          // The result of TryReadIntegers becomes SupportedProductIDs as is, and a non-null value
          // is a product restriction in IsSupportedBy.
-         this.SupportedProductIDs = productIDs.TryReadIntegers('|');
+         this.SupportedProductIDs = StringToEnumerableReader.TryReadIntegers(productIDs, '|');
 
          var versStr = xmlItem.GetAttribute("MinFwVersion");
 

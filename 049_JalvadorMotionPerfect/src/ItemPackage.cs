@@ -47,6 +47,11 @@ namespace Jalvador.MotionPerfect
       public string Id { get; private set; }
       public IEnumerable<IItemPackageEntry> Entries { get { return _entries; } }
       private List<IItemPackageEntry> _entries = new List<IItemPackageEntry>();
+
+      /// <summary>
+      /// True for an installed package that the package list marks as deprecated.
+      /// </summary>
+      public bool IsDeprecated { get; set; }
       private global_t _globals;
       public global_t Globals { get { return _globals; } }
 
@@ -218,7 +223,7 @@ namespace Jalvador.MotionPerfect
                   foreach (IItemPackageEntry item in Entries)
                   {
                      IProjectItem projItem = item.Descriptor.CreateProjectItem(project, item.DisplayName, item.Storage);
-                     project.AddItem(projItem);
+                     project.AddItem(projItem, null);
 
                      if (projItem.IsItemEncrypted)
                      {
@@ -302,7 +307,7 @@ namespace Jalvador.MotionPerfect
             else if (string.Equals(xmlElement.Name, s_keyGlobals, StringComparison.OrdinalIgnoreCase))
             {
                string rootName = Attribute.GetCustomAttribute(typeof(global_t), typeof(XmlRootAttribute)) is XmlRootAttribute rootAttr ? rootAttr.ElementName : "global";
-               ParameterRepository.DeserializeFromXMLNode<global_t>(xmlElement.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.Name == rootName), ref _globals);
+               ParameterRepository.DeserializeFromXMLNode<global_t>(xmlElement.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.Name == rootName), out _globals);
             }
          }
 
@@ -388,7 +393,7 @@ namespace Jalvador.MotionPerfect
                long imgDPI = 0;
                int imgWidth = 0;
                int imgHeigth = 0;
-               ImageTools.GetImageInfo(icon, ref imgWidth, ref imgHeigth);
+               ImageTools.GetImageInfo(icon, out imgWidth, out imgHeigth);
                if (imgWidth != 32 || imgHeigth != 32)
                {
                   using (Bitmap image = ImageTools.LoadImage(icon, out imgDPI))

@@ -184,7 +184,7 @@ namespace Jalvador.MotionPerfect
                 //--------------------------------------------------
                 // Package layout file 
                 //--------------------------------------------------
-                fastZip.CreateZip(layoutToRename.FileName, layoutToRename.DirPath, false, null, null);
+                fastZip.CreateZip(layoutToRename.FileName, layoutToRename.DirPath, false, null, (string)null);
                 Directory.Delete(layoutToRename.DirPath, true);
 
             }, true, Localizable.StrError, ex => ex.IsCancel());
@@ -373,7 +373,7 @@ namespace Jalvador.MotionPerfect
 
             var fastZip = new FastZip();
             // Not recursive: only files directly in dirPath go into the package.
-            fastZip.CreateZip(fileName, dirPath, false, null, null);
+            fastZip.CreateZip(fileName, dirPath, false, null, (string)null);
 
             Directory.Delete(dirPath, true);
         }

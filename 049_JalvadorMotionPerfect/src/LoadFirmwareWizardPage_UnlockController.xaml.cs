@@ -92,7 +92,7 @@ namespace Jalvador.MotionPerfect
                         string lockCode = string.Empty;
                         // A failed query becomes an ApplicationException carrying the device error
                         // text, so the catch below shows it as the hint.
-                        if (LOCK.ExecuteGetLockCode(controller.CommandQueue, ref lockCode, oc) == false)
+                        if (LOCK.ExecuteGetLockCode(controller.CommandQueue, out lockCode, oc) == false)
                         {
                             throw new ApplicationException(oc.Error.ErrorString);
                         }

@@ -422,7 +422,7 @@ namespace Jalvador.MotionPerfect
 								// Fills images with the FPGA images the controller reports; the
 								// loop below dereferences it, so a call that leaves it null ends
 								// in the warning log below.
-								FPGA_PROGRAM.ExecuteEnumImages(Controller.CommandQueue, ref images, oc);
+								FPGA_PROGRAM.ExecuteEnumImages(Controller.CommandQueue, out images, oc);
 							}, new SimpleCommunicationsContext(), 500);
 							// The low byte holds the FPGA version and bits 8-14 the program
 							// number; for 0x0312 the version is 0x12 and the program is 3, with

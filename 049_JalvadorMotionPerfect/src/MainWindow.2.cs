@@ -20,6 +20,7 @@ using Jalvador.SharedLibrary;
 using Jalvador.UI;
 using Windows.Native;
 using SettingsProxy = Jalvador.SharedLibrary.SharedLib_SettingsProxy;
+using ProgramEntry = Jalvador.CommunicationsLibrary.ProgramProtocol.ProgramEntry;
 
 namespace Jalvador.MotionPerfect
 {
@@ -392,7 +393,7 @@ namespace Jalvador.MotionPerfect
                     {
                         try
                         {
-                            projectItem.CloseOpenedContentEditors();
+                            projectItem.CloseOpenedContentEditors(new UserCancelEventArgs());
                         }
                         catch (Exception ex)
                         {
@@ -554,7 +555,7 @@ namespace Jalvador.MotionPerfect
             // the dispatcher thread.
             this.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
 
-            if (e._programState == ProgramStateEvent.State.RuntimeError)
+            if (e._programState == ProgramStateEvent.State.Error)
             {
                 // Runtime errors with this code are not shown in the error window.
                 if (e._programError != 31)
@@ -570,12 +571,12 @@ namespace Jalvador.MotionPerfect
                     }));
                 }
             }
-            else if (e._programState == ProgramStateEvent.State.Idle)
+            else if (e._programState == ProgramStateEvent.State.Released)
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (_runtimeErrorWnd != null)
-                        _runtimeErrorWnd.RemoveError(e._programName);
+                        _runtimeErrorWnd.RemoveError(e._programName, e._processID);
                 }));
             }
         }

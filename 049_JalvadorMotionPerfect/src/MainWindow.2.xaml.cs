@@ -545,7 +545,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!anchorable.IsHidden)  // No need to wake up an anchorable that's not visible, it will just render multiple times BEFORE we've restored the size and location settings
                 {
-                    var tc = CreateAndAssignToolControl(anchorable, suppressContentActivation: true);
+                    var tc = CreateAndAssignToolControl(anchorable, isRestoringLayout: true);
                     if (tc != null)
                     {
                         try

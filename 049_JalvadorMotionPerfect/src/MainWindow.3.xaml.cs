@@ -75,7 +75,7 @@ namespace Jalvador.MotionPerfect
                             MPMessageBox.Show(MPMessageBox.Outlook.Warning, Instance,
                                 StringTable.StrOpeningDriveControlToolWindow,
                                 StringTable.StrWarningIntelligentDriveControlToolWindows___,
-                                withDontShowAgainToggle: true);
+                                showDontShowAgain: true);
                         }
                         return null;
                     }
@@ -792,10 +792,10 @@ namespace Jalvador.MotionPerfect
         {
             // Purging groups is deferred until the dialog finishes, so groups the dialog relies on
             // are not removed while it is open.
-            using (Project.DefferPurgeGroups())
+            using (Project.DefferPurgeGroups(false))
             {
                 IItemDescriptorBase lastDescriptor = descriptorChain.LastOrDefault();
-                ProgramAddControl pac = new ProgramAddControl(Project, false, groupInfo, nameCheckerDelegate: nameCheckerDelegate);
+                ProgramAddControl pac = new ProgramAddControl(Project, false, groupInfo, false, nameCheckerDelegate: nameCheckerDelegate);
 
                 if (!string.IsNullOrEmpty(title))
                     pac.NameDialog.Title = title;

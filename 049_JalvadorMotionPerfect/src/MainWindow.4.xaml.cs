@@ -165,7 +165,7 @@ namespace Jalvador.MotionPerfect {
 					// save the files ready for zipping:
 					DesktopSave(file);
 					// Compress the file
-					new FastZip().CreateZip(sfd.FileName, folder, false, null, null);
+					new FastZip().CreateZip(sfd.FileName, folder, false, null, (string)null);
 					// remove the temporary directory and file:
 					Directory.Delete(folder, true);
 				}, true, Localizable.StrError, delegate(Exception ex) { return ex.IsCancel(); });

@@ -742,7 +742,7 @@ namespace Jalvador.MotionPerfect
 		/// <param name="automaticCheck"></param>
 		public void CheckForPackageUpdate(bool automaticCheck)
 		{
-			var ipm = ItemPackageManagerImpl.Instance;
+			var ipm = BaseLib.Singleton<ItemPackageManagerImpl>.Instance;
 			using (ipm.BeginUse())
 			{
 				// Only the first lookup is given incY true; every later package is queried with

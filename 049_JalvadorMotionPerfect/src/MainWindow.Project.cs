@@ -214,7 +214,7 @@ namespace Jalvador.MotionPerfect
 				dialog.Content = desktopAction;
 				dialog.Show();
 				// Nothing happens unless OK was pressed and an option other than None was chosen.
-				if (!dialog.TaskDialogWindow.DialogResult.GetValueOrDefault() || desktopAction.Option == DesktopAction.ActionOption.None)
+				if (!dialog.TaskDialogWindow.DialogResult.GetValueOrDefault() || desktopAction.Option == DesktopAction.ActionOption.Cancel)
 				{
 					return;
 				}
@@ -447,7 +447,7 @@ namespace Jalvador.MotionPerfect
 			ProjectSave(p, newPath, cleanUpMode, componentsToSave, addToHistory, assignFileName);
 		}
 
-		public void ProjectSave(Project p, ProjectComponent componentsToSave, bool addToHistory, bool assignFileName = true)
+		public void ProjectSave(Project p, ProjectComponent componentsToSave = ProjectComponent.ProjectFile, bool addToHistory = false, bool assignFileName = true)
 		{
 			if (!p.IsProject)
 			{
@@ -688,7 +688,7 @@ namespace Jalvador.MotionPerfect
 				DesktopAction desktopAction = new DesktopAction(dialog.TaskDialogWindow, DesktopAction.Mode.Load);
 				dialog.Content = desktopAction;
 				dialog.Show();
-				if (!dialog.TaskDialogWindow.DialogResult.GetValueOrDefault() || desktopAction.Option == DesktopAction.ActionOption.None)
+				if (!dialog.TaskDialogWindow.DialogResult.GetValueOrDefault() || desktopAction.Option == DesktopAction.ActionOption.Cancel)
 				{
 					return;
 				}

@@ -23,7 +23,7 @@ namespace Jalvador.MotionPerfect
             HashSet<string> checksums = new HashSet<string>();
             foreach (var packageUpdate in packagesToUpdate)
             {
-                if (packageUpdate.Package.UpdateAction == PackageUpdateAction.Update)
+                if (packageUpdate.Package.UpdateAction == ItemGroupPackage.UpdateType.Update)
                 {
                     // Only packages being updated count; if none of them carries entries there is
                     // nothing to import, so no checks or prompts are made.

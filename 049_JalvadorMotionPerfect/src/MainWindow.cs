@@ -389,7 +389,7 @@ namespace Jalvador.MotionPerfect
                                         {
                                             return null;
                                         }
-                                        else if (d.Action == UseStoredProjectKeyAction.DesiredAction.UseExistingKey)
+                                        else if (d.Action == UseStoredProjectKeyAction.ActionType.UseStored)
                                         {
                                             registry.AddLocalKey(key);
                                             // Reusing the cached key skips the wizard and moves on
@@ -706,7 +706,7 @@ namespace Jalvador.MotionPerfect
 
                 //Check if the item itself has potential problems with name
                 string warning = string.Empty;
-                if (!descriptor.CanBeItemName(Project, item, item.ItemName, ref warning))
+                if (!descriptor.CanBeItemName(Project, item, item.ItemName, out warning))
                 {
                     probelmItems.Add(item);
                 }
@@ -718,7 +718,7 @@ namespace Jalvador.MotionPerfect
                     {
                         var childDescriptor = c.Descriptor;
                         warning = string.Empty;
-                        if (!childDescriptor.CanBeItemName(Project, c, c.ItemName, ref warning))
+                        if (!childDescriptor.CanBeItemName(Project, c, c.ItemName, out warning))
                         {
                             probelmItems.Add(c);
                         }

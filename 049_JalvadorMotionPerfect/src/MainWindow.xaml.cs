@@ -795,7 +795,7 @@ typeof(MainWindow), new InputGestureCollection() { new KeyGesture(Key.L, Modifie
         /// Handler for Logger.LogMessageEvent. Text must not be null, because EndsWith is called on
         /// it for every type except Error.
         /// </summary>
-        public void AppendTextToOutput(LogMessageType type, string text, ExceptionInfo error, LogMessageSystemInfo logMessageSystemInfo = default(LogMessageSystemInfo))
+        public void AppendTextToOutput(LogMessageType type, string text, ExceptionInfo error = null, LogMessageSystemInfo logMessageSystemInfo = default(LogMessageSystemInfo))
         {
             // Messages are dropped while logging is disabled. Startup messages never reach the
             // output window.
@@ -830,6 +830,113 @@ typeof(MainWindow), new InputGestureCollection() { new KeyGesture(Key.L, Modifie
         /// Opens the sniffer tool for one channel. Each channel has its own reference name, so
         /// different channels get separate windows and the same channel reuses its window.
         /// </summary>
+        /// <summary>
+        /// The document containers open in the docking manager (its DocumentsSource).
+        /// </summary>
+        public ObservableCollection<IDocumentContainer> DocumentContainers => _documentContainers;
+
+        /// <summary>
+        /// False once the solution closes this window: closing can then no longer be cancelled.
+        /// </summary>
+        public bool CanCancelClosing { get; set; }
+
+        /// <summary>
+        /// The tool container whose content id is toolName, or null.
+        /// </summary>
+        internal LayoutAnchorable GetToolContainer(string toolName)
+        {
+            return MainDockingManager?.Layout?.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(a => a.ContentId == toolName);
+        }
+
+        /// <summary>
+        /// The tool container that shows toolControl, or null.
+        /// </summary>
+        internal LayoutAnchorable GetToolContainer(IToolControl toolControl)
+        {
+            return MainDockingManager?.Layout?.Descendents().OfType<LayoutAnchorable>().FirstOrDefault(a => a.Content == toolControl);
+        }
+
+        /// <summary>
+        /// Runs action; returns false when it threw. Exceptions that isSilent accepts end it quietly,
+        /// others are shown (showMessageBox) or only logged.
+        /// </summary>
+        public bool RunTryCatchBlock(Action action, bool showMessageBox = true, string title = null, Func<Exception, bool> isSilent = null)
+        {
+            try
+            {
+                action();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (isSilent != null && isSilent(ex))
+                    return false;
+                if (showMessageBox)
+                    MPErrorReport.ReportError(this, title ?? Localizable.StrError, ex);
+                else
+                    Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// RunTryCatchBlock with title as the caption of the error shown.
+        /// </summary>
+        public bool RunTryCatchBlock(Action action, string title)
+        {
+            return RunTryCatchBlock(action, true, title);
+        }
+
+        /// <summary>
+        /// The skin switches its icon sets by DPI only when high-resolution support is allowed and
+        /// the system DPI is above 96 (100 %).
+        /// </summary>
+        private void UpdateAutoDpiScaling(double dpiX, double dpiY)
+        {
+            SkinService.DpiSwitchEnabled = _allow4KHiResSupport && (dpiX > 96 || dpiY > 96);
+        }
+
+        /// <summary>
+        /// The autorun settings of the controller's programs, with selectedProgram chosen.
+        /// </summary>
+        private void ShowProgramAutorunDialog(IRunnableItem selectedProgram)
+        {
+            ShowChildDialog(this, new ProjectCheck.ProgramAutorunResolve(Controller, selectedProgram, null), true, WindowLocation.CenterOwner);
+        }
+
+        /// <summary>
+        /// The process each program runs on, with selectedProgram chosen.
+        /// </summary>
+        private void ShowProgramRunOnProcessDialog(IRunnableItem selectedProgram)
+        {
+            var remoteState = (selectedProgram as ProgramRemoteState) ?? (selectedProgram?.RemoteState as ProgramRemoteState);
+            ShowChildDialog(this, new RunOnProcessWindow(remoteState), true, WindowLocation.CenterOwner);
+        }
+
+        /// <summary>
+        /// Applies to the controller the key of each encryption group the project's encrypted items
+        /// use (the default group is the empty name).
+        /// </summary>
+        private void ApplyProjectKeys(ICommunicationsContext context, ProjectKeyRegistry keys)
+        {
+            var groups = Project.Items.OfType<IEncryptableItem>().Where(i => i.IsItemEncrypted)
+                                .Select(i => i.EncryptionGroup ?? string.Empty).Distinct().ToList();
+            foreach (string group in groups)
+            {
+                if (context.Cancel)
+                    throw new OperationCanceledException();
+                keys.ApplyProjectKey(group);
+            }
+        }
+
+        /// <summary>
+        /// Opens the terminal for one channel; each channel has its own window.
+        /// </summary>
+        private void ShowTerminalWindow(int iChannel)
+        {
+            OpenOrCreateToolControl(TerminalControl.Factory.CreateRefName(iChannel), true);
+        }
+
         private void ShowSnifferWindow(int iChannel)
         {
             this.RunTryCatchBlock(() =>

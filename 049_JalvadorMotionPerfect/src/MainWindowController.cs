@@ -283,7 +283,7 @@ namespace Jalvador.MotionPerfect
                                     issuesctrl.InitializeHandlers(dlg.dlg.TaskDialogWindow);
                                 });
 
-                            if (issuesctrl.Result == CompatibilityIssuesControl.UserChoice.Ignore)
+                            if (issuesctrl.Result == CompatibilityIssuesControl.UserChoice.Resolve)
                             {
                                 prj.GlobalData.Merge(glblresult);
                             }
@@ -325,7 +325,7 @@ namespace Jalvador.MotionPerfect
                         {
                             // Group purging is deferred until all items are processed so the new
                             // group is not purged while it is still empty or partly filled.
-                            using (prj.DefferPurgeGroups())
+                            using (prj.DefferPurgeGroups(false))
                             {
                                 newGroup = new ItemGroupPackage(package, prj);
                                 prj.AddGroup(newGroup);
@@ -357,13 +357,13 @@ namespace Jalvador.MotionPerfect
                                         // CanImport reports its reason through the shared problem
                                         // variable, which is then rethrown so the rollback below
                                         // runs.
-                                        if (!desc.CanImport(prj, fileName, ref problem))
+                                        if (!desc.CanImport(prj, fileName, out problem))
                                             throw new Exception(problem);
 
                                         prj.CheckCanCreateProjectItem(item.ItemName, desc, storage, ctrl);
 
                                         IProjectItem loaded = null;
-                                        loader = desc.LoadProjectItem(prj, item.ItemName, storage, fileName, ref loaded);
+                                        loader = desc.LoadProjectItem(prj, item.ItemName, storage, fileName, out loaded);
 
                                         if (loaded != null)
                                         {
@@ -593,7 +593,7 @@ namespace Jalvador.MotionPerfect
                 }
                 SetConnectionState(ConnectionState.ConnDirect);
             }
-            else if (item.EntryType == WorkHistoryEntry.Type.ProjectFolder)
+            else if (item.EntryType == WorkHistoryEntry.Type.Project)
             {
                 ProjectLoad(item.Path, true, true, ProjectCreateMethod.LoadOntoController);
             }

@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect
                     }
                     // After a new project is created, the loop condition is checked again against
                     // the same project argument.
-                    if (action.UserChoice == ControllerTypeResolveAction.Action.CreateNewProject)
+                    if (action.UserChoice == ControllerTypeResolveAction.Action.ChangeProject)
                     {
                         // Create a default project
                         ProjectCreate(null);
@@ -223,7 +223,7 @@ namespace Jalvador.MotionPerfect
                                 // it by message and skip the failure prompt, going straight to the
                                 // settings editor.
                                 if (controller.ConnectionSettings.ConnectionType ==
-                                    CommunicationsConnection_t.connectionNone)
+                                    ConnectionType.Type)
                                 {
                                     // This can only happen when a script has changed the connection string but has not called script command ConnectEx.
                                     throw new ApplicationException(StringTable.StrNoConnectionSettings);
@@ -380,7 +380,7 @@ namespace Jalvador.MotionPerfect
                                 // raised above. The user is then taken straight to editing the
                                 // settings.
                                 if ((controller.ConnectionSettings.ConnectionType !=
-                                     CommunicationsConnection_t.connectionNone) ||
+                                     ConnectionType.Type) ||
                                     (ex.Message != StringTable.StrNoConnectionSettings))
                                 {
                                     Logger.LogMessage

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect
 {
@@ -385,7 +386,7 @@ namespace Jalvador.MotionPerfect
         {
             this.RunTryCatchBlock(() =>
             {
-                ProjectClose();
+                ProjectClose(true);
                 this.SolutionItem.ProjectPath = null;
             });
         }
@@ -762,7 +763,7 @@ namespace Jalvador.MotionPerfect
                             if (this.Controller.IsSynchronized && searchParams.IsValid)
                             {
                                 var res = FindAndReplaceManager.FindAllInProject(searchParams, this.Project, oc!);
-                                var win = this.OpenToolWindow(SharedLibrary.Editor.FindInProjectResultsControl.Factory, true) as SharedLibrary.Editor.FindInProjectResultsControl;
+                                var win = this.OpenToolWindow(FindInProjectResultsControl.Factory, true) as FindInProjectResultsControl;
                                 win!.SetSearchResults(res);
                             }
                         }

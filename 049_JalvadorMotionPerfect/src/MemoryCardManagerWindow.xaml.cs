@@ -950,7 +950,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Unsupported extensions only cause a warning. Those files are still
                         // attempted in the loop below.
-                        if (!Path.GetExtension(file.Name).IsSupportedFileExtension())
+                        if (!ProgramTypeExtensions.IsSupportedFileExtension(Path.GetExtension(file.Name)))
                         {
                             // Unsupported - warn and add to warning list
                             sb.Append(file.Name);
@@ -981,7 +981,7 @@ namespace Jalvador.MotionPerfect
                             IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
 
                             // Which program type is this?
-                            ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
+                            ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
 
                             // What's the program name?
                             string programName = Path.GetFileNameWithoutExtension(f.Name);
@@ -1140,11 +1140,9 @@ namespace Jalvador.MotionPerfect
                                     if (item == null)
                                         item = _mainWindow.Project.CreateAndAddItem(
                                             entry.programName,
-                                            entry.programType,
+                                            RegistryProjectItemDescriptors.GetDescriptorByProgramType(entry.programType, entry.programName),
                                             null, // don't specify storage
-                                            null, // no need for select group registry at this point
-                                            false,
-                                            true);
+                                            null); // no need for select group registry at this point
 
                                     // Finally - update the metadata...
                                     if (item != null)
@@ -1385,7 +1383,7 @@ namespace Jalvador.MotionPerfect
                         // Is the file encrypted?
                         string fileExt = Path.GetExtension(i.Name);
                         IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
-                        ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
+                        ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
                         
                         if (programType.IsEncrypted())
                         {
@@ -1448,7 +1446,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception ex)
                 {
-                    _mainWindow.ResyncProject(StringTable.StrProjectLoadError, ex);
+                    _mainWindow.ResyncProject(ex);
                 }
             }
 

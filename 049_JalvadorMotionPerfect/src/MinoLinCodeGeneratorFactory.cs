@@ -73,7 +73,7 @@ namespace Jalvador.MotionPerfect
 			// The duplicate has to be removed before Generate, because Generate adds a new item
 			// under the same name.
 			if ((options.HasFlag(ProgramFactoryFlags.UpdateExisting) && isDuplicate))
-				context.Project.RemoveItem(context.Project.FindItemByName<IProjectItem>(context.ProgramName));
+				context.Project.RemoveItem(context.Project.FindItemByName<IProjectItem>(context.ProgramName), false);
 
 			//	Generate the program
 			context.Generate(out program, out newSourceCode, isDuplicate);
@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect
 		    var controller = currentMainWindow.Controller;
 		    // The transfer is bracketed by BeginTransfer, and the scope is disposed even when
 		    // TransferToController throws.
-		    using (controller.BeginTransfer())
+		    using (controller.BeginTransfer(program.ItemName, true, StorageMask.internalStorage))
 		    {
 		        var context2 = new TransferToControllerContext(TransferToControllerFlags.None);
 		        if (!controller.TransferToController(program, context2))
@@ -271,7 +271,7 @@ namespace Jalvador.MotionPerfect
 			public override string Title => StringTable.StrNewMinoLinProgram;
 			protected override void Validate()
 			{
-				ProgramNameError = Project.CanBeItemName(ProgramName, NativeProjectItemFactory._cidBAS);
+				ProgramNameError = Project.CanBeItemName(ProgramName, NativeProjectItemFactory._cidBAS, false);
 			}
 
 			public override void Generate(out IProjectItem program, out string sourceCode, bool isDuplicate = false)

@@ -274,7 +274,7 @@ namespace Jalvador.MotionPerfect
                   _editors.Add(editor);
                   var page = editor.WizardPage;
                   if (page != null)
-                    _wizard.InsertPage(page, pos++);
+                    _wizard.InsertPage(page, pos++, false);
                 }
               }
             }

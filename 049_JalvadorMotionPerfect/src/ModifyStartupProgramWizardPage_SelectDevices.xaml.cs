@@ -49,7 +49,7 @@ namespace Jalvador.MotionPerfect
       // Ignores check events from elements whose DataContext is not a device row.
       if ((((obj as FrameworkElement)?.DataContext as ModifyStartupProgramWizard.DeviceInfo)) == null)
         return;
-      this.MultiSelection_ApplyValue(_pdIsSelected, obj, args);
+      UIExtensions.MultiSelection_ApplyValue(_pdIsSelected, obj, args);
     }
     public override void OnActivatePage()
     {

@@ -67,7 +67,7 @@ namespace Jalvador.MotionPerfect
         {
           // The dialog is anchored to the element actually clicked, or to the menu item if that is
           // not a FrameworkElement; whatever the dialog returns becomes the new FriendlyName.
-          axis.FriendlyName = SharedLibrary.RenameDlg.ShowRenameDlg((e.OriginalSource as FrameworkElement)??(sender as FrameworkElement), axis.FriendlyName);
+          axis.FriendlyName = SharedLibrary.RenameDlg.ShowRenameDlg((e.OriginalSource as FrameworkElement)??(sender as FrameworkElement), axis.FriendlyName, null);
         }
       }
     }

@@ -35,7 +35,7 @@ public RemoteProjectDataItem(IProject project):base(project,"PROJECT_DATA",_desc
 /// </summary>
 private class MyDescriptor:FixedNameItemDescriptor{public override IEnumerable<string> Tags {get {return new[]{"FILES"};}}
 public MyDescriptor():base("PROJECT_DATA",".prj",FileTypeDescriptor.IconFromProgramType(ProgramType_t.project),StringTable.StrRemoteProjectData,false,ProgramType_t.project.ToString(),
-ProgramType_t.project,ProgramStorage_t.None,ProjectItemTypeCapabilities.SingleItem | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanExport,new List<string>{".mpv3rc",".prj"}){}
+ProgramType_t.project,ProgramStorage_t.None,ProjectItemTypeCapabilities.SingleItem | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanExport,new List<string>{".mpv3rc",".prj"},FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.project)){}
 public override IProjectItem CreateProjectItem(IProject project,string name,ProgramStorage_t ?storage){return new RemoteProjectDataItem(project);}
 public override byte[] GetSerializedItemCRC(string itemName,XmlElement serializedItem,string projectFolder){return ZeroCRC;}
 /// <summary>
@@ -205,7 +205,7 @@ public virtual bool CanDelete {get {return this.Descriptor.IsCapabilityEnabled(P
 }
 void IRunnableItem.Resume(int processNumber){if(_remoteItem!=null) _remoteItem.Resume(processNumber);}
 void IRunnableItem.StepRun(int processNumber){if(_remoteItem!=null) _remoteItem.StepRun(processNumber);}
-void IRunnableItem.StepIn(int processNumber){if(_remoteItem!=null) _remoteItem.StepIn(processNumber);}
+void IRunnableItem.StepIn(int processNumber){if(_remoteItem!=null) (_remoteItem as ProgramRemoteState)?.StepIn(processNumber);}
 bool IRunnableItem.IsInStepMode(int processNumber){if(_remoteItem==null) return false;return _remoteItem.IsInStepMode(processNumber);}
 void IRunnableItem.SetLine(string programName,int processNumber,int line){throw new NotImplementedException();}
 void IRunnableItem.StartFromLine(string programName,int line){throw new NotImplementedException();}
@@ -235,7 +235,7 @@ public override void OnProjectSynchronized(IProject p) { }
 /// example, type 42 becomes "_UnknownType42".
 /// </summary>
 protected UnknownProjectItemDescriptor(ProgramType_t type): base(FileTypeDescriptor.IconFromProgramType(type),FileTypeDescriptor.DescriptionFromProgramType(type),false,string.Format("_UnknownType{0}",(int)type),type,ProgramStorage_t.None,ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename,0,null,FileTypeDescriptor.UIGroupFromProgramType(type)){}
-protected UnknownProjectItemDescriptor():base(Jalvador.SharedLibrary.Themes.IconSet.Warning_11,StringTable.StrUnsupportedType,true,StringTable.StrUnsupportedType,ProgramType_t.invalid,ProgramStorage_t.None,ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename,0,null){}
+protected UnknownProjectItemDescriptor():base(Jalvador.SharedLibrary.Themes.IconSet.Warning_11,StringTable.StrUnsupportedType,true,StringTable.StrUnsupportedType,ProgramType_t.invalid,ProgramStorage_t.None,ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename,0,null,FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.invalid)){}
 /// <summary>
 /// Lazily caches one descriptor per type. The dictionary has no locking, so this is meant to run on
 /// a single thread.

@@ -37,10 +37,10 @@ namespace Jalvador.MotionPerfect
                 {
                     // The group is read before removal and reused for the replacement. Removal and
                     // addition both happen inside the deferral scope.
-                    using (project.DefferPurgeGroups(releaseOnDispose: false))
+                    using (project.DefferPurgeGroups(false))
                     {
                         var g = item.Group;
-                        project.RemoveItem(item, updateFilesystem: true);
+                        project.RemoveItem(item, false, updateFiles: true);
                         project.AddItem(targetItem, new SelectItemGroupInfo(false, g));
                     }
                 }
@@ -59,7 +59,7 @@ namespace Jalvador.MotionPerfect
                 var resultFile = result.FileNameAndPath;
                 uint crc = 0;
                 var sourceFile = source.FileNameAndPath;
-                srvc.Encrypt(sourceFile, resultFile, out crc, calcCrc: false);
+                srvc.Encrypt(sourceFile, resultFile, ref crc, false);
                 CopyAttributes(source, result);
                 result.EncryptionGroup = srvc.EncryptionGroup;
                 // The CRC is narrowed to 16 bits. For example, 0x12345678 is stored as 0x5678.

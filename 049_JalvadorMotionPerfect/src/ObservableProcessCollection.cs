@@ -142,7 +142,7 @@ namespace Jalvador.MotionPerfect
             WorkHistoryEntry.Type type = (WorkHistoryEntry.Type)value;
             // Connection entries get the connection icon; every other type falls back to the
             // folder icon.
-            return s_Images[type == WorkHistoryEntry.Type.Connection ? 0 : 1];
+            return s_Images[type == WorkHistoryEntry.Type.DirectConnection ? 0 : 1];
         }
 
         public object ConvertBack( object value, Type targetType, object parameter,

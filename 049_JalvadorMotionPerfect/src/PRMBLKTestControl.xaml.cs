@@ -187,7 +187,7 @@ namespace Jalvador.MotionPerfect
     #region MyTool
     class MyTool : Tool<PRMBLKTestControl>
     {
-      internal MyTool(PRMBLKTestControl control) : base(control, Factory)
+      internal MyTool(PRMBLKTestControl control) : base(control, PRMBLKTestControl.Factory)
       {
       }
     }
@@ -198,7 +198,7 @@ namespace Jalvador.MotionPerfect
       /// <summary>
       /// Registers the tool under its generated name, in the Tools path.
       /// </summary>
-      public PRMBLKTestToolFactory(ToolPositionSettings defaultPosition) : base(defaultPosition, Functionalities.KnownFunctionalities.None)
+      public PRMBLKTestToolFactory(ToolPositionSettings defaultPosition) : base(defaultPosition, KnownFunctionalities.None)
       {
             RegisterFunctionality(this.CreateToolName(), "PRMBLK Test Tool", "PRMBLK Test Tool", null, FunctionalityPath.Tools);
       }

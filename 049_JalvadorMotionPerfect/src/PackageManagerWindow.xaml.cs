@@ -206,7 +206,7 @@ namespace Jalvador.MotionPerfect
 
 		void ImportUserPackage()
 		{
-			Singleton<ItemPackageManagerImpl>.Instance.ImportPackage(this, out List<ItemPackage> packages, out List<string> errors);
+			Singleton<ItemPackageManagerImpl>.Instance.ImportPackage(this, out List<ItemPackage> packages, out List<ItemPackage> existing);
 			if (packages != null && packages.Count > 0)
 			{
 				Refresh(packages[0].Id);
@@ -361,7 +361,7 @@ namespace Jalvador.MotionPerfect
 
 					// A null result means the package was not added, so entry and window state
 					// stay as they were.
-					var packageGroup = _mw.ProjectAddPackage(pkg.Package);
+					var packageGroup = _mw.ProjectAddPackage(pkg.Package, null, false);
 					if (packageGroup != null)
 					{
 						// Updates the entry's project-dependent state so the view reflects the new

@@ -18,6 +18,8 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         private int _finishAction = 0; // 0 = DoNothing, 1 = LoadEncryptedProject, 2 = EncryptAnotherProject
 
+        private enum FinishAction { DoNothing, LoadEncryptedProject, EncryptAnotherProject }
+
         #endregion
 
         #region Constructors

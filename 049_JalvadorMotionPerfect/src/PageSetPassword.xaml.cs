@@ -25,7 +25,7 @@ namespace Jalvador.MotionPerfect
 			InitializeComponent();
 		}
 
-		public PageSetPassword(WizardDialog wiz, string title, string description, string helpTopic, bool forceHiddenEncryptionGroupMode)
+		public PageSetPassword(WizardDialog wiz, string title, string description, string helpTopic, bool forceHiddenEncryptionGroupMode = false)
 			: base(title, description, helpTopic, wiz)
 		{
 			_forceHiddenEncryptionGroupMode = forceHiddenEncryptionGroupMode;

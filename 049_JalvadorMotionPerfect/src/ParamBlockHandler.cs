@@ -351,7 +351,7 @@ namespace Jalvador.MotionPerfect
 
                     // Table and VR names are indices or inclusive "a..b" ranges. They are expanded
                     // to one name per index, so "5..7" becomes "5", "6", "7".
-                    if (blockType == PRMBLK.BlockType_t.PRMBLK_TYPE_TABLE || blockType == PRMBLK.BlockType_t.PRMBLK_TYPE_VR)
+                    if (blockType == PRMBLK.BlockType_t.TABLE || blockType == PRMBLK.BlockType_t.VR)
                     {
                         List<string> tableIndices = new List<string>();
                         foreach (string idxString in newParamNames)
@@ -512,8 +512,8 @@ namespace Jalvador.MotionPerfect
                 // range-aware; any other name counts as one parameter.
                 switch (_blockType)
                 {
-                case PRMBLK.BlockType_t.PRMBLK_TYPE_VR:
-                case PRMBLK.BlockType_t.PRMBLK_TYPE_TABLE:
+                case PRMBLK.BlockType_t.VR:
+                case PRMBLK.BlockType_t.TABLE:
                 {
                     // Need to mess about with table items to work out the real number (i.e. taking into consideration ranges)
                     if (paramNames.Length == 0)
@@ -857,7 +857,7 @@ namespace Jalvador.MotionPerfect
                         int numParams = _block._paramNames.Length;
                         foreach (string cmd in _cachedGetCommands[axisIndex])
                         {
-                            if (!Execute(MPSingletons.CommandQueue, cmd, ref resultString, context))
+                            if (!Execute(MPSingletons.CommandQueue, cmd, out resultString, context))
                             {
                                 throw new ApplicationException(StringTable.StrLegacyParameterBlockHandlerFailedToFetchValues);
                             }
@@ -1014,7 +1014,7 @@ namespace Jalvador.MotionPerfect
 
                 public override PRMBLK.BlockType_t BlockType
                 {
-                    get { return PRMBLK.BlockType_t.PRMBLK_TYPE_AXIS; }
+                    get { return PRMBLK.BlockType_t.Axis; }
                 }
             }
 
@@ -1037,7 +1037,7 @@ namespace Jalvador.MotionPerfect
 
                 public override PRMBLK.BlockType_t BlockType
                 {
-                    get { return PRMBLK.BlockType_t.PRMBLK_TYPE_VR; }
+                    get { return PRMBLK.BlockType_t.VR; }
                 }
             }
 
@@ -1060,7 +1060,7 @@ namespace Jalvador.MotionPerfect
 
                 public override PRMBLK.BlockType_t BlockType
                 {
-                    get { return PRMBLK.BlockType_t.PRMBLK_TYPE_TABLE; }
+                    get { return PRMBLK.BlockType_t.TABLE; }
                 }
             }
 
@@ -1083,7 +1083,7 @@ namespace Jalvador.MotionPerfect
 
                 public override PRMBLK.BlockType_t BlockType
                 {
-                    get { return PRMBLK.BlockType_t.PRMBLK_TYPE_SYSTEM; }
+                    get { return PRMBLK.BlockType_t.System; }
                 }
             }
 
@@ -1140,7 +1140,7 @@ namespace Jalvador.MotionPerfect
 
                 public override PRMBLK.BlockType_t BlockType
                 {
-                    get { return PRMBLK.BlockType_t.PRMBLK_TYPE_LOCAL; }
+                    get { return PRMBLK.BlockType_t.Locals; }
                 }
 
                 public override void Init(ItemsList_t items, ICommunicationsContext context)
@@ -1157,10 +1157,10 @@ namespace Jalvador.MotionPerfect
                         // Types are looked up again for every name on each Init, because appended
                         // names shift nothing but add new entries at the end.
                         _varTypes = new SymbolType_t[numVars];
-                        CmtVariableDataType_t dataType = CmtVariableDataType_t.SvDataTypeLocal;
+                        int dataType;
                         for (int varIndex = 0; varIndex < numVars; varIndex++)
                         {
-                            if (!LOOKUP.ExecuteGetVariableData(MPSingletons.CommandQueue, _progName, _block._paramNames[varIndex].ToLowerInvariant(), ref dataType, ref _varTypes[varIndex], context))
+                            if (!LOOKUP.ExecuteGetVariableData(MPSingletons.CommandQueue, _progName, _block._paramNames[varIndex].ToLowerInvariant(), out dataType, out _varTypes[varIndex], context))
                             {
                                 // -1 matches neither SYMTYPE_STRING nor SYMTYPE_VALUE. The
                                 // variable is still queried with the non-string form, and its
@@ -1198,19 +1198,19 @@ namespace Jalvador.MotionPerfect
                 {
                     switch (items.blockType)
                     {
-                    case PRMBLK.BlockType_t.PRMBLK_TYPE_AXIS:
+                    case PRMBLK.BlockType_t.Axis:
                         _mgc = new MultiGetCommandAxis(this);
                         break;
-                    case PRMBLK.BlockType_t.PRMBLK_TYPE_VR:
+                    case PRMBLK.BlockType_t.VR:
                         _mgc = new MultiGetCommandVR(this);
                         break;
-                    case PRMBLK.BlockType_t.PRMBLK_TYPE_TABLE:
+                    case PRMBLK.BlockType_t.TABLE:
                         _mgc = new MultiGetCommandTABLE(this);
                         break;
-                    case PRMBLK.BlockType_t.PRMBLK_TYPE_SYSTEM:
+                    case PRMBLK.BlockType_t.System:
                         _mgc = new MultiGetCommandSystem(this);
                         break;
-                    case PRMBLK.BlockType_t.PRMBLK_TYPE_LOCAL:
+                    case PRMBLK.BlockType_t.Locals:
                         _mgc = new MultiGetCommandLocals(this, items.programName, items.processNumber);
                         break;
                     default:

@@ -77,7 +77,7 @@ namespace Jalvador.MotionPerfect
 							{
 								ParamInfo info = paramBlockHelper.GetValue(names[k], axis);
 								double number;
-								if (info.ValueType != ValueType.Number || !double.TryParse(info.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+								if (info.ValueType != LOOKUP.SymbolType_t.SCALAR || !double.TryParse(info.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
 								{
 									number = double.NaN;
 								}
@@ -100,7 +100,7 @@ namespace Jalvador.MotionPerfect
 		}
 		internal void ReadTable(List<IntRange> list, out double[] values, ICommunicationsContext context)
 		{
-			ReadValues(list, PRMBLK.BlockType_t.Table, out values, context);
+			ReadValues(list, PRMBLK.BlockType_t.TABLE, out values, context);
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Jalvador.MotionPerfect
 									// TryParse writes straight into the output slot; on a
 									// non-number or parse failure the slot is overwritten with
 									// NaN.
-									if (info.ValueType != ValueType.Number || !double.TryParse(info.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[done + k]))
+									if (info.ValueType != LOOKUP.SymbolType_t.SCALAR || !double.TryParse(info.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out values[done + k]))
 									{
 										values[done + k] = double.NaN;
 									}

@@ -34,7 +34,7 @@ namespace Jalvador.MotionPerfect
 			_tool = new MyTool(this, _factory);
 			// Starts with a view model that has no symbol, so Start subscribes nothing until a
 			// variable is set.
-			_tool.ViewModel = new MinoLinProcessVariable(_tool.Controller, null, string.Empty, string.Empty, string.Empty, -1, (SymbolType_t)(-1));
+			_tool.ViewModel = new MinoLinProcessVariable(_tool.Controller, null, string.Empty, string.Empty, string.Empty, -1, (SymbolType_t)(-1), false, null);
 			this.DataContext = _tool.ViewModel;
 			InitializeComponent();
 		}

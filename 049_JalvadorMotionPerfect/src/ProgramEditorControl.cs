@@ -1002,7 +1002,7 @@ namespace Jalvador.MotionPerfect
 				var step = Program.Controller.FindItemByName<Program>(__Editor.RunningProcess.StepModule.ItemName);
 				if (step != null)
 				{
-					var child = MainWindow.OpenProgramEditor(step, new DebuggerEditorOpenArgs(__Editor.RunningProcess.ProcessID)) as ProgramEditorControl;
+					var child = MainWindow.OpenProgramEditor(step, new DebuggerEditorOpenArgs(__Editor.RunningProcess.ProcessID), null) as ProgramEditorControl;
 					if (child != null)
 						editor = child.__Editor;
 				}
@@ -1173,7 +1173,7 @@ namespace Jalvador.MotionPerfect
 				CodeLocation loc = null;
 				string label = string.Empty;
 				CodeLabel sym = (this.__Editor != null && this.__Editor.Context != null)
-								? this.__Editor.Context.SymbolAtLocation(false, ref loc, ref label) : null;
+								? this.__Editor.Context.SymbolAtLocation(false, ref loc, out label) : null;
 				e.CanExecute = (sym != null && sym.Line >= 0);
 			}, false);
 			e.Handled = true;
@@ -1187,12 +1187,12 @@ namespace Jalvador.MotionPerfect
 				{
 					CodeLocation loc = null;
 					string label = string.Empty;
-					CodeLabel sym = this.__Editor.Context.SymbolAtLocation(false, ref loc, ref label);
+					CodeLabel sym = this.__Editor.Context.SymbolAtLocation(false, ref loc, out label);
 					if (sym != null && sym.Line >= 0)
 					{
 						// The target editor is opened for the same process, or -1 when none is
 						// attached, so it shows the same live state.
-						var target = MainWindow.OpenProgramEditor(sym.Location, new DebuggerEditorOpenArgs(this.__Editor.RunningProcess != null ? this.__Editor.RunningProcess.ProcessID : -1)) as INavigator<CodeLocation>;
+						var target = MainWindow.OpenProgramEditor(sym.Location, new DebuggerEditorOpenArgs(this.__Editor.RunningProcess != null ? this.__Editor.RunningProcess.ProcessID : -1), null) as INavigator<CodeLocation>;
 						if (target != null)
 							target.NavigateTo(sym, loc);
 					}
@@ -2110,7 +2110,7 @@ namespace Jalvador.MotionPerfect
 
 					if (bkp.Program != null && bkp.Program.RemoteState != null)
 					{
-						MainWindow.Instance.OpenProgramEditor(bkp.Program, null);
+						MainWindow.Instance.OpenProgramEditor(bkp.Program, null, null);
 					}
 					else
 						return false;

@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
             private string _programCode;
             private string _rawProgramCode;
             public PreviewProgram(ProgramType_t programType, string sourceCode, bool loadDemoProgram, Uri programUri, Project project)
-                : base(project ?? CreatePreviewProject(null), NativeProjectItemFactory._cidBAS, "DEMO")
+                : base(project ?? CreatePreviewProject(null), (FixedSuffixItemDescriptor)NativeProjectItemFactory._cidBAS, "DEMO")
             {
                 if (loadDemoProgram)
                 {
@@ -135,7 +135,7 @@ namespace Jalvador.MotionPerfect
         public ProgramEditorPreview()
             :base()
         {
-            EnableSectionsFolding = EditorFoldingMode.OFF;
+            EnableSectionsFolding = (int)EnableFoldingFlags.None;
             _editAccumulator = new EditAccumulator();
             _colorizer = new EditedLineColorizer(_editAccumulator);
             // Puts the unapplied-edit colourizer in place of the first line transformer.
@@ -158,7 +158,7 @@ namespace Jalvador.MotionPerfect
                             Program.Breakpoints.Add(new ProgramBreakpoint(Program, i, true));
                             break;
                         case "{unapplied}":
-                            _editAccumulator.Add(EditAccumulator.EditType.Modified, i);
+                            _editAccumulator.Add(EditAccumulator.EditType.Change, i);
                             TextArea.TextView.Redraw(Document.GetLineByNumber(i + 1), DispatcherPriority.Render);
                             break;
                         case "{currentline}":
@@ -169,7 +169,7 @@ namespace Jalvador.MotionPerfect
                             break;
                         case "{error}":
                             SetCompilerError(new ProgramError(i, Jalvador.MotionPerfect.LocalResources.StringTable.StrCompileError, 22));
-                            Annotations.AddAnnotation(i, 0, _programErrorTip, AnnotationLayer.AnnotationBehaviour.Visible | AnnotationLayer.AnnotationBehaviour.ShowTipOnHover | AnnotationLayer.AnnotationBehaviour.Stack, 0, 0);
+                            Annotations.AddAnnotation(i, 0, _programErrorTip, AnnotationLayer.AnnotationBehaviour.ReviveOnTooltipEvent | AnnotationLayer.AnnotationBehaviour.AutoYPosition, 0, 0);
                             break;
                         case "{modified}":
                             // The continue only moves on to the next tag; it does the same as
@@ -367,10 +367,10 @@ namespace Jalvador.MotionPerfect
                         {
                             switch (colorDef.Component)
                             {
-                                case CustomizableHighlightingBrush.HCComponent.Fore:
+                                case CustomizableHighlightingBrush.HCComponent.Foreground:
                                     hlColor.Foreground = colorDef;
                                     break;
-                                case CustomizableHighlightingBrush.HCComponent.Back:
+                                case CustomizableHighlightingBrush.HCComponent.Background:
                                     hlColor.Background = colorDef;
                                     break;
                             }

@@ -70,7 +70,7 @@ namespace Jalvador.MotionPerfect
 
 				IEnumerable<FPGA_PROGRAM.FPGAImage_t> images = null;
 
-				CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) => FPGA_PROGRAM.ExecuteEnumImages(c.CommandQueue, ref images, oc), new SimpleCommunicationsContext(), 500);
+				CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) => FPGA_PROGRAM.ExecuteEnumImages(c.CommandQueue, out images, oc), new SimpleCommunicationsContext(), 500);
 
 			FPGA_PROGRAM.FPGAImage_t selected = null;
 

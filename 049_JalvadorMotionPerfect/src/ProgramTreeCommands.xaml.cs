@@ -253,7 +253,7 @@ namespace Jalvador.MotionPerfect {
                         using (NativeProjectItemFactory._cidTXT.LoadProjectItem(mwnd.Project, name, storage, filePath, out item)) {
                             if (item != null) {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
-                                ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller, mwnd);
+                                ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller as Controller, mwnd, null);
                                 item.LoadContent();
                                 item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
                             }
@@ -349,7 +349,7 @@ namespace Jalvador.MotionPerfect {
                         using (descriptor.LoadProjectItem(mwnd.Project, name, storage, filePath, out item)) {
                             if (item != null) {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
-                                ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller, mwnd);
+                                ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller as Controller, mwnd, null);
                                 item.LoadContent();
                                 item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
                             }
@@ -580,7 +580,7 @@ namespace Jalvador.MotionPerfect {
                             // one type leaves the rest of the queue in place.
                             if (typeToDelete.Manager.ConfirmDelete(new List<DataType> { typeToDelete })) {
                                 using (var editor = typeToDelete.Manager.CreateDataTypeEditor()) {
-                                    editor.DeleteDataType(typeToDelete);
+                                    editor.DeleteDataType(typeToDelete, default);
                                 }
                             }
                         }

@@ -300,19 +300,19 @@ namespace Jalvador.MotionPerfect
                     // Each of netmask, address and gateway prefers a complete file value and falls
                     // back to the controller's value. So a gateway set only on the controller is
                     // still checked against the file's address.
-                    if (paramSubNet != null && paramSubNet.IsComplete())
+                    if (paramSubNet != null && paramSubNet.IsComplete(null))
                         IPAddress.TryParse(paramSubNet.Value, out ipSubnet);
                     else if (controllerSubNet != null && !string.IsNullOrEmpty(controllerSubNet))
                         IPAddress.TryParse(controllerSubNet, out ipSubnet);
 
                     IPAddress ipIP = null;
-                    if (paramIP != null && paramIP.IsComplete())
+                    if (paramIP != null && paramIP.IsComplete(null))
                         IPAddress.TryParse(paramIP.Value, out ipIP);
                     else if (controllerIP != null && !string.IsNullOrEmpty(controllerIP))
                         IPAddress.TryParse(controllerIP, out ipIP);
 
                     IPAddress ipGateway = null;
-                    if (paramGateway != null && paramGateway.IsComplete())
+                    if (paramGateway != null && paramGateway.IsComplete(null))
                     {
                         // Tells the warning whether the conflicting gateway came from the file or
                         // from the controller.
@@ -378,7 +378,7 @@ namespace Jalvador.MotionPerfect
 
         private static IEnumerable<IMCConfigParameter> ReadParameters(ILineIterator li)
         {
-            return MCConfigParameterBase.Parse(li);
+            return MCConfigParameterBase.Parse(li, null);
         }
 
         #endregion
@@ -396,7 +396,7 @@ namespace Jalvador.MotionPerfect
             TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.None);
             if (!Controller.TransferToController(this, toc))
             {
-                Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.MemoryInfo);
+                Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.MemoryInfo);
             }
             RaiseCodeFileChanged(this);
         }

@@ -87,7 +87,7 @@ namespace Jalvador.MotionPerfect
 
         private bool IsSystemProcess(ProcessEntry p)
         {
-            return p.processType == ProcessEntry.ProcessType.System;
+            return p.processType == ProcessEntry.ProcessType.PROCESS_SYS;
         }
 
         private bool ControllerHasRunningPrograms(Controller controller)
@@ -132,7 +132,7 @@ namespace Jalvador.MotionPerfect
 
                     // Programs are halted before the new name is asked for, so they stay halted
                     // even if the name dialog is then cancelled.
-                    lconn.HaltRunningPrograms(halt: true);
+                    lconn.HaltRunningPrograms(motionstop: true);
                 }
 
                 // Get the clicked PLC program
@@ -150,11 +150,12 @@ namespace Jalvador.MotionPerfect
                         SelectItemGroupInfo itemsGroupinfo = new SelectItemGroupInfo(false, lpiri.Group);
 
                         string lname = lpiri.DisplayName;
+                        ProgramStorage_t? lstorage = lpiri.Storage;
                         // Ask the user for a new name
                         // Take into account the project group.
                         if (_mw.SelectItemNameUI(sender as FrameworkElement, StringTable.TitleRenameItem, ref lname,
                             (new List<IItemDescriptorBase>() { lpiri.Descriptor }),
-                            lpiri.Storage, false, itemsGroupinfo))
+                            ref lstorage, false, itemsGroupinfo))
                         {
                             // Rename it within the project
                             _project.RenameItem(lpiri, lname);
@@ -174,9 +175,10 @@ namespace Jalvador.MotionPerfect
                             SelectItemGroupInfo itemsGroupinfo = new SelectItemGroupInfo(false, lprogram.Parent?.Group);
 
                             string lname = lprogram.DisplayName;
+                            ProgramStorage_t? lstorage = lprogram.Parent?.Storage;
                             // Ask the user for a new name
                             if (_mw.SelectItemNameUI(sender as FrameworkElement, StringTable.TitleRenameItem, ref lname,
-                                (new List<IItemDescriptorBase>() {lprogram.Parent?.Descriptor }), lprogram.Parent?.Storage, false, itemsGroupinfo))
+                                (new List<IItemDescriptorBase>() {lprogram.Parent?.Descriptor }), ref lstorage, false, itemsGroupinfo))
                             {
                                 // Rename it within the project
                                 lprogram.Rename(lname);

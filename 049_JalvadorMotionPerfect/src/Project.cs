@@ -384,6 +384,18 @@ namespace Jalvador.MotionPerfect
             SetDirty();
         }
 
+        /// <summary>
+        /// Takes the controller's values into the project (its product name and id come from the
+        /// controller it is tied to) and links the items to the controller's items.
+        /// </summary>
+        public void ControllerToProjectValues(Controller controller)
+        {
+            Controller = controller;
+            foreach (var item in _programs)
+                LinkRemoteState(item);
+            IsDirty = true;
+        }
+
         private void LinkRemoteState(IProjectItem item)
         {
             if (Controller == null)

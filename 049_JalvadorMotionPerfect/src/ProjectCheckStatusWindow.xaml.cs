@@ -102,7 +102,7 @@ namespace Jalvador.MotionPerfect
                 new XElement(@"header",
                     new XElement(@"motion_perfect", new XAttribute(@"title", MPSingletons.MainWindow.AppTitle),
                                 logoBitmap != null
-                                ? new XElement(@"logoPNG", new XAttribute(@"image_as_png_base64", logoBitmap.ImageAsBase64()), new XAttribute(@"width", logoBitmap.PixelWidth), new XAttribute(@"height", logoBitmap.PixelHeight), new XAttribute(@"widthInch", .5 * logoBitmap.PixelWidth / logoBitmap.PixelHeight), new XAttribute(@"heightInch", .5))
+                                ? new XElement(@"logoPNG", new XAttribute(@"image_as_png_base64", Base64ToImageExtension.ImageAsBase64(logoBitmap)), new XAttribute(@"width", logoBitmap.PixelWidth), new XAttribute(@"height", logoBitmap.PixelHeight), new XAttribute(@"widthInch", .5 * logoBitmap.PixelWidth / logoBitmap.PixelHeight), new XAttribute(@"heightInch", .5))
                                 : new XElement(@"logoSVG", new XAttribute(@"width", logoSVGDrawing.Width), new XAttribute(@"height", logoSVGDrawing.Height), new XAttribute(@"widthInch", .5 * logoSVGDrawing.Width / logoSVGDrawing.Height), new XAttribute(@"heightInch", .5))),
                     new XElement(@"controller",
                         new XAttribute(@"type", controller.ProductName),

@@ -1,4 +1,7 @@
+using System;
+using System.Windows;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.UI;
 
 namespace Jalvador.MotionPerfect
 {
@@ -7,7 +10,7 @@ namespace Jalvador.MotionPerfect
     /// DataContext is the encryption context (a ProjectEncryptor), which the pages reach through
     /// ProjectEncryptor; the help topic is the one the wizard gives each of its pages.
     /// </summary>
-    public class ProjectEncryptWizardPage : WizardPageBase
+    public class ProjectEncryptWizardPage : WizardPageWithErrorToolTipBase
     {
         #region Member Data
 
@@ -54,6 +57,33 @@ namespace Jalvador.MotionPerfect
         public override string HelpKeyword
         {
             get { return _helpTopic; }
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Lets the user choose a project folder (an existing project when openExisting is set)
+        /// that validateProject accepts. Returns the chosen project file, or an empty string with
+        /// FolderCleanupMode.None when the user cancels.
+        /// </summary>
+        protected string BrowseForProjectPath(FrameworkElement sender, bool openExisting, string path, out FolderCleanupMode cleanUp, EventHandler<ProjectValidationEventArgs> validateProject)
+        {
+            IMainWindow mainWindow = ProjectEncryptor != null ? ProjectEncryptor.MainWindow : MPSingletons.MainWindow;
+            var dlg = new ProjectFolderBrowserDialog(mainWindow.ProjectManager, openExisting ? ProjectFolderBrowserDialog.Mode.OpenExisting : ProjectFolderBrowserDialog.Mode.OpenOrCreate, path, true, string.Empty, validateProject)
+            {
+                WindowStartupLocation = WindowStartupLocation.CenterOwner
+            };
+
+            // A null dialog result counts as cancel.
+            if (mainWindow.ShowChildDialog(sender, dlg, true, Jalvador.Themes.WindowLocation.Center) == true)
+            {
+                cleanUp = dlg.ProjectFolderCleanupMode;
+                return dlg.ProjectPath;
+            }
+            cleanUp = FolderCleanupMode.None;
+            return string.Empty;
         }
 
         #endregion

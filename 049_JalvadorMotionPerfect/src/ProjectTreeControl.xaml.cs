@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Functionalities;
 
 namespace Jalvador.MotionPerfect
 {
@@ -85,7 +86,7 @@ namespace Jalvador.MotionPerfect
             private IDisposable _itemsSource;
 
             public MyTool(ProjectTreeControl control)
-                : base(control, Factory)
+                : base(control, ProjectTreeControl.Factory)
             {
                 this.Title = MotionPerfect.LocalResources.StringTable.TitleProject;
             }
@@ -217,7 +218,7 @@ namespace Jalvador.MotionPerfect
 
             private void OnProj_ProjectItemRenamed(IProject project, ProjectItemRenamedEventArgs args)
             {
-                using (_control.__treeView.KeepUIState(_control.__tviItems))
+                using (TreeViewHelper.KeepUIState(_control.__treeView, _control.__tviItems))
                 {
                     // Renaming refreshes the list; a nested dispatcher frame that ends at
                     // Background priority lets that refresh finish while KeepUIState is still
@@ -371,7 +372,7 @@ namespace Jalvador.MotionPerfect
             // Effects are set to None first, so every early exit refuses the drop.
             if (!(e.OriginalSource is FrameworkElement s)) { e.Handled = true; return; }
 
-            TreeViewItem tvi = s.FindTreeViewItem();
+            TreeViewItem tvi = TreeViewHelper.FindTreeViewItem(s);
             if (tvi == null || _noDragDropOn.Contains(tvi)) { e.Handled = true; return; }
 
             // The helper gets the first chance; if it handles the event its verdict stands.
@@ -405,7 +406,7 @@ namespace Jalvador.MotionPerfect
         {
             // Must mirror the checks in DragOver so a drop is only performed where it was offered.
             if (!(e.OriginalSource is DependencyObject s)) return;
-            TreeViewItem tvi = s.FindTreeViewItem();
+            TreeViewItem tvi = TreeViewHelper.FindTreeViewItem(s);
             if (tvi == null || _noDragDropOn.Contains(tvi)) return;
 
             _dragDropHelper.DoDrop(tvi, e);

@@ -243,7 +243,7 @@ namespace Jalvador.MotionPerfect
 		private class MyTool : Tool<ReleaseNotesControl>
 		{
 			public MyTool(ReleaseNotesControl control)
-				: base(control, Factory)
+				: base(control, ReleaseNotesControl.Factory)
 			{
 				Title = Localizable.StrReleaseNotes;
 			}

@@ -82,7 +82,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -195,7 +195,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -240,7 +240,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
         private void OnExportConfigurationClick(object sender, RoutedEventArgs e)
@@ -273,7 +273,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
         private void OnAddDeviceClick(object sender, RoutedEventArgs e)
@@ -304,7 +304,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
         /// <summary>
@@ -344,7 +344,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -384,7 +384,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -419,7 +419,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -500,7 +500,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -534,7 +534,7 @@ namespace Jalvador.MotionPerfect
             }
             catch (Exception ex) when (!ex.IsCancel())
             {
-                this.ReportError(SharedLibrary.Properties.Localizable.StrError, ex);
+                MPErrorReport.ReportError(this, SharedLibrary.Properties.Localizable.StrError, ex);
             }
         }
 
@@ -557,7 +557,7 @@ namespace Jalvador.MotionPerfect
         {
             private ObservableCollectionEx<IRemoteDeviceGateway> _gateways = new ObservableCollectionEx<IRemoteDeviceGateway>();
 
-            internal MyTool(RemoteDeviceTreeControl control) : base(control, Factory)
+            internal MyTool(RemoteDeviceTreeControl control) : base(control, RemoteDeviceTreeControl.Factory)
             {
                 Title = "External Devices";
             }
@@ -624,7 +624,7 @@ namespace Jalvador.MotionPerfect
 
                 OpenDefaultGateway(false);
                 SyncOpenGateways();
-                (RemoteDeviceManager.Gateways as System.Collections.Specialized.INotifyCollectionChanged)?.Also(it => it.CollectionChanged += OnGatewaysChanged);
+                if (RemoteDeviceManager.Gateways is System.Collections.Specialized.INotifyCollectionChanged it) it.CollectionChanged += OnGatewaysChanged;
             }
 
             /// <summary>
@@ -633,7 +633,7 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             protected override void OnHibernate()
             {
-                (RemoteDeviceManager.Gateways as System.Collections.Specialized.INotifyCollectionChanged)?.Also(it => it.CollectionChanged -= OnGatewaysChanged);
+                if (RemoteDeviceManager.Gateways is System.Collections.Specialized.INotifyCollectionChanged it) it.CollectionChanged -= OnGatewaysChanged;
                 base.OnHibernate();
             }
 

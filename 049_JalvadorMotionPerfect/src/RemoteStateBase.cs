@@ -29,6 +29,7 @@ namespace Jalvador.MotionPerfect
         private bool _isRunning;
         private bool _isEditable = true;
         private bool _isAutorun;
+        private bool _isHidden;
         private int _autorunProcess;
         private int _processAffinity = -1;
         private bool _isDisposed;
@@ -130,9 +131,20 @@ namespace Jalvador.MotionPerfect
             get { return Type.IsAutoRunnableType(); }
         }
 
+        /// <summary>
+        /// Hidden by its type, or listed by the controller's hidden directory.
+        /// </summary>
         public bool IsHidden
         {
-            get { return Type.IsHiddenType(); }
+            get { return _isHidden || Type.IsHiddenType(); }
+            set
+            {
+                if (_isHidden != value)
+                {
+                    _isHidden = value;
+                    NotifyPropertyChanged("IsHidden");
+                }
+            }
         }
 
         public string Id

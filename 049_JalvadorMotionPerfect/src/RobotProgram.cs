@@ -21,7 +21,7 @@ namespace Jalvador.MotionPerfect
         {
             // The group is always derived from the project, so the setter ignores any value
             // assigned to it.
-            get => ItemGroupRobotPrograms.GetOrCreate(Project);
+            get => ItemGroupRobotPrograms.GetOrCreate(Project, null, null);
             set { }
         }
 

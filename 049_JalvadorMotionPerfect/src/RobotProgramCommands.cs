@@ -387,7 +387,7 @@ namespace Jalvador.MotionPerfect
             {
                 // Outside synchronized mode the group is built from the controller alone, without
                 // the open project.
-                ItemGroupRobotPrograms group = ItemGroupRobotPrograms.GetOrCreate(c.IsSynchronized ? mw.Project : null, c);
+                ItemGroupRobotPrograms group = ItemGroupRobotPrograms.GetOrCreate(c.IsSynchronized ? mw.Project : null, c, null);
                 if (group != null)
                 {
                     mw.RunTryCatchBlock(() =>
@@ -401,7 +401,7 @@ namespace Jalvador.MotionPerfect
                         // a tooltip.
                         RenameDlg.CheckNameDelegate myCheckName = (dlg, name) =>
                         {
-                            Nullable<bool> result = false;
+                            bool result = false;
                             if (!string.IsNullOrEmpty(name))
                             {
                                 string whyBad = string.Empty;

@@ -50,7 +50,7 @@ namespace Jalvador.MotionPerfect
                 if (prs == selectedProgram) SelectedItem = pi;
             }
 
-            _comboItems = ProcessAffinityItem.GenerateProcessList(controller.StaticData.Programs);
+            _comboItems = ProcessAffinityItem.GenerateProcessList(controller.StaticData.Programs, null);
 
             Loaded += (s, e) =>
             {

@@ -113,10 +113,10 @@ namespace Jalvador.MotionPerfect
                     // A caller's timeout context is reused when given, otherwise a new one uses
                     // the connection's command timeout.
                     TimeoutCommunicationsContext oc = context as TimeoutCommunicationsContext ?? new TimeoutCommunicationsContext(Controller.ConnectionSettings.TimeoutCommand);
-                    oc.ExecuteInThread((c) => 
+                    CancelableOperation.ExecuteInThread((c) => 
                     {
                         variables = ListProgramVariableSuggestions(Controller, ItemName, name, out innerError, c);
-                    });
+                    }, oc);
                     // Any error text means the controller lookup failed, so the code falls back to
                     // the program text rather than caching an empty result.
                     if (String.IsNullOrWhiteSpace(innerError))
@@ -560,7 +560,7 @@ namespace Jalvador.MotionPerfect
         private List<VariableEntry> GetVariablesFromProgram()
         {
             List<VariableEntry> variableEntries = new List<VariableEntry>();
-            if (IsProjectItemType)
+            if (Descriptor.IsProjectItemType())
             {
                 Program_BASIC program = Controller.FindItemByName<Program_BASIC>(ItemName);
                 if (program != null)
@@ -574,7 +574,7 @@ namespace Jalvador.MotionPerfect
                     {
                         ProgramVariable programVariable = program.DefinedVariables[i];
                         VariableType varType = VariableType.Invalid;
-                        if (EDPROG.ParseSymbolType(GetTypeName(programVariable.Type), out varType))
+                        if (EDPROG.ParseSymbolType(GetTypeName(programVariable.Type), ref varType))
                         {
                             string name = programVariable.Name;
                             if (!string.IsNullOrWhiteSpace(programVariable.Scope))
@@ -665,8 +665,8 @@ namespace Jalvador.MotionPerfect
 
         private static readonly EDPROG.VariableEntry[] _vrAndTableEntries =
             {
-                new EDPROG.VariableEntry("VR", EDPROG.VariableType.FLT, 4)
-                ,new EDPROG.VariableEntry("TABLE", EDPROG.VariableType.FLT, 4)
+                new EDPROG.VariableEntry("VR", EDPROG.VariableType.Numeric, 4)
+                ,new EDPROG.VariableEntry("TABLE", EDPROG.VariableType.Numeric, 4)
             };
         public static IEnumerable<VariableEntry> ListSystemVariablesSuggestions(IController controller)
         {
@@ -683,14 +683,14 @@ namespace Jalvador.MotionPerfect
                 // whose bits are all in the token's set, so one name can appear several times.
                 if (token._modifierSet == 0)
                 {
-                    entries.Add(new EDPROG.VariableEntry(token._name, EDPROG.VariableType.FLT, 4));
+                    entries.Add(new EDPROG.VariableEntry(token._name, EDPROG.VariableType.Numeric, 4));
                     continue;
                 }
                 foreach (TOKENTABLE.TokenModifier_t modifier in modifierTokens)
                 {
                     if ((token._modifierSet & modifier._modifierSet) == modifier._modifierSet)
                     {
-                        entries.Add(new EDPROG.VariableEntry(token._name, EDPROG.VariableType.FLT, 4));
+                        entries.Add(new EDPROG.VariableEntry(token._name, EDPROG.VariableType.Numeric, 4));
                     }
                 }
             }
@@ -703,7 +703,7 @@ namespace Jalvador.MotionPerfect
         {
             // Call-stack locations exist only for processes stopped by stepping or at a
             // breakpoint.
-            return processEntry.processStatus == ProcessEntry.ProcessStatus.PROCESS_STEP || processEntry.processStatus == ProcessEntry.ProcessStatus.PROCESS_BREAK;
+            return processEntry.processStatus == ProcessEntry.ProcessStatus.STEPPING || processEntry.processStatus == ProcessEntry.ProcessStatus.SUSPENDED;
         }
 
         public IEnumerable<ILocationPresentation> CallStack(ProcessEntry processEntry)

@@ -164,7 +164,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // When the call doesn't hand back a ProgramEditorControl, an already
                         // opened document for the program is used instead.
-                        ProgramEditorControl ed = _mainWindow.OpenProgramEditor(p) as ProgramEditorControl;
+                        ProgramEditorControl ed = _mainWindow.OpenProgramEditor(p, null, null) as ProgramEditorControl;
                         if (ed == null)
                         {
                             IDocumentContainer cont = _mainWindow.HasOpenedDocumentFor(p);

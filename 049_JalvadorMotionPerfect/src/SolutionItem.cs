@@ -841,7 +841,7 @@ namespace Jalvador.MotionPerfect
                 // Restore desktop should be called later so the main window can have the correct ActualHeight
                 // when the desktop is being restored.
 
-                win.DesktopLoad(null);
+                win.DesktopLoad((Project)null);
                 // In scripting mode no plug-in warnings are shown and they stay queued. The
                 // temp-folder check, startup connection and what's-new window are also skipped.
                 if (MPSingletons.App.ScriptingContext == null)

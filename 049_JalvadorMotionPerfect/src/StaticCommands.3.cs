@@ -36,7 +36,7 @@ namespace Jalvador.MotionPerfect
             {
                 try
                 {
-                    object selection = null;
+                    IEnumerable<object> selection = null;
                     var pe = mw.ActiveContent as IProjectEditor;
                     if (pe is object)
                     {
@@ -162,7 +162,7 @@ namespace Jalvador.MotionPerfect
                         }
                         catch (Exception ex3)
                         {
-                            MainWindowExtensions.ResyncProject(mw, ex3);
+                            mw.ResyncProject(ex3);
                             break;
                         }
                         finally
@@ -302,7 +302,7 @@ namespace Jalvador.MotionPerfect
                 var mw = MainWindow.Instance;
                 try
                 {
-                    object selection = null;
+                    IEnumerable<object> selection = null;
                     var pe = mw.ActiveContent as IProjectEditor;
                     if (pe is object)
                     {
@@ -404,7 +404,7 @@ namespace Jalvador.MotionPerfect
                     descriptor
                 }, ref storage, false, selectGroup, location, (_, name) =>
                   {
-                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanRename) ? item.Project.CanBeItemName(name, descriptor) : string.Format(StringTable.StrCannotRename_0, name);
+                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanRename) ? item.Project.CanBeItemName(name, descriptor, false) : string.Format(StringTable.StrCannotRename_0, name);
                   }))
                     {
                         if (item is not null)

@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
                 if (controller != null)
                 {
                     IMainWindow mainWindow = controller.MainWindow;
-                    ProgramSelectorWnd wnd = new ProgramSelectorWnd(LocalResources.StringTable.TitleCopyItem, LocalResources.StringTable.StrSelectItemToCopy, IconSet.ProgramCopy, LocalResources.StringTable.StrCopy, Commands.Cmd_ProgramCopy, mainWindow.Project,
+                    ProgramSelectorWnd wnd = new ProgramSelectorWnd(LocalResources.StringTable.TitleCopyItem, LocalResources.StringTable.StrSelectItemToCopy, SharedLibrary.Themes.IconSet.ProgramCopy, LocalResources.StringTable.StrCopy, Commands.Cmd_ProgramCopy, mainWindow.Project,
                         SelectionMode.Single, (o, f) =>
                         {
                             IProjectItem item = f.Item as IProjectItem;
@@ -116,7 +116,7 @@ namespace Jalvador.MotionPerfect
                         }
                         var mw = MainWindow.Instance;
                         var sourceName = remoteState.DisplayName;
-                        var programStorage = remoteState.Storage;
+                        var programStorage = (ProgramStorage_t?)remoteState.Storage;
                         // A target group is passed only when copying a project item of
                         // project-item type; a controller-only copy has no group to land in.
                         SelectItemGroupInfo groupToSelect = (descriptor.IsProjectItemType() && item != null) ? new SelectItemGroupInfo(true, item.Group) : null;
@@ -129,7 +129,7 @@ namespace Jalvador.MotionPerfect
                         // The name and storage are passed by ref, and on success they hold the
                         // user's choices. A false return means the user cancelled, and nothing is
                         // changed.
-                        if (!controller.MainWindow.SelectNewItemUI(((sender as TreeViewItem)?.GetTreeViewItemPartHeader()), LocalResources.StringTable.TitleCopyItem, ref sourceName, descriptor.GetCopyToDescriptors(), descriptors, ref programStorage, true, groupToSelect))
+                        if (!controller.MainWindow.SelectNewItemUI(((sender as TreeViewItem)?.GetTreeViewItemPartHeader()), LocalResources.StringTable.TitleCopyItem, ref sourceName, RegistryProjectItemDescriptors.GetCopyToDescriptors(descriptor), descriptors, ref programStorage, true, groupToSelect))
                             return;
                         if (item != null)
                         {
@@ -153,13 +153,13 @@ namespace Jalvador.MotionPerfect
                                     {
                                         project.AddItem(newItem, groupToSelect);
                                         newItem.LoadContent();
-                                        (newItem as ImportableItemBase)?.OnAddedByUser(sender as FrameworkElement, ItemOrigin.Imported);
+                                        (newItem as IItemBase)?.OnAddedByUser(sender as FrameworkElement, ItemOrigin.Imported);
                                     }
                                 }
                                 // The new item is pushed to the controller right away. Items with
                                 // no embedded storage go to Flash, and the rest go to non-volatile
                                 // storage.
-                                using (var context = controller.BeginTransfer((IAskDialogUI)null, true, (newItem.Storage == ProgramStorage_t.None) ? StorageMask.internalStorage : StorageMask.all))
+                                using (var context = controller.BeginTransfer((string)null, true, (newItem.Storage == ProgramStorage_t.None) ? StorageMask.internalStorage : StorageMask.all))
                                 {
                                     // The transfer is forced and marked as user-initiated. A
                                     // failure is logged with the controller's error text, or with
@@ -179,7 +179,7 @@ namespace Jalvador.MotionPerfect
                             CancelableOperation.ExecuteInThread((oc) =>
                             {
                                 controller.CopyItem(remoteState, sourceName, programStorage.Value, String.Empty);
-                            });
+                            }, new SimpleCommunicationsContext());
                         }
                         // The project is saved after either path so the new item or remote copy is
                         // kept.
@@ -252,7 +252,7 @@ namespace Jalvador.MotionPerfect
             var project = (mw == null) ? null : mw.Project;
             // The project is saved in full before the dialog so the backup captures the current
             // state.
-            mw.ProjectSave(project as SharedLibrary.IProject, ProjectComponent.All, true, true);
+            mw.ProjectSave(project, ProjectComponent.All, true, true);
             BackupCreate content = new BackupCreate();
 
             if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, LocalResources.StringTable.StrCreateBackup, content, TaskDialogButton.OKCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok)

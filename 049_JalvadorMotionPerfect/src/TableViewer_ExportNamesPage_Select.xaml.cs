@@ -19,7 +19,7 @@ namespace Jalvador.MotionPerfect
             get { return "MotionPerfect/Table_Viewer"; }
         }
 		public TableViewer_ExportNamesPage_Select(WizardDialog dialog,IEnumerable<IRange> ranges)
-            : base(StringTable.StrSelectRanges, StringTable.StrSelectWhichRangesYouWouldLikeToExport_, dialog)
+            : base(Jalvador.SharedLibrary.Properties.Localizable.StrSelectRanges, Jalvador.SharedLibrary.Properties.Localizable.StrSelectWhichRangesYouWouldLikeToExport_, dialog)
 		{
 			this.InitializeComponent();
             __lbRangesSelector.ItemsSource = ranges;

@@ -56,7 +56,7 @@ namespace Jalvador.MotionPerfect
             }
 
             internal MyTool(TicksDisplayControl control)
-                : base(control, Factory)
+                : base(control, TicksDisplayControl.Factory)
             {
                 Title = StringTable.TitleTicksDisplay;
             }
@@ -117,7 +117,7 @@ namespace Jalvador.MotionPerfect
                     IController controller = Controller;
                     // Polls only when the connection state is above Online; otherwise the display
                     // keeps its last value.
-                    if (controller == null || controller.ConnectionState <= ConnectState.Online)
+                    if (controller == null || controller.ConnectionState <= ConnectionState.ConnDirect)
                         return;
 
                     try

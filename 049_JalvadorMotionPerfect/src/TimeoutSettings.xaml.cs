@@ -154,7 +154,7 @@ namespace Jalvador.MotionPerfect
                 _errorTooltip = new ErrorTooltip();
                 }
 
-            _errorTooltip.Show(placementTarget, errorTooltipContent);
+            _errorTooltip.Show(placementTarget, errorTooltipContent, false);
             }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Jalvador.MotionPerfect
 
         private class MyTool : Tool<ToolBoxControl>
         {
-            internal MyTool(ToolBoxControl control) : base(control, Factory) { }
+            internal MyTool(ToolBoxControl control) : base(control, ToolBoxControl.Factory) { }
 
             protected override void OnHibernate()
             {

@@ -42,7 +42,7 @@ namespace Jalvador.MotionPerfect
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
       // The value must be a string or null; any other type throws an invalid cast.
-      return FileTypeDescriptor.IconFromFileName((string)value);
+      return FileTypeDescriptor.IconFromProgramType(ProgramTypeExtensions.GetProgramTypeFromExtension(System.IO.Path.GetExtension((string)value)));
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

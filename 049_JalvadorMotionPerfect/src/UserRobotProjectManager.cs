@@ -241,7 +241,7 @@ namespace Jalvador.MotionPerfect
             // The transfer scope is closed by the using block even when a step throws. Everything
             // inside it, including program removal, autorun changes and every program copy, runs
             // within one transfer.
-            using (_controller.BeginTransfer(null, true))
+            using (_controller.BeginTransfer(null, true, StorageMask.all))
             {
                 //Remove all robot programs from main project first
                 List<IProjectItem> itemsToRemove = new List<IProjectItem>();
@@ -255,14 +255,14 @@ namespace Jalvador.MotionPerfect
 
                 foreach (var item in itemsToRemove)
                 {
-                    project.RemoveItem(item);
+                    project.RemoveItem(item, false);
                 }
 
                 itemsToRemove.Clear();
 
                 // The target group is found or created using the robot project's friendly name, so
                 // reloading the same project reuses its group.
-                SelectItemGroupInfo selectItemGroupInfo = new SelectItemGroupInfo(false, ItemGroupRobotPrograms.GetOrCreate(project, robotProject.FriendlyName));
+                SelectItemGroupInfo selectItemGroupInfo = new SelectItemGroupInfo(false, ItemGroupRobotPrograms.GetOrCreate(project, null, robotProject.FriendlyName));
                 foreach (var srcItem in robotProject.Items)
                 {
                     IProjectItem dstItem = project.CreateAndAddItem(srcItem.ItemName, srcItem.Descriptor, srcItem.Storage, selectItemGroupInfo);
@@ -318,7 +318,7 @@ namespace Jalvador.MotionPerfect
 
         private void LoadProjectNotSynchronized(UserRobotProject robotProject)
         {
-            using (_controller.BeginTransfer(null, true))
+            using (_controller.BeginTransfer(null, true, StorageMask.all))
             {
                 //Remove all robot programs from controller first
                 List<IProjectItemRemoteState> remoteStatesToRemove = new List<IProjectItemRemoteState>();
@@ -474,7 +474,7 @@ namespace Jalvador.MotionPerfect
                     IProjectItemRemoteState remoteState = remoteRobotPrograms.FirstOrDefault(rp => string.Compare(rp.ItemName, pi.ItemName, true) == 0 && rp.Type == pi.Type);
                     if (remoteState == null)
                     {
-                        urp.RemoveItem(pi);
+                        urp.RemoveItem(pi, true);
                     }
                 }
 

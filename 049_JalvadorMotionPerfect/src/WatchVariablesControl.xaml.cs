@@ -1685,7 +1685,7 @@ namespace Jalvador.MotionPerfect
             {
                 // No remote state is returned before the connection reaches the uploading state.
                 if (this._control.Tool.Controller == null 
-					|| this._control.Tool.Controller.ConnectionState < IControllerConnectionState.UPLOADING)
+					|| this._control.Tool.Controller.ConnectionState < ConnectionState.ConnDirect)
                 {
                     return (null);
                 }
@@ -1724,7 +1724,7 @@ namespace Jalvador.MotionPerfect
                                 IRunnableItem ri = remoteState as IRunnableItem;
                                 if (ri != null && !ri.IsCompiled)
                                 {
-                                    variable.PushError(new WatchVariableEntryError(LStrings.StrContextNotCompiled));
+                                    variable.PushError(new WatchVariableEntryError(LStrings.StrContextNotCompiled, true));
                                 }
 
                                 IProgramVariablesList pvl = remoteState as IProgramVariablesList;
@@ -1765,7 +1765,7 @@ namespace Jalvador.MotionPerfect
 
                             if (!found)
                             {
-                                variable.PushError(new WatchVariableEntryError(LStrings.StrVariableDoesNotExist));
+                                variable.PushError(new WatchVariableEntryError(LStrings.StrVariableDoesNotExist, true));
                             }
                         }
                     }
@@ -1877,7 +1877,7 @@ namespace Jalvador.MotionPerfect
                                     {
                                         foreach (var variableEntry in variableGroup)
                                         {
-                                            variableEntry.SetInvalidInContext(e.Message);
+                                            variableEntry.SetInvalidInContext(e.Message, true);
                                         }
                                     }
                                 }
@@ -3239,7 +3239,7 @@ namespace Jalvador.MotionPerfect
             {
                 int member_offset = 0;
                 LOOKUP.SymbolType_t memberType = default(LOOKUP.SymbolType_t);
-                if (Jalvador.SharedLibrary.TextEditing.MinoLinProcessVariable.GetVariableInfo(this._control.Tool.Controller, this.ProgramName, string.Empty, variable.BaseName, ref member_offset, ref memberType, oc))
+                if (Jalvador.SharedLibrary.TextEditing.MinoLinProcessVariable.GetVariableInfo(this._control.Tool.Controller, this.ProgramName, string.Empty, variable.BaseName, out member_offset, out memberType, oc))
                 {
                     variable.VariableType.SetValueType(memberType);
                 }
@@ -3472,7 +3472,7 @@ namespace Jalvador.MotionPerfect
                     // uses it. _usedByProcess caches that answer.
                     if (processId != -1)
                     {
-                        var targetRunningProcess = this._control.Tool.Controller.FindProcessOrDefault(ref processId);
+                        var targetRunningProcess = this._control.Tool.Controller.FindProcessOrDefault(ref processId, null);
                         // _remoteState == null since this is a Library;
                         return (targetRunningProcess != null && this._process == processId);
                     }
@@ -3533,7 +3533,7 @@ namespace Jalvador.MotionPerfect
                 if (remoteState != null)
                 {
                     var controller = this._control.Tool.Controller;
-                    var process = controller.FindProcessOrDefault(ref processID) as RunningProcess;
+                    var process = controller.FindProcessOrDefault(ref processID, null) as RunningProcess;
                     if (process != null)
                     {
                         bool isUsing = process.HasModule(remoteState);
@@ -3545,13 +3545,13 @@ namespace Jalvador.MotionPerfect
 
             protected override void OnControllerProgramStateChanged(ProgramStateEvent programEvent)
             {
-                if (programEvent._programState == ProgramStateEvent.State.Ran)
+                if (programEvent._programState == ProgramStateEvent.State.Running)
                 {
                     // The flag stays set once any process that ran is found using the module, and
                     // is cleared on any Stop event.
                     this._usedByProcess = this._usedByProcess || this.ProcessIsUsingModule(programEvent._processID);
                 }
-                else if (programEvent._programState == ProgramStateEvent.State.Stopped)
+                else if (programEvent._programState == ProgramStateEvent.State.Released)
                 {
                     this._usedByProcess = false;
                 }
@@ -4072,7 +4072,7 @@ namespace Jalvador.MotionPerfect
             private INotifyCollectionChanging _projectItems;
 
             internal MyTool(WatchVariablesControl control, int watchIndex)
-                : base(control, Factory, WatchVariablesControl.Factory.CreateRefName(watchIndex))
+                : base(control, WatchVariablesControl.Factory, WatchVariablesControl.Factory.CreateRefName(watchIndex))
             {
                 // The first presenter is the initial display format. FromXML may replace it.
                 this._currentValuePresenter = this._valuePresenters.First();

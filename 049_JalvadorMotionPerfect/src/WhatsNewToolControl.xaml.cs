@@ -104,7 +104,7 @@ namespace Jalvador.MotionPerfect
         private class MyTool : Tool<WhatsNewToolControl>
         {
             public MyTool(WhatsNewToolControl control)
-                : base(control, Factory)
+                : base(control, WhatsNewToolControl.Factory)
             {
                 Title = Jalvador.MotionPerfect.LocalResources.StringTable.StrWhatsNew;
             }

@@ -493,7 +493,7 @@ namespace Jalvador.MotionPerfect
                         throw new ApplicationException(SharedLibrary.Properties.Localizable.ErrUnexpectedXmlContent);
 
                     foreach (XmlElement item in doc.DocumentElement.ChildNodes)
-                        if (item.Name == _keyItem)
+                        if (item.Name == WorkHistoryEntry._keyItem)
                         {
                             WorkHistoryEntry entry = new WorkHistoryEntry();
                             if (entry.TryLoadFromXml(item))

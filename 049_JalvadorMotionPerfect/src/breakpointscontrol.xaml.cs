@@ -53,7 +53,7 @@ namespace Jalvador.MotionPerfect
                 base.OnWakeUp();
                 // The manager is bound after the base wake-up has finished, and the unbinding on
                 // hibernate mirrors this order.
-                _control._bkpManager.BindTo(MainWindow.Instance);
+                _control._bkpManager.BindTo(Jalvador.MotionPerfect.MainWindow.Instance);
             }
 
             protected override void OnHibernate()

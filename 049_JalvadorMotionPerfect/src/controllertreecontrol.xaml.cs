@@ -265,8 +265,7 @@ namespace Jalvador.MotionPerfect
 
                         // Flags are cleared locally at once. The asynchronous error-flag update
                         // after the loop then reads them back from the controller.
-                        axis.IsInError = false;
-                        axis.IsInWarning = false;
+                        axis.AxisStatus = 0;
                         if (motor != null)
                         {
                             try
@@ -1756,7 +1755,7 @@ namespace Jalvador.MotionPerfect
                             xmlParent.Add(state);
                         }
                     }
-                    return TreeViewHelper.VisitChildrenContinue.Continue;
+                    return TreeViewHelper.VisitChildrenContinue.All;
                 });
             }
 
@@ -1827,7 +1826,7 @@ namespace Jalvador.MotionPerfect
                             Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => frame.Continue = false), DispatcherPriority.ApplicationIdle);
                             Dispatcher.PushFrame(frame);
                         }
-                        return TreeViewHelper.VisitChildrenContinue.Continue;
+                        return TreeViewHelper.VisitChildrenContinue.All;
                     });
                 }
                 catch (Exception ex)

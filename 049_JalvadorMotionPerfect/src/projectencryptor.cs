@@ -949,8 +949,8 @@ namespace Jalvador.MotionPerfect
                             // SaveProject call at the end.
                             MainWindow.ProjectManager.SaveProjectAs(SourceProject, DestinationProjectPath, projectDepth, 
                                                                     FolderCleanupMode.None, 
-                                                                    updateScan: true, 
-                                                                    ifNeeded: true);
+                                                                    true, 
+                                                                    true);
 
                             // Protect the items which were requested to be encrypted,
                             FileEncryptionService service = new FileEncryptionService(null) { Overwrite = true };
@@ -978,10 +978,10 @@ namespace Jalvador.MotionPerfect
                             foreach (ProgramEntry entry in Entries)
                             {
                                 if (!entry.IsSelected)
-                                    SourceProject.RemoveItem(entry.Program, cleanupStore: true);
+                                    SourceProject.RemoveItem(entry.Program, true);
                             }
 
-                            MainWindow.ProjectManager.SaveProject(SourceProject, projectDepth, updateScan: true, ifNeeded: true);
+                            MainWindow.ProjectManager.SaveProject(SourceProject, projectDepth, true, true);
                         }
                         finally
                         {

@@ -623,7 +623,7 @@ namespace Jalvador.MotionPerfect
             var dlg = new TerminalMacroButtonsWindow(_tool.MacroCommands);
 
             IMainWindow mw = _tool.MainWindow;
-            if (mw != null && mw.ShowChildDialog(this, dlg, dlgAttachedToMouse: true, WindowLocation.FromMouse) == true)
+            if (mw != null && mw.ShowChildDialog(this, dlg, true, WindowLocation.FromMouse) == true)
             {
                 _tool.SetMacroCommands(dlg.ButtonList);
             }

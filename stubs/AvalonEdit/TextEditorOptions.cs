@@ -1,11 +1,23 @@
 // Stands in for AvalonEdit (ICSharpCode.AvalonEdit): the editing options of a TextEditor.
 using System;
+using System.ComponentModel;
 
 namespace ICSharpCode.AvalonEdit
 {
-    public class TextEditorOptions
+    public class TextEditorOptions : INotifyPropertyChanged
     {
         int indentationSize = 4;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Raises PropertyChanged; derived option classes call it from their setters.</summary>
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>Whether a paste of a whole copied line goes in above the caret line.</summary>
+        public virtual bool PasteWholeLine { get; set; }
 
         public bool ConvertTabsToSpaces { get; set; }
         public bool AllowScrollBelowDocument { get; set; }

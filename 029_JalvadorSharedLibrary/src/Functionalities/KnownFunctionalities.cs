@@ -15,6 +15,9 @@ namespace Jalvador.SharedLibrary.Functionalities
 		ReadOnly = 0x01,
 
 		[EnumLocalization(typeof(Properties.Localizable), "DeviceCommunicationEM")]
-		DeviceCommunicationEM = 0x02
+		DeviceCommunicationEM = 0x02,
+
+		[EnumLocalization(typeof(Properties.Localizable), "FileExplorer")]
+		FileExplorer = 0x04
 	}
 }

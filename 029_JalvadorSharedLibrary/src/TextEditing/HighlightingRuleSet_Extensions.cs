@@ -6,7 +6,7 @@ namespace Jalvador.SharedLibrary.TextEditing
     /// The copy has new span and rule lists holding the same objects. Adding or removing entries
     /// leaves the source unchanged, but changing a shared rule affects both.
     /// </summary>
-    internal static class HighlightingRuleSet_Extensions
+    public static class HighlightingRuleSet_Extensions
     {
         public static HighlightingRuleSet ShallowCopy(this HighlightingRuleSet source)
         {

@@ -48,7 +48,8 @@ namespace Jalvador.SharedLibrary.UI
             SelectProjectFolder = SaveAs,
             NewProjectFromController = New,
             CreateFromController = New,
-            OpenOrCreate = New
+            OpenOrCreate = New,
+            NewProject = New
         }
 
         #endregion

@@ -629,16 +629,16 @@ namespace Jalvador.MotionPerfect.Editor
 				case MainMode.QuickFind:
 					// If the factory for the requested mode is missing, the sibling mode's page is
 					// shown. If both are missing, newContent is null and the pane becomes empty.
-					newContent = _pageQuickFindFactory?.GetPage() ?? _pageQuickReplaceFactory?.GetPage();
+					newContent = (IToolControl)_pageQuickFindFactory?.GetPage() ?? _pageQuickReplaceFactory?.GetPage();
 					break;
 				case MainMode.QuickReplace:
-					newContent = _pageQuickReplaceFactory?.GetPage() ?? _pageQuickFindFactory?.GetPage();
+					newContent = (IToolControl)_pageQuickReplaceFactory?.GetPage() ?? _pageQuickFindFactory?.GetPage();
 					break;
 				case MainMode.FindInProject:
-					newContent = _pageFindInProjectFactory?.GetPage() ?? _pageReplaceInProjectFactory?.GetPage();
+					newContent = (IToolControl)_pageFindInProjectFactory?.GetPage() ?? _pageReplaceInProjectFactory?.GetPage();
 					break;
 				case MainMode.ReplaceInProject:
-					newContent = _pageReplaceInProjectFactory?.GetPage() ?? _pageFindInProjectFactory?.GetPage();
+					newContent = (IToolControl)_pageReplaceInProjectFactory?.GetPage() ?? _pageFindInProjectFactory?.GetPage();
 					break;
 				default: //default should not occure
 					return;

@@ -47,8 +47,8 @@ namespace Jalvador.MotionPerfect.Editor
         {
             // Replacing through a selection over the segment swaps the typed prefix for the full
             // entry in one step, so the caret ends after the inserted text.
-            textArea.Selection = new SimpleSelection(completionSegment);
-            textArea.Selection.ReplaceSelectionWithText(textArea, Text);
+            textArea.Selection = Selection.Create(textArea, completionSegment);
+            textArea.Selection.ReplaceSelectionWithText(Text);
         }
 
 

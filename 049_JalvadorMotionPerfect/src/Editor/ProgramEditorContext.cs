@@ -252,7 +252,7 @@ namespace Jalvador.MotionPerfect.Editor
                                                                                    if (oc.Cancel) return;
                                                                                    if (item.value != null)
                                                                                    {
-                                                                                       _editor.AddRuntimeValue(offeset + item.offset, _editor.Program, item.value, ref itemLenght);
+                                                                                       _editor.AddRuntimeValue(offeset + item.offset, _editor.Program, item.value, out itemLenght);
                                                                                        offeset += itemLenght;
                                                                                    }
                                                                                }
@@ -640,7 +640,7 @@ namespace Jalvador.MotionPerfect.Editor
 
                         if (controllerWord != null)
                         {
-                            if (controllerWord.Token._type == TOKENTABLE.TokenType_t.token_sysvar)
+                            if (controllerWord.Token._type == TOKENTABLE.TokenType_t.SystemVariable)
                             {
                                 var sysVar = controllerWord.Token as TOKENTABLE.TokenSystemVariable_t;
                                 if (sysVar != null)
@@ -678,7 +678,7 @@ namespace Jalvador.MotionPerfect.Editor
                                 }
 
                             }
-                            else if (controllerWord.Token._type == TOKENTABLE.TokenType_t.token_modifier)
+                            else if (controllerWord.Token._type == TOKENTABLE.TokenType_t.TokenModifier)
                             {
                                 uint mask = _editor.Program.Controller.TokenTable.GetModifierMask("PROC") |
                                             _editor.Program.Controller.TokenTable.GetModifierMask("AXIS");

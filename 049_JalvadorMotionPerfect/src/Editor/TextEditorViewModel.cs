@@ -13,6 +13,7 @@ using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using ICSharpCode.AvalonEdit.Indentation;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.TextEditing;
 using Microsoft.Win32;
 using ICSharpCode.AvalonEdit.Utils;
 
@@ -85,6 +86,8 @@ namespace Jalvador.MotionPerfect.Editor
         {
             get { return _source.NamedHighlightingColors; }
         }
+
+        public IDictionary<string, string> Properties => _source.Properties;
 
         public void UpdateLabelRule()
         {

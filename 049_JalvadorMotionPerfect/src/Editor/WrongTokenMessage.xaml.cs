@@ -22,7 +22,7 @@ namespace Jalvador.MotionPerfect.Editor
 		{
 			if (halign == HorizontalAlignment.Right)
 			{
-				__Balloon.PointerPosition = (valign == VerticalAlignment.Top) ? Jalvador.SharedLibrary.BalloonDecorator.BalloonPointerPosition.TopCenter : Jalvador.SharedLibrary.BalloonDecorator.BalloonPointerPosition.BottomCenter;
+				__Balloon.PointerPosition = (valign == VerticalAlignment.Top) ? Jalvador.SharedLibrary.BalloonDecorator.BalloonPointerPosition.TopRight : Jalvador.SharedLibrary.BalloonDecorator.BalloonPointerPosition.BottomRight;
 			}
 			else
 			{

@@ -129,7 +129,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 					// captured variable.
 					window.Window.ExecuteInUIContext(() =>
 					{
-						var win = new UploadedDifferencesWindow(item.ProjectItem.DisplayName, item.TmpProjectFile, item.TmpControllerFile, ctrl.TokenTable, window);
+						var win = new UploadedDifferencesWindow(item.ProjectItem.DisplayName, item.TmpProjectFile, item.TmpControllerFile, (TokenTable)ctrl.TokenTable, window);
 						dlgResult = MainWindow.Instance.ShowChildDialog(uiParent, win);
 					});
 

@@ -168,7 +168,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
 								if (int.TryParse(nParams[1], out nPortNum) && int.TryParse(nParams[3], out nTimeout) && int.TryParse(nParams[4], out nEndpoint))
 								{
 									int nIP = 0;
-									if (!ETHERNET.ExecuteGetEndpointParameter(MPSingletons.CommandQueue, nPortNum, nTimeout, nEndpoint, ref nIP, T))
+									if (!ETHERNET.ExecuteGetEndpointParameter(MPSingletons.CommandQueue, nPortNum, nTimeout, nEndpoint, out nIP, T))
 									{
 										throw new ApplicationException(String.Format(StringTable.ErrCommandXFailedErrorY, "ETHERNET", T.Error.ErrorString));
 									}
@@ -189,7 +189,7 @@ namespace Jalvador.MotionPerfect.StartupProgram
 									string sParam = null;
 									// A failed read throws, which ends the whole operation.
 									// Entries already refreshed keep their new values.
-									if (!ETHERNET.ExecuteGet(MPSingletons.CommandQueue, nPortNum, eFunc, ref nValue, ref sParam, T))
+									if (!ETHERNET.ExecuteGet(MPSingletons.CommandQueue, nPortNum, eFunc, out nValue, out sParam, T))
 									{
 										throw new ApplicationException(String.Format(StringTable.ErrCommandXFailedErrorY, "ETHERNET", T.Error.ErrorString));
 									}

@@ -76,7 +76,7 @@ namespace Jalvador.MotionPerfect.Templates
                var height = 0;
                var width = 0;
 
-               SharedLibrary.ImageTools.GetImageInfo(oFOpenFileDialog.FileName, ref height, ref width);
+               SharedLibrary.ImageTools.GetImageInfo(oFOpenFileDialog.FileName, out height, out width);
 
                // Any size other than 32×32 asks for confirmation; answering No keeps the previous
                // icon.

@@ -37,8 +37,8 @@ namespace Jalvador.MotionPerfect.Templates
             _templateProject = new Project();
             // The reference returned by BeginUse is held until Dispose so the template manager
             // stays in use while the window is open.
-            _templateManagerReference = ProjectTemplateManagerImpl.Instance.BeginUse();
-            Templates = ProjectTemplateManagerImpl.Instance.GetTemplates(true);
+            _templateManagerReference = Jalvador.BaseLib.Singleton<ProjectTemplateManagerImpl>.Instance.BeginUse();
+            Templates = Jalvador.BaseLib.Singleton<ProjectTemplateManagerImpl>.Instance.GetTemplates(true);
 			NotifyPropertyChanged("TemplateProject");
 			NotifyPropertyChanged("TemplateLoadError");
 			FilterView(__templates.ItemsSource, true);

@@ -431,7 +431,7 @@ namespace Jalvador.MotionPerfect.Templates
 					long iconBitDepth;
 					int width = 0;
 					int height = 0;
-					ImageTools.GetImageInfo(icon, ref width, ref height);
+					ImageTools.GetImageInfo(icon, out width, out height);
 					// only perform recalculation when the main dimensions do not match
 					if ((width != 32) ||
 						(height != 32))

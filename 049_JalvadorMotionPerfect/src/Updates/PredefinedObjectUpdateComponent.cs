@@ -30,7 +30,7 @@ namespace Jalvador.MotionPerfect.Updates
                 this.UpdateIgnored = false;
                 this.NeedsUpdate = false;
                 this.AvailableVersion = String.Empty;
-                _updater.CheckForUpdate(String.Empty, String.Empty, this._urlCheck, String.Empty, OnUpdateAvailable, OnUpdateError, OnUpdatesNotFound);
+                _updater.CheckForUpdate(String.Empty, String.Empty, this._urlCheck, String.Empty, OnUpdateAvailable, OnUpdateError, OnUpdatesNotFound, null);
             }
         }
 

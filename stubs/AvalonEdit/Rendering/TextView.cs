@@ -62,6 +62,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
         }
 
+        public void Redraw(ISegment segment, System.Windows.Threading.DispatcherPriority redrawPriority)
+        {
+        }
+
         public void EnsureVisualLines()
         {
         }

@@ -45,7 +45,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             DocumentLine line = doc.Lines[matchLineIndex];
             string lineText = doc.GetText(line);
             // A position inside a comment or quoted string never matches.
-            if (Parser_BAS.IsInCommentOrQuotedString(lineText, matchWordPos) != Parser_BAS.InQuoteOrComment.NOT_IN_COMMENT_OR_STRING)
+            if (Parser_BAS.IsInCommentOrQuotedString(lineText, matchWordPos) != Parser_BAS.InQuoteOrComment.Outside)
             {
                 return false;
             }

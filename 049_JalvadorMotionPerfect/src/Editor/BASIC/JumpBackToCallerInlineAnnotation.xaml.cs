@@ -27,7 +27,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         {
             // Requires Display with a non-null caller. The process ID is -1 when the editor has no
             // running process.
-            var editor = MainWindow.Instance.OpenProgramEditor(_callerLine.Location, new DebuggerEditorOpenArgs(_editor.RunningProcess != null ? _editor.RunningProcess.ProcessID : -1)) as INavigator<CodeLocation>;
+            var editor = MainWindow.Instance.OpenProgramEditor(_callerLine.Location, new DebuggerEditorOpenArgs(_editor.RunningProcess != null ? _editor.RunningProcess.ProcessID : -1), null) as INavigator<CodeLocation>;
             if(editor != null)
             {
                 editor.NavigateTo(_callerLine);
@@ -86,7 +86,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             NotifyPropertyChanged("CallerLine");
             NotifyPropertyChanged("CallerLocation");
             NotifyPropertyChanged("IsSameLocation");
-            _editor.Annotations.AddAnnotation(location.Line, location.Column, this);
+            _editor.Annotations.AddAnnotation(location.Line, location.Column, this, AnnotationLayer.AnnotationBehaviour.Default);
         }
 
         public void Hide()

@@ -20,14 +20,14 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         public void Update(string lineText)
         {
             Clear();
-            Parser_BAS.EnumParts(lineText, Parser_BAS.Part.Variable | Parser_BAS.Part.VectorialVariable, OnPartFound);
+            Parser_BAS.EnumParts(lineText, Parser_BAS.Part.Variable | Parser_BAS.Part.VR, OnPartFound);
         }
 
         private bool OnPartFound(string part, Parser_BAS.Part type, int pos)
         {
             if (type == Parser_BAS.Part.Variable)
                 Variables.Add(part);
-            else if (type == Parser_BAS.Part.VectorialVariable)
+            else if (type == Parser_BAS.Part.VR)
                 VR.Add(part);
 
             // Returning true keeps the enumeration going, so every matching part on the line is

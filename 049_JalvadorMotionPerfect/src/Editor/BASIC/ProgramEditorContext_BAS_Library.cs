@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             string nameToCheck = name;
             int _operation;
             string variableBeforeBitNumberOp;
-            if (SharedLib.IsBitNumberOperation(nameToCheck, out variableBeforeBitNumberOp, out _operation))
+            if (Parser_BAS.IsBitNumberOperation(nameToCheck, out variableBeforeBitNumberOp, out _operation))
             {
                 nameToCheck = variableBeforeBitNumberOp;
             }
@@ -165,7 +165,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                 var line = _editor.Document.GetLineByNumber(lineNumber);
                 var lineStr = _editor.Document.GetText(line);
 
-                if(originalLineNumber != lineNumber && lineStr.IsFunctionEnd())
+                if(originalLineNumber != lineNumber && Parser_BAS.IsFunctionEnd(lineStr))
                 {
                     break;
                 }
@@ -173,7 +173,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                 // The first method start found decides the scope. It must match a library label in
                 // this program whose zero-based Line is one less than the document line; otherwise
                 // the result is null.
-                if (lineStr.IsFunctionStart())
+                if (Parser_BAS.IsFunctionStart(lineStr))
                 {
                     var labels = LibraryManager.GetItems(_editor.Program.Project);
                     foreach (var l in labels)
@@ -226,7 +226,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             string objectPrefix;
             // Function variables are split into parent name and object prefix. Program constants
             // are tried first, and the running process is queried only when none matches.
-            if (variable.IsFunctionVariable(out parentName, out objectPrefix))
+            if (Parser_BAS.IsFunctionVariable(variable, out parentName, out objectPrefix))
             {
                 IProcessVariable vr = this.GetProgramConst(process, _editor.Program.ItemName, objectPrefix, parentName);
                 if (vr != null) return vr;

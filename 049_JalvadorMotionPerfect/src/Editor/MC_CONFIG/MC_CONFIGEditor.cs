@@ -439,7 +439,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                 return MPSingletons.MainWindow.RunTryCatchBlock(delegate ()
                 {
                     var context = new TransferToControllerContext(TransferToControllerFlags.CRCCheck);
-                    if (!Controller.TransferToController(_mcConfig, context))
+                    if (!_editor.Controller.TransferToController(_mcConfig, context))
                     {
                         Logger.LogMessage(LogMessageType.Warning, context.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, _mcConfig.ItemName));
                         return;
@@ -458,7 +458,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 
         // this is only used when the app is binding the commandbindings of the ribbon window
         // it has to do with a workaround for the floating toolwindows does not have a way to directly connect the ribbon command bindings
-        public static readonly RoutedUICommand Cmd_Save = new RoutedUICommand(NativeProjectItemFactory._cidMCConfig.DisplayName, "Cmd_Save", typeof(MC_CONFIGEditor));
+        public static readonly RoutedUICommand Cmd_Save = new RoutedUICommand(NativeProjectItemFactory._cidMCConfig.FriendlyName, "Cmd_Save", typeof(MC_CONFIGEditor));
 
         private void Cmd_Save_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
@@ -501,7 +501,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                     {
                         var hibernation = ProgramEditorControl.TextEditorHibernationManager.CreateHibernation(item, null);
                         if (hibernation != null)
-                            MainWindow.Instance.OpenDocumentContent(hibernation as IHibernatedContent);
+                            MainWindow.Instance.OpenDocumentContent(hibernation as IHibernatedContent, true);
                     });
                 }));
             }

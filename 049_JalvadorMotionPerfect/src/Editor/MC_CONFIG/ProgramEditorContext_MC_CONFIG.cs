@@ -104,7 +104,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                 // command rule comes first.
                 variables.AddRange(modifiers);
 
-                TokenBase_t register = editor.Program.Controller.TokenTable.FindToken(t => t._name == "REGISTER_KEYWORD");
+                TokenBase_t register = editor.Program.Controller.TokenTable.FindToken<TokenBase_t>(t => t._name == "REGISTER_KEYWORD");
                 if (register != null)
                 {
                     variables.Add(register);
@@ -241,7 +241,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
                 _wrongTokenMessage = new WrongTokenMessage();
                 _wrongTokenMessage.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
             }
-            _editor.Annotations.AddAnnotation(lineNumber, columnNumber, _wrongTokenMessage);
+            _editor.Annotations.AddAnnotation(lineNumber, columnNumber, _wrongTokenMessage, AnnotationLayer.AnnotationBehaviour.Default);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Jalvador.UI
             if (projectItem != null && projectItem.Descriptor != null)
             {
                 // find the project item descriptor first
-                var factory = App.TreeViewItemStyleRegistry.Find(projectItem.Descriptor);
+                var factory = MPSingletons.App.FindInstalledComponent(AppTarget.TreeViewItemStyle, projectItem.Descriptor) as IItemStyleFactory;
                 if (factory != null)
                 {
                     // Items whose group has type "Package" use the in-package variant of the

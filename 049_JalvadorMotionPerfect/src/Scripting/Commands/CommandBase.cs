@@ -14,9 +14,17 @@ namespace Jalvador.MotionPerfect.Scripting.Commands
     {
         protected abstract string Execute(string[] arguments, ICommunicationsContext context);
 
+        /// <summary>
+        /// Scripts call the command by its class name, e.g. VR(1).
+        /// </summary>
+        public static void Register<T>(TermParserRegistry registry) where T : CommandBase, new()
+        {
+            registry.RegisterFunctionCallHandler(typeof(T).Name, new T().Execute);
+        }
+
         public static void Unregister<T>(TermParserRegistry registry) where T : CommandBase
         {
-            registry.UnregisterFunctionCallHandler("T");
+            registry.UnregisterFunctionCallHandler(typeof(T).Name);
         }
 
         protected static string TrimQuotes(string value)

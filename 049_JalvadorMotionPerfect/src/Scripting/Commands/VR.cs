@@ -17,7 +17,7 @@ namespace Jalvador.MotionPerfect.Scripting.Commands
                 if (Jalvador.CommunicationsLibrary.VR.ExecuteGet(
                     controller.CommandQueue,
                     int.Parse(arguments[0]),
-                    ref result,
+                    out result,
                     context))
                 {
                     return result.ToString();

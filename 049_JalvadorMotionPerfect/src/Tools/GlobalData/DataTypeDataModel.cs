@@ -500,6 +500,11 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             ExecuteAction(new AddDataType_Action(null));
         }
 
+        public override void Add(object sender)
+        {
+            AddDataType();
+        }
+
         public void DeleteDataType(DataType dataTypeToDelete, bool? deleteDependsOn)
         {
             var dataTypeViewModel = dataTypeToDelete as DataTypeViewModel;

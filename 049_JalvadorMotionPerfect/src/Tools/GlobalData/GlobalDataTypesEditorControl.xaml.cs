@@ -64,7 +64,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 }
             }
 
-            internal MyTool(GlobalDataTypesEditorControl control) : base(control, Factory)
+            internal MyTool(GlobalDataTypesEditorControl control) : base(control, GlobalDataTypesEditorControl.Factory)
             {
                 Title = StringTable.StrDataTypes;
                 // Defaults to the first presenter; the list must not be empty, or ElementAt

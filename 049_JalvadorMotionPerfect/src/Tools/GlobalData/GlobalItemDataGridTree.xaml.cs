@@ -789,7 +789,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         #region Change Type
 
-        public static FunctionMultiConverter TypeSizeConverter { get; } = new FunctionMultiConverter(FormatDataType);
+        public static FunctionMultiConverter TypeSizeConverter { get; } = new FunctionMultiConverter() { Forward = FormatDataType };
         /// <summary>
         /// Needs at least the type name and size values. A string type with size "32" is shown as
         /// its name followed by [32]; any other type, or a blank size, shows the type name alone.
@@ -1052,7 +1052,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         private void OnDataGridPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var element = e.OriginalSource as DependencyObject;
-            if ((element != null) && element.IsVisual())
+            if ((element != null) && UIExtensions.IsVisual(element))
             {
                 var presenter = element.FindVisualChildByType<CellContentControl>(true);
                 if ((presenter != null) && (presenter.EditingElement == null))
@@ -1219,7 +1219,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
                 // The structure member takes precedence; the parameter comes back in
                 // OnApplyInitialValue to find the target.
-                object parameter = modelStructureMember != null ? modelStructureMember : (IHasTypeDefinition)modelVariable;
+                IHasTypeDefinition parameter = modelStructureMember != null ? modelStructureMember : (IHasTypeDefinition)modelVariable;
 
                 var valueModel = new ValueModelGlobal(initialValue,
                                                             typeDef.SystemType ?? typeof(string),

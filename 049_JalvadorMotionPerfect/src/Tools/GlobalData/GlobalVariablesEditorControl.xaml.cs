@@ -103,7 +103,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         /// <summary>
         /// The tool opens docked as a document by default.
         /// </summary>
-        private static  ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockingCmds.DockAsDocument);
+        private static  ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.TabbedDocument);
 
         public static ToolFactory Factory
         {
@@ -373,7 +373,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             /// </summary>
             List<IToolValueConverter> _valuePresenters = new List<IToolValueConverter>(ToolValueConverterResourceDictionary.IECEnumValuePresenters(ValuePresenterMask.Values | ValuePresenterMask.Undefined));
 
-            internal MyTool(GlobalVariablesEditorControl control) : base(control, Factory)
+            internal MyTool(GlobalVariablesEditorControl control) : base(control, GlobalVariablesEditorControl.Factory)
             {
                 Title = StringTable.StrGlobalVariables;
                 CurrentValuePresenter = ValuePresenters.ElementAt(0);

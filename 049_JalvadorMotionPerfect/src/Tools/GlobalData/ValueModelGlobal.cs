@@ -70,11 +70,11 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 {
                     if (!ValueSystemDataType.IsExpressionValid(value.RawValue))
                     {
-                        value.SetValueError(SharedLibrary.Properties.Localizable.MsgInvalidValue);
+                        value.SetValueError(SharedLibrary.Properties.Localizable.MsgInvalidValue, 0);
                     }
                     else
                     {
-                        value.SetValueError(null);
+                        value.SetValueError(null, 0);
                     }
                 }
             }

@@ -142,7 +142,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     {
                         IProgressIndicator progress = CancelableOperation.Progress;
                         double num = 0.0;
-                        using (new SimpleProgressHelper(progress, _addedVariablesXml.Any()))
+                        using (new SimpleProgressHelper(progress, _addedVariablesXml.Any(), false))
                         {
                             if (_addedVariablesXml.Any())
                             {
@@ -208,7 +208,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     {
                         IProgressIndicator progress = CancelableOperation.Progress;
                         double num = 0.0;
-                        using (new SimpleProgressHelper(progress, _addedVariablesXml.Any()))
+                        using (new SimpleProgressHelper(progress, _addedVariablesXml.Any(), false))
                         {
                             if (_addedVariablesXml.Any())
                             {
@@ -279,7 +279,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 {
                     IProgressIndicator progress = CancelableOperation.Progress;
                     double num = 0.0;
-                    using (new SimpleProgressHelper(progress, _variablesToDelete.Any()))
+                    using (new SimpleProgressHelper(progress, _variablesToDelete.Any(), false))
                     {
                         if (_variablesToDelete.Any())
                         {
@@ -334,7 +334,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 {
                     IProgressIndicator progress = CancelableOperation.Progress;
                     double num = 0.0;
-                    using (new SimpleProgressHelper(progress, _variablesToDelete.Any()))
+                    using (new SimpleProgressHelper(progress, _variablesToDelete.Any(), false))
                     {
                         if (_variablesToDelete.Any())
                         {
@@ -1296,7 +1296,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         public override bool ValidateName(string nameToCheck, IGlobalItem globalItem, out string error)
         {
             // The item being edited is excluded, so keeping its own name is valid.
-            return GlobalDataManager.ValidateNewName(nameToCheck, base.GlobalDataManager.Variables?.Except(Enumerable.Repeat(globalItem, 1)), base.GlobalDataManager.Project, allow_reserved_word_as_names: true, out error);
+            return GlobalDataManager.ValidateNewName(nameToCheck, base.GlobalDataManager.Variables?.Except(Enumerable.Repeat(globalItem, 1)), base.GlobalDataManager.Project, allowNonASCIICharacters: true, out error);
         }
 
         public override void ReinitializeInitialValueColumn()
@@ -1309,7 +1309,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         public override void ImportGlobalItems(object sender)
         {
-            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ImportVariablesWizard.CreateImportWizard(base.GlobalDataManager, VariableEditor), useAnimation: true, WindowLocation.CenterCenterParent);
+            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ImportVariablesWizard.CreateImportWizard(base.GlobalDataManager, VariableEditor), closeOnDisconnect: true, WindowLocation.CenterCenterParent);
         }
 
         public override void ExportGlobalItems(object sender)
@@ -1319,7 +1319,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             {
                 nameToSuggest = SelectedItems.First().Name;
             }
-            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ExportVariablesWizard.CreateExportWizard(base.GlobalDataManager, nameToSuggest), useAnimation: true, WindowLocation.CenterCenterParent);
+            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ExportVariablesWizard.CreateExportWizard(base.GlobalDataManager, nameToSuggest), closeOnDisconnect: true, WindowLocation.CenterCenterParent);
         }
 
         public override IList<IDataTypeSelectableItem> GetDataTypeSelectables(IGlobalItemWithTypeAndDimensions member)
@@ -1504,6 +1504,13 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
         }
 
+        /// <summary>
+        /// Variables are not moved by dragging, so a drop on the list does nothing.
+        /// </summary>
+        public override void OnPreviewDrop(DragEventArgs e)
+        {
+        }
+
         public override void Add(object sender)
         {
             try
@@ -1662,7 +1669,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             {
                 // If the row is realized, editing starts in place. Otherwise the item is queued
                 // for rename once it appears.
-                CellContentControl cellContentControl = dependencyObject.FindVisualChildByType<CellContentControl>(recursive: true);
+                CellContentControl cellContentControl = dependencyObject.FindVisualChildByType<CellContentControl>();
                 if (cellContentControl != null)
                 {
                     cellContentControl.BeginEdit(string.Empty);
@@ -1708,7 +1715,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     CancelableOperation.Progress.LogMessage(message);
                     CancelableOperation.UpdateUI();
                 }
-                using (new SimpleProgressHelper(progress, variablesToAdd.Any()))
+                using (new SimpleProgressHelper(progress, variablesToAdd.Any(), false))
                 {
                     for (int i = 0; i < variablesToAdd.Count; i++)
                     {

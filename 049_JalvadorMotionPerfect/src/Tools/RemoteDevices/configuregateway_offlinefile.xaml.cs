@@ -36,7 +36,7 @@ namespace Jalvador.MotionPerfect.Tools.RemoteDevices
           {
             string fileExtension = "mpdConfig";
             string filter = string.Format("Drives configuration files|*.{0}", fileExtension);
-            FileSaveDialog fileDialog = new FileSaveDialog();
+            FileSaveDialog fileDialog = new FileSaveDialog(fileExtension);
             fileDialog.Filter = filter;
             fileDialog.FileName = Context.FileName;
             var result = fileDialog.ShowDialog(this);

@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
         public bool HasBinding
         {
             // A binding that exists but has the None class counts as no binding.
-            get { return this.Binding != null && this.Binding.VariableBindingClass != SystemVariableBindingType.None; }
+            get { return this.Binding != null && this.Binding.VariableBindingClass != BindingClass.None; }
         }
 
         /// <summary>
@@ -881,7 +881,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 return DataTypeSelectableItem.FromDataType(dataType);
             }
 
-            return DataTypeSelectableItem.FromName(name);
+            return DataTypeSelectableItem.FromName(name, TypeGroup.Basic);
         }
 
         private void OnBindingApplied(object sender, BindingPopup.BindingEventArgs e)
@@ -955,7 +955,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
 
         private void OnArrayMultyDimensionsClick(object sender, RoutedEventArgs e)
         {
-            var popup = new ArrayDimensionsPopup(this.ArrayMultyDimension, this.OnApplyArrayMultiDimensions);
+            var popup = new ArrayDimensionsPopup(this.ArrayMultyDimension, this.OnApplyArrayMultiDimensions, null);
             popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Mouse;
             popup.PlacementTarget = this;
             popup.IsOpen = true;
