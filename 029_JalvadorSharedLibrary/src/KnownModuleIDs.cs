@@ -117,6 +117,10 @@ namespace Jalvador.SharedLibrary
 		/// EtherCAT comms board.
 		/// </summary>
 		DriveDevice = eEtherCATComms,
+		/// <summary>
+		/// The EtherCAT module (plug-in) looks drive descriptors up under this name: the same comms type.
+		/// </summary>
+		ModuleEtherCAT = eEtherCATComms,
 	}
 
 }

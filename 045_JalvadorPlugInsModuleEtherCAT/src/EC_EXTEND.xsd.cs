@@ -31,6 +31,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                         Function.IsSimilar(other.Function);
             }
 
+            // repeat: EC_EXTENDContentModel_EscConfigs.cs holds EscEntry.ValidateContent (it also reports missing
+            // elements, and takes this copy's Index/Function clash check)
+#if false
             /// <summary>
             /// Nothing is validated when there is no XML behind the entry.
             /// </summary>
@@ -91,6 +94,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     });
                 }
             }
+#endif
         }
         public class SdoInitCmdListCollection : Level2Collection<SdoInitCmdListCollection, SdoInitCmdList>
         {
@@ -164,7 +168,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             }
 
             public SdoInitCmdList(SdoInitCmdListCollection container)
-                : base(container, null, "SdoInitCmd", "Entry")
+                : base(container, null, "SdoInitCmd", "Entry", false)
             {
                 this.Title = Localizable.StrSDOInitializationCommandList;
                 Base = new XmlContentModel<EC_EXTENDContentModel>.IntValueEntry<SdoInitCmdList>(this, this.Name, _keyBase);
@@ -378,7 +382,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 
             public SdoInitCmdEntry(SdoInitCmdList list)
-                : base(list, null, "Entry")
+                : base(list, null, "Entry", false)
             {
                 // Each value is chained to the one before it, which fixes the element order Index,
                 // SubIndex, Length, Flags, Data, Transition.

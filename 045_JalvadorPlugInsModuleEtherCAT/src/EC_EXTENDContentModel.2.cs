@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
+using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.XmlContentModel;
 using Xml = System.Xml;
@@ -262,7 +263,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         }
 
         /// <summary>check if already detected (hasElement) => duplicated element</summary>
-        static void CheckDuplicated(List<ICompileCheckEntry> validationProblems, ref bool hasElement, Sml.XElement xeElement, Action action)
+        static void CheckDuplicated(List<ICompileCheckEntry> validationProblems, ref bool hasElement, Sml.XElement xeElement, Action action = null)
         {
             // The first occurrence runs action and sets the flag; later ones only report a
             // duplicate error.

@@ -606,8 +606,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
                 // Each collection receives the entry created just before it, starting from
                 // Version. The order of these lines sets that chain.
-                RxPdoConfigs = new PdoConfigCollection(this, Version, inner: true);
-                TxPdoConfigs = new PdoConfigCollection(this, RxPdoConfigs, inner: false);
+                RxPdoConfigs = new PdoConfigCollection(this, Version, isRxPdo: true);
+                TxPdoConfigs = new PdoConfigCollection(this, RxPdoConfigs, isRxPdo: false);
                 SdoInitCmdLists = new SdoInitCmdListCollection(this, TxPdoConfigs);
 
                 EscConfigs = new EscConfigCollection(this, SdoInitCmdLists);

@@ -212,7 +212,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			/// <param name="container">the container</param>
 			/// <param name="prev">the entry before this entry</param>
 			public ControlWord(SlaveConfig container, EntryBase prev)
-				: base(container, prev, "Controlword")
+				: base(container, prev, "Controlword", true)
 			{
 				// Enabled is the only entry, so it has no predecessor.
 				Enabled = new ValueEntry<ControlWord>(
@@ -377,7 +377,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			/// <param name="container">the container</param>
 			/// <param name="prev">the entry before this entry</param>
 			public CyclicData(SlaveConfig container, EntryBase prev)
-				: base(container, prev, "CycData")
+				: base(container, prev, "CycData", true)
 			{
 				// Each entry gets the one before it as its predecessor, starting with Atype, which
 				// has none. The chain follows the element order in the example above, so keep it
@@ -582,7 +582,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			/// <param name="slaveConfig">the container</param>
 			/// <param name="prev">the entry before this entry</param>
 			public Dc(SlaveConfig slaveConfig, EntryBase prev)
-				: base(slaveConfig, prev, "Dc")
+				: base(slaveConfig, prev, "Dc", true)
 			{
 				// The change callback keeps IsDisabled in step with every assignment to Mode, so
 				// bindings on IsDisabled follow the current value.
@@ -696,7 +696,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			/// <param name="slaveConfig">the container</param>
 			/// <param name="prev">the entry before this entry</param>
 			public Vr(SlaveConfig slaveConfig, EntryBase prev)
-				: base(slaveConfig, prev, "Vr")
+				: base(slaveConfig, prev, "Vr", true)
 			{
 				// The third argument marks Input as true and Output as false. Output takes Input
 				// as its predecessor, so Input comes first.

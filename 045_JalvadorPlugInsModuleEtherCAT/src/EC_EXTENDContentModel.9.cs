@@ -8,10 +8,7 @@ using System.Xml;
 using System.Xml.Linq;
 using Jalvador.BaseLib;
 using Jalvador.EtherCATLib.ESI;
-using Jalvador.PlugIns.ModuleEtherCAT.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
-using Jalvador.PlugIns.ModuleEtherCAT.Services;
-using Jalvador.PlugIns.ModuleEtherCAT.ViewModels;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.XmlContentModel;
@@ -525,7 +522,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
             public void DoDrop(DragEventArgs e)
             {
-                DragAndMoveManager<PdoEntry>.DoDrop(e, _entries, MoveEntry);
+                DragAndMoveManager<PdoEntry>.DoDrop(e, _entries, MovePdoEntry);
             }
 
             #endregion

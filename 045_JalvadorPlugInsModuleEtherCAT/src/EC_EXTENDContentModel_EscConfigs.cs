@@ -374,7 +374,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                             switch (xeChild.Name.LocalName)
                             {
                                 case "Index":
-                                    CheckDuplicated(validationProblems, ref hasIndex, xeChild, null);
+                                    CheckDuplicated(validationProblems, ref hasIndex, xeChild, () => { if (Container.Entries.Any(e => e != this && e.Index.IsSimilar(Index) && e.Function.IsSimilar(Function))) AddProblem(validationProblems, CompileCheckEntryType.Error, RawXML, Localizable.StrESCEntryIndexClash); });
                                     break;
                                 case _keyStartaddress:
                                     CheckDuplicated(validationProblems, ref hasStartaddress, xeChild, null);

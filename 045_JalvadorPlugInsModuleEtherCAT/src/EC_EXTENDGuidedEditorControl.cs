@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using digital.pelrorix.TaskDialog_Edit;
+using Pelrorix.Windows.Controls;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
 using Jalvador.EtherCATLib.Models;

@@ -1,4 +1,5 @@
 using Jalvador.BaseLib;
+using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.SharedLibrary.XmlContentModel;
 using System;
@@ -44,7 +45,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     // already reflects whichever state the move left.
                     model.AddSimpleUndoActionAndExecute(
                         Localizable.StrFixOrder,
-                        redo: () =>
+                        undoAction: () =>
                         {
                             // Only the slots between the old and new position change index. Moving
                             // from 2 to 5 shifts the entries at 2..5, so only those four are
@@ -54,7 +55,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                 col[i].FixOrder();
                             }
                         },
-                        undo: first =>
+                        redoAction: first =>
                         {
                             for (int i = Math.Min(o, n), end = Math.Max(o, n); i <= end; i++)
                             {
@@ -131,7 +132,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
                 // The subscription keeps IsLastNULL current whenever entries are added, removed or
                 // moved in the owning config.
-                Container.Entries.CollectionChanged += OnEntries_CollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)Container.Entries).CollectionChanged += OnEntries_CollectionChanged;
             }
 
             #endregion

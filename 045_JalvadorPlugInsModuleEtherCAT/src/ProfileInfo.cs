@@ -66,7 +66,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         /// <summary>
         /// Gets if this is a drive profile (<see cref="Jalvador.CommunicationsLibrary.ETHERCAT.ProfileInfo_t.AxisType"/> specified.
         /// </summary>
-        public bool IsDriveProfile => Info.AxisType != 0;
+        public bool IsDriveProfile => Info.IsDriveProfile;
 
         /// <summary>
         /// Gets the vendor text.
@@ -108,11 +108,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             Product = product;
             _productText = string.Format(Localizable.StrModel_0_, NameAndIdToString(Product));
             Info = profile;
-            _axisTypeAsText = ConvertAxisTypeToText(Info.AxisType);
+            _axisTypeAsText = ConvertAxisTypeToText(Info.AxisType?.FirstOrDefault() ?? 0);
             // A negative ProfileNo selects the "not implemented" text; otherwise a positive
             // AxisType selects the drive format. Both formats receive ProfileNo and the axis text,
             // and each uses only the placeholders it names.
-            _formatedText = string.Format(Info.ProfileNo < 0 ? Localizable.StrNotImplemented_0_ : (Info.AxisType > 0 ? Localizable.Str_0_ATYPE_1_ : Localizable.Str_0_NotADrive), Info.ProfileNo, _axisTypeAsText);
+            _formatedText = string.Format(Info.ProfileNo < 0 ? Localizable.StrNotImplemented_0_ : (Info.IsDriveProfile ? Localizable.Str_0_ATYPE_1_ : Localizable.Str_0_NotADrive), Info.ProfileNo, _axisTypeAsText);
             _IOInfoAsText = new string[]
             {
                 string.Format(Localizable.StrNumberOfAxes_0_, profile.IOInfo.NumAxes),
