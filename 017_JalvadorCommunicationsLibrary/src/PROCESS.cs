@@ -57,6 +57,7 @@ namespace Jalvador.CommunicationsLibrary
                 CPU_TIME_PERCENTAGE_AND_CORE = 2,
                 MODULE_NAME = 3,
                 DebugInfo = MODULE_NAME,
+                X = CPU_TIME_AND_PERCENTAGE,
             }
             #endregion " Enums "
 

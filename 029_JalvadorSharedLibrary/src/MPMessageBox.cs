@@ -227,6 +227,27 @@ namespace Jalvador.SharedLibrary {
 
 		static readonly System.Collections.Generic.HashSet<string> s_dontShowAgain = new System.Collections.Generic.HashSet<string>();
 
+		/// <summary>
+		/// With suppressCheckbox the dialog has a "don't show this message again" box; once ticked,
+		/// the same header and content are not shown again in this session and the result chosen
+		/// then is returned.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, string[] userButtons, TaskDialogResult defaultResult, bool suppressCheckbox, bool closeOnDisconnect = true) {
+			if (!suppressCheckbox)
+				return Show(outlook, parent, header, content, userButtons, defaultResult, closeOnDisconnect);
+			string key = header + "\n" + content;
+			TaskDialogResult result;
+			if (s_suppressedResults.TryGetValue(key, out result))
+				return result;
+			var dontShowAgain = new System.Windows.Controls.CheckBox() { Content = Properties.Localizable.MsgDontShowThisMessageAgain };
+			result = Show(outlook, parent, header, content, null, dontShowAgain, 0, userButtons, defaultResult, closeOnDisconnect);
+			if (dontShowAgain.IsChecked == true)
+				s_suppressedResults[key] = result;
+			return result;
+		}
+
+		static readonly System.Collections.Generic.Dictionary<string, TaskDialogResult> s_suppressedResults = new System.Collections.Generic.Dictionary<string, TaskDialogResult>();
+
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, string[] userButtons, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
 			return Show(outlook, parent, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
 		}

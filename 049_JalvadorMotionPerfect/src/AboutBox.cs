@@ -46,7 +46,7 @@ namespace Jalvador.MotionPerfect
 				_assemblyInfos.Add(new AssemblyInfo(typeof(BaseLib.BoxedBool).Assembly, false));
 				_assemblyInfos.Add(new AssemblyInfo(typeof(PdfSharp.ProductVersionInfo).Assembly, false));
 				_assemblyInfos.Add(new AssemblyInfo(typeof(WpfAnimatedGif.ImageAnimationController).Assembly, false));
-				_assemblyInfos.Add(new AssemblyInfo(typeof(Themes.Light.EllaRen).Assembly, false));
+				_assemblyInfos.Add(new AssemblyInfo(typeof(Jalvador.Themes.SkinService).Assembly, false));
 			}
 			catch (Exception ex)
 			{

@@ -187,6 +187,16 @@ namespace Jalvador.MotionPerfect
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// A snapshot of every component installed under a destination, so the caller may install or
+		/// uninstall components while going through them.
+		/// </summary>
+		internal List<object> FindInstalledComponents(string destination)
+		{
+			Dictionary<object, object> components;
+			return _components.TryGetValue(destination ?? string.Empty, out components) ? new List<object>(components.Values) : new List<object>();
+		}
 		#endregion
 
 		/// <summary>

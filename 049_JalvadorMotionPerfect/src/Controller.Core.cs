@@ -8,6 +8,7 @@ using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.ControllerServices;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.MotionPerfect.LocalResources;
 
@@ -75,6 +76,11 @@ namespace Jalvador.MotionPerfect
             _periodicUpdater = new PeriodicAsyncUpdater(PeriodicUpdate);
             _executionChangeNotifier = new ProcessExecutionChangeNotifier(this);
             _programmingServices = new ControllerServiceProvider(this);
+            // the services the editors, watch window and plug-ins ask for (one instance each, kept
+            // until the connection leaves sync)
+            _programmingServices.Register<ProgramService>(true);
+            _programmingServices.Register<ValidationService>(true);
+            _programmingServices.Register<ExecutionEnvironmentService>(true);
             _deferredProgramErrorHandler = new AsyncActionHelper();
             _deferredProgramVariablesHandler = new AsyncActionHelper();
             _deferredAxisErrorCheckHandler = new AsyncActionHelper();
@@ -316,6 +322,7 @@ namespace Jalvador.MotionPerfect
         public bool ConnectionCancel
         {
             get { return _conn.Cancel; }
+            set { _conn.Cancel = value; }
         }
 
         /// <summary>

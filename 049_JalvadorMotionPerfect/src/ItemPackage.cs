@@ -122,6 +122,7 @@ namespace Jalvador.MotionPerfect
       private int? _crc2 = 0;
 
       public string ExportFileName { get { return string.Format("{0} {1}{2}", DisplayName, VersionString, PACKAGE_EXT); } }
+      public string DisplayNameAndVersion { get { return string.Format("{0} {1}", DisplayName, VersionString); } }
 
       public ItemPackage(string path, string id, string encryptingAuthority, string displayName, string description, string icon,
          string author, string version, string helpFile, IEnumerable<int> productIds, double? minFwVersion,

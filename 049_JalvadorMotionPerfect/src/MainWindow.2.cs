@@ -197,6 +197,35 @@ namespace Jalvador.MotionPerfect
             }));
         }
 
+        /// <summary>
+        /// Shows the software update notification, unless the update was ignored, the user turned the
+        /// notification off, or a notification or the updates window is already open.
+        /// </summary>
+        public void SoftwareUpdateAvailable(bool ignored)
+        {
+            if (ignored || _updateNotificationIsDisplayed || _updatesWindowOpen || !Settings.Default.ShowUpdateNotificationWindow)
+                return;
+            IUpdateComponent software = Jalvador.BaseLib.Singleton<Jalvador.SharedLibrary.UpdateService>.Instance.UpdateActions
+                .OfType<Jalvador.MotionPerfect.Updates.SoftwareUpdateAction>().FirstOrDefault(a => a.NeedsUpdate);
+            if (software == null)
+                return;
+
+            TaskDialog dlg = new TaskDialog();
+            MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Information);
+            dlg.Header = StringTable.TitleUpdateAvailable;
+            dlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
+            dlg.TaskDialogButton = TaskDialogButton.None;
+            dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
+            dlg.TaskDialogWindow.ShowInTaskbar = false;
+            dlg.TaskDialogWindow.IsModal = false;
+            dlg.TaskDialogWindow.Owner = this;
+            // Skipping the version is stored by the component itself; there is nothing more to do here.
+            dlg.Content = new Jalvador.MotionPerfect.Updates.UpdateNotificationControl(dlg.TaskDialogWindow, software, () => { });
+            _updateNotificationIsDisplayed = true;
+            dlg.TaskDialogWindow.Closed += (sender, e) => _updateNotificationIsDisplayed = false;
+            dlg.Show();
+        }
+
         public void ShowRightHandedSettingWarning()
         {
             this.Dispatcher.BeginInvoke(new Action(() =>

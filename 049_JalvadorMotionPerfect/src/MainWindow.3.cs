@@ -245,6 +245,15 @@ namespace Jalvador.MotionPerfect
                 // A controller that is not connected is reported as not in boot mode.
                 return false;
             }
+
+            /// <summary>
+            /// Resets the controller (EX, always on channel 0); the controller restarts and drops the
+            /// connection.
+            /// </summary>
+            public static bool ExecuteBootModeCommand(Controller controller, ICommunicationsContext oc)
+            {
+                return EX.Execute(controller.CommandQueue, oc);
+            }
         }
 
         /// <summary>

@@ -660,6 +660,45 @@ namespace Jalvador.MotionPerfect
                 lac.Close();
         }
 
+        /// <summary>
+        /// Closes the document that shows the editor; with force it closes even a document marked
+        /// as not closable.
+        /// </summary>
+        public void CloseProgramEditor(IDocumentControl editor, bool force)
+        {
+            foreach (IDocumentContainer container in DocumentContainers.ToArray())
+            {
+                if (container.Content == editor)
+                {
+                    if (force)
+                        container.CanClose = true;
+                    container.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens the settings dialog of one of the controller's communications interfaces (serial has
+        /// one; the others have nothing to set here), modal or beside the main window.
+        /// </summary>
+        public void OpenCommInterfaceParametersDlg(ControllerCommsParameters parameters, bool modal)
+        {
+            Window dlg = null;
+            if (parameters is ControllerCommsParameters_Ethernet)
+                // InterfaceConfigurationDlg_Ethernet waits: its endpoints page names data-location and
+                // format codes (HIOCFG_16BITDATAMAPPING_t, ModbusOperationMode_t) that nothing gives
+                throw new NotSupportedException("Ethernet interface settings: no codes for its endpoint data mapping are given");
+            else if (parameters is ControllerCommsParameters_Serial serial)
+                dlg = new InterfaceConfigurationDlg_Serial(serial);
+            if (dlg == null)
+                return;
+            dlg.Owner = this;
+            if (modal)
+                dlg.ShowDialog();
+            else
+                dlg.Show();
+        }
+
         public void AdjustFloatingWindowSizeToToolContent(IToolControl toolControl)
         {
             if (toolControl == null)

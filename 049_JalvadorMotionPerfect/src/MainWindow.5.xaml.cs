@@ -17,6 +17,21 @@ namespace Jalvador.MotionPerfect
 {
 	public partial class MainWindow : TWindow, INotifyPropertyChanged, ILayoutUpdateStrategy, IMainWindow, IComponentHost
 	{
+		/// <summary>
+		/// The windows opened for remote user interfaces of this main window; nothing opens one in
+		/// this build, so it stays empty.
+		/// </summary>
+		public List<System.Windows.Window> RemoteWindows { get; } = new List<System.Windows.Window>();
+
+		/// <summary>
+		/// Called when a chosen project folder may not match the controller; true cancels. The load
+		/// that follows synchronizes the project with the controller, so it goes on.
+		/// </summary>
+		internal bool HandleUnsynchronizedProjectDetection(object sender)
+		{
+			return false;
+		}
+
 		#region Project Handling Methods
 		/// <summary>
 		/// Loads, creates or synchronizes a project with the connected controller according to

@@ -591,6 +591,15 @@ namespace Jalvador.MotionPerfect
             });
         }
 
+        /// <summary>
+        /// The tools (functionalities) configuration window is not part of this build, and the
+        /// functionalities manager keeps its configuration tool disabled (EnableFM is false).
+        /// </summary>
+        private void ShowToolsConfigurationWindow()
+        {
+            throw new NotSupportedException("Tools configuration : the functionalities configuration tool is disabled and its window is not part of this build");
+        }
+
         private void Cmd_WatchVariable_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = (this.Controller != null) && (!(this.Controller.ConnectionState < SharedLibrary.ConnectionState.ConnTool));

@@ -734,7 +734,7 @@ namespace Jalvador.MotionPerfect {
         private void Cmd_OpenRobotTreeWindow_Execute(object sender, ExecutedRoutedEventArgs e) {
             MainWindow mwnd = MainWindow.Instance;
             if (mwnd != null) {
-                mwnd.OpenToolWindow(RobotTreeControl.Factory.CreateToolName(), true);
+                mwnd.OpenToolWindow(Known.ToolNames.RobotTreeView, true); // was RobotTreeControl.Factory.CreateToolName(): RobotTreeControl exists nowhere, 029 names its tool
             }
         }
         private void Cmd_OpenRobotTreeWindow_CanExecute(object sender, CanExecuteRoutedEventArgs e) {

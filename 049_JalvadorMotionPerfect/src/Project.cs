@@ -153,6 +153,17 @@ namespace Jalvador.MotionPerfect
 
         public ProjectBackupCollection Backups => _backups;
 
+        /// <summary>
+        /// The tool windows' data an old-format project brought with it; the loader reads the current
+        /// format only, so it stays empty.
+        /// </summary>
+        public XmlRegistry ImportedToolContents { get; } = new XmlRegistry();
+
+        /// <summary>
+        /// The remote devices' data an old-format project brought with it; empty, as above.
+        /// </summary>
+        public XmlRegistry ImportedRemoteContents { get; } = new XmlRegistry();
+
         public string ProductName => Controller != null ? Controller.ProductName : string.Empty;
         public int ProductId => Controller != null ? Controller.ProductId : 0;
         public uint ProjectFileVersionOnDisk => _version;
@@ -220,6 +231,21 @@ namespace Jalvador.MotionPerfect
         {
             if (IncludesChanged != null)
                 IncludesChanged(this, args);
+        }
+
+        public void RaisePackageChanging(PackageSupportEventArgs.Actions action, string packageId)
+        {
+            if (PackageChanging != null)
+                PackageChanging(this, new PackageSupportEventArgs(action, packageId));
+        }
+
+        /// <summary>
+        /// Tells the Loaded subscribers that the project is complete (one built from the controller).
+        /// </summary>
+        public void FireLoaded()
+        {
+            if (Loaded != null)
+                Loaded(this, EventArgs.Empty);
         }
 
         public void RaisePackageChanged(PackageSupportEventArgs.Actions action, string packageId)
@@ -388,20 +414,28 @@ namespace Jalvador.MotionPerfect
         /// Takes the controller's values into the project (its product name and id come from the
         /// controller it is tied to) and links the items to the controller's items.
         /// </summary>
-        public void ControllerToProjectValues(Controller controller)
+        /// <summary>
+        /// Takes the controller and links the items to its remote states; true when that changed anything.
+        /// </summary>
+        public bool ControllerToProjectValues(Controller controller)
         {
+            bool changed = Controller != controller;
             Controller = controller;
             foreach (var item in _programs)
-                LinkRemoteState(item);
+                changed |= LinkRemoteState(item);
             IsDirty = true;
+            return changed;
         }
 
-        private void LinkRemoteState(IProjectItem item)
+        private bool LinkRemoteState(IProjectItem item)
         {
             if (Controller == null)
-                return;
-            item.RemoteState = Controller.RemoteStates.FirstOrDefault<RemoteStateBase>(
+                return false;
+            IProjectItemRemoteState remoteState = Controller.RemoteStates.FirstOrDefault<RemoteStateBase>(
                 rs => string.Compare(rs.ItemName, item.ItemName, true) == 0 && rs.Type == item.Type) as IProjectItemRemoteState;
+            bool changed = item.RemoteState != remoteState;
+            item.RemoteState = remoteState;
+            return changed;
         }
 
         public void RemoveItem(IProjectItem item, bool deleteLocalFiles)
@@ -982,6 +1016,15 @@ namespace Jalvador.MotionPerfect
                     throw new ProjectLoadException(ex.Message, ex);
                 failureHandler.ProjectModified = true;
             }
+        }
+
+        /// <summary>
+        /// Rereads the backups from the project's Backup folder.
+        /// </summary>
+        public void ReadBackupList()
+        {
+            _backups.Clear();
+            LoadBackups();
         }
 
         private void LoadBackups()

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
@@ -54,17 +56,18 @@ namespace Jalvador.MotionPerfect
         }
 
         /// <summary>
-        /// Shows the report failure dialog modally, owned by the main window, and returns the
+        /// Shows the report failure dialog modally, owned by owner or else the main window, and returns the
         /// chosen action.
         /// </summary>
-        public static ActionType RunSendMailFailure(string error)
+        public static ActionType RunSendMailFailure(string error, Window owner = null)
         {
+            Window ownerWindow = owner ?? MainWindow.Instance;
             TaskDialog td = new TaskDialog();
             MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Error);
             td.Header = String.Format(StringTable.StrFailedToSendReport_0, error);
 
-            td.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle;
-            td.TaskDialogWindow.Owner = MainWindow.Instance;
+            td.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(ownerWindow).Handle;
+            td.TaskDialogWindow.Owner = ownerWindow;
 
             // The standard task dialog buttons are hidden; the content control's own buttons close
             // the window.
@@ -77,6 +80,44 @@ namespace Jalvador.MotionPerfect
             // A result that is not true, such as closing the window without a button, counts as
             // Cancel whatever Action holds.
             return (td.TaskDialogWindow.DialogResult != true) ? ActionType.Cancel : frm.Action;
+        }
+
+        /// <summary>
+        /// Runs mailAction with a new temporary folder to build the report in. When it fails with
+        /// an error that is not a cancel, the user chooses what happens to the report: open its
+        /// folder, delete it, or keep it (Cancel). A cancel ends quietly. The folder is deleted
+        /// unless the user chose to open or keep it.
+        /// </summary>
+        public static void SendMailWithFailureCheck(Action<string> mailAction, Window owner = null)
+        {
+            string tempFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(tempFolder);
+            bool keepFolder = false;
+            try
+            {
+                mailAction(tempFolder);
+            }
+            catch (Exception ex)
+            {
+                if (!ex.IsCancel())
+                {
+                    switch (RunSendMailFailure(ex.Message, owner))
+                    {
+                        case ActionType.OpenFolder:
+                            keepFolder = true;
+                            Process.Start(tempFolder);
+                            break;
+                        case ActionType.Cancel:
+                            keepFolder = true;
+                            break;
+                    }
+                }
+            }
+            finally
+            {
+                if (!keepFolder && Directory.Exists(tempFolder))
+                    Directory.Delete(tempFolder, true);
+            }
         }
     }
 }

@@ -173,13 +173,13 @@ namespace Jalvador.MotionPerfect
 
                                 try
                                 {
-                                    if (!descriptor.CanImport(mw.Project, item.FileAndPath, ref importError))
+                                    if (!descriptor.CanImport(mw.Project, item.FileAndPath, out importError))
                                         throw new Exception(importError);
 
                                     if (descriptor.IsProjectItemType())
                                         mw.Project.CheckCanCreateProjectItem(item.ItemName, descriptor, storage, c);
 
-                                    loadHandle = descriptor.LoadProjectItem(mw.Project, item.ItemName, storage, item.FileAndPath, ref projectItem);
+                                    loadHandle = descriptor.LoadProjectItem(mw.Project, item.ItemName, storage, item.FileAndPath, out projectItem);
 
                                     if (projectItem != null)
                                     {

@@ -88,6 +88,71 @@ namespace Jalvador.MotionPerfect
 
         #endregion
 
+        #region Program editor commands
+
+        /// <summary>
+        /// The commands ProgramEditorControl binds are the shared instances (with their texts and
+        /// gestures) that menus, toolbars and keys raise, so the editor's bindings catch them.
+        /// </summary>
+        public static RoutedUICommand Cmd_ToggleBookmark = Commands.Cmd_ToggleBookmark;
+
+        public static RoutedUICommand Cmd_GotoBookmarkForward = Commands.Cmd_GotoBookmarkForward;
+
+        public static RoutedUICommand Cmd_GotoBookmarkBackward = Commands.Cmd_GotoBookmarkBackward;
+
+        public static RoutedUICommand Cmd_ClearBookmarks = Commands.Cmd_ClearBookmarks;
+
+        public static RoutedUICommand Cmd_ToggleBreakpoint = Commands.Cmd_ToggleBreakPoint;
+
+        public static RoutedUICommand Cmd_ToggleBreakpointEnabled = Commands.Cmd_ToggleBreakPointEnabled;
+
+        public static RoutedUICommand Cmd_ClearBreakpoints = Commands.Cmd_ClearBreakPoints;
+
+        public static RoutedUICommand Cmd_ProgramCompile = Commands.Cmd_ProgramCompile;
+
+        /// <summary>
+        /// The editor's Run (F5) continues the process it shows when one is paused there.
+        /// </summary>
+        public static RoutedUICommand Cmd_ProgramRunOrContinue = Commands.Cmd_ProgramRun;
+
+        public static RoutedUICommand Cmd_ProgramPause = Commands.Cmd_ProgramPause;
+
+        public static RoutedUICommand Cmd_ProgramStop = Commands.Cmd_ProgramStop;
+
+        public static RoutedUICommand Cmd_ProgramStepIn = Commands.Cmd_ProgramStepIn;
+
+        public static RoutedUICommand Cmd_ProgramSetLine = Commands.Cmd_ProgramSetLine;
+
+        public static RoutedUICommand Cmd_ProgramStartFromLine = Commands.Cmd_ProgramStartFromLine;
+
+        public static RoutedUICommand Cmd_WatchVariable = MainWindow.Cmd_WatchVariable;
+
+        public static RoutedUICommand Cmd_TextFormat = Commands.Cmd_TextFormat;
+
+        public static RoutedUICommand Cmd_SelectionComment = Commands.Cmd_SelectionComment;
+
+        public static RoutedUICommand Cmd_SelectionUnComment = Commands.Cmd_SelectionUnComment;
+
+        public static RoutedUICommand Cmd_MatchScope = Commands.Cmd_MatchScope;
+
+        public static RoutedUICommand Cmd_PrintDirect = Commands.Cmd_PrintDirect;
+
+        public static RoutedUICommand Cmd_PrintPageSetup = Commands.Cmd_PrintPageSetup;
+
+        public static RoutedUICommand Cmd_SelectNone = Commands.Cmd_SelectNone;
+
+        public static RoutedUICommand Cmd_SwitchToAlternateEditor = Commands.Cmd_SwitchToAlternateEditor;
+
+        public static RoutedCommand Cmd_InsertControllerData = Commands.Cmd_InsertControllerData;
+
+        public static RoutedCommand Cmd_CollapseAllSections = Commands.Cmd_CollapseAllSections;
+
+        public static RoutedCommand Cmd_ExpandAllSections = Commands.Cmd_ExpandAllSections;
+
+        public static RoutedUICommand Cmd_OpenToolbox = Jalvador.SharedLibrary.StaticCommands.Cmd_OpenToolbox;
+
+        #endregion
+
         #region Parameter helpers
 
         /// <summary>

@@ -50,6 +50,16 @@ namespace Jalvador.MotionPerfect
 
         #endregion
 
+        #region Properties
+
+        /// <summary>
+        /// Width of the terminal in characters: a character written past it wraps to the start of
+        /// the next line (no LineAdded, that is only for line feeds). 0 or less: no wrapping.
+        /// </summary>
+        public int TerminalColumns { get; set; }
+
+        #endregion
+
         #region Construction
 
         public TerminalOutputVT100()
@@ -160,6 +170,11 @@ namespace Jalvador.MotionPerfect
         /// <summary> Writes a character over the one under the cursor. </summary>
         private void Put(char ch)
         {
+            if (TerminalColumns > 0 && _col >= TerminalColumns)
+            {
+                _col = 0;
+                MoveToRow(_row + 1);
+            }
             StringBuilder line = _lines[_row];
             if (line.Length < _col)
                 line.Append(' ', _col - line.Length);

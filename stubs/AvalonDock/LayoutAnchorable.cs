@@ -30,5 +30,33 @@ namespace AvalonDock.Layout
         {
             IsHidden = false;
         }
+
+        /// <summary>
+        /// Hides the tool window; this stand-in has no Hiding event, so there is nothing to cancel.
+        /// </summary>
+        public void Hide(bool cancelable)
+        {
+            Hide();
+        }
+
+        /// <summary>
+        /// Shows the tool window and, when asked, makes it the active one.
+        /// </summary>
+        public void Show(bool activate)
+        {
+            Show();
+            if (activate)
+            {
+                IsActive = true;
+            }
+        }
+
+        /// <summary>
+        /// True while the tool window is in the layout and not hidden.
+        /// </summary>
+        public bool IsVisible
+        {
+            get { return !IsHidden && Parent != null; }
+        }
     }
 }

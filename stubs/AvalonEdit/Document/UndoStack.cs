@@ -145,7 +145,7 @@ namespace ICSharpCode.AvalonEdit.Document
             Notify(couldUndo, couldRedo, wasOriginal);
         }
 
-        internal void Undo()
+        public void Undo()
         {
             if (groupDepth > 0)
                 throw new InvalidOperationException("Cannot undo while an undo group is open.");
