@@ -18,7 +18,7 @@ namespace Jalvador.CommunicationsLibrary
 
         public static bool Execute(CommandQueue commandQueue, string command, ICommunicationsContext context)
         {
-            return Execute(commandQueue, string.Format("EXECUTE \"{0}\"", EncodeQuotes(command)), context);
+            return Command.Execute(commandQueue, string.Format("EXECUTE \"{0}\"", EncodeQuotes(command)), context);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Jalvador.CommunicationsLibrary
         /// </summary>
         public static bool ExecuteParse(CommandQueue commandQueue, string command, ICommunicationsContext context)
         {
-            return Execute(commandQueue, string.Format("EXECUTE \"{0}\",0", EncodeQuotes(command)), context);
+            return Command.Execute(commandQueue, string.Format("EXECUTE \"{0}\",0", EncodeQuotes(command)), context);
         }
     }
 }
