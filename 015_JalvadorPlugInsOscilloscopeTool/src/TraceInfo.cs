@@ -4,8 +4,7 @@ using System.Linq;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using System.Xml.Linq;
-using BellaDex;
-using ScopeView;
+using static Jalvador.PlugIns.OscilloscopeTool.ScopeView;
 using Jalvador.PlugIns.OscilloscopeTool.Properties;
 
 namespace Jalvador.PlugIns.OscilloscopeTool {
