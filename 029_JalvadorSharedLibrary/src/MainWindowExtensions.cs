@@ -24,7 +24,7 @@ namespace Jalvador.SharedLibrary
         /// Exceptions that isSilent accepts (a cancel, for example) end the action without a
         /// message.
         /// </summary>
-        public static bool RunTryCatchBlock(this IMainWindow mainWindow, Action action, string title, Func<Exception, bool> isSilent)
+        public static bool RunTryCatchBlock(this IMainWindow mainWindow, Action action, string title, Func<Exception, bool> isSilent = null)
         {
             return RunTryCatchBlock(mainWindow, action, title, isSilent, true);
         }

@@ -106,7 +106,7 @@ public partial class PanasonicRTEXAxisControl_Status : UserControl
 			// The fourth command prints one number after disabling the servo; the last prints
 			// "a,b" only when the homing branch actually ran.
 			var status1Str = commands[3].data;
-			var status2Str = commands[^1].data.Split(',');
+			var status2Str = commands[commands.Length - 1].data.Split(',');
 
 			var status1Ok = int.TryParse(status1Str, out int status1) && status1 >= 0;
 			// Fewer than two fields means the IF condition was false, so the homing waits never

@@ -264,7 +264,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
                     // An out-of-range value is only sent if the user answers Yes; the default
                     // answer is No.
                     if (!valueInfo.IsValidValue(driveValue.EditValue)) {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Red, Window.GetWindow(this),
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this),
                                 Localizable.StrValueOutOfRange,
                                 String.Format(Localizable.StrNewValue_0_IsNotInRange_1___,
                                     driveValue.EditValue, valueInfo.rangeAsString),
@@ -278,7 +278,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
 
                 //If still not changed, let the user know their new value failed (in case no exception was thrown)
                 if (!string.Equals(driveValue.Value, newValue, StringComparison.InvariantCultureIgnoreCase)) {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Err, Window.GetWindow(this),
+                    MPMessageBox.Show(MPMessageBox.Outlook.Error, Window.GetWindow(this),
                         Localizable.StrApplyValueFailed, string.Format(Localizable.StrFailedToApplyNewValue_0_, driveValue.EditValue), true);
                 }
 
