@@ -155,7 +155,7 @@ namespace Jalvador.PlugIns.HMIDesigner
       if (_ruleCommands == null)
       {
         // walk the tokens we want to catch and color
-        var commands = new List<TokenBase_t>(c.TokenTable.FilterTokens<TokenBase_t>((t) => (t._type == TokenType_t.COMMAND || t._type == TokenType_t.KEYWORD)));
+        var commands = new List<TokenBase_t>(c.TokenTable.FilterTokens<TokenBase_t>((t) => (t._type == TokenType_t.Function || t._type == TokenType_t.Keyword)));
         // With no matching tokens no rule is created and nothing is added to the rule set.
         if (commands.Count > 0)
         {

@@ -128,13 +128,13 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
             if (e.DataGrid.DataContext is ModbusServerVM serv)
             {
                 var insertInfo = serv.InsertInfo;
-                if (e.ActiveArea != InsertItemControlBar.Area.Outside && e.Row?.Item is ModbusValueBindingVM rowBind)
+                if (e.ActiveArea != InsertItemControlBar.Area.None && e.Row?.Item is ModbusValueBindingVM rowBind)
                 {
                     insertInfo.InsertButtonVisibility = Visibility.Visible;
                     // Insert position is the hovered row's index, or the index after it when the
                     // pointer is in the row's bottom area; -1 marks no insert position.
                     insertInfo.InsertPos = serv.IndexOfBinding(rowBind);
-                    if (e.ActiveArea == InsertItemControlBar.Area.Bottom)
+                    if (e.ActiveArea == InsertItemControlBar.Area.Far)
                         insertInfo.InsertPos++;
                     e.Reject = false;
                 }
@@ -147,11 +147,11 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
             else if (e.DataGrid.DataContext is ModbusTimerVM tim)
             {
                 var insertInfo = tim.InsertInfo;
-                if (e.ActiveArea != InsertItemControlBar.Area.Outside && e.Row?.Item is ModbusPeriodicActionVM rowAct)
+                if (e.ActiveArea != InsertItemControlBar.Area.None && e.Row?.Item is ModbusPeriodicActionVM rowAct)
                 {
                     insertInfo.InsertButtonVisibility = Visibility.Visible;
                     insertInfo.InsertPos = tim.IndexOfAction(rowAct);
-                    if (e.ActiveArea == InsertItemControlBar.Area.Bottom)
+                    if (e.ActiveArea == InsertItemControlBar.Area.Far)
                         insertInfo.InsertPos++;
                     e.Reject = false;
                 }

@@ -258,7 +258,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
                 //Try to find existing item, if not found create and insert
                 var item = this._params.FirstOrDefault(p => p.Name.Equals(name));
                 if(item == null)
-                    this._params.Add(item = new ModbusConnParamVM(this, name));
+                    this._params.Add(item = new ModbusConnParamVM(this, name, null));
 
                 //Return item
                 return item;

@@ -62,7 +62,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
                 // the last. A count of 0 or less skips the check on the last index.
                 if(any || propName == nameof(RegisterStartIndex))
                     AddOrRemoveError(!Server.RegRanges.CheckRegisterIndexInRange(RegisterStartIndex, RegisterType),
-                        Localizable.StrObjectIndexIsOutsideObjectRange, nameof(Localizable.StrRegisterStartIndex));
+                        Localizable.StrObjectIndexIsOutsideObjectRange, nameof(StrRegisterStartIndex));
                 if(any || propName == nameof(Count))
                     AddOrRemoveError(RegisterCount > 0 && !Server.RegRanges.CheckRegisterIndexInRange(RegisterStartIndex + RegisterCount - 1, RegisterType),
                         Localizable.StrObjectCountIsOutsideDefinedRange, nameof(Count));

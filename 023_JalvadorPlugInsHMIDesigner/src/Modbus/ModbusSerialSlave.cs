@@ -1,0 +1,6 @@
+namespace Jalvador.PlugIns.HMIDesigner.Modbus
+{
+    public class ModbusSerialSlave : ModbusServer
+    {
+    }
+}
