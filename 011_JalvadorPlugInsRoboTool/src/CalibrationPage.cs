@@ -7,7 +7,7 @@ using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool
 {
-    internal partial class CalibrationPage : RobotDefPage
+    internal abstract partial class CalibrationPage : RobotDefPage
     {
         #region Submodels
         /// <summary>
@@ -123,6 +123,11 @@ namespace Jalvador.PlugIns.RoboTool
             get { return _model; }
             set { this._model = value; NotifyPropertyChanged("Model"); }
         }
+        /// <summary>
+        /// Each calibration page supplies the view model for the robot type it handles.
+        /// </summary>
+        protected abstract CalibrationVM_Base CalibrationVMFactory(RobotVM r);
+
         public CalibrationPage()
         {
             this.DataContextChanged += (s, e) =>

@@ -7,14 +7,10 @@ using System.Threading;
 using System.Windows;
 using Pelrorix.Windows.Controls;
 using Jalvador.BaseLib;
+using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 using Jalvador.SharedLibrary.Modules.DrivePage;
-using axisC = Jalvador.SharedLibrary.Axis<Jalvador.CommunicationsLibrary.UdpCommunicationsContext, Jalvador.CommunicationsLibrary.LocalController>;
-using controllerC = Jalvador.SharedLibrary.Controller<Jalvador.CommunicationsLibrary.UdpCommunicationsContext>;
-using deviceC = Jalvador.SharedLibrary.Devices.ModularDevice<Jalvador.CommunicationsLibrary.UdpCommunicationsContext, Jalvador.CommunicationsLibrary.LocalController>;
-using robotAxisT = Jalvador.SharedLibrary.Devices.IntelligentAxisSettings<Jalvador.CommunicationsLibrary.UdpCommunicationsContext, Jalvador.CommunicationsLibrary.LocalController>;
-using deviceChildT = Jalvador.SharedLibrary.Devices.ModularDeviceChild<Jalvador.CommunicationsLibrary.UdpCommunicationsContext, Jalvador.CommunicationsLibrary.LocalController>;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.PlugIns.RoboTool

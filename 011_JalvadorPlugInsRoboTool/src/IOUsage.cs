@@ -18,6 +18,8 @@ namespace Jalvador.PlugIns.RoboTool
 		Kgio_MEI,
 		Kgio_MPO,
 		Kgio_REO,
-		Kgio_ERO
+		Kgio_ERO,
+		// the line is used by nothing
+		None
 	}
 }

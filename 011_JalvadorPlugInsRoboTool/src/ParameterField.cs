@@ -18,12 +18,12 @@ namespace Jalvador.PlugIns.RoboTool
 		/// <summary>
 		/// The twin name is optional; null or empty means the parameter has no twin.
 		/// </summary>
-		public ParameterField(string paramName, char minLimitType, double minValue, double maxValue, char maxLimitType, string featureSupportName = null) : base(minLimitType, minValue, maxValue, maxLimitType)
+		public ParameterField(string paramName, char minLimitType, double minValue, double maxValue, char maxLimitType = default, string featureSupportName = null) : base(minLimitType, minValue, maxValue, maxLimitType)
 		{
 			Initialize(paramName, null, minLimitType, minValue, maxValue, maxLimitType, featureSupportName);
 		}
 
-		public ParameterField(string paramName, string twinParameterName, char minLimitType, double minValue, double maxValue, char maxLimitType, string featureSupportName = null) : base(minLimitType, minValue, maxValue, maxLimitType)
+		public ParameterField(string paramName, string twinParameterName, char minLimitType, double minValue, double maxValue, char maxLimitType = default, string featureSupportName = null) : base(minLimitType, minValue, maxValue, maxLimitType)
 		{
 			Initialize(paramName, twinParameterName, minLimitType, minValue, maxValue, maxLimitType, featureSupportName);
 		}

@@ -12,6 +12,7 @@ using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.GTA;
 using static Jalvador.CommunicationsLibrary.robo_data;
+using static Jalvador.PlugIns.RoboTool.RoboDataProvider;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;

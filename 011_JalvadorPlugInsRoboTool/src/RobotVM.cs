@@ -113,8 +113,8 @@ namespace Jalvador.PlugIns.RoboTool
                 content = new ActionAskCalibrate(init.dlg.TaskDialogWindow);
                 init.content = content;
             });
-            // Both None and Skip mean "do not calibrate"; any other choice returns true.
-            if (content.Action != ActionAskCalibrate.CalibrateAction.None
+            // Both Cancel and Skip mean "do not calibrate"; any other choice returns true.
+            if (content.Action != ActionAskCalibrate.CalibrateAction.Cancel
                 && content.Action != ActionAskCalibrate.CalibrateAction.Skip)
             {
                 recallRobot = true;
@@ -132,7 +132,7 @@ namespace Jalvador.PlugIns.RoboTool
                 dlg.CancelBtnContent = cancelBtnContent;
             }
             MPSingletons.MainWindow.ShowChildDialog(null, dlg,
-                true, Themes.WindowLocation.Center);
+                true, Jalvador.Themes.WindowLocation.Center);
         }
     }
 }
