@@ -245,7 +245,7 @@ namespace Jalvador.PlugIns.Visualization3D
         /// stack. With fadeOutSeconds of zero or less the message stays until it is hovered, if
         /// hideOnMouseOver is set, or is removed by the caller.
         /// </summary>
-        public ScreenMessage ShowScreenMessage(string msg, double fadeOutSeconds, bool hideOnMouseOver)
+        public ScreenMessage ShowScreenMessage(string msg, double fadeOutSeconds, bool hideOnMouseOver = false)
         {
             ScreenMessage msgUI;
 

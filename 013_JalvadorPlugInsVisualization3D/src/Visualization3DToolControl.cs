@@ -26,6 +26,7 @@ namespace Jalvador.PlugIns.Visualization3D
 	using Lib3D.Render;
 	using SharedLibrary;
 	using Functionalities = Jalvador.SharedLibrary.Functionalities;
+	using SharedLibrary.Functionalities;
 	using Pelrorix.Windows.Controls;
 
 	public partial class Visualization3DToolControl : UserControl, IToolControl, IHelp
@@ -58,7 +59,7 @@ namespace Jalvador.PlugIns.Visualization3D
 		/// </summary>
 		public class Visualization3DToolFactory : ToolFactory<Visualization3DToolControl>
 		{
-			public Visualization3DToolFactory(ToolPositionSettings defaultPosition) : base(defaultPosition, Functionalities.KnownFunctionalities.Tools)
+			public Visualization3DToolFactory(ToolPositionSettings defaultPosition) : base(defaultPosition, KnownFunctionalities.Tools)
 			{
 				this.RegisterFunctionality(this.CreateToolName(),
 				Properties.Localizable.FriendlyName,
@@ -464,7 +465,7 @@ namespace Jalvador.PlugIns.Visualization3D
 		{
 			if (this.ToolInstance.IsInRoboEditMode)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, Window.GetWindow(this),
+				MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this),
 					Properties.Localizable.StrCannotProceed,
 					Properties.Localizable.StrCompleteTheEditing,
 					true);
@@ -482,7 +483,7 @@ namespace Jalvador.PlugIns.Visualization3D
 		{
 			if (this.ToolInstance.IsSampleRobot)
 			{
-				if (MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, Window.GetWindow(this),
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this),
 					Properties.Localizable.StrVisualization3D,
 					Properties.Localizable.StrSaveSampleRobot,
 					new string[] { Properties.Localizable.StrSaveAs_, Jalvador.SharedLibrary.Properties.Localizable.StrCancel },
@@ -701,7 +702,7 @@ namespace Jalvador.PlugIns.Visualization3D
 					this.ToolInstance.LoadRobot(dlg.FileName, true, problems, FilterIndexToSourceType(dlg.FilterIndex, allowAssimpObjStl));
 					if (problems.Count > 0)
 					{
-						MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, ownerWnd,
+						MPMessageBox.Show(MPMessageBox.Outlook.Warning, ownerWnd,
 							Properties.Localizable.StrProblemsLoadingModel,
 							string.Format(Properties.Localizable.StrFollowingProblemsOccurredWhileLoading___0_1_, Path.GetFileName(dlg.FileName), string.Join("\n", problems)),
 							true);
@@ -793,7 +794,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				return;
 			}
 			if (this.ToolInstance.HasRobotModel &&
-				MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, Window.GetWindow(this),
+				MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this),
 					Properties.Localizable.StrNewMachine,
 					Properties.Localizable.StrNewMachineMsg,
 					TaskDialogButton.OkCancel, TaskDialogResult.Cancel,
@@ -947,7 +948,7 @@ namespace Jalvador.PlugIns.Visualization3D
 
 			if (robots.Length == 0)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, sender,
+				MPMessageBox.Show(MPMessageBox.Outlook.Warning, sender,
 					Properties.Localizable.StrRobotsDefinedOnTheController,
 					Properties.Localizable.StrNoRobotsDefinedOnTheController,
 					true);
@@ -1000,7 +1001,7 @@ namespace Jalvador.PlugIns.Visualization3D
 			if (boundAxes != null && boundAxes.Length != 0)
 			{
 				string msg = string.Format(Properties.Localizable.StrAxesAlreadyBoundAsk, IntArrayToString(boundAxes));
-				if (MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, sender,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, sender,
 					Properties.Localizable.StrAxesAlreadyBound,
 					msg,
 					TaskDialogButton.OkCancel, TaskDialogResult.Cancel,
@@ -1042,7 +1043,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				// asked to create one and name it.
 				if (!this.ToolInstance.HasRobotModel)
 				{
-					if (MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, ownerWnd,
+					if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, ownerWnd,
 						Properties.Localizable.StrCreateNewMachineModel,
 						Properties.Localizable.StrMachineModelHasToBeCreatedBefore___,
 						TaskDialogButton.OkCancel, TaskDialogResult.Ok,
@@ -2015,7 +2016,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				var ownerWnd = Window.GetWindow(this._control) ?? this.MainWindow.Window;
 				if (this._tool == null)
 				{
-					MPMessageBox.Show(MPMessageBox.Outlook.ErrorBox, ownerWnd,
+					MPMessageBox.Show(MPMessageBox.Outlook.Error, ownerWnd,
 						Properties.Localizable.StrGeometryImportFailed,
 						string.Format(Properties.Localizable.StrUnableToImportAnyGeometryDataFrom_0_, Path.GetFileName(fileName)),
 						true);
@@ -2023,7 +2024,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				}
 
 				if (problemLog.Count > 0 &&
-					MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, ownerWnd,
+					MPMessageBox.Show(MPMessageBox.Outlook.Warning, ownerWnd,
 						Properties.Localizable.StrProblemsImportingGeometry,
 						string.Format(Properties.Localizable.StrFollowingProblemsOccurredWhileImporting___0_1____, Path.GetFileName(fileName), string.Join("\n", problemLog)),
 						TaskDialogButton.YesNo, TaskDialogResult.No,
@@ -2396,11 +2397,11 @@ namespace Jalvador.PlugIns.Visualization3D
 				if (tar != null)
 				{
 					long cumulativeCustomState = tar.CombinedCustomState;
-					if (cumulativeCustomState.IsOn(EntityFlags.Reserved.SelectionState))
+					if (EntityFlags.IsOn(cumulativeCustomState, EntityFlags.Reserved.SelectionState))
 					{
 						return this._orpSelected;
 					}
-					if (this.RenderXRay && cumulativeCustomState.IsOn(EntityFlags.Reserved.TransparentInXRayModus))
+					if (this.RenderXRay && EntityFlags.IsOn(cumulativeCustomState, EntityFlags.Reserved.TransparentInXRayModus))
 					{
 						return this._orpTransparent;
 					}
@@ -2670,7 +2671,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				var fileSet = CadRobo.EnumGeometrySourceFiles(file);
 				if( fileSet == null || !fileSet.Any())
 				{
-					MPMessageBox.Show(MPMessageBox.Outlook.ErrorBox, ownerWnd,
+					MPMessageBox.Show(MPMessageBox.Outlook.Error, ownerWnd,
 						Properties.Localizable.StrGeometryImportFailed,
 						string.Format(Properties.Localizable.StrUnableToImportAnyGeometryDataFrom_0_, Path.GetFileName(file)),
 						true);
@@ -2681,7 +2682,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				{
 					if (this._cadRobo.ContainsGeometryFile(ff))
 					{
-						MPMessageBox.Show(MPMessageBox.Outlook.ErrorBox, ownerWnd,
+						MPMessageBox.Show(MPMessageBox.Outlook.Error, ownerWnd,
 							Properties.Localizable.StrGeometryImportFailed,
 							string.Format(Properties.Localizable.StrTheMachineModelAlreadyContainsGeometryDataFrom_0_, Path.GetFileName(file)),
 							true);
@@ -2692,7 +2693,7 @@ namespace Jalvador.PlugIns.Visualization3D
 				List<string> problems = new List<string>();
 				var importedRoboTemplate = CadRobo.FromFile(file , problems , true,srcType);
 				if (problems.Count > 0 &&
-					MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, ownerWnd,
+					MPMessageBox.Show(MPMessageBox.Outlook.Warning, ownerWnd,
 						Properties.Localizable.StrProblemsImportingGeometry,
 						string.Format(Properties.Localizable.StrFollowingProblemsOccurredWhileImporting___0_1____, Path.GetFileName(file), string.Join("\n", problems)),
 						TaskDialogButton.YesNo, TaskDialogResult.No,
@@ -2823,7 +2824,7 @@ namespace Jalvador.PlugIns.Visualization3D
 
 						if (problems.Count > 0 )
 						{
-							MPMessageBox.Show(MPMessageBox.Outlook.WarningBox, ownerWnd,
+							MPMessageBox.Show(MPMessageBox.Outlook.Warning, ownerWnd,
 								Properties.Localizable.StrProblemsLoadingModel,
 								string.Format(Properties.Localizable.StrFollowingProblemsOccurredWhileLoading___0_1_, Path.GetFileName(sample.File), string.Join("\n", problems)),
 								true);
@@ -3100,7 +3101,7 @@ namespace Jalvador.PlugIns.Visualization3D
 
 								if(_useFIFO)
 								{//this one is going to use FIFO to transfer scope data
-									this._capLockTextFileLoader = ctrl.OpenCapability(Jalvador.CommunicationsLibrary.CommunicationsCapability_t.TEXTTOFILE, context);
+									this._capLockTextFileLoader = ctrl.OpenCapability(Jalvador.CommunicationsLibrary.CommunicationsCapability_t.text_file_loader, context);
 
 									lock (_lockFIFO)
 									{
@@ -3139,7 +3140,7 @@ namespace Jalvador.PlugIns.Visualization3D
 
 								// synchronize
 								long ticksControl = 0;
-								if (!Jalvador.CommunicationsLibrary.TICKS.Execute(queue, ref ticksControl, context))
+								if (!Jalvador.CommunicationsLibrary.TICKS.Execute(queue, out ticksControl, context))
 								{
 									throw new System.ApplicationException(context.Error.ErrorString);
 								}

@@ -273,6 +273,40 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 		Jalvador.Lib3D.Model.Joint _target;
 		ICadRoboEditContext _context;
 
+		/// <summary>
+		/// Edits a working copy of the target joint; the target itself changes only in Apply. A
+		/// target joint without a model parent has not been added to the robot yet (NewJoint).
+		/// </summary>
+		public JointModifier(RenderJoint target, Lib3D.Render.IRenderTarget targetParentVisual, ICadRoboEditContext context, Jalvador.Lib3D.I3DEngine engine)
+			: base(new TempJoint(target.DataOrigin as Joint, engine), engine)
+		{
+			_tmpJoint = (TempJoint)DataOrigin;
+			_targetVisual = target;
+			_target = target.DataOrigin as Joint;
+			_targetParentVisual = targetParentVisual;
+			_context = context;
+
+			_baseX = new ValueField_F();
+			_baseY = new ValueField_F();
+			_baseZ = new ValueField_F();
+			_orientationX = new ValueField_F();
+			_orientationY = new ValueField_F();
+			_orientationZ = new ValueField_F();
+			_maxMovement = new ValueField_F();
+			_minMovement = new ValueField_F();
+			_zeroAt = new ValueField_F();
+			SyncWithModelData();
+
+			_associations = new ObservableCollectionEx<Assoc>();
+			_associations.CollectionChanging += OnAssociationCollectionChanging;
+			ChildCollectionChanged += OnChildCollectionChanged;
+
+			if (_target.Parent == null)
+			{
+				_changes = Changes.NewJoint;
+			}
+		}
+
 
 		public JointModifier.TempJoint Edited
 		{
