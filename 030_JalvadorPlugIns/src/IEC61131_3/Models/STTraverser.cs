@@ -94,18 +94,18 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             /// an END_VAR passed to IsClosing.
             /// </summary>
             private  Jalvador.SharedLibrary.IndentScope[] s_scopes = new Jalvador.SharedLibrary.IndentScope[]{
-                new IndentScope_FOR() { OpenWord = "FOR", CloseWord = "END_FOR", State = SharedLibrary.IndentScope.ScopeState.Closing },
-                new IndentScope_IF_THEN_ELSE() { OpenWord = "IF", Reopeners = new String[] { "ELSE", "ELSIF" }, CloseWord = "END_IF", State = SharedLibrary.IndentScope.ScopeState.Closing },
-                new IndentScope_WHILE() { OpenWord = "WHILE", CloseWord = "END_WHILE", State = SharedLibrary.IndentScope.ScopeState.Closing },
-                new IndentScope_REPEAT_UNTIL(){ OpenWord = "REPEAT", Reopeners = new String[]{"UNTIL"},  CloseWord = "END_REPEAT", State = SharedLibrary.IndentScope.ScopeState.Closing },
-                new IndentScope_SELECT_CASE(){OpenWord = "CASE", CloseWord = "END_CASE", Reopeners = new string[]{ "ELSE"}, State = SharedLibrary.IndentScope.ScopeState.Closing  },
-                new SharedLibrary.IndentScope(){ OpenWord = "(", CloseWord = ")", State = IndentScope.ScopeState.Closing, AffectsIndents = false},
-                new SharedLibrary.IndentScope(){ OpenWord = "#ifdef", Reopeners = new string[]{ "#else"}, CloseWord = "#endif", State = IndentScope.ScopeState.Closing, AffectsIndents = false},
-                new SharedLibrary.IndentScope(){ OpenWord = "STRUCT", CloseWord = "END_STRUCT", State = IndentScope.ScopeState.Closing},
-                new SharedLibrary.IndentScope(){ OpenWord = "UNION", CloseWord = "END_UNION", State = IndentScope.ScopeState.Closing},
-                new SharedLibrary.IndentScope(){ OpenWord = "VAR", CloseWord = "END_VAR", State = IndentScope.ScopeState.Closing},
-                new SharedLibrary.IndentScope(){ OpenWord = "TYPE", CloseWord = "END_TYPE", State = IndentScope.ScopeState.Closing},
-                new SharedLibrary.IndentScope(){ OpenWord = "VAR_GLOBAL", CloseWord="END_VAR", State = IndentScope.ScopeState.Closing},
+                new IndentScope_FOR() { OpenWord = "FOR", CloseWord = "END_FOR", State = SharedLibrary.IndentScope.ScopeState.Closed },
+                new IndentScope_IF_THEN_ELSE() { OpenWord = "IF", Reopeners = new String[] { "ELSE", "ELSIF" }, CloseWord = "END_IF", State = SharedLibrary.IndentScope.ScopeState.Closed },
+                new IndentScope_WHILE() { OpenWord = "WHILE", CloseWord = "END_WHILE", State = SharedLibrary.IndentScope.ScopeState.Closed },
+                new IndentScope_REPEAT_UNTIL(){ OpenWord = "REPEAT", Reopeners = new String[]{"UNTIL"},  CloseWord = "END_REPEAT", State = SharedLibrary.IndentScope.ScopeState.Closed },
+                new IndentScope_SELECT_CASE(){OpenWord = "CASE", CloseWord = "END_CASE", Reopeners = new string[]{ "ELSE"}, State = SharedLibrary.IndentScope.ScopeState.Closed  },
+                new SharedLibrary.IndentScope(){ OpenWord = "(", CloseWord = ")", State = IndentScope.ScopeState.Closed, AffectsIndents = false},
+                new SharedLibrary.IndentScope(){ OpenWord = "#ifdef", Reopeners = new string[]{ "#else"}, CloseWord = "#endif", State = IndentScope.ScopeState.Closed, AffectsIndents = false},
+                new SharedLibrary.IndentScope(){ OpenWord = "STRUCT", CloseWord = "END_STRUCT", State = IndentScope.ScopeState.Closed},
+                new SharedLibrary.IndentScope(){ OpenWord = "UNION", CloseWord = "END_UNION", State = IndentScope.ScopeState.Closed},
+                new SharedLibrary.IndentScope(){ OpenWord = "VAR", CloseWord = "END_VAR", State = IndentScope.ScopeState.Closed},
+                new SharedLibrary.IndentScope(){ OpenWord = "TYPE", CloseWord = "END_TYPE", State = IndentScope.ScopeState.Closed},
+                new SharedLibrary.IndentScope(){ OpenWord = "VAR_GLOBAL", CloseWord="END_VAR", State = IndentScope.ScopeState.Closed},
                 
 
             };
@@ -445,7 +445,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         // we have found an opening tag that is applicable for the part of code we render at the moment
 
                         Jalvador.SharedLibrary.IndentScope clonedScope = newScope.Clone(currentLineNo, currentIndent);
-                        clonedScope.State = SharedLibrary.IndentScope.ScopeState.Starting;
+                        clonedScope.State = SharedLibrary.IndentScope.ScopeState.Opened;
                         currentlyOpen = new Jalvador.SharedLibrary.IndentScope[] { clonedScope };
                         scopeStack.Push(currentlyOpen);
                         // Lines up to and including the opening line are reported at the indent
@@ -477,14 +477,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             if (openScope.ParseWord(lastKnwnPosistion, word, tokenIsNotNestedOrIsFirstNestedToken ? 0 : 1, code, currentLineNo))
                             {
                                 affetedScopes.Add(openScope);
-                                if (openScope.State == SharedLibrary.IndentScope.ScopeState.Closing)
+                                if (openScope.State == SharedLibrary.IndentScope.ScopeState.Closed)
                                 {
                                     break;
                                 }
                             }
                         }
 
-                        var scopeThatShouldBeClosed = affetedScopes.FirstOrDefault(item => item.State == SharedLibrary.IndentScope.ScopeState.Closing);
+                        var scopeThatShouldBeClosed = affetedScopes.FirstOrDefault(item => item.State == SharedLibrary.IndentScope.ScopeState.Closed);
                         if (scopeThatShouldBeClosed != null)
                         {
                             // When the indent is affected, lines before the closing line keep the
@@ -513,7 +513,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         else if (currentlyOpen != null && currentlyOpen.Any())
                         {
                             // we have an open scope and the next token found is a token indicating a reopening of the scope
-                            scopeThatShouldBeClosed = affetedScopes.FirstOrDefault(item => item.State == SharedLibrary.IndentScope.ScopeState.Reopening);
+                            scopeThatShouldBeClosed = affetedScopes.FirstOrDefault(item => item.State == SharedLibrary.IndentScope.ScopeState.ReOpened);
                             if (scopeThatShouldBeClosed != null)
                             {
                                 // On a reopener such as ELSE, the earlier body lines keep their
@@ -566,7 +566,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                 // Clones copy IndentOpened from the prototype, which was set to
                                 // currentIndent just above.
                                 var cscope = rescope.Clone(currentLineNo, rescope.IndentOpened);
-                                cscope.State = SharedLibrary.IndentScope.ScopeState.Reopening;
+                                cscope.State = SharedLibrary.IndentScope.ScopeState.ReOpened;
                                 cloned.Add(cscope);
                             }
                             scopeStack.Push(cloned);

@@ -24,7 +24,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
       public CheckNameDelegate CheckName;
 
       private ToolTip _messageWrongName = new ToolTip();
-      private IconAndMessage _tooltipContent = new IconAndMessage(IconSet.ProhibitedIcon24, null);
+      private IconAndMessage _tooltipContent = new IconAndMessage(Jalvador.SharedLibrary.Themes.IconSet.ProhibitedIcon24, null);
 
       #region Constructor
       /// <summary>
@@ -228,7 +228,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
          // The ref values are written back only when the dialog returns true; on cancel both keep
          // what the caller passed.
-         if (parent.ShowChildDialog(parent.Window, dlg, true, Themes.WindowLocation.Center) == true)
+         if (parent.ShowChildDialog(parent.Window, dlg, true, Jalvador.Themes.WindowLocation.Center) == true)
          {
             name = dlg.ItemName;
             delimiter = dlg.FileDelimiter;
