@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -6,6 +8,8 @@ using System.Text;
 using System.Windows;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Highlighting;
+using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
@@ -64,6 +68,43 @@ namespace Jalvador.MotionPerfect.Editor
         public static Uri GetUriEditorXSHD(string file)
         {
             return new Uri(EditorPath + file, UriKind.RelativeOrAbsolute);
+        }
+
+        /// <summary>
+        /// Loads an editor's highlighting (resource name from the skin id) for the active skin. On an
+        /// IOException it retries once with the default skin; if the default skin also fails, the
+        /// exception is rethrown.
+        /// </summary>
+        internal static IHighlightingDefinition LoadSkinHighlighting(Func<string, string> resourceNameOfSkin)
+        {
+            String skin = Jalvador.Themes.SkinService.Instance.SkinId;
+            for (; ; )
+            {
+                String resourceName = resourceNameOfSkin(skin);
+                try
+                {
+                    using (Stream stream = System.Windows.Application.GetResourceStream(GetUriEditorXSHD(resourceName)).Stream)
+                    {
+                        if (stream == null)
+                        {
+                            throw new InvalidOperationException(String.Format(Jalvador.SharedLibrary.Properties.Localizable.ErrFileXNotFound, resourceName));
+                        }
+                        using (XmlTextReader reader = new XmlTextReader(stream))
+                        {
+                            return HighlightingLoader.Load(reader, null);
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                    if (skin != Jalvador.Themes.SkinService.DefaultID)
+                    {
+                        skin = Jalvador.Themes.SkinService.DefaultID;
+                        continue;
+                    }
+                    throw;
+                }
+            }
         }
 
         /// <summary>

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
-using System.Xml;
 using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.TextEditing;
@@ -28,37 +25,7 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 
         static ProgramEditorContext_BAS()
         {
-            String skin = Jalvador.Themes.SkinService.Instance.SkinId;
-            // The active skin first; on an IOException once more with the default skin.
-            for (; ; )
-            {
-                String resourceName = Get_XSD_Schema(skin);
-                try
-                {
-                    using (Stream stream = System.Windows.Application.GetResourceStream(ProgramEditorContext.
-                        GetUriEditorXSHD(resourceName)).Stream)
-                    {
-                        if (stream == null)
-                        {
-                            throw new InvalidOperationException(String.Format(Jalvador.SharedLibrary.Properties.Localizable.ErrFileXNotFound, resourceName));
-                        }
-                        using (XmlTextReader reader = new XmlTextReader(stream))
-                        {
-                            s_textHighlightingBase = HighlightingLoader.Load(reader, null);
-                        }
-                    }
-                    break;
-                }
-                catch (IOException)
-                {
-                    if (!Jalvador.Themes.SkinService.Instance.IsDefaultSkin && skin != Jalvador.Themes.SkinService.DefaultID)
-                    {
-                        skin = Jalvador.Themes.SkinService.DefaultID;
-                        continue;
-                    }
-                    throw;
-                }
-            }
+            s_textHighlightingBase = LoadSkinHighlighting(Get_XSD_Schema);
         }
 
         /// <summary>
