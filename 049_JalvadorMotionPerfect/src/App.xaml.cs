@@ -160,6 +160,12 @@ namespace Jalvador.MotionPerfect
 			{
 				AddResources(resources);
 			}
+			// the program generators (one per language) are looked up through CodeGenerationRegistry
+			IProgramGeneratorFactory generator = component as IProgramGeneratorFactory;
+			if (destinationPath == AppTarget.CodeGeneration && generator != null)
+			{
+				CodeGenerationRegistry.Register(key.ToString(), generator);
+			}
 		}
 
 		public void UninstallComponent(string destinationPath, object key)
@@ -173,6 +179,10 @@ namespace Jalvador.MotionPerfect
 				if (resources != null)
 				{
 					RemoveResources(resources);
+				}
+				if (destinationPath == AppTarget.CodeGeneration && component is IProgramGeneratorFactory)
+				{
+					CodeGenerationRegistry.Unregister(key.ToString());
 				}
 			}
 		}
