@@ -1,5 +1,3 @@
-using System;
-
 namespace Jalvador.MotionPerfect
 {
     /// <summary>
@@ -8,15 +6,8 @@ namespace Jalvador.MotionPerfect
     public static class MPApplication
     {
         /// <summary>
-        /// The program's version as "major.minor" (from the assembly version), for titles.
+        /// The program's version as "major.minor", for titles.
         /// </summary>
-        public static string ProductVersionMajorMinorString
-        {
-            get
-            {
-                Version version = typeof(MPApplication).Assembly.GetName().Version;
-                return string.Format("{0}.{1}", version.Major, version.Minor);
-            }
-        }
+        public static string ProductVersionMajorMinorString => UserInterface.ShortVersion;
     }
 }
