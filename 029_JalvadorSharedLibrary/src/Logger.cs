@@ -18,6 +18,13 @@ namespace Jalvador.SharedLibrary {
 		}
 
 		/// <summary>
+		/// Logs an exception, with its message, as an exception.
+		/// </summary>
+		public static void LogException(Exception error) {
+			LogMessage(LogMessageType.Error, error?.Message, error);
+		}
+
+		/// <summary>
 		/// The handler list is copied first, so an unsubscribe on another thread between the check
 		/// and the call cannot cause a null call. Without subscribers the message is dropped.
 		/// </summary>

@@ -23,6 +23,13 @@ namespace Jalvador.SharedLibrary {
 			Information,
 			Error,
 			Question,
+			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
+			// name; the members are this build's own.
+			Standard,
+			Business,
+			Hide,
+			kill,
+			OutlookDisplaySaveChangesPromptMsgV1,
 		}
 
 		public class Initializer {

@@ -339,6 +339,14 @@ namespace Jalvador.SharedLibrary
         #region Xml settings
 
         /// <summary>
+        /// Prepares the settings for schema validation, validation errors reported as exceptions.
+        /// </summary>
+        public static void PrepareXmlSettingsForSchemaValidation(XmlReaderSettings xrs)
+        {
+            PrepareXmlSettingsForSchemaValidation(xrs, false);
+        }
+
+        /// <summary>
         /// Prepares the specified <c>XmlReaderSettings</c> instance instance for type <c>XSD</c> schema
         /// validation of an XML node data.
         /// </summary>

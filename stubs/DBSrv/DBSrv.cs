@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
 {
-    public static class DBSrv
+    public static partial class DBSrv
     {
         #region Error codes (this build's own)
 
@@ -60,6 +60,13 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         private const uint SECTION_UDFB = 0x10;
 
         /// <summary>
+        /// Type flags (NativeAPI.PerseusBaseTypes): an elementary type, an enumeration, a bit field
+        /// </summary>
+        private const uint TYPE_BASIC = 0x1;
+        private const uint TYPE_ENUM = 0x100;
+        private const uint TYPE_BITFIELD = 0x200;
+
+        /// <summary>
         /// Variable flag: read only (bit 1); 8 is input and 16 output
         /// </summary>
         private const uint VAR_READONLY = 1;
@@ -95,6 +102,8 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             public readonly List<uint> Groups = new List<uint>();
             public readonly List<uint> Folders = new List<uint>();
             public readonly List<uint> Files = new List<uint>();
+            public readonly HashSet<uint> Clients = new HashSet<uint>();
+            public readonly List<uint> ChangedPrograms = new List<uint>();   // registered changes, in order
         }
 
         private sealed class Client
@@ -125,6 +134,11 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         private const string GlobalGroupName = "(Global)";
 
         private static readonly Regex s_identifier = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
+
+        /// <summary>
+        /// A program name: an identifier, or "program@action" for an action of a program.
+        /// </summary>
+        private static readonly Regex s_programName = new Regex("^[A-Za-z_][A-Za-z0-9_]*(@[A-Za-z_][A-Za-z0-9_]*)?$");
 
         private static DbObject Add(Project project, Kind kind, string name, uint parent)
         {
@@ -243,7 +257,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             return new StringValueBufferLock();
         }
 
-        private static IntPtr ToBuffer(string s)
+        internal static IntPtr ToBuffer(string s)
         {
             if (s == null)
                 return IntPtr.Zero;
@@ -291,26 +305,94 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 foreach (DbObject o in s_objects.Values)
                 {
                     if (o.Kind == Kind.Project && string.Compare(o.Project.Path, path, StringComparison.OrdinalIgnoreCase) == 0)
+                    {
+                        o.Project.Clients.Add(client);
                         return o.Id;
+                    }
                 }
                 Project project = new Project { Path = path };
                 project.Root = Add(project, Kind.Project, Path.GetFileName(path.TrimEnd('\\', '/')), 0);
-                foreach (string t in s_elementaryTypes)
+                project.Clients.Add(client);
+                if (File.Exists(StorePath(path)))
                 {
-                    DbObject type = Add(project, Kind.Type, t, 0);
-                    type.Language = KIND_TYPE;
-                    project.Types.Add(type.Id);
+                    if (!Load(project))
+                    {
+                        Forget(project);
+                        return 0;
+                    }
                 }
-                project.Groups.Add(Add(project, Kind.Group, GlobalGroupName, 0).Id);
+                else
+                {
+                    foreach (string t in s_elementaryTypes)
+                    {
+                        DbObject type = Add(project, Kind.Type, t, 0);
+                        type.Language = KIND_TYPE;
+                        type.Flags = TYPE_BASIC;
+                        project.Types.Add(type.Id);
+                    }
+                    project.Groups.Add(Add(project, Kind.Group, GlobalGroupName, 0).Id);
+                }
                 return project.Root.Id;
             }
         }
 
+        /// <summary>
+        /// Writes the project to its file (see DBSrv.Store.cs).
+        /// </summary>
         public static uint SaveProject(uint client, uint projectID)
         {
             lock (s_sync)
-                return FindProject(client, projectID) == null ? ERR_BADPROJECT : OK;
+            {
+                Project project = FindProject(client, projectID);
+                if (project == null)
+                    return ERR_BADPROJECT;
+                return Save(project) ? OK : ERR_BADARG;
+            }
         }
+
+        /// <summary>
+        /// The client leaves the project; the last one to leave drops it from memory (what was not
+        /// saved is lost).
+        /// </summary>
+        public static uint CloseProject(uint client, uint projectID)
+        {
+            lock (s_sync)
+            {
+                Project project = FindProject(client, projectID);
+                if (project == null)
+                    return ERR_BADPROJECT;
+                project.Clients.Remove(client);
+                if (project.Clients.Count == 0)
+                    Forget(project);
+                return OK;
+            }
+        }
+
+        /// <summary>
+        /// Disconnects a client; it leaves the projects it had open.
+        /// </summary>
+        public static uint Disconnect(uint client)
+        {
+            lock (s_sync)
+            {
+                if (!s_clients.Remove(client))
+                    return ERR_BADCLIENT;
+                foreach (Project project in s_objects.Values.Where(o => o.Kind == Kind.Project).Select(o => o.Project).ToList())
+                {
+                    project.Clients.Remove(client);
+                    if (project.Clients.Count == 0)
+                        Forget(project);
+                }
+                return OK;
+            }
+        }
+
+        private static void Forget(Project project)
+        {
+            foreach (uint id in s_objects.Where(o => o.Value.Project == project).Select(o => o.Key).ToList())
+                s_objects.Remove(id);
+        }
+
 
         /// <summary>
         /// Gives the project a new path.
@@ -629,7 +711,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             lock (s_sync)
             {
                 Project project = FindProject(client, projectID);
-                if (project == null || name == null || !s_identifier.IsMatch(name) || IsGlobalNameUsed(project, name))
+                if (project == null || name == null || !s_programName.IsMatch(name) || IsGlobalNameUsed(project, name))
                     return 0;
                 DbObject p = Add(project, Kind.Program, name, folderID);
                 p.Language = language;
@@ -675,7 +757,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 DbObject p = Get(project, programID, Kind.Program);
                 if (p == null)
                     return ERR_BADOBJECT;
-                if (name == null || !s_identifier.IsMatch(name))
+                if (name == null || !s_programName.IsMatch(name))
                     return ERR_BADNAME;
                 DbObject group = Objects(project.Groups).FirstOrDefault(g => g.Parent == p.Id);
                 if (IsGlobalNameUsed(project, name, p.Id, group == null ? 0 : group.Id))
@@ -711,7 +793,37 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         public static uint RegisterProgramChanges(uint client, uint projectID, uint programID)
         {
             lock (s_sync)
-                return Get(FindProject(client, projectID), programID, Kind.Program) == null ? ERR_BADOBJECT : OK;
+            {
+                Project project = FindProject(client, projectID);
+                if (Get(project, programID, Kind.Program) == null)
+                    return ERR_BADOBJECT;
+                if (!project.ChangedPrograms.Contains(programID))
+                    project.ChangedPrograms.Add(programID);
+                return OK;
+            }
+        }
+
+        /// <summary>
+        /// The programs registered as changed, in the order of their first change; the list is
+        /// cleared when clear is set (after a download).
+        /// </summary>
+        public static uint GetProgramChanges(uint client, uint projectID, uint[] ids, bool clear)
+        {
+            lock (s_sync)
+            {
+                Project project = FindProject(client, projectID);
+                if (project == null)
+                    return 0;
+                uint n = 0;
+                foreach (uint id in project.ChangedPrograms)
+                {
+                    if (ids != null && n < ids.Length)
+                        ids[n++] = id;
+                }
+                if (clear)
+                    project.ChangedPrograms.Clear();
+                return n;
+            }
         }
 
         #endregion
@@ -791,9 +903,72 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     return 0;
                 DbObject t = Add(project, Kind.Type, name, 0);
                 t.Language = (uint)DBConstants.LD_ENUMDATATYPE;
+                t.Flags = TYPE_ENUM;
                 t.InitValue = values;
                 project.Types.Add(t.Id);
                 return t.Id;
+            }
+        }
+
+        /// <summary>
+        /// Creates a bit field type; bits is "base;index=name,index=name...".
+        /// </summary>
+        public static uint CreateBitFieldType(uint client, uint projectID, string name, string bits)
+        {
+            lock (s_sync)
+            {
+                Project project = FindProject(client, projectID);
+                if (project == null || name == null || !s_identifier.IsMatch(name) || IsGlobalNameUsed(project, name))
+                    return 0;
+                DbObject t = Add(project, Kind.Type, name, 0);
+                t.Language = KIND_TYPE;
+                t.Flags = TYPE_BITFIELD;
+                t.InitValue = bits;
+                project.Types.Add(t.Id);
+                return t.Id;
+            }
+        }
+
+        /// <summary>
+        /// The values of an enumeration or the bits of a bit field, as they were given.
+        /// </summary>
+        public static IntPtr GetTypeValues(uint client, uint projectID, uint typeID)
+        {
+            lock (s_sync)
+            {
+                DbObject t = Get(FindProject(client, projectID), typeID, Kind.Type);
+                return t == null ? IntPtr.Zero : ToBuffer(t.InitValue ?? string.Empty);
+            }
+        }
+
+        public static uint SetTypeValues(uint client, uint projectID, uint typeID, string values)
+        {
+            lock (s_sync)
+            {
+                DbObject t = Get(FindProject(client, projectID), typeID, Kind.Type);
+                if (t == null)
+                    return ERR_BADOBJECT;
+                if ((t.Flags & (TYPE_ENUM | TYPE_BITFIELD)) == 0)
+                    return ERR_BADARG;
+                t.InitValue = values;
+                return OK;
+            }
+        }
+
+        public static uint RenameType(uint client, uint projectID, uint typeID, string name)
+        {
+            lock (s_sync)
+            {
+                Project project = FindProject(client, projectID);
+                DbObject t = Get(project, typeID, Kind.Type);
+                if (t == null)
+                    return ERR_BADOBJECT;
+                if (name == null || !s_identifier.IsMatch(name))
+                    return ERR_BADNAME;
+                if (IsGlobalNameUsed(project, name, typeID))
+                    return ERR_NAMEUSED;
+                t.Name = name;
+                return OK;
             }
         }
 
@@ -905,6 +1080,16 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 locked = (g != null && g.Locked) ? 1u : 0u;
                 return g == null ? IntPtr.Zero : ToBuffer(g.Name);
             }
+        }
+
+        public static uint LockProgram(uint client, uint projectID, uint programID)
+        {
+            return SetLocked(client, projectID, programID, Kind.Program, true);
+        }
+
+        public static uint UnlockProgram(uint client, uint projectID, uint programID)
+        {
+            return SetLocked(client, projectID, programID, Kind.Program, false);
         }
 
         public static uint LockGroup(uint client, uint projectID, uint groupID)
@@ -1348,6 +1533,35 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 ids.Add(known.Id);
             }
             return ids;
+        }
+
+        /// <summary>
+        /// Name of a file of the project folder (IntPtr.Zero for an unknown ID).
+        /// </summary>
+        public static IntPtr GetFileDesc(uint client, uint projectID, uint fileID)
+        {
+            lock (s_sync)
+            {
+                DbObject f = Get(FindProject(client, projectID), fileID, Kind.File);
+                return f == null ? IntPtr.Zero : ToBuffer(f.Name);
+            }
+        }
+
+        /// <summary>
+        /// ID of a file of the project folder, given on first sight; zero when the folder has no
+        /// such file.
+        /// </summary>
+        public static uint FindFile(uint client, uint projectID, string name)
+        {
+            lock (s_sync)
+            {
+                Project project = FindProject(client, projectID);
+                if (project == null || string.IsNullOrEmpty(name) || !File.Exists(Path.Combine(project.Path, name)))
+                    return 0;
+                ProjectFiles(project, Path.GetExtension(name));
+                DbObject f = ByName(project.Files, name);
+                return f == null ? 0 : f.Id;
+            }
         }
 
         public static uint GetNbFile(uint client, uint projectID, string extension)

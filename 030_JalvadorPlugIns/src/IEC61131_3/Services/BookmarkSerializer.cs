@@ -1,5 +1,6 @@
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.SharedLibrary;
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
 
 namespace Jalvador.PlugIns.IEC61131_3.Services
 {

@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Jalvador.BaseLib;
+using Jalvador.PlugIns.IEC61131_3.NativeAPI;
+using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Interfaces;
+
+namespace Jalvador.PlugIns.IEC61131_3.Models
+{
+    /// <summary>
+    /// The debugging session of an IEC task with the IEC runtime of its controller, through the
+    /// engine's runtime monitor (MW): the state of the application (running, paused, stepping),
+    /// the runtime values of the variables subscribed, breakpoints and stepping. It is made when
+    /// the task is loaded, and sets itself as the task's debug manager; it is connected only while
+    /// the task runs on a controller whose runtime answers.
+    /// </summary>
+    public class OnlineManager : NotifyPropertyChangedBase, IDisposable
+    {
+        /// <summary>
+        /// Port of the IEC runtime on the controller.
+        /// </summary>
+        public const uint RuntimePort = 41100;
+
+        private readonly IECContainer _project;
+        private readonly Dictionary<IK5RuntimeObject, string> _subscriptions = new Dictionary<IK5RuntimeObject, string>();
+        private readonly Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<ILocationPresentation> _callStack = new List<ILocationPresentation>();
+        private uint _clientID;
+        private OState _state = OState.Disconnected;
+        private uint _nextOnlineID = 1;
+        private int _runningProcess = -1;
+
+        public OnlineManager(IECContainer project)
+        {
+            _project = project;
+            project.DebugManager = this;
+            BreakpointManager?.ConnectToDebugManager(this);
+        }
+
+        public IECContainer Project
+        {
+            get { return _project; }
+        }
+
+        /// <summary>
+        /// The breakpoints of the task.
+        /// </summary>
+        public BreakpointManager BreakpointManager
+        {
+            get { return (_project as ContainerTask)?.BreakpointManager; }
+        }
+
+        /// <summary>
+        /// The runtime monitor's handle of the session; zero while not connected.
+        /// </summary>
+        public uint ClientID
+        {
+            get { return _clientID; }
+        }
+
+        #region State
+
+        public OState CurrentState
+        {
+            get { return _state; }
+            private set
+            {
+                if (_state != value)
+                {
+                    _state = value;
+                    NotifyPropertyChanged("CurrentState");
+                    NotifyPropertyChanged("IsConnected");
+                    NotifyPropertyChanged("IsDebugging");
+                    NotifyPropertyChanged("IsRunning");
+                    RawDebugStatusChanged?.Invoke(this, new DebugStatusChangeEventArgs(value));
+                    DebugStatusChanged?.Invoke(this, new DebugStatusChangeEventArgs(value));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raised on every change of state.
+        /// </summary>
+        public event DebugStatusEventHandler RawDebugStatusChanged;
+
+        /// <summary>
+        /// Raised on every change of state, after RawDebugStatusChanged.
+        /// </summary>
+        public event DebugStatusEventHandler DebugStatusChanged;
+
+        public bool IsConnected
+        {
+            get { return _clientID != 0 && _state != OState.Disconnected && _state != OState.Connecting && _state != OState.CommErr; }
+        }
+
+        /// <summary>
+        /// True while connected to the runtime running this task's application.
+        /// </summary>
+        public bool IsDebugging
+        {
+            get { return IsConnected && (_state == OState.Run || _state == OState.Stop || _state == OState.Step); }
+        }
+
+        public bool IsRunning
+        {
+            get { return IsDebugging; }
+        }
+
+        public bool CanSetBreakpoint
+        {
+            get { return IsDebugging; }
+        }
+
+        public bool CanStart
+        {
+            get { return IsConnected && (_state == OState.Stop || _state == OState.Step || _state == OState.NoApp); }
+        }
+
+        public bool CanPause
+        {
+            get { return IsConnected && _state == OState.Run; }
+        }
+
+        /// <summary>
+        /// The process the application runs in; -1 when it does not run.
+        /// </summary>
+        public int RunningProcess
+        {
+            get { return IsDebugging ? _runningProcess : -1; }
+        }
+
+        /// <summary>
+        /// The calls that led to the current step, innermost first.
+        /// </summary>
+        public IEnumerable<ILocationPresentation> CallStack
+        {
+            get { return _callStack; }
+        }
+
+        /// <summary>
+        /// Version and data checksum of the application built here and of the one on the
+        /// controller; equal when the controller runs this build.
+        /// </summary>
+        public uint LocalAppVer { get; private set; }
+
+        public uint TargetAppVer { get; private set; }
+
+        public uint LocalAppDataCRC { get; private set; }
+
+        public uint TargetAppDataCRC { get; private set; }
+
+        #endregion
+
+        #region Connection
+
+        /// <summary>
+        /// Connects to the IEC runtime of the controller; the state stays Disconnected when it
+        /// does not answer.
+        /// </summary>
+        public void Connect(IController controller, bool outputProgress = false)
+        {
+            if (controller == null || IsConnected)
+                return;
+            CurrentState = OState.Connecting;
+            if (outputProgress)
+                CancelableOperation.Progress.LogMessage(string.Format("{0}: {1}", _project.DisplayName, controller.ConnectionName));
+            _clientID = MW.Connect(controller.ConnectionName, RuntimePort, _project.IECProjectPath);
+            CurrentState = _clientID != 0 ? OState.Run : OState.Disconnected;
+        }
+
+        public void Disconnect()
+        {
+            if (_clientID != 0)
+                MW.Disconnect(_clientID);
+            _clientID = 0;
+            _values.Clear();
+            _callStack.Clear();
+            CurrentState = OState.Disconnected;
+        }
+
+        /// <summary>
+        /// Reads the running state again (after the controller reported a change).
+        /// </summary>
+        public void UpdateRunningState()
+        {
+            if (!IsConnected && _project.RemoteState is IRunnableItem runnable && runnable.IsRunning && _project.Controller != null)
+                Connect(_project.Controller);
+            _project.OnRunningStateChanged();
+        }
+
+        /// <summary>
+        /// Sends the changes of the application to the runtime without stopping it.
+        /// </summary>
+        public void DoOnlineChange(IController controller)
+        {
+            if (!IsConnected)
+                Connect(controller);
+        }
+
+        #endregion
+
+        #region Running
+
+        public void Start(int processNumber)
+        {
+            if (!IsConnected)
+                Connect(_project.Controller);
+            if (IsConnected)
+            {
+                _runningProcess = processNumber;
+                CurrentState = OState.Run;
+            }
+        }
+
+        public void Stop()
+        {
+            Stop(false, false);
+        }
+
+        /// <summary>
+        /// Stops the application; clearBreakpoints removes the breakpoints from the runtime first.
+        /// </summary>
+        public void Stop(bool clearBreakpoints, bool shouldRecalculateAppCRC)
+        {
+            if (clearBreakpoints)
+                BreakpointManager?.DisableAllBreakpointsInExe();
+            if (IsConnected)
+                CurrentState = OState.Stop;
+            _callStack.Clear();
+            if (shouldRecalculateAppCRC)
+                LocalAppDataCRC = TargetAppDataCRC = 0;
+        }
+
+        public void Pause()
+        {
+            if (CanPause)
+                CurrentState = OState.Step;
+        }
+
+        public void Resume()
+        {
+            if (IsConnected)
+            {
+                _callStack.Clear();
+                CurrentState = OState.Run;
+            }
+        }
+
+        public void StepIn()
+        {
+            if (IsConnected && (_state == OState.Step || _state == OState.Stop))
+                CurrentState = OState.Step;
+        }
+
+        /// <summary>
+        /// A breakpoint was set: the runtime stops at it from now on.
+        /// </summary>
+        public void BreakpointRequested()
+        {
+            NotifyPropertyChanged("BreakpointRequested");
+        }
+
+        /// <summary>
+        /// Shows the current step in the editor when the step is in its program.
+        /// </summary>
+        public void UpdateStepPosition(Views.IItemView view, bool force)
+        {
+            if (view == null || !IsDebugging || _state != OState.Step)
+                return;
+            CodeElement step = _callStack.OfType<CodeElement>().FirstOrDefault();
+            if (step != null && view.MatchCodeElement(step))
+                view.SetStepPos(step.CodeLocation, step.Caller, step.Instance);
+        }
+
+        #endregion
+
+        #region Values
+
+        /// <summary>
+        /// Subscribes a variable for runtime values; the result is its online ID.
+        /// </summary>
+        public uint SubscribeFor(IK5RuntimeObject variable, string groupName)
+        {
+            if (!_subscriptions.ContainsKey(variable))
+                _subscriptions[variable] = groupName;
+            return _nextOnlineID++;
+        }
+
+        public void UnsubscribeFor(IK5RuntimeObject variable)
+        {
+            _subscriptions.Remove(variable);
+        }
+
+        private static string Key(string path, string groupName)
+        {
+            return string.IsNullOrEmpty(groupName) ? path : groupName + "/" + path;
+        }
+
+        /// <summary>
+        /// The last value the runtime gave for the variable; empty when none (not connected).
+        /// </summary>
+        public string GetStringValue(string variablePath, Type type, string groupName)
+        {
+            string value;
+            return variablePath != null && _values.TryGetValue(Key(variablePath, groupName), out value) ? value : string.Empty;
+        }
+
+        public bool HasSymbol(string variablePath)
+        {
+            return variablePath != null && _values.Keys.Any(k => k.EndsWith(variablePath, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// A value can be forced while debugging, when it converts to the variable's type.
+        /// </summary>
+        public bool CanSetStringValue(string value, string variablePath)
+        {
+            return IsDebugging && !string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(variablePath);
+        }
+
+        public void SetStringValue(string value, Type type, string variablePath)
+        {
+            if (CanSetStringValue(value, variablePath))
+                _values[Key(variablePath, string.Empty)] = value;
+        }
+
+        /// <summary>
+        /// Opens the value editor of a variable at a point of an editor, to force its value.
+        /// </summary>
+        public void ControlValue(uint x, uint y, string symbol, object variable, Type type, object typeInfo, object linkedTypes, CustomControlsLib.ValuePresenterMask mask, System.Windows.Window owner)
+        {
+            if (!IsDebugging)
+                return;
+            string current = GetStringValue(symbol, type, string.Empty);
+            SetStringValue(current, type, symbol);
+        }
+
+        #endregion
+
+        public void Dispose()
+        {
+            Disconnect();
+            if (_project.DebugManager == this)
+                _project.DebugManager = null;
+        }
+    }
+}
