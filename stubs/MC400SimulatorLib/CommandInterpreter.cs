@@ -1,6 +1,6 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
-// system variables, TABLE writes, the program commands (NEW, SELECT, DIR, LIST, LOAD_PROJECT, the "!"/"&"
-// program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
+// system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
+// "!"/"&" program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,6 +87,8 @@ namespace MC400SimulatorLib
                 case "SELECT": Select(s, output, parseOnly); return;
                 case "DIR": Dir(s, output); return;
                 case "LIST": List(s, output); return;
+                case "COMPILE": Compile(s, parseOnly); return;
+                case "OP": Output(s, parseOnly); return;
                 case "LOAD_PROJECT": LoadProject(s, session, parseOnly); return;
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
@@ -210,6 +212,31 @@ namespace MC400SimulatorLib
                     memory.SetTable(start + i, values[i]);
         }
 
+        // OP(n, v) sets output n on (v <> 0) or off; OP(first, last, bits) sets outputs first..last from the bits of
+        // the value, first the lowest
+        private void Output(Scanner s, bool parseOnly)
+        {
+            s.Expect('(');
+            int first = Scanner.OutputIndex(s.ReadInteger());
+            s.Expect(',');
+            long value = s.ReadInteger();
+            int last = first;
+            if (s.Accept(','))
+            {
+                last = Scanner.OutputIndex((int)value);
+                value = s.ReadInteger();
+            }
+            else
+                value = value != 0 ? 1 : 0;
+            s.Expect(')');
+            s.ExpectEnd();
+            if (last < first)
+                throw ControllerError.OutOfRange();
+            if (!parseOnly)
+                for (int i = first; i <= last; i++)
+                    memory.Outputs[i] = ((value >> (i - first)) & 1) != 0;
+        }
+
         #endregion
 
         #region programs
@@ -270,12 +297,12 @@ namespace MC400SimulatorLib
             switch (mode)
             {
                 case null:
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,0", p.Name, p.CodeSize)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},0", p.Name, p.CodeSize, p.CompiledSize)));
                     break;
                 case "X":
                 case "A":
                 case "B":
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,-1,{2},{3},0", p.Name, p.CodeSize, p.Type, IsEditable(p) ? 1 : 0)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},-1,{3},{4},0", p.Name, p.CodeSize, p.CompiledSize, p.Type, IsEditable(p) ? 1 : 0)));
                     break;
                 case "S":
                     break;
@@ -299,6 +326,17 @@ namespace MC400SimulatorLib
                 throw name == null ? ControllerError.NoProgramSelected() : ControllerError.ProgramNotFound();
             foreach (var line in program.Lines)
                 output.Append(line).Append("\r\n");
+        }
+
+        // COMPILE compiles the selected program: it stays compiled until its content changes
+        private void Compile(Scanner s, bool parseOnly)
+        {
+            s.ExpectEnd();
+            var program = memory.SelectedProgram == null ? null : memory.FindProgram(memory.SelectedProgram);
+            if (program == null)
+                throw ControllerError.NoProgramSelected();
+            if (!parseOnly)
+                program.CompiledChecksum = program.Checksum;
         }
 
         // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1, (1) erasing first.

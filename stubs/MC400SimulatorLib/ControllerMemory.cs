@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace MC400SimulatorLib
 {
@@ -13,10 +14,27 @@ namespace MC400SimulatorLib
         public int Storage;       // 0 = internal, 1 = memory card
         public List<string> Lines = new List<string>();
         public byte[] Data;       // content of programs that are not line based
+        public DateTime Stored = DateTime.UtcNow;     // when its content was stored
+        public ushort? CompiledChecksum;              // the content COMPILE last compiled
+        // values of the program's variables set through the HMI port
+        public readonly Dictionary<string, object> Variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        private static readonly Regex dim = new Regex(@"^\s*DIM\s+(\w+)\s+AS\s+(\w+)", RegexOptions.IgnoreCase);
 
         public bool IsText => Data == null;
         public int CodeSize => IsText ? Lines.Sum(l => l.Length + 1) : Data.Length;
         public ushort Checksum => IsText ? Crc16.OfLines(Lines) : Crc16.OfBytes(Data);
+        // compiled while its content is what COMPILE compiled
+        public bool Compiled => CompiledChecksum == Checksum;
+        public int CompiledSize => Compiled ? CodeSize : 0;
+
+        // the type that a "DIM name AS type" line of the program gives the variable (upper case), or null
+        public string DeclaredType(string variable)
+        {
+            var lines = IsText ? (IEnumerable<string>)Lines : Crc16.Encoding.GetString(Data).Split('\r', '\n');
+            return lines.Select(l => dim.Match(l)).Where(m => m.Success && string.Equals(m.Groups[1].Value, variable, StringComparison.OrdinalIgnoreCase))
+                .Select(m => m.Groups[2].Value.ToUpperInvariant()).FirstOrDefault();
+        }
     }
 
     internal sealed class SystemVariableInfo
@@ -41,6 +59,7 @@ namespace MC400SimulatorLib
         public const int TableSize = 512000;
         public const int AxisCount = 64;
         public const int ProcessCount = 32;
+        public const int OutputCount = 1024;
 
         public readonly object Sync = new object();
 
@@ -51,6 +70,8 @@ namespace MC400SimulatorLib
 
         public readonly List<ControllerProgram> Programs = new List<ControllerProgram>();
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
+        public readonly bool[] Outputs = new bool[OutputCount];
         public string SelectedProgram;
 
         public ControllerMemory(Func<string> firmwareVersion)

@@ -150,11 +150,13 @@ namespace MC400SimulatorLib
                 if (withStorage && storage == 1)
                 {
                     memory.Files[name] = bytes;
+                    memory.FileTimes[name] = DateTime.UtcNow;
                     return true;
                 }
                 var program = memory.GetOrCreateProgram(name, type);
                 program.Type = type;
                 program.Storage = storage;
+                program.Stored = DateTime.UtcNow;
                 program.Lines.Clear();
                 program.Data = null;
                 if (bytes != null)

@@ -2,9 +2,11 @@
 // 038). A message is a 12-byte header - little-endian int32 length (8 + payload), int32 message id, two ASCII command
 // letters, a version byte, an item count - then per item a format code and its value; the reply carries the same id
 // and the command in lower case, "er" (code, text) on an error. It answers from the controller's memory: the HMI
-// design program (type 11) for IN/LP/FG/FH, files sent with FS/FT, variables with VS/VG/EX through the command line,
-// parameter blocks P0/P1/P2/P3/P4/P7/P8 from VR, TABLE and system variables. Asynchronous requests (AR/AS) stay
-// pending: this controller raises no HMI events.
+// design program (type 11) for IN/LP/FG/FH, files sent with FS/FT, variables with VS/VG/VI/EX through the command
+// line, a program's variables (the type its "DIM name AS type" line gives, the value VS set), parameter blocks
+// P0/P1/P2/P3/P4/P7/P8 from VR, TABLE and system variables; OP sets outputs through the command line and WC writes
+// its message on that channel of the command-line connections. Asynchronous requests (AR/AS) stay pending: this
+// controller raises no HMI events.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,9 +34,10 @@ namespace MC400SimulatorLib
         private readonly Socket socket;
         private readonly CommandInterpreter interpreter;
         private readonly ControllerMemory memory;
+        private readonly Action<int, string> writeChannel;
         private readonly Thread thread;
         private readonly Dictionary<int, MemoryStream> reads = new Dictionary<int, MemoryStream>();
-        private readonly Dictionary<int, Tuple<string, int, MemoryStream>> writes = new Dictionary<int, Tuple<string, int, MemoryStream>>();
+        private readonly Dictionary<int, Tuple<string, int, DateTime, MemoryStream>> writes = new Dictionary<int, Tuple<string, int, DateTime, MemoryStream>>();
         private readonly Dictionary<int, ParamBlock> blocks = new Dictionary<int, ParamBlock>();
         private int nextHandle = 1;
 
@@ -45,11 +48,12 @@ namespace MC400SimulatorLib
             public readonly Dictionary<int, object[]> LastValues = new Dictionary<int, object[]>();
         }
 
-        public HmiServer(Socket socket, CommandInterpreter interpreter, ControllerMemory memory)
+        public HmiServer(Socket socket, CommandInterpreter interpreter, ControllerMemory memory, Action<int, string> writeChannel)
         {
             this.socket = socket;
             this.interpreter = interpreter;
             this.memory = memory;
+            this.writeChannel = writeChannel;
             thread = new Thread(Run) { IsBackground = true, Name = "Controller HMI port" };
         }
 
@@ -138,7 +142,13 @@ namespace MC400SimulatorLib
                 case "AR":
                 case "AS":
                     return null;
-                case "PL": case "TS": case "SE": case "AE": case "WC": case "OP":
+                case "PL": case "TS": case "SE": case "AE":
+                    return Message(id, reply);
+                case "WC":
+                    writeChannel(Convert.ToInt32(d[0]), (string)d[1]);
+                    return Message(id, reply);
+                case "OP":
+                    Run(string.Format(CultureInfo.InvariantCulture, "OP({0},{1},{2})", d[0], d[1], d[2]));
                     return Message(id, reply);
                 case "LP":
                     return ListPrograms(id);
@@ -153,7 +163,7 @@ namespace MC400SimulatorLib
                 case "FS":
                     {
                         int handle = nextHandle++;
-                        writes[handle] = Tuple.Create(Unprefixed((string)d[0]), Convert.ToInt32(d[1]), new MemoryStream());
+                        writes[handle] = Tuple.Create(Unprefixed((string)d[0]), Convert.ToInt32(d[1]), (DateTime)d[4], new MemoryStream());
                         return FileWrite(id, reply, Convert.ToInt32(d[2]), handle, Convert.ToBoolean(d[5]), (byte[])d[6]);
                     }
                 case "FT":
@@ -169,19 +179,37 @@ namespace MC400SimulatorLib
                 case "EX":
                     return Message(id, reply, DF_STRLEN, Run((string)d[0]));
                 case "VS":
-                    Run(string.Format(CultureInfo.InvariantCulture, "{0}={1}", Name(d), d[3] is string ? "\"" + d[3] + "\"" : Convert.ToString(d[3], CultureInfo.InvariantCulture)));
-                    return Message(id, reply);
+                    {
+                        var program = VariableProgram(d);
+                        if (program != null)
+                        {
+                            lock (memory.Sync)
+                                program.Variables[Name(d)] = Convert.ChangeType(d[3], ClrType(Format(program, Name(d))), CultureInfo.InvariantCulture);
+                        }
+                        else
+                            Run(string.Format(CultureInfo.InvariantCulture, "{0}={1}", Name(d), d[3] is string ? "\"" + d[3] + "\"" : Convert.ToString(d[3], CultureInfo.InvariantCulture)));
+                        return Message(id, reply);
+                    }
                 case "VG":
                     {
-                        string text = Run("?" + Name(d)).Trim();
-                        double value;
-                        if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-                            return Message(id, reply, DF_NUMBER, value);
-                        return Message(id, reply, DF_STRING, text);
+                        var program = VariableProgram(d);
+                        if (program != null)
+                        {
+                            byte format = Format(program, Name(d));
+                            object value;
+                            lock (memory.Sync)
+                                if (!program.Variables.TryGetValue(Name(d), out value))
+                                    value = format == DF_STRING ? (object)string.Empty : Convert.ChangeType(0, ClrType(format), CultureInfo.InvariantCulture);
+                            return Message(id, reply, format, value);
+                        }
+                        object global = GlobalValue(Name(d));
+                        return Message(id, reply, global is string ? DF_STRING : DF_NUMBER, global);
                     }
                 case "VI":
-                    Run("?" + Name(d));
-                    return Message(id, reply, DF_INT32, 0);
+                    {
+                        var program = VariableProgram(d);
+                        return Message(id, reply, DF_INT32, program != null ? Format(program, Name(d)) : GlobalValue(Name(d)) is string ? DF_STRING : DF_NUMBER);
+                    }
                 case "P0":
                 case "P1":
                     return DefineBlock(id, reply, d, cmd.ToUpperInvariant() == "P0");
@@ -210,6 +238,48 @@ namespace MC400SimulatorLib
                 throw new ControllerError(code, output.Substring(close + 1).Trim());
             }
             return output;
+        }
+
+        // a global variable's value, as the command line prints it: a number, else text
+        private object GlobalValue(string name)
+        {
+            string text = Run("?" + name).Trim();
+            double value;
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? (object)value : text;
+        }
+
+        // the program that holds the variable VS/VG/VI name, or null for a global one; a program that does not
+        // declare it is an error
+        private ControllerProgram VariableProgram(List<object> d)
+        {
+            string name = d.Count > 1 ? d[1] as string : null;
+            if (string.IsNullOrEmpty(name))
+                return null;
+            ControllerProgram program;
+            lock (memory.Sync)
+                program = memory.FindProgram(name);
+            if (program == null)
+                throw ControllerError.ProgramNotFound();
+            if (program.DeclaredType(Name(d)) == null)
+                throw new ControllerError(2, "Variable not found: " + Name(d));
+            return program;
+        }
+
+        // the data format of a program variable's declared type
+        private static byte Format(ControllerProgram program, string name)
+        {
+            switch (program.DeclaredType(name))
+            {
+                case "INTEGER": return DF_INT32;
+                case "BOOLEAN": return DF_BOOL;
+                case "STRING": return DF_STRING;
+                default: return DF_NUMBER;
+            }
+        }
+
+        private static Type ClrType(byte format)
+        {
+            return format == DF_INT32 ? typeof(int) : format == DF_BOOL ? typeof(bool) : format == DF_STRING ? typeof(string) : typeof(double);
         }
 
         private static string Name(List<object> d)
@@ -242,15 +312,20 @@ namespace MC400SimulatorLib
             return p.IsText ? Crc16.Encoding.GetBytes(string.Join("\r\n", p.Lines)) : p.Data;
         }
 
-        private byte[] FindFile(string name)
+        // a file's content and when it was stored
+        private byte[] FindFile(string name, out DateTime stored)
         {
             name = Unprefixed(name);
             lock (memory.Sync)
             {
                 byte[] data;
                 if (memory.Files.TryGetValue(name, out data))
+                {
+                    memory.FileTimes.TryGetValue(name, out stored);
                     return data;
+                }
                 var program = memory.FindProgram(name) ?? memory.Programs.FirstOrDefault(p => Same(Path.GetFileNameWithoutExtension(name), p.Name));
+                stored = program?.Stored ?? default(DateTime);
                 return program == null ? null : Content(program);
             }
         }
@@ -270,8 +345,8 @@ namespace MC400SimulatorLib
                 w.Item(DF_STRING, p.Name);
                 w.Item(DF_INT32, p.Type);
                 w.Item(DF_INT32, size);
-                w.Item(DF_INT32, size);
-                w.Item(DF_BOOL, true);
+                w.Item(DF_INT32, p.CompiledSize);
+                w.Item(DF_BOOL, p.Compiled);
                 w.Item(DF_BOOL, false);
             }
             return Frame(id, "lp", 1, w);
@@ -279,7 +354,8 @@ namespace MC400SimulatorLib
 
         private byte[] FileGet(int id, string name, bool crcSent, int crc, int clientHandle)
         {
-            byte[] data = FindFile(name);
+            DateTime stored;
+            byte[] data = FindFile(name, out stored);
             if (data == null)
                 throw ControllerError.FileNotFound();
             int fileCrc = Crc16.OfBytes(data);
@@ -292,7 +368,7 @@ namespace MC400SimulatorLib
             if (!eof)
                 reads[handle] = stream;
             return Message(id, "fg", DF_BOOL, false, DF_INT32, clientHandle, DF_INT32, handle, DF_BOOL, eof,
-                DF_INT32, data.Length, DF_INT32, fileCrc, DF_INT32, 0, DF_TIME, DateTime.UtcNow, DF_RAW, block);
+                DF_INT32, data.Length, DF_INT32, fileCrc, DF_INT32, 0, DF_TIME, stored, DF_RAW, block);
         }
 
         private byte[] FileNext(int id, string reply, int clientHandle, int handle)
@@ -317,18 +393,19 @@ namespace MC400SimulatorLib
         // FS and FT: the block is kept; at the end of the file it becomes a program of the given type
         private byte[] FileWrite(int id, string reply, int clientHandle, int handle, bool eof, byte[] block)
         {
-            Tuple<string, int, MemoryStream> file;
+            Tuple<string, int, DateTime, MemoryStream> file;
             if (!writes.TryGetValue(handle, out file))
                 throw new ControllerError(2, "Bad file handle");
-            file.Item3.Write(block, 0, block.Length);
+            file.Item4.Write(block, 0, block.Length);
             if (eof)
             {
                 writes.Remove(handle);
                 lock (memory.Sync)
                 {
                     var program = memory.GetOrCreateProgram(file.Item1, file.Item2);
-                    program.Data = file.Item3.ToArray();
+                    program.Data = file.Item4.ToArray();
                     program.Lines.Clear();
+                    program.Stored = file.Item3;
                 }
             }
             return Message(id, reply, DF_INT32, clientHandle, DF_INT32, handle);

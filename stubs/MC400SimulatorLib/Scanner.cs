@@ -292,6 +292,8 @@ namespace MC400SimulatorLib
                     return memory.Vr[VrIndex(ReadIndex())];
                 case "TABLE":
                     return memory.GetTable(TableIndex(ReadIndex()));
+                case "READ_OP":
+                    return ReadOutputs();
             }
             var info = memory.FindSystemVariable(word);
             if (info == null)
@@ -305,6 +307,27 @@ namespace MC400SimulatorLib
             object value = Expression();
             Expect(')');
             return value;
+        }
+
+        // READ_OP(n) is output n as 0 or 1; READ_OP(first, last) the outputs first..last as bits, first the lowest
+        private object ReadOutputs()
+        {
+            Expect('(');
+            int first = OutputIndex(ReadInteger()), last = Accept(',') ? OutputIndex(ReadInteger()) : first;
+            Expect(')');
+            if (last < first || last - first >= 64)
+                throw ControllerError.OutOfRange();
+            ulong bits = 0;
+            for (int i = last; i >= first; i--)
+                bits = (bits << 1) | (memory.Outputs[i] ? 1UL : 0UL);
+            return (double)bits;
+        }
+
+        public static int OutputIndex(int index)
+        {
+            if (index < 0 || index >= ControllerMemory.OutputCount)
+                throw ControllerError.OutOfRange();
+            return index;
         }
 
         public int ReadIndex()

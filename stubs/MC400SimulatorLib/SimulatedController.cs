@@ -4,6 +4,7 @@
 // files in memory for as long as the object lives.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -17,6 +18,7 @@ namespace MC400SimulatorLib
         private readonly CommandInterpreter interpreter;
         private readonly object sync = new object();
         private readonly List<Action> closers = new List<Action>();
+        private readonly List<ControllerSession> sessions = new List<ControllerSession>();
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly List<Thread> acceptThreads = new List<Thread>();
 
@@ -133,6 +135,9 @@ namespace MC400SimulatorLib
         {
             var session = new ControllerSession(socket, interpreter, memory);
             Track(session.Close, h => session.Closed += h);
+            lock (sync)
+                sessions.Add(session);
+            session.Closed += (s, e) => { lock (sync) sessions.Remove(session); };
             session.Start();
         }
 
@@ -145,9 +150,20 @@ namespace MC400SimulatorLib
 
         private void AcceptHmi(Socket socket)
         {
-            var server = new HmiServer(socket, interpreter, memory);
+            var server = new HmiServer(socket, interpreter, memory, WriteChannel);
             Track(server.Close, h => server.Closed += h);
             server.Start();
+        }
+
+        // a line the controller writes on a channel of every command-line connection (channel 0 only, where a
+        // connection is not in channel mode)
+        private void WriteChannel(int channel, string text)
+        {
+            ControllerSession[] open;
+            lock (sync)
+                open = sessions.ToArray();
+            foreach (var session in open.Where(c => c.ChannelMode || channel == 0))
+                session.Send(channel, text);
         }
 
         private void Track(Action close, Action<EventHandler> onClosed)

@@ -1,9 +1,10 @@
-// Stand-in for Paloma.TargaImage (a .tga reader; not served): only what JalvadorLib3D calls.
-// Reads true-colour (24/32 bit) and grey-scale (8 bit) images, raw or run-length encoded.
+// Stand-in for Paloma.TargaImage (a .tga reader; not served): only what JalvadorLib3D calls. The served Pfim
+// decodes the file (raw or run-length encoded, grey-scale, colour-mapped, 16, 24 or 32 bit); this hands its
+// pixels on as a Bitmap.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Paloma
 {
@@ -13,8 +14,8 @@ namespace Paloma
 
         public TargaImage(string fileName)
         {
-            using (var reader = new BinaryReader(File.OpenRead(fileName)))
-                _image = Read(reader);
+            using (var image = Pfim.Pfim.FromFile(fileName))
+                _image = ToBitmap(image);
         }
 
         public Bitmap Image => _image;
@@ -28,65 +29,49 @@ namespace Paloma
             }
         }
 
-        private static Bitmap Read(BinaryReader reader)
+        private static Bitmap ToBitmap(Pfim.IImage image)
         {
-            int idLength = reader.ReadByte();
-            int colorMapType = reader.ReadByte();
-            int imageType = reader.ReadByte();
-            reader.ReadBytes(5); // colour map specification
-            reader.ReadInt16(); // x origin
-            reader.ReadInt16(); // y origin
-            int width = reader.ReadUInt16();
-            int height = reader.ReadUInt16();
-            int bits = reader.ReadByte();
-            int descriptor = reader.ReadByte();
-            bool rle = imageType == 10 || imageType == 11;
-            bool grey = imageType == 3 || imageType == 11;
-            if (colorMapType != 0 || !(imageType == 2 || imageType == 3 || imageType == 10 || imageType == 11) ||
-                !(grey ? bits == 8 : (bits == 24 || bits == 32)))
-                throw new NotSupportedException("Unsupported TGA format");
-            reader.ReadBytes(idLength);
-
-            int bpp = bits / 8;
-            var pixels = new byte[width * height * bpp];
-            int pos = 0;
-            while (pos < pixels.Length)
+            int bpp = image.BitsPerPixel / 8;
+            byte[] data = image.Data;
+            int stride = image.Stride;
+            // Pfim gives grey-scale as one byte a pixel: widen it to BGR, which a Bitmap can hold
+            if (image.Format == Pfim.ImageFormat.Rgb8)
             {
-                if (!rle)
-                {
-                    reader.Read(pixels, 0, pixels.Length);
-                    break;
-                }
-                int header = reader.ReadByte();
-                int count = (header & 0x7f) + 1;
-                if ((header & 0x80) != 0)
-                {
-                    var px = reader.ReadBytes(bpp);
-                    for (int i = 0; i < count && pos < pixels.Length; i++, pos += bpp)
-                        Buffer.BlockCopy(px, 0, pixels, pos, bpp);
-                }
-                else
-                {
-                    int n = Math.Min(count * bpp, pixels.Length - pos);
-                    reader.Read(pixels, pos, n);
-                    pos += n;
-                }
+                var bgr = new byte[image.Width * 3 * image.Height];
+                for (int y = 0; y < image.Height; y++)
+                    for (int x = 0; x < image.Width; x++)
+                        for (int c = 0; c < 3; c++)
+                            bgr[(y * image.Width + x) * 3 + c] = data[y * stride + x];
+                data = bgr;
+                bpp = 3;
+                stride = image.Width * 3;
             }
-
-            bool topDown = (descriptor & 0x20) != 0;
-            var bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            for (int y = 0; y < height; y++)
+            var bitmap = new Bitmap(image.Width, image.Height, Format(image.Format));
+            var bits = bitmap.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+            try
             {
-                int row = topDown ? y : height - 1 - y;
-                for (int x = 0; x < width; x++)
-                {
-                    int i = (row * width + x) * bpp;
-                    Color c = grey ? Color.FromArgb(pixels[i], pixels[i], pixels[i])
-                        : Color.FromArgb(bpp == 4 ? pixels[i + 3] : 255, pixels[i + 2], pixels[i + 1], pixels[i]);
-                    bmp.SetPixel(x, y, c);
-                }
+                for (int y = 0; y < image.Height; y++)
+                    Marshal.Copy(data, y * stride, bits.Scan0 + y * bits.Stride, image.Width * bpp);
             }
-            return bmp;
+            finally
+            {
+                bitmap.UnlockBits(bits);
+            }
+            return bitmap;
+        }
+
+        private static PixelFormat Format(Pfim.ImageFormat format)
+        {
+            switch (format)
+            {
+                case Pfim.ImageFormat.Rgb8:
+                case Pfim.ImageFormat.Rgb24: return PixelFormat.Format24bppRgb;
+                case Pfim.ImageFormat.Rgba32: return PixelFormat.Format32bppArgb;
+                case Pfim.ImageFormat.R5g5b5: return PixelFormat.Format16bppRgb555;
+                case Pfim.ImageFormat.R5g6b5: return PixelFormat.Format16bppRgb565;
+                case Pfim.ImageFormat.R5g5b5a1: return PixelFormat.Format16bppArgb1555;
+                default: throw new NotSupportedException("Unsupported TGA format " + format);
+            }
         }
     }
 }
