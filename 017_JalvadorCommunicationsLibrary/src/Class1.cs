@@ -410,6 +410,9 @@ namespace Jalvador.CommunicationsLibrary
         Internal = internalStorage,
         PROGRAM_INTERNAL = internalStorage,
         SD_Card = sdcardStorage,
+        RamStorage = internalStorage,
+        FLASH = USER_FLASH,
+        PS_DISK = sdcardStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -511,6 +514,8 @@ namespace Jalvador.CommunicationsLibrary
         LibraryApplication,
         Profile,
         Trans,
+        /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
+        IO_TBL,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
@@ -525,6 +530,7 @@ namespace Jalvador.CommunicationsLibrary
         Temp_File = tempFile,
         Project_File = project,
         Compiled_Basic_Binary = binary,
+        PTYPE_BINARY = binary,
         Variable_Map = mcConfig,
         IEC_Library = iecLibrary,
         ProgramLibIEC = iecLibrary,

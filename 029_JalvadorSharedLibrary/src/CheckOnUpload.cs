@@ -10,6 +10,8 @@ namespace Jalvador.SharedLibrary
         /// This is the value the inline note marks as the default.
         /// </summary>
         CheckCRCAndSyncFromController, // Check CRC and warn                       Default - MP5
-        CheckCRCAndDiscard          // Check CRC and discard changes in project
+        CheckCRCAndDiscard,         // Check CRC and discard changes in project
+        /// <summary>Another name the project side uses for None.</summary>
+        DoNothing = None
     }
 }

@@ -12,6 +12,11 @@ namespace Jalvador.SharedLibrary
 		None = 0x00,
 		internalStorage = 0x01,
 		sdcardStorage = 0x02,
-		all = 0x3
+		all = 0x3,
+		/// <summary>Other names the project side uses for the storages above.</summary>
+		Ram = internalStorage,
+		RamStorage = internalStorage,
+		Disc = sdcardStorage,
+		FlashStorage = sdcardStorage
 	}
 }

@@ -48,6 +48,9 @@ namespace Jalvador.SharedLibrary
 		MS_Bus            = 0x00200000,
 		UnitUndefined2    = 0x00400000,
 		UnitUndefined3    = 0x00800000,
+		// this build's own values: EtherCAT I/O and node errors of a unit, the unit bits after MS_Bus
+		ECATIOError       = 0x00400000,
+		ECATNodeError     = 0x00800000,
 		Undefined1        = 0x01000000,
 		Undefined2        = 0x02000000,
 		Undefined4        = 0x04000000,

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace MC400SimulatorLib
 {
-    internal sealed class CommandInterpreter
+    internal sealed partial class CommandInterpreter
     {
         private readonly ControllerMemory memory;
 
@@ -76,6 +76,8 @@ namespace MC400SimulatorLib
             var s = new Scanner(statement, memory);
             if (s.Accept('?') || s.AcceptWord("PRINT"))
             {
+                if (EtherCATFunction(s, output, parseOnly))
+                    return;
                 Print(s, parseOnly ? new StringBuilder() : output);
                 return;
             }

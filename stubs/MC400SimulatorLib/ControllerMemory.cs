@@ -52,6 +52,7 @@ namespace MC400SimulatorLib
         public readonly List<ControllerProgram> Programs = new List<ControllerProgram>();
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public string SelectedProgram;
+        public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
 
         public ControllerMemory(Func<string> firmwareVersion)
         {

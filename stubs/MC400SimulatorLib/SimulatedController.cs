@@ -76,6 +76,13 @@ namespace MC400SimulatorLib
             port = value;
         }
 
+        /// <summary>Plugs an EtherCAT slave into the master at a slot and address.</summary>
+        public void PlugEtherCATSlave(int slot, uint address)
+        {
+            lock (memory.Sync)
+                memory.EtherCAT.Plug(slot, address);
+        }
+
         /// <summary>Binds the ports; afterwards the port properties hold the ports actually bound.</summary>
         public void Start()
         {
