@@ -73,6 +73,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         public readonly bool[] Outputs = new bool[OutputCount];
         public string SelectedProgram;
+        public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
 
         public ControllerMemory(Func<string> firmwareVersion)
         {
