@@ -301,7 +301,7 @@ namespace Jalvador.PlugIns.CamGenTool
 		public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
 		{
 			// we don't upload anything to XMP so don't do anything on download
-			if (action != ProjectItemSyncAction.CopyToProject)
+			if (action != ProjectItemSyncAction.DownloadFromController)
 			{
 				CancelableOperation.ExecuteInUIContext((ICommunicationsContext oc) =>
 				{

@@ -27,6 +27,11 @@ namespace Jalvador.CommunicationsLibrary
             IPDefaultGateway = 8,
             DataConfiguration = 9,
             ModbusTCPPort = 10,
+            // the remote unit's identity, the interfaces it supports, and the reset of the
+            // settings; nothing gives their function codes
+            REMOTE_ID = 100,        // this build's own value
+            SUPPORTED_IF = 101,     // this build's own value
+            RESET = 102,            // this build's own value
         }
 
         /// <summary>

@@ -30,6 +30,9 @@ namespace Jalvador.CommunicationsLibrary
             TARGET_ARRAY = 11,
             TARGETJ = 12,
             TARGETJ_ARRAY = 13,
+            // a task number, and a variable that could not be looked up; the reply gives no code for them
+            ST_TASK = 14,   // this build's own value
+            FAULT = 15,     // this build's own value
             // names the editors use: NONE/NAN/Unknown for no symbol, ST_VARIANT/Numeric for a
             // plain numeric variable, INT/INT64 for an integer; DOUBLE, ULONG64 and ALIAS_BOOLEAN
             // are the array forms that only an indexed read can fetch

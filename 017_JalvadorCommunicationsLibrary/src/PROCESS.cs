@@ -36,7 +36,11 @@ namespace Jalvador.CommunicationsLibrary
                 SUSPENDED = 7,
                 SLEEPING = 8,
                 Errorstopped = 9,
-                Stopped = STOPPED
+                Stopped = STOPPED,
+                // states the process viewer names; the reply gives no code for them
+                ATTACH_STEP_OUT = 10,   // this build's own value
+                EXCEPTION_THROWN = 11,  // this build's own value
+                HALT = 12               // this build's own value
             }
 
             public enum ProcessType
@@ -44,7 +48,8 @@ namespace Jalvador.CommunicationsLibrary
                 PROCESS_UNKNOWN = 0,
                 PROCESS_SYS = 1,
                 PROCESS_BASIC = 2,
-                PROCESS_IEC = 3
+                PROCESS_IEC = 3,
+                SYSTEM_OPTIONAL = 4     // this build's own value (an optional firmware process; the reply gives no text for it)
             }
 
             /// <summary>

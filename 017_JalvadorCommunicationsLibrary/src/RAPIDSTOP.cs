@@ -9,7 +9,8 @@ namespace Jalvador.CommunicationsLibrary
 		{
 			MTYPEOnly = 0,
 			BufferredNoPMOVE = 1,
-			BufferredAndPMOVE = 2
+			BufferredAndPMOVE = 2,
+			Enabled = 3		// this build's own value (the stop the controller's run command asks for; nothing gives its number)
 		}
 
 		#region " Controller Commands "

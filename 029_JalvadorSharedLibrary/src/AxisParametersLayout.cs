@@ -21,7 +21,13 @@ namespace Jalvador.SharedLibrary
             Int64,
             UInt64,
             String,
-            Bool
+            Bool,
+            // the axis watch entry's display types: no display type given (shown as a
+            // float), hexadecimal, binary text and a single bit
+            None,       // this build's own value
+            Hex,        // this build's own value
+            Binary,     // this build's own value
+            Bit         // this build's own value
         }
 
         [Serializable]

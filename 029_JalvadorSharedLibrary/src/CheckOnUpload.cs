@@ -10,6 +10,10 @@ namespace Jalvador.SharedLibrary
         /// This is the value the inline note marks as the default.
         /// </summary>
         CheckCRCAndSyncFromController, // Check CRC and warn                       Default - MP5
-        CheckCRCAndDiscard          // Check CRC and discard changes in project
+        CheckCRCAndDiscard,         // Check CRC and discard changes in project
+        // the native program types' and the package loader's choices; nothing gives their numbers
+        AutoUpload,                     // this build's own value
+        DoNotAutoUploadButAskForUpload, // this build's own value
+        LoadEncrypted                   // this build's own value
     }
 }

@@ -6,6 +6,11 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     public enum ConnectionState
     {
+        /// <summary>
+        /// Asked for when the link is lost on a fatal error (a buffer overrun): the connection
+        /// goes offline. Negative like External, so no check counts it as connected.
+        /// </summary>
+        FatalError  = -2,   // this build's own value
         External    = -1,
         Disconnected = 0,   // NOT CONNECTED
         /// <summary>

@@ -31,6 +31,13 @@ namespace Jalvador.SharedLibrary
             Released = 2,
             Include = 3,
             Error = 4,
+            // the controller's process handler names the states by the channel 9 events that
+            // bring them: a program starts (Running), updates its modules (Include), stops
+            // (Released) or ends on an error (Error)
+            Start = Running,
+            Update = Include,
+            Stop = Released,
+            End = Error,
         };
 
         public readonly State _programState;

@@ -10,6 +10,25 @@ namespace Jalvador.SharedLibrary
 		CopyToController,
 		CopyToProject,
 		Remove,
-		Merged
+		Merged,
+		// actions named by the project check, the resolve dialogs and the items' metadata
+		// synchronisation; their numbers are this build's own values
+		Custom_Resolve,             // this build's own value
+		RetainCurrent,              // this build's own value
+		Proceed,                    // this build's own value
+		CheckIn,                    // this build's own value
+		CheckOut,                   // this build's own value
+		Upload,                     // this build's own value
+		Download,                   // this build's own value
+		Reset,                      // this build's own value
+		Clear,                      // this build's own value
+		SynchronizeModifiedDate,    // this build's own value
+		GetMetadataFromController,  // this build's own value
+		PreUpload,                  // this build's own value
+		DownloadCompleted,          // this build's own value
+		SetProjectPath,             // this build's own value
+		DownloadFromController,     // this build's own value
+		LoadAllFromController,      // this build's own value
+		LoadAllFromFile             // this build's own value
 	}
 }

@@ -51,6 +51,12 @@ namespace Jalvador.SharedLibrary
 		CanUpload = 0x4000,
 		CanDownload = 0x8000,
 		CanBeStartupProgram = 0x10000,
-		Collection = 0x20000
+		Collection = 0x20000,
+		/// <summary>
+		/// The native item types' flags for deleting the item on the controller and for read-only
+		/// content (deleting on the PC is UserCanDelete); their bits are this build's own values.
+		/// </summary>
+		CanDeleteFromController = 0x40000,	// this build's own value
+		ReadOnly = 0x80000					// this build's own value
 	}
 }

@@ -373,9 +373,9 @@ namespace Jalvador.PlugIns.AlarmSupport
 
         public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
         {
-            if ((action == ProjectItemSyncAction.CopyToProject) ||
-                (action == ProjectItemSyncAction.Merged) ||
-                (action == ProjectItemSyncAction.CopyToProject))
+            if ((action == ProjectItemSyncAction.LoadAllFromController) ||
+                (action == ProjectItemSyncAction.LoadAllFromFile) ||
+                (action == ProjectItemSyncAction.Upload))
             {
                 // After content comes from the controller or a file, the checksum is refreshed to
                 // match the file as it now is.

@@ -62,7 +62,7 @@ namespace Jalvador.MotionPerfect
             // FLOAT.
             switch (valueType as AxisParametersLayout.DisplayAs?)
             {
-                case AxisParametersLayout.DisplayAs.Double:
+                case AxisParametersLayout.DisplayAs.None:
                     VariableType = "FLOAT";
                     this.Type = typeof(double);
                     break;
@@ -74,7 +74,7 @@ namespace Jalvador.MotionPerfect
 
                 // Hex and Ulong are unsigned, so high bit patterns are not shown as negative
                 // numbers.
-                case AxisParametersLayout.DisplayAs.UInt32:
+                case AxisParametersLayout.DisplayAs.Hex:
                     VariableType = "INTEGER";
                     this.Type = typeof(uint);
                     break;
@@ -90,12 +90,12 @@ namespace Jalvador.MotionPerfect
                     break;
 
                 // Binary is formatted as text, hence a string type rather than an integer.
-                case AxisParametersLayout.DisplayAs.String:
+                case AxisParametersLayout.DisplayAs.Binary:
                     VariableType = "STRING";
                     this.Type = typeof(string);
                     break;
 
-                case AxisParametersLayout.DisplayAs.Bool:
+                case AxisParametersLayout.DisplayAs.Bit:
                     VariableType = "BOOLEAN";
                     this.Type = typeof(bool);
                     break;

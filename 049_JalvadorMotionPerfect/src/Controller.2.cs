@@ -619,7 +619,7 @@ namespace Jalvador.MotionPerfect
 
             switch( e._programState )
             {
-                case ProgramStateEvent.State.Error:
+                case ProgramStateEvent.State.End:
                     {
                         RunningProcess rp = FindProcess( e._processID );
                         if( rp != null )
@@ -650,7 +650,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Running:
+                case ProgramStateEvent.State.Start:
                     {
                         RunningProcess rp = FindProcess( e._processID );
 
@@ -676,7 +676,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Include:
+                case ProgramStateEvent.State.Update:
                     {
                         // Output the "Program Started Successfully Message" directly to avoid it getting duplicated.
                         Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
@@ -701,7 +701,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProgramStateEvent.State.Released:
+                case ProgramStateEvent.State.Stop:
                     {
                         // Output the "Program Stopped Message" directly to avoid it getting duplicated.
                         Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);

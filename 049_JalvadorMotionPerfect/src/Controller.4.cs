@@ -218,7 +218,7 @@ namespace Jalvador.MotionPerfect
 
                         if (motionstop)
                         {
-                            if (!AMC.RAPIDSTOP.Execute(CommandQueue, AMC.RAPIDSTOP.Mode_t.MTYPEOnly, oc))
+                            if (!AMC.RAPIDSTOP.Execute(CommandQueue, AMC.RAPIDSTOP.Mode_t.Enabled, oc))
                                 throw new ApplicationException(
                                    string.Format(LocalResources.StringTable.ErrControllerRunCommandXErrorY,
                                        "RAPIDSTOP", oc.Error.ErrorString));

@@ -31,9 +31,9 @@ namespace Jalvador.MotionPerfect
 						{
 							// These two functions are never read, so they never appear in Values
 							// and StoreValues skips them.
-							// case CommsLib.ETHERNET.Function_t.REMOTE_ID: (Function_t has no REMOTE_ID; no code for it is given)
-							// case CommsLib.ETHERNET.Function_t.SUPPORTED_IF: (Function_t has no SUPPORTED_IF; no code for it is given)
-							//	break;
+							case CommsLib.ETHERNET.Function_t.REMOTE_ID:
+							case CommsLib.ETHERNET.Function_t.SUPPORTED_IF:
+								break;
 							default:
 								if ( CommsLib.ETHERNET.ExecuteGet( controller.CommandQueue , CommsSlot , f , out val , out dontcare , oc ) == false )
 								{
@@ -75,8 +75,8 @@ namespace Jalvador.MotionPerfect
 					{
 						if ( Values.Keys.Contains( f ) )
 						{
-							// if ( f == CommsLib.ETHERNET.Function_t.RESET ) //The reset value is not stored. (Function_t has no RESET; no code for it is given)
-							//	continue;
+							if ( f == CommsLib.ETHERNET.Function_t.RESET ) //The reset value is not stored.
+								continue;
 							CommsLib.ETHERNET.Value_t val = Values[f];
 							if ( CommsLib.ETHERNET.ExecuteSet( Controller.CommandQueue , CommsSlot , f , false , ref val , oc ) == false )
 							{

@@ -644,7 +644,7 @@ namespace Jalvador.MotionPerfect
             }
             private static bool IsSystemType(ProcessEntry.ProcessType processType)
             {
-                return ((processType == ProcessEntry.ProcessType.PROCESS_SYS) /* || processType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL */); // (ProcessType has no SYSTEM_OPTIONAL; no code for it is given)
+                return ((processType == ProcessEntry.ProcessType.PROCESS_SYS) || processType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL);
             }
 
         }
@@ -914,9 +914,9 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public void UpdateCallStackInfo(ProcessEntry processEntry)
             {
-                if (true // ProcessStatus != ProcessEntry.ProcessStatus.ATTACH_STEP_OUT (ProcessStatus has no ATTACH_STEP_OUT; no code for it is given)
-                    // && ProcessStatus != ProcessEntry.ProcessStatus.EXCEPTION_THROWN (ProcessStatus has no EXCEPTION_THROWN; no code for it is given)
-                    // && ProcessStatus != ProcessEntry.ProcessStatus.HALT (ProcessStatus has no HALT; no code for it is given)
+                if (ProcessStatus != ProcessEntry.ProcessStatus.ATTACH_STEP_OUT
+                    && ProcessStatus != ProcessEntry.ProcessStatus.EXCEPTION_THROWN
+                    && ProcessStatus != ProcessEntry.ProcessStatus.HALT
                     && ProcessStatus != ProcessEntry.ProcessStatus.RUNNING)
                 {
                     HasCallStackInfo = false;
@@ -924,8 +924,8 @@ namespace Jalvador.MotionPerfect
                 }
 
                 // Filter out firmware processes
-                if (ProcessType == ProcessEntry.ProcessType.PROCESS_SYS /* ||
-                    ProcessType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL */) // (ProcessType has no SYSTEM_OPTIONAL; no code for it is given)
+                if (ProcessType == ProcessEntry.ProcessType.PROCESS_SYS ||
+                    ProcessType == ProcessEntry.ProcessType.SYSTEM_OPTIONAL)
                 {
                     HasCallStackInfo = false;
                     return;

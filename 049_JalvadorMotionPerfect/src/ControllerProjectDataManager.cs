@@ -381,7 +381,7 @@ namespace Jalvador.MotionPerfect
                 case ProjectItemSyncAction.CopyToProject:
                     CopyToProject(pc.Parent.Project);
                     break;
-                case ProjectItemSyncAction.Ignore:
+                case ProjectItemSyncAction.Custom_Resolve:
                     // Nothing is done when no merged file was produced.
                     if (File.Exists(pc.MergedFile))
                     {

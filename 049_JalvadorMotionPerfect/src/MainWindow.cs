@@ -517,7 +517,7 @@ namespace Jalvador.MotionPerfect
                                 // Controller variables are kept as they are unless variables were
                                 // chosen to be loaded.
                                 bool shouldReset = ComponentsToLoad.HasFlag(ProjectComponent.RemoteContentsFile);
-                                if (!shouldReset) Controller.ProjectDataManager.SetSyncAction(projectChecks, ProjectItemSyncAction.Ignore);
+                                if (!shouldReset) Controller.ProjectDataManager.SetSyncAction(projectChecks, ProjectItemSyncAction.RetainCurrent);
                             }
                             break;
 

@@ -378,7 +378,7 @@ namespace Jalvador.MotionPerfect
 
                                         if (item.Type.IsEncrypted() && loaded.Type.IsEncrypted())
                                         {
-                                            ProjectCheck.ProgramUploadCheck.UploadAndCheck(loaded, false, CheckOnUpload.CheckCRCAndDiscard,
+                                            ProjectCheck.ProgramUploadCheck.UploadAndCheck(loaded, false, CheckOnUpload.LoadEncrypted,
                                                         ctrl, this, keys);
                                             ushort uploadcrc;
                                             if (!ctrl.GetProgramCRC(loaded.ItemName, out uploadcrc))
@@ -415,7 +415,7 @@ namespace Jalvador.MotionPerfect
                                                 loader = null;
                                             }
 
-                                            loaded.SynchronizeMetadata(ctrl, ProjectItemSyncAction.Undefined);
+                                            loaded.SynchronizeMetadata(ctrl, ProjectItemSyncAction.PreUpload);
 
                                             // Process autorun
                                             if (item.IsAutorun && loaded.Type.IsRunnableType())

@@ -202,7 +202,8 @@ namespace Jalvador.MotionPerfect
                 CancelableOperation.ExecuteInUIContext(oc =>
                 {
                     CancelableOperation.Progress.LogMessage(StringTable.MsgChangingConnectionState);
-                    if (newState == ConnectionState.Disconnected)
+                    // A fatal error takes the connection offline like a disconnection.
+                    if (newState == ConnectionState.Disconnected || newState == ConnectionState.FatalError)
                     {
                         if (controller.ConnectionState != ConnectionState.Disconnected)
                         {

@@ -1151,7 +1151,7 @@ namespace Jalvador.MotionPerfect
                                         item.LoadContent();
                                         
                                         // Synchorinize the item
-                                        item.SynchronizeMetadata(c, ProjectItemSyncAction.CopyToProject);
+                                        item.SynchronizeMetadata(c, ProjectItemSyncAction.GetMetadataFromController);
                                         
                                         // Add it to the sync list
                                         projectItems.Add(item);

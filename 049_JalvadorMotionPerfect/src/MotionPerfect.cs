@@ -18,7 +18,7 @@ public override void PrepareForProjectCheck(UserCancelEventArgs args){ }
 /// it so a later download does not import the same data again. The reference is kept when the
 /// controller is not a Controller, so a later completed download can still import it.
 /// </summary>
-public override void SynchronizeMetadata(IController c,ProjectItemSyncAction action){ if(_xmlRegistry!=null&&action==ProjectItemSyncAction.CopyToProject){ Controller ctr=c as Controller;if(ctr!=null){ ctr.ProjectDataManager.ImportProjectData(_xmlRegistry);_xmlRegistry=null;}}
+public override void SynchronizeMetadata(IController c,ProjectItemSyncAction action){ if(_xmlRegistry!=null&&action==ProjectItemSyncAction.DownloadCompleted){ Controller ctr=c as Controller;if(ctr!=null){ ctr.ProjectDataManager.ImportProjectData(_xmlRegistry);_xmlRegistry=null;}}
 }
 public override bool FileNeedsUpload{get;set;}
 public override void OnAddedByUser(FrameworkElement sender,ItemOrigin origin) { }

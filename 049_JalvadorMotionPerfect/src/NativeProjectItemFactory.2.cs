@@ -373,7 +373,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -393,7 +393,7 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
         }
 
@@ -417,7 +417,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -454,7 +454,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -470,7 +470,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
         }
 
@@ -490,7 +490,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -544,7 +544,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -559,7 +559,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
         }
 
@@ -579,7 +579,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -631,7 +631,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -648,7 +648,7 @@ namespace Jalvador.MotionPerfect
             {
                 // Text and temporary files are never uploaded automatically; the user is asked
                 // instead.
-                get { return CheckOnUpload.None; }
+                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
             }
         }
 
@@ -666,12 +666,12 @@ namespace Jalvador.MotionPerfect
                 : base(
                 ProgramType_t.tempFile,
                 1,
-                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.ReadOnly |
                 ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanImport,
@@ -686,7 +686,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.None; }
+                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
             }
         }
 
@@ -701,12 +701,12 @@ namespace Jalvador.MotionPerfect
                 : base(
                 ProgramType_t.tempVolatileFile,
                 1,
-                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.ReadOnly |
                 ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanImport,
@@ -721,7 +721,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.None; }
+                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
             }
         }
 
@@ -740,7 +740,7 @@ namespace Jalvador.MotionPerfect
                 : base(
                 ProgramType_t.fifoFile,
                 1,
-                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.ReadOnly |
                 ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.UserCanDelete |
                 ProjectItemTypeCapabilities.UserCanView |
@@ -756,7 +756,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.None; }
+                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
             }
         }
 
@@ -771,12 +771,12 @@ namespace Jalvador.MotionPerfect
                 : base(
                 ProgramType_t.tempTextFile,
                 1,
-                ProjectItemTypeCapabilities.UserCanView |
+                ProjectItemTypeCapabilities.ReadOnly |
                 ProjectItemTypeCapabilities.UserCanExport |
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView,
                 new string[] { ProgramType_t.tempFile.GetFileExtension() }, null)
@@ -790,7 +790,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.None; }
+                get { return CheckOnUpload.DoNotAutoUploadButAskForUpload; }
             }
         }
 
@@ -812,7 +812,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -828,7 +828,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
         }
 
@@ -847,7 +847,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanUpload |
                 ProjectItemTypeCapabilities.CanDownload |
                 ProjectItemTypeCapabilities.UserCanDelete |
-                ProjectItemTypeCapabilities.UserCanDelete |
+                ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
                 ProjectItemTypeCapabilities.UserCanCreate,
@@ -863,7 +863,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
         }
 
@@ -964,7 +964,7 @@ namespace Jalvador.MotionPerfect
 
             public override CheckOnUpload ActionOnUpload
             {
-                get { return CheckOnUpload.CheckCRCAndSyncFromController; }
+                get { return CheckOnUpload.AutoUpload; }
             }
             #endregion
         }

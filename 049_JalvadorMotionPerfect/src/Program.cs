@@ -1008,15 +1008,15 @@ namespace Jalvador.MotionPerfect
 			Controller controller = c as Controller;
 			switch(action)
 				{
-				case ProjectItemSyncAction.Undefined:
-				case ProjectItemSyncAction.Ignore:
+				case ProjectItemSyncAction.CheckIn:
+				case ProjectItemSyncAction.CheckOut:
 					controller.UnifyEndOfLine(this, true);
 					controller.SynchBreakpointsWithController(this);
 					SaveMetadata();
 					Includes.UpdateFromSourceFile();
 					break;
 
-				case ProjectItemSyncAction.CopyToController:
+				case ProjectItemSyncAction.Upload:
 					controller.UnifyEndOfLine(this, true);
 					controller.WriteBreakpointsToController(this);
 
@@ -1027,7 +1027,7 @@ namespace Jalvador.MotionPerfect
 						}
 					break;
 
-				case ProjectItemSyncAction.CopyToProject:
+				case ProjectItemSyncAction.Download:
 					controller.UnifyEndOfLine(this, true);
 					controller.ReadBreakpointsFromController(this);
 
@@ -1039,7 +1039,7 @@ namespace Jalvador.MotionPerfect
 					Includes.UpdateFromSourceFile();
 					break;
 
-				case ProjectItemSyncAction.Remove:
+				case ProjectItemSyncAction.Reset:
 					{
 					//
 					// Delete local breakpoints
@@ -1056,7 +1056,7 @@ namespace Jalvador.MotionPerfect
 					}
 					break;
 
-				case ProjectItemSyncAction.Merged:
+				case ProjectItemSyncAction.Clear:
 					controller.UnifyEndOfLine(this, true);
 
 					// Clear all breakpoints

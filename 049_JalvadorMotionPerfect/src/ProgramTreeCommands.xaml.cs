@@ -262,7 +262,7 @@ namespace Jalvador.MotionPerfect {
                         // Metadata is synchronised only after the loader returned by
                         // LoadProjectItem has been disposed.
                         if (item != null) {
-                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.Undefined);
+                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.SynchronizeModifiedDate);
                         }
                     } catch (Exception exc) {
                         // If the failure came before loading, item can still be the existing item
@@ -356,7 +356,7 @@ namespace Jalvador.MotionPerfect {
                         }
 
                         if (item != null) {
-                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.Undefined);
+                            item.SynchronizeMetadata(rs.Controller, ProjectItemSyncAction.SynchronizeModifiedDate);
                         }
                     } catch (Exception exc) {
                         try {

@@ -85,7 +85,7 @@ namespace Jalvador.MotionPerfect
                         break;
                     case SymbolType_t.INTEGER:
                     // ST_TASK is shown as an integer, stored as Int64.
-                    case SymbolType_t.INTEGER_ARRAY:
+                    case SymbolType_t.ST_TASK:
                         VariableType = "INTEGER";
                         Type = typeof(Int64);
                         break;

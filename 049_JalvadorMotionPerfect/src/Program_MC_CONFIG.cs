@@ -437,7 +437,7 @@ namespace Jalvador.MotionPerfect
             Controller controller = c as Controller;
             // Setting the project path alone does not trigger the IP consistency check against the
             // controller.
-            if (action != ProjectItemSyncAction.Ignore)
+            if (action != ProjectItemSyncAction.SetProjectPath)
             {
                 Program_MC_CONFIG.EthernetSettingsMismatchDetector.Run(this, controller);
             }

@@ -1740,8 +1740,8 @@ namespace Jalvador.MotionPerfect
                                 foreach (var entry in entries)
                                 {
                                     string regex;
-                                    if (false // entry.type == COLSET.Type_t.MODULE || (COLSET exists nowhere and VariableType has no MODULE; no code for it is given)
-                                        /* entry.type == COLSET.Type_t.MODULE_WITH_INIT */) // (no code for MODULE_WITH_INIT is given)
+                                    if (entry.type == COLSET.Type_t.MODULE ||
+                                        entry.type == COLSET.Type_t.MODULE_WITH_INIT)
                                     {
                                         // Modules are always arrays, so force matching requiring indeces
                                         regex = @"^\s*((?'base'" + entry.name + @")\s*(?'indeces'\((?'indeces_value'\s*[\s\d,\-._\w]*\s*)\)))\s*$";
@@ -3246,8 +3246,7 @@ namespace Jalvador.MotionPerfect
                 else
                 {
                     // Unknown variables are given the FAULT type.
-                    // variable.VariableType.SetValueType(LOOKUP.SymbolType_t.FAULT); (SymbolType_t has no FAULT; no code for it is given)
-                    variable.VariableType.SetValueType(LOOKUP.SymbolType_t.Unknown); // takes SetValueType's default branch, as any unlisted FAULT code would
+                    variable.VariableType.SetValueType(LOOKUP.SymbolType_t.FAULT);
                 }
             }
 

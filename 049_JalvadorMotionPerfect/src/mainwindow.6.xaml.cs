@@ -215,7 +215,7 @@ namespace Jalvador.MotionPerfect
                     // while the overrun message above is still logged.
                     DisableOutputLogging = true; // avoid logging subsequent "Comm sync lost" messages
                                                  // Change the connection state to offline.
-                    this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.Disconnected), showMessageBox: false);
+                    this.RunTryCatchBlock(() => SetConnectionState(ConnectionState.FatalError), showMessageBox: false);
 
                     // Logging has to be turned back on before the blocking dialog, or it would
                     // stay off for as long as the dialog is open.

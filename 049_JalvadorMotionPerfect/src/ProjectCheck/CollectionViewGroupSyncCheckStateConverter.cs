@@ -30,10 +30,10 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                 if (item is ProgramCheckItem)
                 {
                     ProgramCheckItem cs = item as ProgramCheckItem;
-                    result = result && cs.Action == ProjectItemSyncAction.CopyToController;
+                    result = result && cs.Action == ProjectItemSyncAction.Proceed;
 
                     if (cs.Group != null && cs.Group is ItemGroupRobotPrograms)
-                        result = result && (cs.Parent.RobotProjectNameAction == ProjectItemSyncAction.CopyToController);
+                        result = result && (cs.Parent.RobotProjectNameAction == ProjectItemSyncAction.Proceed);
                 }
 
                 if (!result)
