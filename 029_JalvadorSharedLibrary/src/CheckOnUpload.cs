@@ -11,6 +11,10 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         CheckCRCAndSyncFromController, // Check CRC and warn                       Default - MP5
         CheckCRCAndDiscard,         // Check CRC and discard changes in project
+        // the native program types' and the package loader's choices; nothing gives their numbers
+        AutoUpload,                     // this build's own value
+        DoNotAutoUploadButAskForUpload, // this build's own value
+        LoadEncrypted,                  // this build's own value
         /// <summary>Another name the project side uses for None.</summary>
         DoNothing = None
     }
