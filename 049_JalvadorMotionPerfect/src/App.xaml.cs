@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Windows;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Functionalities;
@@ -28,6 +29,38 @@ namespace Jalvador.MotionPerfect
 			// window closes.
 			ShutdownMode = ShutdownMode.OnExplicitShutdown;
 			MPSingletons.App = this;
+			RegisterTools();
+		}
+
+		/// <summary>
+		/// The program's own tool windows (the plug-ins register theirs when they initialise), the
+		/// watch window's variable factories and the terminal's desktop handler: installed as the
+		/// application of a controller is built, before its plug-ins load and its main window opens.
+		/// </summary>
+		private void RegisterTools()
+		{
+			IFactoryBase[] tools =
+			{
+				AnalogueIOControl.Factory, AxisParametersControl.Factory, BreakpointsControl.Factory,
+				Channel9LogWindow.Factory, ChannelSnifferWindow.Factory, CommunicationsWatchControl.Factory,
+				CompileCheckControl.Factory, ControllerDirectoryControl.Factory, ControllerMessagesLogWindow.Factory,
+				ControllerProcessesControl.Factory, ControllerTimeControl.Factory, ControllerTreeControl.Factory,
+				DeviceParametersTestControl.Factory, Tools.RemoteDevices.DeviceComponentControl.Factory,
+				Editor.FindReplaceWindow.Factory, FindInProjectControl.Factory, FindInProjectResultsControl.Factory,
+				Tools.GlobalData.GlobalDataTypesEditorControl.Factory, Tools.GlobalData.GlobalVariablesEditorControl.Factory,
+				GoToLineWindow.Factory, IntelligentDrivesControl.Factory, OutputWindow.Factory, PRMBLKTestControl.Factory,
+				ProcessVariableDbgControl.Factory, ProjectTreeControl.Factory, ReleaseNotesControl.Factory,
+				RemoteDeviceControl.Factory, RemoteDeviceTreeControl.Factory, TempFileViewerControl.Factory,
+				TerminalControl.Factory, TicksDisplayControl.Factory, ToolBoxControl.Factory,
+				Tools.UnifiedAPIAccessConfiguration.UnifiedAPIAccessConfigurationControl.Factory,
+				WatchVariablesControl.Factory, WhatsNewToolControl.Factory,
+			};
+			foreach (IFactoryBase tool in tools)
+			{
+				tool.Register();
+			}
+			WatchVariablesControl.InstallNativeFactories();
+			TerminalControl.Install(this);
 		}
 
 		/// <summary>
@@ -68,9 +101,11 @@ namespace Jalvador.MotionPerfect
 		}
 
 		/// <summary>
-		/// The tool factories, by tool name (what ToolFactoryBase installs).
+		/// The tool factories that ToolFactoryBase installs, found by any tool name they support: a
+		/// factory with a parameter (a terminal or sniffer per channel, a viewer per item) answers
+		/// for every name its CreateRefName builds, not only for the one it is installed under.
 		/// </summary>
-		public static ComponentRegistry<IToolFactory> ToolFactoryRegistry { get; } = new ComponentRegistry<IToolFactory>(AppTarget.ToolFactory);
+		public static IFactoryRegistry<IToolFactory> ToolFactoryRegistry { get; } = new FactoryRegistryBase<IToolFactory>();
 
 		/// <summary>
 		/// The project tree's item styles, by project item descriptor (what TreeViewItemStyleFactory installs).
@@ -148,6 +183,11 @@ namespace Jalvador.MotionPerfect
 		#region IComponentHost
 		public void InstallComponent(string destinationPath, object key, object component)
 		{
+			// another tool factory under the same name gives way to this one
+			if (destinationPath == AppTarget.ToolFactory && FindInstalledComponent(destinationPath, key) != component)
+			{
+				UninstallComponent(destinationPath, key);
+			}
 			Dictionary<object, object> components;
 			if (!_components.TryGetValue(destinationPath ?? string.Empty, out components))
 			{
@@ -166,6 +206,25 @@ namespace Jalvador.MotionPerfect
 			{
 				CodeGenerationRegistry.Register(key.ToString(), generator);
 			}
+			// a tool factory is found by the main window through ToolFactoryRegistry, and its
+			// functionalities (menus, tool bar buttons, settings) are applied by the functionalities
+			// manager with the startup profile
+			IToolFactory toolFactory = component as IToolFactory;
+			if (destinationPath == AppTarget.ToolFactory && toolFactory != null)
+			{
+				ToolFactoryRegistry.RegisterFactory(toolFactory);
+				foreach (IFunctionality functionality in toolFactory.Functionalities)
+				{
+					if (!FunctionalitiesManager.Functionalities.Contains(functionality))
+						FunctionalitiesManager.AddFunctionality(functionality);
+				}
+			}
+			// the watch windows construct and recognise their variables through these
+			IWatchVariableFactory watchFactory = component as IWatchVariableFactory;
+			if (destinationPath == AppTarget.WatchToolFactory && watchFactory != null)
+			{
+				WatchVariablesControl.FactoryRegisty.RegisterFactory(watchFactory);
+			}
 		}
 
 		public void UninstallComponent(string destinationPath, object key)
@@ -183,6 +242,14 @@ namespace Jalvador.MotionPerfect
 				if (destinationPath == AppTarget.CodeGeneration && component is IProgramGeneratorFactory)
 				{
 					CodeGenerationRegistry.Unregister(key.ToString());
+				}
+				if (destinationPath == AppTarget.ToolFactory && component is IToolFactory)
+				{
+					ToolFactoryRegistry.UnregisterFactory((IToolFactory)component);
+				}
+				if (destinationPath == AppTarget.WatchToolFactory && component is IWatchVariableFactory)
+				{
+					WatchVariablesControl.FactoryRegisty.UnregisterFactory((IWatchVariableFactory)component);
 				}
 			}
 		}

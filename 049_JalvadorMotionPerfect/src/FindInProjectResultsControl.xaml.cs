@@ -17,6 +17,10 @@ namespace Jalvador.MotionPerfect
 	{
 		static public double MinimumWidth = 300;
 
+		/// <summary>
+		/// Width sizes to content, and the height starts at 150.
+		/// </summary>
+		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(SizeToContent.Width) { fheight = 150 };
 		public static FindInProjectResultsToolFactory Factory { get; } = new FindInProjectResultsToolFactory(_defaultPosition);
 
 		public FindInProjectResultsControl()
@@ -26,10 +30,6 @@ namespace Jalvador.MotionPerfect
 			DataContext = this;
 		}
 
-		/// <summary>
-		/// Width sizes to content, and the height starts at 150.
-		/// </summary>
-		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(SizeToContent.Width) { fheight = 150 };
 		private List<IFindReplaceResult> _searchResults;
 		private IFindReplaceTextProvider _lastActiveSearchProvider;
 

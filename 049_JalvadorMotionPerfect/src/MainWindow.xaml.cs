@@ -241,6 +241,7 @@ namespace Jalvador.MotionPerfect
             }
 
             SkinService.Instance.SubscribeSkinChanged(OnThemeChanged);
+            RegistryMainWindowOpen.InvokeAll(this, true);
         }
 
         #region commands

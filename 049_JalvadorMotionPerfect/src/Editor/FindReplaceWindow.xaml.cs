@@ -210,6 +210,11 @@ namespace Jalvador.MotionPerfect.Editor
 		}
 
 		/// <summary>
+		/// The window sizes itself to its content, which AdjustFloatingWindowSizeToToolContent
+		/// keeps current after each page swap.
+		/// </summary>
+		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(SizeToContent.WidthAndHeight);
+		/// <summary>
 		/// The static instance of the factory.
 		/// </summary>
 		public static FindReplaceToolFactory Factory { get; } = new FindReplaceToolFactory(_defaultPosition);
@@ -954,11 +959,6 @@ namespace Jalvador.MotionPerfect.Editor
 		public const string s_kwMainMode = "MainMode";
 		#endregion Command Bindings Methods
 
-		/// <summary>
-		/// The window sizes itself to its content, which AdjustFloatingWindowSizeToToolContent
-		/// keeps current after each page swap.
-		/// </summary>
-		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(SizeToContent.WidthAndHeight);
 
 		#region static memebers
 		/// <summary>
