@@ -678,16 +678,14 @@ namespace Jalvador.MotionPerfect
         }
 
         /// <summary>
-        /// Opens the settings dialog of one of the controller's communications interfaces (serial has
-        /// one; the others have nothing to set here), modal or beside the main window.
+        /// Opens the settings dialog of one of the controller's communications interfaces (Ethernet
+        /// and serial have one; the others have nothing to set here), modal or beside the main window.
         /// </summary>
         public void OpenCommInterfaceParametersDlg(ControllerCommsParameters parameters, bool modal)
         {
             Window dlg = null;
-            if (parameters is ControllerCommsParameters_Ethernet)
-                // InterfaceConfigurationDlg_Ethernet waits: its endpoints page names data-location and
-                // format codes (HIOCFG_16BITDATAMAPPING_t, ModbusOperationMode_t) that nothing gives
-                throw new NotSupportedException("Ethernet interface settings: no codes for its endpoint data mapping are given");
+            if (parameters is ControllerCommsParameters_Ethernet ethernet)
+                dlg = new InterfaceConfigurationDlg_Ethernet(ethernet);
             else if (parameters is ControllerCommsParameters_Serial serial)
                 dlg = new InterfaceConfigurationDlg_Serial(serial);
             if (dlg == null)

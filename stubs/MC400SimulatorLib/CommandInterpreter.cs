@@ -1,6 +1,7 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, the program commands (NEW, SELECT, DIR, LIST, LOAD_PROJECT, the "!"/"&"
-// program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
+// program editing), FILE, EXECUTE, MPE and the Ethernet endpoints' parameters (ETHERNET function 14) - against the
+// controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -91,6 +92,7 @@ namespace MC400SimulatorLib
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
+                case "ETHERNET": Ethernet(s, output, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {
@@ -457,6 +459,29 @@ namespace MC400SimulatorLib
                 parse = s.ReadInteger() == 0;
             s.ExpectEnd();
             ExecuteLine(command, session, output, parseOnly || parse);
+        }
+
+        // ETHERNET(0, slot, 14, endpoint, parameter) prints a parameter of an Ethernet endpoint (0 until it is set),
+        // ETHERNET(1, slot, 14, endpoint, parameter, value) sets it; the port's other functions are not kept here.
+        private void Ethernet(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            s.Expect('(');
+            var args = new List<int> { s.ReadInteger() };
+            while (s.Accept(','))
+                args.Add(s.ReadInteger());
+            s.Expect(')');
+            s.ExpectEnd();
+            bool write = args[0] == 1;
+            if ((args[0] != 0 && !write) || args.Count != (write ? 6 : 5) || args[2] != 14)
+                throw ControllerError.OutOfRange();
+            string key = string.Join(",", args.Skip(1).Take(4));
+            if (parseOnly)
+                return;
+            int value;
+            if (write)
+                memory.EthernetEndpoints[key] = args[5];
+            else
+                output.Append(memory.EthernetEndpoints.TryGetValue(key, out value) ? value : 0).Append("\r\n");
         }
 
         // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.

@@ -1,5 +1,5 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables, the program directory and the files of its memory card.
+// system variables, the program directory, the files of its memory card and the Ethernet endpoints' parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +51,7 @@ namespace MC400SimulatorLib
 
         public readonly List<ControllerProgram> Programs = new List<ControllerProgram>();
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
         public string SelectedProgram;
 
         public ControllerMemory(Func<string> firmwareVersion)
