@@ -70,6 +70,9 @@ namespace Jalvador.MotionPerfect
         private const string s_keyItem = "Item";
         private const string s_keyGroups = "Groups";
         private const string s_keyGroup = "Group";
+        // the older format's sections of tool-window and remote-device data (this build's own names)
+        private const string s_keyItemContents = "ItemContents";
+        private const string s_keyRemoteContents = "RemoteContents";
         private const string s_lockFileName = ".lock";
 
         /// <summary>
@@ -154,13 +157,14 @@ namespace Jalvador.MotionPerfect
         public ProjectBackupCollection Backups => _backups;
 
         /// <summary>
-        /// The tool windows' data an old-format project brought with it; the loader reads the current
-        /// format only, so it stays empty.
+        /// The tool windows' data an old-format project brought with it (its ItemContents section;
+        /// the current format keeps them beside the project file, in its .mpv3ic file).
         /// </summary>
         public XmlRegistry ImportedToolContents { get; } = new XmlRegistry();
 
         /// <summary>
-        /// The remote devices' data an old-format project brought with it; empty, as above.
+        /// The remote devices' data an old-format project brought with it (its RemoteContents
+        /// section; the current format's are in the .mpv3rc file).
         /// </summary>
         public XmlRegistry ImportedRemoteContents { get; } = new XmlRegistry();
 
@@ -949,6 +953,26 @@ namespace Jalvador.MotionPerfect
             // a group lists its members by id: they are found now that the items exist
             foreach (var group in _groups.ToList())
                 group.LoadContent();
+            ReadImportedContents(element, s_keyItemContents, ImportedToolContents);
+            ReadImportedContents(element, s_keyRemoteContents, ImportedRemoteContents);
+        }
+
+        /// <summary>
+        /// Reads one section of the older format, an XmlRegistry's Contents element in an element of
+        /// the project, into the registry (which stays empty when the project has no such section).
+        /// </summary>
+        private static void ReadImportedContents(XmlElement project, string sectionName, XmlRegistry registry)
+        {
+            registry.Reset();
+            XmlElement contents = project.ChildNodes.OfType<XmlElement>().Where(e => e.Name == sectionName)
+                .SelectMany(e => e.ChildNodes.OfType<XmlElement>()).FirstOrDefault();
+            if (contents == null)
+                return;
+            using (var reader = new XmlNodeReader(contents))
+            {
+                reader.MoveToContent();
+                registry.ReadFrom(reader);
+            }
         }
 
         private void LoadItemFromXml(XmlElement element, ProjectLoadFailureHandler failureHandler)
