@@ -1,5 +1,5 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables, the program directory and the files of its memory card.
+// system variables, the program directory, the files of its memory card and the Ethernet endpoints' parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +72,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         public readonly bool[] Outputs = new bool[OutputCount];
+        public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
 
