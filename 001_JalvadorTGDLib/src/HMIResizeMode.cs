@@ -10,6 +10,11 @@ namespace Jalvador.TGDLib
     /// </summary>
     public enum HMIBindingMode
     {
+        /// <summary>
+        /// No binding is allowed (an unknown control or property), below ReadOnly so that a mode
+        /// limited to it is none (this build's own value).
+        /// </summary>
+        None = -1,
         ReadOnly,
         ReadWrite,
     }

@@ -410,6 +410,9 @@ namespace Jalvador.CommunicationsLibrary
         Internal = internalStorage,
         PROGRAM_INTERNAL = internalStorage,
         SD_Card = sdcardStorage,
+        /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
+        MIN_PROGRAM_STORAGE = internalStorage,
+        CNC_MEMORY = internalStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -529,12 +532,14 @@ namespace Jalvador.CommunicationsLibrary
         IEC_Library = iecLibrary,
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
+        PART_HMI_PACKAGE = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
         Encrypted_Basic_Lib = encryptedBasicLibrary,
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
+        PART_HMI_LIBRARY = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,

@@ -53,6 +53,16 @@ namespace Jalvador.CommunicationsLibrary
         public const int PlatformAndroid = 9;
         public const int PlatformLinuxF2 = 10;
 
+        /// <summary>
+        /// A client's platform as the controller reports it (HmiClientData.platform), by the numbers above
+        /// (other platforms keep their numbers without a name here).
+        /// </summary>
+        public enum HmiPlatform
+        {
+            WindowsCE = PlatformWindowsCE,
+            DesktopPC = PlatformWindowsDesktop
+        }
+
         private class FunctionSupport
         {
             public string Name;

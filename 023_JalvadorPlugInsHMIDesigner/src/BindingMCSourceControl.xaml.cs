@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Jalvador.CommunicationsLibrary.EDPROG;
+using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.TGDLib;
 using Jalvador.BaseLib;

@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// </summary>
     public static readonly DependencyProperty ModeProperty =
       DependencyProperty.Register("Mode", typeof(HMIBindingMode), typeof(BindingModeControl),
-      new FrameworkPropertyMetadata(HMIBindingMode.Unbound, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+      new FrameworkPropertyMetadata(HMIBindingMode.None, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
     public static readonly DependencyProperty AllowedModeProperty =
       DependencyProperty.Register("AllowedMode", typeof(HMIBindingMode), typeof(BindingModeControl),

@@ -1133,7 +1133,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             /// Used by New: no source, OneWay, write event "LostFocus", refresh time 0. Control and
             /// member stay null until chosen.
             /// </summary>
-            public PropertyDataBindingForUIElement() : base(null, HMIBindingMode.OneWay, HMIBindingMode.OneWay, "LostFocus", 0)
+            public PropertyDataBindingForUIElement() : base(null, HMIBindingMode.ReadOnly, HMIBindingMode.ReadOnly, "LostFocus", 0)
             {
             }
         }
@@ -1659,11 +1659,11 @@ namespace Jalvador.PlugIns.HMIDesigner
                             }
                             else if (_validator.HasControlVariable(batch.UIControl, batch.UIMember, out vt, null))
                             {
-                                batch.AllowedMode = HMIBindingMode.TwoWay;
+                                batch.AllowedMode = HMIBindingMode.ReadWrite;
                             }
                             else
                             {
-                                batch.AllowedMode = HMIBindingMode.OneWay;
+                                batch.AllowedMode = HMIBindingMode.ReadOnly;
                             }
 
                         }

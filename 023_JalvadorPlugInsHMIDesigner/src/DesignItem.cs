@@ -6,7 +6,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// A design of the HMI designer: a project item holding pages, libraries and its Modbus model.
     /// Only the members that the compiling files call are here so far.
     /// </summary>
-    public class DesignItem : NotifyPropertyChangedBase
+    public partial class DesignItem : NotifyPropertyChangedBase
     {
         private bool _contentModified;
 

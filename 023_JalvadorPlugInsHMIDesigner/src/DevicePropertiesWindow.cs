@@ -2,10 +2,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using MPIconAssistant;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary;
-using TGVDesigner;
 using Size = System.Drawing.Size;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -1,5 +1,4 @@
 using System.Windows;
-using MPIconAssistant;
 using Jalvador.PlugIns.HMIDesigner.Modbus;
 using Jalvador.SharedLibrary;
 

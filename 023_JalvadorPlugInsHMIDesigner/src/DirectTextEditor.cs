@@ -17,7 +17,6 @@ using System.Windows.Threading;
 using Jalvador.BaseLib;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using Jalvador.HMIComponents;
-using Jalvador.Interfaces;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.PlugIns.HMIDesigner.Themes;
 using Jalvador.SharedLibrary;

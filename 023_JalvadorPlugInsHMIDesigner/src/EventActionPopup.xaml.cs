@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.HMIComponents;
 using Pelrorix.Windows.Controls;
-using Jalvador.Localization;
 
 
 
@@ -23,7 +22,6 @@ using System.Windows.Documents;
 using T = Jalvador.TGDLib;
 using Jalvador.TGDLib;
 using System.Linq;
-using Jalvador.Collections;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

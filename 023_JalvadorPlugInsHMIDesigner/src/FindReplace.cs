@@ -1,10 +1,10 @@
 using T = Jalvador.TGDLib;
-using Jalvador.Localization;
 using System.Text.RegularExpressions;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.HMIComponents;
 using Jalvador.TGDLib;
+using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using System.Collections.Generic;
 using System.Collections;
@@ -182,6 +182,14 @@ namespace Jalvador.PlugIns.HMIDesigner
         public long PageID
         {
             get { return _pageID; }
+        }
+
+        /// <summary>
+        /// A page-name hit renames the page; no TGD content match is replaced through it.
+        /// </summary>
+        public IEnumerable<T.FindReplaceResult> ReplacedMatches
+        {
+            get { return Enumerable.Empty<T.FindReplaceResult>(); }
         }
 
     }

@@ -5,8 +5,6 @@ using System.Windows;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using static Jalvador.HMIComponents.Editor.ContentHost;
-using Jalvador.HMIComponents.Twincat;
-using Jalvador.HMIServerCommands;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
 using System.Threading;
@@ -31,7 +29,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         bool _enableExtraTimeout;
 
-        public Jalvador.HMIComponents.Editor.PageEditor Editor { get; private set; }
+        public PageEditor Editor { get; private set; }
         public HMIEditor EditorControl { get { return Editor?.EditorControl; } }
 
 

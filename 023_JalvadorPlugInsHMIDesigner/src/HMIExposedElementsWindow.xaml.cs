@@ -9,18 +9,13 @@ using System.Windows.Controls;
 using Jalvador.TGDLib;
 using System.Windows.Markup;
 using System.ComponentModel;
-using HMIComponents;
 using Jalvador.HMIComponents;
 using System.Reflection;
-using Jalvador.PlugIns.HMIDesigner.TreeViewModel;
 using System.Collections;
 using System.Windows.Input;
 using System.Resources;
-using Jalvador.PlugIns.HMIDesigner.PropertyGridEditors;
 using System.Diagnostics;
 using Jalvador.Themes;
-using Jalvador.PlugIns.HMIDesigner.Doc;
-using Jalvador.PlugIns.HMIDesigner.Converters;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

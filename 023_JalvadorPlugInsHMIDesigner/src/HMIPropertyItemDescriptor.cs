@@ -32,7 +32,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         bool _isStyled;
         List<KeyValuePair<PropertyDescriptor, object>> _patchedNotifications;
 
-        public Jalvador.HMIComponents.Editor.PageEditor Editor { get; private set; }
+        public PageEditor Editor { get; private set; }
         public HMIPage Page { get { return Editor == null ? null : Editor.Page; } }
         public RootItem RootItem { get { return Editor.Server; } }
         public HMIEditor EditorControl { get { return Editor == null ? null : Editor.EditorControl; } }

@@ -19,9 +19,7 @@ namespace Jalvador.PlugIns.HMIDesigner
    using Microsoft.Win32;
    using Properties;
    using SharedLibrary;
-   using SharedLibrary.Collections;
    using static SharedLibrary.NameControl;
-   using SharedLibrary.Project;
    using SharedLibrary.ToolBox;
    using Pelrorix.Windows.Controls;
    using Themes;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Xml;
 using Jalvador.BaseLib;
-using Jalvador.BaseLib.CommonLib;
 using static Jalvador.BaseLib.Extensions;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.Properties;

@@ -10,10 +10,11 @@ using System.Windows.Input;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.EditWindows;
 using Jalvador.TGDLib;
 using static Jalvador.TGDLib.ComponentDescriptor;
 using static Jalvador.TGDLib.TGDData;
+using Event = Jalvador.TGDLib.ComponentDescriptor.Event;
+using EventActionList = Jalvador.HMIComponents.EventActionList;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

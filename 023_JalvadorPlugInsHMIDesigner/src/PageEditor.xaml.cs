@@ -32,6 +32,7 @@ using Jalvador.Themes;
 using Localizable = Jalvador.SharedLibrary.Properties.Localizable;
 using Point = System.Windows.Point;
 using SearchPath = Jalvador.TGDLib.SearchPath;
+using INameChangeDependant = Jalvador.TGDLib.INameChangeDependant;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

@@ -126,7 +126,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// <summary>
         /// Reads Page without a null check, so it throws if no page has been loaded yet.
         /// </summary>
-        public bool CanRename => (Page.IsEncrypted == false) && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Rename);
+        public bool CanRename => (Page.IsEncrypted == false) && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename);
 
         #endregion
 
@@ -376,7 +376,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         #region P:CanDelete
 
-        public bool CanDelete => (Page.IsEncrypted == false) && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.Remove);
+        public bool CanDelete => (Page.IsEncrypted == false) && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);
 
         #endregion
 

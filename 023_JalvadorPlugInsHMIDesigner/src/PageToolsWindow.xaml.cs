@@ -1074,7 +1074,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 			///		DataGrid item.
 			/// </summary>
 			public PropertyDataBindingForUIElement()
-				: base(null, HMIBindingMode.OneWay, HMIBindingMode.OneWay, "LostFocus", 0, null)
+				: base(null, HMIBindingMode.ReadOnly, HMIBindingMode.ReadOnly, "LostFocus", 0, null)
 			{
 				_namedOwnerProxy = new NamedOwnerProxy(this);
 			}
@@ -1481,7 +1481,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 								pdb.AllowedMode = _validator.HasControlPropertyOrVariable(pdb.UIControl, pdb.UIMember, /*bindableOnly*/true,
 									out CommunicationsLibrary.EDPROG.VariableType vt, out bool isVariable, /*errorReport*/null)
 									? _validator.GetAllowedBindingMode(pdb.UIControl, pdb.UIMember)
-									: (_validator.HasControlVariable(pdb.UIControl, pdb.UIMember, out vt, /*errorReport*/null) ? HMIBindingMode.TwoWay : HMIBindingMode.OneWay);
+									: (_validator.HasControlVariable(pdb.UIControl, pdb.UIMember, out vt, /*errorReport*/null) ? HMIBindingMode.ReadWrite : HMIBindingMode.ReadOnly);
 							}
 						}
 						var iVB = iControlAndMemberValidation as ValidatableNode;

@@ -13,8 +13,6 @@ using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.PlugIns.HMIDesigner.Properties;
 using System.Security.Cryptography;
-using Jalvador.CommunicationsLibrary.Tgd;
-using Jalvador.Images;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -347,7 +347,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // or null. This relies on SafeAdd accepting a null list.
             ControlQuery cq = GetControl(controlName, true, null);
             if (cq == null)
-                return HMIBindingMode.none;
+                return HMIBindingMode.None;
             return cq.GetPropertyBindingMode(propertyName);
         }
 
@@ -784,10 +784,10 @@ namespace Jalvador.PlugIns.HMIDesigner
                     // A name that matches a variable instead of a property can only be read, never
                     // written by a binding. Variable names are matched ignoring case, but property
                     // names must match exactly.
-                    return _host.Variables.FirstOrDefault(vr => String.Equals(vr.Name, propertyName, StringComparison.OrdinalIgnoreCase)) != null ? HMIBindingMode.read : HMIBindingMode.none;
+                    return _host.Variables.FirstOrDefault(vr => String.Equals(vr.Name, propertyName, StringComparison.OrdinalIgnoreCase)) != null ? HMIBindingMode.ReadOnly : HMIBindingMode.None;
                 }
                 Property p1 = _privateTGT.GetProperty(GetTypeStr(), propertyName, false);
-                return p1 == null ? HMIBindingMode.none : p1.BindingMode;
+                return p1 == null ? HMIBindingMode.None : p1.BindingMode;
             }
 
             internal string GetPropertyTypeName(string propertyName)

@@ -7,7 +7,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // Only DesktopPC maps across by name.
             if (value == Jalvador.CommunicationsLibrary.HMI_SERVER.HmiPlatform.DesktopPC)
             {
-                return Jalvador.TGDLib.Platform.DesktopPC;
+                return Jalvador.TGDLib.Platform.WindowsDesktop;
 
             }
 

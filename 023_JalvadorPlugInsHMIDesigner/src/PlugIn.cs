@@ -273,7 +273,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 					true, "HMI",
 					Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_PACKAGE,
 					Jalvador.CommunicationsLibrary.ProgramStorage_t.MIN_PROGRAM_STORAGE, 
-					SharedLibrary.ProjectItemTypeCapabilities.CanBePasted|SharedLibrary.ProjectItemTypeCapabilities.CanCompile|SharedLibrary.ProjectItemTypeCapabilities.CanRename|SharedLibrary.ProjectItemTypeCapabilities.CanDownload|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.CanBeDeleted|SharedLibrary.ProjectItemTypeCapabilities.CanBeCreated|SharedLibrary.ProjectItemTypeCapabilities.UseFunctionalityConfiguration,
+					SharedLibrary.ProjectItemTypeCapabilities.CanBePasted|SharedLibrary.ProjectItemTypeCapabilities.CanCompile|SharedLibrary.ProjectItemTypeCapabilities.UserCanRename|SharedLibrary.ProjectItemTypeCapabilities.CanDownload|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.UserCanDelete|SharedLibrary.ProjectItemTypeCapabilities.UserCanCreate|SharedLibrary.ProjectItemTypeCapabilities.UseFunctionalityConfiguration,
 					new string[]{DesignItem.DesignFileExtension},
 					SharedLibrary.FileTypeDescriptor.UIGroupFromProgramType(Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_PACKAGE), null)
 				{
@@ -419,7 +419,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 					false, "HMILIB",
 					Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_LIBRARY,
 					Jalvador.CommunicationsLibrary.ProgramStorage_t.MIN_PROGRAM_STORAGE, 
-					SharedLibrary.ProjectItemTypeCapabilities.CanBeCreated|SharedLibrary.ProjectItemTypeCapabilities.CanRename|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.CanBeDeleted|SharedLibrary.ProjectItemTypeCapabilities.CanBePasted,
+					SharedLibrary.ProjectItemTypeCapabilities.UserCanCreate|SharedLibrary.ProjectItemTypeCapabilities.UserCanRename|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.UserCanDelete|SharedLibrary.ProjectItemTypeCapabilities.CanBePasted,
 					0,
 					new string[]{DesignItem.LibraryFileExtension},
 					SharedLibrary.FileTypeDescriptor.UIGroupFromProgramType(Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_LIBRARY), null)

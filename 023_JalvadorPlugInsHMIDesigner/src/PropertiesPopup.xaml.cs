@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Jalvador.SharedLibrary;
-using Jalvador.SharedLibrary.ExtendedControls;
 using Jalvador.SharedLibrary.UI;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -177,7 +177,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // is deferred because this can run during a settings change.
             if (_isDirectModeInitialized)
               ConvertTextToBinding(true);
-            pdb.AllowedMode = HMIBindingMode.MapperAndEditor;
+            pdb.AllowedMode = HMIBindingMode.ReadWrite;
           }
           else
           {
@@ -348,11 +348,11 @@ namespace Jalvador.PlugIns.HMIDesigner
       if (Settings.Default.DirectEdit)
       {
         var validator = ValidatorHelper.GetValidator(this);
-        mode = string.IsNullOrWhiteSpace(script) || MCSourceBase.IsExpressionWritable(script, validator) ? HMIBindingMode.MapperAndEditor : HMIBindingMode.MapperOnly;
+        mode = string.IsNullOrWhiteSpace(script) || MCSourceBase.IsExpressionWritable(script, validator) ? HMIBindingMode.ReadWrite : HMIBindingMode.ReadOnly;
       }
       else
       {
-        mode = HMIBindingMode.MapperAndEditor;
+        mode = HMIBindingMode.ReadWrite;
       }
       
       return mode;

@@ -6,7 +6,7 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// The HMI designer's root item of a project, owner of its designs.
     /// Only the members that the compiling files call are here so far.
     /// </summary>
-    public class RootItem
+    public partial class RootItem
     {
         /// <summary>
         /// Full path of a folder or file under the program's user data folder, where the designer

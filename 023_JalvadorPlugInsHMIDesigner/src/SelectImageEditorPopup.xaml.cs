@@ -11,7 +11,6 @@ using System.Windows.Shapes;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
 using static Jalvador.TGDLib.SearchPath;
-using Jalvador.HtmlResources;
 using System.Windows.Ink;
 using System.IO;
 using System.Windows.Interop;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Jalvador.HMIComponents;
 using Jalvador.SharedLibrary;
 using static Jalvador.TGDLib.SearchPath;
-using Jalvador.HtmlResources;
 using System.Windows.Ink;
 using System.IO;
 using System.Windows.Interop;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
-using StyleManagerControl;
+using static Jalvador.PlugIns.HMIDesigner.StyleManagerControl;
 
 using Jalvador.BaseLib;
 using Jalvador.Themes;

@@ -7,7 +7,6 @@ using static Jalvador.CommunicationsLibrary.EDPROG;
 using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.PlugIns.HMIDesigner.Properties;
-using Jalvador.SharedLibrary.ParserUtilities.WSCTS;
 using Jalvador.TGDLib;
 
 namespace Jalvador.PlugIns.HMIDesigner

@@ -3,7 +3,7 @@ using Jalvador.HMIComponents;
 using Jalvador.HMIComponents.Editor;
 using Jalvador.SharedLibrary;
 using Jalvador.TGDLib;
-using Jalvador.TGDLib.SearchPath;
+using static Jalvador.TGDLib.SearchPath;
 using System;
 using System.Collections.Generic;
 using System.Linq;

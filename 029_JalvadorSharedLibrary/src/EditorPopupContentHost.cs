@@ -41,6 +41,28 @@ namespace Jalvador.SharedLibrary
             set { this.SetValue(ShowModifiedInTitleProperty, value); }
         }
 
+        /// <summary>The header's icon, tooltip text and images, whether it links to help, and the
+        /// popup's lock and pin states that the header shows.</summary>
+        public static readonly DependencyProperty HeaderIconProperty =
+            DependencyProperty.Register("HeaderIcon", typeof(System.Windows.Media.ImageSource), typeof(EditorPopupContentHost), new PropertyMetadata(null));
+        public static readonly DependencyProperty TooltipTextProperty =
+            DependencyProperty.Register("TooltipText", typeof(string), typeof(EditorPopupContentHost), new PropertyMetadata(null));
+        public static readonly DependencyProperty TooltipImagesProperty =
+            DependencyProperty.Register("TooltipImages", typeof(System.Collections.IEnumerable), typeof(EditorPopupContentHost), new PropertyMetadata(null));
+        public static readonly DependencyProperty HelpLinkAllowedProperty =
+            DependencyProperty.Register("HelpLinkAllowed", typeof(bool), typeof(EditorPopupContentHost), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsLockedProperty =
+            DependencyProperty.Register("IsLocked", typeof(bool), typeof(EditorPopupContentHost), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsPinVisibleProperty =
+            DependencyProperty.Register("IsPinVisible", typeof(bool), typeof(EditorPopupContentHost), new PropertyMetadata(false));
+
+        public System.Windows.Media.ImageSource HeaderIcon { get { return (System.Windows.Media.ImageSource)GetValue(HeaderIconProperty); } set { SetValue(HeaderIconProperty, value); } }
+        public string TooltipText { get { return (string)GetValue(TooltipTextProperty); } set { SetValue(TooltipTextProperty, value); } }
+        public System.Collections.IEnumerable TooltipImages { get { return (System.Collections.IEnumerable)GetValue(TooltipImagesProperty); } set { SetValue(TooltipImagesProperty, value); } }
+        public bool HelpLinkAllowed { get { return (bool)GetValue(HelpLinkAllowedProperty); } set { SetValue(HelpLinkAllowedProperty, value); } }
+        public bool IsLocked { get { return (bool)GetValue(IsLockedProperty); } set { SetValue(IsLockedProperty, value); } }
+        public bool IsPinVisible { get { return (bool)GetValue(IsPinVisibleProperty); } set { SetValue(IsPinVisibleProperty, value); } }
+
         private EditorPopupHeader _header;
 
         static EditorPopupContentHost()

@@ -51,6 +51,15 @@ namespace Jalvador.SharedLibrary
 		CanUpload = 0x4000,
 		CanDownload = 0x8000,
 		CanBeStartupProgram = 0x10000,
-		Collection = 0x20000
+		Collection = 0x20000,
+		/// <summary>
+		/// The HMI designer's flags: the item can be pasted into a project, compiled (a Program
+		/// menu), saved, and takes its switchable capabilities from the functionality
+		/// configuration (this build's own values).
+		/// </summary>
+		CanBePasted = 0x1000000,
+		CanCompile = 0x2000000,
+		CanBeSaved = 0x4000000,
+		UseFunctionalityConfiguration = 0x8000000
 	}
 }

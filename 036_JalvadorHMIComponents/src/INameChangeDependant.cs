@@ -1,10 +1,10 @@
 namespace Jalvador.HMIComponents
 {
-  public interface INameChangeDependant
+  /// <summary>
+  /// Lets an object update stored control names when a control is renamed. It is TGDLib's
+  /// interface, so 001's name-change walker reaches the event actions and bindings that take it.
+  /// </summary>
+  public interface INameChangeDependant : TGDLib.INameChangeDependant
   {
-    /// <summary>
-    /// Lets an object update stored control names when a control is renamed.
-    /// </summary>
-    bool ApplyControlNameChange(string oldName, string newName);
   }
 }

@@ -11,11 +11,11 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib {
     using Jalvador.HMIComponents;
     using Jalvador.PlugIns.HMIDesigner.Properties;
     using Jalvador.SharedLibrary;
-    using Jalvador.SharedLibrary.ObservableCollectionUtil;
     using Jalvador.SharedLibrary.Pack;
     using Jalvador.SharedLibrary.ToolBox;
     using Jalvador.TGDLib;
     using static Jalvador.TGDLib.TGDData;
+    using OwnResources = Jalvador.HMIComponents.Editor.Resources;
 
     using ICSharpCode.SharpZipLib.Zip;
 

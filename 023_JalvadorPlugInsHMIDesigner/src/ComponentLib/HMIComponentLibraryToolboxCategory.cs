@@ -14,6 +14,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.ToolBox;
     using Jalvador.TGDLib;
+    using OwnResources = Jalvador.HMIComponents.Editor.Resources;
     
     /// <summary>
     /// Category of a component library toolbox; it owns its custom components and, through Parent,

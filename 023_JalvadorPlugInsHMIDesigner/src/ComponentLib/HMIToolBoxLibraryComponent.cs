@@ -12,6 +12,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.ToolBox;
     using Jalvador.TGDLib;
+    using OwnResources = Jalvador.HMIComponents.Editor.Resources;
 
     /// <summary>
     /// A custom component in a library category. It carries the descriptor, icon, preview, attached

@@ -8,6 +8,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
     using Jalvador.SharedLibrary;
     using Jalvador.SharedLibrary.ToolBox;
     using Jalvador.Themes;
+    using SettingsModel = Jalvador.SharedLibrary.ToolBox.SettingsModel;
     using IconSizing = Jalvador.SharedLibrary.ToolBox.IconSizing;
     using RoutedEventArgs = System.Windows.RoutedEventArgs;
 

@@ -30,6 +30,11 @@ namespace Jalvador.SharedLibrary.ToolBox
         /// Provided icon will be resized to its maximum size.
         /// </summary>
         RealSize,
+
+        /// <summary>
+        /// Provided icon will be resized to 24x24 pixels (this build's own size, between Small and Large).
+        /// </summary>
+        Medium,
     }
 
     /// <summary>

@@ -95,6 +95,7 @@ namespace Jalvador.SharedLibrary.ToolBox
                 case IconSizing.None: return new Size(0, 0);
                 case IconSizing.Small: return new Size(16, 16);
                 case IconSizing.Large: return new Size(32, 32);
+                case IconSizing.Medium: return new Size(24, 24);
                 // Infinity means no size constraint, so the icon keeps its natural size. Unknown
                 // values fall back to the same.
                 case IconSizing.RealSize: return new Size(double.PositiveInfinity, double.PositiveInfinity);
