@@ -413,6 +413,9 @@ namespace Jalvador.CommunicationsLibrary
         RamStorage = internalStorage,
         FLASH = USER_FLASH,
         PS_DISK = sdcardStorage,
+        /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
+        MIN_PROGRAM_STORAGE = internalStorage,
+        CNC_MEMORY = internalStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -535,12 +538,14 @@ namespace Jalvador.CommunicationsLibrary
         IEC_Library = iecLibrary,
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
+        PART_HMI_PACKAGE = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
         Encrypted_Basic_Lib = encryptedBasicLibrary,
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
+        PART_HMI_LIBRARY = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,
