@@ -395,7 +395,7 @@ namespace Jalvador.Lib3D
         /// Returns null when the engine has no render children, nothing is hit, or SharpDX throws.
         /// Requires Initialize, because _renderRoot is read here.
         /// </summary>
-        public HitResult	HitTest(HitMode mode, float wndX, float wndY, int wndAreaRadius, TraverseContentDelegate filter)
+        public HitResult	HitTest(HitMode mode, float wndX, float wndY, int wndAreaRadius, TraverseContentDelegate filter = null)
         {
         	if (!_renderRoot.HasChildren)
         	    return null;
@@ -554,6 +554,8 @@ namespace Jalvador.Lib3D
         /// Depth-first walk; it stops and returns false as soon as the callback returns false. A
         /// null root counts as fully traversed.
         /// </summary>
+        public static bool TraverseNode(IRenderTarget root, TraverseNodeDelegate<IRenderTarget> traverse) => TraverseNode<IRenderTarget>(root, traverse);
+
         public static bool TraverseNode<T>(IRenderTarget root, TraverseNodeDelegate<T> traverse) where T : class, IRenderTarget
         {
             if (root == null)

@@ -39,6 +39,11 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     ManagedCode = Error,
     Fatal = CriticalError,
+    Critical = CriticalError,
+    /// <summary>
+    /// An exception that ended an edit: reported as a critical error.
+    /// </summary>
+    UnHandledException = CriticalError,
     Information = Message,
     /// <summary>
     /// Logged while the program starts.

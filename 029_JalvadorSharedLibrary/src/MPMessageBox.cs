@@ -23,6 +23,15 @@ namespace Jalvador.SharedLibrary {
 			Information,
 			Error,
 			Question,
+			/// <summary>
+			/// No header icon, the information colours.
+			/// </summary>
+			Default,
+			/// <summary>
+			/// A question answered with Yes/No or OK/Cancel: the question look.
+			/// </summary>
+			YesNo,
+			OK_CANCEL,
 		}
 
 		public class Initializer {
@@ -277,7 +286,13 @@ namespace Jalvador.SharedLibrary {
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;
 					break;
+				case Outlook.Default:
+					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
+					headerBackGround = Theme.MsgBoxInformationBkgBrush;
+					break;
 				case Outlook.Question:
+				case Outlook.YesNo:
+				case Outlook.OK_CANCEL:
 					foreGroundBrush = Theme.MsgBoxQuestionFrgBrush;
 					headerBackGround = Theme.MsgBoxQuestionBkgBrush;
 					icon = TaskDialogIcon.Question;

@@ -1141,7 +1141,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Whitespace-only strings are also rejected, despite the name.
         /// </summary>
-        public static void ThrowOnNullOrEmpty(string argument, string argumentName)
+        public static void ThrowOnNullOrEmpty(this string argument, string argumentName)
         {
             if(string.IsNullOrWhiteSpace(argument))
                 throw new ArgumentNullException(null,

@@ -170,5 +170,91 @@ namespace Jalvador.Lib3D
 			return new Jalvador.Lib3D.Render.RenderMesh(this, engine);
 		}
 		#endregion
+
+		/// <summary>
+		/// Adds the faces of other to this mesh (the union of the two): other's points are moved into
+		/// this mesh's coordinates and its indices shifted past this mesh's data. Meshes of another
+		/// face layout do not join; msg then says why and false is returned. other is left as it was.
+		/// </summary>
+		public bool Join(ref Mesh other, ref string msg)
+		{
+			if (other == null || ReferenceEquals(other, this) || !other.HasContent || other.DataSet == null || !other.DataSet.HasPoints)
+			{
+				msg = "nothing to join";
+				return false;
+			}
+			if (!HasContent || DataSet == null || !DataSet.HasPoints)
+			{
+				msg = "the target mesh is empty";
+				return false;
+			}
+			if (Faces.DataFormat != other.Faces.DataFormat || Faces.VerticesPerFace != other.Faces.VerticesPerFace)
+			{
+				msg = string.Format("face layout {0}/{1} differs from {2}/{3}", other.Faces.DataFormat.GetShortString(), other.Faces.VerticesPerFace, Faces.DataFormat.GetShortString(), Faces.VerticesPerFace);
+				return false;
+			}
+
+			var format = Faces.DataFormat;
+			var toThis = WorldTransform(other) * Matrix.Invert(WorldTransform(this));
+			var a = DataSet;
+			var b = other.DataSet;
+			var points = Append(a.VertexPoints, b.VertexPoints, v => Vector3.TransformCoordinate(v, toThis));
+			var normals = Append(a.Normals, b.Normals, v => Vector3.Normalize(Vector3.TransformNormal(v, toThis)));
+			var uv = Append(a.UVPoints, b.UVPoints, v => v);
+			var tangents = Append(a.Tangents, b.Tangents, v => Vector3.Normalize(Vector3.TransformNormal(v, toThis)));
+			var bitangents = Append(a.BiTangents, b.BiTangents, v => Vector3.Normalize(Vector3.TransformNormal(v, toThis)));
+
+			// The index offset of each component: the length of this mesh's array it points into.
+			var components = new[] { FaceList.Format.Vertex, FaceList.Format.Normal, FaceList.Format.TexCoord, FaceList.Format.Tangent, FaceList.Format.BiTangent };
+			var lengths = new[] { a.VertexPoints?.Length, a.Normals?.Length, a.UVPoints?.Length, a.Tangents?.Length, a.BiTangents?.Length };
+			var added = new[] { points, normals, uv, tangents, bitangents };
+			int cpv = Faces.ComponentsPerVertex;
+			var offsets = new int[cpv];
+			for (int c = 0; c < components.Length; c++)
+			{
+				if (!format.HasFlag(components[c]))
+					continue;
+				if (added[c] == null)
+				{
+					msg = string.Format("{0} data missing", components[c]);
+					return false;
+				}
+				if (format.HasFlag(FaceList.Format.AllIndicesAreSame))
+					offsets[0] = lengths[0].Value;
+				else
+					offsets[format.IndexDataOffset(components[c])] = lengths[c].Value;
+			}
+
+			var values = new int[Faces.Values.Length + other.Faces.Values.Length];
+			Faces.Values.CopyTo(values, 0);
+			for (int i = 0; i < other.Faces.Values.Length; i++)
+				values[Faces.Values.Length + i] = other.Faces.Values[i] + offsets[i % cpv];
+
+			DataSet = new DataSet((Vector3[])points, (Vector3[])normals, (Vector2[])uv, (Vector3[])tangents, (Vector3[])bitangents);
+			Faces = new FaceList(format, values, Faces.VerticesPerFace);
+			return true;
+		}
+
+		static Matrix WorldTransform(ISpatialObject o)
+		{
+			var m = Matrix.Identity;
+			for (; o != null; o = o.Parent)
+				m *= o.LocalTransform;
+			return m;
+		}
+
+		/// <summary>
+		/// first followed by second's items converted; null when either is missing.
+		/// </summary>
+		static Array Append<T>(T[] first, T[] second, Func<T, T> convert)
+		{
+			if (first == null || second == null)
+				return null;
+			var r = new T[first.Length + second.Length];
+			first.CopyTo(r, 0);
+			for (int i = 0; i < second.Length; i++)
+				r[first.Length + i] = convert(second[i]);
+			return r;
+		}
 	}
 }

@@ -45,6 +45,6 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         /// <summary>
         /// The warnUser flag selects whether the user is warned during removal.
         /// </summary>
-        void RemoveKinematicGroup(IKinematicGroupModifier kgm, bool warnUser);
+        void RemoveKinematicGroup(IKinematicGroupModifier kgm, bool warnUser = false);
     }
 }

@@ -1163,9 +1163,9 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
           // averages one point from each pair: pc1 lies on axis 1 against axis 2, pc5 on axis 2
           // against axis 3, and pc4 on axis 3 against axis 1.
           if (
-            Vector3Extensions.IntersectTwoVectors(ref _axis1Base, ref d1, ref _axis2Base, ref d2, ref pc1, ref pc2) &&
-            Vector3Extensions.IntersectTwoVectors(ref _axis1Base, ref d1, ref _axis3Base, ref d3, ref pc3, ref pc4) &&
-            Vector3Extensions.IntersectTwoVectors(ref _axis2Base, ref d2, ref _axis3Base, ref d3, ref pc5, ref pc6)
+            Vector3Extensions.IntersectTwoVectors(ref _axis1Base, ref d1, ref _axis2Base, ref d2, out pc1, out pc2) &&
+            Vector3Extensions.IntersectTwoVectors(ref _axis1Base, ref d1, ref _axis3Base, ref d3, out pc3, out pc4) &&
+            Vector3Extensions.IntersectTwoVectors(ref _axis2Base, ref d2, ref _axis3Base, ref d3, out pc5, out pc6)
             )
           {
             // Example: intersection points (1,0,0), (0,1,0) and (0,0,1) give a center of (1/3,

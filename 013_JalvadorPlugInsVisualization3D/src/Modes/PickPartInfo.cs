@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes {
         /// <summary>
         /// The context is required. When hasPanel is false, no panel is created or added.
         /// </summary>
-        public PickPartInfo(ViewNavigator3D nav, MouseButton defaultTrackBtn, ICadRoboEditContext context, bool hasPanel)
+        public PickPartInfo(ViewNavigator3D nav, MouseButton defaultTrackBtn, ICadRoboEditContext context, bool hasPanel = true)
             : base(nav, IconSet.Cursor_PartInfo, defaultTrackBtn) {
             context.ThrowOnNull(nameof(context));
 

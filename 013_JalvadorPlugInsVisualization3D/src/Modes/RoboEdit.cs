@@ -110,7 +110,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 		List<IKinematicGroup> _originalKinematicGroups = new List<IKinematicGroup>();
 		const int hitArea = 10;
 
-		public RoboEdit(Visualization3DToolControl owner, MouseButton defaultTrackBtn, long visibilityMask) : base(owner.Navigator, null, defaultTrackBtn)
+		public RoboEdit(Visualization3DToolControl owner, MouseButton defaultTrackBtn, long visibilityMask) : base(owner.Navigator, (ComponentResourceKey)null, defaultTrackBtn)
 		{
 			_owner = owner;
 			AllJoints = new ObservableCollectionEx<JointModifier>();
@@ -831,7 +831,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 			// under the robot visual.
 			foreach (var jm in AllJoints)
 			{
-				var f = AllJoints.FirstOrDefault(d => d.Target == ((SpatialObject)jm.Target).Parent);
+				IRenderTarget f = AllJoints.FirstOrDefault(d => d.Target == ((SpatialObject)jm.Target).Parent);
 				if (f == null)
 					f = CadRoboVisual;
 				jm.SetParent(f);

@@ -181,7 +181,7 @@ namespace Jalvador.Lib3D.Model
       }
     }
 
-    public void SetName(string name, bool updateAxisNames)
+    public void SetName(string name, bool updateAxisNames = true)
     {
       Name = name;
       if (updateAxisNames)

@@ -9,7 +9,7 @@ using Jalvador.Lib3D;
 namespace Jalvador.Lib3D.Model {
   public class Joint : Node, IEditableSpatialObject {
 
-    public enum JointType { Rotary, Linear, Prismatic = Linear }
+    public enum JointType { Rotary, Linear, Prismatic = Linear, Revolute = Rotary, R = Rotary }
 
     float _movement;
     public delegate void MovementChangedHandler(Joint sender, float movement);
@@ -73,7 +73,7 @@ namespace Jalvador.Lib3D.Model {
     Vector3 _vecAxisX;
     public Vector3 AxisX { get => _vecAxisX; set { _vecAxisX = value; } }
 
-    public Joint(JointType type, float maxMovement, float minMovement, float zeroMovement) {
+    public Joint(JointType type, float maxMovement, float minMovement, float zeroMovement = 0f) {
       _type = type;
       _maxMovement = maxMovement;
       _minMovement = minMovement;

@@ -18,6 +18,14 @@ namespace Jalvador.SharedLibrary.Functionalities
 		DeviceCommunicationEM = 0x02,
 
 		[EnumLocalization(typeof(Properties.Localizable), "FileExplorer")]
-		FileExplorer = 0x04
+		FileExplorer = 0x04,
+
+		// this build's own value: the 3D visualization tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "Tools")]
+		Tools = 0x08,
+
+		// this build's own value: the oscilloscope tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "OscilloscopeTool")]
+		OscilloscopeTool = 0x10
 	}
 }

@@ -243,9 +243,9 @@ namespace Jalvador.SharedLibrary.XSD
         /// Returns the version ranges available for a specific features
         /// </summary>
         /// <param name="featureName"></param>
-        /// <param name="productId"></param>
+        /// <param name="productId">0 (the default): the ranges of every product</param>
         /// <returns></returns>
-        public static versionRange_t[] GetFeatureVersionRanges(string featureName, int productId)
+        public static versionRange_t[] GetFeatureVersionRanges(string featureName, int productId = 0)
         {
             feature_t feature = GetFeatureByName(featureName);
             // Uses the same three-digit product match as IsFeatureSupported. When pid is 0 the
