@@ -31,6 +31,8 @@ namespace Pelrorix.Windows.Controls
 		Close,
 		Ok = OK,
 		OKCancel = OkCancel,
-		Yes_No = YesNo
+		Yes_No = YesNo,
+		/// <summary>The IEC plug-in's name for the Yes/No set.</summary>
+		Yes = YesNo
 	}
 }

@@ -416,6 +416,9 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The IEC plug-in's names: tasks and libraries sit in the controller's own memory.</summary>
+        SRAM = internalStorage,
+        PS_LOCAL_REMOTE = internalStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -428,7 +431,14 @@ namespace Jalvador.CommunicationsLibrary
         @remove,
 
         /// <summary>Remove old program then download new one</summary>
-        replace
+        replace,
+
+        /// <summary>
+        /// The IEC plug-in's names for sending a task's source and a library's code: both replace
+        /// what the controller holds.
+        /// </summary>
+        SOURCE = replace,
+        PROG_CODE = replace
     };
 
     /// <summary>Tool orientation axis</summary>
@@ -520,6 +530,9 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
         IO_TBL,
 
+        /// <summary>The IEC runtime's zipped hardware definitions (HWDEF.ZIP); this build's own value.</summary>
+        LANGUAGE_HWDEF,
+
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
         PROG_BASIC = basic,
@@ -567,7 +580,15 @@ namespace Jalvador.CommunicationsLibrary
         Encrypted_Iec_File = encryptedIECProgram,
         ProgramIECApplicationProtectedTask = encryptedIECProgram,
         Error_Type = invalid,
-        UnknownProgram = invalid
+        UnknownProgram = invalid,
+        /// <summary>The IEC plug-in's names for an IEC task, an IEC library and an encrypted task.</summary>
+        PGM_IEC_PGM = iecProgram,
+        PROG_IEC = iecProgram,
+        VS_TASK = iecProgram,
+        Task = iecProgram,
+        IEC_LIBRARY = iecLibrary,
+        PGM_IEC_PGM_ENCRYPTED = encryptedIECProgram,
+        PROG_ENCRYPTED_IEC = encryptedIECProgram
     }
 
 

@@ -64,7 +64,12 @@ namespace Jalvador.CommunicationsLibrary
             In = Input,
             Out = Output,
             IO = Input_Output,
-            InputOutput = Input_Output
+            InputOutput = Input_Output,
+            /// <summary>The IEC plug-in's names for the directions above.</summary>
+            Read = Input,
+            Write = Output,
+            ReadWrite = Input_Output,
+            Bidirectional = BiDirectional
         }
 
         public enum EtherCAT_Module_Type

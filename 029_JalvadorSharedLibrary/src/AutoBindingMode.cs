@@ -8,6 +8,7 @@ namespace Jalvador.SharedLibrary
         None,
         AutoOn,
         All,
-        AutoOff = None
+        AutoOff = None,
+        DISABLED = None
     }
 }

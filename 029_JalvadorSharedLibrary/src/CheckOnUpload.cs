@@ -16,6 +16,8 @@ namespace Jalvador.SharedLibrary
         DoNotAutoUploadButAskForUpload, // this build's own value
         LoadEncrypted,                  // this build's own value
         /// <summary>Another name the project side uses for None.</summary>
-        DoNothing = None
+        DoNothing = None,
+        /// <summary>The IEC plug-in's name for the default check.</summary>
+        UploadCheck = CheckCRCAndSyncFromController
     }
 }

@@ -19,6 +19,9 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         ConnDirect,         // CONNECTED DIRECTED
         ConnTool,           // CONNECTED com2 thread
-        ConnSync            // CONNECTED DIRECTED but no run time things like sercos
+        ConnSync,           // CONNECTED DIRECTED but no run time things like sercos
+        /// <summary>The IEC plug-in's names for a direct connection.</summary>
+        Connected = ConnDirect,
+        LoggedOn = ConnDirect
     }
 }

@@ -792,11 +792,14 @@ namespace Jalvador.SharedLibrary
             GlobalDataChanged?.Invoke(this, new DataSavedEventArgs(modificationType, ct, itemName, oldName));
         }
 
-        public enum ModificationType { Add, Update, Delete, Replace, None, AddOrUpdate };
+        public enum ModificationType { Add, Update, Delete, Replace, None, AddOrUpdate,
+            // the IEC plug-in's names for the kinds above
+            Insert = Add, Added = Add, Deleted = Delete, Modified = Update,
+            MOD_NAME = Update, MOD_DELETE = Delete, MOD_DEFINITION = Replace, MOD_DEFINITIONLIST = Replace };
         /// <summary>
         /// TaskVariables is an alias of Variables, so listeners cannot tell the two apart.
         /// </summary>
-        public enum ChangedItemType { Types = 1, Variables, TaskVariables = Variables };
+        public enum ChangedItemType { Types = 1, Variables, TaskVariables = Variables, DataType = Types, Variable = Variables };
 
         public class DataSavedEventArgs : EventArgs
         {

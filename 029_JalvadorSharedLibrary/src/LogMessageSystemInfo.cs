@@ -37,6 +37,11 @@ namespace Jalvador.SharedLibrary
     /// private data.
     /// </summary>
     All                     = 2047,
-    AllNonSensitive         = All & ~EnvironmentVariables
+    AllNonSensitive         = All & ~EnvironmentVariables,
+    /// <summary>
+    /// The IEC plug-in's names for storing no system information.
+    /// </summary>
+    Default                 = None,
+    ERROR                   = None
   }
 }

@@ -52,7 +52,16 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Logged as the program closes.
     /// </summary>
-    Exit = CriticalError + 2
+    Exit = CriticalError + 2,
+    /// <summary>
+    /// The IEC plug-in's names: an error, an exception, information, a trace message and an
+    /// unexpected error.
+    /// </summary>
+    ERROR = Error,
+    Exception = Error,
+    Info = Message,
+    Trace = Debug,
+    UnexpectedError = CriticalError
   }
 
 }

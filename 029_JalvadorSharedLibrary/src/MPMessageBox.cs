@@ -32,6 +32,10 @@ namespace Jalvador.SharedLibrary {
 			/// </summary>
 			YesNo,
 			OK_CANCEL,
+			/// <summary>
+			/// A notice answered with OK: the information look (this build's own member).
+			/// </summary>
+			OK,
 			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
 			// name; the members are this build's own.
 			Standard,
@@ -289,6 +293,7 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Warning;
 					break;
 				case Outlook.Information:
+				case Outlook.OK:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;

@@ -9,6 +9,12 @@ namespace Jalvador.SharedLibrary
 		Sub = 1,
 		Block = 2,
 		Startup = 4,
-		UpdateExisting = 8
+		UpdateExisting = 8,
+		/// <summary>The IEC plug-in's: the new program's variables also go to the global defines (this build's own value).</summary>
+		AddToGlobalDefines = 16,
+		/// <summary>The IEC plug-in's names for the flags above.</summary>
+		SubProgram = Sub,
+		Udfb = Block,
+		Overwrite = UpdateExisting
 	}
 }

@@ -29,6 +29,18 @@ namespace Jalvador.SharedLibrary
 		SetProjectPath,             // this build's own value
 		DownloadFromController,     // this build's own value
 		LoadAllFromController,      // this build's own value
-		LoadAllFromFile             // this build's own value
+		LoadAllFromFile,            // this build's own value
+		// the IEC plug-in's actions after an upload, a reset or a cleanup of the controller
+		UploadAllButIgnoreData,         // this build's own value
+		UploadDataWithMountingBoards,   // this build's own value
+		UploadProjectAndData,           // this build's own value
+		SaveState,                      // this build's own value
+		SaveStateAndOpen,               // this build's own value
+		CleanupAndOpen,                 // this build's own value
+		// the IEC plug-in's names for the actions above
+		None = Undefined,
+		ResetPLC = Reset,
+		Cleanup = Clear,
+		UploadProject = PreUpload
 	}
 }

@@ -8,7 +8,7 @@ namespace Jalvador.SharedLibrary
 	/// </summary>
 	[Flags]
 	[EnumLocalization(typeof(Properties.Localizable))]
-	public enum ProjectItemTypeCapabilities
+	public enum ProjectItemTypeCapabilities : long
 	{
 		[EnumLocalization("CapabilityNone")]
 		None = 0x0000,
@@ -66,6 +66,31 @@ namespace Jalvador.SharedLibrary
 		CanBePasted = 0x1000000,
 		CanCompile = 0x2000000,
 		CanBeSaved = 0x4000000,
-		UseFunctionalityConfiguration = 0x8000000
+		UseFunctionalityConfiguration = 0x8000000,
+		/// <summary>
+		/// The IEC plug-in's flags (this build's own values; the type is long to hold them): a task
+		/// can sit under another task, be encrypted, be a library or depend on one, picks the items
+		/// it contains, can be run; a program unit can be locked, removed at the root, drawn as free
+		/// ladder or easy FBD; a virtual folder has operations and keeps its items' indices.
+		/// </summary>
+		CanBeChild = 0x10000000,
+		CanBeEncrypted = 0x20000000,
+		CanBeLibrary = 0x40000000,
+		CanHaveLibraryDependency = 0x80000000L,
+		ContainsItemsSelection = 0x100000000L,
+		EasyFBD = 0x200000000L,
+		FFLD = 0x400000000L,
+		HasOperations = 0x800000000L,
+		Lockable = 0x1000000000L,
+		RemoveRootAllowed = 0x2000000000L,
+		SupportsIndices = 0x4000000000L,
+		CanRun = 0x8000000000L,
+		/// <summary>The IEC plug-in's: a task's settings and protection can be changed, its programs' execution order edited.</summary>
+		CanSettings = 0x10000000000L,
+		EditExecutionOrder = 0x20000000000L,
+		/// <summary>The IEC plug-in's name for importing and exporting together.</summary>
+		CanImportExport = UserCanImport | UserCanExport,
+		/// <summary>Every flag above (this build's own value).</summary>
+		All = 0x3FFFFFFFFFFL
 	}
 }

@@ -15,8 +15,8 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         /// <summary>
         /// Category bits of a block: a function, or a function block that needs an instance.
         /// </summary>
-        private const uint CATEGORY_FUNCTION = 1;
-        private const uint CATEGORY_FUNCTIONBLOCK = 4;
+        public const uint CATEGORY_FUNCTION = 1;
+        public const uint CATEGORY_FUNCTIONBLOCK = 4;
 
         /// <summary>
         /// Object kinds of GetComment: 1 a block, 4 a type.

@@ -1082,6 +1082,19 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             }
         }
 
+        /// <summary>
+        /// Name of a group in the form the variable events read: its flags as the type, no
+        /// dimensions (a group is not an array).
+        /// </summary>
+        public static IntPtr GetGroupDesc(uint client, uint projectID, uint groupID, ref uint type, ref uint nbDim, ref uint dim1Start, ref uint dim1End, ref uint dim2Start, ref uint dim2End)
+        {
+            uint language, flags, ownerID, varCount, locked;
+            IntPtr name = GetGroupDesc(client, projectID, groupID, out language, out flags, out ownerID, out varCount, out locked);
+            type = flags;
+            nbDim = dim1Start = dim1End = dim2Start = dim2End = 0;
+            return name;
+        }
+
         public static uint LockProgram(uint client, uint projectID, uint programID)
         {
             return SetLocked(client, projectID, programID, Kind.Program, true);

@@ -19,6 +19,50 @@ namespace Jalvador.SharedLibrary.Global
 		VR_BIT,									//	0112: r.b
 		Global,									//	2013: gvar		Global VR
 		Unknown,
-		NoBinding = None
+		// The IEC plug-in's binding types; nothing gives their numbers (this build's own values):
+		// the controller's other memory areas, retained VR and TABLE data, a type that cannot be
+		// bound, a binding not yet made, a binding inside the IEC runtime, the digital image map,
+		// the direct mapping table and the other binding services.
+		AW,							// this build's own value
+		TacMem,						// this build's own value
+		EINF,						// this build's own value
+		MRM,						// this build's own value
+		DM,							// this build's own value
+		Profile,					// this build's own value
+		RETAIN_VR,					// this build's own value
+		RETAINDATA,					// this build's own value
+		UNSUPPORTED,				// this build's own value
+		UNINITIALIZED,				// this build's own value
+		IEC,						// this build's own value
+		IEC_DBinding,				// this build's own value
+		IEC_Mapping,				// this build's own value
+		IEC_BindingServices,		// this build's own value
+		NoBinding = None,
+		/// <summary>
+		/// The IEC plug-in's names for the types above: the VR area is the virtual memory and takes
+		/// the fieldbus shared memory, the table of values is TABLE, an automatic binding goes to
+		/// the TABLE (to VR when retained), a normal binding is a plain global.
+		/// </summary>
+		NONE = None,
+		UNKNOWN = Unknown,
+		TABLE = Table,
+		T_TABLE = Table,
+		TableOfValue = Table,
+		AutoTableOfValue = Table_Auto,
+		AUTO = Table_Auto,
+		AUTO_RETAIN = VR_AUTO,
+		VirtualMemory = VR,
+		Virtual_Memory = VR,
+		Fieldbus = VR,
+		AutoFieldbus = VR_AUTO,
+		GLOBAL = Global,
+		BIND_GLOBAL = Global,
+		Normal = Global,
+		Digital_Input_Data = DigitalInput,
+		Digital_Output_Data = DigitalOutput,
+		Analogue_Input_Data = AnalogInput,
+		Analogue_output_Data = AnalogOutput,
+		DigitalImageMap = IEC_DBinding,
+		DirectMap = IEC_Mapping
 	}
 }

@@ -486,6 +486,9 @@ namespace Jalvador.SharedLibrary.Global
 
         public static readonly StringDataType String = new StringDataType();
 
+        /// <summary>The IEC type name of String, as the ST parser compares it.</summary>
+        public const string STRING = "STRING";
+
         static SystemDataTypes()
         {
             ISystemDataType[] allT = { Boolean, SmallSignedInteger, SmallUnsignedInteger, Byte, SignedInteger, UnsignedInteger,

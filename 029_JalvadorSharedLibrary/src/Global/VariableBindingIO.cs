@@ -334,6 +334,20 @@ namespace Jalvador.SharedLibrary.Global
             AnalogInput = 2,
             AnalogOutput = 3,
             DigitalOutputReadout = 4,
+            /// <summary>
+            /// The IEC plug-in's names for the modes above: DI, DO, AI and AO lines, and MI, the
+            /// read-back of a digital output.
+            /// </summary>
+            IOUNKNOWN = Unknown,
+            DigitalRead = DigitalInput,
+            DigitalWrite = DigitalOutput,
+            AnalogueRead = AnalogInput,
+            AnalogueWrite = AnalogOutput,
+            DIName = DigitalInput,
+            DOName = DigitalOutput,
+            MIName = DigitalOutputReadout,
+            AIName = AnalogInput,
+            AOName = AnalogOutput,
         }
     }
 }

@@ -7,6 +7,7 @@ namespace Jalvador.SharedLibrary.Interfaces
   {
     Error,
     Warning,
-    Message
+    Message,
+    Info = Message
   }
 }

@@ -9,6 +9,11 @@ namespace Jalvador.SharedLibrary.Interfaces
     Replaced,
     NotValid,
     CannotReplace,
-    NotFound
+    NotFound,
+    /// <summary>The IEC plug-in's names for the states above.</summary>
+    Found = Find,
+    Ok = Replaced,
+    Failed = NotValid,
+    NotUpdated = CannotReplace
   }
 }

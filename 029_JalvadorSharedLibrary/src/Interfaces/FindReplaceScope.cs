@@ -9,6 +9,13 @@ namespace Jalvador.SharedLibrary.Interfaces
     Document,
     Window,
     OpenDocuments,
-    EntireProject
+    EntireProject,
+    /// <summary>
+    /// The IEC plug-in's: the global variables only (this build's own value); its names for the
+    /// current document and the entire project.
+    /// </summary>
+    GlobalVariables,
+    Current = Document,
+    Global = EntireProject
   }
 }

@@ -28,6 +28,13 @@ namespace Jalvador
             System.Windows.Forms.Application.CommonAppDataPath;
 
     /// <summary>
+    /// Gets the machine's common application data folder itself, with no company, product or
+    /// version folder under it.
+    /// </summary>
+    public static readonly string s_AppCommonApplicationData =
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+
+    /// <summary>
     /// Gets the folder for regular user data that can be roamed
     /// </summary>
     /// <revisionId>2</revisionId>

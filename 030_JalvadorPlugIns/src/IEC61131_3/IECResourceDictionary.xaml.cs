@@ -859,7 +859,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddProgram_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             // Adding needs a modifiable container and the CanAdd right.
-            args.CanExecute = CommonItemCheck(sender) && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            args.CanExecute = CommonItemCheck(sender) && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -1703,7 +1703,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_ExportProgram_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             IECObject item = SafeDataCast<IECObject>.From(sender);
-            e.CanExecute = item != null && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanExport);
+            e.CanExecute = item != null && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport);
         }
 
         /// <summary>
@@ -1763,7 +1763,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         {
             ContainerTask item = SafeDataCast<ContainerTask>.From(sender);
             // Only tasks can be exported encrypted.
-            e.CanExecute = item != null && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanExport);
+            e.CanExecute = item != null && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport);
         }
 
         /// <summary>
@@ -2029,7 +2029,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         /// </summary>
         private void Cmd_CopyProgram_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
-            if ((args.CanExecute = IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd)))
+            if ((args.CanExecute = IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate)))
             {
                 var obj = SafeDataCast<IECObjectPOU>.From(sender);
 
@@ -2163,7 +2163,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddSpy_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             var item = ItemFromEventSender(sender);
-            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -2231,7 +2231,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddRecipe_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             var item = ItemFromEventSender(sender);
-            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -2345,7 +2345,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         internal void Cmd_ExportRecipeToFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             var item = ItemFromEventSender(sender);
-            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanExport);
+            e.CanExecute = item != null && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport);
         }
 
         /// <summary>
@@ -2370,7 +2370,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_CreateFolder_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             IECContainer item = ItemFromEventSender(sender);
-            e.CanExecute = item != null && item.IsEditable && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            e.CanExecute = item != null && item.IsEditable && !item.IsProtected && item.IsContentLoaded && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
             if (e.CanExecute)
             {
                 // With no folder in the context, the container's root folder is used. Folders that
@@ -2849,7 +2849,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddStructure_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             Models.IECContainer item = ItemFromEventSender(sender);
-            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -2897,7 +2897,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddEnumeration_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             IECContainer item = ItemFromEventSender(sender);
-            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -2944,7 +2944,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_AddBitField_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             IECContainer item = ItemFromEventSender(sender);
-            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -2992,7 +2992,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_ImportTypes_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             IECContainer item = ItemFromEventSender(sender);
-            e.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            e.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>
@@ -3021,7 +3021,7 @@ namespace Jalvador.PlugIns.IEC61131_3
         private void Cmd_CopyType_CanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             IECContainer item = ItemFromEventSender(sender);
-            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.CanAdd);
+            args.CanExecute = item?.IsEditable == true && IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
         }
 
         /// <summary>

@@ -24,6 +24,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Factories
         /// Imports a program file into a task or library the user picks. Returns null when the
         /// dialog is cancelled or the user declines to stop a running container.
         /// </summary>
+        internal static ISubItem ImportSubItem(IProject project, string name, string fileName, ProgramStorage_t? storage, SelectItemGroupInfo groupInfo, params IItemDescriptorBase[] descriptorChain)
+        {
+            return ImportSubItem(project, name, fileName, storage, groupInfo, (IEnumerable<IItemDescriptorBase>)descriptorChain);
+        }
+
         internal static ISubItem ImportSubItem(IProject project, string name, string fileName, ProgramStorage_t? storage, SelectItemGroupInfo groupInfo, IEnumerable<IItemDescriptorBase> descriptorChain)
         {
             List<IProjectItemDescriptor> possibleParents = new List<IProjectItemDescriptor>();

@@ -79,7 +79,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             /// </summary>
             public IValue ProvideValue()
             {
-                (_variable as IUpdatableRuntimeValue).UpdateRuntimeValue(null);
+                (_variable as IUpdatableRuntimeValue).UpdateRuntimeValue(null, false, null);
 
                 IValue val = null;
                 if (_variable.IsRuntimeValueValid && _valueParser.TryParse(_variable.RuntimeValue, out val))

@@ -8,6 +8,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// <summary>
         /// Passes true to the base, unlike the unknown binding type.
         /// </summary>
+        public CI_ZeroLengthString(IBindingTarget var) : this(var, var.Binding)
+        {
+        }
+
         public CI_ZeroLengthString(IBindingTarget var, VariableBinding binding) : base(var, binding, true)
         {
         }

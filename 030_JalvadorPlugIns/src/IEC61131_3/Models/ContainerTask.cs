@@ -24,6 +24,7 @@ using Jalvador.PlugIns.IEC61131_3.Views;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Interfaces;
+using Pelrorix.Windows.Controls;
 using LogMessageSystemInfo = Jalvador.SharedLibrary.LogMessageSystemInfo;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
@@ -1829,7 +1830,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     // The copy does not overwrite, so an existing destination file makes the
                     // export fail.
                     File.Copy(encryptedProject.FileNameAndPath, destinationFilePath);
-                    Project.RemoveItem(encryptedProject);
+                    Project.RemoveItem(encryptedProject, true);
                 }
 
             }, 0);

@@ -84,5 +84,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         FolderDataTypes,
         FolderRecipes,
         FolderSpyLists,
+        /// <summary>A plain folder that holds items of any kind (this build's own).</summary>
+        Folder,
     }
 }

@@ -503,7 +503,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 			var projectDir = ProjectFolder;
 
 			// The metadata path is worked out before closing, since closing clears the edit data.
-			var metadataPath = IECContainer.MetadataFilePath(projectDir);
+			var metadataPath = MetadataFilePath(projectDir);
 
 			// This will kill the runtime (if running) and succesfully delete all files.
 			CloseIECProject(clearEditMetadata: true);

@@ -122,6 +122,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// the list instead. Throws when the container is protected or when a type with this name
         /// already exists.
         /// </summary>
+        public IECObjectStruct AddNewStructureType(string name, string comment) {
+            return AddNewStructureType(name, comment, string.Empty, -1);
+        }
+
         public IECObjectStruct AddNewStructureType(string name, string comment, string desc, int index) {
             if ( IsProtected )
             {
@@ -157,6 +161,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// Same sequence as AddNewStructureType, but it creates a union. Throws on protection or on
         /// a duplicate name, and an out-of-range index appends.
         /// </summary>
+        public IECObjectUnion AddNewUnionType(string name, string comment) {
+            return AddNewUnionType(name, comment, string.Empty, -1);
+        }
+
         public IECObjectUnion AddNewUnionType(string name, string comment, string desc, int index) {
             if (IsProtected) {
                 throw new ApplicationException(Localizable.StrItemIsProtected);
@@ -189,6 +197,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// cleared. The comment is set before the type is put into the list, and only an AddType
         /// event is raised.
         /// </summary>
+        public IECObjectEnum AddNewEnumType(string name, string comment, IEnumerable<string> values) {
+            return AddNewEnumType(name, comment, values, -1);
+        }
+
         public IECObjectEnum AddNewEnumType(string name, string comment, IEnumerable<string> values, int index) {
             if (IsProtected) {
                 throw new ApplicationException(Localizable.StrItemIsProtected);
@@ -207,7 +219,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 _types.Insert(index, ptype);
             }
 
-            RaiseEvent(IECObject.AddType, ptype, GlobalDataManager.ModificationType.Insert);
+            RaiseEvent(AddType, ptype, GlobalDataManager.ModificationType.Insert);
 
             return ptype as IECObjectEnum;
         }
@@ -234,7 +246,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 _types.Insert(index, ptype);
             }
 
-            RaiseEvent(IECObject.AddType, ptype, GlobalDataManager.ModificationType.Insert);
+            RaiseEvent(AddType, ptype, GlobalDataManager.ModificationType.Insert);
 
             return ptype as IECObjectBitField;
         }
@@ -481,7 +493,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             }
 
             if (_types.Contains(type)) {
-                RaiseEvent(IECObject.RemoveType, type, GlobalDataManager.ModificationType.Insert);
+                RaiseEvent(RemoveType, type, GlobalDataManager.ModificationType.Insert);
                 // The name-cache entry is removed together with the list entry, so FindUserType
                 // does not return a disposed type.
                 _quickFindTypes.Remove(name);
@@ -695,6 +707,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// Performs a clean build
         /// </summary>
         /// <param name="forOnlineChange">true if this is an online build/check</param>
+        protected void CleanBuildResult() {
+            CleanBuildResult(false);
+        }
+
         protected virtual void CleanBuildResult(bool forOnlineChange) {
             if (!forOnlineChange) {
                 Cmp.CleanProject(IECProjectPath);

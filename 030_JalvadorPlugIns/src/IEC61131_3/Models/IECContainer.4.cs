@@ -77,7 +77,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         {
             GDI.SetStyle(1);
             GDI.SetFFLDStyle(1);
-            this.ApplyEditorSettings();
+            ApplyEditorSettings();
 
             foreach (NativeAPI.Const.TranslationStrings strID in Enum.GetValues(typeof(NativeAPI.Const.TranslationStrings)))
             {
@@ -421,7 +421,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             List<CompatibilityIssue> result = null;
             foreach (IECObjectVariable variable in variables)
             {
-                switch (VariableBindingCheck.VariableFactoryToBindingType(variable.Binding.Factory))
+                switch (SharedLibrary.Global.VariableBindingCheck.VariableFactoryToBindingType(variable.Binding.Factory))
                 {
                     case BindingType.UNINITIALIZED:
                     case BindingType.IEC:

@@ -13,6 +13,7 @@ using Jalvador.Themes;
 using System.Text.RegularExpressions;
 using Jalvador.SharedLibrary.Interfaces;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
+using static Jalvador.SharedLibrary.GlobalDataManager;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {
@@ -308,6 +309,56 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             return result;
         }
 
+        /// <summary>
+        /// A copy of the object under a new name, in the same project; null for an object that
+        /// has no copy (only programs and data types have).
+        /// </summary>
+        public virtual IECObject Copy(string newName)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Writes the object to a file: here its kind, name and comments; programs, bindings ...
+        /// write what they hold.
+        /// </summary>
+        public virtual void ExportToFile(string fileName)
+        {
+            new System.Xml.Linq.XElement("Object",
+                new System.Xml.Linq.XAttribute("Type", ItemType ?? string.Empty),
+                new System.Xml.Linq.XAttribute("Name", DisplayName ?? string.Empty),
+                new System.Xml.Linq.XElement("Comment", Comment ?? string.Empty),
+                new System.Xml.Linq.XElement("Description", Description ?? string.Empty)).Save(fileName);
+        }
+
+        /// <summary>
+        /// Saves the object to a file (as ExportToFile, unless the object keeps a file of its own).
+        /// </summary>
+        public virtual void SaveToFile(string fileName)
+        {
+            ExportToFile(fileName);
+        }
+
+        /// <summary>
+        /// The properties the properties window edits; set, they are applied to the object (a new
+        /// name renames it).
+        /// </summary>
+        public virtual Views.IECObjectDescriptor EditableProperties
+        {
+            get { return new Views.IECObjectDescriptor { Name = DisplayName, Description = Description, Comment = Comment }; }
+            set
+            {
+                if (value == null)
+                    return;
+                if (!string.IsNullOrEmpty(value.Name) && value.Name != DisplayName)
+                    DisplayName = value.Name;
+                if (value.Description != Description)
+                    Description = value.Description;
+                if (value.Comment != Comment)
+                    Comment = value.Comment;
+            }
+        }
+
         #endregion
 
         #region Views
@@ -317,20 +368,20 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// </summary>
         public virtual void AttachView(Views.IItemViewBase view)
         {
-            if (view != null && !_views.Contains(view))
+            if (view != null && !_attachedViews.Contains(view))
             {
-                _views.Add(view);
+                _attachedViews.Add(view);
             }
         }
 
         public virtual void DetachView(Views.IItemViewBase view)
         {
-            _views.Remove(view);
+            _attachedViews.Remove(view);
         }
 
-        protected IEnumerable<Views.IItemViewBase> AttachedViews
+        public IEnumerable<Views.IItemViewBase> AttachedViews
         {
-            get { return _views; }
+            get { return _attachedViews; }
         }
 
         #endregion
@@ -365,10 +416,16 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #region IDisposable
 
+        /// <summary>
+        /// Raised when the object is disposed, before it frees its data.
+        /// </summary>
+        public event ProjectItemEventHandler Disposing;
+
         public void Dispose()
         {
             if (!IsDisposed)
             {
+                Disposing?.Invoke(this, ProjectItemEventArgs.Empty);
                 OnDispose(true);
                 IsDisposed = true;
                 GC.SuppressFinalize(this);
@@ -385,7 +442,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 _folder.PropertyChanged -= OnFolderPropertyChangedHandler;
                 _folder = null;
             }
-            _views.Clear();
+            _attachedViews.Clear();
         }
 
         #endregion
@@ -398,6 +455,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         private bool _isLocked;
         private bool _isHidden;
         private VirtualFolder _folder;
-        private readonly List<Views.IItemViewBase> _views = new List<Views.IItemViewBase>();
+        protected readonly List<Views.IItemViewBase> _attachedViews = new List<Views.IItemViewBase>();
     }
 }

@@ -555,6 +555,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 			return result;
 		}
 
+		public void Synchronize()
+		{
+			Synchronize(false);
+		}
+
 		public void Synchronize(bool reload)
 		{
 			if (reload)

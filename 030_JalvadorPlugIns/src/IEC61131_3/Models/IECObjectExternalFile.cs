@@ -11,6 +11,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
     /// </summary>
     public abstract class IECObjectExternalFile : IECObject
     {
+        /// <summary>
+        /// A file shown in the project's root folder.
+        /// </summary>
+        protected IECObjectExternalFile(IECContainer project, string name, string desc, string extension, bool fileNameIsDisplayName) :
+            this(project, name, desc, extension, fileNameIsDisplayName, project.RootFolder)
+        {
+        }
+
         protected IECObjectExternalFile(IECContainer project, string name, string desc, string extension, bool fileNameIsDisplayName, VirtualFolder folder) :
         base(project, uint.MaxValue, folder, VirtualFolderItemType.Item)
         {

@@ -382,6 +382,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models {
       return null;
     }
 
+    public IECObjectVariable ForceCreateVariable(string type, int stringLength, bool isInput, bool isOutput, string name, int index, VariableBinding binding, bool isJalvadorGlobal) {
+      return ForceCreateVariable(type, stringLength, isInput, isOutput, name, index, binding, isJalvadorGlobal, apiaccess_t.APIACCESS_NOACCESS, false);
+    }
+
     public IECObjectVariable ForceCreateVariable(string type, int stringLength, bool isInput, bool isOutput, string name, int index, VariableBinding binding, bool isJalvadorGlobal, apiaccess_t unifiedapiaccess, bool isRetain) {
       string origType = type;
       uint typeID = DBSrv.FindType(Container.DbClient, Container.ProjectID, type);

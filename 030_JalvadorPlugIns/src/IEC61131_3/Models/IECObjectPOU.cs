@@ -29,7 +29,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         public enum ProtectOption
         {
             Protect,
-            AutoProtect
+            AutoProtect,
+            Unprotect
         }
 
         /// <summary>
@@ -49,6 +50,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         internal const uint PROP_AUTOPROTECT = 4100;
         internal const uint PROP_PROTECTED = 4101;
         internal const uint PROP_HIDDEN = 4102;
+        internal const uint PROP_DISABLEDINCYCLE = 4103;
         internal const uint COMMENT_DESCRIPTION = 2;
 
         /// <summary>
@@ -126,6 +128,130 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             VirtualFolder fallback = Container.RootFolder != null ? Container.EnsureDefaultFolder(this) : null;
             Folder = Container.RootFolder != null && !string.IsNullOrEmpty(path) ? Container.FindFolder(path, fallback) : fallback;
         }
+
+        #region Execution
+
+        /// <summary>
+        /// False for a main program left out of the task's cycle.
+        /// </summary>
+        public bool IsEnabledInCycle
+        {
+            get { return string.IsNullOrEmpty(DBSrv.GetProperty(Container.DbClient, Container.ProjectID, ItemID, PROP_DISABLEDINCYCLE)); }
+            set
+            {
+                if (value != IsEnabledInCycle)
+                {
+                    DBSrv.SetProperty(Container.DbClient, Container.ProjectID, ItemID, PROP_DISABLEDINCYCLE, value ? string.Empty : "1");
+                    NotifyPropertyChanged("IsEnabledInCycle");
+                    Container.SetDirty("IECObjectPOU.IsEnabledInCycle");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves the program one place up (or down) in the execution order; false when it cannot.
+        /// </summary>
+        public bool Move(bool up)
+        {
+            return Container.MoveProgram(this, up);
+        }
+
+        /// <summary>
+        /// Gives the program to another language: a program of that language with the same name,
+        /// description, folder, code and local variables takes its place. The program itself is
+        /// given back when it is already in that language.
+        /// </summary>
+        public IECObjectPOU ConvertTo(POULanguage language)
+        {
+            if (language == Language)
+                return this;
+            IECContainer container = Container;
+            string file = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Path.GetRandomFileName(), "icedd"));
+            try
+            {
+                ExportToFile(file);
+                XDocument doc = XDocument.Load(file);
+                doc.Root.SetAttributeValue("Language", language);
+                doc.Save(file);
+                string name = ItemName;
+                VirtualFolder folder = Folder;
+                container.DeleteProgram(this);
+                IECObjectPOU converted = container.ImportProgram(null, Jalvador.Themes.WindowLocation.ParentWindow, file, name, null);
+                if (converted != null && folder != null && !converted.IsAction)
+                    converted.Folder = folder;
+                return converted;
+            }
+            finally
+            {
+                if (File.Exists(file))
+                    File.Delete(file);
+            }
+        }
+
+        #endregion
+
+        #region Suggestions
+
+        /// <summary>
+        /// The names a watch may use in the task: its global variables by name, the local variables
+        /// of each program (of the program given only, when one is) as "program\variable".
+        /// </summary>
+        public static IEnumerable<string> ListVariablesSuggestions(IECContainer task, IECObjectPOU program)
+        {
+            List<string> result = new List<string>();
+            if (task == null || !task.IsContentLoaded)
+                return result;
+            foreach (IECObjectGroup group in new[] { task.GlobalVariables, task.RetainVariables, task.TaskVariables })
+            {
+                if (group != null)
+                    result.AddRange(group.Variables.Select(v => v.DisplayName));
+            }
+            foreach (IECObjectPOU p in task.Programs.Where(p => program == null || p == program))
+            {
+                IECObjectGroup group = p.Group;
+                if (group != null)
+                    result.AddRange(group.Variables.Select(v => string.Format("{0}\\{1}", p.ItemName, v.DisplayName)));
+            }
+            return result.Distinct().OrderBy(n => n, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The suggestions of a watch are ready at once: the result is complete when it is made and
+        /// carries its source, from which GetSuggestions gives them.
+        /// </summary>
+        public sealed class BeginGetSuggestionsAsyncResult : IAsyncResult, IDisposable
+        {
+            private readonly System.Threading.ManualResetEvent _done = new System.Threading.ManualResetEvent(true);
+
+            public BeginGetSuggestionsAsyncResult(IWatchVariableAutoComplete source)
+            {
+                AsyncState = source;
+            }
+
+            public object AsyncState { get; private set; }
+
+            public System.Threading.WaitHandle AsyncWaitHandle
+            {
+                get { return _done; }
+            }
+
+            public bool CompletedSynchronously
+            {
+                get { return true; }
+            }
+
+            public bool IsCompleted
+            {
+                get { return true; }
+            }
+
+            public void Dispose()
+            {
+                _done.Dispose();
+            }
+        }
+
+        #endregion
 
         #region Names and kind
 
@@ -343,7 +469,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         public override void Rename(FrameworkElement sender)
         {
-            string newName = IECObjectType.SelectNewTypeName(sender, Container, DisplayName, Localizable.TitleRename, Localizable.StrEnterNewTypeName);
+            string newName = IECObjectType.SelectNewTypeName(sender, Container, DisplayName, Localizable.StrRename, Localizable.StrEnterNewTypeName);
             if (newName != null)
                 Rename(newName);
         }

@@ -43,6 +43,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// Otherwise uses the project, else the controller, and returns the existing folder or
         /// creates one. The constructor adds the new folder to the manager.
         /// </summary>
+        public static IItemGroup GetOrCreate(IProject project)
+        {
+            return GetOrCreate(project, project?.Controller);
+        }
+
         public static IItemGroup GetOrCreate(IProject project, IController controller)
         {
             if (project != null)

@@ -4,6 +4,7 @@ using Jalvador.PlugIns.IEC61131_3.Factories;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Themes;
 using Jalvador.Themes;
+using IconSet = Jalvador.PlugIns.IEC61131_3.Themes.IconSet;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,13 +26,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             : base(ContainerLibrary.FixedSuffix,
                   (ResourceKey)Jalvador.SharedLibrary.Themes.IconSet.ProgramIECLibrary,
                   Jalvador.PlugIns.IEC61131_3.Properties.Localizable.TitleIECLibrary,
-                  isTextFile: false,
-                  prefixForName: "IECLIB",
+                  false,
+                  "IECLIB",
                   ProgramType_t.PROG_IEC,
                   ProgramStorage_t.PS_LOCAL_REMOTE,
-                  ProjectItemTypeCapabilities.Downloadable | ProjectItemTypeCapabilities.Uploadable | ProjectItemTypeCapabilities.Removable
-                  | ProjectItemTypeCapabilities.ContainsItemsSelection | ProjectItemTypeCapabilities.Compilable | ProjectItemTypeCapabilities.Runnable,
-                  fixedExtensions: new string[] { ContainerLibrary.FixedSuffix, ContainerLibrary.ControllerLibrarySuffic },
+                  ProjectItemTypeCapabilities.CanDownload | ProjectItemTypeCapabilities.CanUpload | ProjectItemTypeCapabilities.UserCanDelete
+                  | ProjectItemTypeCapabilities.ContainsItemsSelection | ProjectItemTypeCapabilities.CanCompile | ProjectItemTypeCapabilities.CanRun,
+                  new string[] { ContainerLibrary.FixedSuffix, ContainerLibrary.ControllerLibrarySuffic },
                   FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.PROG_IEC))
         { }
 
@@ -48,7 +49,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                                POULanguage.FBD,
                                                                                ".FBD",
                                                                                0,
-                                                                               ProjectItemTypeCapabilities.Removable |
+                                                                               ProjectItemTypeCapabilities.UserCanDelete |
                                                                                ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                                ProjectItemTypeCapabilities.Lockable);
         public static readonly POUDescriptor DescriptorLD = new POUDescriptor(IconSet.Program_LD,
@@ -58,7 +59,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                               POULanguage.LD,
                                                                               ".LD",
                                                                               0,
-                                                                              ProjectItemTypeCapabilities.Removable |
+                                                                              ProjectItemTypeCapabilities.UserCanDelete |
                                                                               ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                               ProjectItemTypeCapabilities.Lockable |
                                                                               ProjectItemTypeCapabilities.FFLD);
@@ -75,7 +76,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                               POULanguage.FFLD,
                                                                               ".LD",
                                                                               0,
-                                                                              ProjectItemTypeCapabilities.Removable |
+                                                                              ProjectItemTypeCapabilities.UserCanDelete |
                                                                               ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                               ProjectItemTypeCapabilities.EasyFBD |
                                                                               ProjectItemTypeCapabilities.Lockable);
@@ -87,7 +88,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                                POULanguage.SFC,
                                                                                ".SFC",
                                                                                0,
-                                                                               ProjectItemTypeCapabilities.Removable |
+                                                                               ProjectItemTypeCapabilities.UserCanDelete |
                                                                                ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                                ProjectItemTypeCapabilities.Lockable);
 
@@ -101,7 +102,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                                POULanguage.ST,
                                                                                ".ST",
                                                                                1,
-                                                                               ProjectItemTypeCapabilities.Removable |
+                                                                               ProjectItemTypeCapabilities.UserCanDelete |
                                                                                ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                                ProjectItemTypeCapabilities.Lockable);
 
@@ -112,7 +113,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                                POULanguage.IL,
                                                                                ".IL",
                                                                                0,
-                                                                               ProjectItemTypeCapabilities.Removable |
+                                                                               ProjectItemTypeCapabilities.UserCanDelete |
                                                                                ProjectItemTypeCapabilities.RemoveRootAllowed |
                                                                                ProjectItemTypeCapabilities.Lockable);
 
@@ -243,6 +244,38 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         {
             ProgramLanguage = programLanguage;
             ProgramLanguageCodeLineBase = codeBaseLine;
+        }
+
+        /// <summary>
+        /// A language of a task: its code line base is the language's own, its capabilities all
+        /// unless flags are given; the default modifier says what new units of it get.
+        /// </summary>
+        public POUDescriptor(ResourceKey icon,
+                             string description,
+                             Func<IProject, string, ProgramStorage_t?, IEnumerable<IItemDescriptorBase>, SelectItemGroupInfo, ISubItem> createFunc,
+                             Func<IProject, string, string, ProgramStorage_t?, SelectItemGroupInfo, ISubItem> importFunc,
+                             POULanguage pouId,
+                             string fileExtension,
+                             PouDefaultModifier defaultModifier,
+                             ProjectItemTypeCapabilities flags = ProjectItemTypeCapabilities.All)
+            : this(icon, description, createFunc, importFunc, pouId, fileExtension, CodeLineBaseOf(pouId), flags)
+        {
+            DefaultModifier = defaultModifier;
+        }
+
+        public PouDefaultModifier DefaultModifier { get; private set; }
+
+        private static int CodeLineBaseOf(POULanguage language)
+        {
+            switch (language)
+            {
+                case POULanguage.ST: return POULanguage_CodeBaseLine.ST;
+                case POULanguage.LD: return POULanguage_CodeBaseLine.LD;
+                case POULanguage.FBD: return POULanguage_CodeBaseLine.FBD;
+                case POULanguage.SFC: return POULanguage_CodeBaseLine.SFC;
+                case POULanguage.IL: return POULanguage_CodeBaseLine.IL;
+                default: return POULanguage_CodeBaseLine.FFLD;
+            }
         }
 
         public override string GetFileName(string name)

@@ -163,10 +163,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             if (controller == null || IsConnected)
                 return;
             CurrentState = OState.Connecting;
+            string address = RuntimeAddress(controller);
             if (outputProgress)
-                CancelableOperation.Progress.LogMessage(string.Format("{0}: {1}", _project.DisplayName, controller.ConnectionName));
-            _clientID = MW.Connect(controller.ConnectionName, RuntimePort, _project.IECProjectPath);
+                CancelableOperation.Progress.LogMessage(string.Format("{0}: {1}", _project.DisplayName, address));
+            _clientID = MW.Connect(address, RuntimePort, _project.IECProjectPath);
             CurrentState = _clientID != 0 ? OState.Run : OState.Disconnected;
+        }
+
+        /// <summary>
+        /// The address of the controller the runtime runs on, from its connection settings.
+        /// </summary>
+        private static string RuntimeAddress(IController controller)
+        {
+            string address = null;
+            Dictionary<string, string> parameters = controller.GetConnectionParameters();
+            if (parameters != null)
+                parameters.TryGetValue("IP", out address);
+            return address ?? string.Empty;
         }
 
         public void Disconnect()
@@ -328,7 +341,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// <summary>
         /// Opens the value editor of a variable at a point of an editor, to force its value.
         /// </summary>
-        public void ControlValue(uint x, uint y, string symbol, object variable, Type type, object typeInfo, object linkedTypes, CustomControlsLib.ValuePresenterMask mask, System.Windows.Window owner)
+        public void ControlValue(uint x, uint y, string symbol, object variable, Type type, object typeInfo, object linkedTypes, ValuePresenterMask mask, System.Windows.Window owner)
         {
             if (!IsDebugging)
                 return;

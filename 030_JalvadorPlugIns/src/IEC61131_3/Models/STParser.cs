@@ -11,6 +11,7 @@ using Jalvador.BaseLib;
 using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using System.Xml.Linq;
 using Jalvador.SharedLibrary.Global;
+using Binding = Jalvador.SharedLibrary.Global.Binding;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
@@ -864,7 +865,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 for (int i = 0; i < size; i++)
                 {
                     int index = binding.Index + i;
-                    ulong mask = VariableBindingCheck.VariableBitMask(binding);
+                    ulong mask = SharedLibrary.Global.VariableBindingCheck.VariableBitMask(binding);
                     ulong uMask;
                     if (!bindingMapping.TryGetValue(index, out uMask))
                         uMask = mask;
@@ -885,7 +886,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 for (int i = 0; i < size; i++)
                 {
                     int index = binding.Index + i;
-                    ulong mask = VariableBindingCheck.VariableBitMask(binding);
+                    ulong mask = SharedLibrary.Global.VariableBindingCheck.VariableBitMask(binding);
                     ulong uMask;
                     if (bindingMapping.TryGetValue(index, out uMask))
                     {
@@ -959,7 +960,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             for (int i = 0; i < size; i++)
                             {
                                 int index = v.Binding.Index + i;
-                                ulong mask = VariableBindingCheck.VariableBitMask(v.Binding);
+                                ulong mask = SharedLibrary.Global.VariableBindingCheck.VariableBitMask(v.Binding);
                                 ulong uMask;
                                 if (!bindingMapping.TryGetValue(index, out uMask))
                                     uMask = mask;
@@ -3329,6 +3330,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// "(a, b)" or bit field "BASE (x:0, y:1)". Comments before a definition become its
         /// comment. A repeated type name throws.
         /// </summary>
+        public static IEnumerable<TypeDefinition> ParseTypes(string text, IList<ParserException> exceptionList)
+        {
+            return ParseTypes(text, null, exceptionList);
+        }
+
         public static IEnumerable<TypeDefinition> ParseTypes(string text, IProject project, IList<ParserException> warnings)
         {
             List<TypeDefinition> typeDefinitions = new List<TypeDefinition>();

@@ -455,7 +455,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             _refCount++;
         }
 
-        void IRefCountedObject.Release()
+        void IRefCountedObject.RemoveRef()
         {
             if (--_refCount <= 0)
                 Dispose();

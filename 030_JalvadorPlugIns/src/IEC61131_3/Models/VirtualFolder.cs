@@ -102,10 +102,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             {
                 get
                 {
-                    return (ProjectItemTypeCapabilities.RenameInPlace |
-                        ProjectItemTypeCapabilities.Delete |
+                    return (ProjectItemTypeCapabilities.UserCanRename |
+                        ProjectItemTypeCapabilities.UserCanDelete |
                         ProjectItemTypeCapabilities.HasOperations |
-                        ProjectItemTypeCapabilities.Serializable |
+                        ProjectItemTypeCapabilities.CanBeSaved |
                         ProjectItemTypeCapabilities.SupportsIndices);
                 }
             }

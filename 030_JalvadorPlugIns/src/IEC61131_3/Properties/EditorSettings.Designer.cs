@@ -263,6 +263,31 @@ namespace Jalvador.PlugIns.IEC61131_3.Properties {
             }
         }
         
+        // the LD and SFC editors' default text colour (black)
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0, 0, 0")]
+        public global::System.Drawing.Color Color_LD_Default {
+            get {
+                return ((global::System.Drawing.Color)(this["Color_LD_Default"]));
+            }
+            set {
+                this["Color_LD_Default"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0, 0, 0")]
+        public global::System.Drawing.Color Color_SFC_Default {
+            get {
+                return ((global::System.Drawing.Color)(this["Color_SFC_Default"]));
+            }
+            set {
+                this["Color_SFC_Default"] = value;
+            }
+        }
+        
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("255, 0, 0")]

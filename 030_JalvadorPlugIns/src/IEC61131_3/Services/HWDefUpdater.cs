@@ -300,7 +300,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 }
 
                 ushort serverCrc = 0;
-                if (!controller.GetProgramCRC(HWDEF_ZIP, ref serverCrc))
+                if (!controller.GetProgramCRC(HWDEF_ZIP, out serverCrc))
                 {
                     throw new ApplicationException(Localizable.StrFailedToReadUpadteFileCRC);
                 }
@@ -349,11 +349,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 CancelableOperation.ExecuteInThread((oc) =>
                 {
                     CancelableOperation.Progress.LogMessage(Localizable.StrTransferringUpdateFile___);
-                    controller.TransferFromController(localName, HWDEF_ZIP, ProgramType_t.LANGUAGE_HWDEF);
+                    controller.TransferFromController(localName, HWDEF_ZIP, ProgramType_t.LANGUAGE_HWDEF, ProgramStorage_t.DEFAULT);
                 }, new SimpleCommunicationsContext());
 
                 ushort serverCrc = 0;
-                if (!controller.GetProgramCRC(HWDEF_ZIP, ref serverCrc))
+                if (!controller.GetProgramCRC(HWDEF_ZIP, out serverCrc))
                 {
                     throw new ApplicationException(Localizable.StrFailedToReadUpadteFileCRC);
                 }
@@ -567,7 +567,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (controller != null)
             {
                 DownloadUpdate(controller);
-                var dr = MPMessageBox.Show(parent,
+                var dr = MPMessageBox.Show(MPMessageBox.Outlook.Question, parent,
                     Localizable.StrRestartMotionPerfect,
                     Localizable.StrTransferCompletedPressOKToRestart,
                     Pelrorix.Windows.Controls.TaskDialogButton.OKCancel, Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
@@ -593,7 +593,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (controller != null)
             {
                 DownloadUpdate(controller);
-                MPMessageBox.Show(parent, Localizable.StrTransferCompleted, Localizable.StrTheUpdateWillBeInstalledLater);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, parent, Localizable.StrTransferCompleted, Localizable.StrTheUpdateWillBeInstalledLater);
             }
         }
 

@@ -18,6 +18,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
         /// commas and no spaces. String elements keep their whitespace because it is part of the
         /// value. A comma inside a string element also splits it.
         /// </summary>
+        public string ToIECConstantExpresions(string type, string value)
+        {
+            return ToIECConstantExpresions(type, value, false, false);
+        }
+
         public string ToIECConstantExpresions(string type, string value, bool IsArray, bool isEnum)
         {
             if (String.IsNullOrWhiteSpace(value)) return value;
@@ -103,6 +108,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 return systemDataType.IsExpressionValid(value);
             }
             return true;
+        }
+
+        public string GetValueFromConstantExpressions(string type, string value)
+        {
+            return GetValueFromConstantExpressions(type, value, false);
         }
 
         public string GetValueFromConstantExpressions(string type, string value, bool isArray)

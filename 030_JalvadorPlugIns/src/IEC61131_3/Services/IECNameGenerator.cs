@@ -136,6 +136,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
 		/// <summary>
 		/// Validates task or library name by calling into appropriate "can something be" functions.
 		/// </summary>
+        public string ValidateTaskOrLibName(string name, IECContainer taskOrLib, IProject owner)
+		{
+			return ValidateTaskOrLibName(name, taskOrLib, owner, true);
+		}
+
         public string ValidateTaskOrLibName(string name, IECContainer taskOrLib, IProject owner, bool checkExisting)
 		{
 			// check for empty string
@@ -227,6 +232,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
         /// <summary>
         /// Validates new POU name by calling into appropriate "can something be" functions.
         /// </summary>
+        public string ValidateNewProgramOrTypeName(string name, IECContainer context)
+		{
+			return ValidateNewProgramOrTypeName(name, context, null);
+		}
+
         public string ValidateNewProgramOrTypeName(string name, IECContainer context, IECObject except)
 		{
 			// check for empty string

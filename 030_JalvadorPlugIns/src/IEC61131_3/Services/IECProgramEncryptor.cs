@@ -33,6 +33,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
         /// <summary>
         /// Encrypt implementation.
         /// </summary>
+        /// <summary>
+        /// Without an encryption service: the task's copy only has its sources stripped.
+        /// </summary>
+        public IProjectItem Encrypt(IProjectItem item)
+        {
+            return Encrypt(item, null);
+        }
+
         public IProjectItem Encrypt(IProjectItem item, IEncryptionService srvc)
         {
             // Descriptors are compared by reference, so only the exact registered input type is

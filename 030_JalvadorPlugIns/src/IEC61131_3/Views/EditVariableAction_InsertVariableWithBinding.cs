@@ -1,5 +1,6 @@
 using System;
 using Jalvador.PlugIns.IEC61131_3.Models;
+using Jalvador.SharedLibrary.Global;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

@@ -423,7 +423,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         public void SetProject(Models.IECContainer project) { }
         public void SetStepPos(string pos, string caller, string instance) { }
         public void SetValueInText(bool enable, bool rememberValue) { }
-        public bool StartingCommandExecution(DebugProgramCommandID command) { return false; }
+        public bool StartingCommandExecution(Jalvador.SharedLibrary.DebugProgramCommandID command) { return false; }
         public void StoreBookmarks() {}
         public void SwapItemStyle() { }
         public void ToggleBookmark() { }

@@ -23,8 +23,6 @@ using Jalvador.SharedLibrary.TextEditing;
 using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.ToolBox;
 
-using Endianess = Jalvador.MathLib.Expressions.Endianess;
-using ToolBoxType = Jalvador.SharedLibrary.ToolBox.ToolBoxType;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views {
     /// <summary>

@@ -1,7 +1,7 @@
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
     using Models;
-    using Models.CodeElement;
+    using static Models.CodeElement;
     using Properties;
     using SharedLibrary;
     using SharedLibrary.ToolBox;

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.SharedLibrary;
-using Jalvador.PlugIns.IEC61131_3.Models.CodeElement;
+using static Jalvador.PlugIns.IEC61131_3.Models.CodeElement;
 using Jalvador.SharedLibrary.ToolBox;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary.TextEditing;

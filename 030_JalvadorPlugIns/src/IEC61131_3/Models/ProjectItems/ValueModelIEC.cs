@@ -88,9 +88,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.ProjectItems
                 else
                 {
                     if (!ValueSystemDataType.IsExpressionValid(value.RawValue))
-                        value.SetValueError(Jalvador.SharedLibrary.Properties.Localizable.MsgInvalidValue);
+                        value.SetValueError(Jalvador.SharedLibrary.Properties.Localizable.MsgInvalidValue, 0);
                     else
-                        value.SetValueError(null);
+                        value.SetValueError(null, 0);
                 }
                 return;
             }

@@ -21,7 +21,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 			this._project = project;
 			this._controller = controller;
 			this._manager = manager;
-			_availableProcesses = ProcessAffinityItem.GenerateProcessList(controller.StaticData.Programs);
+			_availableProcesses = ProcessAffinityItem.GenerateProcessList(controller.StaticData.Programs, null);
 
 			INotifyCollectionChanged programsChange = _project.Items as INotifyCollectionChanged;
 			if (programsChange != null)

@@ -53,7 +53,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Commands
                 // Export is offered only for an unprotected container whose content is loaded, and
                 // only while the current task allows compiled items.
                 currentIsEnabled = !container.IsProtected && container.IsContentLoaded
-                    && ServiceManager.GetService<TaskDescriptor>().IsCapabilityEnabled(ProjectItemTypeCapabilities.CanBeCompiled);
+                    && ServiceManager.GetService<TaskDescriptor>().IsCapabilityEnabled(ProjectItemTypeCapabilities.CanCompile);
             }
 
             // Raises IsEnabled only when the value flips, so repeated state updates do not spam
