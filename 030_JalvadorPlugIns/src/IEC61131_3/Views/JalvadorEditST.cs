@@ -22,6 +22,9 @@ using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary.TextEditing;
 using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.ToolBox;
+using BreakpointEventArgs = Jalvador.PlugIns.IEC61131_3.Models.BreakpointEventArgs;
+using IProcessVariableFactory = Jalvador.PlugIns.IEC61131_3.Models.IProcessVariableFactory;
+using ArrayIndexProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.ArrayIndexProviderBuilder;
 
 
 namespace Jalvador.PlugIns.IEC61131_3.Views {

@@ -21,6 +21,7 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using ICSharpCode.AvalonEdit.Rendering;
 using Jalvador.PlugIns.IEC61131_3.Models;
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
 

@@ -35,6 +35,8 @@ using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.PlugIns.IEC61131_3.Views.Ladder.Commands;
 using Jalvador.PlugIns.IEC61131_3.Views.Ladder;
 using Jalvador.LadderEditorCore.Models;
+using Block = Jalvador.LadderEditorCore.Models.Block;
+using BreakpointEventArgs = Jalvador.PlugIns.IEC61131_3.Models.BreakpointEventArgs;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 {
