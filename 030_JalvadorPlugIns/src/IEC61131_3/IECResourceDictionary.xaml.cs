@@ -22,6 +22,8 @@ using Jalvador.PlugIns.IEC61131_3.Views.TaskManagement;
 using System.Xml.Serialization;
 using Jalvador.CommunicationsLibrary;
 
+using ImportTypesWizard = Jalvador.PlugIns.IEC61131_3.Views.ImportTypesWizard;
+using ExportTypesWizard = Jalvador.PlugIns.IEC61131_3.Views.ExportTypesWizard;
 namespace Jalvador.PlugIns.IEC61131_3
 {
 #pragma warning disable S2365

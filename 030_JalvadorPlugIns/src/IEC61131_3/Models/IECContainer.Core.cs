@@ -518,6 +518,99 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #endregion
 
+
+        #region Blocks
+
+        /// <summary>
+        /// The functions and function blocks a program may call: the project's own (the calling
+        /// program left out), its libraries', with includeSystem the system's of the controller,
+        /// and with includeStructures the structure and union types.
+        /// </summary>
+        public List<FunctionBlockInfo> GetAllAvailableBlocks(IECObjectPOU caller = null, bool includeStructures = false, bool includeSystem = true)
+        {
+            List<FunctionBlockInfo> blocks = new List<FunctionBlockInfo>();
+            if (_udfbs.Count == 0 && _libFBs.Count == 0)
+                RefreshFunctionBlocks();
+            blocks.AddRange(_udfbs.Where(fb => caller == null || string.Compare(fb.DisplayName, caller.ItemName, true) != 0));
+            blocks.AddRange(_libFBs);
+            if (includeStructures)
+            {
+                blocks.AddRange(_structures);
+                blocks.AddRange(_unions);
+            }
+            if (includeSystem)
+            {
+                List<FunctionBlockInfo> system = new List<FunctionBlockInfo>();
+                ServiceManager.GetService<SystemFunctionBlocksCache>()?.GetSystemBlocks(ref system, Controller);
+                blocks.AddRange(system.Where(fb => blocks.All(b => string.Compare(b.DisplayName, fb.DisplayName, true) != 0)));
+            }
+            return blocks;
+        }
+
+        /// <summary>
+        /// The nodes of the blocks a program may call, for the symbol choosers.
+        /// </summary>
+        public List<VariableTreeNode> GetCachedBlocks(IECObjectPOU caller)
+        {
+            return GetAllAvailableBlocks(caller, true, true).Select(fb => new VariableTreeNode(fb, this, true)).ToList();
+        }
+
+        /// <summary>
+        /// The function or function block of that name a program may call; null when there is
+        /// none.
+        /// </summary>
+        public FunctionBlockInfo GetFunctionOrBlock(IECObjectPOU caller, string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            return GetAllAvailableBlocks(caller, false, true).FirstOrDefault(fb => string.Compare(fb.DisplayName, name, true) == 0);
+        }
+
+        /// <summary>
+        /// A type of the project of the kind T; null when there is none.
+        /// </summary>
+        public T FindType<T>(string name) where T : IECObjectType
+        {
+            return FindUserType(name) as T;
+        }
+
+        /// <summary>
+        /// Creates a structure type (a deleted one is created again this way).
+        /// </summary>
+        public IECObjectStruct AddNewType(string name, string comment, string description, int index)
+        {
+            return AddNewStructureType(name, comment, description, index);
+        }
+
+        /// <summary>
+        /// What the value editor of a variable needs: the names of the values of an enumeration or
+        /// the bits of a bit field (typeInfo), the type they are stored in (linkedTypes), and the
+        /// .NET type of the value (null for a structure or block).
+        /// </summary>
+        public void GetVariableTypeInfo(string variableType, List<string> typeInfo, List<string> linkedTypes, out Type type)
+        {
+            type = null;
+            IECObjectType userType = FindUserType(variableType);
+            if (userType is IECObjectEnum)
+            {
+                typeInfo.AddRange((userType as IECObjectEnum).EnumValues);
+                linkedTypes.Add("DINT");
+                type = typeof(int);
+                return;
+            }
+            if (userType is IECObjectBitField)
+            {
+                IECObjectBitField bitField = userType as IECObjectBitField;
+                typeInfo.AddRange(bitField.Bits.Select(b => b.Name));
+                linkedTypes.Add(bitField.BaseType);
+                type = SharedLibrary.Global.SystemDataTypes.GetTypeByName(bitField.BaseType)?.SystemType;
+                return;
+            }
+            type = SharedLibrary.Global.SystemDataTypes.GetTypeByName(variableType)?.SystemType;
+        }
+
+        #endregion
+
         #region Variables by path
 
         /// <summary>

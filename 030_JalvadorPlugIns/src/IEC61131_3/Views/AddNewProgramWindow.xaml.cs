@@ -8,6 +8,7 @@ using System.Windows.Controls.Primitives;
 using Jalvador.Themes;
 using Jalvador.SharedLibrary.Themes;
 
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
 	/// <summary>

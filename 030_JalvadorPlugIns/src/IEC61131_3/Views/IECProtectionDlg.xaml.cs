@@ -12,6 +12,7 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.Themes;
 
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
    public partial class IECProtectionDlg : TWindow, INotifyPropertyChanged, IHelp, IDisposable

@@ -87,6 +87,16 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         /// <param name="startEditType">if set to <c>true</c> starts editing the variable type.</param>
         /// <param name="insertAt">Index at which the variable is inserted in the project</param>
         /// <param name="enableDefineRange">Is variables range enabled /> </param>
+        /// <summary>
+        /// A popup that starts with the name being edited and declares the variables at the end
+        /// of their group.
+        /// </summary>
+        public InsertVariablePopup(string title, string newName, string promptText, SortedDictionary<string, TypeDefinition> allTypes,
+            IEnumerable<IECObjectGroup> allGroups, string selectedType, int stringLength, IECObjectGroup selectedGroup, IECContainer project)
+            : this(title, newName, promptText, allTypes, allGroups, selectedType, stringLength, selectedGroup, project, false, -1)
+        {
+        }
+
         public InsertVariablePopup(string title, string newName, string promptText, SortedDictionary<string, TypeDefinition> allTypes,
             IEnumerable<IECObjectGroup> allGroups, string selectedType, int stringLength, IECObjectGroup selectedGroup, IECContainer project, bool startEditType, int insertAt, bool enableDefineRange = false)
         {

@@ -27,7 +27,7 @@ using static Jalvador.SharedLibrary.Known;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
-	public class ItemViewControl : UserControl, IDocumentControl, IHelp, INotifyPropertyChanged, IToolBoxContentProvider, IFindReplaceTextProvider, INavigator<CodeLocation>, IComponentConnector
+	public partial class ItemViewControl : UserControl, IDocumentControl, IHelp, INotifyPropertyChanged, IToolBoxContentProvider, IFindReplaceTextProvider, INavigator<CodeLocation>, IComponentConnector
 	{
 		private IItemView _view;
 

@@ -27,6 +27,9 @@ using IProcessVariableFactory = Jalvador.PlugIns.IEC61131_3.Models.IProcessVaria
 using ArrayIndexProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.ArrayIndexProviderBuilder;
 
 
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
+using BooleanExpressionRuntimeValueProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.BooleanExpressionRuntimeValueProviderBuilder;
+using Span = Jalvador.BaseLib.Span;
 namespace Jalvador.PlugIns.IEC61131_3.Views {
     /// <summary>
     /// Editor view for ST source. As an ILineTracker it keeps bookmarks, breakpoints and text

@@ -27,6 +27,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Jalvador.SharedLibrary.Themes;
 
+using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
     /// <summary>

@@ -38,6 +38,8 @@ using Jalvador.LadderEditorCore.Models;
 using Block = Jalvador.LadderEditorCore.Models.Block;
 using BreakpointEventArgs = Jalvador.PlugIns.IEC61131_3.Models.BreakpointEventArgs;
 
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
+using IconSet = Jalvador.PlugIns.IEC61131_3.Themes.IconSet;
 namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 {
 	/// <summary>
