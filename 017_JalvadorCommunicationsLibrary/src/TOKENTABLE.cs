@@ -91,7 +91,9 @@ namespace Jalvador.CommunicationsLibrary
             Function = Normal,
             Keyword = Special,
             Operator = TokenModifier,
-            Type = Constant
+            Type = Constant,
+            // the IEC ST editor's name for a variable token (table letter V)
+            tt_var = SystemVariable
         }
 
         /// <summary>

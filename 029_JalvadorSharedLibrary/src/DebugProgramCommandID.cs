@@ -10,5 +10,10 @@ namespace Jalvador.SharedLibrary
         Step                    = 2,
         StepInto                = 3,
         SetLine                 = 4,
+        /// <summary>The IEC plug-in's ST editor names; StepOut and Pause are this build's own values.</summary>
+        StepOver                = Step,
+        StepIn                  = StepInto,
+        StepOut                 = 5,
+        Pause                   = 6,
     }
 }

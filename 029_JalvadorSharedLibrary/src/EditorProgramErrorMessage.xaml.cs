@@ -15,7 +15,9 @@ namespace Jalvador.SharedLibrary
         {
             CompileError,
             RuntimeError,
-            Warning
+            Warning,
+            /// <summary>The IEC plug-in's name for a compile error.</summary>
+            Error = CompileError
         }
 
         /// <summary>

@@ -15,6 +15,9 @@ namespace Jalvador.SharedLibrary
         FUNCTION    = 32,
         START       = 64,
         Comment     = 128,
-        CASE        = 256
+        CASE        = 256,
+        /// <summary>The IEC plug-in's names; SINGLELINECOMMENT is this build's own value.</summary>
+        COMMENT     = Comment,
+        SINGLELINECOMMENT = 512
     }
 }

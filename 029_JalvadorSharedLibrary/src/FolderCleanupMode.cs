@@ -7,6 +7,11 @@ namespace Jalvador.SharedLibrary
     {
         WipeOut,
         Minimal,
-        None
+        None,
+        /// <summary>
+        /// The IEC plug-in's name for the cleanup done when the project file is rewritten after a
+        /// task or library is removed: the same as Minimal, which 032 and 043 use there.
+        /// </summary>
+        ForcedCleanup = Minimal
     }
 }

@@ -14,6 +14,11 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Imported from existing project
     /// </summary>
-    Imported
+    Imported,
+    /// <summary>
+    /// The IEC plug-in's names: an item made by the user is New, one read from a file Imported.
+    /// </summary>
+    Default = New,
+    FromFile = Imported
   }
 }

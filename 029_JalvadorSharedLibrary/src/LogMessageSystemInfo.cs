@@ -42,6 +42,12 @@ namespace Jalvador.SharedLibrary
     /// The IEC plug-in's names for storing no system information.
     /// </summary>
     Default                 = None,
-    ERROR                   = None
+    ERROR                   = None,
+    /// <summary>
+    /// The IEC plug-in's names: every section for an error anywhere in the program, none when
+    /// the failing part is not known.
+    /// </summary>
+    EntireApplication       = All,
+    ApplicationUnknown      = None
   }
 }

@@ -61,7 +61,11 @@ namespace Jalvador.SharedLibrary
     Exception = Error,
     Info = Message,
     Trace = Debug,
-    UnexpectedError = CriticalError
+    UnexpectedError = CriticalError,
+    /// <summary>
+    /// The IEC plug-in's name for a failure it logs for the user to read: an error.
+    /// </summary>
+    DisplayToUser = Error
   }
 
 }

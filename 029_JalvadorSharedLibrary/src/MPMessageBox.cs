@@ -43,6 +43,10 @@ namespace Jalvador.SharedLibrary {
 			Hide,
 			kill,
 			OutlookDisplaySaveChangesPromptMsgV1,
+			/// <summary>The IEC plug-in's names for the looks above.</summary>
+			Ok = OK,
+			OKCancel = OK_CANCEL,
+			Outlook1 = Question,
 		}
 
 		public class Initializer {
@@ -222,6 +226,14 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		/// <summary>
+		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
+		/// title as header, the message as content, Yes the default.
+		/// </summary>
+		public static TaskDialogResult Show(Window owner, string title, string message) {
+			return Show(Outlook.Question, owner, title, message, TaskDialogButton.YesNo, TaskDialogResult.Yes);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

@@ -15,6 +15,8 @@ namespace Jalvador.SharedLibrary
 		/// <summary>The IEC plug-in's names for the flags above.</summary>
 		SubProgram = Sub,
 		Udfb = Block,
-		Overwrite = UpdateExisting
+		Overwrite = UpdateExisting,
+		/// <summary>The IEC plug-in's name: a program of the same name is overwritten.</summary>
+		OverWriteName = UpdateExisting
 	}
 }

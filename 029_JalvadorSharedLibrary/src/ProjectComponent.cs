@@ -15,6 +15,11 @@ namespace Jalvador.SharedLibrary
 		ItemContentsFile = 0x00000008,
 		RemoteContentsFile = 0x00000010,
 		DesktopLayoutFile = 0x00000020,
+		/// <summary>
+		/// The IEC plug-in's name for the project file it rewrites after a task or library is
+		/// removed (as 032 and 043 write ProjectFile after a removal).
+		/// </summary>
+		HMI = ProjectFile,
 		All = 0xFFFFFFFF
 	}
 }

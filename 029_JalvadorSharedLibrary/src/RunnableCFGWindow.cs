@@ -8,6 +8,9 @@ namespace Jalvador.SharedLibrary
 	public enum RunnableCFGWindow
 	{
 		RW_AUTORUN,								//	0: Run On powerup
-		RW_RUNONPROCESS							//	1: Run on process
+		RW_RUNONPROCESS,						//	1: Run on process
+		/// <summary>The IEC plug-in's names: run on a process, run at power-up.</summary>
+		Run = RW_RUNONPROCESS,
+		AutoRun = RW_AUTORUN
 	}
 }

@@ -27,9 +27,10 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         /// <param name="progress">The progress.</param>
         /// <param name="enable">if set to <c>true</c> [enable].</param>
-        /// <param name="indeterminate">if set to <c>true</c> [indeterminate].</param>
+        /// <param name="indeterminate">if set to <c>true</c> [indeterminate]; work of unknown length
+        /// (the IEC plug-in's calls that give only whether to show progress) is indeterminate.</param>
         /// <param name="percentage">The percentage.</param>
-        public SimpleProgressHelper(IProgressIndicator progress, bool enable, bool indeterminate, double percentage = 0)
+        public SimpleProgressHelper(IProgressIndicator progress, bool enable, bool indeterminate = true, double percentage = 0)
             : this(progress)
         {
             // Runs after the chained constructor has pushed a state, so the settings are applied

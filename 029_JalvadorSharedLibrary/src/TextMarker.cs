@@ -33,6 +33,7 @@ namespace Jalvador.SharedLibrary
             , LongVariableName
             , NotAsciiChars
             , Error = SyntaxError
+            , Non_ASCII = NotAsciiChars
         }
         #endregion
     }

@@ -37,6 +37,8 @@ namespace Jalvador.SharedLibrary.Global
 		IEC_DBinding,				// this build's own value
 		IEC_Mapping,				// this build's own value
 		IEC_BindingServices,		// this build's own value
+		// a variable the unified API may access (the IEC variables editor's flag; this build's own value)
+		UnifiedAPIAccess,			// this build's own value
 		NoBinding = None,
 		/// <summary>
 		/// The IEC plug-in's names for the types above: the VR area is the virtual memory and takes
@@ -63,6 +65,10 @@ namespace Jalvador.SharedLibrary.Global
 		Analogue_Input_Data = AnalogInput,
 		Analogue_output_Data = AnalogOutput,
 		DigitalImageMap = IEC_DBinding,
-		DirectMap = IEC_Mapping
+		DirectMap = IEC_Mapping,
+		// the IEC variables editor's names: retained variables live in the retained data area,
+		// marshalled variables in the TABLE (the editor's TableBindingManager)
+		Retain = RETAINDATA,
+		Marshalling = Table
 	}
 }

@@ -14,6 +14,10 @@ namespace Jalvador.SharedLibrary.Interfaces
     Found = Find,
     Ok = Replaced,
     Failed = NotValid,
-    NotUpdated = CannotReplace
+    NotUpdated = CannotReplace,
+    /// <summary>
+    /// The IEC plug-in's name for a result found and not replaced.
+    /// </summary>
+    None = Find
   }
 }

@@ -1190,6 +1190,12 @@ namespace Jalvador.SharedLibrary.Properties {
             }
         }
         
+        public static string ttPrint {
+            get {
+                return ResourceManager.GetString("ttPrint", resourceCulture);
+            }
+        }
+        
         public static string ttSelectedFolderDoesNotContainProject {
             get {
                 return ResourceManager.GetString("ttSelectedFolderDoesNotContainProject", resourceCulture);

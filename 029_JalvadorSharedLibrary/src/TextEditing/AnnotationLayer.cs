@@ -44,6 +44,12 @@ namespace Jalvador.SharedLibrary.TextEditing
       AutoYPosition = 0x10,
       AutoXPosition = 0x20,
       HideOnClick = 0x40,
+      /// <summary>
+      /// The IEC plug-in's ST editor names (this build's own bits): the annotation stays until
+      /// the mouse has been over it, and its text is highlighted while shown.
+      /// </summary>
+      ShowUntilAnnotationMouseOver = 0x80,
+      HighlightShow = 0x100,
     }
 
     /// <summary>

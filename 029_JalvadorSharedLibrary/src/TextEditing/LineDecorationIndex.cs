@@ -77,6 +77,12 @@ namespace Jalvador.SharedLibrary.TextEditing
         /// <summary>
         /// All kinds of decoration.
         /// </summary>
-        All
+        All,
+
+        /// <summary>
+        /// The IEC plug-in's ST editor names: an enabled breakpoint, the debug step position.
+        /// </summary>
+        BreakpointEnabled = Breakpoint,
+        StepPositionOutdated = DebugStep
     }
 }

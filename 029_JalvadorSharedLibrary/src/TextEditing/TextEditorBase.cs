@@ -822,7 +822,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         /// Collects every match in the work scope, forward from the scope start. When called during
         /// a running search, it takes that search's scope so both cover the same range.
         /// </summary>
-        public void FindAll(IFindReplaceTextParams search, List<IFindReplaceResult> matches, ICommunicationsContext operationContext)
+        public void FindAll(IFindReplaceTextParams search, List<IFindReplaceResult> matches, ICommunicationsContext operationContext = null)
         {
             int startPos = 0;
             if (_runningSearch != null)

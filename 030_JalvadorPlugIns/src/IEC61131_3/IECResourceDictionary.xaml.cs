@@ -24,6 +24,7 @@ using Jalvador.CommunicationsLibrary;
 
 using ImportTypesWizard = Jalvador.PlugIns.IEC61131_3.Views.ImportTypesWizard;
 using ExportTypesWizard = Jalvador.PlugIns.IEC61131_3.Views.ExportTypesWizard;
+using ItemEditState = Jalvador.PlugIns.IEC61131_3.Models.IECContainer.EditScope;
 namespace Jalvador.PlugIns.IEC61131_3
 {
 #pragma warning disable S2365

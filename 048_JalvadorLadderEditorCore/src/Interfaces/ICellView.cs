@@ -109,7 +109,25 @@ namespace Jalvador.LadderEditorCore.Interfaces
     /// <summary>
     /// This is the highest bit in use. Any combination still fits in an int.
     /// </summary>
-    PasteFromClipboard = 0x80000
+    PasteFromClipboard = 0x80000,
+
+    /// <summary>
+    /// The IEC ladder editor's names for the elements above (its toolbar icons): an ST block,
+    /// a contact or block in parallel below, the vertical line of a branch, data in and out,
+    /// a network or row before (at) or after (below) the cell, delete and paste.
+    /// </summary>
+    STBlock = ExecuteBlock,
+    ParallelContact = ContactParallelBelow,
+    ParallelBlock = BlockParallelBelow,
+    VerticalLine = Branch,
+    InputData = DataIn,
+    OutputData = DataOut,
+    NetworkBefore = Network,
+    NetworkAfter = NetworkBelow,
+    RowBefore = Row,
+    RowAfter = RowBelow,
+    Delete = RemoveAfter,
+    Paste = PasteFromClipboard
   }
 
   /// <summary>

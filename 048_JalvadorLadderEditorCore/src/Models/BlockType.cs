@@ -29,5 +29,10 @@ namespace Jalvador.LadderEditorCore.Models
     /// A block dropped from the toolbox that needs no instance: a function box.
     /// </summary>
     Macro = Function,
+
+    /// <summary>
+    /// The IEC ladder editor's name for an ST block box.
+    /// </summary>
+    ST = Execute,
   }
 }

@@ -57,6 +57,15 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
+        /// The breakpoint's line counted from the base given (0 for the editor's document lines,
+        /// 1 for the line numbers shown).
+        /// </summary>
+        public int GetBkpLineAtBase(int lineBase)
+        {
+            return GetLine(lineBase);
+        }
+
+        /// <summary>
         /// The column of the breakpoint (0 for a whole line).
         /// </summary>
         public int BkpPos

@@ -118,6 +118,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
+        /// Sets the line given in the element's own base.
+        /// </summary>
+        public void SetLine(int line)
+        {
+            this.SetLine(line, this._codeLineBase);
+        }
+
+        /// <summary>
         /// The line in the element's own base.
         /// </summary>
         public int Line
@@ -135,6 +143,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             {
                 return CompilerNode.FormatCodeLocation(this);
             }
+        }
+
+        /// <summary>
+        /// The element of a location the host gives: the program it names (an IEC program's
+        /// own line base), its line and column.
+        /// </summary>
+        public static CodeElement FromCodeLocation(CodeLocation location)
+        {
+            if (location is null)
+                return null;
+            IECObject item = location.Location as IECObject;
+            IECObjectPOU program = item as IECObjectPOU;
+            CodeElement result = new CodeElement(item?.Container, program != null ? program.CodeLineBase : 0);
+            result.ProgramName = location.Location?.DisplayName;
+            result.Line = location.Line;
+            result.Col = location.Column;
+            return result;
         }
 
         public static CodeElement FromCodeLocation(CodeElement location)

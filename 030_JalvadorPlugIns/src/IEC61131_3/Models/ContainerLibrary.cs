@@ -696,7 +696,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 }
             }, 1000);
         }
-        protected override bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
+        protected internal override bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
         {
             TaskSettings.ForcePredefinedSettings(this, true);
             return base.CheckProgram(program, parser);

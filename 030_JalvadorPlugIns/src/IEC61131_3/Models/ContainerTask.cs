@@ -192,6 +192,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             }
         }
 
+        /// <summary>
+        /// Stops the task on whatever process it runs (-1).
+        /// </summary>
+        public void Stop()
+        {
+            Stop(-1);
+        }
+
         public void Stop(int processNumber)
         {
             try

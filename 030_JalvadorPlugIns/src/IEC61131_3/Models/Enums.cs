@@ -5,7 +5,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         Main,
         SubProgram,
         UDFB,
-        Action
+        Action,
+        /// <summary>The views' name for a main program.</summary>
+        Program = Main
     }
 
     public enum Mode
@@ -59,7 +61,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         Private,
         Public,
         Bit,
-        INOUT
+        INOUT,
+        /// <summary>The views' names: an input parameter, a block's local (private) member.</summary>
+        IN = Input,
+        Local = Private
     }
     public enum BreakpointEvent
     {

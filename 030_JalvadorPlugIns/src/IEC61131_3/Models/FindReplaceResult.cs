@@ -16,6 +16,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// </summary>
         int _offset = -1;
 
+        /// <summary>
+        /// A result with no text offset whose lines count from 0 (a spy list's rows).
+        /// </summary>
+        public FindReplaceResult(string searchString, IProject project)
+            : this(searchString, project, 0, 0)
+        {
+        }
+
         public FindReplaceResult(string searchString, IProject project, int offset, int lineBase)
             : base(project, lineBase)
         {

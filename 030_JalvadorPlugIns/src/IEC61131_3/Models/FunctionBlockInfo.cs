@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using Jalvador.LadderEditorCore.Interfaces;
 using System.Windows;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
@@ -130,6 +133,129 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             return DisplayName;
         }
 
+        #region Calls, completion and ladder pins
+
+        /// <summary>
+        /// The pins of the block as the ladder editor draws them: the inputs (IN_OUT pins both
+        /// ways), then the outputs; EN and ENO when the block's type is not known.
+        /// </summary>
+        public IEnumerable<BlockIOInfo> BlockIOInfo
+        {
+            get
+            {
+                List<BlockIOInfo> pins = new List<BlockIOInfo>();
+                DetailedTypeInfo info = DetailedTypeInfo.GetTypeDetailedInfo(DbClient, ProjectID, DisplayName);
+                if (info?.ChildrenNames != null)
+                {
+                    for (int i = 0; i < info.ChildrenNames.Length; i++)
+                    {
+                        DetailedTypeInfoChild kind = info.ChildrenElementTypes[i];
+                        if (kind == DetailedTypeInfoChild.Input || kind == DetailedTypeInfoChild.INOUT)
+                            pins.Add(new BlockIOInfo { Kind = kind == DetailedTypeInfoChild.INOUT ? BlockIOKind.IO : BlockIOKind.Input, Name = info.ChildrenNames[i], Type = info.ChildrenTypes[i] });
+                    }
+                    for (int i = 0; i < info.ChildrenNames.Length; i++)
+                    {
+                        if (info.ChildrenElementTypes[i] == DetailedTypeInfoChild.Output)
+                            pins.Add(new BlockIOInfo { Kind = BlockIOKind.Output, Name = info.ChildrenNames[i], Type = info.ChildrenTypes[i] });
+                    }
+                }
+                if (pins.Count == 0)
+                {
+                    pins.Add(new BlockIOInfo { Kind = BlockIOKind.Input, Name = "EN", Type = "BOOL" });
+                    pins.Add(new BlockIOInfo { Kind = BlockIOKind.Output, Name = "ENO", Type = "BOOL" });
+                }
+                return pins;
+            }
+        }
+
+        /// <summary>
+        /// The names and types of the inputs (IN_OUT pins too) in declared order.
+        /// </summary>
+        private List<KeyValuePair<string, string>> GetInputs(out string firstOutput)
+        {
+            firstOutput = null;
+            List<KeyValuePair<string, string>> inputs = new List<KeyValuePair<string, string>>();
+            DetailedTypeInfo info = DetailedTypeInfo.GetTypeDetailedInfo(DbClient, ProjectID, DisplayName);
+            if (info?.ChildrenNames != null)
+            {
+                for (int i = 0; i < info.ChildrenNames.Length; i++)
+                {
+                    DetailedTypeInfoChild kind = info.ChildrenElementTypes[i];
+                    if (kind == DetailedTypeInfoChild.Input || kind == DetailedTypeInfoChild.INOUT)
+                        inputs.Add(new KeyValuePair<string, string>(info.ChildrenNames[i], info.ChildrenTypes[i]));
+                    else if (kind == DetailedTypeInfoChild.Output && firstOutput == null)
+                        firstOutput = info.ChildrenNames[i];
+                }
+            }
+            return inputs;
+        }
+
+        /// <summary>
+        /// The ST text of a call of the block. A function block (or its instance
+        /// <paramref name="symbol"/>) is called with its inputs named:
+        /// "symbol(IN1 := , IN2 := )", with a closing ';' as a statement. A function is called
+        /// with its inputs in order, "symbol(IN1, IN2)"; as a statement its result goes to a
+        /// placeholder named after its first output (Q when none is known): "Q := symbol(IN1, IN2);".
+        /// </summary>
+        public string GenerateCall(string symbol, bool asStatement)
+        {
+            if (string.IsNullOrEmpty(symbol))
+                symbol = DisplayName;
+            string firstOutput;
+            List<KeyValuePair<string, string>> inputs = GetInputs(out firstOutput);
+            if (IsInstanciable)
+            {
+                string call = symbol + "(" + string.Join(", ", inputs.Select(p => p.Key + " := ")) + ")";
+                return asStatement ? call + ";" : call;
+            }
+            string functionCall = symbol + "(" + string.Join(", ", inputs.Select(p => p.Key)) + ")";
+            return asStatement ? string.Format("{0} := {1};", string.IsNullOrEmpty(firstOutput) ? "Q" : firstOutput, functionCall) : functionCall;
+        }
+
+        /// <summary>
+        /// The completion entry of the block: a function token whose parameter list holds the
+        /// inputs and their types, the number of inputs as its minimum and maximum.
+        /// </summary>
+        public IntellisenseItem CreateIntellisenseItem()
+        {
+            string firstOutput;
+            List<KeyValuePair<string, string>> inputs = GetInputs(out firstOutput);
+            IntellisenseItem item = new IntellisenseItem(DisplayName, Jalvador.CommunicationsLibrary.TOKENTABLE.TokenType_t.Function, inputs.Count, inputs.Count, 0, string.Empty);
+            if (inputs.Count > 0)
+            {
+                IntellisenseItem.ParamList param = new IntellisenseItem.ParamList(
+                    "(" + string.Join(", ", inputs.Select(p => p.Key)) + ")", item, string.Join(",", inputs.Select(p => p.Value)));
+                item.Variants.Add(param);
+                item.UpdateParamsCountsFromVariants();
+            }
+            return item;
+        }
+
+        #endregion
+
+        #region Drag and drop
+
+        /// <summary>
+        /// The format name under which the engine's editors exchange a block's name.
+        /// </summary>
+        public const string DataFormat = "CF_K5FUNCBLOCK";
+
+        /// <summary>
+        /// Reads the block's name from dropped data (the engine's format, or the block itself);
+        /// false when the data holds none.
+        /// </summary>
+        public static bool SerializedBlockFromDropData(IDataObject data, out string symbol)
+        {
+            symbol = string.Empty;
+            if (data == null)
+                return false;
+            if (data.GetDataPresent(DataFormat))
+                symbol = (data.GetData(DataFormat) as string ?? string.Empty).Trim();
+            else if (data.GetDataPresent(typeof(FunctionBlockInfo)))
+                symbol = (data.GetData(typeof(FunctionBlockInfo)) as FunctionBlockInfo)?.DisplayName ?? string.Empty;
+            return !string.IsNullOrEmpty(symbol);
+        }
+
         /// <summary>
         /// Drags the block, and its name as text for the editors that take text.
         /// </summary>
@@ -137,8 +263,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         {
             DataObject data = new DataObject();
             data.SetData(typeof(FunctionBlockInfo), this);
+            data.SetData(DataFormat, DisplayName);
             data.SetData(DataFormats.UnicodeText, DisplayName);
             DragDrop.DoDragDrop(source, data, DragDropEffects.Copy);
         }
+
+        #endregion
     }
 }

@@ -239,7 +239,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 						{
 							// Lists that are not open are only searched, never replaced in,
 							// whatever the replace flag says.
-							result.AddRange(itemViewControl.View.FindAll(search, replace: false));
+							result.AddRange(itemViewControl.View.FindAll(search, replaceAll: false));
 						}
 					}
 					finally

@@ -540,7 +540,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         [ThreadStatic]
         private static bool _copalpRuntimeInitialized = false;
 
-        public enum EditScope { None, All };
+        /// <summary>
+        /// What of the container may be edited. Available is the task list's name for All.
+        /// </summary>
+        public enum EditScope { None, All, Available = All };
 
         private delegate IECObjectPOU CreateNewProgram(IECContainer project, string name, string desc, bool isUDFB, bool isSubProgram, VirtualFolder folder, bool isHidden, IECObjectPOU parent);
         /// <summary>

@@ -13,6 +13,7 @@ using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {
@@ -254,7 +255,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #region Types
 
-        public IEnumerable<FunctionBlockInfo> UDFBs { get { return _udfbs; } }
+        public ObservableCollection<FunctionBlockInfo> UDFBs { get { return _udfbs; } }
 
         public ObservableCollection<FunctionBlockInfo> LibFBs { get { return _libFBs; } }
 
@@ -618,7 +619,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// variable the project's programs see when the group is empty); null when a name is not
         /// found. Names are compared without case unless caseSensitive.
         /// </summary>
-        public VariableTreeNode FindVariableTreeNode(string path, string groupName, bool caseSensitive)
+        public VariableTreeNode FindVariableTreeNode(string path, string groupName, bool caseSensitive = false)
         {
             if (string.IsNullOrEmpty(path))
                 return null;
@@ -881,6 +882,20 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             return spyList;
         }
 
+        /// <summary>
+        /// A new spy list with its description, in the folder given (the default folder when
+        /// null).
+        /// </summary>
+        public IECObjectSpyList AddNewSpyList(string name, string description, VirtualFolder folder)
+        {
+            IECObjectSpyList spyList = AddNewSpyList(name);
+            if (!string.IsNullOrEmpty(description))
+                spyList.Description = description;
+            if (folder != null)
+                spyList.Folder = folder;
+            return spyList;
+        }
+
         internal void RemoveSpyListObject(IECObjectSpyList spyList)
         {
             if (_spyLists.Remove(spyList))
@@ -1025,9 +1040,52 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// <summary>
         /// Checks a program before a build; false when it must not be built.
         /// </summary>
-        protected virtual bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
+        protected internal virtual bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
         {
             return true;
+        }
+
+        /// <summary>
+        /// Checks one program as a build would before compiling it: the container's check, then
+        /// the program's compatibility checks against the controller. The entries found go to the
+        /// compile check list (opened when the settings ask for compile results) and to the
+        /// program's open editors, in place of the program's earlier entries. False when the check
+        /// refuses the program or an entry is an error.
+        /// </summary>
+        public bool CheckProgram(IECObjectPOU program)
+        {
+            if (program == null)
+                return false;
+            IECBuildOutputParser parser = new IECBuildOutputParser(this);
+            bool result = CheckProgram(program, parser);
+            IEnumerable<CompatibilityIssue> issues = program.CompatibilityCheck(Controller);
+            if (issues != null)
+            {
+                foreach (CompatibilityIssue issue in issues)
+                {
+                    BuildEntry entry = issue.CreateBuildEntry(this);
+                    if (entry != null)
+                        result &= parser.AddDirectEntry(entry);
+                }
+            }
+            parser.ParseOutput(result);
+            Collection<BuildEntry> entries = new Collection<BuildEntry>();
+            parser.FillEntries(entries);
+
+            ICompileCheckTool tool = null;
+            IMainWindow window = Project?.MainWindow;
+            if (window != null)
+            {
+                tool = (Properties.Settings.Default.ShowCompileResults
+                        ? window.OpenToolWindow("tool_CompileCheckControl", true)
+                        : window.FindToolWindow("tool_CompileCheckControl")) as ICompileCheckTool;
+            }
+            tool?.Add(entries, this);
+
+            _buildResults.RemoveAll(e => string.Compare(e.ProgramName, program.DisplayName, true) == 0);
+            _buildResults.AddRange(entries);
+            SetCompileErrorToEditors();
+            return result && !parser.HasErrors;
         }
 
         #endregion

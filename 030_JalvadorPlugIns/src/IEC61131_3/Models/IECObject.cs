@@ -405,6 +405,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #endregion
 
+        #region Find and replace
+
+        /// <summary>
+        /// The results of a find or replace that lie in this item: those of the project's own
+        /// code elements whose program is named as the item (ignoring case).
+        /// </summary>
+        public virtual IEnumerable<IFindReplaceResult> GetResultsForCurrentItem(IEnumerable<IFindReplaceResult> findReplaceResults)
+        {
+            if (findReplaceResults == null)
+                return Enumerable.Empty<IFindReplaceResult>();
+            return findReplaceResults.Where(r => r is CodeElement element
+                                                 && (string.Compare(element.ProgramName, DisplayName, true) == 0
+                                                     || string.Compare(element.ProgramName, ItemName, true) == 0)).ToList();
+        }
+
+        #endregion
+
         #region Notifications
 
         public new void NotifyPropertyChanged([CallerMemberName] string propertyName = null)

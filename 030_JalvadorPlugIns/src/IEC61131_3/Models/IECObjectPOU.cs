@@ -157,6 +157,15 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
+        /// The conversions <see cref="ConvertTo"/> keeps the code of: a ladder program (LD) to the
+        /// free-form ladder (FFLD), the legacy ladder check's conversion. Not for a protected unit.
+        /// </summary>
+        public bool CanConvertTo(POULanguage language)
+        {
+            return language != Language && !IsProtected && Language == POULanguage.LD && language == POULanguage.FFLD;
+        }
+
+        /// <summary>
         /// Gives the program to another language: a program of that language with the same name,
         /// description, folder, code and local variables takes its place. The program itself is
         /// given back when it is already in that language.
@@ -365,6 +374,57 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 string program, action;
                 return ProgramIsAction(_cachedName, out program, out action) ? Container.FindProgram(program) : null;
             }
+        }
+
+        /// <summary>
+        /// The editors' name for <see cref="ParentProgram"/>: the program an action belongs to.
+        /// </summary>
+        public IECObjectPOU ParentPOU
+        {
+            get { return ParentProgram; }
+        }
+
+        /// <summary>
+        /// The project tree's entry of this unit: its descriptor (the language) with the unit set,
+        /// so that adding it by the user opens its editor.
+        /// </summary>
+        public SubItem_POU SubItemContext
+        {
+            get { return new SubItem_POU(Container, InternalGetDescriptor() as POUDescriptor, this); }
+        }
+
+        /// <summary>
+        /// A variable the unit's code can name: its own local first, then its parent program's
+        /// (for an action), then the global, task and retain variables; names match ignoring
+        /// case. Null when there is none.
+        /// </summary>
+        public IECObjectVariable FindVariable(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            IECObjectVariable variable = Group?.FindVariable(name);
+            if (variable != null)
+                return variable;
+            IECObjectPOU parent = ParentProgram;
+            variable = parent?.Group?.FindVariable(name);
+            if (variable != null)
+                return variable;
+            return Container.AllVisibleFrom(null).FirstOrDefault(v => string.Equals(v.DisplayName, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Declares a local variable of the unit (BOOL; a free name from "NewVar" when none is
+        /// given) at the index given, -1 for the end; an input or output for a block. Null when
+        /// the unit has no group of locals.
+        /// </summary>
+        public IECObjectVariable CreateNewVariable(string name, bool isInput, bool isOutput, int index)
+        {
+            IECObjectGroup group = Group;
+            if (group == null)
+                return null;
+            if (string.IsNullOrEmpty(name))
+                name = ServiceManager.GetService<IECNameGenerator>().GenerateNewVariableName("NewVar", group);
+            return group.CreateVariable("BOOL", 0, isInput, isOutput, name, index, null);
         }
 
         /// <summary>

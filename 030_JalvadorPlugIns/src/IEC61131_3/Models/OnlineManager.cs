@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
     /// the task is loaded, and sets itself as the task's debug manager; it is connected only while
     /// the task runs on a controller whose runtime answers.
     /// </summary>
-    public class OnlineManager : NotifyPropertyChangedBase, IDisposable
+    public class OnlineManager : NotifyPropertyChangedBase, IDebuggingManager, IDisposable
     {
         /// <summary>
         /// Port of the IEC runtime on the controller.
@@ -339,14 +339,49 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
-        /// Opens the value editor of a variable at a point of an editor, to force its value.
+        /// Opens the value editor of a variable at a point (in pixels) of an editor while
+        /// debugging: a box holding the variable's last value; Enter forces the value typed,
+        /// Escape or leaving the box closes it unchanged.
         /// </summary>
-        public void ControlValue(uint x, uint y, string symbol, object variable, Type type, object typeInfo, object linkedTypes, ValuePresenterMask mask, System.Windows.Window owner)
+        public void ControlValue(uint x, uint y, string symbol, object variable, Type type, object typeInfo, object linkedTypes, ValuePresenterMask mask, System.Windows.FrameworkElement owner)
         {
-            if (!IsDebugging)
+            if (!IsDebugging || string.IsNullOrEmpty(symbol))
                 return;
-            string current = GetStringValue(symbol, type, string.Empty);
-            SetStringValue(current, type, symbol);
+            System.Windows.Controls.TextBox box = new System.Windows.Controls.TextBox
+            {
+                Text = GetStringValue(symbol, type, string.Empty),
+                MinWidth = 80,
+            };
+            System.Windows.Controls.Primitives.Popup popup = new System.Windows.Controls.Primitives.Popup
+            {
+                Child = box,
+                PlacementTarget = owner,
+                Placement = System.Windows.Controls.Primitives.PlacementMode.Relative,
+                HorizontalOffset = x,
+                VerticalOffset = y,
+                StaysOpen = false,
+            };
+            box.KeyDown += (s, e) =>
+            {
+                if (e.Key == System.Windows.Input.Key.Enter)
+                {
+                    if (CanSetStringValue(box.Text, symbol))
+                        SetStringValue(box.Text, type, symbol);
+                    popup.IsOpen = false;
+                    e.Handled = true;
+                }
+                else if (e.Key == System.Windows.Input.Key.Escape)
+                {
+                    popup.IsOpen = false;
+                    e.Handled = true;
+                }
+            };
+            popup.Opened += (s, e) =>
+            {
+                box.Focus();
+                box.SelectAll();
+            };
+            popup.IsOpen = true;
         }
 
         #endregion

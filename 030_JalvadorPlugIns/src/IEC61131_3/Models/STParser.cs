@@ -2052,7 +2052,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// <param name="text">The text.</param>
         /// <param name="offset">The offset.</param>
         /// <returns></returns>
-        public static string EatWord(string text, int offset, int length, out int wordStart, out int wordLength, out bool isStopToken, Func<string, int, int, int> isStopTokenProc)
+        public static string EatWord(string text, int offset, int length, out int wordStart, out int wordLength, out bool isStopToken, Func<string, int, int, int> isStopTokenProc = null)
         {
             wordStart = -1;
             wordLength = 0;
@@ -3741,6 +3741,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// name map is shared across scopes so a name is checked against the scopes before it. A
         /// null group skips the type and name checks that need a container.
         /// </summary>
+        /// <summary>
+        /// The scopes of a declarations text, the warnings left out.
+        /// </summary>
+        public static IEnumerable<Scope> ParseVariables(string text, IProject project, IECObjectGroup group)
+        {
+            return ParseVariables(text, project, group, new List<ParserException>());
+        }
+
         public static IEnumerable<Scope> ParseVariables(string text, IProject project, IECObjectGroup group, IList<ParserException> warnings)
         {
             int offset = 0;

@@ -91,6 +91,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             IsOutput = kind == DetailedTypeInfoChild.Output;
             IsINOUT = kind == DetailedTypeInfoChild.INOUT;
             IsStructureMember = kind == DetailedTypeInfoChild.Public || kind == DetailedTypeInfoChild.Private;
+            IsPublic = kind == DetailedTypeInfoChild.Public;
             IsBlock = _container != null && _container.IsComplexType(type) && !_container.IsUDFBorStruct(type) && !IsStructType(type);
         }
 
@@ -136,6 +137,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         public bool IsBlock { get; private set; }
 
         public bool IsStructureMember { get; private set; }
+
+        /// <summary>
+        /// True for a public member of a block or structure (code outside may name it).
+        /// </summary>
+        public bool IsPublic { get; private set; }
 
         /// <summary>
         /// True for a node that is left out of the paths of the nodes below it (the type level of
@@ -205,7 +211,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             return node;
         }
 
-        public bool MatchSymbolName(string name, bool ignoreCase)
+        public bool MatchSymbolName(string name, bool ignoreCase = true)
         {
             return string.Compare(SymbolName, name, ignoreCase) == 0;
         }

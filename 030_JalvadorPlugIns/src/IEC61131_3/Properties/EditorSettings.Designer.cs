@@ -508,5 +508,37 @@ namespace Jalvador.PlugIns.IEC61131_3.Properties {
                 this["FBD_DefaultFBSize"] = value;
             }
         }
+        
+        /// <summary>
+        /// Whether the FFLD editor shows its tip after a contact or coil is inserted (this
+        /// build's own setting).
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ShowContactCoilToolTip {
+            get {
+                return ((bool)(this["ShowContactCoilToolTip"]));
+            }
+            set {
+                this["ShowContactCoilToolTip"] = value;
+            }
+        }
+        
+        /// <summary>
+        /// The size of a new SFC chart's cells: 0 small, 1 medium, 2 large (this build's own
+        /// setting; GetCellSize_SFC gives the pixels).
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        public int DefaultCellSize_SFC {
+            get {
+                return ((int)(this["DefaultCellSize_SFC"]));
+            }
+            set {
+                this["DefaultCellSize_SFC"] = value;
+            }
+        }
     }
 }

@@ -84,7 +84,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
 		/// <summary>
 		/// Generates a new varible name in a group by incrementing simmilar base names.
 		/// </summary>
-		public string GenerateNewVariableName(string baseName, IECObjectGroup container)
+		public string GenerateNewVariableName(string baseName, IECObjectGroup container = null)
 		{
 			// check that the new name is not a keyword
 			bool isValid;

@@ -10,6 +10,7 @@ using Jalvador.SharedLibrary.Global;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Views;
 
+using SFCChildType = Jalvador.PlugIns.IEC61131_3.Models.IECObjectPOU_SFC.Level2Item;
 namespace Jalvador.PlugIns.IEC61131_3.Services
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Views;
 
+using Jalvador.PlugIns.IEC61131_3.Views.Panels.TasksBrowser;
 namespace Jalvador.PlugIns.IEC61131_3.Services
 {
     /// <summary>

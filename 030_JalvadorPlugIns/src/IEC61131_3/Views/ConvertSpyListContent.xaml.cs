@@ -14,7 +14,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         {
             Continue,
             Copy,
-            CopyAndDelete
+            CopyAndDelete,
+            /// <summary>The dialog was closed without converting (this build's own member).</summary>
+            Cancel
         }
         
         readonly TaskDialogWindow _parentWindow;

@@ -8,7 +8,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
     /// Inserts a variable through the base insert step, then applies the given binding to it and
     /// selects it in the editor.
     /// </summary>
-    public class EditVariableAction_InsertVariableWithBinding : EditVariablesAction_Insert
+    public class EditVariableAction_InsertVariableWithBinding : EditVariableAction_Insert
     {
         private VariableBinding _binding;
 

@@ -8,6 +8,8 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.IEC61131_3.Services;
+using Item = Jalvador.PlugIns.IEC61131_3.Views.ImportExportTypes.Item;
+using ItemType = Jalvador.PlugIns.IEC61131_3.Views.ImportExportTypes.ItemType;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {

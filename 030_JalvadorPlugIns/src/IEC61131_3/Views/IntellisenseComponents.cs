@@ -23,5 +23,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         /// </summary>
         AllSymbols = 31,
         FunctionBlocks = 32,
+        /// <summary>Every symbol and the function blocks (this build's own combination).</summary>
+        All = AllSymbols | FunctionBlocks,
     }
 }

@@ -50,7 +50,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         {
             // Runs before InitializeComponent, so the lock state is in place before the XAML
             // content is built.
-            SetDefaultLockedState(lockable: false, locked: true);
+            SetDefaultLockedState(false, true);
 
             InitializeComponent();
 

@@ -323,7 +323,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 					SetSelectedLanguage();
 					return;
 				}
-				IECObjectPOU_SFC.Level2Item itemID = _sfcChildContext.ItemID;
+				uint itemID = _sfcChildContext.ItemID;
 				IECObjectPOU_SFC.Level2Item level = _sfcChildContext.Level;
 				IItemView newView = _sfcChildContext.Parent.ChangeItemLanguage(itemID, level, language);
 				if (newView != null)

@@ -30,6 +30,7 @@ using ArrayIndexProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.ArrayIndexP
 using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
 using BooleanExpressionRuntimeValueProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.BooleanExpressionRuntimeValueProviderBuilder;
 using Span = Jalvador.BaseLib.Span;
+using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
 namespace Jalvador.PlugIns.IEC61131_3.Views {
     /// <summary>
     /// Editor view for ST source. As an ILineTracker it keeps bookmarks, breakpoints and text
@@ -728,7 +729,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
                     int totalOffsetShift = 0;
                     foreach(var info in infos) {
                         var shiftOffset = 0;
-                        __Editor.AddRuntimeValue(totalOffsetShift + info.offset, Model.Container, info.value, ref shiftOffset);
+                        __Editor.AddRuntimeValue(totalOffsetShift + info.offset, Model.Container, info.value, out shiftOffset);
                         totalOffsetShift += shiftOffset;
                     }
                     canceled = oc.Cancel;

@@ -782,6 +782,21 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         }
 
         /// <summary>
+        /// After a contact or coil is inserted: a tooltip over the editor telling how to give it
+        /// its variable and how to turn the tip off, for five seconds, while the editor setting
+        /// ShowContactCoilToolTip is on.
+        /// </summary>
+        public void ShowContactToolTipInfo()
+        {
+            if (!Properties.EditorSettings.Default.ShowContactCoilToolTip || Owner == null)
+                return;
+            var toolTip = new SharedLibrary.TooltipPopup { StaysOpen = false };
+            string message = Properties.Localizable.StrShowToolTipForCoilContact + Environment.NewLine + Properties.Localizable.StrToTurnOffTheToolTipPlease;
+            Owner.Dispatcher.BeginInvoke(new Action(() => toolTip.Show(Owner, System.Windows.Controls.Primitives.PlacementMode.Mouse, message, TimeSpan.FromSeconds(5d))),
+                                         System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+        }
+
+        /// <summary>
         /// The delegate to be executed after contact or coil inserted
         /// </summary>
         private static Action<K5EditFFLD> contactCoilAction = (K5EditFFLD editor) => { editor.ShowContactToolTipInfo(); };

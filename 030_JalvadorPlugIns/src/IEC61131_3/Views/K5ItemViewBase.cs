@@ -152,6 +152,19 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
         public abstract int ExecuteCommand(int argc, string[] argv);
 
+        /// <summary>
+        /// A command given by its name and arguments in line: ExecuteCommand(4, "InsertText",
+        /// "0", "0", text) sends { "InsertText", "0", "0", text }.
+        /// </summary>
+        public int ExecuteCommand(int argc, string command, params string[] args)
+        {
+            string[] argv = new string[1 + (args?.Length ?? 0)];
+            argv[0] = command;
+            if (args != null)
+                Array.Copy(args, 0, argv, 1, args.Length);
+            return ExecuteCommand(argc, argv);
+        }
+
         public abstract int ExecuteCommandPtr(int argc, IntPtr[] argv);
 
         /// <summary>

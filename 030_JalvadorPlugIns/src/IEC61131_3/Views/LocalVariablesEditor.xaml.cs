@@ -574,7 +574,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if (TableBindingManager != null)
             {
                 var dlg = new EditRangeDlg(TableBindingManager);
-                TableBindingManager.Project.MainWindow.ShowChildDialog(sender as System.Windows.FrameworkElement, dlg, true, Themes.WindowLocation.Center);
+                TableBindingManager.Project.MainWindow.ShowChildDialog(sender as System.Windows.FrameworkElement, dlg, true, Jalvador.Themes.WindowLocation.Center);
             }
         }
 
@@ -583,7 +583,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if (VRBindingManager != null)
             {
                 var dlg = new EditRangeDlg(VRBindingManager);
-                VRBindingManager.Project.MainWindow.ShowChildDialog(sender as System.Windows.FrameworkElement, dlg, true, Themes.WindowLocation.Center);
+                VRBindingManager.Project.MainWindow.ShowChildDialog(sender as System.Windows.FrameworkElement, dlg, true, Jalvador.Themes.WindowLocation.Center);
             }
         }
     }

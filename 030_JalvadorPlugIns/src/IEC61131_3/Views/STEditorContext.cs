@@ -8,6 +8,7 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
+using GlobalDefinesSection = Jalvador.PlugIns.IEC61131_3.Models.IECObjectGlobalDefines;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Global;
 using Jalvador.SharedLibrary.Interfaces;
@@ -28,6 +29,7 @@ using System.Windows.Threading;
 using Jalvador.SharedLibrary.Themes;
 
 using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
+using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
     /// <summary>
@@ -77,6 +79,16 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                 _completionWindow.Close();
                 _completionWindow = null;
             }
+        }
+
+        /// <summary>
+        /// The variables text editor's call: the list at the word's start; rebuildData tells a
+        /// list asked for with Ctrl+Space, built anew, where a single match completes at once
+        /// (as autoComplete does).
+        /// </summary>
+        protected bool OpenCompletionWindow(string referenceStr, int pos, IEnumerable<ICompletionData> data, bool? rebuildData = null)
+        {
+            return OpenCompletionWindow(referenceStr, pos, data, rebuildData == true);
         }
 
         protected bool OpenCompletionWindow(string word, int startPos, IEnumerable<ICompletionData> items, bool autoComplete)
@@ -1155,9 +1167,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         /// These are bit flags that are combined with |. EndUnion needs 1u because 1 &lt;&lt; 31
         /// overflows int. GetCompletionList never reads Programs or EndUnion.
         /// </summary>
-        protected enum CompletionItems : uint
+        /// <summary>
+        /// Widened to 64 bits for the ST program editor's names (bits 32 and up are this build's
+        /// own values); All sets every bit.
+        /// </summary>
+        protected enum CompletionItems : ulong
         {
-            All = 0xffffffff,
+            All = 0xffffffffffffffff,
             None = 0,
             SubPrograms = 1 << 0,
             MainPrograms = 1 << 1,
@@ -1188,6 +1204,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             Defines = 1 << 29,
             Union = 1 << 30,
             EndUnion = 1u << 31,
+            // The ST program editor's names (this build's own bits): members after a dot of a
+            // block instance, enumerated constants, the BOOL globals and TRUE/FALSE, local,
+            // IN_OUT and global variables, snippets.
+            UDFBComplete = 1ul << 32,
+            EnumerableConstants = 1ul << 33,
+            Global_bool = 1ul << 34,
+            Global_true_false = 1ul << 35,
+            LocalVars = 1ul << 36,
+            InOutVars = 1ul << 37,
+            Globals = 1ul << 38,
+            Snippets = 1ul << 39,
+            // The variables text editor's and the ST program editor's names for the members
+            // above (VarBlock: a plain VAR block).
+            BlocksFunctions = Functions,
+            VarIn = VarInput,
+            VarOut = VarOutput,
+            VarBlock = Var,
         }
 
         /// <summary>

@@ -16,6 +16,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             get { return "IEC/IEC_Types_Editor"; }
         }
         
+		/// <summary>
+		/// The types window with no type preselected.
+		/// </summary>
+		public TypesWindow(IECContainer project)
+			: this(project, null)
+		{
+		}
+
 		public TypesWindow(IECContainer project, IECObjectType type)
         {
             // Both checks run before InitializeComponent, so a rejected call never builds the

@@ -77,7 +77,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         /// <summary>
         /// The tool window that shows the editor (its title follows the project).
         /// </summary>
-        public IToolControl Tool { get; set; }
+        public ITool Tool { get; set; }
 
         /// <summary>
         /// The project whose groups are shown; setting it shows its global, task and retain
@@ -237,7 +237,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             NotifyPropertyChanged("SelectedGroups");
         }
 
-        public List<IECObjectVariable> SelectedVariables
+        public IList<IECObjectVariable> SelectedVariables
         {
             get { return _selectedVariables; }
             set
@@ -249,7 +249,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             }
         }
 
-        public List<IECObjectGroup> SelectedGroups
+        public IList<IECObjectGroup> SelectedGroups
         {
             get { return _selectedGroups; }
             set
@@ -261,14 +261,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             }
         }
 
+        /// <summary>
+        /// The first variable selected; setting it selects that variable alone (none for null).
+        /// </summary>
         public IECObjectVariable SelectedVariable
         {
             get { return _selectedVariables.FirstOrDefault(); }
+            set { SelectedVariables = value != null ? new List<IECObjectVariable> { value } : new List<IECObjectVariable>(); }
         }
 
+        /// <summary>
+        /// The first group selected, the local group when none is; setting it selects that group
+        /// alone.
+        /// </summary>
         public IECObjectGroup SelectedGroup
         {
             get { return _selectedGroups.FirstOrDefault() ?? _localGroup; }
+            set { SelectedGroups = value != null ? new List<IECObjectGroup> { value } : new List<IECObjectGroup>(); }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Commands
     {
         private bool _isEnabled;
 
-        public ControlCommand_Editor_DisplayWarnings(IItemView control, bool appearsInToolBar)
+        public ControlCommand_Editor_DisplayWarnings(IItemView control, bool appearsInToolBar = true)
             : base(control, Localizable.StrShowWarnings, IconSet.Warning_16, null)
         {
             AppearsInToolBar = appearsInToolBar;
