@@ -1118,12 +1118,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         warning = string.Format(Localizable.StrInvalidBitFieldValueSpecified_0_, value);
                         return false;
                     case 1:
-                        warning = string.Format(Localizable.StrMissingBitIndexForBitNamed_0_, values[0]);
-                        name = values[0];
+                        warning = string.Format(Localizable.StrMissingBitIndexForBitNamed_0_, values[0].Trim());
+                        name = values[0].Trim();
                         return true;
                 }
-                name = values[0];
-                bit = values[1];
+                // The pair comes from a list split at commas, so the spaces after a comma are left
+                // on the name: "Ready:0, Busy:1" gives " Busy:1", trimmed to "Busy".
+                name = values[0].Trim();
+                bit = values[1].Trim();
                 if (values.Length > 2)
                     warning = string.Format(Localizable.StrAdditionalValuesForBit_0_WillBeIgnored_, name);
                 int ivalue;

@@ -29,7 +29,6 @@ using System.Windows.Threading;
 using Jalvador.SharedLibrary.Themes;
 
 using IconSet = Jalvador.SharedLibrary.Themes.IconSet;
-using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
     /// <summary>
