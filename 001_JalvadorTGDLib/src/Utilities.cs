@@ -500,7 +500,8 @@ namespace Jalvador.TGDLib
             Control,
             Property,
             Global,
-            Complex
+            Complex,
+            PageAndControl      // this build's own value (a control named with its page)
         }
         #endregion
         #endregion // References Detecting

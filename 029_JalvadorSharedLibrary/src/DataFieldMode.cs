@@ -6,6 +6,11 @@ namespace Jalvador.SharedLibrary
     public enum DataFieldMode
     {
         /// <summary>
+        /// Editing control is disabled: nothing can be entered and no value is offered. Below
+        /// Hidden, so it counts as the most restricted mode.
+        /// </summary>
+        Disabled = -1,      // this build's own value
+        /// <summary>
         /// Editing control is hidden.
         /// </summary>
         Hidden,

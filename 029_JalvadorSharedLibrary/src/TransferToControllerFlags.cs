@@ -16,6 +16,19 @@ namespace Jalvador.SharedLibrary
     UpdateRemoteStates = 0x00000001,
 		SyncBack = 0x00000002,
 		CRCCheck = 0x00000004,
-		SuppressHalt = 0x00000008
+		SuppressHalt = 0x00000008,
+		/// <summary>
+		/// Options the callers name; their bits are this build's own values.
+		/// </summary>
+		CancelIfOffline = 0x00000010,				// this build's own value
+		Compile = 0x00000020,						// this build's own value
+		Forced = 0x00000040,						// this build's own value
+		IgnoreRecentTransfer = 0x00000080,			// this build's own value
+		IgnoreSnapshot = 0x00000100,				// this build's own value
+		ThrowExceptionIfTransferFails = 0x00000200,	// this build's own value
+		TransferEmbedded = 0x00000400,				// this build's own value
+		User = 0x00000800,							// this build's own value
+		WarningsAsErrors = 0x00001000,				// this build's own value
+		CheckForBuild = 0x00002000					// this build's own value
 	}
 }

@@ -94,7 +94,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
             // A failed transfer (the controller not connected, say) is only logged; the item is
             // still created.
-            TransferToControllerContext cxt = new TransferToControllerContext(flags: TransferToControllerFlags.None);
+            TransferToControllerContext cxt = new TransferToControllerContext(flags: TransferToControllerFlags.CancelIfOffline);
             if (!Controller.TransferToController(this, cxt))
                 Logger.LogMessage(LogMessageType.Error, cxt.error?.ErrorString ?? string.Format(Shared.StrFailedToTransfer_0_ToController, ItemName));
             FileNeedsUpload = false;

@@ -1330,7 +1330,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 
                 // Each save is sent to the controller again; a failure is
                 // only logged and the item is still marked saved.
-                var transferParams = new Jalvador.SharedLibrary.TransferToControllerContext(TransferToControllerFlags.None);
+                var transferParams = new Jalvador.SharedLibrary.TransferToControllerContext(TransferToControllerFlags.IgnoreRecentTransfer);
                 if (!Item.Controller.TransferToController(Item, transferParams))
                 {
                     Logger.LogMessage(LogMessageType.Message, transferParams.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, Item.ItemName));

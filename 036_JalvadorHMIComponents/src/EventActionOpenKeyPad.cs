@@ -218,7 +218,7 @@ namespace Jalvador.HMIComponents
 
                     // Rejects the whole action when the name is empty after unwrapping or is
                     // neither a control nor a page-and-control reference.
-                    if (span.InnerLength <= 0 || (refKind != Utilities.UIRefKind.Control))
+                    if (span.InnerLength <= 0 || (refKind != Utilities.UIRefKind.Control && refKind != Utilities.UIRefKind.PageAndControl))
                         return null;
 
                     controlName = span.InnerSubstring(s);

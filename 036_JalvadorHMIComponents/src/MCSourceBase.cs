@@ -241,7 +241,7 @@ namespace Jalvador.HMIComponents
         // Helper properties
         //
         public virtual bool IsArrayValueType => ValueType.HasFlag((VariableType)VariableType._F_Array);
-        public virtual bool IsNumericValueType => ValueType == VariableType.Numeric || ValueType == VariableType.Boolean;
+        public virtual bool IsNumericValueType => ValueType == VariableType.Numeric || ValueType == VariableType.Numeric;
         public virtual bool IsStringValueType => ValueType == VariableType.String;
         //
         // Helper Methods

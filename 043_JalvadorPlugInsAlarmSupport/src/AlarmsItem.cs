@@ -229,7 +229,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             // file, the controller and the design dialog start out identical.
             Data = AlarmsItemData.CreateEmptyContent(this);
             SaveData();
-            var tc = new TransferToControllerContext(TransferToControllerFlags.None, null);
+            var tc = new TransferToControllerContext(TransferToControllerFlags.TransferEmbedded, null);
             if (!Controller.TransferToController(this, tc))
             {
                 Logger.LogMessage(LogMessageType.Error, (tc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName)), LogMessageSystemInfo.None);

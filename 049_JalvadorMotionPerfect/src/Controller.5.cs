@@ -396,7 +396,7 @@ namespace Jalvador.MotionPerfect
 
 					if (upload)
 					{
-						TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.None, null);
+						TransferToControllerContext context = new TransferToControllerContext(TransferToControllerFlags.Compile, null);
 						if (!TransferToController(p, context))
 						{
 							Logger.LogMessage(LogMessageType.Error, context.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, p.ItemName));

@@ -90,7 +90,7 @@ namespace Jalvador.MotionPerfect
 		    // TransferToController throws.
 		    using (controller.BeginTransfer(program.ItemName, true, StorageMask.internalStorage))
 		    {
-		        var context2 = new TransferToControllerContext(TransferToControllerFlags.None);
+		        var context2 = new TransferToControllerContext(TransferToControllerFlags.ThrowExceptionIfTransferFails);
 		        if (!controller.TransferToController(program, context2))
 		            throw new TransferToControllerException(StringTable.StrFailedToTransferContentToController, context2.error);
 		    }

@@ -1386,7 +1386,7 @@ namespace Jalvador.MotionPerfect
 					}
 
 				if (!res)
-					Status =  FindReplaceResultStatus.NotValid;
+					Status =  FindReplaceResultStatus.NotFound;
 
 				return res;
 				}
@@ -1473,7 +1473,7 @@ namespace Jalvador.MotionPerfect
 						}
 					}
 
-				this.Status = isModified ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.NotValid;
+				this.Status = isModified ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.NotFound;
 				return isModified;
 				}
 

@@ -169,7 +169,7 @@ namespace Jalvador.MotionPerfect
                             break;
                         case "{error}":
                             SetCompilerError(new ProgramError(i, Jalvador.MotionPerfect.LocalResources.StringTable.StrCompileError, 22));
-                            Annotations.AddAnnotation(i, 0, _programErrorTip, AnnotationLayer.AnnotationBehaviour.ReviveOnTooltipEvent | AnnotationLayer.AnnotationBehaviour.AutoYPosition, 0, 0);
+                            Annotations.AddAnnotation(i, 0, _programErrorTip, AnnotationLayer.AnnotationBehaviour.Visible | AnnotationLayer.AnnotationBehaviour.ShowTipOnHover | AnnotationLayer.AnnotationBehaviour.Stack, 0, 0);
                             break;
                         case "{modified}":
                             // The continue only moves on to the next tag; it does the same as

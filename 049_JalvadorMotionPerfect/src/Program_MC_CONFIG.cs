@@ -393,7 +393,7 @@ namespace Jalvador.MotionPerfect
         {
             using (StreamWriter writer = new StreamWriter(FileNameAndPath, false))
                 MCConfigParameterBase.Format(parameters, writer);
-            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.None);
+            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.IgnoreSnapshot);
             if (!Controller.TransferToController(this, toc))
             {
                 Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.MemoryInfo);

@@ -164,7 +164,7 @@ namespace Jalvador.MotionPerfect
                                     // The transfer is forced and marked as user-initiated. A
                                     // failure is logged with the controller's error text, or with
                                     // a generic message when none is given.
-                                    TransferToControllerContext c = new TransferToControllerContext(TransferToControllerFlags.None | TransferToControllerFlags.None, null);
+                                    TransferToControllerContext c = new TransferToControllerContext(TransferToControllerFlags.Forced | TransferToControllerFlags.User, null);
                                     if (!controller.TransferToController(newItem, c))
                                     {
                                         Jalvador.SharedLibrary.Logger.LogMessage(LogMessageType.Error, c.error?.ErrorString ?? String.Format(Jalvador.SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ((INamedItem)newItem).ItemName));

@@ -269,7 +269,7 @@ namespace Jalvador.MotionPerfect
                     dstItem.CopyContentFrom(srcItem);
 
                     //transfer robot program to controller
-                    TransferToControllerContext transferContext = new TransferToControllerContext(TransferToControllerFlags.None);
+                    TransferToControllerContext transferContext = new TransferToControllerContext(TransferToControllerFlags.WarningsAsErrors);
                     if (_controller.TransferToController(dstItem, transferContext) == false)
                     {
                         Logger.LogMessage(

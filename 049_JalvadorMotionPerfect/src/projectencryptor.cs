@@ -31,7 +31,7 @@ namespace Jalvador.MotionPerfect
                 // generate no key here.
                 ControllerSecurityCode = UserSecurityCode = OemSecurityCode = Password = string.Empty;
 
-                DataFieldMode groupMode = DataFieldMode.Hidden;
+                DataFieldMode groupMode = DataFieldMode.Disabled;
 
                 // Only a connected controller can supply its security code and the built-in group
                 // lookup. When disconnected, the built-in group stays unsupported.

@@ -19,6 +19,19 @@ namespace Jalvador.SharedLibrary.Global
 		VR_BIT,									//	0112: r.b
 		Global,									//	2013: gvar		Global VR
 		Unknown,
+		// the global data view's binding kinds (axis, DAC, system, UART, TIO, program, cam, CAN,
+		// coordinate system, IEC and user variables); nothing gives their binding codes
+		Axis,									// this build's own value
+		DAC,									// this build's own value
+		System,									// this build's own value
+		UART,									// this build's own value
+		TIO,									// this build's own value
+		Program,								// this build's own value
+		Cam,									// this build's own value
+		CAN,									// this build's own value
+		CoordinateSystem,						// this build's own value
+		IEC,									// this build's own value
+		User,									// this build's own value
 		NoBinding = None
 	}
 }

@@ -9,6 +9,13 @@ namespace Jalvador.SharedLibrary.Global
 		Enum,
 		BitField,
 		Structure,
-		Union
+		Union,
+		// groups the global data editors name: an unknown type, a module's structure or class,
+		// motion types and custom types
+		Unknown,		// this build's own value
+		ModuleStruct,	// this build's own value
+		ModuleClass,	// this build's own value
+		Motion,			// this build's own value
+		Custom			// this build's own value
 	}
 }

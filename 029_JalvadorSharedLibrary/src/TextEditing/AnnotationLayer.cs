@@ -44,6 +44,10 @@ namespace Jalvador.SharedLibrary.TextEditing
       AutoYPosition = 0x10,
       AutoXPosition = 0x20,
       HideOnClick = 0x40,
+      // the editor preview's error tip: shown, with its tip on hover, stacked with the others
+      Visible = 0x80,           // this build's own value
+      ShowTipOnHover = 0x100,   // this build's own value
+      Stack = 0x200,            // this build's own value
     }
 
     /// <summary>

@@ -41,7 +41,8 @@ namespace Jalvador.TECP
             tempTextFile,
             robotLibrary,
             robotBasicLibrary,
-            invalid
+            invalid,
+            PMAC = 100      // this build's own value (LOAD_FILE's default type; nothing gives its number)
         }
 
         public enum SyncMode

@@ -132,7 +132,7 @@ namespace Jalvador.HMI.Controls
 		
 		private void ApplyStyle()
 		{
-			_styledProperties = _styleProvider( this, _customStyle, 0 );
+			_styledProperties = _styleProvider( this, _customStyle, NavigationProvider.CustomStyles.For_Mobile );
 		}
 		
 		#endregion	

@@ -32,7 +32,7 @@ namespace Jalvador.HMI.Support {
 			// A missing or invalid type falls back to ProgramType.PMAC. Otherwise the operand is
 			// converted to the enum with the final flag set to true, unlike the numeric
 			// conversions elsewhere.
-			TECPClient.ProgramType t = ExprParser.IsValidOperand(_lastParam3Value)?(TECPClient.ProgramType)ObjectFactory.ChangeType(_lastParam3Value,typeof(TECPClient.ProgramType),System.Globalization.CultureInfo.InvariantCulture,true):TECPClient.ProgramType.basic;
+			TECPClient.ProgramType t = ExprParser.IsValidOperand(_lastParam3Value)?(TECPClient.ProgramType)ObjectFactory.ChangeType(_lastParam3Value,typeof(TECPClient.ProgramType),System.Globalization.CultureInfo.InvariantCulture,true):TECPClient.ProgramType.PMAC;
 
       // The file is passed before the folder, along with the resolved program type, the shared
       // client and the transmit timeout.

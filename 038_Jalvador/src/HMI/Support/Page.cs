@@ -351,7 +351,7 @@ namespace Jalvador.HMI.Support
         protected override void OnPaintBackground(PaintEventArgs e)
         {
             base.OnPaintBackground(e);
-            if (_manager.DisplayInfoMode == 1)
+            if (_manager.DisplayInfoMode == DisplayInfoModes.WithWidgetNames)
             {
                 Rectangle clientRectangle = ClientRectangle;
                 _brush.Color = Utilities.GetDestinguishableColor(0.5F, 0.4F, BackColor);

@@ -654,7 +654,7 @@ namespace Jalvador.HMI.Support
 					subject.AddProblem(msg);
 				}
 
-				InspectorForm.AddExecuteLogMsg("Error: " + msg, 2);
+				InspectorForm.AddExecuteLogMsg("Error: " + msg, LogType.Error);
 			}
 		}
 

@@ -438,7 +438,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
 
                 return MPSingletons.MainWindow.RunTryCatchBlock(delegate ()
                 {
-                    var context = new TransferToControllerContext(TransferToControllerFlags.CRCCheck);
+                    var context = new TransferToControllerContext(TransferToControllerFlags.CheckForBuild);
                     if (!_editor.Controller.TransferToController(_mcConfig, context))
                     {
                         Logger.LogMessage(LogMessageType.Warning, context.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, _mcConfig.ItemName));

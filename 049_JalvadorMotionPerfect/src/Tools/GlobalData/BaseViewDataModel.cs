@@ -216,7 +216,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         {
             // Built-in system types take precedence over user types with the same name; user types
             // are matched ignoring case, and an unknown name still yields a selectable item in
-            // TypeGroup.Basic rather than null.
+            // TypeGroup.Unknown rather than null.
             ISystemDataType dataType = SystemDataTypes.GetTypeByName(name);
             if (dataType != null)
             {
@@ -229,7 +229,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 return DataTypeSelectableItem.FromDataType(item);
             }
 
-            return DataTypeSelectableItem.FromName(name, TypeGroup.Basic);
+            return DataTypeSelectableItem.FromName(name, TypeGroup.Unknown);
         }
 
         public abstract IList<IDataTypeSelectableItem> GetDataTypeSelectables(IGlobalItemWithTypeAndDimensions member);

@@ -122,19 +122,19 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         static Dictionary<BindingType, string> s_map = new Dictionary<BindingType, string>()
         {
             {BindingType.None, string.Empty },                                                
-            {BindingType.AnalogInput, "IEC,HMI"}, 
-            {BindingType.AnalogOutput, "IEC,HMI" },                                
-            {BindingType.VR_BIT, "IEC,HMI" },                                
-            {BindingType.DigitalOutput, "IEC,HMI" },                                
-            {BindingType.DigitalInput, "IEC,HMI" },                                
-            {BindingType.VR_AUTO, "IEC,HMI" },                                
-            {BindingType.Table_Auto, "IEC,HMI" },                                
-            {BindingType.DigitalOutputReadout, "IEC,HMI" },                                
+            {BindingType.Axis, "IEC,HMI"}, 
+            {BindingType.DAC, "IEC,HMI" },                                
+            {BindingType.System, "IEC,HMI" },                                
+            {BindingType.UART, "IEC,HMI" },                                
+            {BindingType.TIO, "IEC,HMI" },                                
+            {BindingType.Program, "IEC,HMI" },                                
+            {BindingType.Cam, "IEC,HMI" },                                
+            {BindingType.CAN, "IEC,HMI" },                                
             {BindingType.Table, "IEC,HMI" },                                
             {BindingType.VR, "IEC,HMI" },                                
-            {BindingType.TABLE_BIT, "IEC,HMI" },                                
-            {BindingType.Global, "IEC" },                                
-            {BindingType.Unknown, string.Empty }, // must be hidden                               
+            {BindingType.CoordinateSystem, "IEC,HMI" },                                
+            {BindingType.IEC, "IEC" },                                
+            {BindingType.User, string.Empty }, // must be hidden                               
         };
 
         /// <summary>

@@ -1332,7 +1332,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 // type choices.
                 if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.VR || bindingTarget.Binding.VariableBindingType == BindingType.Table))
                 {
-                    if (itemByName.Group != TypeGroup.Structure && itemByName.Group != TypeGroup.Union)
+                    if (itemByName.Group != TypeGroup.ModuleStruct && itemByName.Group != TypeGroup.ModuleClass)
                     {
                         list.Add(itemByName);
                     }

@@ -753,7 +753,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                     // The VR_BIT and TABLE_BIT bindings are offered no Motion or Custom types.
                     if (this.Binding.VariableBindingType == BindingType.VR_BIT || this.Binding.VariableBindingType == BindingType.TABLE_BIT)
                     {
-                        if (dataTypeSelectableItem.Group != TypeGroup.Union && dataTypeSelectableItem.Group != TypeGroup.Structure)
+                        if (dataTypeSelectableItem.Group != TypeGroup.Motion && dataTypeSelectableItem.Group != TypeGroup.Custom)
                         {
                             typesCollection.Add(dataTypeSelectableItem);
                         }
