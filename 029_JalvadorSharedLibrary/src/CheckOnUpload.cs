@@ -14,6 +14,8 @@ namespace Jalvador.SharedLibrary
         // the native program types' and the package loader's choices; nothing gives their numbers
         AutoUpload,                     // this build's own value
         DoNotAutoUploadButAskForUpload, // this build's own value
-        LoadEncrypted                   // this build's own value
+        LoadEncrypted,                  // this build's own value
+        /// <summary>Another name the project side uses for None.</summary>
+        DoNothing = None
     }
 }

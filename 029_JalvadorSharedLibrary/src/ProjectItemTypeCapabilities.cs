@@ -57,6 +57,15 @@ namespace Jalvador.SharedLibrary
 		/// content (deleting on the PC is UserCanDelete); their bits are this build's own values.
 		/// </summary>
 		CanDeleteFromController = 0x40000,	// this build's own value
-		ReadOnly = 0x80000					// this build's own value
+		ReadOnly = 0x80000,					// this build's own value
+		/// <summary>
+		/// The HMI designer's flags: the item can be pasted into a project, compiled (a Program
+		/// menu), saved, and takes its switchable capabilities from the functionality
+		/// configuration (this build's own values).
+		/// </summary>
+		CanBePasted = 0x1000000,
+		CanCompile = 0x2000000,
+		CanBeSaved = 0x4000000,
+		UseFunctionalityConfiguration = 0x8000000
 	}
 }
