@@ -1,6 +1,7 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, the program commands (NEW, SELECT, DIR, LIST, LOAD_PROJECT, the "!"/"&"
-// program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
+// program editing), FILE, EXECUTE, MPE and the motion commands (CommandInterpreter.Motion.cs) - against the
+// controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace MC400SimulatorLib
 {
-    internal sealed class CommandInterpreter
+    internal sealed partial class CommandInterpreter
     {
         private readonly ControllerMemory memory;
 
@@ -91,6 +92,9 @@ namespace MC400SimulatorLib
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
+                case "MOVE": Move(s, parseOnly); return;
+                case "MOVETEST": MoveTest(s, parseOnly); return;
+                case "HALT": Halt(s, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {
@@ -126,7 +130,9 @@ namespace MC400SimulatorLib
             bool newLine = true;
             while (!s.AtEnd)
             {
+                s.BeginValue();
                 object value = s.Expression();
+                bool integer = s.IsIntegerVariable;
                 int width = -1, decimals = -1;
                 if (s.Accept('['))
                 {
@@ -138,7 +144,7 @@ namespace MC400SimulatorLib
                     }
                     s.Expect(']');
                 }
-                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? 4 : decimals);
+                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? (integer ? 0 : 4) : decimals);
                 if (width > 0)
                     text = text.PadLeft(width);
                 output.Append(text);

@@ -25,13 +25,15 @@ namespace MC400SimulatorLib
         public readonly bool ReadOnly;
         public readonly string Modifier;  // AXIS or PROC for per-axis / per-process values, else null
         public readonly object Default;
+        public readonly bool Integer;     // the controller keeps it as an integer and prints it without decimals
 
-        public SystemVariableInfo(string name, object value, bool readOnly = false, string modifier = null)
+        public SystemVariableInfo(string name, object value, bool readOnly = false, string modifier = null, bool integer = false)
         {
             Name = name;
             Default = value;
             ReadOnly = readOnly;
             Modifier = modifier;
+            Integer = integer;
         }
     }
 
@@ -74,11 +76,19 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("CREEP", 200.0, false, "AXIS"),
                 new SystemVariableInfo("JOGSPEED", 200.0, false, "AXIS"),
                 new SystemVariableInfo("FE_LIMIT", 2000.0, false, "AXIS"),
-                new SystemVariableInfo("SERVO", 0.0, false, "AXIS"),
-                new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS"),
+                new SystemVariableInfo("SERVO", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("DPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("MPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("FE", 0.0, true, "AXIS"),
+                new SystemVariableInfo("MTYPE", 0.0, true, "AXIS", true),
+                new SystemVariableInfo("AXIS_ENABLE_OVERRIDE", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("FWD_START", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("REV_START", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("FWD_JOG", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("REV_JOG", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("DRIVE_FE_LIMIT", 0.0, false, "AXIS"),
+                new SystemVariableInfo("ERRORMASK", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
             })
                 systemVariables.Add(v.Name, v);

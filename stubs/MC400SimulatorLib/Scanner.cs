@@ -254,8 +254,21 @@ namespace MC400SimulatorLib
             return value;
         }
 
+        private int primaryCount;
+        private bool integerVariable;
+
+        // Starts a value that PRINT shows: one that is just an integer system variable prints without decimals.
+        public void BeginValue()
+        {
+            primaryCount = 0;
+        }
+
+        public bool IsIntegerVariable => primaryCount == 1 && integerVariable;
+
         private object Primary()
         {
+            primaryCount++;
+            integerVariable = false;
             char c = Peek();
             if (c == '(')
             {
@@ -296,7 +309,12 @@ namespace MC400SimulatorLib
             var info = memory.FindSystemVariable(word);
             if (info == null)
                 throw ControllerError.NotRecognised();
-            return memory.GetSystemVariable(info, SystemVariableIndex(info));
+            int count = primaryCount;
+            int index = SystemVariableIndex(info);
+            // the index is not a value of its own
+            primaryCount = count;
+            integerVariable = info.Integer;
+            return memory.GetSystemVariable(info, index);
         }
 
         private object Argument()

@@ -25,7 +25,11 @@ namespace Jalvador.DrivesLib.Models
             StopBackward,
             Stop,
             Idel,
-            Disabled
+            Disabled,
+            /// <summary>
+            /// The axis itself is disabled (the controller test move reports it): a stop, so the jog counts as off.
+            /// </summary>
+            HardStop = Stop
         }
 
         protected Component_CableBreakProtection _cableBreakProtection;

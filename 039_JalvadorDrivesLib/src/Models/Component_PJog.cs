@@ -23,7 +23,20 @@ namespace Jalvador.DrivesLib.Models
             StartToMove,
             Reserved,
             CloseTool,
-            CalculateMotionTrajectory
+            CalculateMotionTrajectory,
+            // this build's own values, after the drive's commands: the states the controller test move reports
+            /// <summary>
+            /// The test move runs and keeps the servo on.
+            /// </summary>
+            ImplicitServoStayOn,
+            /// <summary>
+            /// A move of the axis is under way.
+            /// </summary>
+            Moving,
+            /// <summary>
+            /// Nothing commanded yet.
+            /// </summary>
+            Idle
         }
 
         public override string HelpKeyword
