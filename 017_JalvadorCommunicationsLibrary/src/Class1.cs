@@ -410,6 +410,12 @@ namespace Jalvador.CommunicationsLibrary
         Internal = internalStorage,
         PROGRAM_INTERNAL = internalStorage,
         SD_Card = sdcardStorage,
+        RamStorage = internalStorage,
+        FLASH = USER_FLASH,
+        PS_DISK = sdcardStorage,
+        /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
+        MIN_PROGRAM_STORAGE = internalStorage,
+        CNC_MEMORY = internalStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -511,6 +517,8 @@ namespace Jalvador.CommunicationsLibrary
         LibraryApplication,
         Profile,
         Trans,
+        /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
+        IO_TBL,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
@@ -525,16 +533,19 @@ namespace Jalvador.CommunicationsLibrary
         Temp_File = tempFile,
         Project_File = project,
         Compiled_Basic_Binary = binary,
+        PTYPE_BINARY = binary,
         Variable_Map = mcConfig,
         IEC_Library = iecLibrary,
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
+        PART_HMI_PACKAGE = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
         Encrypted_Basic_Lib = encryptedBasicLibrary,
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
+        PART_HMI_LIBRARY = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,

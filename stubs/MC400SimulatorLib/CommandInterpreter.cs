@@ -1,7 +1,7 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
-// system variables, TABLE writes, the program commands (NEW, SELECT, DIR, LIST, LOAD_PROJECT, the "!"/"&"
-// program editing), FILE, EXECUTE, MPE and the motion commands (CommandInterpreter.Motion.cs) - against the
-// controller's memory and returns what it prints.
+// system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
+// "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet endpoints' parameters (ETHERNET function 14) and the
+// motion commands (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +77,8 @@ namespace MC400SimulatorLib
             var s = new Scanner(statement, memory);
             if (s.Accept('?') || s.AcceptWord("PRINT"))
             {
+                if (EtherCATFunction(s, output, parseOnly))
+                    return;
                 Print(s, parseOnly ? new StringBuilder() : output);
                 return;
             }
@@ -88,10 +90,13 @@ namespace MC400SimulatorLib
                 case "SELECT": Select(s, output, parseOnly); return;
                 case "DIR": Dir(s, output); return;
                 case "LIST": List(s, output); return;
+                case "COMPILE": Compile(s, parseOnly); return;
+                case "OP": Output(s, parseOnly); return;
                 case "LOAD_PROJECT": LoadProject(s, session, parseOnly); return;
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
+                case "ETHERNET": Ethernet(s, output, parseOnly); return;
                 case "MOVE": Move(s, parseOnly); return;
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;
@@ -216,6 +221,31 @@ namespace MC400SimulatorLib
                     memory.SetTable(start + i, values[i]);
         }
 
+        // OP(n, v) sets output n on (v <> 0) or off; OP(first, last, bits) sets outputs first..last from the bits of
+        // the value, first the lowest
+        private void Output(Scanner s, bool parseOnly)
+        {
+            s.Expect('(');
+            int first = Scanner.OutputIndex(s.ReadInteger());
+            s.Expect(',');
+            long value = s.ReadInteger();
+            int last = first;
+            if (s.Accept(','))
+            {
+                last = Scanner.OutputIndex((int)value);
+                value = s.ReadInteger();
+            }
+            else
+                value = value != 0 ? 1 : 0;
+            s.Expect(')');
+            s.ExpectEnd();
+            if (last < first)
+                throw ControllerError.OutOfRange();
+            if (!parseOnly)
+                for (int i = first; i <= last; i++)
+                    memory.Outputs[i] = ((value >> (i - first)) & 1) != 0;
+        }
+
         #endregion
 
         #region programs
@@ -276,12 +306,12 @@ namespace MC400SimulatorLib
             switch (mode)
             {
                 case null:
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,0", p.Name, p.CodeSize)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},0", p.Name, p.CodeSize, p.CompiledSize)));
                     break;
                 case "X":
                 case "A":
                 case "B":
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},0,-1,{2},{3},0", p.Name, p.CodeSize, p.Type, IsEditable(p) ? 1 : 0)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},-1,{3},{4},0", p.Name, p.CodeSize, p.CompiledSize, p.Type, IsEditable(p) ? 1 : 0)));
                     break;
                 case "S":
                     break;
@@ -305,6 +335,17 @@ namespace MC400SimulatorLib
                 throw name == null ? ControllerError.NoProgramSelected() : ControllerError.ProgramNotFound();
             foreach (var line in program.Lines)
                 output.Append(line).Append("\r\n");
+        }
+
+        // COMPILE compiles the selected program: it stays compiled until its content changes
+        private void Compile(Scanner s, bool parseOnly)
+        {
+            s.ExpectEnd();
+            var program = memory.SelectedProgram == null ? null : memory.FindProgram(memory.SelectedProgram);
+            if (program == null)
+                throw ControllerError.NoProgramSelected();
+            if (!parseOnly)
+                program.CompiledChecksum = program.Checksum;
         }
 
         // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1, (1) erasing first.
@@ -463,6 +504,29 @@ namespace MC400SimulatorLib
                 parse = s.ReadInteger() == 0;
             s.ExpectEnd();
             ExecuteLine(command, session, output, parseOnly || parse);
+        }
+
+        // ETHERNET(0, slot, 14, endpoint, parameter) prints a parameter of an Ethernet endpoint (0 until it is set),
+        // ETHERNET(1, slot, 14, endpoint, parameter, value) sets it; the port's other functions are not kept here.
+        private void Ethernet(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            s.Expect('(');
+            var args = new List<int> { s.ReadInteger() };
+            while (s.Accept(','))
+                args.Add(s.ReadInteger());
+            s.Expect(')');
+            s.ExpectEnd();
+            bool write = args[0] == 1;
+            if ((args[0] != 0 && !write) || args.Count != (write ? 6 : 5) || args[2] != 14)
+                throw ControllerError.OutOfRange();
+            string key = string.Join(",", args.Skip(1).Take(4));
+            if (parseOnly)
+                return;
+            int value;
+            if (write)
+                memory.EthernetEndpoints[key] = args[5];
+            else
+                output.Append(memory.EthernetEndpoints.TryGetValue(key, out value) ? value : 0).Append("\r\n");
         }
 
         // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.
