@@ -32,6 +32,14 @@ namespace Jalvador.SharedLibrary {
 			/// </summary>
 			YesNo,
 			OK_CANCEL,
+			/// <summary>
+			/// A message the user acknowledges with OK: the information look.
+			/// </summary>
+			OK,
+			/// <summary>
+			/// The blue (information) colours without a header icon.
+			/// </summary>
+			Outlook2007Blue,
 		}
 
 		public class Initializer {
@@ -282,11 +290,13 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Warning;
 					break;
 				case Outlook.Information:
+				case Outlook.OK:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;
 					break;
 				case Outlook.Default:
+				case Outlook.Outlook2007Blue:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					break;

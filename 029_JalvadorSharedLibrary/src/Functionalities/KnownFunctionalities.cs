@@ -26,6 +26,10 @@ namespace Jalvador.SharedLibrary.Functionalities
 
 		// this build's own value: the oscilloscope tool's functionality flag
 		[EnumLocalization(typeof(Properties.Localizable), "OscilloscopeTool")]
-		OscilloscopeTool = 0x10
+		OscilloscopeTool = 0x10,
+
+		// this build's own value: the EtherCAT drives' online tuning tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "RestrictedAccess")]
+		RestrictedAccess = 0x20
 	}
 }

@@ -307,6 +307,14 @@ namespace Jalvador.DrivesLib.Models
         /// queued, the new parameters are merged without duplicates, authority overrides are OR-ed
         /// together, and no second job is started, so one job runs at a time.
         /// </summary>
+        /// <summary>
+        /// Reads all the editor's parameters in the background.
+        /// </summary>
+        public void ReadParametersAsync()
+        {
+            ReadParametersAsync(Parameters);
+        }
+
         public void ReadParametersAsync(IEnumerable<Parameter> parameters, bool ignoreAuthorityLevel = false)
         {
             bool startNewJob = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.IO;
-using Jalvador.DrivesLib.Extensions;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;

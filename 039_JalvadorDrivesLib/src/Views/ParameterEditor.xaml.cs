@@ -618,7 +618,7 @@ namespace Jalvador.DrivesLib.Views
         List<GridColumn> _gridColumns;
         private List<string> _hiddenColumnsSources = new List<string>();
 
-        public ParameterEditor(Component_Parameters parameters, IMainWindow mainWindow)
+        public ParameterEditor(Component_Parameters parameters, IMainWindow mainWindow = null)
         {
             _mainWindow = mainWindow;
             DataContext = _context = new ParameterEditorViewModel(parameters, this);

@@ -1,4 +1,3 @@
-using Jalvador.DrivesLib.Configuration;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {

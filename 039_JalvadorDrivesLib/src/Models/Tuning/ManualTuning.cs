@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.DrivesLib.Configuration;
 using Jalvador.DrivesLib.Models.Configuration;
 using Jalvador.DrivesLib.Models.Known;
-using Jalvador.DrivesLib.Models.Models;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Manual tuning: selects the editor for the control mode, tracks gain-switching options and
     /// persists state through the tuning context.

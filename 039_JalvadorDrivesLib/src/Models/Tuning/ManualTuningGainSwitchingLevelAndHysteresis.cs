@@ -2,11 +2,12 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Jalvador.DrivesLib.Models.Known;
-using Jalvador.DrivesLib.Models.Values;
 using Jalvador.DrivesLib.Properties;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Editor for the gain-switching level and hysteresis parameters; it also keeps the chart axis
     /// labels in step with the gain switch mode parameter.

@@ -5,6 +5,8 @@ using Jalvador.DrivesLib.Models.Known;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Editor for the single actual-speed threshold parameter used by gain switching.
     /// </summary>

@@ -4,6 +4,8 @@ using Jalvador.DrivesLib.Models.Known;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Editor for the two gain-switching timing parameters: the waiting time and the position gain
     /// switching time.

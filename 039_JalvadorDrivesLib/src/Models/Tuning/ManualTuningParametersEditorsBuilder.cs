@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Jalvador.DrivesLib.Models.Known;
-using Jalvador.DrivesLib.Models.Values;
 using Jalvador.DrivesLib.Properties;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Builds tuning block editors by key, caches them, and owns their disposal.
     /// </summary>

@@ -13,6 +13,8 @@ using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Tuning model built around the drive's servo-rigidity parameter, with its allowed range and
     /// the theme-defined warning band the current value falls in.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Jalvador.CommunicationsLibrary; 
-using Jalvador.DrivesLib.Models.Models;
 using Jalvador.DrivesLib.Properties;
 using Jalvador.SharedLibrary;
 

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jalvador.DrivesLib.Models.Tuning;
-using Jalvador.DrivesLib.Services;
-using Jalvador.DrivesLib.ViewModels.OnlineTuning;
 using Jalvador.DrivesLib.Views.TuningGraphics;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Extensions;
@@ -31,7 +29,7 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             ManualTuningParameterEditor mte = new ManualTuningParameterEditor(pe);
             // Titled from the first parameter, so the editor must hold at least one parameter.
             mte.Title = pe.Parameters.First().DisplayName;
-            MPSingletons.MainWindow.ShowChildDialog(sender, mte as Window, true, Themes.WindowLocation.CenterScreen);
+            MPSingletons.MainWindow.ShowChildDialog(sender, mte as Window, true, global::Jalvador.Themes.WindowLocation.CenterScreen);
 
 
 
