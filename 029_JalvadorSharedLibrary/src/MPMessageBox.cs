@@ -40,6 +40,13 @@ namespace Jalvador.SharedLibrary {
 			/// The blue (information) colours without a header icon.
 			/// </summary>
 			Outlook2007Blue,
+			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
+			// name; the members are this build's own.
+			Standard,
+			Business,
+			Hide,
+			kill,
+			OutlookDisplaySaveChangesPromptMsgV1,
 		}
 
 		public class Initializer {
