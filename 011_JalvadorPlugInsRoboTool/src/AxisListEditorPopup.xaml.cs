@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.RoboTool
         /// </summary>
         private void UpdateValidity()
         {
-            int axes = RobotDef.GetAxisCount(_robot.Robot.RobotType);
+            int axes = RobotStaticData.GetAxisCount(_robot.Robot.RobotType);
             if (AxisList == null || AxisList.Length != axes)
             {
                 ErrorString = string.Format(Localizable.StrRobotTypeDemandsXAxes, axes);

@@ -7,7 +7,7 @@ using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.RoboTool
 {
-    internal abstract partial class CalibrationPage : RobotDefPage
+    internal partial class CalibrationPage : RobotDefPage
     {
         #region Submodels
         /// <summary>
@@ -124,9 +124,13 @@ namespace Jalvador.PlugIns.RoboTool
             set { this._model = value; NotifyPropertyChanged("Model"); }
         }
         /// <summary>
-        /// Each calibration page supplies the view model for the robot type it handles.
+        /// Each calibration page supplies the view model for the robot type it handles (the
+        /// markup's base page itself has none).
         /// </summary>
-        protected abstract CalibrationVM_Base CalibrationVMFactory(RobotVM r);
+        protected virtual CalibrationVM_Base CalibrationVMFactory(RobotVM r)
+        {
+            return null;
+        }
 
         public CalibrationPage()
         {

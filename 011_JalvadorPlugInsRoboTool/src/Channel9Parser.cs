@@ -447,7 +447,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (index, data) => _syncData.RobotTools[index].Set(data),
                             1, RoboData.MaxTools))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotTools2;
+                            _container.OptionsFetched &= ~RoboData.Options.Tools;
                         }
                         return;
                     }
@@ -457,7 +457,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (index, data) => _syncData.RobotTools[index].SetCollisionInfo(data),
                             1, RoboData.MaxTools))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotTools2;
+                            _container.OptionsFetched &= ~RoboData.Options.Tools;
                         }
                         return;
                     }
@@ -471,7 +471,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (index, data) => _syncData.RobotPoints[index].Set(data),
                             0, RoboData.MaxPoints))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotPoints;
+                            _container.OptionsFetched &= ~RoboData.Options.GTAs;
                         }
                         return;
                     }
@@ -481,7 +481,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (index, data) => { data.joint = true; _syncData.RobotPoints[index].Set(data); },
                             0, RoboData.MaxPoints))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotPoints;
+                            _container.OptionsFetched &= ~RoboData.Options.GTAs;
                         }
                         return;
                     }
@@ -547,7 +547,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (start, end) => { for (int i = start; i <= end; ++i) _syncData.RobotTools[i].Clear(); },
                             1, RoboData.MaxTools))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotTools2;
+                            _container.OptionsFetched &= ~RoboData.Options.Tools;
                         }
                         return;
                     }
@@ -562,7 +562,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (start, end) => { for (int i = start; i <= end; ++i) _syncData.RobotPoints[i].Clear(); },
                             0, RoboData.MaxPoints))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotPoints;
+                            _container.OptionsFetched &= ~RoboData.Options.GTAs;
                         }
                         return;
                     }
@@ -632,7 +632,7 @@ namespace Jalvador.PlugIns.RoboTool
                             (index, robot) => { using (robot.DynamicData.GetLockApplyActiveStateChangeToController()) { robot.DynamicData.ActiveToolId = index; } },
                             1, RoboData.MaxTools))
                         {
-                            _container.OptionsFetched &= ~RoboData.Options.RobotTools2;
+                            _container.OptionsFetched &= ~RoboData.Options.Tools;
                         }
                         return;
                     }

@@ -159,14 +159,14 @@ namespace Jalvador.PlugIns.RoboTool
 
                 MPMessageBox.Show(/*owner*/parentWindow, (init) =>
                   {
-                    init.outlook = MPMessageBox.Outlook.Blank;
+                    init.outlook = MPMessageBox.Outlook.Question;
                     init.header = Jalvador.PlugIns.RoboTool.Properties.Localizable.StrDifferencesFound;
 
                     content = new DataSyncActionUI(init.dlg, syncItems);
                     init.content = content;
 
                     init.footerIcon = TaskDialogIcon.Information;
-                    init.button = TaskDialogButton.Passive;
+                    init.button = TaskDialogButton.None;
                     init.defaultResult = TaskDialogResult.Cancel;
                     init.closeOnDisconnect = true;
 

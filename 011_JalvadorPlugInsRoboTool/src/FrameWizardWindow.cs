@@ -9,6 +9,7 @@ using Jalvador.MathLib;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using Jalvador.CommunicationsLibrary;
+using CoordSpace = Jalvador.PlugIns.RoboTool.RoboData.CoordSpace;
 
 namespace Jalvador.PlugIns.RoboTool
 {

@@ -11,10 +11,11 @@ using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Interfaces;
+using Jalvador.SharedLibrary.TextEditing;
 
 namespace Jalvador.PlugIns.RoboTool
 {
-	public class ROBOT_DEFINITIONS_ContentModel : BaseVM, IModified, IIOInUseEnumerable
+	public class ROBOT_DEFINITIONS_ContentModel : BaseVM, IModified, IModifiable, IIOInUseEnumerable
 	{
         internal RoboPreset GetRobotPreset(string refModelName)
         {
@@ -39,7 +40,7 @@ namespace Jalvador.PlugIns.RoboTool
             {
                 if (!ex.IsCancel())
                 {
-                    validationProblems.Add(new ValidateEntry(CompileCheckEntryType.ErrorVeryHigh, ex.Message, null));
+                    validationProblems.Add(new ValidateEntry(CompileCheckEntryType.Error, ex.Message, null));
                 }
             }
 
@@ -63,7 +64,7 @@ namespace Jalvador.PlugIns.RoboTool
             private int? _line;
             public int? Line => _line;
 
-            public ValidateEntry(CompileCheckEntryType type, string info, int? line)
+            public ValidateEntry(CompileCheckEntryType type, string info, int? line = null)
             {
                 Type = type;
                 _line = line;
@@ -260,7 +261,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             using (var fileStream = System.IO.File.OpenRead(path))
             {
-                using (var section_edit = MPSingletons.MainWindow.CreateProgramSectionEditHelper("ROBOT_DEFINITIONS", ProgramType_t.ProgramBas, ProgramSectionAccessMode.Read))
+                using (var section_edit = MPSingletons.MainWindow.CreateProgramSectionEditHelper("ROBOT_DEFINITIONS", ProgramType_t.basic, ProgramSectionAccessMode.Read))
                 {
                     // No section editor means nothing is loaded and the post-load steps, including
                     // the reset of the modified flag, are skipped.
@@ -286,7 +287,7 @@ namespace Jalvador.PlugIns.RoboTool
 
                     if (sb.Length > 0)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Ignore, MPSingletons.MainWindow.Window, 
+                        MPMessageBox.Show(MPMessageBox.Outlook.Error, MPSingletons.MainWindow.Window, 
                             Jalvador.PlugIns.RoboTool.Properties.Localizable.StrFailedToReadRobotDataFile, sb.ToString(), true);
                         return;
                     }
@@ -321,7 +322,7 @@ namespace Jalvador.PlugIns.RoboTool
                     throw new ApplicationException(SharedLibrary.Properties.Localizable.StrProgramsAreNotSynchronized);
                 }
 
-                using (var section_edit = MPSingletons.MainWindow.CreateProgramSectionEditHelper("ROBOT_DEFINITIONS", ProgramType_t.ProgramBas, ProgramSectionAccessMode.ReadWrite))
+                using (var section_edit = MPSingletons.MainWindow.CreateProgramSectionEditHelper("ROBOT_DEFINITIONS", ProgramType_t.basic, ProgramSectionAccessMode.ReadWrite))
                 {
                     RoboDataProviderN.GenerateBASSection_RobotDefs(this, section_edit);
 

@@ -22,6 +22,11 @@ namespace Jalvador.PlugIns.RoboTool
         public const ProgramType_t RemoteType = ProgramType_t.basic;
 
         /// <summary>
+        /// The name the robot definitions program goes by in messages and compile-check entries.
+        /// </summary>
+        public const string SystemTaskName = nameROBOT_DEFINITIONS;
+
+        /// <summary>
         /// Created in the field initializer, so it exists before the static constructor sets
         /// DefaultTextDescriptor.
         /// </summary>
@@ -34,7 +39,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         public static IProjectItemDescriptor DefaultTextDescriptor { get; private set; }
 
-        private ROBOT_DEFINITIONS_ProjectItemDescriptor() : base(nameROBOT_DEFINITIONS, _extBAS, Jalvador.SharedLibrary.Themes.IconSet.ProgramROBOT_DEFINITIONS, Properties.Localizable.StrRobotDefinitionsFile, false, RemoteType.ToString(), RemoteType, ProgramStorage_t.typeSaveInFlash, ProjectItemTypeCapabilities._Default_IappProgram, new string[] { _extBAS, }, "102_0001")
+        private ROBOT_DEFINITIONS_ProjectItemDescriptor() : base(nameROBOT_DEFINITIONS, _extBAS, Jalvador.SharedLibrary.Themes.IconSet.ProgramROBOT_DEFINITIONS, Properties.Localizable.StrRobotDefinitionsFile, false, RemoteType.ToString(), RemoteType, ProgramStorage_t.internalStorage, ProjectItemTypeCapabilities._Default_IappProgram, new string[] { _extBAS, }, "102_0001")
         {
             FixedItemName = GetNameNoSuffix(nameROBOT_DEFINITIONS);
             ProgramEditorContextFactory.AssignCreator(this, ProgramEditorContext_ROBOT_DEFINITIONS.Creator);
@@ -88,6 +93,6 @@ namespace Jalvador.PlugIns.RoboTool
         /// <summary>
         /// Contents are checked before an upload to the controller.
         /// </summary>
-        public override CheckOnUpload ActionOnUpload => CheckOnUpload.BeforeUploading;
+        public override CheckOnUpload ActionOnUpload => CheckOnUpload.CheckCRCAndSyncFromController;
     }
 }

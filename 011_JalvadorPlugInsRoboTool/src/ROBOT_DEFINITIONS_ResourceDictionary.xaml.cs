@@ -126,7 +126,7 @@ namespace Jalvador.PlugIns.RoboTool
                 catch (Exception exception)
                 {
                     Logger.LogMessage(LogMessageType.Error, exception.Message, exception);
-                    SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Ignore,
+                    SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Error,
                         mainWindow.Window, SharedLibrary.Properties.Localizable.StrError, exception.Message, true);
                 }
             }
@@ -188,7 +188,7 @@ namespace Jalvador.PlugIns.RoboTool
 #region Transfer to controller
                 // Transfer targets flash or RAM to match where the new item is stored. A failed
                 // transfer is only logged, and the copy stays in the project.
-                using (controller.BeginTransfer(null, true, (newItem.Storage == ProgramStorage_t.Flash) ? StorageMask.Flash : StorageMask.Ram))
+                using (controller.BeginTransfer(null, true, (newItem.Storage == ProgramStorage_t.internalStorage) ? StorageMask.internalStorage : StorageMask.all))
                 {
                     var errorContext = new TransferToControllerContext(TransferToControllerFlags.SubListenDialogMask, null);
                     if (!controller.TransferToController(newItem, errorContext))
@@ -201,7 +201,7 @@ namespace Jalvador.PlugIns.RoboTool
                 // The project file is saved so the added item persists.
                 if (project.IsProject)
                 {
-                    project.SaveContentToFile(project.FileName, ProjectComponent.Content, FolderCleanupMode.Silent, false);
+                    project.SaveContentToFile(project.FileName, ProjectComponent.ProjectFile, FolderCleanupMode.Minimal, false);
                 }
             }
 #region catch (Exception)

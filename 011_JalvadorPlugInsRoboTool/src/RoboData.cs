@@ -51,7 +51,11 @@ namespace Jalvador.PlugIns.RoboTool
       {
          World,
          Base,
-         Tool
+         Tool,
+         /// <summary>
+         /// The robot's joint positions rather than a Cartesian point.
+         /// </summary>
+         Joint
       }
 
       [Flags]

@@ -1042,8 +1042,8 @@ namespace Jalvador.PlugIns.RoboTool
    // Robot-type programs are used only when the controller supports them and the setting asks for
    // it.
    var pt = RoboToolPlugIn.IsRobotProgramSupported && Properties.Settings.Default.UseRobotProgramsForGTAToolsAndFrames
-    ? ProgramType_t.Robot
-    : ProgramType_t.Normal
+    ? ProgramType_t.robot
+    : ProgramType_t.basic
     ;
 
    // Both section helpers are opened even when only one is written. Only those added to
@@ -1102,20 +1102,20 @@ namespace Jalvador.PlugIns.RoboTool
    var program = project.FindItemByName<IProjectItem>(programName);
    if (program == null) return;
 
-   var descriptor = RegistryProjectItemDescriptors.FindDescriptor(programName, ProgramType_t.Robot, ProgramStorage_t.Flash);
+   var descriptor = RegistryProjectItemDescriptors.FindDescriptor(programName, ProgramType_t.robot, ProgramStorage_t.internalStorage);
    if (descriptor == null) return;
 
    try
    {
-    if (program.Type == ProgramType_t.Normal)
+    if (program.Type == ProgramType_t.basic)
     {
      CancelableOperation.ExecuteInUIContext(oc =>
      {
-      using (controller.BeginTransfer(null, true, StorageMask.User))
+      using (controller.BeginTransfer(null, true, StorageMask.internalStorage))
       {
        var fileName = program.FileNameAndPath;
        project.RemoveItem(program, false);
-       program = project.CreateAndAddItem(programName, descriptor, ProgramStorage_t.Flash, null);
+       program = project.CreateAndAddItem(programName, descriptor, ProgramStorage_t.internalStorage, null);
 
        CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc2) =>
        {

@@ -1022,7 +1022,7 @@ namespace Jalvador.PlugIns.RoboTool
       IParamBlock[] pblocks = new IParamBlock[blocksCount];
       for (int i = 0; i < blocksCount; i++)
       {
-        pblocks[i] = pbmgr.AllocateBlock(new PRMBLK.ItemsList_t(PRMBLK.BlockType_t.Program, paramNames.Skip(i * maxp).Take(maxp).ToArray()), oc);
+        pblocks[i] = pbmgr.AllocateBlock(new PRMBLK.ItemsList_t(PRMBLK.BlockType_t.Axis, paramNames.Skip(i * maxp).Take(maxp).ToArray()), oc);
       }
 
       // All axes are passed to every block, including those that are not real axes.
@@ -1097,7 +1097,7 @@ namespace Jalvador.PlugIns.RoboTool
     /// ordinal comparison, case-insensitive when ignoreCase is set. An empty name that is allowed
     /// skips all the other checks.
     /// </summary>
-    public static string ValidateName(string name, IEnumerable<string> existingNames, bool ignoreCase, bool allowEmpty)
+    public static string ValidateName(string name, IEnumerable<string> existingNames, bool ignoreCase, bool allowEmpty = true)
     {
       if (!allowEmpty && string.IsNullOrWhiteSpace(name))
       {
@@ -1386,7 +1386,7 @@ namespace Jalvador.PlugIns.RoboTool
       }
       catch (Exception ex)
       {
-        Logger.LogMessage(LogMessageType.Failure, Localizable.StrToolCalibrationFailed, ex);
+        Logger.LogMessage(LogMessageType.Error, Localizable.StrToolCalibrationFailed, ex);
       }
 
       return false;

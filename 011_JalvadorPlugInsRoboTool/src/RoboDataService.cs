@@ -115,7 +115,7 @@ namespace Jalvador.PlugIns.RoboTool
                         
                         // pending is zero when the program has not been run since it was edited,
                         // so it has to be compiled and run before its definitions are valid.
-                        if (!EDPROG.ExecuteGetProgramRunAfterEdit(commandQueue, RobotDefinitionsProjectItemName, ref pending, oc))
+                        if (!EDPROG.ExecuteGetProgramRunAfterEdit(commandQueue, RobotDefinitionsProjectItemName, out pending, oc))
                         {
                             throw new ApplicationException(oc.ErrorStringOrCancelReason());
                         }
@@ -151,7 +151,7 @@ namespace Jalvador.PlugIns.RoboTool
                             ProgramDebugCommandExecutionEventHandler handler =
                                 (p, args) =>
                                 {
-                                    if (args.CommandID == DebugProgramCommandID.RunProgram)
+                                    if (args.CommandID == DebugProgramCommandID.Run)
                                     {
                                         isRun = true;
                                     }
@@ -263,7 +263,7 @@ namespace Jalvador.PlugIns.RoboTool
             using (var helper = MPSingletons.MainWindow.CreateProgramSectionEditHelper(
                        RobotDefinitionsProjectItemName,
                        ProgramType_t.basic,
-                       ProgramSectionAccessMode.ReadOnly))
+                       ProgramSectionAccessMode.Read))
             {
                 if (helper != null)
                 {
@@ -418,7 +418,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             // RPS2 can only be queried on a live connection. When not connected, the flag stays
             // false until the connection state handler sets it.
-            if (_controller.ConnectionState >= ConnectionState.Connected)
+            if (_controller.ConnectionState >= ConnectionState.ConnDirect)
             {
                 IsRPS2_Enabled = ReadRPS2EnabledState();
             }
@@ -529,8 +529,8 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Any transition into or out of the connected state makes the cached data unusable.
             // Resetting the options forces the next synchronize to read everything again.
-            if (e.NewState < ConnectionState.Connected
-                || e.OldState < ConnectionState.Connected)
+            if (e.NewState < ConnectionState.ConnDirect
+                || e.OldState < ConnectionState.ConnDirect)
             {
                 _channel9Parser.Clear();
 
@@ -563,8 +563,8 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Reads the flag again only on an actual transition from disconnected to connected.
             // Any other change, including connected to connected, clears it.
-            if (e.NewState >= ConnectionState.Connected
-                && e.OldState < ConnectionState.Connected)
+            if (e.NewState >= ConnectionState.ConnDirect
+                && e.OldState < ConnectionState.ConnDirect)
             {
                 IsRPS2_Enabled = ReadRPS2EnabledState();
             }
@@ -840,7 +840,7 @@ namespace Jalvador.PlugIns.RoboTool
         /// <param name="cc">communications context.</param>
         /// <returns>true if no movements; false to abort an operation.</returns>
         /// <exception cref="ApplicationException">In general context communication serror.</exception>
-        public bool EnsureNoRobotMovement(ICommunicationsContext cc)
+        public bool EnsureNoRobotMovement(ICommunicationsContext cc = null)
         {
             return EnsureNoRobotMovement(ControllerData, cc);
         }
@@ -940,7 +940,7 @@ namespace Jalvador.PlugIns.RoboTool
             // stop.
             if (foundMov)
             {
-                if (!RAPIDSTOP.Execute(commandQueue, RAPIDSTOP.Mode_t.CancelMove, cc))
+                if (!RAPIDSTOP.Execute(commandQueue, RAPIDSTOP.Mode_t.BufferredAndPMOVE, cc))
                 {
                     throw new ApplicationException(cc.Error.ErrorString);
                 }

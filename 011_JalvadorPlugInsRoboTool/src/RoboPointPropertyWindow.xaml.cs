@@ -7,6 +7,7 @@ using System.Windows.Media;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
+using CoordSpace = Jalvador.PlugIns.RoboTool.RoboData.CoordSpace;
 
 namespace Jalvador.PlugIns.RoboTool
 {

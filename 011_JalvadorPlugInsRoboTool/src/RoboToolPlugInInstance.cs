@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             private void OnControllerConnectionStateChanged(object sender, ConnectionStateChangeArgs e)
             {
-                if (e.NewState == ConnectionState.Connected)
+                if (e.NewState == ConnectionState.ConnDirect)
                 {
                     var controller = MPSingletons.Controller;
                     // An existing IRobotService is left in place, so reconnecting the same
@@ -80,7 +80,7 @@ namespace Jalvador.PlugIns.RoboTool
                 }
 
                 // Conversion runs only on the step into Busy, not on repeated Busy notifications.
-                if (e.NewState == ConnectionState.Busy && e.OldState != ConnectionState.Busy)
+                if (e.NewState == ConnectionState.ConnSync && e.OldState != ConnectionState.ConnSync)
                 {
                     // We just went busy. We could just have downloaded a new system or opened a new project. Either way, let's attempt to convert others.
                     RoboDataProvider.ConvertRobotPrograms();

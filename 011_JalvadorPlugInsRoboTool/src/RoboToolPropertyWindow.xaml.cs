@@ -204,7 +204,7 @@ namespace Jalvador.PlugIns.RoboTool
             // One tooltip instance is created lazily and reused, so repeated failures replace the
             // message rather than stacking tooltips.
             if (_errorTooltip == null) _errorTooltip = new ErrorTooltip();
-            _errorTooltip.Show(placementTarget, errorTooltipContent, placementMode: System.Windows.Controls.Primitives.PlacementMode.Bottom, millisecondsAutoClose: millisecondsAutoClose);
+            _errorTooltip.Show(placementTarget, errorTooltipContent, staysOpen: false, placementMode: System.Windows.Controls.Primitives.PlacementMode.Bottom, millisecondsAutoClose: millisecondsAutoClose);
         }
 
         #endregion Error Tooltip

@@ -27,6 +27,33 @@ namespace Jalvador.PlugIns.RoboTool
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The robot configuration opens the project's robot definitions program in its guided editor.
+        /// </summary>
+        private static ROBOT_DEFINITIONS_ProjectItem FindRobotDefinitions()
+        {
+            var project = MPSingletons.MainWindow?.Project;
+            return (project != null && project.IsProject) ? project.FindItemByName<ROBOT_DEFINITIONS_ProjectItem>(ROBOT_DEFINITIONS_ProjectItemDescriptor.SystemTaskName) : null;
+        }
+
+        private void Cmd_RoboTool_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = FindRobotDefinitions() != null;
+        }
+
+        private void Cmd_RoboTool_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            MainWindowExtensions.RunTryCatchBlock(MPSingletons.MainWindow, delegate
+            {
+                var item = FindRobotDefinitions();
+                var hibernation = item == null ? null : ROBOT_DEFINITIONS_GuidedEditorControl.HibernationManager.Instance.CreateHibernation(item);
+                if (hibernation != null)
+                {
+                    MPSingletons.MainWindow.OpenDocumentContent(hibernation, true);
+                }
+            });
+        }
+
         private void OnUpdateRobotInfoFromController_Click(object sender, RoutedEventArgs e)
         {
             MainWindowExtensions.RunTryCatchBlock(MPSingletons.MainWindow, delegate

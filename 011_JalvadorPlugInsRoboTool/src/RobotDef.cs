@@ -315,7 +315,7 @@ namespace Jalvador.PlugIns.RoboTool
 
 			if (data.kgio != null)
 			{
-				RoboDataProviderN.RobotDefExt.kgio_config_data kgio_data = data.kgio;
+				robot_def_io kgio_data = data.kgio;
 				KgioKMI.Value = kgio_data.KMI;
 				KgioKAI.Value = kgio_data.KAI;
 				KgioESI.Value = kgio_data.ESI;
@@ -1009,7 +1009,7 @@ namespace Jalvador.PlugIns.RoboTool
 
 				}
 
-				internal override void AddBASCommand(StringBuilder output)
+				public override void AddBASCommand(StringBuilder output)
 				{
 					output.Append(Name);
 					output.Append(" = ");

@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.RoboTool
 
       return tableData;
     }
-    public override IEnumerable<ToolOrientation> SupportedToolOrientations { get { yield return ToolOrientation.Plane; } }
+    public override IEnumerable<ToolOrientation> SupportedToolOrientations { get { yield return ToolOrientation.Z; } }
     public ValueField_D H { get { return _h; } }
     public ValueField_D L1 { get { return _l1; } }
     public ValueField_D L2 { get { return _l2; } }

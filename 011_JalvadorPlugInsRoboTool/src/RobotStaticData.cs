@@ -74,7 +74,7 @@ namespace Jalvador.PlugIns.RoboTool
                 // a six-axis layout.
                 s_robotStaticData[(int)RobotTypes.Scara4] = new RobotStaticData(RobotTypes.Scara4, new AxisType[] { AxisType.Rotary, AxisType.Rotary, AxisType.Linear, AxisType.Rotary, AxisType.Rotary, AxisType.Rotary },
                     new bool[] { true, true, true, true, false, false },
-                    0x28, 0x0B, "{DCCA8775-FE64-43E7-8ABB-6D2AB65D06F4}", new ToolOrientation[] { ToolOrientation.TOOL3 }, (data, context) => new RobotScara4(data, context), (parentVM) => new RobotScara4PhysicalVM((RobotScara4)parentVM.Robot, parentVM), () => new Calibration_RobotScara4());
+                    0x28, 0x0B, "{DCCA8775-FE64-43E7-8ABB-6D2AB65D06F4}", new ToolOrientation[] { ToolOrientation.Z }, (data, context) => new RobotScara4(data, context), (parentVM) => new RobotScara4PhysicalVM((RobotScara4)parentVM.Robot, parentVM), () => new Calibration_RobotScara4());
 
                 s_robotStaticData[(int)RobotTypes.Palletizer] = new RobotStaticData(RobotTypes.Palletizer, new AxisType[] { AxisType.Rotary, AxisType.Rotary, AxisType.Rotary, AxisType.Rotary, AxisType.Rotary, AxisType.Rotary },
                     new bool[] { true, true, true, true, false, false },

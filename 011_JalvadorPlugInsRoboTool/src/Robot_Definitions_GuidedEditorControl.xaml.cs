@@ -434,7 +434,7 @@ namespace Jalvador.PlugIns.RoboTool
             // Only removals are checked. This runs before the removal happens, so the item is
             // still inside the reported StartIndex/Count range. A non-negative result from
             // ContainsInRange means our item is being removed.
-            if (e.Action == NotifyCollectionChangingAction.Removing)
+            if (e.Action == NotifyCollectionChangingAction.Remove)
             {
                 if ((sender as IEnumerable<IProjectItem>).ContainsInRange(_item, e.StartIndex, e.Count) >= 0)
                     ThreadSafeClose();
@@ -449,7 +449,7 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Any state other than Connected closes the editor, not only a full disconnect.
             // Closing saves silently through OnContainer_Closing.
-            if (e.NewState != ConnectionState.Connected)
+            if (e.NewState != ConnectionState.ConnDirect)
                 ThreadSafeClose();
         }
 
@@ -1625,7 +1625,7 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Runs only when this specific package is added. It may show the prompts and reset the
             // controller, but its result is not used and IsEditing is not changed.
-            if (e.Action == PackageSupportEventArgs.Actions.Added && e.PackageID == Jalvador_TPS_Package_Id)
+            if (e.Action == PackageSupportEventArgs.Actions.Add && e.PackageID == Jalvador_TPS_Package_Id)
             {
                 // Ensure TPS/RPS2 consistency with this new config
                 EnsureEditingPrerequisites();

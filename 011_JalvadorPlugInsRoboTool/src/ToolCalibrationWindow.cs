@@ -12,6 +12,7 @@ using Jalvador.BaseLib;
 using Jalvador.MathLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
+using CoordSpace = Jalvador.PlugIns.RoboTool.RoboData.CoordSpace;
 
 namespace Jalvador.PlugIns.RoboTool
 {

@@ -64,7 +64,12 @@ namespace Jalvador.CommunicationsLibrary
             In = Input,
             Out = Output,
             IO = Input_Output,
-            InputOutput = Input_Output
+            InputOutput = Input_Output,
+            INPUT = Input,
+            OUTPUT = Output,
+            INPUT_OUTPUT = Input_Output,
+            BIDIR = BiDirectional,
+            InputOutput_RSI = BiDirectional
         }
 
         public enum EtherCAT_Module_Type

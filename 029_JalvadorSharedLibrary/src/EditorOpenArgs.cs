@@ -7,6 +7,10 @@ namespace Jalvador.SharedLibrary {
 		public enum Purpose {
 			Default,
 			Debugger,
+			/// <summary>The item's text editor rather than a guided editor.</summary>
+			Text,
+			/// <summary>Shows the Location (a line) selected.</summary>
+			Select,
 		};
 
 		public readonly Purpose DesiredPurpose;

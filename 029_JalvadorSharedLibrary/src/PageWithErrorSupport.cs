@@ -7,13 +7,13 @@ using System.Windows.Input;
 namespace Jalvador.SharedLibrary
 {
     /// <summary>
-    /// A page whose elements report their binding validation errors to it. The element styles of the
+    /// A page (a user control) whose elements report their binding validation errors to it. The element styles of the
     /// pages (and of the dictionaries they use) wire GotKeyboardFocus, LostKeyboardFocus,
     /// PreviewMouseDown and Validation.Error to the handlers below. The page keeps one message per
     /// element that has an error and shows in <see cref="Error"/> the message of the element the
     /// user works on, or else the first one kept; null when no element has an error.
     /// </summary>
-    public class PageWithErrorSupport : Page
+    public class PageWithErrorSupport : UserControl
     {
         public static readonly DependencyProperty ErrorProperty =
             DependencyProperty.Register("Error", typeof(string), typeof(PageWithErrorSupport), new PropertyMetadata(null));

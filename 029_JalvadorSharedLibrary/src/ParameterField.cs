@@ -16,13 +16,13 @@ namespace Jalvador.SharedLibrary
         string _parameterName;
         string _twinParameterName;
 
-        public ParameterField(string paramName, char minLimitType, double minValue, double maxValue, char maxLimitType, string featureSupportName = null)
+        public ParameterField(string paramName, char minLimitType, double minValue, double maxValue, char maxLimitType = default, string featureSupportName = null)
             : base(minLimitType, minValue, maxValue, maxLimitType)
         {
             Initialize(paramName, null, minLimitType, minValue, maxValue, maxLimitType, featureSupportName);
         }
 
-        public ParameterField(string paramName, string twinParameterName, char minLimitType, double minValue, double maxValue, char maxLimitType, string featureSupportName = null)
+        public ParameterField(string paramName, string twinParameterName, char minLimitType, double minValue, double maxValue, char maxLimitType = default, string featureSupportName = null)
             : base(minLimitType, minValue, maxValue, maxLimitType)
         {
             Initialize(paramName, twinParameterName, minLimitType, minValue, maxValue, maxLimitType, featureSupportName);

@@ -51,6 +51,18 @@ namespace Jalvador.SharedLibrary
 		CanUpload = 0x4000,
 		CanDownload = 0x8000,
 		CanBeStartupProgram = 0x10000,
-		Collection = 0x20000
+		Collection = 0x20000,
+		// 011's robot definitions program (this build's own values)
+		/// <summary>The item can be edited in its guided editor.</summary>
+		GuidedEdit = 0x01000000,
+		CanEditInGuidedMode = GuidedEdit,
+		/// <summary>The item is a program that can be run on the controller.</summary>
+		CanRun = 0x02000000,
+		/// <summary>The item can be copied into a new item.</summary>
+		Copy = 0x04000000,
+		/// <summary>What an application program can do: a single item the user creates, edits (text or guided), copies,
+		/// imports, exports and deletes, kept on the controller or its card, and runs there.</summary>
+		_Default_IappProgram = SingleItem | UserCanCreate | UserCanDelete | UserCanEdit | UserCanView | UserCanImport | UserCanExport
+			| InternalStorageAllowed | SDCardSorageAllowed | CanUseNativeTextEditor | CanUpload | CanDownload | GuidedEdit | CanRun | Copy
 	}
 }

@@ -9,7 +9,7 @@ namespace Jalvador.SharedLibrary
     /// Base for all typed input fields. The text and the typed value are kept in step, and each
     /// change is validated into one of the vc_ codes and a localized message.
     /// </summary>
-    public abstract class ValueFieldBase : NotifyPropertyChangedBase, ICloneable
+    public abstract class ValueFieldBase : NotifyPropertyChangedBase, ICloneable, IValueField
     {
         private char _minLimitType;
         private char _maxLimitType;
@@ -239,7 +239,7 @@ namespace Jalvador.SharedLibrary
             get { return _maxValue; }
         }
 
-        public ValueField_D(char minLimitType, double minValue, double maxValue, char maxLimitType, string featureSupportName = null)
+        public ValueField_D(char minLimitType, double minValue = 0, double maxValue = double.MaxValue, char maxLimitType = default, string featureSupportName = null)
             : base(minLimitType, maxLimitType, featureSupportName)
         {
             Initialize(LowerLimitType, minValue, maxValue, UpperLimitType, FeatureSupportName);

@@ -73,6 +73,8 @@ namespace MC400SimulatorLib
 
         private void Statement(string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
+            if (RobotCommands.TryExecute(memory, statement, session, output, parseOnly))
+                return;
             var s = new Scanner(statement, memory);
             if (s.Accept('?') || s.AcceptWord("PRINT"))
             {

@@ -72,6 +72,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         public readonly bool[] Outputs = new bool[OutputCount];
+        public readonly RobotMemory Robot = new RobotMemory();
         public string SelectedProgram;
 
         public ControllerMemory(Func<string> firmwareVersion)
@@ -101,6 +102,8 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("MPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("FE", 0.0, true, "AXIS"),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
+                new SystemVariableInfo("FWD_JOG", -1.0, false, "AXIS"),
+                new SystemVariableInfo("REV_JOG", -1.0, false, "AXIS"),
             })
                 systemVariables.Add(v.Name, v);
         }

@@ -294,6 +294,8 @@ namespace MC400SimulatorLib
                     return memory.GetTable(TableIndex(ReadIndex()));
                 case "READ_OP":
                     return ReadOutputs();
+                case "INVERT_IN":
+                    return Bool(memory.Robot.InvertedInputs.Contains(ReadIndex()));
             }
             var info = memory.FindSystemVariable(word);
             if (info == null)

@@ -75,5 +75,56 @@ namespace Jalvador.PlugIns.RoboTool.Properties
 				return ((global::System.Collections.Specialized.StringCollection)(this["CommonParameters"]));
 			}
 		}
+
+		/// <summary>
+		/// Whether the jog window asks to enable the 3D visualizer when it opens.
+		/// </summary>
+		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("True")]
+		public bool Show3DToolMessage
+		{
+			get
+			{
+				return ((bool)(this["Show3DToolMessage"]));
+			}
+			set
+			{
+				this["Show3DToolMessage"] = value;
+			}
+		}
+
+		/// <summary>
+		/// Whether the 3D visualizer follows the jog window (the last answer to that question).
+		/// </summary>
+		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("False")]
+		public bool Enable3DTool
+		{
+			get
+			{
+				return ((bool)(this["Enable3DTool"]));
+			}
+			set
+			{
+				this["Enable3DTool"] = value;
+			}
+		}
+
+		/// <summary>
+		/// Whether a validation of the robot definitions that finds nothing says so.
+		/// </summary>
+		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("True")]
+		public bool ShowValidationSuccessMsg
+		{
+			get
+			{
+				return ((bool)(this["ShowValidationSuccessMsg"]));
+			}
+			set
+			{
+				this["ShowValidationSuccessMsg"] = value;
+			}
+		}
 	}
 }

@@ -18,6 +18,11 @@ namespace Jalvador.SharedLibrary.Functionalities
 		DeviceCommunicationEM = 0x02,
 
 		[EnumLocalization(typeof(Properties.Localizable), "FileExplorer")]
-		FileExplorer = 0x04
+		FileExplorer = 0x04,
+
+		// this build's own values (011's robot tools)
+		MachineToolProject = 0x100,
+
+		JogRobot = 0x200
 	}
 }
