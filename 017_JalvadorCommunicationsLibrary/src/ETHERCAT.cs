@@ -1332,6 +1332,18 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
+        /// Asks one slave for another EtherCAT state (e.g. Bootstrap to load its firmware, Operational again after).
+        /// <paramref name="slot">The parameter slot is the same value that was passed to the CfgBusPhysicalNumber when starting the EtherCAT protocol, normally 0.</paramref>
+        /// <paramref name="slave">Bus position in ring of the slave</paramref>
+        /// <paramref name="newState">The state the slave is to take</paramref>
+        /// </summary>
+        /// <returns>False if response was not OTHER:OK</returns>
+        public static bool ExecuteSetSlaveState(CommandQueue commandQueue, int slot, uint slave, State_e newState, ICommunicationsContext context)
+        {
+            return ExecuteLowLevel(commandQueue, context, true, Functions.EC_SET_SLAVE_STATE, slot, slave, (int)newState, -1);
+        }
+
+        /// <summary>
         /// Changes the state of the master ring and informs all axes of the changes
         /// <paramref name="slot">The parameter slot is the same value that was passed to the CfgBusPhysicalNumber when starting the EtherCAT protocol, normally 0.</paramref> 
         /// <paramref name="newState">desired state, valid values are as below.

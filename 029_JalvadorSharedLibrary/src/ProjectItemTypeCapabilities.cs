@@ -52,14 +52,29 @@ namespace Jalvador.SharedLibrary
 		CanDownload = 0x8000,
 		CanBeStartupProgram = 0x10000,
 		Collection = 0x20000,
+		/// <summary>
+		/// The native item types' flags for deleting the item on the controller and for read-only
+		/// content (deleting on the PC is UserCanDelete); their bits are this build's own values.
+		/// </summary>
+		CanDeleteFromController = 0x40000,	// this build's own value
+		ReadOnly = 0x80000,					// this build's own value
+		/// <summary>
+		/// The HMI designer's flags: the item can be pasted into a project, compiled (a Program
+		/// menu), saved, and takes its switchable capabilities from the functionality
+		/// configuration (this build's own values).
+		/// </summary>
+		CanBePasted = 0x1000000,
+		CanCompile = 0x2000000,
+		CanBeSaved = 0x4000000,
+		UseFunctionalityConfiguration = 0x8000000,
 		// 011's robot definitions program (this build's own values)
 		/// <summary>The item can be edited in its guided editor.</summary>
-		GuidedEdit = 0x01000000,
+		GuidedEdit = 0x10000000,
 		CanEditInGuidedMode = GuidedEdit,
 		/// <summary>The item is a program that can be run on the controller.</summary>
-		CanRun = 0x02000000,
+		CanRun = 0x20000000,
 		/// <summary>The item can be copied into a new item.</summary>
-		Copy = 0x04000000,
+		Copy = 0x40000000,
 		/// <summary>What an application program can do: a single item the user creates, edits (text or guided), copies,
 		/// imports, exports and deletes, kept on the controller or its card, and runs there.</summary>
 		_Default_IappProgram = SingleItem | UserCanCreate | UserCanDelete | UserCanEdit | UserCanView | UserCanImport | UserCanExport

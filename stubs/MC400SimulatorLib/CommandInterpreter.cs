@@ -1,6 +1,7 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
-// "!"/"&" program editing), FILE, EXECUTE and MPE - against the controller's memory and returns what it prints.
+// "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet endpoints' parameters (ETHERNET function 14) and the
+// motion commands (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace MC400SimulatorLib
 {
-    internal sealed class CommandInterpreter
+    internal sealed partial class CommandInterpreter
     {
         private readonly ControllerMemory memory;
 
@@ -78,6 +79,8 @@ namespace MC400SimulatorLib
             var s = new Scanner(statement, memory);
             if (s.Accept('?') || s.AcceptWord("PRINT"))
             {
+                if (EtherCATFunction(s, output, parseOnly))
+                    return;
                 Print(s, parseOnly ? new StringBuilder() : output);
                 return;
             }
@@ -95,6 +98,10 @@ namespace MC400SimulatorLib
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
+                case "ETHERNET": Ethernet(s, output, parseOnly); return;
+                case "MOVE": Move(s, parseOnly); return;
+                case "MOVETEST": MoveTest(s, parseOnly); return;
+                case "HALT": Halt(s, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {
@@ -130,7 +137,9 @@ namespace MC400SimulatorLib
             bool newLine = true;
             while (!s.AtEnd)
             {
+                s.BeginValue();
                 object value = s.Expression();
+                bool integer = s.IsIntegerVariable;
                 int width = -1, decimals = -1;
                 if (s.Accept('['))
                 {
@@ -142,7 +151,7 @@ namespace MC400SimulatorLib
                     }
                     s.Expect(']');
                 }
-                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? 4 : decimals);
+                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? (integer ? 0 : 4) : decimals);
                 if (width > 0)
                     text = text.PadLeft(width);
                 output.Append(text);
@@ -497,6 +506,29 @@ namespace MC400SimulatorLib
                 parse = s.ReadInteger() == 0;
             s.ExpectEnd();
             ExecuteLine(command, session, output, parseOnly || parse);
+        }
+
+        // ETHERNET(0, slot, 14, endpoint, parameter) prints a parameter of an Ethernet endpoint (0 until it is set),
+        // ETHERNET(1, slot, 14, endpoint, parameter, value) sets it; the port's other functions are not kept here.
+        private void Ethernet(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            s.Expect('(');
+            var args = new List<int> { s.ReadInteger() };
+            while (s.Accept(','))
+                args.Add(s.ReadInteger());
+            s.Expect(')');
+            s.ExpectEnd();
+            bool write = args[0] == 1;
+            if ((args[0] != 0 && !write) || args.Count != (write ? 6 : 5) || args[2] != 14)
+                throw ControllerError.OutOfRange();
+            string key = string.Join(",", args.Skip(1).Take(4));
+            if (parseOnly)
+                return;
+            int value;
+            if (write)
+                memory.EthernetEndpoints[key] = args[5];
+            else
+                output.Append(memory.EthernetEndpoints.TryGetValue(key, out value) ? value : 0).Append("\r\n");
         }
 
         // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.

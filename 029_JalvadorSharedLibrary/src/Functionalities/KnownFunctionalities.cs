@@ -20,6 +20,14 @@ namespace Jalvador.SharedLibrary.Functionalities
 		[EnumLocalization(typeof(Properties.Localizable), "FileExplorer")]
 		FileExplorer = 0x04,
 
+		// this build's own value: the 3D visualization tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "Tools")]
+		Tools = 0x08,
+
+		// this build's own value: the oscilloscope tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "OscilloscopeTool")]
+		OscilloscopeTool = 0x10,
+
 		// this build's own values (011's robot tools)
 		MachineToolProject = 0x100,
 
