@@ -54,6 +54,7 @@ namespace Jalvador.MotionPerfect
 				TerminalControl.Factory, TicksDisplayControl.Factory, ToolBoxControl.Factory,
 				Tools.UnifiedAPIAccessConfiguration.UnifiedAPIAccessConfigurationControl.Factory,
 				WatchVariablesControl.Factory, WhatsNewToolControl.Factory,
+				NativeProjectItemFactory.Instance,
 			};
 			foreach (IFactoryBase tool in tools)
 			{
@@ -219,6 +220,12 @@ namespace Jalvador.MotionPerfect
 						FunctionalitiesManager.AddFunctionality(functionality);
 				}
 			}
+			// the project item types (the program's own and the plug-ins') are found through RegistryProjectItemDescriptors
+			IProjectItemDescriptor descriptor = component as IProjectItemDescriptor;
+			if (destinationPath == AppTarget.ProjectItemDescriptions && descriptor != null)
+			{
+				RegistryProjectItemDescriptors.Add(descriptor);
+			}
 			// the watch windows construct and recognise their variables through these
 			IWatchVariableFactory watchFactory = component as IWatchVariableFactory;
 			if (destinationPath == AppTarget.WatchToolFactory && watchFactory != null)
@@ -250,6 +257,10 @@ namespace Jalvador.MotionPerfect
 				if (destinationPath == AppTarget.WatchToolFactory && component is IWatchVariableFactory)
 				{
 					WatchVariablesControl.FactoryRegisty.UnregisterFactory((IWatchVariableFactory)component);
+				}
+				if (destinationPath == AppTarget.ProjectItemDescriptions && component is IProjectItemDescriptor)
+				{
+					RegistryProjectItemDescriptors.Remove((IProjectItemDescriptor)component);
 				}
 			}
 		}
