@@ -90,7 +90,17 @@ namespace Jalvador.SharedLibrary
 		EditExecutionOrder = 0x20000000000L,
 		/// <summary>The IEC plug-in's name for importing and exporting together.</summary>
 		CanImportExport = UserCanImport | UserCanExport,
+		// 011's robot definitions program (this build's own values)
+		/// <summary>The item can be edited in its guided editor.</summary>
+		GuidedEdit = 0x40000000000L,
+		CanEditInGuidedMode = GuidedEdit,
+		/// <summary>The item can be copied into a new item.</summary>
+		Copy = 0x80000000000L,
+		/// <summary>What an application program can do: a single item the user creates, edits (text or guided), copies,
+		/// imports, exports and deletes, kept on the controller or its card, and runs there.</summary>
+		_Default_IappProgram = SingleItem | UserCanCreate | UserCanDelete | UserCanEdit | UserCanView | UserCanImport | UserCanExport
+			| InternalStorageAllowed | SDCardSorageAllowed | CanUseNativeTextEditor | CanUpload | CanDownload | GuidedEdit | CanRun | Copy,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x3FFFFFFFFFFL
+		All = 0xFFFFFFFFFFFL
 	}
 }
