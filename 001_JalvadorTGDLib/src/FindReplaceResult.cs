@@ -10,10 +10,11 @@ namespace Jalvador.TGDLib
     /// </summary>
     public class FindReplaceResult
     {
-        private FindReplaceResult(SearchPath path, Tuple<int, int>[] matches)
+        private FindReplaceResult(SearchPath path, Tuple<int, int>[] matches, Regex search)
         {
             Path = path;
             Matches = matches;
+            Search = search;
         }
 
         /// <summary>
@@ -25,6 +26,11 @@ namespace Jalvador.TGDLib
         /// Start and length of each match in the value.
         /// </summary>
         public Tuple<int, int>[] Matches { get; private set; }
+
+        /// <summary>
+        /// The pattern that matched, for replacing the match later.
+        /// </summary>
+        public Regex Search { get; private set; }
 
         /// <summary>
         /// Matches of search in value, through handler when one is given. A null value has no
@@ -51,7 +57,7 @@ namespace Jalvador.TGDLib
             Tuple<int, int>[] matches = GetMatches(value, valueType, search, handler);
             if (matches.Length == 0)
                 return false;
-            results.Add(new FindReplaceResult(path.Clone(), matches));
+            results.Add(new FindReplaceResult(path.Clone(), matches, search));
             return true;
         }
     }

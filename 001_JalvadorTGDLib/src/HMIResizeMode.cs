@@ -108,7 +108,7 @@ namespace Jalvador.TGDLib
         bool IsDV_IndexValue(int index);
         IEnumerable<string> GetDV_Names(bool editableOnly);
         bool IsSystemVariableNameValid(string sysVariableName, string modifier, bool editableOnly);
-        IEnumerable<string> GetSystemVariables(string modifier, bool editableOnly);
+        IEnumerable<string> GetSystemVariables(string modifier, bool editableOnly = false);
 
         /// <summary>
         /// On failure the reason comes back through errorMessage, not as an exception.

@@ -28,8 +28,8 @@ namespace Jalvador.TGDLib
         /// </summary>
         bool HasControlPropertyOrVariable(string controlName, string propVarName, bool bindableOnly, out VariableType valueType,
             out bool isVariable, List<string> error);
-        IEnumerable<System.Tuple<string, string, object>> EnumPropertiesOfControl(string controlName, bool bindableOnly, object marker);
-        IEnumerable<System.Tuple<string, string, object>> EnumVariablesOfControl(string controlName, object marker);
+        IEnumerable<System.Tuple<string, string, object>> EnumPropertiesOfControl(string controlName, bool bindableOnly, object marker = null);
+        IEnumerable<System.Tuple<string, string, object>> EnumVariablesOfControl(string controlName, object marker = null);
         bool HasControlEvent(string controlName, string eventName, List<string> error);
         HMIBindingMode GetAllowedBindingMode(string controlName, string propertyName);
         string GetDefaultWriteEvent(string controlName, string propertyName);

@@ -297,6 +297,15 @@ namespace Jalvador.TGDLib
     /// </summary>
     public static class SearchPath_Extensions
     {
+        /// <summary>
+        /// The index of the first node of that name at or after start (-1: none, or its selector
+        /// differs from a given one), as SearchPath.FindNodeIndex finds it.
+        /// </summary>
+        public static int FindNodeIndex(this List<SearchPath.Node> path, string nodeName, string selector, int start = 0)
+        {
+            return SearchPath.FindNodeIndex(path, nodeName, selector, start);
+        }
+
         public static void SafeSet(this SearchPath.Node node, string nodeName = null, string selector = null, object selected = null)
         {
             if (node != null) { node.Set(nodeName, selector, selected); }

@@ -39,6 +39,8 @@ namespace Pelrorix.Windows.Controls
 		CustomButton1 = Button1,
 		CustomButton2 = Button2,
 		Custom1 = Button1,
-		Custom2 = Button2
+		Custom2 = Button2,
+		Continue = Button1,
+		Info = Button1
 	}
 }

@@ -40,7 +40,11 @@ namespace Jalvador.BaseLib
         StopParsing = Cancel,
         Undef = Unknown,
         NoError = Read,
-        Stop = Cancel
+        Stop = Cancel,
+        /// <summary>The HMI designer's names: an attribute not consumed lets the reader proceed; one
+        /// that denies the node's subnodes ends the read.</summary>
+        Proceed = Unknown,
+        DenySubnodes = Cancel
     }
 
     /// <summary>

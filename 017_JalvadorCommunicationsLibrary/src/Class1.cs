@@ -413,6 +413,8 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        PROG_STORAGE_INTERNAL = internalStorage,
+        PROG_STORAGE_SD_CARD = sdcardStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -518,6 +520,7 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
         PROG_BASIC = basic,
+        MotionPerfect = basic,
         PRG_TYPE_CORINA = basic,
         Encrypted_Basic_Binary = encryptedBasic,
         TPROG_FILE_ENCRYPT = encryptedBasic,
@@ -533,6 +536,8 @@ namespace Jalvador.CommunicationsLibrary
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
         PART_HMI_PACKAGE = hmiDesign,
+        PROG_TYPE_HMI_DESIGN = hmiDesign,
+        PT_HMI_DESIGN = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
@@ -540,6 +545,7 @@ namespace Jalvador.CommunicationsLibrary
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
         PART_HMI_LIBRARY = hmiLibrary,
+        PROG_TYPE_HMI_LIB = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,

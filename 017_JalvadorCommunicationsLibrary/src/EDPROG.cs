@@ -502,6 +502,9 @@ namespace Jalvador.CommunicationsLibrary
             TargetJ = 5,
             TargetJArray = TargetJ | _F_Array, // 261
 
+            /// <summary>Any type: what the HMI designer's validator reports for a name it cannot find (this build's own value).</summary>
+            UNIV = 15,
+
             // Other bits.
             _F_Array = 1 << 8,
 

@@ -33,7 +33,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
 		internal AnchorEditorPopup(IHmiPropertyItemDescriptor data)
 		{
-			SetDefaultLockedState(readOnly: false, locked: true);
+			SetDefaultLockedState(false, true);
 			InitializeComponent();
 			__Editor.InitEnumFlags(data.Type);
 			// A null or unset property value starts with no sides anchored; the stored value is
@@ -67,7 +67,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 			var data = this.GetDataContext<IHmiPropertyItemDescriptor>();
 			// Converted back to the property's enum type instead of a boxed int.
 			data.Value = Enum.ToObject(data.Type, __Editor.Value);
-			ForceClose(isOk: false);
+			ForceClose(false);
 		}
 	}
 }

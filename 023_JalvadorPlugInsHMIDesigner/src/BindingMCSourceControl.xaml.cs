@@ -239,6 +239,22 @@ namespace Jalvador.PlugIns.HMIDesigner
             action(v, ea);
 
         }
+
+        /// <summary>
+        /// Checks a number typed for a source of type T (the editor's data context) with the
+        /// validator of the editor; errorString gets message when check refuses it. Without a
+        /// validator or such a source there is nothing to check.
+        /// </summary>
+        private static bool VerifyValueForMCSource<T>(object sender, int value, string message, Func<IValidatorInEditorContext, int, bool> check, ref string errorString) where T : class
+        {
+            var d = sender as DependencyObject;
+            var v = d?.GetValidator();
+            if (v == null || !((d as FrameworkElement)?.DataContext is T))
+                return true;
+            bool valid = check(v, value);
+            errorString = valid ? null : message;
+            return valid;
+        }
         
         bool GetMCSourceFromKeyGesture(Key key, out MCSourceBase mcs)
         {
@@ -438,7 +454,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 ExecuteWithValidator<MCSourceToProgramVariable>(mi.CommandParameter as ContextMenu, (v, mcs) =>
                 {
-                    mcs.SetVariable(variable, variable.type.HasFlag(VariableType.IsArray));
+                    mcs.SetVariable(variable, variable.type.HasFlag(VariableType._F_Array));
                     mcs.ValidateAgainst(v, this.ContextControlName);
                 });
             }

@@ -127,14 +127,14 @@ namespace Jalvador.PlugIns.HMIDesigner
       var bindingHolder = Tag as IBindingHolder;
       // In direct mode with text present, the first Delete only clears the text; a second press
       // removes the binding.
-      if (!Settings.Default.DirectEdit || string.IsNullOrWhiteSpace(__BindingEditor.__viewDirect.Text)) {
+      if (!Settings.Default.DirectEdit || string.IsNullOrWhiteSpace(__BindingEditor._viewDirect.Text)) {
         bindingHolder.Binding = null;
         DataContext = null;
         ForceClose(false);
         return;
       }
 
-      __BindingEditor.__viewDirect.Text = string.Empty;
+      __BindingEditor._viewDirect.Text = string.Empty;
     }
 
     private void OnModeChangedByUser(object sender, EventArgs e)

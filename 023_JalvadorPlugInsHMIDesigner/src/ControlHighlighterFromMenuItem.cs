@@ -23,7 +23,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 {
                     if (ci.FindHost(vldt.PageEditor) is ControlHost ch)
                     {
-                        ch.SetVisualEffect(ControlHost.VisualEffect.Highlight, (bool)e.NewValue);
+                        ch.SetVisualEffect(ControlHost.VisualEffect.BorderHighlight, (bool)e.NewValue);
                     }
                 }
             }

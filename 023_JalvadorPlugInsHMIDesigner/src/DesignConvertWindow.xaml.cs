@@ -12,7 +12,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// Defaults to ScaleContent, although no radio button starts checked.
         /// </summary>
         public static readonly DependencyProperty SelectedActionProperty =
-            DependencyProperty.Register("SelectedAction", typeof(HMIResizeMode), typeof(DesignConvertWindow), new PropertyMetadata(HMIResizeMode.ScaleContent));
+            DependencyProperty.Register("SelectedAction", typeof(HMIResizeMode), typeof(DesignConvertWindow), new PropertyMetadata(HMIResizeMode.Scale));
 
         /// <summary>
         /// Size.Empty is the default until the caller supplies the sizes.
@@ -34,9 +34,9 @@ namespace Jalvador.PlugIns.HMIDesigner
             InitializeComponent();
             // Only a button being checked sets the mode; unchecking needs no handler since the
             // group keeps one button selected.
-            __buttonEnlargeCanvas.Checked += (s, e) => SelectedAction = HMIResizeMode.EnlargeCanvas;
-            __buttonCenteredContent.Checked += (s, e) => SelectedAction = HMIResizeMode.CenterContent;
-            __buttonScaleContent.Checked += (s, e) => SelectedAction = HMIResizeMode.ScaleContent;
+            __buttonEnlargeCanvas.Checked += (s, e) => SelectedAction = HMIResizeMode.NoMove;
+            __buttonCenteredContent.Checked += (s, e) => SelectedAction = HMIResizeMode.Center;
+            __buttonScaleContent.Checked += (s, e) => SelectedAction = HMIResizeMode.Scale;
         }
 
         public string HelpKeyword

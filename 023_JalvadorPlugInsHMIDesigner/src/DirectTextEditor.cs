@@ -160,7 +160,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             ;
 
-            for (var t = StatementType.GoToPage + 1; t < StatementType.MP_LAST_STATEMENT; t++)
+            for (var t = StatementType.First + 1; t < StatementType.Last; t++)
                 ActionKeywords.Add(new SimpleCompletionData(t.ToString(), " ")
                     {ImageKey = _statementIconKey, Priority = _priActionsStatement, FirstWordOnly = true});
         }
@@ -291,7 +291,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 
             // Covers every statement after GoToPage, up to but not including MP_LAST_STATEMENT.
             // GotoPage itself is offered with brackets in ActionKeywords.
-            for (var t = StatementType.GoToPage + 1; t < StatementType.MP_LAST_STATEMENT; t++)
+            for (var t = StatementType.First + 1; t < StatementType.Last; t++)
                 s_preDefinedTokens.Add(t.ToString());
         }
 

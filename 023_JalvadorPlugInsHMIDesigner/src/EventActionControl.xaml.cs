@@ -394,6 +394,15 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private readonly ContextMenuEmptySourceHelper _cmEmptySourceHelper;
 
+        /// <summary>
+        /// Runs action for the event action of type T that a context menu was opened on, with the
+        /// menu's validator; nothing happens without either.
+        /// </summary>
+        private static void ExecuteForEventAction<T>(ContextMenu cm, Action<IValidatorInEditorContext, T> action) where T : EventActionBase
+        {
+            BindingMCSourceControl.ExecuteWithValidator(cm, action);
+        }
+
         private void PageNameContextMenu_Loaded(object sender, RoutedEventArgs e)
         {
             var cm = sender as ContextMenu;
@@ -1122,44 +1131,44 @@ namespace Jalvador.PlugIns.HMIDesigner
                                         // Every insert goes to currentPos + 1, so the items end up
                                         // in reverse order of insertion. For If the result is:
                                         // comment, ElseIf, comment, Else, comment, EndIf.
-                                        case StatementType.If:
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.EndIf });
+                                        case StatementType.IF:
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.ENDIF });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'" + Properties.Localizable.StrAddAction });
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.Else });
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.ELSE });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'" + Properties.Localizable.Str_AddAction });
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.ElseIf });
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.ELSEIF });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
                                             break;
-                                        case StatementType.For:
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.Next });
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
-                                            break;
-
-                                        case StatementType.Do:
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.Loop });
+                                        case StatementType.FOR:
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.NEXT });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
                                             break;
 
-                                        case StatementType.While:
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.Wend });
+                                        case StatementType.REPEAT:
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.UNTIL });
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
+                                            break;
+
+                                        case StatementType.WHILE:
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.WEND });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
                                             break;
                                         // This produces Case, comment, CaseElse, comment,
                                         // EndSelect after the SelectCase line.
-                                        case StatementType.SelectCase:
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.EndSelect });
+                                        case StatementType.SELECT_CASE:
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.END_CASE });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.CaseElse });
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.CASE_ELSE });
                                             ActionList.Actions.Insert(currentPos + 1, new EventActionComment() { CommentSuffix = "'"  + Properties.Localizable.Str_AddAction });
-                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.Case });
+                                            ActionList.Actions.Insert(currentPos + 1, new EventActionStatement() { Type = StatementType.CASE });
                                             break;
-                                        case StatementType.ElseIf:
-                                        case StatementType.EndIf:
-                                        case StatementType.Loop:
-                                        case StatementType.Wend:
-                                        case StatementType.Case:
-                                        case StatementType.EndSelect:
-                                        case StatementType.Next:
+                                        case StatementType.ELSEIF:
+                                        case StatementType.ENDIF:
+                                        case StatementType.UNTIL:
+                                        case StatementType.WEND:
+                                        case StatementType.CASE:
+                                        case StatementType.END_CASE:
+                                        case StatementType.NEXT:
                                         default:
                                             break;
                                     }

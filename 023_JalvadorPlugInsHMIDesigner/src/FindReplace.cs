@@ -96,7 +96,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             if (!success)
             {
-                Status = FindReplaceResultStatus.Failed;
+                Status = FindReplaceResultStatus.NotFound;
             }
             return success;
         }
@@ -144,7 +144,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     // A null from the handler means the replacement was refused.
                     if (newName == null)
                     {
-                        Status = FindReplaceResultStatus.Failed;
+                        Status = FindReplaceResultStatus.CannotReplace;
                         return false;
                     }
                 }
@@ -170,7 +170,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
 
-            Status = success ? FindReplaceResultStatus.Success : FindReplaceResultStatus.Failed;
+            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.CannotReplace;
             return success;
         }
 
@@ -265,7 +265,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             if (!success)
             {
-                Status = FindReplaceResultStatus.Failed;
+                Status = FindReplaceResultStatus.NotFound;
             }
             return success;
         }
@@ -350,7 +350,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
 
-            Status = success ? FindReplaceResultStatus.Success : FindReplaceResultStatus.Failed;
+            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.CannotReplace;
             return success;
         }
 

@@ -235,7 +235,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var frameworkElement = sender as FrameworkElement;
             e.CanExecute = frameworkElement != null
                 && (frameworkElement.DataContext is DesignItem)
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowImport);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanImport);
             e.Handled = true;
         }
 
@@ -325,7 +325,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var page = sender.GetDataContext<PageItem>();
             e.CanExecute = page != null
                 && !page.Page.IsEncrypted
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowAdd);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
             e.Handled = true;
         }
 
@@ -344,7 +344,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var frameworkElement = sender as FrameworkElement;
             e.CanExecute = frameworkElement != null
                 && (frameworkElement.DataContext is DesignItem)
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowAdd);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate);
             e.Handled = true;
         }
 
@@ -494,14 +494,14 @@ namespace Jalvador.PlugIns.HMIDesigner
         void Cmd_OpenEditor_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = OpenEditor_CanExecute(sender)
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowEdit);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
             e.Handled = true;
         }
 
         static public bool OpenEditor_CanExecute(object sender)
         {
             return ((sender.GetDataContext<PageItem>() != null && !(sender.GetDataContext<PageItem>().Page.IsEncrypted)) || sender.GetDataContext<ModbusConfigVM>() != null)
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowEdit);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
         }
 
         void MouseDoubleClickPage(object sender, MouseButtonEventArgs e)
@@ -509,7 +509,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var obj = e.OriginalSource as FrameworkElement;
             // The edit right is checked before looking at the item, so the user gets a message
             // rather than a silent no-op.
-            if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowEdit))
+            if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
             {
                 ShowNoEditMsg(obj, Localizable.ErrCannotOpenNoRights);
                 return;
@@ -522,7 +522,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         void MouseDoubleClickAlarmsItem(object sender, MouseButtonEventArgs e)
         {
             var obj = e.OriginalSource as FrameworkElement;
-            if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowEdit))
+            if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
             {
                 ShowNoEditMsg(obj, Localizable.ErrCannotOpenNoRights);
                 return;
@@ -654,7 +654,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         // files no longer attached to any item are dropped from the project
                         // folder.
                         root.Project.SaveContentToFile(root.Project.FileName,
-                            ProjectComponent.FileName,
+                            ProjectComponent.ProjectFile,
                             FolderCleanupMode.RemoveUnattechedFiles, false);
                     }
                 }
@@ -675,7 +675,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var frameworkElement = sender as FrameworkElement;
             e.CanExecute = frameworkElement != null 
                 && (frameworkElement.DataContext is DesignItem) 
-                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowRemove);
+                && HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanDelete);
             e.Handled = true;
         }
 
@@ -719,7 +719,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     name = defName + count++;
                 }
 
-                var desc = isLibrary ? HMIDesignerPlugInAccessor.HMIRootFactory._libraryItemDescriptor : HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor;
+                var desc = isLibrary ? (ItemDescriptor)HMIDesignerPlugInAccessor.HMIRootFactory._libraryItemDescriptor : HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor;
 
                 if (!storage.HasValue)
                 {
@@ -807,8 +807,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 // For a single-instance design type with add rights, adding is allowed only while
                 // the project has no designs yet.
-                if ((HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.Capabilities & ProjectItemTypeCapabilities.SingleInstance) == ProjectItemTypeCapabilities.SingleInstance &&
-                    HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.AllowAdd))
+                if ((HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.Capabilities & ProjectItemTypeCapabilities.SingleItem) == ProjectItemTypeCapabilities.SingleItem &&
+                    HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanCreate))
                 {
                     RootItem root = mw.Project.GetAttachedObject("HMI_RootItemObject") as RootItem;
                     e.CanExecute = root != null && root.DesignCount == 0;

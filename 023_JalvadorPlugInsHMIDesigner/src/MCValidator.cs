@@ -181,7 +181,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     CancelableOperation.ExecuteInThread(
                         (SimpleCommunicationsContext oc) =>
                         {
-                            variables = vList.GetVariables(ref token, ref getVariableErrorMessage, oc);
+                            variables = vList.GetVariables(out token, out getVariableErrorMessage, oc);
                         },
                         new SimpleCommunicationsContext(),
                         500
@@ -459,7 +459,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // ends at -1 and the whole command is kept.
             while ((p = outs.IndexOf('\'', p)) >= 0)
             {
-                if (!Parser_BAS.IsInQuotedString(outs, p, ref inq))
+                if (!Parser_BAS.IsInQuotedString(outs, p, out inq))
                     break;
 
                 p++;

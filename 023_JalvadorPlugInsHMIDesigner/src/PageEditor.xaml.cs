@@ -174,7 +174,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var ed = mw.OpenDocumentContent(ed_old, activate);
             UIElement uie = ed as UIElement;
             if (uie != null)
-                uie.IsEnabled = HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CanHaveChildren);
+                uie.IsEnabled = HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
             return ed;
         }
 
@@ -1221,7 +1221,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             Func<IEnumerable<FindReplaceResult>, List<FindReplaceResult>> filter = null;
             // Results are limited to the selected components only when some components are
             // selected and the user chose the active-document scope.
-            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.ActiveDocument)
+            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.Document)
             {
                 filter = (results) => FilterFindResultBySelection(results, _searchScope);
             }
@@ -1281,7 +1281,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 return false;
 
             Func<IEnumerable<FindReplaceResult>, List<FindReplaceResult>> filter = null;
-            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.ActiveDocument)
+            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.Document)
             {
                 filter = (results) => FilterFindResultBySelection(results, _searchScope);
             }
@@ -1304,7 +1304,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 return 0;
 
             Func<IEnumerable<FindReplaceResult>, List<FindReplaceResult>> filter = null;
-            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.ActiveDocument)
+            if (_searchScope != null && _searchScope.Any() && search.Scope.Scope == FindReplaceScope.Document)
             {
                 filter = (results) => FilterFindResultBySelection(results, _searchScope);
             }
@@ -2771,7 +2771,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var seleAddition = subElement != null ? SearchPath.FindNode(subElement, "action", "#") : null;
             if (seleAddition != null)
             {
-                seleAddition.SelectedToInt(ref selectedAction);
+                seleAddition.SelectedToInt(out selectedAction);
             }
 
             if (deferred)
@@ -3137,7 +3137,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// <param name="subElement"></param>
         /// <param name="selectAsError"></param>
         /// <param name="deferred"></param>
-        public static void OpenSelectImageEditorPopup(IHmiPropertyItemDescriptor pid, UIElement placementTarget, PlacementMode placementMode, IEnumerable<SearchPath.Node> subElement, bool selectAsError, bool deferred)
+        public static void OpenSelectImageEditorPopup(IHmiPropertyItemDescriptor pid, UIElement placementTarget, PlacementMode placementMode, IEnumerable<SearchPath.Node> subElement, bool selectAsError, bool deferred = false)
         {
             if (deferred)
             {
@@ -3931,7 +3931,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             /// </summary>
             public IDocumentControl AwakeIn(IDocumentContainer container, bool activate)
             {
-                if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CanOpenEditor))
+                if (!HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView))
                 {
                     container.Close();
                     return null;

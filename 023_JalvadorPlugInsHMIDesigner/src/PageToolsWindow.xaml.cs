@@ -548,7 +548,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				{
 					// Bool here is only a value for the out parameter. It means nothing when the
 					// method returns false.
-					valueType = CommunicationsLibrary.EDPROG.VariableType.Bool;
+					valueType = CommunicationsLibrary.EDPROG.VariableType.Boolean;
 					return false;
 				}
 			}
@@ -1578,7 +1578,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				// out.
 				if (page.Owner is RootItem)
 				{
-					var controlList = _editor.Design.GetControlList(page, /*childrenToo*/true, filter: (p, cd) => !cd.IsPopup);
+					var controlList = _editor.Design.GetControlList(page, /*childrenToo*/true, includeControl: (p, cd) => !cd.IsPopup);
 					ctxMenu.ItemsSource = controlList;
 				}
 			}

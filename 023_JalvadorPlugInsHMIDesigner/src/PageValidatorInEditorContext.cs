@@ -12,6 +12,7 @@ using Jalvador.PlugIns.HMIDesigner.Properties;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.TGDLib;
+using Component = Jalvador.TGDLib.Component;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {

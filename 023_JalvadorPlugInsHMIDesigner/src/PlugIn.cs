@@ -300,7 +300,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 						SharedLibrary.ItemDescriptor.ThrowOnSingletoneCheck(this, project);
 
 					var c = project.Controller ?? SharedLibrary.MPSingletons.Controller;
-					if (c != null && c.ConnectionState > Jalvador.CommunicationsLibrary.ControllerUserConnectionState.Disconnected)
+					if (c != null && c.ConnectionState > SharedLibrary.ConnectionState.Disconnected)
 					{
 						var error = CheckFirmwareCompatibility(c, false);
 						if (error != null)
@@ -438,7 +438,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				public override SharedLibrary.IProjectItem CreateProjectItem(SharedLibrary.IProject project, string name, Jalvador.CommunicationsLibrary.ProgramStorage_t? storage)
 				{
 					var c = project.Controller ?? SharedLibrary.MPSingletons.Controller;
-					if (c != null && c.ConnectionState > Jalvador.CommunicationsLibrary.ControllerUserConnectionState.Disconnected)
+					if (c != null && c.ConnectionState > SharedLibrary.ConnectionState.Disconnected)
 					{
 						var error = CheckFirmwareCompatibility(c, true);
 						if (error != null)

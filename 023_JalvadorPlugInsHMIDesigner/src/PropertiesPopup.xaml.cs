@@ -372,7 +372,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         {
             // Root popups take an exclusive lock; nested ones lock through their parent chain.
             return LogicalParent != null ?
-                PopupLockService.CreateLockStateForPopup(this) : PopupLockService.CreateRootLockStateForPopup(this, exclusive: true);
+                PopupLockService.CreateLockStateForPopup(this) : PopupLockService.CreateRootLockStateForPopup(this, true);
         }
 
         public void Move(double horizontalChange, double verticalChange, bool relative)

@@ -47,7 +47,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public bool ShowToolBar
         {
             get { return (bool)(GetValue(ShowToolBarProperty)); }
-            set { SetValue(ShowToolBarProperty, BoxedBool.For(value)); }
+            set { SetValue(ShowToolBarProperty, BoxedBool.Box(value)); }
         }
 
         public PageEditor PageEditor

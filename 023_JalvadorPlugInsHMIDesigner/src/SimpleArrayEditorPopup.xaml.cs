@@ -155,7 +155,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 			{
 				_pid.Value = null;
 			}
-			ForceClose();
+			ForceClose(false);
 		}
 		#region Keyboard management
 		/// <summary>

@@ -289,7 +289,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
             var mw = MPSingletons.MainWindow;
             // The event log is offered only while the controller is connected.
-            e.CanExecute = mw is object && mw.Controller.ConnectionState == ConnectionState.Connected;
+            e.CanExecute = mw is object && mw.Controller.ConnectionState == ConnectionState.ConnDirect;
             e.Handled = true;
             }
 

@@ -78,7 +78,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         internal StyleEditorPopup(PageEditor editor, Jalvador.HMIComponents.Editor.ContentHost target, IEnumerable<Node> subElement)
         {
             // The popup starts unlocked, and it closes if an unlock request is denied.
-            SetDefaultLockedState(isLocked: false, closeWhenDeniedUnlock: true);
+            SetDefaultLockedState(false, true);
             _pageEditor = editor;
             _root = new StyleManagerControl.StyleManager(editor);
             _subElement = ((subElement != null) ? new List<Node>(subElement) : null);
@@ -189,7 +189,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 _pageEditor.EditorControl.CloseUndoGroup();
             }
-            ForceClose(disableConfirm: false);
+            ForceClose(false);
         }
 
         /// <summary>

@@ -430,7 +430,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 });
                 if (userChoiceContent == null || userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.Cancel)
                     return;
-                if (userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.UpdateSuggestedVersion)
+                if (userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.ApplyDefaultVersion)
                     update = _availableUpdate;
             }
             if (update == null)
@@ -484,7 +484,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 });
                 if (userChoiceContent == null || userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.Cancel)
                     return;
-                if (userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.UpdateSuggestedVersion)
+                if (userChoiceContent.Action == ActionUpdateDeviceClientExplicit.UserChoice.ApplyDefaultVersion)
                     update = _avalablePlatformUpdate;
             }
             if (update == null)

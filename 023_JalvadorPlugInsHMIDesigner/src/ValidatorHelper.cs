@@ -2,6 +2,8 @@ using System.Windows;
 using Jalvador.HMIComponents.Editor;
 using System.Windows.Media;
 using Jalvador.BaseLib;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Jalvador.PlugIns.HMIDesigner
 {
@@ -9,14 +11,40 @@ namespace Jalvador.PlugIns.HMIDesigner
     /// These attached properties are marked Inherits, so a value set on the properties control
     /// reaches the editor controls inside it without being set on each one.
     /// </summary>
-    class ValidatorHelper
+    static class ValidatorHelper
     {
+        #region --- Lists ---
+
+        /// <summary>
+        /// The first invalid item of a list (null when all are valid); errorMessage tells its first
+        /// error. With shaking the item shows the error again (it is validated anew).
+        /// </summary>
+        public static T CheckAllValid<T>(this DependencyObject owner, IEnumerable<T> items, bool shaking, out string errorMessage) where T : class, TGDLib.IValid
+        {
+            errorMessage = null;
+            if (items == null)
+                return null;
+            foreach (var item in items)
+            {
+                if (shaking && item is HMIComponents.ValidatableNode node)
+                    node.FireValidationEvent();
+                if (!item.IsValid)
+                {
+                    errorMessage = item.PrivateValidationErrors?.FirstOrDefault();
+                    return item;
+                }
+            }
+            return null;
+        }
+
+        #endregion
+
         #region --- Validator ---
 
         public static readonly DependencyProperty ValidatorProperty =
             DependencyProperty.RegisterAttached("Validator", typeof(IValidatorInEditorContext), typeof(ValidatorHelper), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits ));
 
-        public static IValidatorInEditorContext GetValidator(DependencyObject obj)
+        public static IValidatorInEditorContext GetValidator(this DependencyObject obj)
         {
             return obj.GetValue(ValidatorProperty) as IValidatorInEditorContext;
         }
@@ -33,7 +61,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             DependencyProperty.RegisterAttached("ControlNameContext", typeof(INamed), typeof(ValidatorHelper), 
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
-        public static INamed GetControlNameContext(DependencyObject obj)
+        public static INamed GetControlNameContext(this DependencyObject obj)
         {
             return obj.GetValue(ControlNameContextProperty) as INamed;
         }

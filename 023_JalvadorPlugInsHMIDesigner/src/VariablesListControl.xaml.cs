@@ -462,7 +462,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                             int evIdx = -1;
                             // i must be greater than 0, because node 0 is the variable node, and
                             // the action number must read as an integer.
-                            if (i > 0 && subElement[i].SelectedToInt(ref evIdx))
+                            if (i > 0 && subElement[i].SelectedToInt(out evIdx))
                             {
                                 UIElement cell = GetCellContent(var, "btnEventActionsIconButton");
                                 if (var.ActionList != null)

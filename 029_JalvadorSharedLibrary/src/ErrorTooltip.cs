@@ -138,6 +138,17 @@ namespace Jalvador.SharedLibrary
             }
         }
 
+        /// <summary>
+        /// Shows message at target; without autoHide it stays open, and with focusTarget the target
+        /// gets the keyboard focus (to correct the value the message is about).
+        /// </summary>
+        public void Show(UIElement target, object message, bool autoHide, bool focusTarget, PlacementMode placement)
+        {
+            Show(target, message, !autoHide, true, 0, placement);
+            if (focusTarget && target != null)
+                target.Focus();
+        }
+
         public void Show(UIElement placement,
             object message,
             bool staysOpen,

@@ -7,6 +7,11 @@ namespace Jalvador.SharedLibrary
     {
         WipeOut,
         Minimal,
-        None
+        None,
+        /// <summary>
+        /// Keeps the folder while saving, then removes the files in it that belong to no project
+        /// item (a removed item's file).
+        /// </summary>
+        RemoveUnattechedFiles
     }
 }

@@ -356,6 +356,14 @@ namespace Jalvador.SharedLibrary
             }
         }
 
+        /// <summary>
+        /// The options this strategy formats with as the user set it up (tab on Enter, white space).
+        /// </summary>
+        public FormatProgramOptions CreateFormatOptions()
+        {
+            return CreateFormatOptions(AutoTabOnEnter, AutoFormatWhiteSpaces);
+        }
+
         public virtual FormatProgramOptions CreateFormatOptions(bool enableIndentation, bool formatWhiteSpaces)
         {
             return (new FormatProgramOptions(enableIndentation, formatWhiteSpaces));

@@ -19,7 +19,7 @@ namespace Jalvador.SharedLibrary
 		/// Capabilities that can be switched on or off through functionality configuration.
 		/// IsCapabilityEnabled consults stored settings only for these flags.
 		/// </summary>
-		public static ProjectItemTypeCapabilities FunctionalitiesCapabilities = ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanView;
+		public static ProjectItemTypeCapabilities FunctionalitiesCapabilities = ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanView | ProjectItemTypeCapabilities.AllowMove;
 		public ItemDescriptor(ResourceKey iconKey, string friendlyName, bool itemNameIsFileName, string itemType, ProgramType_t remoteType, ProgramStorage_t remoteStorage, ProjectItemTypeCapabilities capabilities, uint searchOrder, IEnumerable<string> fileExtensions, string uiGroup, double? minimumFwVersionSupported = null)
 			: base(iconKey, friendlyName, itemNameIsFileName, fileExtensions, capabilities)
 		{
@@ -180,7 +180,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		public override bool IsCapabilityEnabled(ProjectItemTypeCapabilities capability)
 		{
-			var result = Capabilities.IsSet(capability);
+			var result = HoldsCapability(capability);
 
 			if (result && FunctionalitiesCapabilities.IsSet(capability))
 			{
@@ -194,6 +194,13 @@ namespace Jalvador.SharedLibrary
 
 			return result;
 		}
+
+		/// <summary>
+		/// A descriptor that uses the functionality configuration holds every switchable capability
+		/// (enabled unless the configuration turns it off); others hold just their own flags.
+		/// </summary>
+		private bool HoldsCapability(ProjectItemTypeCapabilities capability) =>
+			Capabilities.IsSet(capability) || (FunctionalitiesCapabilities.IsSet(capability) && Capabilities.IsSet(ProjectItemTypeCapabilities.UseFunctionalityConfiguration));
 
 		/// <summary>
 		/// Checks if any capability is enabled for this item
@@ -250,7 +257,7 @@ namespace Jalvador.SharedLibrary
 				{
 					// One functionality per capability that is both switchable and held by this
 					// descriptor.
-					if (FunctionalitiesCapabilities.IsSet(capability) && Capabilities.IsSet(capability))
+					if (FunctionalitiesCapabilities.IsSet(capability) && HoldsCapability(capability))
 					{
 						var name = capability.ToLocalize();
 						var function = new FunctionalityDescriptor(

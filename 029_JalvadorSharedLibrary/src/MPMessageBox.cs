@@ -23,6 +23,15 @@ namespace Jalvador.SharedLibrary {
 			Information,
 			Error,
 			Question,
+			// Other names callers use for the looks above: a critical or to-do note is an error, an
+			// exclamation a warning, a tip, info or default box information, a new-item prompt a question.
+			Critical = Error,
+			ToDo = Error,
+			Exclamation = Warning,
+			Info = Information,
+			Tip = Information,
+			Default = Information,
+			New = Question,
 		}
 
 		public class Initializer {
@@ -202,6 +211,10 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

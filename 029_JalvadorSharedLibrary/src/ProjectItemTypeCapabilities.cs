@@ -60,6 +60,12 @@ namespace Jalvador.SharedLibrary
 		CanBePasted = 0x1000000,
 		CanCompile = 0x2000000,
 		CanBeSaved = 0x4000000,
-		UseFunctionalityConfiguration = 0x8000000
+		UseFunctionalityConfiguration = 0x8000000,
+		/// <summary>
+		/// The HMI designer's right to move pages and images between designs and to change a
+		/// design's images and startup page (this build's own value).
+		/// </summary>
+		[EnumLocalization("CapabilityMove")]
+		AllowMove = 0x10000000
 	}
 }

@@ -92,6 +92,14 @@ namespace Jalvador.SharedLibrary
             return tokenTable.FindToken<TRes>(token => token._name == nameUpper) != null;
         }
 
+        /// <summary>
+        /// Whether the table holds a token of that name, of any kind.
+        /// </summary>
+        public static bool HasToken(this ITokenTable tokenTable, string tokenName)
+        {
+            return tokenTable.HasToken<TOKENTABLE.TokenBase_t>(tokenName);
+        }
+
         public static TRes FindToken<TRes>(this ITokenTable tokenTable, Func<TRes, bool> filter) where TRes : TOKENTABLE.TokenBase_t
         {
             IEnumerable<TRes> tokens = tokenTable.FilterTokens<TRes>(filter);

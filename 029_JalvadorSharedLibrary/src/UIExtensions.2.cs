@@ -360,9 +360,13 @@ namespace Jalvador.SharedLibrary
         /// so a nearer match beats a deeper one under an earlier sibling. When allowInheritors is
         /// false, only the exact type T counts, not subclasses.
         /// </summary>
-        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors = true) where T : DependencyObject
+        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors = true, bool includeMe = false) where T : DependencyObject
         {
             if(obj == null) throw new ArgumentNullException("obj");
+
+            // With includeMe the start object itself is the first candidate.
+            if(includeMe && obj is T self && (allowInheritors || self.GetType() == typeof(T)))
+                return self;
 
             // Direct children first
             for(int i = 0, cnt = VisualTreeHelper.GetChildrenCount(obj); i < cnt; i++)
@@ -656,7 +660,7 @@ namespace Jalvador.SharedLibrary
         /// <typeparam name="T">DataContext type to search</typeparam>
         /// <param name="child">Item to search from</param>
         /// <returns>null or item found</returns>
-        public static FrameworkElement TryFindParentWithDataContext<T>(DependencyObject child)
+        public static FrameworkElement TryFindParentWithDataContext<T>(this DependencyObject child)
         {
             if(child == null)
             {

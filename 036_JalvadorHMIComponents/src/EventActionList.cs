@@ -541,7 +541,7 @@ namespace Jalvador.HMIComponents
         /// </summary>
         /// <param name="expr">Expression string</param>
         /// <returns></returns>
-        public static EventActionBase FromExpression(string expr, int start)
+        public static EventActionBase FromExpression(string expr, int start = 0)
         {
             return FromExpressionOfType<EventActionBase>(expr, start);
         }

@@ -37,6 +37,57 @@ namespace Jalvador.HMIComponents
         }
 
         /// <summary>
+        /// The resource manager whose image folder holds the file.
+        /// </summary>
+        public IResourceManager Owner { get; set; }
+
+        /// <summary>
+        /// The image as its file holds it, loaded through the owner on first use (null without
+        /// owner or file).
+        /// </summary>
+        public System.Drawing.Bitmap LoadedImage
+        {
+            get
+            {
+                if (_loadedImage == null && Owner != null)
+                {
+                    long size;
+                    _loadedImage = Owner.LoadImage(FileName, out size);
+                    if (_loadedImage != null)
+                        NotifyPropertyChanged();
+                }
+                return _loadedImage;
+            }
+        }
+
+        /// <summary>
+        /// A small copy of the image (at most 64 pixels each way) for tooltips and lists.
+        /// </summary>
+        public System.Drawing.Image ThumbnailImage
+        {
+            get
+            {
+                if (_thumbnail == null && LoadedImage != null)
+                {
+                    var image = LoadedImage;
+                    double scale = Math.Min(1.0, 64.0 / Math.Max(1, Math.Max(image.Width, image.Height)));
+                    _thumbnail = new System.Drawing.Bitmap(image, Math.Max(1, (int)(image.Width * scale)), Math.Max(1, (int)(image.Height * scale)));
+                }
+                return _thumbnail;
+            }
+        }
+
+        /// <summary>
+        /// Forgets the loaded image after its file changed.
+        /// </summary>
+        public void Reload()
+        {
+            _loadedImage = null;
+            _thumbnail = null;
+            NotifyPropertyChanged(nameof(LoadedImage));
+        }
+
+        /// <summary>
         /// The format a file name's extension names, or null for an extension that is no image
         /// format ("a.GIF" gives Gif).
         /// </summary>
@@ -73,5 +124,7 @@ namespace Jalvador.HMIComponents
         private int _width;
         private int _height;
         private long _fileSizeInKb;
+        private System.Drawing.Bitmap _loadedImage;
+        private System.Drawing.Image _thumbnail;
     }
 }

@@ -267,7 +267,7 @@ namespace Jalvador.HMIComponents
             return result;
         }
         // any lookup into the array of supported syntax binding types, starting with current-context native expression syntax
-        public static MCSourceBase FromExpression(string source, int start, bool allowMCSourceToExpression = false)
+        public static MCSourceBase FromExpression(string source, int start = 0, bool allowMCSourceToExpression = false)
         {
             MCSourceBase result = null;
             // MCSourceToExpression is skipped unless the caller opts in. Its own parsing can call

@@ -231,7 +231,7 @@ namespace Jalvador.HMIComponents
 
 		private string _comment;	// A Comment to be attached to ON STATEMENTs
 		
-		public PropertyDataBinding(MCSourceBase mcSource, HMIBindingMode mode, HMIBindingMode allowedMode, string writeEvent, int refreshTime, string comment)
+		public PropertyDataBinding(MCSourceBase mcSource, HMIBindingMode mode, HMIBindingMode allowedMode, string writeEvent, int refreshTime, string comment = null)
         {
 			// The field is set before MCSource and Mode, so the first Mode notifications already
 			// see the limit.

@@ -220,7 +220,7 @@ namespace Jalvador.HMIComponents
 
         #region Validation management
 
-        public void SafeSelfValidate(bool async)
+        public void SafeSelfValidate(bool async = false)
         {
             SafeValidate(_hosted, async);
         }

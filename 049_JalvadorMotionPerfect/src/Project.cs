@@ -1072,6 +1072,16 @@ namespace Jalvador.MotionPerfect
                     foreach (var item in _programs)
                         item.SaveContentTo(folder, false);
                 }
+                if (cleanUp == FolderCleanupMode.RemoveUnattechedFiles)
+                {
+                    // files of items no longer in the project go; the project file and the lock stay
+                    var attached = new HashSet<string>(_programs.Select(item => item.FileName), StringComparer.OrdinalIgnoreCase) { Path.GetFileName(filename), s_lockFileName };
+                    foreach (string file in Directory.GetFiles(folder))
+                    {
+                        if (!attached.Contains(Path.GetFileName(file)))
+                            File.Delete(file);
+                    }
+                }
                 if (assignFileName && string.Compare(filename, FileName, true) != 0)
                 {
                     StoreFileName(filename);
@@ -1319,7 +1329,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public static void CleanUpProjectFolder(string folder, FolderCleanupMode cleanUp)
         {
-            if (cleanUp == FolderCleanupMode.None || !Directory.Exists(folder))
+            if (cleanUp == FolderCleanupMode.None || cleanUp == FolderCleanupMode.RemoveUnattechedFiles || !Directory.Exists(folder))
                 return;
             foreach (string file in Directory.GetFiles(folder))
             {

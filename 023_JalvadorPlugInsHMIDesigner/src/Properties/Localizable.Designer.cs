@@ -45,6 +45,11 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties
         }
 
         public static string Cmd_HMIHelp => Get("Cmd_HMIHelp");
+        public static string ErrInvalidDesignFile_0_ => Get("ErrInvalidDesignFile_0_");
+        public static string StrInvalidName => Get("StrInvalidName");
+        public static string StrInvalidName_0_ => Get("StrInvalidName_0_");
+        public static string StrUploadAnyway => Get("StrUploadAnyway");
+        public static string TitleBindingsEditorX => Get("TitleBindingsEditorX");
         public static string Cmd_LaunchWin32HMIClient => Get("Cmd_LaunchWin32HMIClient");
         public static string Cmd_UpgradeHMIDesign => Get("Cmd_UpgradeHMIDesign");
         public static string CmdAddImage => Get("CmdAddImage");

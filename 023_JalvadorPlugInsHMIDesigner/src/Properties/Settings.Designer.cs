@@ -87,6 +87,29 @@ namespace Jalvador.PlugIns.HMIDesigner.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public global::System.Nullable<double> DirectTextEditor_FontSize {
+            get {
+                return ((global::System.Nullable<double>)(this["DirectTextEditor_FontSize"]));
+            }
+            set {
+                this["DirectTextEditor_FontSize"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ToolBoxConfig {
+            get {
+                return ((string)(this["ToolBoxConfig"]));
+            }
+            set {
+                this["ToolBoxConfig"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("4")]
         public int DirectTextEditor_TabWidth {
             get {

@@ -12,6 +12,25 @@ namespace Jalvador.HMIComponents.Editor
         public List<Image> ImageSources { get; set; }
 
         /// <summary>
+        /// The files of the resources: each one's name (as a design holds it) and full path.
+        /// </summary>
+        public IEnumerable<Tuple<string, string>> EnumResourceFiles()
+        {
+            if (ImageSources == null)
+                yield break;
+            foreach (var image in ImageSources)
+                yield return Tuple.Create(System.IO.Path.GetFileName(image.File), image.File);
+        }
+
+        /// <summary>
+        /// A copy holding the same images.
+        /// </summary>
+        public Resources Clone()
+        {
+            return new Resources { ImageSources = ImageSources == null ? null : new List<Image>(ImageSources) };
+        }
+
+        /// <summary>
         /// One image file of a component, with the CRC32 of its content.
         /// </summary>
         public class Image
