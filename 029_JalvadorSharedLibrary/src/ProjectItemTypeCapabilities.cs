@@ -100,7 +100,13 @@ namespace Jalvador.SharedLibrary
 		/// imports, exports and deletes, kept on the controller or its card, and runs there.</summary>
 		_Default_IappProgram = SingleItem | UserCanCreate | UserCanDelete | UserCanEdit | UserCanView | UserCanImport | UserCanExport
 			| InternalStorageAllowed | SDCardSorageAllowed | CanUseNativeTextEditor | CanUpload | CanDownload | GuidedEdit | CanRun | Copy,
+		/// <summary>
+		/// The HMI designer's right to move pages and images between designs and to change a
+		/// design's images and startup page (this build's own value).
+		/// </summary>
+		[EnumLocalization("CapabilityMove")]
+		AllowMove = 0x100000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0xFFFFFFFFFFFL
+		All = 0x1FFFFFFFFFFFL
 	}
 }
