@@ -39,6 +39,8 @@ namespace Pelrorix.Windows.Controls
 		CustomButton1 = Button1,
 		CustomButton2 = Button2,
 		Custom1 = Button1,
-		Custom2 = Button2
+		Custom2 = Button2,
+		// this build's own value: no custom button of the task dialog returns it
+		Custom5 = Close + 1
 	}
 }

@@ -897,7 +897,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 		
 		private void OnBtnClick_TraceAutoScale(object sender, RoutedEventArgs e)
 		{
-			var ti										= this.GetDataContext<TraceInfo>(sender);
+			var ti										= sender.GetDataContext<TraceInfo>();
 			if (null != ti)
 				ti.Trace.AutoRange						= !ti.Trace.AutoRange;
 		}

@@ -937,7 +937,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 
 								if (useFIFO)
 								{
-									oc								= controller.OpenCapability(CommunicationsCapability_t.skTextTable, _commandContext);
+									oc								= controller.OpenCapability(CommunicationsCapability_t.text_file_loader, _commandContext);
 									memoryPipe						= new MemoryPipe(fifoSize * 4);
 									reader							= new StreamReader(memoryPipe.Receiver);
 									ocFIFO							= new SimpleCommunicationsContext();
@@ -1298,7 +1298,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 													{
 														// NOTE: if the COBRA or whatever timed out, re-arm the trigger:
 														int	reArmResult				= 0;
-														if (!TRIGGER.Execute(controller.CommandQueue, ref reArmResult, _commandContext))
+														if (!TRIGGER.Execute(controller.CommandQueue, out reArmResult, _commandContext))
 															throw new ApplicationException(Localizable.StrFailedToTriggerTheController);
 														if (reArmResult == 0)
 															break;

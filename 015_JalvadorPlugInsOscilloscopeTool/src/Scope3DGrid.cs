@@ -126,12 +126,12 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             {
                 // Thickness is baked into each instance transform, so a size change needs a
                 // rebuild, while a colour change only touches the material.
-                case nameof(ScopeView.ViewerSettings.sizeGrid):
+                case nameof(ViewerSettings.sizeGrid):
                     SetModified();
                     _needUpdate = true;
                     break;
 
-                case nameof(ScopeView.ViewerSettings.clrGrid):
+                case nameof(ViewerSettings.clrGrid):
                     UpdateMaterial();
                     break;
             }

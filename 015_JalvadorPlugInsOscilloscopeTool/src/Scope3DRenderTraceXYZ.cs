@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Runtime.ExceptionServices;
 
 using SharpDX;
+using Jalvador.Lib3D;
 using Jalvador.Lib3D.Render;
 using Jalvador.SharedLibrary;
 using Debug = System.Diagnostics.Debug;

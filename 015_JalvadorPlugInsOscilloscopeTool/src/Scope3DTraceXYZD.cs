@@ -4,8 +4,6 @@ using System.Linq;
 
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Render;
-using Jalvador.Lib3D.Utils;
-using Jalvador.Util;
 
 using SharpDX;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.Lib3D.Render;
-using Jalvador.Lib3D.Utils;
 using Jalvador.Lib3D;
 
 namespace Jalvador.PlugIns.OscilloscopeTool

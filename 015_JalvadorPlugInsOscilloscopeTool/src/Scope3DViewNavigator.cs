@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 
-using JalvadorLib;
 
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Properties;

@@ -7,6 +7,65 @@ using Jalvador.SharedLibrary;
 namespace Jalvador.PlugIns.OscilloscopeTool
 {
 	/// <summary>
+	/// Navigator of the 2D scope view: the time view's mode (cursor dragging, horizontal scroll) or
+	/// the XY view's (pan, zoom), as the view's mode is; every mouse move reports what is under the
+	/// mouse through MouseOverEvent.
+	/// </summary>
+	public class ScopeViewNavigator : ViewNavigatorWithMouseActivation
+	{
+		public delegate void MouseOverHandler(ref MouseOverInfo mouseOverInfo);
+		public event MouseOverHandler MouseOverEvent;
+
+		readonly ScopeView _view;
+		readonly StackedModeManager _modeManager;
+		readonly ModeYt _modeYt;
+		readonly ModeXY _modeXY;
+
+		public ScopeViewNavigator(ScopeView view) : base(view)
+		{
+			_view = view;
+			ModeManager = _modeManager = new StackedModeManager();
+			_modeYt = new ModeYt(this);
+			_modeXY = new ModeXY(this);
+			SetDefaultModeFromView();
+			_view.PropertyChanged += OnView_PropertyChanged;
+		}
+
+		public ScopeView View { get { return _view; } }
+
+		void OnView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == nameof(ScopeView.Mode))
+				SetDefaultModeFromView();
+		}
+
+		void SetDefaultModeFromView()
+		{
+			_modeManager.SetDefaultMode(_view.Mode == ViewMode.Yt ? (IViewMode)_modeYt : _modeXY);
+		}
+
+		/// <summary>The default mode takes every drag; none starts on a move.</summary>
+		protected override bool OnActivateByMove(object sender, MouseEventArgs e)
+		{
+			return false;
+		}
+
+		protected override void OnMouseMove(object sender, MouseEventArgs e)
+		{
+			base.OnMouseMove(sender, e);
+			var info = default(MouseOverInfo);
+			_view.UpdateMouseOver(PixelTransform.GetMousePixelPosition(e), ref info);
+			MouseOverEvent?.Invoke(ref info);
+		}
+
+		public override void Dispose()
+		{
+			_view.PropertyChanged -= OnView_PropertyChanged;
+			base.Dispose();
+		}
+	}
+
+	/// <summary>
 	/// Mouse and key handling for the time (Y-t) view: dragging measurement cursors and scrolling
 	/// the trace horizontally.
 	/// </summary>
@@ -15,7 +74,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 		int _dragStartPixelOffset;
 		double? _dragStartNormalizedOffset;
 
-		public ModeYt(ScopeViewNavigator navigator) : base(navigator, null, MouseButton.Left)
+		public ModeYt(ScopeViewNavigator navigator) : base(navigator, (ComponentResourceKey)null, MouseButton.Left)
 		{
 			LMBHint = Properties.Localizable.StrOffsetHorizontally;
 			MMBHint = Properties.Localizable.StrOffsetHorizontally;
@@ -151,7 +210,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 		Cursor _cursorZoom;
 		Point _startPan;
 
-		public ModeXY(ScopeViewNavigator navigator) : base(navigator, null, MouseButton.Left)
+		public ModeXY(ScopeViewNavigator navigator) : base(navigator, (ComponentResourceKey)null, MouseButton.Left)
 		{
 			_cursorPan = ViewCursors.Pan;
 			_cursorZoom = ViewCursors.Zoom;

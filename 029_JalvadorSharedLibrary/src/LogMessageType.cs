@@ -45,6 +45,7 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     UnHandledException = CriticalError,
     Information = Message,
+    Info = Message,
     /// <summary>
     /// Logged while the program starts.
     /// </summary>

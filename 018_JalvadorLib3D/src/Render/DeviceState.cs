@@ -58,6 +58,8 @@ namespace Jalvador.Lib3D.Render
 		RS_Lighting = LightingEnable,
 		RS_AntiAliased = RasterizerState,
 		Transformation = WorldTransform,
+		Transform = WorldTransform,
+		ZWriteEnable = DepthStencilState,
 		TSS_TextureTransform = TextureTransform,
 		TextureAny = TextureEmissive | TextureAmbient | TextureDiffuse | TextureSpecular | TextureSpecPower | TextureBumpMap | TextureShadowMap | TextureCubeMap,
 		/// <summary>

@@ -12,6 +12,10 @@ namespace Jalvador.Lib3D.Render
 		/// Draws outside the normal hierarchy order so it lands over the rest of the scene.
 		/// </summary>
 		OnTop,
+		/// <summary>
+		/// Drawn after its normal siblings and before the OnTop ones, so blending shows what lies behind.
+		/// </summary>
+		Transparent,
 		Scene = Normal,								// used to render a large white sphere around everything else to debug lights
 	}
 

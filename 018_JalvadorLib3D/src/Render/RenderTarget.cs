@@ -474,13 +474,17 @@ namespace Jalvador.Lib3D.Render
                 // 1.
                 if (onTopPos >= 0)
                 {
-                    pos = 0;
-                    foreach (var n in node.Children)
+                    // Transparent children are drawn in a pass of their own before the OnTop ones.
+                    foreach (var order in new[] { RenderOrder.Transparent, RenderOrder.OnTop })
                     {
-                        // Indices before the first non-Scene child hold only Scene children, so
-                        // they are skipped.
-                        if (pos++ >= onTopPos && n.RenderOrder == RenderOrder.OnTop)
-                            Render_NodeWalker(n, fp, ref m, nodeFinishedInherited);
+                        pos = 0;
+                        foreach (var n in node.Children)
+                        {
+                            // Indices before the first non-Scene child hold only Scene children, so
+                            // they are skipped.
+                            if (pos++ >= onTopPos && n.RenderOrder == order)
+                                Render_NodeWalker(n, fp, ref m, nodeFinishedInherited);
+                        }
                     }
                 }
             }
