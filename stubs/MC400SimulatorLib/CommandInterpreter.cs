@@ -100,6 +100,7 @@ namespace MC400SimulatorLib
                 case "MOVE": Move(s, parseOnly); return;
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;
+                case "TABLEVALUES": TableValues(s, output, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {
