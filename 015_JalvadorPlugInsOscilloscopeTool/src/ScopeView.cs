@@ -78,7 +78,11 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
 				return false;
 			field = value;
 			NotifyPropertyChanged(name);
-			InvalidateVisual();
+			// the capture thread sets some of the view's properties too
+			if (CheckAccess())
+				InvalidateVisual();
+			else
+				QueueRedraw();
 			return true;
 		}
 
@@ -316,7 +320,6 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
 			double best = near;
 			if (Mode == ViewMode.Yt) {
 				foreach (var t in _traces.Where(tr => tr.IsVisible && tr.Values.NumSamples > 0)) {
-					double spp = SamplesPerScreen(t) / Math.Max(1, SizeXP);
 					int index = (int)Math.Round((pixel.X / Math.Max(1, SizeXP) + NormalizedOffset) * SamplesPerScreen(t));
 					var v = t.Values.ValueAt(index);
 					if (!v.HasValue)
@@ -324,7 +327,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
 					double y = SizeYP / 2.0 - ValueToUnit(t, v.Value) * SizeYP;
 					double x = (index / SamplesPerScreen(t) - NormalizedOffset) * SizeXP;
 					double d = Math.Abs(y - pixel.Y);
-					if (d < best && spp >= 0) {
+					if (d < best) {
 						best = d;
 						info.IsOverTrace = true;
 						info.OriginalPositionX = x;
