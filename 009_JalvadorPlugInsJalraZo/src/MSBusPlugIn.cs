@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Jalvador.DrivesLib.Models;
 using Jalvador.EtherCATLib;
 using Jalvador.PlugIns.JalraZo.Views;
@@ -32,10 +33,10 @@ namespace Jalvador.PlugIns.JalraZo
 
 		#region Fields
 
-		private MSBusDescriptor _moduleDescriptor;
+		private MSBusDescriptor _moduleDescriptor = new MSBusDescriptor();
 		private MSBusCouplerDeviceExtensionDescriptor _couplerExtensionDescriptor;
-		private DriveLoader _driveLoader;
-		private EtherCATSlaveInformationRepository _esiFileRepository;
+		private DriveLoader _driveLoader = new DriveLoader(Path.Combine(ParameterRepository.FullXMLDataFolder, @"DriveData\MSBus"));
+		private EtherCATSlaveInformationRepository _esiFileRepository = new EtherCATSlaveInformationRepository(Path.Combine(ParameterRepository.FullXMLDataFolder, @"DriveData\MSBus\ESI"), true);
 
 
 		#endregion
