@@ -136,6 +136,15 @@ namespace Jalvador.DrivesLib.Models
             Module.State.PropertyChanged += DriveState_PropertyChanged;
         }
 
+        /// <summary>
+        /// A parameter list shown read-only when readOnly is set (the slices' input parameters).
+        /// </summary>
+        public Component_Parameters(Module module, ModuleState driveState, ParameterResources resources, bool readOnly, AsyncActionHelper asyncHelper, bool fillParameters = true)
+            : this(module, driveState, resources, fillParameters, asyncHelper)
+        {
+            IsReadOnly = readOnly;
+        }
+
         protected Component_Parameters(Module module, ModuleState driveState, IEnumerable<Parameter> parameters, bool simpleMode = true, int ioTimeout = 0, AsyncActionHelper asyncHelper = null, bool addGroups = false)
             : base(Jalvador.SharedLibrary.Properties.Localizable.StrParameters, module, ioTimeout, asyncHelper)
         {

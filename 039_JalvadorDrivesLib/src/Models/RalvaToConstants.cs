@@ -271,6 +271,28 @@ namespace Jalvador.DrivesLib.Models
 		/// Register that takes the size of a block read from data memory (the scope buffer)
 		/// </summary>
 		DataMemoryModbusRegisterCount = SCOPE_BUFFER_REQUEST_SIZE_ADDRESS,
+
+		// The EtherCAT I/O slices' (047) info fields: their numbers are this build's own values
+		/// <summary>
+		/// Slice status word
+		/// </summary>
+		Status = 100,
+		/// <summary>
+		/// Slice nickname (the name given to the device)
+		/// </summary>
+		Nickname = 101,
+		/// <summary>
+		/// Slice version
+		/// </summary>
+		Version = 102,
+		/// <summary>
+		/// Slice unique identifier
+		/// </summary>
+		UUID = 103,
+		/// <summary>
+		/// Slice model
+		/// </summary>
+		Model = 104,
 	};
 
 	/// <summary>

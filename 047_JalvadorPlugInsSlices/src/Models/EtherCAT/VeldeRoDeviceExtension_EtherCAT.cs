@@ -75,14 +75,14 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
 
                 if (infoModule != null)
                 {
-                    IInfoField field = null;
+                    IInfoField @field = null;
 
                     // Fields...
-                    field = infoModule.GetField(RalvaToInfoConstants.DSP_VERSION, false);
-                    if (field != null)
+                    @field = infoModule.GetField(RalvaToInfoConstants.DSP_VER, false);
+                    if (@field != null)
                     {
                         properties.Add(new DeviceProperty(_dispatcher, "SoftwareVersion", "Firmware Version", "DeviceInfo",
-                                                            field, _module.State, null,
+                                                            @field, _module.State, null,
                                                             new DevicePropertyEditor(global::Jalvador.DrivesLib.Properties.Localizable.StrLoadFirmware_, global::Jalvador.DrivesLib.Properties.Localizable.StrUpdateDeviceFirmware_, null,
                                                                 (w, fe) =>
                                                                 {
@@ -96,10 +96,10 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                                                             oc => infoModule.UpdateOnce(), true));
                     }
 
-                    field = infoModule.GetField(RalvaToInfoConstants.FPGA_VERSION, false);
-                    if (field != null)
+                    @field = infoModule.GetField(RalvaToInfoConstants.CPLD_VER, false);
+                    if (@field != null)
                     {
-                        properties.Add(new DeviceProperty(_dispatcher, "FpgaVersion", "FPGA Version", "DeviceInfo", field,
+                        properties.Add(new DeviceProperty(_dispatcher, "FpgaVersion", "FPGA Version", "DeviceInfo", @field,
                                                             _module.State, null,
                                                             new DevicePropertyEditor(global::Jalvador.DrivesLib.Properties.Localizable.StrReprogramFPGA_, global::Jalvador.DrivesLib.Properties.Localizable.StrUpdateDeviceFPGA_, null,
                                                                 (w, fe) =>
@@ -188,7 +188,7 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                         foreach (DvChannel dvc in channels)
                         {
                             // NOTE: Addr and SubAddr with source type 0, (ANALOG = 0) are slot + device
-                            if (dvc.Source.Type == DvSourceType.ANALOG &&
+                            if (dvc.Source.Type == DvSourceType.EtherCAT &&
                                 dvc.Source.Address == _moduleControl.Module.Slot &&     // slot
                                 dvc.Source.SubAddress == _deviceRef.Position && // device (Axis)
                                 ch < ThermocoupleComponent_State.STATE_CH_BITS.Length)
@@ -227,7 +227,7 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
 
                                                 // looking at the value here only after it's retrieved (initialized) gives better experience - the default is 0
                                                 // both of these conditions need to be checked - the HB Time could be negative, which is also not OK
-                                                if (heartbeatTimeParam.Value.State == ValueState.Initialized &&
+                                                if (heartbeatTimeParam.Value.State == ValueState.Sync &&
                                                     int.Parse(heartbeatTimeParam.Value.Formatter.ParseValue(heartbeatTimeParam.Value.DisplayValue)) < 0)
                                                 {
                                                     return string.Empty;
