@@ -317,7 +317,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
 		static private PanasonicRTEXPlugIn _instance = new PanasonicRTEXPlugIn();
 		public static PanasonicRTEXPlugIn Instance => _instance;
 
-		private PanasonicRTEXDescriptor _descriptor;
+		private PanasonicRTEXDescriptor _descriptor = new PanasonicRTEXDescriptor();
 
 		private PanasonicRTEXPlugIn() : base(new[] { Themes.Theme.Instance }, PanasonicRTEXDriveControl.Factory)
 		{
