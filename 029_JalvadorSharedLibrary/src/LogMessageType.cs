@@ -60,7 +60,6 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     ERROR = Error,
     Exception = Error,
-    Info = Message,
     Trace = Debug,
     UnexpectedError = CriticalError
   }
