@@ -1022,7 +1022,7 @@ namespace Jalvador.PlugIns.RoboTool
       IParamBlock[] pblocks = new IParamBlock[blocksCount];
       for (int i = 0; i < blocksCount; i++)
       {
-        pblocks[i] = pbmgr.AllocateBlock(new PRMBLK.ItemsList_t(PRMBLK.BlockType_t.Axis, paramNames.Skip(i * maxp).Take(maxp).ToArray()), oc);
+        pblocks[i] = pbmgr.AllocateBlock(new PRMBLK.ItemsList_t(PRMBLK.BlockType_t.Program, paramNames.Skip(i * maxp).Take(maxp).ToArray()), oc);
       }
 
       // All axes are passed to every block, including those that are not real axes.

@@ -686,6 +686,7 @@ namespace Jalvador.CommunicationsLibrary
             TABLE,
             Locals,
             IO,
+            Program,        // this build's own value: a block of the names 011's robot data reads for every axis
             // upper-case names some callers use
             AXIS = Axis,
             SYSTEM = System
