@@ -28,6 +28,10 @@ namespace Jalvador.SharedLibrary.Functionalities
 		[EnumLocalization(typeof(Properties.Localizable), "OscilloscopeTool")]
 		OscilloscopeTool = 0x10,
 
+		// this build's own value: the EtherCAT drives' online tuning tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "RestrictedAccess")]
+		RestrictedAccess = 0x20,
+
 		// this build's own values (011's robot tools)
 		MachineToolProject = 0x100,
 
