@@ -33,6 +33,7 @@ namespace Pelrorix.Windows.Controls
 		OKCancel = OkCancel,
 		Yes_No = YesNo,
 		/// <summary>The IEC plug-in's name for the Yes/No set.</summary>
-		Yes = YesNo
+		Yes = YesNo,
+		No = YesNo
 	}
 }

@@ -56,7 +56,7 @@ namespace Jalvador.BaseLib
         /// <param name="formattedString">Input string</param>
         /// <param name="separator">Separator</param>
         /// <returns>List of read integer values</returns>
-        public static List<int> TryReadIntegers(string formattedString, char separator)
+        public static List<int> TryReadIntegers(this string formattedString, char separator = ',')
         {
             // Surrounding spaces are allowed because slices are trimmed before int.Parse.
             return TryRead(formattedString, separator, s => int.Parse(s));

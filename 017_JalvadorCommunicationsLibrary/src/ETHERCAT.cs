@@ -286,6 +286,19 @@ namespace Jalvador.CommunicationsLibrary
             EC_FOE_RECV_FILE = 0x141,
             EC_FOE_SEND_PROGRESS = 0x142,
             EC_FOE_SEND_LAST_ERROR = 0x143,
+
+            /// <summary>
+            /// The names the profile database reads use: the profile configuration, its PDO and its CoE
+            /// part, of the profiles the controller holds (INT) or of the user defined ones (UC, "UD");
+            /// EtherCATAll is the old format's whole slave configuration.
+            /// </summary>
+            EtherCATAll = EC_GET_SLAVE_CONFIG,
+            EtherCATConfig = EC_INT_GET_SLAVE_CONFIG,
+            EtherCATPDO = EC_INT_GET_SLAVE_PDO_CONFIG,
+            EtherCATCoE = EC_INT_GET_SLAVE_COE_CONFIG,
+            EtherCATConfigUD = EC_UC_GET_SLAVE_CONFIG,
+            EtherCATPDOUD = EC_UC_GET_SLAVE_PDO_CONFIG,
+            EtherCATCoEUD = EC_UC_GET_SLAVE_COE_CONFIG,
         };
 
         #region ErrorInfo_t
@@ -355,6 +368,13 @@ namespace Jalvador.CommunicationsLibrary
         /// </summary>
         public class AxisInfo_t
         {
+            /// <summary>
+            /// Added to a drive control mode that stands in a profile's axis type list for an axis
+            /// the controller has no type for, so it stays apart from the controller's axis types;
+            /// this build's own value.
+            /// </summary>
+            public const uint CONTROL_MODE_FLAG = 0x10000;
+
             /// <summary>
             /// Axis number.
             /// </summary>
@@ -758,6 +778,16 @@ namespace Jalvador.CommunicationsLibrary
             /// Axis index offset
             /// </summary>
             public int AxisOffset { get; private set; }
+
+            /// <summary>
+            /// The entry types the axis views look for: the control word and the status word.
+            /// </summary>
+            public static class EType
+            {
+                public const PDOType_e CW = PDOType_e.ControlWord;
+                public const PDOType_e SW = PDOType_e.StatusWord;
+            }
+
             /// <summary>
             /// Constructor.
             /// </summary>
@@ -875,6 +905,34 @@ namespace Jalvador.CommunicationsLibrary
             NegativeTorqueLimit     = 0x2012,
             DvChannelOutput         = 0x2013,
             NodeControlWord         = 0x2014,
+
+            // The short names the profile views use (EtherCATPDOConverter's table): the Map* names
+            // and CW ... NTL are the types above.
+            MapSw = StatusWord, MapAp = ActualPosition, MapAs = ActualSpeed, MapAt = ActualTorque,
+            MapDi = DigitalInputs, MapAi = AnalogueInputs, MapAVm = ActualVRMapped, MapAVi = ActualVRint,
+            MapAVu = ActualVRuint, MapADP = ActualDriveParam, MapASP = ActualSlaveParam, MapACM = ActualControlMode,
+            MapAFE = ActualFE, MapAC = ActualCurrent, MapTPS = TouchProbeStatus, MapTP11 = TouchProbe1Pos1,
+            MapTP12 = TouchProbe1Pos2, MapTP21 = TouchProbe2Pos1, MapTP22 = TouchProbe2Pos2, MapEnc = ActualPositionEncoder,
+            MapADV = DvChannelInput, MapDVST = DvChannelStatusword, MapNSW = NodeStatusWord,
+            CW = ControlWord, TP = TargetPosition, TS = TargetSpeed, TT = TargetTorque, DO = DigitalOutputs,
+            AO = AnalogueOutputs, MapTVm = TargetVRMapped, MapTVi = TargetVRint, MapTVu = TargetVRuint,
+            MapTDP = TargetDriveParam, MapTSP = TargetSlaveParam, MapTCM = TargetControlMode,
+            MapTUSL = TargetUpperSpeedLimit, MapTLSL = TargetLowerSpeedLimit, MapTPF = TouchProbeFunction,
+            PTL = PositiveTorqueLimit, NTL = NegativeTorqueLimit, MapTDV = DvChannelOutput, MapNCW = NodeControlWord,
+            PTR = PtrToTelegram,
+
+            // this build's own values: the older profile's status word ("p"), its two other control
+            // mode entries and the VR-mapped entry kinds, which nothing in the tree numbers
+            SW                      = 0x3000,
+            TCM                     = 0x3001,
+            MapTCM2                 = 0x3002,
+            INT16                   = 0x3010,
+            INT32                   = 0x3011,
+            UINT16                  = 0x3012,
+            UINT32                  = 0x3013,
+            MAPPING_INT16           = 0x3014,
+            MAPPING_INT32           = 0x3015,
+            MAPPING_UINT16          = 0x3016,
             
             Unknown                 = -1
         }
@@ -1013,7 +1071,11 @@ namespace Jalvador.CommunicationsLibrary
             Init = 0,
             PreOperational = 1,
             SafeOperational = 2,
-            Operational = 3
+            Operational = 3,
+            /// <summary>
+            /// Asks the master to reset the network; this build's own value.
+            /// </summary>
+            Reset = -2
         }
 
         #endregion
@@ -1946,7 +2008,7 @@ namespace Jalvador.CommunicationsLibrary
         /// knownVendorsAndProducs may be null. When given, it collects vendor and product names
         /// from each header, with no duplicates by id.
         /// </summary>
-        public static void ParseRawDataOld(String[] response, Boolean userDefined, ICollection<ProfileInfo_t> profileInfos, List<Tuple<NameAndId, List<NameAndId>>> knownVendorsAndProducs)
+        public static void ParseRawDataOld(String[] response, Boolean userDefined, ICollection<ProfileInfo_t> profileInfos, List<Tuple<NameAndId, List<NameAndId>>> knownVendorsAndProducs = null)
         {
             if (profileInfos == null)
             {
@@ -2406,7 +2468,12 @@ namespace Jalvador.CommunicationsLibrary
                 /// type, data type and max sub index; an entry needs index, sub index and data
                 /// type.
                 /// </summary>
-                reqiredEntryFields = index | subIndex | dataType
+                reqiredEntryFields = index | subIndex | dataType,
+
+                // Other names the CoE views use for the fields above; OD is the value info.
+                Index = index, SubIndex = subIndex, MaxSubIndex = maxSubIndex, ObjType = objType,
+                ValueInfo = valueInfo, OD = valueInfo, DataType = dataType, Name = name, Data = data,
+                Access = access, BitLength = bitLength
             }
             /// <summary>
             /// Describes the data assigned to the Object dictionary entries.
@@ -2617,6 +2684,10 @@ namespace Jalvador.CommunicationsLibrary
                 /// Readable in any state.
                 /// </summary>
                 R_All = R_PreOp | R_SafeOp | R_Op,
+                RdInPreOperationalState = R_PreOp,
+                RdInSafeOperationalState = R_SafeOp,
+                RdInOperationalState = R_Op,
+                ReadMask = R_All,
                 /// <summary>
                 /// Writable in pre-op state.
                 /// </summary>
@@ -2653,6 +2724,16 @@ namespace Jalvador.CommunicationsLibrary
                 /// Reserverd.
                 /// </summary>
                 Reserved = 0xfc00,
+
+                // Other names the CoE views use for the flags above.
+                WriteInPreOperationalState = W_PreOp,
+                WriteInSafeOperationalState = W_SafeOp,
+                WriteInOperationalState = W_Op,
+                WriteMask = W_All,
+                MappableInRxPDOProfile = RxPDO,
+                MappableInTxPDOProfile = TxPDO,
+                CanBeUsedForBackup = Backup,
+                CanBeUsedForSettings = Settings,
             }
 
             /// <summary>

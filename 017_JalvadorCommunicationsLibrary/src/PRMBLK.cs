@@ -689,7 +689,9 @@ namespace Jalvador.CommunicationsLibrary
             Program,        // this build's own value: a block of the names 011's robot data reads for every axis
             // upper-case names some callers use
             AXIS = Axis,
-            SYSTEM = System
+            SYSTEM = System,
+            // the drive monitor block of an axis
+            Monitor = Axis
         }
 
     }

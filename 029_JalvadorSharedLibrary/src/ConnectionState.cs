@@ -22,6 +22,12 @@ namespace Jalvador.SharedLibrary
         ConnSync,           // CONNECTED DIRECTED but no run time things like sercos
         /// <summary>The IEC plug-in's names for a direct connection.</summary>
         Connected = ConnDirect,
-        LoggedOn = ConnDirect
+        LoggedOn = ConnDirect,
+        // Other names callers use: Online is any connection from the direct one on; Controller
+        // and ConnectedAndLoggedIn the project's synchronised connection (as the program's
+        // editors take it).
+        Online = ConnDirect,
+        Controller = ConnSync,
+        ConnectedAndLoggedIn = ConnSync
     }
 }

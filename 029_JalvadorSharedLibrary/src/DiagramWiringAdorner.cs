@@ -86,6 +86,11 @@ public class DiagramWiringAdorner : Adorner
         NoBreakerCircle = 0b0010000000000,
         _2ndSubNodeIsTheCenter = 0b0100000000000,
         _2ndSubNodeHasLeftEdge = 0b1000000000000,
+        /// <summary>The EtherCAT module's wiring: None is the plain layout; the other two are modifiers
+        /// of this build's own value, drawn as without them.</summary>
+        None = DirectLines,
+        StraightWithArrow = 0b10000000000000,
+        ReverseDirectionsDependant = 0b100000000000000,
     }
 
     private DiagramControl _diagramControl;

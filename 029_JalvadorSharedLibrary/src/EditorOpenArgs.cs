@@ -11,6 +11,9 @@ namespace Jalvador.SharedLibrary {
 			Text,
 			/// <summary>Shows the Location (a line) selected.</summary>
 			Select,
+			// this build's own values: opening an item to change it or only to show a place in it
+			Edit,
+			View,
 		};
 
 		public readonly Purpose DesiredPurpose;

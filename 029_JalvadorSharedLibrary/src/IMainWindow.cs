@@ -32,7 +32,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// canUseAlternative lets the window open the content in an alternate editor.
         /// </summary>
-        IDocumentControl OpenDocumentContent(IHibernatedContent hibernated, bool activate, bool canUseAlternative = false);
+        IDocumentControl OpenDocumentContent(IHibernatedContent hibernated, bool activate = true, bool canUseAlternative = false);
         IDocumentControl OpenProgramEditor(IItemBase item, EditorOpenArgs args = null, IHibernatedContent memo = null, bool canUseAlternative = false);
         IDocumentContainer FindDocumentContent(IHibernatedContent hibernated);
         event DocumentContentOpenedHandler DocumentContentOpened;

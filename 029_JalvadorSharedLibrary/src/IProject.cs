@@ -61,7 +61,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         IProjectItem CreateAndAddItem(string name, IProjectItemDescriptor descriptor, ProgramStorage_t? storage = null, SelectItemGroupInfo groupInfo = null);
         void AddItem(IProjectItem item, SelectItemGroupInfo groupInfo);
-        void RemoveItem(IProjectItem item, bool deleteLocalFiles);
+        void RemoveItem(IProjectItem item, bool deleteLocalFiles = false);
         /// <summary>
         /// The extra flag controls whether project files are rewritten after the removal; the
         /// two-argument overload leaves that choice to the implementation.
@@ -141,7 +141,7 @@ namespace Jalvador.SharedLibrary
         /// Writes only the selected components; assignFileName decides whether the project then
         /// takes this file name as its own.
         /// </summary>
-        void SaveContentToFile(string filename, ProjectComponent components, FolderCleanupMode cleanUp, bool assignFileName);
+        void SaveContentToFile(string filename, ProjectComponent components, FolderCleanupMode cleanUp = FolderCleanupMode.Minimal, bool assignFileName = false);
 
         event ProjectItemRenamedEventHandler ProjectItemRenamed;
 

@@ -25,6 +25,11 @@ namespace Jalvador.SharedLibrary
         bool IsSet { get; }
 
         /// <summary>
+        /// The value the parameter holds, as its typed parameter gives it.
+        /// </summary>
+        object Value { get; }
+
+        /// <summary>
         /// Checks if the parameter is associated with <paramref name="parameterName"/>.
         /// </summary>
         /// <param name="parameterName"></param>

@@ -121,6 +121,10 @@ namespace Jalvador.SharedLibrary
 		/// The EtherCAT module (plug-in) looks drive descriptors up under this name: the same comms type.
 		/// </summary>
 		ModuleEtherCAT = eEtherCATComms,
+		/// <summary>
+		/// The EtherCAT axes create their drive extension under this name: the same comms type.
+		/// </summary>
+		ECAT_EXTEND = eEtherCATComms,
 	}
 
 }

@@ -61,7 +61,11 @@ namespace Jalvador.SharedLibrary
     ERROR = Error,
     Exception = Error,
     Trace = Debug,
-    UnexpectedError = CriticalError
+    UnexpectedError = CriticalError,
+    // Other names callers use for the types above.
+    Normal = Message,
+    Verbose = Debug,
+    SystemError = Error
   }
 
 }

@@ -11,5 +11,10 @@ namespace Jalvador.SharedLibrary
         /// A guided editor hands its item over to the text editor.
         /// </summary>
         public static readonly RoutedUICommand SwitchToText = new RoutedUICommand(Properties.Localizable.StrSwitchToTextMode, "SwitchToText", typeof(MPCommands));
+
+        /// <summary>
+        /// Opens the tool box of the active editor.
+        /// </summary>
+        public static readonly RoutedUICommand OpenToolBox = new RoutedUICommand(Properties.Localizable.StrToolBox, "OpenToolBox", typeof(MPCommands));
     }
 }

@@ -55,6 +55,8 @@ namespace Jalvador.SharedLibrary {
 			Info = Information,
 			Tip = Information,
 			New = Question,
+			Ethernet = Information,
+			Emphasize = Warning,
 		}
 
 		public class Initializer {
@@ -292,7 +294,7 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
 		}
 		
-		public static void SetOutlook(TaskDialog dialog, Outlook outlook) {
+		public static void SetOutlook(TaskDialog dialog, Outlook outlook = Outlook.Default) {
 			ResourceKey foreGroundBrush = null;
 			ResourceKey headerBackGround = null;
 

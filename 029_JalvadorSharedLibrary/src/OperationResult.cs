@@ -11,6 +11,8 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		OK,
 		UserCancel = 1,
-		Error
+		Error,
+		/// <summary>Another name callers use for OK.</summary>
+		Success = OK
 	}
 }

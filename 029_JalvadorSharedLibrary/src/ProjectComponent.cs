@@ -15,6 +15,8 @@ namespace Jalvador.SharedLibrary
 		ItemContentsFile = 0x00000008,
 		RemoteContentsFile = 0x00000010,
 		DesktopLayoutFile = 0x00000020,
-		All = 0xFFFFFFFF
+		All = 0xFFFFFFFF,
+		/// <summary>Another name callers use for the project file, which lists the programs.</summary>
+		Programs = ProjectFile
 	}
 }

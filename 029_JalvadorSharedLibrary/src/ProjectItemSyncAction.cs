@@ -41,6 +41,16 @@ namespace Jalvador.SharedLibrary
 		None = Undefined,
 		ResetPLC = Reset,
 		Cleanup = Clear,
-		UploadProject = PreUpload
+		UploadProject = PreUpload,
+		// Other names the project side uses for the actions above.
+		DeleteItem = Remove,
+		Eject = Remove,
+		// this build's own values: the zero-copy transfers, the fast upload and the item's own changes
+		DownloadZC = 100,
+		UploadZC,
+		UpFast,
+		AddItem,
+		LoadItem,
+		ItemRenamed
 	}
 }

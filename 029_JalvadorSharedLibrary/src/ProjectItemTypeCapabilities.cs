@@ -106,7 +106,15 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		[EnumLocalization("CapabilityMove")]
 		AllowMove = 0x100000000000L,
+		// this build's own values: capabilities the EtherCAT items name and nothing else in the tree
+		// gives (copying is Copy above)
+		CanHaveOverlays = 0x00100000,
+		Convert = 0x00200000,
+		DragDropToController = 0x00400000,
+		MultipleInstancesAllowed = 0x00800000,
+		ProjectExport2 = 0x200000000000L,
+		WriteFile = 0x400000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x1FFFFFFFFFFFL
+		All = 0x7FFFFFFFFFFFL
 	}
 }

@@ -127,7 +127,7 @@ namespace Jalvador.SharedLibrary {
 			CheckNameOk();
 		}
 
-		public static string ShowRenameDlg(FrameworkElement sender, string name, CheckNameDelegate check, String dialogTitle = null) {
+		public static string ShowRenameDlg(FrameworkElement sender, string name, CheckNameDelegate check = null, String dialogTitle = null) {
 			RenameDlg dlg = new RenameDlg();
 			dlg.CheckName = check;
 			dlg.ItemName = name;

@@ -11,6 +11,9 @@ namespace Jalvador.SharedLibrary
   {
     Vendor = 0,
     Location = 1,
-    Category = 2
+    Category = 2,
+    // Other names callers use: the file location, the device group.
+    FileName = Location,
+    Group = Category
   }
 }

@@ -72,7 +72,9 @@ namespace Jalvador.SharedLibrary
 
         private System.Action<string> _setter;
 
-        public StringOptionsHelper(IEnumerable<string>? fixedOptions, System.Action<string> setter, bool useLevels)
+        /// <param name="useLevels">Whether checking an option checks the ones after it (and unchecking
+        /// unchecks the ones before), as with states that follow one another; so by default.</param>
+        public StringOptionsHelper(IEnumerable<string>? fixedOptions, System.Action<string> setter, bool useLevels = true)
         {
             _setter = setter ?? throw new ArgumentNullException(nameof(setter));
             _useLevels = useLevels;
@@ -141,6 +143,23 @@ namespace Jalvador.SharedLibrary
             {
                 _stringUpdatedFromOptions = false;
             }
+        }
+
+        /// <summary>
+        /// How an option string reads: its options (trimmed, each once) in the order of this
+        /// helper's options, those it does not know after them, joined with ", "; e.g. "OP,PREOP"
+        /// with the options PREOP, SAFEOP, OP gives "PREOP, OP". Empty for none.
+        /// </summary>
+        public string GetDescription(string sOptions)
+        {
+            var selected = (sOptions ?? string.Empty)
+                .Split(comma)
+                .Select(s => s.Trim())
+                .Where(s => !string.IsNullOrEmpty(s))
+                .Distinct()
+                .ToList();
+            var known = Options.Select(o => o.Name).Where(selected.Contains).ToList();
+            return String.Join(", ", known.Concat(selected.Where(s => !known.Contains(s))));
         }
 
         public void UpdateOptions(string sOptions)

@@ -34,6 +34,14 @@ namespace Jalvador.SharedLibrary
 		/// <summary>The programs the transferred one depends on are looked for and sent too.</summary>
 		RunDependencyScan = 0x00004000,
 		/// <summary>The transfer shows no dialogs of its own; errors go to the context.</summary>
-		SubListenDialogMask = 0x00008000
+		SubListenDialogMask = 0x00008000,
+		// this build's own values: options the EtherCAT items pass and nothing else in the tree gives
+		Download = 0x00010000,
+		DoNotAskForOverWrite = 0x00020000,
+		ExposeModuleEnvironment = 0x00040000,
+		IgnoreCommunicationsErrors = 0x00080000,
+		OfferSaveImmediately = 0x00100000,
+		TransferWithoutStoreToFile = 0x00200000,
+		UseTempFolder = 0x00400000
 	}
 }

@@ -563,6 +563,8 @@ namespace Jalvador.SharedLibrary
 			InternalSetParameterValue(value, true);
 		}
 
+		object ITypedMCConfigParameter.Value => Value;
+
 		public ParameterValue Value
 		{
 			get { return _parameterValue; }

@@ -272,7 +272,12 @@ namespace Jalvador.SharedLibrary
             /// <summary>
             /// Continue with recursive search
             /// </summary>
-            Continue
+            Continue,
+            // Other names callers use for the choices above. SkipBranch is what 045's topology
+            // lines answer for every element that is not the node they look for, nodes that lie
+            // deeper in the tree: passed over, with the search going on into it (Continue).
+            ReturnObject = Match,
+            SkipBranch = Continue
         }
 
         /// <summary>

@@ -180,7 +180,9 @@ namespace Jalvador.SharedLibrary
             return xc;
         }
 
-        public static XmlException ConvertToEditorException(this XmlException exception, int editorLineBase)
+        /// <param name="editorLineBase">The first line number of the editor that shows the error; without
+        /// one (an error of a file read from disk) the line numbers stay as the reader gave them.</param>
+        public static XmlException ConvertToEditorException(this XmlException exception, int editorLineBase = 1)
         {
             // A base of 1 needs no shift; every other value still moves the line back by exactly
             // one.

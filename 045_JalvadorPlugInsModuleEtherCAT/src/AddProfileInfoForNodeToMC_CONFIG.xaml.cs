@@ -64,7 +64,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			{
 				IEnumerable<string> arrayIndexers = null;
 				string paramName = null;
-				if (mc_Context.ParseParameterArrayIndexers(param, ref paramName, ref arrayIndexers))
+				if (mc_Context.ParseParameterArrayIndexers(param, out paramName, out arrayIndexers))
 				{
 					if (paramName == "NODE_PROFILE")
 					{

@@ -9,8 +9,6 @@ using Jalvador.BaseLib;
 using static Jalvador.CommunicationsLibrary.CO;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
-using Jalvador.CommunicationsLibrary.ETHERCAT.EoE;
-using Jalvador.CommunicationsLibrary.ETHERCAT.SoE;
 using Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
@@ -402,7 +400,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             string[] names = new string[] { "NODE_INDEX", "NODE_AXIS", "NODE_AXIS_COUNT", "NODE_IO", "NODE_PROFILE" };
             IEnumerable<string> modifier = null;
             string name = string.Empty;
-            if (!context.ParseParameterArrayIndexers(parameter, ref name, ref modifier))
+            if (!context.ParseParameterArrayIndexers(parameter, out name, out modifier))
                 return false;
             {
                 if (names.FirstOrDefault(p => string.Compare(name, p, true) == 0) != null)

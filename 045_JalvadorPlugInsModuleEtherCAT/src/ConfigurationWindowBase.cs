@@ -12,7 +12,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
     /// <summary>
     /// Interaction logic for ConfigurationWindowBase.xaml
     /// </summary>
-    public partial class ConfigurationWindowBase : Themes.TWindow, IHelp
+    public partial class ConfigurationWindowBase : Jalvador.Themes.TWindow, IHelp
     {
 
         #region HelpKeyword

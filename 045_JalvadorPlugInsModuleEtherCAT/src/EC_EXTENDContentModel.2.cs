@@ -287,6 +287,14 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             AddProblem(problems, type, node?.SafeCalcLineNum(), info);
         }
 
+        /// <summary>
+        /// A problem whose text is <paramref name="format"/> filled with <paramref name="args"/>.
+        /// </summary>
+        static void AddProblem(List<ICompileCheckEntry> problems, CompileCheckEntryType type, Sml.XNode node, string format, params object[] args)
+        {
+            AddProblem(problems, type, node, string.Format(format ?? string.Empty, args));
+        }
+
         /// <summary>a specific element is duplicated</summary>
         static void AddValidationProblem_DuplicatedElement(List<ICompileCheckEntry> problems, Sml.XElement xeEntry)
         {

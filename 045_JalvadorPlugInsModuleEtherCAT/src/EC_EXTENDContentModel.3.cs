@@ -53,6 +53,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
         static EC_EXTENDContentModel()
         {
+            // Lists such as the mailbox protocols ("CoE,FoE") are comma separated.
+            CommaSplitter = new[] { ',' };
+            // The newest EC_EXTEND version this build reads: the one its new items are written in
+            // (EC_EXTENDItem.CreateContent).
+            _currentVersion = new Version(1, 0, 0);
             // Known entries are read once per process, before the first instance is created.
             ReadKnownEntries();
         }

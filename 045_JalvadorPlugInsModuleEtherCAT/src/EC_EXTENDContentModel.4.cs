@@ -495,7 +495,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             public DataTemplate DocumentLocationTemplate { get { return null; } }
             public int? Line { get { return _line; } }
 
-            public ValidateEntry( CompileCheckEntryType type, string info, int? line )
+            public ValidateEntry( CompileCheckEntryType type, string info, int? line = null )
             {
                 this.Type = type;
                 this._line = line;

@@ -276,7 +276,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 {
                     EC_EXTENDContentModel model = profile.Model;
                     EC_EXTEND_AddNewVendorWindow addNewVendor = new EC_EXTEND_AddNewVendorWindow(model);
-                    if (MPSingletons.MainWindow.ShowChildDialog(sender, addNewVendor, true, Themes.WindowLocation.BelowChildElement) == true)
+                    if (MPSingletons.MainWindow.ShowChildDialog(sender, addNewVendor, true, Jalvador.Themes.WindowLocation.BelowChildElement) == true)
                     {
                         // Adding the vendor and assigning it to the profile form a single undo
                         // step.

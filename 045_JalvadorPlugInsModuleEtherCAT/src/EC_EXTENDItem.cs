@@ -466,7 +466,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             }
         }
 
-        public EC_EXTENDContentModel LoadModelAndValidate(List<ICompileCheckEntry> problems)
+        public EC_EXTENDContentModel LoadModelAndValidate(List<ICompileCheckEntry> problems = null)
         {
             var model = this.MainModel;
             try

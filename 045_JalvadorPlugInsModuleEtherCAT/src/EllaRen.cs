@@ -55,5 +55,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 		/// Slice shares bit 0x04 with HasPSU, so the two flags cannot be told apart.
 		/// </summary>
 		Slice = 0x04,
+		/// <summary>Another name the axes use for Encoder.</summary>
+		EncoderMode = Encoder,
 	}
 }

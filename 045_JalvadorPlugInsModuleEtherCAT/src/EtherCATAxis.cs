@@ -181,7 +181,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             string value = string.Empty;
 
-            if (!SystemVariable.ExecuteGet(controller.CommandQueue, $"NODE_AXIS({slot},{nodePosition})", ref value, context))
+            if (!SystemVariable.ExecuteGet(controller.CommandQueue, $"NODE_AXIS({slot},{nodePosition})", out value, context))
             { return false; }
 
             int index = -1;
@@ -200,7 +200,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 return true;
             }
 
-            if (!SystemVariable.ExecuteGet(controller.CommandQueue, $"NODE_AXIS_MAP({slot},{nodePosition})", ref value, context))
+            if (!SystemVariable.ExecuteGet(controller.CommandQueue, $"NODE_AXIS_MAP({slot},{nodePosition})", out value, context))
             { return false; }
 
             // Negative entries in the map are dropped; for example "3,-1,5" gives 3 and 5. A map

@@ -104,7 +104,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 						// which blocks UpdateValues.
 						for (uint addr = 0x0000; addr < 0x0008 && !context.Cancel; ++addr)
 						{
-							if (!ETHERCAT.ExecuteGetESIValue(commandQueue, slot_, node_, addr, ref value, context))
+							if (!ETHERCAT.ExecuteGetESIValue(commandQueue, slot_, node_, addr, out value, context))
 								throw new ApplicationException(context.Error.ErrorString);
 							_originalValues[addr] = value;
 							// Word 0x0004 is the configured station alias (_addrESIAlias); it is
@@ -113,7 +113,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 								ESIValue = value;
 						}
 
-						if (!ETHERCAT.ExecuteGetESCValue(commandQueue, slot_, node_, _addrESCAlias, ref value, context))
+						if (!ETHERCAT.ExecuteGetESCValue(commandQueue, slot_, node_, _addrESCAlias, out value, context))
 							throw new ApplicationException(context.Error.ErrorString);
 						ESCValue = value;
 

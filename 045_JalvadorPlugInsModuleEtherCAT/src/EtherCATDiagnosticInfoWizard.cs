@@ -13,6 +13,7 @@ using System.IO;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.WizardAssistant;
 using Jalvador.BaseLib;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
@@ -101,12 +102,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			/// <summary>
 			/// Slave position
 			/// </summary>
-			public int Position => _device.Position;
+			public int Position => (int)_device.Position;
 
 			/// <summary>
 			/// Slave address
 			/// </summary>
-			public int Address => _device.Address;
+			public int Address => (int)_device.Address;
 
 			/// <summary>
 			/// Slave name
@@ -281,7 +282,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 			// Initialize extension object for XSLT
 			_argumentList = new XsltArgumentList();
-			_argumentList.AddExtensionObject(uri: "urn:jalvador:ethercat:diagnostics", extension: new XSLTHelper());
+			_argumentList.AddExtensionObject(namespaceUri: "urn:jalvador:ethercat:diagnostics", extension: new XSLTHelper());
 
 			_dialog = new WizardDialog();
 			_dialog.DataContext = this;
@@ -322,7 +323,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 		{
 			// Initialize extension object for XSLT
 			_argumentList = new XsltArgumentList();
-			_argumentList.AddExtensionObject(uri: "urn:jalvador:ethercat:diagnostics", extension: new XSLTHelper());
+			_argumentList.AddExtensionObject(namespaceUri: "urn:jalvador:ethercat:diagnostics", extension: new XSLTHelper());
 
 			_dialog = new WizardDialog();
 			_dialog.DataContext = this;
@@ -607,7 +608,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				EtherCATModuleControl ec = ModuleControl;
 				if (ec.IsInitialized == false)
 				{
-					ec.Initialize(copyToRegistry: false, recursive: false, cc: oc);
+					ec.Initialize(remote: false, force: false, context: oc);
 				}
 				var devices = ec.Children;
 				// With no children no detected devices are listed; custom devices from settings
@@ -620,12 +621,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				{
 					if (device.IsInitialized == false)
 					{
-						device.Initialize(copyToRegistry: false, recursive: false, cc: oc);
+						device.Initialize(remote: false, force: false, context: oc);
 					}
 					DeviceInfoDetected d = new DeviceInfoDetected(device);
 					deviceInfos.Add(d);
 				}
-			}, cc: new SimpleCommunicationsContext(), processIdleEventIntervalMs: 500);
+			}, context: new SimpleCommunicationsContext(), delayUIforMS: 500);
 			foreach (var di in deviceInfos)
 			{
 				_deviceInfos.Add(di);
@@ -672,7 +673,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			{
 				// Any failure is reported to the user and Config keeps its previous value; the
 				// stream is always disposed in finally.
-				MPErrorReport.ReportError(owner: _dialog, message: Localizable.StrFailedToLoadConfiguration___, e: e);
+				MPErrorReport.ReportError(parent: _dialog, title: Localizable.StrFailedToLoadConfiguration___, error: e);
 			}
 			finally
 			{
@@ -780,7 +781,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 						// Report Master section for the current master
 						if (numSectionsPerSlot > 0)
 						{
-							var ec = new execution_context(writer: xmlWriter, config: Config, pr: pr, cc: oc);
+							var ec = new execution_context(writer: xmlWriter, config: Config, range: pr, context: oc);
 							ec.SetVariableValue("slt", slot);
 
 							_collectContext.Message = Localizable.StrProcessingGlobalSections;
@@ -836,7 +837,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 								if (numSectionsPerSlave > 0)
 								{
-									var ec = new execution_context(writer: xmlWriter, config: Config, pr: pr, cc: oc);
+									var ec = new execution_context(writer: xmlWriter, config: Config, range: pr, context: oc);
 									ec.SetVariableValue("slt", slot);
 									ec.SetVariableValue("slv_pos", di.Position);
 									ec.SetVariableValue("slv_addr", di.Address);
@@ -859,7 +860,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 						{
 							xmlWriter.WriteStartElement(localName: s_sectionSummary);
 							xmlWriter.WriteAttributeString("header", "Summary");
-							var ec = new execution_context(writer: xmlWriter, config: Config, pr: pr, cc: oc);
+							var ec = new execution_context(writer: xmlWriter, config: Config, range: pr, context: oc);
 							ec.SetVariableValue("slt", slot);
 							// enabledDevices is a deferred query, so this count re-reads the
 							// current selection rather than using devCount.
@@ -955,7 +956,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				{
 					// Stylesheets are loaded from the plug-in's embedded resources under
 					// Diagnostics, so nameXSLT must be a resource name, not a file path.
-					return xr.TransformUsingXsltFromResource(pathToXSLTInResources: @"/ModuleEtherCAT.MPPlugIn;component/Diagnostics/" + nameXSLT, arguments: arguments);
+					return xr.TransformUsingXsltFromResource(urlXslt: @"/ModuleEtherCAT.MPPlugIn;component/Diagnostics/" + nameXSLT, arguments: arguments);
 				}
 			}
 		}

@@ -93,7 +93,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                         this.PositionDevicesInNetwork();
                     // otherwise, initialize the port and packet error counters
                     else
-                        this.ModuleControl.ResetErrorCounters(reset_active_counters: false);
+                        this.ModuleControl.ResetErrorCounters(remoteReset: false);
                 }
             }
 
@@ -295,7 +295,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                         }
 
                         // collect port and packet error counters
-                        viewModel.ModuleControl.ResetErrorCounters(reset_active_counters: changeActiveMessageCounters);
+                        viewModel.ModuleControl.ResetErrorCounters(remoteReset: changeActiveMessageCounters);
                         // Counters are reset and tracking is set before the flag changes, so the
                         // layout triggered by enabling starts from fresh counters.
                         viewModel.ModuleControl.ActiveCountersTracking = diagnosticsState > 1; // if we counted the error, keep collecting, o.w. stop

@@ -11,6 +11,18 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
     public class EtherCATDiagramView : DiagramControl
     {
         /// <summary>
+        /// Raised when the view switches between small and big device pictures.
+        /// </summary>
+        public event System.EventHandler BigImagesChanged;
+
+        protected override void OnPropertyChanged(System.Windows.DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == UseBigImagesProperty)
+                BigImagesChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Replaces the base wiring adorner with one that draws topology branches while diagnostics
         /// are on.
         /// </summary>

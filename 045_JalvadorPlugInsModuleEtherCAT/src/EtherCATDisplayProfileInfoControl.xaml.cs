@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.ETHERCAT;
 using Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
@@ -80,7 +81,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     
                     // The import context is only needed to look up profile titles, and is disposed
                     // once the list is built.
-                    using (var esi = new ESI.Models.ESIImportContext(null, true, false, string.Empty, _vid, _pid, null, null, true))
+                    using (var esi = new ESIImportContext(null, true, false, string.Empty, _vid, _pid, null, null, true))
                     {
                         var profiles = EtherCATStaticData.GetProfiles(_vid, _pid, c);
                         // The second OrderBy becomes the primary key, so profiles are grouped by

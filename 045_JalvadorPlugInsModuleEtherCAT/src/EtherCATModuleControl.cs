@@ -334,7 +334,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 {
                     if (hasConnection)
                     {
-                        if (ETHERCAT.ExecuteGetMasterState(MPSingletons.CommandQueue, Module.Slot, ref masterState, context))
+                        if (ETHERCAT.ExecuteGetMasterState(MPSingletons.CommandQueue, Module.Slot, out masterState, context))
                         {
                             // The first successful read after an unknown state triggers a
                             // re-initialization, so devices are rebuilt once the link comes back.
@@ -740,7 +740,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                         {
                             //MI_INIT 0x0001
                             case 1:
-                                MasterState = State_e.Initialized;
+                                MasterState = State_e.Init;
                                 break;
                             //MI_PREOPERATIONAL 0x0002
                             case 2:

@@ -6,15 +6,13 @@ using System.Windows;
 using System.Windows.Documents;
 using Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog;
 using Jalvador.PlugIns.ModuleEtherCAT.ESI.Views;
-using EC_EXTENDContentModel = Jalvador.PlugIns.ModuleEtherCAT.ESI.Content.EC_EXTENDContentModel;
+using EC_EXTENDContentModel = Jalvador.PlugIns.ModuleEtherCAT.EC_EXTENDContentModel;
 using Jalvador.PlugIns.ModuleEtherCAT.NewStack;
 using Jalvador.PlugIns.ModuleEtherCAT.Themes;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.TOKENTABLE;
 using EtherCATLib = Jalvador.EtherCATLib;
 using Jalvador.SharedLibrary;
-using static Jalvador.CommunicationsLibrary.WP;
-using static Jalvador.SharedLibrary.Localizable;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {
@@ -33,7 +31,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         public static bool HasAxisOffset { get; private set; }
         public static bool HasAsyncMessages { get; private set; }
 
-        private EtherCATModuleDescriptor _descriptor;
+        private EtherCATModuleDescriptor _descriptor = new EtherCATModuleDescriptor();
 
         private EtherCATPlugIn()
             : base(new ResourceDictionary[] {

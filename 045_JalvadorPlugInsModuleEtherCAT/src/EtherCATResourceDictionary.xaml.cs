@@ -459,7 +459,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             FrameworkElement element = e.OriginalSource as FrameworkElement;
             EC_EXTENDItem ecxItem = element?.DataContext as EC_EXTENDItem;
-            e.CanExecute = ecxItem != null && ecxItem.Project.IsProject && EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Edit);
+            e.CanExecute = ecxItem != null && ecxItem.Project.IsProject && EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
         }
 
         private void Cmd_OpenEditor_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -477,7 +477,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             object item = fe?.DataContext;
             if (item is EC_EXTENDItem)
             {
-                if (EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Edit) == true)
+                if (EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit) == true)
                 {
                     OpenEditor(sender);
                 }
@@ -488,7 +488,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             }
             else if (item is ENIFileItem)
             {
-                if (ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Edit))
+                if (ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
                 {
                     OpenEditor(sender);
                 }
@@ -550,7 +550,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         internal static void ShowNoEditMsg(UIElement target, object content)
         {
             TooltipPopup popup = new TooltipPopup();
-            popup.Show(target, System.Windows.Controls.Primitives.PlacementMode.Bottom, new IconAndMessage(IconSet.ProhibitedIcon24, content));
+            popup.Show(target, System.Windows.Controls.Primitives.PlacementMode.Bottom, new IconAndMessage(Jalvador.SharedLibrary.Themes.IconSet.ProhibitedIcon24, content));
         }
         #endregion
 
@@ -576,7 +576,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         private void Cmd_MergeFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.ProjectExport2) ||
-                           EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.ProjectExport);
+                           EC_EXTENDItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanExport);
         }
 
         /// <summary>

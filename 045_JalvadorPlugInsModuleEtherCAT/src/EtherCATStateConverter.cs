@@ -72,12 +72,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         /// </summary>
         public static String StateToString(State_e? state)
         {
-            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_e.UNKNOWN].Item1;
+            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_e.Unknown].Item1;
         }
 
         public static Brush StateToBrush(State_e? state)
         {
-            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_e.UNKNOWN].Item2;
+            return s_ValuesMap[(state.HasValue && s_ValuesMap.ContainsKey(state.Value)) ? state.Value : State_e.Unknown].Item2;
         }
 
         /// <summary>
@@ -113,12 +113,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
         private static void InitValuesMap()
         {
-            s_ValuesMap[State_e.UNKNOWN] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrUnknown, Brushes.LightGray);
-            s_ValuesMap[State_e.BOOTSTRAP] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrBootstrap, Brushes.Aqua);
-            s_ValuesMap[State_e.INIT] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrInit, Brushes.OrangeRed);
-            s_ValuesMap[State_e.PREOPERATIONAL] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrPreOperational, Brushes.Orange);
-            s_ValuesMap[State_e.SAFEOPERATIONAL] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrSafeOperational, Brushes.Gold);
-            s_ValuesMap[State_e.OPERATIONAL] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrOperational, Brushes.LightGreen);
+            s_ValuesMap[State_e.Unknown] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrUnknown, Brushes.LightGray);
+            s_ValuesMap[State_e.Bootstrap] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrBootstrap, Brushes.Aqua);
+            s_ValuesMap[State_e.Init] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrInit, Brushes.OrangeRed);
+            s_ValuesMap[State_e.PreOperational] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrPreOperational, Brushes.Orange);
+            s_ValuesMap[State_e.SafeOperational] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrSafeOperational, Brushes.Gold);
+            s_ValuesMap[State_e.Operational] = Tuple.Create<string, SolidColorBrush>(Properties.Localizable.StrOperational, Brushes.LightGreen);
         }
     }
 }

@@ -307,7 +307,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                         // If we need to add the use defined products then do so now,
                                         // adding them to the end.
                                         IEnumerable<NameAndId> productListUD = null;
-                                        if (ExecuteGetUserDefinedProductsList(queue, vid, ref productListUD, oc)
+                                        if (ExecuteGetUserDefinedProductsList(queue, vid, out productListUD, oc)
                                          && productListUD != null)
                                         {
                                             if (productList != null)
@@ -387,7 +387,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     return;
                 }
                 string value = string.Empty;
-                if (EDPROG.ExecuteGetProgramChecksum(MPSingletons.CommandQueue, "EC_EXTEND", ref value, oc))
+                if (EDPROG.ExecuteGetProgramChecksum(MPSingletons.CommandQueue, "EC_EXTEND", out value, oc))
                 {
                     try
                     {

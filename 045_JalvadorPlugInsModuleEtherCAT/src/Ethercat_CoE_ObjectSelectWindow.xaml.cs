@@ -13,9 +13,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 	using Jalvador.BaseLib;
 	using Jalvador.CommunicationsLibrary;
-	using Jalvador.CommunicationsLibrary.ETHERCAT;
-	using Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
-	using Jalvador.CommunicationsLibrary.CO;
+	using static Jalvador.CommunicationsLibrary.ETHERCAT;
+	using static Jalvador.CommunicationsLibrary.ETHERCAT.CoE;
+	using static Jalvador.CommunicationsLibrary.CO;
 	using Jalvador.SharedLibrary;
 	using Jalvador.Themes;
 

@@ -329,7 +329,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 foreach (EtherCATDevice ethercatDevice in children)
                 {
                   EtherCATDevice device = ethercatDevice;
-                  DeviceConfigurationBulk startupConfiguration = new DeviceConfigurationBulk(module.Slot, (int)device.Position, _context.Controller, new uint?(device.VendorID), new uint?(device.ProductID));
+                  DeviceConfigurationBulk startupConfiguration = new DeviceConfigurationBulk(module.Slot, (int)device.Position, _context.Controller, device.VendorID, device.ProductID);
                   startupConfiguration.BindToContext(_context);
                   _nodes.Add(new EtherCatConfiguration((IIntelligentDevice)device, (ConfigurationBulk)startupConfiguration, device));
                   IEnumerable<IIntelligentDevice> children1 = ((ModuleControlBase<IIntelligentDevice>)device).Children;
@@ -338,7 +338,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     foreach (EtherCATAxis child in children1)
                     {
                       // An axis object with no Axis assigned is listed under index -1.
-                      AxisConfigurationBulk startupConfiguration1 = new AxisConfigurationBulk(child.Axis == null ? -1 : child.Axis.Index, _context.Controller, new uint?(device.VendorID), new uint?(device.ProductID));
+                      AxisConfigurationBulk startupConfiguration1 = new AxisConfigurationBulk(child.Axis == null ? -1 : child.Axis.Index, _context.Controller, device.VendorID, device.ProductID);
                       startupConfiguration1.BindToContext(_context);
                       _axes.Add(new EtherCatConfiguration((IIntelligentDevice)child, (ConfigurationBulk)startupConfiguration1, device));
                     }

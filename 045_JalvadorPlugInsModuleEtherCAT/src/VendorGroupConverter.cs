@@ -29,7 +29,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
             // Takes the first known vendor with a matching Vid; if several share the same Vid, the
             // later ones are ignored.
-            var foundVendor = profile.Model.KnownVendors.FirstOrDefault(kv => kv.Vid == profile.Vid);
+            var foundVendor = profile.Model.KnownVendors.FirstOrDefault(kv => kv.Vid == profile.Vid.Value);
             if (foundVendor != null)
             {
                 return foundVendor;

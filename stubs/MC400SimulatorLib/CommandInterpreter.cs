@@ -99,6 +99,12 @@ namespace MC400SimulatorLib
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
                 case "ETHERNET": Ethernet(s, output, parseOnly); return;
+                case "ETHERCAT":
+                    // a statement (a program's line): the function runs, its reply is not printed
+                    s.Position = save;
+                    if (EtherCATFunction(s, new StringBuilder(), parseOnly))
+                        return;
+                    break;
                 case "MOVE": Move(s, parseOnly); return;
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;

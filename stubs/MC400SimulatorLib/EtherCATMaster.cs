@@ -1,6 +1,6 @@
-// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots and the
-// file access over EtherCAT (FoE) between the controller's files and a slave's mailbox, as "?ETHERCAT($function,
-// slot, address, ...)" asks for it. A slave keeps the files it is sent with the password they were sent with; the
+// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots, the CoE
+// objects written to them ($40, read back with $41) and the file access over EtherCAT (FoE) between the
+// controller's files and a slave's mailbox, as "?ETHERCAT($function, slot, address, ...)" asks for it. A slave keeps the files it is sent with the password they were sent with; the
 // reply is the function's lines, then -1 (done) or 0 (failed, the reason kept as the slave's last FoE error).
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,8 @@ namespace MC400SimulatorLib
 {
     internal sealed class EtherCATMaster
     {
+        private const int SetCoEObject = 0x40;
+        private const int GetCoEObject = 0x41;
         private const int FoESendFile = 0x140;
         private const int FoEReceiveFile = 0x141;
         private const int FoESendProgress = 0x142;
@@ -19,6 +21,7 @@ namespace MC400SimulatorLib
         private sealed class Slave
         {
             public readonly Dictionary<string, KeyValuePair<string, byte[]>> Files = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
+            public readonly Dictionary<long, string> CoEObjects = new Dictionary<long, string>();
             public int Progress;
             public string LastError = string.Empty;
         }
@@ -40,7 +43,7 @@ namespace MC400SimulatorLib
         public void Call(ControllerMemory memory, IList<object> args, StringBuilder output)
         {
             int function = Scanner.ToInteger(args[0]);
-            if (function < FoESendFile || function > FoELastError)
+            if ((function < FoESendFile || function > FoELastError) && function != SetCoEObject && function != GetCoEObject)
                 throw ControllerError.OutOfRange();
             if (args.Count < 3)
                 throw ControllerError.OperandExpected();
@@ -52,6 +55,10 @@ namespace MC400SimulatorLib
             }
             switch (function)
             {
+                case SetCoEObject:
+                case GetCoEObject:
+                    CoEObject(function == SetCoEObject, slave, args, output);
+                    return;
                 case FoESendProgress:
                     output.Append(slave.Progress.ToString(CultureInfo.InvariantCulture)).Append("\r\n-1\r\n");
                     return;
@@ -64,6 +71,22 @@ namespace MC400SimulatorLib
             string controllerFile = Text(args[3]), slaveFile = Text(args[4]), password = Text(args[5]);
             bool done = function == FoESendFile ? Send(memory, slave, controllerFile, slaveFile, password) : Receive(memory, slave, controllerFile, slaveFile, password);
             output.Append(done ? "-1\r\n" : "0\r\n");
+        }
+
+        // args: function, slot, address, index, sub-index, data type[, value]; an object never written reads 0
+        private static void CoEObject(bool set, Slave slave, IList<object> args, StringBuilder output)
+        {
+            if (args.Count < (set ? 7 : 6))
+                throw ControllerError.OperandExpected();
+            long key = ((long)Scanner.ToInteger(args[3]) << 8) | (uint)Scanner.ToInteger(args[4]);
+            if (set)
+            {
+                slave.CoEObjects[key] = Text(args[6]);
+                output.Append("-1\r\n");
+                return;
+            }
+            string value;
+            output.Append(slave.CoEObjects.TryGetValue(key, out value) ? value : "0").Append("\r\n-1\r\n");
         }
 
         private static string Text(object value)

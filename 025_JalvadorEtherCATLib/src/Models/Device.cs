@@ -959,6 +959,21 @@ namespace Jalvador.EtherCATLib.Models
 
         public string DisplayName => string.Format("{0}, rev. {1}", ProductName, Revision);
 
+        /// <summary>
+        /// The product name in upper case, with every character a file name cannot hold (and
+        /// blanks) replaced by '_': the ESI import wizard names the profile file after it
+        /// (EC_EXTEND_&lt;name&gt;.txt).
+        /// </summary>
+        public string ProductNameUpperCaseEscaped
+        {
+            get
+            {
+                var invalid = System.IO.Path.GetInvalidFileNameChars();
+                return new string((ProductName ?? string.Empty).ToUpperInvariant()
+                    .Select(c => char.IsWhiteSpace(c) || Array.IndexOf(invalid, c) >= 0 ? '_' : c).ToArray());
+            }
+        }
+
         public int? DeviceProfileNo => _deviceProfileNo;
 
         public IEnumerable<JalvadorEtherCATProfileInfo> EtherCATProfiles => _etherCATProfiles;

@@ -28,6 +28,16 @@ namespace Jalvador.EtherCATLib.Models
 
         void Remove(Pdo entry);
 
+        /// <summary>
+        /// Appends an entry; returns the entry the list holds.
+        /// </summary>
+        Pdo AddEntry(Pdo entry);
+
+        /// <summary>
+        /// Moves the entry at <paramref name="oldIndex"/> to <paramref name="newIndex"/>.
+        /// </summary>
+        void MoveEntry(int oldIndex, int newIndex);
+
         void RaiseComplete();
     }
 }

@@ -8,6 +8,8 @@ namespace Jalvador.SharedLibrary.Interfaces
     Error,
     Warning,
     Message,
+    // Other names callers use for the types above.
+    Critical = Error,
     Info = Message
   }
 }

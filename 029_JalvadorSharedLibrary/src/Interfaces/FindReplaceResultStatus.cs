@@ -14,6 +14,7 @@ namespace Jalvador.SharedLibrary.Interfaces
     Found = Find,
     Ok = Replaced,
     Failed = NotValid,
-    NotUpdated = CannotReplace
+    NotUpdated = CannotReplace,
+    NotAllowed = CannotReplace
   }
 }

@@ -1861,7 +1861,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         /// line that has no visual line yet is scrolled to; otherwise it is only brought into view.
         /// JumpToPositionRequested runs only when callingLine is given.
         /// </summary>
-        public void GotoPosition(CaretPos line, CodeLocation callingLine)
+        public void GotoPosition(CaretPos line, CodeLocation callingLine = null)
         {
             if (Document.LineCount > 0)
             {

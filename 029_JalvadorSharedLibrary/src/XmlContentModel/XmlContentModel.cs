@@ -757,6 +757,13 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 			EntryBase IValueEntry.Container => Container;
 
 			/// <summary>
+			/// Whether a Title the entry has stands in for its element name where the entry is
+			/// shown; true unless the owner says otherwise (a list's repeated elements, say, are
+			/// known by their element name).
+			/// </summary>
+			public bool TitleIsAlternative { get; set; } = true;
+
+			/// <summary>
 			/// Setting null, or an empty string, removes the element entirely instead of leaving an
 			/// empty element. Setting a value on an entry that has no XML creates the element and
 			/// any missing ancestors.

@@ -98,7 +98,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 		{
 			EtherCAT_CoE_ObjectSelectWindow window = new EtherCAT_CoE_ObjectSelectWindow(_tool.Device.InfoService, _tool.SelectedCategoryName);
 
-			if (MPSingletons.MainWindow.ShowChildDialog(e.OriginalSource as FrameworkElement, window, true, Themes.WindowLocation.ParentRelativeToNearest) == true)
+			if (MPSingletons.MainWindow.ShowChildDialog(e.OriginalSource as FrameworkElement, window, true, Jalvador.Themes.WindowLocation.ParentRelativeToNearest) == true)
 			{
 				_tool.SelectedCategoryName = window.SelectedCategoryName;
 			}
@@ -155,11 +155,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 			{
 				mw.RunTryCatchBlock(() =>
 				{
-					WizardDialog wizard = ESI.Views.ESIImportWizard.CreateWizard_COE(new ESI.Models.ESIImportContext(mw.Project, false, false, _tool.Device?.ProductName, _tool.Device != null ? _tool.Device.VendorID : (uint?)0, _tool.Device != null ? _tool.Device.ProductID : (uint?)0, _tool.Device != null ? _tool.Device.Revision : (uint?)0, _tool.Device?.InfoService, true, 0), mw.Window);
+					WizardDialog wizard = ESI.Views.ESIImportWizard.CreateWizard_COE(new ESIImportContext(mw.Project, false, false, _tool.Device?.ProductName, _tool.Device != null ? _tool.Device.VendorID : (uint?)0, _tool.Device != null ? _tool.Device.ProductID : (uint?)0, _tool.Device != null ? _tool.Device.Revision : (uint?)0, _tool.Device?.InfoService, true, 0), mw.Window);
 
 					if (wizard != null)
 					{
-						mw.ShowChildDialog(e.OriginalSource as FrameworkElement, wizard, true, Themes.WindowLocation.ParentRelativeToNearest);
+						mw.ShowChildDialog(e.OriginalSource as FrameworkElement, wizard, true, Jalvador.Themes.WindowLocation.ParentRelativeToNearest);
 
 						// Update displayed device name, if changed
 						_tool.Device.RefreshInfoService();

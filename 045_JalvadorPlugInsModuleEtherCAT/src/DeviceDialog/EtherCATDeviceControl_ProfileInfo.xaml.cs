@@ -41,11 +41,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 					if (sender is Hyperlink)
 					{
 						Hyperlink hl = sender as Hyperlink;
-						MPSingletons.MainWindow.ShowChildDialog(hl.Parent as FrameworkElement, new ChangeDeviceProfileWindow(_tool.ProfileManager, _tool.Controller), true, Themes.WindowLocation.ParentRelativeToNearest);
+						MPSingletons.MainWindow.ShowChildDialog(hl.Parent as FrameworkElement, new ChangeDeviceProfileWindow(_tool.ProfileManager, _tool.Controller), true, Jalvador.Themes.WindowLocation.ParentRelativeToNearest);
 					}
 					else
 					{
-						MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, new ChangeDeviceProfileWindow(_tool.ProfileManager, _tool.Controller), true, Themes.WindowLocation.ParentRelativeToNearest);
+						MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, new ChangeDeviceProfileWindow(_tool.ProfileManager, _tool.Controller), true, Jalvador.Themes.WindowLocation.ParentRelativeToNearest);
 					}
 				}
 			}

@@ -206,9 +206,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
             // An I/O index below 8 is sent as "0" rather than its own value. These parameters are
             // read-only, so ExecuteCommands skips them and StoreStartupConfig never writes them.
             if (config.NumDigIn > 0 || config.NumDigOut > 0)
-                target.Add(new ProfileParameter("NODE_IO", new int[] { dev.Slot, dev.Position }, null, null, NodeIndecesConfig.NODE_IO >= 8 ? NodeIndecesConfig.NODE_IO.ToString() : "0", string.Format(Localizable.Str_0_DigitalI_OIndex, dev.ProductName), true));
+                target.Add(new ProfileParameter("NODE_IO", new int[] { dev.Slot, (int)dev.Position }, null, null, NodeIndecesConfig.NODE_IO >= 8 ? NodeIndecesConfig.NODE_IO.ToString() : "0", string.Format(Localizable.Str_0_DigitalI_OIndex, dev.ProductName), true));
             if (config.NumAnaIn > 0 || config.NumAnaOut > 0)
-                target.Add(new ProfileParameter("NODE_AIO", new int[] { dev.Slot, dev.Position }, null, null, NodeIndecesConfig.NODE_AIO >= 8 ? NodeIndecesConfig.NODE_AIO.ToString() : "0", string.Format(Localizable.Str_0_AnalogueI_OIndex, dev.ProductName), true));
+                target.Add(new ProfileParameter("NODE_AIO", new int[] { dev.Slot, (int)dev.Position }, null, null, NodeIndecesConfig.NODE_AIO >= 8 ? NodeIndecesConfig.NODE_AIO.ToString() : "0", string.Format(Localizable.Str_0_AnalogueI_OIndex, dev.ProductName), true));
 
             foreach (var config1 in _configs)
             {
@@ -219,7 +219,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
                 {
                     // This mirrors DevicePropertiesFromProfile: at most one NODE_INDEX, written
                     // with its raw value, even -1.
-                    target.Add(new ProfileParameter("NODE_INDEX", new int[] { dev.Slot, dev.Position }, null, null, NodeIndecesConfig.NODE_INDEX.ToString(), string.Format(Localizable.Str_0_VRMappingIndex, dev.ProductName), true));
+                    target.Add(new ProfileParameter("NODE_INDEX", new int[] { dev.Slot, (int)dev.Position }, null, null, NodeIndecesConfig.NODE_INDEX.ToString(), string.Format(Localizable.Str_0_VRMappingIndex, dev.ProductName), true));
                     break;
                 }
             }
@@ -385,7 +385,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
             {
                 // Here the modifier is string.Empty rather than null. LeftSideExpression treats
                 // both alike, so the expression is NODE_PROFILE(slot, position).
-                commands.Add(new ProfileParameter("NODE_PROFILE", new int[] { ecat.Slot, ecat.Position }, string.Empty, null, profile.ProfileNo.ToString(), string.Format(Localizable.Str_0_Profile_1_, ecat.ProductName, profile.ProfileNo), false));
+                commands.Add(new ProfileParameter("NODE_PROFILE", new int[] { ecat.Slot, (int)ecat.Position }, string.Empty, null, profile.ProfileNo.ToString(), string.Format(Localizable.Str_0_Profile_1_, ecat.ProductName, profile.ProfileNo), false));
             }
 
             ExecuteCommands(commands, controller);
@@ -429,7 +429,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
                     // is read-only, so it is never sent and never stored.
                     if (first)
                     {
-                        commands.Add(new ProfileParameter("NODE_AXIS", new int[] { ecat.Slot, ecat.Position }, null, null, axisConfig.Index.ToString(), Localizable.StrSetupAxisAddressing, true));
+                        commands.Add(new ProfileParameter("NODE_AXIS", new int[] { ecat.Slot, (int)ecat.Position }, null, null, axisConfig.Index.ToString(), Localizable.StrSetupAxisAddressing, true));
                         first = false;
                     }
 

@@ -72,7 +72,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 		{
 			//Read NODE_AIO
 			string sNODE_AIO = string.Empty;
-			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_AIO({0},{1})", device.Slot, device.Position), ref sNODE_AIO, context) == true)
+			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_AIO({0},{1})", device.Slot, device.Position), out sNODE_AIO, context) == true)
 			{
 				// A reply that is not an integer throws here and stops the remaining reads.
 				NODE_AIO = int.Parse(sNODE_AIO);
@@ -85,7 +85,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 			//Read NODE_IO
 			string sNODE_IO = string.Empty;
 			// The three reads are independent; one failing only sets its own index to -1.
-			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_IO({0},{1})", device.Slot, device.Position), ref sNODE_IO, context) == true)
+			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_IO({0},{1})", device.Slot, device.Position), out sNODE_IO, context) == true)
 			{
 				NODE_IO = int.Parse(sNODE_IO);
 			}
@@ -96,7 +96,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 
 			//Read NODE_INDEX
 			string sNODE_VR = string.Empty;
-			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_INDEX({0},{1})", device.Slot, device.Position), ref sNODE_VR, context) == true)
+			if (SystemVariable.ExecuteGet(controller.CommandQueue, string.Format("NODE_INDEX({0},{1})", device.Slot, device.Position), out sNODE_VR, context) == true)
 			{
 				NODE_INDEX = int.Parse(sNODE_VR);
 			}

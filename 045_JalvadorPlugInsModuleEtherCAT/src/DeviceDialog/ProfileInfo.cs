@@ -191,7 +191,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 		/// Values found in this map take precedence over the axis data helper lookup for axis types
 		/// outside the fixed cases.
 		/// </summary>
-		private static Dictionary<double, string> _typeShortNames = LoadDoubleToStringMap(Jalvador.SharedLibrary.Properties.AxisInfo.ResourceManager, "ATYPE_s_");
+		private static Dictionary<double, string> _typeShortNames = ResourceMapExtensions.LoadDoubleToStringMap(Jalvador.SharedLibrary.Properties.AxisInfo.ResourceManager, "ATYPE_s_");
 		private static string ConvertAxisTypeToText(uint axisType)
 		{
 			switch (axisType)

@@ -417,7 +417,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                 if (_matchToDisplay != value)
                 {
                     _matchToDisplay = value;
-                    NotifyPropertyChanged(nameof(IFindReplaceResult.MatchToDisplay));
+                    NotifyPropertyChanged(nameof(MatchToDisplay));
                 }
             }
         }

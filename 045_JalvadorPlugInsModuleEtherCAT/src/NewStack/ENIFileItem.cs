@@ -32,7 +32,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             var finder = model.FindIterator;
             finder.Reset();
             model.SelectedResult = null;
-            while (finder.FindNext(search, forStartOnly: true, advance: false, out var result)
+            while (finder.FindNext(search, forward: true, rewind: false, out var result)
                 && (operationContext == null || !operationContext.Cancel))
             {
                 matches.Add(result);
@@ -202,7 +202,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(LogMessageType.Error, ex.Message, ex: ex);
+                Logger.LogMessage(LogMessageType.Error, ex.Message, error: ex);
             }
         }
 
@@ -264,7 +264,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                         }
                         catch (Exception ex)
                         {
-                            Logger.LogMessage(LogMessageType.Warning, string.Format(Localizable.StrCannotDelete_0_1_, path, ex.Message), ex: ex);
+                            Logger.LogMessage(LogMessageType.Warning, string.Format(Localizable.StrCannotDelete_0_1_, path, ex.Message), error: ex);
                         }
                     }
                     break;

@@ -28,9 +28,6 @@ using EniSlave = Jalvador.EtherCATLib.Models.EniWrapper.Slave;
 using System.Windows.Threading;
 using static Jalvador.SharedLibrary.UIExtensions;
 using System.Windows.Interop;
-using Pelrorix.Windows.Controls.Taskdialog.Dto;
-using Jalvador.PlugIns.ModuleEtherCAT.ESI.Services;
-using Jalvador.SharedLibrary.Commands;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 {
@@ -451,7 +448,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 			// ViewModel.RootNodes resolves immediately.
 			InitializeComponent();
 
-			CanEdit = ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Editing);
+			CanEdit = ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
 
 			// open the toolbox on first use
 			if (!(Jalvador.PlugIns.ModuleEtherCAT.Properties.Settings.Default.ENIToolBoxOpenOnce))

@@ -28,7 +28,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         {
             // Falls back to the built-in XML highlighting when no custom scheme is set.
             SyntaxHighlighting = XMLEditorColorScheme.Highlighting ?? HighlightingManager.Instance.GetDefinition("XML");
-            IsReadOnly = !ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Editable);
+            IsReadOnly = !ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
         }
 
         protected override void OnTextChanged(EventArgs e)

@@ -71,13 +71,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
             if (item.Project != null)
             {
-                // The discard name "_" is a real variable here: it holds the item collection cast
+                // "items" is a real variable here: it holds the item collection cast
                 // to INotifyCollectionChanging, and the handler is attached only when the
                 // collection raises the changing event.
-                if (item.Project.Items is INotifyCollectionChanging _)
+                if (item.Project.Items is INotifyCollectionChanging items)
                 {
-                    _.CollectionChanging -= new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
-                    _.CollectionChanging += new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
+                    items.CollectionChanging -= new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
+                    items.CollectionChanging += new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
                 }
                 if (item.Project.Controller != null)
                 {
@@ -442,8 +442,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
             if (_item.Project != null)
             {
-                if (_item.Project.Items is INotifyCollectionChanging _)
-                    _.CollectionChanging -= new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
+                if (_item.Project.Items is INotifyCollectionChanging items)
+                    items.CollectionChanging -= new NotifyCollectionChangingEventHandler(OnProgramsCollectionChanging);
 
                 if (_item.Project.Controller != null)
                     _item.Project.Controller.ConnectionStateChanging -= new OnConnectionStateChange(OnControllerConnectionStateChanging);
@@ -784,7 +784,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             /// </summary>
             public IDocumentControl AwakeIn(IDocumentContainer container, bool activate)
             {
-                if (!ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.Editable))
+                if (!ENIFileItemDescriptor.Instance.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit))
                 {
                     container.Close();
                     return null;

@@ -688,7 +688,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                 int serialNo = 0;
                 if (!int.TryParse(value.RawValue, out serialNo))
                 {
-                    value.SetValueError(Localizable.StrInvalidSerialNumberSpecified_);
+                    value.SetValueError(Localizable.StrInvalidSerialNumberSpecified_, 0);
                 }
             }
         }
@@ -716,7 +716,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                 {
                     if (physAddr < 0)
                     {
-                        value.SetValueError(Localizable.StrValueCanNotBeNegative_);
+                        value.SetValueError(Localizable.StrValueCanNotBeNegative_, 0);
                         return;
                     }
                     // _node is still null if ValidateValue runs before the constructor body
@@ -729,7 +729,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                             // node's own device is excluded so it can keep its current value.
                             if (slave != _node.device && slave.PhysAddr == physAddr)
                             {
-                                value.SetValueError(String.Format(Localizable.StrAddress_0_IsAlreadyInUse_, physAddr));
+                                value.SetValueError(String.Format(Localizable.StrAddress_0_IsAlreadyInUse_, physAddr), 0);
                                 return;
                             }
                         }

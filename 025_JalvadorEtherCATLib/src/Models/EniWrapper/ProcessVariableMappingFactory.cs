@@ -36,7 +36,17 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             /// Marks keywords whose mapping also carries a numeric channel index, such as DIN3;
             /// Index stays -1 when no index is given.
             /// </summary>
-            NeedIndex = 0x400
+            NeedIndex = 0x400,
+            // Other names the older ESI model's views use for the masks above.
+            DigitalInput = Din,
+            DigitalOutput = Dout,
+            AnalogueInput = Ain,
+            AnalogueOutput = Aout,
+            SN_VR = Vr,
+            SN_DV = Dv,
+            System = Sys,
+            RxPdo = Rx,
+            TxPdo = Tx
         }
 
         ControllerResourceManager _resourceManager;

@@ -17,7 +17,7 @@ namespace Jalvador.SharedLibrary.Modules.Views
         public IntelligentDeviceInPlaceProperty(string id, string displayName, string groupName,
                                                string propertyName, Func<object> provideValue,
                                                Action<object> setValue, Func<bool> hasValue,
-                                               INotifyPropertyChanged source, IValueConverter converter)
+                                               INotifyPropertyChanged source, IValueConverter converter = null)
             : base(id, displayName, groupName, propertyName, provideValue, source, converter)
         {
             _setValue = setValue;

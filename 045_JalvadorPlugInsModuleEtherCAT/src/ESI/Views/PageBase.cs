@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Jalvador.EtherCATLib.Models;
-using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
@@ -64,7 +63,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
             element.AutoSuggestionList.Clear();
             foreach (var suggestion in suggestions)
                 element.AutoSuggestionList.Add(suggestion);
-            element.UpdateSuggestions(forceUpdate: true, animate: false);
+            element.UpdateSuggestions(force: true, dontChangeOpenState: false);
         }
 
         protected void InitAutoCompleteBox(ComboBox element, System.Collections.Generic.IEnumerable<string> suggestions)

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Jalvador.EtherCATLib.Models;
-using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
 using Window = System.Windows.Window;
 
@@ -167,7 +166,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
         {
             // A copy without the product name suffix goes to the context, replacing the list item
             // that the SelectedDevice setter assigned.
-            Context.Device = SelectedDevice?.Clone(includeProductNameSuffix: false);
+            Context.Device = SelectedDevice?.Clone(copyProcessData: true, copySlots: true);
 
             //Update last selected device in settings
             if (Context.Device != null)

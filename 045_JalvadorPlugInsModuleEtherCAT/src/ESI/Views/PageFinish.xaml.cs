@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Jalvador.PlugIns.ModuleEtherCAT.Services;
 using Jalvador.SharedLibrary;
 using Jalvador.EtherCATLib.Models;
 

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 using Jalvador.EtherCATLib;
 using Jalvador.EtherCATLib.Models;
+using Jalvador.EtherCATLib.Models.EniWrapper;
 using Jalvador.SharedLibrary;
 using Jalvador.PlugIns.ModuleEtherCAT.Properties;
 using Shared = Jalvador.SharedLibrary.Properties;

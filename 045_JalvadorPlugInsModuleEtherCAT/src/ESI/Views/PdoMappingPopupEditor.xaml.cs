@@ -73,7 +73,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
                 // the assignment throws, the popup stays open and the message appears as a tooltip
                 // on the content, so the user can correct the value and try again.
                 _pdo.Mapping = DataContext as ProcessVariableMapping;
-                ForceClose();
+                ForceClose(false);
             }
             catch (Exception e)
             {

@@ -77,7 +77,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
                 return;
 
             ChooseJalvadorPDOWindow dlg = new ChooseJalvadorPDOWindow(mapping.Manager.KnownPDO);
-            if (MPSingletons.MainWindow.ShowChildDialog(btn, dlg, true, Themes.WindowLocation.CenterParent) == true)
+            if (MPSingletons.MainWindow.ShowChildDialog(btn, dlg, true, Jalvador.Themes.WindowLocation.CenterParent) == true)
                 mapping.Load(dlg.SelectedPDO);
         }
 

@@ -8,6 +8,7 @@ using Jalvador.CustomControlsLib;
 using Jalvador.CustomControlsLib.ViewModels;
 using Jalvador.SharedLibrary;
 using Jalvador.EtherCATLib.Models.EniWrapper;
+using static Jalvador.PlugIns.ModuleEtherCAT.NewStack.TopologyTreeViewModel;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack.Editor.Pages
 {

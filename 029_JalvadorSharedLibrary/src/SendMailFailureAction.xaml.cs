@@ -4,10 +4,9 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Pelrorix.Windows.Controls;
-using Jalvador.MotionPerfect.LocalResources;
-using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Properties;
 
-namespace Jalvador.MotionPerfect
+namespace Jalvador.SharedLibrary
 {
     /// <summary>
     /// Interaction logic for SendMailFailureAction.xaml
@@ -61,10 +60,10 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public static ActionType RunSendMailFailure(string error, Window owner = null)
         {
-            Window ownerWindow = owner ?? MainWindow.Instance;
+            Window ownerWindow = owner ?? MPSingletons.MainWindow?.Window;
             TaskDialog td = new TaskDialog();
             MPMessageBox.SetOutlook(td, MPMessageBox.Outlook.Error);
-            td.Header = String.Format(StringTable.StrFailedToSendReport_0, error);
+            td.Header = String.Format(Localizable.StrFailedToSendReport_0, error);
 
             td.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(ownerWindow).Handle;
             td.TaskDialogWindow.Owner = ownerWindow;

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvador.BaseLib;
-using Jalvador.SharedLibrary;
 
-namespace Jalvador.MotionPerfect
+namespace Jalvador.SharedLibrary
 {
     /// <summary>
     /// The controller tree's node of a module with intelligent devices (RTEX, EtherCAT, MS-bus):
@@ -22,6 +21,17 @@ namespace Jalvador.MotionPerfect
         }
 
         public ControllerModule ControllerModule { get; private set; }
+
+        private IntelligentDeviceModuleViewModel _moduleView;
+
+        /// <summary>
+        /// The view model of the module's devices, made by the module's control on first use; null
+        /// when the module has no intelligent devices.
+        /// </summary>
+        public IntelligentDeviceModuleViewModel ModuleView
+        {
+            get { return _moduleView ?? (_moduleView = (ControllerModule.Control as IControllerModuleControl)?.CreateViewModel()); }
+        }
 
         /// <summary>
         /// The view models of the module's devices; empty until the diagram is built.
@@ -76,6 +86,9 @@ namespace Jalvador.MotionPerfect
         public void Dispose()
         {
             ClearDiagramViews();
+            IDisposable moduleView = _moduleView as IDisposable;
+            _moduleView = null;
+            moduleView?.Dispose();
         }
     }
 }
