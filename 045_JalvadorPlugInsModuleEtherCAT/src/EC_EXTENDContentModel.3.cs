@@ -269,7 +269,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             }
         }
 
-        internal class FindRelpaceIterator
+        internal partial class FindRelpaceIterator
         {
             #region fields/properties
             private EC_EXTENDContentModel _model;

@@ -1,57 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Text;
-using System.Windows;
-using System.Xml;
 using System.Xml.Linq;
-using Jalvador.BaseLib;
-using Jalvador.PlugIns.ModuleEtherCAT.Properties;
-using Jalvador.SharedLibrary;
+using Jalvador.PlugIns.ModuleEtherCAT.NewStack;
 using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.TextEditing;
-using Jalvador.SharedLibrary.XmlContentModel;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT
 {
     /// <summary>
-    /// A match in a CDATA section.
+    /// The ENI editor's result of this kind, in the EC_EXTEND item's content model.
     /// </summary>
-    internal sealed class EC_EXTEND_FindReplaceResultCData : EC_EXTEND_FindReplaceResult<XCData>
+    internal sealed class EC_EXTEND_FindReplaceResultCData : ENI_FindReplaceResultCData, EC_EXTEND_FindReplaceResultBase
     {
-        private string _oldValue, _newValue;
-
-        public EC_EXTEND_FindReplaceResultCData(EC_EXTENDContentModel.FindRelpaceIterator iterator, XCData xCData, IFindReplaceTextParams search, TextSegment match) : base(iterator, xCData, search, match)
+        public EC_EXTEND_FindReplaceResultCData(EC_EXTENDContentModel.FindRelpaceIterator iterator, XCData xCData, IFindReplaceTextParams search, TextSegment match)
+            : base(iterator, xCData, search, match)
         {
-        }
-
-        protected override TextSegment DecorateMatch(TextSegment match)
-        {
-            return new TextSegment("<[CDATA[" + match.Text + "]]>", match.SegmentPos + 8, match.SegmentLength);
-        }
-
-        protected override void ReplaceDo(bool first)
-        {
-            if (first)
-            {
-                _oldValue = Obj.Value;
-                _newValue = ConstructReplacedString();
-            }
-            Obj.Value = _newValue;
-            base.ReplaceDo(first);
-        }
-
-        protected override void ReplaceUndo()
-        {
-            Obj.Value = _oldValue;
-            base.ReplaceUndo();
-        }
-
-        protected override void DumpNode(StringBuilder sb)
-        {
-            sb.Append("<[CDATA[");
-            sb.Append(Obj.Value);
-            sb.Append("]]>");
         }
     }
 }

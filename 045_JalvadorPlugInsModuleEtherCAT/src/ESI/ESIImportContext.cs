@@ -373,11 +373,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         /// </summary>
         internal EtherCAT_t GenerateProfile(EtherCAT_t existing)
         {
-            var generator = ProfileGenerator.GetProfileGenerator(_device) as ProfileGenerator;
-            if (generator == null)
+            if (_device == null)
                 throw new InvalidOperationException(Properties.Localizable.StrInvalidDeviceSpecified);
-            generator.PreferredProfileIndex = PreferredProfileIndex;
-            return generator.Generate(_device, null, existing);
+            return EsiDeviceExport.GenerateProfile(_device, existing, PreferredProfileIndex);
         }
 
         /// <summary>
@@ -428,31 +426,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             if (_device == null)
                 throw new InvalidOperationException(Properties.Localizable.StrInvalidDeviceSpecified);
-
-            var infos = new List<ObjectInfo_t>();
-            foreach (var entry in _device.ActiveDictionary)
-            {
-                var address = ParseAddress(entry.Address);
-                if (address == null || infos.Any(i => i.Index == address.Index && i.SubIndex == address.SubIndex))
-                    continue;
-                infos.Add(new ObjectInfo_t
-                {
-                    Index = address.Index,
-                    SubIndex = address.SubIndex,
-                    DataType = (int)ToDataType(entry.DataType),
-                    Access = (int)ToAccess(entry.Access),
-                    AccessSpecified = true,
-                    Name = entry.Name
-                });
-            }
-
-            return new CoEInfo_t
-            {
-                ObjectInfos = infos.Any() ? infos.ToArray() : null,
-                Categories = infos.Any()
-                    ? new[] { new Category_t { Name = _device.ProfileName ?? _device.DisplayName, IsSelected = true, Objects = infos.Select(i => new Object_t(i.Index, i.SubIndex)).ToArray() } }
-                    : null
-            };
+            return EsiDeviceExport.CreateDictionary(_device);
         }
 
         /// <summary>
@@ -499,58 +473,6 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             foreach (var info in CreateDictionary().ObjectInfos ?? new ObjectInfo_t[0])
                 text.AppendFormat(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t${3:X4}\t{4}\r\n", new Object_t(info.Index, info.SubIndex), info.Name, (DataType)info.DataType, info.Access, info.DataType);
             System.Windows.Clipboard.SetText(text.ToString());
-        }
-
-        /// <summary>
-        /// "#x6040", "0x6040:1" or "6040:1" as an address; null when it is none.
-        /// </summary>
-        internal static Object_t ParseAddress(string address)
-        {
-            if (string.IsNullOrEmpty(address))
-                return null;
-            var parts = address.Split(':');
-            try
-            {
-                uint index = Device.ParseHexDecValue(parts[0].StartsWith("#x", StringComparison.OrdinalIgnoreCase) || parts[0].StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? parts[0] : "0x" + parts[0]);
-                uint subIndex = parts.Length > 1 ? Device.ParseHexDecValue(parts[1]) : 0;
-                return new Object_t(index, subIndex);
-            }
-            catch (FormatException)
-            {
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// The CANopen data type of an ESI data type name.
-        /// </summary>
-        internal static DataType ToDataType(string dataType)
-        {
-            switch ((dataType ?? string.Empty).ToUpperInvariant())
-            {
-                case "BOOL": case "BIT": return DataType.BOOLEAN;
-                case "SINT": return DataType.INTEGER8;
-                case "INT": return DataType.INTEGER16;
-                case "DINT": return DataType.INTEGER32;
-                case "LINT": return DataType.INTEGER64;
-                case "USINT": case "BYTE": return DataType.UNSIGNED8;
-                case "UINT": case "WORD": return DataType.UNSIGNED16;
-                case "UDINT": case "DWORD": return DataType.UNSIGNED32;
-                case "ULINT": case "LWORD": return DataType.UNSIGNED64;
-                case "REAL": return DataType.REAL32;
-                case "LREAL": return DataType.REAL64;
-            }
-            return (dataType ?? string.Empty).StartsWith("STRING", StringComparison.OrdinalIgnoreCase) ? DataType.VISIBLE_STRING : DataType.OCTET_STRING;
-        }
-
-        private static Access ToAccess(ObjectAccessMode access)
-        {
-            Access result = 0;
-            if (access.HasFlag(ObjectAccessMode.Read))
-                result |= Access.R_All;
-            if (access.HasFlag(ObjectAccessMode.Write))
-                result |= Access.W_All;
-            return result;
         }
 
         #endregion

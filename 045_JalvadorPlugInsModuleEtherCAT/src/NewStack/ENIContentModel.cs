@@ -21,7 +21,7 @@ using Jalvador.SharedLibrary.XmlContentModel;
 
 namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 {
-    public class ENIContentModel : XmlContentModel<ENIContentModel>
+    public partial class ENIContentModel : XmlContentModel<ENIContentModel>
     {
         public const string _keyEtherCATConfig = "EtherCATConfig";
 
@@ -129,7 +129,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             }
         }
 
-        internal sealed class FindRelpaceIterator
+        internal sealed partial class FindRelpaceIterator
         {
             private ENIContentModel _model;
             private XNode[] _allNodes;
@@ -396,7 +396,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
     }
     internal abstract class ENI_FindReplaceResultBase : NotifyPropertyChangedBase, IFindReplaceResult, ILocationPresentation
     {
-        protected ENIContentModel.FindRelpaceIterator _iterator;
+        protected IXmlFindReplaceIterator _iterator;
         private IFindReplaceTextParams _search;
         private int _column;
         private List<XElement> _xPath;
@@ -439,7 +439,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             }
         }
 
-        public ENI_FindReplaceResultBase(ENIContentModel.FindRelpaceIterator iterator, XObject obj, IFindReplaceTextParams search, TextSegment match)
+        public ENI_FindReplaceResultBase(IXmlFindReplaceIterator iterator, XObject obj, IFindReplaceTextParams search, TextSegment match)
         {
             _iterator = iterator ?? throw new ArgumentNullException(nameof(iterator));
             Obj = obj ?? throw new ArgumentNullException(nameof(obj));
@@ -516,7 +516,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
             bool ret = false;
             IMainWindow mw = MPSingletons.MainWindow;
-            ENIFileItem item = mw.Project.FindItemByName<ENIFileItem>("EC_ENI");
+            IProjectItem item = mw.Project.FindItemByName<IProjectItem>(_iterator.Model.DocumentName);
             if (item != null)
             {
                 var odc = mw.HasOpenedDocumentFor(item) ?? mw.OpenDefaultEditor(item, true)?.Container;
@@ -550,6 +550,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                     }
                     else
                         odc.Activate();
+                }
+                else if (odc != null && _iterator.Model.ShowsResultsInAnyEditor)
+                {
+                    odc.Activate();
+                    ret = true;
                 }
             }
 
@@ -631,8 +636,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             return result;
         }
 
-        public ResourceKey DocumentIconKey { get { return _iconKey ?? (_iconKey = ENIFileItemDescriptor.imageKeyENI); } }
-        public string DocumentName { get { return "EC_ENI"; } }
+        public ResourceKey DocumentIconKey { get { return _iconKey ?? (_iconKey = _iterator.Model.DocumentIconKey); } }
+        public string DocumentName { get { return _iterator.Model.DocumentName; } }
         public object DocumentLocation { get { return this; } }
         public DataTemplate DocumentLocationTemplate { get { return null; } }
     }
@@ -640,7 +645,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
     {
         public new TXObject Obj { get { return base.Obj as TXObject; } }
 
-        public ENI_FindReplaceResult(ENIContentModel.FindRelpaceIterator iterator, TXObject xObj, IFindReplaceTextParams search, TextSegment match) : base(iterator, xObj, search, match)
+        public ENI_FindReplaceResult(IXmlFindReplaceIterator iterator, TXObject xObj, IFindReplaceTextParams search, TextSegment match) : base(iterator, xObj, search, match)
         {
         }
 
@@ -669,11 +674,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             return text.ToString();
         }
     }
-    internal sealed class ENI_FindReplaceResultElementName : ENI_FindReplaceResult<XElement>
+    internal class ENI_FindReplaceResultElementName : ENI_FindReplaceResult<XElement>
     {
         private XName _oldName, _newName;
 
-        public ENI_FindReplaceResultElementName(ENIContentModel.FindRelpaceIterator iterator, XElement xElement, IFindReplaceTextParams search, TextSegment match) : base(iterator, xElement, search, match)
+        public ENI_FindReplaceResultElementName(IXmlFindReplaceIterator iterator, XElement xElement, IFindReplaceTextParams search, TextSegment match) : base(iterator, xElement, search, match)
         {
         }
 
@@ -710,11 +715,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             sb.Append('>');
         }
     }
-    internal sealed class ENI_FindReplaceResultText : ENI_FindReplaceResult<XText>
+    internal class ENI_FindReplaceResultText : ENI_FindReplaceResult<XText>
     {
         private string _oldValue, _newValue;
 
-        public ENI_FindReplaceResultText(ENIContentModel.FindRelpaceIterator iterator, XText xText, IFindReplaceTextParams search, TextSegment match) : base(iterator, xText, search, match)
+        public ENI_FindReplaceResultText(IXmlFindReplaceIterator iterator, XText xText, IFindReplaceTextParams search, TextSegment match) : base(iterator, xText, search, match)
         {
         }
 
@@ -746,12 +751,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         {
             // When the model keeps a value entry for the parent element, the text is set through
             // that entry; otherwise the XText node is set directly.
-            var entry = _iterator.Model.GetEntry(Obj.Parent) as XmlContentModel<ENIContentModel>.IValueEntry;
-            if (entry != null)
-            {
-                entry.Value = newValue;
+            if (_iterator.Model.SetEntryValue(Obj.Parent, newValue))
                 return;
-            }
             Obj.Value = newValue;
         }
 
@@ -762,11 +763,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             sb.Append('"');
         }
     }
-    internal sealed class ENI_FindReplaceResultComment : ENI_FindReplaceResult<XComment>
+    internal class ENI_FindReplaceResultComment : ENI_FindReplaceResult<XComment>
     {
         private string _oldValue, _newValue;
 
-        public ENI_FindReplaceResultComment(ENIContentModel.FindRelpaceIterator iterator, XComment xComment, IFindReplaceTextParams search, TextSegment match) : base(iterator, xComment, search, match)
+        public ENI_FindReplaceResultComment(IXmlFindReplaceIterator iterator, XComment xComment, IFindReplaceTextParams search, TextSegment match) : base(iterator, xComment, search, match)
         {
         }
 
@@ -799,11 +800,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             sb.Append("-->");
         }
     }
-    internal sealed class ENI_FindReplaceResultCData : ENI_FindReplaceResult<XCData>
+    internal class ENI_FindReplaceResultCData : ENI_FindReplaceResult<XCData>
     {
         private string _oldValue, _newValue;
 
-        public ENI_FindReplaceResultCData(ENIContentModel.FindRelpaceIterator iterator, XCData xCData, IFindReplaceTextParams search, TextSegment match) : base(iterator, xCData, search, match)
+        public ENI_FindReplaceResultCData(IXmlFindReplaceIterator iterator, XCData xCData, IFindReplaceTextParams search, TextSegment match) : base(iterator, xCData, search, match)
         {
         }
 
@@ -836,11 +837,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             sb.Append("]]>");
         }
     }
-    internal sealed class ENI_FindReplaceResultAttributeText : ENI_FindReplaceResult<XAttribute>
+    internal class ENI_FindReplaceResultAttributeText : ENI_FindReplaceResult<XAttribute>
     {
         private string _oldValue, _newValue;
 
-        public ENI_FindReplaceResultAttributeText(ENIContentModel.FindRelpaceIterator iterator, XAttribute xAttrib, IFindReplaceTextParams search, TextSegment match) : base(iterator, xAttrib, search, match)
+        public ENI_FindReplaceResultAttributeText(IXmlFindReplaceIterator iterator, XAttribute xAttrib, IFindReplaceTextParams search, TextSegment match) : base(iterator, xAttrib, search, match)
         {
         }
 

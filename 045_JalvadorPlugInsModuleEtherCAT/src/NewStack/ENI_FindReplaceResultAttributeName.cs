@@ -16,7 +16,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         private XAttribute[] _oldAttributes;
         private XAttribute[] _newAttributes;
 
-        public ENI_FindReplaceResultAttributeName(ENIContentModel.FindRelpaceIterator iterator, XAttribute xAttrib, IFindReplaceTextParams search, TextSegment match)
+        public ENI_FindReplaceResultAttributeName(IXmlFindReplaceIterator iterator, XAttribute xAttrib, IFindReplaceTextParams search, TextSegment match)
             : base(iterator, xAttrib, search, match)
         {
         }
