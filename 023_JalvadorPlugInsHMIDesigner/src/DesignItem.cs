@@ -49,12 +49,11 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// The format a design is written in when no client tells a newer one (the HMI client's
         /// engine version).
         /// </summary>
-        public static readonly Version DefaultCompatibility = new Version(1, 37, 1, 2428);
+        public static readonly Version DefaultCompatibility = DesignPackage.DefaultCompatibility;
 
         private const string _keyIgnoredLibrary = "IgnoredLibrary";
         private const string _keyAutoPurgeImages = "AutoPurgeImages";
         private const string _keyName = "Name";
-        private const string _keyCompatibility = "Compatibility";
         private const string ModbusEntrySuffix = ".modbus.xml";
 
         #endregion
@@ -941,52 +940,13 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private void WriteTgmBody(IXmlWriter w)
         {
-            w.WriteStartElement(DesignPackage.KeyDevice);
-            w.WriteAttributeString(DesignPackage.KeyPlatform, ((int)ComponentPlatform.WindowsDesktop).ToString());
-            w.WriteAttributeString(DesignPackage.KeyScreenResolution, string.Format("{0}x{1}", _device.ScreenSize.Width, _device.ScreenSize.Height));
-            if (!string.IsNullOrEmpty(_startupPage))
-                w.WriteAttributeString(DesignPackage.KeyStartupPage, _startupPage);
-            if (_device.LegacyTextBoxMode)
-                w.WriteAttributeString(DesignPackage.KeyLegacyTextBoxMode, "True");
-            w.WriteAttributeString(_keyCompatibility, _compatibility.ToString());
-            w.WriteEndElement();
-
-            w.WriteStartElement(DesignPackage.KeyPages);
-            foreach (var page in _pages.Where(p => p.Page != null))
-                page.SaveAsXml(w, null);
-            w.WriteEndElement();
-
-            w.WriteStartElement(DesignPackage.KeyImages);
-            foreach (var image in _images.Where(i => i.Image != null))
-                image.SaveAsXml(w);
-            w.WriteEndElement();
-
-            var tgt = _privateTGT;
-            if (tgt != null)
-            {
-                w.WriteStartElement(DesignPackage.KeyTGT);
-                w.WriteStartElement(DesignPackage.KeyComponents);
-                foreach (Component component in tgt.Components)
-                {
-                    w.WriteStartElement(DesignPackage.KeyComponent);
-                    component.SaveInTGM(w);
-                    w.WriteEndElement();
-                }
-                w.WriteEndElement();
-                w.WriteEndElement();
-            }
-
-            if (!_isLibrary)
-            {
-                w.WriteStartElement(DesignPackage.KeyExterns);
-                foreach (var library in Libraries.Items)
-                {
-                    w.WriteStartElement(DesignPackage.KeyLibrary);
-                    w.WriteAttributeString(DesignPackage.KeyName, library.FileName);
-                    w.WriteEndElement();
-                }
-                w.WriteEndElement();
-            }
+            // the client's reader takes the pages, component defaults, images and libraries as
+            // children of Device
+            DesignPackage.WriteDevice(w, _device, _startupPage, _compatibility,
+                pw => { foreach (var page in _pages.Where(p => p.Page != null)) page.SaveAsXml(pw, null); },
+                iw => { foreach (var image in _images.Where(i => i.Image != null)) image.SaveAsXml(iw); },
+                _privateTGT,
+                _isLibrary ? null : Libraries.Items.Select(l => l.FileName));
         }
 
         private void ReadPackage(string file)
@@ -998,6 +958,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             var root = tgm.DocumentElement;
 
             var device = root[DesignPackage.KeyDevice];
+            // pages and images sit in Device (the client's layout)
+            var holder = (XmlElement)device ?? root;
             if (device != null)
             {
                 var res = device.GetAttribute(DesignPackage.KeyScreenResolution).Split('x');
@@ -1007,12 +969,12 @@ namespace Jalvador.PlugIns.HMIDesigner
                 _device.LegacyTextBoxMode = string.Equals(device.GetAttribute(DesignPackage.KeyLegacyTextBoxMode), "True", StringComparison.OrdinalIgnoreCase);
                 _startupPage = device.GetAttribute(DesignPackage.KeyStartupPage);
                 Version compatibility;
-                if (Version.TryParse(device.GetAttribute(_keyCompatibility), out compatibility))
+                if (Version.TryParse(device.GetAttribute(DesignPackage.KeyCompatibility), out compatibility))
                     _compatibility = compatibility;
             }
 
             _pages.Clear();
-            var pages = root[DesignPackage.KeyPages];
+            var pages = holder[DesignPackage.KeyPages];
             if (pages != null)
             {
                 foreach (var element in pages.ChildNodes.OfType<XmlElement>().Where(e => e.Name == PageItem._keyPage))
@@ -1020,7 +982,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
 
             _images.Clear();
-            var images = root[DesignPackage.KeyImages];
+            var images = holder[DesignPackage.KeyImages];
             if (images != null)
             {
                 foreach (var element in images.ChildNodes.OfType<XmlElement>().Where(e => e.Name == ImageItem._keyImage))

@@ -18,6 +18,13 @@ namespace Jalvador.PlugIns.HMIDesigner
     {
         public const string TgmExtension = ".tgm";
 
+        /// <summary>
+        /// The format a design is written in when no client tells a newer one: the HMI client's
+        /// engine version 1.37.1.2428 (this build's own value; the client takes a manifest whose
+        /// VerMajor is its own).
+        /// </summary>
+        public static readonly Version DefaultCompatibility = new Version(1, 37, 1, 2428);
+
         // the manifest's names, as the client's TGM reader takes them
         public const string KeyTgm = "TGM";
         public const string KeyVerMajor = "VerMajor";
@@ -30,11 +37,17 @@ namespace Jalvador.PlugIns.HMIDesigner
         public const string KeyPages = "Pages";
         public const string KeyImages = "Images";
         public const string KeyTGT = "TGT";
+        public const string KeyAssemblies = "Assemblies";
+        public const string KeyAssembly = "Assembly";
         public const string KeyComponents = "Components";
         public const string KeyComponent = "Component";
         public const string KeyExterns = "Externs";
         public const string KeyLibrary = "Library";
         public const string KeyName = "Name";
+        public const string KeyPage = "Page";
+        public const string KeyFile = "File";
+        // the designer's own: the client version the design is made for (the client skips it)
+        public const string KeyCompatibility = "Compatibility";
 
         /// <summary>
         /// Name of the manifest entry in a design's file ("MAIN.HMI" holds "MAIN.tgm").
@@ -85,6 +98,84 @@ namespace Jalvador.PlugIns.HMIDesigner
             if (File.Exists(packageFile))
                 File.Delete(packageFile);
             File.Move(tmp, packageFile);
+        }
+
+        /// <summary>
+        /// Writes the manifest's Device element with what the client reads in it: the screen, the
+        /// start page, the pages and images (written by writePages / writeImages), the component
+        /// defaults of the design's private TGT and, for a design, the libraries it uses (null for
+        /// a library).
+        /// </summary>
+        public static void WriteDevice(IXmlWriter w, Jalvador.HMIComponents.HMIDesign device, string startupPage, Version compatibility,
+            Action<IXmlWriter> writePages, Action<IXmlWriter> writeImages, PrivateTGT tgt, IEnumerable<string> libraries)
+        {
+            w.WriteStartElement(KeyDevice);
+            w.WriteAttributeString(KeyPlatform, ((int)ComponentPlatform.WindowsDesktop).ToString());
+            w.WriteAttributeString(KeyScreenResolution, string.Format("{0}x{1}", device.ScreenSize.Width, device.ScreenSize.Height));
+            if (!string.IsNullOrEmpty(startupPage))
+                w.WriteAttributeString(KeyStartupPage, startupPage);
+            if (device.LegacyTextBoxMode)
+                w.WriteAttributeString(KeyLegacyTextBoxMode, "True");
+            if (compatibility != null)
+                w.WriteAttributeString(KeyCompatibility, compatibility.ToString());
+
+            w.WriteStartElement(KeyPages);
+            writePages?.Invoke(w);
+            w.WriteEndElement();
+
+            if (tgt != null)
+            {
+                w.WriteStartElement(KeyTGT);
+                w.WriteStartElement(KeyAssemblies);
+                w.WriteStartElement(KeyAssembly);
+                w.WriteStartElement(KeyComponents);
+                foreach (Component component in tgt.Components)
+                {
+                    w.WriteStartElement(KeyComponent);
+                    component.SaveInTGM(w);
+                    w.WriteEndElement();
+                }
+                w.WriteEndElement();
+                w.WriteEndElement();
+                w.WriteEndElement();
+                w.WriteEndElement();
+            }
+
+            w.WriteStartElement(KeyImages);
+            writeImages?.Invoke(w);
+            w.WriteEndElement();
+
+            if (libraries != null)
+            {
+                w.WriteStartElement(KeyExterns);
+                foreach (var library in libraries)
+                {
+                    w.WriteStartElement(KeyLibrary);
+                    w.WriteAttributeString(KeyName, library);
+                    w.WriteEndElement();
+                }
+                w.WriteEndElement();
+            }
+
+            w.WriteEndElement();
+        }
+
+        /// <summary>
+        /// The page files a manifest lists, in order (the client loads them so).
+        /// </summary>
+        public static List<string> PageFiles(XmlDocument tgm)
+        {
+            var files = new List<string>();
+            if (tgm?.DocumentElement == null)
+                return files;
+            var holder = tgm.DocumentElement[KeyDevice] ?? tgm.DocumentElement;
+            var pages = holder[KeyPages];
+            if (pages != null)
+            {
+                foreach (XmlElement page in pages.ChildNodes.OfType<XmlElement>().Where(e => e.Name == KeyPage))
+                    files.Add(page.GetAttribute(KeyFile));
+            }
+            return files;
         }
 
         /// <summary>
