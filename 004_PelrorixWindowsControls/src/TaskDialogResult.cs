@@ -41,6 +41,8 @@ namespace Pelrorix.Windows.Controls
 		Custom1 = Button1,
 		Custom2 = Button2,
 		Continue = Button1,
-		Info = Button1
+		Info = Button1,
+		// this build's own value: no custom button of the task dialog returns it
+		Custom5 = Close + 1
 	}
 }

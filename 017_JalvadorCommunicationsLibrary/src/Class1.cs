@@ -410,9 +410,15 @@ namespace Jalvador.CommunicationsLibrary
         Internal = internalStorage,
         PROGRAM_INTERNAL = internalStorage,
         SD_Card = sdcardStorage,
+        RamStorage = internalStorage,
+        FLASH = USER_FLASH,
+        PS_DISK = sdcardStorage,
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The IEC plug-in's names: tasks and libraries sit in the controller's own memory.</summary>
+        SRAM = internalStorage,
+        PS_LOCAL_REMOTE = internalStorage,
         PROG_STORAGE_INTERNAL = internalStorage,
         PROG_STORAGE_SD_CARD = sdcardStorage,
 
@@ -427,7 +433,14 @@ namespace Jalvador.CommunicationsLibrary
         @remove,
 
         /// <summary>Remove old program then download new one</summary>
-        replace
+        replace,
+
+        /// <summary>
+        /// The IEC plug-in's names for sending a task's source and a library's code: both replace
+        /// what the controller holds.
+        /// </summary>
+        SOURCE = replace,
+        PROG_CODE = replace
     };
 
     /// <summary>Tool orientation axis</summary>
@@ -516,6 +529,11 @@ namespace Jalvador.CommunicationsLibrary
         LibraryApplication,
         Profile,
         Trans,
+        /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
+        IO_TBL,
+
+        /// <summary>The IEC runtime's zipped hardware definitions (HWDEF.ZIP); this build's own value.</summary>
+        LANGUAGE_HWDEF,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
@@ -531,6 +549,7 @@ namespace Jalvador.CommunicationsLibrary
         Temp_File = tempFile,
         Project_File = project,
         Compiled_Basic_Binary = binary,
+        PTYPE_BINARY = binary,
         Variable_Map = mcConfig,
         IEC_Library = iecLibrary,
         ProgramLibIEC = iecLibrary,
@@ -567,7 +586,15 @@ namespace Jalvador.CommunicationsLibrary
         Encrypted_Iec_File = encryptedIECProgram,
         ProgramIECApplicationProtectedTask = encryptedIECProgram,
         Error_Type = invalid,
-        UnknownProgram = invalid
+        UnknownProgram = invalid,
+        /// <summary>The IEC plug-in's names for an IEC task, an IEC library and an encrypted task.</summary>
+        PGM_IEC_PGM = iecProgram,
+        PROG_IEC = iecProgram,
+        VS_TASK = iecProgram,
+        Task = iecProgram,
+        IEC_LIBRARY = iecLibrary,
+        PGM_IEC_PGM_ENCRYPTED = encryptedIECProgram,
+        PROG_ENCRYPTED_IEC = encryptedIECProgram
     }
 
 

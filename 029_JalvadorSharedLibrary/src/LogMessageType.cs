@@ -39,7 +39,13 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     ManagedCode = Error,
     Fatal = CriticalError,
+    Critical = CriticalError,
+    /// <summary>
+    /// An exception that ended an edit: reported as a critical error.
+    /// </summary>
+    UnHandledException = CriticalError,
     Information = Message,
+    Info = Message,
     /// <summary>
     /// Logged while the program starts.
     /// </summary>
@@ -47,7 +53,15 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Logged as the program closes.
     /// </summary>
-    Exit = CriticalError + 2
+    Exit = CriticalError + 2,
+    /// <summary>
+    /// The IEC plug-in's names: an error, an exception, information, a trace message and an
+    /// unexpected error.
+    /// </summary>
+    ERROR = Error,
+    Exception = Error,
+    Trace = Debug,
+    UnexpectedError = CriticalError
   }
 
 }

@@ -23,14 +23,37 @@ namespace Jalvador.SharedLibrary {
 			Information,
 			Error,
 			Question,
+			/// <summary>
+			/// No header icon, the information colours.
+			/// </summary>
+			Default,
+			/// <summary>
+			/// A question answered with Yes/No or OK/Cancel: the question look.
+			/// </summary>
+			YesNo,
+			OK_CANCEL,
+			/// <summary>
+			/// A message the user acknowledges with OK: the information look.
+			/// </summary>
+			OK,
+			/// <summary>
+			/// The blue (information) colours without a header icon.
+			/// </summary>
+			Outlook2007Blue,
+			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
+			// name; the members are this build's own.
+			Standard,
+			Business,
+			Hide,
+			kill,
+			OutlookDisplaySaveChangesPromptMsgV1,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
-			// exclamation a warning, a tip, info or default box information, a new-item prompt a question.
+			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
 			ToDo = Error,
 			Exclamation = Warning,
 			Info = Information,
 			Tip = Information,
-			Default = Information,
 			New = Question,
 		}
 
@@ -286,11 +309,19 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Warning;
 					break;
 				case Outlook.Information:
+				case Outlook.OK:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;
 					break;
+				case Outlook.Default:
+				case Outlook.Outlook2007Blue:
+					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
+					headerBackGround = Theme.MsgBoxInformationBkgBrush;
+					break;
 				case Outlook.Question:
+				case Outlook.YesNo:
+				case Outlook.OK_CANCEL:
 					foreGroundBrush = Theme.MsgBoxQuestionFrgBrush;
 					headerBackGround = Theme.MsgBoxQuestionBkgBrush;
 					icon = TaskDialogIcon.Question;

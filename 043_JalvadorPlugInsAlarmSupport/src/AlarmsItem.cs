@@ -229,7 +229,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             // file, the controller and the design dialog start out identical.
             Data = AlarmsItemData.CreateEmptyContent(this);
             SaveData();
-            var tc = new TransferToControllerContext(TransferToControllerFlags.None, null);
+            var tc = new TransferToControllerContext(TransferToControllerFlags.TransferEmbedded, null);
             if (!Controller.TransferToController(this, tc))
             {
                 Logger.LogMessage(LogMessageType.Error, (tc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName)), LogMessageSystemInfo.None);
@@ -373,9 +373,9 @@ namespace Jalvador.PlugIns.AlarmSupport
 
         public override void SynchronizeMetadata(IController c, ProjectItemSyncAction action)
         {
-            if ((action == ProjectItemSyncAction.CopyToProject) ||
-                (action == ProjectItemSyncAction.Merged) ||
-                (action == ProjectItemSyncAction.CopyToProject))
+            if ((action == ProjectItemSyncAction.LoadAllFromController) ||
+                (action == ProjectItemSyncAction.LoadAllFromFile) ||
+                (action == ProjectItemSyncAction.Upload))
             {
                 // After content comes from the controller or a file, the checksum is refreshed to
                 // match the file as it now is.

@@ -393,7 +393,7 @@ namespace Jalvador.MotionPerfect
         {
             using (StreamWriter writer = new StreamWriter(FileNameAndPath, false))
                 MCConfigParameterBase.Format(parameters, writer);
-            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.None);
+            TransferToControllerContext toc = new TransferToControllerContext(TransferToControllerFlags.IgnoreSnapshot);
             if (!Controller.TransferToController(this, toc))
             {
                 Logger.LogMessage(LogMessageType.Warning, toc.error?.ErrorString ?? string.Format(SharedLibrary.Properties.Localizable.StrFailedToTransfer_0_ToController, ItemName), LogMessageSystemInfo.MemoryInfo);
@@ -437,7 +437,7 @@ namespace Jalvador.MotionPerfect
             Controller controller = c as Controller;
             // Setting the project path alone does not trigger the IP consistency check against the
             // controller.
-            if (action != ProjectItemSyncAction.Ignore)
+            if (action != ProjectItemSyncAction.SetProjectPath)
             {
                 Program_MC_CONFIG.EthernetSettingsMismatchDetector.Run(this, controller);
             }

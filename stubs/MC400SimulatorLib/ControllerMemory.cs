@@ -1,8 +1,9 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables, the program directory and the files of its memory card.
+// system variables, the program directory, the files of its memory card and the Ethernet endpoints' parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace MC400SimulatorLib
 {
@@ -13,10 +14,27 @@ namespace MC400SimulatorLib
         public int Storage;       // 0 = internal, 1 = memory card
         public List<string> Lines = new List<string>();
         public byte[] Data;       // content of programs that are not line based
+        public DateTime Stored = DateTime.UtcNow;     // when its content was stored
+        public ushort? CompiledChecksum;              // the content COMPILE last compiled
+        // values of the program's variables set through the HMI port
+        public readonly Dictionary<string, object> Variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        private static readonly Regex dim = new Regex(@"^\s*DIM\s+(\w+)\s+AS\s+(\w+)", RegexOptions.IgnoreCase);
 
         public bool IsText => Data == null;
         public int CodeSize => IsText ? Lines.Sum(l => l.Length + 1) : Data.Length;
         public ushort Checksum => IsText ? Crc16.OfLines(Lines) : Crc16.OfBytes(Data);
+        // compiled while its content is what COMPILE compiled
+        public bool Compiled => CompiledChecksum == Checksum;
+        public int CompiledSize => Compiled ? CodeSize : 0;
+
+        // the type that a "DIM name AS type" line of the program gives the variable (upper case), or null
+        public string DeclaredType(string variable)
+        {
+            var lines = IsText ? (IEnumerable<string>)Lines : Crc16.Encoding.GetString(Data).Split('\r', '\n');
+            return lines.Select(l => dim.Match(l)).Where(m => m.Success && string.Equals(m.Groups[1].Value, variable, StringComparison.OrdinalIgnoreCase))
+                .Select(m => m.Groups[2].Value.ToUpperInvariant()).FirstOrDefault();
+        }
     }
 
     internal sealed class SystemVariableInfo
@@ -25,13 +43,15 @@ namespace MC400SimulatorLib
         public readonly bool ReadOnly;
         public readonly string Modifier;  // AXIS or PROC for per-axis / per-process values, else null
         public readonly object Default;
+        public readonly bool Integer;     // the controller keeps it as an integer and prints it without decimals
 
-        public SystemVariableInfo(string name, object value, bool readOnly = false, string modifier = null)
+        public SystemVariableInfo(string name, object value, bool readOnly = false, string modifier = null, bool integer = false)
         {
             Name = name;
             Default = value;
             ReadOnly = readOnly;
             Modifier = modifier;
+            Integer = integer;
         }
     }
 
@@ -41,6 +61,7 @@ namespace MC400SimulatorLib
         public const int TableSize = 512000;
         public const int AxisCount = 64;
         public const int ProcessCount = 32;
+        public const int OutputCount = 1024;
 
         public readonly object Sync = new object();
 
@@ -51,7 +72,12 @@ namespace MC400SimulatorLib
 
         public readonly List<ControllerProgram> Programs = new List<ControllerProgram>();
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
+        public readonly bool[] Outputs = new bool[OutputCount];
+        public readonly RobotMemory Robot = new RobotMemory();
+        public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
         public string SelectedProgram;
+        public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
 
         public ControllerMemory(Func<string> firmwareVersion)
         {
@@ -74,11 +100,19 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("CREEP", 200.0, false, "AXIS"),
                 new SystemVariableInfo("JOGSPEED", 200.0, false, "AXIS"),
                 new SystemVariableInfo("FE_LIMIT", 2000.0, false, "AXIS"),
-                new SystemVariableInfo("SERVO", 0.0, false, "AXIS"),
-                new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS"),
+                new SystemVariableInfo("SERVO", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("DPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("MPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("FE", 0.0, true, "AXIS"),
+                new SystemVariableInfo("MTYPE", 0.0, true, "AXIS", true),
+                new SystemVariableInfo("AXIS_ENABLE_OVERRIDE", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("FWD_START", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("REV_START", 0.0, false, "AXIS", true),
+                new SystemVariableInfo("FWD_JOG", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("REV_JOG", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("DRIVE_FE_LIMIT", 0.0, false, "AXIS"),
+                new SystemVariableInfo("ERRORMASK", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
             })
                 systemVariables.Add(v.Name, v);

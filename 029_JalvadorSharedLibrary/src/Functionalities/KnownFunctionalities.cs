@@ -18,6 +18,23 @@ namespace Jalvador.SharedLibrary.Functionalities
 		DeviceCommunicationEM = 0x02,
 
 		[EnumLocalization(typeof(Properties.Localizable), "FileExplorer")]
-		FileExplorer = 0x04
+		FileExplorer = 0x04,
+
+		// this build's own value: the 3D visualization tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "Tools")]
+		Tools = 0x08,
+
+		// this build's own value: the oscilloscope tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "OscilloscopeTool")]
+		OscilloscopeTool = 0x10,
+
+		// this build's own value: the EtherCAT drives' online tuning tool's functionality flag
+		[EnumLocalization(typeof(Properties.Localizable), "RestrictedAccess")]
+		RestrictedAccess = 0x20,
+
+		// this build's own values (011's robot tools)
+		MachineToolProject = 0x100,
+
+		JogRobot = 0x200
 	}
 }
