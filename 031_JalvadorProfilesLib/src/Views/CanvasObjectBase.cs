@@ -15,6 +15,27 @@ namespace Jalvador.ProfilesLib.Views
     /// </summary>
     public abstract class CanvasObjectBase : NotifyPropertyChangedBase, ICanvasObject
     {
+        /// <summary>
+        /// Visits the objects of type T in the tree under root (root first, then depth first) until the visitor
+        /// answers false; returns false when the visit was ended so.
+        /// </summary>
+        public static bool EnumObjectsOfType<T>(ICanvasObject root, System.Func<T, bool> visit) where T : class, ICanvasObject
+        {
+            if (root == null)
+                return true;
+            if (root is T item && !visit(item))
+                return false;
+            if (root.Children != null)
+            {
+                foreach (var child in root.Children)
+                {
+                    if (!EnumObjectsOfType(child, visit))
+                        return false;
+                }
+            }
+            return true;
+        }
+
         #region data
         private readonly List<ICanvasObject> _children = new List<ICanvasObject>();
         private readonly ICoordTransform _transform;

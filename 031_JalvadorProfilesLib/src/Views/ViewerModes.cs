@@ -14,6 +14,10 @@ namespace Jalvador.ProfilesLib.Views
         ZoomRect = 2,
         MovePoint = 3,
         InsertPoint = 4,
-        InsertLine = 5
+        InsertLine = 5,
+        /// <summary>
+        /// Moving a cursor of the curves (the drive scope's first cursor); this build's own value.
+        /// </summary>
+        Cursor1 = 6
     }
 }

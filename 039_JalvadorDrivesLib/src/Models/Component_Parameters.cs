@@ -208,6 +208,18 @@ namespace Jalvador.DrivesLib.Models
             }
         }
 
+        /// <summary>
+        /// An editor of the given parameters (all of them for null) whose background reads queue at the given
+        /// priority among the module's other communication. Subset editors share this component's parameter
+        /// objects (synchronized), so values read or edited in either show in both.
+        /// </summary>
+        public Component_Parameters CreateSubSetEditor(IEnumerable<ushort> subsetIndex, bool synchronized, MPCommunicationPriority communicationPriority)
+        {
+            var editor = CreateSubSetEditor(subsetIndex);
+            editor._communicationPriority = (int)communicationPriority;
+            return editor;
+        }
+
         // Creates a parameters component that contains a subset of this component's parameters given some parameter IDs.
         public virtual Component_Parameters CreateSubSetEditor(IEnumerable<ushort> parameters, bool simpleMode = true, int ioTimeout = 0, bool addGroups = false)
         {
@@ -299,6 +311,10 @@ namespace Jalvador.DrivesLib.Models
 
         List<Parameter> _queuedParameters = new List<Parameter>();
         object _queuedParametersLock = new object();
+        /// <summary>
+        /// The priority of this editor's background reads on the module's async queue (MPCommunicationPriority).
+        /// </summary>
+        int _communicationPriority = (int)MPCommunicationPriority.Normal;
 
         public event EventHandler ReadParametersFinished;
 
@@ -341,7 +357,7 @@ namespace Jalvador.DrivesLib.Models
             if (!startNewJob)
                 return;
 
-            _asyncHelper.AddAction(ReadParametersAsyncCore);
+            _asyncHelper.AddAction(ReadParametersAsyncCore, _communicationPriority);
         }
 
         /// <summary>
@@ -380,7 +396,7 @@ namespace Jalvador.DrivesLib.Models
                 // Launch new job if new elements are in queue
                 if (remainingParameters)
                 {
-                    _asyncHelper.AddAction(ReadParametersAsyncCore);
+                    _asyncHelper.AddAction(ReadParametersAsyncCore, _communicationPriority);
                 }
             }
             catch (Exception exc)

@@ -218,7 +218,7 @@ namespace Jalvador.DrivesLib.Views
             }
             else
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Informational,
+                MPMessageBox.Show(MPMessageBox.Outlook.Information,
                     this.__View,
                     Localizable.StrSnapshot,
                     Localizable.StrSnapshotSavedToClipboard,
@@ -315,7 +315,7 @@ namespace Jalvador.DrivesLib.Views
         void OnChannelVisibilityChanged(object sender, RoutedEventArgs e)
         {
             // Passing true forces the curve data to be repainted after a visibility change.
-            this.__View.Invalidate(repaintData: true);
+            this.__View.Invalidate(fullUpdate: true);
         }
 
         #endregion
@@ -339,7 +339,7 @@ namespace Jalvador.DrivesLib.Views
 
         public bool IsZoomMode
         {
-            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.ZoomMode;
+            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.Zoom;
             // Setting false on the active mode re-applies that same mode and re-raises the change
             // events, so a bound ToggleButton cannot be unchecked. A mode is left only by choosing
             // another one.
@@ -347,7 +347,7 @@ namespace Jalvador.DrivesLib.Views
             {
                 if (value != this.IsZoomMode && this.__View != null)
                 {
-                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.ZoomMode;
+                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.Zoom;
                     this.RaiseModeChangeEvents();
                 }
             }
@@ -355,12 +355,12 @@ namespace Jalvador.DrivesLib.Views
 
         public bool IsZoomRectMode
         {
-            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.ZoomRectMode;
+            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.ZoomRect;
             set
             {
                 if (value != this.IsZoomRectMode && this.__View != null)
                 {
-                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.ZoomRectMode;
+                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.ZoomRect;
                     this.RaiseModeChangeEvents();
                 }
             }
@@ -368,12 +368,12 @@ namespace Jalvador.DrivesLib.Views
 
         public bool IsPanMode
         {
-            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.PanMode;
+            get => this.__View != null && this.__View.Navigator.CurrentMode == Jalvador.ProfilesLib.Views.ViewerModes.Pan;
             set
             {
                 if (value != this.IsPanMode && this.__View != null)
                 {
-                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.PanMode;
+                    this.__View.Navigator.CurrentMode = Jalvador.ProfilesLib.Views.ViewerModes.Pan;
                     this.RaiseModeChangeEvents();
                 }
             }

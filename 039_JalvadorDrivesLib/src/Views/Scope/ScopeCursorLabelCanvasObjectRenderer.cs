@@ -190,7 +190,7 @@ namespace Jalvador.DrivesLib.Views.Scope
                     double viewTop = 0;
                     double viewRight = 0;
                     double viewBottom = 0;
-                    _renderTarget.Parent.Viewport.GetVisibleExtents(null, ref viewLeft, ref viewTop, ref viewRight, ref viewBottom);
+                    _renderTarget.Parent.Viewport.GetVisibleExtents(null, out viewLeft, out viewTop, out viewRight, out viewBottom);
                     // Called while viewTop is still in local units, so the top it returns stays in
                     // local units too and converts along with the view corners below.
                     AdjustPosition(localToScreenTransform, ref viewTop, ref width);

@@ -152,7 +152,7 @@ namespace Jalvador.DrivesLib.Views.Scope
             {
                 if (viewMode is ViewMode_ZoomRect<ScopeDisplay>)
                 {
-                    return ViewerModes.Zoom_Rect;
+                    return ViewerModes.ZoomRect;
                 }
                 else if (viewMode is ViewMode_Zoom<ScopeDisplay>)
                 {
@@ -183,7 +183,7 @@ namespace Jalvador.DrivesLib.Views.Scope
                         return new ViewMode_Pan<ScopeDisplay>(navigator, MouseButton.Left);
                     case ViewerModes.Zoom:
                         return new ViewMode_Zoom<ScopeDisplay>(navigator, MouseButton.Left, false);
-                    case ViewerModes.Zoom_Rect:
+                    case ViewerModes.ZoomRect:
                         return new ViewMode_ZoomRect<ScopeDisplay>(navigator, MouseButton.Left, false);
                     case ViewerModes.Cursor1:
                         return new ViewMode_MoveCursor(navigator, null);

@@ -356,7 +356,7 @@ namespace Jalvador.DrivesLib.Views.Scope
             if (line != null)
             {
                 double x1 = 0, y1 = 0, x2 = 0, y2 = 0;
-                view.Root.Viewport.GetVisibleExtents(null, ref x1, ref y1, ref x2, ref y2);
+                view.Root.Viewport.GetVisibleExtents(null, out x1, out y1, out x2, out y2);
 
                 // Abs makes the size independent of the order in which the extents are returned.
                 double width = Math.Abs(x2 - x1);
