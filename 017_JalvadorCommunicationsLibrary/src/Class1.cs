@@ -416,6 +416,11 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The IEC plug-in's names: tasks and libraries sit in the controller's own memory.</summary>
+        SRAM = internalStorage,
+        PS_LOCAL_REMOTE = internalStorage,
+        PROG_STORAGE_INTERNAL = internalStorage,
+        PROG_STORAGE_SD_CARD = sdcardStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -428,7 +433,14 @@ namespace Jalvador.CommunicationsLibrary
         @remove,
 
         /// <summary>Remove old program then download new one</summary>
-        replace
+        replace,
+
+        /// <summary>
+        /// The IEC plug-in's names for sending a task's source and a library's code: both replace
+        /// what the controller holds.
+        /// </summary>
+        SOURCE = replace,
+        PROG_CODE = replace
     };
 
     /// <summary>Tool orientation axis</summary>
@@ -520,9 +532,13 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
         IO_TBL,
 
+        /// <summary>The IEC runtime's zipped hardware definitions (HWDEF.ZIP); this build's own value.</summary>
+        LANGUAGE_HWDEF,
+
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
         PROG_BASIC = basic,
+        MotionPerfect = basic,
         PRG_TYPE_CORINA = basic,
         Encrypted_Basic_Binary = encryptedBasic,
         TPROG_FILE_ENCRYPT = encryptedBasic,
@@ -539,6 +555,8 @@ namespace Jalvador.CommunicationsLibrary
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
         PART_HMI_PACKAGE = hmiDesign,
+        PROG_TYPE_HMI_DESIGN = hmiDesign,
+        PT_HMI_DESIGN = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
@@ -546,6 +564,7 @@ namespace Jalvador.CommunicationsLibrary
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
         PART_HMI_LIBRARY = hmiLibrary,
+        PROG_TYPE_HMI_LIB = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,
@@ -567,7 +586,15 @@ namespace Jalvador.CommunicationsLibrary
         Encrypted_Iec_File = encryptedIECProgram,
         ProgramIECApplicationProtectedTask = encryptedIECProgram,
         Error_Type = invalid,
-        UnknownProgram = invalid
+        UnknownProgram = invalid,
+        /// <summary>The IEC plug-in's names for an IEC task, an IEC library and an encrypted task.</summary>
+        PGM_IEC_PGM = iecProgram,
+        PROG_IEC = iecProgram,
+        VS_TASK = iecProgram,
+        Task = iecProgram,
+        IEC_LIBRARY = iecLibrary,
+        PGM_IEC_PGM_ENCRYPTED = encryptedIECProgram,
+        PROG_ENCRYPTED_IEC = encryptedIECProgram
     }
 
 

@@ -40,6 +40,21 @@ namespace Jalvador.SharedLibrary {
 			/// The blue (information) colours without a header icon.
 			/// </summary>
 			Outlook2007Blue,
+			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
+			// name; the members are this build's own.
+			Standard,
+			Business,
+			Hide,
+			kill,
+			OutlookDisplaySaveChangesPromptMsgV1,
+			// Other names callers use for the looks above: a critical or to-do note is an error, an
+			// exclamation a warning, a tip or info box information, a new-item prompt a question.
+			Critical = Error,
+			ToDo = Error,
+			Exclamation = Warning,
+			Info = Information,
+			Tip = Information,
+			New = Question,
 		}
 
 		public class Initializer {
@@ -219,6 +234,10 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

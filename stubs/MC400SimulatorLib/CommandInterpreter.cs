@@ -74,6 +74,8 @@ namespace MC400SimulatorLib
 
         private void Statement(string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
+            if (RobotCommands.TryExecute(memory, statement, session, output, parseOnly))
+                return;
             var s = new Scanner(statement, memory);
             if (s.Accept('?') || s.AcceptWord("PRINT"))
             {
@@ -100,6 +102,7 @@ namespace MC400SimulatorLib
                 case "MOVE": Move(s, parseOnly); return;
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;
+                case "TABLEVALUES": TableValues(s, output, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {

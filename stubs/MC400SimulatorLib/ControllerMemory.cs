@@ -74,6 +74,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         public readonly bool[] Outputs = new bool[OutputCount];
+        public readonly RobotMemory Robot = new RobotMemory();
         public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();

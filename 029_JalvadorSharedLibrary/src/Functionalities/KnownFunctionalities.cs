@@ -30,6 +30,11 @@ namespace Jalvador.SharedLibrary.Functionalities
 
 		// this build's own value: the EtherCAT drives' online tuning tool's functionality flag
 		[EnumLocalization(typeof(Properties.Localizable), "RestrictedAccess")]
-		RestrictedAccess = 0x20
+		RestrictedAccess = 0x20,
+
+		// this build's own values (011's robot tools)
+		MachineToolProject = 0x100,
+
+		JogRobot = 0x200
 	}
 }
