@@ -28,7 +28,9 @@ namespace Jalvador.PlugIns.CamGenTool {
 		public override IEnumerable<String> Tags { get { return new String[] { "CAM" }; } }
 
 		private static ProfileDescriptor _profileDescriptor = new ProfileDescriptor();
-		private CamGenItemDescriptor() : base(CAMGEN_ITEM_SUFFIX, Themes.IconSet.CamItem, Localizable.StrCamLibrary, true, "CAM", ProgramType_t.Cam, ProgramStorage_t.Global, ProjectItemTypeCapabilities.Reset | ProjectItemTypeCapabilities.ShowInMachineHierarchy | ProjectItemTypeCapabilities.CanBeSubItem | ProjectItemTypeCapabilities.AllowMultiple, new String[] { CAMGEN_ITEM_SUFFIX }, "103_0001") { }
+		private CamGenItemDescriptor() : base(CAMGEN_ITEM_SUFFIX, Themes.IconSet.CamItem, Localizable.StrCamLibrary, true, "CAM", ProgramType_t.Cam, ProgramStorage_t.Global, ProjectItemTypeCapabilities.Reset | ProjectItemTypeCapabilities.ShowInMachineHierarchy | ProjectItemTypeCapabilities.CanBeSubItem | ProjectItemTypeCapabilities.AllowMultiple
+			// the capabilities the library's commands and profile editor ask this descriptor for
+			| ProjectItemTypeCapabilities.UserCanView | ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.ControllerEdit | ProjectItemTypeCapabilities.CamGenConfiguration, new String[] { CAMGEN_ITEM_SUFFIX }, "103_0001") { }
 		#region Profiles
 		/// <summary>
 		/// Reuses the project's existing cam library and creates one only when none is found, then

@@ -195,7 +195,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 if (element != null && element.DataContext is CamGenItem)
                 {
                     // Yes is the default button. Any other answer leaves every profile in place.
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question,  mw.Window,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default,  mw.Window,
                         Properties.Localizable.TitleDeleteAllProfiles, Properties.Localizable.StrDoYouWantToDeleteAllProfiles,
                         TaskDialogButton.YesNo, TaskDialogResult.Yes) == TaskDialogResult.Yes)
                     {

@@ -88,7 +88,7 @@ namespace Jalvador.PlugIns.CamGenTool
                     var fac = CodeGenerationManager.GetFactoryFor(Profile);
                     if (fac == null)
                       throw new NotSupportedException(string.Format(Localizable.Str_SpecifiedProgrammingLanguage_0_IsNotSupported_, Profile.ProgrammingLanguage));
-                    Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, convertToRad: true, fromTable: null, xmlTransf: fac.CreateGenerator(Project));
+                    Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, fullSource: true, posTransform: null, codeGenerator: fac.CreateGenerator(Project));
                 }
                 catch (Exception ex)
                 {
@@ -171,7 +171,7 @@ namespace Jalvador.PlugIns.CamGenTool
                     var fac = CodeGenerationManager.GetFactoryFor(Profile);
                     if (fac == null)
                       throw new NotSupportedException(string.Format(Localizable.Str_SpecifiedProgrammingLanguage_0_IsNotSupported_, Profile.ProgrammingLanguage));
-                    Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, convertToRad: true, fromTable: null, xmlTransf: fac.CreateGenerator(Project));
+                    Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, fullSource: true, posTransform: null, codeGenerator: fac.CreateGenerator(Project));
                     // After an error the host shows the error message. Putting the preview control
                     // back restores it once generation succeeds again.
                     if (_previewControl != null)
@@ -282,7 +282,7 @@ namespace Jalvador.PlugIns.CamGenTool
                 if (updateCode)
                 {
                   // Also update the generated code
-                  Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, convertToRad: true, fromTable: null, xmlTransf: fac.CreateGenerator(Project));
+                  Code = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSector(Profile, fullSource: true, posTransform: null, codeGenerator: fac.CreateGenerator(Project));
                 }
               }
               else
@@ -435,9 +435,9 @@ namespace Jalvador.PlugIns.CamGenTool
               throw new NotSupportedException(string.Format(Localizable.Str_SpecifiedProgrammingLanguage_0_IsNotSupported_, Profile.ProgrammingLanguage));
             fac.CreateProgram(this,
               programName: progName,
-              code: Code,
-              parent: Project,
-              flags: ProgramFactoryFlags.OpenProgram);
+              sourceCode: Code,
+              targetProject: Project,
+              options: ProgramFactoryFlags.OpenProgram);
           });
           }
         }
@@ -487,8 +487,8 @@ namespace Jalvador.PlugIns.CamGenTool
             // The new section is built once and handed to every Section as its replacement.
             var newSectionElement = Jalvador.ProfilesLib.Logic.SectorWriter.WriteSectorElement(
               Profile,
-              convertToRad: true,
-              fromTable: null);
+              fullSource: true,
+              posTransform: null);
 
             // Search all the text program items of projects
             var textDescriptors = fac.Descriptors;
@@ -547,7 +547,7 @@ namespace Jalvador.PlugIns.CamGenTool
               if (!filteredItems.Any())
               {
                 MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw.Window, Localizable.StrNoReferencesFound,
-                  Localizable.StrNoProgramsContainSectionsOfCodeThatHavePreviouslyBeenGeneratedByCamGenForThisProfile, dontShow: true);
+                  Localizable.StrNoProgramsContainSectionsOfCodeThatHavePreviouslyBeenGeneratedByCamGenForThisProfile, showDontShowAgain: true);
               }
               else
               {

@@ -416,6 +416,9 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The cam generator's names: its library's default storage and the program RAM its new profiles go to.</summary>
+        Global = internalStorage,
+        PROGRAM_RAM = internalStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -519,6 +522,8 @@ namespace Jalvador.CommunicationsLibrary
         Trans,
         /// <summary>The EtherCAT network (ENI) I/O table; this build's own value.</summary>
         IO_TBL,
+        /// <summary>The cam generator's profile library (.CAM); this build's own value.</summary>
+        Cam,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,

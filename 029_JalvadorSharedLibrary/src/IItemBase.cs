@@ -16,9 +16,9 @@ namespace Jalvador.SharedLibrary
         string FileNameAndPath { get; }
         IItemDescriptorBase Descriptor { get; }
         /// <summary>
-        /// The origin tells the item how it was added to the project.
+        /// The origin tells the item how it was added to the project (a new item when not given).
         /// </summary>
-        void OnAddedByUser(FrameworkElement sender, ItemOrigin origin);
+        void OnAddedByUser(FrameworkElement sender, ItemOrigin origin = ItemOrigin.New);
         /// <summary>
         /// When deleteLocalFiles is false, the sub-item's files stay on disk.
         /// </summary>

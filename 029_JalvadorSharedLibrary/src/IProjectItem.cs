@@ -81,7 +81,10 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         void CloseOpenedContentEditors(UserCancelEventArgs args);
 
-        void PrepareForProjectCheck(UserCancelEventArgs args);
+        /// <summary>
+        /// Without args (null) the check cannot be cancelled.
+        /// </summary>
+        void PrepareForProjectCheck(UserCancelEventArgs args = null);
 
         /// <summary>
         /// Saves the content of this instance to the given loation.

@@ -12,6 +12,10 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     New,
     /// <summary>
+    /// The cam generator's name for an item the user creates: a new item
+    /// </summary>
+    User = New,
+    /// <summary>
     /// Imported from existing project
     /// </summary>
     Imported

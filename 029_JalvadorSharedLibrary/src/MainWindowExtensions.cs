@@ -60,6 +60,19 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// Shows a child window at windowLocation: as IMainWindow.ShowChildDialog does when isDialog
+        /// is set, else without waiting for it (owned by the main window; the result is then null).
+        /// </summary>
+        public static bool? ShowChildDialog(this IMainWindow mainWindow, FrameworkElement sender, Window dlg, WindowLocation windowLocation, bool isDialog)
+        {
+            if (isDialog)
+                return mainWindow.ShowChildDialog(sender, dlg, true, windowLocation);
+            dlg.Owner = mainWindow.Window;
+            dlg.Show();
+            return null;
+        }
+
+        /// <summary>
         /// Asks before programs that already exist are changed; true when none exists or the user
         /// agrees to overwrite them.
         /// </summary>

@@ -9,6 +9,10 @@ namespace Jalvador.SharedLibrary
 		Sub = 1,
 		Block = 2,
 		Startup = 4,
-		UpdateExisting = 8
+		UpdateExisting = 8,
+		/// <summary>
+		/// Open the created program in its editor; this build's own value.
+		/// </summary>
+		OpenProgram = 16
 	}
 }

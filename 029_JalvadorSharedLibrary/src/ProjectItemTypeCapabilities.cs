@@ -66,6 +66,19 @@ namespace Jalvador.SharedLibrary
 		CanBePasted = 0x1000000,
 		CanCompile = 0x2000000,
 		CanBeSaved = 0x4000000,
-		UseFunctionalityConfiguration = 0x8000000
+		UseFunctionalityConfiguration = 0x8000000,
+		/// <summary>
+		/// The cam generator's flags (this build's own values): its library and profiles can be
+		/// reset, show in the machine hierarchy or the project, are sub-items, may exist more than
+		/// once; ControllerEdit lets profiles be added and copied, CamGenConfiguration lets a
+		/// profile's configuration be edited.
+		/// </summary>
+		Reset = 0x10000000,
+		ShowInMachineHierarchy = 0x20000000,
+		ShowInProject = 0x40000000,
+		CanBeSubItem = 0x100000,
+		AllowMultiple = 0x200000,
+		ControllerEdit = 0x400000,
+		CamGenConfiguration = 0x800000
 	}
 }

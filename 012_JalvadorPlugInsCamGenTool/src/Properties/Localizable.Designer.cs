@@ -475,6 +475,15 @@ namespace Jalvador.PlugIns.CamGenTool.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to You have no rights to open this profile..
+        /// </summary>
+        public static string ErrCannotOpenNoRights {
+            get {
+                return ResourceManager.GetString("ErrCannotOpenNoRights", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to CamGen.
         /// </summary>
         public static string TitleCamGen {

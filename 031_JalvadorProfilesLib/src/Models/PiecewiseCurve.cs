@@ -32,7 +32,18 @@ namespace Jalvador.ProfilesLib.Models
             /// A custom point without a type of its own; its segment is built as a degree-5
             /// polynomial.
             /// </summary>
-            NotSet = Deg5
+            NotSet = Deg5,
+            /// <summary>
+            /// The segment kinds the cam generator's polynomial-degree converter names; this
+            /// build's own values, which no interpolator branch handles yet.
+            /// </summary>
+            Bezier = 6,
+            Cubic = 7,
+            Piecewise = 8,
+            Cosine = 9,
+            PequinCubic = 10,
+            QuinticSpline = 11,
+            SepticSpline = 12
         };
         #endregion
 
