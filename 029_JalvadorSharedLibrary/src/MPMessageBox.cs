@@ -32,6 +32,29 @@ namespace Jalvador.SharedLibrary {
 			/// </summary>
 			YesNo,
 			OK_CANCEL,
+			/// <summary>
+			/// A message the user acknowledges with OK: the information look.
+			/// </summary>
+			OK,
+			/// <summary>
+			/// The blue (information) colours without a header icon.
+			/// </summary>
+			Outlook2007Blue,
+			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
+			// name; the members are this build's own.
+			Standard,
+			Business,
+			Hide,
+			kill,
+			OutlookDisplaySaveChangesPromptMsgV1,
+			// Other names callers use for the looks above: a critical or to-do note is an error, an
+			// exclamation a warning, a tip or info box information, a new-item prompt a question.
+			Critical = Error,
+			ToDo = Error,
+			Exclamation = Warning,
+			Info = Information,
+			Tip = Information,
+			New = Question,
 		}
 
 		public class Initializer {
@@ -213,6 +236,10 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
 		}
 
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
 			return Show(outlook, parent, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
 		}
@@ -282,11 +309,13 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Warning;
 					break;
 				case Outlook.Information:
+				case Outlook.OK:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;
 					break;
 				case Outlook.Default:
+				case Outlook.Outlook2007Blue:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					break;

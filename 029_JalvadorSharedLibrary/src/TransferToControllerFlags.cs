@@ -29,6 +29,11 @@ namespace Jalvador.SharedLibrary
 		TransferEmbedded = 0x00000400,				// this build's own value
 		User = 0x00000800,							// this build's own value
 		WarningsAsErrors = 0x00001000,				// this build's own value
-		CheckForBuild = 0x00002000					// this build's own value
+		CheckForBuild = 0x00002000,					// this build's own value
+		// this build's own values (011's robot programs)
+		/// <summary>The programs the transferred one depends on are looked for and sent too.</summary>
+		RunDependencyScan = 0x00004000,
+		/// <summary>The transfer shows no dialogs of its own; errors go to the context.</summary>
+		SubListenDialogMask = 0x00008000
 	}
 }
