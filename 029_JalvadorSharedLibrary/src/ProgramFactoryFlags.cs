@@ -15,6 +15,10 @@ namespace Jalvador.SharedLibrary
 		/// <summary>The IEC plug-in's names for the flags above.</summary>
 		SubProgram = Sub,
 		Udfb = Block,
-		Overwrite = UpdateExisting
+		Overwrite = UpdateExisting,
+		/// <summary>
+		/// Open the created program in its editor; this build's own value.
+		/// </summary>
+		OpenProgram = 32
 	}
 }
