@@ -416,6 +416,9 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The cam generator's names: its library's default storage and the program RAM its new profiles go to.</summary>
+        Global = internalStorage,
+        PROGRAM_RAM = internalStorage,
         /// <summary>The IEC plug-in's names: tasks and libraries sit in the controller's own memory.</summary>
         SRAM = internalStorage,
         PS_LOCAL_REMOTE = internalStorage,
@@ -534,6 +537,8 @@ namespace Jalvador.CommunicationsLibrary
 
         /// <summary>The IEC runtime's zipped hardware definitions (HWDEF.ZIP); this build's own value.</summary>
         LANGUAGE_HWDEF,
+        /// <summary>The cam generator's profile library (.CAM); this build's own value.</summary>
+        Cam,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,

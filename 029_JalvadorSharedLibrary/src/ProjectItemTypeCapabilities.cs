@@ -106,15 +106,28 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		[EnumLocalization("CapabilityMove")]
 		AllowMove = 0x100000000000L,
+		/// <summary>
+		/// The cam generator's flags (this build's own values): its library and profiles can be
+		/// reset, show in the machine hierarchy or the project, are sub-items, may exist more than
+		/// once; ControllerEdit lets profiles be added and copied, CamGenConfiguration lets a
+		/// profile's configuration be edited.
+		/// </summary>
+		CanBeSubItem = 0x100000,
+		AllowMultiple = 0x200000,
+		ControllerEdit = 0x400000,
+		CamGenConfiguration = 0x800000,
+		Reset = 0x200000000000L,
+		ShowInMachineHierarchy = 0x400000000000L,
+		ShowInProject = 0x800000000000L,
 		// this build's own values: capabilities the EtherCAT items name and nothing else in the tree
 		// gives (copying is Copy above)
-		CanHaveOverlays = 0x00100000,
-		Convert = 0x00200000,
-		DragDropToController = 0x00400000,
-		MultipleInstancesAllowed = 0x00800000,
-		ProjectExport2 = 0x200000000000L,
-		WriteFile = 0x400000000000L,
+		CanHaveOverlays = 0x1000000000000L,
+		Convert = 0x2000000000000L,
+		DragDropToController = 0x4000000000000L,
+		MultipleInstancesAllowed = 0x8000000000000L,
+		ProjectExport2 = 0x10000000000000L,
+		WriteFile = 0x20000000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x7FFFFFFFFFFFL
+		All = 0x3FFFFFFFFFFFFFL
 	}
 }
