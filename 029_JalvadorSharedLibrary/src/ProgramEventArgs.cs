@@ -31,11 +31,12 @@ namespace Jalvador.SharedLibrary
             Released = 2,
             Include = 3,
             Error = 4,
-            // the controller's process handler names the states by the channel 9 events that
-            // bring them: a program starts (Running), updates its modules (Include), stops
-            // (Released) or ends on an error (Error)
-            Start = Running,
-            Update = Include,
+            // the controller's process handler names the states by what it does with them: Start
+            // puts the process into step mode at the event's line (a program Paused there), Update
+            // adds a process that started (Running), Stop takes it out of step mode (Released) and
+            // End handles its error (Error)
+            Start = Paused,
+            Update = Running,
             Stop = Released,
             End = Error,
         };
