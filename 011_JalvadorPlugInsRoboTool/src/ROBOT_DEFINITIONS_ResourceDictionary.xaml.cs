@@ -188,7 +188,7 @@ namespace Jalvador.PlugIns.RoboTool
 #region Transfer to controller
                 // Transfer targets flash or RAM to match where the new item is stored. A failed
                 // transfer is only logged, and the copy stays in the project.
-                using (controller.BeginTransfer(null, true, (newItem.Storage == ProgramStorage_t.internalStorage) ? StorageMask.internalStorage : StorageMask.all))
+                using (controller.BeginTransfer(null, true, (newItem.Storage == ProgramStorage_t.internalStorage) ? StorageMask.internalStorage : StorageMask.Ram))
                 {
                     var errorContext = new TransferToControllerContext(TransferToControllerFlags.SubListenDialogMask, null);
                     if (!controller.TransferToController(newItem, errorContext))
