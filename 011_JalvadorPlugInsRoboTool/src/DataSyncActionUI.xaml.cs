@@ -159,7 +159,7 @@ namespace Jalvador.PlugIns.RoboTool
 
                 MPMessageBox.Show(/*owner*/parentWindow, (init) =>
                   {
-                    init.outlook = MPMessageBox.Outlook.Question;
+                    init.outlook = MPMessageBox.Outlook.Blank;
                     init.header = Jalvador.PlugIns.RoboTool.Properties.Localizable.StrDifferencesFound;
 
                     content = new DataSyncActionUI(init.dlg, syncItems);

@@ -47,6 +47,10 @@ namespace Jalvador.SharedLibrary {
 			Hide,
 			kill,
 			OutlookDisplaySaveChangesPromptMsgV1,
+			/// <summary>
+			/// A blank header: no icon, the information colours (011's data synchronisation dialog).
+			/// </summary>
+			Blank,	// this build's own value
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -316,6 +320,7 @@ namespace Jalvador.SharedLibrary {
 					break;
 				case Outlook.Default:
 				case Outlook.Outlook2007Blue:
+				case Outlook.Blank:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					break;
