@@ -42,7 +42,9 @@ namespace Pelrorix.Windows.Controls
 		Custom2 = Button2,
 		Continue = Button1,
 		Info = Button1,
-		// this build's own value: no custom button of the task dialog returns it
-		Custom5 = Close + 1
+		/// <summary>
+		/// The scope tool's name for its first custom button (Go to settings, also the default).
+		/// </summary>
+		Custom5 = Button1
 	}
 }
