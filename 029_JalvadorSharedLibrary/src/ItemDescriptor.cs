@@ -180,6 +180,11 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		public override bool IsCapabilityEnabled(ProjectItemTypeCapabilities capability)
 		{
+			// A composite name (CanImportExport) is enabled when each of its flags is.
+			if (!IsSingleFlag(capability))
+				return Enum.GetValues(typeof(ProjectItemTypeCapabilities)).Cast<ProjectItemTypeCapabilities>()
+					.Where(c => c != ProjectItemTypeCapabilities.None && IsSingleFlag(c) && capability.IsSet(c)).All(IsCapabilityEnabled);
+
 			var result = HoldsCapability(capability);
 
 			if (result && FunctionalitiesCapabilities.IsSet(capability))
@@ -203,6 +208,13 @@ namespace Jalvador.SharedLibrary
 			Capabilities.IsSet(capability) || (FunctionalitiesCapabilities.IsSet(capability) && Capabilities.IsSet(ProjectItemTypeCapabilities.UseFunctionalityConfiguration));
 
 		/// <summary>
+		/// One flag (or None). Composite names such as CanImportExport are no functionality of their
+		/// own: each of their flags is one already.
+		/// </summary>
+		private static bool IsSingleFlag(ProjectItemTypeCapabilities capability) =>
+			((long)capability & ((long)capability - 1)) == 0;
+
+		/// <summary>
 		/// Checks if any capability is enabled for this item
 		/// </summary>
 		public bool IsAnyCapabilityEnabled()
@@ -211,7 +223,7 @@ namespace Jalvador.SharedLibrary
 			// disabled by configuration.
 			foreach (ProjectItemTypeCapabilities capability in Enum.GetValues(typeof(ProjectItemTypeCapabilities)))
 			{
-				if (capability != ProjectItemTypeCapabilities.None && FunctionalitiesCapabilities.IsSet(capability))
+				if (capability != ProjectItemTypeCapabilities.None && IsSingleFlag(capability) && FunctionalitiesCapabilities.IsSet(capability))
 				{
 					if (this.IsCapabilityEnabled(capability))
 					{
@@ -253,7 +265,7 @@ namespace Jalvador.SharedLibrary
 			var result = new List<IFunctionality>();
 			foreach (ProjectItemTypeCapabilities capability in Enum.GetValues(typeof(ProjectItemTypeCapabilities)))
 			{
-				if (capability != ProjectItemTypeCapabilities.None)
+				if (capability != ProjectItemTypeCapabilities.None && IsSingleFlag(capability))
 				{
 					// One functionality per capability that is both switchable and held by this
 					// descriptor.
