@@ -10,10 +10,10 @@ namespace Jalvador.SharedLibrary.Interfaces
     NotValid,
     CannotReplace,
     NotFound,
-    /// <summary>The IEC plug-in's names for the states above.</summary>
+    /// <summary>The IEC plug-in's names for the states above (Failed: a replace that failed).</summary>
     Found = Find,
     Ok = Replaced,
-    Failed = NotValid,
+    Failed = CannotReplace,
     NotUpdated = CannotReplace
   }
 }
