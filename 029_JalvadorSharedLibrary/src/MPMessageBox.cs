@@ -59,6 +59,8 @@ namespace Jalvador.SharedLibrary {
 			Info = Information,
 			Tip = Information,
 			New = Question,
+			Ethernet = Information,
+			Emphasize = Warning,
 		}
 
 		public class Initializer {
@@ -296,7 +298,7 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
 		}
 		
-		public static void SetOutlook(TaskDialog dialog, Outlook outlook) {
+		public static void SetOutlook(TaskDialog dialog, Outlook outlook = Outlook.Default) {
 			ResourceKey foreGroundBrush = null;
 			ResourceKey headerBackGround = null;
 
