@@ -43,6 +43,15 @@ namespace Jalvador.BaseLib
         }
 
         /// <summary>
+        /// Concatenate IEnumerable items separated by commas, the list form that lists such as
+        /// ParameterEditor.HiddenColumns read: "a", "b" and "c" give "a,b,c".
+        /// </summary>
+        public static string Format(this IEnumerable objects)
+        {
+            return Format(objects, ",");
+        }
+
+        /// <summary>
         /// Concatenate IEnumerable items that are converted by a transformation predicate
         /// </summary>
         /// <typeparam name="T">Type of the enumerable objects</typeparam>

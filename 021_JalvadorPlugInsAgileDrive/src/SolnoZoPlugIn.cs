@@ -586,7 +586,7 @@ namespace Jalvador.PlugIns.AgileDrive
 			var infoModule = module.GetComponent<Component_Info>();
 			if (infoModule != null)
 			{
-				var field = infoModule.GetField(RalvaToInfoConstants.ServoMotorModel);
+				var field = infoModule.GetField(RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR);
 				if (field != null) { properties.Add(new DeviceProperty(dispatcher, "Motor Model", Localizable.StrMotorModel, "DeviceInfo", field, module.State, updateMethod: oc => infoModule.UpdateOnce())); }
 			}
 
@@ -665,7 +665,7 @@ namespace Jalvador.PlugIns.AgileDrive
 			{
 				IInfoField info = null;
 
-				info = infoModule.GetField(RalvaToInfoConstants.DSP_VersionIndex);
+				info = infoModule.GetField(RalvaToInfoConstants.DSP_VER);
 				if (info != null)
 				{
 					properties.Add(new DeviceProperty(dispatcher, "SoftwareVersion", Jalvador.PlugIns.AgileDrive.Properties.Localizable.StrFirmwareVersion, "DeviceInfo", info, module.Drive.State,
@@ -676,7 +676,7 @@ namespace Jalvador.PlugIns.AgileDrive
 							                                  Jalvador.DrivesLib.Views.FirmwareUpgrade.Wizard.Run(fe, advancedModule.CreateFirmwareUpgrade_DSP(enumSameDevices), w);
 						                                  }), updateMethod: oc => infoModule.UpdateOnce()));
 				}
-				info = infoModule.GetField(RalvaToInfoConstants.ServoDriveModel);
+				info = infoModule.GetField(RalvaToInfoConstants.DRIVE_MODEL_FIRST_CHAR);
 				if (info != null)
 				{
 					properties.Add(new DeviceProperty(dispatcher, "Servo Model", Jalvador.DrivesLib.Properties.Localizable.StrServoModel, "DeviceInfo", info, module.State, updateMethod: oc => infoModule.UpdateOnce()));

@@ -293,7 +293,7 @@ namespace Jalvador.PlugIns.ComboDrive
         var infoModule = module.GetComponent<Component_Info>();
         if (infoModule != null)
         {
-          var motorModel = infoModule.GetField(RalvaToInfoConstants.motorModelName);
+          var motorModel = infoModule.GetField(RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR);
           if (motorModel != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "Motor Model", Localizable.StrMotorModel, "DeviceInfo", motorModel, module.State, null, null, true,
@@ -325,7 +325,7 @@ namespace Jalvador.PlugIns.ComboDrive
           #region FW version
 
           item = null;
-          item = infoModule.GetField(RalvaToInfoConstants.firmware_version);
+          item = infoModule.GetField(RalvaToInfoConstants.DSP_VER);
           if (item != null)
           {
 
@@ -340,7 +340,7 @@ namespace Jalvador.PlugIns.ComboDrive
 
           #region FPGA version
           item = null;
-          item = infoModule.GetField(RalvaToInfoConstants.fpga_version);
+          item = infoModule.GetField(RalvaToInfoConstants.CPLD_VER);
           if (item != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "FpgaVersion", Localizable.StrFPGAVersion, "DeviceInfo", item, module.State, null,
@@ -362,7 +362,7 @@ namespace Jalvador.PlugIns.ComboDrive
 
           #region BOOT version
           item = null;
-          item = infoModule.GetField(RalvaToInfoConstants.bootVersion);
+          item = infoModule.GetField(RalvaToInfoConstants.BOOT_FW_VER);
           if (item != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "BOOT Version", Localizable.StrBOOTVersion, "DeviceInfo", item, module.State, null, null, true,
@@ -371,7 +371,7 @@ namespace Jalvador.PlugIns.ComboDrive
           #endregion
 
           #region Servo Model
-          item = infoModule.GetField(RalvaToInfoConstants.servo_model);
+          item = infoModule.GetField(RalvaToInfoConstants.DRIVE_MODEL_FIRST_CHAR);
           if (item != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "Servo Model", Localizable.StrServoModel, "DeviceInfo", item, module.State, null, null, true,
@@ -380,7 +380,7 @@ namespace Jalvador.PlugIns.ComboDrive
           #endregion
 
           #region Motor Model
-          item = infoModule.GetField(RalvaToInfoConstants.motorModelName);
+          item = infoModule.GetField(RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR);
           if (item != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "Motor Model", Localizable.StrMotorModel, "DeviceInfo", item, module.State, null, null, true,
@@ -389,7 +389,7 @@ namespace Jalvador.PlugIns.ComboDrive
           #endregion
 
           #region Parameter firmware version
-          item = infoModule.GetField(RalvaToInfoConstants.parameter_version);
+          item = infoModule.GetField(RalvaToInfoConstants.TABLE_VERSION);
           if (item != null)
           {
             properties.Add(new DeviceProperty(dispatcher, "Parameters Version", Localizable.StrParametersVersion, "DeviceInfo", item, module.State, null, null, true,

@@ -4,6 +4,7 @@ using System.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
 using Jalvador.PlugIns.AgileDrive.Properties;
+using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 

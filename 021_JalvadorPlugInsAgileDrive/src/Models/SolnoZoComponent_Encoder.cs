@@ -78,7 +78,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                     // The parameter descriptor is cloned so renumbering, renaming and retyping it
                     // as an integer info leaves the original parameter's descriptor untouched.
                     var type = gencoder.Info.clone();
-                    type.number = (uint)RalvaToInfoConstants.InfoEncoderType;
+                    type.number = (uint)RalvaToInfoConstants.ENCODER_TYPE;
                     type.name = Jalvador.DrivesLib.Properties.Localizable.StrEncoderType;
                     type.type = deviceParameterType_t.dptInteger;
                     AddInfo(type, TypeEncoderFormat, Jalvador.DrivesLib.Properties.Localizable.StrEncoderType);
@@ -88,7 +88,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 if (encoderbitsST != null)
                 {
                     var bitsst = encoderbitsST.Info.clone();
-                    bitsst.number = (uint)RalvaToInfoConstants.InfoSTEncoderResolutionBits;
+                    bitsst.number = (uint)RalvaToInfoConstants.ENCODER_SINGLE_LOOP_RESOLUTION;
                     // A unit from the drive's descriptor is kept; "bits" is filled in only when it
                     // is null or empty.
                     bitsst.units = string.IsNullOrEmpty(bitsst.units) ? "bits" : bitsst.units;
@@ -101,7 +101,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 if (encoderbitsMT != null)
                 {
                     var bitsmt = encoderbitsMT.Info.clone();
-                    bitsmt.number = (uint)RalvaToInfoConstants.InfoMTEncoderResolutionBits;
+                    bitsmt.number = (uint)RalvaToInfoConstants.ENCODER_MULTI_LOOP_ROSOLUTION;
                     bitsmt.units = string.IsNullOrEmpty(bitsmt.units) ? "bits" : bitsmt.units;
                     bitsmt.name = Jalvador.DrivesLib.Properties.Localizable.StrMultiTurnResolution;
                     bitsmt.type = deviceParameterType_t.dptInteger;

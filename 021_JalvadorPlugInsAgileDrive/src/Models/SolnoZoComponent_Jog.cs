@@ -85,7 +85,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 // Reads the jog flags on a worker thread with a UI timeout; with no medium
                 // available jog is treated as off without touching the drive.
                 var isJogOn = _module.Drive.DataLink.IsMediumAvailable ? CancelableOperation.ExecuteWithResultInThread<ICommunicationsContext, bool>(
-                    oc => this.UpdateAndGetIsJogOn(oc), CreateCommunicationsContext(), CalculateUiTimeout()) : false;
+                    oc => this.UpdateAndGetIsJogOn(oc), CreateCommunicationsContext(2), CalculateUiTimeout(2, true)) : false;
                 // Read-only when disconnected, when the servo is on by some means other than jog,
                 // or when the alarm state is above 1. A servo that is on because jog enabled it
                 // stays editable.
@@ -94,7 +94,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 if (ParameterEditor != null)
                     ParameterEditor.IsReadOnly = IsReadOnly;
 
-                SetMotorEnableToolTip(isJogOn, _axisState);
+                SetMotorEnableToolTip(isJogOn, _axisState, string.Empty);
                 // A more specific tooltip replaces the generic one only for the three listed servo
                 // states; any other not-ready state keeps the tooltip set just above.
                 if (_axisState != null && !_axisState.IsReady && !isJogOn)
@@ -339,8 +339,8 @@ namespace Jalvador.PlugIns.AgileDrive.Models
         private void CreateParameterEditor(Module module)
         {
             var pc = module.GetComponent<Component_Parameters>();
-            var indexes = new ushort[] {DX5Parameters.Instance.Jog_Speed, DX5Parameters.Instance.Soft_Start_Acceleration,
-                DX5Parameters.Instance.Soft_Start_Deceleration };
+            var indexes = new ushort[] {(ushort)DX5Parameters.Instance.Jog_Speed, (ushort)DX5Parameters.Instance.Soft_Start_Acceleration,
+                (ushort)DX5Parameters.Instance.Soft_Start_Deceleration };
             if (pc != null)
             {
                 // The subset editor covers only the jog speed and soft start ramp parameters.

@@ -43,7 +43,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
          try
          {
-            states.Add( new InfoField( module, RalvaToMonitorConstants.ServoStateMachine ) );
+            states.Add( new InfoField( module, RalvaToMonitorConstants.DRIVE_STATE ) );
          }
          catch ( Exception )
          {

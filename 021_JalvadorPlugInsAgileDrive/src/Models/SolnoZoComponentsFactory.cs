@@ -130,7 +130,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                 TryAddModule(components, module, state, (d, s) =>
                 {
                     return new Component_MotorInfo(d, asyncHelper,
-                        new InfoField(module, RalvaToInfoConstants.iCM1000Model)
+                        new InfoField(module, RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR)
                     );
                 });
 
@@ -231,7 +231,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
             try
             {
-                infoFields.Add(new InfoField(d, RalvaToInfoConstants.iModel));
+                infoFields.Add(new InfoField(d, RalvaToInfoConstants.DRIVE_MODEL_FIRST_CHAR));
             }
             catch (Exception)
             {
@@ -247,7 +247,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
 
             try
             {
-                infoFields.Add(new InfoField(d, RalvaToInfoConstants.iFWVersion));
+                infoFields.Add(new InfoField(d, RalvaToInfoConstants.DSP_VER));
             }
             catch (Exception)
             {

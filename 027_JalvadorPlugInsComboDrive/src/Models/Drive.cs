@@ -53,7 +53,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         {
             _pollMonitorTimeoutMS = pollMonitorTimeoutMS;
 
-            _cmdSafetyParameter = new Command(Module, RalvaToFunctionConstants.CableBreakProtectionOperation);
+            _cmdSafetyParameter = new Command(Module, RalvaToFunctionConstants.SAFETY_PARAMETER);
             DriveSettings.Default.PropertyChanged += new PropertyChangedEventHandler(Default_PropertyChanged);
         }
 
@@ -158,7 +158,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             // repeated starts do not attach the handler twice.
             if(_safetyParameter == null)
             {
-                deviceParameter_t paraInfo = Module.ModuleData.FunctionDescriptors.FirstOrDefault(f => f.number == (ushort)RalvaToFunctionConstants.CableBreakProtectionOperation);
+                deviceParameter_t paraInfo = Module.ModuleData.FunctionDescriptors.FirstOrDefault(f => f.number == (ushort)RalvaToFunctionConstants.SAFETY_PARAMETER);
 
                 _safetyParameter = new DriveValue(paraInfo, new ParameterValue_Direct(paraInfo, null), null);
                 _safetyParameter.Value.PropertyChanged += new PropertyChangedEventHandler(SafetyParameterDriveValue_PropertyChanged); 
@@ -178,7 +178,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             // pollers on the same list.
             if (_safetyParameterPoller == null && _safetyParameterPoller == null)
             {
-                _safetyParameterPoller = new DriveObjectPoller(_safetyMonitors, Module.DataLink, Module.State, RalvaToObjectPollerPriority.FAST, _pollMonitorTimeoutMS);
+                _safetyParameterPoller = new DriveObjectPoller(_safetyMonitors, Module.DataLink, Module.State, RalvaToObjectPollerPriority.High, _pollMonitorTimeoutMS);
             }
         }
 

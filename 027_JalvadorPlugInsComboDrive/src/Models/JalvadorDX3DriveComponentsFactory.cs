@@ -80,9 +80,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 TryAddModule(components, drive, state, (d, s) =>
                     new Component_Info(drive,
                                        asyncHelper,
-                                new InfoField(drive, RalvaToInfoConstants.Firmware, FirmwareVersionConverter.Instance),
+                                new InfoField(drive, RalvaToInfoConstants.DSP_VER, FirmwareVersionConverter.Instance),
                                 new InfoField(drive, RalvaToInfoConstants.Installation, FirmwareVersionConverter.Instance),
-             /*DX3*/        new InfoField(drive, RalvaToInfoConstants.BootloaderVersion, FirmwareVersionConverter.Instance),
+             /*DX3*/        new InfoField(drive, RalvaToInfoConstants.BOOT_FW_VER, FirmwareVersionConverter.Instance),
                                 !useStringDriveInfo ? (IInfoField)new RalvaToInfoStringField(drive, RalvaToInfoConstants.DriveInfo, RalvaToInfoConstants.FirmwareBranch) : 
                                                      (IInfoField)new InfoField(drive, RalvaToInfoConstants.DriveInfo)));
             }

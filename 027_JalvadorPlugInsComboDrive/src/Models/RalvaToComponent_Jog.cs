@@ -65,9 +65,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         {
             //Initialize memeber variables.
             FirmwareSupportJogUpdate = fwVersionSupportsJogReadback;
-            _cmdStartJog = new Command(module, RalvaToFunctionConstants.TDFE_ANEMODE);
-            _cmdJogForward = new Command(module, RalvaToFunctionConstants.TDFE_ANEINSMASK);
-            _cmdJogBackward = new Command(module, RalvaToFunctionConstants.TDFE_ANEINSOVERRIDE);
+            _cmdStartJog = new Command(module, RalvaToFunctionConstants.JOG_CMD_ADDR);
+            _cmdJogForward = new Command(module, RalvaToFunctionConstants.JOG_FORWARD_ADDR);
+            _cmdJogBackward = new Command(module, RalvaToFunctionConstants.JOG_BACKWARD_ADDR);
         }
 
         public override bool Initialize()
@@ -368,7 +368,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                     ParameterEditor.IsReadOnly = IsReadOnly;
 
                 //Update Tool tips
-                SetMotorEnableToolTip(isJogOn, _driveState);
+                SetMotorEnableToolTip(isJogOn, _driveState, string.Empty);
 
                 // A change to servo-on alone does not stop jogging; losing the connection or
                 // raising an alarm stops it when the medium is still available.
@@ -391,7 +391,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                     info.UpdateOnce();
                     // Parse uses the current culture, and any parse or read failure falls through
                     // to 0.
-                    return double.Parse(info.GetField(RalvaToInfoConstants.FAInfo_FirmwareVersion, true).Value);
+                    return double.Parse(info.GetField(RalvaToInfoConstants.DSP_VER, true).Value);
                 }
             }
             catch (Exception)

@@ -99,8 +99,8 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             CreateParameterEditor(module, new ushort[] { Pn164_PJog0_Rotating_Revolutions, Pn165_PJog0_Rotating_Speed, Pn166_PJog0_Acc_Dec_Тime, Pn167_PJog0_Stop_Time }, ref _pJog0ParameterEditor);
             CreateParameterEditor(module, new ushort[] { Pn168_PJog1_Rotating_Revolutions, Pn169_PJog1_Rotating_Speed, Pn170_PJog1_Acc_Dec_Тime, Pn171_PJog1_Stop_Time }, ref _pJog1ParameterEditor);
 
-            _pjogState = new InfoField(Module, RalvaToInfoConstants.Op_PJOG, null, null);
-            _cmdPJOG = new Command(Module, RalvaToFunctionConstants.Call_PJOG);
+            _pjogState = new InfoField(Module, RalvaToInfoConstants.PJOG_STATE_ADDR, null, null);
+            _cmdPJOG = new Command(Module, RalvaToFunctionConstants.PJOG_CMD_ADDR);
 
             _module.State.PropertyChanged += OnDrivePropertyChanged;
         }

@@ -328,20 +328,29 @@ namespace Jalvador.PlugIns.ComboDrive.Models
 
             ScopeConfig config = new ScopeConfig(
                 channels: channels,
-                trigModes: CreateComboTriggerModes(),
-                trigChannels: CreateComboTriggerChannels(),
-                trigChannelNum: SCOPE_TRIGGER_CHANNEL,
-                resolutionMicroSeconds: 0,
+                supportedTriggerModes: CreateComboTriggerModes(),
+                supportedTriggerChannels: CreateComboTriggerChannels(),
+                triggerChannel: SCOPE_TRIGGER_CHANNEL,
+                resolutionMs: 0,
                 numSamples: NUM_COMBO_SCOPE_SAMPLES,
-                trigValue: "0",
-                trigMode: TriggerMode.NoTrigger,
-                trigAfterSamples: NUM_COMBO_SCOPE_SAMPLES,
+                triggerThreshold: "0",
+                triggerMode: TriggerMode.NoTrigger,
+                preTriggerCount: NUM_COMBO_SCOPE_SAMPLES - NUM_COMBO_SCOPE_SAMPLES, // all samples are taken after the trigger
                 capabilities: ScopeCapability.LimitedBufferSize,
-                isSimple: false,
-                calculator: new ComboScopeLoadCalculator()
+                isReadOnly: false,
+                scopeLoadCalculator: new ComboScopeLoadCalculator()
                 );
 
             return config;
+        }
+
+        /// <summary>
+        /// The trigger modes the drive has a code for (TranslateComboTriggerMode).
+        /// </summary>
+        static System.Collections.Generic.IEnumerable<TriggerMode> CreateComboTriggerModes()
+        {
+            return new TriggerMode[] { TriggerMode.NoTrigger, TriggerMode.RisingEdge, TriggerMode.FallingEdge, TriggerMode.Change,
+                                       TriggerMode.Error, TriggerMode.GreaterThanThreshold, TriggerMode.LesserThanThreshold };
         }
 
         static System.Collections.Generic.IEnumerable<int> CreateComboTriggerChannels()

@@ -64,7 +64,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 // Mandatory info descriptors, minus the four that are added explicitly below and
                 // the numbers 6 to 15, which are left out of the generic list.
                 IEnumerable<deviceParameter_t> params_to_show = drive.ModuleData.InfoDescriptors.Where(d => d.mandatory && d.number !=
-                    (uint)RalvaToInfoConstants.SoftwareVersion &&
+                    (uint)RalvaToInfoConstants.DSP_VER &&
                     d.number != (uint)SerialNumber &&
                     d.number != (uint)MotorSerialNumber &&
                     d.number != (uint)StatusCode &&
@@ -76,7 +76,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 // that field and the other fields are still shown.
                 try
                 {
-                    infoFields.Add( new Jalvador.DrivesLib.Models.InfoField( drive , RalvaToInfoConstants.SoftwareVersion ,
+                    infoFields.Add( new Jalvador.DrivesLib.Models.InfoField( drive , RalvaToInfoConstants.DSP_VER ,
                                                                          Singleton<FirmwareVersionConverter>.Instance ) );
                 }
                 catch
@@ -142,16 +142,16 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             {
                 // Null when the module has no MotorModel descriptor; useStringMotorInfo is then
                 // false and the string-field path is taken.
-                deviceParameter_t motorInfo = module.ModuleData.InfoDescriptors.FirstOrDefault( d => d.number == (uint)RalvaToInfoConstants.MotorModel );
+                deviceParameter_t motorInfo = module.ModuleData.InfoDescriptors.FirstOrDefault( d => d.number == (uint)RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR );
 
                 bool useStringMotorInfo = motorInfo != null && motorInfo.dataType == paramDataType_t.TEXT;
                 TryAddModule( components , module , state ,
                               ( d , s ) => new Jalvador.DrivesLib.Models.Component_MotorInfo( d, asyncHelper ,
                                                                                           useStringMotorInfo
-                                                                                          ?(IInfoField)new InfoField( module , RalvaToInfoConstants.MotorModel )
+                                                                                          ?(IInfoField)new InfoField( module , RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR )
                                                                                           :(IInfoField)new RalvaToInfoStringField( module ,
-                                                                                                                                         RalvaToInfoConstants.MotorModel ,
-                                                                                                                                         RalvaToInfoConstants.MotorModel_Description ) ) );
+                                                                                                                                         RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR ,
+                                                                                                                                         RalvaToInfoConstants.MOTOR_MODEL_LAST_CHAR ) ) );
                 //Basci setup needs to be created manually
                 if ( module.ModuleData.ParameterDescriptors != null && module.ModuleData.ParameterDescriptors.Any() )
                 {

@@ -66,7 +66,7 @@ namespace Jalvador.PlugIns.ComboDrive.Views
               }
             }
 
-          ParameterEditor parameterEditor = new ParameterEditor(motorPrmsComponent)
+          ParameterEditor parameterEditor = new ParameterEditor(motorPrmsComponent, null)
           {
              HiddenColumns = new [] { "DisplayNO", "DisplayDefaultValue", "DisplayValueRange" }.Format(),
              DescriptionVisibility = Visibility.Collapsed,

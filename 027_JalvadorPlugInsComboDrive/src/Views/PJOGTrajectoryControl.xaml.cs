@@ -103,7 +103,7 @@ namespace Jalvador.PlugIns.ComboDrive.Views
           }
         // Zooms to fit the whole curve, then applies a further 0.1 zoom step.
         _view.Root.Viewport.ZoomAll();
-        _view.Root.Viewport.Zoom(0.1);
+        _view.Root.Viewport.Zoom(0.1, null);
       }
       catch(Exception) { }
     }
@@ -144,11 +144,11 @@ namespace Jalvador.PlugIns.ComboDrive.Views
       {
         _curves.Add(new ProfilePointsCurveRepresentation(PositionsCurveID + idOffset, _positionTransform, Jalvador.ProfilesLib.Properties.Localizable.StrPosition, profile.PositionUnits,
           "PositionCurveColor", () => true, CurveComponent.Position, CurveComponent.PositionDrawnPoints, profile, PointViewModelFactory.CreatePointViewModel(new PositionRequest<PointViewModel>()),
-          new PlotScaleSetting(Jalvador.ProfilesLib.Properties.Localizable.StrPosition, PositionsCurveID + idOffset,string.Empty,string.Empty,string.Empty)));
+          new PlotScaleSetting(Jalvador.ProfilesLib.Properties.Localizable.StrPosition, PositionsCurveID + idOffset,string.Empty,string.Empty,string.Empty), null));
 
         _curves.Add(new ProfilePointsCurveRepresentation(SpeedsCurveID + idOffset, _speedTransform, Jalvador.ProfilesLib.Properties.Localizable.StrSpeed, profile.SpeedUnits, "SpeedCurveColor", () => true,
           CurveComponent.Speed, CurveComponent.SpeedDrawnPoints, profile, PointViewModelFactory.CreatePointViewModel(new SpeedRequest<PointViewModel>()),
-          new PlotScaleSetting(Jalvador.ProfilesLib.Properties.Localizable.StrSpeed, SpeedsCurveID + idOffset, string.Empty, string.Empty, string.Empty)));
+          new PlotScaleSetting(Jalvador.ProfilesLib.Properties.Localizable.StrSpeed, SpeedsCurveID + idOffset, string.Empty, string.Empty, string.Empty), null));
           
       }
 

@@ -12,6 +12,10 @@ namespace Jalvador.ModbusLib.Models.Interfaces
         None    = 0x00,
         MultipleWrite = 0x01,
         /// <summary>
+        /// Every capability an I/O provider's client has: MultipleWrite is the only one.
+        /// </summary>
+        AllIoProvider = MultipleWrite,
+        /// <summary>
         /// Sets every flag bit, so it includes MultipleWrite.
         /// </summary>
         All     = 0xFF

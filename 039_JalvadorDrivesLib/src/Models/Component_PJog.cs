@@ -36,7 +36,19 @@ namespace Jalvador.DrivesLib.Models
             /// <summary>
             /// Nothing commanded yet.
             /// </summary>
-            Idle
+            Idle,
+            // this build's own values: the states the DX3/DX4 drive reports for its PJog command (RalvaToComponent_PJog),
+            // in the order it steps through them; every state from MotorEnabled up to Off is an active one
+            MotorEnabled,
+            Ready,
+            CalculatingMoveProfile,
+            MovingProfile,
+            StopCalculatedMove,
+            Off,
+            /// <summary>
+            /// No state read or commanded yet: the value a state field starts with.
+            /// </summary>
+            Unknown = None
         }
 
         public override string HelpKeyword

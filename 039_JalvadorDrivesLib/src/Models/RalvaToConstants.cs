@@ -32,6 +32,12 @@ namespace Jalvador.DrivesLib.Models
 		Valid = Sync,
 		Invalid = Unknown,
 		Error = Unknown,
+
+		/// <summary>
+		/// The application assigned the value itself (the DX5 extension reads its PSU address over CoE), so
+		/// the parameter is not hidden as unknown; this build's own value
+		/// </summary>
+		VS_APP_ASSIGNED = 4,
 	}
 
 	/// <summary>
@@ -53,6 +59,18 @@ namespace Jalvador.DrivesLib.Models
 		/// Low is the largest value; adding a lower priority would need a number above 2.
 		/// </summary>
 		Low = 2,
+		/// <summary>
+		/// The scope's state poll (RalvaToComponent_Scope); this build's own value (polls like Low)
+		/// </summary>
+		Application = 3,
+		/// <summary>
+		/// A drive function's state poll in the background (the auto-tuning state); this build's own value
+		/// </summary>
+		Background = 4,
+		/// <summary>
+		/// The poll a function creates for itself (the load-inertia state); this build's own value
+		/// </summary>
+		SpeciallyCreatedFunction = 5,
 	}
 
 	/// <summary>
@@ -271,6 +289,39 @@ namespace Jalvador.DrivesLib.Models
 		/// Register that takes the size of a block read from data memory (the scope buffer)
 		/// </summary>
 		DataMemoryModbusRegisterCount = SCOPE_BUFFER_REQUEST_SIZE_ADDRESS,
+
+		// The info objects the drive plug-ins name that no number in the tree gives: values of this
+		// build's own (0xF001 and up), to be replaced by the drives' own numbers where those are known.
+		/// <summary>Drive part number (DX5)</summary>
+		iPartNumber = 0xF001,
+		/// <summary>Firmware status (DX5)</summary>
+		iFWStatus = 0xF002,
+		/// <summary>Hardware status (DX5)</summary>
+		iHWStatus = 0xF003,
+		/// <summary>Encoder counts, the resolution the counts per revolution are computed from (DX5)</summary>
+		InfoEncoderCounts = 0xF004,
+		/// <summary>Total amount of main encoder pulses, the resolution the counts per revolution are computed from (DX3/DX4)</summary>
+		TotalAmountOfMainEncoderPulse = 0xF005,
+		/// <summary>First register of the drive information text (DX3); FirmwareBranch is its last</summary>
+		DriveInfo = 0xF006,
+		/// <summary>Firmware branch (DX3)</summary>
+		FirmwareBranch = 0xF007,
+		/// <summary>First register of the motor information text (DX3); MaxMotorPower is its last</summary>
+		MotorInfo = 0xF008,
+		/// <summary>Maximum motor power (DX3)</summary>
+		MaxMotorPower = 0xF009,
+		/// <summary>Installation (DX3)</summary>
+		Installation = 0xF00A,
+		/// <summary>First register of the active gain text (DX4); ActiveGain_Description is its last</summary>
+		ActiveGain = 0xF00B,
+		/// <summary>Last register of the active gain text (DX4)</summary>
+		ActiveGain_Description = 0xF00C,
+		/// <summary>Drive serial number (DX4)</summary>
+		SerialNumber = 0xF00D,
+		/// <summary>Motor serial number (DX4)</summary>
+		MotorSerialNumber = 0xF00E,
+		/// <summary>Status code (DX4)</summary>
+		StatusCode = 0xF00F,
 	};
 
 	/// <summary>
@@ -289,7 +340,20 @@ namespace Jalvador.DrivesLib.Models
 		/// <summary>
 		/// Local Monitor State (2) for Scope State
 		/// </summary>
-		SCOPE_STATE = 2000
+		SCOPE_STATE = 2000,
+
+		// The monitors the drive plug-ins name that no number in the tree gives: values of this build's
+		// own (0xF001 and up), to be replaced by the drives' own numbers where those are known.
+		/// <summary>Drive state of the DX1 (its need-restart flag)</summary>
+		iDrvState = 0xF001,
+		/// <summary>Drive status word of the DX1 axis</summary>
+		DriveStatus = 0xF002,
+		/// <summary>The DX5 drive's stop monitor (its need-restart flag)</summary>
+		Stop = 0xF003,
+		/// <summary>The DX5 axis' first alarm code</summary>
+		iAlarm1Code = 0xF004,
+		/// <summary>An index no monitor has (the DX4 cable-break protection names it "invalid index")</summary>
+		None = 0xF005,
 	};
 
 	/// <summary>
@@ -507,6 +571,11 @@ namespace Jalvador.DrivesLib.Models
 		/// <summary>
 		/// ["0x0168","int16","RW","RO","16-bit High & Low Resonance","Scope choice from MO24 to MO16"]
 		/// </summary>
-		SAFETY_PARAMETER = 0x168
+		SAFETY_PARAMETER = 0x168,
+
+		// The functions the drive plug-ins name that no number in the tree gives: values of this build's
+		// own (0xF001 and up), to be replaced by the drives' own numbers where those are known.
+		/// <summary>Auto-tune (the DX5 load inertia detection)</summary>
+		autotune = 0xF001,
 	}
 }

@@ -188,13 +188,13 @@ namespace Jalvador.PlugIns.AgileDrive.Models.EtherCAT
                if (!string.IsNullOrWhiteSpace(ret))
                {
                   pn.Value.RawValue = ret;
-                  pn.Value.State = ValueState.VS_OK;
+                  pn.Value.State = ValueState.Sync;
                   return true;
                }
                else
                {
                   pn.RaiseError(DrivesLib.Properties.Localizable.StrFailedToReadValueFromDrive);
-                  pn.Value.State = ValueState.VS_UNKNOWN;
+                  pn.Value.State = ValueState.Unknown;
                   throw new ApplicationException(DrivesLib.Properties.Localizable.StrFailedToReadValueFromDrive);
                }
             }
@@ -206,7 +206,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.EtherCAT
          catch (Exception ex)
          {
             pn.RaiseError(ex.Message);
-            pn.Value.State = ValueState.VS_UNKNOWN;
+            pn.Value.State = ValueState.Unknown;
             _deviceRef.RaiseError(String.Format(SharedLibrary.Properties.Localizable.StrAddress_0_, _deviceRef.Address), DrivesLib.Properties.Localizable.StrCanNotDetectPSUInformation_, ex.Message);
          }
 

@@ -67,6 +67,25 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Known
         public readonly int Encoder_MultiTurn_Resolution = 881;
         public readonly int PSU_FW_VER = 2069;
 
+        // Numbers the encoder, jog and motor-data code names that nothing in the tree gives: values of
+        // this build's own (9001 and up), to be replaced by the drive's own numbers where those are known.
+        public readonly int Gear_Ratio_Nominator = 9001;
+        public readonly int Gear_Ratio_Denominator = 9002;
+        public readonly int Gear_Encoder_Type = 9003;
+        public readonly int Application_Function_Selections_2 = 9004;
+        /// <summary>
+        /// Sub-index of the absolute encoder usage in Application_Function_Selections_2 (this build's own).
+        /// </summary>
+        public readonly int Gear_Absolute_Encoder_Usage = 1;
+        public new readonly int Soft_Start_Acceleration = 9005;
+        public new readonly int Soft_Start_Deceleration = 9006;
+        public readonly int Motor_Power = 9007;
+        public readonly int Motor_Rated_Torque = 9008;
+        public readonly int Motor_Rated_Current = 9009;
+        public readonly int Motor_Rated_Speed = 9010;
+        public readonly int Motor_Moment_of_Inertia = 9011;
+        public readonly int Tuning_Function_Selection = 9012;
+
         private static DX5Parameters _instance = new DX5Parameters();
     }
 }

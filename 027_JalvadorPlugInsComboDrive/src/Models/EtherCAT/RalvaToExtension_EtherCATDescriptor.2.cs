@@ -30,7 +30,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.EtherCAT
         /// <param name="productName">The drive product Name</param>
         /// <param name="driveLoader">The drive Loader</param>
         public RalvaToExtension_EtherCATDescriptor(IEnumerable<driveData_t> driveData, uint vendorID, uint productID, string productName, DriveLoader driveLoader)
-            : base(driveData, vendorID, productID, productName, driveLoader, DX4_RESTART_TIMEOUT_MS, 0x2005, 0x0, DataType.UNSIGNED16, Singleton<FirmwareVersionConverter>.Instance)
+            : base(driveData, vendorID, productID, productName, driveLoader, DX4_RESTART_TIMEOUT_MS, firmwareVersionInfoFields: new[] { System.Tuple.Create(0x2005u, 0x0u, DataType.UNSIGNED16) }, firmwareVersionConverter: Singleton<FirmwareVersionConverter>.Instance)
         {
         }
 
@@ -63,7 +63,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.EtherCAT
             if (module is Drive)
             {
                 // The type test above guarantees the cast yields a non-null Drive here.
-                return new RalvaToExtension_EtherCAT(module as Drive, this, intelligentDevice, controller, moduleControl);
+                return new RalvaToExtension_EtherCAT(module as Drive, this, intelligentDevice, controller, moduleControl, true, true); // firmware and FPGA updates offered
             }
             else
             {

@@ -13,7 +13,7 @@ namespace Jalvador.PlugIns.ComboDrive.Views.AutoTuning
     public abstract class AutoTuningPageBase : FunctionPageT<Models.Functions.AutoTuning.AutoTuning>
     {
         protected AutoTuningPageBase(string title, string description, WizardDialog parent)
-        : base(title, description, parent, showSetup: false)
+        : base(title, description, parent, false)
         {
         }
 

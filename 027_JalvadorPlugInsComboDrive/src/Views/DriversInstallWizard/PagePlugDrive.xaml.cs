@@ -56,12 +56,11 @@ namespace Jalvador.PlugIns.ComboDrive.Views.DriversInstallWizard
 
                 if(driversInstalled == true)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Information,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default,
                                           Wizard,
                                           Localizable.StrDriversAlreadInstalled,
                                           Localizable.StrDriversAreAlreadyInstalled_AreYouSureYouWantToRe_installTheDrivers_,
-                                          TaskDialogButton.YesNo,
-                                          buttonLabelsLocalized: true) != TaskDialogResult.Yes)
+                                          TaskDialogButton.YesNo) != TaskDialogResult.Yes) // the task dialog's button labels are localized
                     {
                         // Saying No cancels quietly: cancel exceptions are not reported, but the
                         // page stays put.

@@ -12,6 +12,11 @@ namespace Jalvador.DrivesLib.Models.Known
             get { return _instance; }
         }
 
+        // The jog's soft start ramps (the DX3/DX4 jog reads them here): DX1Parameters' numbers, the family whose
+        // jog speed (305) DX4Parameters shares; this build's own values for the other drives.
+        public readonly int Soft_Start_Acceleration = 306;
+        public readonly int Soft_Start_Deceleration = 307;
+
         private static Parameters _instance = new Parameters();
     }
 }

@@ -113,7 +113,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia
                 // An empty display value maps to the enum's default. Any other value is parsed as
                 // an integer and cast without a range check, so values outside the enum pass
                 // through unchanged.
-                this.CircleCount = string.IsNullOrEmpty(this._revCount.Value.DisplayValue) ? default(Models.LoadInertia.CircleCount) : (Models.LoadInertia.CircleCount)int.Parse(this._revCount.Value.Formatter.ParseValue(this._revCount.Value.DisplayValue));
+                this.CircleCount = string.IsNullOrEmpty(this._revCount.Value.DisplayValue) ? default(CircleCount) : (CircleCount)int.Parse(this._revCount.Value.Formatter.ParseValue(this._revCount.Value.DisplayValue));
             }
             catch (Exception ex)
             {

@@ -452,25 +452,25 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
 
             _cableBreakProtection.PropertyChanged += _cableBreakProtection_PropertyChanged;
 
-            _cmdAutoTuning = new Command(Module,RalvaToFunctionConstants.FunctionCodeN21);
-            _cmdOnlineVabration = new Command(Module, RalvaToFunctionConstants.FunctionCodeN22);
+            _cmdAutoTuning = new Command(Module,RalvaToFunctionConstants.TUNE_AUTOTUNE_CMD_ADDR);
+            _cmdOnlineVabration = new Command(Module, RalvaToFunctionConstants.TUNE_AUTONOTCH_EN_ADDR);
 
-            _infoAutoTuneState = new InfoField(Module, RalvaToInfoConstants.InfoCodeN32);
-            _infoPositionGain = new InfoField(Module, RalvaToInfoConstants.InfoCodeN33);
-            _infoServoRigidity = new InfoField(Module, RalvaToInfoConstants.InfoCodeN34);
-            _infoSpeedGain = new InfoField(Module, RalvaToInfoConstants.InfoCodeN35);
-            _infoIntegralTime = new InfoField(Module, RalvaToInfoConstants.InfoCodeN36);
-            _infoTorqueFilter = new InfoField(Module, RalvaToInfoConstants.InfoCodeN37);
-            _infoAFilter = new InfoField(Module, RalvaToInfoConstants.InfoCodeN38);
-            _infoNotchFilter1 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN39);
-            _infoNotchFilter2 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN40);
-            _infoNotchFilter3 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN41);
-            _infoAccelarationTime0 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN42);
-            _infoEvenTime0 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN43);
-            _infoMaxSpeed0 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN44);
-            _infoAccelarationTime1 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN45);
-            _infoEvenTime1 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN46);
-            _infoMaxSpeed1 = new InfoField(Module, RalvaToInfoConstants.InfoCodeN47);
+            _infoAutoTuneState = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_STATE_ADDR);
+            _infoPositionGain = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_POSKP_ADDR);
+            _infoServoRigidity = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_KV_ADDR);
+            _infoSpeedGain = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_SPDKP_ADDR);
+            _infoIntegralTime = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_SPDKI_ADDR);
+            _infoTorqueFilter = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_TF_ADDR);
+            _infoAFilter = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_AF_ADDR);
+            _infoNotchFilter1 = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_NOTCH1_ADDR);
+            _infoNotchFilter2 = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_NOTCH2_ADDR);
+            _infoNotchFilter3 = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_NOTCH3_ADDR);
+            _infoAccelarationTime0 = new InfoField(Module, RalvaToInfoConstants.TUNE_ACC_TIME0_ADDR);
+            _infoEvenTime0 = new InfoField(Module, RalvaToInfoConstants.TUNE_EVEN_TIME0_ADDR);
+            _infoMaxSpeed0 = new InfoField(Module, RalvaToInfoConstants.TUNE_MAX_SPD0_ADDR);
+            _infoAccelarationTime1 = new InfoField(Module, RalvaToInfoConstants.TUNE_ACC_TIME1_ADDR);
+            _infoEvenTime1 = new InfoField(Module, RalvaToInfoConstants.TUNE_EVEN_TIME1_ADDR);
+            _infoMaxSpeed1 = new InfoField(Module, RalvaToInfoConstants.TUNE_MAX_SPD1_ADDR);
 
             // The poller keeps the state word current in the background. Each new value refreshes
             // the flags through UpdateInertiaStateMaskValues.
