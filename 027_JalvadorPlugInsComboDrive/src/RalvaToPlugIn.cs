@@ -51,8 +51,8 @@ namespace Jalvador.PlugIns.ComboDrive
 
     private List<IIntelligentDeviceExtensionDescriptor> _registeredDescriptors;
     private List<RemoteDevicePluginFactory> _registeredRemoteDeviceFactories;
-    private DriveLoader _driveLoader;
-    private EtherCATSlaveInformationRepository _esiFileRepository;
+    private DriveLoader _driveLoader = new DriveLoader(Path.Combine(ParameterRepository.FullXMLDataFolder, @"DriveData\Combo"));
+    private EtherCATSlaveInformationRepository _esiFileRepository = new EtherCATSlaveInformationRepository(Path.Combine(ParameterRepository.FullXMLDataFolder, @"DriveData\Combo\ESI"), true);
     /// <summary>
     /// Product IDs compared against the supported drive list in OnInitialize and against the
     /// gateway in FactoryModbusRTU_OnGatewayOpen. The two DX3 IDs share every factory and differ
@@ -92,13 +92,13 @@ namespace Jalvador.PlugIns.ComboDrive
       var fwVersion = string.Empty;
       // fwVersion is filled by reference during loading. It stays empty if nothing is read, and
       // then the name shows "ver." with no number.
-      var driveData = DriveLoader.LoadConfigFile(_driveLoader, vendorId, productId, filter ?? Singleton<DriveLoader.EtherCATDriveFilter>.Instance, dataLink, new deviceParameter_t[] { new deviceParameter_t { canOpenAddressInfo = new addressInfo_t { index = DX_COMBO_COE_FW_VER_ADDRESS }, dataType = paramDataType_t.String } }, Singleton<FirmwareVersionConverter>.Instance, oc, ref fwVersion);
+      var driveData = DriveLoader.LoadConfigFile(_driveLoader, vendorId, productId, filter ?? Singleton<DriveLoader.EtherCATDriveFilter>.Instance, dataLink, new deviceParameter_t[] { new deviceParameter_t { canOpenAddressInfo = new addressInfo_t { index = DX_COMBO_COE_FW_VER_ADDRESS }, dataType = paramDataType_t.String } }, Singleton<FirmwareVersionConverter>.Instance, oc, out fwVersion);
 
       var state = new ModuleState();
       var drive = new Drive(dataLink, driveData, _driveLoader, gatewayControl, state, new T(), null, 500, DriveSettings.Default.PollMonitorTimeoutMS, fwVersion, driveData.Name, null);
       // Initialising the drive before the RemoteDevicePlugin is built means the plugin receives a
       // drive already bound to its address.
-      drive.CtrlInitialize(oc: oc, modbusAddress: address);
+      drive.CtrlInitialize(oc, address);
 
       var mp = new DXPropertiesFactory(supportsFpgaUpdate, supportsFirmwareUpdate);
       // The display name has the form "product, ver.X (node N)", for example "DX4, ver.105.1 (node
@@ -161,7 +161,7 @@ namespace Jalvador.PlugIns.ComboDrive
     private RemoteDevicePlugin CreateRemoteDevicePluginModbus<T>(uint vendorId, uint productId, uint address, IRemoteDeviceGateway gateway, DriveLoader.IDriveLoaderFilter filter, IDataLink dataLink, IDriveControl gatewayControl, bool supportsFirmwareUpdate, bool supportsFpgaUpdate, ICommunicationsContext oc) where T : class, IComponentFactory, new()
     {
       var fwVersion = string.Empty;
-      var driveData = DriveLoader.LoadConfigFile(_driveLoader, vendorId, productId, filter, dataLink, new deviceParameter_t[] { new deviceParameter_t { modbusAddressInfo = new addressInfo_t { index = DX4_MODBUS_FW_VER_ADDRESS }, dataType = paramDataType_t.String } }, Singleton<FirmwareVersionConverter>.Instance, oc, ref fwVersion);
+      var driveData = DriveLoader.LoadConfigFile(_driveLoader, vendorId, productId, filter, dataLink, new deviceParameter_t[] { new deviceParameter_t { modbusAddressInfo = new addressInfo_t { index = DX4_MODBUS_FW_VER_ADDRESS }, dataType = paramDataType_t.String } }, Singleton<FirmwareVersionConverter>.Instance, oc, out fwVersion);
 
       // Direct parameters without an explicit Modbus address get one derived from their number,
       // two registers apart. For example, number 3 gives 0x01F0 + 6 = 0x01F6. Parameters that
@@ -174,7 +174,7 @@ namespace Jalvador.PlugIns.ComboDrive
       var state = new ModuleState();
       // The poll monitor timeout is twice the EtherCAT value on this path.
       var drive = new RalvaTo_Modbus(dataLink, driveData, _driveLoader, gatewayControl, state, new T(), null, 500, DriveSettings.Default.PollMonitorTimeoutMS * 2, fwVersion, driveData.Name);
-      drive.CtrlInitialize(oc: oc, modbusAddress: address);
+      drive.CtrlInitialize(oc, address);
 
       var mp = new DXPropertiesFactory(supportsFpgaUpdate, supportsFirmwareUpdate);
       // Unlike the EtherCAT name, this one carries no node number.
@@ -687,7 +687,7 @@ namespace Jalvador.PlugIns.ComboDrive
             // Read Info from file
             FirmwareUpdate.ReadIntoByteBuffer(byteBuffer, _stream, 32, context);
             FirmwareUpdate.ReadIntoByteBuffer(byteBuffer, _stream, 128, context);
-            FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, 128, regBuffer);
+            FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, 128, regBuffer, 0);
             modbus.WriteMultipleRegisters(DFU_BUFFER_ADDR_START, 64, regBuffer, context);
             regBuffer[0] = 1;
             modbus.WriteMultipleRegisters(DFU_INFO_CHECK_CMD_ADDR, 1, regBuffer, context);
@@ -727,7 +727,7 @@ namespace Jalvador.PlugIns.ComboDrive
                 // at 0 and is sent with each program command.
                 var transferSize = Math.Min(128, remSize);
                 FirmwareUpdate.ReadIntoByteBuffer(byteBuffer, _stream, transferSize, context);
-                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, transferSize, regBuffer);
+                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, transferSize, regBuffer, 0);
                 modbus.WriteMultipleRegisters(DFU_BUFFER_ADDR_START, (ushort)(transferSize / sizeof(ushort)), regBuffer, context);
                 regBuffer[0] = (ushort)counter++;
                 remSize -= transferSize;
@@ -1179,7 +1179,7 @@ namespace Jalvador.PlugIns.ComboDrive
       var state = new ModuleState();
       // The chosen entry's firmware version becomes the drive's version string.
       var drive = new Drive(dataLink, driveDataChosen, _driveLoader, gatewayControl, state, new T(), null, 500, DriveSettings.Default.PollMonitorTimeoutMS, driveDataChosen.firmware_version.ToString(), driveDataChosen.Name, null);
-      drive.CtrlInitialize(oc: oc, modbusAddress: address);
+      drive.CtrlInitialize(oc, address);
 
       var mp = new DXPropertiesFactory(false, false);
       return new RemoteDevicePlugin(gateway, drive, state, ViewFactory.Instance, new string[] { "Component_Parameters", "RalvaToComponent_Scope" }, false, gateway.Configuration, address, new Func<IRemoteDeviceModule, Module, IEnumerable<IIntelligentDeviceProperty>>(mp.CreateDXProperties), drive.ProductName);
