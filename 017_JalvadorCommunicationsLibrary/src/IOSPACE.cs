@@ -64,7 +64,17 @@ namespace Jalvador.CommunicationsLibrary
             In = Input,
             Out = Output,
             IO = Input_Output,
-            InputOutput = Input_Output
+            InputOutput = Input_Output,
+            /// <summary>The IEC plug-in's names for the directions above.</summary>
+            Read = Input,
+            Write = Output,
+            ReadWrite = Input_Output,
+            Bidirectional = BiDirectional,
+            INPUT = Input,
+            OUTPUT = Output,
+            INPUT_OUTPUT = Input_Output,
+            BIDIR = BiDirectional,
+            InputOutput_RSI = BiDirectional
         }
 
         public enum EtherCAT_Module_Type

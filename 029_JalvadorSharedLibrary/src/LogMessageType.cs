@@ -45,6 +45,7 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     UnHandledException = CriticalError,
     Information = Message,
+    Info = Message,
     /// <summary>
     /// Logged while the program starts.
     /// </summary>
@@ -52,7 +53,15 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Logged as the program closes.
     /// </summary>
-    Exit = CriticalError + 2
+    Exit = CriticalError + 2,
+    /// <summary>
+    /// The IEC plug-in's names: an error, an exception, information, a trace message and an
+    /// unexpected error.
+    /// </summary>
+    ERROR = Error,
+    Exception = Error,
+    Trace = Debug,
+    UnexpectedError = CriticalError
   }
 
 }

@@ -136,6 +136,15 @@ namespace Jalvador.DrivesLib.Models
             Module.State.PropertyChanged += DriveState_PropertyChanged;
         }
 
+        /// <summary>
+        /// A parameter list shown read-only when readOnly is set (the slices' input parameters).
+        /// </summary>
+        public Component_Parameters(Module module, ModuleState driveState, ParameterResources resources, bool readOnly, AsyncActionHelper asyncHelper, bool fillParameters = true)
+            : this(module, driveState, resources, fillParameters, asyncHelper)
+        {
+            IsReadOnly = readOnly;
+        }
+
         protected Component_Parameters(Module module, ModuleState driveState, IEnumerable<Parameter> parameters, bool simpleMode = true, int ioTimeout = 0, AsyncActionHelper asyncHelper = null, bool addGroups = false)
             : base(Jalvador.SharedLibrary.Properties.Localizable.StrParameters, module, ioTimeout, asyncHelper)
         {
@@ -307,6 +316,14 @@ namespace Jalvador.DrivesLib.Models
         /// queued, the new parameters are merged without duplicates, authority overrides are OR-ed
         /// together, and no second job is started, so one job runs at a time.
         /// </summary>
+        /// <summary>
+        /// Reads all the editor's parameters in the background.
+        /// </summary>
+        public void ReadParametersAsync()
+        {
+            ReadParametersAsync(Parameters);
+        }
+
         public void ReadParametersAsync(IEnumerable<Parameter> parameters, bool ignoreAuthorityLevel = false)
         {
             bool startNewJob = true;
