@@ -13,6 +13,7 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.UIBuilder.Configuration;
 using Jalvador.SharedLibrary.XSD;
 using Parameters = Jalvador.PlugIns.AgileDrive.Properties.Parameters;
+using Localizable = Jalvador.PlugIns.AgileDrive.Properties.Localizable;
 
 namespace Jalvador.PlugIns.AgileDrive.Models
 {

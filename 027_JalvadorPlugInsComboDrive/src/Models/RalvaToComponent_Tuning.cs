@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.DrivesLib.Models.Functions;
 using Jalvador.DrivesLib.Models.Functions.SwitchTuningMode;
 using Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning;
@@ -146,7 +147,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 string tuningStateValue = null;
                 CancelableOperation.ExecuteInThread(new Action<SimpleCommunicationsContext>(oc =>
                 {
-                    InfoField tuningState = new InfoField(Module, RalvaToInfoConstants.AutoTuingState);
+                    InfoField tuningState = new InfoField(Module, RalvaToInfoConstants.TUNE_AUTOTUNE_STATE_ADDR);
                     tuningStateValue = tuningState.ReadValue(oc);
                 }), new SimpleCommunicationsContext(), 500);
 
@@ -175,12 +176,12 @@ namespace Jalvador.PlugIns.ComboDrive.Models
 
         public override string ReadTuningMode()
         {
-            return ReadFunctionValue(RalvaToFunctionConstants.ControlMode);
+            return ReadFunctionValue(RalvaToFunctionConstants.TUNE_TUNING_MODE_ADDR);
         }
 
         public override bool SwitchTuningMode(string newMode)
         {
-            SaveFunctionValue(RalvaToFunctionConstants.ControlMode, newMode);
+            SaveFunctionValue(RalvaToFunctionConstants.TUNE_TUNING_MODE_ADDR, newMode);
             // The write always reports that a reset is needed, because NeedsResetToChangeMode is
             // always true.
             return NeedsResetToChangeMode;

@@ -599,5 +599,7 @@ namespace Jalvador.DrivesLib.Models
 		// own (0xF001 and up), to be replaced by the drives' own numbers where those are known.
 		/// <summary>Auto-tune (the DX5 load inertia detection)</summary>
 		autotune = 0xF001,
+		/// <summary>Reads the axis' control mode, the CiA 402 mode of operation (the DX5 tuning)</summary>
+		DriveStatusRead = 0xF002,
 	}
 }

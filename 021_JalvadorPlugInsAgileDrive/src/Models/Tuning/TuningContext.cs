@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
+using Command = Jalvador.DrivesLib.Models.Command;
 using Jalvador.DrivesLib.Models.Functions;
 using Jalvador.DrivesLib.Models.Tuning;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
@@ -144,11 +145,11 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
 
                     // Only Ok and Changed values are shown at once; an Absent value is read from
                     // the drive and arrives through Value_PropertyChanged.
-                    if (_gainSwitchParameter.Value.State == ValueState.Ok || _gainSwitchParameter.Value.State == ValueState.Changed)
+                    if (_gainSwitchParameter.Value.State == ValueState.Sync || _gainSwitchParameter.Value.State == ValueState.Modified)
                     {
                         _manualTuning.GainSwitchMode = _gainSwitchParameter.Value.DisplayValue;
                     }
-                    else if (_gainSwitchParameter.Value.State == ValueState.Absent)
+                    else if (_gainSwitchParameter.Value.State == ValueState.Unknown)
                     {
                         CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) =>
                         {
@@ -161,7 +162,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
 
         private void Value_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(Value.DisplayValue) == true)
+            if (e.PropertyName == nameof(IValue.DisplayValue) == true)
             {
                 _manualTuning.GainSwitchMode = _gainSwitchParameter.Value.DisplayValue;
             }
@@ -202,11 +203,11 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
                     // last subscription is removed in Dispose.
                     _dampingSelectionParameter.Value.PropertyChanged += Pn100_3_PropertyChanged;
 
-                    if (parentparameter.Value.State == ValueState.Ok || parentparameter.Value.State == ValueState.Changed)
+                    if (parentparameter.Value.State == ValueState.Sync || parentparameter.Value.State == ValueState.Modified)
                     {
                         _oneParameterAutoTuning.ResponseType = _dampingSelectionParameter.Value.DisplayValue;
                     }
-                    else if (parentparameter.Value.State == ValueState.Absent)
+                    else if (parentparameter.Value.State == ValueState.Unknown)
                     {
                         CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) =>
                         {
@@ -219,7 +220,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
 
         private void Pn100_3_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(Value.DisplayValue) == true)
+            if (e.PropertyName == nameof(IValue.DisplayValue) == true)
             {
                 _oneParameterAutoTuning.ResponseType = _dampingSelectionParameter.Value.DisplayValue;
             }
@@ -229,7 +230,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
         {
             base.SaveOneParameterTuningState(setting);
 
-            if (((setting & OneParameterAutoTuning.AutoTuneSetting.DampingSelection) == OneParameterAutoTuning.AutoTuneSetting.DampingSelection) && _dampingSelectionParameter != null)
+            if (((setting & OneParameterAutoTuning.AutoTuneSetting.ResponseType) == OneParameterAutoTuning.AutoTuneSetting.ResponseType) && _dampingSelectionParameter != null)
             {
                 _dampingSelectionParameter.Value.DisplayValue = _oneParameterAutoTuning.ResponseType;
                 var componentEditor = _oneParameterAutoTuning.Module.GetComponent<Component_Parameters>();
@@ -237,7 +238,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
                 {
                     // The parent is written because the sub-parameter is part of it, so the drive
                     // receives the whole parent value.
-                    componentEditor.WriteParameters(new[] { _dampingSelectionParameter.Parent }, writeNow: true, saveToDrive: true);
+                    componentEditor.WriteParameters(new[] { _dampingSelectionParameter.Parent }, true, true);
                 }
             }
         }

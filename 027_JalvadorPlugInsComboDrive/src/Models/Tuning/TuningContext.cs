@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Jalvador.BaseLib.Extensions.Support;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.Tuning;
@@ -77,7 +76,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Tuning
 
             CancelableOperation.ExecuteInThread( oc =>
                                                  {
-                                                     string confValue = _manualTuning.ReadFunctionValue(RalvaToFunctionConstants.ManualTuningConfiguration);
+                                                     string confValue = _manualTuning.ReadFunctionValue(RalvaToFunctionConstants.TUNE_MUNUAL_TUNING_CFG_ADDR);
                                                      // A value that is not a number or is outside
                                                      // 0..65535 throws here, inside the worker.
                                                      manualTuningConfiguration = UInt16.Parse(confValue);
@@ -110,7 +109,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Tuning
             // settings.
             if ((settings & ManualTuning.ManualTuneSetting.GainSwitchAll) == ManualTuning.ManualTuneSetting.GainSwitchAll)
             {
-                _manualTuning.SaveFunctionValue(RalvaToFunctionConstants.GainSwitch, _manualTuning.GainSwitchMode);
+                _manualTuning.SaveFunctionValue(RalvaToFunctionConstants.TUNE_GAIN_SWITCH_EN_ADDR, _manualTuning.GainSwitchMode);
             }
         }
 
@@ -186,7 +185,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Tuning
         {
             base.LoadOneParameterTuningState(oneParameterAutoTuning);
 
-            _oneParameterAutoTuning.ResponseType = _oneParameterAutoTuning.ReadFunctionValue(RalvaToFunctionConstants.osc);
+            _oneParameterAutoTuning.ResponseType = _oneParameterAutoTuning.ReadFunctionValue(RalvaToFunctionConstants.TUNE_TUNING_DAMPING_ADDR);
         }
 
         public override void SaveOneParameterTuningState(OneParameterAutoTuning.AutoTuneSetting setting)
@@ -194,7 +193,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Tuning
             base.SaveOneParameterTuningState(setting);
             if ((setting & OneParameterAutoTuning.AutoTuneSetting.GainSwitchAll) == OneParameterAutoTuning.AutoTuneSetting.GainSwitchAll)
             {
-                _oneParameterAutoTuning.SaveFunctionValue(RalvaToFunctionConstants.osc, _oneParameterAutoTuning.ResponseType);
+                _oneParameterAutoTuning.SaveFunctionValue(RalvaToFunctionConstants.TUNE_TUNING_DAMPING_ADDR, _oneParameterAutoTuning.ResponseType);
             }
         }
 

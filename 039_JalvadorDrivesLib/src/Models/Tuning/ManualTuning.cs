@@ -421,6 +421,10 @@ namespace Jalvador.DrivesLib.Models.Tuning
             OnlineVibrationSuppression = 2,
             GainSwitchMode = 4,
             ApplicationFunctionSelections = 8,
+            /// <summary>
+            /// Every gain switching setting (the DX3/DX4 tuning saves the gain switch mode under it): the mode is the only one.
+            /// </summary>
+            GainSwitchAll = GainSwitchMode,
             All = 255
         }
 

@@ -33,6 +33,10 @@ namespace Jalvador.DrivesLib.Models.Tuning
             OnlineVibrationSuppression = 0x2,
             ServoRigidity = 0x4,
             ResponseType = 0x8,
+            /// <summary>
+            /// The gain switching settings, which the DX3/DX4 tuning saves with the response type (this build's own value).
+            /// </summary>
+            GainSwitchAll = 0x10,
             All = 0xFF
         }
 
