@@ -20,6 +20,7 @@ using Jalvador.PlugIns.AgileDrive.Models;
 using Jalvador.PlugIns.AgileDrive.Models.EtherCAT;
 using Jalvador.PlugIns.AgileDrive.Models.Known;
 using Jalvador.PlugIns.AgileDrive.Views;
+using Jalvador.PlugIns.AgileDrive.Views.Converters;
 using static Jalvador.SharedLibrary.CancelableOperation;
 using Jalvador.RemoteDeviceLib.Models;
 using Jalvador.SharedLibrary;
@@ -587,7 +588,7 @@ namespace Jalvador.PlugIns.AgileDrive
 			if (infoModule != null)
 			{
 				var field = infoModule.GetField(RalvaToInfoConstants.MOTOR_MODEL_FIRST_CHAR);
-				if (field != null) { properties.Add(new DeviceProperty(dispatcher, "Motor Model", Localizable.StrMotorModel, "DeviceInfo", field, module.State, updateMethod: oc => infoModule.UpdateOnce())); }
+				if (field != null) { properties.Add(new DeviceProperty(dispatcher, "Motor Model", Localizable.StrMotorModel, "DeviceInfo", field, module.State, null, refreshValue: oc => infoModule.UpdateOnce())); }
 			}
 
 			var encoderModule = module.GetComponent<Component_Encoder>();
@@ -597,14 +598,14 @@ namespace Jalvador.PlugIns.AgileDrive
 				var encoderInfo = encoderModule.GetEncoderInfos().FirstOrDefault(e => e.Id == 29);
 				// Each encoder property is added only if the encoder component reports an entry
 				// with that ID.
-				if (encoderInfo != null) { properties.Add(new DeviceProperty(dispatcher, encoderInfo.DisplayName, encoderInfo.DisplayName, "Encoder", encoderInfo, module.State, updateMethod: oc => encoderModule.FillEncoderInformation(oc, 0))); }
+				if (encoderInfo != null) { properties.Add(new DeviceProperty(dispatcher, encoderInfo.DisplayName, encoderInfo.DisplayName, "Encoder", encoderInfo, module.State, null, refreshValue: oc => encoderModule.FillEncoderInformation(oc, 0))); }
 
 				var encoderAlarm = encoderModule.GetEncoderInfos().FirstOrDefault(e => e.Id == 30);
 				if (encoderAlarm != null)
 				{
 					properties.Add(new DeviceProperty(
-						               dispatcher, encoderAlarm.DisplayName, encoderAlarm.DisplayName, "Encoder", encoderAlarm, module.State,
-						               propEditor: new DevicePropertyEditor(
+						               dispatcher, encoderAlarm.DisplayName, encoderAlarm.DisplayName, "Encoder", encoderAlarm, module.State, null,
+						               editor: new DevicePropertyEditor(
 							               Jalvador.DrivesLib.Properties.Localizable.StrAbsoluteEncoderAlarmsResetTitle, Jalvador.DrivesLib.Properties.Localizable.StrClearAllEncoderErrors_, null, (w, fe) => DisplayConfirmation(string.Empty, encoderModule.DescriptionSuccessMessage(), () => encoderModule.ClearEncoderErrors(), fe),
 							               () =>
 							               {
@@ -613,25 +614,25 @@ namespace Jalvador.PlugIns.AgileDrive
 								               // is not.
 								               if (!encoderModule.CanClearEncoderErrors(out var msg)) { return msg; }
 								               return string.Empty;
-							               }), updateMethod: oc => encoderModule.FillEncoderInformation(oc, 0)));
+							               }), refreshValue: oc => encoderModule.FillEncoderInformation(oc, 0)));
 				}
 
 				var multiTurnInfo = encoderModule.GetEncoderInfos().FirstOrDefault(e => e.Id == 31);
 				if (multiTurnInfo != null)
 				{
-					properties.Add(new DeviceProperty(dispatcher, multiTurnInfo.DisplayName, multiTurnInfo.DisplayName, "Encoder", multiTurnInfo, module.State,
-					                                  propEditor: new DevicePropertyEditor(
+					properties.Add(new DeviceProperty(dispatcher, multiTurnInfo.DisplayName, multiTurnInfo.DisplayName, "Encoder", multiTurnInfo, module.State, null,
+					                                  editor: new DevicePropertyEditor(
 						                                  Jalvador.DrivesLib.Properties.Localizable.StrAbsoluteEncoderMultiTurnResetTitle, Jalvador.DrivesLib.Properties.Localizable.StrClearEncoderMulti_turnErrors_, null,
 						                                  (w, fe) => DisplayConfirmation(encoderModule.DescriptionClearMultiTurn(), Jalvador.DrivesLib.Properties.Localizable.StrOperationCompletedSuccessfully, () => encoderModule.ClearMultiTurnError(), fe),
 						                                  () =>
 						                                  {
 							                                  if (!encoderModule.CanClearMultiTurnError(out var msg)) { return msg; }
 							                                  return string.Empty;
-						                                  }), updateMethod: oc => encoderModule.FillEncoderInformation(oc, 0)));
+						                                  }), refreshValue: oc => encoderModule.FillEncoderInformation(oc, 0)));
 				}
 
 				var biSSIInfo = encoderModule.GetEncoderInfos().FirstOrDefault(e => e.Id == 58);
-				if (biSSIInfo != null) { properties.Add(new DeviceProperty(dispatcher, biSSIInfo.DisplayName, biSSIInfo.DisplayName, "Encoder", biSSIInfo, module.State, updateMethod: oc => encoderModule.FillEncoderInformation(oc, 0))); }
+				if (biSSIInfo != null) { properties.Add(new DeviceProperty(dispatcher, biSSIInfo.DisplayName, biSSIInfo.DisplayName, "Encoder", biSSIInfo, module.State, null, refreshValue: oc => encoderModule.FillEncoderInformation(oc, 0))); }
 			}
 			properties.Add(new DeviceStateProperty("IsSON", module.State.IsSON, module.State));
 			properties.Add(new DeviceExtensionProperty("ModularName", "Modular Name", "DeviceInfo", module.ModuleID, false, false));
@@ -668,18 +669,18 @@ namespace Jalvador.PlugIns.AgileDrive
 				info = infoModule.GetField(RalvaToInfoConstants.DSP_VER);
 				if (info != null)
 				{
-					properties.Add(new DeviceProperty(dispatcher, "SoftwareVersion", Jalvador.PlugIns.AgileDrive.Properties.Localizable.StrFirmwareVersion, "DeviceInfo", info, module.Drive.State,
-					                                  propEditor: new DevicePropertyEditor(
+					properties.Add(new DeviceProperty(dispatcher, "SoftwareVersion", Jalvador.PlugIns.AgileDrive.Properties.Localizable.StrFirmwareVersion, "DeviceInfo", info, module.Drive.State, null,
+					                                  editor: new DevicePropertyEditor(
 						                                  Jalvador.PlugIns.AgileDrive.Properties.Localizable.StrLoadFirmware_, Jalvador.DrivesLib.Properties.Localizable.StrUpdateDeviceFirmware_, null,
 						                                  (w, fe) =>
 						                                  {
 							                                  Jalvador.DrivesLib.Views.FirmwareUpgrade.Wizard.Run(fe, advancedModule.CreateFirmwareUpgrade_DSP(enumSameDevices), w);
-						                                  }), updateMethod: oc => infoModule.UpdateOnce()));
+						                                  }), refreshValue: oc => infoModule.UpdateOnce()));
 				}
 				info = infoModule.GetField(RalvaToInfoConstants.DRIVE_MODEL_FIRST_CHAR);
 				if (info != null)
 				{
-					properties.Add(new DeviceProperty(dispatcher, "Servo Model", Jalvador.DrivesLib.Properties.Localizable.StrServoModel, "DeviceInfo", info, module.State, updateMethod: oc => infoModule.UpdateOnce()));
+					properties.Add(new DeviceProperty(dispatcher, "Servo Model", Jalvador.DrivesLib.Properties.Localizable.StrServoModel, "DeviceInfo", info, module.State, null, refreshValue: oc => infoModule.UpdateOnce()));
 				}
 				
 				var parameterModule = module.GetComponent<Component_Parameters>();

@@ -263,7 +263,7 @@ namespace Jalvador.PlugIns.ComboDrive
             properties.Add(new DeviceProperty(dispatcher, encClearCommError.DisplayName, encClearCommError.DisplayName, "Encoder", encClearCommError, module.State, null,
               new DevicePropertyEditor(Jalvador.DrivesLib.Properties.Localizable.StrAbsoluteEncoderAlarmsResetTitle, Jalvador.DrivesLib.Properties.Localizable.StrClearAllEncoderErrors_, null,
               (w, fe) => DisplayConfirmation(string.Empty, encoderModule.DescriptionSuccessMessage(), () => encoderModule.ClearEncoderErrors(), fe),
-              () => { var error = string.Empty; return encoderModule.CanClearEncoderErrors(ref error) ? string.Empty : error; }), true,
+              () => { var error = string.Empty; return encoderModule.CanClearEncoderErrors(out error) ? string.Empty : error; }), true,
               oc => encoderModule.FillEncoderInformation(oc), true));
           }
 
@@ -275,7 +275,7 @@ namespace Jalvador.PlugIns.ComboDrive
             properties.Add(new DeviceProperty(dispatcher, encMtReset.DisplayName, encMtReset.DisplayName, "Encoder", encMtReset, module.State, null,
               new DevicePropertyEditor(Jalvador.DrivesLib.Properties.Localizable.StrAbsoluteEncoderMultiTurnResetTitle, Jalvador.DrivesLib.Properties.Localizable.StrClearEncoderMulti_turnErrors_, null,
               (w, fe) => DisplayConfirmation(encoderModule.DescriptionClearMultiTurn(), Jalvador.DrivesLib.Properties.Localizable.StrOperationCompletedSuccessfully, () => encoderModule.ClearMultiTurnError(), fe),
-              () => { var error = string.Empty; return encoderModule.CanClearMultiTurnError(ref error) ? string.Empty : error; }), true,
+              () => { var error = string.Empty; return encoderModule.CanClearMultiTurnError(out error) ? string.Empty : error; }), true,
               oc => encoderModule.FillEncoderInformation(oc), true));
           }
 

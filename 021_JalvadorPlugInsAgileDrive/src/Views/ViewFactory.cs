@@ -6,6 +6,7 @@ using Jalvador.SharedLibrary.Modules.Views;
 using Jalvador.PlugIns.AgileDrive.Models;
 using Jalvador.PlugIns.AgileDrive.Models.Functions.LoadInertia;
 using Jalvador.SharedLibrary.Themes;
+using Encoder = Jalvador.DrivesLib.Views.Encoder;
 
 namespace Jalvador.PlugIns.AgileDrive.Views
   {
@@ -77,6 +78,16 @@ namespace Jalvador.PlugIns.AgileDrive.Views
           return new Jog(module);
         else if (module is Component_JogExternal)
           return new Jog((module as Component_JogExternal));
+        return null;
+        }
+
+      /// <summary>
+      /// Only the external PJog has a page here (the drives have no PJog of their own).
+      /// </summary>
+      UIElement IComponentVisitor<UIElement>.Visit(Component_PJog module)
+        {
+        if (module is Component_PJogExternal)
+          return new PJog(module as Component_PJogExternal);
         return null;
         }
 

@@ -2,7 +2,6 @@ using System.Windows;
 using Jalvador.DrivesLib.Models;
 using Jalvador.DrivesLib.Models.EtherCAT;
 using Jalvador.DrivesLib.Views;
-using Jalvador.DrivesLib.Views.MotorDataView;
 using Jalvador.DrivesLib.Views.Scope;
 using Jalvador.PlugIns.ComboDrive.Models;
 using Jalvador.PlugIns.ComboDrive.Models.Functions.LoadInertia;
@@ -10,6 +9,8 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Modules.Views;
 using Jalvador.SharedLibrary.Themes;
 using Jalvador.DrivesLib.Views.Tools;
+using Encoder = Jalvador.DrivesLib.Views.Encoder;
+using Monitor = Jalvador.DrivesLib.Views.Monitor;
 
 namespace Jalvador.PlugIns.ComboDrive.Views
 {

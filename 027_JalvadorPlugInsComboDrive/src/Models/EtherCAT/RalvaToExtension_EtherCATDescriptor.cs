@@ -55,6 +55,16 @@ namespace Jalvador.PlugIns.ComboDrive.Models.EtherCAT
         }
 
         /// <summary>
+        /// Makes the online tuning control available for these drives: its tool factory
+        /// (OnlineTuningControlToolFactory_EtherCAT) is registered, once, from the plug-in.
+        /// </summary>
+        public void RegisterCtlFromPlugin()
+        {
+            if (!OnlineTuningControlToolFactory_EtherCAT.Instance.IsRegistered)
+                OnlineTuningControlToolFactory_EtherCAT.Instance.Register();
+        }
+
+        /// <summary>
         /// Constructs the creator for the drive modules
         /// </summary>
         /// <param name="controller">the controller the modules are used</param>
