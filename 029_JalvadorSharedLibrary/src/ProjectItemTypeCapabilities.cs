@@ -106,7 +106,20 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		[EnumLocalization("CapabilityMove")]
 		AllowMove = 0x100000000000L,
+		/// <summary>
+		/// The cam generator's flags (this build's own values): its library and profiles can be
+		/// reset, show in the machine hierarchy or the project, are sub-items, may exist more than
+		/// once; ControllerEdit lets profiles be added and copied, CamGenConfiguration lets a
+		/// profile's configuration be edited.
+		/// </summary>
+		CanBeSubItem = 0x100000,
+		AllowMultiple = 0x200000,
+		ControllerEdit = 0x400000,
+		CamGenConfiguration = 0x800000,
+		Reset = 0x200000000000L,
+		ShowInMachineHierarchy = 0x400000000000L,
+		ShowInProject = 0x800000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x1FFFFFFFFFFFL
+		All = 0xFFFFFFFFFFFFL
 	}
 }
