@@ -26,7 +26,7 @@ namespace Jalvador.PlugIns.AgileDrive
                         typeof(DrivesLib.Views.PageSettings_DriveGeneral), 
                         typeof(DrivesLib.Views.Scope.PageSettings_DriveScope),
                         typeof(PageSettings_DX5), 
-                        DrivesLib.DriveLib_SettingsProxy.JalvadorDrivesLib_ScopeSettingsInstance,
+                        DrivesLib.DriveLib_SettingsProxy.ElbeNor_ScopeSettingsInstance,
                         Properties.DriveSettings.Default,
                      }
                   )

@@ -15,7 +15,7 @@ namespace Jalvador.PlugIns.ComboDrive
   {
     public RalvaToPlugInInfo()
       : base(JalvadorLocaliz.ResourceManager, "PlugInFriendlyName", "PlugInDescription", () => Singleton<RalvaToPlugIn>.Instance,
-             /* params */typeof (PageSettings_DriveGeneral), typeof (PageSettings_DriveScope), typeof (PageSettings_DX4), DriveLib_SettingsProxy.JalvadorDrivesLib_ScopeSettingsInstance, DriveSettings.Default) {}
+             /* params */typeof (PageSettings_DriveGeneral), typeof (PageSettings_DriveScope), typeof (PageSettings_DX4), DriveLib_SettingsProxy.ElbeNor_ScopeSettingsInstance, DriveSettings.Default) {}
 
     /// <summary>
     /// Null means this plug-in has no acknowledgements to show.
