@@ -1,7 +1,8 @@
-// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots and the
-// file access over EtherCAT (FoE) between the controller's files and a slave's mailbox, as "?ETHERCAT($function,
-// slot, address, ...)" asks for it. A slave keeps the files it is sent with the password they were sent with; the
-// reply is the function's lines, then -1 (done) or 0 (failed, the reason kept as the slave's last FoE error).
+// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots, their CANopen
+// objects (CoE, $40 writes one, $41 reads it back) and the file access over EtherCAT (FoE) between the controller's
+// files and a slave's mailbox, as "?ETHERCAT($function, slot, address, ...)" asks for it. A slave keeps the objects
+// written to it and the files it is sent with the password they were sent with; the reply is the function's lines,
+// then -1 (done) or 0 (failed: no such slave or object, or the reason kept as the slave's last FoE error).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +12,8 @@ namespace MC400SimulatorLib
 {
     internal sealed class EtherCATMaster
     {
+        private const int CoESetObject = 0x40;
+        private const int CoEGetObject = 0x41;
         private const int FoESendFile = 0x140;
         private const int FoEReceiveFile = 0x141;
         private const int FoESendProgress = 0x142;
@@ -19,6 +22,8 @@ namespace MC400SimulatorLib
         private sealed class Slave
         {
             public readonly Dictionary<string, KeyValuePair<string, byte[]>> Files = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
+            // CANopen objects by index and subindex, as the text they were written with
+            public readonly Dictionary<long, string> Objects = new Dictionary<long, string>();
             public int Progress;
             public string LastError = string.Empty;
         }
@@ -40,7 +45,7 @@ namespace MC400SimulatorLib
         public void Call(ControllerMemory memory, IList<object> args, StringBuilder output)
         {
             int function = Scanner.ToInteger(args[0]);
-            if (function < FoESendFile || function > FoELastError)
+            if ((function < FoESendFile || function > FoELastError) && function != CoESetObject && function != CoEGetObject)
                 throw ControllerError.OutOfRange();
             if (args.Count < 3)
                 throw ControllerError.OperandExpected();
@@ -52,6 +57,24 @@ namespace MC400SimulatorLib
             }
             switch (function)
             {
+                case CoESetObject:
+                case CoEGetObject:
+                    // index, subindex, data type, then the value written (a read may add a size)
+                    if (args.Count < (function == CoESetObject ? 7 : 6))
+                        throw ControllerError.OperandExpected();
+                    long key = ((long)Scanner.ToInteger(args[3]) << 8) | (uint)Scanner.ToInteger(args[4]);
+                    string value;
+                    if (function == CoESetObject)
+                        slave.Objects[key] = Text(args[6]);
+                    else if (slave.Objects.TryGetValue(key, out value))
+                        output.Append(value).Append("\r\n");
+                    else
+                    {
+                        output.Append("0\r\n");
+                        return;
+                    }
+                    output.Append("-1\r\n");
+                    return;
                 case FoESendProgress:
                     output.Append(slave.Progress.ToString(CultureInfo.InvariantCulture)).Append("\r\n-1\r\n");
                     return;
