@@ -119,7 +119,15 @@ namespace Jalvador.SharedLibrary
 		Reset = 0x200000000000L,
 		ShowInMachineHierarchy = 0x400000000000L,
 		ShowInProject = 0x800000000000L,
+		// this build's own values: capabilities the EtherCAT items name and nothing else in the tree
+		// gives (copying is Copy above)
+		CanHaveOverlays = 0x1000000000000L,
+		Convert = 0x2000000000000L,
+		DragDropToController = 0x4000000000000L,
+		MultipleInstancesAllowed = 0x8000000000000L,
+		ProjectExport2 = 0x10000000000000L,
+		WriteFile = 0x20000000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0xFFFFFFFFFFFFL
+		All = 0x3FFFFFFFFFFFFFL
 	}
 }

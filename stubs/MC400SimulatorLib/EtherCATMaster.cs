@@ -1,8 +1,7 @@
-// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots, their CANopen
-// objects (CoE, $40 writes one, $41 reads it back) and the file access over EtherCAT (FoE) between the controller's
-// files and a slave's mailbox, as "?ETHERCAT($function, slot, address, ...)" asks for it. A slave keeps the objects
-// written to it and the files it is sent with the password they were sent with; the reply is the function's lines,
-// then -1 (done) or 0 (failed: no such slave or object, or the reason kept as the slave's last FoE error).
+// Stands in for the motion controller's EtherCAT master (a device): the slaves plugged into its slots, the CoE
+// objects written to them ($40, read back with $41) and the file access over EtherCAT (FoE) between the
+// controller's files and a slave's mailbox, as "?ETHERCAT($function, slot, address, ...)" asks for it. A slave keeps the files it is sent with the password they were sent with; the
+// reply is the function's lines, then -1 (done) or 0 (failed, the reason kept as the slave's last FoE error).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,8 +11,8 @@ namespace MC400SimulatorLib
 {
     internal sealed class EtherCATMaster
     {
-        private const int CoESetObject = 0x40;
-        private const int CoEGetObject = 0x41;
+        private const int SetCoEObject = 0x40;
+        private const int GetCoEObject = 0x41;
         private const int FoESendFile = 0x140;
         private const int FoEReceiveFile = 0x141;
         private const int FoESendProgress = 0x142;
@@ -22,8 +21,7 @@ namespace MC400SimulatorLib
         private sealed class Slave
         {
             public readonly Dictionary<string, KeyValuePair<string, byte[]>> Files = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
-            // CANopen objects by index and subindex, as the text they were written with
-            public readonly Dictionary<long, string> Objects = new Dictionary<long, string>();
+            public readonly Dictionary<long, string> CoEObjects = new Dictionary<long, string>();
             public int Progress;
             public string LastError = string.Empty;
         }
@@ -45,7 +43,7 @@ namespace MC400SimulatorLib
         public void Call(ControllerMemory memory, IList<object> args, StringBuilder output)
         {
             int function = Scanner.ToInteger(args[0]);
-            if ((function < FoESendFile || function > FoELastError) && function != CoESetObject && function != CoEGetObject)
+            if ((function < FoESendFile || function > FoELastError) && function != SetCoEObject && function != GetCoEObject)
                 throw ControllerError.OutOfRange();
             if (args.Count < 3)
                 throw ControllerError.OperandExpected();
@@ -57,23 +55,9 @@ namespace MC400SimulatorLib
             }
             switch (function)
             {
-                case CoESetObject:
-                case CoEGetObject:
-                    // index, subindex, data type, then the value written (a read may add a size)
-                    if (args.Count < (function == CoESetObject ? 7 : 6))
-                        throw ControllerError.OperandExpected();
-                    long key = ((long)Scanner.ToInteger(args[3]) << 8) | (uint)Scanner.ToInteger(args[4]);
-                    string value;
-                    if (function == CoESetObject)
-                        slave.Objects[key] = Text(args[6]);
-                    else if (slave.Objects.TryGetValue(key, out value))
-                        output.Append(value).Append("\r\n");
-                    else
-                    {
-                        output.Append("0\r\n");
-                        return;
-                    }
-                    output.Append("-1\r\n");
+                case SetCoEObject:
+                case GetCoEObject:
+                    CoEObject(function == SetCoEObject, slave, args, output);
                     return;
                 case FoESendProgress:
                     output.Append(slave.Progress.ToString(CultureInfo.InvariantCulture)).Append("\r\n-1\r\n");
@@ -87,6 +71,22 @@ namespace MC400SimulatorLib
             string controllerFile = Text(args[3]), slaveFile = Text(args[4]), password = Text(args[5]);
             bool done = function == FoESendFile ? Send(memory, slave, controllerFile, slaveFile, password) : Receive(memory, slave, controllerFile, slaveFile, password);
             output.Append(done ? "-1\r\n" : "0\r\n");
+        }
+
+        // args: function, slot, address, index, sub-index, data type[, value]; an object never written reads 0
+        private static void CoEObject(bool set, Slave slave, IList<object> args, StringBuilder output)
+        {
+            if (args.Count < (set ? 7 : 6))
+                throw ControllerError.OperandExpected();
+            long key = ((long)Scanner.ToInteger(args[3]) << 8) | (uint)Scanner.ToInteger(args[4]);
+            if (set)
+            {
+                slave.CoEObjects[key] = Text(args[6]);
+                output.Append("-1\r\n");
+                return;
+            }
+            string value;
+            output.Append(slave.CoEObjects.TryGetValue(key, out value) ? value : "0").Append("\r\n-1\r\n");
         }
 
         private static string Text(object value)
