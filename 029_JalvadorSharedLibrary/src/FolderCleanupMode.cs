@@ -12,6 +12,11 @@ namespace Jalvador.SharedLibrary
         /// Keeps the folder while saving, then removes the files in it that belong to no project
         /// item (a removed item's file).
         /// </summary>
-        RemoveUnattechedFiles
+        RemoveUnattechedFiles,
+        /// <summary>
+        /// The IEC plug-in's name for the cleanup done when the project file is rewritten after a
+        /// task or library is removed: the same as Minimal, which 032 and 043 use there.
+        /// </summary>
+        ForcedCleanup = Minimal
     }
 }

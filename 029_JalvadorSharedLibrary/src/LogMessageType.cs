@@ -65,7 +65,11 @@ namespace Jalvador.SharedLibrary
     // Other names callers use for the types above.
     Normal = Message,
     Verbose = Debug,
-    SystemError = Error
+    SystemError = Error,
+    /// <summary>
+    /// The IEC plug-in's name for a failure it logs for the user to read: an error.
+    /// </summary>
+    DisplayToUser = Error
   }
 
 }

@@ -61,6 +61,10 @@ namespace Jalvador.SharedLibrary {
 			New = Question,
 			Ethernet = Information,
 			Emphasize = Warning,
+			/// <summary>The IEC plug-in's names for the looks above.</summary>
+			Ok = OK,
+			OKCancel = OK_CANCEL,
+			Outlook1 = Question,
 		}
 
 		public class Initializer {
@@ -244,6 +248,14 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
 			return Show(outlook, sender, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
+		/// title as header, the message as content, Yes the default.
+		/// </summary>
+		public static TaskDialogResult Show(Window owner, string title, string message) {
+			return Show(Outlook.Question, owner, title, message, TaskDialogButton.YesNo, TaskDialogResult.Yes);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

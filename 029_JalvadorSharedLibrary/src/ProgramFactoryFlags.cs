@@ -19,6 +19,8 @@ namespace Jalvador.SharedLibrary
 		/// <summary>
 		/// Open the created program in its editor; this build's own value.
 		/// </summary>
-		OpenProgram = 32
+		OpenProgram = 32,
+		/// <summary>The IEC plug-in's name: a program of the same name is overwritten.</summary>
+		OverWriteName = UpdateExisting
 	}
 }

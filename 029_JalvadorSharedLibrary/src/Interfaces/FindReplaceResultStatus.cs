@@ -15,6 +15,10 @@ namespace Jalvador.SharedLibrary.Interfaces
     Ok = Replaced,
     Failed = CannotReplace,
     NotUpdated = CannotReplace,
-    NotAllowed = CannotReplace
+    NotAllowed = CannotReplace,
+    /// <summary>
+    /// The IEC plug-in's name for a result found and not replaced.
+    /// </summary>
+    None = Find
   }
 }

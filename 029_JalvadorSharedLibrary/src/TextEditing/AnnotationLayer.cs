@@ -48,6 +48,12 @@ namespace Jalvador.SharedLibrary.TextEditing
       Visible = 0x80,           // this build's own value
       ShowTipOnHover = 0x100,   // this build's own value
       Stack = 0x200,            // this build's own value
+      /// <summary>
+      /// The IEC plug-in's ST editor names (this build's own bits): the annotation stays until
+      /// the mouse has been over it, and its text is highlighted while shown.
+      /// </summary>
+      ShowUntilAnnotationMouseOver = 0x400,
+      HighlightShow = 0x800,
     }
 
     /// <summary>

@@ -13,6 +13,7 @@ using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.Interfaces;
 
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {
@@ -254,7 +255,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #region Types
 
-        public IEnumerable<FunctionBlockInfo> UDFBs { get { return _udfbs; } }
+        public ObservableCollection<FunctionBlockInfo> UDFBs { get { return _udfbs; } }
 
         public ObservableCollection<FunctionBlockInfo> LibFBs { get { return _libFBs; } }
 
@@ -518,6 +519,99 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         #endregion
 
+
+        #region Blocks
+
+        /// <summary>
+        /// The functions and function blocks a program may call: the project's own (the calling
+        /// program left out), its libraries', with includeSystem the system's of the controller,
+        /// and with includeStructures the structure and union types.
+        /// </summary>
+        public List<FunctionBlockInfo> GetAllAvailableBlocks(IECObjectPOU caller = null, bool includeStructures = false, bool includeSystem = true)
+        {
+            List<FunctionBlockInfo> blocks = new List<FunctionBlockInfo>();
+            if (_udfbs.Count == 0 && _libFBs.Count == 0)
+                RefreshFunctionBlocks();
+            blocks.AddRange(_udfbs.Where(fb => caller == null || string.Compare(fb.DisplayName, caller.ItemName, true) != 0));
+            blocks.AddRange(_libFBs);
+            if (includeStructures)
+            {
+                blocks.AddRange(_structures);
+                blocks.AddRange(_unions);
+            }
+            if (includeSystem)
+            {
+                List<FunctionBlockInfo> system = new List<FunctionBlockInfo>();
+                ServiceManager.GetService<SystemFunctionBlocksCache>()?.GetSystemBlocks(ref system, Controller);
+                blocks.AddRange(system.Where(fb => blocks.All(b => string.Compare(b.DisplayName, fb.DisplayName, true) != 0)));
+            }
+            return blocks;
+        }
+
+        /// <summary>
+        /// The nodes of the blocks a program may call, for the symbol choosers.
+        /// </summary>
+        public List<VariableTreeNode> GetCachedBlocks(IECObjectPOU caller)
+        {
+            return GetAllAvailableBlocks(caller, true, true).Select(fb => new VariableTreeNode(fb, this, true)).ToList();
+        }
+
+        /// <summary>
+        /// The function or function block of that name a program may call; null when there is
+        /// none.
+        /// </summary>
+        public FunctionBlockInfo GetFunctionOrBlock(IECObjectPOU caller, string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            return GetAllAvailableBlocks(caller, false, true).FirstOrDefault(fb => string.Compare(fb.DisplayName, name, true) == 0);
+        }
+
+        /// <summary>
+        /// A type of the project of the kind T; null when there is none.
+        /// </summary>
+        public T FindType<T>(string name) where T : IECObjectType
+        {
+            return FindUserType(name) as T;
+        }
+
+        /// <summary>
+        /// Creates a structure type (a deleted one is created again this way).
+        /// </summary>
+        public IECObjectStruct AddNewType(string name, string comment, string description, int index)
+        {
+            return AddNewStructureType(name, comment, description, index);
+        }
+
+        /// <summary>
+        /// What the value editor of a variable needs: the names of the values of an enumeration or
+        /// the bits of a bit field (typeInfo), the type they are stored in (linkedTypes), and the
+        /// .NET type of the value (null for a structure or block).
+        /// </summary>
+        public void GetVariableTypeInfo(string variableType, List<string> typeInfo, List<string> linkedTypes, out Type type)
+        {
+            type = null;
+            IECObjectType userType = FindUserType(variableType);
+            if (userType is IECObjectEnum)
+            {
+                typeInfo.AddRange((userType as IECObjectEnum).EnumValues);
+                linkedTypes.Add("DINT");
+                type = typeof(int);
+                return;
+            }
+            if (userType is IECObjectBitField)
+            {
+                IECObjectBitField bitField = userType as IECObjectBitField;
+                typeInfo.AddRange(bitField.Bits.Select(b => b.Name));
+                linkedTypes.Add(bitField.BaseType);
+                type = SharedLibrary.Global.SystemDataTypes.GetTypeByName(bitField.BaseType)?.SystemType;
+                return;
+            }
+            type = SharedLibrary.Global.SystemDataTypes.GetTypeByName(variableType)?.SystemType;
+        }
+
+        #endregion
+
         #region Variables by path
 
         /// <summary>
@@ -525,7 +619,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// variable the project's programs see when the group is empty); null when a name is not
         /// found. Names are compared without case unless caseSensitive.
         /// </summary>
-        public VariableTreeNode FindVariableTreeNode(string path, string groupName, bool caseSensitive)
+        public VariableTreeNode FindVariableTreeNode(string path, string groupName, bool caseSensitive = false)
         {
             if (string.IsNullOrEmpty(path))
                 return null;
@@ -788,6 +882,20 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             return spyList;
         }
 
+        /// <summary>
+        /// A new spy list with its description, in the folder given (the default folder when
+        /// null).
+        /// </summary>
+        public IECObjectSpyList AddNewSpyList(string name, string description, VirtualFolder folder)
+        {
+            IECObjectSpyList spyList = AddNewSpyList(name);
+            if (!string.IsNullOrEmpty(description))
+                spyList.Description = description;
+            if (folder != null)
+                spyList.Folder = folder;
+            return spyList;
+        }
+
         internal void RemoveSpyListObject(IECObjectSpyList spyList)
         {
             if (_spyLists.Remove(spyList))
@@ -932,9 +1040,52 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// <summary>
         /// Checks a program before a build; false when it must not be built.
         /// </summary>
-        protected virtual bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
+        protected internal virtual bool CheckProgram(IECObjectPOU program, IECBuildOutputParser parser)
         {
             return true;
+        }
+
+        /// <summary>
+        /// Checks one program as a build would before compiling it: the container's check, then
+        /// the program's compatibility checks against the controller. The entries found go to the
+        /// compile check list (opened when the settings ask for compile results) and to the
+        /// program's open editors, in place of the program's earlier entries. False when the check
+        /// refuses the program or an entry is an error.
+        /// </summary>
+        public bool CheckProgram(IECObjectPOU program)
+        {
+            if (program == null)
+                return false;
+            IECBuildOutputParser parser = new IECBuildOutputParser(this);
+            bool result = CheckProgram(program, parser);
+            IEnumerable<CompatibilityIssue> issues = program.CompatibilityCheck(Controller);
+            if (issues != null)
+            {
+                foreach (CompatibilityIssue issue in issues)
+                {
+                    BuildEntry entry = issue.CreateBuildEntry(this);
+                    if (entry != null)
+                        result &= parser.AddDirectEntry(entry);
+                }
+            }
+            parser.ParseOutput(result);
+            Collection<BuildEntry> entries = new Collection<BuildEntry>();
+            parser.FillEntries(entries);
+
+            ICompileCheckTool tool = null;
+            IMainWindow window = Project?.MainWindow;
+            if (window != null)
+            {
+                tool = (Properties.Settings.Default.ShowCompileResults
+                        ? window.OpenToolWindow("tool_CompileCheckControl", true)
+                        : window.FindToolWindow("tool_CompileCheckControl")) as ICompileCheckTool;
+            }
+            tool?.Add(entries, this);
+
+            _buildResults.RemoveAll(e => string.Compare(e.ProgramName, program.DisplayName, true) == 0);
+            _buildResults.AddRange(entries);
+            SetCompileErrorToEditors();
+            return result && !parser.HasErrors;
         }
 
         #endregion

@@ -27,7 +27,7 @@ using static Jalvador.SharedLibrary.Known;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
-	public class ItemViewControl : UserControl, IDocumentControl, IHelp, INotifyPropertyChanged, IToolBoxContentProvider, IFindReplaceTextProvider, INavigator<CodeLocation>, IComponentConnector
+	public partial class ItemViewControl : UserControl, IDocumentControl, IHelp, INotifyPropertyChanged, IToolBoxContentProvider, IFindReplaceTextProvider, INavigator<CodeLocation>, IComponentConnector
 	{
 		private IItemView _view;
 
@@ -323,7 +323,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 					SetSelectedLanguage();
 					return;
 				}
-				IECObjectPOU_SFC.Level2Item itemID = _sfcChildContext.ItemID;
+				uint itemID = _sfcChildContext.ItemID;
 				IECObjectPOU_SFC.Level2Item level = _sfcChildContext.Level;
 				IItemView newView = _sfcChildContext.Parent.ChangeItemLanguage(itemID, level, language);
 				if (newView != null)

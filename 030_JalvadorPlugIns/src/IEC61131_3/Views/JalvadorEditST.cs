@@ -22,8 +22,15 @@ using Jalvador.PlugIns.IEC61131_3.Properties;
 using Jalvador.SharedLibrary.TextEditing;
 using static Jalvador.SharedLibrary.TextEditing.Snippets;
 using Jalvador.SharedLibrary.ToolBox;
+using BreakpointEventArgs = Jalvador.PlugIns.IEC61131_3.Models.BreakpointEventArgs;
+using IProcessVariableFactory = Jalvador.PlugIns.IEC61131_3.Models.IProcessVariableFactory;
+using ArrayIndexProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.ArrayIndexProviderBuilder;
 
 
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
+using BooleanExpressionRuntimeValueProviderBuilder = Jalvador.PlugIns.IEC61131_3.Models.BooleanExpressionRuntimeValueProviderBuilder;
+using Span = Jalvador.BaseLib.Span;
+using Jalvador.PlugIns.IEC61131_3.Views.ProgramEditors;
 namespace Jalvador.PlugIns.IEC61131_3.Views {
     /// <summary>
     /// Editor view for ST source. As an ILineTracker it keeps bookmarks, breakpoints and text
@@ -722,7 +729,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
                     int totalOffsetShift = 0;
                     foreach(var info in infos) {
                         var shiftOffset = 0;
-                        __Editor.AddRuntimeValue(totalOffsetShift + info.offset, Model.Container, info.value, ref shiftOffset);
+                        __Editor.AddRuntimeValue(totalOffsetShift + info.offset, Model.Container, info.value, out shiftOffset);
                         totalOffsetShift += shiftOffset;
                     }
                     canceled = oc.Cancel;

@@ -35,7 +35,11 @@ using Jalvador.PlugIns.IEC61131_3.Views.Commands;
 using Jalvador.PlugIns.IEC61131_3.Views.Ladder.Commands;
 using Jalvador.PlugIns.IEC61131_3.Views.Ladder;
 using Jalvador.LadderEditorCore.Models;
+using Block = Jalvador.LadderEditorCore.Models.Block;
+using BreakpointEventArgs = Jalvador.PlugIns.IEC61131_3.Models.BreakpointEventArgs;
 
+using Bookmark = Jalvador.PlugIns.IEC61131_3.Models.Bookmark;
+using IconSet = Jalvador.PlugIns.IEC61131_3.Themes.IconSet;
 namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 {
 	/// <summary>
