@@ -39,6 +39,12 @@ namespace Pelrorix.Windows.Controls
 		CustomButton1 = Button1,
 		CustomButton2 = Button2,
 		Custom1 = Button1,
-		Custom2 = Button2
+		Custom2 = Button2,
+		Continue = Button1,
+		Info = Button1,
+		/// <summary>
+		/// The scope tool's name for its first custom button (Go to settings, also the default).
+		/// </summary>
+		Custom5 = Button1
 	}
 }

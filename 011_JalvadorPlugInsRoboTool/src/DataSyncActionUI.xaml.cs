@@ -166,7 +166,7 @@ namespace Jalvador.PlugIns.RoboTool
                     init.content = content;
 
                     init.footerIcon = TaskDialogIcon.Information;
-                    init.button = TaskDialogButton.Passive;
+                    init.button = TaskDialogButton.None;
                     init.defaultResult = TaskDialogResult.Cancel;
                     init.closeOnDisconnect = true;
 

@@ -1097,7 +1097,7 @@ namespace Jalvador.PlugIns.RoboTool
     /// ordinal comparison, case-insensitive when ignoreCase is set. An empty name that is allowed
     /// skips all the other checks.
     /// </summary>
-    public static string ValidateName(string name, IEnumerable<string> existingNames, bool ignoreCase, bool allowEmpty)
+    public static string ValidateName(string name, IEnumerable<string> existingNames, bool ignoreCase, bool allowEmpty = true)
     {
       if (!allowEmpty && string.IsNullOrWhiteSpace(name))
       {
@@ -1386,7 +1386,7 @@ namespace Jalvador.PlugIns.RoboTool
       }
       catch (Exception ex)
       {
-        Logger.LogMessage(LogMessageType.Failure, Localizable.StrToolCalibrationFailed, ex);
+        Logger.LogMessage(LogMessageType.Error, Localizable.StrToolCalibrationFailed, ex);
       }
 
       return false;

@@ -416,9 +416,14 @@ namespace Jalvador.CommunicationsLibrary
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,
         CNC_MEMORY = internalStorage,
+        /// <summary>The cam generator's names: its library's default storage and the program RAM its new profiles go to.</summary>
+        Global = internalStorage,
+        PROGRAM_RAM = internalStorage,
         /// <summary>The IEC plug-in's names: tasks and libraries sit in the controller's own memory.</summary>
         SRAM = internalStorage,
         PS_LOCAL_REMOTE = internalStorage,
+        PROG_STORAGE_INTERNAL = internalStorage,
+        PROG_STORAGE_SD_CARD = sdcardStorage,
 
         /// <summary>No storage of its own: the item is embedded or not on the controller.</summary>
         None = -1
@@ -532,10 +537,13 @@ namespace Jalvador.CommunicationsLibrary
 
         /// <summary>The IEC runtime's zipped hardware definitions (HWDEF.ZIP); this build's own value.</summary>
         LANGUAGE_HWDEF,
+        /// <summary>The cam generator's profile library (.CAM); this build's own value.</summary>
+        Cam,
 
         /// <summary>Other names the project side uses for the types above.</summary>
         Basic = basic,
         PROG_BASIC = basic,
+        MotionPerfect = basic,
         PRG_TYPE_CORINA = basic,
         Encrypted_Basic_Binary = encryptedBasic,
         TPROG_FILE_ENCRYPT = encryptedBasic,
@@ -552,6 +560,8 @@ namespace Jalvador.CommunicationsLibrary
         ProgramLibIEC = iecLibrary,
         Hmi_File = hmiDesign,
         PART_HMI_PACKAGE = hmiDesign,
+        PROG_TYPE_HMI_DESIGN = hmiDesign,
+        PT_HMI_DESIGN = hmiDesign,
         Basic_Lib = basicLibrary,
         ProgramBasicLibrary = basicLibrary,
         PRG_TYPE_PLC = basicLibrary,
@@ -559,6 +569,7 @@ namespace Jalvador.CommunicationsLibrary
         ProgramBasicProtectedBasicLibrary = encryptedBasicLibrary,
         Hmi_Lib = hmiLibrary,
         PART_HMI_LIBRARY = hmiLibrary,
+        PROG_TYPE_HMI_LIB = hmiLibrary,
         ProgramHmiLibrary = hmiLibrary,
         Core_File = tempVolatileFile,
         Robot_Basic = robot,

@@ -69,7 +69,12 @@ namespace Jalvador.CommunicationsLibrary
             Read = Input,
             Write = Output,
             ReadWrite = Input_Output,
-            Bidirectional = BiDirectional
+            Bidirectional = BiDirectional,
+            INPUT = Input,
+            OUTPUT = Output,
+            INPUT_OUTPUT = Input_Output,
+            BIDIR = BiDirectional,
+            InputOutput_RSI = BiDirectional
         }
 
         public enum EtherCAT_Module_Type

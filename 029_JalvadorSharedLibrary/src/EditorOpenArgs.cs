@@ -7,6 +7,13 @@ namespace Jalvador.SharedLibrary {
 		public enum Purpose {
 			Default,
 			Debugger,
+			/// <summary>The item's text editor rather than a guided editor.</summary>
+			Text,
+			/// <summary>Shows the Location (a line) selected.</summary>
+			Select,
+			// this build's own values: opening an item to change it or only to show a place in it
+			Edit,
+			View,
 		};
 
 		public readonly Purpose DesiredPurpose;

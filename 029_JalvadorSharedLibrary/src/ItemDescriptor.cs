@@ -19,7 +19,7 @@ namespace Jalvador.SharedLibrary
 		/// Capabilities that can be switched on or off through functionality configuration.
 		/// IsCapabilityEnabled consults stored settings only for these flags.
 		/// </summary>
-		public static ProjectItemTypeCapabilities FunctionalitiesCapabilities = ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanView;
+		public static ProjectItemTypeCapabilities FunctionalitiesCapabilities = ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge | ProjectItemTypeCapabilities.UserCanRename | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanExport | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.UserCanEdit | ProjectItemTypeCapabilities.UserCanView | ProjectItemTypeCapabilities.AllowMove;
 		public ItemDescriptor(ResourceKey iconKey, string friendlyName, bool itemNameIsFileName, string itemType, ProgramType_t remoteType, ProgramStorage_t remoteStorage, ProjectItemTypeCapabilities capabilities, uint searchOrder, IEnumerable<string> fileExtensions, string uiGroup, double? minimumFwVersionSupported = null)
 			: base(iconKey, friendlyName, itemNameIsFileName, fileExtensions, capabilities)
 		{
@@ -180,7 +180,12 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		public override bool IsCapabilityEnabled(ProjectItemTypeCapabilities capability)
 		{
-			var result = Capabilities.IsSet(capability);
+			// A composite name (CanImportExport) is enabled when each of its flags is.
+			if (!IsSingleFlag(capability))
+				return Enum.GetValues(typeof(ProjectItemTypeCapabilities)).Cast<ProjectItemTypeCapabilities>()
+					.Where(c => c != ProjectItemTypeCapabilities.None && IsSingleFlag(c) && capability.IsSet(c)).All(IsCapabilityEnabled);
+
+			var result = HoldsCapability(capability);
 
 			if (result && FunctionalitiesCapabilities.IsSet(capability))
 			{
@@ -196,6 +201,20 @@ namespace Jalvador.SharedLibrary
 		}
 
 		/// <summary>
+		/// A descriptor that uses the functionality configuration holds every switchable capability
+		/// (enabled unless the configuration turns it off); others hold just their own flags.
+		/// </summary>
+		private bool HoldsCapability(ProjectItemTypeCapabilities capability) =>
+			Capabilities.IsSet(capability) || (FunctionalitiesCapabilities.IsSet(capability) && Capabilities.IsSet(ProjectItemTypeCapabilities.UseFunctionalityConfiguration));
+
+		/// <summary>
+		/// One flag (or None). Composite names such as CanImportExport are no functionality of their
+		/// own: each of their flags is one already.
+		/// </summary>
+		private static bool IsSingleFlag(ProjectItemTypeCapabilities capability) =>
+			((long)capability & ((long)capability - 1)) == 0;
+
+		/// <summary>
 		/// Checks if any capability is enabled for this item
 		/// </summary>
 		public bool IsAnyCapabilityEnabled()
@@ -204,7 +223,7 @@ namespace Jalvador.SharedLibrary
 			// disabled by configuration.
 			foreach (ProjectItemTypeCapabilities capability in Enum.GetValues(typeof(ProjectItemTypeCapabilities)))
 			{
-				if (capability != ProjectItemTypeCapabilities.None && FunctionalitiesCapabilities.IsSet(capability))
+				if (capability != ProjectItemTypeCapabilities.None && IsSingleFlag(capability) && FunctionalitiesCapabilities.IsSet(capability))
 				{
 					if (this.IsCapabilityEnabled(capability))
 					{
@@ -246,11 +265,11 @@ namespace Jalvador.SharedLibrary
 			var result = new List<IFunctionality>();
 			foreach (ProjectItemTypeCapabilities capability in Enum.GetValues(typeof(ProjectItemTypeCapabilities)))
 			{
-				if (capability != ProjectItemTypeCapabilities.None)
+				if (capability != ProjectItemTypeCapabilities.None && IsSingleFlag(capability))
 				{
 					// One functionality per capability that is both switchable and held by this
 					// descriptor.
-					if (FunctionalitiesCapabilities.IsSet(capability) && Capabilities.IsSet(capability))
+					if (FunctionalitiesCapabilities.IsSet(capability) && HoldsCapability(capability))
 					{
 						var name = capability.ToLocalize();
 						var function = new FunctionalityDescriptor(

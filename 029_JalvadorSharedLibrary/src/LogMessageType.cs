@@ -45,6 +45,7 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     UnHandledException = CriticalError,
     Information = Message,
+    Info = Message,
     /// <summary>
     /// Logged while the program starts.
     /// </summary>
@@ -59,9 +60,12 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     ERROR = Error,
     Exception = Error,
-    Info = Message,
     Trace = Debug,
     UnexpectedError = CriticalError,
+    // Other names callers use for the types above.
+    Normal = Message,
+    Verbose = Debug,
+    SystemError = Error,
     /// <summary>
     /// The IEC plug-in's name for a failure it logs for the user to read: an error.
     /// </summary>

@@ -33,9 +33,13 @@ namespace Jalvador.SharedLibrary {
 			YesNo,
 			OK_CANCEL,
 			/// <summary>
-			/// A notice answered with OK: the information look (this build's own member).
+			/// A message the user acknowledges with OK: the information look.
 			/// </summary>
 			OK,
+			/// <summary>
+			/// The blue (information) colours without a header icon.
+			/// </summary>
+			Outlook2007Blue,
 			// Plain looks (no header icon, the default brushes) that the IEC plug-in's dialogs
 			// name; the members are this build's own.
 			Standard,
@@ -43,6 +47,20 @@ namespace Jalvador.SharedLibrary {
 			Hide,
 			kill,
 			OutlookDisplaySaveChangesPromptMsgV1,
+			/// <summary>
+			/// A blank header: no icon, the information colours (011's data synchronisation dialog).
+			/// </summary>
+			Blank,	// this build's own value
+			// Other names callers use for the looks above: a critical or to-do note is an error, an
+			// exclamation a warning, a tip or info box information, a new-item prompt a question.
+			Critical = Error,
+			ToDo = Error,
+			Exclamation = Warning,
+			Info = Information,
+			Tip = Information,
+			New = Question,
+			Ethernet = Information,
+			Emphasize = Warning,
 			/// <summary>The IEC plug-in's names for the looks above.</summary>
 			Ok = OK,
 			OKCancel = OK_CANCEL,
@@ -228,6 +246,10 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
 		}
 
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
+			return Show(outlook, sender, header, content, detail, footer, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
 		/// <summary>
 		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
 		/// title as header, the message as content, Yes the default.
@@ -288,7 +310,7 @@ namespace Jalvador.SharedLibrary {
 			return Show(outlook, sender, header, content, null, null, 0, userButtons, defaultResult, closeOnDisconnect);
 		}
 		
-		public static void SetOutlook(TaskDialog dialog, Outlook outlook) {
+		public static void SetOutlook(TaskDialog dialog, Outlook outlook = Outlook.Default) {
 			ResourceKey foreGroundBrush = null;
 			ResourceKey headerBackGround = null;
 
@@ -311,6 +333,8 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Information;
 					break;
 				case Outlook.Default:
+				case Outlook.Outlook2007Blue:
+				case Outlook.Blank:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					break;

@@ -16,6 +16,10 @@ namespace Jalvador.SharedLibrary
 		SubProgram = Sub,
 		Udfb = Block,
 		Overwrite = UpdateExisting,
+		/// <summary>
+		/// Open the created program in its editor; this build's own value.
+		/// </summary>
+		OpenProgram = 32,
 		/// <summary>The IEC plug-in's name: a program of the same name is overwritten.</summary>
 		OverWriteName = UpdateExisting
 	}

@@ -15,11 +15,13 @@ namespace Jalvador.SharedLibrary
 		ItemContentsFile = 0x00000008,
 		RemoteContentsFile = 0x00000010,
 		DesktopLayoutFile = 0x00000020,
+		All = 0xFFFFFFFF,
+		/// <summary>Another name callers use for the project file, which lists the programs.</summary>
+		Programs = ProjectFile,
 		/// <summary>
 		/// The IEC plug-in's name for the project file it rewrites after a task or library is
 		/// removed (as 032 and 043 write ProjectFile after a removal).
 		/// </summary>
-		HMI = ProjectFile,
-		All = 0xFFFFFFFF
+		HMI = ProjectFile
 	}
 }

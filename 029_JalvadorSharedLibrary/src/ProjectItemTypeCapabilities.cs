@@ -90,7 +90,44 @@ namespace Jalvador.SharedLibrary
 		EditExecutionOrder = 0x20000000000L,
 		/// <summary>The IEC plug-in's name for importing and exporting together.</summary>
 		CanImportExport = UserCanImport | UserCanExport,
+		// 011's robot definitions program (this build's own values)
+		/// <summary>The item can be edited in its guided editor.</summary>
+		GuidedEdit = 0x40000000000L,
+		CanEditInGuidedMode = GuidedEdit,
+		/// <summary>The item can be copied into a new item.</summary>
+		Copy = 0x80000000000L,
+		/// <summary>What an application program can do: a single item the user creates, edits (text or guided), copies,
+		/// imports, exports and deletes, kept on the controller or its card, and runs there.</summary>
+		_Default_IappProgram = SingleItem | UserCanCreate | UserCanDelete | UserCanEdit | UserCanView | UserCanImport | UserCanExport
+			| InternalStorageAllowed | SDCardSorageAllowed | CanUseNativeTextEditor | CanUpload | CanDownload | GuidedEdit | CanRun | Copy,
+		/// <summary>
+		/// The HMI designer's right to move pages and images between designs and to change a
+		/// design's images and startup page (this build's own value).
+		/// </summary>
+		[EnumLocalization("CapabilityMove")]
+		AllowMove = 0x100000000000L,
+		/// <summary>
+		/// The cam generator's flags (this build's own values): its library and profiles can be
+		/// reset, show in the machine hierarchy or the project, are sub-items, may exist more than
+		/// once; ControllerEdit lets profiles be added and copied, CamGenConfiguration lets a
+		/// profile's configuration be edited.
+		/// </summary>
+		CanBeSubItem = 0x100000,
+		AllowMultiple = 0x200000,
+		ControllerEdit = 0x400000,
+		CamGenConfiguration = 0x800000,
+		Reset = 0x200000000000L,
+		ShowInMachineHierarchy = 0x400000000000L,
+		ShowInProject = 0x800000000000L,
+		// this build's own values: capabilities the EtherCAT items name and nothing else in the tree
+		// gives (copying is Copy above)
+		CanHaveOverlays = 0x1000000000000L,
+		Convert = 0x2000000000000L,
+		DragDropToController = 0x4000000000000L,
+		MultipleInstancesAllowed = 0x8000000000000L,
+		ProjectExport2 = 0x10000000000000L,
+		WriteFile = 0x20000000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x3FFFFFFFFFFL
+		All = 0x3FFFFFFFFFFFFFL
 	}
 }

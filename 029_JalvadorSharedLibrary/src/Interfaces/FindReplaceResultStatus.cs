@@ -10,11 +10,12 @@ namespace Jalvador.SharedLibrary.Interfaces
     NotValid,
     CannotReplace,
     NotFound,
-    /// <summary>The IEC plug-in's names for the states above.</summary>
+    /// <summary>The IEC plug-in's names for the states above (Failed: a replace that failed).</summary>
     Found = Find,
     Ok = Replaced,
-    Failed = NotValid,
+    Failed = CannotReplace,
     NotUpdated = CannotReplace,
+    NotAllowed = CannotReplace,
     /// <summary>
     /// The IEC plug-in's name for a result found and not replaced.
     /// </summary>

@@ -44,12 +44,16 @@ namespace Jalvador.SharedLibrary.TextEditing
       AutoYPosition = 0x10,
       AutoXPosition = 0x20,
       HideOnClick = 0x40,
+      // the editor preview's error tip: shown, with its tip on hover, stacked with the others
+      Visible = 0x80,           // this build's own value
+      ShowTipOnHover = 0x100,   // this build's own value
+      Stack = 0x200,            // this build's own value
       /// <summary>
       /// The IEC plug-in's ST editor names (this build's own bits): the annotation stays until
       /// the mouse has been over it, and its text is highlighted while shown.
       /// </summary>
-      ShowUntilAnnotationMouseOver = 0x80,
-      HighlightShow = 0x100,
+      ShowUntilAnnotationMouseOver = 0x400,
+      HighlightShow = 0x800,
     }
 
     /// <summary>

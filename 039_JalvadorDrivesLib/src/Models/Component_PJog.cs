@@ -23,7 +23,32 @@ namespace Jalvador.DrivesLib.Models
             StartToMove,
             Reserved,
             CloseTool,
-            CalculateMotionTrajectory
+            CalculateMotionTrajectory,
+            // this build's own values, after the drive's commands: the states the controller test move reports
+            /// <summary>
+            /// The test move runs and keeps the servo on.
+            /// </summary>
+            ImplicitServoStayOn,
+            /// <summary>
+            /// A move of the axis is under way.
+            /// </summary>
+            Moving,
+            /// <summary>
+            /// Nothing commanded yet.
+            /// </summary>
+            Idle,
+            // this build's own values: the states the DX3/DX4 drive reports for its PJog command (RalvaToComponent_PJog),
+            // in the order it steps through them; every state from MotorEnabled up to Off is an active one
+            MotorEnabled,
+            Ready,
+            CalculatingMoveProfile,
+            MovingProfile,
+            StopCalculatedMove,
+            Off,
+            /// <summary>
+            /// No state read or commanded yet: the value a state field starts with.
+            /// </summary>
+            Unknown = None
         }
 
         public override string HelpKeyword

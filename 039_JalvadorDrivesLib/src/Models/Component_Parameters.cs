@@ -136,6 +136,15 @@ namespace Jalvador.DrivesLib.Models
             Module.State.PropertyChanged += DriveState_PropertyChanged;
         }
 
+        /// <summary>
+        /// A parameter list shown read-only when readOnly is set (the slices' input parameters).
+        /// </summary>
+        public Component_Parameters(Module module, ModuleState driveState, ParameterResources resources, bool readOnly, AsyncActionHelper asyncHelper, bool fillParameters = true)
+            : this(module, driveState, resources, fillParameters, asyncHelper)
+        {
+            IsReadOnly = readOnly;
+        }
+
         protected Component_Parameters(Module module, ModuleState driveState, IEnumerable<Parameter> parameters, bool simpleMode = true, int ioTimeout = 0, AsyncActionHelper asyncHelper = null, bool addGroups = false)
             : base(Jalvador.SharedLibrary.Properties.Localizable.StrParameters, module, ioTimeout, asyncHelper)
         {
@@ -206,6 +215,18 @@ namespace Jalvador.DrivesLib.Models
                     param.Value.State = ValueState.Unknown;
                 }
             }
+        }
+
+        /// <summary>
+        /// An editor of the given parameters (all of them for null) whose background reads queue at the given
+        /// priority among the module's other communication. Subset editors share this component's parameter
+        /// objects (synchronized), so values read or edited in either show in both.
+        /// </summary>
+        public Component_Parameters CreateSubSetEditor(IEnumerable<ushort> subsetIndex, bool synchronized, MPCommunicationPriority communicationPriority)
+        {
+            var editor = CreateSubSetEditor(subsetIndex);
+            editor._communicationPriority = (int)communicationPriority;
+            return editor;
         }
 
         // Creates a parameters component that contains a subset of this component's parameters given some parameter IDs.
@@ -299,6 +320,10 @@ namespace Jalvador.DrivesLib.Models
 
         List<Parameter> _queuedParameters = new List<Parameter>();
         object _queuedParametersLock = new object();
+        /// <summary>
+        /// The priority of this editor's background reads on the module's async queue (MPCommunicationPriority).
+        /// </summary>
+        int _communicationPriority = (int)MPCommunicationPriority.Normal;
 
         public event EventHandler ReadParametersFinished;
 
@@ -307,6 +332,14 @@ namespace Jalvador.DrivesLib.Models
         /// queued, the new parameters are merged without duplicates, authority overrides are OR-ed
         /// together, and no second job is started, so one job runs at a time.
         /// </summary>
+        /// <summary>
+        /// Reads all the editor's parameters in the background.
+        /// </summary>
+        public void ReadParametersAsync()
+        {
+            ReadParametersAsync(Parameters);
+        }
+
         public void ReadParametersAsync(IEnumerable<Parameter> parameters, bool ignoreAuthorityLevel = false)
         {
             bool startNewJob = true;
@@ -333,7 +366,7 @@ namespace Jalvador.DrivesLib.Models
             if (!startNewJob)
                 return;
 
-            _asyncHelper.AddAction(ReadParametersAsyncCore);
+            _asyncHelper.AddAction(ReadParametersAsyncCore, _communicationPriority);
         }
 
         /// <summary>
@@ -372,7 +405,7 @@ namespace Jalvador.DrivesLib.Models
                 // Launch new job if new elements are in queue
                 if (remainingParameters)
                 {
-                    _asyncHelper.AddAction(ReadParametersAsyncCore);
+                    _asyncHelper.AddAction(ReadParametersAsyncCore, _communicationPriority);
                 }
             }
             catch (Exception exc)

@@ -13,6 +13,8 @@ using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.DrivesLib.Models.Tuning
 {
+    using Parameters = Jalvador.DrivesLib.Models.Known.Parameters;
+
     /// <summary>
     /// Tuning model built around the drive's servo-rigidity parameter, with its allowed range and
     /// the theme-defined warning band the current value falls in.
@@ -31,6 +33,10 @@ namespace Jalvador.DrivesLib.Models.Tuning
             OnlineVibrationSuppression = 0x2,
             ServoRigidity = 0x4,
             ResponseType = 0x8,
+            /// <summary>
+            /// The gain switching settings, which the DX3/DX4 tuning saves with the response type (this build's own value).
+            /// </summary>
+            GainSwitchAll = 0x10,
             All = 0xFF
         }
 
