@@ -234,8 +234,21 @@ namespace Jalvador.SharedLibrary {
 		}
 
 
-		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true) {
-			return Show(outlook, sender, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		/// <summary>
+		/// With includeSupportString the support contact line follows the content.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true, bool includeSupportString = false) {
+			return Show(outlook, sender, header, WithSupportString(content, includeSupportString), null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// The content followed, on a paragraph of its own, by the support contact line when asked
+		/// for; content that is no text is left as it is.
+		/// </summary>
+		public static object WithSupportString(object content, bool includeSupportString) {
+			if (!includeSupportString || !(content is string text) || string.IsNullOrEmpty(Properties.Localizable.MsgSupportContact))
+				return content;
+			return text + "\n\n" + Properties.Localizable.MsgSupportContact;
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, TaskDialogButton button) {

@@ -152,7 +152,7 @@ namespace Jalvador.MotionPerfect
                 }
 
                 TaskDialog dlg = new TaskDialog();
-                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Warning);
+                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
                 dlg.Header = StringTable.StrWarning;
                 dlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 dlg.TaskDialogButton = TaskDialogButton.None;
@@ -242,7 +242,7 @@ namespace Jalvador.MotionPerfect
                     return;
 
                 TaskDialog dlg = new TaskDialog();
-                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Warning);
+                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
                 dlg.Header = StringTable.StrWarning;
                 dlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 dlg.TaskDialogButton = TaskDialogButton.None;
@@ -567,7 +567,7 @@ namespace Jalvador.MotionPerfect
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             MPMessageBox.Show(
-                                MPMessageBox.Outlook.Warning,
+                                MPMessageBox.Outlook.Default,
                                 this,
                                 isSDCardPresent ? StringTable.StrSDCardInserted : StringTable.StrSDCardRemoved,
                                 StringTable.StrProjectNoLongerSynchronizedWithControllerSwitchingToToolMode);
@@ -623,7 +623,7 @@ namespace Jalvador.MotionPerfect
                 msgDlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                 msgDlg.TaskDialogWindow.ShowInTaskbar = false;
                 msgDlg.Header = StringTable.TitleDirectoryCorrupted;
-                MPMessageBox.SetOutlook(msgDlg, MPMessageBox.Outlook.Error);
+                MPMessageBox.SetOutlook(msgDlg, MPMessageBox.Outlook.Default);
                 msgDlg.Detail = null;
                 msgDlg.ParentWindowHandle = new WindowInteropHelper(this).Handle;
                 msgDlg.TaskDialogWindow.Owner = this;

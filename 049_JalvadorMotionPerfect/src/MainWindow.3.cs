@@ -329,7 +329,7 @@ namespace Jalvador.MotionPerfect
                     dlg.TaskDialogWindow.ShowInTaskbar = false;
                     dlg.TaskDialogWindow.Owner = _mainWindow;
                     dlg.Header = LocalResources.StringTable.StrItemInTheProjectFailedToLoad;
-                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Error);
+                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Default);
                     dlg.Detail = null;
                     // The dialog is given both a WPF Owner and a native parent handle so it stays
                     // modal over the main window. This runs inside ExecuteInUIContext because the
@@ -407,7 +407,7 @@ namespace Jalvador.MotionPerfect
                     dlg.TaskDialogWindow.ShowInTaskbar = false;
                     dlg.TaskDialogWindow.Owner = _mainWindow;
                     dlg.Header = isSupported ? string.Format(LocalResources.StringTable.StrProjectCanNotContainItemsOfType_0_, itemType) : LocalResources.StringTable.StrItemInTheProjectIsOfUnknownOrUnsupportedType;
-                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Warning);
+                    MessageBox.SetOutlook(dlg, MessageBox.Outlook.Default);
                     dlg.Detail = null;
                     dlg.ParentWindowHandle = new WindowInteropHelper(_mainWindow).Handle;
                     dlg.TaskDialogButton = TaskDialogButton.None;

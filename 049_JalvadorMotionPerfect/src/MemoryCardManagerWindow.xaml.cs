@@ -731,7 +731,7 @@ namespace Jalvador.MotionPerfect
             if (folder != null)
             {
                 if (!folder.IsEmpty && 
-                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
+                    MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) 
                     != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     return;
@@ -757,8 +757,8 @@ namespace Jalvador.MotionPerfect
             Folder folder = __viewFolders.SelectedValue as Folder;
             if (folder != null)
             {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.YesNo
-                    | Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.Yes
+                    | Pelrorix.Windows.Controls.TaskDialogButton.No, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                 {
                     // The selection is copied first because removing a file from folder.Files also
                     // removes it from the ListView's SelectedItems. Iterating SelectedItems
@@ -907,7 +907,7 @@ namespace Jalvador.MotionPerfect
                     StringTable.StrPleaseConfirmYouWantToOverwriteTheseItems);
 
                 if (MPMessageBox.Show(
-                    MPMessageBox.Outlook.Question,
+                    MPMessageBox.Outlook.Default,
                     this,
                     StringTable.TitleOverwriteExistingFiles,
                     content,
@@ -963,7 +963,7 @@ namespace Jalvador.MotionPerfect
                             sb.ToString(0, sb.Length - 1),
                             StringTable.StrThoseFilesMayNotBeLoaded);
 
-                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleUnsupportedFiles, 
+                        MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleUnsupportedFiles, 
                             content, null, null, Pelrorix.Windows.Controls.TaskDialogIcon.None, Pelrorix.Windows.Controls.TaskDialogButton.OK,
                             Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
                     }
@@ -1284,7 +1284,7 @@ namespace Jalvador.MotionPerfect
                         }
 
                     if (checkOverwrite
-                        && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
+                        && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
                             Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, 
                             Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     {
@@ -1404,7 +1404,7 @@ namespace Jalvador.MotionPerfect
                     //
                     // Prompt user if he really wants to reload the project
                     //
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                         return;
@@ -1474,7 +1474,7 @@ namespace Jalvador.MotionPerfect
                 if (encryptedItem != null)
                 {
                     // The controller doesn't yet allow decrypting project, so warn the user that will will loose access to the encrypted item...
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.OK, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                        return;
@@ -1519,8 +1519,8 @@ namespace Jalvador.MotionPerfect
                         // tree reads its new content again.
                         f = folder.Folders.FirstOrDefault(i => SameNames(i.Name, folderName));
                         if (f != null
-                            && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
-                                Pelrorix.Windows.Controls.TaskDialogButton.YesNo | Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
+                            && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
+                                Pelrorix.Windows.Controls.TaskDialogButton.Yes | Pelrorix.Windows.Controls.TaskDialogButton.No,
                             Pelrorix.Windows.Controls.TaskDialogResult.No, true) != Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                             return;
                     }
@@ -1574,7 +1574,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // Promppt user
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
                 Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true)
                 == Pelrorix.Windows.Controls.TaskDialogResult.Cancel)
                 return;

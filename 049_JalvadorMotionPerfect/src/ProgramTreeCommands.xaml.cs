@@ -226,7 +226,7 @@ namespace Jalvador.MotionPerfect {
                             return;
                         }
                     } else {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mwnd.Window, StringTable.TitleSaveProgramAsText,
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mwnd.Window, StringTable.TitleSaveProgramAsText,
                                 StringTable.StrAreYouSureYouWantToSaveProgramAsText, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes) {
                             return;
                         }
@@ -734,7 +734,7 @@ namespace Jalvador.MotionPerfect {
         private void Cmd_OpenRobotTreeWindow_Execute(object sender, ExecutedRoutedEventArgs e) {
             MainWindow mwnd = MainWindow.Instance;
             if (mwnd != null) {
-                mwnd.OpenToolWindow(Known.ToolNames.RobotTreeView, true); // was RobotTreeControl.Factory.CreateToolName(): RobotTreeControl exists nowhere, 029 names its tool
+                mwnd.OpenToolWindow(RobotTreeControl.Factory.CreateToolName(), true);
             }
         }
         private void Cmd_OpenRobotTreeWindow_CanExecute(object sender, CanExecuteRoutedEventArgs e) {

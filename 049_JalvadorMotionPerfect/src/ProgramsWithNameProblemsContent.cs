@@ -123,7 +123,7 @@ namespace Jalvador.MotionPerfect
                     string lmessage = string.Format(StringTable.AskStopRunningProgramsOnControllerX, lconn.ConnectionInfo);
                     
                     if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.TitleRenameItem, lmessage,
-                        TaskDialogButton.YesNo, TaskDialogResult.None) != TaskDialogResult.Yes)
+                        TaskDialogButton.Yes, TaskDialogResult.None) != TaskDialogResult.Yes)
                     {
                         // Any answer other than Yes aborts the whole rename; nothing is halted or
                         // renamed.

@@ -88,7 +88,7 @@ namespace Jalvador.MotionPerfect
             MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
             dialog.Detail = null;
             dialog.ParentWindowHandle = new WindowInteropHelper(mw).Handle;
-            dialog.TaskDialogButton = TaskDialogButton.YesNo;
+            dialog.TaskDialogButton = TaskDialogButton.Yes;
             dialog.DefaultResult = TaskDialogResult.Yes;
             var deleteAction = new DeleteProgramAction(dialog.TaskDialogWindow, pl, warningMessage);
             dialog.Content = deleteAction;
@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
             {
                 var ig = GetItemGroupFromDataContext(e.OriginalSource);
                 var p = mw.Project;
-                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
+                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
                 {
                     if (p is object && ig is object && ig.CanBeModified)
                     {

@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
                             if (item.RemoteState != null)
                             {
                                 var dlg = new TaskDialog();
-                                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Question);
+                                MPMessageBox.SetOutlook(dlg, MPMessageBox.Outlook.Default);
                                 dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                                 dlg.Header = string.Format(LocalResources.StringTable.StrProgram0AlreadyExists, item.ItemName);
                                 dlg.ParentWindowHandle = new WindowInteropHelper(mw).Handle;
@@ -108,7 +108,7 @@ namespace Jalvador.MotionPerfect
                                 // whole import.
                                 if (descriptor.Type.IsEncrypted() && !mw.HasValidSerialNumber())
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Error, mw,
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Default, mw,
                                                       string.Format(LocalResources.StringTable.StrCannotLoad0, item.FileAndPath),
                                                       LocalResources.StringTable.StrCanNotLoadEncryptedItemWithoutSerialNumber,
                                                       TaskDialogButton.Ok, TaskDialogResult.Ok, true);
@@ -129,7 +129,7 @@ namespace Jalvador.MotionPerfect
                                     // treats as a silent skip.
                                     if (runnable != null && runnable.IsRunning)
                                     {
-                                        if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, MainWindow.MotionPerfectVX,
+                                        if (MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
                                                               string.Format(LocalResources.StringTable.StrProgram0IsRunningAskStopExecution, projectItem.DisplayName),
                                                               TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Ok)
                                             throw new OperationCanceledException();
@@ -270,7 +270,7 @@ namespace Jalvador.MotionPerfect
                                         // so only a nonzero value that differs from the
                                         // controller's triggers the warning.
                                         if (fileCRC != 0 && fileCRC != controllerCRC
-                                            && MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, MainWindow.MotionPerfectVX,
+                                            && MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
                                                                  string.Format(LocalResources.StringTable.StrPotentialProblemWithProgramImportX, projectItem.DisplayName),
                                                                  TaskDialogButton.YesNo, TaskDialogResult.Ok, true) == TaskDialogResult.Cancel)
                                             throw new OperationCanceledException();

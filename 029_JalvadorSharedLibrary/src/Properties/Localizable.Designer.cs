@@ -1282,6 +1282,15 @@ namespace Jalvador.SharedLibrary.Properties {
             }
         }
         
+        /// <summary>
+        ///   The support contact line a message box appends when asked to (includeSupportString).
+        /// </summary>
+        public static string MsgSupportContact {
+            get {
+                return ResourceManager.GetString("MsgSupportContact", resourceCulture);
+            }
+        }
+        
         public static string MsgInvalidInContext {
             get {
                 return ResourceManager.GetString("MsgInvalidInContext", resourceCulture);

@@ -33,6 +33,7 @@ namespace Jalvador.HMIClient
 				double step = 100.0 / n;
 				m_PageManager.Clear(delegate {
 					UpdateProgressUI((int)(p += step), null);
+					return m_PageManager.DownNodes.Count == 0;
 				});
 				ShowMessageUI("Content unloaded.", false);
 			}
@@ -369,12 +370,12 @@ namespace Jalvador.HMIClient
 				}
 			}
 
-			TelteRix.WriteLine(TelteRix.LOG_ZIP, outFile);
+			TelteRix.WriteLine(TelteRix.Verbosity.FULL, outFile);
 
 			using (FileStream outputStream = File.Create(outFile)) {
 				ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inputStream, outputStream, buffer);
 			}
-			TelteRix.WriteLine(TelteRix.LOG_ZIP, " OK");
+			TelteRix.WriteLine(TelteRix.Verbosity.FULL, " OK");
 			return true;
 		}
 
@@ -404,7 +405,7 @@ namespace Jalvador.HMIClient
 							bool doExtract = true;
 							string entry = GetTargetFile(z, targetDir);
 							if (entry == null) {
-								TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Skipping entry outside target folder: " + z.Name);
+								TelteRix.WriteLine(TelteRix.Verbosity.ERROR, "Skipping entry outside target folder: " + z.Name);
 								p += step;
 								continue;
 							}
@@ -427,12 +428,12 @@ namespace Jalvador.HMIClient
 							}
 						}
 						else {
-							if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
+							if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
 								TelteRix.WriteLine("Skipping {0}", z.Name);
 						}
 						p += step;
 					}
-					TelteRix.WriteLine(TelteRix.LOG_ZIP, "Done");
+					TelteRix.WriteLine(TelteRix.Verbosity.FULL, "Done");
 				}
 				finally {
 					if (theZipFile != null)
@@ -627,7 +628,7 @@ namespace Jalvador.HMIClient
 							File.Delete(allFiles[i]);
 						}
 						catch {
-							TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Failed to remove: " + allFiles[i]);
+							TelteRix.WriteLine(TelteRix.Verbosity.ERROR, "Failed to remove: " + allFiles[i]);
 						}
 					}
 
@@ -680,7 +681,7 @@ namespace Jalvador.HMIClient
 									throw new ApplicationException("Disconnected while loading pages");
 
 
-								if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
+								if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
 									TelteRix.WriteLine("Loading page from {0}", pageFile);
 
 								string shortName = Path.GetFileNameWithoutExtension(pageFile);
@@ -698,14 +699,14 @@ namespace Jalvador.HMIClient
 									throw new ApplicationException(string.Format("Error occurred while setting up page: {0}", ex.Message));
 								}
 								j++;
-								if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
+								if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
 									TelteRix.WriteLine("Page {0} loaded in {1} sec", pageFile, (Environment.TickCount - pageLoadTime) / 1000.0);
 							}
 						}
 					}
 				}
 
-				if (TelteRix.IsLogging(TelteRix.LOG_ZIP))
+				if (TelteRix.IsLogging(TelteRix.Verbosity.FULL))
 					TelteRix.WriteLine("===>All pages loaded in {0:F2} sec",
 					                     (Environment.TickCount - st) / 1000.0);
 

@@ -96,7 +96,7 @@ namespace Jalvador.MotionPerfect.Templates
 
                 Context.CreateTemplate();
 
-                MPMessageBox.Show(MPMessageBox.Outlook.Information, Wizard, StringTable.StrTemplateCreated, StringTable.StrYouCanCreateProjectsFromTemplates /*, includeSupportString: true (MPMessageBox has no such option) */);
+                MPMessageBox.Show(MPMessageBox.Outlook.Information, Wizard, StringTable.StrTemplateCreated, StringTable.StrYouCanCreateProjectsFromTemplates, includeSupportString: true);
 
                 // Closes the wizard only after the template was created and confirmed; on failure
                 // it stays open.

@@ -82,7 +82,7 @@ namespace Jalvador.MotionPerfect.Templates
                // icon.
                if ((height != 32 || width != 32)
                  && MPMessageBox.Show(
-                       MPMessageBox.Outlook.Question,
+                       MPMessageBox.Outlook.Default,
                        Wizard,
                        LocalResources.StringTable.StrResizeImage,
                        string.Format(LocalResources.StringTable.StrRecommendedIconSizeIs_0_x_1___, 32, 32),

@@ -279,6 +279,40 @@ namespace Jalvador.HMI.Support
 
 		public delegate void ClearPageAction(string pageName);
 
+		/// <summary>
+		/// A clear's progress callback, called as each page or control is taken down; it answers
+		/// whether nothing is left to take down, after which the clear reports no more progress.
+		/// </summary>
+		public delegate bool ClearPageProgress(string pageName);
+
+		/// <summary>
+		/// Clear, reporting each page taken down until the callback answers that none is left.
+		/// </summary>
+		public void Clear(ClearPageProgress onPageClear, bool stopWhenAllDown = true)
+		{
+			bool allDown = false;
+			Clear(delegate(string pageName) {
+				if (onPageClear != null && !(allDown && stopWhenAllDown))
+					allDown = onPageClear(pageName);
+			});
+		}
+
+		/// <summary>
+		/// The pages and other controls a clear has still to take down (all but the popup
+		/// keyboard, which survives it).
+		/// </summary>
+		public List<Control> DownNodes
+		{
+			get
+			{
+				var nodes = new List<Control>();
+				foreach (Control c in this.Controls)
+					if (_popupKeyboard == null || !_popupKeyboard.IsInstanceOrChild(c))
+						nodes.Add(c);
+				return nodes;
+			}
+		}
+
 		public void Clear(ClearPageAction onPageClear)
 		{
 			this.HideScreenSaver(false);

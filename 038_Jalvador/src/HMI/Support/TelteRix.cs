@@ -24,6 +24,21 @@ namespace Jalvador.HMI.Support
         public static int LogSubsystem = 0;
         public static LoggingMode Mode = LoggingMode.DebugOutput;
 
+        /// <summary>
+        /// How much the client writes, across subsystems: errors only, or every step as well
+        /// (this build's own values).
+        /// </summary>
+        public enum Verbosity
+        {
+            ERROR = 1,  // this build's own value
+            FULL = 2    // this build's own value
+        }
+
+        /// <summary>
+        /// Messages of this verbosity or a lower one are written; by default errors only.
+        /// </summary>
+        public static Verbosity Level = Verbosity.ERROR;
+
         #endregion
 
         #region Logging
@@ -120,6 +135,11 @@ namespace Jalvador.HMI.Support
                 e = e.InnerException;
             }
         }
+        public static void WriteLine(Verbosity verbosity, string format, params object[] arg0)
+        {
+            if (IsLogging(verbosity))
+                WriteLine(LOGGING_OFF, format, arg0);
+        }
         public static void WriteLine(string format, params object[] arg0)
         {
             WriteLine(LOGGING_OFF, format, arg0);
@@ -149,6 +169,11 @@ namespace Jalvador.HMI.Support
         public static bool IsLogging(int subsystem)
         {
             return (LogSubsystem & subsystem) == subsystem;
+        }
+
+        public static bool IsLogging(Verbosity verbosity)
+        {
+            return verbosity <= Level;
         }
     }
 }

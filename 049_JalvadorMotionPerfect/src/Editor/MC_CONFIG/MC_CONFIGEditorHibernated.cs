@@ -80,7 +80,7 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
             if (openContainer != null)
             {
                 // already open... deactivate this one and activate that
-                if (!(openContainer.Content is MC_CONFIGEditor) && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw.Window, StringTable.StrItemAlreadyEditedHeader, StringTable.StrItemAlreadyEditedPrompt, Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.Yes) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+                if (!(openContainer.Content is MC_CONFIGEditor) && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw.Window, StringTable.StrItemAlreadyEditedHeader, StringTable.StrItemAlreadyEditedPrompt, Pelrorix.Windows.Controls.TaskDialogButton.Yes, Pelrorix.Windows.Controls.TaskDialogResult.Yes) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                     openContainer.Close();
                 else
                 {
