@@ -35,6 +35,12 @@ namespace Jalvador.SharedLibrary
         /// Editing control is enabled and has to be filled
         /// with data (red box) for things to work.
         /// </summary>
-        Required
+        Required,
+
+        /// <summary>
+        /// Editing control is enabled for a new key that is checked against the old one (the
+        /// memory card's encrypted programs); it counts as editable.
+        /// </summary>
+        NewKeyAgainstOldKey     // this build's own value
     }
 }

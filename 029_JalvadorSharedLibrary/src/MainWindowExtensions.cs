@@ -60,6 +60,22 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// Shows a child dialog as IMainWindow.ShowChildDialog does; with useAnimation its content
+        /// fades in as it opens.
+        /// </summary>
+        public static bool? ShowChildDialog(this IMainWindow mainWindow, FrameworkElement sender, Window dlg, bool useAnimation, WindowLocation location)
+        {
+            if (useAnimation && dlg.Content is UIElement content)
+            {
+                content.Opacity = 0;
+                dlg.Loaded += delegate {
+                    content.BeginAnimation(UIElement.OpacityProperty, new System.Windows.Media.Animation.DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(250))));
+                };
+            }
+            return mainWindow.ShowChildDialog(sender, dlg, true, location);
+        }
+
+        /// <summary>
         /// Shows a child window at windowLocation: as IMainWindow.ShowChildDialog does when isDialog
         /// is set, else without waiting for it (owned by the main window; the result is then null).
         /// </summary>

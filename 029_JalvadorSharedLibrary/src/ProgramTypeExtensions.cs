@@ -170,7 +170,7 @@ namespace Jalvador.SharedLibrary
             return string.Empty;
         }
 
-        public static bool IsSupportedFileExtension(string fileExtension)
+        public static bool IsSupportedFileExtension(this string fileExtension)
         {
             if (string.IsNullOrEmpty(fileExtension))
                 return false;
@@ -187,7 +187,7 @@ namespace Jalvador.SharedLibrary
             return false;
         }
 
-        public static ProgramType_t GetProgramTypeFromExtension(string fileExtension)
+        public static ProgramType_t GetProgramTypeFromExtension(this string fileExtension)
         {
             if (string.IsNullOrEmpty(fileExtension))
                 return ProgramType_t.Error_Type;

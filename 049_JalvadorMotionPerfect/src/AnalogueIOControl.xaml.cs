@@ -125,7 +125,7 @@ namespace Jalvador.MotionPerfect
                 // Initial read-only state comes from the ControllerTools access settings; it is
                 // then propagated to the tool by OnContextPropertyChanged.
                 Context.IsReadOnly = fac.IsSettingsChecked(fac.CreateToolName(),
-                                                           fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+                                                           fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ControllerTools));
             }
 
             private void SetTitle()
@@ -188,7 +188,7 @@ namespace Jalvador.MotionPerfect
             private void FunctionalityConfigurationChangeHandler(object sender, FunctionalityConfigurationEventArgs e)
             {
                 var fac = sender as ToolFactory;
-                Context.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+                Context.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(fac.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ControllerTools));
             }
 
             /// <summary>
@@ -355,7 +355,7 @@ namespace Jalvador.MotionPerfect
         public class AnalogueIOToolFactory : ToolFactory<AnalogueIOControl>
         {
             public AnalogueIOToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.ReadOnly)
+                : base(defaultPosition, KnownFunctionalities.ControllerTools)
             {
                 RegisterFunctionality(CreateToolName(),
                                       StringTable.mhAnalogueIOStatus,

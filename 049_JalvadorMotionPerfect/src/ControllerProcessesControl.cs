@@ -654,7 +654,7 @@ namespace Jalvador.MotionPerfect
             #region Constructors
 
             public ControllerProcessesToolFactory(ToolPositionSettings defaultPosition)
-                : base(defaultPosition, KnownFunctionalities.ReadOnly)
+                : base(defaultPosition, KnownFunctionalities.Bound)
             {
                 this.RegisterFunctionality(CreateToolName(), LocalResources.StringTable.TitleControllerProcesses,
                     LocalResources.StringTable.TitleControllerProcesses, null, FunctionalityPath.Controller);

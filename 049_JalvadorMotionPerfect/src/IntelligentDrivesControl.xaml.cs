@@ -57,7 +57,7 @@ namespace Jalvador.MotionPerfect
 		public class IntelligentDrivesToolFactory : ToolFactory<IntelligentDrivesControl>
 		{
 			public IntelligentDrivesToolFactory(ToolPositionSettings defaultPosition)
-				: base(defaultPosition, KnownFunctionalities.ReadOnly)
+				: base(defaultPosition, KnownFunctionalities.Tools_IntelligentDrives)
 			{
 				this.RegisterFunctionality(this.CreateToolName(),
 					Jalvador.SharedLibrary.Properties.Localizable.FunctionalityPathIntelligentDrives,
@@ -257,7 +257,7 @@ namespace Jalvador.MotionPerfect
 				_moduleViewModels = base.Controller.Modules.Where(cm => cm.StaticData.ControlsDrives).Select(cm => cm.Control.CreateViewModel()).ToArray();
 
 				var factory = IntelligentDrivesControl.Factory;
-				this.IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+				this.IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Tools_IntelligentDrives));
 			}
 			#endregion
 			#region Public members
@@ -393,7 +393,7 @@ namespace Jalvador.MotionPerfect
 				// and the next call throws.
 				var factory = sender as ToolFactory;
 				this.IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(
-					factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+					factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Tools_IntelligentDrives));
 			}
 
 			protected override bool ToXml(XElement xeContent, bool userSettings)

@@ -88,6 +88,15 @@ namespace Jalvador.MotionPerfect
                 ProjectSynchronize(Project, ProjectCreateMethod.SyncExisting);
         }
 
+        /// <summary>
+        /// The same, logging what failed (the message) before the reason.
+        /// </summary>
+        public void ResyncProject(string message, Exception reason)
+        {
+            Logger.LogMessage(LogMessageType.Warning, message, reason);
+            ResyncProject(reason);
+        }
+
         public static DependencyProperty SkipSizeChangedProperty = DependencyProperty.RegisterAttached(
             "SkipSizeChanged", typeof(bool), typeof(MainWindow), new FrameworkPropertyMetadata(BoxedBool._false));
 

@@ -950,7 +950,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Unsupported extensions only cause a warning. Those files are still
                         // attempted in the loop below.
-                        if (!ProgramTypeExtensions.IsSupportedFileExtension(Path.GetExtension(file.Name)))
+                        if (!Path.GetExtension(file.Name).IsSupportedFileExtension())
                         {
                             // Unsupported - warn and add to warning list
                             sb.Append(file.Name);
@@ -981,7 +981,7 @@ namespace Jalvador.MotionPerfect
                             IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
 
                             // Which program type is this?
-                            ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
+                            ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
 
                             // What's the program name?
                             string programName = Path.GetFileNameWithoutExtension(f.Name);
@@ -1042,7 +1042,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 IProjectItem item = description.CreateProjectItem(_mainWindow.Project, ex.programName, ProgramStorage_t.internalStorage);
 
-                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.Editable);
+                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
                                 // Cancelling the key prompt throws, so the per-file catch below
                                 // counts the file as an error and it is not loaded.
                                 if (keyRegistry == null)
@@ -1383,7 +1383,7 @@ namespace Jalvador.MotionPerfect
                         // Is the file encrypted?
                         string fileExt = Path.GetExtension(i.Name);
                         IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
-                        ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
+                        ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
                         
                         if (programType.IsEncrypted())
                         {
@@ -1395,7 +1395,7 @@ namespace Jalvador.MotionPerfect
                     }
                     if( items.Count > 0)
                     {
-                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.Editable);
+                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
                         if (keyRegistry == null)
                             return;
                         keyRegistry.ApplyProjectKey(string.Empty);
@@ -1446,7 +1446,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception ex)
                 {
-                    _mainWindow.ResyncProject(ex);
+                    _mainWindow.ResyncProject(StringTable.StrProjectLoadError, ex);
                 }
             }
 

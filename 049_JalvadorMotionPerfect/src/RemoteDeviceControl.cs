@@ -111,7 +111,7 @@ namespace Jalvador.MotionPerfect
         // Refresh period is 250 ms.
         PeriodicUpdateRateMS = 250L;
         var factory = RemoteDeviceControl.Factory;
-        IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+        IsReadOnly = factory.IsSettingsChecked(factory.CreateToolName(), factory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Modify));
       }
 
       /// <summary>
@@ -152,7 +152,7 @@ namespace Jalvador.MotionPerfect
       private void FunctionalityConfigurationChangeHandler(object sender, FunctionalityConfigurationEventArgs e)
       {
         var toolFactory = sender as ToolFactory;
-        IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(toolFactory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.ReadOnly));
+        IsReadOnly = e.FunctionalityAccessibility.IsFunctionalityAccessible(toolFactory.GenerateSettingsKeyByKnownFunctionalities(KnownFunctionalities.Modify));
       }
 
       /// <summary>
@@ -429,7 +429,7 @@ namespace Jalvador.MotionPerfect
     public class RemoteDeviceControlToolFactory : ToolFactoryWithParam<RemoteDeviceControl, string>
     {
       public RemoteDeviceControlToolFactory()
-        : base(_defaultPosition, displayName => new RemoteDeviceControl(displayName), KnownFunctionalities.ReadOnly)
+        : base(_defaultPosition, displayName => new RemoteDeviceControl(displayName), KnownFunctionalities.Modify)
       {
         RegisterFunctionality(CreateToolName(), "External Device", "External Device", SharedLibrary.Themes.IconSet.UnderConstruction16, FunctionalityPath.Tools);
       }

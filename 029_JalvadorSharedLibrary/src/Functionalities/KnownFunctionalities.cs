@@ -35,6 +35,17 @@ namespace Jalvador.SharedLibrary.Functionalities
 		// this build's own values (011's robot tools)
 		MachineToolProject = 0x100,
 
-		JogRobot = 0x200
+		JogRobot = 0x200,
+
+		// this build's own values: 049's tools' own functionality switches, each distinct from
+		// ReadOnly: ControllerTools (the analogue I/O tool's read-only switch), Tools_IntelligentDrives
+		// (the intelligent drives tool's), Modify (a remote device's), Bound (the processes tool's)
+		ControllerTools = 0x400,
+
+		Tools_IntelligentDrives = 0x800,
+
+		Modify = 0x1000,
+
+		Bound = 0x2000
 	}
 }

@@ -119,7 +119,7 @@ namespace Jalvador.HMI.Support
 						if (handler != null)
 						{
 							handler.SpyOwnerName = this.EventName;
-							if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+							if (TelteRix.IsLogging(LogLevel.Verbose))
 								TelteRix.WriteLine("Action added: {0}", str);
 							ITGDResolvable resolvable = handler as ITGDResolvable;
 							if (resolvable != null)
@@ -447,7 +447,7 @@ namespace Jalvador.HMI.Support
 			{
 				if (this.Handlers != null)
 				{
-					if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+					if (TelteRix.IsLogging(LogLevel.Verbose))
 						TelteRix.WriteLine("Event handler removed {0}", this.EventName);
 					TVBTextBox textbox = m_component as TVBTextBox;
 					if (textbox == null || (string.CompareOrdinal(EventName, "LostFocus") != 0 && string.CompareOrdinal(EventName, "GotFocus") != 0))

@@ -56,7 +56,7 @@ namespace Jalvador.HMI.Support
                 switch (r1.Name) {
                     case "name":
                         name = reader.ReadString();
-                        if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                        if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
                             TelteRix.WriteLine("Name = {0}", name);
                         break;
                     case "setters":
@@ -522,7 +522,7 @@ namespace Jalvador.HMI.Support
                     switch (r2.Name) {
                         case "name":
                             name = reader.ReadString();
-                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
                                 TelteRix.WriteLine("Name = {0}", name);
                             break;
                         case "type":
@@ -537,7 +537,7 @@ namespace Jalvador.HMI.Support
                         case "binding":
                             binding = true;
                             TGD.ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
-                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
                                 TelteRix.WriteLine("Binding in style Prop='{0}' to '{1}' refresh time={2}", name, mcsource, refreshtime);
                             break;
                         default:
@@ -752,7 +752,7 @@ namespace Jalvador.HMI.Support
                     switch (r2.Name) {
                         case "name":
                             name = reader.ReadString();
-                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
                                 TelteRix.WriteLine("Name = {0}", name);
                             break;
                         case "type":
@@ -767,7 +767,7 @@ namespace Jalvador.HMI.Support
                         case "binding":
                             binding = true;
                             TGD.ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
-                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                            if (TelteRix.IsLogging(TelteRix.LogSeverity.Debug))
                                 TelteRix.WriteLine("Binding in style Var='{0}' to '{1}' refresh time={2}", name, mcsource, refreshtime);
                             break;
                         default:

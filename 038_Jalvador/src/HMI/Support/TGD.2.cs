@@ -160,7 +160,7 @@ namespace Jalvador.HMI.Support {
             
             ReadBindingData(reader, out mcsource, out refreshtime, out mode, out writeEvent);
             
-            if(TelteRix.IsLogging(TelteRix.LOG_TGD))
+            if(TelteRix.IsLogging(JalvadorLogFlags.verbose))
             {
                 TelteRix.WriteLine("Binding {0} Prop='{1}' to '{2}' refresh time={3}",
                      target, z_Property, mcsource, refreshtime);
@@ -920,7 +920,7 @@ namespace Jalvador.HMI.Support {
             // created.
             if (commentInd == start)
             {
-                TelteRix.WriteLine(TelteRix.LOG_TGD, "Comment only action - " + exec.Substring(start));
+                TelteRix.WriteLine(JalvadorLogFlags.verbose, "Comment only action - " + exec.Substring(start));
                 return null;
             }
             
@@ -1176,7 +1176,7 @@ namespace Jalvador.HMI.Support {
                                     {
                                         case "name":
                                             propNameStr = reader.ReadString();
-                                            if(TelteRix.IsLogging(TelteRix.LOG_TGD))
+                                            if(TelteRix.IsLogging(JalvadorLogFlags.verbose))
                                                 TelteRix.WriteLine("Name = {0}", propNameStr);
 
                                             break;

@@ -422,14 +422,14 @@ namespace Jalvador.HMI.Support
             {
                 if(ExprParser.IsValidOperand(_lastParam2Value))
                 {
-                    TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Cannot find: {0}", _lastParam2Value.ToString());
+                    TelteRix.WriteLine(LogLevel.Warning, "Cannot find: {0}", _lastParam2Value.ToString());
                     return BoxedBool.False;
                 }
 
                 newParent = _owner as ControlMetadata;
                 if(newParent == null)
                 {
-                    TelteRix.WriteLine(TelteRix.LOGGING_OFF, "Execute for: {0}", _owner.GetType().Name);
+                    TelteRix.WriteLine(LogLevel.Warning, "Execute for: {0}", _owner.GetType().Name);
 					return BoxedBool.False;
                 }
             }

@@ -76,7 +76,7 @@ namespace Jalvador.HMI.Support
             try
             {
                 {
-                    if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                    if (TelteRix.IsLogging(LogFlags.Information))
                     {
                         TelteRix.WriteLine("Reading {0}", z_AbsolutePath);
                     }
@@ -100,7 +100,7 @@ namespace Jalvador.HMI.Support
                     m_reader = XmlReader.Create(xmlRead, set);
                     m_reader.MoveToContent();
                     int ourDepth = -1;
-                    if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                    if (TelteRix.IsLogging(LogFlags.Information))
                     {
                         TelteRix.WriteLine("Reader.Name TGD?{0} Depth={1}", m_reader.Name, m_reader.Depth);
                     }
@@ -157,7 +157,7 @@ namespace Jalvador.HMI.Support
                                 TelteRix.WriteLine("Found unknown tag {0} as child of {1}", m_reader.Name, tagStack.Count > 0 ? tagStack.Peek().m_name : "root");
                                 continue;
                             }
-                            if (TelteRix.IsLogging(TelteRix.LOG_TGD))
+                            if (TelteRix.IsLogging(LogFlags.Information))
                             {
                                 TelteRix.WriteLine("Reader.Name 673{0} Depth={1}", m_reader.Name, m_reader.Depth);
                             }

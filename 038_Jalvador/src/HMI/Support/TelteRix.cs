@@ -31,7 +31,15 @@ namespace Jalvador.HMI.Support
         public enum Verbosity
         {
             ERROR = 1,  // this build's own value
-            FULL = 2    // this build's own value
+            FULL = 4    // this build's own value
+        }
+
+        /// <summary>
+        /// The style parser's name for the debugging detail: written at FULL verbosity.
+        /// </summary>
+        public enum LogSeverity
+        {
+            Debug = (int)Verbosity.FULL
         }
 
         /// <summary>
@@ -140,6 +148,14 @@ namespace Jalvador.HMI.Support
             if (IsLogging(verbosity))
                 WriteLine(LOGGING_OFF, format, arg0);
         }
+        public static void WriteLine(LogLevel level, string format, params object[] arg0)
+        {
+            WriteLine((Verbosity)level, format, arg0);
+        }
+        public static void WriteLine(JalvadorLogFlags level, string format, params object[] arg0)
+        {
+            WriteLine((Verbosity)level, format, arg0);
+        }
         public static void WriteLine(string format, params object[] arg0)
         {
             WriteLine(LOGGING_OFF, format, arg0);
@@ -171,9 +187,29 @@ namespace Jalvador.HMI.Support
             return (LogSubsystem & subsystem) == subsystem;
         }
 
+        /// <summary>
+        /// The other level names share Verbosity's scale: a level is written when it is not above
+        /// Level.
+        /// </summary>
         public static bool IsLogging(Verbosity verbosity)
         {
             return verbosity <= Level;
+        }
+        public static bool IsLogging(LogSeverity severity)
+        {
+            return IsLogging((Verbosity)severity);
+        }
+        public static bool IsLogging(LogLevel level)
+        {
+            return IsLogging((Verbosity)level);
+        }
+        public static bool IsLogging(JalvadorLogFlags level)
+        {
+            return IsLogging((Verbosity)level);
+        }
+        public static bool IsLogging(LogFlags level)
+        {
+            return IsLogging((Verbosity)level);
         }
     }
 }

@@ -1309,7 +1309,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
         public override void ImportGlobalItems(object sender)
         {
-            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ImportVariablesWizard.CreateImportWizard(base.GlobalDataManager, VariableEditor), closeOnDisconnect: true, WindowLocation.CenterCenterParent);
+            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ImportVariablesWizard.CreateImportWizard(base.GlobalDataManager, VariableEditor), useAnimation: true, WindowLocation.CenterCenterParent);
         }
 
         public override void ExportGlobalItems(object sender)
@@ -1319,7 +1319,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             {
                 nameToSuggest = SelectedItems.First().Name;
             }
-            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ExportVariablesWizard.CreateExportWizard(base.GlobalDataManager, nameToSuggest), closeOnDisconnect: true, WindowLocation.CenterCenterParent);
+            MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, ExportVariablesWizard.CreateExportWizard(base.GlobalDataManager, nameToSuggest), useAnimation: true, WindowLocation.CenterCenterParent);
         }
 
         public override IList<IDataTypeSelectableItem> GetDataTypeSelectables(IGlobalItemWithTypeAndDimensions member)

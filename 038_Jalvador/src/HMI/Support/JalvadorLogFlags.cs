@@ -1,0 +1,10 @@
+namespace Jalvador.HMI.Support
+{
+    /// <summary>
+    /// The action parser's log level: verbose detail, written at TelteRix.Verbosity.FULL.
+    /// </summary>
+    public enum JalvadorLogFlags
+    {
+        verbose = (int)TelteRix.Verbosity.FULL
+    }
+}
