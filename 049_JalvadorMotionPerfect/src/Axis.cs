@@ -216,17 +216,31 @@ namespace Jalvador.MotionPerfect
             }
         }
 
+        /// <summary>
+        /// Setting false clears the error bits locally (until the controller's status is read again).
+        /// </summary>
         public bool IsInError
         {
             get { return (_axisStatus & _errorMask) != 0; }
+            set
+            {
+                if (!value)
+                    AxisStatus = _axisStatus & ~_errorMask;
+            }
         }
 
         /// <summary>
-        /// Status bits are set that the error mask does not count as errors.
+        /// Status bits are set that the error mask does not count as errors. Setting false clears
+        /// them locally.
         /// </summary>
         public bool IsInWarning
         {
             get { return !IsInError && (_axisStatus & ~_errorMask) != 0; }
+            set
+            {
+                if (!value)
+                    AxisStatus = _axisStatus & _errorMask;
+            }
         }
 
         public string ErrorDescription

@@ -549,7 +549,7 @@ namespace Jalvador.MotionPerfect
             else
             {
               Logger.LogMessage(
-                LogMessageType.Message,
+                LogMessageType.Info,
                 String.Format(StringTable.StrUnsupportedAXISMessageType_0_, g.Value)
                 );
             }

@@ -609,7 +609,7 @@ namespace Jalvador.MotionPerfect
                 }
                 if( e._programError == 31 )
                 {
-                    Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
+                    Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
                 }
                 else
                 {
@@ -679,7 +679,7 @@ namespace Jalvador.MotionPerfect
                 case ProgramStateEvent.State.Update:
                     {
                         // Output the "Program Started Successfully Message" directly to avoid it getting duplicated.
-                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
+                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
 
                         RunningProcess rp = FindProcess( e._processID );
 
@@ -704,7 +704,7 @@ namespace Jalvador.MotionPerfect
                 case ProgramStateEvent.State.Stop:
                     {
                         // Output the "Program Stopped Message" directly to avoid it getting duplicated.
-                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Message, e._originalMessage);
+                        Jalvador.SharedLibrary.Logger.LogMessage(Jalvador.SharedLibrary.LogMessageType.Normal, e._originalMessage);
 
                         RunningProcess rp = FindProcess( e._processID );
 

@@ -361,7 +361,7 @@ namespace Jalvador.MotionPerfect
                         {
                             MainWindow.Window.ExecuteInUIContext(() =>
                             {
-                                MPMessageBox.Show(MPMessageBox.Outlook.Error, MainWindow.Window, LocalResources.StringTable.StrErrorAccessingMemoryCard, string.Format(LocalResources.StringTable.StrThereWasAnErrorAccessingMemoryCard_0_, ex.Message), true);
+                                MPMessageBox.Show(MPMessageBox.Outlook.Critical, MainWindow.Window, LocalResources.StringTable.StrErrorAccessingMemoryCard, string.Format(LocalResources.StringTable.StrThereWasAnErrorAccessingMemoryCard_0_, ex.Message), true);
                             });
                         }
                     }

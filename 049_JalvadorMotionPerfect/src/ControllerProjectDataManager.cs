@@ -394,7 +394,7 @@ namespace Jalvador.MotionPerfect
                     }
                     break;
 
-                case ProjectItemSyncAction.Undefined: break;
+                case ProjectItemSyncAction.None: break;
                 case ProjectItemSyncAction.Merged: break;
             }
         }

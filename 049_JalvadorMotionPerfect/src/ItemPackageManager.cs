@@ -343,6 +343,16 @@ namespace Jalvador.MotionPerfect
             }
         }
 
+        /// <summary>
+        /// The same, reporting as errors the chosen packages that were not imported because that
+        /// version already exists (one line each).
+        /// </summary>
+        public void ImportPackage(Window parent, out List<ItemPackage> imported, out List<string> errors)
+        {
+            ImportPackage(parent, out imported, out List<ItemPackage> existing);
+            errors = existing.ConvertAll(p => p.DisplayName + ": " + LocalResources.StringTable.StrThatVersionOfThePackageAlreadyExists);
+        }
+
         public bool DeletePackage(ItemPackage pkg, bool allVersions)
         {
             CheckIfInitializedAndThrow();

@@ -17,7 +17,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Message, message, LogMessageSystemInfo.None);
+            Logger.LogMessage(LogMessageType.Information, message, LogMessageSystemInfo.None);
         }
 
         public LoadFirmwareWizardPage_Load(WizardDialog dlg)

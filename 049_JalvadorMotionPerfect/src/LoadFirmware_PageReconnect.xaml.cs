@@ -25,7 +25,7 @@ namespace Jalvador.MotionPerfect
 		public ProgressIndicator Progress { get; private set; } = new ProgressIndicator();
 		void OnMessageLogged(string message)
 		{
-			Logger.LogMessage(LogMessageType.Message, message);
+			Logger.LogMessage(LogMessageType.Info, message);
 		}
 		ProgressIndicator nullProgress = new ProgressIndicator();
 		/// <summary>

@@ -689,7 +689,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (CancelableOperationException)
                 {
-                    Logger.LogMessage(LogMessageType.Message, StringTable.StrReconnectionWasCancelledByUser);
+                    Logger.LogMessage(LogMessageType.Info, StringTable.StrReconnectionWasCancelledByUser);
                 }
                 catch (Exception)
                 {

@@ -228,7 +228,7 @@ namespace Jalvador.MotionPerfect
         {
             public static bool IsInBootMode(Controller controller, ICommunicationsContext oc)
             {
-                if (controller.ConnectionState >= ConnectionState.ConnDirect)
+                if (controller.ConnectionState >= ConnectionState.Connected)
                 {
                     // The command is sent only to refresh the queue's state. Its reply is not
                     // used, and the boot mode flag is read from the queue afterwards.

@@ -557,7 +557,7 @@ namespace Jalvador.MotionPerfect {
 				Controller ctrl = Controller;
 				ConnectionState state = ctrl.ConnectionState;
 				// The following interface is out-of-date and there is no point in pursuing any sort of comunication with the controller.
-				bool extraPrompt = state >= ConnectionState.ConnDirect && ctrl.StaticData.ID == 400;
+				bool extraPrompt = state >= ConnectionState.Connected && ctrl.StaticData.ID == 400;
 
 				// Perform the actual reset (on a UI context):
 				bool cleared = CancelableOperation.ExecuteWithResultInUIContext(delegate(ICommunicationsContext oc) {

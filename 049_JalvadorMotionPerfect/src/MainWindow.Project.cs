@@ -225,7 +225,7 @@ namespace Jalvador.MotionPerfect
 		private void Cmd_ImportExportValues_Execute(object sender, ExecutedRoutedEventArgs e)
 		{
 			Controller controller = Controller;
-			if (controller == null || controller.ConnectionState < ConnectionState.ConnDirect)
+			if (controller == null || controller.ConnectionState < ConnectionState.Connected)
 			{
 				return;
 			}
@@ -254,7 +254,7 @@ namespace Jalvador.MotionPerfect
 		private void Cmd_ImportExportValues_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			Controller controller = Controller;
-			e.CanExecute = controller != null && controller.ConnectionState >= ConnectionState.ConnDirect;
+			e.CanExecute = controller != null && controller.ConnectionState >= ConnectionState.Connected;
 		}
 
 		private void Cmd_FactoryReset_Execute(object sender, ExecutedRoutedEventArgs e)

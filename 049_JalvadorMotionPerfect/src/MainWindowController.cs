@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
                         if (package.VersionString == sg_exst.VersionString)
                         {
                             // If the versions are the same, then the exact same package was already imported
-                            MPMessageBox.Show(MPMessageBox.Outlook.Information, this,
+                            MPMessageBox.Show(MPMessageBox.Outlook.Info, this,
                                           Jalvador.MotionPerfect.LocalResources.StringTable.StrExistingPackageDetected,
                                           string.Format(Jalvador.MotionPerfect.LocalResources.StringTable.StrThePackage0HasAlreadyBeenAddedToTheProject, package.DisplayNameAndVersion),
                                           true);
@@ -591,7 +591,7 @@ namespace Jalvador.MotionPerfect
                 {
                     Controller.ConnectionSettings = conn;
                 }
-                SetConnectionState(ConnectionState.ConnDirect);
+                SetConnectionState(ConnectionState.Online);
             }
             else if (item.EntryType == WorkHistoryEntry.Type.Project)
             {

@@ -188,7 +188,7 @@ namespace Jalvador.MotionPerfect
         {
             // Sync mode is chosen whenever a project is open or a project path is remembered.
             // Otherwise the result is plain direct connection.
-            SetConnectionState(Project.IsProject || !String.IsNullOrEmpty(SolutionItem.ProjectPath) ? ConnectionState.ConnSync : ConnectionState.ConnDirect);
+            SetConnectionState(Project.IsProject || !String.IsNullOrEmpty(SolutionItem.ProjectPath) ? ConnectionState.ConnSync : ConnectionState.Connected);
         }
 
         public void SetConnectionState(ConnectionState newState)
@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect
                     newState = ConnectionState.Disconnected;
                     break;
                 case "DirectMode":
-                    newState = ConnectionState.ConnDirect;
+                    newState = ConnectionState.Connected;
                     break;
                 case "ToolMode":
                     newState = ConnectionState.ConnTool;

@@ -362,7 +362,7 @@ namespace Jalvador.MotionPerfect
             if (!this.ProjectManager.FolderContainsProject(Jalvador.MotionPerfect.Project.FolderFromFile(projectPath)))
             {
                 this.RunTryCatchBlock(() => { WorkHistory.Remove(entry); WorkHistory.Save(); }, false);
-                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Question, this,
+                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.OKCancel, this,
                     string.Format(LocalResources.StringTable.StrProjectPath_0_DoesNotExist, projectPath),
                         LocalResources.StringTable.StrMissingProjectWasRemoved, new string[] { LocalResources.StringTable.StrBrowse, LocalResources.StringTable.StrClose }, Pelrorix.Windows.Controls.TaskDialogResult.CommandButton2, true)
                         != Pelrorix.Windows.Controls.TaskDialogResult.CommandButton1)
@@ -476,7 +476,7 @@ namespace Jalvador.MotionPerfect
 
             if (state != SharedLibrary.ConnectionState.Disconnected)
             {
-                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Question, this,
+                if (SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.OKCancel, this,
                             LocalResources.StringTable.StrBreakConnection,
                             string.Format(LocalResources.StringTable.AskBreakExistingConnectionX, this.Controller.ConnectionInfo),
                             Pelrorix.Windows.Controls.TaskDialogButton.OKCancel,

@@ -865,7 +865,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_LoadFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             Folder c = __viewFolders.SelectedValue as Folder;
-            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
+            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState >= ConnectionState.Connected;
         }
 
         private void Cmd_LoadFile_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -1225,7 +1225,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_SaveFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             CanExecuteIfFolderSelected(e, false);
-            e.CanExecute &= _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
+            e.CanExecute &= _mainWindow.Controller.ConnectionState >= ConnectionState.Connected;
         }
         private void Cmd_SaveFile_Execute(object sender, ExecutedRoutedEventArgs e)
         {

@@ -206,7 +206,7 @@ namespace Jalvador.MotionPerfect
 
 		void ImportUserPackage()
 		{
-			Singleton<ItemPackageManagerImpl>.Instance.ImportPackage(this, out List<ItemPackage> packages, out List<ItemPackage> existing);
+			Singleton<ItemPackageManagerImpl>.Instance.ImportPackage(this, out List<ItemPackage> packages, out List<string> errors);
 			if (packages != null && packages.Count > 0)
 			{
 				Refresh(packages[0].Id);

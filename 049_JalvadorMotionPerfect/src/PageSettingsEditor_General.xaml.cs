@@ -28,7 +28,7 @@ namespace Jalvador.MotionPerfect
         bool _enableSelectCaseFolding = (SharedLib_SettingsProxy.Default.EnableSectionsFolding & (int)EnableFoldingFlags.SELECT_CASE) == (int)EnableFoldingFlags.SELECT_CASE;
         bool _enableFunctionFolding = (SharedLib_SettingsProxy.Default.EnableSectionsFolding & (int)EnableFoldingFlags.FUNCTION) == (int)EnableFoldingFlags.FUNCTION;
         bool _enableStartFolding = (SharedLib_SettingsProxy.Default.EnableSectionsFolding & (int)EnableFoldingFlags.START) == (int)EnableFoldingFlags.START;
-        bool _enableCommentFolding = (SharedLib_SettingsProxy.Default.EnableSectionsFolding & (int)EnableFoldingFlags.Comment) == (int)EnableFoldingFlags.Comment;
+        bool _enableCommentFolding = (SharedLib_SettingsProxy.Default.EnableSectionsFolding & (int)EnableFoldingFlags.COMMENT) == (int)EnableFoldingFlags.COMMENT;
 
         public override string HelpKeyword
         { get { return "MotionPerfect/Options_Program_Editor_General"; } }
@@ -281,11 +281,11 @@ namespace Jalvador.MotionPerfect
                     _enableCommentFolding = value;
                     if (_enableCommentFolding)
                     {
-                        SharedLib_SettingsProxy.Default.EnableSectionsFolding = SharedLib_SettingsProxy.Default.EnableSectionsFolding | (int)EnableFoldingFlags.Comment;
+                        SharedLib_SettingsProxy.Default.EnableSectionsFolding = SharedLib_SettingsProxy.Default.EnableSectionsFolding | (int)EnableFoldingFlags.COMMENT;
                     }
                     else
                     {
-                        SharedLib_SettingsProxy.Default.EnableSectionsFolding = SharedLib_SettingsProxy.Default.EnableSectionsFolding & ~((int)EnableFoldingFlags.Comment);
+                        SharedLib_SettingsProxy.Default.EnableSectionsFolding = SharedLib_SettingsProxy.Default.EnableSectionsFolding & ~((int)EnableFoldingFlags.COMMENT);
                     }
                 }
                 NotifyPropertyChanged("EnableCommentFolding");

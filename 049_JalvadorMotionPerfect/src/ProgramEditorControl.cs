@@ -1360,14 +1360,14 @@ namespace Jalvador.MotionPerfect
 		{
 			if (!Program.Controller.ProgramCRCCheck(this.Program))
 			{
-				Logger.LogMessage(LogMessageType.Message, StringTable.StrProgramInProjectAndControllerDIFFER_);
+				Logger.LogMessage(LogMessageType.Info, StringTable.StrProgramInProjectAndControllerDIFFER_);
 				// On a CRC mismatch the controller's copy is written beside the project file with
 				// ".dbg" appended, for comparison.
 				Program.Controller.TransferFromController(Program.FileNameAndPath + ".dbg", this.Program.ItemName, this.Program.Type, this.Program.Storage);
 			}
 			else
 			{
-				Logger.LogMessage(LogMessageType.Message, StringTable.StrProgramInProjectAndControllerMatch_);
+				Logger.LogMessage(LogMessageType.Info, StringTable.StrProgramInProjectAndControllerMatch_);
 			}
 		}
 		#endregion

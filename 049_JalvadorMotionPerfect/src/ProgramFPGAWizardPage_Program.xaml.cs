@@ -48,7 +48,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Message, message);
+            Logger.LogMessage(LogMessageType.Information, message);
         }
 
         public override bool CanMoveToNextPage 

@@ -41,7 +41,7 @@ namespace Jalvador.MotionPerfect
 
         private void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Message, message);
+            Logger.LogMessage(LogMessageType.Information, message);
         }
 
         public override bool CanMoveToNextPage 

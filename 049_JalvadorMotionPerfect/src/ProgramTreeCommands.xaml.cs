@@ -255,7 +255,7 @@ namespace Jalvador.MotionPerfect {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
                                 ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller as Controller, mwnd, null);
                                 item.LoadContent();
-                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
+                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.User);
                             }
                         }
 
@@ -351,7 +351,7 @@ namespace Jalvador.MotionPerfect {
                                 mwnd.Project.AddItem(item, new SelectItemGroupInfo(false, item.Group));
                                 ProgramUploadCheck.UploadAndCheck(item, false, null, rs.Controller as Controller, mwnd, null);
                                 item.LoadContent();
-                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.New);
+                                item.OnAddedByUser(sender as FrameworkElement, ItemOrigin.User);
                             }
                         }
 

@@ -122,7 +122,7 @@ namespace Jalvador.MotionPerfect
                 {
                     string lmessage = string.Format(StringTable.AskStopRunningProgramsOnControllerX, lconn.ConnectionInfo);
                     
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.TitleRenameItem, lmessage,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.OK, _mw.Window, StringTable.TitleRenameItem, lmessage,
                         TaskDialogButton.Yes, TaskDialogResult.None) != TaskDialogResult.Yes)
                     {
                         // Any answer other than Yes aborts the whole rename; nothing is halted or

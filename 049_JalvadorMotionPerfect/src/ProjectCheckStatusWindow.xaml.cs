@@ -125,8 +125,8 @@ namespace Jalvador.MotionPerfect
                     new XElement(@"sub_section", new XAttribute(@"header", LocalResources.StringTable.StrProjectCheckStatistics),
                         new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsOnController_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.RemoteState != null))),
                         new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsOnPCSide_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.ProjectItem != null))),
-                        new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsThatAreSame_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.Action == ProjectItemSyncAction.Undefined))),
-                        new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsThatHaveDifferences_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.RemoteState != null && pc.ProjectItem != null && pc.Action != ProjectItemSyncAction.Undefined))),
+                        new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsThatAreSame_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.Action == ProjectItemSyncAction.None))),
+                        new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsThatHaveDifferences_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.RemoteState != null && pc.ProjectItem != null && pc.Action != ProjectItemSyncAction.None))),
                         new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsCopiedFromPCToController_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.Action == ProjectItemSyncAction.CopyToController))),
                         new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrItemsCopiedFromControllerToPC_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.Action == ProjectItemSyncAction.CopyToProject))),
                         new XElement(@"entry", new XAttribute(@"header", LocalResources.StringTable.StrMergedItems_), new XAttribute(@"value", check.ProgChecks.Count(pc => pc.Action == ProjectItemSyncAction.Merged))),
@@ -138,7 +138,7 @@ namespace Jalvador.MotionPerfect
                     let remoteState = prog.RemoteState
                     let remoteStateText = remoteState == null ? LocalResources.StringTable.StrMissing : (remoteState.Storage == ProgramStorage_t.sdcardStorage ? LocalResources.StringTable.StrExistsSDCard : LocalResources.StringTable.StrExistsInternalStorage)
                     let localState = prog.ProjectItem
-                    let localStateText = localState == null ? LocalResources.StringTable.StrMissing : (remoteState == null ? LocalResources.StringTable.StrExists : (prog.Action == ProjectItemSyncAction.Undefined ? LocalResources.StringTable.StrExistsSameAsRemote : LocalResources.StringTable.StrExistsDifferentFromRemote))
+                    let localStateText = localState == null ? LocalResources.StringTable.StrMissing : (remoteState == null ? LocalResources.StringTable.StrExists : (prog.Action == ProjectItemSyncAction.None ? LocalResources.StringTable.StrExistsSameAsRemote : LocalResources.StringTable.StrExistsDifferentFromRemote))
                     select new XElement(@"sub_section",
                         new XAttribute(@"header", prog.Name),
                         new XElement(@"entry", new XAttribute(@"header", SharedLibrary.Properties.Localizable.StrType_), new XAttribute(@"value", ((IItemDescriptorBase)prog.Descriptor).FriendlyName)),
@@ -155,7 +155,7 @@ namespace Jalvador.MotionPerfect
         {
             switch (action)
             {
-                case ProjectItemSyncAction.Undefined: return LocalResources.StringTable.Str_none;
+                case ProjectItemSyncAction.None: return LocalResources.StringTable.Str_none;
                 case ProjectItemSyncAction.CopyToController: return LocalResources.StringTable.StrCopyToController;
                 case ProjectItemSyncAction.CopyToProject: return LocalResources.StringTable.StrCopyToPC;
                 case ProjectItemSyncAction.Merged: return LocalResources.StringTable.Str_merge;
@@ -206,7 +206,7 @@ namespace Jalvador.MotionPerfect
 
                 if (ClipboardHelper.SafeSetDataObject(o, true) == OperationResult.OK)
                 {
-                    Logger.LogMessage(LogMessageType.Message, LocalResources.StringTable.StrSuccessfullyCopiedProjectCheckReportToClipboard);
+                    Logger.LogMessage(LogMessageType.Information, LocalResources.StringTable.StrSuccessfullyCopiedProjectCheckReportToClipboard);
                 }
             }
             catch (Exception ex)

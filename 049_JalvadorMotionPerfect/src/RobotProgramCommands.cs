@@ -48,7 +48,7 @@ namespace Jalvador.MotionPerfect
         /// to compile.
         /// </summary>
         private static void Cmd_ProgramsCompileAll_CanExecute(object sender, CanExecuteRoutedEventArgs e)
-            => e.CanExecute = ((MainWindow.Instance?.Controller is Controller c) && (c.ConnectionState >= ConnectionState.ConnDirect)
+            => e.CanExecute = ((MainWindow.Instance?.Controller is Controller c) && (c.ConnectionState >= ConnectionState.Online)
                    && (c.RemoteStates.Count(pr => pr.Type.IsExecutableType()) > 0));
 
         private static void Cmd_ProgramsCompileAll_Execute(object sender, ExecutedRoutedEventArgs e)

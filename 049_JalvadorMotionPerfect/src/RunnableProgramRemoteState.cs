@@ -69,7 +69,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception x) 
                 {
-                    Logger.LogMessage(LogMessageType.Debug, x.Message, x);
+                    Logger.LogMessage(LogMessageType.Trace, x.Message, x);
                 }
             });
         }

@@ -65,7 +65,7 @@ namespace Jalvador.MotionPerfect
             // cleared. IsLoaded keeps Hide from running before the window was ever shown.
             _mainWindow.Controller.ConnectionStateChanged += delegate (object c, ConnectionStateChangeArgs e)
             {
-                if (IsLoaded && e.NewState < ConnectionState.ConnDirect)
+                if (IsLoaded && e.NewState < ConnectionState.Connected)
                 {
                     Hide();
                 }

@@ -148,7 +148,7 @@ namespace Jalvador.MotionPerfect
             {
                 if (!solution.IsSolution)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrMultipleControllers,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.StrMultipleControllers,
                              StringTable.StrNeedToSaveAsSolution, TaskDialogButton.Cancel, TaskDialogResult.CommandButton1,
                              true) != TaskDialogResult.CommandButton1)
                         return;
@@ -169,7 +169,7 @@ namespace Jalvador.MotionPerfect
                 {
                     // CommandButton1 abandons the add. Any other answer reopens the connect
                     // dialog.
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleDuplicatedConnection,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.TitleDuplicatedConnection,
                              StringTable.StrSuchConnectionAlreadyExistsInTheSolution, TaskDialogButton.Cancel, TaskDialogResult.None,
                              true) == TaskDialogResult.CommandButton1)
                         return;
@@ -205,7 +205,7 @@ namespace Jalvador.MotionPerfect
         public static RoutedUICommand Cmd_RemoveController = new RoutedUICommand();
         private void Cmd_RemoveController_Execute(object sender, ExecutedRoutedEventArgs e)
         {
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleRemoveControllers,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, this, StringTable.TitleRemoveControllers,
                        StringTable.StrDoYouWantToRemoveSelectedControllers, 
                        TaskDialogButton.Cancel, TaskDialogResult.None,
                        true) != TaskDialogResult.CommandButton1)

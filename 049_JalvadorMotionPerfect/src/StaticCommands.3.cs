@@ -85,7 +85,7 @@ namespace Jalvador.MotionPerfect
             dialog.TaskDialogWindow.ShowInTaskbar = false;
             dialog.TaskDialogWindow.Owner = mw;
             dialog.Header = Localizable.TitleDeleteProgram_s_;
-            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
+            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Exclamation);
             dialog.Detail = null;
             dialog.ParentWindowHandle = new WindowInteropHelper(mw).Handle;
             dialog.TaskDialogButton = TaskDialogButton.Yes;
@@ -119,12 +119,12 @@ namespace Jalvador.MotionPerfect
                                 {
                                     if (pi is IRunnableItem && ((IRunnableItem)pi).IsRunning)
                                     {
-                                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
+                                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
                                         continue;
                                     }
                                     else if (pi.RemoteState is RemoteStateBase && ((RemoteStateBase)pi.RemoteState).IsEditableType && !((RemoteStateBase)pi.RemoteState).IsEditable)
                                     {
-                                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
+                                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, pi.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
                                         continue;
                                     }
                                     else if (pi.Group is not null && !pi.Group.CanBeModified)
@@ -143,12 +143,12 @@ namespace Jalvador.MotionPerfect
                                 IProjectItemRemoteState irs = (IProjectItemRemoteState)item;
                                 if (irs is IRunnableItem && ((IRunnableItem)irs).IsRunning)
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteRunningProgram, true);
                                     continue;
                                 }
                                 if (irs is RemoteStateBase && ((RemoteStateBase)irs).IsEditableType && !((RemoteStateBase)irs).IsEditable)
                                 {
-                                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
+                                    MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, string.Format(StringTable.StrCannotDelete_0, irs.DisplayName), StringTable.StrCannotDeleteIncludedProgram, true);
                                     continue;
                                 }
 
@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
             {
                 var ig = GetItemGroupFromDataContext(e.OriginalSource);
                 var p = mw.Project;
-                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Question, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
+                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
                 {
                     if (p is object && ig is object && ig.CanBeModified)
                     {
@@ -379,12 +379,12 @@ namespace Jalvador.MotionPerfect
                     var ir = rs as IRunnableItem;
                     if (ir is not null && ir.IsRunning)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameRunningProgram, true);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameRunningProgram, true);
                         return;
                     }
                     else if (rsb is not null && rsb.IsEditableType && !rsb.IsEditable)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameIncludedProgram, true);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, MainWindow.Instance, string.Format(StringTable.StrCannotRename_0, rs.DisplayName), StringTable.StrCannotRenameIncludedProgram, true);
                         return;
                     }
 

@@ -539,7 +539,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // The remote item is removed inside a transfer on RAM storage. updateFiles
                         // is passed through to BeginTransfer.
-                        using (Controller.BeginTransfer(null, updateFiles, StorageMask.internalStorage))
+                        using (Controller.BeginTransfer(null, updateFiles, StorageMask.Ram))
                         {
                             Controller.RemoveItem(remoteState);
                         }

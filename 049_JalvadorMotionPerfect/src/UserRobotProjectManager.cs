@@ -273,7 +273,7 @@ namespace Jalvador.MotionPerfect
                     if (_controller.TransferToController(dstItem, transferContext) == false)
                     {
                         Logger.LogMessage(
-                            LogMessageType.Message,
+                            LogMessageType.Info,
                             transferContext.error?.ErrorString ?? string.Format(Localizable.StrFailedToTransfer_0_ToController, dstItem.ItemName));
                     }
 

@@ -265,7 +265,8 @@ namespace Jalvador.MotionPerfect
 
                         // Flags are cleared locally at once. The asynchronous error-flag update
                         // after the loop then reads them back from the controller.
-                        axis.AxisStatus = 0;
+                        axis.IsInError = false;
+                        axis.IsInWarning = false;
                         if (motor != null)
                         {
                             try

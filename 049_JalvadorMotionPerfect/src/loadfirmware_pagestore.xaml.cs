@@ -24,7 +24,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="message">The message logged</param>
         void OnMessageLogged(string message)
         {
-            Logger.LogMessage(LogMessageType.Message, message);
+            Logger.LogMessage(LogMessageType.Info, message);
         }
 
         /// <summary>

@@ -871,7 +871,7 @@ namespace Jalvador.MotionPerfect
             void UpdateToolTitle()
             {
                 // Attach channel number to tool title and bind it to controller connection state.
-                if (Controller != null && Controller.ConnectionState >= ConnectionState.ConnDirect)
+                if (Controller != null && Controller.ConnectionState >= ConnectionState.Connected)
                 {
                     Title = string.Format(StringTable.TitleChannelX, _iChannel);
                 }

@@ -583,7 +583,7 @@ namespace Jalvador.MotionPerfect.Editor
                         // acknowledged is true unless the dialog returns result 5.
                         bool acknowledged = CancelableOperation.ExecuteWithResultInUIContext(delegate(CancelableOperation.UICancelableOperationContext oc)
                         {
-                            return !(MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(_editor),
+                            return !(MPMessageBox.Show(MPMessageBox.Outlook.Critical, Window.GetWindow(_editor),
                                 StringTable.StrCancelSynchronization,
                                 StringTable.StrConfirmEditsCancelLoseUndo,
                                 new string[] { StringTable.StrDoNotCancel, StringTable.StrYesCancelIt },

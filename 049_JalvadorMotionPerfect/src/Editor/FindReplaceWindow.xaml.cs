@@ -326,7 +326,7 @@ namespace Jalvador.MotionPerfect.Editor
 				if (!retval)
 				{
 					if (mode == MainMode.FindInProject || mode == MainMode.ReplaceInProject)
-						retval = newState < ConnectionState.ConnDirect;
+						retval = newState < ConnectionState.Connected;
 				}
 				return retval;
 			}

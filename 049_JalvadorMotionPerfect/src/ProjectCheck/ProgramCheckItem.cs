@@ -26,7 +26,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 			// Parent must have a Controller and a Project. The CRC check, the group support test
 			// and the group lookup all read them without a null test.
 			this.Parent = parent;
-			this.Action = ProjectItemSyncAction.Undefined;
+			this.Action = ProjectItemSyncAction.None;
 			// Listens to its own PropertyChanged so that every new ProjectItem rebuilds
 			// LocalState. Setting the same item again does nothing, because the setter notifies
 			// only on a change.
@@ -67,7 +67,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 		/// <value><c>true</c> if this instance has an action; otherwise, <c>false</c>.</value>
 		public bool HasAction
 		{
-			get { return this.Action != ProjectItemSyncAction.Undefined; }
+			get { return this.Action != ProjectItemSyncAction.None; }
 		}
 
 		/// <summary>

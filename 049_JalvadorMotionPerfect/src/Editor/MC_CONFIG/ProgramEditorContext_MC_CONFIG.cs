@@ -29,7 +29,39 @@ namespace Jalvador.MotionPerfect.Editor.MC_CONFIG
         }
         static ProgramEditorContext_MC_CONFIG()
         {
-            s_textHighlightingBase = LoadSkinHighlighting(Get_XSD_Schema);
+            String skin = Jalvador.Themes.SkinService.Instance.SkinId;
+            // The loop first tries the active skin. On an IOException it retries once with the
+            // default skin. If the default skin also fails, the exception is rethrown and the type
+            // initializer fails.
+            for (; ; )
+            {
+                String resourceName = Get_XSD_Schema(skin);
+                try
+                {
+                    using (Stream stream = System.Windows.Application.GetResourceStream(ProgramEditorContext.
+                        GetUriEditorXSHD(resourceName)).Stream)
+                    {
+                        if (stream == null)
+                        {
+                            throw new InvalidOperationException(String.Format(Jalvador.SharedLibrary.Properties.Localizable.ErrFileXNotFound, resourceName));
+                        }
+                        using (XmlTextReader reader = new XmlTextReader(stream))
+                        {
+                            s_textHighlightingBase = HighlightingLoader.Load(reader, null);
+                        }
+                    }
+                    break;
+                }
+                catch (IOException)
+                {
+                    if (skin != Jalvador.Themes.SkinService.DefaultID)
+                    {
+                        skin = Jalvador.Themes.SkinService.DefaultID;
+                        continue;
+                    }
+                    throw;
+                }
+            }
         }
         public static readonly String ID = "bas_mc_config";
 

@@ -1576,7 +1576,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             apiaccess_t aPIAccess = target.APIAccess;
             // Persistent-data and Retain bindings imply persistence, and every other binding
             // clears it. A change is recorded in the same group so undo restores both.
-            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.VR_AUTO || target.Binding.VariableBindingType == BindingType.VR))
+            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.VR_AUTO || target.Binding.VariableBindingType == BindingType.Retain))
             {
                 target.IsRetain = true;
             }
