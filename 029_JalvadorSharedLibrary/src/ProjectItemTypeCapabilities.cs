@@ -90,6 +90,12 @@ namespace Jalvador.SharedLibrary
 		EditExecutionOrder = 0x20000000000L,
 		/// <summary>The IEC plug-in's name for importing and exporting together.</summary>
 		CanImportExport = UserCanImport | UserCanExport,
+		/// <summary>
+		/// 049's rename command: the item can be renamed and is one that is sent to the controller,
+		/// where the rename is made through its name (this build's own composite; each flag must be
+		/// enabled).
+		/// </summary>
+		SupportsRemoteRenameViaNameProperty = UserCanRename | CanDownload,
 		// 011's robot definitions program (this build's own values)
 		/// <summary>The item can be edited in its guided editor.</summary>
 		GuidedEdit = 0x40000000000L,

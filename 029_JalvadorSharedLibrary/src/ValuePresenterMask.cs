@@ -54,6 +54,11 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Undefined adds no format.
     /// </summary>
-    Undefined       = 0
+    Undefined       = 0,
+    /// <summary>
+    /// The IEC presenters that execute on the IEC runtime's values (the global variables
+    /// editor's mask); a bit of its own inside All (this build's own value).
+    /// </summary>
+    ExecuteIEC      = 0x20
   }
 }

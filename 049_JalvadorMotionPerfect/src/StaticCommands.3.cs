@@ -290,7 +290,7 @@ namespace Jalvador.MotionPerfect
             var ir = rs as IRunnableItem;
             controllerFromParameter = rs?.Controller;
             e.CanExecute = (controllerFromParameter is object && rs is object && descriptor is object && controllerFromParameter.MainWindow is object) && customCheck && controllerFromParameter.IsConnected && controllerFromParameter.IsSynchronized
-                && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename) && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning)
+                && descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning)
                 && (item?.Group is null || item.Group.CanBeModified);
         }
 
@@ -315,7 +315,7 @@ namespace Jalvador.MotionPerfect
                         var rsb = item?.RemoteState as RemoteStateBase;
                         var ir = item?.RemoteState as IRunnableItem;
                         var c = item?.Project?.Controller;
-                        arg.Accepted = item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename) && c is not null && c.IsConnected && c.IsSynchronized
+                        arg.Accepted = item.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) && c is not null && c.IsConnected && c.IsSynchronized
                                          && (rsb is null || !rsb.IsEditableType || rsb.IsEditable) && (ir is null || !ir.IsRunning) && (item.Group is null || item.Group.CanBeModified);
                     }, selection);
 
@@ -404,7 +404,7 @@ namespace Jalvador.MotionPerfect
                     descriptor
                 }, ref storage, false, selectGroup, location, (_, name) =>
                   {
-                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.UserCanRename) ? item.Project.CanBeItemName(name, descriptor, false) : string.Format(StringTable.StrCannotRename_0, name);
+                      return item.Descriptor.Capabilities.IsSet(ProjectItemTypeCapabilities.SupportsRemoteRenameViaNameProperty) ? item.Project.CanBeItemName(name, descriptor, false) : string.Format(StringTable.StrCannotRename_0, name);
                   }))
                     {
                         if (item is not null)

@@ -371,7 +371,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             /// Only presenters that match the Values and ExecuteIEC mask are offered; the first one
             /// is chosen as the default.
             /// </summary>
-            List<IToolValueConverter> _valuePresenters = new List<IToolValueConverter>(ToolValueConverterResourceDictionary.IECEnumValuePresenters(ValuePresenterMask.Values | ValuePresenterMask.Undefined));
+            List<IToolValueConverter> _valuePresenters = new List<IToolValueConverter>(ToolValueConverterResourceDictionary.IECEnumValuePresenters(ValuePresenterMask.Values | ValuePresenterMask.ExecuteIEC));
 
             internal MyTool(GlobalVariablesEditorControl control) : base(control, GlobalVariablesEditorControl.Factory)
             {
