@@ -793,6 +793,8 @@ namespace Jalvador.SharedLibrary
         }
 
         public enum ModificationType { Add, Update, Delete, Replace, None, AddOrUpdate,
+            // the API access view's: the whole list reset (no item named) and a variables container added or removed (this build's own values)
+            Reset, StateChanged,
             // the IEC plug-in's names for the kinds above
             Insert = Add, Added = Add, Deleted = Delete, Modified = Update,
             MOD_NAME = Update, MOD_DELETE = Delete, MOD_DEFINITION = Replace, MOD_DEFINITIONLIST = Replace };

@@ -252,7 +252,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                     vc.ReloadVariables(manager.Variables.FirstOrDefault(v => v.Name == e.ItemName),
                                  e.ModificationType);
                 }
-                else if (e.ModificationType == ModificationType.Replace)
+                else if (e.ModificationType == ModificationType.Reset)
                 {
                     vc.RefreshVariables(manager.Variables);
                 }
@@ -468,7 +468,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                         // so its later data changes reach this panel.
                         this._varibalesSources.Add(item2);
                         item2.DataChanged += Item_DataChanged;
-                        this.Control.UpdateContent(item2, default, UpdateAction.AddContainer, ModificationType.Update);
+                        this.Control.UpdateContent(item2, default, UpdateAction.AddContainer, ModificationType.StateChanged);
                     }
                 }
             }
@@ -485,7 +485,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                         if (variableBindingInfoService != null)
                         {
                             variableBindingInfoService.DataChanged -= Item_DataChanged;
-                            this.Control.UpdateContent(item2, default, UpdateAction.RemoveContainer, ModificationType.Update);
+                            this.Control.UpdateContent(item2, default, UpdateAction.RemoveContainer, ModificationType.StateChanged);
                             this._varibalesSources.Remove(variableBindingInfoService);
                         }
                     }
@@ -506,7 +506,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
             {
                 // A reset carries no item name, so it is turned into a Reset event and
                 // UpdateGlobalContent refreshes the whole global list.
-                this.Control.UpdateGlobalContent(sender as GlobalDataManager, new GlobalDataManager.DataSavedEventArgs(ModificationType.Replace, ChangedItemType.Variables, null));
+                this.Control.UpdateGlobalContent(sender as GlobalDataManager, new GlobalDataManager.DataSavedEventArgs(ModificationType.Reset, ChangedItemType.Variables, null));
             }
 
             private void GlobalData_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -520,7 +520,7 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
                 {
                     // A reset rebuilds the container from the service's current targets. Otherwise
                     // only add, edit and remove of a named target are forwarded.
-                    if (e.ModificationType == ModificationType.Replace)
+                    if (e.ModificationType == ModificationType.Reset)
                     {
                         this.Control.UpdateContent(item, default, UpdateAction.ResetContainer, e.ModificationType);
                         return;
