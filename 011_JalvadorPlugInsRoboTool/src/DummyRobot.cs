@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using Jalvador.BaseLib;
-using RD = Jalvador.PlugIns.RoboTool.RobotDef;
-using AD = Jalvador.PlugIns.RoboTool.RobotDef.AxisBase;
+using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
+using AD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef.AxisBase;
 using C = Jalvador.CommunicationsLibrary.robo_data;
 using Jalvador.PlugIns.RoboTool.Properties;
 

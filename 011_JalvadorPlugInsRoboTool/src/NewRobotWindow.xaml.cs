@@ -209,6 +209,21 @@ namespace Jalvador.PlugIns.RoboTool
         }
 
         /// <summary>
+        /// Opens the window for slot robotIndex of the controller's robot data (the older robot
+        /// definitions editor); the suggested axes start at firstAxis.
+        /// </summary>
+        public NewRobotWindow(int robotIndex, int firstAxis, RoboData data)
+            : this(new ROBOT_DEFINITIONS_ContentModel(), robotIndex, null, new[] { firstAxis })
+        {
+            if (data == null) throw new ArgumentNullException(nameof(data));
+        }
+
+        /// <summary>
+        /// The kinematic type of the chosen robot model.
+        /// </summary>
+        public RobotType RobotType => SafeGetRobotType(PredefinedConfigFile);
+
+        /// <summary>
         /// Checks in order: count, held by another robot, duplicates, ascending order, then
         /// contiguity; the first failure sets ErrorString and a null ErrorString means valid.
         /// </summary>

@@ -21,17 +21,17 @@ namespace Jalvador.PlugIns.RoboTool
         {
             DataContextChanged += (s, e) =>
             {
-                RoboDataContainer container = UIExtensions.GetDataContext<RoboDataContainer>(this);
+                RoboDataService container = UIExtensions.GetDataContext<RoboDataService>(this);
                 RoboData data = container == null ? null : container.ControllerData;
                 if (data != null)
                 {
                     // Robots are validated before the grid binds to them, so their state is up to
                     // date when first shown.
                     data.ValidateRobots();
-                    __dataGrid.ItemsSource = data.Robots;
+                    __dataGrid.ItemsSource = data.RobotDefs;
                     // Selects the first defined robot, or the first row when none is defined; this
                     // assumes Robots is never empty.
-                    __dataGrid.SelectedItem = data.Robots.FirstOrDefault(robot => robot.IsDefined) ?? data.Robots[0];
+                    __dataGrid.SelectedItem = data.RobotDefs.FirstOrDefault(robot => robot.IsDefined) ?? data.RobotDefs[0];
                     return;
                 }
                 __dataGrid.ItemsSource = null;
@@ -52,7 +52,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         private void RemoveRobots(IList selected)
         {
-            RoboDataContainer data = UIExtensions.GetDataContext<RoboDataContainer>(this);
+            RoboDataService data = UIExtensions.GetDataContext<RoboDataService>(this);
             if (data == null)
             {
                 return;
@@ -89,7 +89,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         private void ModifyRobot(int index, string focusedProperty)
         {
-            RoboDataContainer container = UIExtensions.GetDataContext<RoboDataContainer>(this);
+            RoboDataService container = UIExtensions.GetDataContext<RoboDataService>(this);
             if (container == null || !container.EnsureNoRobotMovement(null))
             {
                 return;
@@ -98,7 +98,7 @@ namespace Jalvador.PlugIns.RoboTool
             RoboData data = container.ControllerData;
             // A slot with the default robot type has no definition yet, so the user must first
             // pick a type and axes in the new-robot dialog.
-            if (data.Robots[index].RobotType == default(robo_data.RobotType))
+            if (data.RobotDefs[index].RobotType == default(robo_data.RobotType))
             {
                 NewRobotWindow newRobotWindow = new NewRobotWindow(index, 0, data) { Owner = Window.GetWindow(this) };
                 if (newRobotWindow.ShowDialog() != true)
@@ -113,19 +113,19 @@ namespace Jalvador.PlugIns.RoboTool
                     table_address = 0,
                     axes = newRobotWindow.AxisList
                 };
-                data.Robots[index] = RoboData.RobotDef.CreateInstance(definition, null, data);
+                data.RobotDefs[index] = RoboData.RobotDef.CreateInstance(definition, null, data);
                 // Passing the same object as target and new data writes nothing, because the two
                 // compare equal; what remains is creating DynamicData for the new robot.
-                ApplyChanges(data.Robots[index], data.Robots[index]);
+                ApplyChanges(data.RobotDefs[index], data.RobotDefs[index]);
                 CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc =>
                 {
                     // Reads the new robot's axis parameters back from the controller.
-                    RoboDataProvider.ReadAxisParametersControllerData(data.Robots[index].Axes, null, oc);
+                    RoboDataProvider.ReadAxisParametersControllerData(data.RobotDefs[index].Axes, null, oc);
                 }, new SimpleCommunicationsContext(), 500);
                 __dataGrid.Items.Refresh();
             }
 
-            RoboData.RobotDef robot = data.Robots[index];
+            RoboData.RobotDef robot = data.RobotDefs[index];
             robot.CheckValidity();
             RobotPropertyWindow propertyWindow = new RobotPropertyWindow(container, robot) { Owner = Window.GetWindow(this) };
             bool? dialogResult = MPSingletons.MainWindow.ShowChildDialog(propertyWindow, true);
@@ -140,7 +140,7 @@ namespace Jalvador.PlugIns.RoboTool
 
         private RoboData.RobotDef ApplyChanges(RoboData.RobotDef target, RoboData.RobotDef newData)
         {
-            RoboDataContainer data = UIExtensions.GetDataContext<RoboDataContainer>(this);
+            RoboDataService data = UIExtensions.GetDataContext<RoboDataService>(this);
             RoboData.RobotDef result = target;
             MainWindowExtensions.RunTryCatchBlock(MPSingletons.MainWindow, () =>
             {

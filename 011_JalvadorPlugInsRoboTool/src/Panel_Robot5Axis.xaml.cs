@@ -91,7 +91,7 @@ namespace Jalvador.PlugIns.RoboTool
             return new UIMemo(this,
                 new UIMemo.IndexSelector("__tab"),
                 new UIMemo.IndexSelector("__AxesList"),
-                new AxisParametersPanel.SelectorMemo("__AxisPanel")
+                new AxisParametersPanel.MultiSelectorMemo("__AxisPanel")
             );
         }
 

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.ComponentModel;
 using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
-using RD = Jalvador.PlugIns.RoboTool.RobotDef;
+using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
 using My = Jalvador.PlugIns.RoboTool.Robot6Axis;
 
 namespace Jalvador.PlugIns.RoboTool
@@ -127,7 +127,7 @@ namespace Jalvador.PlugIns.RoboTool
             this,
             new UIMemo.IndexSelector("__tab"),
             new UIMemo.IndexSelector("__AxesList"),
-            new AxisParametersPanel.SelectorMemo("__AxisPanel")
+            new AxisParametersPanel.MultiSelectorMemo("__AxisPanel")
             );
 
          return m;

@@ -119,7 +119,7 @@ namespace Jalvador.PlugIns.RoboTool
             {
                 new UIMemo.IndexSelector("__tab"),
                 new UIMemo.IndexSelector("__AxesList"),
-                new AxisParametersPanel.SelectorMemo("__AxisPanel")
+                new AxisParametersPanel.MultiSelectorMemo("__AxisPanel")
             });
         }
 

@@ -34,7 +34,7 @@ namespace Jalvador.PlugIns.RoboTool
    /// <summary>
    /// A runtime context for the data defined for robot points, tools, frames and collision objects in a controller running GDB and kinematic.exe or a compatible robotics runtime.
    /// </summary>
-   public class RoboData : NotifyPropertyChangedBase, IIOInUseEnumerable
+   public partial class RoboData : NotifyPropertyChangedBase, IIOInUseEnumerable
    {
       #region Constants
 

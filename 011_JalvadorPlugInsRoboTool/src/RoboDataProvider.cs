@@ -1146,6 +1146,50 @@ namespace Jalvador.PlugIns.RoboTool
 
   #endregion
  
+  #region Robot definitions of the older editor
+
+  /// <summary>
+  /// Reads the axis parameter that holds the encoder edges per movement unit (UNITS when
+  /// parameterName is null) into each axis that keeps one.
+  /// </summary>
+  public static void ReadAxisParametersControllerData(IEnumerable<RoboData.RobotDef.AxisBase> axes, string parameterName, ICommunicationsContext oc)
+  {
+   var commandQueue = MPSingletons.CommandQueue;
+   foreach (RoboData.RobotDef.AxisBase axis in axes)
+   {
+    string value;
+    if (axis.HasEdgesPerMovementUnit && axis.MCAxis >= 0)
+    {
+     if (!AxisManipulate.ExecuteGet(commandQueue, parameterName ?? "UNITS", axis.MCAxis, out value, oc))
+      oc.ThrowCommandError();
+     axis.EdgesPerMovementUnit = value.Trim();
+    }
+   }
+  }
+
+  /// <summary>
+  /// Writes the robot's TABLE values from its TABLE address on, then its KINEMATIC_GROUP; the
+  /// controller's channel 9 report of that group is not taken as an outside change.
+  /// </summary>
+  public static void WriteRobotToController(RoboData.RobotDef robot, Channel9Parser parser9, ICommunicationsContext oc)
+  {
+   var commandQueue = MPSingletons.CommandQueue;
+   string[] values = robot.TableData.Select(v => v.Value ?? "0").ToArray();
+   if (values.Length > 0 && !TABLE.ExecuteSet(commandQueue, new TABLE.RangeSet_t(robot.TableAddr, values), oc))
+    oc.ThrowCommandError();
+   var definition = new robo_data.robot_def
+   {
+    address = robot.Index,
+    kinematic_number = robot.RobotType,
+    table_address = robot.TableAddr,
+    axes = robot.AxisNumbers.ToArray()
+   };
+   if (!parser9.PushIgnoreDATA_If(() => KINEMATIC_GROUP.ExecuteSet(commandQueue, definition, oc), Msg9IgnoreList.ObjectType.KG, robot.Index))
+    oc.ThrowCommandError();
+  }
+
+  #endregion
+
   #region Progress
 
   private enum RobotConfigurationSubProgress

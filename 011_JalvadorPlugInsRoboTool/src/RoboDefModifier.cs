@@ -4,8 +4,8 @@ using System.Linq;
 using System.Collections.Generic;
 using Jalvador.BaseLib;
 using TSL = Jalvador.SharedLibrary;
-using RD = Jalvador.PlugIns.RoboTool.RobotDef;
-using AD = Jalvador.PlugIns.RoboTool.RobotDef.AxisBase;
+using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
+using AD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef.AxisBase;
 using Jalvador.PlugIns.RoboTool.Properties;
 using Jalvador.SharedLibrary;
 
@@ -18,8 +18,13 @@ namespace Jalvador.PlugIns.RoboTool
    public class RoboDefModifier
    {
       private static char[] s_InvalidNameSymbols = { '\'', '"' };
-      public RoboDataContainer Container { get; private set; }
+      public RoboDataService Container { get; private set; }
       public RD Target { get; private set; }
+
+      /// <summary>
+      /// The robot being edited, as the robot panels bind to it.
+      /// </summary>
+      public RD Robot { get { return Target; } }
 
       /// <summary>
       /// 各軸で使用されている軸番号を(コントローラから取得した軸数分)通知する。
@@ -30,7 +35,7 @@ namespace Jalvador.PlugIns.RoboTool
       /// <summary>
       /// 初期値を与えるロボ定義の生データを指定して初期化する。
       /// </summary>
-      public RoboDefModifier(RoboDataContainer container, RD target)
+      public RoboDefModifier(RoboDataService container, RD target)
       {
          if( container == null)
          {
@@ -161,7 +166,7 @@ namespace Jalvador.PlugIns.RoboTool
       {
          get
          {
-            foreach (RD r in this.Target.Context.Robots)
+            foreach (RD r in this.Target.Context.RobotDefs)
             {
                // The robot being edited is replaced by its clone, so unsaved assignments count
                // toward "in use".
@@ -178,7 +183,7 @@ namespace Jalvador.PlugIns.RoboTool
       {
          get
          {
-            foreach (RD r in this.Target.Context.Robots)
+            foreach (RD r in this.Target.Context.RobotDefs)
             {
                if (r.Index == this.Target.Index)
                {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
 using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
@@ -36,6 +37,22 @@ namespace Jalvador.PlugIns.RoboTool
             // A definition without a reference model falls back to the fixed generic identifier so
             // it still resolves to a model.
             if (string.IsNullOrEmpty(RefModelName)) RefModelName = GenericRefName;
+        }
+
+        /// <summary>
+        /// An axis of this robot type; the axes of a definition read from data are of this class.
+        /// </summary>
+        public class MyAxis : AxisBase
+        {
+            public MyAxis(int index, RobotDefExt.axis_info data, RobotDef robot)
+                : base(index, data, robot)
+            {
+            }
+        }
+
+        internal override AxisBase AddAxisFromData(RobotDefExt.axis_info data)
+        {
+            return new MyAxis(Axes.Count(), data, this);
         }
 
         public override void LoadTableData(string[] table_data)

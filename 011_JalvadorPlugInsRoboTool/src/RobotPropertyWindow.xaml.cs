@@ -5,8 +5,8 @@ using System.Windows.Data;
 using Jalvador.SharedLibrary;
 using Jalvador.BaseLib;
 using C = Jalvador.CommunicationsLibrary.robo_data;
-using RD = Jalvador.PlugIns.RoboTool.RobotDef;
-using AD = Jalvador.PlugIns.RoboTool.RobotDef.AxisBase;
+using RD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef;
+using AD = Jalvador.PlugIns.RoboTool.RoboData.RobotDef.AxisBase;
 using System.ComponentModel;
 namespace Jalvador.PlugIns.RoboTool
 {
@@ -54,7 +54,7 @@ namespace Jalvador.PlugIns.RoboTool
 		}
 
 
-		public RobotPropertyWindow(RoboDataContainer container, RoboData.RobotDef data)
+		public RobotPropertyWindow(RoboDataService container, RoboData.RobotDef data)
       {
          #region 
          RoboDefModifier dataModifier = new RoboDefModifier(container, data);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Jalvador.CommunicationsLibrary;
 using static Jalvador.CommunicationsLibrary.robo_data;
 using static Jalvador.PlugIns.RoboTool.RoboDataProviderN;
@@ -32,6 +33,22 @@ namespace Jalvador.PlugIns.RoboTool
       if(string.IsNullOrEmpty(RefModelName))
         RefModelName = GenericRefName;
     }
+    /// <summary>
+    /// An axis of this robot type; the axes of a definition read from data are of this class.
+    /// </summary>
+    public class MyAxis : AxisBase
+    {
+      public MyAxis(int index, RobotDefExt.axis_info data, RobotDef robot)
+        : base(index, data, robot)
+      {
+      }
+    }
+
+    internal override AxisBase AddAxisFromData(RobotDefExt.axis_info data)
+    {
+      return new MyAxis(Axes.Count(), data, this);
+    }
+
     public override void LoadTableData(string[] table_data)
     {
       // A null table leaves the current values untouched.

@@ -60,6 +60,14 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
+        /// Shows a child dialog with no sender element, as IMainWindow.ShowChildDialog does.
+        /// </summary>
+        public static bool? ShowChildDialog(this IMainWindow mainWindow, Window dlg, bool closeOnDisconnect)
+        {
+            return mainWindow.ShowChildDialog(null, dlg, closeOnDisconnect);
+        }
+
+        /// <summary>
         /// Shows a child window at windowLocation: as IMainWindow.ShowChildDialog does when isDialog
         /// is set, else without waiting for it (owned by the main window; the result is then null).
         /// </summary>

@@ -277,7 +277,11 @@ namespace Jalvador.SharedLibrary
             // lines answer for every element that is not the node they look for, nodes that lie
             // deeper in the tree: passed over, with the search going on into it (Continue).
             ReturnObject = Match,
-            SkipBranch = Continue
+            SkipBranch = Continue,
+            // The older robot definitions editor (011) answers StopTraverse for the panel it looks
+            // for and ContinueChildren for every other element.
+            StopTraverse = Match,
+            ContinueChildren = Continue
         }
 
         /// <summary>
@@ -329,6 +333,14 @@ namespace Jalvador.SharedLibrary
                     return child;
             }
             return null;
+        }
+
+        /// <summary>
+        /// As FindVisualChild with a filter that takes no user data.
+        /// </summary>
+        public static DependencyObject FindVisualChild(this DependencyObject obj, Func<DependencyObject, int, TraverseTree> filter)
+        {
+            return obj.FindVisualChild((child, level, userData) => filter(child, level));
         }
 
         /// <summary>
