@@ -177,7 +177,7 @@ namespace Jalvador.PlugIns.RoboTool
 
 					if (drives.Any())
 					{
-						if (MPMessageBox.Show(MPMessageBox.Outlook.Information, uiOwner, Jalvador.SharedLibrary.Properties.Localizable.StrTheFollowingDevicesWillBeRestarted, string.Format(Jalvador.SharedLibrary.Properties.Localizable.Str_0_AreYouSureYouWantToContinue_, drives.Format("\r\n", d => string.Format("{0} @ slot #{1}, address #{2}", d.ProductName, module.Module.Slot, d.Address))), TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes)
+						if (MPMessageBox.Show(MPMessageBox.Outlook.OK, uiOwner, Jalvador.SharedLibrary.Properties.Localizable.StrTheFollowingDevicesWillBeRestarted, string.Format(Jalvador.SharedLibrary.Properties.Localizable.Str_0_AreYouSureYouWantToContinue_, drives.Format("\r\n", d => string.Format("{0} @ slot #{1}, address #{2}", d.ProductName, module.Module.Slot, d.Address))), TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes)
 							return;
 
 						// Set before BeginExternalInitialize so that, if entering it throws, the
@@ -205,7 +205,7 @@ namespace Jalvador.PlugIns.RoboTool
 					}
 					else
 					{
-						MPMessageBox.Show(MPMessageBox.Outlook.Information, uiOwner, Jalvador.SharedLibrary.Properties.Localizable.StrNoDevicesToRestart, Jalvador.SharedLibrary.Properties.Localizable.StrNoDevicesFoundOrTheDevicesOnTheNetworkDoNotNeedToBeRestarted_, true);
+						MPMessageBox.Show(MPMessageBox.Outlook.OK, uiOwner, Jalvador.SharedLibrary.Properties.Localizable.StrNoDevicesToRestart, Jalvador.SharedLibrary.Properties.Localizable.StrNoDevicesFoundOrTheDevicesOnTheNetworkDoNotNeedToBeRestarted_, true);
 					}
 				}
 			}
@@ -225,10 +225,10 @@ namespace Jalvador.PlugIns.RoboTool
 					}
 					catch (Exception ex2)
 					{
-						MPMessageBox.Show(MPMessageBox.Outlook.Error, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex2.Message, true);
+						MPMessageBox.Show(MPMessageBox.Outlook.Abort, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex2.Message, true);
 					}
 				}
-				MPMessageBox.Show(MPMessageBox.Outlook.Error, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
+				MPMessageBox.Show(MPMessageBox.Outlook.Abort, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
 			}
 		}
 

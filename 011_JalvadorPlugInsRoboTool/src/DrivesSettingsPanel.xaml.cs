@@ -71,7 +71,7 @@ namespace Jalvador.PlugIns.RoboTool
                     List<RoboPreset.DriveParameters> toApply = vm.GetDriveParametersToApply();
                     if (toApply == null)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Information, this, StrApplyRecommendedValues, StrNoValuesApplicableToThisDrive, true);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Ok, this, StrApplyRecommendedValues, StrNoValuesApplicableToThisDrive, true);
                         return;
                     }
                     // Nothing is applied unless the user confirms the list of parameters.

@@ -179,7 +179,7 @@ public partial class JogRobotToolControl : UserControl, IToolControl, IHelp
             {
                 if (!RoboToolPlugIn.IsRoboticFunctionalitySupportedByController())
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error, MPSingletons.MainWindow.Window, Properties.Localizable.StrFailedToOpenRobotJogTool, Properties.Localizable.StrControllerFirmwareDoesNotSupportRobot___);
+                    MPMessageBox.Show(MPMessageBox.Outlook.Bar, MPSingletons.MainWindow.Window, Properties.Localizable.StrFailedToOpenRobotJogTool, Properties.Localizable.StrControllerFirmwareDoesNotSupportRobot___);
                     return null;
                 }
                 // Tools, frames, collision objects and robot definitions are pulled from the

@@ -120,7 +120,7 @@ public partial class JogRobotWindow : TWindow, IHelp
                         messageWithCheckBox.IsChecked = false;
                         // The dialog preselects OK or Cancel from the last saved choice; ticking
                         // the box stops future prompts.
-                        TaskDialogResult taskDialogResult = MPMessageBox.Show(MPMessageBox.Outlook.Information, this, Jalvador.PlugIns.RoboTool.Properties.Localizable.StrEnable3DVisualizerTool, messageWithCheckBox, TaskDialogButton.OKCancel, (!@default.Enable3DTool) ? TaskDialogResult.Cancel : TaskDialogResult.OK);
+                        TaskDialogResult taskDialogResult = MPMessageBox.Show(MPMessageBox.Outlook.Info, this, Jalvador.PlugIns.RoboTool.Properties.Localizable.StrEnable3DVisualizerTool, messageWithCheckBox, TaskDialogButton.OKCancel, (!@default.Enable3DTool) ? TaskDialogResult.Cancel : TaskDialogResult.OK);
                         @default.Enable3DTool = taskDialogResult == TaskDialogResult.OK;
                         @default.Show3DToolMessage = !messageWithCheckBox.IsChecked;
                         @default.Save();

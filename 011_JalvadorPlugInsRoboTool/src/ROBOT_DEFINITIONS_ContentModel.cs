@@ -287,7 +287,7 @@ namespace Jalvador.PlugIns.RoboTool
 
                     if (sb.Length > 0)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Error, MPSingletons.MainWindow.Window, 
+                        MPMessageBox.Show(MPMessageBox.Outlook.Ignore, MPSingletons.MainWindow.Window, 
                             Jalvador.PlugIns.RoboTool.Properties.Localizable.StrFailedToReadRobotDataFile, sb.ToString(), true);
                         return;
                     }

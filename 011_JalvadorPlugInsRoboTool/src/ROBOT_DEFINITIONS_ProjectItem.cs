@@ -158,7 +158,7 @@ namespace Jalvador.PlugIns.RoboTool
                 {
                     var msg = new MessageWithCheckBox(String.Format(Jalvador.SharedLibrary.Properties.Localizable.StrNoErrorsWereFoundWhileValidating_0_File, ROBOT_DEFINITIONS_ProjectItemDescriptor.nameROBOT_DEFINITIONS));
 
-                    MPMessageBox.Show(MPMessageBox.Outlook.Information, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrValidationSuccess, msg, true);
+                    MPMessageBox.Show(MPMessageBox.Outlook.OK, mainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrValidationSuccess, msg, true);
 
                     if (msg.IsChecked)
                     {

@@ -126,7 +126,7 @@ namespace Jalvador.PlugIns.RoboTool
                 catch (Exception exception)
                 {
                     Logger.LogMessage(LogMessageType.Error, exception.Message, exception);
-                    SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Error,
+                    SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Ignore,
                         mainWindow.Window, SharedLibrary.Properties.Localizable.StrError, exception.Message, true);
                 }
             }

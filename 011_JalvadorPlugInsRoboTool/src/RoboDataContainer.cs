@@ -563,7 +563,7 @@ namespace Jalvador.PlugIns.RoboTool
                                 // means the user cancelled.
                                 if (!CancelableOperation.ExecuteWithResultInUIContext<bool>((oc) =>
                                     {
-                                        MPMessageBox.Show(MPMessageBox.Outlook.Error,
+                                        MPMessageBox.Show(MPMessageBox.Outlook.Abort,
                                             null, Properties.Localizable.StrStopMotion,
                                             Properties.Localizable.StrStopMotionOperation, true);
                                         return false; // means continue with cancel

@@ -418,7 +418,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             // RPS2 can only be queried on a live connection. When not connected, the flag stays
             // false until the connection state handler sets it.
-            if (_controller.ConnectionState >= ConnectionState.ConnDirect)
+            if (_controller.ConnectionState >= ConnectionState.Connected)
             {
                 IsRPS2_Enabled = ReadRPS2EnabledState();
             }
@@ -529,8 +529,8 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Any transition into or out of the connected state makes the cached data unusable.
             // Resetting the options forces the next synchronize to read everything again.
-            if (e.NewState < ConnectionState.ConnDirect
-                || e.OldState < ConnectionState.ConnDirect)
+            if (e.NewState < ConnectionState.Connected
+                || e.OldState < ConnectionState.Connected)
             {
                 _channel9Parser.Clear();
 
@@ -563,8 +563,8 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Reads the flag again only on an actual transition from disconnected to connected.
             // Any other change, including connected to connected, clears it.
-            if (e.NewState >= ConnectionState.ConnDirect
-                && e.OldState < ConnectionState.ConnDirect)
+            if (e.NewState >= ConnectionState.Connected
+                && e.OldState < ConnectionState.Connected)
             {
                 IsRPS2_Enabled = ReadRPS2EnabledState();
             }

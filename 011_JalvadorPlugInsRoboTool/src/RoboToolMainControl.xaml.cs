@@ -229,7 +229,7 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Returns true only when the first custom button (Delete, Custom0) is chosen. Custom1,
             // Cancel, is the default, so dismissing the dialog does not delete.
-            return MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(owner), Jalvador.SharedLibrary.Properties.Localizable.StrDeleteSelected, Localizable.StrDeleteSelectedItems_,
+            return MPMessageBox.Show(MPMessageBox.Outlook.DeleteQestion, Window.GetWindow(owner), Jalvador.SharedLibrary.Properties.Localizable.StrDeleteSelected, Localizable.StrDeleteSelectedItems_,
                                      new string[] { Jalvador.SharedLibrary.Properties.Localizable.StrDelete, Jalvador.SharedLibrary.Properties.Localizable.StrCancel },
                                      Pelrorix.Windows.Controls.TaskDialogResult.Custom2, true) == Pelrorix.Windows.Controls.TaskDialogResult.Custom1;
         }

@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.RoboTool
 
             private void OnControllerConnectionStateChanged(object sender, ConnectionStateChangeArgs e)
             {
-                if (e.NewState == ConnectionState.ConnDirect)
+                if (e.NewState == ConnectionState.Connected)
                 {
                     var controller = MPSingletons.Controller;
                     // An existing IRobotService is left in place, so reconnecting the same

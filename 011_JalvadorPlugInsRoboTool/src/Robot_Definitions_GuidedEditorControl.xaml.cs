@@ -449,7 +449,7 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Any state other than Connected closes the editor, not only a full disconnect.
             // Closing saves silently through OnContainer_Closing.
-            if (e.NewState != ConnectionState.ConnDirect)
+            if (e.NewState != ConnectionState.Connected)
                 ThreadSafeClose();
         }
 

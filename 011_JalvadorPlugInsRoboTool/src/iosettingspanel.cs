@@ -359,7 +359,7 @@ namespace Jalvador.PlugIns.RoboTool
 					{
 						int newInput = newSelection.Number;
 
-						TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this), Properties.Localizable.StrInitAllJogInputs,
+						TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Use_AppearanceForTaskDialogs, Window.GetWindow(this), Properties.Localizable.StrInitAllJogInputs,
 									string.Format(Properties.Localizable.StrWhouldYouLikeToInitAllJogInputsWithConsecutiveNumbersStartingFrom_0_, newInput),
 									TaskDialogButton.YesNo, TaskDialogResult.No, true);
 						if (res != TaskDialogResult.Yes)
@@ -438,7 +438,7 @@ namespace Jalvador.PlugIns.RoboTool
 								{
 									int newInput = newSelection.Number;
 
-									TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this), Properties.Localizable.StrInitRobotIOs,
+									TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Use_AppearanceForTaskDialogs, Window.GetWindow(this), Properties.Localizable.StrInitRobotIOs,
 											string.Format(Properties.Localizable.StrWhouldYouLikeToInitRobotIOsWithConsecutiveNumbersStartingFrom_0_, newInput),
 											TaskDialogButton.YesNo, TaskDialogResult.No, true);
 									if (res != TaskDialogResult.Yes)
@@ -463,7 +463,7 @@ namespace Jalvador.PlugIns.RoboTool
 								{
 									int newInput = newSelection.Number;
 
-									TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Question, Window.GetWindow(this), Properties.Localizable.StrInitRobotIOs,
+									TaskDialogResult res = MPMessageBox.Show(MPMessageBox.Outlook.Use_AppearanceForTaskDialogs, Window.GetWindow(this), Properties.Localizable.StrInitRobotIOs,
 											string.Format(Properties.Localizable.StrWhouldYouLikeToInitRobotIOsWithConsecutiveNumbersStartingFrom_0_, newInput),
 											TaskDialogButton.YesNo, TaskDialogResult.No, true);
 									if (res != TaskDialogResult.Yes)

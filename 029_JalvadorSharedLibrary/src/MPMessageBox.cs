@@ -65,6 +65,14 @@ namespace Jalvador.SharedLibrary {
 			Ok = OK,
 			OKCancel = OK_CANCEL,
 			Outlook1 = Question,
+			// The robot tool's (011) names for the looks above: the message of an aborted or ignored
+			// operation and the bar of a refused one take the error look; a delete question and its
+			// yes/no prompts in the task dialogs' appearance the question look.
+			Abort = Error,
+			Ignore = Error,
+			Bar = Error,
+			DeleteQestion = Question,
+			Use_AppearanceForTaskDialogs = Question,
 		}
 
 		public class Initializer {
