@@ -117,9 +117,9 @@ namespace Jalvador.PlugIns.IEC61131_3
                     // The language is selected both in the ini files and in the resource API. Any
                     // failure here leaves the previous language and is swallowed, so start-up goes
                     // on.
-                    K5IniHelper.ChangeLanguage(Localizable.CopalpLanguageName, Localizable.CopalpLocalizationExtension);
+                    K5IniHelper.ChangeLanguage(Localizable.CalratraLanguageName, Localizable.CalratraLocalizationExtension);
                     K5IniHelper.EnableUnicodeSettings();
-                    K5ResApi.SelectLang(Localizable.CopalpLanguageName);
+                    K5ResApi.SelectLang(Localizable.CalratraLanguageName);
                 }
                 catch (System.Exception)
                 {
