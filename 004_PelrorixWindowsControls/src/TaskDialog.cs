@@ -128,6 +128,7 @@ namespace Pelrorix.Windows.Controls
 			CommandBindings.Add(new CommandBinding(TaskDialogCommands.Button1, (s, e) => Choose(TaskDialogResult.Button1)));
 			CommandBindings.Add(new CommandBinding(TaskDialogCommands.Button2, (s, e) => Choose(TaskDialogResult.Button2)));
 			CommandBindings.Add(new CommandBinding(TaskDialogCommands.Button3, (s, e) => Choose(TaskDialogResult.Button3)));
+			CommandBindings.Add(new CommandBinding(TaskDialogCommands.OK, (s, e) => Choose(TaskDialogResult.OK)));
 
 			TaskDialogWindow = new TaskDialogWindow(this);
 		}

@@ -19,6 +19,8 @@ namespace Pelrorix.Windows.Controls
 
 		private static readonly RoutedUICommand Button3Command = new RoutedUICommand("Button3", "Button3Command", typeof(TaskDialogCommands));
 
+		private static readonly RoutedUICommand OKCommand = new RoutedUICommand("OK", "OKCommand", typeof(TaskDialogCommands));
+
 
 		/// <summary>
 		/// A button bound to this command stands for the first custom button and maps to
@@ -29,5 +31,11 @@ namespace Pelrorix.Windows.Controls
 		public static RoutedUICommand Button2 => Button2Command;
 
 		public static RoutedUICommand Button3 => Button3Command;
+
+		/// <summary>
+		/// A button of the dialog's content bound to this command closes it with TaskDialogResult.OK,
+		/// where the dialog's own button row has no OK (the IEC spy-list preview's).
+		/// </summary>
+		public static RoutedUICommand OK => OKCommand;
 	}
 }

@@ -114,6 +114,12 @@ namespace Jalvador.MotionPerfect
 		public static ComponentRegistry<Jalvador.SharedLibrary.Interfaces.IItemStyleFactory> TreeViewItemStyleRegistry { get; } =
 			new ComponentRegistry<Jalvador.SharedLibrary.Interfaces.IItemStyleFactory>(AppTarget.TreeViewItemStyle);
 
+		/// <summary>
+		/// The plug-ins' item encryptors (what they install under AppTarget.ProjectItemProtection), which
+		/// protect the items of their input type when a project is encrypted.
+		/// </summary>
+		public static ProjectEncrytionRegistry ProjectItemEncryptors { get; } = new ProjectEncrytionRegistry();
+
 		#region IApplication
 		public IController Controller
 		{
@@ -232,6 +238,17 @@ namespace Jalvador.MotionPerfect
 			{
 				WatchVariablesControl.FactoryRegisty.RegisterFactory(watchFactory);
 			}
+			// the editors of the item types (the program's own and the plug-ins') are found through HibernationManagerRegistry
+			IHibernationManager hibernator = component as IHibernationManager;
+			if (destinationPath == AppTarget.ProjectItemHibernation && hibernator != null)
+			{
+				HibernationManagerRegistry.Register(key, hibernator);
+			}
+			IProjectItemEncryptor encryptor = component as IProjectItemEncryptor;
+			if (destinationPath == AppTarget.ProjectItemProtection && encryptor != null)
+			{
+				ProjectItemEncryptors[key] = encryptor;
+			}
 		}
 
 		public void UninstallComponent(string destinationPath, object key)
@@ -262,6 +279,14 @@ namespace Jalvador.MotionPerfect
 				{
 					RegistryProjectItemDescriptors.Remove((IProjectItemDescriptor)component);
 				}
+				if (destinationPath == AppTarget.ProjectItemHibernation && component is IHibernationManager)
+				{
+					HibernationManagerRegistry.Remove(key);
+				}
+				if (destinationPath == AppTarget.ProjectItemProtection)
+				{
+					ProjectItemEncryptors.Remove(key);
+				}
 			}
 		}
 
@@ -269,9 +294,17 @@ namespace Jalvador.MotionPerfect
 		{
 			Dictionary<object, object> components;
 			object component;
-			if (_components.TryGetValue(destination ?? string.Empty, out components) && components.TryGetValue(key, out component))
+			if (_components.TryGetValue(destination ?? string.Empty, out components))
 			{
-				return component;
+				// no key: any component installed there (the IEC plug-in asks so whether a ladder editor is installed)
+				if (key == null)
+				{
+					return components.Values.FirstOrDefault();
+				}
+				if (components.TryGetValue(key, out component))
+				{
+					return component;
+				}
 			}
 			return null;
 		}

@@ -536,6 +536,13 @@ namespace Jalvador.MotionPerfect
             IProjectItemDescriptor encryptedType;
             if (!CanProtectItem(item, out needsEncryptionGroup, out icon, out encryptedType))
                 throw new InvalidOperationException();
+            // an item type whose plug-in installed an encryptor is protected by it
+            IProjectItemEncryptor encryptor = App.ProjectItemEncryptors.FindEncryptorFor(item);
+            if (encryptor != null)
+            {
+                encryptor.Encrypt(item, srvc);
+                return;
+            }
             string name = item.ItemName;
             ProgramStorage_t storage = item.Storage;
             IItemGroup group = item.Group;
@@ -558,6 +565,14 @@ namespace Jalvador.MotionPerfect
             encryptedType = null;
             if (item == null || item.Type.IsEncrypted())
                 return false;
+            IProjectItemEncryptor encryptor = App.ProjectItemEncryptors.FindEncryptorFor(item);
+            if (encryptor != null)
+            {
+                encryptedType = encryptor.OutputType;
+                encryptedTypeIconKey = encryptor.OutputTypeIconKey;
+                needsEncryptionGroup = encryptor.NeedsEncryptionGroup;
+                return true;
+            }
             // the encrypted kind of a type is named "encrypted<Type>" (basic: encryptedBasic)
             string typeName = item.Type.ToString();
             ProgramType_t encryptedProgramType;
