@@ -220,17 +220,17 @@ namespace Jalvador.MotionPerfect
 			if (destinationPath == AppTarget.ToolFactory && toolFactory != null)
 			{
 				ToolFactoryRegistry.RegisterFactory(toolFactory);
-				foreach (IFunctionality functionality in toolFactory.Functionalities)
-				{
-					if (!FunctionalitiesManager.Functionalities.Contains(functionality))
-						FunctionalitiesManager.AddFunctionality(functionality);
-				}
+				AddFunctionalities(toolFactory.Functionalities);
 			}
 			// the project item types (the program's own and the plug-ins') are found through RegistryProjectItemDescriptors
 			IProjectItemDescriptor descriptor = component as IProjectItemDescriptor;
 			if (destinationPath == AppTarget.ProjectItemDescriptions && descriptor != null)
 			{
 				RegistryProjectItemDescriptors.Add(descriptor);
+				// so are the item type's switchable capabilities (the profile applies them, and the type's listeners follow)
+				IFunctionalityProvider functionalityProvider = descriptor as IFunctionalityProvider;
+				if (functionalityProvider != null)
+					AddFunctionalities(functionalityProvider.Functionalities);
 			}
 			// the watch windows construct and recognise their variables through these
 			IWatchVariableFactory watchFactory = component as IWatchVariableFactory;
@@ -248,6 +248,15 @@ namespace Jalvador.MotionPerfect
 			if (destinationPath == AppTarget.ProjectItemProtection && encryptor != null)
 			{
 				ProjectItemEncryptors[key] = encryptor;
+			}
+		}
+
+		private void AddFunctionalities(IEnumerable<IFunctionality> functionalities)
+		{
+			foreach (IFunctionality functionality in functionalities)
+			{
+				if (!FunctionalitiesManager.Functionalities.Contains(functionality))
+					FunctionalitiesManager.AddFunctionality(functionality);
 			}
 		}
 

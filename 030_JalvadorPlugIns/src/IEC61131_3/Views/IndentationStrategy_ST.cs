@@ -1,29 +1,24 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Indentation;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Properties;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
     /// <summary>
-    /// Indents structured text by its blocks: a line after one that opens a block (IF ... THEN,
-    /// ELSE, FOR ... DO, WHILE ... DO, REPEAT, CASE ... OF, a VAR scope, STRUCT) goes one level in,
-    /// a line that closes one (END_IF, END_FOR, END_WHILE, UNTIL, END_REPEAT, END_CASE, END_VAR,
-    /// END_STRUCT, and ELSE/ELSIF themselves) one level out. A level is the editor's tab size in
-    /// spaces; lines inside a comment are left as they are. IndentationCompleted tells when a
-    /// pass is done.
+    /// Indents structured text by its blocks, as STTraverser reports them (the same scopes the
+    /// folding strategy folds): each line gets the indent of the scopes around it, a level being
+    /// the editor's tab size in spaces; lines inside a comment are left as they are.
+    /// IndentationCompleted tells when a pass is done.
     /// </summary>
-    public class IndentationStrategy_ST : DefaultIndentationStrategy
+    public class IndentationStrategy_ST : DefaultIndentationStrategy, ITraverseCode<IDocument>
     {
-        private static readonly string[] s_openers = { "IF", "ELSIF", "ELSE", "FOR", "WHILE", "REPEAT", "CASE", "STRUCT", "UNION", "TYPE",
-                                                       "VAR", "VAR_INPUT", "VAR_OUTPUT", "VAR_IN_OUT", "VAR_GLOBAL", "VAR_EXTERNAL", "VAR_TEMP" };
-        private static readonly string[] s_closers = { "END_IF", "ELSIF", "ELSE", "END_FOR", "END_WHILE", "UNTIL", "END_REPEAT", "END_CASE",
-                                                       "END_STRUCT", "END_UNION", "END_TYPE", "END_VAR" };
-
         private readonly TextEditor _editor;
+        private readonly Dictionary<int, int> _indents = new Dictionary<int, int>();
         private bool _indenting;
 
         public IndentationStrategy_ST(TextEditor editor)
@@ -41,62 +36,33 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             get { return Math.Max(1, (int)EditorSettings.Default.NewTabSize); }
         }
 
-        private static string FirstWord(string text, out int start)
-        {
-            start = 0;
-            while (start < text.Length && char.IsWhiteSpace(text[start]))
-                start++;
-            int end = start;
-            while (end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_'))
-                end++;
-            return text.Substring(start, end - start).ToUpperInvariant();
-        }
-
-        private static bool Opens(string word)
-        {
-            return s_openers.Contains(word);
-        }
-
-        private static bool Closes(string word)
-        {
-            return s_closers.Contains(word);
-        }
-
-        /// <summary>
-        /// The indent a line gets from the line above it that is not empty.
-        /// </summary>
-        private static int IndentFor(TextDocument document, DocumentLine line, string firstWord)
-        {
-            DocumentLine previous = line.PreviousLine;
-            while (previous != null && string.IsNullOrWhiteSpace(document.GetText(previous)))
-                previous = previous.PreviousLine;
-            if (previous == null)
-                return 0;
-            int previousStart;
-            string previousWord = FirstWord(document.GetText(previous), out previousStart);
-            int indent = previousStart;
-            if (Opens(previousWord))
-                indent += TabSize;
-            if (Closes(firstWord))
-                indent -= TabSize;
-            return Math.Max(0, indent);
-        }
-
         public override void IndentLine(TextDocument document, DocumentLine line)
+        {
+            IndentLines(document, line.LineNumber, line.LineNumber);
+        }
+
+        public override void IndentLines(TextDocument document, int beginLine, int endLine)
         {
             if (_indenting)
                 return;
             try
             {
                 _indenting = true;
-                string text = document.GetText(line);
-                int start;
-                string word = FirstWord(text, out start);
-                if (line.Offset > 0 && STParser.IsInComment(line.Offset + start - 1, document.Text))
-                    return;
-                string newText = new string(' ', IndentFor(document, line, word)) + text.Substring(start);
-                if (newText != text)
-                    document.Replace(line, newText);
+                // The text is traversed from its start, so a line's indent counts every scope
+                // opened above it; the lines are changed once the traversal is done.
+                _indents.Clear();
+                STTraverser.TraverseCode(document, 1, 0, document.LineCount, TabSize, this);
+                for (int number = beginLine; number <= endLine; number++)
+                {
+                    int indent;
+                    if (!_indents.TryGetValue(number, out indent))
+                        continue;
+                    DocumentLine line = document.GetLineByNumber(number);
+                    int leadingSpaces = STParser.CountLeadingSpaces(document.GetText(line));
+                    string newIndent = new string(' ', Math.Max(0, indent));
+                    if (document.GetText(line.Offset, leadingSpaces) != newIndent)
+                        document.Replace(line.Offset, leadingSpaces, newIndent);
+                }
             }
             finally
             {
@@ -105,14 +71,29 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             IndentationCompleted?.Invoke(this, EventArgs.Empty);
         }
 
-        public override void IndentLines(TextDocument document, int beginLine, int endLine)
+        #region ITraverseCode<IDocument> Members
+
+        public bool OnScopeOpen(int line, string text, int indent, string openingTag, int offset, int tabWidth, bool isLabel)
         {
-            for (int number = beginLine; number <= endLine; number++)
-            {
-                DocumentLine line = document.GetLineByNumber(number);
-                if (line != null)
-                    IndentLine(document, line);
-            }
+            return true;
         }
+
+        public bool OnScopeClosed(int line, int indent, string closingTag)
+        {
+            return true;
+        }
+
+        public bool OnLineTraversed(IDocument dp, int startLine, int currLine, int indent, int leadingSpaces, int tabWidth, bool currentScopeAffectsIndent, int maxLineLength)
+        {
+            _indents[currLine] = indent;
+            return true;
+        }
+
+        public bool OnCommentTraversed(IDocument dp, int line, int startOffset, int endOffset)
+        {
+            return true;
+        }
+
+        #endregion
     }
 }

@@ -13,7 +13,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
     /// </summary>
     public class ItemViewHibernation : IHibernatedContent
     {
-        private const string s_keyRoot = "IECItemView";
+        // the key its manager is installed under (HibernationManagerTaskPOU): the main window finds the manager by the root's name
+        private const string s_keyRoot = "IEC";
         private const string s_keyProject = "Project";
         private const string s_keyItem = "Item";
         private const string s_keyLevel = "Level";
