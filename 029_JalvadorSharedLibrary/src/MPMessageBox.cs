@@ -251,11 +251,22 @@ namespace Jalvador.SharedLibrary {
 		}
 
 		/// <summary>
-		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
-		/// title as header, the message as content, Yes the default.
+		/// A question answered with Yes or No (the IEC spy list's delete confirmation, which names
+		/// owner, title and message): the title as header, the message as content, Yes the default.
 		/// </summary>
-		public static TaskDialogResult Show(Window owner, string title, string message) {
-			return Show(Outlook.Question, owner, title, message, TaskDialogButton.YesNo, TaskDialogResult.Yes);
+		public static TaskDialogResult Show(Window owner, string title, string message, TaskDialogButton buttons = TaskDialogButton.YesNo) {
+			return Show(Outlook.Question, owner, title, message, buttons, TaskDialogResult.Yes);
+		}
+
+		/// <summary>
+		/// A message in the default look, with OK (the IEC hardware definition update's).
+		/// </summary>
+		public static TaskDialogResult Show(Window parent, object header, object content) {
+			return Show(Outlook.Default, parent, header, content);
+		}
+
+		public static TaskDialogResult Show(Window parent, object header, object content, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(Outlook.Default, parent, header, content, button, defaultResult, closeOnDisconnect);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

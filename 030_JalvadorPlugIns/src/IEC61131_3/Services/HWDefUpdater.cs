@@ -567,7 +567,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (controller != null)
             {
                 DownloadUpdate(controller);
-                var dr = MPMessageBox.Show(MPMessageBox.Outlook.Question, parent,
+                var dr = MPMessageBox.Show(parent,
                     Localizable.StrRestartMotionPerfect,
                     Localizable.StrTransferCompletedPressOKToRestart,
                     Pelrorix.Windows.Controls.TaskDialogButton.OKCancel, Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
@@ -593,7 +593,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (controller != null)
             {
                 DownloadUpdate(controller);
-                MPMessageBox.Show(MPMessageBox.Outlook.Information, parent, Localizable.StrTransferCompleted, Localizable.StrTheUpdateWillBeInstalledLater);
+                MPMessageBox.Show(parent, Localizable.StrTransferCompleted, Localizable.StrTheUpdateWillBeInstalledLater);
             }
         }
 

@@ -29,15 +29,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
 		{
             // Both files are registered under the same key with orders 1 and 2, so a single
             // unregister by key removes both.
-            // The help files lie beside the plug-in's assembly, which IECHelp's type names as
-            // well as the plug-in class's accessor does.
             IApplication app = MPSingletons.App;
 
 			// add IEC help file to the HelpRegistry
             HelpRegistry.Instance.RegisterHelpFile(
                 "IEC",
                 1,
-                DisplayHelp.LocateHelpFile(typeof(IECHelp), "IEC.chm"),
+                DisplayHelp.LocateHelpFile(typeof(IECControllerItemPlugInAccessor), "IEC.chm"),
                 new string[] { "tpl", "kwl" }
             );
 
@@ -45,7 +43,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             HelpRegistry.Instance.RegisterHelpFile(
                 "IEC",
                 2,
-                DisplayHelp.LocateHelpFile(typeof(IECHelp), "PLCOpen.chm"),
+                DisplayHelp.LocateHelpFile(typeof(IECControllerItemPlugInAccessor), "PLCOpen.chm"),
                 new string[] { "tpl", "kwl" }
             );
         }
