@@ -52,7 +52,13 @@ namespace Jalvador.SharedLibrary.UIBuilder.Configuration
 			/// OR logical operator.
 			/// </summary>
 			[XmlEnum(@"Or")]
-			Or
+			Or,
+
+			/// <summary>
+			/// NOT logical operator; grouping reads it as Or.
+			/// </summary>
+			[XmlEnum(@"Not")]
+			Not     // this build's own value
 		}
 
 		#endregion Types

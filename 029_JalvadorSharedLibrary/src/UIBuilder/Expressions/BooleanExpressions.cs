@@ -41,8 +41,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.Expressions
                 UISetupCondition.LogicalOperator conditionOperator;
                 foreach (UISetupCondition condition in conditions)
                 {
-                    // None is treated as Or when grouping, so it never starts a run of its own.
-                    conditionOperator = condition.Operator == UISetupCondition.LogicalOperator.None ? UISetupCondition.LogicalOperator.Or : condition.Operator;
+                    // Not is treated as Or when grouping, so it never starts a run of its own.
+                    conditionOperator = condition.Operator == UISetupCondition.LogicalOperator.Not ? UISetupCondition.LogicalOperator.Or : condition.Operator;
                     // A change of operator closes the current run: conditions a,b (Or) then c
                     // (And) give (a OR b) AND (c).
                     if (conditionOperator != currentOperator)
@@ -51,7 +51,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.Expressions
                         {
                             AddExpression(new ConditionContainer<T>(tmp.First(), dataContext, itemManager));
                         }
-                        else if (tmp.Count > 0) // a first condition of None (read as Or) closes an empty run
+                        else if (tmp.Count > 0) // a first condition of Not (read as Or) closes an empty run
                         {
                             AddExpression(new ConditionsGroup<T>(tmp.Select(item => new ConditionContainer<T>(item, dataContext, itemManager)), currentOperator));
                         }
@@ -166,7 +166,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.Expressions
                 {
                     if (!_value.HasValue)
                     {
-                        // Only Or and And are handled here, as grouping turns None into Or.
+                        // Only Or and And are handled here, as grouping turns Not into Or.
                         if (_booleanOperator == UISetupCondition.LogicalOperator.Or)
                             _value = _conditions.Find(x => x.Value) != null;
                         else if (_booleanOperator == UISetupCondition.LogicalOperator.And)
