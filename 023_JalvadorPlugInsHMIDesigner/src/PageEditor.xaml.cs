@@ -174,7 +174,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             var ed = mw.OpenDocumentContent(ed_old, activate);
             UIElement uie = ed as UIElement;
             if (uie != null)
-                uie.IsEnabled = HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanEdit);
+                uie.IsEnabled = HMIDesignerPlugInAccessor.HMIRootFactory._designItemDescriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.CanHaveChildren);
             return ed;
         }
 

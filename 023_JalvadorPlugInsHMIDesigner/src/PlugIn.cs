@@ -273,7 +273,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 					true, "HMI",
 					Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_PACKAGE,
 					Jalvador.CommunicationsLibrary.ProgramStorage_t.MIN_PROGRAM_STORAGE, 
-					SharedLibrary.ProjectItemTypeCapabilities.CanBePasted|SharedLibrary.ProjectItemTypeCapabilities.CanCompile|SharedLibrary.ProjectItemTypeCapabilities.UserCanRename|SharedLibrary.ProjectItemTypeCapabilities.CanDownload|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.UserCanDelete|SharedLibrary.ProjectItemTypeCapabilities.UserCanCreate|SharedLibrary.ProjectItemTypeCapabilities.UseFunctionalityConfiguration,
+					SharedLibrary.ProjectItemTypeCapabilities.CanBePasted|SharedLibrary.ProjectItemTypeCapabilities.CanCompile|SharedLibrary.ProjectItemTypeCapabilities.UserCanRename|SharedLibrary.ProjectItemTypeCapabilities.CanDownload|SharedLibrary.ProjectItemTypeCapabilities.CanBeSaved|SharedLibrary.ProjectItemTypeCapabilities.UserCanDelete|SharedLibrary.ProjectItemTypeCapabilities.UserCanCreate|SharedLibrary.ProjectItemTypeCapabilities.UseFunctionalityConfiguration|SharedLibrary.ProjectItemTypeCapabilities.CanHaveChildren,
 					new string[]{DesignItem.DesignFileExtension},
 					SharedLibrary.FileTypeDescriptor.UIGroupFromProgramType(Jalvador.CommunicationsLibrary.ProgramType_t.PART_HMI_PACKAGE), null)
 				{

@@ -127,7 +127,12 @@ namespace Jalvador.SharedLibrary
 		MultipleInstancesAllowed = 0x8000000000000L,
 		ProjectExport2 = 0x10000000000000L,
 		WriteFile = 0x20000000000000L,
+		/// <summary>
+		/// The HMI designer's: items of the type hold children (a design its pages); its page
+		/// editor is enabled only then (this build's own value).
+		/// </summary>
+		CanHaveChildren = 0x40000000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x3FFFFFFFFFFFFFL
+		All = 0x7FFFFFFFFFFFFFL
 	}
 }
