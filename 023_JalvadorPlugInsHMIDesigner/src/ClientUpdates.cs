@@ -424,7 +424,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                                 {
                                     _verWarning = version;
                                     _tdWarning = i.dlg;
-                                    i.outlook = Outlook.Warning;
+                                    i.outlook = Outlook.Window;
                                     i.header = Properties.Localizable.StrUpdateMayBeNeeded;
                                     var panel = new System.Windows.Controls.StackPanel() {Orientation = System.Windows.Controls.Orientation.Vertical };
                                     panel.Children.Add(new System.Windows.Controls.TextBlock

@@ -26,7 +26,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         {
             TaskDialog dialog = new TaskDialog();
 
-            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
+            MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Metro);
             dialog.Header = Localizable.StrSelectLicensingMode;
             dialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(parent).Handle;
             dialog.TaskDialogButton = TaskDialogButton.None;

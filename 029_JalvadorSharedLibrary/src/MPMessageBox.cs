@@ -51,6 +51,20 @@ namespace Jalvador.SharedLibrary {
 			/// A blank header: no icon, the information colours (011's data synchronisation dialog).
 			/// </summary>
 			Blank,	// this build's own value
+			/// <summary>
+			/// The HMI designer's plain window look and its flat (Metro) look: no header icon, the
+			/// default brushes, as the plain looks above.
+			/// </summary>
+			Window,	// this build's own value
+			Metro,	// this build's own value
+			/// <summary>
+			/// Looks named by their colour or purpose (this build's own values): Red has the error
+			/// colours, Green and SUCCESS the information colours, DARK_LARGE is a plain look.
+			/// </summary>
+			Red,
+			Green,
+			SUCCESS,
+			DARK_LARGE,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -65,6 +79,7 @@ namespace Jalvador.SharedLibrary {
 			Ok = OK,
 			OKCancel = OK_CANCEL,
 			Outlook1 = Question,
+			INFORMATION = Information,
 		}
 
 		public class Initializer {
@@ -317,6 +332,7 @@ namespace Jalvador.SharedLibrary {
 			TaskDialogIcon icon = TaskDialogIcon.None;
 			switch (outlook) {
 				case Outlook.Error:
+				case Outlook.Red:
 					foreGroundBrush = Theme.MsgBoxErrorFrgBrush;
 					headerBackGround = Theme.MsgBoxErrorBkgBrush;
 					icon = TaskDialogIcon.Error;
@@ -328,6 +344,8 @@ namespace Jalvador.SharedLibrary {
 					break;
 				case Outlook.Information:
 				case Outlook.OK:
+				case Outlook.Green:
+				case Outlook.SUCCESS:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;

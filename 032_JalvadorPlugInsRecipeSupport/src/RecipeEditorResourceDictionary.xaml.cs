@@ -155,7 +155,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                 dlg.TaskDialogWindow.IsCloseButtonEnabled = true;
                 dlg.TaskDialogWindow.ShowInTaskbar = false;
                 dlg.Header = SharedLibrary.Properties.Localizable.StrDeleteItem;
-                SharedLibrary.MPMessageBox.SetOutlook(dlg, SharedLibrary.MPMessageBox.Outlook.Error);
+                SharedLibrary.MPMessageBox.SetOutlook(dlg, SharedLibrary.MPMessageBox.Outlook.Red);
                 dlg.Detail = null;
                 // Owner and ParentWindow are both set to the window that holds the sender, so the
                 // dialog stays above it.

@@ -264,7 +264,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
                     // An out-of-range value is only sent if the user answers Yes; the default
                     // answer is No.
                     if (!valueInfo.IsValidValue(driveValue.EditValue)) {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this),
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Red, Window.GetWindow(this),
                                 Localizable.StrValueOutOfRange,
                                 String.Format(Localizable.StrNewValue_0_IsNotInRange_1___,
                                     driveValue.EditValue, valueInfo.rangeAsString),

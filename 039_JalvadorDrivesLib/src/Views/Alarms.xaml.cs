@@ -299,7 +299,7 @@ namespace Jalvador.DrivesLib.Views
                                 if (!string.IsNullOrEmpty(description))
                                 {
                                     if (MPMessageBox.Show(
-                                        MPMessageBox.Outlook.Question,
+                                        MPMessageBox.Outlook.INFORMATION,
                                         Window.GetWindow(sender as DependencyObject),
                                         description,
                                         Localizable.StrAreYouSureYouWantToContinue,
@@ -323,7 +323,7 @@ namespace Jalvador.DrivesLib.Views
                                     else
                                         messageValue = Localizable.StrOperationCompletedSuccessfully;
                                     MPMessageBox.Show(
-                                        MPMessageBox.Outlook.Information,
+                                        MPMessageBox.Outlook.SUCCESS,
                                         Window.GetWindow(sender as DependencyObject),
                                         action,
                                         messageValue,

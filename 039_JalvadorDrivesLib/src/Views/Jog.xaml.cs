@@ -71,7 +71,7 @@ namespace Jalvador.DrivesLib.Views
             }
             catch (Exception ex)
             {
-                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
+                MPMessageBox.Show(MPMessageBox.Outlook.DARK_LARGE, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
             }
         }
         #endregion

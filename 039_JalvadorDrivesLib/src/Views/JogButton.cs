@@ -33,7 +33,7 @@ namespace Jalvador.DrivesLib.Views
                 try {
                     component.StartJog(forward);
                 } catch (System.Exception ex) {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
+                    MPMessageBox.Show(MPMessageBox.Outlook.DARK_LARGE, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
                 }
             }
 		}
@@ -56,7 +56,7 @@ namespace Jalvador.DrivesLib.Views
             try {
                 component.StopJog(forward);
             } catch (System.Exception ex) {
-                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
+                MPMessageBox.Show(MPMessageBox.Outlook.DARK_LARGE, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Jalvador.DrivesLib.Views
             try {
                 component.StopJog(forward);
             } catch (System.Exception ex) {
-                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
+                MPMessageBox.Show(MPMessageBox.Outlook.DARK_LARGE, this, SharedLibrary.Properties.Localizable.StrError, ex.Message, true);
             }
 	    }
 	}

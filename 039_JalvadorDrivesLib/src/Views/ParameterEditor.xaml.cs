@@ -903,7 +903,7 @@ namespace Jalvador.DrivesLib.Views
                             // anything, and the finally block still refreshes the filter.
                             if (parents.Any(p => !p.Value.IsValid && (p.Value.State == ValueState.Modified || p.Value.State == ValueState.Sync)))
                             {
-                                if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Localizable.StrOutOfRangeParameters, Localizable.StrWarningHasNotValidValuesOnWriting, null, Localizable.StrInfoHasFilterToShowNotValidValues, TaskDialogIcon.Warning, new[] { Localizable.StrContinue, TaskDialogButton.Cancel.ToString() }, TaskDialogResult.Yes) == TaskDialogResult.Yes)
+                                if (MPMessageBox.Show(MPMessageBox.Outlook.Red, this, Localizable.StrOutOfRangeParameters, Localizable.StrWarningHasNotValidValuesOnWriting, null, Localizable.StrInfoHasFilterToShowNotValidValues, TaskDialogIcon.Warning, new[] { Localizable.StrContinue, TaskDialogButton.Cancel.ToString() }, TaskDialogResult.Yes) == TaskDialogResult.Yes)
                                 {
                                     return;
                                 }
@@ -973,7 +973,7 @@ namespace Jalvador.DrivesLib.Views
         {
             bool? result = null;
             var taskDialog = new TaskDialog();
-            MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Question);
+            MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Green);
             taskDialog.Header = taskDialogCaption;
             taskDialog.TaskDialogWindow.ShowInTaskbar = false;
             var taskDialogWindow = taskDialog.TaskDialogWindow;
@@ -1209,7 +1209,7 @@ namespace Jalvador.DrivesLib.Views
                 var context = Context;
                 if (context != null)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Properties.Localizable.StrEditParameters, Properties.Localizable.StrRestoreParametersQuestion, TaskDialogButton.OK, TaskDialogResult.Cancel) == TaskDialogResult.OK)
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Standard, this, Properties.Localizable.StrEditParameters, Properties.Localizable.StrRestoreParametersQuestion, TaskDialogButton.OK, TaskDialogResult.Cancel) == TaskDialogResult.OK)
                     {
                         // Restore uses the same True/False parameter rule as Read. The error check
                         // below runs over all parameters even when the question was cancelled.
@@ -1261,7 +1261,7 @@ namespace Jalvador.DrivesLib.Views
                     // non-advanced ones.
                     if (ParentParametersOnly(context.Parameters).FirstOrDefault(p => p.Value.State == ValueState.Fetching && (IsHighAuthority || !p.Info.isAdvancedParameter)) != null)
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Localizable.StrWarningFetchingParametersOnExport);
+                        MPMessageBox.Show(MPMessageBox.Outlook.Red, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Localizable.StrWarningFetchingParametersOnExport);
                         return;
                     }
 
@@ -1285,7 +1285,7 @@ namespace Jalvador.DrivesLib.Views
         {
             try
             {
-                var question = Jalvador.SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Warning, Window.GetWindow(this), Localizable.TitleResetDevice,
+                var question = Jalvador.SharedLibrary.MPMessageBox.Show(MPMessageBox.Outlook.Red, Window.GetWindow(this), Localizable.TitleResetDevice,
                                                     Localizable.StrSoftwareRestartDeviceWarning,
                                                     TaskDialogButton.OK, TaskDialogResult.OK);
                 if (question != TaskDialogResult.OK)
