@@ -84,7 +84,7 @@ public static class CamGenHelp
         // Every call after a failed load shows the dialog again; loading is never retried.
         if (CamGenHelpFile == null)
         {
-            MPMessageBox.Show(MPMessageBox.Outlook.Error, MPSingletons.MainWindow.Window,
+            MPMessageBox.Show(MPMessageBox.Outlook.OK, MPSingletons.MainWindow.Window,
                 Localizable.StrCamGenHelpFileNotFound, helpErrorMessage, true);
         }
         else

@@ -65,6 +65,8 @@ namespace Jalvador.SharedLibrary {
 			Green,
 			SUCCESS,
 			DARK_LARGE,
+			/// <summary>The alarm editor's half-plain look: no header icon (this build's own value).</summary>
+			Semi,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,

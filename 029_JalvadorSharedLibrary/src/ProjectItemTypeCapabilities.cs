@@ -132,7 +132,12 @@ namespace Jalvador.SharedLibrary
 		/// editor is enabled only then (this build's own value).
 		/// </summary>
 		CanHaveChildren = 0x40000000000000L,
+		/// <summary>
+		/// The alarm definitions' flag for items kept on a storage device, the only ones that may be
+		/// renamed (this build's own value).
+		/// </summary>
+		StorageDevice = 0x80000000000000L,
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0x7FFFFFFFFFFFFFL
+		All = 0xFFFFFFFFFFFFFFL
 	}
 }

@@ -453,7 +453,7 @@ namespace Jalvador.PlugIns.AlarmSupport
                                 (RemoteState.Controller.MainWindow != null) &&
                                 RemoteState.Controller.IsConnected &&
                                 RemoteState.Controller.IsSynchronized &&
-                                Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanRename));
+                                Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.StorageDevice));
 
         public override void Rename(FrameworkElement sender)
         {

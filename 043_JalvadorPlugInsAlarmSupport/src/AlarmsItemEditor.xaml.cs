@@ -997,7 +997,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             // Importing replaces all current alarms, so the user must confirm whenever alarms
             // exist; cancelling leaves the data untouched.
             if (Item?.Data?.Alarms?.Count > 0)
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Jalvador.PlugIns.AlarmSupport.Properties.Localizable.StrTheCurrentAlarmDefinitionsWillBeLost_, TaskDialogButton.Cancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.OKCancel, this, Jalvador.SharedLibrary.Properties.Localizable.StrWarning, Jalvador.PlugIns.AlarmSupport.Properties.Localizable.StrTheCurrentAlarmDefinitionsWillBeLost_, TaskDialogButton.Cancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
                     return;            
 
             try

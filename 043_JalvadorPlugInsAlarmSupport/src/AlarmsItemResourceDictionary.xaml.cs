@@ -109,7 +109,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 			taskDialog.TaskDialogWindow.ShowInTaskbar = false;
 			taskDialog.Header = Localizable.StrDeleteItem;
 
-			MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Question);
+			MPMessageBox.SetOutlook(taskDialog, MPMessageBox.Outlook.Semi);
 
 			taskDialog.Detail = null;
 			// The owner is the window of the clicked element, so the dialog stays on top of it.
