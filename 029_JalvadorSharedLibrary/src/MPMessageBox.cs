@@ -51,6 +51,22 @@ namespace Jalvador.SharedLibrary {
 			/// A blank header: no icon, the information colours (011's data synchronisation dialog).
 			/// </summary>
 			Blank,	// this build's own value
+			/// <summary>
+			/// The HMI designer's plain window look and its flat (Metro) look: no header icon, the
+			/// default brushes, as the plain looks above.
+			/// </summary>
+			Window,	// this build's own value
+			Metro,	// this build's own value
+			/// <summary>
+			/// Looks named by their colour or purpose (this build's own values): Red has the error
+			/// colours, Green and SUCCESS the information colours, DARK_LARGE is a plain look.
+			/// </summary>
+			Red,
+			Green,
+			SUCCESS,
+			DARK_LARGE,
+			/// <summary>The alarm editor's half-plain look: no header icon (this build's own value).</summary>
+			Semi,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -65,6 +81,7 @@ namespace Jalvador.SharedLibrary {
 			Ok = OK,
 			OKCancel = OK_CANCEL,
 			Outlook1 = Question,
+			INFORMATION = Information,
 			// The robot tool's (011) names for the looks above: the message of an aborted or ignored
 			// operation and the bar of a refused one take the error look; a delete question and its
 			// yes/no prompts in the task dialogs' appearance the question look.
@@ -242,8 +259,21 @@ namespace Jalvador.SharedLibrary {
 		}
 
 
-		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true) {
-			return Show(outlook, sender, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		/// <summary>
+		/// With includeSupportString the support contact line follows the content.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true, bool includeSupportString = false) {
+			return Show(outlook, sender, header, WithSupportString(content, includeSupportString), null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// The content followed, on a paragraph of its own, by the support contact line when asked
+		/// for; content that is no text is left as it is.
+		/// </summary>
+		public static object WithSupportString(object content, bool includeSupportString) {
+			if (!includeSupportString || !(content is string text) || string.IsNullOrEmpty(Properties.Localizable.MsgSupportContact))
+				return content;
+			return text + "\n\n" + Properties.Localizable.MsgSupportContact;
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, TaskDialogButton button) {
@@ -259,11 +289,22 @@ namespace Jalvador.SharedLibrary {
 		}
 
 		/// <summary>
-		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
-		/// title as header, the message as content, Yes the default.
+		/// A question answered with Yes or No (the IEC spy list's delete confirmation, which names
+		/// owner, title and message): the title as header, the message as content, Yes the default.
 		/// </summary>
-		public static TaskDialogResult Show(Window owner, string title, string message) {
-			return Show(Outlook.Question, owner, title, message, TaskDialogButton.YesNo, TaskDialogResult.Yes);
+		public static TaskDialogResult Show(Window owner, string title, string message, TaskDialogButton buttons = TaskDialogButton.YesNo) {
+			return Show(Outlook.Question, owner, title, message, buttons, TaskDialogResult.Yes);
+		}
+
+		/// <summary>
+		/// A message in the default look, with OK (the IEC hardware definition update's).
+		/// </summary>
+		public static TaskDialogResult Show(Window parent, object header, object content) {
+			return Show(Outlook.Default, parent, header, content);
+		}
+
+		public static TaskDialogResult Show(Window parent, object header, object content, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(Outlook.Default, parent, header, content, button, defaultResult, closeOnDisconnect);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
@@ -325,6 +366,7 @@ namespace Jalvador.SharedLibrary {
 			TaskDialogIcon icon = TaskDialogIcon.None;
 			switch (outlook) {
 				case Outlook.Error:
+				case Outlook.Red:
 					foreGroundBrush = Theme.MsgBoxErrorFrgBrush;
 					headerBackGround = Theme.MsgBoxErrorBkgBrush;
 					icon = TaskDialogIcon.Error;
@@ -336,6 +378,8 @@ namespace Jalvador.SharedLibrary {
 					break;
 				case Outlook.Information:
 				case Outlook.OK:
+				case Outlook.Green:
+				case Outlook.SUCCESS:
 					foreGroundBrush = Theme.MsgBoxInformationFrgBrush;
 					headerBackGround = Theme.MsgBoxInformationBkgBrush;
 					icon = TaskDialogIcon.Information;

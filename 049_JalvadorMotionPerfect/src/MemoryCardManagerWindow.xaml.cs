@@ -731,7 +731,7 @@ namespace Jalvador.MotionPerfect
             if (folder != null)
             {
                 if (!folder.IsEmpty && 
-                    MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
+                    MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDirectoryIsNotEmpty, string.Format(StringTable.StrTheDirectory_0_IsNotEmptyAllOfItsContentWillBeLost, folder.Name), 
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) 
                     != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     return;
@@ -757,8 +757,8 @@ namespace Jalvador.MotionPerfect
             Folder folder = __viewFolders.SelectedValue as Folder;
             if (folder != null)
             {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.YesNo
-                    | Pelrorix.Windows.Controls.TaskDialogButton.YesNo, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleDeleteFiles, StringTable.StrDoYouWantToDeleteSelectedFiles, Pelrorix.Windows.Controls.TaskDialogButton.Yes
+                    | Pelrorix.Windows.Controls.TaskDialogButton.No, Pelrorix.Windows.Controls.TaskDialogResult.No, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                 {
                     // The selection is copied first because removing a file from folder.Files also
                     // removes it from the ListView's SelectedItems. Iterating SelectedItems
@@ -865,7 +865,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_LoadFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             Folder c = __viewFolders.SelectedValue as Folder;
-            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
+            e.CanExecute = c != null && !c.IsDedicatedFolder && __viewFiles.SelectedValue != null && _mainWindow.Controller.ConnectionState >= ConnectionState.Connected;
         }
 
         private void Cmd_LoadFile_Execute(object sender, ExecutedRoutedEventArgs e)
@@ -907,7 +907,7 @@ namespace Jalvador.MotionPerfect
                     StringTable.StrPleaseConfirmYouWantToOverwriteTheseItems);
 
                 if (MPMessageBox.Show(
-                    MPMessageBox.Outlook.Question,
+                    MPMessageBox.Outlook.Default,
                     this,
                     StringTable.TitleOverwriteExistingFiles,
                     content,
@@ -950,7 +950,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Unsupported extensions only cause a warning. Those files are still
                         // attempted in the loop below.
-                        if (!ProgramTypeExtensions.IsSupportedFileExtension(Path.GetExtension(file.Name)))
+                        if (!Path.GetExtension(file.Name).IsSupportedFileExtension())
                         {
                             // Unsupported - warn and add to warning list
                             sb.Append(file.Name);
@@ -963,7 +963,7 @@ namespace Jalvador.MotionPerfect
                             sb.ToString(0, sb.Length - 1),
                             StringTable.StrThoseFilesMayNotBeLoaded);
 
-                        MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleUnsupportedFiles, 
+                        MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleUnsupportedFiles, 
                             content, null, null, Pelrorix.Windows.Controls.TaskDialogIcon.None, Pelrorix.Windows.Controls.TaskDialogButton.OK,
                             Pelrorix.Windows.Controls.TaskDialogResult.OK, true);
                     }
@@ -981,7 +981,7 @@ namespace Jalvador.MotionPerfect
                             IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
 
                             // Which program type is this?
-                            ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
+                            ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
 
                             // What's the program name?
                             string programName = Path.GetFileNameWithoutExtension(f.Name);
@@ -1042,7 +1042,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 IProjectItem item = description.CreateProjectItem(_mainWindow.Project, ex.programName, ProgramStorage_t.internalStorage);
 
-                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.Editable);
+                                ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(new IProjectItem[] { item }, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
                                 // Cancelling the key prompt throws, so the per-file catch below
                                 // counts the file as an error and it is not loaded.
                                 if (keyRegistry == null)
@@ -1225,7 +1225,7 @@ namespace Jalvador.MotionPerfect
         private void Cmd_SaveFile_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             CanExecuteIfFolderSelected(e, false);
-            e.CanExecute &= _mainWindow.Controller.ConnectionState >= ConnectionState.ConnDirect;
+            e.CanExecute &= _mainWindow.Controller.ConnectionState >= ConnectionState.Connected;
         }
         private void Cmd_SaveFile_Execute(object sender, ExecutedRoutedEventArgs e)
         {
@@ -1284,7 +1284,7 @@ namespace Jalvador.MotionPerfect
                         }
 
                     if (checkOverwrite
-                        && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
+                        && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleOverwriteFiles, StringTable.StrSomeOfTheFilesAlreadyExistAndWillGetOverwritten, 
                             Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, 
                             Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                     {
@@ -1383,7 +1383,7 @@ namespace Jalvador.MotionPerfect
                         // Is the file encrypted?
                         string fileExt = Path.GetExtension(i.Name);
                         IProjectItemDescriptor description = RegistryProjectItemDescriptors.GetDescriptorByExtension(fileExt) as IProjectItemDescriptor;
-                        ProgramType_t programType = description != null ? description.Type : ProgramTypeExtensions.GetProgramTypeFromExtension(fileExt);
+                        ProgramType_t programType = description != null ? description.Type : fileExt.GetProgramTypeFromExtension();
                         
                         if (programType.IsEncrypted())
                         {
@@ -1395,7 +1395,7 @@ namespace Jalvador.MotionPerfect
                     }
                     if( items.Count > 0)
                     {
-                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.Editable);
+                        ProjectKeyRegistry keyRegistry = _mainWindow.PromptForProjectKey(items, new string[] { string.Empty }, DataFieldMode.NewKeyAgainstOldKey);
                         if (keyRegistry == null)
                             return;
                         keyRegistry.ApplyProjectKey(string.Empty);
@@ -1404,7 +1404,7 @@ namespace Jalvador.MotionPerfect
                     //
                     // Prompt user if he really wants to reload the project
                     //
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEraseControllerContent, StringTable.StrProgramsOnTheControllerWillBeLost,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                         return;
@@ -1446,7 +1446,7 @@ namespace Jalvador.MotionPerfect
                 }
                 catch (Exception ex)
                 {
-                    _mainWindow.ResyncProject(ex);
+                    _mainWindow.ResyncProject(StringTable.StrProjectLoadError, ex);
                 }
             }
 
@@ -1474,7 +1474,7 @@ namespace Jalvador.MotionPerfect
                 if (encryptedItem != null)
                 {
                     // The controller doesn't yet allow decrypting project, so warn the user that will will loose access to the encrypted item...
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleEncryptedContent, StringTable.StrThereAreEncryptedProgramsOnTheController,
                         Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
                         Pelrorix.Windows.Controls.TaskDialogResult.OK, true) != Pelrorix.Windows.Controls.TaskDialogResult.OK)
                        return;
@@ -1519,8 +1519,8 @@ namespace Jalvador.MotionPerfect
                         // tree reads its new content again.
                         f = folder.Folders.FirstOrDefault(i => SameNames(i.Name, folderName));
                         if (f != null
-                            && MPMessageBox.Show(MPMessageBox.Outlook.Question, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
-                                Pelrorix.Windows.Controls.TaskDialogButton.YesNo | Pelrorix.Windows.Controls.TaskDialogButton.YesNo,
+                            && MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.TitleFolderExists, StringTable.StrAFolderWithSuchNameAlreadyExists, 
+                                Pelrorix.Windows.Controls.TaskDialogButton.Yes | Pelrorix.Windows.Controls.TaskDialogButton.No,
                             Pelrorix.Windows.Controls.TaskDialogResult.No, true) != Pelrorix.Windows.Controls.TaskDialogResult.Yes)
                             return;
                     }
@@ -1574,7 +1574,7 @@ namespace Jalvador.MotionPerfect
             }
 
             // Promppt user
-            if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
+            if (MPMessageBox.Show(MPMessageBox.Outlook.Default, this, StringTable.StrFormatSDCard, StringTable.StrFormatSDCardWarning,
                 Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel, Pelrorix.Windows.Controls.TaskDialogResult.Cancel, true)
                 == Pelrorix.Windows.Controls.TaskDialogResult.Cancel)
                 return;

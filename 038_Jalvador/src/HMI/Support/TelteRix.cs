@@ -24,6 +24,29 @@ namespace Jalvador.HMI.Support
         public static int LogSubsystem = 0;
         public static LoggingMode Mode = LoggingMode.DebugOutput;
 
+        /// <summary>
+        /// How much the client writes, across subsystems: errors only, or every step as well
+        /// (this build's own values).
+        /// </summary>
+        public enum Verbosity
+        {
+            ERROR = 1,  // this build's own value
+            FULL = 4    // this build's own value
+        }
+
+        /// <summary>
+        /// The style parser's name for the debugging detail: written at FULL verbosity.
+        /// </summary>
+        public enum LogSeverity
+        {
+            Debug = (int)Verbosity.FULL
+        }
+
+        /// <summary>
+        /// Messages of this verbosity or a lower one are written; by default errors only.
+        /// </summary>
+        public static Verbosity Level = Verbosity.ERROR;
+
         #endregion
 
         #region Logging
@@ -120,6 +143,19 @@ namespace Jalvador.HMI.Support
                 e = e.InnerException;
             }
         }
+        public static void WriteLine(Verbosity verbosity, string format, params object[] arg0)
+        {
+            if (IsLogging(verbosity))
+                WriteLine(LOGGING_OFF, format, arg0);
+        }
+        public static void WriteLine(LogLevel level, string format, params object[] arg0)
+        {
+            WriteLine((Verbosity)level, format, arg0);
+        }
+        public static void WriteLine(JalvadorLogFlags level, string format, params object[] arg0)
+        {
+            WriteLine((Verbosity)level, format, arg0);
+        }
         public static void WriteLine(string format, params object[] arg0)
         {
             WriteLine(LOGGING_OFF, format, arg0);
@@ -149,6 +185,31 @@ namespace Jalvador.HMI.Support
         public static bool IsLogging(int subsystem)
         {
             return (LogSubsystem & subsystem) == subsystem;
+        }
+
+        /// <summary>
+        /// The other level names share Verbosity's scale: a level is written when it is not above
+        /// Level.
+        /// </summary>
+        public static bool IsLogging(Verbosity verbosity)
+        {
+            return verbosity <= Level;
+        }
+        public static bool IsLogging(LogSeverity severity)
+        {
+            return IsLogging((Verbosity)severity);
+        }
+        public static bool IsLogging(LogLevel level)
+        {
+            return IsLogging((Verbosity)level);
+        }
+        public static bool IsLogging(JalvadorLogFlags level)
+        {
+            return IsLogging((Verbosity)level);
+        }
+        public static bool IsLogging(LogFlags level)
+        {
+            return IsLogging((Verbosity)level);
         }
     }
 }
