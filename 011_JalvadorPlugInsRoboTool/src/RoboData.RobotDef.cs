@@ -20,8 +20,7 @@ namespace Jalvador.PlugIns.RoboTool
       private RobotDef[] _robotDefs;
 
       /// <summary>
-      /// One definition per robot slot, made from the runtime robots on first use; an undefined
-      /// slot holds a <see cref="DummyRobot"/>.
+      /// One definition per robot slot, made from the runtime robots on first use.
       /// </summary>
       public RobotDef[] RobotDefs
       {
@@ -69,8 +68,9 @@ namespace Jalvador.PlugIns.RoboTool
          }
 
          /// <summary>
-         /// Creates the definition class of the kinematic type; a type that has none here gives an
-         /// undefined <see cref="DummyRobot"/>.
+         /// Creates the definition class of the kinematic type. A type that has none here gives a
+         /// <see cref="DummyRobot"/> of that type: the editor shows it as an unknown robot and
+         /// never accepts it, so it neither writes nor deletes the controller's robot.
          /// </summary>
          public static RobotDef CreateInstance(robot_def data, string[] tableData, RoboData context)
          {
@@ -79,7 +79,7 @@ namespace Jalvador.PlugIns.RoboTool
                case RobotType.MECH_5_ROBOT:
                   return new Robot5Axis(data, tableData, context);
                default:
-                  return new DummyRobot(data.address, context);
+                  return new DummyRobot(data.address, context) { RobotType = data.kinematic_number };
             }
          }
 
