@@ -67,6 +67,13 @@ namespace Jalvador.SharedLibrary {
 			DARK_LARGE,
 			/// <summary>The alarm editor's half-plain look: no header icon (this build's own value).</summary>
 			Semi,
+			/// <summary>
+			/// 049's looks named by their colour (this build's own values): Yellow and Yellow_Cream have
+			/// the warning colours, Blue the question colours.
+			/// </summary>
+			Yellow,
+			Yellow_Cream,
+			Blue,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -372,6 +379,8 @@ namespace Jalvador.SharedLibrary {
 					icon = TaskDialogIcon.Error;
 					break;
 				case Outlook.Warning:
+				case Outlook.Yellow:
+				case Outlook.Yellow_Cream:
 					foreGroundBrush = Theme.MsgBoxWarningFrgBrush;
 					headerBackGround = Theme.MsgBoxWarningBkgBrush;
 					icon = TaskDialogIcon.Warning;
@@ -393,6 +402,7 @@ namespace Jalvador.SharedLibrary {
 				case Outlook.Question:
 				case Outlook.YesNo:
 				case Outlook.OK_CANCEL:
+				case Outlook.Blue:
 					foreGroundBrush = Theme.MsgBoxQuestionFrgBrush;
 					headerBackGround = Theme.MsgBoxQuestionBkgBrush;
 					icon = TaskDialogIcon.Question;

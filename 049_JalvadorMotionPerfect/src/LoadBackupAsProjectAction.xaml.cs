@@ -54,7 +54,7 @@ namespace Jalvador.MotionPerfect
 
 			dialog.Header = StringTable.TitleLoadBackupProject;
 
-			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
+			MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Yellow_Cream);
 
 			// Both ParentWindow and Owner are set to the main window in one chained assignment.
 			dialog.ParentWindow

@@ -226,7 +226,7 @@ namespace Jalvador.MotionPerfect {
                             return;
                         }
                     } else {
-                        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mwnd.Window, StringTable.TitleSaveProgramAsText,
+                        if (MPMessageBox.Show(MPMessageBox.Outlook.Yellow, mwnd.Window, StringTable.TitleSaveProgramAsText,
                                 StringTable.StrAreYouSureYouWantToSaveProgramAsText, TaskDialogButton.YesNo, TaskDialogResult.Yes, true) != TaskDialogResult.Yes) {
                             return;
                         }
@@ -540,13 +540,13 @@ namespace Jalvador.MotionPerfect {
                 DataType deleteType = parameter as DataType;
                 IList items = parameter as IList;
                 if (deleteType != null) {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, sender, StringTable.StrDeleteType,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, sender, StringTable.StrDeleteType,
                             string.Format(StringTable.StrAreYouSureYouWantToDeleteType_0_, deleteType.DisplayName),
                             TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                         return;
                     }
                 } else if (items != null && items.Count > 0 && items[0] is DataType) {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, sender, Localizable.StrDelete,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, sender, Localizable.StrDelete,
                             Localizable.StrAreYouSureYouWantToDeleteSelectedItems,
                             TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                         return;
@@ -708,7 +708,7 @@ namespace Jalvador.MotionPerfect {
             MainWindow mwnd = MainWindow.Instance;
             if (mwnd != null) {
                 Variable variable = parameter as Variable;
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, mwnd, StringTable.StrDeleteType,
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Blue, mwnd, StringTable.StrDeleteType,
                         string.Format(StringTable.StrAreYouSureYouWantToDeleteType_0_, variable.DisplayName),
                         TaskDialogButton.OkCancel, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
                     return;
@@ -1037,11 +1037,11 @@ namespace Jalvador.MotionPerfect {
                     // A package matches only on the same Id and the exact VersionString.
                     var package = packageManager.GetPackagesById(pkg.Id, false).FirstOrDefault(p => p.VersionString == pkg.VersionString);
                     if (package == null) {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, StringTable.StrErrorViewingHelpFile,
+                        MPMessageBox.Show(MPMessageBox.Outlook.Red, mw.Window, StringTable.StrErrorViewingHelpFile,
                             StringTable.StrThePackageIsNotInstalledInMotionPerfectSoftware___, true);
                         return;
                     } else if (string.IsNullOrEmpty(package.HelpFile)) {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, StringTable.StrErrorViewingHelpFile,
+                        MPMessageBox.Show(MPMessageBox.Outlook.Red, mw.Window, StringTable.StrErrorViewingHelpFile,
                             StringTable.StrNoHelpFileWasProvidedWithThePackage___, true);
                         return;
                     }

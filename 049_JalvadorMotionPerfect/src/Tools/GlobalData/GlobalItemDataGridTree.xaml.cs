@@ -1127,7 +1127,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             }
                             else
                             {
-                                MPMessageBox.Show(MPMessageBox.Outlook.Error, variable.Manager.Project.MainWindow.Window, errorMessage, availableSizeStr, true);
+                                MPMessageBox.Show(MPMessageBox.Outlook.Bar, variable.Manager.Project.MainWindow.Window, errorMessage, availableSizeStr, true);
                             }
                         }
                         return new Tuple<bool, string>(false, availableSizeStr);
