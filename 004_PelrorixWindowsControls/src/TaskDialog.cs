@@ -314,6 +314,7 @@ namespace Pelrorix.Windows.Controls
 				case TaskDialogButton.Cancel:
 				case TaskDialogButton.OkCancel:
 				case TaskDialogButton.YesNoCancel:
+				case TaskDialogButton.CancelFilesOnly:
 					Result = TaskDialogResult.Cancel;
 					break;
 				case TaskDialogButton.Close:
@@ -348,7 +349,7 @@ namespace Pelrorix.Windows.Controls
 		{
 			Result = result;
 			_resultChosen = true;
-			bool positive = result == TaskDialogResult.OK || result == TaskDialogResult.Yes || result == TaskDialogResult.Button1
+			bool positive = result == TaskDialogResult.OK || result == TaskDialogResult.Yes || result == TaskDialogResult.FilesOnly || result == TaskDialogResult.Button1
 				|| result == TaskDialogResult.Button2 || result == TaskDialogResult.Button3;
 			try
 			{
@@ -378,10 +379,14 @@ namespace Pelrorix.Windows.Controls
 			SetButton("PART_Button1", Button1Text, !string.IsNullOrEmpty(Button1Text), TaskDialogResult.Button1);
 			SetButton("PART_Button2", Button2Text, !string.IsNullOrEmpty(Button2Text), TaskDialogResult.Button2);
 			SetButton("PART_Button3", Button3Text, !string.IsNullOrEmpty(Button3Text), TaskDialogResult.Button3);
-			SetButton("PART_OK", Properties.Resources.Str_Ok, set == TaskDialogButton.OK || set == TaskDialogButton.OkCancel, TaskDialogResult.OK);
+			// The Files only button takes the OK button's place.
+			if (set == TaskDialogButton.CancelFilesOnly)
+				SetButton("PART_OK", Properties.Resources.Str_FilesOnly, true, TaskDialogResult.FilesOnly);
+			else
+				SetButton("PART_OK", Properties.Resources.Str_Ok, set == TaskDialogButton.OK || set == TaskDialogButton.OkCancel, TaskDialogResult.OK);
 			SetButton("PART_Yes", Properties.Resources.Str_Yes, set == TaskDialogButton.YesNo || set == TaskDialogButton.YesNoCancel, TaskDialogResult.Yes);
 			SetButton("PART_No", Properties.Resources.Str_No, set == TaskDialogButton.YesNo || set == TaskDialogButton.YesNoCancel, TaskDialogResult.No);
-			SetButton("PART_Cancel", Properties.Resources.Str_Cancel, set == TaskDialogButton.Cancel || set == TaskDialogButton.OkCancel || set == TaskDialogButton.YesNoCancel, TaskDialogResult.Cancel);
+			SetButton("PART_Cancel", Properties.Resources.Str_Cancel, set == TaskDialogButton.Cancel || set == TaskDialogButton.OkCancel || set == TaskDialogButton.YesNoCancel || set == TaskDialogButton.CancelFilesOnly, TaskDialogResult.Cancel);
 		}
 
 		private void SetButton(string partName, string text, bool visible, TaskDialogResult result)

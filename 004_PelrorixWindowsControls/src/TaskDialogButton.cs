@@ -29,6 +29,11 @@ namespace Pelrorix.Windows.Controls
 		/// Button3Text) or its close box, which gives TaskDialogResult.Close.
 		/// </summary>
 		Close,
+		/// <summary>
+		/// A "Files only" button (TaskDialogResult.FilesOnly) and Cancel: the backup restore's
+		/// choice to load the backup's files alone (this build's own value).
+		/// </summary>
+		CancelFilesOnly,
 		Ok = OK,
 		OKCancel = OkCancel,
 		Yes_No = YesNo,

@@ -25,6 +25,10 @@ namespace Pelrorix.Windows.Controls
 		/// The window was closed without a button while the button set has no Cancel.
 		/// </summary>
 		Close,
+		/// <summary>
+		/// The Files only button of TaskDialogButton.CancelFilesOnly (this build's own value).
+		/// </summary>
+		FilesOnly,
 		Ok = OK,
 		/// <summary>
 		/// Other names of the custom button results, counted from the first custom button.
@@ -45,6 +49,10 @@ namespace Pelrorix.Windows.Controls
 		/// <summary>
 		/// The scope tool's name for its first custom button (Go to settings, also the default).
 		/// </summary>
-		Custom5 = Button1
+		Custom5 = Button1,
+		/// <summary>
+		/// 049's name for the first custom button of its encrypted-programs question (Remove).
+		/// </summary>
+		Remove = Button1
 	}
 }

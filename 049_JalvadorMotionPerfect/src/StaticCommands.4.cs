@@ -393,10 +393,10 @@ namespace Jalvador.MotionPerfect
                     // The options chosen in the first dialog are stored in ProjectBackupSettings
                     // and read back below.
                     content.UpdateSettings();
-                    // Only the OK button continues; Cancel or closing the dialog stops the
+                    // Only the FilesOnly button continues; Cancel or closing the dialog stops the
                     // restore.
                     if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw, Jalvador.MotionPerfect.LocalResources.StringTable.TitleEraseControllerContent, Jalvador.MotionPerfect.LocalResources.StringTable.StrWARNINGTheCurrentProjectOnTheControllerWillBeLost,
-                        TaskDialogButton.OkCancel, TaskDialogResult.Cancel, true) != TaskDialogResult.OK)
+                        TaskDialogButton.CancelFilesOnly, TaskDialogResult.Cancel, true) != TaskDialogResult.FilesOnly)
                         return;
                     try
                     {

@@ -66,6 +66,15 @@ namespace Pelrorix.Windows.Controls.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Files only.
+        /// </summary>
+        internal static string Str_FilesOnly {
+            get {
+                return ResourceManager.GetString("Str_FilesOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No.
         /// </summary>
         internal static string Str_No {

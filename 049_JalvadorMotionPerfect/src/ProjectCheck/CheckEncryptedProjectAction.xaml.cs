@@ -56,8 +56,8 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 									Jalvador.SharedLibrary.Properties.Localizable.StrFollowingProgramsWillBeDeleted,
 									template,
 									new string[] { Jalvador.SharedLibrary.Properties.Localizable.StrRemove, Jalvador.SharedLibrary.Properties.Localizable.StrCancel },
-									TaskDialogResult.Button1,
-									true) != TaskDialogResult.Button1)
+									TaskDialogResult.Remove,
+									true) != TaskDialogResult.Remove)
 							{
 								return;
 							}
