@@ -1,10 +1,15 @@
 // Stand-in for the runtime monitor of the IEC engine (the MW entry points through which the
-// debugger talks to the IEC runtime of a controller), which this build cannot have, nor a runtime
-// to talk to. It keeps the breakpoints it is told, per client and application, and answers the
-// location of a breakpoint from them; Connect finds no runtime and gives no client.
+// debugger talks to the IEC runtime of a controller). Connect opens a connection to the runtime's port
+// at the controller's address (the controller stand-in serves it, see its IecRuntimeSession, in a line
+// protocol of this build's own); the variables of the running application are read and forced through
+// it. It keeps the breakpoints it is told, per client and application, and answers the location of a
+// breakpoint from them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 
 namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
 {
@@ -19,6 +24,8 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         private static readonly object s_sync = new object();
         private static readonly Dictionary<Tuple<uint, uint>, List<BreakpointRecord>> s_breakpoints = new Dictionary<Tuple<uint, uint>, List<BreakpointRecord>>();
         private static uint s_nextBreakpoint = 1;
+        private static readonly Dictionary<uint, TcpClient> s_runtimes = new Dictionary<uint, TcpClient>();
+        private static uint s_nextClient = 1;
 
         /// <summary>
         /// Locks the shared string buffer (the same buffer as the project database's).
@@ -29,12 +36,28 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         }
 
         /// <summary>
-        /// Connects to the IEC runtime of the controller at the address; the result is the client
-        /// handle, zero when no runtime answers (always here).
+        /// Connects to the IEC runtime of the controller at the address and port; the result is
+        /// the client handle, zero when no runtime answers.
         /// </summary>
         public static uint Connect(string address, uint port, string projectPath)
         {
-            return 0;
+            var runtime = new TcpClient();
+            try
+            {
+                // a runtime answers at once; an address where nothing answers is not waited for long
+                if (!runtime.ConnectAsync(address, (int)port).Wait(2000))
+                    throw new TimeoutException();
+            }
+            catch (Exception e) when (e is AggregateException || e is TimeoutException || e is SocketException || e is ArgumentException)
+            {
+                runtime.Close();
+                return 0;
+            }
+            lock (s_sync)
+            {
+                s_runtimes[s_nextClient] = runtime;
+                return s_nextClient++;
+            }
         }
 
         public static uint Disconnect(uint client)
@@ -43,8 +66,61 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             {
                 foreach (var key in s_breakpoints.Keys.Where(k => k.Item1 == client).ToList())
                     s_breakpoints.Remove(key);
+                TcpClient runtime;
+                if (s_runtimes.TryGetValue(client, out runtime))
+                {
+                    runtime.Close();
+                    s_runtimes.Remove(client);
+                }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The value of a variable of the running application (its path, "group/name" for a
+        /// variable of a group); null when the runtime holds no such variable or does not answer.
+        /// </summary>
+        public static string GetVariableValue(uint client, string path)
+        {
+            string answer = Ask(client, "GET " + path);
+            return answer != null && answer.StartsWith("=") ? answer.Substring(1) : null;
+        }
+
+        /// <summary>
+        /// Forces a variable of the running application to the value; zero when done.
+        /// </summary>
+        public static uint SetVariableValue(uint client, string path, string value)
+        {
+            return Ask(client, "SET " + path + " " + value) == "=" ? 0u : 1u;
+        }
+
+        private static string Ask(uint client, string request)
+        {
+            lock (s_sync)
+            {
+                TcpClient runtime;
+                if (!s_runtimes.TryGetValue(client, out runtime))
+                    return null;
+                try
+                {
+                    NetworkStream stream = runtime.GetStream();
+                    byte[] line = Encoding.UTF8.GetBytes(request + "\n");
+                    stream.Write(line, 0, line.Length);
+                    var answer = new List<byte>();
+                    int b;
+                    while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                        answer.Add((byte)b);
+                    return b < 0 ? null : Encoding.UTF8.GetString(answer.ToArray());
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return null;
+                }
+            }
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stands in for the motion controller (a device) and for the simulator engine of the same name: a controller
 // that listens on the address and ports it is given - the command line, optionally the text-file loader and the
-// remote port (which also carries the command line) - and keeps its VR, TABLE, system variables, programs and
+// remote port (which also carries the command line), the HMI port, the IEC runtime's port - and keeps its VR, TABLE, system variables, programs and
 // files in memory for as long as the object lives.
 using System;
 using System.Collections.Generic;
@@ -26,6 +26,8 @@ namespace MC400SimulatorLib
         private int textFileLoaderPort = -1;
         private int remotePort = -1;
         private int hmiPort = -1;
+        private int iecPort = -1;
+        private readonly Dictionary<string, string> iecVariables = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public SimulatedController(IPAddress address, int commandPort)
         {
@@ -62,6 +64,13 @@ namespace MC400SimulatorLib
         {
             get { return hmiPort; }
             set { SetPort(ref hmiPort, value); }
+        }
+
+        /// <summary>The IEC runtime's port (see IecRuntimeSession): 0 picks a free one, -1 (default) leaves it off.</summary>
+        public int IecPort
+        {
+            get { return iecPort; }
+            set { SetPort(ref iecPort, value); }
         }
 
         /// <summary>What the controller reports as its VERSION.</summary>
@@ -101,6 +110,8 @@ namespace MC400SimulatorLib
                         remotePort = Listen(remotePort, AcceptCommandLine);
                     if (hmiPort >= 0)
                         hmiPort = Listen(hmiPort, AcceptHmi);
+                    if (iecPort >= 0)
+                        iecPort = Listen(iecPort, AcceptIec);
                 }
                 catch
                 {
@@ -160,6 +171,13 @@ namespace MC400SimulatorLib
             var server = new HmiServer(socket, interpreter, memory, WriteChannel);
             Track(server.Close, h => server.Closed += h);
             server.Start();
+        }
+
+        private void AcceptIec(Socket socket)
+        {
+            var session = new IecRuntimeSession(socket, iecVariables);
+            Track(session.Close, h => session.Closed += h);
+            session.Start();
         }
 
         // a line the controller writes on a channel of every command-line connection (channel 0 only, where a

@@ -23,7 +23,7 @@ namespace MC400Simulator.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "MC400Simulator.Tests." + port);
             string[] args = {
-                "/hostname=127.0.0.1", "/mpe_port=" + port, "/remote_port=0", "/text_file_loader_port=0",
+                "/hostname=127.0.0.1", "/mpe_port=" + port, "/remote_port=0", "/text_file_loader_port=0", "/iec_port=0",
                 "/flash_file=" + Path.Combine(folder, "simulator.flash"),
                 "/sdcard_directory=" + Path.Combine(folder, "SDCARD") };
             string[] all = new string[args.Length + more.Length];

@@ -654,6 +654,7 @@ namespace SimulatorForm
                     controller.RemotePort = served_port("remote_port");
                     controller.TextFileLoaderPort = served_port("text_file_loader_port");
                     controller.HmiPort = served_port("hmi_port");
+                    controller.IecPort = served_port("iec_port");
                     controller.Start();
                     systemVersion = controller.FirmwareVersion;
                     controller_running = 1;

@@ -163,23 +163,28 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             if (controller == null || IsConnected)
                 return;
             CurrentState = OState.Connecting;
-            string address = RuntimeAddress(controller);
+            string address = ConnectionParameter(controller, "IP") ?? string.Empty;
+            uint port;
+            // the runtime's port: the connection's own where it gives one (a simulator's), else the controller's
+            if (!uint.TryParse(ConnectionParameter(controller, "IECPort"), out port))
+                port = RuntimePort;
             if (outputProgress)
                 CancelableOperation.Progress.LogMessage(string.Format("{0}: {1}", _project.DisplayName, address));
-            _clientID = MW.Connect(address, RuntimePort, _project.IECProjectPath);
+            _clientID = MW.Connect(address, port, _project.IECProjectPath);
             CurrentState = _clientID != 0 ? OState.Run : OState.Disconnected;
         }
 
         /// <summary>
-        /// The address of the controller the runtime runs on, from its connection settings.
+        /// A parameter of the controller's connection settings (its address, IP, the IEC runtime's
+        /// port, IECPort); null when they give none.
         /// </summary>
-        private static string RuntimeAddress(IController controller)
+        private static string ConnectionParameter(IController controller, string key)
         {
-            string address = null;
+            string value = null;
             Dictionary<string, string> parameters = controller.GetConnectionParameters();
             if (parameters != null)
-                parameters.TryGetValue("IP", out address);
-            return address ?? string.Empty;
+                parameters.TryGetValue(key, out value);
+            return value;
         }
 
         public void Disconnect()
@@ -307,16 +312,22 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         private static string Key(string path, string groupName)
         {
-            return string.IsNullOrEmpty(groupName) ? path : groupName + "/" + path;
+            // the watch gives a group's variable with its group before it already
+            return string.IsNullOrEmpty(groupName) || path.StartsWith(groupName + "/", StringComparison.OrdinalIgnoreCase) ? path : groupName + "/" + path;
         }
 
         /// <summary>
-        /// The last value the runtime gave for the variable; empty when none (not connected).
+        /// The variable's value, read from the runtime while connected (the last one it gave
+        /// otherwise); empty when it gave none.
         /// </summary>
         public string GetStringValue(string variablePath, Type type, string groupName)
         {
-            string value;
-            return variablePath != null && _values.TryGetValue(Key(variablePath, groupName), out value) ? value : string.Empty;
+            if (variablePath == null)
+                return string.Empty;
+            string key = Key(variablePath, groupName), value;
+            if (IsConnected && (value = MW.GetVariableValue(_clientID, key)) != null)
+                _values[key] = value;
+            return _values.TryGetValue(key, out value) ? value : string.Empty;
         }
 
         public bool HasSymbol(string variablePath)
@@ -334,7 +345,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         public void SetStringValue(string value, Type type, string variablePath)
         {
-            if (CanSetStringValue(value, variablePath))
+            if (CanSetStringValue(value, variablePath) && MW.SetVariableValue(_clientID, Key(variablePath, string.Empty), value) == 0)
                 _values[Key(variablePath, string.Empty)] = value;
         }
 
