@@ -7,53 +7,25 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace MC400SimulatorLib
 {
-    internal sealed class IecRuntimeSession
+    internal static class IecRuntimeSession
     {
-        private readonly Socket socket;
-        private readonly Dictionary<string, string> variables;
-        private readonly Thread thread;
-
-        public IecRuntimeSession(Socket socket, Dictionary<string, string> variables)
-        {
-            this.socket = socket;
-            this.variables = variables;
-            thread = new Thread(Run) { IsBackground = true, Name = "Controller IEC runtime" };
-        }
-
-        public event EventHandler Closed;
-
-        public void Start()
-        {
-            thread.Start();
-        }
-
-        public void Close()
-        {
-            try { socket.Close(); } catch (Exception) { }
-        }
-
-        private void Run()
+        /// <summary>Answers the requests of one connection until it closes.</summary>
+        public static void Serve(Socket socket, Dictionary<string, string> variables)
         {
             try
             {
                 string request;
-                while ((request = ReadLine()) != null)
-                    socket.Send(Encoding.UTF8.GetBytes(Answer(request) + "\n"));
+                while ((request = ReadLine(socket)) != null)
+                    socket.Send(Encoding.UTF8.GetBytes(Answer(request, variables) + "\n"));
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
-            finally
-            {
-                Close();
-                Closed?.Invoke(this, EventArgs.Empty);
-            }
         }
 
-        private string Answer(string request)
+        private static string Answer(string request, Dictionary<string, string> variables)
         {
             string[] fields = request.Split(new[] { ' ' }, 3);
             lock (variables)
@@ -70,7 +42,7 @@ namespace MC400SimulatorLib
             return "?";
         }
 
-        private string ReadLine()
+        private static string ReadLine(Socket socket)
         {
             var bytes = new List<byte>();
             var one = new byte[1];

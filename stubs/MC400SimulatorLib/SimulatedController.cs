@@ -175,9 +175,14 @@ namespace MC400SimulatorLib
 
         private void AcceptIec(Socket socket)
         {
-            var session = new IecRuntimeSession(socket, iecVariables);
-            Track(session.Close, h => session.Closed += h);
-            session.Start();
+            EventHandler closed = null;
+            Track(socket.Close, h => closed += h);
+            new Thread(() =>
+            {
+                IecRuntimeSession.Serve(socket, iecVariables);
+                socket.Close();
+                closed?.Invoke(this, EventArgs.Empty);
+            }) { IsBackground = true, Name = "Controller IEC runtime" }.Start();
         }
 
         // a line the controller writes on a channel of every command-line connection (channel 0 only, where a
