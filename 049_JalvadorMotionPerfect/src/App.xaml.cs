@@ -50,7 +50,7 @@ namespace Jalvador.MotionPerfect
 				Tools.GlobalData.GlobalDataTypesEditorControl.Factory, Tools.GlobalData.GlobalVariablesEditorControl.Factory,
 				GoToLineWindow.Factory, IntelligentDrivesControl.Factory, OutputWindow.Factory, PRMBLKTestControl.Factory,
 				ProcessVariableDbgControl.Factory, ProjectTreeControl.Factory, ReleaseNotesControl.Factory,
-				RemoteDeviceControl.Factory, RemoteDeviceTreeControl.Factory, TempFileViewerControl.Factory,
+				RemoteDeviceControl.Factory, RemoteDeviceTreeControl.Factory, RobotTreeControl.Factory, TempFileViewerControl.Factory,
 				TerminalControl.Factory, TicksDisplayControl.Factory, ToolBoxControl.Factory,
 				Tools.UnifiedAPIAccessConfiguration.UnifiedAPIAccessConfigurationControl.Factory,
 				WatchVariablesControl.Factory, WhatsNewToolControl.Factory,
