@@ -277,7 +277,7 @@ namespace Jalvador.TGDLib
                 }
                 else
                 {
-                    propType = VariableType.Invalid; // control referenced, any variable type allowed (VariableType has no "any")
+                    propType = VariableType.Variable; // control referenced, any variable type allowed
                 }
             }
             return ok && atoms > 0;

@@ -29,7 +29,7 @@ namespace Jalvador.PlugIns.JalraZo
             public MyToolFactory()
                 : base(
                     _defaultPosition,
-                    ConnectionState.ConnTool,
+                    ConnectionState.Online,
                     (combinedAddress) => new MSBusDeviceControl(combinedAddress),
                     KnownFunctionalities.DeviceCommunicationEM)
             {

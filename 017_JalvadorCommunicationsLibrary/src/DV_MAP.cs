@@ -17,7 +17,9 @@ namespace Jalvador.CommunicationsLibrary
         public enum DvSourceType
         {
             Virtual = -1,
-            EtherCAT = 0
+            EtherCAT = 0,
+            /// <summary>Source type 0 (slot and device address) as 047's slices name it.</summary>
+            ANALOG = 0
         }
 
         public class DvSource

@@ -504,6 +504,8 @@ namespace Jalvador.CommunicationsLibrary
 
             /// <summary>Any type: what the HMI designer's validator reports for a name it cannot find (this build's own value).</summary>
             UNIV = 15,
+            /// <summary>Any variable type: TGDLib's name for a control reference, which allows every type.</summary>
+            Variable = UNIV,
 
             // Other bits.
             _F_Array = 1 << 8,

@@ -80,7 +80,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
 		{
 			if (_range.HasErrors)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Error, this, Properties.Localizable.MsgInvalidRange, _range.Error, true);
+				MPMessageBox.Show(MPMessageBox.Outlook.CANCEL, this, Properties.Localizable.MsgInvalidRange, _range.Error, true);
 			}
 			else
 			{

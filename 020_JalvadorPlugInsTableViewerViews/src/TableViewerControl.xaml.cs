@@ -1677,7 +1677,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             private const string toolName = "VRViewerControl";
 
             public TableViewerToolFactory(bool isVR)
-                : base(isVR ? toolName : _myType.Name, _defaultPosition, ConnectionState.ConnTool, KnownFunctionalities.ReadOnly)
+                : base(isVR ? toolName : _myType.Name, _defaultPosition, ConnectionState.Connected, KnownFunctionalities.ReadOnly)
             {
                 _isVR = isVR;
 

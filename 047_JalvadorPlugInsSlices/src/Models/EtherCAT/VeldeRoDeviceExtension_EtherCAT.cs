@@ -188,7 +188,7 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                         foreach (DvChannel dvc in channels)
                         {
                             // NOTE: Addr and SubAddr with source type 0, (ANALOG = 0) are slot + device
-                            if (dvc.Source.Type == DvSourceType.EtherCAT &&
+                            if (dvc.Source.Type == DvSourceType.ANALOG &&
                                 dvc.Source.Address == _moduleControl.Module.Slot &&     // slot
                                 dvc.Source.SubAddress == _deviceRef.Position && // device (Axis)
                                 ch < ThermocoupleComponent_State.STATE_CH_BITS.Length)
