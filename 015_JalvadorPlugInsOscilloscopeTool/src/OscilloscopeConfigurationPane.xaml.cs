@@ -117,7 +117,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 				return;
 
 			var cb = new MessageWithCheckBox(Localizable.StrUsingFIFOForDataTransferIsStillExperimental__);
-			MPMessageBox.Show(MPMessageBox.Outlook.Information, Window.GetWindow(this), Localizable.StrUsingFIFOForDataTransfer, cb, true);
+			MPMessageBox.Show(MPMessageBox.Outlook.Normal, Window.GetWindow(this), Localizable.StrUsingFIFOForDataTransfer, cb, true);
 			if (cb.IsChecked)
 			{
 				settings.DisplayFIFOWarningMessage = false;

@@ -67,6 +67,9 @@ namespace Jalvador.SharedLibrary {
 			DARK_LARGE,
 			/// <summary>The alarm editor's half-plain look: no header icon (this build's own value).</summary>
 			Semi,
+			/// <summary>The tag file export's and the table viewer's plain looks (this build's own values).</summary>
+			x2,
+			CANCEL,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -82,6 +85,8 @@ namespace Jalvador.SharedLibrary {
 			OKCancel = OK_CANCEL,
 			Outlook1 = Question,
 			INFORMATION = Information,
+			/// <summary>The plain default look (027's drivers wizard, 015's FIFO note).</summary>
+			Normal = Default,
 		}
 
 		public class Initializer {
@@ -261,6 +266,14 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		/// <summary>
+		/// buttonLabelsLocalized: the standard buttons show the program's localized labels, which
+		/// the task dialog's buttons always carry.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button, bool buttonLabelsLocalized) {
+			return Show(outlook, sender, header, content, button);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

@@ -280,7 +280,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			//若当前未创建工程则弹出消息提示框
 			if (project == null || !project.IsProject)
 			{
-				MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw.Window, SharedLibrary.Properties.Localizable.StrWarning,
+				MPMessageBox.Show(MPMessageBox.Outlook.OK, mw.Window, SharedLibrary.Properties.Localizable.StrWarning,
 					Localizable.NoSyncStr);
 
 				return false;
@@ -321,7 +321,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			//但实验证明Active的端口的值在3,8间
 			if (activeValue < 3 || activeValue > 8)
 			{
-				if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, mw.Window,
+				if (MPMessageBox.Show(MPMessageBox.Outlook.OK, mw.Window,
 						SharedLibrary.Properties.Localizable.StrWarning, Localizable.NoActiveStr,
 						Pelrorix.Windows.Controls.TaskDialogButton.OK | Pelrorix.Windows.Controls.TaskDialogButton.Cancel,
 						Pelrorix.Windows.Controls.TaskDialogResult.Cancel) !=

@@ -306,7 +306,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
                 var mw = MPSingletons.MainWindow;
                 mw.RunTryCatchBlock(() =>
                 {
-                    MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, Properties.Localizable.StrException, ex.Message);
+                    MPMessageBox.Show(MPMessageBox.Outlook.x2, mw.Window, Properties.Localizable.StrException, ex.Message);
                 });
             }
 
@@ -929,7 +929,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
                     var mw = MPSingletons.MainWindow;
                     mw.RunTryCatchBlock(() =>
                     {
-                        MPMessageBox.Show(MPMessageBox.Outlook.Error, mw.Window, Properties.Localizable.StrException, ex.Message);
+                        MPMessageBox.Show(MPMessageBox.Outlook.x2, mw.Window, Properties.Localizable.StrException, ex.Message);
                     });
             }
         }

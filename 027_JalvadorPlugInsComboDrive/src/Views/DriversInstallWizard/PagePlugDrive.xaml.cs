@@ -56,11 +56,12 @@ namespace Jalvador.PlugIns.ComboDrive.Views.DriversInstallWizard
 
                 if(driversInstalled == true)
                 {
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Default,
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.Normal,
                                           Wizard,
                                           Localizable.StrDriversAlreadInstalled,
                                           Localizable.StrDriversAreAlreadyInstalled_AreYouSureYouWantToRe_installTheDrivers_,
-                                          TaskDialogButton.YesNo) != TaskDialogResult.Yes) // the task dialog's button labels are localized
+                                          TaskDialogButton.YesNo,
+                                          buttonLabelsLocalized: true) != TaskDialogResult.Yes)
                     {
                         // Saying No cancels quietly: cancel exceptions are not reported, but the
                         // page stays put.
