@@ -166,8 +166,9 @@ namespace Jalvador.SharedLibrary.UIBuilder.Expressions
                 {
                     if (!_value.HasValue)
                     {
-                        // Only Or and And are handled here, as grouping turns Not into Or.
-                        if (_booleanOperator == UISetupCondition.LogicalOperator.Or)
+                        // Only Or and And are handled here, as grouping turns Not into Or; a run of
+                        // conditions without an operator (None) reads as Or, as the UI builder reads it.
+                        if (_booleanOperator == UISetupCondition.LogicalOperator.Or || _booleanOperator == UISetupCondition.LogicalOperator.None)
                             _value = _conditions.Find(x => x.Value) != null;
                         else if (_booleanOperator == UISetupCondition.LogicalOperator.And)
                             _value = _conditions.Find(x => !x.Value) == null;
