@@ -87,6 +87,14 @@ namespace Jalvador.SharedLibrary {
 			INFORMATION = Information,
 			/// <summary>The plain default look (027's drivers wizard, 015's FIFO note).</summary>
 			Normal = Default,
+			// The robot tool's (011) names for the looks above: the message of an aborted or ignored
+			// operation and the bar of a refused one take the error look; a delete question and its
+			// yes/no prompts in the task dialogs' appearance the question look.
+			Abort = Error,
+			Ignore = Error,
+			Bar = Error,
+			DeleteQestion = Question,
+			Use_AppearanceForTaskDialogs = Question,
 		}
 
 		public class Initializer {
@@ -256,8 +264,21 @@ namespace Jalvador.SharedLibrary {
 		}
 
 
-		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true) {
-			return Show(outlook, sender, header, content, null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		/// <summary>
+		/// With includeSupportString the support contact line follows the content.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true, bool includeSupportString = false) {
+			return Show(outlook, sender, header, WithSupportString(content, includeSupportString), null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// The content followed, on a paragraph of its own, by the support contact line when asked
+		/// for; content that is no text is left as it is.
+		/// </summary>
+		public static object WithSupportString(object content, bool includeSupportString) {
+			if (!includeSupportString || !(content is string text) || string.IsNullOrEmpty(Properties.Localizable.MsgSupportContact))
+				return content;
+			return text + "\n\n" + Properties.Localizable.MsgSupportContact;
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, TaskDialogButton button) {
@@ -281,11 +302,22 @@ namespace Jalvador.SharedLibrary {
 		}
 
 		/// <summary>
-		/// A question answered with Yes or No (the IEC spy list's delete confirmation): the
-		/// title as header, the message as content, Yes the default.
+		/// A question answered with Yes or No (the IEC spy list's delete confirmation, which names
+		/// owner, title and message): the title as header, the message as content, Yes the default.
 		/// </summary>
-		public static TaskDialogResult Show(Window owner, string title, string message) {
-			return Show(Outlook.Question, owner, title, message, TaskDialogButton.YesNo, TaskDialogResult.Yes);
+		public static TaskDialogResult Show(Window owner, string title, string message, TaskDialogButton buttons = TaskDialogButton.YesNo) {
+			return Show(Outlook.Question, owner, title, message, buttons, TaskDialogResult.Yes);
+		}
+
+		/// <summary>
+		/// A message in the default look, with OK (the IEC hardware definition update's).
+		/// </summary>
+		public static TaskDialogResult Show(Window parent, object header, object content) {
+			return Show(Outlook.Default, parent, header, content);
+		}
+
+		public static TaskDialogResult Show(Window parent, object header, object content, TaskDialogButton button, TaskDialogResult defaultResult, bool closeOnDisconnect = true) {
+			return Show(Outlook.Default, parent, header, content, button, defaultResult, closeOnDisconnect);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, Window parent, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {

@@ -122,8 +122,8 @@ namespace Jalvador.MotionPerfect
                 {
                     string lmessage = string.Format(StringTable.AskStopRunningProgramsOnControllerX, lconn.ConnectionInfo);
                     
-                    if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.TitleRenameItem, lmessage,
-                        TaskDialogButton.YesNo, TaskDialogResult.None) != TaskDialogResult.Yes)
+                    if (MPMessageBox.Show(MPMessageBox.Outlook.OK, _mw.Window, StringTable.TitleRenameItem, lmessage,
+                        TaskDialogButton.Yes, TaskDialogResult.None) != TaskDialogResult.Yes)
                     {
                         // Any answer other than Yes aborts the whole rename; nothing is halted or
                         // renamed.
