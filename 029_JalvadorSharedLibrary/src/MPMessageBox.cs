@@ -74,6 +74,9 @@ namespace Jalvador.SharedLibrary {
 			Yellow,
 			Yellow_Cream,
 			Blue,
+			/// <summary>The tag file export's and the table viewer's plain looks (this build's own values).</summary>
+			x2,
+			CANCEL,
 			// Other names callers use for the looks above: a critical or to-do note is an error, an
 			// exclamation a warning, a tip or info box information, a new-item prompt a question.
 			Critical = Error,
@@ -89,6 +92,8 @@ namespace Jalvador.SharedLibrary {
 			OKCancel = OK_CANCEL,
 			Outlook1 = Question,
 			INFORMATION = Information,
+			/// <summary>The plain default look (027's drivers wizard, 015's FIFO note).</summary>
+			Normal = Default,
 			// The robot tool's (011) names for the looks above: the message of an aborted or ignored
 			// operation and the bar of a refused one take the error look; a delete question and its
 			// yes/no prompts in the task dialogs' appearance the question look.
@@ -289,6 +294,14 @@ namespace Jalvador.SharedLibrary {
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button) {
 			return Show(outlook, sender, header, content, button, TaskDialogResult.None);
+		}
+
+		/// <summary>
+		/// buttonLabelsLocalized: the standard buttons show the program's localized labels, which
+		/// the task dialog's buttons always carry.
+		/// </summary>
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, TaskDialogButton button, bool buttonLabelsLocalized) {
+			return Show(outlook, sender, header, content, button);
 		}
 
 		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, object detail, object footer = null, bool closeOnDisconnect = true) {
