@@ -1217,6 +1217,28 @@ namespace Jalvador.SharedLibrary
             return true;
         }
 
+        // A reserved word (a name in the controller's token table) is refused unless allowed.
+        public static bool ValidateNewName(string nameToCheck, IEnumerable<IGlobalItem> collectionToCheck, IProject project, bool allow_reserved_word_as_names, out string error, bool allowNonASCIICharacters = true)
+        {
+            if (!ValidateNewName(nameToCheck, collectionToCheck, project, allowNonASCIICharacters, out error))
+                return false;
+            if (allow_reserved_word_as_names || project?.Controller?.TokenTable?.Tokens.Any(t => string.Equals(t._name, nameToCheck, StringComparison.OrdinalIgnoreCase)) != true)
+                return true;
+            error = Localizable.StrNameDoesNotConform;
+            return false;
+        }
+
+        // The function-argument form: the name must also be read back whole as an argument name ("name AS type").
+        public static bool ValidateNewName(string nameToCheck, IEnumerable<IGlobalItem> collectionToCheck, IProject project, bool validateForFunctionArgument, out string error, bool allowNonASCIICharacters = true, bool allow_reserved_word_as_names = true)
+        {
+            if (!ValidateNewName(nameToCheck, collectionToCheck, project, allow_reserved_word_as_names, out error, allowNonASCIICharacters))
+                return false;
+            if (!validateForFunctionArgument || Parser_BAS.RegexFunctionArgument.Match(nameToCheck + " AS INTEGER").Groups["var_name"].Value == nameToCheck)
+                return true;
+            error = Localizable.StrThisIsNotAValidName_ItShouldBeginByALetterOrAnUnderscore_quot_Quot_Mark_FollowedByLetters_DigitsOrUnderscoreMarks_;
+            return false;
+        }
+
         //with length rule
         public static bool ValidateNewTypeName(string nameToCheck, IEnumerable<IGlobalItem> collectionToCheck, IProject project, bool allowNonASCIICharacters, out string error)
         {

@@ -1296,7 +1296,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         public override bool ValidateName(string nameToCheck, IGlobalItem globalItem, out string error)
         {
             // The item being edited is excluded, so keeping its own name is valid.
-            return GlobalDataManager.ValidateNewName(nameToCheck, base.GlobalDataManager.Variables?.Except(Enumerable.Repeat(globalItem, 1)), base.GlobalDataManager.Project, allowNonASCIICharacters: true, out error);
+            return GlobalDataManager.ValidateNewName(nameToCheck, base.GlobalDataManager.Variables?.Except(Enumerable.Repeat(globalItem, 1)), base.GlobalDataManager.Project, allow_reserved_word_as_names: true, out error);
         }
 
         public override void ReinitializeInitialValueColumn()

@@ -167,7 +167,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                         displayName,
                         __editor.Manager?.Variables,
                         __editor.Manager.Project,
-                        allowNonASCIICharacters: true,
+                        validateForFunctionArgument: true,
                         out errorMsg))
                 {
                     // Stops at the first name that fails, showing that name's error.
