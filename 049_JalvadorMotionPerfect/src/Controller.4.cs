@@ -227,6 +227,9 @@ namespace Jalvador.MotionPerfect
                 }, new SimpleCommunicationsContext(), _defaultUIDelay);
         }
 
+        // halt: the running programs are halted; motion is stopped too only when motionstop says so.
+        public void HaltRunningPrograms(bool halt, bool motionstop = false) { if (halt) HaltRunningPrograms(motionstop); }
+
         #region Program comparison
 
         internal bool ProgramCRCCheck(IEnumerable<AMC.ProgramProtocol.ProgramEntry> itemsToCheck)

@@ -132,7 +132,7 @@ namespace Jalvador.MotionPerfect
 
                     // Programs are halted before the new name is asked for, so they stay halted
                     // even if the name dialog is then cancelled.
-                    lconn.HaltRunningPrograms(motionstop: true);
+                    lconn.HaltRunningPrograms(halt: true);
                 }
 
                 // Get the clicked PLC program
