@@ -149,6 +149,19 @@ namespace Jalvador.SharedLibrary
                 target.Focus();
         }
 
+        /// <summary>
+        /// isOpen keeps the popup open on outside clicks; useMouse places it at the mouse pointer
+        /// instead of below the target; toggled other than 0 makes a repeated call on the open
+        /// target close the popup.
+        /// </summary>
+        public void Show(UIElement placement, object message, bool isOpen, int toggled, bool useMouse)
+        {
+            if (toggled != 0 && IsVisble && _tooltip.PlacementTarget == placement)
+                Hide();
+            else
+                Show(placement, message, isOpen, true, 0, useMouse ? PlacementMode.Mouse : PlacementMode.Bottom);
+        }
+
         public void Show(UIElement placement,
             object message,
             bool staysOpen,

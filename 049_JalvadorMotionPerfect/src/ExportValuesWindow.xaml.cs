@@ -156,13 +156,13 @@ namespace Jalvador.MotionPerfect
             /// Check MC Object
             if (MCObject == ControllerObject.NotSelected)
             {
-                _tooltipFieldError.Show(__MCSourcePanel, StringTable.ErrMCObjectNotSeletced, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                _tooltipFieldError.Show(__MCSourcePanel, StringTable.ErrMCObjectNotSeletced, isOpen: false, useMouse: true, toggled: 0);
                 return false;
             }
             /// Check the validity of StartIndex
             if(StartIndex < 0 || StartIndex > MaxIndex)
             {
-                _tooltipFieldError.Show(__StartAt, string.Format(StringTable.ErrValueOutOfRange0_1, 0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                _tooltipFieldError.Show(__StartAt, string.Format(StringTable.ErrValueOutOfRange0_1, 0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
                 return false;
             }
             /// Check the value of Value count or End index
@@ -170,24 +170,24 @@ namespace Jalvador.MotionPerfect
             {
                 if(ValueCount <= 0)
                 {
-                    _tooltipFieldError.Show(__Count, StringTable.ErrCountCannotBeLessOrEqualToZero, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                    _tooltipFieldError.Show(__Count, StringTable.ErrCountCannotBeLessOrEqualToZero, isOpen: false, useMouse: true, toggled: 0);
                     return false;
                 }
                 else if(StartIndex + ValueCount - 1 > MaxIndex)
                 {
-                    _tooltipFieldError.Show(__Count, string.Format(StringTable.ErrCountTooBigExceeds0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                    _tooltipFieldError.Show(__Count, string.Format(StringTable.ErrCountTooBigExceeds0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
                     return false;
                 }
             }else
             {
                 if(EndIndex < StartIndex)
                 {
-                    _tooltipFieldError.Show(__EndAt, StringTable.MsgInvalidValue, staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                    _tooltipFieldError.Show(__EndAt, StringTable.MsgInvalidValue, isOpen: false, useMouse: true, toggled: 0);
                     return false;
                 }
                 else if(EndIndex > MaxIndex)
                 {
-                    _tooltipFieldError.Show(__EndAt, string.Format(StringTable.MsgValueExceeds0, MaxIndex), staysOpen: false, trackHostDeactivation: true, millisecondsAutoClose: 0);
+                    _tooltipFieldError.Show(__EndAt, string.Format(StringTable.MsgValueExceeds0, MaxIndex), isOpen: false, useMouse: true, toggled: 0);
                     return false;
                 }
             }
