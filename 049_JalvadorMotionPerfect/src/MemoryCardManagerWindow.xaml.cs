@@ -1140,9 +1140,11 @@ namespace Jalvador.MotionPerfect
                                     if (item == null)
                                         item = _mainWindow.Project.CreateAndAddItem(
                                             entry.programName,
-                                            RegistryProjectItemDescriptors.GetDescriptorByProgramType(entry.programType, entry.programName),
+                                            entry.programType,
                                             null, // don't specify storage
-                                            null); // no need for select group registry at this point
+                                            null, // no need for select group registry at this point
+                                            false,
+                                            true);
 
                                     // Finally - update the metadata...
                                     if (item != null)

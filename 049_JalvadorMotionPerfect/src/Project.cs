@@ -351,6 +351,21 @@ namespace Jalvador.MotionPerfect
             return item;
         }
 
+        /// <summary>
+        /// Creates the item with the descriptor of its program type; addedByUser runs the item's
+        /// handling of a new user item, and without linkRemoteState it stays untied to the
+        /// controller's copy of that name.
+        /// </summary>
+        public IProjectItem CreateAndAddItem(string name, ProgramType_t type, ProgramStorage_t? storage = null, SelectItemGroupInfo groupInfo = null, bool addedByUser = false, bool linkRemoteState = true)
+        {
+            IProjectItem item = CreateAndAddItem(name, RegistryProjectItemDescriptors.GetDescriptorByProgramType(type, name), storage, groupInfo);
+            if (!linkRemoteState)
+                item.RemoteState = null;
+            if (addedByUser)
+                item.OnAddedByUser(MainWindow?.Window, ItemOrigin.New);
+            return item;
+        }
+
         public void CheckCanCreateProjectItem(string name, IProjectItemDescriptor descriptor, ProgramStorage_t? storage, IController targetController)
         {
             if (descriptor == null)
