@@ -161,8 +161,11 @@ namespace Jalvador.ProfilesLib.Views
                 ObjectPicked(this, new Profile2DViewEventArgs(location, new System.Windows.Point(hitX, hitY), pick));
         }
 
-        public void UpdateAndRedraw(bool horizontalGridUpdateOnly)
+        public void UpdateAndRedraw(bool horizontalGridUpdateOnly = false, bool automaticRescaling = false)
         {
+            // With automaticRescaling the view is first zoomed to fit the data.
+            if (automaticRescaling)
+                Root?.Viewport.ZoomAll();
             if (Root != null)
                 Root.UpdateScene(horizontalGridUpdateOnly);
             Invalidate();

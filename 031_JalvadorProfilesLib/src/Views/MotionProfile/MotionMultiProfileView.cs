@@ -126,7 +126,7 @@ public class MotionMultiProfileView : CurveViewBase<MotionMultiProfileView>
 
         // The view zooms to fit the new data, so this redraw skips automatic rescaling.
         base.Root.Viewport.ZoomAll();
-        UpdateAndRedraw(horizontalGridUpdateOnly: true);
+        UpdateAndRedraw(automaticRescaling: false);
     }
 
     /// <summary>
