@@ -93,6 +93,15 @@ namespace JalvadorEtherCATLib.Tests
         }
 
         [Fact]
+        public void CloneNamesTheCopyWithTheSuffixOnlyWhenAsked()
+        {
+            Device device = ReadDevice();
+
+            Assert.Equal("Test drive (1-axis)", device.Clone(includeProductNameSuffix: false).ProductName);
+            Assert.Equal("Test drive (1-axis)" + Device.ProductNameSuffix, device.Clone(includeProductNameSuffix: true).ProductName);
+        }
+
+        [Fact]
         public void PdoMappingFollowsTheDeviceDescription()
         {
             Device device = ReadDevice();

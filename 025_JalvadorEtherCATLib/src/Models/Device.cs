@@ -52,7 +52,7 @@ namespace Jalvador.EtherCATLib.Models
         private readonly string _revisionNo;
         private readonly string _vendorName;
         private readonly Group _group;
-        private readonly string _name;
+        private string _name;
         private readonly string _physics;
         private readonly object _productImage;
         private readonly List<SyncManager> _syncManagers;
@@ -1787,6 +1787,20 @@ namespace Jalvador.EtherCATLib.Models
             clone.IsModified = false;
             return clone;
         }
+
+        /// <summary>
+        /// A full copy (process data and slots); with includeProductNameSuffix the copy's product name
+        /// ends in ProductNameSuffix, so it can be told from the device it was made from.
+        /// </summary>
+        public Device Clone(bool includeProductNameSuffix)
+        {
+            Device clone = Clone(copyProcessData: true, copySlots: true);
+            if (includeProductNameSuffix)
+                clone._name += ProductNameSuffix;
+            return clone;
+        }
+
+        public const string ProductNameSuffix = " (copy)"; // this build's own value
 
         public void Dispose()
         {

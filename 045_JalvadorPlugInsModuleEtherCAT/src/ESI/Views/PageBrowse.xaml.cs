@@ -166,7 +166,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
         {
             // A copy without the product name suffix goes to the context, replacing the list item
             // that the SelectedDevice setter assigned.
-            Context.Device = SelectedDevice?.Clone(copyProcessData: true, copySlots: true);
+            Context.Device = SelectedDevice?.Clone(includeProductNameSuffix: false);
 
             //Update last selected device in settings
             if (Context.Device != null)
