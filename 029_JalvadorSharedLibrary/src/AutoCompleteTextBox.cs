@@ -813,5 +813,16 @@ namespace Jalvador.SharedLibrary
 
         #endregion PRIVATE REGION Fields
         #endregion
+
+        /// <summary>
+        ///     Updates suggestions as UpdateSuggestions(force) does; animate says whether the drop-down
+        ///     slides open or appears at once.
+        /// </summary>
+        public void UpdateSuggestions(bool forceUpdate, bool animate, bool dontChangeOpenState = false)
+        {
+            if (GetTemplateChild("PART_Popup") is System.Windows.Controls.Primitives.Popup popup)
+                popup.PopupAnimation = animate ? System.Windows.Controls.Primitives.PopupAnimation.Slide : System.Windows.Controls.Primitives.PopupAnimation.None;
+            UpdateSuggestions(forceUpdate, dontChangeOpenState);
+        }
     }
 }

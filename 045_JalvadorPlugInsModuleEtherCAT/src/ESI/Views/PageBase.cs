@@ -63,7 +63,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
             element.AutoSuggestionList.Clear();
             foreach (var suggestion in suggestions)
                 element.AutoSuggestionList.Add(suggestion);
-            element.UpdateSuggestions(force: true, dontChangeOpenState: false);
+            element.UpdateSuggestions(forceUpdate: true, animate: false);
         }
 
         protected void InitAutoCompleteBox(ComboBox element, System.Collections.Generic.IEnumerable<string> suggestions)
