@@ -132,7 +132,7 @@ namespace Jalvador.PlugIns.AgileDrive.Views
                                                   (ushort)DX5Parameters.Instance.Motor_Rated_Current,
                                                   (ushort)DX5Parameters.Instance.Motor_Rated_Speed,
                                                   (ushort)DX5Parameters.Instance.Motor_Moment_of_Inertia,
-                                                }); // read only: set just below
+                                                }, readOnly: true);
 
         if (parametersSubsetComponent != null)
           {

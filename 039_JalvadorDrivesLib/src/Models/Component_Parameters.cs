@@ -229,6 +229,16 @@ namespace Jalvador.DrivesLib.Models
             return editor;
         }
 
+        /// <summary>
+        /// A subset editor of the given parameters that is read-only when readOnly is set.
+        /// </summary>
+        public Component_Parameters CreateSubSetEditor(IEnumerable<ushort> parameters, bool readOnly)
+        {
+            var editor = CreateSubSetEditor(parameters);
+            editor.IsReadOnly = readOnly;
+            return editor;
+        }
+
         // Creates a parameters component that contains a subset of this component's parameters given some parameter IDs.
         public virtual Component_Parameters CreateSubSetEditor(IEnumerable<ushort> parameters, bool simpleMode = true, int ioTimeout = 0, bool addGroups = false)
         {
