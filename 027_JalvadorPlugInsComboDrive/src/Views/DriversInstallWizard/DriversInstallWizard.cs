@@ -74,7 +74,7 @@ namespace Jalvador.PlugIns.ComboDrive.Views.DriversInstallWizard
             // from an instance.
             owner.Finish += OnWizardFinish;
 
-            return mw.ShowChildDialog(null, owner, windowLocation: WindowLocation.Center); // modal: the dialog blocks its parent
+            return mw.ShowChildDialog(null, owner, showDialogBlocksParentDialog: true, location: WindowLocation.Center);
         }
 
         private static void OnWizardFinish(object sender, EventArgs e)

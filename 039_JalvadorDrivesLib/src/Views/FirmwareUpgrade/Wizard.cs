@@ -44,7 +44,7 @@ namespace Jalvador.DrivesLib.Views.FirmwareUpgrade
                 // Success page
                 dlg.AddPage(new Page_Done(dlg));
 
-                return parent.ShowChildDialog(sender, dlg, windowLocation: WindowLocation.CenterParent);
+                return parent.ShowChildDialog(sender, dlg, waitForIdle: true, location: WindowLocation.CenterParent);
             }
         }
     }//class
