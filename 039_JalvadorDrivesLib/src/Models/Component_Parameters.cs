@@ -767,6 +767,20 @@ namespace Jalvador.DrivesLib.Models
             }, CreateCommunicationsContext(count), CalculateUiTimeout(count, !outputProgress));
         }
 
+        /// <summary>
+        /// Writes the modified parameters to the drive when saveToDrive is set: at once with writeNow, else once the
+        /// application is idle. Without saveToDrive the edited values stay in the editor only.
+        /// </summary>
+        public void WriteParameters(IEnumerable<Parameter> parameters, bool writeNow, bool saveToDrive, bool ignoreAuthorityLevel = false)
+        {
+            if (!saveToDrive)
+                return;
+            if (writeNow)
+                WriteParameters(parameters, ignoreAuthorityLevel);
+            else
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => WriteParameters(parameters, ignoreAuthorityLevel)), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+        }
+
         public bool CanRestoreParameters
         {
             get { return _cmdRestore != null; }

@@ -238,7 +238,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
                 {
                     // The parent is written because the sub-parameter is part of it, so the drive
                     // receives the whole parent value.
-                    componentEditor.WriteParameters(new[] { _dampingSelectionParameter.Parent }, true, true);
+                    componentEditor.WriteParameters(new[] { _dampingSelectionParameter.Parent }, writeNow: true, saveToDrive: true);
                 }
             }
         }
