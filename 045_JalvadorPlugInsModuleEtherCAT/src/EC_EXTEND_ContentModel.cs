@@ -45,7 +45,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                     // already reflects whichever state the move left.
                     model.AddSimpleUndoActionAndExecute(
                         Localizable.StrFixOrder,
-                        undoAction: () =>
+                        redo: () =>
                         {
                             // Only the slots between the old and new position change index. Moving
                             // from 2 to 5 shifts the entries at 2..5, so only those four are
@@ -55,7 +55,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                 col[i].FixOrder();
                             }
                         },
-                        redoAction: first =>
+                        undo: first =>
                         {
                             for (int i = Math.Min(o, n), end = Math.Max(o, n); i <= end; i++)
                             {
