@@ -104,5 +104,10 @@ namespace Jalvador.SharedLibrary
         /// One shared dictionary for all dialogs, created when the class is first used.
         /// </summary>
         private static MPErrorReportResourceDictionary _resources = new MPErrorReportResourceDictionary();
+
+        /// <summary>
+        /// The message is the dialog's content under the general error title; it is logged with the exception.
+        /// </summary>
+        public static void ReportError(Window owner, object message, Exception e) { ReportError(owner, Properties.Localizable.StrError, e, message); }
     }
 }

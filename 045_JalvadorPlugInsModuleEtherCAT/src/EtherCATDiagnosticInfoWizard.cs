@@ -673,7 +673,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 			{
 				// Any failure is reported to the user and Config keeps its previous value; the
 				// stream is always disposed in finally.
-				MPErrorReport.ReportError(parent: _dialog, title: Localizable.StrFailedToLoadConfiguration___, error: e);
+				MPErrorReport.ReportError(owner: _dialog, message: Localizable.StrFailedToLoadConfiguration___, e: e);
 			}
 			finally
 			{
