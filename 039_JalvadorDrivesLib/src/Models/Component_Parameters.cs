@@ -239,6 +239,17 @@ namespace Jalvador.DrivesLib.Models
             return editor;
         }
 
+        /// <summary>
+        /// A subset editor whose groups (the accordions) start expanded when openAccordians is set, else collapsed.
+        /// </summary>
+        public Component_Parameters CreateSubSetEditor(IEnumerable<ushort> parameters, bool simpleMode, bool openAccordians)
+        {
+            var editor = CreateSubSetEditor(parameters, simpleMode);
+            foreach (var group in editor.Groups)
+                group.IsExpanded = openAccordians;
+            return editor;
+        }
+
         // Creates a parameters component that contains a subset of this component's parameters given some parameter IDs.
         public virtual Component_Parameters CreateSubSetEditor(IEnumerable<ushort> parameters, bool simpleMode = true, int ioTimeout = 0, bool addGroups = false)
         {

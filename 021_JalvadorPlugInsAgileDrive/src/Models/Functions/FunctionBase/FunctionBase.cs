@@ -151,7 +151,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Functions.FunctionBase
             var editor = module.GetComponent<Component_Parameters>();
             if (editor != null)
             {
-                parameterEditor = editor.CreateSubSetEditor(parameters, true, addGroups: false);
+                parameterEditor = editor.CreateSubSetEditor(parameters, true, openAccordians: false);
             }
         }
     }
