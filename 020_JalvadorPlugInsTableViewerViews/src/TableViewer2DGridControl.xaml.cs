@@ -1017,7 +1017,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
         {
             var columns = this.__dgTable.Columns;
             int numColumns = this._tool.NumColumns;
-            var scrollViewer = __dgTable.FindVisualChildByType<ScrollViewer>();
+            var scrollViewer = __dgTable.FindVisualChildByType<ScrollViewer>(mustBeDirectChild: true);
             scrollViewer?.ScrollToLeftEnd();
             // When the column count is unchanged, the existing columns are kept and only the
             // visible fetch is redone. Header names then stay bound to the same ColumnName
@@ -1367,7 +1367,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
             // trigger a fetch.
             if (_dataGridScrollViewerHash == null)
             {
-                _dataGridScrollViewerHash = __dgTable.FindVisualChildByType<ScrollViewer>()?.GetHashCode();
+                _dataGridScrollViewerHash = __dgTable.FindVisualChildByType<ScrollViewer>(mustBeDirectChild: false)?.GetHashCode();
             }
             if (fe.GetHashCode() != _dataGridScrollViewerHash)
             {

@@ -375,9 +375,10 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Breadth-first at each level: every direct child is tested before any subtree is entered,
         /// so a nearer match beats a deeper one under an earlier sibling. When allowInheritors is
-        /// false, only the exact type T counts, not subclasses.
+        /// false, only the exact type T counts, not subclasses. With mustBeDirectChild only the direct
+        /// children are searched.
         /// </summary>
-        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors = true, bool includeMe = false) where T : DependencyObject
+        public static T FindVisualChildByType<T>(this DependencyObject obj, bool allowInheritors = true, bool includeMe = false, bool mustBeDirectChild = false) where T : DependencyObject
         {
             if(obj == null) throw new ArgumentNullException("obj");
 
@@ -395,6 +396,9 @@ namespace Jalvador.SharedLibrary
                         return child;
                 }
             }
+
+            if(mustBeDirectChild)
+                return null;
 
             // Now keep searching.
             for(int i = 0, cnt = VisualTreeHelper.GetChildrenCount(obj); i < cnt; i++)

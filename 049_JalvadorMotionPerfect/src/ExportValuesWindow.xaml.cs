@@ -397,7 +397,7 @@ namespace Jalvador.MotionPerfect
                     case ControllerObject.TABLE:
                         // All table values go out in one dump, wrapped to the controller's maximum
                         // program line length.
-                        TABLEDump.DumpTableValues(l => tw.WriteLine(l), range.Start, values, 0, range.Count, _controller.StaticData.Programs.MaxCharsPerLine, range.Count);
+                        TABLEDump.DumpTableValues(l => tw.WriteLine(l), range.Start, values, 0, range.Count, _controller.StaticData.Programs.MaxCharsPerLine, TABLEDump.Options.LineNumber);
                         break;
                     case ControllerObject.VR:
                         // VR values are written one statement per variable.

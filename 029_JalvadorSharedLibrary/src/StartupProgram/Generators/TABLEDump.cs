@@ -14,6 +14,16 @@ namespace Jalvador.SharedLibrary.StartupProgram.Generators
     {
         public const string BeginTag = "TABLE DATA";
         /// <summary>
+        /// Dump settings.
+        /// </summary>
+        public static class Options
+        {
+            /// <summary>
+            /// Values per TABLE line: the 36 the TABLE panel writes when the controller gives no limit.
+            /// </summary>
+            public const int LineNumber = 36;
+        }
+        /// <summary>
         /// parse an existing table file dump (ordered lines identical to what we generate below)
         /// </summary>
         /// <param name="lines">IEnumerable of strings to parse with Regexs</param>
