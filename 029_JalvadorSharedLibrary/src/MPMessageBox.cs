@@ -272,10 +272,26 @@ namespace Jalvador.SharedLibrary {
 
 
 		/// <summary>
-		/// With includeSupportString the support contact line follows the content.
+		/// With includeSupportString the support contact line follows the content; with usesMarkdown
+		/// the content text is shown with its markdown emphasis.
 		/// </summary>
-		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true, bool includeSupportString = false) {
-			return Show(outlook, sender, header, WithSupportString(content, includeSupportString), null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		public static TaskDialogResult Show(Outlook outlook, object sender, object header, object content, bool closeOnDisconnect = true, bool includeSupportString = false, bool usesMarkdown = false) {
+			return Show(outlook, sender, header, FromMarkdown(WithSupportString(content, includeSupportString), usesMarkdown), null, null, 0, TaskDialogButton.OK, TaskDialogResult.OK, closeOnDisconnect);
+		}
+
+		/// <summary>
+		/// Markdown text as a wrapping text block: **bold** and *italic* (or _italic_) spans, the
+		/// line breaks kept. Content that is no text is left as it is.
+		/// </summary>
+		public static object FromMarkdown(object content, bool usesMarkdown) {
+			if (!usesMarkdown || !(content is string text))
+				return content;
+			var block = new System.Windows.Controls.TextBlock() { TextWrapping = TextWrapping.Wrap };
+			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(text, @"\*\*(.+?)\*\*|[*_](.+?)[*_]|[^*_]+|[*_]"))
+				block.Inlines.Add(m.Groups[1].Success ? new System.Windows.Documents.Bold(new System.Windows.Documents.Run(m.Groups[1].Value))
+					: m.Groups[2].Success ? new System.Windows.Documents.Italic(new System.Windows.Documents.Run(m.Groups[2].Value))
+					: (System.Windows.Documents.Inline)new System.Windows.Documents.Run(m.Value));
+			return block;
 		}
 
 		/// <summary>

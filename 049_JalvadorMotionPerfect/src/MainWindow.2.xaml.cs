@@ -43,7 +43,7 @@ namespace Jalvador.MotionPerfect
         {
             // The new skin only takes full effect after the application restarts, so the user is
             // told to restart.
-            MPMessageBox.Show(MPMessageBox.Outlook.OK, this, StringTable.StrSkinChanged, StringTable.StrTheSkinHasBeenChanged_nYouNeedToRestartTheApplicationForTheChangesToTakeEffect, true);
+            MPMessageBox.Show(MPMessageBox.Outlook.OK, this, StringTable.StrSkinChanged, StringTable.StrTheSkinHasBeenChanged_nYouNeedToRestartTheApplicationForTheChangesToTakeEffect, usesMarkdown: true);
         }
 
         private void OnUIThemeTestControls_Click(object sender, RoutedEventArgs e)
