@@ -487,17 +487,17 @@ namespace Jalvador.MotionPerfect
         var device = _tool.Device;
         if (device != null)
         {
-          var configPage = _pageHost.AddConfigPage(device, device, new DevicePageRoot(device, device.Gateway), null, null, null, null);
+          var configPage = _pageHost.AddConfigPage(device, device, new DevicePageRoot(device, device.Gateway));
           if (device.Components != null && device.Components.Any())
             foreach (var component in device.Components)
-              _pageHost.AddConfigPage(component, device, component.CreateView(_pageHost), null, null, configPage, null);
+              _pageHost.AddConfigPage(component, device, component.CreateView(_pageHost), parent: configPage);
           if (device.Children != null && device.Children.Any())
             foreach (var module in device.Children)
             {
-              var modulePage = _pageHost.AddConfigPage(module, module, new DevicePageRoot(module, device.Gateway), null, null, null, null);
+              var modulePage = _pageHost.AddConfigPage(module, module, new DevicePageRoot(module, device.Gateway));
               if (module.Components != null && module.Components.Any())
                 foreach (var component in module.Components)
-                  try { _pageHost.AddConfigPage(component, module, component.CreateView(_pageHost), null, null, modulePage, null); }
+                  try { _pageHost.AddConfigPage(component, module, component.CreateView(_pageHost), parent: modulePage); }
                   catch (Exception exc) { Logger.LogMessage(LogMessageType.Error, exc.Message, exc); }
             }
           // Reselects the saved page and collapses the saved pages once the host has built them.

@@ -313,7 +313,7 @@ namespace Jalvador.SharedLibrary.Modules.Views
         /// <param name="parent">The Tab parent</param>
         /// <param name="helpKeyword">The help keyword for this config page</param>
         /// <returns>ConfigPageItem</returns>
-        public ConfigPageItem AddConfigPage(INameAndIconInfoProvider nameAndIcon, IBaseDevice device, UIElement element, Func<ICommunicationsContext, bool, bool> syncUpdate, Action updateValuesVisibility, ConfigPageItem parent, string helpKeyword)
+        public ConfigPageItem AddConfigPage(INameAndIconInfoProvider nameAndIcon, IBaseDevice device, UIElement element, Func<ICommunicationsContext, bool, bool> syncUpdate = null, Action updateValuesVisibility = null, ConfigPageItem parent = null, string helpKeyword = null)
         {
             var configPage = new DevicePageBase(nameAndIcon, device, false, element, helpKeyword, null);
             return AddConfigPage(configPage, parent, syncUpdate, updateValuesVisibility);
