@@ -439,6 +439,7 @@ namespace MC400SimulatorLib
                     program.Lines[n] = m.Groups[3].Value;
                 else
                     program.Lines.Insert(n, m.Groups[3].Value);
+                program.Stored = DateTime.UtcNow;
                 return;
             }
 
@@ -471,6 +472,7 @@ namespace MC400SimulatorLib
                     if (!program.IsText || from > to || to >= program.Lines.Count)
                         throw ControllerError.InvalidLineNumber();
                     program.Lines.RemoveRange(from, to - from + 1);
+                    program.Stored = DateTime.UtcNow;
                     return;
                 default:
                     return;     // variable lists by index: none

@@ -25,11 +25,6 @@ namespace MC400SimulatorLib
             return t;
         }
 
-        public void Reset()
-        {
-            crc = 0;
-        }
-
         public void Add(byte[] data, int offset, int count)
         {
             for (int i = 0; i < count; i++)

@@ -1,7 +1,7 @@
 // Stands in for the motion controller (a device): its robot data - kinematic groups and their I/O, tool offsets,
 // tool collision boxes, object and robot frames, collision objects, global targets (GTA/GTAJ), the jog inputs'
 // INVERT_IN - kept as the commands set them and answered from; TCP_CALIBRATE computes a tool offset from the
-// poses in TABLE; TABLEVALUES lists TABLE. Each change is announced on channel 9 as "%[ROBOT]<type>:..." (with
+// poses in TABLE. Each change is announced on channel 9 as "%[ROBOT]<type>:..." (with
 // channel mode on). Read forms and the pose convention are this build's own (see 017's command classes).
 using System;
 using System.Collections.Generic;
@@ -71,7 +71,7 @@ namespace MC400SimulatorLib
             { "COLLISION_OBJECT", new Kind { Code = "CO", Numbers = 9, First = 0 } },
         };
 
-        // Runs the statement if it is one of the robot commands (or TABLEVALUES, INVERT_IN(n,state)).
+        // Runs the statement if it is one of the robot commands (or INVERT_IN(n,state)).
         public static bool TryExecute(ControllerMemory memory, string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
             var s = new Scanner(statement, memory);
@@ -79,7 +79,7 @@ namespace MC400SimulatorLib
             string word = s.PeekWord(true);
             if (word == null || (query && !kinds.ContainsKey(word) && word != "GTA" && word != "GTAJ"))
                 return false;
-            if (!kinds.ContainsKey(word) && !new[] { "KINEMATIC_GROUP", "KINEMATIC_GROUP_IO", "GTA", "GTAJ", "TCP_CALIBRATE", "TABLEVALUES", "INVERT_IN" }.Contains(word))
+            if (!kinds.ContainsKey(word) && !new[] { "KINEMATIC_GROUP", "KINEMATIC_GROUP_IO", "GTA", "GTAJ", "TCP_CALIBRATE", "INVERT_IN" }.Contains(word))
                 return false;
             if (word == "INVERT_IN" && (statement.IndexOf(',') < 0))
                 return false;   // INVERT_IN(n) alone is a value, read by PRINT
@@ -99,7 +99,6 @@ namespace MC400SimulatorLib
                     case "GTA":
                     case "GTAJ": Targets(robot, word == "GTAJ", query, args, s, text, messages); break;
                     case "TCP_CALIBRATE": Calibrate(memory, args, s, parseOnly); break;
-                    case "TABLEVALUES": TableValues(memory, args, s, text); break;
                     case "INVERT_IN":
                         s.ExpectEnd();
                         if (args.Count != 2)
@@ -401,22 +400,6 @@ namespace MC400SimulatorLib
             robot.Targets[first] = entry;
             if (joint) robot.JointTargets.Add(first); else robot.JointTargets.Remove(first);
             messages.Add((joint ? "GTAJ" : "GTA") + ":DATA," + EntryText(first, entry));
-        }
-
-        // TABLEVALUES(first, last, format): the values, comma separated
-        private static void TableValues(ControllerMemory memory, List<object> args, Scanner s, StringBuilder text)
-        {
-            s.ExpectEnd();
-            if (args.Count < 2)
-                throw ControllerError.OperandExpected();
-            int first = Scanner.TableIndex(Scanner.ToInteger(Number(args[0])));
-            int last = Scanner.TableIndex(Scanner.ToInteger(Number(args[1])));
-            if (last < first)
-                throw ControllerError.OutOfRange();
-            var values = new List<string>();
-            for (int i = first; i <= last; i++)
-                values.Add(memory.GetTable(i).ToString("R", CultureInfo.InvariantCulture));
-            text.Append(string.Join(",", values)).Append("\r\n");
         }
 
         // TCP_CALIBRATE(src, dst, count[, axis]): from count flange poses X,Y,Z,U,V,W (TABLE(src) on) at which the tool

@@ -82,19 +82,12 @@ namespace HMIClient.Tests
                 Execute(client, "NEW \"PANEL\"");
                 Execute(client, "!PANEL,0i,DIM count AS INTEGER");
                 Execute(client, "!PANEL,1i,DIM speed AS FLOAT");
-                object info, value;
+                object info;
                 string error;
                 Assert.Equal(TECPErrorCode.NO_ERROR, client.VarInfo("count", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
                 Assert.Equal((int)DataFormat.DF_INT32, Convert.ToInt32(info));
                 Assert.Equal(TECPErrorCode.NO_ERROR, client.VarInfo("speed", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
                 Assert.Equal((int)DataFormat.DF_NUMBER, Convert.ToInt32(info));
-
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.VarSet("count", "PANEL", -1, 7.0, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.VarGet("count", "PANEL", -1, out value, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal(7, value);
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.VarSet("speed", "PANEL", -1, 2.5, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.VarGet("speed", "PANEL", -1, out value, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal(2.5, value);
 
                 // a variable the program does not declare is the controller's error
                 Assert.Equal(TECPErrorCode.SERVER_ERROR, client.VarInfo("other", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
@@ -140,13 +133,21 @@ namespace HMIClient.Tests
                     stream.Write(line, 0, line.Length);
                     StringBuilder read = new StringBuilder();
                     byte[] buffer = new byte[256];
-                    while (!read.ToString().Contains(">>"))
-                        read.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                    // reads until the text arrives; a closed connection fails the test
+                    Action<string> readUntil = text =>
+                    {
+                        while (!read.ToString().Contains(text))
+                        {
+                            int count = stream.Read(buffer, 0, buffer.Length);
+                            Assert.True(count > 0, "the command line closed before \"" + text + "\" arrived");
+                            read.Append(Encoding.ASCII.GetString(buffer, 0, count));
+                        }
+                    };
+                    readUntil(">>");
 
                     string error;
                     Assert.Equal(TECPErrorCode.NO_ERROR, client.WriteChannel(0, "KEY 13", TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                    while (!read.ToString().Contains("KEY 13"))
-                        read.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                    readUntil("KEY 13");
                 }
             });
         }

@@ -112,6 +112,31 @@ namespace JalvadorCommunicationsLibrary.Tests
         }
 
         [Fact]
+        public void SendsABinaryProgramAndReadsItBackUnchanged()
+        {
+            Connect(controller.CommandPort);
+            var context = Context();
+            // the program's connection works in channel mode, where blocks come on channel -1
+            Assert.True(port.SetChannelMode(ChannelMode_t.on, false, false, context), context.Error.ErrorString);
+            // every byte value, and a length that is no multiple of the 150-byte transfer blocks
+            byte[] data = new byte[700];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = (byte)(i * 7);
+            string source = Path.Combine(folder, "DATA.BIN");
+            File.WriteAllBytes(source, data);
+
+            context = Context();
+            Assert.True(port.ProgramFromPcToController(new[] { new ProgramProtocol.ProgramEntry(source, "DATA", ProgramType_t.binary) },
+                PROJECT_ENCRYPTION.KeyType_t.NoKey, null, false, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+
+            string copy = Path.Combine(folder, "COPY.BIN");
+            context = Context();
+            Assert.True(port.ProgramFromControllerToPc(new[] { new ProgramProtocol.ProgramEntry(copy, "DATA", ProgramType_t.binary) },
+                ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+            Assert.Equal(data, File.ReadAllBytes(copy));
+        }
+
+        [Fact]
         public void ReadsATextStreamThroughTheTextFileLoader()
         {
             // the text-file loader port is the one 017 always dials

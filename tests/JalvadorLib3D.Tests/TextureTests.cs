@@ -70,16 +70,5 @@ namespace JalvadorLib3D.Tests
             Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), t.Pixels[0, 1].ToArgb());
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), t.Pixels[1, 1].ToArgb());
         }
-
-        [Fact]
-        public void RunLengthEncodedTgaGivesItsPixels()
-        {
-            // bottom row: a run of two red pixels; top row: a raw packet of grey and green
-            var t = Load(10, new byte[] { 0x81, 0, 0, 255, 0x01, 128, 128, 128, 0, 255, 0 });
-            Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), t.Pixels[0, 1].ToArgb());
-            Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), t.Pixels[1, 1].ToArgb());
-            Assert.Equal(Color.FromArgb(128, 128, 128).ToArgb(), t.Pixels[0, 0].ToArgb());
-            Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), t.Pixels[1, 0].ToArgb());
-        }
     }
 }

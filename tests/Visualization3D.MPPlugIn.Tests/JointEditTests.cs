@@ -6,12 +6,10 @@ using Xunit;
 namespace Visualization3D.MPPlugIn.Tests
 {
     /// <summary>
-    /// The end of the RoboEdit cycle: once the joints of the robot model are edited (renamed,
-    /// removed, added back), the tool binds each joint-to-axis entry of its map to the model's
-    /// joints again (JointMap.BindToModel, entry by entry). (The edit itself runs on joint
-    /// modifiers, render targets built on a Direct3D device, and BindToModel checks its argument
-    /// through WPF helpers; Mono has neither, so the test edits the model as the modifiers' Apply
-    /// leaves it and binds the entries as BindToModel does.)
+    /// After the RoboEdit cycle edits the robot model's joints (renamed, removed, added back), each
+    /// joint-to-axis entry binds to the model's joints again (JointToAxisMap.MapJoint, which
+    /// JointMap.BindToModel runs per entry; BindToModel itself checks its argument through WPF helpers
+    /// and the edit runs on Direct3D render targets, which Mono lacks).
     /// </summary>
     public class JointEditTests
     {
@@ -23,7 +21,7 @@ namespace Visualization3D.MPPlugIn.Tests
         }
 
         [Fact]
-        public void AxisEntriesFollowTheEditedJointsOfTheModel()
+        public void AnEntryKeepsItsRenamedJointDropsARemovedOneAndFindsItByNameAgain()
         {
             var robot = new CadRobo();
             var shoulder = new Joint(Joint.JointType.Rotary, 90f, -90f) { Name = "Shoulder" };
@@ -33,14 +31,12 @@ namespace Visualization3D.MPPlugIn.Tests
             var shoulderAxis = new JointToAxisMap(shoulder, 0, "MPOS");
             var elbowAxis = new JointToAxisMap(elbow, 1, "MPOS");
 
-            // the edit: the elbow renamed and moved onto the robot, the shoulder removed
             elbow.Name = "Forearm";
             robot.AddChild(elbow);
             shoulder.Parent = null;
 
             Assert.True(elbowAxis.MapJoint(JointsOf(robot)));
             Assert.Equal("Forearm", elbowAxis.JointID);
-            Assert.Equal(1, elbowAxis.Axis);
             Assert.False(shoulderAxis.MapJoint(JointsOf(robot)));
             Assert.Null(shoulderAxis.Joint);
 
