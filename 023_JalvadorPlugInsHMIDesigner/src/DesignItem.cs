@@ -973,6 +973,12 @@ namespace Jalvador.PlugIns.HMIDesigner
                     _compatibility = compatibility;
             }
 
+            // the components the design uses and their defaults, from the client library of its
+            // compatibility
+            _privateTGT = null;
+            if (device?[DesignPackage.KeyTGT] != null)
+                DesignPackage.ReadComponents(device, PrivateTGT);
+
             _pages.Clear();
             var pages = holder[DesignPackage.KeyPages];
             if (pages != null)

@@ -161,6 +161,40 @@ namespace Jalvador.PlugIns.HMIDesigner
         }
 
         /// <summary>
+        /// Reads back the component defaults that WriteDevice wrote of a design's private TGT: each
+        /// component is taken again from the client library (tgt.AddComponent) and given the
+        /// defaults the design had for it.
+        /// </summary>
+        public static void ReadComponents(XmlElement device, PrivateTGT tgt)
+        {
+            var components = device?[KeyTGT]?[KeyAssemblies]?[KeyAssembly]?[KeyComponents];
+            if (components == null)
+                return;
+            foreach (XmlElement element in components.ChildNodes.OfType<XmlElement>().Where(e => e.Name == KeyComponent))
+            {
+                var component = tgt.AddComponent(element[Component.s_KeyType]?.InnerText);
+                if (component == null)
+                    continue;
+                var defaults = new List<Property>();
+                var properties = element[Component.s_KeyProperties];
+                if (properties != null)
+                {
+                    foreach (XmlElement p in properties.ChildNodes.OfType<XmlElement>().Where(e => e.Name == Component.s_KeyProperty))
+                    {
+                        var property = new Property();
+                        using (var reader = new XmlNodeReader(p))
+                        {
+                            reader.MoveToContent();
+                            if (property.Load(reader, TGT.LoadMode.All))
+                                defaults.Add(property);
+                        }
+                    }
+                }
+                component.SetDefaults(defaults);
+            }
+        }
+
+        /// <summary>
         /// The page files a manifest lists, in order (the client loads them so).
         /// </summary>
         public static List<string> PageFiles(XmlDocument tgm)
