@@ -42,8 +42,9 @@ namespace HMIDesigner.MPPlugIn.Tests
             Assert.Equal(DesignPackage.DefaultCompatibility, tgt.Compatibility);
             Assert.NotNull(tgt.FindComponent(PrivateTGT.PageClassName));
             Assert.NotNull(tgt.FindComponent(PrivateTGT.ControlDummyClassName));
-            Assert.NotNull(typeof(TECPClient).Assembly);
-            Assert.NotNull(typeof(HMIDesign).Assembly);
+            // the editor's process holds 036 and the client (036 references it), where the types resolve
+            Assert.Equal("HMIClient", LoadedAssembly.GetAssemblyName(typeof(TECPClient)));
+            Assert.Equal("HMIComponents", LoadedAssembly.GetAssemblyName(typeof(HMIDesign)));
             foreach (Component component in tgt.ParentTGT.Components)
             {
                 Type type = LoadedAssembly.ResolveType(component.AssemblyName, component.TypeName);
