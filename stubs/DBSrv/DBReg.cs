@@ -224,36 +224,73 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         #region Types and profiles
 
         /// <summary>
-        /// Registered (read-only) data types; none besides the elementary types of each project.
+        /// Registered (read-only) data types: the function blocks of the registry, each a type whose
+        /// members are its pins.
         /// </summary>
+        private static IEnumerable<Block> Types()
+        {
+            return s_blocks.Where(b => b.Category == CATEGORY_FUNCTIONBLOCK);
+        }
+
+        private static Block FindRegType(uint id)
+        {
+            return Types().FirstOrDefault(b => b.Id == id);
+        }
+
+        /// <summary>
+        /// A type name filter: "*" any name, else the name itself (case-insensitive).
+        /// </summary>
+        private static IEnumerable<Block> Types(string filter)
+        {
+            return Types().Where(b => filter == "*" || string.Compare(b.Name, filter, StringComparison.OrdinalIgnoreCase) == 0);
+        }
+
         public static uint FindType(string name)
         {
-            return 0;
+            Block b = Types(name ?? string.Empty).FirstOrDefault();
+            return b == null ? 0 : b.Id;
         }
 
         public static uint GetNbType(string filter)
         {
-            return 0;
+            return (uint)Types(filter).Count();
         }
 
         public static uint GetTypes(string filter, uint[] ids)
         {
-            return 0;
+            uint n = 0;
+            foreach (Block b in Types(filter))
+            {
+                if (ids == null || n >= ids.Length)
+                    break;
+                ids[n++] = b.Id;
+            }
+            return n;
         }
 
         public static IntPtr GetTypeName(uint id)
         {
-            return IntPtr.Zero;
+            Block b = FindRegType(id);
+            return b == null ? IntPtr.Zero : DBSrv.ToBuffer(b.Name);
         }
 
+        /// <summary>
+        /// The declaration of a type: "STRUCT name : type; ... END_STRUCT" with its pins, inputs first.
+        /// </summary>
         public static IntPtr GetTypeText(uint id)
         {
-            return IntPtr.Zero;
+            Block b = FindRegType(id);
+            if (b == null)
+                return IntPtr.Zero;
+            StringBuilder text = new StringBuilder("STRUCT\r\n");
+            foreach (Pin pin in b.Inputs.Concat(b.Outputs))
+                text.Append("    ").Append(pin.Name).Append(" : ").Append(pin.Type).Append(";\r\n");
+            return DBSrv.ToBuffer(text.Append("END_STRUCT").ToString());
         }
 
         public static IntPtr GetTypeLibName(uint id)
         {
-            return IntPtr.Zero;
+            return FindRegType(id) == null ? IntPtr.Zero : DBSrv.ToBuffer(StandardLibrary);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for the drawing settings of the IEC engine's native editors (the GDI entry points:
 // fonts, colours, zoom and display properties by identifier), which this build cannot have. It
-// keeps what it is set and answers from it; a colour never set reads as black, a size as 0.
+// keeps the fonts and colours it is set and answers from them; a colour never set reads as black, a size as 0.
 using System;
 using System.Collections.Generic;
 
@@ -13,23 +13,17 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         private static readonly Dictionary<uint, string> s_fontNames = new Dictionary<uint, string>();
         private static readonly Dictionary<uint, int> s_fontSizes = new Dictionary<uint, int>();
         private static readonly Dictionary<uint, int> s_fontZooms = new Dictionary<uint, int>();
-        private static readonly Dictionary<uint, uint> s_properties = new Dictionary<uint, uint>();
 
         /// <summary>
-        /// The drawing style of the editors, and of the free-form ladder editor.
+        /// The drawing style of the editors, and of the free-form ladder editor: only the native
+        /// editors draw with it, and nothing here reads it back.
         /// </summary>
-        public static int Style { get; private set; }
-
-        public static int FFLDStyle { get; private set; }
-
         public static void SetStyle(int style)
         {
-            Style = style;
         }
 
         public static void SetFFLDStyle(int style)
         {
-            FFLDStyle = style;
         }
 
         /// <summary>
@@ -86,19 +80,11 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 s_fontZooms[id] = zoom;
         }
 
+        /// <summary>
+        /// A display property of the native editors; nothing here reads it back.
+        /// </summary>
         public static void SetPropValue(uint id, uint value)
         {
-            lock (s_sync)
-                s_properties[id] = value;
-        }
-
-        public static uint GetPropValue(uint id)
-        {
-            lock (s_sync)
-            {
-                uint value;
-                return s_properties.TryGetValue(id, out value) ? value : 0;
-            }
         }
     }
 }
