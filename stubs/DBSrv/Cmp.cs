@@ -1,7 +1,8 @@
 // Stand-in for the compiler of the IEC engine (the Cmp entry points), which this build cannot
 // have. It does not generate code: a build checks that every program of the saved project has its
 // source file, writes the application file that a task's GetExecutablePath names (Appli.xti, this
-// build's own plain listing of the programs) and reports its lines to the log it is given. A
+// build's own plain listing of the programs, then of the declared variables with their initial
+// values) and reports its lines to the log it is given. A
 // project needs a build when the application file is missing or older than a project file.
 using System;
 using System.Collections.Generic;
@@ -29,6 +30,11 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         /// The application file a build writes in the project folder.
         /// </summary>
         public const string ApplicationFile = "Appli.xti";
+
+        /// <summary>
+        /// Starts a line of the application file that declares a variable: "VAR path initialValue".
+        /// </summary>
+        internal const string ApplicationVariable = "VAR";
 
         private static string ApplicationPath(string projectPath)
         {
@@ -68,7 +74,8 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     log.Log(line);
             }
             if (errors == 0)
-                File.WriteAllLines(ApplicationPath(projectPath), lines.Where(l => l.StartsWith("Compiling ", StringComparison.Ordinal)).Select(l => l.Substring(10).TrimEnd('.')));
+                File.WriteAllLines(ApplicationPath(projectPath), lines.Where(l => l.StartsWith("Compiling ", StringComparison.Ordinal)).Select(l => l.Substring(10).TrimEnd('.'))
+                                   .Concat(ProjectStore.ReadVariables(projectPath).Select(v => ApplicationVariable + " " + v.Key + " " + v.Value)));
             else
                 CleanProject(projectPath);
             return errors == 0;

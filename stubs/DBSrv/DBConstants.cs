@@ -1,5 +1,6 @@
 // Stand-in for the object-kind constants of DBSrv.dll, the native project database of the IEC engine.
-// The values are this build's own: they only tell the kinds apart (see DBSrv.cs).
+// The values are this build's own: they only tell the kinds apart (see DBSrv.cs); LD_FFLD is the
+// code the free-form ladder unit passes to CreateProgram (IECObjectPOU_FFLD).
 using System;
 
 namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
@@ -31,9 +32,9 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         /// </summary>
         LD_LD = 5,
         /// <summary>
-        /// Free form ladder diagram program
+        /// Free form ladder diagram program (the code IECObjectPOU_FFLD creates its units with)
         /// </summary>
-        LD_FFLD = 6,
+        LD_FFLD = 1024,
         /// <summary>
         /// Enumerated data type
         /// </summary>

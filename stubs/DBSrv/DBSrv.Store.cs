@@ -7,7 +7,6 @@
 //   PROP     id index value
 //   COMMENT  id index value
 //   MEMBERS  groupID varID...
-//   CHANGED  programID...
 // Objects come in the order of their lists (programs in execution order), a parent before what it
 // holds. The IDs in the file only link its records: reading gives every object a new ID.
 using System;
@@ -60,8 +59,6 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 }
                 foreach (DbObject g in Objects(project.Groups).Where(g => g.Members.Count > 0))
                     lines.Add(Record("MEMBERS", new object[] { g.Id }.Concat(g.Members.Cast<object>()).ToArray()));
-                if (project.ChangedPrograms.Count > 0)
-                    lines.Add(Record("CHANGED", project.ChangedPrograms.Cast<object>().ToArray()));
                 Directory.CreateDirectory(project.Path);
                 File.WriteAllLines(StorePath(project.Path), lines, Encoding.UTF8);
                 return true;
@@ -130,8 +127,6 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                         byFileId[ToUInt(f[0])].Comments[ToUInt(f[1])] = f[2];
                     else if (tag == "MEMBERS")
                         byFileId[ToUInt(f[0])].Members.AddRange(f.Skip(1).Select(id => byFileId[ToUInt(id)].Id));
-                    else if (tag == "CHANGED")
-                        project.ChangedPrograms.AddRange(f.Select(id => byFileId[ToUInt(id)].Id));
                 }
 
                 // Links in the file name file IDs: parents and variable types get the new IDs.
@@ -198,6 +193,36 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 }
             }
             return programs;
+        }
+
+        /// <summary>
+        /// The variables declared in the project saved in the folder, as the runtime names them
+        /// ("name" for a global variable, "program/name" for a local one), with their initial
+        /// value: the one declared, else the default of their type (FALSE, '' or 0).
+        /// </summary>
+        internal static IEnumerable<KeyValuePair<string, string>> ReadVariables(string projectPath)
+        {
+            string path = DBSrv.StorePath(projectPath);
+            if (!File.Exists(path))
+                return Enumerable.Empty<KeyValuePair<string, string>>();
+            List<string[]> objects = File.ReadAllLines(path, Encoding.UTF8).Skip(1)
+                .Where(line => line.StartsWith("OBJ\t", StringComparison.Ordinal))
+                .Select(line => line.Split('\t').Skip(1).Select(Uri.UnescapeDataString).ToArray()).ToList();
+            Dictionary<string, string[]> byId = objects.ToDictionary(f => f[0]);
+            List<KeyValuePair<string, string>> variables = new List<KeyValuePair<string, string>>();
+            foreach (string[] v in objects.Where(f => f[1] == "Variable"))
+            {
+                string[] group, type;
+                if (!byId.TryGetValue(v[2], out group))
+                    continue;
+                string name = group[2] == "0" ? v[9] : group[9] + "/" + v[9];
+                string typeName = byId.TryGetValue(v[7], out type) ? type[9] : string.Empty;
+                string value = v[10].Length > 0 ? v[10]
+                             : string.Compare(typeName, "BOOL", StringComparison.OrdinalIgnoreCase) == 0 ? "FALSE"
+                             : string.Compare(typeName, "STRING", StringComparison.OrdinalIgnoreCase) == 0 ? "''" : "0";
+                variables.Add(new KeyValuePair<string, string>(name, value));
+            }
+            return variables;
         }
 
         /// <summary>

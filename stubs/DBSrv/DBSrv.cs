@@ -1,6 +1,7 @@
 // Stand-in for DBSrv.dll, the native project database of the IEC engine (programs, types, groups,
 // variables, folders, comments and properties of an IEC project), which this build cannot have.
-// It is a managed in-memory database: it keeps what it is told and answers from what it keeps.
+// It is a managed database: it keeps what it is told, in memory and in the project's file as it
+// changes (see DBSrv.Store.cs), and answers from what it keeps.
 // Only the calls that this plug-in makes are here. Error codes, object kinds and the names of the
 // preset objects of a new project are this build's own.
 using System;
@@ -103,7 +104,6 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             public readonly List<uint> Folders = new List<uint>();
             public readonly List<uint> Files = new List<uint>();
             public readonly HashSet<uint> Clients = new HashSet<uint>();
-            public readonly List<uint> ChangedPrograms = new List<uint>();   // registered changes, in order
         }
 
         private sealed class Client
@@ -351,8 +351,18 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         }
 
         /// <summary>
-        /// The client leaves the project; the last one to leave drops it from memory (what was not
-        /// saved is lost).
+        /// The database keeps its file as it changes: a change that is done is written to the
+        /// project's file at once. Returns the result of the change.
+        /// </summary>
+        private static uint Keep(Project project, uint result)
+        {
+            Save(project);
+            return result;
+        }
+
+        /// <summary>
+        /// The client leaves the project; the last one to leave drops it from memory (its file
+        /// holds every change).
         /// </summary>
         public static uint CloseProject(uint client, uint projectID)
         {
@@ -408,7 +418,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     return ERR_BADARG;
                 project.Path = path;
                 project.Root.Name = Path.GetFileName(path.TrimEnd('\\', '/'));
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -487,7 +497,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (project == null)
                     return ERR_BADPROJECT;
                 project.HotEnabled = enabled;
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -499,7 +509,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (project == null)
                     return ERR_BADPROJECT;
                 project.HotSizing = sizing ?? string.Empty;
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -548,7 +558,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     obj.Properties.Remove(index);
                 else
                     obj.Properties[index] = value;
-                return OK;
+                return Keep(obj.Project, OK);
             }
         }
 
@@ -602,7 +612,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     obj.Comments.Remove(index);
                 else
                     obj.Comments[index] = text;
-                return OK;
+                return Keep(obj.Project, OK);
             }
         }
 
@@ -703,8 +713,22 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
         }
 
         /// <summary>
-        /// Creates a program with its group of local variables (named as the program); the result
-        /// is the program ID, zero on failure.
+        /// Source file extension of a program by its language; the other kinds (data types kept as
+        /// programs) have no code file.
+        /// </summary>
+        private static readonly Dictionary<uint, string> s_sourceExtensions = new Dictionary<uint, string>
+        {
+            { (uint)DBConstants.LD_SFC, ".SFC" },
+            { (uint)DBConstants.LD_ST, ".ST" },
+            { (uint)DBConstants.LD_IL, ".IL" },
+            { (uint)DBConstants.LD_FBD, ".FBD" },
+            { (uint)DBConstants.LD_LD, ".LD" },
+            { (uint)DBConstants.LD_FFLD, ".LD" },
+        };
+
+        /// <summary>
+        /// Creates a program with its group of local variables (named as the program) and its empty
+        /// source file in the project folder; the result is the program ID, zero on failure.
         /// </summary>
         public static uint CreateProgram(uint client, uint projectID, uint language, uint flags, uint folderID, string name)
         {
@@ -718,7 +742,15 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 p.Flags = flags;
                 project.Programs.Add(p.Id);
                 project.Groups.Add(Add(project, Kind.Group, name, p.Id).Id);
-                return p.Id;
+                string extension;
+                if (s_sourceExtensions.TryGetValue(language, out extension))
+                {
+                    string source = Path.Combine(project.Path, name + extension);
+                    Directory.CreateDirectory(project.Path);
+                    if (!File.Exists(source))
+                        File.WriteAllText(source, string.Empty);
+                }
+                return Keep(project, p.Id);
             }
         }
 
@@ -745,7 +777,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 }
                 project.Programs.Remove(p.Id);
                 Remove(p);
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -765,7 +797,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 p.Name = name;
                 if (group != null)
                     group.Name = name;
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -783,47 +815,18 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 int to = project.Programs.IndexOf(otherID);
                 project.Programs.RemoveAt(from);
                 project.Programs.Insert(to, programID);
-                return OK;
+                return Keep(project, OK);
             }
         }
 
         /// <summary>
-        /// Registers a program as changed since the last download.
+        /// Registers a program as changed since the last download; nothing in the project asks for
+        /// the changes, so none are kept.
         /// </summary>
         public static uint RegisterProgramChanges(uint client, uint projectID, uint programID)
         {
             lock (s_sync)
-            {
-                Project project = FindProject(client, projectID);
-                if (Get(project, programID, Kind.Program) == null)
-                    return ERR_BADOBJECT;
-                if (!project.ChangedPrograms.Contains(programID))
-                    project.ChangedPrograms.Add(programID);
-                return OK;
-            }
-        }
-
-        /// <summary>
-        /// The programs registered as changed, in the order of their first change; the list is
-        /// cleared when clear is set (after a download).
-        /// </summary>
-        public static uint GetProgramChanges(uint client, uint projectID, uint[] ids, bool clear)
-        {
-            lock (s_sync)
-            {
-                Project project = FindProject(client, projectID);
-                if (project == null)
-                    return 0;
-                uint n = 0;
-                foreach (uint id in project.ChangedPrograms)
-                {
-                    if (ids != null && n < ids.Length)
-                        ids[n++] = id;
-                }
-                if (clear)
-                    project.ChangedPrograms.Clear();
-                return n;
-            }
+                return Get(FindProject(client, projectID), programID, Kind.Program) == null ? ERR_BADOBJECT : OK;
         }
 
         #endregion
@@ -906,7 +909,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 t.Flags = TYPE_ENUM;
                 t.InitValue = values;
                 project.Types.Add(t.Id);
-                return t.Id;
+                return Keep(project, t.Id);
             }
         }
 
@@ -925,7 +928,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 t.Flags = TYPE_BITFIELD;
                 t.InitValue = bits;
                 project.Types.Add(t.Id);
-                return t.Id;
+                return Keep(project, t.Id);
             }
         }
 
@@ -951,7 +954,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if ((t.Flags & (TYPE_ENUM | TYPE_BITFIELD)) == 0)
                     return ERR_BADARG;
                 t.InitValue = values;
-                return OK;
+                return Keep(t.Project, OK);
             }
         }
 
@@ -968,7 +971,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (IsGlobalNameUsed(project, name, typeID))
                     return ERR_NAMEUSED;
                 t.Name = name;
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -984,7 +987,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     return ERR_INUSE;
                 project.Types.Remove(t.Id);
                 Remove(t);
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -1123,11 +1126,26 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (obj == null)
                     return ERR_BADOBJECT;
                 obj.Locked = locked;
-                return OK;
+                return Keep(obj.Project, OK);
             }
         }
 
         #endregion
+
+        /// <summary>
+        /// Name of the program that owns a group (its local variables); null for a global group or
+        /// an unknown ID.
+        /// </summary>
+        internal static string OwnerProgramName(uint groupID)
+        {
+            lock (s_sync)
+            {
+                DbObject g, owner;
+                if (!s_objects.TryGetValue(groupID, out g) || g.Kind != Kind.Group || !s_objects.TryGetValue(g.Parent, out owner) || owner.Kind != Kind.Program)
+                    return null;
+                return owner.Name;
+            }
+        }
 
         #region Variables
 
@@ -1220,7 +1238,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 v.Dimension = dimension;
                 v.StringLength = stringLength;
                 v.Flags = flags;
-                return OK;
+                return Keep(v.Project, OK);
             }
         }
 
@@ -1242,7 +1260,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 v.StringLength = stringLength;
                 v.Flags = flags;
                 Insert(g, v.Id, beforeID);
-                return v.Id;
+                return Keep(project, v.Id);
             }
         }
 
@@ -1267,7 +1285,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     return ERR_LOCKED;
                 group.Members.Remove(varID);
                 Remove(v);
-                return OK;
+                return Keep(v.Project, OK);
             }
         }
 
@@ -1294,7 +1312,10 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             {
                 uint err = CanRenameVar(client, projectID, groupID, varID, name);
                 if (err == OK)
+                {
                     s_objects[varID].Name = name;
+                    Keep(s_objects[varID].Project, OK);
+                }
                 return err;
             }
         }
@@ -1335,7 +1356,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (v.Locked)
                     return ERR_LOCKED;
                 v.InitValue = value;
-                return OK;
+                return Keep(v.Project, OK);
             }
         }
 
@@ -1431,7 +1452,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     (f[0] == 'C' ? v.Comments : v.Properties)[index] = f.Substring(eq + 1);
                 }
                 Insert(g, v.Id, beforeID);
-                return v.Id;
+                return Keep(project, v.Id);
             }
         }
 
@@ -1487,7 +1508,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     return 0;
                 DbObject folder = Add(project, Kind.Folder, name, parentID);
                 project.Folders.Add(folder.Id);
-                return folder.Id;
+                return Keep(project, folder.Id);
             }
         }
 
@@ -1505,7 +1526,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                     p.Parent = folder.Parent;
                 project.Folders.Remove(folderID);
                 Remove(folder);
-                return OK;
+                return Keep(project, OK);
             }
         }
 
@@ -1522,7 +1543,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 if (Objects(project.Folders).Any(f => f.Id != folderID && f.Parent == folder.Parent && string.Compare(f.Name, name, StringComparison.OrdinalIgnoreCase) == 0))
                     return ERR_NAMEUSED;
                 folder.Name = name;
-                return OK;
+                return Keep(project, OK);
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the runtime monitor of the IEC engine (the MW entry points through which the
 // debugger talks to the IEC runtime of a controller). Connect opens a connection to the runtime's port
 // at the controller's address (the controller stand-in serves it, see its IecRuntimeSession, in a line
-// protocol of this build's own); the variables of the running application are read and forced through
+// protocol of this build's own) and declares to it the variables of the application built in the
+// project folder (Cmp's application file); the variables of the running application are read and forced through
 // it. It keeps the breakpoints it is told, per client and application, and answers the location of a
 // breakpoint from them.
 using System;
@@ -53,10 +54,29 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 runtime.Close();
                 return 0;
             }
+            uint client;
             lock (s_sync)
             {
-                s_runtimes[s_nextClient] = runtime;
-                return s_nextClient++;
+                s_runtimes[client = s_nextClient++] = runtime;
+            }
+            DeclareApplication(client, projectPath);
+            return client;
+        }
+
+        /// <summary>
+        /// Tells the runtime the variables that the application built in the project folder
+        /// declares, with their initial values (a variable the runtime already holds keeps its
+        /// value).
+        /// </summary>
+        private static void DeclareApplication(uint client, string projectPath)
+        {
+            string application = Path.Combine(projectPath ?? string.Empty, Cmp.ApplicationFile);
+            if (!File.Exists(application))
+                return;
+            foreach (string line in File.ReadAllLines(application))
+            {
+                if (line.StartsWith(Cmp.ApplicationVariable + " ", StringComparison.Ordinal))
+                    Ask(client, "DECL " + line.Substring(Cmp.ApplicationVariable.Length + 1));
             }
         }
 

@@ -1,8 +1,10 @@
 // Stands in for the motion controller (a device): one connection to the port of its IEC 61131-3 runtime, through
 // which the IEC workbench's runtime monitor (stubs/DBSrv MW) reads and forces the variables of the running
 // application. The protocol is this build's own, one line a request: "GET path" is answered "=value" or "?" (a
-// variable the runtime does not hold), "SET path value" is answered "=" once the value is kept. The runtime runs no
-// IEC program here: a variable holds what was last set into it.
+// variable the runtime does not hold), "SET path value" is answered "=" once the value is kept, "DECL path value"
+// declares a variable of the running application with its initial value (one it holds already keeps its value) and
+// is answered "=". The runtime runs no IEC program here: a declared variable holds its initial value until a value
+// is set into it.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -36,6 +38,12 @@ namespace MC400SimulatorLib
                 if (fields.Length == 3 && fields[0] == "SET")
                 {
                     variables[fields[1]] = fields[2];
+                    return "=";
+                }
+                if (fields.Length == 3 && fields[0] == "DECL")
+                {
+                    if (!variables.ContainsKey(fields[1]))
+                        variables[fields[1]] = fields[2];
                     return "=";
                 }
             }
