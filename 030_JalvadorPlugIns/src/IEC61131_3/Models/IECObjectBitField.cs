@@ -218,6 +218,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
+        /// A copy of the bit field under a new name, with its base type, named bits and comment.
+        /// </summary>
+        public override IECObject Copy(string newName)
+        {
+            return Container.AddNewBitFieldType(newName, BaseType, -1, Comment, Bits.ToDictionary(b => b.BitIndex, b => b.Name));
+        }
+
+        /// <summary>
         /// A bit field holds no other type.
         /// </summary>
         public override bool DependsOn(IECObjectType type)

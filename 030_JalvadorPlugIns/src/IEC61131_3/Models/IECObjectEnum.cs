@@ -105,6 +105,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
+        /// A copy of the enumeration under a new name, with its values and comment.
+        /// </summary>
+        public override IECObject Copy(string newName)
+        {
+            return Container.AddNewEnumType(newName, Comment, EnumValues);
+        }
+
+        /// <summary>
         /// An enumeration holds no other type.
         /// </summary>
         public override bool DependsOn(IECObjectType type)

@@ -197,6 +197,23 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             }
         }
 
+        /// <summary>
+        /// A copy of the unit under a new name: a unit of the same language and kind (an action of
+        /// the same program), in the same folder, with its description, code and local variables.
+        /// </summary>
+        public override IECObject Copy(string newName)
+        {
+            IECObjectPOU copy = Container.AddNewProgram(newName, Description, Language, ExecStyle, null, IsAction ? null : Folder, false, true, false, IsHidden, ParentProgram);
+            copy.Text = Text;
+            IECObjectGroup group = copy.Group;
+            if (group != null)
+            {
+                foreach (IECObjectVariable v in ProgramVariables)
+                    group.CreateVariable(v.VariableType, v.StringLength, v.IsInput, v.IsOutput, v.DisplayName, v.IndexInGroup, null, v.Comment, v.IsReadOnly, v.ArrayMultyDimension, v.InitialValue);
+            }
+            return copy;
+        }
+
         #endregion
 
         #region Suggestions

@@ -296,18 +296,24 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         #region Values
 
         /// <summary>
-        /// Subscribes a variable for runtime values; the result is its online ID.
+        /// Subscribes a variable for runtime values: it gets its online ID (kept while it stays
+        /// subscribed), which is also the result.
         /// </summary>
         public uint SubscribeFor(IK5RuntimeObject variable, string groupName)
         {
-            if (!_subscriptions.ContainsKey(variable))
-                _subscriptions[variable] = groupName;
-            return _nextOnlineID++;
+            _subscriptions[variable] = groupName;
+            if (variable.OnlineID == 0)
+                variable.OnlineID = _nextOnlineID++;
+            return variable.OnlineID;
         }
 
+        /// <summary>
+        /// Releases the subscription of a variable; its online ID goes back to zero.
+        /// </summary>
         public void UnsubscribeFor(IK5RuntimeObject variable)
         {
             _subscriptions.Remove(variable);
+            variable.OnlineID = 0;
         }
 
         private static string Key(string path, string groupName)
