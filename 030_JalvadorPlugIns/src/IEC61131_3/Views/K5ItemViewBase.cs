@@ -1227,15 +1227,49 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             return result != null;
         }
 
+        /// <summary>
+        /// Replaces the first match that find gives, in the text read from and written back to the
+        /// engine's window.
+        /// </summary>
         public virtual bool ReplaceNext(IFindReplaceTextParams search, bool forward, out IFindReplaceResult result, bool wrapAround = true)
         {
             result = null;
-            return false;
+            if (!CanReplace || !FindNext(search, forward, out result, wrapAround))
+                return false;
+            Text = Replace(Text ?? string.Empty, search, 1);
+            return true;
         }
 
+        /// <summary>
+        /// Replaces every match that find gives, in the text read from and written back to the
+        /// engine's window; the matches are added to results. The result is their number.
+        /// </summary>
         public virtual int ReplaceAll(IFindReplaceTextParams search, List<IFindReplaceResult> results)
         {
-            return 0;
+            if (!CanReplace)
+                return 0;
+            List<IFindReplaceResult> found = FindAll(search, true);
+            if (found.Count == 0)
+                return 0;
+            Text = Replace(Text ?? string.Empty, search, found.Count);
+            results?.AddRange(found);
+            return found.Count;
+        }
+
+        /// <summary>
+        /// The text with its first count matches of the search replaced, matched as find does.
+        /// </summary>
+        private static string Replace(string text, IFindReplaceTextParams search, int count)
+        {
+            StringComparison comparison = search.MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            string replaceWith = search.ReplaceString ?? string.Empty;
+            int at = text.IndexOf(search.SearchString, comparison);
+            for (int i = 0; i < count && at >= 0; i++)
+            {
+                text = text.Remove(at, search.SearchString.Length).Insert(at, replaceWith);
+                at = text.IndexOf(search.SearchString, at + replaceWith.Length, comparison);
+            }
+            return text;
         }
 
         internal virtual int DoFindReplace(IFindReplaceTextParams search, bool forward, bool replace, bool replaceAll, bool wrapAround, bool selectionOnly, IntPtr result)
