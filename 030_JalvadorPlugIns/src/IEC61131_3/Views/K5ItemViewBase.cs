@@ -1229,7 +1229,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
         /// <summary>
         /// Replaces the first match that find gives, in the text read from and written back to the
-        /// engine's window.
+        /// engine's window; the view is then modified.
         /// </summary>
         public virtual bool ReplaceNext(IFindReplaceTextParams search, bool forward, out IFindReplaceResult result, bool wrapAround = true)
         {
@@ -1237,12 +1237,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if (!CanReplace || !FindNext(search, forward, out result, wrapAround))
                 return false;
             Text = Replace(Text ?? string.Empty, search, 1);
+            IsModified = true;
             return true;
         }
 
         /// <summary>
         /// Replaces every match that find gives, in the text read from and written back to the
-        /// engine's window; the matches are added to results. The result is their number.
+        /// engine's window; the matches are added to results and the view is modified. The result is
+        /// their number.
         /// </summary>
         public virtual int ReplaceAll(IFindReplaceTextParams search, List<IFindReplaceResult> results)
         {
@@ -1252,6 +1254,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if (found.Count == 0)
                 return 0;
             Text = Replace(Text ?? string.Empty, search, found.Count);
+            IsModified = true;
             results?.AddRange(found);
             return found.Count;
         }
