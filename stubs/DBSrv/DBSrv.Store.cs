@@ -1,5 +1,5 @@
-// Part of the stand-in for DBSrv.dll (see DBSrv.cs): how a project is kept on disk. SaveProject
-// writes one plain text file in the project folder, OpenProject reads it back. The format is this
+// Part of the stand-in for DBSrv.dll (see DBSrv.cs): how a project is kept on disk. Every change
+// (and SaveProject) writes one plain text file in the project folder, OpenProject reads it back. The format is this
 // build's own: a first line "DBSRV-PROJECT 1", then one record a line, its fields separated by
 // tabs and each field escaped as a URI data string:
 //   HOT      enabled  sizing

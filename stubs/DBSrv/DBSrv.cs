@@ -1130,8 +1130,6 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             }
         }
 
-        #endregion
-
         /// <summary>
         /// Name of the program that owns a group (its local variables); null for a global group or
         /// an unknown ID.
@@ -1146,6 +1144,8 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
                 return owner.Name;
             }
         }
+
+        #endregion
 
         #region Variables
 
