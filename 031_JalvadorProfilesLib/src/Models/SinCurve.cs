@@ -3,6 +3,7 @@ namespace Jalvador.ProfilesLib.Models {
 
     public class SinCurve : BaseSinCurve {
         internal SinCurve(ICurveContainer container) : base(container) {
+            this.Values = new ValuesCalculator(this);
             // Defaults apply to the sine curve only: no base distance, with an excitation distance
             // of 100.
             BaseDistance = 0;
@@ -20,7 +21,7 @@ namespace Jalvador.ProfilesLib.Models {
         }
 
         /// <summary>
-        /// Values is never assigned in this class, so it stays null.
+        /// Values is set in the constructor, as the other sine curves set theirs.
         /// </summary>
         public ValuesCalculator Values { get; private set; }
 
