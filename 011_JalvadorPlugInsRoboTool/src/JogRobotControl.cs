@@ -109,7 +109,9 @@ namespace Jalvador.PlugIns.RoboTool
             /// <summary>
             /// Switches the jog input of the arrow's direction on (start) or back off. The arrows in
             /// order (X, Y, Z translation, then X, Y, Z rotation) are the robot's axes in order;
-            /// M jogs in reverse, P forward.
+            /// M jogs in reverse, P forward. Start drives the line to the level at which
+            /// StopJoggingCommand sees the axis jogging (READ_OP equal to INVERT_IN), which the stop
+            /// then clears.
             /// </summary>
             public void Jog(JogButtonsControl.Arrow arrow, bool start)
             {
@@ -136,7 +138,7 @@ namespace Jalvador.PlugIns.RoboTool
                 CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc =>
                 {
                     bool ok = start
-                        ? JogOutput.Execute(MPSingletons.CommandQueue, input.Input, !input.Invert, oc)
+                        ? JogOutput.Execute(MPSingletons.CommandQueue, input.Input, input.Invert, oc)
                         : RoboDataProvider.StopJoggingCommand.Execute(MPSingletons.CommandQueue, axis.MCAxis, oc);
                     if (!ok)
                     {
