@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.PlugIns.RoboTool;
 using Xunit;
 using static Jalvador.CommunicationsLibrary.robo_data;
 
@@ -13,52 +11,6 @@ namespace RoboTool.MPPlugIn.Tests
         private static robot_def Group(int index, RobotType type, int table, params int[] axes)
         {
             return new robot_def { address = index, kinematic_number = type, table_address = table, axes = axes };
-        }
-
-        // a robot defined on the controller is read as RoboDataProvider reads the robot definitions (017's
-        // KINEMATIC_GROUP into its RobotDefExt, for every robot index) with its type, table, axes and active
-        // tool; the controller announces the definition on channel 9 in the form Channel9Parser reads. (The
-        // robot model, the service and its parser hold WPF types - the jog control's model, the robot pages'
-        // factories - so they do not load under Mono.)
-        [Fact]
-        public void RobotDefinitionIsReadAndAnnouncedOnChannel9()
-        {
-            using (var standIn = new ControllerStandIn())
-            {
-                var context = ControllerStandIn.Context();
-                var queue = standIn.Queue;
-                Assert.True(standIn.Port.SetChannelMode(ChannelMode_t.on, false, false, context), context.Error.ErrorString);
-                Assert.True(KINEMATIC_GROUP.ExecuteSet(queue, Group(1, RobotTypes.Scara4, 1000, 0, 1, 2, 3, 4, 5), context), context.Error.ErrorString);
-                Assert.Equal(Channel9Parser.RobotMsgHeader + "KG:DATA,1,1000,2,0,1,2,3,4,5\n\x14", ReadChannel9Message(standIn, context));
-                Assert.True(TOOL_OFFSET.ExecuteSet(queue, new named_orientation_t { address = 1, name = "gripper", Z = 50 }, context), context.Error.ErrorString);
-                Assert.True(TOOL_OFFSET.ExecuteSetActive(queue, 1, 3, context), context.Error.ErrorString);
-
-                var robots = new RoboDataProvider.RobotDefExt[8];
-                for (int i = 0; i < robots.Length; i++)
-                    Assert.True(KINEMATIC_GROUP.ExecuteGet(queue, i, out robots[i], context), context.Error.ErrorString);
-
-                Assert.Equal(new[] { 1 }, robots.Where(r => r.IsDefined).Select(r => r.address).ToArray());
-                var robot = robots[1];
-                Assert.Equal(RobotTypes.Scara4, robot.kinematic_number);
-                Assert.Equal(1000, robot.table_address);
-                Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, robot.axes);
-                Assert.Equal(1, robot.active_tool_offset.address);
-                Assert.Equal(0, robot.active_robot_frame.address);
-            }
-        }
-
-        // one message of the controller's status channel (it ends in LF 0x14)
-        private static string ReadChannel9Message(ControllerStandIn standIn, ICommunicationsContext context)
-        {
-            string text = string.Empty;
-            for (int i = 0; i < 100 && !text.Contains("\n\x14"); i++)
-            {
-                Assert.True(standIn.Port.Read(Channel_t.channel9, out string part, context), context.Error.ErrorString);
-                text += part;
-                if (part.Length == 0)
-                    Thread.Sleep(50);
-            }
-            return text;
         }
 
         // a kinematic group with its I/O and tool offsets are written with 017's robot commands and

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Jalvador.PlugIns.RoboTool;
 using Xunit;
+using static Jalvador.CommunicationsLibrary.robo_data;
 
 namespace RoboTool.MPPlugIn.Tests
 {
@@ -51,6 +54,27 @@ namespace RoboTool.MPPlugIn.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        // the presets that ship in the plug-in's Predefined folder, where the New Robot window lists
+        // them from (RoboPreset itself and the robot classes hold WPF types Mono cannot load): every
+        // one reads with a name, a model and a kinematic group, one model per kinematic type the
+        // robot tool has data for
+        [Fact]
+        public void ShippedPresetsNameOneModelPerKinematicType()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RoboPreset.DefaultDBFolderName);
+            var types = new List<RobotType>();
+            var models = new HashSet<string>();
+            foreach (string file in Directory.GetFiles(folder, RoboPreset.FileExt))
+            {
+                var preset = DSNDfile.FromFile(file);
+                Assert.False(string.IsNullOrEmpty(preset.GetValue("Name")), file);
+                Assert.True(models.Add(preset.GetValue("Model.Ref")), file);
+                Assert.True(preset.GetValueI("KINEMATIC_GROUP", out int kg), file);
+                types.Add((RobotType)kg);
+            }
+            Assert.Equal(new[] { RobotTypes.Default6Axis, RobotTypes.Scara4, RobotTypes.Palletizer }, types.OrderBy(t => t).ToArray());
         }
     }
 }
