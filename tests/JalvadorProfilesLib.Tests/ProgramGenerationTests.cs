@@ -87,5 +87,32 @@ namespace JalvadorProfilesLib.Tests
             Assert.Contains("link_options = 1 + 0 + 4", lines);
             Assert.Contains("CAMBOX(tablestart, tablestart + points - 1, 1, 400, 5, link_options, 0) AXIS(2)", lines);
         }
+
+        // every output and move writer fills its embedded template: each combination that the
+        // writer factories offer is written (a writer whose template is missing fails in its type
+        // initializer, and the factories then offer nothing for the curve), and no malformed
+        // template is left in the program as an error element
+        [Fact]
+        public void EveryOfferedWriterFillsItsTemplate()
+        {
+            int written = 0;
+            foreach (string type in Enum.GetNames(typeof(CurveType)))
+            {
+                var curve = CurveFactory.CreateSector(type, new Container());
+                curve.UpdateCurve();
+                foreach (OutputType output in CurveOutputWriterFactory.EnumCodeWritersFor(curve))
+                {
+                    foreach (MovementType move in MoveCommandWriterFactory.EnumCodeWritersFor(curve))
+                    {
+                        curve.OutputType = output;
+                        curve.MoveType = move;
+                        var root = SectorWriter.WriteSectorElement(curve, true, null);
+                        Assert.Empty(root.Descendants("error"));
+                        written++;
+                    }
+                }
+            }
+            Assert.Equal(66, written);
+        }
     }
 }
