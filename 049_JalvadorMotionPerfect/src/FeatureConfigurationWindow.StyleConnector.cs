@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
+using Jalvador.SharedLibrary;
 
 namespace Jalvador.MotionPerfect
 {
@@ -14,7 +15,7 @@ namespace Jalvador.MotionPerfect
 			switch (connectionId)
 			{
 			case 1:
-				((Style)target).Setters.Add(new EventSetter(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(DataGridCell_PreviewMouseLeftButtonDown)));
+				((Style)target).Setters.Add(new EventSetter(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(this.DataGridCell_PreviewMouseLeftButtonDown)));
 				break;
 			case 9:
 				((Style)target).Setters.Add(new EventSetter(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(EnableFeatureCell_PreviewMouseLeftButtonDown)));
