@@ -54,7 +54,8 @@ namespace Jalvador.MotionPerfect
 				TerminalControl.Factory, TicksDisplayControl.Factory, ToolBoxControl.Factory,
 				Tools.UnifiedAPIAccessConfiguration.UnifiedAPIAccessConfigurationControl.Factory,
 				WatchVariablesControl.Factory, WhatsNewToolControl.Factory,
-				NativeProjectItemFactory.Instance,
+				NativeProjectItemFactory.Instance, new MinoLinCodeGeneratorFactory(),
+				ControllerFunctionalities.Instance, TemplatesFunctionalities.Instance, PackagesFunctionalities.Instance,
 			};
 			foreach (IFactoryBase tool in tools)
 			{
@@ -249,6 +250,21 @@ namespace Jalvador.MotionPerfect
 			{
 				ProjectItemEncryptors[key] = encryptor;
 			}
+			// the application components (controller, templates, packages, the plug-ins' own) bring
+			// their menus and tool bar buttons through their functionalities
+			IFunctionalityProvider generalFunctionality = component as IFunctionalityProvider;
+			if (destinationPath == AppTarget.MotionPerfectGeneralFunctionality && generalFunctionality != null)
+			{
+				AddFunctionalities(generalFunctionality.Functionalities);
+			}
+			// the drive descriptors of the plug-ins are found by the modules' slaves through
+			// IntelligentDeviceExtensionRegistry; their functionalities are the profile's too
+			IIntelligentDeviceExtensionDescriptor deviceDescriptor = component as IIntelligentDeviceExtensionDescriptor;
+			if (destinationPath == AppTarget.IntelligentDevice && deviceDescriptor != null)
+			{
+				IntelligentDeviceExtensionRegistry.Register(deviceDescriptor);
+				AddFunctionalities(deviceDescriptor.Functionalities);
+			}
 		}
 
 		private void AddFunctionalities(IEnumerable<IFunctionality> functionalities)
@@ -295,6 +311,10 @@ namespace Jalvador.MotionPerfect
 				if (destinationPath == AppTarget.ProjectItemProtection)
 				{
 					ProjectItemEncryptors.Remove(key);
+				}
+				if (destinationPath == AppTarget.IntelligentDevice && component is IIntelligentDeviceExtensionDescriptor)
+				{
+					IntelligentDeviceExtensionRegistry.Unregister((IIntelligentDeviceExtensionDescriptor)component);
 				}
 			}
 		}

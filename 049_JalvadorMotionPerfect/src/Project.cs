@@ -1128,8 +1128,15 @@ namespace Jalvador.MotionPerfect
                 }
                 if (cleanUp == FolderCleanupMode.RemoveUnattechedFiles)
                 {
-                    // files of items no longer in the project go; the project file and the lock stay
-                    var attached = new HashSet<string>(_programs.Select(item => item.FileName), StringComparer.OrdinalIgnoreCase) { Path.GetFileName(filename), s_lockFileName };
+                    // files of items no longer in the project go; the project file, the lock and the
+                    // project's desktop layout, items contents and user settings beside it stay
+                    var attached = new HashSet<string>(_programs.Select(item => item.FileName), StringComparer.OrdinalIgnoreCase)
+                    {
+                        Path.GetFileName(filename), s_lockFileName,
+                        Path.GetFileName(Path.ChangeExtension(filename, AppExtensions.s_extDesktopLayoutFile)),
+                        Path.GetFileName(Path.ChangeExtension(filename, AppExtensions.s_extItemContentsFile)),
+                        Path.GetFileName(Path.ChangeExtension(filename, AppExtensions.s_extUserFile)),
+                    };
                     foreach (string file in Directory.GetFiles(folder))
                     {
                         if (!attached.Contains(Path.GetFileName(file)))

@@ -324,11 +324,15 @@ namespace Jalvador.MotionPerfect
             FileName = null;
         }
 
+        /// <summary>
+        /// Loads a solution file; an empty name is the default solution (the one Save writes when
+        /// the solution has no file of its own).
+        /// </summary>
         public void LoadFromFile(string solutionFile)
         {
             if (string.IsNullOrEmpty(solutionFile))
             {
-                throw new ArgumentException(StringTable.StrSolutionLoadError ?? "solutionFile", "solutionFile");
+                solutionFile = s_DefaultSolutionAbsPath;
             }
             using (Stream stream = File.OpenRead(solutionFile))
             {

@@ -219,24 +219,32 @@ namespace Jalvador.MotionPerfect
 
         #region Solution and process commands
 
+        /// <summary>
+        /// A controller's main window lives in the controller's AppDomain, where the solution is
+        /// reached through its proxy (AppSolution runs in the solution's AppDomain only).
+        /// </summary>
         private static void Cmd_SolutionManager_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = AppSolution.Current != null;
+            e.CanExecute = Solution.Instance != null;
         }
 
         /// <summary>
-        /// Brings the solution manager (the solution's main window) to front.
+        /// Brings the solution manager (the solution's main window) to front, in the solution's
+        /// AppDomain.
         /// </summary>
         private static void Cmd_SolutionManager_Execute(object sender, ExecutedRoutedEventArgs e)
         {
-            AppSolution app = AppSolution.Current;
-            app.Dispatcher.BeginInvoke(new Action(() =>
+            Solution.Instance.ExecuteInMyContext(solution =>
             {
-                if (app.MainWindow == null)
-                    return;
-                app.MainWindow.Show();
-                app.MainWindow.Activate();
-            }));
+                AppSolution app = AppSolution.Current;
+                app.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (app.MainWindow == null)
+                        return;
+                    app.MainWindow.Show();
+                    app.MainWindow.Activate();
+                }));
+            });
             e.Handled = true;
         }
 
