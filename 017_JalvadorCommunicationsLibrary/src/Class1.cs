@@ -412,6 +412,8 @@ namespace Jalvador.CommunicationsLibrary
         SD_Card = sdcardStorage,
         RamStorage = internalStorage,
         FLASH = USER_FLASH,
+        ProgramStorage_FLASH = USER_FLASH,
+        ProgramStorage_SD_CARD = sdcardStorage,
         PS_DISK = sdcardStorage,
         /// <summary>The HMI designer's names: the first storage, and the controller's own program memory ("RAM:").</summary>
         MIN_PROGRAM_STORAGE = internalStorage,

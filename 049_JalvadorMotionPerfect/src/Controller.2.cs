@@ -25,10 +25,10 @@ namespace Jalvador.MotionPerfect
         public static StorageMask GetStorageMask( Jalvador.CommunicationsLibrary.ProgramStorage_t storage )
         {
             // Any storage other than flash, not only the SD card, maps to the SD card mask.
-            if( storage != ProgramStorage_t.internalStorage )
-                return StorageMask.sdcardStorage;
+            if( storage != ProgramStorage_t.ProgramStorage_FLASH )
+                return StorageMask.SDCard;
             
-            return StorageMask.internalStorage;
+            return StorageMask.Flash;
         }
 
         #endregion
@@ -244,7 +244,7 @@ namespace Jalvador.MotionPerfect
                     // Outside channel mode nothing is created and no error is raised.
                     if( IsInChannelMode )
                     {
-                        var storageMask = StorageMask.internalStorage;
+                        var storageMask = StorageMask.Flash;
 
                         using( BeginTransfer( name, true, storageMask ) )
                         {
@@ -287,7 +287,7 @@ namespace Jalvador.MotionPerfect
 
                             // A controller-side COPY is used only from flash to flash. Every other
                             // combination uploads the local file, which must therefore be given.
-                            if( targetStorage == ProgramStorage_t.internalStorage && prs.Storage == ProgramStorage_t.internalStorage )
+                            if( targetStorage == ProgramStorage_t.ProgramStorage_FLASH && prs.Storage == ProgramStorage_t.ProgramStorage_FLASH )
                             {
                                 CancelableOperation.Progress.LogMessage( String.Format( Jalvador.MotionPerfect.LocalResources.StringTable.MsgCopyingProgramX, copyName ) );
 
@@ -390,17 +390,17 @@ namespace Jalvador.MotionPerfect
         {
             // A mask with both bits set matches both storages. Storages other than flash or the SD
             // card never match.
-            return ( ( mask & StorageMask.internalStorage ) == StorageMask.internalStorage && storage == ProgramStorage_t.internalStorage ) ||
-                    ( ( mask & StorageMask.sdcardStorage ) == StorageMask.sdcardStorage && storage == ProgramStorage_t.sdcardStorage );
+            return ( ( mask & StorageMask.Flash ) == StorageMask.Flash && storage == ProgramStorage_t.ProgramStorage_FLASH ) ||
+                    ( ( mask & StorageMask.SDCard ) == StorageMask.SDCard && storage == ProgramStorage_t.ProgramStorage_SD_CARD );
         }
 
         public static StorageMask ProgramStorageToMask( StorageMask currentMask, ProgramStorage_t storage )
         {
-            if( storage == ProgramStorage_t.internalStorage )
-                currentMask |= StorageMask.internalStorage;
+            if( storage == ProgramStorage_t.ProgramStorage_FLASH )
+                currentMask |= StorageMask.Flash;
 
-            if( storage == ProgramStorage_t.sdcardStorage )
-                currentMask |= StorageMask.sdcardStorage;
+            if( storage == ProgramStorage_t.ProgramStorage_SD_CARD )
+                currentMask |= StorageMask.SDCard;
 
             return currentMask;
         }
@@ -423,7 +423,7 @@ namespace Jalvador.MotionPerfect
             {
                 // When both bits are set, the containers are cleared wholesale. Otherwise only the
                 // items whose storage matches the mask are removed, one at a time.
-                if( ( mask & ( StorageMask.internalStorage | StorageMask.sdcardStorage ) ) == ( StorageMask.internalStorage | StorageMask.sdcardStorage ) )
+                if( ( mask & ( StorageMask.Flash | StorageMask.SDCard ) ) == ( StorageMask.Flash | StorageMask.SDCard ) )
                 {
                     if( !onlyUnknownItems )
                     {
@@ -489,7 +489,7 @@ namespace Jalvador.MotionPerfect
                     {
                         if( IsInChannelMode )
                         {
-                            if( ( mask & StorageMask.internalStorage ) == StorageMask.internalStorage )
+                            if( ( mask & StorageMask.Flash ) == StorageMask.Flash )
                             {
                                 CancelableOperation.Progress.LogMessage( Jalvador.MotionPerfect.LocalResources.StringTable.MsgRemovingAllPrograms );
 
@@ -501,7 +501,7 @@ namespace Jalvador.MotionPerfect
 
                             // The NEW command does not remove programs from SD card, so explicitly call DEL for them.
 
-                            if( ( mask & StorageMask.sdcardStorage ) == StorageMask.sdcardStorage )
+                            if( ( mask & StorageMask.SDCard ) == StorageMask.SDCard )
                             {
                                 // The SD card step is skipped silently when the card is
                                 // unsupported or absent.
