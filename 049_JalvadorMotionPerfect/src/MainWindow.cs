@@ -488,7 +488,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Unsaved changes are written first so the checks and the backup see what
                         // the user has on screen.
-                        ProjectSave(project, ProjectComponent.All, true, true);
+                        ProjectSave(project, ProjectComponent.Default, true, true);
                     }
 
                     //Resolve controller ID.
@@ -516,7 +516,7 @@ namespace Jalvador.MotionPerfect
                                 projectChecks.SetAction_CopyAllTo(true);
                                 // Controller variables are kept as they are unless variables were
                                 // chosen to be loaded.
-                                bool shouldReset = ComponentsToLoad.HasFlag(ProjectComponent.RemoteContentsFile);
+                                bool shouldReset = ComponentsToLoad.HasFlag(ProjectComponent.SomeVariables);
                                 if (!shouldReset) Controller.ProjectDataManager.SetSyncAction(projectChecks, ProjectItemSyncAction.RetainCurrent);
                             }
                             break;
@@ -625,7 +625,7 @@ namespace Jalvador.MotionPerfect
                             //Save project with new attributes
                             if (this.Project.IsDirty)
                             {
-                                ProjectSave(this.Project, ProjectComponent.All, true, true);
+                                ProjectSave(this.Project, ProjectComponent.Default, true, true);
                             }
                             else
                             {

@@ -158,7 +158,7 @@ namespace Jalvador.MotionPerfect
                     this.Project.ClearPrograms();
                     SaveRemoteProjectData(true);
                 }
-                ProjectSave(this.Project, SharedLibrary.ProjectComponent.All);
+                ProjectSave(this.Project, SharedLibrary.ProjectComponent.MotionPerfectProject);
             }
             catch (System.Exception ex)
             {

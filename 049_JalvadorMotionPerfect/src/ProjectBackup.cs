@@ -479,10 +479,10 @@ namespace Jalvador.MotionPerfect
 			MoveOrDeleteFileFromBackup(srcFile, dstFile, null, true);
 			// Component files not requested are deleted from the project folder instead of
 			// renamed, since the copy already placed them there.
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3ic", components.HasFlag(ProjectComponent.ItemContentsFile));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".user", components.HasFlag(ProjectComponent.ProjectFile));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3rc", components.HasFlag(ProjectComponent.RemoteContentsFile));
-			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3dlt", components.HasFlag(ProjectComponent.DesktopLayoutFile));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3ic", components.HasFlag(ProjectComponent.IO));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".user", components.HasFlag(ProjectComponent.IO));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3rc", components.HasFlag(ProjectComponent.IO));
+			MoveOrDeleteFileFromBackup(srcFile, dstFile, ".mpv3dlt", components.HasFlag(ProjectComponent.Files));
 
 			// remove the backup file
 			File.Delete(Path.ChangeExtension(srcFile, s_BackupExtension));

@@ -68,7 +68,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="projectPath">Path to the urp project file.</param>
         /// <param name="components">Components (i.e. @new/@skip sections) to omit when loading the project.</param>
         /// <returns>The new project.</returns>
-        public override IProject ReadProject(string projectPath, ProjectComponent components = ProjectComponent.ProjectFile)
+        public override IProject ReadProject(string projectPath, ProjectComponent components = ProjectComponent.Default)
         {
             IProject project = null;
             // CreateProject always returns a UserRobotProject, so this cast does not give null
@@ -89,7 +89,7 @@ namespace Jalvador.MotionPerfect
         /// <param name="project">The <see cref="IProject"/> to load.</param>
         /// <param name="projectName">The loaded project name</param>
         /// <param name="components">Components (i.e. @new/@skip sections) to omit when loading the project.</param>
-        public override void ReadProject(string projectPath, IProject project, out string projectName, ProjectComponent components = ProjectComponent.ProjectFile)
+        public override void ReadProject(string projectPath, IProject project, out string projectName, ProjectComponent components = ProjectComponent.Default)
         {
             UserRobotProject userRobotProject = project as UserRobotProject;
             if (userRobotProject == null)

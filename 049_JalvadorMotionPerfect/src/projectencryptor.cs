@@ -689,7 +689,7 @@ namespace Jalvador.MotionPerfect
                             {
                                 // Any read failure is caught below and its message becomes
                                 // SourceProjectLoadError. SourceProject then stays null.
-                                SourceProject = MainWindow.ProjectManager.ReadProject(_sourceProjectPath, ProjectComponent.All);
+                                SourceProject = MainWindow.ProjectManager.ReadProject(_sourceProjectPath, ProjectComponent.READ_CONTENTS);
 
                                 if (SourceProject != null
                                     && ProjectHasProtectedItems(SourceProject))
@@ -942,7 +942,7 @@ namespace Jalvador.MotionPerfect
 
                         try
                         {
-                            const ProjectComponent projectDepth = ProjectComponent.All;
+                            const ProjectComponent projectDepth = ProjectComponent.READ_CONTENTS;
 
                             // The copy is written to the destination first. The protect and remove
                             // steps below change the same project object and are written by the

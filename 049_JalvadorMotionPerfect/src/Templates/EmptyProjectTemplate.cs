@@ -44,7 +44,7 @@ namespace Jalvador.MotionPerfect.Templates
 			{
 				prj.ControllerToProjectValues(controller);
 			}
-			prj.SaveContentToFile(projectFileName, ProjectComponent.All, cleanUpMode, true);
+			prj.SaveContentToFile(projectFileName, ProjectComponent.Application, cleanUpMode, true);
 			prj.Dispose();
 		}
 	}

@@ -185,7 +185,7 @@ namespace Jalvador.MotionPerfect.Templates
 				try
 				{
 					template.CreateProject(tempFileName, FolderCleanupMode.Minimal, _mw.Controller);
-					_templateProject.LoadFromFile(tempFileName, ProjectComponent.All, null);
+					_templateProject.LoadFromFile(tempFileName, ProjectComponent.Application, null);
 				}
 				catch (Exception exc)
 				{

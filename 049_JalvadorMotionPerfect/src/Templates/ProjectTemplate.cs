@@ -215,9 +215,9 @@ namespace Jalvador.MotionPerfect.Templates
 				Project prj = new Project();
 				try
 				{
-					prj.LoadFromFile(projectFileName, ProjectComponent.All, null);
+					prj.LoadFromFile(projectFileName, ProjectComponent.Application, null);
 					prj.ControllerToProjectValues(controller);
-					prj.SaveContentToFile(projectFileName, ProjectComponent.All, FolderCleanupMode.None,false);
+					prj.SaveContentToFile(projectFileName, ProjectComponent.Application, FolderCleanupMode.None,false);
 				}
 				catch (Exception exc)
 				{
@@ -266,7 +266,7 @@ namespace Jalvador.MotionPerfect.Templates
 			projectManager.SaveProjectAs(project, projectFileName, components, /*cleanup => */FolderCleanupMode.Minimal, false, assignFileName);
 			if (programFilter != null)
 			{
-				IProject loadedProject = projectManager.ReadProject(projectFileName, ProjectComponent.All);
+				IProject loadedProject = projectManager.ReadProject(projectFileName, ProjectComponent.Application);
 				if (loadedProject == null)
 				{
 					throw new ApplicationException(StringTable.StrFailedToCreateProjectTemplate);
