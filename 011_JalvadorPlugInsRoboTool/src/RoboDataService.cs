@@ -940,7 +940,7 @@ namespace Jalvador.PlugIns.RoboTool
             // stop.
             if (foundMov)
             {
-                if (!RAPIDSTOP.Execute(commandQueue, RAPIDSTOP.Mode_t.BufferredAndPMOVE, cc))
+                if (!RAPIDSTOP.Execute(commandQueue, RAPIDSTOP.Mode_t.CancelMove, cc))
                 {
                     throw new ApplicationException(cc.Error.ErrorString);
                 }

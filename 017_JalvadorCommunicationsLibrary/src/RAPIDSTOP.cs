@@ -10,7 +10,8 @@ namespace Jalvador.CommunicationsLibrary
 			MTYPEOnly = 0,
 			BufferredNoPMOVE = 1,
 			BufferredAndPMOVE = 2,
-			Enabled = 3		// this build's own value (the stop the controller's run command asks for; nothing gives its number)
+			Enabled = 3,		// this build's own value (the stop the controller's run command asks for; nothing gives its number)
+			CancelMove = 4		// this build's own value (the robot service's stop that cancels the moves; nothing gives its number)
 		}
 
 		#region " Controller Commands "
