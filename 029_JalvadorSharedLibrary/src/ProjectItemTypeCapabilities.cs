@@ -143,7 +143,19 @@ namespace Jalvador.SharedLibrary
 		/// renamed (this build's own value).
 		/// </summary>
 		StorageDevice = 0x80000000000000L,
+		/// <summary>
+		/// The recipe type's flags: its items go into a project archive, and it has commands of its
+		/// own (this build's own values).
+		/// </summary>
+		Archive = 0x100000000000000L,			// this build's own value
+		Commands = 0x200000000000000L,			// this build's own value
+		/// <summary>
+		/// The native program types' flags: items of the type can be held in a project, and the
+		/// debugger may open them read-only (this build's own values).
+		/// </summary>
+		CanBeHeld = 0x400000000000000L,			// this build's own value
+		DebuggerReadOnly = 0x800000000000000L,	// this build's own value
 		/// <summary>Every flag above (this build's own value).</summary>
-		All = 0xFFFFFFFFFFFFFFL
+		All = 0xFFFFFFFFFFFFFFFL
 	}
 }

@@ -544,13 +544,13 @@ namespace Jalvador.PlugIns.RecipeSupport
             false,                                  // Untitled
             RecipeItem._itemType,                // Item type
             ProgramType_t.recipe,                // Type
-            ProgramStorage_t.DEFAULT,             // Storage
+            ProgramStorage_t.None,               // Storage
             ProjectItemTypeCapabilities.UserCanCreate | ProjectItemTypeCapabilities.UserCanMerge
                 | ProjectItemTypeCapabilities.UserCanImport | ProjectItemTypeCapabilities.UserCanRename
-                | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.InternalStorageAllowed
-                | ProjectItemTypeCapabilities.SDCardSorageAllowed | ProjectItemTypeCapabilities.UserCanView
+                | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.Archive
+                | ProjectItemTypeCapabilities.CanDownload | ProjectItemTypeCapabilities.CanUpload
                 | ProjectItemTypeCapabilities.UserCanExport
-                | ProjectItemTypeCapabilities.UserCanEdit,            // Capabilities
+                | ProjectItemTypeCapabilities.Commands,            // Capabilities
             new[] { _fileExtWDot }, // file extensions
             FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.recipe))
         { }

@@ -420,7 +420,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
-                ProjectItemTypeCapabilities.UserCanCreate,
+                ProjectItemTypeCapabilities.CanBeHeld,
                 new string[] { ProgramType_t.encryptedBasic.GetFileExtension() },
                 new IItemDescriptorBase[] { _cidBAL, _cidEBAL })
             {
@@ -493,7 +493,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
-                ProjectItemTypeCapabilities.UserCanCreate,
+                ProjectItemTypeCapabilities.CanBeHeld,
                 new string[] { ProgramType_t.encryptedBasicLibrary.GetFileExtension() },
                 null)
             {
@@ -582,7 +582,7 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities.CanDeleteFromController |
                 ProjectItemTypeCapabilities.CanBeStartupProgram |
                 ProjectItemTypeCapabilities.UserCanView |
-                ProjectItemTypeCapabilities.UserCanCreate,
+                ProjectItemTypeCapabilities.CanBeHeld,
                 new string[] { ProgramType_t.encryptedRealtimeBasicLibrary.GetFileExtension() },
                 null)
             {}

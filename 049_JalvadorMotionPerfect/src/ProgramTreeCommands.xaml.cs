@@ -825,7 +825,7 @@ namespace Jalvador.MotionPerfect {
                             ShowNoEditMsg(element, StringTable.ErrCannotEditEncryptedItems);
                         } else if (!proj.Type.IsEditableType()) {
                             ShowNoEditMsg(element, StringTable.ErrCannotOpenItemFromHere);
-                        } else if (!proj.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.UserCanView)) {
+                        } else if (!proj.Descriptor.IsCapabilityEnabled(ProjectItemTypeCapabilities.DebuggerReadOnly)) {
                             ShowNoEditMsg(element, StringTable.ErrCannotOpenNoRights);
                         } else {
                             // The last argument is true only when no process is involved. For a
