@@ -51,6 +51,13 @@ namespace Jalvador.SharedLibrary.Global
 		IEC_BindingServices,		// this build's own value
 		// a variable the unified API may access (the IEC variables editor's flag; this build's own value)
 		UnifiedAPIAccess,			// this build's own value
+		// the global data view's other binding kinds: persistent (retained) data, the unified API's
+		// area, a COM port, a direct and a coordinated binding (this build's own values)
+		PersistentData,				// this build's own value
+		Unified,					// this build's own value
+		ComPort,					// this build's own value
+		Direct,						// this build's own value
+		Coordinated,				// this build's own value
 		NoBinding = None,
 		/// <summary>
 		/// The IEC plug-in's names for the types above: the VR area is the virtual memory and takes
@@ -81,6 +88,8 @@ namespace Jalvador.SharedLibrary.Global
 		// the IEC variables editor's names: retained variables live in the retained data area,
 		// marshalled variables in the TABLE (the editor's TableBindingManager)
 		Retain = RETAINDATA,
+		// the global data view's name for the retained VR area
+		RETAIN = RETAIN_VR,
 		Marshalling = Table
 	}
 }

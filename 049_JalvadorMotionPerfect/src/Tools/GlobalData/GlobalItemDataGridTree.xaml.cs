@@ -491,7 +491,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             Variable var = (sender as CheckBox)?.DataContext as Variable;
             if (var != null)
             {
-                e.CanExecute &= var.Binding == null || var.Binding.VariableBindingType == BindingType.VR || var.Binding.IsAuto;
+                e.CanExecute &= var.Binding == null || var.Binding.VariableBindingType == BindingType.RETAIN || var.Binding.IsAuto;
             }
             else
             {
@@ -511,7 +511,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             }
             catch (Exception)
             {
-                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, TreeViewDataModel?.GlobalDataManager?.Project, BindingType.VR);
+                GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(this, TreeViewDataModel?.GlobalDataManager?.Project, BindingType.RETAIN);
             }
 
             e.Handled = true;

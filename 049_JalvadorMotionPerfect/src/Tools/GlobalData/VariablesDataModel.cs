@@ -887,7 +887,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.VR_AUTO);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.PersistentData);
                         return true;
                     }
                 }
@@ -905,7 +905,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.VR_AUTO);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.PersistentData);
                         return true;
                     }
                 }
@@ -941,7 +941,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Table_Auto);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Unified);
                         return true;
                     }
                 }
@@ -959,7 +959,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     }
                     catch (System.Exception ex)
                     {
-                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Table_Auto);
+                        GlobalData_ResourceDictionary.Instance.ShowToolTipNoFreeEntries(context._control, context?.GlobalDataManager?.Project, BindingType.Unified);
                         return true;
                     }
                 }
@@ -1330,7 +1330,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 IDataTypeSelectableItem itemByName = GetItemByName(supportedType);
                 // For Direct and Table bindings, module struct and class types are left out of the
                 // type choices.
-                if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.VR || bindingTarget.Binding.VariableBindingType == BindingType.Table))
+                if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.Direct || bindingTarget.Binding.VariableBindingType == BindingType.Table))
                 {
                     if (itemByName.Group != TypeGroup.ModuleStruct && itemByName.Group != TypeGroup.ModuleClass)
                     {
@@ -1576,7 +1576,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
             apiaccess_t aPIAccess = target.APIAccess;
             // Persistent-data and Retain bindings imply persistence, and every other binding
             // clears it. A change is recorded in the same group so undo restores both.
-            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.VR_AUTO || target.Binding.VariableBindingType == BindingType.Retain))
+            if (target?.Binding != null && (target.Binding.VariableBindingType == BindingType.PersistentData || target.Binding.VariableBindingType == BindingType.Retain))
             {
                 target.IsRetain = true;
             }
@@ -1630,8 +1630,8 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     BaseAction_Group baseAction_Group = new BaseAction_Group();
                     baseAction_Group.PushAction(new ChangeUnifiedAPIAccess_Action(variable, aPIAccess, variable.APIAccess));
                     // The automatic binding is recorded only when the variable had no binding,
-                    // BindingType.None or an Unknown binding.
-                    if (variable.Binding == null || variable.Binding.VariableBindingType == BindingType.None || variable.Binding.VariableBindingType == BindingType.Unknown)
+                    // BindingType.None or a Coordinated binding.
+                    if (variable.Binding == null || variable.Binding.VariableBindingType == BindingType.None || variable.Binding.VariableBindingType == BindingType.Coordinated)
                     {
                         baseAction_Group.PushAction(new ChangeBinding_Action(variable, value.Item1));
                     }

@@ -1126,7 +1126,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 }
 
                 // and as well Retain
-                if (this._binding.VariableBindingType == BindingType.VR || this._binding.VariableBindingType == BindingType.VR_AUTO)
+                if (this._binding.VariableBindingType == BindingType.ComPort || this._binding.VariableBindingType == BindingType.VR_AUTO)
                 {
                     // Automatically Set to retain leave it True
                     this._isRetain = true;
