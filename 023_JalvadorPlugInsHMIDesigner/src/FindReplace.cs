@@ -96,7 +96,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             if (!success)
             {
-                Status = FindReplaceResultStatus.NotFound;
+                Status = FindReplaceResultStatus.Failed;
             }
             return success;
         }
@@ -144,7 +144,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     // A null from the handler means the replacement was refused.
                     if (newName == null)
                     {
-                        Status = FindReplaceResultStatus.CannotReplace;
+                        Status = FindReplaceResultStatus.Failed;
                         return false;
                     }
                 }
@@ -170,7 +170,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
 
-            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.CannotReplace;
+            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.Failed;
             return success;
         }
 
@@ -265,7 +265,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             if (!success)
             {
-                Status = FindReplaceResultStatus.NotFound;
+                Status = FindReplaceResultStatus.Failed;
             }
             return success;
         }
@@ -350,7 +350,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 }
             }
 
-            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.CannotReplace;
+            Status = success ? FindReplaceResultStatus.Replaced : FindReplaceResultStatus.Failed;
             return success;
         }
 

@@ -999,7 +999,7 @@ namespace Jalvador.MotionPerfect
                 if (speed == UpdateSpeed.High && Properties.Settings.Default.DisplayHighSpeedWarningForProcessViewer)
                 {
                     TaskDialog dialog = new TaskDialog();
-                    MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Question);
+                    MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Normal);
                     dialog.Header = LocalResources.StringTable.StrDoYouWantToChangeUpdateRate;
                     dialog.ParentWindowHandle = new System.Windows.Interop.WindowInteropHelper(Window.GetWindow(this)).Handle;
                     dialog.TaskDialogWindow.Owner = Window.GetWindow(this);
