@@ -53,6 +53,12 @@ namespace Pelrorix.Windows.Controls
 		/// <summary>
 		/// 049's name for the first custom button of its encrypted-programs question (Remove).
 		/// </summary>
-		Remove = Button1
+		Remove = Button1,
+		/// <summary>
+		/// 049's names for the choices of its SD-card question, counted after its first custom
+		/// button (Retry): Continue and Cancel.
+		/// </summary>
+		RadioButton1 = Button2,
+		RadioButton2 = Button3
 	}
 }

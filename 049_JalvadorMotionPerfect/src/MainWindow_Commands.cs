@@ -137,14 +137,14 @@ namespace Jalvador.MotionPerfect
                 Controller.EnableSDCardCheck = false;
                 TaskDialogResult result = taskDialog.Show();
                 Controller.EnableSDCardCheck = true;
-                // Button3 (Cancel) is taken as cancel and Button2 (Continue) as continue. Any other result
+                // RadioButton2 is taken as cancel and RadioButton1 as continue. Any other result
                 // falls through to a retry.
-                if (result == TaskDialogResult.Button3)
+                if (result == TaskDialogResult.RadioButton2)
                 {
                     // User cancelled the operation.
                     return (false);
                 }
-                if (result == TaskDialogResult.Button2)
+                if (result == TaskDialogResult.RadioButton1)
                 {
                     // User chose to continue without the SD card
                     break;
