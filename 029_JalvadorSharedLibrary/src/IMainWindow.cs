@@ -37,7 +37,7 @@ namespace Jalvador.SharedLibrary
         IDocumentContainer FindDocumentContent(IHibernatedContent hibernated);
         event DocumentContentOpenedHandler DocumentContentOpened;
         IToolControl OpenToolWindow(ToolFactory factory, bool activate = true);
-        IToolControl OpenToolWindow(string toolName, bool activate = true);
+        IToolControl OpenToolWindow(string toolName, bool activate = true, bool create = true);
         IToolControl FindToolWindow(string toolName);
         bool IsToolFloating(IToolControl toolControl);
         void SetToolFloating(IToolControl toolControl, bool floating);

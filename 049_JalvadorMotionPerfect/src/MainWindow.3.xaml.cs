@@ -570,11 +570,15 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         /// <param name="toolName">Name of the tool.</param>
         /// <param name="activate">if set to <c>true</c> [activate].</param>
+        /// <param name="create">if set to <c>false</c>, only a tool window already open is returned (null otherwise).</param>
         /// <returns></returns>
-        public IToolControl OpenToolWindow(string toolName, bool activate = true)
+        public IToolControl OpenToolWindow(string toolName, bool activate = true, bool create = true)
         {
             if (string.IsNullOrWhiteSpace(toolName))
                 throw new ArgumentException(StringTable.StrNullOrEmptyToolName, "toolName");
+
+            if (!create)
+                return FindToolWindow(toolName);
 
             return OpenOrCreateToolControl(toolName, activate);
         }

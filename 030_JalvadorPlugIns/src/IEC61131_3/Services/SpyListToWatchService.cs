@@ -134,7 +134,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 2 => "tool_WatchVariablesControl_2",
                 3 => "tool_WatchVariablesControl_3",
                 _ => "tool_WatchVariablesControl_4",
-            }, activate: true);
+            }, create: true);
             if (watch != null && watch.Tool is IWatchTool)
             {
                 return watch.Tool as IWatchTool;
