@@ -172,12 +172,13 @@ namespace Jalvador.CommunicationsLibrary
 
                     case Function_t.DataConfiguration:
                     case Function_t.AddressingMode:
+                    case Function_t.RESET:
                         int mode;
                         if (!int.TryParse(value, out mode))
                         {
                             throw new ApplicationException(Jalvador.CommunicationsLibrary.Properties.Resources.ErrNotAnIntegerValue);
                         }
-                        // Both of these functions accept only the flag values 0 and 1.
+                        // These functions accept only the flag values 0 and 1.
                         if (mode != 0 && mode != 1)
                         {
                             throw new ApplicationException(Jalvador.CommunicationsLibrary.Properties.Resources.ErrInvalidValue);

@@ -113,8 +113,8 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         static AxisParametersLayout()
         {
-            // This is a relative path, so it is resolved against the process current directory,
-            // not the assembly location.
+            // This is a relative path, so ParameterRepository resolves it against the program's
+            // XMLData folder (FullXMLDataFolder), not the process current directory.
             const string fileName = @"AxisParametersLayout\AxisParametersLayout.xml";
             ReadLayout(fileName, out _instance);
         }

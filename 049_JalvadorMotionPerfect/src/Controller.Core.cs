@@ -548,7 +548,8 @@ namespace Jalvador.MotionPerfect
 
         /// <summary>
         /// Reads the product (CONTROL), the firmware (VERSION), the serial number and the lock
-        /// state, then the static data and the token table that go with them.
+        /// state, then the static data and the token table that go with them, and detects the
+        /// modules in the controller's slots. A product without static data is an error.
         /// </summary>
         void ReadControllerInfo(ICommunicationsContext oc)
         {
@@ -592,7 +593,15 @@ namespace Jalvador.MotionPerfect
             _isLocked = LOCK.ExecuteGetLockCode(CommandQueue, out lockCode, oc) &&
                 int.TryParse((lockCode ?? string.Empty).Trim(), out lockValue) && lockValue != 0;
 
-            ParameterRepository.LoadControllerParameters(_productId, _firmwareVersion, out _staticData);
+            try
+            {
+                ParameterRepository.LoadControllerParameters(_productId, _firmwareVersion, out _staticData);
+            }
+            catch (FileNotFoundException)
+            {
+                // no static data file names this product
+                _staticData = null;
+            }
             if (_staticData == null)
             {
                 throw new ApplicationException(string.Format(SharedLibrary.Properties.Localizable.ErrNoDataForControllerXVersionYAvailable, _productId, _firmwareVersion));
@@ -607,6 +616,11 @@ namespace Jalvador.MotionPerfect
             if (TOKENTABLE.ExecuteGetRaw(CommandQueue, out tokenTable, oc))
             {
                 _tokenTable.Set(tokenTable);
+            }
+
+            if (SupportsModules)
+            {
+                DetectModules(oc);
             }
         }
 

@@ -1,7 +1,8 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
-// "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet endpoints' parameters (ETHERNET function 14) and the
-// motion commands (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
+// "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet interface's settings and endpoints' parameters
+// (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP) and the motion commands
+// (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +15,12 @@ namespace MC400SimulatorLib
     internal sealed partial class CommandInterpreter
     {
         private readonly ControllerMemory memory;
+
+        // the commands and functions this controller runs, as its token table lists them
+        private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "LOAD_PROJECT",
+            "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
+            "IOMAP" };
+        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN" };
 
         public CommandInterpreter(ControllerMemory memory)
         {
@@ -99,6 +106,8 @@ namespace MC400SimulatorLib
                 case "FILE": File(s, output, parseOnly); return;
                 case "EXECUTE": Execute(s, session, output, parseOnly); return;
                 case "ETHERNET": Ethernet(s, output, parseOnly); return;
+                case "TOKENTABLE": TokenTable(s, output, parseOnly); return;
+                case "IOMAP": IoMap(s, output, parseOnly); return;
                 case "ETHERCAT":
                     // a statement (a program's line): the function runs, its reply is not printed
                     s.Position = save;
@@ -515,8 +524,10 @@ namespace MC400SimulatorLib
             ExecuteLine(command, session, output, parseOnly || parse);
         }
 
-        // ETHERNET(0, slot, 14, endpoint, parameter) prints a parameter of an Ethernet endpoint (0 until it is set),
-        // ETHERNET(1, slot, 14, endpoint, parameter, value) sets it; the port's other functions are not kept here.
+        // ETHERNET(0, slot, function) prints a setting of the slot's Ethernet interface; ETHERNET(1 or 2, slot, function,
+        // values) sets it (an address as its four numbers, the MAC address as its six; the interface's firmware version
+        // is read only). ETHERNET(0, slot, 14, endpoint, parameter) prints a parameter of an Ethernet endpoint (0 until
+        // it is set), ETHERNET(1, slot, 14, endpoint, parameter, value) sets it.
         private void Ethernet(Scanner s, StringBuilder output, bool parseOnly)
         {
             s.Expect('(');
@@ -525,8 +536,15 @@ namespace MC400SimulatorLib
                 args.Add(s.ReadInteger());
             s.Expect(')');
             s.ExpectEnd();
+            if (args.Count < 3)
+                throw ControllerError.OutOfRange();
+            if (args[2] != 14)
+            {
+                EthernetSetting(args, output, parseOnly);
+                return;
+            }
             bool write = args[0] == 1;
-            if ((args[0] != 0 && !write) || args.Count != (write ? 6 : 5) || args[2] != 14)
+            if ((args[0] != 0 && !write) || args.Count != (write ? 6 : 5))
                 throw ControllerError.OutOfRange();
             string key = string.Join(",", args.Skip(1).Take(4));
             if (parseOnly)
@@ -536,6 +554,89 @@ namespace MC400SimulatorLib
                 memory.EthernetEndpoints[key] = args[5];
             else
                 output.Append(memory.EthernetEndpoints.TryGetValue(key, out value) ? value : 0).Append("\r\n");
+        }
+
+        private void EthernetSetting(List<int> args, StringBuilder output, bool parseOnly)
+        {
+            string key = args[1] + "," + args[2];
+            string text;
+            if (!memory.EthernetSettings.TryGetValue(key, out text) || args[0] < 0 || args[0] > 2)
+                throw ControllerError.OutOfRange();
+            if (args[0] == 0)
+            {
+                if (args.Count != 3)
+                    throw ControllerError.OutOfRange();
+                if (!parseOnly)
+                    output.Append(text).Append("\r\n");
+                return;
+            }
+            var values = args.Skip(3).ToList();
+            switch (args[2])
+            {
+                case 0:     // the IP address, the mask, the gateway
+                case 2:
+                case 8:
+                    if (values.Count != 4 || values.Any(v => v < 0 || v > 255))
+                        throw ControllerError.OutOfRange();
+                    text = string.Join(".", values);
+                    break;
+                case 3:     // the MAC address
+                    if (values.Count != 6 || values.Any(v => v < 0 || v > 255))
+                        throw ControllerError.OutOfRange();
+                    text = string.Join(":", values.Select(v => v.ToString("X2")));
+                    break;
+                case 6:     // the interface's firmware version
+                    throw ControllerError.ReadOnly();
+                default:
+                    if (values.Count != 1)
+                        throw ControllerError.OutOfRange();
+                    text = values[0].ToString(CultureInfo.InvariantCulture);
+                    break;
+            }
+            if (!parseOnly)
+                memory.EthernetSettings[key] = text;
+        }
+
+        // TOKENTABLE prints the token table, between a [TOKENTABLE] and an [EOT] line: the modifiers (M), the system
+        // variables (V, their modifier and "w" when they can be set) and the commands and functions (C) this controller
+        // knows, numbered in that order.
+        private void TokenTable(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            s.ExpectEnd();
+            if (parseOnly)
+                return;
+            var modifiers = new[]
+            {
+                new { Name = "AXIS", Last = ControllerMemory.AxisCount - 1, Set = 1 },
+                new { Name = "PROC", Last = ControllerMemory.ProcessCount - 1, Set = 2 },
+                new { Name = "SLOT", Last = ControllerMemory.SlotCount - 2, Set = 4 },
+            };
+            int id = 0;
+            output.Append("[TOKENTABLE]\r\n");
+            foreach (var m in modifiers)
+                output.AppendFormat("M{0}{1},0,{2},{3}\r\n", ++id, m.Name, m.Last, m.Set);
+            foreach (var v in memory.SystemVariables)
+            {
+                int set = modifiers.Where(m => m.Name == v.Modifier).Select(m => m.Set).FirstOrDefault();
+                output.AppendFormat("V{0}{1},{2}<{3}>\r\n", ++id, v.Name, set, v.ReadOnly ? "e" : "we");
+            }
+            foreach (string c in commands)
+                output.AppendFormat("C{0}{1},0,0,0,0,0,0<c>\r\n", ++id, c);
+            foreach (string f in functions)
+                output.AppendFormat("C{0}{1},0,0,0,0,0,0<f>\r\n", ++id, f);
+            output.Append("[EOT]\r\n");
+        }
+
+        // IOMAP prints the I/O map: the digital outputs, which the controller keeps in memory and which drive no
+        // hardware, are one virtual bank; it has no inputs and no analogue channels.
+        private void IoMap(Scanner s, StringBuilder output, bool parseOnly)
+        {
+            s.ExpectEnd();
+            if (parseOnly)
+                return;
+            output.Append("Digital Input map :\r\n");
+            output.Append("Digital Output map :\r\n");
+            output.AppendFormat("0-{0} : Virtual\r\n", ControllerMemory.OutputCount - 1);
         }
 
         // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.

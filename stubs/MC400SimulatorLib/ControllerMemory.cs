@@ -1,5 +1,6 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables, the program directory, the files of its memory card and the Ethernet endpoints' parameters.
+// system variables (its product, CONTROL, among them), the program directory, the files of its memory card, the
+// Ethernet interface's settings and the Ethernet endpoints' parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,7 +42,7 @@ namespace MC400SimulatorLib
     {
         public readonly string Name;
         public readonly bool ReadOnly;
-        public readonly string Modifier;  // AXIS or PROC for per-axis / per-process values, else null
+        public readonly string Modifier;  // AXIS, PROC or SLOT for per-axis / per-process / per-slot values, else null
         public readonly object Default;
         public readonly bool Integer;     // the controller keeps it as an integer and prints it without decimals
 
@@ -62,6 +63,7 @@ namespace MC400SimulatorLib
         public const int AxisCount = 64;
         public const int ProcessCount = 32;
         public const int OutputCount = 1024;
+        public const int SlotCount = 8;       // slots -1 (the built-in one) to 6
 
         public readonly object Sync = new object();
 
@@ -76,14 +78,17 @@ namespace MC400SimulatorLib
         public readonly bool[] Outputs = new bool[OutputCount];
         public readonly RobotMemory Robot = new RobotMemory();
         public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
+        public readonly Dictionary<string, string> EthernetSettings = new Dictionary<string, string>();  // "slot,function": as ETHERNET prints it
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
 
-        public ControllerMemory(Func<string> firmwareVersion)
+        public ControllerMemory(Func<string> firmwareVersion, Func<int> product)
         {
             this.firmwareVersion = firmwareVersion;
+            this.product = product;
             foreach (var v in new[]
             {
+                new SystemVariableInfo("CONTROL", null, true, null, true),
                 new SystemVariableInfo("VERSION", null, true),
                 new SystemVariableInfo("SERIAL_NUMBER", 0.0, true),
                 new SystemVariableInfo("FREE", 0.0, true),
@@ -114,11 +119,15 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("DRIVE_FE_LIMIT", 0.0, false, "AXIS"),
                 new SystemVariableInfo("ERRORMASK", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
+                new SystemVariableInfo("COMMSTYPE", 0.0, true, "SLOT", true),     // the module in a slot, 0: none
             })
                 systemVariables.Add(v.Name, v);
         }
 
         private readonly Func<string> firmwareVersion;
+        private readonly Func<int> product;
+
+        public IEnumerable<SystemVariableInfo> SystemVariables => systemVariables.Values;
 
         public SystemVariableInfo FindSystemVariable(string name)
         {
@@ -133,6 +142,8 @@ namespace MC400SimulatorLib
 
         public object GetSystemVariable(SystemVariableInfo info, int index)
         {
+            if (string.Equals(info.Name, "CONTROL", StringComparison.OrdinalIgnoreCase))
+                return (double)product();
             if (string.Equals(info.Name, "VERSION", StringComparison.OrdinalIgnoreCase))
             {
                 double d;

@@ -369,7 +369,7 @@ namespace MC400SimulatorLib
             return index;
         }
 
-        // An axis or process value takes its number from "NAME(n)" or a modifier "NAME AXIS(n)"; else 0.
+        // An axis, process or slot value takes its number from "NAME(n)" or a modifier "NAME AXIS(n)"; else 0.
         public int SystemVariableIndex(SystemVariableInfo info)
         {
             int index = 0;
@@ -381,8 +381,9 @@ namespace MC400SimulatorLib
                 index = ReadIndex();
             else
                 Position = save;
-            int limit = info.Modifier == "PROC" ? ControllerMemory.ProcessCount : ControllerMemory.AxisCount;
-            if (info.Modifier != null && (index < 0 || index >= limit))
+            int first = info.Modifier == "SLOT" ? -1 : 0;
+            int limit = info.Modifier == "PROC" ? ControllerMemory.ProcessCount : info.Modifier == "SLOT" ? ControllerMemory.SlotCount - 1 : ControllerMemory.AxisCount;
+            if (info.Modifier != null && (index < first || index >= limit))
                 throw ControllerError.OutOfRange();
             return index;
         }

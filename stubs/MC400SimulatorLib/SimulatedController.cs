@@ -38,7 +38,8 @@ namespace MC400SimulatorLib
             this.address = address;
             this.commandPort = commandPort;
             FirmwareVersion = "2.0100";
-            memory = new ControllerMemory(() => FirmwareVersion);
+            Product = DefaultProduct;
+            memory = new ControllerMemory(() => FirmwareVersion, () => Product);
             interpreter = new CommandInterpreter(memory);
         }
 
@@ -75,6 +76,12 @@ namespace MC400SimulatorLib
 
         /// <summary>What the controller reports as its VERSION.</summary>
         public string FirmwareVersion { get; set; }
+
+        /// <summary>The product number the controller reports as its CONTROL.</summary>
+        public const int DefaultProduct = 480;     // this build's own
+
+        /// <summary>What the controller reports as its CONTROL (its product); DefaultProduct unless set.</summary>
+        public int Product { get; set; }
 
         public bool IsRunning { get; private set; }
 
@@ -118,7 +125,29 @@ namespace MC400SimulatorLib
                     StopListeners();
                     throw;
                 }
+                KeepEthernetSettings();
                 IsRunning = true;
+            }
+        }
+
+        // The built-in Ethernet interface (slot -1) holds the address and the ports the controller serves; the
+        // rest (mask, gateway, MAC, addressing and data configuration, Modbus port, interface firmware, reset) are
+        // this build's own until ETHERNET sets them.
+        private void KeepEthernetSettings()
+        {
+            lock (memory.Sync)
+            {
+                var settings = memory.EthernetSettings;
+                settings["-1,0"] = address.ToString();
+                settings["-1,4"] = commandPort.ToString();
+                settings["-1,5"] = Math.Max(remotePort, 0).ToString();
+                foreach (var setting in new Dictionary<string, string>
+                {
+                    { "-1,1", "0" }, { "-1,2", "255.255.255.0" }, { "-1,3", "00:00:00:00:00:00" }, { "-1,6", "0;0" },
+                    { "-1,8", "0.0.0.0" }, { "-1,9", "0" }, { "-1,10", "0" }, { "-1,102", "0" },
+                })
+                    if (!settings.ContainsKey(setting.Key))
+                        settings[setting.Key] = setting.Value;
             }
         }
 
