@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using System.Runtime.Serialization;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect;
 using Jalvador.SharedLibrary.XSD;
@@ -13,21 +11,6 @@ namespace MotionPerfect.Tests
 {
     public class EthernetInterfaceTests
     {
-        /// <summary>
-        /// The Controller's constructor builds project managers whose types Mono cannot load; the interface's read
-        /// loop and StoreValues use only the controller's command queue, so the controller here is given, without
-        /// its constructor, the ControllerConnection that Connect opens.
-        /// </summary>
-        private static Controller ConnectedController(SimulatedController standIn, out ControllerConnection connection)
-        {
-            var controller = (Controller)FormatterServices.GetUninitializedObject(typeof(Controller));
-            connection = new ControllerConnection();
-            typeof(Controller).GetField("_conn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, connection);
-            connection.Connect(ConnectionSettingsEthernet.CreateFromParams("127.0.0.1", standIn.CommandPort.ToString(), "3240",
-                string.Empty, string.Empty, string.Empty, string.Empty), new SimpleCommunicationsContext());
-            return controller;
-        }
-
         [Fact]
         public void TheInterfaceIsReadWholeAndReadsBackWhatItStores()
         {
@@ -35,7 +18,7 @@ namespace MotionPerfect.Tests
             {
                 standIn.Start();
                 ControllerConnection connection;
-                var controller = ConnectedController(standIn, out connection);
+                var controller = ConnectedController.Create(standIn, out connection);
                 try
                 {
                     commsInterface_t ethernet = ShippedStaticData.Read(SimulatedController.DefaultProduct).Communications.BuiltInInterfaces
