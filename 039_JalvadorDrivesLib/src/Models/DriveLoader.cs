@@ -110,12 +110,12 @@ namespace Jalvador.DrivesLib.Models
         {
             List<deviceParameter_t> driveParams = new List<deviceParameter_t>();
             List<deviceParameter_t> driveMonitors = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveVariables = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveProgram = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveClassA = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveClassB = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveClassC = new List<deviceParameter_t>();
-            List<deviceParameter_t> driveRegisters = new List<deviceParameter_t>();
+            List<deviceParameter_t> driveAlarms = new List<deviceParameter_t>();
+            List<deviceParameter_t> driveInfos = new List<deviceParameter_t>();
+            List<deviceParameter_t> driveFunctions = new List<deviceParameter_t>();
+            List<deviceParameter_t> driveScopes = new List<deviceParameter_t>();
+            List<deviceParameter_t> drivePdos = new List<deviceParameter_t>();
+            List<deviceParameter_t> driveGroups = new List<deviceParameter_t>();
 
             // A null or empty module ID selects only parameters that have no module of their own.
             var blankModule = String.IsNullOrEmpty(moduleID);
@@ -131,26 +131,26 @@ namespace Jalvador.DrivesLib.Models
                         driveParams.Add(driveParam);
                     else if (driveParam.type == deviceParameterType_t.Monitor)
                         driveMonitors.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.Variable)
-                        driveVariables.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.Program)
-                        driveProgram.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.ClassA)
-                        driveClassA.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.ClassB)
-                        driveClassB.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.ClassC)
-                        driveClassC.Add(driveParam);
-                    else if (driveParam.type == deviceParameterType_t.Register)
-                        driveRegisters.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.alarm)
+                        driveAlarms.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.Info)
+                        driveInfos.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.function)
+                        driveFunctions.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.scope)
+                        driveScopes.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.pdo)
+                        drivePdos.Add(driveParam);
+                    else if (driveParam.type == deviceParameterType_t.group)
+                        driveGroups.Add(driveParam);
                 }
             }
 
             // Parameters sorts online by increasing number
             driveParams.Sort(CompareNumberAndIndex);
-            // Variables are also ordered by number, then index, then sub-parameter flag; other
+            // Monitors are also ordered by number, then index, then sub-parameter flag; other
             // lists keep file order.
-            driveVariables.Sort(CompareNumberAndIndex);
+            driveMonitors.Sort(CompareNumberAndIndex);
 
             // Get module
             var module = FindModule(moduleID, driveData.Module);
@@ -158,13 +158,13 @@ namespace Jalvador.DrivesLib.Models
             // When no module matches, defaults apply: mandatory, default used, PDO auto-detect on,
             // absolute addressing off, and -1 for every PDO limit.
             return new ModuleData(driveParams,
-                driveVariables,
                 driveMonitors,
-                driveProgram,
-                driveClassA,
-                driveClassB,
-                driveClassC,
-                driveRegisters,
+                driveAlarms,
+                driveInfos,
+                driveFunctions,
+                driveScopes,
+                drivePdos,
+                driveGroups,
                 (module != null) ? module.isMandatory : true,
                 (module != null) ? module.defaultIsUsed : true,
                 (module != null) ? module.defaultControlMode : string.Empty,
