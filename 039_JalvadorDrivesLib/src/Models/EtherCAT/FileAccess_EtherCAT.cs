@@ -10,9 +10,9 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
     /// <summary>
     /// File access over EtherCAT (FoE) to a drive behind the controller: a PC file goes to the controller's memory
     /// card as a temporary file and from there to the drive's mailbox (the controller's ETHERCAT $140-$143), and
-    /// the way back for a drive's file.
+    /// the way back for a drive's file. The controller-side steps are also those of 045's FoE wizard (FoEService).
     /// </summary>
-    internal static class FileAccess_EtherCAT
+    public static class FileAccess_EtherCAT
     {
         /// <summary>
         /// How long the progress of a send is waited for between two reads.
@@ -31,24 +31,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 controller.TransferTmpFileToController(localFileName, tempFileName, ProgramStorage_t.PS_DISK);
                 try
                 {
-                    var queue = controller.CommandQueue;
-                    if (!ETHERCAT.ExecuteLowLevel(queue, context, true, ETHERCAT.Functions.EC_FOE_SEND_FILE, slot, address, Quoted(tempFileName), Quoted(fileOnDevice), Password(password)))
-                        ThrowLastError(queue, slot, address, context);
-
-                    // The controller answers the percentage sent so far; a negative one ends the send with an error.
-                    int percentage = 0;
-                    while (percentage < 100)
-                    {
-                        context.CheckForCancelAndThrow();
-                        string[] response;
-                        if (!ETHERCAT.ExecuteLowLevel(queue, context, out response, true, ETHERCAT.Functions.EC_FOE_SEND_PROGRESS, slot, address) ||
-                            response.Length == 0 || !int.TryParse(response[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out percentage) || percentage < 0)
-                            ThrowLastError(queue, slot, address, context);
-
-                        CancelableOperation.Progress.Percentage = Math.Min(percentage, 100);
-                        if (percentage < 100)
-                            Thread.Sleep(ProgressPollMS);
-                    }
+                    SendToSlave(controller, slot, address, tempFileName, fileOnDevice, Password(password), null, context);
                 }
                 finally
                 {
@@ -67,9 +50,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             {
                 try
                 {
-                    var queue = controller.CommandQueue;
-                    if (!ETHERCAT.ExecuteLowLevel(queue, context, true, ETHERCAT.Functions.EC_FOE_RECV_FILE, slot, address, Quoted(tempFileName), Quoted(fileOnDevice), Password(password)))
-                        ThrowLastError(queue, slot, address, context);
+                    FetchFromSlave(controller, slot, address, tempFileName, fileOnDevice, Password(password), context);
 
                     controller.TransferFromController(localFileName, tempFileName, ProgramType_t.PTYPE_BINARY, ProgramStorage_t.PS_DISK);
                 }
@@ -78,6 +59,47 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                     RemoveTemporaryFile(controller, tempFileName);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sends the controller file <paramref name="controllerFileName"/> to the drive, stored there as
+        /// <paramref name="fileOnDevice"/>; returns once the drive holds all of it. A progress message, where given, is
+        /// shown with the percentage sent.
+        /// </summary>
+        public static void SendToSlave(IController controller, int slot, uint address, string controllerFileName, string fileOnDevice, string password, string progressMessage, ICommunicationsContext context)
+        {
+            var queue = controller.CommandQueue;
+            if (!ETHERCAT.ExecuteLowLevel(queue, context, true, ETHERCAT.Functions.EC_FOE_SEND_FILE, slot, address, Quoted(controllerFileName), Quoted(fileOnDevice), password))
+                ThrowLastError(queue, slot, address, context);
+
+            var progress = CancelableOperation.Progress;
+            // The controller answers the percentage sent so far; a negative one ends the send with an error.
+            int percentage = 0;
+            while (percentage < 100)
+            {
+                context.CheckForCancelAndThrow();
+                string[] response;
+                if (!ETHERCAT.ExecuteLowLevel(queue, context, out response, true, ETHERCAT.Functions.EC_FOE_SEND_PROGRESS, slot, address) ||
+                    response.Length == 0 || !int.TryParse(response[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out percentage) || percentage < 0)
+                    ThrowLastError(queue, slot, address, context);
+
+                if (!string.IsNullOrEmpty(progressMessage))
+                    progress.LogMessage(progressMessage);
+                progress.Percentage = Math.Min(percentage, 100);
+                if (percentage < 100)
+                    Thread.Sleep(ProgressPollMS);
+            }
+        }
+
+        /// <summary>
+        /// Reads the drive's file <paramref name="fileOnDevice"/> into the controller file
+        /// <paramref name="controllerFileName"/>.
+        /// </summary>
+        public static void FetchFromSlave(IController controller, int slot, uint address, string controllerFileName, string fileOnDevice, string password, ICommunicationsContext context)
+        {
+            var queue = controller.CommandQueue;
+            if (!ETHERCAT.ExecuteLowLevel(queue, context, true, ETHERCAT.Functions.EC_FOE_RECV_FILE, slot, address, Quoted(controllerFileName), Quoted(fileOnDevice), password))
+                ThrowLastError(queue, slot, address, context);
         }
 
         /// <summary>
