@@ -1,5 +1,7 @@
 // Stands in for the motion controller (a device): "?ETHERCAT($function, ...)" runs one of the EtherCAT master's
-// functions (EtherCATMaster) and prints its reply.
+// functions (EtherCATMaster) and prints its reply; "NODE_PROFILE(slot, position)" is the drive profile a slave is
+// run with (set by an assignment, printed with "?"); "?COMMSTYPE SLOT(n)" of a slot holding EtherCAT slaves prints the
+// EtherCAT module's type.
 using System.Collections.Generic;
 using System.Text;
 
@@ -10,7 +12,15 @@ namespace MC400SimulatorLib
         private bool EtherCATFunction(Scanner s, StringBuilder output, bool parseOnly)
         {
             int save = s.Position;
-            if (s.PeekWord(true) != "ETHERCAT" || s.Peek() != '(')
+            string word = s.PeekWord(true);
+            if (word == "NODE_PROFILE" || word == "COMMSTYPE")
+            {
+                if (EtherCATValue(s, word, output, parseOnly))
+                    return true;
+                s.Position = save;
+                return false;
+            }
+            if (word != "ETHERCAT" || s.Peek() != '(')
             {
                 s.Position = save;
                 return false;
@@ -24,6 +34,67 @@ namespace MC400SimulatorLib
             if (!parseOnly)
                 memory.EtherCAT.Call(memory, args, output);
             return true;
+        }
+
+        // "?NODE_PROFILE(slot, position)" or "?COMMSTYPE SLOT(slot)", with an optional [decimals] and ';'; a COMMSTYPE
+        // of a slot without EtherCAT slaves is left to the other system variables
+        private bool EtherCATValue(Scanner s, string word, StringBuilder output, bool parseOnly)
+        {
+            int value;
+            if (word == "NODE_PROFILE")
+            {
+                int slot, position;
+                NodeIndex(s, out slot, out position);
+                if (!memory.EtherCAT.TryGetProfile(slot, (uint)position, out value))
+                    throw ControllerError.OutOfRange();
+            }
+            else
+            {
+                if (!s.AcceptWord("SLOT"))
+                    return false;
+                s.Expect('(');
+                int slot = Scanner.ToInteger(s.Expression());
+                s.Expect(')');
+                if (!memory.EtherCAT.HasSlaves(slot))
+                    return false;
+                value = EtherCATMaster.EtherCATModuleType;
+            }
+            int decimals = 0;
+            if (s.Accept('['))
+            {
+                decimals = s.ReadInteger();
+                s.Expect(']');
+            }
+            bool newLine = !s.Accept(';');
+            s.ExpectEnd();
+            if (!parseOnly)
+            {
+                output.Append(FormatNumber(value, decimals));
+                if (newLine)
+                    output.Append("\r\n");
+            }
+            return true;
+        }
+
+        // "NODE_PROFILE(slot, position) = profile" (the word read already)
+        private void NodeProfile(Scanner s, bool parseOnly)
+        {
+            int slot, position;
+            NodeIndex(s, out slot, out position);
+            s.Expect('=');
+            int profile = Scanner.ToInteger(s.Expression());
+            s.ExpectEnd();
+            if (!parseOnly && !memory.EtherCAT.SetProfile(slot, (uint)position, profile))
+                throw ControllerError.OutOfRange();
+        }
+
+        private static void NodeIndex(Scanner s, out int slot, out int position)
+        {
+            s.Expect('(');
+            slot = Scanner.ToInteger(s.Expression());
+            s.Expect(',');
+            position = Scanner.ToInteger(s.Expression());
+            s.Expect(')');
         }
     }
 }

@@ -105,6 +105,7 @@ namespace MC400SimulatorLib
                     if (EtherCATFunction(s, new StringBuilder(), parseOnly))
                         return;
                     break;
+                case "NODE_PROFILE": NodeProfile(s, parseOnly); return;
                 case "MOVE": Move(s, parseOnly); return;
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;

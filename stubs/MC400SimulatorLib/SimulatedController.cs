@@ -94,6 +94,14 @@ namespace MC400SimulatorLib
                 memory.EtherCAT.Plug(slot, address);
         }
 
+        /// <summary>Plugs an EtherCAT slave of a vendor and product, driving the axes given, into the master at a slot
+        /// and address; it takes the next bus position of the slot.</summary>
+        public void PlugEtherCATSlave(int slot, uint address, uint vendorId, uint productId, params int[] axes)
+        {
+            lock (memory.Sync)
+                memory.EtherCAT.Plug(slot, address, vendorId, productId, axes);
+        }
+
         /// <summary>Binds the ports; afterwards the port properties hold the ports actually bound.</summary>
         public void Start()
         {
