@@ -46,32 +46,7 @@ namespace ElbeNor.Tests
         private static readonly ObjectInfo[] KnownRx = { new ObjectInfo("CTRL_WORD", "0x6040", "UINT", "16", null) };
         private static readonly ObjectInfo[] KnownTx = { new ObjectInfo("STATUS_WORD", "0x6041", "UINT", "16", null) };
 
-        /// <summary>
-        /// The steps the ESI file loader takes for one device, less the images (no WPF under Mono).
-        /// </summary>
-        private static Device ReadDevice()
-        {
-            EtherCATInfo info;
-            using (var reader = new StringReader(Esi))
-                info = (EtherCATInfo)new XmlSerializer(typeof(EtherCATInfo)).Deserialize(reader);
-            EtherCATInfoDescriptionsDevice dev = info.Descriptions.Devices.Single();
-
-            var txPDO = Device.ImportTxPDO(dev, KnownRx, KnownTx);
-            var rxPDO = Device.ImportRxPDO(dev, KnownRx, KnownTx);
-            var dictionaries = Device.LoadObjectDictionary(dev, "device.xml", new Dictionary<string, IEnumerable<ObjectInfo>>(), rxPDO, txPDO);
-            var own = dictionaries[string.Empty];
-
-            return new Device(null, "device.xml",
-                Device.EsiHexToEcHex(info.Vendor.Id, true), Device.EsiHexToEcHex(dev.Type.ProductCode, true), Device.EsiHexToEcHex(dev.Type.RevisionNo, true),
-                Device.SelectTranslatedName(info.Vendor.Name), null, Device.SelectTranslatedName(dev.Name), dev.Physics, null,
-                Device.ImportSyncManagers(dev), Device.ImportFMMUs(dev), Device.ImportMboxProtocols(dev), true,
-                Device.SupportsCoEInfo(dev), txPDO, rxPDO, null, null, Device.ImportSlots(dev, new ModuleType[0], KnownRx, KnownTx), dictionaries,
-                Device.ImportInitCmds(dev), Device.ImportDcMode(dev), false, Device.GetSlotPdoIncrement(dev.Slots), Device.GetSlotPdoIndexIncrement(dev.Slots),
-                null, KnownRx, KnownTx,
-                Device.CopyModuleDictionaries(new Dictionary<string, IReadOnlyList<ObjectEntry>>(), Device.FilterDictionary(own, true)),
-                Device.CopyModuleDictionaries(new Dictionary<string, IReadOnlyList<ObjectEntry>>(), Device.FilterDictionary(own)),
-                Device.LoadEtherCATProfileInfo(null), Device.ImportDCSettings(dev));
-        }
+        private static Device ReadDevice() => JalvadorEtherCATLib.Tests.EsiDevice.Read(Esi, KnownRx, KnownTx);
 
         private static DeviceModuleConfig_EtherCAT ModuleConfig(Device device, int maxRxObjects = -1) =>
             new DeviceModuleConfig_EtherCAT("Axis", false, true, "SPEED", new[] { "POSITION", "SPEED" }, null, null, device,

@@ -64,33 +64,7 @@ namespace JalvadorEtherCATLib.Tests
             new ObjectInfo("ACTUAL_POS", "0x6064", "DINT", "32", null),
         };
 
-        /// <summary>
-        /// The steps EsiFile takes for one device, less the images (WPF is not there under Mono).
-        /// </summary>
-        private static Device ReadDevice(string esi = Esi)
-        {
-            EtherCATInfo info;
-            using (var reader = new StringReader(esi))
-                info = (EtherCATInfo)new XmlSerializer(typeof(EtherCATInfo)).Deserialize(reader);
-            EtherCATInfoDescriptionsDevice dev = info.Descriptions.Devices.Single();
-
-            var txPDO = Device.ImportTxPDO(dev, KnownRx, KnownTx);
-            var rxPDO = Device.ImportRxPDO(dev, KnownRx, KnownTx);
-            var modules = new List<ModuleType>(info.Descriptions.Modules ?? new EtherCATInfoDescriptionsModule[0]);
-            var dictionaries = Device.LoadObjectDictionary(dev, "device.xml", new Dictionary<string, IEnumerable<ObjectInfo>>(), rxPDO, txPDO);
-            var own = dictionaries[string.Empty];
-
-            return new Device(null, "device.xml",
-                Device.EsiHexToEcHex(info.Vendor.Id, true), Device.EsiHexToEcHex(dev.Type.ProductCode, true), Device.EsiHexToEcHex(dev.Type.RevisionNo, true),
-                Device.SelectTranslatedName(info.Vendor.Name), null, Device.SelectTranslatedName(dev.Name), dev.Physics, null,
-                Device.ImportSyncManagers(dev), Device.ImportFMMUs(dev), Device.ImportMboxProtocols(dev), dev.Mailbox?.DataLinkLayer ?? true,
-                Device.SupportsCoEInfo(dev), txPDO, rxPDO, null, null, Device.ImportSlots(dev, modules, KnownRx, KnownTx), dictionaries,
-                Device.ImportInitCmds(dev), Device.ImportDcMode(dev), false, Device.GetSlotPdoIncrement(dev.Slots), Device.GetSlotPdoIndexIncrement(dev.Slots),
-                Device.ProfileNumber(dev.Profile?.FirstOrDefault()), KnownRx, KnownTx,
-                Device.CopyModuleDictionaries(new Dictionary<string, IReadOnlyList<ObjectEntry>>(), Device.FilterDictionary(own, true)),
-                Device.CopyModuleDictionaries(new Dictionary<string, IReadOnlyList<ObjectEntry>>(), Device.FilterDictionary(own)),
-                Device.LoadEtherCATProfileInfo(dev.VendorSpecific?.Any), Device.ImportDCSettings(dev));
-        }
+        private static Device ReadDevice(string esi = Esi) => EsiDevice.Read(esi, KnownRx, KnownTx);
 
         [Fact]
         public void CloneNamesTheCopyWithTheSuffixOnlyWhenAsked()

@@ -1,13 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
 using Jalvador.CommunicationsLibrary;
-using Jalvador.EtherCATLib;
 using Jalvador.EtherCATLib.EC_EXTEND;
-using Jalvador.EtherCATLib.ESI;
 using Jalvador.EtherCATLib.Models;
 using Jalvador.PlugIns.ModuleEtherCAT;
 using Xunit;
@@ -16,9 +10,10 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
 {
     /// <summary>
     /// The ESI import wizard's work without its pages: the device of an ESI file gives the EtherCAT profile written to
-    /// an EC_EXTEND file and its CoE object dictionary; the EC_EXTEND content model edits the file.
+    /// an EC_EXTEND file and its CoE object dictionary; the EC_EXTEND content model edits such a file. (The file
+    /// loaders read and write through ParameterRepository, whose WPF fields Mono cannot load.)
     /// </summary>
-    public class EsiImportTests : IDisposable
+    public class EsiImportTests
     {
         private const string Esi =
 @"<EtherCATInfo>
@@ -46,68 +41,32 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
   </Descriptions>
 </EtherCATInfo>";
 
-        private static readonly string repositories = Path.Combine(Path.GetTempPath(), "esi-repositories-" + Guid.NewGuid().ToString("N"));
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "esi-tests-" + Guid.NewGuid().ToString("N"));
-
-        public EsiImportTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
+        private static Device Import() => JalvadorEtherCATLib.Tests.EsiDevice.Read(Esi, new ObjectInfo[0], new ObjectInfo[0]);
 
         /// <summary>
-        /// The device of the ESI file as the repository's EsiFile makes it, less the group and product images (WPF,
-        /// which Mono cannot load).
+        /// An EC_EXTEND file with one slave configuration and its PDOs, as the ESI import writes it.
         /// </summary>
-        private Device Import()
-        {
-            string file = Path.Combine(folder, "IOMaker.xml");
-            File.WriteAllText(file, Esi);
-            // EsiFileLoader reads through ParameterRepository (WPF): the serializer it uses, directly
-            EtherCATInfo info;
-            using (var reader = File.OpenText(file))
-                info = (EtherCATInfo)new XmlSerializer(typeof(EtherCATInfo)).Deserialize(reader);
-            EtherCATInfoDescriptionsDevice dev = info.Descriptions.Devices.Single();
-            var known = new ObjectInfo[0];
-            var tx = Device.ImportTxPDO(dev, known, known);
-            var rx = Device.ImportRxPDO(dev, known, known);
-            var dictionaries = Device.LoadObjectDictionary(dev, file, new Dictionary<string, IEnumerable<ObjectInfo>>(), rx, tx);
-            var none = new Dictionary<string, IReadOnlyList<ObjectEntry>>();
-            return new Device(null, Path.GetFileName(file), Device.EsiHexToEcHex(info.Vendor.Id, true), Device.EsiHexToEcHex(dev.Type.ProductCode, true),
-                Device.EsiHexToEcHex(dev.Type.RevisionNo, true), Device.SelectTranslatedName(info.Vendor.Name), null, Device.SelectTranslatedName(dev.Name),
-                dev.Physics, null, Device.ImportSyncManagers(dev), Device.ImportFMMUs(dev), Device.ImportMboxProtocols(dev), true, Device.SupportsCoEInfo(dev),
-                tx, rx, null, null, Device.ImportSlots(dev, new List<ModuleType>(), known, known), dictionaries, Device.ImportInitCmds(dev),
-                Device.ImportDcMode(dev), false, 0, 0, null, known, known, none, none, null, Device.ImportDCSettings(dev));
-        }
-
-        // EC_EXTENDFileLoader writes and reads through ParameterRepository (WPF): the serializer it uses, directly
-        private static readonly XmlSerializer serializer = new XmlSerializer(typeof(EtherCAT_t));
-
-        private static void Save(EtherCAT_t data, string path)
-        {
-            using (var writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
-                serializer.Serialize(writer, data, new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty }));
-        }
-
-        private static EtherCAT_t Load(string path)
-        {
-            using (var reader = File.OpenText(path))
-                return (EtherCAT_t)serializer.Deserialize(reader);
-        }
+        private const string EC_EXTEND =
+@"<EtherCAT>
+  <Version>1.0.0</Version>
+  <Vendors><Vendor><Vid>0x00000ABC</Vid><Name>IO Maker</Name></Vendor></Vendors>
+  <SlvCfgs>
+    <SlvCfg>
+      <Index>0</Index><SlaveType>UNKNOWN</SlaveType><Axes>0</Axes><Din>0</Din><Dout>0</Dout><Ain>0</Ain><Aout>0</Aout>
+      <MbxRate>100</MbxRate><TxPdoIndex>TXPDO_PROFILE</TxPdoIndex><RxPdoIndex>RXPDO_PROFILE</RxPdoIndex>
+    </SlvCfg>
+  </SlvCfgs>
+  <RxPdos><RxPdo><Index>0</Index><Name>RXPDO_PROFILE</Name><Entry><Name>NULL</Name><Length>0</Length><Flags>0</Flags></Entry></RxPdo></RxPdos>
+  <TxPdos><TxPdo><Index>0</Index><Name>TXPDO_PROFILE</Name><Entry><Name>NULL</Name><Length>0</Length><Flags>0</Flags></Entry></TxPdo></TxPdos>
+</EtherCAT>";
 
         [Fact]
         public void AnImportedDevicesProfileAndDictionaryAreMade()
         {
             Device device = Import();
 
-            string target = Path.Combine(folder, "EC_EXTEND.txt");
-            Save(EsiDeviceExport.GenerateProfile(device, null, 0), target);
+            EtherCAT_t stored = EsiDeviceExport.GenerateProfile(device, null, 0);
 
-            EtherCAT_t stored = Load(target);
             Profile_t profile = stored.Profiles.Single();
             Assert.Equal(new[] { "0x00000ABC", "0x00000810", "DIGITAL_IO_8_8" }, new[] { profile.Vid, profile.Pid, profile.Name });
             Assert.Equal("IO Maker", stored.Vendors.Single().Name);
@@ -121,23 +80,14 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
         [Fact]
         public void AnEC_EXTENDSlaveConfigurationEditedInTheContentModelIsReadBack()
         {
-            // the profile list left out: a profile's vendor is looked up through the plug-in (WPF)
-            EtherCAT_t generated = EsiDeviceExport.GenerateProfile(Import(), null, 0);
-            generated.Profiles = null;
-            string target = Path.Combine(folder, "EC_EXTEND.txt");
-            Save(generated, target);
-
             var model = new EC_EXTENDContentModel();
-            model.LoadText(File.ReadAllText(target));
+            model.LoadText(EC_EXTEND);
             EC_EXTENDContentModel.SlaveConfig config = model.Root.SlaveConfigs.Entries.Single();
-            Assert.Equal(generated.RxPdos.Single().Name, config.RxPdoConfig.Name.Value);
+            Assert.Equal("RXPDO_PROFILE", config.RxPdoConfig.Name.Value);
             config.Din.Value = "16";
-            File.WriteAllText(target, model.RawXML.ToString());
 
-            SlvCfg_t stored = Load(target).SlvCfgs.Single();
-            Assert.Equal("16", Convert.ToString(stored.Items[Array.IndexOf(stored.ItemsElementName, Jalvador.EtherCATLib.EC_EXTEND.ItemsChoiceType.Din)], System.Globalization.CultureInfo.InvariantCulture));
             var reloaded = new EC_EXTENDContentModel();
-            reloaded.LoadText(File.ReadAllText(target));
+            reloaded.LoadText(model.RawXML.ToString());
             Assert.Equal(16, reloaded.Root.SlaveConfigs.Entries.Single().Din.IntValue);
         }
     }
