@@ -550,7 +550,9 @@ namespace Jalvador.PlugIns.RecipeSupport
                 | ProjectItemTypeCapabilities.UserCanDelete | ProjectItemTypeCapabilities.Archive
                 | ProjectItemTypeCapabilities.CanDownload | ProjectItemTypeCapabilities.CanUpload
                 | ProjectItemTypeCapabilities.UserCanExport
-                | ProjectItemTypeCapabilities.Commands,            // Capabilities
+                | ProjectItemTypeCapabilities.Commands
+                // the recipe editor opens, shows and edits a recipe only with these
+                | ProjectItemTypeCapabilities.UserCanView | ProjectItemTypeCapabilities.UserCanEdit,            // Capabilities
             new[] { _fileExtWDot }, // file extensions
             FileTypeDescriptor.UIGroupFromProgramType(ProgramType_t.recipe))
         { }

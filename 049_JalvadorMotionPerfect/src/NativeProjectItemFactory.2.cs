@@ -324,7 +324,8 @@ namespace Jalvador.MotionPerfect
                 ProjectItemTypeCapabilities capabilities,
                 IEnumerable<string> fileExtensions,
                 IEnumerable<IItemDescriptorBase> dependencyTypes)
-                : base(type, searchOrder, capabilities, fileExtensions, dependencyTypes)
+                // an editable program's source is what the debugger opens, read-only, for its process
+                : base(type, searchOrder, capabilities | ProjectItemTypeCapabilities.DebuggerReadOnly, fileExtensions, dependencyTypes)
             {
             }
 
