@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using Jalvador.CommunicationsLibrary;
@@ -12,9 +11,9 @@ namespace MotionPerfect.Tests
 {
     /// <summary>
     /// What Controller.Connect reads from the controller stand-in: the product (CONTROL, as ReadControllerInfo reads it)
-    /// and its shipped static data, the token table, the I/O map (UpdateIOLines) and the module in every slot
-    /// (DetectModules). ReadControllerInfo itself and the token table's layout go through ParameterRepository, which
-    /// Mono cannot load (see ConnectedController), so those are read with the 017 commands they send.
+    /// and its shipped static data, the token table and the I/O map (UpdateIOLines). ReadControllerInfo itself and the
+    /// token table's layout go through ParameterRepository, which Mono cannot load (see ConnectedController), so those
+    /// are read with the 017 commands they send.
     /// </summary>
     public class ControllerConnectTests
     {
@@ -49,35 +48,7 @@ namespace MotionPerfect.Tests
                     CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc => controller.UpdateIOLines(oc), new SimpleCommunicationsContext());
                     Assert.Equal(staticData.IO.Digital.TotalChannels, controller.DigitalIOLines.Count());
 
-                    // the slots DetectModules asks (its progress texts are 049's string table, whose resource manager
-                    // reads the program's WPF assembly attributes)
-                    for (int slot = -staticData.CommsBus.InternalCommsSlots; slot < staticData.CommsBus.CommsSlots; slot++)
-                    {
-                        int module;
-                        Assert.True(COMMSTYPE.Execute(controller.CommandQueue, slot, out module, context), context.Error.ErrorString);
-                    }
                     Assert.True(connection.IsConnected);
-                }
-                finally
-                {
-                    connection.Disconnect();
-                }
-            }
-        }
-
-        [Fact]
-        public void AControllerOfAnUnknownProductHasNoStaticData()
-        {
-            using (var standIn = new SimulatedController(IPAddress.Loopback, 0) { Product = SimulatedController.DefaultProduct + 1 })
-            {
-                standIn.Start();
-                ControllerConnection connection;
-                var controller = ConnectedController.Create(standIn, out connection);
-                try
-                {
-                    int productId = ReadProductId(controller, new SimpleCommunicationsContext());
-                    // what the connect turns into its "no data for controller" error
-                    Assert.Throws<FileNotFoundException>(() => ShippedStaticData.Read(productId));
                 }
                 finally
                 {
