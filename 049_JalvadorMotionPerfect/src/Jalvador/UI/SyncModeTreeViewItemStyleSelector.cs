@@ -72,6 +72,12 @@ namespace Jalvador.UI
                 return UpgradeToMultiSelectStyle((projectItem.Group != null && projectItem.Group.Type == "Package") ? ProgramTreeCommands.Instance["UnknownItemTreeViewItemStyleInPackage"] as Style : ProgramTreeCommands.Instance["UnknownItemTreeViewItemStyle"] as Style, container);
             }
 
+            // unified API access view
+            if (item is Jalvador.SharedLibrary.Global.UnifiedAPIAccessGroup)
+            {
+                return UpgradeToMultiSelectStyle(ProgramTreeCommands.Instance.UnifiedAPIAccessItemStyle, container);
+            }
+
             var group = item as IItemGroup;
             if (group != null)
             {
@@ -95,6 +101,12 @@ namespace Jalvador.UI
             if (item is Jalvador.SharedLibrary.Global.DataType)
             {
                 return UpgradeToMultiSelectStyle(ProgramTreeCommands.Instance.DataTypeItemStyle, container);
+            }
+
+            // variables view
+            if (item is Jalvador.SharedLibrary.Global.Variable)
+            {
+                return UpgradeToMultiSelectStyle(ProgramTreeCommands.Instance.VariablesItemStyle, container);
             }
 
             return UpgradeToMultiSelectStyle(null, container);
