@@ -4,7 +4,9 @@
 // file access over EtherCAT (FoE) between the controller's files and a slave's mailbox, as
 // "?ETHERCAT($function, slot, ...)" asks for it. A slave is named by its configured address or else by its bus
 // position. A slave keeps the files it is sent with the password they were sent with. The reply is the function's
-// lines, then -1 (done) or 0 (failed, for FoE the reason kept as the slave's last FoE error).
+// lines, then -1 (done) or 0 (failed, for FoE the reason kept as the slave's last FoE error). A slave whose reset
+// object is written with the reset value restarts: it is off the bus for the restart time, then back in the state it
+// held.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,6 +50,14 @@ namespace MC400SimulatorLib
         // ESC registers the master keeps itself: station address, alias, AL status, AL status code
         private const int EscConfiguredAddress = 0x10, EscAlias = 0x12, EscAlStatus = 0x130, EscAlStatusCode = 0x134;
 
+        // the CoE object (index 0x2F00, sub-index 0) a drive restarts on, as the drive descriptions give it (this
+        // build's own), and the value that asks for the restart (the one 039's STARTUP export writes)
+        private const long ResetObject = 0x2F00L << 8;
+        private const int ResetValue = 0x5354;
+
+        // how long a restarting slave stays off the bus
+        private static readonly TimeSpan RestartTime = TimeSpan.FromMilliseconds(500);     // this build's own
+
         private sealed class Slave
         {
             public int Slot;
@@ -67,6 +77,12 @@ namespace MC400SimulatorLib
             public readonly Dictionary<long, int> CoETypes = new Dictionary<long, int>();
             public int Progress;
             public string LastError = string.Empty;
+            public DateTime OffBusUntil;
+
+            public bool OnBus
+            {
+                get { return DateTime.UtcNow >= OffBusUntil; }
+            }
         }
 
         private readonly List<Slave> slaves = new List<Slave>();
@@ -200,10 +216,11 @@ namespace MC400SimulatorLib
             output.Append(done ? "-1\r\n" : "0\r\n");
         }
 
-        // A slave by its configured address, else by its bus position on the slot.
+        // A slave on the bus by its configured address, else by its bus position on the slot.
         private Slave Find(int slot, uint slave)
         {
-            return slaves.FirstOrDefault(s => s.Slot == slot && s.Address == slave) ?? slaves.FirstOrDefault(s => s.Slot == slot && s.Position == slave);
+            var bus = slaves.Where(s => s.Slot == slot && s.OnBus).ToList();
+            return bus.FirstOrDefault(s => s.Address == slave) ?? bus.FirstOrDefault(s => s.Position == slave);
         }
 
         // args: function, slot[, ...]: the functions on the slot's bus as a whole
@@ -212,7 +229,7 @@ namespace MC400SimulatorLib
             if (args.Count < 2)
                 throw ControllerError.OperandExpected();
             int slot = Scanner.ToInteger(args[1]);
-            var bus = slaves.Where(s => s.Slot == slot).OrderBy(s => s.Position).ToList();
+            var bus = slaves.Where(s => s.Slot == slot && s.OnBus).OrderBy(s => s.Position).ToList();
             switch (function)
             {
                 case InitProtocol:
@@ -343,12 +360,19 @@ namespace MC400SimulatorLib
             }
         }
 
-        // args: function, slot, address, index, sub-index, data type[, value]; an object never written reads 0
+        // args: function, slot, address, index, sub-index, data type[, value]; an object never written reads 0; the
+        // reset value written to the reset object restarts the slave
         private static void CoEObject(bool set, Slave slave, IList<object> args, StringBuilder output)
         {
             if (args.Count < (set ? 7 : 6))
                 throw ControllerError.OperandExpected();
             long key = ((long)Scanner.ToInteger(args[3]) << 8) | (uint)Scanner.ToInteger(args[4]);
+            if (set && key == ResetObject && !(args[6] is string) && Scanner.ToInteger(args[6]) == ResetValue)
+            {
+                slave.OffBusUntil = DateTime.UtcNow + RestartTime;
+                output.Append("-1\r\n");
+                return;
+            }
             if (set)
             {
                 slave.CoEObjects[key] = Text(args[6]);
