@@ -1,7 +1,6 @@
 // Stands in for the motion controller (a device): "?ETHERCAT($function, ...)" runs one of the EtherCAT master's
 // functions (EtherCATMaster) and prints its reply; "NODE_PROFILE(slot, position)" is the drive profile a slave is
-// run with (set by an assignment, printed with "?"); "?COMMSTYPE SLOT(n)" of a slot holding EtherCAT slaves prints the
-// EtherCAT module's type.
+// run with (set by an assignment, printed with "?").
 using System.Collections.Generic;
 using System.Text;
 
@@ -13,13 +12,8 @@ namespace MC400SimulatorLib
         {
             int save = s.Position;
             string word = s.PeekWord(true);
-            if (word == "NODE_PROFILE" || word == "COMMSTYPE")
-            {
-                if (EtherCATValue(s, word, output, parseOnly))
-                    return true;
-                s.Position = save;
-                return false;
-            }
+            if (word == "NODE_PROFILE")
+                return EtherCATValue(s, output, parseOnly);
             if (word != "ETHERCAT" || s.Peek() != '(')
             {
                 s.Position = save;
@@ -36,29 +30,13 @@ namespace MC400SimulatorLib
             return true;
         }
 
-        // "?NODE_PROFILE(slot, position)" or "?COMMSTYPE SLOT(slot)", with an optional [decimals] and ';'; a COMMSTYPE
-        // of a slot without EtherCAT slaves is left to the other system variables
-        private bool EtherCATValue(Scanner s, string word, StringBuilder output, bool parseOnly)
+        // "?NODE_PROFILE(slot, position)", with an optional [decimals] and ';'
+        private bool EtherCATValue(Scanner s, StringBuilder output, bool parseOnly)
         {
-            int value;
-            if (word == "NODE_PROFILE")
-            {
-                int slot, position;
-                NodeIndex(s, out slot, out position);
-                if (!memory.EtherCAT.TryGetProfile(slot, (uint)position, out value))
-                    throw ControllerError.OutOfRange();
-            }
-            else
-            {
-                if (!s.AcceptWord("SLOT"))
-                    return false;
-                s.Expect('(');
-                int slot = Scanner.ToInteger(s.Expression());
-                s.Expect(')');
-                if (!memory.EtherCAT.HasSlaves(slot))
-                    return false;
-                value = EtherCATMaster.EtherCATModuleType;
-            }
+            int value, slot, position;
+            NodeIndex(s, out slot, out position);
+            if (!memory.EtherCAT.TryGetProfile(slot, (uint)position, out value))
+                throw ControllerError.OutOfRange();
             int decimals = 0;
             if (s.Accept('['))
             {

@@ -104,12 +104,6 @@ namespace MC400SimulatorLib
             });
         }
 
-        /// <summary>Whether any slave sits on the slot's bus: its module is then the EtherCAT one.</summary>
-        public bool HasSlaves(int slot)
-        {
-            return slaves.Any(s => s.Slot == slot);
-        }
-
         /// <summary>The drive profile the controller runs the slave at the slot and position with (NODE_PROFILE).</summary>
         public bool TryGetProfile(int slot, uint position, out int profile)
         {

@@ -97,8 +97,7 @@ namespace MC400SimulatorLib
         /// <summary>Plugs an EtherCAT slave into the master at a slot and address.</summary>
         public void PlugEtherCATSlave(int slot, uint address)
         {
-            lock (memory.Sync)
-                memory.EtherCAT.Plug(slot, address);
+            PlugEtherCATSlave(slot, address, 0, 0);
         }
 
         /// <summary>Plugs an EtherCAT slave of a vendor and product, driving the axes given, into the master at a slot
@@ -106,7 +105,11 @@ namespace MC400SimulatorLib
         public void PlugEtherCATSlave(int slot, uint address, uint vendorId, uint productId, params int[] axes)
         {
             lock (memory.Sync)
+            {
                 memory.EtherCAT.Plug(slot, address, vendorId, productId, axes);
+                // the slot's module is then the EtherCAT one
+                memory.SetSystemVariable(memory.FindSystemVariable("COMMSTYPE"), slot, (double)EtherCATMaster.EtherCATModuleType);
+            }
         }
 
         /// <summary>Binds the ports; afterwards the port properties hold the ports actually bound.</summary>
