@@ -18,6 +18,7 @@ namespace MC400SimulatorLib
 
         // the commands and functions this controller runs, as its token table lists them
         private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "LOAD_PROJECT",
+            "PRMBLK", "SCOPE", "TRIGGER",
             "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
             "IOMAP" };
         private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN" };
@@ -119,6 +120,9 @@ namespace MC400SimulatorLib
                 case "MOVETEST": MoveTest(s, parseOnly); return;
                 case "HALT": Halt(s, parseOnly); return;
                 case "TABLEVALUES": TableValues(s, output, parseOnly); return;
+                case "PRMBLK": ParamBlock(s, output, parseOnly); return;
+                case "SCOPE": Scope(s, parseOnly); return;
+                case "TRIGGER": Trigger(s, parseOnly); return;
                 case "TABLE":
                     if (s.Peek() == '(' && !HasAssignment(statement))
                     {

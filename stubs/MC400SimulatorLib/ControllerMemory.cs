@@ -97,6 +97,13 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("SCOPE_DELAY", 0.0),
                 new SystemVariableInfo("SCOPE_POS", 0.0, true),
                 new SystemVariableInfo("LIMIT_BUFFERED", 1.0),
+                new SystemVariableInfo("SERVO_PERIOD", 1000.0, true, null, true),    // microseconds: this build's own
+                new SystemVariableInfo("MOTION_ERROR", 0.0, true, null, true),
+                new SystemVariableInfo("SYSTEM_ERROR", 0.0, true, null, true),
+                new SystemVariableInfo("UNIT_ERROR", 0.0, true, null, true),
+                new SystemVariableInfo("FLASH_STATUS", 0.0, true, null, true),
+                new SystemVariableInfo("AXISSTATUS", 0.0, true, "AXIS", true),
+                new SystemVariableInfo("SLOT_NUMBER", -1.0, true, "AXIS", true),   // the axes are on no module
                 new SystemVariableInfo("ATYPE", 0.0, false, "AXIS"),
                 new SystemVariableInfo("UNITS", 1.0, false, "AXIS"),
                 new SystemVariableInfo("SPEED", 1000.0, false, "AXIS"),

@@ -301,6 +301,7 @@ namespace MC400SimulatorLib
                 case "ABS": return Math.Abs(ToNumber(Argument()));
                 case "INT": return Math.Floor(ToNumber(Argument()));
                 case "SQR": return Math.Sqrt(ToNumber(Argument()));
+                case "PRMBLK": return ParameterBlocks.Limit(ReadIndex());
                 case "VR":
                     return memory.Vr[VrIndex(ReadIndex())];
                 case "TABLE":
