@@ -389,6 +389,8 @@ namespace Jalvador.MotionPerfect
                     _conn.Disconnect();
                     throw;
                 }
+                // the parameter blocks that the axes, the system variables and the tools read through
+                ((ParamBlockHandler)ParamBlockHandler).Initialise(this, oc);
             }, new SimpleCommunicationsContext(), _defaultUIDelay);
 
             SetConnectionState(true, false, false);
@@ -409,6 +411,7 @@ namespace Jalvador.MotionPerfect
             if (_conn.IsConnected)
             {
                 _sysVars.Reset(new SimpleCommunicationsContext());
+                _paramBlockHandler?.Reset(new SimpleCommunicationsContext());
             }
             if (_isInChannelMode && _conn.IsConnected)
             {
