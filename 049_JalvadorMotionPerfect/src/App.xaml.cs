@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Windows;
+using Jalvador.BaseLib;
 using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.Functionalities;
 using Jalvador.SharedLibrary.Scripting.Models;
@@ -34,8 +35,9 @@ namespace Jalvador.MotionPerfect
 
 		/// <summary>
 		/// The program's own tool windows (the plug-ins register theirs when they initialise), the
-		/// watch window's variable factories and the terminal's desktop handler: installed as the
-		/// application of a controller is built, before its plug-ins load and its main window opens.
+		/// watch window's variable factories, the terminal's desktop handler and the project
+		/// encryption tasks: installed as the application of a controller is built, before its
+		/// plug-ins load and its main window opens.
 		/// </summary>
 		private void RegisterTools()
 		{
@@ -63,6 +65,7 @@ namespace Jalvador.MotionPerfect
 			}
 			WatchVariablesControl.InstallNativeFactories();
 			TerminalControl.Install(this);
+			new NativeProjectEncryptorTasks().Install(this);
 		}
 
 		/// <summary>
@@ -250,6 +253,13 @@ namespace Jalvador.MotionPerfect
 			{
 				ProjectItemEncryptors[key] = encryptor;
 			}
+			// the encryption tasks (the program's own and the plug-ins') are offered by the Project
+			// encryption dialog and found by the project-key commands through ProjectEncryptorTaskRegistry
+			IEncryptionTask encryptionTask = component as IEncryptionTask;
+			if (destinationPath == AppTarget.EncryptionTask && encryptionTask != null)
+			{
+				Singleton<ProjectEncryptorTaskRegistry>.Instance[key] = encryptionTask;
+			}
 			// the application components (controller, templates, packages, the plug-ins' own) bring
 			// their menus and tool bar buttons through their functionalities
 			IFunctionalityProvider generalFunctionality = component as IFunctionalityProvider;
@@ -311,6 +321,10 @@ namespace Jalvador.MotionPerfect
 				if (destinationPath == AppTarget.ProjectItemProtection)
 				{
 					ProjectItemEncryptors.Remove(key);
+				}
+				if (destinationPath == AppTarget.EncryptionTask && component is IEncryptionTask)
+				{
+					Singleton<ProjectEncryptorTaskRegistry>.Instance.Remove(key);
 				}
 				if (destinationPath == AppTarget.IntelligentDevice && component is IIntelligentDeviceExtensionDescriptor)
 				{
