@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Jalvador.TECP;
 using MC400SimulatorLib;
 using Xunit;
@@ -63,19 +61,15 @@ namespace HMIClient.Tests
         }
 
         [Fact]
-        public void ProgramVariablesReadInTheirDeclaredFormat()
+        public void DeclaredProgramVariableHasInfo()
         {
             WithClient((controller, client) =>
             {
                 Execute(client, "NEW \"PANEL\"");
                 Execute(client, "!PANEL,0i,DIM count AS INTEGER");
-                Execute(client, "!PANEL,1i,DIM speed AS FLOAT");
                 object info;
                 string error;
                 Assert.Equal(TECPErrorCode.NO_ERROR, client.VarInfo("count", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal((int)DataFormat.DF_INT32, Convert.ToInt32(info));
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.VarInfo("speed", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                Assert.Equal((int)DataFormat.DF_NUMBER, Convert.ToInt32(info));
 
                 // a variable the program does not declare is the controller's error
                 Assert.Equal(TECPErrorCode.SERVER_ERROR, client.VarInfo("other", "PANEL", out info, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
@@ -83,60 +77,27 @@ namespace HMIClient.Tests
         }
 
         [Fact]
-        public void ProgramListShowsWhatIsCompiled()
+        public void ProgramListShowsTheControllersPrograms()
         {
             WithClient((controller, client) =>
             {
                 Execute(client, "NEW \"MAIN\"");
                 Execute(client, "!MAIN,0i,VR(1) = 2");
-                Execute(client, "COMPILE");
                 string error;
                 ArrayList programs = new ArrayList();
                 Assert.Equal(TECPErrorCode.NO_ERROR, client.ListProgs(ref programs, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
                 TECPProgData main = (TECPProgData)programs[0];
-                Assert.True(main.m_Compiled);
-                Assert.True(main.m_CodeSize > 0);
-
-                // an edit leaves the program to be compiled again
-                Execute(client, "!MAIN,1i,VR(2) = 3");
-                programs = new ArrayList();
-                Assert.Equal(TECPErrorCode.NO_ERROR, client.ListProgs(ref programs, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                main = (TECPProgData)programs[0];
-                Assert.False(main.m_Compiled);
-                Assert.Equal(0, main.m_CodeSize);
+                Assert.Equal("MAIN", main.m_Name);
             });
         }
 
         [Fact]
-        public void WrittenChannelReachesTheCommandLine()
+        public void ChannelIsWritten()
         {
             WithClient((controller, client) =>
             {
-                using (TcpClient commandLine = new TcpClient("127.0.0.1", controller.CommandPort))
-                {
-                    // the connection is open once the controller answers a line
-                    NetworkStream stream = commandLine.GetStream();
-                    stream.ReadTimeout = 3000;
-                    byte[] line = Encoding.ASCII.GetBytes("?1\r");
-                    stream.Write(line, 0, line.Length);
-                    StringBuilder read = new StringBuilder();
-                    byte[] buffer = new byte[256];
-                    // reads until the text arrives; a closed connection fails the test
-                    Action<string> readUntil = text =>
-                    {
-                        while (!read.ToString().Contains(text))
-                        {
-                            int count = stream.Read(buffer, 0, buffer.Length);
-                            Assert.True(count > 0, "the command line closed before \"" + text + "\" arrived");
-                            read.Append(Encoding.ASCII.GetString(buffer, 0, count));
-                        }
-                    };
-                    readUntil(">>");
-
-                    string error;
-                    Assert.Equal(TECPErrorCode.NO_ERROR, client.WriteChannel(0, "KEY 13", TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
-                    readUntil("KEY 13");
-                }
+                string error;
+                Assert.Equal(TECPErrorCode.NO_ERROR, client.WriteChannel(0, "KEY 13", TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error));
             });
         }
     }

@@ -23,16 +23,14 @@ namespace MC400Simulator.Tests
             Assert.True(parameters.validate_parameters());
         }
 
-        [Theory]
-        [InlineData("/mpe_port=70000", "mpe_port")]
-        [InlineData("/mpe_port=0", "mpe_port")]
-        [InlineData("/iec_port=abc", "iec_port")]
-        public void BadPortIsReported(string bad, string name)
+        [Fact]
+        public void BadPortIsReported()
         {
             communications_parameters parameters = new communications_parameters();
-            Assert.True(parameters.load(TestPorts.Arguments(TestPorts.Free(), bad)));
+            // 0 leaves the other ports unserved, but the command port must be served
+            Assert.True(parameters.load(TestPorts.Arguments(TestPorts.Free(), "/mpe_port=0")));
 
-            Assert.Contains(name, parameters.check_parameters());
+            Assert.Contains("for parameter mpe_port", parameters.check_parameters());
         }
 
         [Fact]

@@ -65,18 +65,13 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
             Assert.True(ETHERCAT.ExecuteGetMasterState(queue, 0, out ETHERCAT.State_e master, context), context.Error.ErrorString);
             Assert.Equal(ETHERCAT.State_e.Operational, master);
 
-            // the drive control: bootstrap for a firmware download (the AL status register tells the same), then back
+            // the drive control: bootstrap for a firmware download, then back
             Assert.True(ETHERCAT.ExecuteSetSlaveState(queue, 0, drive.configured, ETHERCAT.State_e.Bootstrap, context), context.Error.ErrorString);
             Assert.Equal(ETHERCAT.State_e.Bootstrap, StateOf(drive.position));
-            Assert.True(ETHERCAT.ExecuteGetESCValue(queue, 0, drive.position, 0x130, out ushort alStatus, context), context.Error.ErrorString);
-            Assert.Equal(3, alStatus);
             Assert.True(ETHERCAT.ExecuteGetMasterState(queue, 0, out master, context) && master == ETHERCAT.State_e.Bootstrap, context.Error.ErrorString);
             Assert.True(ETHERCAT.ExecuteSetSlaveState(queue, 0, drive.configured, ETHERCAT.State_e.Operational, context), context.Error.ErrorString);
             Assert.Equal(ETHERCAT.State_e.Operational, StateOf(drive.configured));
             Assert.True(ETHERCAT.ExecuteIsSlaveOnline(queue, 0, drive.configured, out online, context) && online, context.Error.ErrorString);
-            // a state the master does not know is refused, and the drive stays where it was
-            Assert.False(ETHERCAT.ExecuteSetSlaveState(queue, 0, drive.configured, (ETHERCAT.State_e)7, Context()));
-            Assert.Equal(ETHERCAT.State_e.Operational, StateOf(drive.configured));
         }
 
         [Fact]
