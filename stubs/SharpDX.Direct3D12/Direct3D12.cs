@@ -155,7 +155,6 @@ namespace SharpDX.Direct3D12
         public int DescriptorCount;
         public int BaseShaderRegister;
         public int RegisterSpace;
-        public int OffsetInDescriptorsFromTableStart;
     }
 
     public class RootParameter
@@ -216,8 +215,6 @@ namespace SharpDX.Direct3D12
 
     public class BlendStateDescription
     {
-        public RawBool AlphaToCoverageEnable;
-        public RawBool IndependentBlendEnable;
         public RenderTargetBlendDescription[] RenderTarget { get; } = new RenderTargetBlendDescription[8];
 
         public static BlendStateDescription Default()
@@ -266,15 +263,7 @@ namespace SharpDX.Direct3D12
     {
         public FillMode FillMode;
         public CullMode CullMode;
-        public RawBool IsFrontCounterClockwise;
-        public int DepthBias;
-        public float DepthBiasClamp;
-        public float SlopeScaledDepthBias;
-        public RawBool IsDepthClipEnabled;
-        public RawBool IsMultisampleEnabled;
-        public RawBool IsAntialiasedLineEnabled;
-        public int ForcedSampleCount;
-        public static RasterizerStateDescription Default() { return new RasterizerStateDescription { FillMode = FillMode.Solid, CullMode = CullMode.Back, IsDepthClipEnabled = true }; }
+        public static RasterizerStateDescription Default() { return new RasterizerStateDescription { FillMode = FillMode.Solid, CullMode = CullMode.Back }; }
     }
 
     public struct InputLayoutDescription
@@ -355,7 +344,6 @@ namespace SharpDX.Direct3D12
         public void ResourceBarrierTransition(Resource resource, int subresource, ResourceStates stateBefore, ResourceStates stateAfter) { }
         public void CopyTextureRegion(TextureCopyLocation dst, int dstX, int dstY, int dstZ, TextureCopyLocation src, ResourceRegion? srcBox) { }
         public void CopyResource(Resource dstResource, Resource srcResource) { }
-        public void CopyBufferRegion(Resource dstBuffer, long dstOffset, Resource srcBuffer, long srcOffset, long numBytes) { }
         public void ResolveSubresource(Resource dstResource, int dstSubresource, Resource srcResource, int srcSubresource, Format format) { }
         public void SetGraphicsRootSignature(RootSignature rootSignature) { }
         public void SetGraphicsRootConstantBufferView(int rootParameterIndex, long bufferLocation) { }

@@ -96,7 +96,7 @@ namespace SharpDX.Direct3D9
 
     public struct DisplayMode
     {
-        public int Width, Height, RefreshRate;
+        public int Width, Height;
         public Format Format;
     }
 
