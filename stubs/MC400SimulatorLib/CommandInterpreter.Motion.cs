@@ -37,7 +37,7 @@ namespace MC400SimulatorLib
                 SetMtype(axis, start ? MtypeMoveTest : MtypeIdle);
         }
 
-        // HALT cancels the moves of every axis.
+        // HALT cancels the moves of every axis and stops every process.
         private void Halt(Scanner s, bool parseOnly)
         {
             s.ExpectEnd();
@@ -45,6 +45,7 @@ namespace MC400SimulatorLib
                 return;
             for (int axis = 0; axis < ControllerMemory.AxisCount; axis++)
                 SetMtype(axis, MtypeIdle);
+            memory.RunState.Processes.Clear();
         }
 
         private void SetMtype(int axis, double mtype)

@@ -1,8 +1,9 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
 // "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet interface's settings and endpoints' parameters
-// (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP) and the motion commands
-// (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
+// (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP), the motion commands (CommandInterpreter.Motion.cs)
+// and the commands of its run state (CommandInterpreter.Processes.cs) - against the controller's memory and returns
+// what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,8 +20,10 @@ namespace MC400SimulatorLib
         // the commands and functions this controller runs, as its token table lists them
         private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "LOAD_PROJECT",
             "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
-            "IOMAP" };
-        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN" };
+            "IOMAP",
+            "RUN", "STOP", "STEPLINE", "STEPINTO", "TRON", "TROFF", "SETLINE", "RS", "PROCESS", "RUNTYPE", "AUTORUN", "BREAK_ADD", "BREAK_DELETE", "BREAK_LIST", "BREAK_RESET", "LOCK", "UNLOCK", "DATUM", "EX", "TABLE_PROTECT", "HMI_SERVER" };
+        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN",
+            "DATE", "TIME" };
 
         public CommandInterpreter(ControllerMemory memory)
         {
@@ -48,6 +51,8 @@ namespace MC400SimulatorLib
         private void ExecuteLine(string line, ControllerSession session, StringBuilder output, bool parseOnly)
         {
             string trimmed = line.Trim();
+            if (SetClock(trimmed, parseOnly))
+                return;
             if (trimmed.StartsWith("!") || trimmed.StartsWith("&"))
             {
                 if (!parseOnly)
@@ -93,6 +98,8 @@ namespace MC400SimulatorLib
             }
             int save = s.Position;
             string word = s.PeekWord(true);
+            if (RunStateCommand(word, s, session, output, parseOnly))
+                return;
             switch (word)
             {
                 case "NEW": New(s, output, parseOnly); return;
@@ -325,12 +332,12 @@ namespace MC400SimulatorLib
             switch (mode)
             {
                 case null:
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},0", p.Name, p.CodeSize, p.CompiledSize)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},{3}", p.Name, p.CodeSize, p.CompiledSize, IsAutorun(p) ? 1 : 0)));
                     break;
                 case "X":
                 case "A":
                 case "B":
-                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},-1,{3},{4},0", p.Name, p.CodeSize, p.CompiledSize, p.Type, IsEditable(p) ? 1 : 0)));
+                    lines.AddRange(memory.Programs.Select(p => string.Format("{0},{1},{2},{3},{4},{5},{6}", p.Name, p.CodeSize, p.CompiledSize, AutorunProcess(p), p.Type, IsEditable(p) ? 1 : 0, IsAutorun(p) ? 1 : 0)));
                     break;
                 case "S":
                     break;
@@ -367,7 +374,7 @@ namespace MC400SimulatorLib
                 program.CompiledChecksum = program.Checksum;
         }
 
-        // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1, (1) erasing first.
+        // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1; what the load erases, its stream says (BS).
         private void LoadProject(Scanner s, ControllerSession session, bool parseOnly)
         {
             int mode = s.ReadIndex();
@@ -376,13 +383,11 @@ namespace MC400SimulatorLib
                 throw ControllerError.OutOfRange();
             if (parseOnly)
                 return;
-            if (mode == 1)
-                memory.DeleteAllPrograms();
             session.AfterReply(() => session.StartFastLoad(session.ChannelMode ? -1 : 0));
         }
 
         private static readonly Regex editLine = new Regex(@"^(\d+)([ri]),(.*)$", RegexOptions.Singleline);
-        private static readonly Regex editRange = new Regex(@"^(\d+)(?:,(\d+))?([ldvu])$");
+        private static readonly Regex editRange = new Regex(@"^(\d+)(?:,(\d+|-1))?([ldvu])$");     // -1: the last line
 
         // "!NAME,args" edits the program NAME, "&args" the selected one.
         private void ProgramEdit(string command, ControllerSession session, StringBuilder output)
@@ -459,6 +464,12 @@ namespace MC400SimulatorLib
             int from = int.Parse(m.Groups[1].Value);
             bool block = m.Groups[2].Success;
             int to = block ? int.Parse(m.Groups[2].Value) : from;
+            if (to == -1 && program.IsText)
+            {
+                to = program.Lines.Count - 1;
+                if (from == to + 1)
+                    return;     // from the end on there is nothing
+            }
             switch (m.Groups[3].Value)
             {
                 case "l":

@@ -1,6 +1,7 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables (its product, CONTROL, among them), the program directory, the files of its memory card, the
-// Ethernet interface's settings and the Ethernet endpoints' parameters.
+// system variables (its product, CONTROL, among them; ENCODER, read only, from the axis' MPOS and UNITS), the
+// program directory, the files of its memory card, the Ethernet interface's settings and the Ethernet endpoints'
+// parameters, and its run state (RunState.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,6 +82,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, string> EthernetSettings = new Dictionary<string, string>();  // "slot,function": as ETHERNET prints it
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
+        public readonly RunState RunState = new RunState();
 
         public ControllerMemory(Func<string> firmwareVersion, Func<int> product)
         {
@@ -109,6 +111,7 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("AXIS_ENABLE", 0.0, false, "AXIS", true),
                 new SystemVariableInfo("DPOS", 0.0, true, "AXIS"),
                 new SystemVariableInfo("MPOS", 0.0, true, "AXIS"),
+                new SystemVariableInfo("ENCODER", 0.0, true, "AXIS", true),      // the axis' position in encoder counts
                 new SystemVariableInfo("FE", 0.0, true, "AXIS"),
                 new SystemVariableInfo("MTYPE", 0.0, true, "AXIS", true),
                 new SystemVariableInfo("AXIS_ENABLE_OVERRIDE", 0.0, false, "AXIS", true),
@@ -152,6 +155,8 @@ namespace MC400SimulatorLib
             }
             if (string.Equals(info.Name, "FREE", StringComparison.OrdinalIgnoreCase))
                 return (double)Math.Max(0, 1000000 - Programs.Sum(p => p.CodeSize));
+            if (string.Equals(info.Name, "ENCODER", StringComparison.OrdinalIgnoreCase))
+                return Math.Round((double)GetSystemVariable(FindSystemVariable("MPOS"), index) * (double)GetSystemVariable(FindSystemVariable("UNITS"), index));
             object value;
             return systemValues.TryGetValue(Key(info, index), out value) ? value : info.Default;
         }

@@ -5,8 +5,8 @@
 // design program (type 11) for IN/LP/FG/FH, files sent with FS/FT, variables with VS/VG/VI/EX through the command
 // line, a program's variables (the type its "DIM name AS type" line gives, the value VS set), parameter blocks
 // P0/P1/P2/P3/P4/P7/P8 from VR, TABLE and system variables; OP sets outputs through the command line and WC writes
-// its message on that channel of the command-line connections. Asynchronous requests (AR/AS) stay pending: this
-// controller raises no HMI events.
+// its message on that channel of the command-line connections. The panel it serves (IN, CS, SE) and the events that
+// answer its asynchronous requests (AR) are in HmiServer.Panels.cs; AS requests stay pending.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +18,7 @@ using System.Threading;
 
 namespace MC400SimulatorLib
 {
-    internal sealed class HmiServer
+    internal sealed partial class HmiServer
     {
         // TECP data formats
         private const byte DF_INT32 = 1, DF_NUMBER = 2, DF_STRLEN = 3, DF_WSTRLEN = 4, DF_RAW = 5, DF_BOOL = 6,
@@ -66,6 +66,7 @@ namespace MC400SimulatorLib
 
         public void Close()
         {
+            Unregister();
             try { socket.Close(); } catch (Exception) { }
         }
 
@@ -100,7 +101,7 @@ namespace MC400SimulatorLib
                         reply = Error(id, 2, "Bad parameters: " + e.Message);
                     }
                     if (reply != null)
-                        socket.Send(reply);
+                        Send(reply);
                 }
             }
             catch (SocketException) { }
@@ -129,6 +130,7 @@ namespace MC400SimulatorLib
         private byte[] Answer(int id, string cmd, List<object> d)
         {
             string reply = cmd.ToLowerInvariant();
+            Report(cmd.ToUpperInvariant(), d);
             switch (cmd.ToUpperInvariant())
             {
                 case "IN":
@@ -139,9 +141,10 @@ namespace MC400SimulatorLib
                             DF_INT32, PollTimeout);
                     }
                 case "CS":
-                case "AR":
                 case "AS":
                     return null;
+                case "AR":
+                    return AsyncRequest(id);
                 case "PL": case "TS": case "SE": case "AE":
                     return Message(id, reply);
                 case "WC":

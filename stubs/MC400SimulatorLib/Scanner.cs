@@ -310,6 +310,8 @@ namespace MC400SimulatorLib
                 case "INVERT_IN":
                     return Bool(memory.Robot.InvertedInputs.Contains(ReadIndex()));
             }
+            if (CommandInterpreter.RunStateFunction(this, memory, word, out object function))
+                return function;
             var info = memory.FindSystemVariable(word);
             if (info == null)
                 throw ControllerError.NotRecognised();

@@ -12,7 +12,7 @@ namespace JalvadorCommunicationsLibrary.Tests
     /// 017 as a program uses it - a TCP port from its own factory, commands through CommandQueue and the
     /// command classes - against the controller stand-in on 127.0.0.1 and a free port.
     /// </summary>
-    public class ControllerLinkTests : IDisposable
+    public partial class ControllerLinkTests : IDisposable
     {
         private readonly SimulatedController controller;
         private readonly CommunicationsPort port = new CommunicationsPort();
