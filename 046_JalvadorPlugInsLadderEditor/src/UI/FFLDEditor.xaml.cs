@@ -1320,14 +1320,15 @@ namespace Jalvador.PlugIns.LadderEditor.UI
         }
 
         /// <summary>
-        /// Builds the menu from the flags set in e.Mask. Each item is a shared instance from
-        /// Resources, keyed "Add" plus the mask name, so its DataContext and icon are overwritten
-        /// every time the menu opens.
+        /// Builds the menu from the flags set in e.Mask. Each item is a new copy from Resources
+        /// (x:Shared false, as an item can sit in one menu only), keyed "Add" plus the mask name,
+        /// so its DataContext and icon are set every time the menu opens.
         /// </summary>
         private ContextMenu CreateContextMenu(ICellView originNode,  AddCellArgs e)
         {
             // filter the element need to be displayed in the context menu
-            var menuItemArray = Enum.GetValues(typeof(AddElementMask)).Cast<AddElementMask>().Where(m => e.Mask.HasFlag(m));
+            // Distinct: GetValues gives a mask that has two names (048's IEC aliases) twice.
+            var menuItemArray = Enum.GetValues(typeof(AddElementMask)).Cast<AddElementMask>().Distinct().Where(m => e.Mask.HasFlag(m));
             var contextMenu = new ContextMenu();
             foreach (var mask in menuItemArray)
             {
