@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Windows;
 using System.Windows.Data;
 
 namespace Jalvador.SharedLibrary
@@ -8,18 +7,14 @@ namespace Jalvador.SharedLibrary
     /// <summary>
     /// Inverts a Boolean both ways, so the second of two radio buttons can be bound to the same
     /// Boolean setting as the first (IOConfigControl's "By Hardware" against DisplayAsList).
+    /// Other values leave the target or the source as it is.
     /// </summary>
     public class InverseBoolConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            // Non-Boolean values give UnsetValue, so the binding falls back to its default.
-            return (value is bool) ? (object)!(bool)value : DependencyProperty.UnsetValue;
-        }
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => Invert(value);
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return (value is bool) ? (object)!(bool)value : DependencyProperty.UnsetValue;
-        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Invert(value);
+
+        private static object Invert(object value) => value is bool b ? (object)!b : Binding.DoNothing;
     }
 }
