@@ -29,6 +29,8 @@ namespace MC400SimulatorLib
             return Position < text.Length ? text[Position] : '\0';
         }
 
+        public string Rest => text.Substring(Math.Min(Position, text.Length));
+
         public void SkipSpaces()
         {
             while (Position < text.Length && (text[Position] == ' ' || text[Position] == '\t'))
