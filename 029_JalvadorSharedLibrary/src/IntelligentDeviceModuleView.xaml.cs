@@ -1,20 +1,17 @@
 using System.Windows.Controls;
 using System.Xml.Linq;
-using System.Windows.Data;
 
 namespace Jalvador.SharedLibrary
 {
     /// <summary>
-    /// The view of an intelligent device module: its diagram, taken from the view model's
-    /// DiagramViewModel.
+    /// The view of an intelligent device module: the views of its view model's diagram, device
+    /// lists and buttons bar, and the errors of its device tree.
     /// </summary>
-    public class IntelligentDeviceModuleView : UserControl, IView, IXmlSerializable
+    public partial class IntelligentDeviceModuleView : UserControl, IView, IXmlSerializable
     {
         public IntelligentDeviceModuleView()
         {
-            var diagram = new ContentControl();
-            diagram.SetBinding(ContentProperty, new Binding("DiagramViewModel"));
-            Content = diagram;
+            InitializeComponent();
         }
 
         /// <summary>
