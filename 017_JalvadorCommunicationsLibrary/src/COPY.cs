@@ -10,7 +10,7 @@ namespace Jalvador.CommunicationsLibrary
 		/// </summary>
 		public static bool Execute(CommandQueue commandQueue, string fromName, string toName, ICommunicationsContext context)
 		{
-			return Execute(commandQueue, String.Format("COPY \"{0}\" \"{1}\"", fromName, toName), "OK", context);
+			return Command.Execute(commandQueue, String.Format("COPY \"{0}\" \"{1}\"", fromName, toName), "OK", context);
 		}
 		#endregion " Controller Commands "
 	}

@@ -8,7 +8,7 @@ namespace Jalvador.CommunicationsLibrary
 		/// </summary>
 		public static bool Execute(CommandQueue commandQueue, string fromName, string toName, ICommunicationsContext context)
 		{
-			return Execute(commandQueue, string.Format("RENAME \"{0}\" \"{1}\"", fromName, toName), "OK", context);
+			return Command.Execute(commandQueue, string.Format("RENAME \"{0}\" \"{1}\"", fromName, toName), "OK", context);
 		}
 		#endregion " Controller Commands "
 	}
