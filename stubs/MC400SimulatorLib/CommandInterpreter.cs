@@ -2,7 +2,8 @@
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
 // "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet interface's settings and endpoints' parameters
 // (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP) and the motion commands
-// (CommandInterpreter.Motion.cs) - against the controller's memory and returns what it prints.
+// (CommandInterpreter.Motion.cs), the directory's and the firmware's commands (CommandInterpreter.Directory.cs,
+// CommandInterpreter.System.cs) - against the controller's memory and returns what it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,8 +20,11 @@ namespace MC400SimulatorLib
         // the commands and functions this controller runs, as its token table lists them
         private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "LOAD_PROJECT",
             "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
-            "IOMAP" };
-        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN" };
+            "IOMAP",
+            "RENAME", "COPY", "LIST_GLOBAL", "FUNCTION_LIST", "PROJECT_KEY", "SET_ENCRYPTION_KEY", "FEATURE_ENABLE",
+            "CHANNEL_WRITE", "LOADSYSTEM", "STORE", "RUN_SYSTEM" };
+        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN",
+            "LOOKUP" };
 
         public CommandInterpreter(ControllerMemory memory)
         {
@@ -81,6 +85,8 @@ namespace MC400SimulatorLib
 
         private void Statement(string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
+            if (SystemStatement(statement, session, output, parseOnly))
+                return;
             if (RobotCommands.TryExecute(memory, statement, session, output, parseOnly))
                 return;
             var s = new Scanner(statement, memory);
@@ -286,12 +292,7 @@ namespace MC400SimulatorLib
             if (name == null || string.Equals(name, "ALL", StringComparison.OrdinalIgnoreCase))
                 memory.DeleteAllPrograms();
             else
-            {
-                var program = memory.GetOrCreateProgram(name, 0);
-                program.Lines.Clear();
-                program.Data = null;
-                memory.SelectedProgram = program.Name;
-            }
+                RemoveProgram(name);
             output.Append("OK\r\n");
         }
 

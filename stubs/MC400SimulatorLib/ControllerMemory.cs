@@ -81,6 +81,7 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, string> EthernetSettings = new Dictionary<string, string>();  // "slot,function": as ETHERNET prints it
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
+        public readonly ControllerFirmware Firmware = new ControllerFirmware();    // keys, system software, boot loader
 
         public ControllerMemory(Func<string> firmwareVersion, Func<int> product)
         {

@@ -1,7 +1,9 @@
 // Stands in for the motion controller (a device): one connection to its command-line port. With channel mode off
 // every byte is channel 0; MPE(4)/MPE(5) turn channel mode on, where ESC + '0'..'9' (or '/' for -1) switches the
 // channel and a doubled ESC is a literal ESC. A command line is echoed, then its output follows and the prompt
-// ">>"; on the synchronised channels 8 and 9 the lines end in LF 0x14 and so does the reply.
+// ">>" (the boot loader's "BOOT>" while it runs; it takes RUN_SYSTEM as soon as it is typed, without CR); on the
+// synchronised channels 8 and 9 the lines end in LF 0x14 and so does the reply. After LOADSYSTEM the bytes go to
+// the system software load (SystemSoftwareReceiver) as they come, until it ends.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -28,6 +30,7 @@ namespace MC400SimulatorLib
         private int inputChannel;
         private int outputChannel;
         private FastLoadReceiver fastLoad;
+        private SystemSoftwareReceiver systemLoad;
 
         public ControllerSession(Socket socket, CommandInterpreter interpreter, ControllerMemory memory)
         {
@@ -78,9 +81,19 @@ namespace MC400SimulatorLib
                 int n;
                 while ((n = socket.Receive(buffer)) > 0)
                 {
-                    int count = decoder.GetChars(buffer, 0, n, chars, 0);
-                    for (int i = 0; i < count; i++)
-                        Input(chars[i]);
+                    for (int i = 0; i < n; )
+                    {
+                        if (systemLoad != null)
+                        {
+                            i += systemLoad.Feed(buffer, i, n - i);
+                            if (systemLoad.Done)
+                                systemLoad = null;
+                            continue;
+                        }
+                        int count = decoder.GetChars(buffer, i++, 1, chars, 0);
+                        for (int j = 0; j < count; j++)
+                            Input(chars[j]);
+                    }
                 }
             }
             catch (SocketException) { }
@@ -153,6 +166,8 @@ namespace MC400SimulatorLib
                     break;
                 default:
                     line.Append(c);
+                    if (memory.Firmware.BootMode && line.ToString() == "RUN_SYSTEM")
+                        RunLine(channel, line);
                     break;
             }
         }
@@ -170,7 +185,7 @@ namespace MC400SimulatorLib
                 reply = line + "\n\x14" + output + "\n\x14";
             }
             else
-                reply = line + "\r\n" + output + ">>";
+                reply = line + "\r\n" + output + (systemLoad != null ? string.Empty : memory.Firmware.Prompt);
             Send(channel, reply);
 
             var actions = afterReply.ToArray();
@@ -203,6 +218,26 @@ namespace MC400SimulatorLib
                 catch (SocketException) { }
                 catch (ObjectDisposedException) { }
             }
+        }
+
+        // Sends bytes as they are (a system software load's echo).
+        public void SendBytes(byte[] bytes)
+        {
+            lock (sendLock)
+            {
+                try
+                {
+                    socket.Send(bytes);
+                }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }
+        }
+
+        // LOADSYSTEM: the bytes that follow are the key that answers its prompt and the system software.
+        public void StartSystemLoad()
+        {
+            systemLoad = new SystemSoftwareReceiver(memory, this);
         }
 
         // The controller is ready for a fast program load: ENQ, then the transfer is read on that channel.

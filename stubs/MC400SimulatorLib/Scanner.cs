@@ -1,5 +1,5 @@
 // Stands in for the motion controller (a device): reads the words, numbers, strings and expressions of one
-// command-line statement, with VR, TABLE and the system variables as its values.
+// command-line statement, with VR, TABLE, the system variables and LOOKUP (ProgramSymbols) as its values.
 using System;
 using System.Globalization;
 using System.Text;
@@ -309,6 +309,8 @@ namespace MC400SimulatorLib
                     return ReadOutputs();
                 case "INVERT_IN":
                     return Bool(memory.Robot.InvertedInputs.Contains(ReadIndex()));
+                case "LOOKUP":
+                    return ProgramSymbols.Lookup(this, memory);
             }
             var info = memory.FindSystemVariable(word);
             if (info == null)

@@ -1,7 +1,7 @@
 // Stands in for the motion controller (a device) and for the simulator engine of the same name: a controller
 // that listens on the address and ports it is given - the command line, optionally the text-file loader and the
 // remote port (which also carries the command line), the HMI port, the IEC runtime's port - and keeps its VR, TABLE, system variables, programs and
-// files in memory for as long as the object lives.
+// files in memory for as long as the object lives. A restart (RUN_SYSTEM) drops every connection; the ports stay open.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,8 @@ namespace MC400SimulatorLib
             Product = DefaultProduct;
             memory = new ControllerMemory(() => FirmwareVersion, () => Product);
             interpreter = new CommandInterpreter(memory);
+            memory.Firmware.WriteChannel = WriteChannel;
+            memory.Firmware.Restarted = CloseConnections;
         }
 
         /// <summary>The command-line port; 0 before Start picks a free one.</summary>
@@ -234,6 +236,16 @@ namespace MC400SimulatorLib
                 open = sessions.ToArray();
             foreach (var session in open.Where(c => c.ChannelMode || channel == 0))
                 session.Send(channel, text);
+        }
+
+        // the controller restarts: every connection drops
+        private void CloseConnections()
+        {
+            Action[] open;
+            lock (sync)
+                open = closers.ToArray();
+            foreach (var close in open)
+                close();
         }
 
         private void Track(Action close, Action<EventHandler> onClosed)

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Jalvador.CommunicationsLibrary;
+using MC400SimulatorLib;
+using Xunit;
+
+namespace JalvadorCommunicationsLibrary.Tests
+{
+    /// <summary>
+    /// The controller's directory, project keys and system software as 017's command classes and protocols handle them,
+    /// against the controller stand-in on 127.0.0.1 and a free port.
+    /// </summary>
+    public class ControllerDirectoryTests : IDisposable
+    {
+        private readonly SimulatedController controller;
+        private readonly CommunicationsPort port = new CommunicationsPort();
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "jcl-dir-tests-" + Guid.NewGuid().ToString("N"));
+
+        public ControllerDirectoryTests()
+        {
+            controller = new SimulatedController(IPAddress.Loopback, 0);
+            controller.Start();
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            port.Close(CommunicationsCapability_t.all);
+            controller.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private static ICommunicationsContext Context()
+        {
+            return new TimeoutCommunicationsContext(5000);
+        }
+
+        private CommandQueue Connect(CommunicationsPort to)
+        {
+            var context = Context();
+            Assert.True(to.CreateTCP("127.0.0.1", (short)controller.CommandPort, 0, 0, 2000, false, context), context.Error.ErrorString);
+            Assert.True(to.Open(CommunicationsCapability_t.mpe, context), context.Error.ErrorString);
+            return to.CommandQueue;
+        }
+
+        private ProgramProtocol.ProgramEntry Program(string name)
+        {
+            string file = Path.Combine(folder, name + ".BAS");
+            File.WriteAllText(file, "' " + name + "\r\nVR(1)=1\r\n");
+            return new ProgramProtocol.ProgramEntry(file, name, ProgramType_t.basic);
+        }
+
+        private void Load(PROJECT_ENCRYPTION.KeyType_t keyType, string key, params string[] names)
+        {
+            var context = Context();
+            Assert.True(port.ProgramFromPcToController(names.Select(Program).ToArray(), keyType, key, true,
+                ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+        }
+
+        // the program names DIR X lists, as the program reads its lines
+        private static List<string> Dir(CommandQueue queue)
+        {
+            var context = Context();
+            Assert.True(DIR.Execute(queue, DIR.Extended, out string dir, context), context.Error.ErrorString);
+            var names = new List<string>();
+            foreach (string line in dir.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Skip(1))
+            {
+                DIR.Extended.ParseLine(line.Split(','), out string name, out _, out _, out _, out _, out _, out _, out _);
+                names.Add(name);
+            }
+            return names;
+        }
+
+        [Fact]
+        public void LoadsAnEncryptedProjectAndThenAPlainOne()
+        {
+            var queue = Connect(port);
+            // the project load sends the key first: PROJECT_KEY "key",2
+            Load(PROJECT_ENCRYPTION.KeyType_t.UserKey, "0123456789ABCDEF0123", "SECRET");
+
+            // the main program clears the key before a project without encrypted items: PROJECT_KEY "",-1
+            var context = Context();
+            Assert.True(PROJECT_ENCRYPTION.ExecuteSetDecryptionKey(queue, PROJECT_ENCRYPTION.KeyType_t.NoKey, string.Empty, context), context.Error.ErrorString);
+            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "PLAIN");
+
+            Assert.Equal(new[] { "PLAIN" }, Dir(queue));
+        }
+
+        [Fact]
+        public void RemovesRenamesAndCopiesItemsAsDirListsThem()
+        {
+            var queue = Connect(port);
+            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "FIRST", "SECOND");
+            var context = Context();
+
+            Assert.True(NEW.Execute(queue, "FIRST", context), context.Error.ErrorString);
+            Assert.True(RENAME.Execute(queue, "SECOND", "RENAMED", context), context.Error.ErrorString);
+            Assert.True(COPY.Execute(queue, "RENAMED", "COPIED", context), context.Error.ErrorString);
+
+            Assert.Equal(new[] { "RENAMED", "COPIED" }, Dir(queue));
+        }
+
+        [Fact]
+        public void ReportsTheControllersErrorsForTheItemsItHasOrLacks()
+        {
+            var queue = Connect(port);
+            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "ONE", "TWO");
+
+            var context = Context();
+            Assert.False(RENAME.Execute(queue, "MISSING", "OTHER", context));
+            Assert.Equal((int)CommonErrorCodes.ProgramNotFound, context.Error.ErrorNumber);
+            context = Context();
+            Assert.False(NEW.Execute(queue, "MISSING", context));
+            Assert.Equal((int)CommonErrorCodes.ProgramNotFound, context.Error.ErrorNumber);
+            context = Context();
+            Assert.False(COPY.Execute(queue, "ONE", "TWO", context));
+            Assert.Equal((int)CommonErrorCodes.ProgramAlreadyExists, context.Error.ErrorNumber);
+
+            Assert.Equal(new[] { "ONE", "TWO" }, Dir(queue));
+        }
+
+        // A COFF file as SytemSoftware reads it (ARM11, an optional header, a text and a data section), with bytes
+        // that the command line would take as controls or as UTF-8.
+        private string SystemSoftwareFile()
+        {
+            var sections = new[]
+            {
+                new { Name = ".text", Address = 0x10000u, Flags = (ushort)0x20, Data = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray() },
+                new { Name = ".data", Address = 0x20000u, Flags = (ushort)0x40, Data = new byte[] { 0x1B, 0x03, 0x0D, 0xFF, 0x80, 0x00, 0x14, 0x0A } },
+            };
+            string file = Path.Combine(folder, "SYSTEM.OUT");
+            using (var w = new BinaryWriter(File.Create(file)))
+            {
+                w.Write((ushort)0x0A00); w.Write((ushort)sections.Length); w.Write(0u); w.Write(0u); w.Write(0u); w.Write((ushort)28); w.Write((ushort)0);
+                w.Write((ushort)0x010B); w.Write((ushort)7);
+                for (int i = 0; i < 6; i++)
+                    w.Write(0u);
+                uint raw = (uint)(20 + 28 + 40 * sections.Length);
+                foreach (var s in sections)
+                {
+                    w.Write(s.Name.PadRight(8, '\0').ToCharArray());
+                    w.Write(s.Address); w.Write(s.Address); w.Write((uint)s.Data.Length); w.Write(raw); w.Write(0u); w.Write(0u);
+                    w.Write((ushort)0); w.Write((ushort)0); w.Write(s.Flags); w.Write((byte)0); w.Write((byte)0);
+                    raw += (uint)s.Data.Length;
+                }
+                foreach (var s in sections)
+                    w.Write(s.Data);
+            }
+            return file;
+        }
+
+        [Fact]
+        public void LoadsSystemSoftwareStoresItAndRestarts()
+        {
+            var queue = Connect(port);
+            // the load waits six seconds for the controller to stop
+            ICommunicationsContext context = new TimeoutCommunicationsContext(30000);
+
+            // every word and byte the controller echoes must be the one sent
+            Assert.True(port.SystemSoftwareFromPcToController(SystemSoftwareFile(), context), context.Error.ErrorString);
+
+            // the boot loader now answers: STORE writes the software to flash, RUN_SYSTEM restarts the controller
+            context = Context();
+            Assert.True(STORE.Execute(queue, context), context.Error.ErrorString);
+            Assert.True(queue.IsInBootMode);
+            var runSystem = new CommandData("RUN_SYSTEM");
+            Assert.True(queue.Execute(Channel_t.channel0, ref runSystem, context), context.Error.ErrorString);
+
+            // the restart drops the connection once it has answered; then the controller runs its system software
+            Thread.Sleep(500);
+            var again = new CommunicationsPort();
+            try
+            {
+                context = Context();
+                Assert.True(SystemVariable.ExecuteGet(Connect(again), "CONTROL", out string control, context), context.Error.ErrorString);
+                Assert.Equal(SimulatedController.DefaultProduct.ToString(), control.Trim());
+            }
+            finally
+            {
+                again.Close(CommunicationsCapability_t.all);
+            }
+        }
+    }
+}
