@@ -549,9 +549,10 @@ namespace Jalvador.MotionPerfect
         /// <summary>
         /// Reads the product (CONTROL), the firmware (VERSION), the serial number and the lock
         /// state, then the static data and the token table that go with them, and detects the
-        /// modules in the controller's slots. A product without static data is an error.
+        /// modules in the controller's slots and reads its security code and enabled features. A
+        /// product without static data is an error.
         /// </summary>
-        void ReadControllerInfo(ICommunicationsContext oc)
+        void ReadControllerInfo(SimpleCommunicationsContext oc)
         {
             string control;
             if (!SystemVariable.ExecuteGet(CommandQueue, "CONTROL", out control, oc))
@@ -622,6 +623,9 @@ namespace Jalvador.MotionPerfect
             {
                 DetectModules(oc);
             }
+
+            // the security code and the enabled features, as the Features window shows them
+            ValidateFeatureCodes(oc);
         }
 
         void ClearControllerInfo()

@@ -123,6 +123,25 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.Equal(new[] { "ONE", "TWO" }, Dir(queue));
         }
 
+        [Fact]
+        public void ReportsTheSecurityCodeAndRefusesAFeatureCode()
+        {
+            var queue = Connect(port);
+            var context = Context();
+
+            // what the main program's Features window shows (Controller.ValidateFeatureCodes)
+            Assert.True(FEATURE_ENABLE.ExecuteGetInfo(queue, out FEATURE_ENABLE.Info_t info, context), context.Error.ErrorString);
+            Assert.Matches(@"^\d{13}[\d/]$", info.securityCode);
+            Assert.Null(info.featureCodes);
+
+            // the controller cannot check a feature code: it enables nothing
+            Assert.False(FEATURE_ENABLE.ExecuteSetFeatureCode(queue, 3, "1234567890", context));
+            Assert.NotEqual("", context.Error.ErrorString);
+            context = Context();
+            Assert.True(FEATURE_ENABLE.ExecuteGetInfo(queue, out info, context), context.Error.ErrorString);
+            Assert.Null(info.featureCodes);
+        }
+
         // A COFF file as SytemSoftware reads it (ARM11, an optional header, a text and a data section), with bytes
         // that the command line would take as controls or as UTF-8.
         private string SystemSoftwareFile()
