@@ -67,7 +67,7 @@ namespace HMIClient.Tests
         {
             WithClient((controller, client) =>
             {
-                Execute(client, "NEW \"PANEL\"");
+                Execute(client, "SELECT \"PANEL\"");
                 Execute(client, "!PANEL,0i,DIM count AS INTEGER");
                 Execute(client, "!PANEL,1i,DIM speed AS FLOAT");
                 object info;
@@ -87,7 +87,7 @@ namespace HMIClient.Tests
         {
             WithClient((controller, client) =>
             {
-                Execute(client, "NEW \"MAIN\"");
+                Execute(client, "SELECT \"MAIN\"");
                 Execute(client, "!MAIN,0i,VR(1) = 2");
                 Execute(client, "COMPILE");
                 string error;
