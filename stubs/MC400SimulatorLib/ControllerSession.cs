@@ -211,16 +211,11 @@ namespace MC400SimulatorLib
                 }
                 else
                     sb.Append(text);
-                try
-                {
-                    socket.Send(Crc16.Encoding.GetBytes(sb.ToString()));
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
+                SendBytes(Crc16.Encoding.GetBytes(sb.ToString()));
             }
         }
 
-        // Sends bytes as they are (a system software load's echo).
+        // Sends bytes as they are (also a system software load's echo).
         public void SendBytes(byte[] bytes)
         {
             lock (sendLock)
