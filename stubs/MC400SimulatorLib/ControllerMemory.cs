@@ -1,6 +1,6 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
 // system variables (its product, CONTROL, among them), the program directory, the files of its memory card, the
-// Ethernet interface's settings and the Ethernet endpoints' parameters.
+// Ethernet interface's settings and the Ethernet endpoints' parameters, and what its firmware keeps (ControllerFirmware).
 using System;
 using System.Collections.Generic;
 using System.Linq;
