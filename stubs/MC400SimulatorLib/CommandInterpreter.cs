@@ -1,9 +1,10 @@
 // Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
 // "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet interface's settings and endpoints' parameters
-// (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP), the motion commands (CommandInterpreter.Motion.cs)
-// and the commands of its run state (CommandInterpreter.Processes.cs) - against the controller's memory and returns
-// what it prints.
+// (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP), the motion commands (CommandInterpreter.Motion.cs),
+// the commands of its run state (CommandInterpreter.Processes.cs), the directory's and the firmware's commands
+// (CommandInterpreter.Directory.cs, CommandInterpreter.System.cs) - against the controller's memory and returns what
+// it prints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,9 +23,11 @@ namespace MC400SimulatorLib
             "PRMBLK", "SCOPE", "TRIGGER",
             "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
             "IOMAP",
-            "RUN", "STOP", "STEPLINE", "STEPINTO", "TRON", "TROFF", "SETLINE", "RS", "PROCESS", "RUNTYPE", "AUTORUN", "BREAK_ADD", "BREAK_DELETE", "BREAK_LIST", "BREAK_RESET", "LOCK", "UNLOCK", "DATUM", "EX", "TABLE_PROTECT", "HMI_SERVER" };
+            "RUN", "STOP", "STEPLINE", "STEPINTO", "TRON", "TROFF", "SETLINE", "RS", "PROCESS", "RUNTYPE", "AUTORUN", "BREAK_ADD", "BREAK_DELETE", "BREAK_LIST", "BREAK_RESET", "LOCK", "UNLOCK", "DATUM", "EX", "TABLE_PROTECT", "HMI_SERVER",
+            "RENAME", "COPY", "LIST_GLOBAL", "FUNCTION_LIST", "PROJECT_KEY", "SET_ENCRYPTION_KEY", "FEATURE_ENABLE",
+            "CHANNEL_WRITE", "LOADSYSTEM", "STORE", "RUN_SYSTEM" };
         private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN",
-            "DATE", "TIME" };
+            "DATE", "TIME", "LOOKUP" };
 
         public CommandInterpreter(ControllerMemory memory)
         {
@@ -87,6 +90,8 @@ namespace MC400SimulatorLib
 
         private void Statement(string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
+            if (SystemStatement(statement, session, output, parseOnly))
+                return;
             if (RobotCommands.TryExecute(memory, statement, session, output, parseOnly))
                 return;
             var s = new Scanner(statement, memory);
@@ -297,12 +302,7 @@ namespace MC400SimulatorLib
             if (name == null || string.Equals(name, "ALL", StringComparison.OrdinalIgnoreCase))
                 memory.DeleteAllPrograms();
             else
-            {
-                var program = memory.GetOrCreateProgram(name, 0);
-                program.Lines.Clear();
-                program.Data = null;
-                memory.SelectedProgram = program.Name;
-            }
+                RemoveProgram(name);
             output.Append("OK\r\n");
         }
 

@@ -1,7 +1,7 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
 // system variables (its product, CONTROL, among them; ENCODER, read only, from the axis' MPOS and UNITS), the
 // program directory, the files of its memory card, the Ethernet interface's settings and the Ethernet endpoints'
-// parameters, and its run state (RunState.cs).
+// parameters, its run state (RunState.cs) and what its firmware keeps (ControllerFirmware).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,7 @@ namespace MC400SimulatorLib
         public string SelectedProgram;
         public readonly EtherCATMaster EtherCAT = new EtherCATMaster();
         public readonly RunState RunState = new RunState();
+        public readonly ControllerFirmware Firmware = new ControllerFirmware();    // keys, system software, boot loader
 
         public ControllerMemory(Func<string> firmwareVersion, Func<int> product)
         {

@@ -65,7 +65,7 @@ namespace HMIClient.Tests
         {
             WithClient((controller, client) =>
             {
-                Execute(client, "NEW \"PANEL\"");
+                Execute(client, "SELECT \"PANEL\"");
                 Execute(client, "!PANEL,0i,DIM count AS INTEGER");
                 object info;
                 string error;
@@ -81,7 +81,7 @@ namespace HMIClient.Tests
         {
             WithClient((controller, client) =>
             {
-                Execute(client, "NEW \"MAIN\"");
+                Execute(client, "SELECT \"MAIN\"");
                 Execute(client, "!MAIN,0i,VR(1) = 2");
                 string error;
                 ArrayList programs = new ArrayList();
