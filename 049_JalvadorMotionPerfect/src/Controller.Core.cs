@@ -552,10 +552,9 @@ namespace Jalvador.MotionPerfect
         /// <summary>
         /// Reads the product (CONTROL), the firmware (VERSION), the serial number and the lock
         /// state, then the static data and the token table that go with them, and detects the
-        /// modules in the controller's slots and reads its security code and enabled features. A
-        /// product without static data is an error.
+        /// modules in the controller's slots. A product without static data is an error.
         /// </summary>
-        void ReadControllerInfo(SimpleCommunicationsContext oc)
+        void ReadControllerInfo(ICommunicationsContext oc)
         {
             string control;
             if (!SystemVariable.ExecuteGet(CommandQueue, "CONTROL", out control, oc))
@@ -626,9 +625,6 @@ namespace Jalvador.MotionPerfect
             {
                 DetectModules(oc);
             }
-
-            // the security code and the enabled features, as the Features window shows them
-            ValidateFeatureCodes(oc);
         }
 
         void ClearControllerInfo()

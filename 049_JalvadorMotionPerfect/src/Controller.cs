@@ -894,6 +894,7 @@ namespace Jalvador.MotionPerfect
 
             CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>((oc) =>
             {
+                ValidateFeatureCodes(oc);
             }, new SimpleCommunicationsContext(), 200);
         }
 
