@@ -23,11 +23,21 @@ namespace JalvadorCommunicationsLibrary.Tests
         // sends one BASIC program by the fast load; newAll erases the programs there first
         private void Store(string name, bool newAll = false)
         {
-            string source = Path.Combine(folder, name + ".BAS");
-            File.WriteAllText(source, "VR(1)=0\r\nPRINT \"" + name + "\"\r\n");
+            Store(new[] { name }, newAll, PROJECT_ENCRYPTION.KeyType_t.NoKey, null);
+        }
+
+        // sends BASIC programs by the fast load under the project key given
+        private void Store(string[] names, bool newAll, PROJECT_ENCRYPTION.KeyType_t keyType, string key)
+        {
+            var entries = names.Select(name =>
+            {
+                string source = Path.Combine(folder, name + ".BAS");
+                File.WriteAllText(source, "VR(1)=0\r\nPRINT \"" + name + "\"\r\n");
+                return new ProgramProtocol.ProgramEntry(source, name, ProgramType_t.basic);
+            }).ToArray();
             var context = Context();
-            Assert.True(port.ProgramFromPcToController(new[] { new ProgramProtocol.ProgramEntry(source, name, ProgramType_t.basic) },
-                PROJECT_ENCRYPTION.KeyType_t.NoKey, null, newAll, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+            Assert.True(port.ProgramFromPcToController(entries, keyType, key, newAll, ProgramProtocol.ProgramTransferType_t.fast, context),
+                context.Error.ErrorString);
         }
 
         private static List<PROCESS.ProcessEntry> Processes(CommandQueue queue)

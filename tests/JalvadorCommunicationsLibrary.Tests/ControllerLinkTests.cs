@@ -37,13 +37,14 @@ namespace JalvadorCommunicationsLibrary.Tests
             return new TimeoutCommunicationsContext(5000);
         }
 
-        private CommandQueue Connect(int mpePort)
+        private CommandQueue Connect(int mpePort, CommunicationsPort to = null)
         {
+            to = to ?? port;
             var context = Context();
             // 017 keeps port numbers in a short; ports above 32767 wrap and are read back unsigned
-            Assert.True(port.CreateTCP("127.0.0.1", (short)mpePort, 0, 0, 2000, false, context), context.Error.ErrorString);
-            Assert.True(port.Open(CommunicationsCapability_t.mpe, context), context.Error.ErrorString);
-            return port.CommandQueue;
+            Assert.True(to.CreateTCP("127.0.0.1", (short)mpePort, 0, 0, 2000, false, context), context.Error.ErrorString);
+            Assert.True(to.Open(CommunicationsCapability_t.mpe, context), context.Error.ErrorString);
+            return to.CommandQueue;
         }
 
         [Fact]

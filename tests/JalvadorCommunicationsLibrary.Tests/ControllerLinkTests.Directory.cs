@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using Jalvador.CommunicationsLibrary;
 using MC400SimulatorLib;
@@ -11,54 +10,13 @@ using Xunit;
 namespace JalvadorCommunicationsLibrary.Tests
 {
     /// <summary>
-    /// The controller's directory, project keys and system software as 017's command classes and protocols handle them,
-    /// against the controller stand-in on 127.0.0.1 and a free port.
+    /// The controller's directory, project keys and system software as 017's command classes and protocols handle them.
     /// </summary>
-    public class ControllerDirectoryTests : IDisposable
+    public partial class ControllerLinkTests
     {
-        private readonly SimulatedController controller;
-        private readonly CommunicationsPort port = new CommunicationsPort();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "jcl-dir-tests-" + Guid.NewGuid().ToString("N"));
-
-        public ControllerDirectoryTests()
-        {
-            controller = new SimulatedController(IPAddress.Loopback, 0);
-            controller.Start();
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            port.Close(CommunicationsCapability_t.all);
-            controller.Dispose();
-            Directory.Delete(folder, true);
-        }
-
-        private static ICommunicationsContext Context()
-        {
-            return new TimeoutCommunicationsContext(5000);
-        }
-
-        private CommandQueue Connect(CommunicationsPort to)
-        {
-            var context = Context();
-            Assert.True(to.CreateTCP("127.0.0.1", (short)controller.CommandPort, 0, 0, 2000, false, context), context.Error.ErrorString);
-            Assert.True(to.Open(CommunicationsCapability_t.mpe, context), context.Error.ErrorString);
-            return to.CommandQueue;
-        }
-
-        private ProgramProtocol.ProgramEntry Program(string name)
-        {
-            string file = Path.Combine(folder, name + ".BAS");
-            File.WriteAllText(file, "' " + name + "\r\nVR(1)=1\r\n");
-            return new ProgramProtocol.ProgramEntry(file, name, ProgramType_t.basic);
-        }
-
         private void Load(PROJECT_ENCRYPTION.KeyType_t keyType, string key, params string[] names)
         {
-            var context = Context();
-            Assert.True(port.ProgramFromPcToController(names.Select(Program).ToArray(), keyType, key, true,
-                ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+            Store(names, true, keyType, key);
         }
 
         // the program names DIR X lists, as the program reads its lines
@@ -78,7 +36,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         [Fact]
         public void LoadsAnEncryptedProjectAndThenAPlainOne()
         {
-            var queue = Connect(port);
+            var queue = Connect(controller.CommandPort);
             // the project load sends the key first: PROJECT_KEY "key",2
             Load(PROJECT_ENCRYPTION.KeyType_t.UserKey, "0123456789ABCDEF0123", "SECRET");
 
@@ -93,7 +51,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         [Fact]
         public void RemovesRenamesAndCopiesItemsAsDirListsThem()
         {
-            var queue = Connect(port);
+            var queue = Connect(controller.CommandPort);
             Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "FIRST", "SECOND");
             var context = Context();
 
@@ -107,7 +65,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         [Fact]
         public void ReportsTheControllersErrorsForTheItemsItHasOrLacks()
         {
-            var queue = Connect(port);
+            var queue = Connect(controller.CommandPort);
             Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "ONE", "TWO");
 
             var context = Context();
@@ -126,7 +84,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         [Fact]
         public void ReportsTheSecurityCodeAndRefusesAFeatureCode()
         {
-            var queue = Connect(port);
+            var queue = Connect(controller.CommandPort);
             var context = Context();
 
             // what the main program's Features window shows (Controller.ValidateFeatureCodes)
@@ -175,7 +133,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         [Fact]
         public void LoadsSystemSoftwareStoresItAndRestarts()
         {
-            var queue = Connect(port);
+            var queue = Connect(controller.CommandPort);
             // the load waits six seconds for the controller to stop
             ICommunicationsContext context = new TimeoutCommunicationsContext(30000);
 
@@ -195,7 +153,7 @@ namespace JalvadorCommunicationsLibrary.Tests
             try
             {
                 context = Context();
-                Assert.True(SystemVariable.ExecuteGet(Connect(again), "CONTROL", out string control, context), context.Error.ErrorString);
+                Assert.True(SystemVariable.ExecuteGet(Connect(controller.CommandPort, again), "CONTROL", out string control, context), context.Error.ErrorString);
                 Assert.Equal(SimulatedController.DefaultProduct.ToString(), control.Trim());
             }
             finally
