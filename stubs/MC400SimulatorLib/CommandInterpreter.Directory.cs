@@ -13,9 +13,7 @@ namespace MC400SimulatorLib
     {
         private void RemoveProgram(string name)
         {
-            var program = memory.FindProgram(name);
-            if (program == null)
-                throw ControllerError.ProgramNotFound();
+            var program = FindProgram(name);
             memory.Programs.Remove(program);
             if (string.Equals(memory.SelectedProgram, program.Name, StringComparison.OrdinalIgnoreCase))
                 memory.SelectedProgram = null;
@@ -30,9 +28,7 @@ namespace MC400SimulatorLib
             s.ExpectEnd();
             if (parseOnly)
                 return;
-            var program = memory.FindProgram(from);
-            if (program == null)
-                throw ControllerError.ProgramNotFound();
+            var program = FindProgram(from);
             if (memory.FindProgram(to) != null)
                 throw new ControllerError(58, "Program already exists");
             if (copy)
@@ -79,9 +75,7 @@ namespace MC400SimulatorLib
             int count = s.ReadInteger();
             s.Expect(')');
             s.ExpectEnd();
-            var program = memory.FindProgram(name);
-            if (program == null)
-                throw ControllerError.ProgramNotFound();
+            var program = FindProgram(name);
             if (first < 0 || count < 0)
                 throw ControllerError.OutOfRange();
             if (parseOnly)

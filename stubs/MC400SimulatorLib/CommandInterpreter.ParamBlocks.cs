@@ -78,9 +78,7 @@ namespace MC400SimulatorLib
             {
                 if (args.Count < 6)
                     throw ControllerError.OutOfRange();
-                program = memory.FindProgram(StringArgument(args[3]));
-                if (program == null)
-                    throw ControllerError.ProgramNotFound();
+                program = FindProgram(StringArgument(args[3]));
                 process = IntegerArgument(args[4]);
                 first = 5;
             }

@@ -360,9 +360,7 @@ namespace MC400SimulatorLib
         {
             string name = s.AtEnd ? memory.SelectedProgram : ProgramName(s);
             s.ExpectEnd();
-            var program = name == null ? null : memory.FindProgram(name);
-            if (program == null)
-                throw name == null ? ControllerError.NoProgramSelected() : ControllerError.ProgramNotFound();
+            var program = FindProgram(name);
             foreach (var line in program.Lines)
                 output.Append(line).Append("\r\n");
         }
