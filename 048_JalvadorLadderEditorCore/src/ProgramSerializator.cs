@@ -9,25 +9,40 @@ using Jalvador.LadderEditorCore.Models;
 namespace Jalvador.LadderEditorCore
 {
     /// <summary>
-    /// Writes programs, networks and cells as the text that <see cref="ProgramLoader"/> reads.
-    /// One record per line; no token holds white space (texts are quoted and escaped), so the
-    /// text reads back whether it is split into lines or into words.
-    /// A network is "Network label comment pragma width height", its cells, then "End_Network".
-    /// A cell is "kind subtype row column width height H|V text".
+    /// Writes programs, networks and cells in the FFL text that the IEC plug-in hands the editor
+    /// and that <see cref="ProgramLoader"/> reads. One record per line:
+    /// "#info=FFL", then per network "Network:N=number,Z=height,I=0,S=1,C=-1,D=0,T=comment",
+    /// "Lab:label", "Pragma:pragma", its cells and "End_Network"; cells alone (copy, drag) come
+    /// between "#info=FFL" and "#endinfo".
+    /// A cell is "Cell:mnemonic,X=column,Y=row,H=width-1,V=height-1,S=1|0 (horizontal|vertical),C=0,T=text".
+    /// No record holds white space (texts are escaped), so the text reads back whether it is split
+    /// into lines or into words.
     /// </summary>
     public static class ProgramSerializator
     {
-        internal const string NetworkKeyword = "Network";
-        internal const string EndNetworkKeyword = "End_Network";
-        internal const string NoSubtype = "-";
-        internal const string Horizontal = "H";
-        internal const string Vertical = "V";
+        internal const string InfoRecord = "#info=FFL";
+        internal const string EndInfoRecord = "#endinfo";
+        internal const string NetworkRecord = "Network:";
+        internal const string LabelRecord = "Lab:";
+        internal const string PragmaRecord = "Pragma:";
+        internal const string CellRecord = "Cell:";
+        internal const string EndNetworkRecord = "End_Network";
+
+        // The mnemonics of the cells whose models carry no name of their own (this build's own).
+        internal const string JumpMnemonic = "JMP";
+        internal const string ReturnMnemonic = "RET";
+        internal const string SelectionMnemonic = "SEL";
+        internal const string BlockMnemonic = "BLK";
+        internal const string LineMnemonic = "HOR";
+        internal const string BranchMnemonic = "VER";
+        internal const string CommentMnemonic = "CMT";
 
         public static string Serialize(Program program)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder(InfoRecord);
             foreach (Network network in program.Networks)
             {
+                sb.Append(Environment.NewLine);
                 WriteNetwork(sb, network, true);
             }
             return sb.ToString();
@@ -45,28 +60,32 @@ namespace Jalvador.LadderEditorCore
 
         public static string SerializeCells(IEnumerable<IProgramElement> cells)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder(InfoRecord).Append(Environment.NewLine);
             foreach (Cell cell in cells.OfType<Cell>())
             {
                 WriteCell(sb, cell);
             }
-            return sb.ToString();
+            return sb.Append(EndInfoRecord).ToString();
         }
 
+        /// <summary>
+        /// N is the network's number (its order + 1), Z its height; I, S, C and D are written as a
+        /// new program's network has them (048's network holds nothing for them).
+        /// </summary>
         private static void WriteNetwork(StringBuilder sb, Network network, bool withLabel)
         {
-            sb.Append(NetworkKeyword).Append(' ')
-              .Append(Quote(withLabel ? network.Label : string.Empty)).Append(' ')
-              .Append(Quote(network.Comment)).Append(' ')
-              .Append(Quote(network.Pragma)).Append(' ')
-              .Append(network.Width.ToString(CultureInfo.InvariantCulture)).Append(' ')
-              .Append(network.Height.ToString(CultureInfo.InvariantCulture))
-              .Append(Environment.NewLine);
+            sb.Append(NetworkRecord)
+              .Append("N=").Append((network.Order + 1).ToString(CultureInfo.InvariantCulture))
+              .Append(",Z=").Append(network.Height.ToString(CultureInfo.InvariantCulture))
+              .Append(",I=0,S=1,C=-1,D=0,T=").Append(Escape(network.Comment))
+              .Append(Environment.NewLine)
+              .Append(LabelRecord).Append(Escape(withLabel ? network.Label : string.Empty)).Append(Environment.NewLine)
+              .Append(PragmaRecord).Append(Escape(network.Pragma)).Append(Environment.NewLine);
             foreach (Cell cell in network.Cells)
             {
                 WriteCell(sb, cell);
             }
-            sb.Append(EndNetworkKeyword).Append(Environment.NewLine);
+            sb.Append(EndNetworkRecord);
         }
 
         private static void WriteCell(StringBuilder sb, Cell cell)
@@ -82,37 +101,37 @@ namespace Jalvador.LadderEditorCore
         {
             public string VisitContact(Contact contact)
             {
-                return Record("Contact", contact.ContactType.ToString(), contact);
+                return Record(contact.ContactType.ToString(), contact);
             }
 
             public string VisitCoil(Coil coil)
             {
-                return Record("Coil", coil.CoilType.ToString(), coil);
+                return Record(coil.CoilType.ToString(), coil);
             }
 
             public string VisitData(Data data)
             {
-                return Record("Data", data.DataType.ToString(), data);
+                return Record(data.DataType.ToString(), data);
             }
 
             public string VisitJump(Jump jump)
             {
-                return Record("Jump", jump.IsReturn ? "Return" : "Jump", jump);
+                return Record(jump.IsReturn ? ReturnMnemonic : JumpMnemonic, jump);
             }
 
             public string VisitBlock(Block block)
             {
-                return Record("Block", NoSubtype, block);
+                return Record(BlockMnemonic, block);
             }
 
             public string VisitLine(Line line)
             {
-                return Record("Line", NoSubtype, line);
+                return Record(LineMnemonic, line);
             }
 
             public string VisitComment(Comment comment)
             {
-                return Record("Comment", NoSubtype, comment);
+                return Record(CommentMnemonic, comment);
             }
 
             public string VisitBranch(Branch branch)
@@ -122,7 +141,7 @@ namespace Jalvador.LadderEditorCore
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < branch.Height; i++)
                 {
-                    WriteRecord(sb, "Branch", NoSubtype, branch.Row + i, branch.Column, branch.Width, 1, branch.IsHorizontal, branch.Text);
+                    WriteRecord(sb, BranchMnemonic, branch.Row + i, branch.Column, branch.Width, 1, branch.IsHorizontal, branch.Text);
                 }
                 return sb.ToString();
             }
@@ -137,30 +156,50 @@ namespace Jalvador.LadderEditorCore
                 return string.Empty;
             }
 
-            private static string Record(string kind, string subtype, Cell cell)
+            private static string Record(string mnemonic, Cell cell)
             {
                 StringBuilder sb = new StringBuilder();
-                WriteRecord(sb, kind, subtype, cell.Row, cell.Column, cell.Width, cell.Height, cell.IsHorizontal, cell.Text);
+                WriteRecord(sb, mnemonic, cell.Row, cell.Column, cell.Width, cell.Height, cell.IsHorizontal, cell.Text);
                 return sb.ToString();
             }
         }
 
-        private static void WriteRecord(StringBuilder sb, string kind, string subtype, int row, int column, int width, int height, bool isHorizontal, string text)
+        private static void WriteRecord(StringBuilder sb, string mnemonic, int row, int column, int width, int height, bool isHorizontal, string text)
         {
-            sb.Append(kind).Append(' ')
-              .Append(subtype).Append(' ')
-              .Append(row.ToString(CultureInfo.InvariantCulture)).Append(' ')
-              .Append(column.ToString(CultureInfo.InvariantCulture)).Append(' ')
-              .Append(width.ToString(CultureInfo.InvariantCulture)).Append(' ')
-              .Append(height.ToString(CultureInfo.InvariantCulture)).Append(' ')
-              .Append(isHorizontal ? Horizontal : Vertical).Append(' ')
-              .Append(Quote(text))
+            sb.Append(CellRecord).Append(mnemonic)
+              .Append(",X=").Append(column.ToString(CultureInfo.InvariantCulture))
+              .Append(",Y=").Append(row.ToString(CultureInfo.InvariantCulture))
+              .Append(",H=").Append((width - 1).ToString(CultureInfo.InvariantCulture))
+              .Append(",V=").Append((height - 1).ToString(CultureInfo.InvariantCulture))
+              .Append(",S=").Append(isHorizontal ? '1' : '0')
+              .Append(",C=0,T=").Append(Escape(text))
               .Append(Environment.NewLine);
         }
 
-        private static string Quote(string text)
+        /// <summary>
+        /// A text's white space and backslashes are escaped: "\n" a new line (as <see cref="Cell.Text"/>
+        /// reads it), "\s" a space, "\t" a tab, "\\" a backslash, "\uXXXX" any other white space.
+        /// </summary>
+        internal static string Escape(string text)
         {
-            return "\"" + Uri.EscapeDataString(text ?? string.Empty) + "\"";
+            StringBuilder sb = new StringBuilder();
+            string value = (text ?? string.Empty).Replace("\r\n", "\n");
+            foreach (char c in value)
+            {
+                if (c == '\\')
+                    sb.Append(@"\\");
+                else if (c == '\n')
+                    sb.Append(@"\n");
+                else if (c == ' ')
+                    sb.Append(@"\s");
+                else if (c == '\t')
+                    sb.Append(@"\t");
+                else if (char.IsWhiteSpace(c))
+                    sb.Append(@"\u").Append(((int)c).ToString("X4", CultureInfo.InvariantCulture));
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
         }
     }
 }
