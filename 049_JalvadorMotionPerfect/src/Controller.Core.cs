@@ -400,14 +400,20 @@ namespace Jalvador.MotionPerfect
             {
                 UpdateIOLines(oc);
                 _axisInfoFetcher.InitAxes(oc);
+                // the axis block stays allocated between the periodic updates
+                _axisInfoFetcherLockerForPeriodicUpdate = new AxisInfoFetcher.Locker(_axisInfoFetcher, oc);
                 UpdateSDCardPresence(oc, true);
             }, new SimpleCommunicationsContext(), _defaultUIDelay);
+            TableRangeHeap.Instance.Init((int)_staticData.Memory.MaxTableEntries);
             UpdateFeatures();
         }
 
         void Disconnect()
         {
             _periodicUpdater.Reset();
+            _axisInfoFetcherLockerForPeriodicUpdate?.Dispose(new SimpleCommunicationsContext());
+            _axisInfoFetcherLockerForPeriodicUpdate = null;
+            TableRangeHeap.Instance.Reset();
             if (_conn.IsConnected)
             {
                 _sysVars.Reset(new SimpleCommunicationsContext());
@@ -433,6 +439,9 @@ namespace Jalvador.MotionPerfect
             _channel9Parser.IsEnabled = false;
             _conn.DisableMpeReceiveDispatch();
             _conn.Disconnect();
+            _axisInfoFetcherLockerForPeriodicUpdate?.Dispose(new SimpleCommunicationsContext());
+            _axisInfoFetcherLockerForPeriodicUpdate = null;
+            TableRangeHeap.Instance.Reset();
             ClearControllerInfo();
             SetConnectionState(false, false, false);
         }
@@ -712,7 +721,7 @@ namespace Jalvador.MotionPerfect
 
         public string ControllerKey { get; private set; }
 
-        public PROJECT_ENCRYPTION.KeyType_t ControllerKeyType { get; private set; }
+        public PROJECT_ENCRYPTION.KeyType_t ControllerKeyType { get; private set; } = PROJECT_ENCRYPTION.KeyType_t.NoKey;
 
         public controllerStaticData_t StaticData
         {
