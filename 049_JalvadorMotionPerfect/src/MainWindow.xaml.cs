@@ -250,6 +250,8 @@ namespace Jalvador.MotionPerfect
             }
 
             SkinService.Instance.SubscribeSkinChanged(OnThemeChanged);
+            // the BASIC programs' breakpoint navigator, beside those the plug-ins install when the window opens
+            InstallComponent("MainWindow.Navigator.Breakpoints", BreakpointNavigatorKey, ProgramEditorControl.BreakpointNavigator.Instance);
             RegistryMainWindowOpen.InvokeAll(this, true);
         }
 
