@@ -336,7 +336,7 @@ namespace Jalvador.MotionPerfect
             {
                 try
                 {
-                    Connection.WriteDataAndWaitForTerminator("\x1B0HALT\r", oc, new string[] { "\r\n>>" });
+                    Connection.WriteDataAndWaitForTerminator("\u001B0HALT\r", oc, new string[] { "\r\n>>" });
                 }
                 catch
                 {
@@ -347,7 +347,7 @@ namespace Jalvador.MotionPerfect
                 if (!LoadFirmwareWizard.CommandWithTimeout.Execute(Connection.CommandQueue, "RS", Controller.ConnectionSettings.TimeoutCommand * 3, oc))
                     return false;
 
-                Connection.WriteDataAndWaitForTerminator("\x1B0MPE(0)\r", oc, new string[] { "\r\n>>" });
+                Connection.WriteDataAndWaitForTerminator("\u001B0MPE(0)\r", oc, new string[] { "\r\n>>" });
 
                 return true;
             }, context
