@@ -112,6 +112,8 @@ namespace Jalvador.PlugIns.RoboTool.Properties
 
 		public static string StrGTAs => ResourceManager.GetString("StrGTAs", resourceCulture);
 
+		public static string StrHomePositionsFromEncoders => ResourceManager.GetString("StrHomePositionsFromEncoders", resourceCulture);
+
 		public static string StrIndexShouldBeIn_0_5_ => ResourceManager.GetString("StrIndexShouldBeIn_0_5_", resourceCulture);
 
 		public static string StrInitAllJogInputs => ResourceManager.GetString("StrInitAllJogInputs", resourceCulture);

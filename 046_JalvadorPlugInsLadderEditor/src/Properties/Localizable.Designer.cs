@@ -43,6 +43,15 @@ namespace Jalvador.PlugIns.LadderEditor.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add new block parallel (below).
+        /// </summary>
+        public static string StrAddBlockParallel_below_ {
+            get {
+                return ResourceManager.GetString("StrAddBlockParallel_below_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Add Branch.
         /// </summary>
         public static string StrAddBranch {
@@ -174,6 +183,15 @@ namespace Jalvador.PlugIns.LadderEditor.Properties {
         public static string StrAddSTCode {
             get {
                 return ResourceManager.GetString("StrAddSTCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        public static string StrPaste {
+            get {
+                return ResourceManager.GetString("StrPaste", resourceCulture);
             }
         }
         
