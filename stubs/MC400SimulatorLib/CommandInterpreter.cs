@@ -1,4 +1,4 @@
-// Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE and
+// Stands in for the motion controller (a device): runs one command line - PRINT, assignments to VR, TABLE, AOUT and
 // system variables, TABLE writes, OP, the program commands (NEW, SELECT, DIR, LIST, COMPILE, LOAD_PROJECT, the
 // "!"/"&" program editing), FILE, EXECUTE, MPE, the Ethernet interface's settings and endpoints' parameters
 // (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP), the motion commands (CommandInterpreter.Motion.cs),
@@ -26,7 +26,7 @@ namespace MC400SimulatorLib
             "RUN", "STOP", "STEPLINE", "STEPINTO", "TRON", "TROFF", "SETLINE", "RS", "PROCESS", "RUNTYPE", "AUTORUN", "BREAK_ADD", "BREAK_DELETE", "BREAK_LIST", "BREAK_RESET", "LOCK", "UNLOCK", "DATUM", "EX", "TABLE_PROTECT", "HMI_SERVER",
             "RENAME", "COPY", "LIST_GLOBAL", "FUNCTION_LIST", "PROJECT_KEY", "SET_ENCRYPTION_KEY", "FEATURE_ENABLE",
             "CHANNEL_WRITE", "LOADSYSTEM", "STORE", "RUN_SYSTEM" };
-        private static readonly string[] functions = { "VR", "READ_OP", "ABS", "INT", "SQR", "INVERT_IN",
+        private static readonly string[] functions = { "VR", "READ_OP", "AIN", "AOUT", "ABS", "INT", "SQR", "INVERT_IN",
             "DATE", "TIME", "LOOKUP" };
 
         public CommandInterpreter(ControllerMemory memory)
@@ -221,6 +221,11 @@ namespace MC400SimulatorLib
                 int index = Scanner.TableIndex(s.ReadIndex());
                 store = v => memory.SetTable(index, Scanner.ToNumber(v));
             }
+            else if (word == "AOUT")
+            {
+                int channel = Scanner.AnalogueIndex(s.ReadIndex(), true);
+                store = v => memory.AnalogueOutputs[channel - ControllerMemory.AnalogueInputCount] = AnalogueValue(v);
+            }
             else
             {
                 var info = memory.FindSystemVariable(word);
@@ -237,6 +242,15 @@ namespace MC400SimulatorLib
             s.ExpectEnd();
             if (!parseOnly)
                 store(value);
+        }
+
+        // an analogue output's value: bipolar, in the range of its bits
+        private static int AnalogueValue(object value)
+        {
+            int v = Scanner.ToInteger(value);
+            if (v < -(1 << (ControllerMemory.AnalogueBits - 1)) || v >= 1 << (ControllerMemory.AnalogueBits - 1))
+                throw ControllerError.OutOfRange();
+            return v;
         }
 
         // TABLE(start, v0, v1, ...) writes consecutive entries.
@@ -644,7 +658,8 @@ namespace MC400SimulatorLib
         }
 
         // IOMAP prints the I/O map: the digital outputs, which the controller keeps in memory and which drive no
-        // hardware, are one virtual bank; it has no inputs and no analogue channels.
+        // hardware, are one virtual bank; it has no digital inputs; its analogue inputs and, numbered after them, its
+        // analogue outputs are one built-in bank each.
         private void IoMap(Scanner s, StringBuilder output, bool parseOnly)
         {
             s.ExpectEnd();
@@ -653,6 +668,11 @@ namespace MC400SimulatorLib
             output.Append("Digital Input map :\r\n");
             output.Append("Digital Output map :\r\n");
             output.AppendFormat("0-{0} : Virtual\r\n", ControllerMemory.OutputCount - 1);
+            output.Append("Analogue Input map :\r\n");
+            output.AppendFormat("0-{0} : Built-in Inputs [{1}-bit, bipolar, 10V]\r\n", ControllerMemory.AnalogueInputCount - 1, ControllerMemory.AnalogueBits);
+            output.Append("Analogue Output map :\r\n");
+            output.AppendFormat("{0}-{1} : Built-in Outputs [{2}-bit, bipolar, 10V]\r\n", ControllerMemory.AnalogueInputCount,
+                ControllerMemory.AnalogueInputCount + ControllerMemory.AnalogueOutputCount - 1, ControllerMemory.AnalogueBits);
         }
 
         // FILE "DIR" | "DEL" "f" | "TYPE" "f" | "CRC16" "f" | "PWD" on the memory card.

@@ -1,9 +1,11 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
-// system variables (its product, CONTROL, among them; ENCODER, read only, from the axis' MPOS and UNITS), the
+// system variables (its product, CONTROL, among them; an axis' MPOS follows its DPOS, ENCODER, read only, is MPOS
+// times UNITS; TICKS counts down one a servo period from what it was set to), the analogue inputs and outputs, the
 // program directory, the files of its memory card, the Ethernet interface's settings and the Ethernet endpoints'
 // parameters, its run state (RunState.cs) and what its firmware keeps (ControllerFirmware).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -64,6 +66,9 @@ namespace MC400SimulatorLib
         public const int AxisCount = 64;
         public const int ProcessCount = 32;
         public const int OutputCount = 1024;
+        public const int AnalogueInputCount = 8;     // channels 0-7: this build's own
+        public const int AnalogueOutputCount = 4;    // channels 8-11, after the inputs: this build's own
+        public const int AnalogueBits = 12;          // bipolar: this build's own
         public const int SlotCount = 8;       // slots -1 (the built-in one) to 6
 
         public readonly object Sync = new object();
@@ -77,6 +82,8 @@ namespace MC400SimulatorLib
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, DateTime> FileTimes = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         public readonly bool[] Outputs = new bool[OutputCount];
+        public readonly int[] AnalogueInputs = new int[AnalogueInputCount];      // nothing is wired to them
+        public readonly int[] AnalogueOutputs = new int[AnalogueOutputCount];
         public readonly RobotMemory Robot = new RobotMemory();
         public readonly Dictionary<string, int> EthernetEndpoints = new Dictionary<string, int>();  // "slot,14,endpoint,parameter"
         public readonly Dictionary<string, string> EthernetSettings = new Dictionary<string, string>();  // "slot,function": as ETHERNET prints it
@@ -93,9 +100,9 @@ namespace MC400SimulatorLib
             {
                 new SystemVariableInfo("CONTROL", null, true, null, true),
                 new SystemVariableInfo("VERSION", null, true),
-                new SystemVariableInfo("SERIAL_NUMBER", 0.0, true),
+                new SystemVariableInfo("SERIAL_NUMBER", 480001.0, true, null, true),   // this build's own
                 new SystemVariableInfo("FREE", 0.0, true),
-                new SystemVariableInfo("TICKS", 0.0),
+                new SystemVariableInfo("TICKS", 0.0, false, null, true),
                 new SystemVariableInfo("WDOG", 0.0),
                 new SystemVariableInfo("SCOPE_DELAY", 0.0),
                 new SystemVariableInfo("SCOPE_POS", 0.0, true),
@@ -129,6 +136,22 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("REV_JOG", -1.0, false, "AXIS", true),
                 new SystemVariableInfo("DRIVE_FE_LIMIT", 0.0, false, "AXIS"),
                 new SystemVariableInfo("ERRORMASK", 0.0, false, "AXIS", true),
+                // the rest of the axis parameters tool's rows (AxisParametersLayout.xml); their defaults are this build's own
+                new SystemVariableInfo("REP_DIST", 200000.0, false, "AXIS"),
+                new SystemVariableInfo("FS_LIMIT", 200000000.0, false, "AXIS"),
+                new SystemVariableInfo("RS_LIMIT", -200000000.0, false, "AXIS"),
+                new SystemVariableInfo("DATUM_IN", -1.0, false, "AXIS", true),   // -1: no input
+                new SystemVariableInfo("FWD_IN", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("REV_IN", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("FHOLD_IN", -1.0, false, "AXIS", true),
+                new SystemVariableInfo("P_GAIN", 1.0, false, "AXIS"),
+                new SystemVariableInfo("I_GAIN", 0.0, false, "AXIS"),
+                new SystemVariableInfo("D_GAIN", 0.0, false, "AXIS"),
+                new SystemVariableInfo("OV_GAIN", 0.0, false, "AXIS"),
+                new SystemVariableInfo("VFF_GAIN", 0.0, false, "AXIS"),
+                new SystemVariableInfo("DAC", 0.0, false, "AXIS"),
+                new SystemVariableInfo("DAC_MIN", -32768.0, false, "AXIS", true),
+                new SystemVariableInfo("DAC_MAX", 32767.0, false, "AXIS", true),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
                 new SystemVariableInfo("COMMSTYPE", 0.0, true, "SLOT", true),     // the module in a slot, 0: none
             })
@@ -137,6 +160,8 @@ namespace MC400SimulatorLib
 
         private readonly Func<string> firmwareVersion;
         private readonly Func<int> product;
+        private double ticks;                                           // TICKS as last set
+        private readonly Stopwatch ticksClock = Stopwatch.StartNew();  // since it was set
 
         public IEnumerable<SystemVariableInfo> SystemVariables => systemVariables.Values;
 
@@ -163,6 +188,10 @@ namespace MC400SimulatorLib
             }
             if (string.Equals(info.Name, "FREE", StringComparison.OrdinalIgnoreCase))
                 return (double)Math.Max(0, 1000000 - Programs.Sum(p => p.CodeSize));
+            if (string.Equals(info.Name, "MPOS", StringComparison.OrdinalIgnoreCase))
+                return GetSystemVariable(FindSystemVariable("DPOS"), index);
+            if (string.Equals(info.Name, "TICKS", StringComparison.OrdinalIgnoreCase))
+                return ticks - Math.Floor(ticksClock.Elapsed.TotalMilliseconds * 1000 / (double)GetSystemVariable(FindSystemVariable("SERVO_PERIOD"), 0));
             if (string.Equals(info.Name, "ENCODER", StringComparison.OrdinalIgnoreCase))
                 return Math.Round((double)GetSystemVariable(FindSystemVariable("MPOS"), index) * (double)GetSystemVariable(FindSystemVariable("UNITS"), index));
             object value;
@@ -171,6 +200,12 @@ namespace MC400SimulatorLib
 
         public void SetSystemVariable(SystemVariableInfo info, int index, object value)
         {
+            if (string.Equals(info.Name, "TICKS", StringComparison.OrdinalIgnoreCase))
+            {
+                ticks = (double)value;
+                ticksClock.Restart();
+                return;
+            }
             systemValues[Key(info, index)] = value;
         }
 

@@ -1,5 +1,6 @@
 // Stands in for the motion controller (a device): reads the words, numbers, strings and expressions of one
-// command-line statement, with VR, TABLE, the system variables and LOOKUP (ProgramSymbols) as its values.
+// command-line statement, with VR, TABLE, the system variables, the analogue channels and LOOKUP (ProgramSymbols) as
+// its values.
 using System;
 using System.Globalization;
 using System.Text;
@@ -308,6 +309,9 @@ namespace MC400SimulatorLib
                     return memory.GetTable(TableIndex(ReadIndex()));
                 case "READ_OP":
                     return ReadOutputs();
+                case "AIN":
+                case "AOUT":
+                    return AnalogueChannel(word == "AOUT");
                 case "INVERT_IN":
                     return Bool(memory.Robot.InvertedInputs.Contains(ReadIndex()));
                 case "LOOKUP":
@@ -346,6 +350,25 @@ namespace MC400SimulatorLib
             for (int i = last; i >= first; i--)
                 bits = (bits << 1) | (memory.Outputs[i] ? 1UL : 0UL);
             return (double)bits;
+        }
+
+        // AIN(n) reads analogue input n, AOUT(n) analogue output n (numbered after the inputs, as IOMAP lists them); both
+        // print as integers
+        private object AnalogueChannel(bool output)
+        {
+            int count = primaryCount;
+            int channel = AnalogueIndex(ReadIndex(), output);
+            primaryCount = count;
+            integerVariable = true;
+            return (double)(output ? memory.AnalogueOutputs[channel - ControllerMemory.AnalogueInputCount] : memory.AnalogueInputs[channel]);
+        }
+
+        public static int AnalogueIndex(int channel, bool output)
+        {
+            int first = output ? ControllerMemory.AnalogueInputCount : 0;
+            if (channel < first || channel >= first + (output ? ControllerMemory.AnalogueOutputCount : ControllerMemory.AnalogueInputCount))
+                throw ControllerError.OutOfRange();
+            return channel;
         }
 
         public static int OutputIndex(int index)
