@@ -15,6 +15,7 @@ namespace MC400SimulatorLib
         {
             var program = FindProgram(name);
             memory.Programs.Remove(program);
+            memory.DirectoryChanged("DELETE", program.Name);
             if (string.Equals(memory.SelectedProgram, program.Name, StringComparison.OrdinalIgnoreCase))
                 memory.SelectedProgram = null;
         }
@@ -41,8 +42,10 @@ namespace MC400SimulatorLib
             {
                 if (string.Equals(memory.SelectedProgram, program.Name, StringComparison.OrdinalIgnoreCase))
                     memory.SelectedProgram = to;
+                memory.DirectoryChanged("DELETE", program.Name);
                 program.Name = to;
             }
+            memory.DirectoryChanged("CREATE", to);
             output.Append("OK");
         }
 

@@ -45,7 +45,7 @@ namespace MC400SimulatorLib
                 return;
             for (int axis = 0; axis < ControllerMemory.AxisCount; axis++)
                 SetMtype(axis, MtypeIdle);
-            memory.RunState.Processes.Clear();
+            End(State.Processes.Values);
         }
 
         private void SetMtype(int axis, double mtype)

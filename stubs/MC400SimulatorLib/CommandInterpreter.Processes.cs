@@ -3,7 +3,10 @@
 // its lines: RUN fills a process (the first free one when none is given; the program counts as compiled), STOP and
 // HALT free it, STEPLINE/STEPINTO move it on a line (paused; it ends past the last line, and a program not running
 // starts paused at its first line; no subroutine is entered), TRON pauses it and TROFF lets it run on, SETLINE sets
-// its line or the line the program starts from when next run, RS cancels the moves of every axis. PROCESS lists the
+// its line or the line the program starts from when next run, RS cancels the moves of every axis. A program run
+// where a breakpoint is set stops there at once (paused). Each change of a process is told of on channel 9 as
+// "%[Process n:Program NAME:Line l] - Running|Paused|Released|Breakpoint" (the line counted from 1; Released: it
+// runs on after a pause) and an end as "(31) - Program aborted by another process". PROCESS lists the
 // processes ("process,status,program,line" with channel mode on, else a table of words); RUNTYPE sets a program's
 // autorun process (DIR reports it) and AUTORUN starts those programs; BREAK_ADD/DELETE/LIST/RESET keep breakpoints
 // per program and line; LOCK, UNLOCK keep the lock code; DATUM(0) clears the axes' errors (it keeps none; the homing
@@ -44,8 +47,7 @@ namespace MC400SimulatorLib
                 case "STOP":
                     program = ProgramAndProcess(s, out process);
                     if (!parseOnly)
-                        foreach (var p in ProcessesOf(program, process).ToList())
-                            State.Processes.Remove(p.Number);
+                        End(ProcessesOf(program, process));
                     return true;
                 case "STEPLINE":
                 case "STEPINTO":
@@ -58,7 +60,10 @@ namespace MC400SimulatorLib
                     program = ProgramAndProcess(s, out process);
                     if (!parseOnly)
                         foreach (var p in ProcessesOf(program, process))
+                        {
                             p.Status = word == "TRON" ? ControllerProcess.Paused : ControllerProcess.Running;
+                            Notice(p, word == "TRON" ? "- Paused" : "- Released");
+                        }
                     return true;
                 case "SETLINE": SetLine(s, parseOnly); return true;
                 case "RS": RapidStop(s, parseOnly); return true;
@@ -88,7 +93,7 @@ namespace MC400SimulatorLib
                     s.ExpectEnd();
                     if (!parseOnly)
                     {
-                        State.Processes.Clear();
+                        End(State.Processes.Values);
                         RunAutorun();
                         session?.AfterReply(session.Close);
                     }
@@ -138,7 +143,8 @@ namespace MC400SimulatorLib
             return State.Processes.Values.Where(p => string.Equals(p.Program, program.Name, StringComparison.OrdinalIgnoreCase) && (process < 0 || p.Number == process));
         }
 
-        // starts the program on the process (the first free one for -1) at the line SETLINE gave it, else its first
+        // starts the program on the process (the first free one for -1) at the line SETLINE gave it, else its first;
+        // running, it stops at a breakpoint on that line
         private void Start(ControllerProgram program, int process, int status)
         {
             if (process < 0)
@@ -148,8 +154,17 @@ namespace MC400SimulatorLib
             int line;
             if (State.StartLines.TryGetValue(program.Name, out line))
                 State.StartLines.Remove(program.Name);
-            program.CompiledChecksum = program.Checksum;
-            State.Processes[process] = new ControllerProcess { Number = process, Program = program.Name, Status = status, Line = line };
+            if (!program.Compiled)
+                Compile(program);
+            var started = State.Processes[process] = new ControllerProcess { Number = process, Program = program.Name, Status = status, Line = line };
+            Notice(started, status == ControllerProcess.Paused ? "- Paused" : "- Running");
+            SortedSet<int> breakpoints;
+            if (status == ControllerProcess.Running && State.Breakpoints.TryGetValue(program.Name, out breakpoints) && breakpoints.Contains(line))
+            {
+                started.Status = ControllerProcess.Paused;
+                Notice(started, "- Breakpoint");
+                Notice(started, "- Paused");
+            }
         }
 
         private void Step(ControllerProgram program, int process)
@@ -161,8 +176,27 @@ namespace MC400SimulatorLib
             {
                 p.Status = ControllerProcess.Paused;
                 if (++p.Line >= program.Lines.Count)
-                    State.Processes.Remove(p.Number);
+                    End(new[] { p });
+                else
+                    Notice(p, "- Paused");
             }
+        }
+
+        // the processes end: each is freed and told of as aborted by another process (error 31), the end on which
+        // 049 takes a process out of its list at once and shows no error
+        private void End(IEnumerable<ControllerProcess> processes)
+        {
+            foreach (var p in processes.ToList())
+            {
+                State.Processes.Remove(p.Number);
+                Notice(p, "(31) - Program aborted by another process");
+            }
+        }
+
+        // "%[Process n:Program NAME:Line l] message" on channel 9 of the connections in channel mode
+        private void Notice(ControllerProcess p, string message)
+        {
+            memory.Firmware.WriteChannel?.Invoke(9, string.Format("%[Process {0}:Program {1}:Line {2}] {3}\n\x14", p.Number, p.Program, p.Line + 1, message));
         }
 
         // SETLINE process, line: the process goes on from the line; SETLINE "NAME", line: the program starts there

@@ -365,7 +365,7 @@ namespace MC400SimulatorLib
                 output.Append(line).Append("\r\n");
         }
 
-        // COMPILE compiles the selected program: it stays compiled until its content changes
+        // COMPILE compiles the selected program
         private void Compile(Scanner s, bool parseOnly)
         {
             s.ExpectEnd();
@@ -373,7 +373,14 @@ namespace MC400SimulatorLib
             if (program == null)
                 throw ControllerError.NoProgramSelected();
             if (!parseOnly)
-                program.CompiledChecksum = program.Checksum;
+                Compile(program);
+        }
+
+        // the program is compiled until its content changes; "%[COMPILE NAME SUCCESS size]" on channel 9 tells of it
+        private void Compile(ControllerProgram program)
+        {
+            program.CompiledChecksum = program.Checksum;
+            memory.Firmware.WriteChannel?.Invoke(9, string.Format("%[COMPILE {0} SUCCESS {1}]\n\x14", program.Name, program.CompiledSize));
         }
 
         // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1; what the load erases, its stream says (BS).

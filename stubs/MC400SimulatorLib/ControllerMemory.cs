@@ -197,14 +197,24 @@ namespace MC400SimulatorLib
             {
                 program = new ControllerProgram { Name = name, Type = type };
                 Programs.Add(program);
+                DirectoryChanged("CREATE", name);
             }
             return program;
         }
 
         public void DeleteAllPrograms()
         {
+            foreach (var program in Programs)
+                DirectoryChanged("DELETE", program.Name);
             Programs.Clear();
             SelectedProgram = null;
+        }
+
+        // a program made or removed: "%[DIRECTORY CREATE|DELETE] ram:NAME" on channel 9 of the connections in
+        // channel mode
+        public void DirectoryChanged(string change, string name)
+        {
+            Firmware.WriteChannel?.Invoke(9, "%[DIRECTORY " + change + "] ram:" + name + "\n\x14");
         }
     }
 }

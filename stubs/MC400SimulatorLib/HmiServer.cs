@@ -175,7 +175,9 @@ namespace MC400SimulatorLib
                     lock (memory.Sync)
                     {
                         string name = Unprefixed((string)d[0]);
-                        if (memory.Files.Remove(name) | memory.Programs.RemoveAll(p => Same(p.Name, name)) > 0)
+                        var programs = memory.Programs.Where(p => Same(p.Name, name)).ToList();
+                        programs.ForEach(p => { memory.Programs.Remove(p); memory.DirectoryChanged("DELETE", p.Name); });
+                        if (memory.Files.Remove(name) | programs.Count > 0)
                             return Message(id, reply);
                     }
                     throw ControllerError.FileNotFound();
