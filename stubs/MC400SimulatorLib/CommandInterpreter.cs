@@ -4,7 +4,7 @@
 // (ETHERNET), the token table (TOKENTABLE), the I/O map (IOMAP), the motion commands (CommandInterpreter.Motion.cs),
 // the commands of its run state (CommandInterpreter.Processes.cs), the directory's and the firmware's commands
 // (CommandInterpreter.Directory.cs, CommandInterpreter.System.cs) - against the controller's memory and returns what
-// it prints.
+// it prints. "IF condition THEN statement" runs the statement where the condition is true.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,7 +19,7 @@ namespace MC400SimulatorLib
         private readonly ControllerMemory memory;
 
         // the commands and functions this controller runs, as its token table lists them
-        private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "LOAD_PROJECT",
+        private static readonly string[] commands = { "PRINT", "NEW", "SELECT", "DIR", "LIST", "COMPILE", "OP", "IF", "LOAD_PROJECT",
             "PRMBLK", "SCOPE", "TRIGGER",
             "MPE", "FILE", "EXECUTE", "ETHERNET", "ETHERCAT", "MOVE", "MOVETEST", "HALT", "TABLEVALUES", "TABLE", "TOKENTABLE",
             "IOMAP",
@@ -114,6 +114,7 @@ namespace MC400SimulatorLib
                 case "LIST": List(s, output); return;
                 case "COMPILE": Compile(s, parseOnly); return;
                 case "OP": Output(s, parseOnly); return;
+                case "IF": If(s, session, output, parseOnly); return;
                 case "LOAD_PROJECT": LoadProject(s, session, parseOnly); return;
                 case "MPE": Mpe(s, session, parseOnly); return;
                 case "FILE": File(s, output, parseOnly); return;
@@ -279,6 +280,16 @@ namespace MC400SimulatorLib
             if (!parseOnly)
                 for (int i = first; i <= last; i++)
                     memory.Outputs[i] = ((value >> (i - first)) & 1) != 0;
+        }
+
+        // IF condition THEN statement: the statement runs where the condition is true (not 0)
+        private void If(Scanner s, ControllerSession session, StringBuilder output, bool parseOnly)
+        {
+            bool condition = Scanner.ToNumber(s.Expression()) != 0;
+            if (!s.AcceptWord("THEN"))
+                throw ControllerError.NotRecognised();
+            if (condition)
+                Statement(s.Rest, session, output, parseOnly);
         }
 
         #endregion

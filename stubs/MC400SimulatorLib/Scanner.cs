@@ -157,10 +157,43 @@ namespace MC400SimulatorLib
             object left = Comparison();
             while (AcceptWord("AND"))
             {
-                object right = Comparison();
-                left = Bool(ToNumber(left) != 0 && ToNumber(right) != 0);
+                // a false left operand decides: the right one is passed over, not evaluated (the robot's jog-stop
+                // line reads a jog line's output only where the line is set)
+                if (ToNumber(left) == 0)
+                {
+                    SkipOperand();
+                    left = Bool(false);
+                }
+                else
+                    left = Bool(ToNumber(Comparison()) != 0);
             }
             return left;
+        }
+
+        private static readonly string[] operandEnds = { "AND", "OR", "XOR", "THEN" };
+
+        // Passes over an operand up to the word (AND, OR, XOR, THEN) or the ',', ';', '[' or closing bracket that ends
+        // it, outside brackets and quotes.
+        private void SkipOperand()
+        {
+            int depth = 0;
+            bool inQuotes = false;
+            for (; Position < text.Length; Position++)
+            {
+                char c = text[Position];
+                if (c == '"')
+                    inQuotes = !inQuotes;
+                else if (inQuotes)
+                    continue;
+                else if (c == '(')
+                    depth++;
+                else if (depth == 0 && (c == ')' || c == ',' || c == ';' || c == '['))
+                    return;
+                else if (c == ')')
+                    depth--;
+                else if (depth == 0 && char.IsLetter(c) && (Position == 0 || !IsWordChar(text[Position - 1])) && Array.IndexOf(operandEnds, PeekWord()) >= 0)
+                    return;
+            }
         }
 
         private object Comparison()
@@ -309,7 +342,8 @@ namespace MC400SimulatorLib
                 case "READ_OP":
                     return ReadOutputs();
                 case "INVERT_IN":
-                    return Bool(memory.Robot.InvertedInputs.Contains(ReadIndex()));
+                    // 1 for an inverted input, as READ_OP gives a line's level (the jog-stop line compares the two)
+                    return memory.Robot.InvertedInputs.Contains(ReadIndex()) ? 1.0 : 0.0;
                 case "LOOKUP":
                     return ProgramSymbols.Lookup(this, memory);
             }

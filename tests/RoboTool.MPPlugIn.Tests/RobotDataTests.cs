@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Jalvador.CommunicationsLibrary;
+using Jalvador.PlugIns.RoboTool;
 using Xunit;
 using static Jalvador.CommunicationsLibrary.robo_data;
 
@@ -50,6 +51,26 @@ namespace RoboTool.MPPlugIn.Tests
                 Assert.True(TOOL_OFFSET.ExecuteDeleteAll(queue, context), context.Error.ErrorString);
                 Assert.True(TOOL_OFFSET.ExecuteGetAll(queue, ref tools, context), context.Error.ErrorString);
                 Assert.Empty(tools);
+            }
+        }
+
+        // releasing a jog arrow sends StopJoggingCommand's IF lines: the forward jog line, which the held arrow drove
+        // to the level of its INVERT_IN, is switched off; the reverse jog, on no line, is passed over
+        [Fact]
+        public void ReleasingAJogSwitchesItsLineOff()
+        {
+            using (var standIn = new ControllerStandIn())
+            {
+                var context = ControllerStandIn.Context();
+                var queue = standIn.Queue;
+                // axis 0 jogs forward on line 5, inverted (JogInput.SetToController), and the arrow is held (JogOutput)
+                var hold = new CommandData("FWD_JOG AXIS(0)=5:INVERT_IN(5,ON):OP(5,1)");
+                Assert.True(queue.Execute(Channel_t.channel0, ref hold, context), context.Error.ErrorString);
+
+                Assert.True(RoboDataProvider.StopJoggingCommand.Execute(queue, 0, context), context.Error.ErrorString);
+                var read = new CommandData("?READ_OP(5)[0]");
+                Assert.True(queue.Execute(Channel_t.channel0, ref read, context), context.Error.ErrorString);
+                Assert.Equal("0\r\n", read.data);
             }
         }
     }
