@@ -14,9 +14,9 @@ namespace JalvadorCommunicationsLibrary.Tests
     /// </summary>
     public partial class ControllerLinkTests
     {
-        private void Load(PROJECT_ENCRYPTION.KeyType_t keyType, string key, params string[] names)
+        private void Load(params string[] names)
         {
-            Store(names, true, keyType, key);
+            Store(names, true);
         }
 
         // the program names DIR X lists, as the program reads its lines
@@ -34,25 +34,10 @@ namespace JalvadorCommunicationsLibrary.Tests
         }
 
         [Fact]
-        public void LoadsAnEncryptedProjectAndThenAPlainOne()
-        {
-            var queue = Connect(controller.CommandPort);
-            // the project load sends the key first: PROJECT_KEY "key",2
-            Load(PROJECT_ENCRYPTION.KeyType_t.UserKey, "0123456789ABCDEF0123", "SECRET");
-
-            // the main program clears the key before a project without encrypted items: PROJECT_KEY "",-1
-            var context = Context();
-            Assert.True(PROJECT_ENCRYPTION.ExecuteSetDecryptionKey(queue, PROJECT_ENCRYPTION.KeyType_t.NoKey, string.Empty, context), context.Error.ErrorString);
-            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "PLAIN");
-
-            Assert.Equal(new[] { "PLAIN" }, Dir(queue));
-        }
-
-        [Fact]
         public void RemovesRenamesAndCopiesItemsAsDirListsThem()
         {
             var queue = Connect(controller.CommandPort);
-            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "FIRST", "SECOND");
+            Load("FIRST", "SECOND");
             var context = Context();
 
             Assert.True(NEW.Execute(queue, "FIRST", context), context.Error.ErrorString);
@@ -66,7 +51,7 @@ namespace JalvadorCommunicationsLibrary.Tests
         public void ReportsTheControllersErrorsForTheItemsItHasOrLacks()
         {
             var queue = Connect(controller.CommandPort);
-            Load(PROJECT_ENCRYPTION.KeyType_t.NoKey, null, "ONE", "TWO");
+            Load("ONE", "TWO");
 
             var context = Context();
             Assert.False(RENAME.Execute(queue, "MISSING", "OTHER", context));

@@ -23,11 +23,11 @@ namespace JalvadorCommunicationsLibrary.Tests
         // sends one BASIC program by the fast load; newAll erases the programs there first
         private void Store(string name, bool newAll = false)
         {
-            Store(new[] { name }, newAll, PROJECT_ENCRYPTION.KeyType_t.NoKey, null);
+            Store(new[] { name }, newAll);
         }
 
-        // sends BASIC programs by the fast load under the project key given
-        private void Store(string[] names, bool newAll, PROJECT_ENCRYPTION.KeyType_t keyType, string key)
+        // sends BASIC programs by the fast load
+        private void Store(string[] names, bool newAll)
         {
             var entries = names.Select(name =>
             {
@@ -36,7 +36,7 @@ namespace JalvadorCommunicationsLibrary.Tests
                 return new ProgramProtocol.ProgramEntry(source, name, ProgramType_t.basic);
             }).ToArray();
             var context = Context();
-            Assert.True(port.ProgramFromPcToController(entries, keyType, key, newAll, ProgramProtocol.ProgramTransferType_t.fast, context),
+            Assert.True(port.ProgramFromPcToController(entries, PROJECT_ENCRYPTION.KeyType_t.NoKey, null, newAll, ProgramProtocol.ProgramTransferType_t.fast, context),
                 context.Error.ErrorString);
         }
 
