@@ -668,7 +668,7 @@ namespace MC400SimulatorLib
                 int set = modifiers.Where(m => m.Name == v.Modifier).Select(m => m.Set).FirstOrDefault();
                 output.AppendFormat("V{0}{1},{2}<{3}>\r\n", ++id, v.Name, set, v.ReadOnly ? "e" : "we");
             }
-            foreach (string c in commands)
+            foreach (string c in commands.Concat(RobotCommands.Names))
                 output.AppendFormat("C{0}{1},0,0,0,0,0,0<c>\r\n", ++id, c);
             foreach (string f in functions)
                 output.AppendFormat("C{0}{1},0,0,0,0,0,0<f>\r\n", ++id, f);

@@ -71,6 +71,11 @@ namespace MC400SimulatorLib
             { "COLLISION_OBJECT", new Kind { Code = "CO", Numbers = 9, First = 0 } },
         };
 
+        private static readonly string[] others = { "KINEMATIC_GROUP", "KINEMATIC_GROUP_IO", "GTA", "GTAJ", "TCP_CALIBRATE", "INVERT_IN" };
+
+        // the robot commands, as the token table lists them (INVERT_IN is among its functions)
+        public static IEnumerable<string> Names { get { return kinds.Keys.Concat(others.Where(n => n != "INVERT_IN")); } }
+
         // Runs the statement if it is one of the robot commands (or INVERT_IN(n,state)).
         public static bool TryExecute(ControllerMemory memory, string statement, ControllerSession session, StringBuilder output, bool parseOnly)
         {
@@ -79,7 +84,7 @@ namespace MC400SimulatorLib
             string word = s.PeekWord(true);
             if (word == null || (query && !kinds.ContainsKey(word) && word != "GTA" && word != "GTAJ"))
                 return false;
-            if (!kinds.ContainsKey(word) && !new[] { "KINEMATIC_GROUP", "KINEMATIC_GROUP_IO", "GTA", "GTAJ", "TCP_CALIBRATE", "INVERT_IN" }.Contains(word))
+            if (!kinds.ContainsKey(word) && !others.Contains(word))
                 return false;
             if (word == "INVERT_IN" && (statement.IndexOf(',') < 0))
                 return false;   // INVERT_IN(n) alone is a value, read by PRINT
