@@ -106,6 +106,7 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("WDOG", 0.0),
                 new SystemVariableInfo("SCOPE_DELAY", 0.0),
                 new SystemVariableInfo("SCOPE_POS", 0.0, true),
+                new SystemVariableInfo("SCOPE_CYCLE_COUNT", 0.0, true, null, true),   // ranges filled since SCOPE(ON)
                 new SystemVariableInfo("LIMIT_BUFFERED", 1.0),
                 new SystemVariableInfo("SERVO_PERIOD", 1000.0, true, null, true),    // microseconds: this build's own
                 new SystemVariableInfo("MOTION_ERROR", 0.0, true, null, true),

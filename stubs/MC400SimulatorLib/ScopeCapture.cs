@@ -2,7 +2,8 @@
 // arms a capture of its parameters into a TABLE range, which holds each parameter's samples one after the other, as
 // many for each as the range has room for. TRIGGER starts the capture: from then on, every "period" servo periods
 // (SERVO_PERIOD, in microseconds), a sample of each parameter is taken from what the controller holds, until the range
-// is full; SCOPE_POS is how many samples of each parameter have been taken. SCOPE(OFF) stops it.
+// is full; SCOPE_POS is how many samples of each parameter have been taken, SCOPE_CYCLE_COUNT how many times the range
+// has been filled since SCOPE(ON). SCOPE(OFF) stops it.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -32,6 +33,7 @@ namespace MC400SimulatorLib
             this.start = start;
             samples = (end - start + 1) / parameters.Length;
             this.parameters = parameters;
+            SetCycleCount(0);
         }
 
         public void Off()
@@ -68,7 +70,10 @@ namespace MC400SimulatorLib
                 }
                 SetPosition(due);
                 if (due == samples)
+                {
+                    SetCycleCount(Scanner.ToNumber(memory.GetSystemVariable(memory.FindSystemVariable("SCOPE_CYCLE_COUNT"), 0)) + 1);
                     Stop();
+                }
             }
         }
 
@@ -76,6 +81,11 @@ namespace MC400SimulatorLib
         {
             position = value;
             memory.SetSystemVariable(memory.FindSystemVariable("SCOPE_POS"), 0, (double)value);
+        }
+
+        private void SetCycleCount(double value)
+        {
+            memory.SetSystemVariable(memory.FindSystemVariable("SCOPE_CYCLE_COUNT"), 0, value);
         }
 
         private void Stop()
