@@ -196,7 +196,7 @@ namespace MC400SimulatorLib
         // "%[Process n:Program NAME:Line l] message" on channel 9 of the connections in channel mode
         private void Notice(ControllerProcess p, string message)
         {
-            memory.Firmware.WriteChannel?.Invoke(9, string.Format("%[Process {0}:Program {1}:Line {2}] {3}\n\x14", p.Number, p.Program, p.Line + 1, message));
+            memory.Firmware.WriteLine(9, string.Format("%[Process {0}:Program {1}:Line {2}] {3}", p.Number, p.Program, p.Line + 1, message));
         }
 
         // SETLINE process, line: the process goes on from the line; SETLINE "NAME", line: the program starts there

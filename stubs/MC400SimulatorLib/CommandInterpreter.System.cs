@@ -100,7 +100,7 @@ namespace MC400SimulatorLib
             output.AppendFormat("Security code={0}, Confirmation code={1:X6}\r\nEnabled features: {2}\r\n", securityCode, confirmation.Value, enabled);
         }
 
-        // CHANNEL_WRITE(channel, "text"): the text as a line on that channel (channels 8 and 9 end it in LF 0x14)
+        // CHANNEL_WRITE(channel, "text"): the text as a line on that channel
         private void ChannelWrite(Scanner s, bool parseOnly)
         {
             s.Expect('(');
@@ -112,7 +112,7 @@ namespace MC400SimulatorLib
             if (channel < 0 || channel > 9)
                 throw ControllerError.OutOfRange();
             if (!parseOnly)
-                memory.Firmware.WriteChannel?.Invoke(channel, text + (channel >= 8 ? "\n\x14" : "\r\n"));
+                memory.Firmware.WriteLine(channel, text);
         }
 
         // LOADSYSTEM: the warning and the prompt, without ">>"; the key and the system software follow

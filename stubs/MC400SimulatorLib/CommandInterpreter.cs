@@ -405,7 +405,7 @@ namespace MC400SimulatorLib
         private void Compile(ControllerProgram program)
         {
             program.CompiledChecksum = program.Checksum;
-            memory.Firmware.WriteChannel?.Invoke(9, string.Format("%[COMPILE {0} SUCCESS {1}]\n\x14", program.Name, program.CompiledSize));
+            memory.Firmware.WriteLine(9, string.Format("%[COMPILE {0} SUCCESS {1}]", program.Name, program.CompiledSize));
         }
 
         // LOAD_PROJECT(0) loads on this channel, (1) and (2) on channel -1; what the load erases, its stream says (BS).

@@ -28,6 +28,13 @@ namespace MC400SimulatorLib
         public Action<int, string> WriteChannel;          // writes a text on a channel of the connections
         public Action Restarted;                          // drops every connection
 
+        // writes the text as a line on a channel of the connections: channels 8 and 9 end it in LF 0x14, the others
+        // in CR LF
+        public void WriteLine(int channel, string text)
+        {
+            WriteChannel?.Invoke(channel, text + (channel >= 8 ? "\n\x14" : "\r\n"));
+        }
+
         // the prompt of the command line: the boot loader's or the system software's
         public string Prompt => BootMode ? "BOOT>" : ">>";
 

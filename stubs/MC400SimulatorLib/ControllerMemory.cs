@@ -250,7 +250,7 @@ namespace MC400SimulatorLib
         // channel mode
         public void DirectoryChanged(string change, string name)
         {
-            Firmware.WriteChannel?.Invoke(9, "%[DIRECTORY " + change + "] ram:" + name + "\n\x14");
+            Firmware.WriteLine(9, "%[DIRECTORY " + change + "] ram:" + name);
         }
     }
 }
