@@ -20,6 +20,7 @@ namespace MC400SimulatorLib
         private Stopwatch clock;
         private double sampleTime;              // milliseconds
         private int position;
+        private int cycles;                     // SCOPE_CYCLE_COUNT
 
         public ScopeCapture(ControllerMemory memory)
         {
@@ -71,7 +72,7 @@ namespace MC400SimulatorLib
                 SetPosition(due);
                 if (due == samples)
                 {
-                    SetCycleCount(Scanner.ToNumber(memory.GetSystemVariable(memory.FindSystemVariable("SCOPE_CYCLE_COUNT"), 0)) + 1);
+                    SetCycleCount(cycles + 1);
                     Stop();
                 }
             }
@@ -83,9 +84,10 @@ namespace MC400SimulatorLib
             memory.SetSystemVariable(memory.FindSystemVariable("SCOPE_POS"), 0, (double)value);
         }
 
-        private void SetCycleCount(double value)
+        private void SetCycleCount(int value)
         {
-            memory.SetSystemVariable(memory.FindSystemVariable("SCOPE_CYCLE_COUNT"), 0, value);
+            cycles = value;
+            memory.SetSystemVariable(memory.FindSystemVariable("SCOPE_CYCLE_COUNT"), 0, (double)value);
         }
 
         private void Stop()
