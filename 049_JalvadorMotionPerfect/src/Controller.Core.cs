@@ -411,9 +411,7 @@ namespace Jalvador.MotionPerfect
         void Disconnect()
         {
             _periodicUpdater.Reset();
-            _axisInfoFetcherLockerForPeriodicUpdate?.Dispose(new SimpleCommunicationsContext());
-            _axisInfoFetcherLockerForPeriodicUpdate = null;
-            TableRangeHeap.Instance.Reset();
+            ReleaseAxisBlockAndTableRanges();
             if (_conn.IsConnected)
             {
                 _sysVars.Reset(new SimpleCommunicationsContext());
@@ -429,6 +427,14 @@ namespace Jalvador.MotionPerfect
             SetConnectionState(false, false, false);
         }
 
+        // the axis block kept between the periodic updates and the TABLE ranges belong to one connection
+        void ReleaseAxisBlockAndTableRanges()
+        {
+            _axisInfoFetcherLockerForPeriodicUpdate?.Dispose(new SimpleCommunicationsContext());
+            _axisInfoFetcherLockerForPeriodicUpdate = null;
+            TableRangeHeap.Instance.Reset();
+        }
+
         /// <summary>
         /// Drops the connection at once, without leaving channel mode first (the controller no
         /// longer answers, e.g. after a reset).
@@ -439,9 +445,7 @@ namespace Jalvador.MotionPerfect
             _channel9Parser.IsEnabled = false;
             _conn.DisableMpeReceiveDispatch();
             _conn.Disconnect();
-            _axisInfoFetcherLockerForPeriodicUpdate?.Dispose(new SimpleCommunicationsContext());
-            _axisInfoFetcherLockerForPeriodicUpdate = null;
-            TableRangeHeap.Instance.Reset();
+            ReleaseAxisBlockAndTableRanges();
             ClearControllerInfo();
             SetConnectionState(false, false, false);
         }
