@@ -2,7 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Xml.Linq;
+using Jalvador.ProfilesLib.Models;
 using Jalvador.ProfilesLib.Views;
 using Jalvador.ProfilesLib.Views.MotionProfile;
 
@@ -10,8 +12,9 @@ namespace Jalvador.PlugIns.CamGenTool
 {
     /// <summary>
     /// The graphical view of the CamGen editor: a motion profile plot of the edited profile's
-    /// curve, redrawn when the profile's curve is replaced. Its plot scale settings are kept in the
-    /// editor's document settings (FromXml / ToXml).
+    /// curve, redrawn when the profile's curve is replaced. A right-clicked control point opens its
+    /// properties popup. Its plot scale settings are kept in the editor's document settings
+    /// (FromXml / ToXml).
     /// </summary>
     public class ProfileView2D : UserControl, IDisposable
     {
@@ -23,6 +26,13 @@ namespace Jalvador.PlugIns.CamGenTool
         {
             Content = _view;
             DataContextChanged += OnDataContextChanged;
+            _view.ObjectPicked += OnObjectPicked;
+        }
+
+        private void OnObjectPicked(object sender, Profile2DViewEventArgs e)
+        {
+            if (e.DataContext is ProfileControlPoint point)
+                new ControlPointPropertiesPopup { PlacementTarget = _view, Placement = PlacementMode.MousePoint }.Show(point, _view.Profile);
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -60,6 +70,7 @@ namespace Jalvador.PlugIns.CamGenTool
         public void Dispose()
         {
             DataContextChanged -= OnDataContextChanged;
+            _view.ObjectPicked -= OnObjectPicked;
             if (_profile != null)
                 _profile.PropertyChanged -= OnProfilePropertyChanged;
             _profile = null;
