@@ -519,16 +519,34 @@ namespace Jalvador.PlugIns.HMIDesigner
         }
 
         /// <summary>
-        /// Opens the panel setup window for the project's root.
+        /// Asks whether the panel is set up online or offline, then opens the panel setup window for
+        /// the project's root, or the device initialisation file window for its main design.
         /// </summary>
         public static void RunHMIDeviceSetup(IMainWindow mw)
         {
             if (mw == null)
                 throw new ArgumentNullException(nameof(mw));
             var root = mw.Project != null ? GetOrCreate(mw.Project) : null;
-            IPAddress ip;
-            HMIResourceDictionary.GetControllerIP(mw.Controller, out ip);
-            var dlg = new UniplayDeviceSetupWindow(root, ip);
+            UniplayDeviceSetupType content = null;
+            MPMessageBox.Show(mw.Window, init =>
+            {
+                content = new UniplayDeviceSetupType(init.dlg.TaskDialogWindow);
+                init.content = content;
+                init.outlook = MPMessageBox.Outlook.Information;
+                init.header = Properties.Localizable.TitleUniplayDeviceSetup;
+                init.button = TaskDialogButton.None;
+            });
+            if (content == null || content.Action == UniplayDeviceSetupType.UserChoice.Cancel)
+                return;
+            Window dlg;
+            if (content.Action == UniplayDeviceSetupType.UserChoice.Offline)
+                dlg = new ModifyTGIFileWindow(root?.MainDesign);
+            else
+            {
+                IPAddress ip;
+                HMIResourceDictionary.GetControllerIP(mw.Controller, out ip);
+                dlg = new UniplayDeviceSetupWindow(root, ip);
+            }
             mw.ShowChildDialog(mw.Window as FrameworkElement, dlg, true, WindowLocation.CenterScreen);
         }
 
