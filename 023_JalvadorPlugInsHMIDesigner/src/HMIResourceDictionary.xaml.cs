@@ -1697,6 +1697,50 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         #endregion
 
+        #region Property grid editors
+
+        /// <summary>
+        /// The popup editor opened last from a property row; it is closed when another one opens.
+        /// </summary>
+        [ThreadStatic]
+        static EditorPopup s_propertyEditorPopup;
+
+        /// <summary>
+        /// Opens a property row's popup editor below the row's button, as the image editor opens.
+        /// </summary>
+        static void OpenPropertyEditorPopup(object sender, EditorPopup popup)
+        {
+            s_propertyEditorPopup?.ForceClose(false);
+            s_propertyEditorPopup = popup;
+            popup.PlacementTarget = sender as UIElement;
+            popup.Placement = PlacementMode.Bottom;
+            popup.IsOpen = true;
+        }
+
+        void OnAnchorEditor_Click(object sender, RoutedEventArgs e)
+        {
+            var pid = sender.GetDataContext<IHmiPropertyItemDescriptor>();
+            // The anchor popup applies to the property of its data context.
+            if (pid != null)
+                OpenPropertyEditorPopup(sender, new AnchorEditorPopup(pid) { DataContext = pid });
+        }
+
+        void OnColumnWidthEditor_Click(object sender, RoutedEventArgs e)
+        {
+            var pid = sender.GetDataContext<IHmiPropertyItemDescriptor>();
+            if (pid != null)
+                OpenPropertyEditorPopup(sender, new ColumnWidthEditorPopup(pid));
+        }
+
+        void OnSimpleArrayEditor_Click(object sender, RoutedEventArgs e)
+        {
+            var pid = sender.GetDataContext<IHmiPropertyItemDescriptor>();
+            if (pid != null)
+                OpenPropertyEditorPopup(sender, new SimpleArrayEditorPopup(pid));
+        }
+
+        #endregion
+
         void Dbg_OnPageToBTGD(object sender, RoutedEventArgs e)
         {
         }
