@@ -97,7 +97,7 @@ namespace Jalvador.SharedLibrary
                         if (protect)
                         {
                             // This only sends the protection to the controller. _protectedRanges
-                            // is not updated here.
+                            // is updated by the controller's notice (OnTableProtectChanged).
                             CheckIfAvailable(start, size, protect);
                             return start;
                         }
@@ -380,6 +380,24 @@ namespace Jalvador.SharedLibrary
                     alocateList.Remove(kvp.Key);
                     alocateList.Add(idxStart, start - 1);
                     alocateList.Add(end + 1, idxEnd);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The controller's TABLE protection notice: a protected range is recorded, an unprotected one dropped.
+        /// </summary>
+        public void OnTableProtectChanged(object sender, TableProtectEventArgs e)
+        {
+            lock(_lock)
+            {
+                if (e.Protect)
+                {
+                    AllocateRange(e.Start, e.End);
+                }
+                else
+                {
+                    RemoveRange(e.Start, e.End);
                 }
             }
         }

@@ -90,6 +90,8 @@ namespace Jalvador.MotionPerfect
             _channel9Parser.COMPILEStateChanged += (s, e) => CompileStateChanged?.Invoke(this, e);
             _channel9Parser.ControllerFileStateChanged += (s, e) => FileStateChanged?.Invoke(this, e);
             _channel9Parser.AsyncMessage += (c, msg) => AsyncMessage?.Invoke(this, msg);
+            // the heap records the range before the tools hear of it
+            _channel9Parser.TableProtectChanged += TableRangeHeap.Instance.OnTableProtectChanged;
             _channel9Parser.TableProtectChanged += (s, e) => TableProtectChanged?.Invoke(this, e);
         }
 

@@ -28,5 +28,28 @@ namespace JalvadorSharedLibrary.Tests
                 heap.Reset();
             }
         }
+
+        [Fact]
+        public void TheControllersProtectNoticeRecordsTheRangeAndItsUnprotectNoticeDropsIt()
+        {
+            var heap = TableRangeHeap.Instance;
+            try
+            {
+                heap.Init(1000);
+                heap.OnTableProtectChanged(null, new TableProtectEventArgs(900, 999, true));
+
+                Assert.Equal(800, heap.ProtectOrGetStartIndexOfRange(100, false));
+                Assert.False(heap.CheckIfAvailable(900, 100));
+
+                heap.OnTableProtectChanged(null, new TableProtectEventArgs(900, 999, false));
+
+                Assert.Empty(heap.ProtectedRanges);
+                Assert.True(heap.CheckIfAvailable(900, 100));
+            }
+            finally
+            {
+                heap.Reset();
+            }
+        }
     }
 }
