@@ -913,7 +913,24 @@ typeof(MainWindow), new InputGestureCollection() { new KeyGesture(Key.L, Modifie
         /// </summary>
         private void ShowProgramAutorunDialog(IRunnableItem selectedProgram)
         {
-            ShowChildDialog(this, new ProjectCheck.ProgramAutorunResolve(Controller, selectedProgram, null), true, WindowLocation.CenterOwner);
+            var remoteState = (selectedProgram as ProgramRemoteState) ?? (selectedProgram?.RemoteState as ProgramRemoteState);
+            var dlg = new ProgramPowerUpWindow(Controller, remoteState);
+            if (ShowChildDialog(this, dlg, true, WindowLocation.CenterOwner) != true)
+                return;
+            // each row whose power-up process changed goes to the controller (RUNTYPE)
+            RunTryCatchBlock(() =>
+            {
+                foreach (var item in dlg.ProgramItems)
+                {
+                    var prs = item.RemoteState;
+                    if (item.StartupProcess == (prs.IsAutorun ? prs.AutorunProcess : ProcessAffinityItem.InvalidProcessNumber))
+                        continue;
+                    if (item.StartupProcess == ProcessAffinityItem.InvalidProcessNumber)
+                        Controller.ClearAutorun(prs);
+                    else
+                        Controller.SetAutorun(prs, item.StartupProcess);
+                }
+            });
         }
 
         /// <summary>
