@@ -9,6 +9,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 
 using Jalvador.BaseLib;
+using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 
@@ -177,7 +178,8 @@ namespace Jalvador.MotionPerfect
 
         /// <summary>
         /// One column per axis after the parameter names' column; a cell shows the row's value of
-        /// its axis.
+        /// its axis, and edits it in a text box that starts from that value (the periodic update
+        /// does not overwrite what is typed).
         /// </summary>
         private void CreateAxisColumns(IList<Axis> axes)
         {
@@ -187,13 +189,17 @@ namespace Jalvador.MotionPerfect
             }
             for (int i = 0; i < axes.Count; i++)
             {
+                string path = string.Format("Values[{0}]", i);
                 var text = new FrameworkElementFactory(typeof(TextBlock));
-                text.SetBinding(TextBlock.TextProperty, new Binding(string.Format("Values[{0}]", i)) { NotifyOnTargetUpdated = true });
+                text.SetBinding(TextBlock.TextProperty, new Binding(path) { NotifyOnTargetUpdated = true });
                 text.AddHandler(Binding.TargetUpdatedEvent, new EventHandler<DataTransferEventArgs>(OnValueTargetUpdated));
+                var edit = new FrameworkElementFactory(typeof(TextBox));
+                edit.SetBinding(TextBox.TextProperty, new Binding(path) { Mode = BindingMode.OneTime });
                 __dataGrid.Columns.Add(new DataGridTemplateColumn
                 {
                     Header = axes[i].FriendlyNameWithIndex,
                     CellTemplate = new DataTemplate { VisualTree = text },
+                    CellEditingTemplate = new DataTemplate { VisualTree = edit },
                 });
             }
         }
@@ -206,6 +212,36 @@ namespace Jalvador.MotionPerfect
             {
                 _statusHelper.OnTargetUpdated(textBlock, e, row.Name, ToolValueState.Normal, textBlock.Text);
             }
+        }
+
+        /// <summary>
+        /// The layout's read-only parameters (ATYPE, AXISSTATUS) don't edit.
+        /// </summary>
+        private void OnDataGridBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            e.Cancel = ((ParameterRow)e.Row.Item).Param.IsReadOnly;
+        }
+
+        /// <summary>
+        /// A committed value is sent for the column's axis ("NAME AXIS(n) = value"); the cell shows
+        /// the controller's value at the next periodic update.
+        /// </summary>
+        private void OnDataGridCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+        {
+            var row = e.Row.Item as ParameterRow;
+            var textBox = e.EditingElement.FindVisualChildByType<TextBox>(true, true);
+            int axisColumn = __dataGrid.Columns.IndexOf(e.Column) - 1;
+            if (e.EditAction != DataGridEditAction.Commit || row == null || textBox == null || string.IsNullOrEmpty(textBox.Text) || axisColumn < 0 || axisColumn >= _tool.Axes.Count)
+                return;
+
+            string name = row.Name;
+            string value = textBox.Text;
+            int axisIndex = _tool.Axes[axisColumn].Index;
+            _tool.AsyncHelper.AddAction(context =>
+            {
+                if (!AxisManipulate.ExecuteSet(_tool.Controller.CommandQueue, name, axisIndex, value, context))
+                    Logger.LogMessage(LogMessageType.Error, StringTable.ErrFiledToSetNewValue + ": " + context.ErrorStringOrCancelReason());
+            });
         }
 
         /// <summary>
