@@ -66,6 +66,8 @@ namespace Jalvador.MotionPerfect
 			WatchVariablesControl.InstallNativeFactories();
 			TerminalControl.Install(this);
 			new NativeProjectEncryptorTasks().Install(this);
+			MCConfigEditorPage_IPConfig.Install(this);
+			MCConfigEditorPage_Keywords.Install(this);
 		}
 
 		/// <summary>
