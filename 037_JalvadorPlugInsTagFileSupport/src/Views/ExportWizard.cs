@@ -23,6 +23,8 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 			public string Name { get; set; }
 
 			public HMITypeEnum Identity { get; set; }
+
+			public string Note { get; set; }
 		}
 
 		public class ExportVaribaleBindingInfo
@@ -358,9 +360,9 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 				DeviceName = PropertyGetter((HMITypeEnum)Settings.Default.FormatSelectedIndex),
 				FormatSource = new ObservableCollection<CustomerInfo>()
 				{
-					new CustomerInfo {Name = Localizable.StrEstun, Identity = HMITypeEnum.Estun},
-					new CustomerInfo {Name = Localizable.StrWeinView, Identity = HMITypeEnum.Weinview},
-					new CustomerInfo {Name = Localizable.StrXinJe, Identity = HMITypeEnum.XINJE},
+					new CustomerInfo {Name = Localizable.StrEstun, Identity = HMITypeEnum.Estun, Note = Localizable.StrEstunNote},
+					new CustomerInfo {Name = Localizable.StrWeinView, Identity = HMITypeEnum.Weinview, Note = Localizable.StrWeinviewNote},
+					new CustomerInfo {Name = Localizable.StrXinJe, Identity = HMITypeEnum.XINJE, Note = Localizable.StrXinJeNote},
 					new CustomerInfo {Name = Localizable.StrEstun2, Identity = HMITypeEnum.Estun2},
 				}
 			};
