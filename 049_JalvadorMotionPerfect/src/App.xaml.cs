@@ -44,6 +44,7 @@ namespace Jalvador.MotionPerfect
 			IFactoryBase[] tools =
 			{
 				AnalogueIOControl.Factory, AxisParametersControl.Factory, BreakpointsControl.Factory,
+				DigitalIOControl.Factory,
 				Channel9LogWindow.Factory, ChannelSnifferWindow.Factory, CommunicationsWatchControl.Factory,
 				CompileCheckControl.Factory, ControllerDirectoryControl.Factory, ControllerMessagesLogWindow.Factory,
 				ControllerProcessesControl.Factory, ControllerTimeControl.Factory, ControllerTreeControl.Factory,
