@@ -8,6 +8,7 @@ using Jalvador.CommunicationsLibrary;
 using Jalvador.MotionPerfect.LocalResources;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
+using Pelrorix.Windows.Controls;
 
 namespace Jalvador.MotionPerfect
 {
@@ -39,9 +40,10 @@ namespace Jalvador.MotionPerfect
 		}
 
 		/// <summary>
-		/// Asks for the file and reads its values; false when the user cancels. A line that is not
-		/// "index;value" or "index,value" throws, naming the line. Values are read in the current
-		/// culture, as the export writes them; only the first separator splits a line.
+		/// Asks for the file and reads its values; false when the user cancels or loading fails. A
+		/// line that is not "index;value" or "index,value" asks ImportErrorAction: Skip and Skip all
+		/// go on, Abort returns false. Values are read in the current culture, as the export writes
+		/// them; only the first separator splits a line.
 		/// </summary>
 		public bool BrowseAndLoad()
 		{
@@ -50,12 +52,23 @@ namespace Jalvador.MotionPerfect
 			if (!(od.ShowDialog() ?? false))
 				return false;
 			_lastFolder = Path.GetDirectoryName(od.FileName);
-			if (string.Compare(Path.GetExtension(od.FileName), ".bas", true) == 0)
-				throw new ApplicationException(string.Format(StringTable.StrCannotLoad0, od.FileName));
+			string[] lines;
+			try
+			{
+				if (string.Compare(Path.GetExtension(od.FileName), ".bas", true) == 0)
+					throw new ApplicationException(string.Format(StringTable.StrCannotLoad0, od.FileName));
+				lines = File.ReadAllLines(od.FileName);
+			}
+			catch (Exception ex)
+			{
+				MPErrorReport.ReportError(MPSingletons.MainWindow.Window, Jalvador.SharedLibrary.Properties.Localizable.StrError, ex);
+				return false;
+			}
 
 			_values.Clear();
+			bool skipAll = false;
 			int lineNumber = 0;
-			foreach (string line in File.ReadAllLines(od.FileName))
+			foreach (string line in lines)
 			{
 				lineNumber++;
 				if (string.IsNullOrWhiteSpace(line))
@@ -65,7 +78,24 @@ namespace Jalvador.MotionPerfect
 				double value;
 				if (parts.Length != 2 || !int.TryParse(parts[0].Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out index)
 					|| !double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out value))
-					throw new ApplicationException(string.Format("{0} ({1}): {2}", od.FileName, lineNumber, line));
+				{
+					if (skipAll)
+						continue;
+					ImportErrorAction action = null;
+					MPMessageBox.Show(MPSingletons.MainWindow.Window, d =>
+					{
+						action = new ImportErrorAction(d.dlg.TaskDialogWindow, string.Format("{0} ({1})", od.FileName, lineNumber), line);
+						d.outlook = MPMessageBox.Outlook.Error;
+						d.header = action.ErrorMessage;
+						d.content = action;
+						// No stock buttons; the control's Abort, Skip and Skip all close the dialog.
+						d.button = TaskDialogButton.None;
+					});
+					if (action.Action == ImportErrorAction.ActionType.Abort)
+						return false;
+					skipAll = action.Action == ImportErrorAction.ActionType.SkipAll;
+					continue;
+				}
 				_values.Add(new KeyValuePair<int, double>(index, value));
 			}
 			FileName = od.FileName;
