@@ -63,6 +63,10 @@ namespace Jalvador.MotionPerfect
 			{
 				tool.Register();
 			}
+			// The update components that the updates window (Help > Check for Updates) checks.
+			Updates.SoftwareUpdateAction.Register();
+			Updates.PackageUpdateAction.Register();
+			Updates.ProjectTemplatesUpdateAction.Register();
 			WatchVariablesControl.InstallNativeFactories();
 			TerminalControl.Install(this);
 			new NativeProjectEncryptorTasks().Install(this);

@@ -226,6 +226,23 @@ namespace Jalvador.MotionPerfect
             dlg.Show();
         }
 
+        /// <summary>
+        /// Opens the updates window, which checks every update component; no update notification
+        /// shows while it is open.
+        /// </summary>
+        private void Cmd_CheckForUpdates_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            _updatesWindowOpen = true;
+            try
+            {
+                ShowChildDialog(this, new Jalvador.MotionPerfect.Updates.UpdatesWindow(true), false, Jalvador.Themes.WindowLocation.CenterOwner);
+            }
+            finally
+            {
+                _updatesWindowOpen = false;
+            }
+        }
+
         public void ShowRightHandedSettingWarning()
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
