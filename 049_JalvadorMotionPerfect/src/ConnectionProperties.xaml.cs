@@ -27,6 +27,9 @@ namespace Jalvador.MotionPerfect
         private readonly ObservableCollection<SettingEntry> _entries = new ObservableCollection<SettingEntry>();
         private IPageConnectionSettings _page;
         private bool _isLoading;
+        private int _timeoutConnect;
+        private int _timeoutData;
+        private int _timeoutCommand;
 
         public ConnectionProperties()
         {
@@ -48,7 +51,12 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public void LoadSettings(ConnectionSettings cs)
         {
-            ShowSettings(cs ?? ConnectionSettingsVoid.Instance);
+            cs = cs ?? ConnectionSettingsVoid.Instance;
+            ShowSettings(cs);
+            // The timeouts stay the connection's when its type changes.
+            _timeoutConnect = cs.TimeoutConnect;
+            _timeoutData = cs.TimeoutData;
+            _timeoutCommand = cs.TimeoutCommand;
         }
 
         /// <summary>
@@ -60,6 +68,14 @@ namespace Jalvador.MotionPerfect
             string error;
             if (TryBuildSettings(out cs, out error))
             {
+                // The settings of no connection are shared and hold the defaults that
+                // TimeoutSettings' Default reads, so they keep theirs.
+                if (SelectedType != ConnectionType.Type)
+                {
+                    cs.TimeoutConnect = _timeoutConnect;
+                    cs.TimeoutData = _timeoutData;
+                    cs.TimeoutCommand = _timeoutCommand;
+                }
                 return cs;
             }
             if (!string.IsNullOrEmpty(error))
@@ -111,6 +127,21 @@ namespace Jalvador.MotionPerfect
                 }
             }
             return null;
+        }
+
+        private void OnTimeoutsClick(object sender, RoutedEventArgs e)
+        {
+            TimeoutSettings dlg = new TimeoutSettings();
+            dlg.Owner = Window.GetWindow(this);
+            dlg.ConnectTimeout = _timeoutConnect;
+            dlg.DataTimeout = _timeoutData;
+            dlg.CommandTimeout = _timeoutCommand;
+            if (dlg.ShowDialog() == true)
+            {
+                _timeoutConnect = dlg.ConnectTimeout;
+                _timeoutData = dlg.DataTimeout;
+                _timeoutCommand = dlg.CommandTimeout;
+            }
         }
 
         private void OnConnectionTypeChanged(object sender, SelectionChangedEventArgs e)
