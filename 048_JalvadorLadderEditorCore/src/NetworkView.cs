@@ -3196,6 +3196,14 @@ namespace Jalvador.LadderEditorCore
                         objectToDrag.Dispose();
                     _dragObject.Clear();
                 }
+                else if (e.Data.GetData(FFLDElementData) is System.IO.Stream elementData)
+                {
+                    // A network record (the toolbox's Network item) makes no cell: it inserts a
+                    // network here, as the network's add button does.
+                    elementData.Seek(0, System.IO.SeekOrigin.Begin);
+                    if (new System.IO.StreamReader(elementData).ReadToEnd().Contains(ProgramSerializator.NetworkRecord))
+                        ProgramView.Editor.RaiseCellAddButtonClicked(null, new AddCellArgs { Network = Network, Mask = AddElementMask.Network });
+                }
             }
         }
         public HitTestResultBehavior MyHitTestResultCallback(HitTestResult result)

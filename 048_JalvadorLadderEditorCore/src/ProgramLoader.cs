@@ -109,7 +109,8 @@ namespace Jalvador.LadderEditorCore
         }
 
         /// <summary>
-        /// Gives the records of the text, without "#info=FFL" and "#endinfo".
+        /// Gives the records of the text, without "#info=FFL" and "#endinfo" (030's empty ladder
+        /// text writes them "# info=FFL" and "# endinfo").
         /// </summary>
         private static Queue<string> Tokenize(IEnumerable<string> lines)
         {
@@ -121,6 +122,8 @@ namespace Jalvador.LadderEditorCore
                 foreach (string part in line.Trim('\0').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string word = part.Trim();
+                    if (word.StartsWith("# "))
+                        word = "#" + word.Substring(2).TrimStart();
                     if (word.Length == 0)
                         continue;
                     if (records.Count == 0 || RecordStarts.Any(s => word.StartsWith(s)))

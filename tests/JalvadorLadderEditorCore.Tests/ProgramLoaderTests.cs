@@ -32,6 +32,16 @@ namespace JalvadorLadderEditorCore.Tests
         }
 
         [Fact]
+        public void NativeEmptyTextLoadsAsAProgramWithoutNetworks()
+        {
+            // 030 K5EditFFLD.EmptyText, stored for an empty ladder program
+            Program program = Load("# info=FFL\r\n# endinfo");
+
+            Assert.Empty(program.Networks);
+            Assert.False(program.IsModified);
+        }
+
+        [Fact]
         public void EachToolboxItemLoadsAsNetworkViewDropsIt()
         {
             // 030 JalvadorLadderEditor.CreateControlToolBoxCategory's texts
