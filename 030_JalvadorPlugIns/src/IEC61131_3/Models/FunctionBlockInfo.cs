@@ -241,16 +241,20 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         public const string DataFormat = "CF_K5FUNCBLOCK";
 
         /// <summary>
-        /// Reads the block's name from dropped data (the engine's format, or the block itself);
-        /// false when the data holds none.
+        /// Reads the block's name from dropped data (the engine's format, as
+        /// <see cref="DragDropHelper.AddDragDropText"/> gives it: ASCII bytes and a NUL in a
+        /// stream, or the block itself); false when the data holds none.
         /// </summary>
         public static bool SerializedBlockFromDropData(IDataObject data, out string symbol)
         {
             symbol = string.Empty;
             if (data == null)
                 return false;
-            if (data.GetDataPresent(DataFormat))
-                symbol = (data.GetData(DataFormat) as string ?? string.Empty).Trim();
+            if (data.GetData(DataFormat) is System.IO.Stream stream)
+            {
+                stream.Seek(0, System.IO.SeekOrigin.Begin);
+                symbol = new System.IO.StreamReader(stream).ReadToEnd().Trim('\0').Trim();
+            }
             else if (data.GetDataPresent(typeof(FunctionBlockInfo)))
                 symbol = (data.GetData(typeof(FunctionBlockInfo)) as FunctionBlockInfo)?.DisplayName ?? string.Empty;
             return !string.IsNullOrEmpty(symbol);
@@ -263,7 +267,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         {
             DataObject data = new DataObject();
             data.SetData(typeof(FunctionBlockInfo), this);
-            data.SetData(DataFormat, DisplayName);
+            DragDropHelper.AddDragDropText(data, DisplayName, DataFormat);
             data.SetData(DataFormats.UnicodeText, DisplayName);
             DragDrop.DoDragDrop(source, data, DragDropEffects.Copy);
         }
