@@ -558,10 +558,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         /// <summary>
         /// The function or function block of that name a program may call; null when there is
-        /// none.
+        /// none. A dropped block's name may end in the NUL of its drag format.
         /// </summary>
         public FunctionBlockInfo GetFunctionOrBlock(IECObjectPOU caller, string name)
         {
+            name = name?.TrimEnd('\0');
             if (string.IsNullOrEmpty(name))
                 return null;
             return GetAllAvailableBlocks(caller, false, true).FirstOrDefault(fb => string.Compare(fb.DisplayName, name, true) == 0);
