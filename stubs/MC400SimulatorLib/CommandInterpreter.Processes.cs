@@ -11,8 +11,9 @@
 // autorun process (DIR reports it) and AUTORUN starts those programs; BREAK_ADD/DELETE/LIST/RESET keep breakpoints
 // per program and line; LOCK, UNLOCK keep the lock code; DATUM(0) clears the axes' errors (it keeps none; the homing
 // modes are not run); EX resets the controller (the processes stop, the autorun programs start, the connection it
-// came on closes); TABLE_PROTECT keeps the protected TABLE ranges; DATE=dd:mm:yy and TIME=hh:mm:ss set its clock,
-// DATE(0..2) and TIME read it; HMI_SERVER reads and signals the panels on its HMI port (HmiServer.Panels.cs).
+// came on closes); TABLE_PROTECT keeps the protected TABLE ranges (each change told of on channel 9);
+// DATE=dd:mm:yy and TIME=hh:mm:ss set its clock, DATE(0..2) and TIME read it; HMI_SERVER reads and signals the
+// panels on its HMI port (HmiServer.Panels.cs).
 // Lines are counted from 0, as the line edits count them.
 using System;
 using System.Collections.Generic;
@@ -220,7 +221,12 @@ namespace MC400SimulatorLib
             if (parseOnly)
                 return;
             if (process != null)
+            {
                 process.Line = line;
+                // told of as a step is, at the new line
+                if (process.Status == ControllerProcess.Paused)
+                    Notice(process, "- Paused");
+            }
             else
                 State.StartLines[program.Name] = line;
         }
@@ -386,7 +392,8 @@ namespace MC400SimulatorLib
         }
 
         // TABLE_PROTECT lists the protected ranges as "start:end:PROTECTED" lines; TABLE_PROTECT(start, end, 1|0)
-        // protects or frees the entries start..end
+        // protects or frees the entries start..end, a change told of on channel 9 as
+        // "%[TABLE_PROTECT] PROTECT|UNPROTECT start:end"
         private void TableProtect(Scanner s, StringBuilder output, bool parseOnly)
         {
             if (s.AtEnd)
@@ -413,9 +420,16 @@ namespace MC400SimulatorLib
             int first = Scanner.TableIndex((int)arguments[0]), last = Scanner.TableIndex((int)arguments[1]);
             if (last < first)
                 throw ControllerError.OutOfRange();
-            if (!parseOnly)
-                for (int i = first; i <= last; i++)
-                    State.ProtectedTable[i] = arguments[2] != 0;
+            if (parseOnly)
+                return;
+            bool protect = arguments[2] != 0, changed = false;
+            for (int i = first; i <= last; i++)
+            {
+                changed |= State.ProtectedTable[i] != protect;
+                State.ProtectedTable[i] = protect;
+            }
+            if (changed)
+                memory.Firmware.WriteLine(9, string.Format("%[TABLE_PROTECT] {0} {1}:{2}", protect ? "PROTECT" : "UNPROTECT", first, last));
         }
 
         #endregion
