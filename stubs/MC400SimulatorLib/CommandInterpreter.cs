@@ -26,7 +26,7 @@ namespace MC400SimulatorLib
             "RUN", "STOP", "STEPLINE", "STEPINTO", "TRON", "TROFF", "SETLINE", "RS", "PROCESS", "RUNTYPE", "AUTORUN", "BREAK_ADD", "BREAK_DELETE", "BREAK_LIST", "BREAK_RESET", "LOCK", "UNLOCK", "DATUM", "EX", "TABLE_PROTECT", "HMI_SERVER",
             "RENAME", "COPY", "LIST_GLOBAL", "FUNCTION_LIST", "PROJECT_KEY", "SET_ENCRYPTION_KEY", "FEATURE_ENABLE",
             "CHANNEL_WRITE", "LOADSYSTEM", "STORE", "RUN_SYSTEM" };
-        private static readonly string[] functions = { "VR", "READ_OP", "AIN", "AOUT", "ABS", "INT", "SQR", "INVERT_IN",
+        private static readonly string[] functions = { "VR", "READ_OP", "IN", "AIN", "AOUT", "ABS", "INT", "SQR", "INVERT_IN",
             "DATE", "TIME", "LOOKUP" };
 
         public CommandInterpreter(ControllerMemory memory)
@@ -185,7 +185,8 @@ namespace MC400SimulatorLib
                     }
                     s.Expect(']');
                 }
-                string text = value is string ? (string)value : FormatNumber((double)value, decimals < 0 ? (integer ? 0 : 4) : decimals);
+                string text = value is string ? (string)value : value is ulong ? ((ulong)value).ToString(CultureInfo.InvariantCulture)
+                    : FormatNumber((double)value, decimals < 0 ? (integer ? 0 : 4) : decimals);
                 if (width > 0)
                     text = text.PadLeft(width);
                 output.Append(text);
@@ -349,7 +350,7 @@ namespace MC400SimulatorLib
 
         private static bool IsEditable(ControllerProgram p)
         {
-            return p.IsText && p.Type != 1 && p.Type != 13 && p.Type != 23;
+            return p.IsText && p.Type != 1 && p.Type != 13 && p.Type != 24;
         }
 
         // The header gives the count, the free memory and whether MC_CONFIG changed; then one line per entry.

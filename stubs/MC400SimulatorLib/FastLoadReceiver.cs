@@ -123,7 +123,7 @@ namespace MC400SimulatorLib
         }
 
         // How the PC sends each program type: lines, characters as they are, or bytes in 6-bit characters.
-        private bool IsEncoded => new[] { 4, 6, 7, 8, 10, 11, 14, 21, 22, 24 }.Contains(type) || (withStorage && storage == 1);
+        private bool IsEncoded => new[] { 4, 6, 7, 8, 10, 11, 14, 21, 22, 25 }.Contains(type) || (withStorage && storage == 1);
 
         private bool Store()
         {
@@ -161,7 +161,7 @@ namespace MC400SimulatorLib
                 program.Data = null;
                 if (bytes != null)
                     program.Data = bytes;
-                else if (type == 1 || type == 13 || type == 23)
+                else if (type == 1 || type == 13 || type == 24)
                     program.Data = Crc16.Encoding.GetBytes(data);
                 else
                 {

@@ -129,6 +129,8 @@ namespace MC400SimulatorLib
         {
             if (value is double)
                 return (double)value;
+            if (value is ulong)
+                return (ulong)value;
             throw ControllerError.InvalidMix();
         }
 
@@ -341,6 +343,7 @@ namespace MC400SimulatorLib
                 case "TABLE":
                     return memory.GetTable(TableIndex(ReadIndex()));
                 case "READ_OP":
+                case "IN":      // no built-in inputs: IN reads the digital lines' level as READ_OP does
                     return ReadOutputs();
                 case "AIN":
                 case "AOUT":
@@ -372,7 +375,8 @@ namespace MC400SimulatorLib
             return value;
         }
 
-        // READ_OP(n) is output n as 0 or 1; READ_OP(first, last) the outputs first..last as bits, first the lowest
+        // READ_OP(n) is output n as 0 or 1; READ_OP(first, last) the outputs first..last as bits, first the lowest, an
+        // exact integer (a ulong, as a double of 15 digits cannot hold 64 lines)
         private object ReadOutputs()
         {
             Expect('(');
@@ -383,7 +387,7 @@ namespace MC400SimulatorLib
             ulong bits = 0;
             for (int i = last; i >= first; i--)
                 bits = (bits << 1) | (memory.Outputs[i] ? 1UL : 0UL);
-            return (double)bits;
+            return last > first ? bits : (object)(double)bits;
         }
 
         // AIN(n) reads analogue input n, AOUT(n) analogue output n (numbered after the inputs, as IOMAP lists them); both

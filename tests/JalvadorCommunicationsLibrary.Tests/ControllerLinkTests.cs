@@ -75,6 +75,18 @@ namespace JalvadorCommunicationsLibrary.Tests
         }
 
         [Fact]
+        public void ReadsSixtyFourOutputsAsTheExactIntegerOfTheirBits()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+
+            Assert.True(OP.Execute(queue, 5, true, context), context.Error.ErrorString);
+            Assert.True(OP.Execute(queue, 60, true, context), context.Error.ErrorString);
+            Assert.True(READ_OP.Execute(queue, 0, 63, out ulong bitmap, context), context.Error.ErrorString);
+            Assert.Equal((1UL << 60) | (1UL << 5), bitmap);
+        }
+
+        [Fact]
         public void RunsACommandLineAndReadsItsOutput()
         {
             var queue = Connect(controller.CommandPort);
