@@ -1,9 +1,9 @@
 // Stands in for the motion controller (a device): one connection to its command-line port. With channel mode off
-// every byte is channel 0; MPE(4)/MPE(5) turn channel mode on, where ESC + '0'..'9' (or '/' for -1) switches the
-// channel and a doubled ESC is a literal ESC. A command line is echoed, then its output follows and the prompt
-// ">>" (the boot loader's "BOOT>" while it runs; it takes RUN_SYSTEM as soon as it is typed, without CR); on the
-// synchronised channels 8 and 9 the lines end in LF 0x14 and so does the reply. After LOADSYSTEM the bytes go to
-// the system software load (SystemSoftwareReceiver) as they come, until it ends.
+// every byte is channel 0 (ESC + '0'..'9' is dropped); MPE(4)/MPE(5) turn channel mode on, where ESC + '0'..'9'
+// (or '/' for -1) switches the channel and a doubled ESC is a literal ESC. A command line is echoed, then its
+// output follows and the prompt ">>" (the boot loader's "BOOT>" while it runs; it takes RUN_SYSTEM as soon as it
+// is typed, without CR); on the synchronised channels 8 and 9 the lines end in LF 0x14 and so does the reply.
+// After LOADSYSTEM the bytes go to the system software load (SystemSoftwareReceiver) as they come, until it ends.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -109,7 +109,13 @@ namespace MC400SimulatorLib
         {
             if (!channelMode)
             {
-                Deliver(0, c);
+                // a channel select (ESC + '0'..'9') changes nothing; the line after it runs
+                bool select = escapePending && c >= '0' && c <= '9';
+                if (escapePending && !select)
+                    Deliver(0, ESC);
+                escapePending = c == ESC && fastLoad == null;
+                if (!select && !escapePending)
+                    Deliver(0, c);
                 return;
             }
             if (escapePending)
