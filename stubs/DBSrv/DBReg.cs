@@ -1,8 +1,9 @@
 // Stand-in for the block registry of the IEC engine (the DBReg entry points of its native
 // project database), which this build cannot have: the function blocks and functions that every
 // project may call, their pins and comments, the registered data types and the binding profiles.
-// It holds the blocks of the IEC 61131-3 standard library and the binding profiles of the
-// variable-binding model; the identifiers, categories and library symbol are this build's own.
+// It holds the blocks of the IEC 61131-3 standard library, "&" (AND, the ladder's Block item) and
+// the binding profiles of the variable-binding model; the identifiers, categories and library
+// symbol are this build's own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,6 +69,7 @@ namespace Jalvador.PlugIns.IEC61131_3.NativeAPI
             new Block { Id = 14, Name = "MAX", Category = CATEGORY_FUNCTION, Comment = "Maximum", Inputs = Pins("IN1", "ANY", "IN2", "ANY"), Outputs = Pins("Q", "ANY") },
             new Block { Id = 15, Name = "LIMIT", Category = CATEGORY_FUNCTION, Comment = "Limit to a range", Inputs = Pins("MN", "ANY", "IN", "ANY", "MX", "ANY"), Outputs = Pins("Q", "ANY") },
             new Block { Id = 16, Name = "SEL", Category = CATEGORY_FUNCTION, Comment = "Binary selection", Inputs = Pins("G", "BOOL", "IN0", "ANY", "IN1", "ANY"), Outputs = Pins("Q", "ANY") },
+            new Block { Id = 17, Name = "&", Category = CATEGORY_FUNCTION, Comment = "Boolean AND", Inputs = Pins("IN1", "BOOL", "IN2", "BOOL"), Outputs = Pins("Q", "BOOL") },
         };
 
         /// <summary>
