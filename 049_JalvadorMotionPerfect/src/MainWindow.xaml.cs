@@ -914,7 +914,7 @@ typeof(MainWindow), new InputGestureCollection() { new KeyGesture(Key.L, Modifie
         private void ShowProgramAutorunDialog(IRunnableItem selectedProgram)
         {
             var remoteState = (selectedProgram as ProgramRemoteState) ?? (selectedProgram?.RemoteState as ProgramRemoteState);
-            var dlg = new ProgramPowerUpWindow(Controller, remoteState);
+            var dlg = new ProgramPowerUpWindow(Controller, remoteState) { Title = StringTable.TitleProgramAutorun };
             if (ShowChildDialog(this, dlg, true, WindowLocation.CenterOwner) != true)
                 return;
             // each row whose power-up process changed goes to the controller (RUNTYPE)
