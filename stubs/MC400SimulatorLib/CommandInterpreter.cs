@@ -236,7 +236,7 @@ namespace MC400SimulatorLib
                 int index = s.SystemVariableIndex(info);
                 if (info.ReadOnly)
                     throw ControllerError.ReadOnly();
-                store = v => memory.SetSystemVariable(info, index, Scanner.ToNumber(v));
+                store = v => memory.SetSystemVariable(info, index, info.Default is string ? TextValue(v) : Scanner.ToNumber(v));
             }
             if (!s.Accept('='))
                 throw ControllerError.AssignmentExpected();
@@ -244,6 +244,14 @@ namespace MC400SimulatorLib
             s.ExpectEnd();
             if (!parseOnly)
                 store(value);
+        }
+
+        // a text variable's value: a string only
+        private static string TextValue(object value)
+        {
+            if (!(value is string))
+                throw ControllerError.InvalidMix();
+            return (string)value;
         }
 
         // an analogue output's value: bipolar, in the range of its bits

@@ -1,6 +1,8 @@
 // Stands in for the motion controller (a device): what the controller keeps in memory - VR and TABLE values,
 // system variables (its product, CONTROL, among them; an axis' MPOS follows its DPOS, ENCODER, read only, is MPOS
-// times UNITS; TICKS counts down one a servo period from what it was set to), the analogue inputs and outputs, the
+// times UNITS; TICKS counts down one a servo period from what it was set to; PROJECT_NAME and ROBOT_PROJECT_NAME
+// hold text, empty until set; IP_ADDRESS, IP_NETMASK and IP_GATEWAY, read only, are the built-in Ethernet
+// interface's address, mask and gateway), the analogue inputs and outputs, the
 // program directory, the files of its memory card, the Ethernet interface's settings and the Ethernet endpoints'
 // parameters, its run state (RunState.cs) and what its firmware keeps (ControllerFirmware).
 using System;
@@ -155,9 +157,20 @@ namespace MC400SimulatorLib
                 new SystemVariableInfo("DAC_MAX", 32767.0, false, "AXIS", true),
                 new SystemVariableInfo("BASE", 0.0, false, "PROC"),
                 new SystemVariableInfo("COMMSTYPE", 0.0, true, "SLOT", true),     // the module in a slot, 0: none
+                new SystemVariableInfo("PROJECT_NAME", string.Empty),          // text, kept as set
+                new SystemVariableInfo("ROBOT_PROJECT_NAME", string.Empty),
+                new SystemVariableInfo("IP_ADDRESS", null, true),               // as ETHERNET(0,-1,0) prints it
+                new SystemVariableInfo("IP_NETMASK", null, true),               // ETHERNET(0,-1,2)
+                new SystemVariableInfo("IP_GATEWAY", null, true),               // ETHERNET(0,-1,8)
             })
                 systemVariables.Add(v.Name, v);
         }
+
+        // the IP variables and the built-in Ethernet interface's settings ("slot,function") that they read
+        private static readonly Dictionary<string, string> ipSettings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "IP_ADDRESS", "-1,0" }, { "IP_NETMASK", "-1,2" }, { "IP_GATEWAY", "-1,8" },
+        };
 
         private readonly Func<string> firmwareVersion;
         private readonly Func<int> product;
@@ -195,6 +208,9 @@ namespace MC400SimulatorLib
                 return ticks - Math.Floor(ticksClock.Elapsed.TotalMilliseconds * 1000 / (double)GetSystemVariable(FindSystemVariable("SERVO_PERIOD"), 0));
             if (string.Equals(info.Name, "ENCODER", StringComparison.OrdinalIgnoreCase))
                 return Math.Round((double)GetSystemVariable(FindSystemVariable("MPOS"), index) * (double)GetSystemVariable(FindSystemVariable("UNITS"), index));
+            string setting;
+            if (ipSettings.TryGetValue(info.Name, out setting))
+                return EthernetSettings[setting];
             object value;
             return systemValues.TryGetValue(Key(info, index), out value) ? value : info.Default;
         }

@@ -87,6 +87,32 @@ namespace JalvadorCommunicationsLibrary.Tests
         }
 
         [Fact]
+        public void KeepsTheProjectNameAsItIsSetAndReadByTheProgram()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+            var info = new SystemVariable.Info_t("PROJECT_NAME") { value = "\"Cell 4\"" };
+
+            Assert.True(SystemVariable.ExecuteSet(queue, info, context), context.Error.ErrorString);
+            var read = new SystemVariable.Info_t("PROJECT_NAME");
+            Assert.True(SystemVariable.ExecuteGet(queue, read, null, context), context.Error.ErrorString);
+            Assert.Equal("Cell 4", read.value);
+        }
+
+        [Fact]
+        public void ReadsTheIpAddressAsTheEthernetInterfaceGivesIt()
+        {
+            var queue = Connect(controller.CommandPort);
+            var context = Context();
+            var info = new SystemVariable.Info_t("IP_ADDRESS");
+
+            Assert.True(SystemVariable.ExecuteGet(queue, info, null, context), context.Error.ErrorString);
+            Assert.True(ETHERNET.ExecuteGet(queue, -1, ETHERNET.Function_t.IPAddress, out _, out string address, context), context.Error.ErrorString);
+            Assert.Equal("127.0.0.1", address);
+            Assert.Equal(address, info.value);
+        }
+
+        [Fact]
         public void RunsACommandLineAndReadsItsOutput()
         {
             var queue = Connect(controller.CommandPort);
