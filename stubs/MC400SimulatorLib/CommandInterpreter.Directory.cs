@@ -14,8 +14,7 @@ namespace MC400SimulatorLib
         private void RemoveProgram(string name)
         {
             var program = FindProgram(name);
-            memory.Programs.Remove(program);
-            memory.DirectoryChanged("DELETE", program.Name);
+            memory.RemoveProgram(program);
             if (string.Equals(memory.SelectedProgram, program.Name, StringComparison.OrdinalIgnoreCase))
                 memory.SelectedProgram = null;
         }

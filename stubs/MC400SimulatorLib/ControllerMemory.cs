@@ -254,6 +254,12 @@ namespace MC400SimulatorLib
             return program;
         }
 
+        public void RemoveProgram(ControllerProgram program)
+        {
+            Programs.Remove(program);
+            DirectoryChanged("DELETE", program.Name);
+        }
+
         public void DeleteAllPrograms()
         {
             foreach (var program in Programs)

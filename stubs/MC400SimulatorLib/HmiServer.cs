@@ -176,7 +176,7 @@ namespace MC400SimulatorLib
                     {
                         string name = Unprefixed((string)d[0]);
                         var programs = memory.Programs.Where(p => Same(p.Name, name)).ToList();
-                        programs.ForEach(p => { memory.Programs.Remove(p); memory.DirectoryChanged("DELETE", p.Name); });
+                        programs.ForEach(memory.RemoveProgram);
                         if (memory.Files.Remove(name) | programs.Count > 0)
                             return Message(id, reply);
                     }
