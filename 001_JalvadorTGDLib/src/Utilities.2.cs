@@ -458,7 +458,7 @@ namespace Jalvador.TGDLib
                     {
                         stop = i;
                     }
-                    else if (i <= start || (ch < '0' || ch > '9'))
+                    else if (i <= 0 || (ch < '0' || ch > '9'))
                     {
                         return false;
                     }
@@ -470,17 +470,17 @@ namespace Jalvador.TGDLib
             end = length;
             if (dot >= 0)
             {
-                if (IsAllDigits(expr, dot + 1, length - dot - 1))
+                if (IsAllDigits(expr, start + dot + 1, length - dot - 1))
                     return false;
                 end--;
             }
             else
             {
-                dot = start + length;
+                dot = length;
             }
             if (stop >= 0)
             {
-                if (IsAllDigits(expr, start, stop - start))
+                if (IsAllDigits(expr, start, stop))
                     return false;
                 end--;
             }
@@ -489,7 +489,7 @@ namespace Jalvador.TGDLib
             if (dot > stop)
             {
                 // can be control name
-                return !IsAllDigits(expr, stop + 1, dot - stop - 1);
+                return !IsAllDigits(expr, start + stop + 1, dot - stop - 1);
             }
             return false;
         }
@@ -583,7 +583,8 @@ namespace Jalvador.TGDLib
                     // An unclosed quote runs to the end of the range.
                     if (qe < 0)
                         qe = end;
-                    DetectUiPropRefs(str, qs, qe - qs, ref refsDetected);
+                    if (qe > qs)
+                        DetectUiPropRefs(str, qs, qe - qs, ref refsDetected);
                     pos = qe + 1;
                 }
             }
@@ -596,7 +597,7 @@ namespace Jalvador.TGDLib
         {
             if (String.IsNullOrEmpty(str))
                 return str;
-            int end = length < 0 ? str.Length : length;
+            int end = length < 0 ? str.Length - start : length;
             if (end == 0)
                 return String.Empty;
             int q = str.IndexOf('"', start, end), pc = str.IndexOf('%', start, end);
@@ -624,7 +625,7 @@ namespace Jalvador.TGDLib
                 else if (ch == '%')
                 {
                     RefSpan span = new RefSpan();
-                    if (skipRefs && DetectUIReferenceAt(str, start, end, false, ref span) != UIRefKind.None
+                    if (skipRefs && DetectUIReferenceAt(str, pos, eType - pos, false, ref span) != UIRefKind.None
                         && span.Start == pos)
                     {
                         escaped.Append(str, span.Start, span.Length);
@@ -648,8 +649,8 @@ namespace Jalvador.TGDLib
         {
             if (String.IsNullOrEmpty(str))
                 return str;
-            int end = length < 0 ? str.Length : length;
-            if (end == 0 || start == end)
+            int end = length < 0 ? str.Length - start : length;
+            if (end == 0)
                 return String.Empty;
             if (str.IndexOf('"', start, end) < 0 && str.IndexOf('%', start, end) < 0)
             {
@@ -672,7 +673,7 @@ namespace Jalvador.TGDLib
                 else if (ch == '%')
                 {
                     RefSpan span = new RefSpan();
-                    if (DetectUIReferenceAt(str, start, end, false, ref span) != UIRefKind.None
+                    if (DetectUIReferenceAt(str, pos, eType - pos, false, ref span) != UIRefKind.None
                         && span.Start == pos)
                     {
                         unescaped.Append(str, span.Start, span.Length);
@@ -965,9 +966,9 @@ namespace Jalvador.TGDLib
         public static bool NextArg(string s, int start, int length, char delimiter, ref RefSpan arg)
         {
             int end = length < 0 ? s.Length : start + length;
-            // The search for the script comment starts at the beginning of s, not at start. Any
+            // The search for the script comment covers only the given range. Any
             // apostrophe cuts the range there, even one inside quotes.
-            int scriptComment = s.IndexOf('\'');
+            int scriptComment = s.IndexOf('\'', start, end - start);
             if (scriptComment >= 0)
                 end = scriptComment;
             int spos = start, pos = start, cnt;
@@ -1292,7 +1293,7 @@ namespace Jalvador.TGDLib
             {
                 // White space before the comment is moved into the comment, so expr has no
                 // trailing spaces.
-                for (; ce > 0 && Char.IsWhiteSpace(script[ce - 1]); ce--) 
+                for (; ce > startPos && Char.IsWhiteSpace(script[ce - 1]); ce--) 
                 { }
                 comment = script.Substring(ce);
                 expr = script.Substring(startPos, ce - startPos);

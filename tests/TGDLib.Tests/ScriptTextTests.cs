@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Jalvador.BaseLib;
+using Jalvador.TGDLib;
+using Xunit;
+
+namespace TGDLib.Tests
+{
+    public class ScriptTextTests
+    {
+        [Fact]
+        public void ReferencesAndArgumentsAreFoundInsideTheGivenRange()
+        {
+            List<RefSpan> refs = null;
+            Assert.Equal(1, Utilities.DetectUiPropRefs("\"\" + %Lamp1.Text%", 0, -1, ref refs));
+            Assert.True(Utilities.CanBeSimpleRefName("x = Page1:Lamp2.Value", 4, 17));
+
+            string call = "SetText(Lamp1, 2) ' note";
+            List<RefSpan> args;
+            Assert.Equal(17, Utilities.DetectScriptFunction(call, 0, -1, "SetText", out args));
+            Assert.Equal(new[] { "Lamp1", "2" }, args.ConvertAll(a => a.InnerSubstring(call)));
+
+            Assert.Equal("Speed %Lamp1.Text%", Utilities.EscapeSpecialChars("Speed %Lamp1.Text%", true));
+            Assert.Equal("say \"hi\"", Utilities.UnescapeSpecialChars("x = say \"\"hi\"\"", 4));
+        }
+    }
+}
