@@ -169,10 +169,9 @@ namespace Jalvador.TGDLib
 
         public static string SerializeFont(string name, float size, FontStyle style)
         {
-            // The size is formatted with the current culture, while FontParameters.FromString
-            // parses it with the invariant culture, so a size such as 10.5 only round-trips where
-            // the current culture uses '.' as its decimal separator.
-            return string.Format("{0}:{1}:{2}", name, size, (int)style);
+            // The size is formatted with the invariant culture, as FontParameters.FromString
+            // parses it, so a size such as 10.5 round-trips whatever the current culture.
+            return string.Format(CultureInfo.InvariantCulture, "{0}:{1}:{2}", name, size, (int)style);
         }
 
         public static string SerializeSize(Size size)
@@ -730,7 +729,7 @@ namespace Jalvador.TGDLib
             }
 
             // From here on, len is the absolute end index of the trimmed slice, not a length.
-            len += start;
+            len += st;
 
             if (s[st] == '"')   // String const
             {
@@ -820,6 +819,8 @@ namespace Jalvador.TGDLib
             {
                 return null;
             }
+
+            s.TrimSpaces(ref st, ref len);
 
             if (tc == TypeCode.String)
             {
@@ -921,10 +922,10 @@ namespace Jalvador.TGDLib
             else if (v is Font)
             {
                 var font = (Font)v;
-                // A font always follows the vertical scale, whatever the mode. The new font uses
-                // the default unit, not pixels.
+                // A font always follows the vertical scale, whatever the mode. The new font keeps
+                // the unit of the original font.
                 float fontScale = font.Size * scaleY;
-                v1 = new Font(font.FontFamily, fontScale, font.Style);
+                v1 = new Font(font.FontFamily, fontScale, font.Style, font.Unit);
             }
             else
             {

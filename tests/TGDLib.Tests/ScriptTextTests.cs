@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.TGDLib;
 using Xunit;
@@ -21,6 +25,26 @@ namespace TGDLib.Tests
 
             Assert.Equal("Speed %Lamp1.Text%", Utilities.EscapeSpecialChars("Speed %Lamp1.Text%", true));
             Assert.Equal("say \"hi\"", Utilities.UnescapeSpecialChars("x = say \"\"hi\"\"", 4));
+        }
+
+        [Fact]
+        public void FontSizesAndPaddedConstantsReadBackAsWritten()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                string font = Serializers.SerializeFont("Tahoma", 10.5f, FontStyle.Bold);
+                Assert.Equal(10.5f, Serializers.FontParameters.FromString(font).Size);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(TypeCode.Boolean, Serializers.DetectConst("x =  true", 3, 6));
+            Assert.Equal(TypeCode.String, Serializers.DetectConst("x =  \"on\"", 3, 6));
+            Assert.Equal("on", Serializers.GetConstValue("x =  \"on\"", 3, 6));
         }
     }
 }
