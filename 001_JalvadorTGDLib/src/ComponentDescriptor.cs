@@ -1895,7 +1895,7 @@ DONE:
             }
 
             /// <summary>
-            /// ValueChanged is not copied, so a clone starts with no ValueChanged actions. Value is
+            /// ValueChanged actions are cloned into this variable's ValueChanged. Value is
             /// shared, not copied.
             /// </summary>
             protected Variable(Variable toClone)
@@ -1904,6 +1904,11 @@ DONE:
                 Type = toClone.Type;
                 Value = toClone.Value;
                 toClone.Binding.CopyDataTo(Binding);
+                ValueChanged.Name = toClone.ValueChanged.Name;
+                ValueChanged.ExtraExecTimeout = toClone.ValueChanged.ExtraExecTimeout;
+                ValueChanged.ContinueOnExecuteError = toClone.ValueChanged.ContinueOnExecuteError;
+                foreach (EventAction action in toClone.ValueChanged.Actions)
+                    ValueChanged.Actions.Add(action.Clone());
             }
 
             protected void WriteElements(IXmlWriter writer, HashSet<object> filter = null)
@@ -2051,9 +2056,9 @@ DONE:
             {
                 EnsureFindReplace();
                 SearchPath.Node node = path.ValuePath[pathNode];
-                // Find records the name under "name", but Replace checks for "Name". NodeName
+                // Find records the name under "name", and Replace checks for the same. NodeName
                 // matching is ordinal.
-                if (node.NodeName == "Name")
+                if (node.NodeName == _keyName)
                 {
                     return _findReplaceInName.Replace(path, pathNode, search, replacement, validator, originalText, handler);
                 }

@@ -1032,7 +1032,7 @@ namespace Jalvador.TGDLib
                 {
                     if (!string.IsNullOrEmpty(ExplicitTarget))
                     {
-                        path.Add("ExplicitTarget");
+                        path.Add(_keyTarget);
                         bool found = FindReplaceResult.AddMatch(ExplicitTarget, typeof(string).Name, search, path, results, handler);
                         path.RemoveLast();
                         return found ? 1 : 0;
@@ -1055,8 +1055,7 @@ namespace Jalvador.TGDLib
                 {
                     var node = path.ValuePath[pathNode];
                     EnsureFindReplace();
-                    // Replacing under "target" changes the explicit target, but Find records it
-                    // under "ExplicitTarget", so a match found there is not routed to this branch.
+                    // Replacing under "target" changes the explicit target, as Find records it.
                     if (node.NodeName == _keyTarget)
                         return _findReplaceInExplicitTarget.Replace(path, pathNode, search, replacement, validator, originalText, handler);
                     return EventData.Replace(path, pathNode, search, replacement, validator, originalText, handler);

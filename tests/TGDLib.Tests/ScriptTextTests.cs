@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Jalvador.BaseLib;
 using Jalvador.TGDLib;
@@ -45,6 +46,21 @@ namespace TGDLib.Tests
             Assert.Equal(TypeCode.Boolean, Serializers.DetectConst("x =  true", 3, 6));
             Assert.Equal(TypeCode.String, Serializers.DetectConst("x =  \"on\"", 3, 6));
             Assert.Equal("on", Serializers.GetConstValue("x =  \"on\"", 3, 6));
+        }
+
+        [Fact]
+        public void AStyleTargetFoundIsReplacedThroughItsPath()
+        {
+            var setter = new TGDData.Style.EventSetter { ExplicitTarget = "Lamp1" };
+            setter.EventData.Name = "Click";
+            var style = new TGDData.Style { Name = "Big" };
+            style.Setters.Add(setter);
+
+            var search = new Regex("Lamp1");
+            var results = new List<FindReplaceResult>();
+            style.Find(search, new SearchPath(), null, results, null, true);
+            Assert.True(style.Replace(Assert.Single(results).Path, 0, search, "Lamp2", null, "Lamp1", null));
+            Assert.Equal("Lamp2", setter.ExplicitTarget);
         }
     }
 }
