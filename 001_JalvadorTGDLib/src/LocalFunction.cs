@@ -385,7 +385,7 @@ public class LocalFunction : NotifyPropertyChangedBase, System.ICloneable
 	{
 		// Copies by round-tripping through the BasicCode text, so the name, return type and
 		// arguments are parsed again.
-		return new LocalFunction() { BasicCode = this.BasicCode };
+		return new LocalFunction() { BasicCode = this.BasicCode, IsWritable = this.IsWritable };
 	}
 
 }
