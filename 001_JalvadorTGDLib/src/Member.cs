@@ -41,6 +41,8 @@ public abstract class Member : NotifyPropertyChangedBase, System.ICloneable, INa
 		_typeName = source._typeName;
 		_isUsed = source._isUsed;
 		_isBrowsable = source._isBrowsable;
+		_isStylable = source._isStylable;
+		_isHidden = source._isHidden;
 		_description = source._description;
 	}
 
