@@ -376,7 +376,7 @@ namespace Jalvador.TGDLib
             /// Copy constructor: keeps every property and event, including unused ones, and clones
             /// each, so PrivateProperty keeps its master default.
             /// </summary>
-            public PrivateComponent(PrivateComponent src, TGT owner) : this(owner, src, true, (prop) => { return (Property)prop.Clone(); }, (evt) => { return (Event)evt.Clone(); }) { }
+            public PrivateComponent(PrivateComponent src, TGT owner) : this(owner, src, false, (prop) => { return (Property)prop.Clone(); }, (evt) => { return (Event)evt.Clone(); }) { }
 
             /// <summary>
             /// constructs a new component whose properties are derived from
