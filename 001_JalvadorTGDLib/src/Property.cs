@@ -134,6 +134,8 @@ public class Property : Member
 		_bindingMode = src.BindingMode;
 		IsHidden = src.IsHidden;
 		_defaultWriteEvent = src.DefaultWriteEvent;
+		_enumDescriptor = src.EnumDescriptor;
+		_scalingMode = src.ScalingMode;
 	}
 
 	public override XmlNodeReadResult ParseXmlAttribute(String name, String value)
