@@ -149,9 +149,8 @@ namespace Jalvador.TGDLib
             var elCode = GetElementCode(GetTagCode(_TagMap, element));
 
             WriteCode(elCode);
-            // The value is written without the close bit here, while WriteValue and attribute
-            // values set it.
-            WriteCode(GetTagCode(_ValueMap, value));
+            // The value is written with the close bit, as WriteValue and attribute values do.
+            WriteCode(GetCloseCode(GetTagCode(_ValueMap, value)));
             WriteCode(GetCloseCode(elCode));
         }
 
@@ -204,9 +203,8 @@ namespace Jalvador.TGDLib
         {
             FlushAttributes();
 
-            // Max throws on an empty table, so at least one name and one value must have been
-            // written before the document is ended.
-            var maxNameLen = Math.Max(_TagMap.Keys.Max(s => s.Length), _ValueMap.Keys.Max(s => s.Length));
+            // An empty table counts as a longest string of length zero.
+            var maxNameLen = Math.Max(_TagMap.Keys.Select(s => s.Length).DefaultIfEmpty(0).Max(), _ValueMap.Keys.Select(s => s.Length).DefaultIfEmpty(0).Max());
             var buff = new byte[Encoding.UTF8.GetMaxByteCount(maxNameLen) + 2];
 
             WriteStringTable(_TagMap, s_SigTableElement, buff);
