@@ -790,9 +790,8 @@ namespace Jalvador.TGDLib
                 public override void ReadFromXML(XmlElement element, UknownXmlNodeHandler issueReport)
                 {
                     Clear();
-                    // Every child node is cast to XmlElement here, so a comment or text child
-                    // throws an invalid cast before the NodeType check runs.
-                    foreach (XmlElement el in element.ChildNodes)
+                    // Only element children are read; comment and text children are skipped.
+                    foreach (XmlElement el in element.ChildNodes.OfType<XmlElement>())
                     {
                         if (string.CompareOrdinal(el.Name, _keyTarget) == 0 && el.NodeType == XmlNodeType.Element)
                         {
@@ -1176,9 +1175,8 @@ namespace Jalvador.TGDLib
                 public override void ReadFromXML(XmlElement element, UknownXmlNodeHandler issueReport)
                 {
                     Clear();
-                    // Every child node is cast to XmlElement here, so a comment or text child
-                    // throws an invalid cast before the NodeType check runs.
-                    foreach (XmlElement el in element.ChildNodes)
+                    // Only element children are read; comment and text children are skipped.
+                    foreach (XmlElement el in element.ChildNodes.OfType<XmlElement>())
                     {
                         if (string.CompareOrdinal(el.Name, _keyTarget) == 0 && el.NodeType == XmlNodeType.Element)
                         {

@@ -83,5 +83,33 @@ namespace TGDLib.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void StyleSettersWithCommentsLoad()
+        {
+            var page = new TGDData { Compatibility = TGDData.Compatibility_Panels };
+            var style = new TGDData.Style { Name = "Big" };
+            style.Setters.Add(new TGDData.Style.PropSetter { Name = "Width", PropertyType = "System.Int32", Value = new SimpleValueHolder(200) });
+            style.Setters.Add(new TGDData.Style.VarSetter { Name = "Count", Type = "System.Int32", Value = new SimpleValueHolder(3) });
+            page.Styles.Add(style);
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tgd");
+            try
+            {
+                page.Save(file);
+                File.WriteAllText(file, File.ReadAllText(file).Replace("<propsetter>", "<propsetter><!-- wide -->")
+                    .Replace("<varsetter>", "<varsetter><!-- counter -->"));
+                var loaded = new TGDData();
+                loaded.Load(file, null);
+
+                var setters = Assert.Single(loaded.Styles).Setters;
+                Assert.Equal("Width", Assert.IsType<TGDData.Style.PropSetter>(setters[0]).Name);
+                Assert.Equal("Count", Assert.IsType<TGDData.Style.VarSetter>(setters[1]).Name);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
