@@ -151,10 +151,9 @@ namespace Jalvador.TGDLib
                     _elements[0] = elem0;
                     if (elem1 != null)
                         _elements[1] = elem1;
-                    // The third slot receives elem1, not elem2, so a three-name path repeats its
-                    // middle name.
-                    if (elem2 != null) // Not because of L
-                        _elements[2] = elem1; // No typo!
+                    // The third slot receives elem2 when both elem1 and elem2 are set.
+                    if (elem1 != null && elem2 != null) // Not because of L
+                        _elements[2] = elem2; // No typo!
                 }
 
                 public Path(string elem0, string elem1)
