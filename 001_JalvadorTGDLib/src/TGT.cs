@@ -147,10 +147,11 @@ namespace Jalvador.TGDLib
 
                 // The counter moves on every add, remove, replace or clear of LocalFunctions, so a
                 // differing value means the list changed since the last build. The field starts at
-                // -1 and the counter at 0, so the first read always builds. Entries are only
-                // written here, never dropped.
+                // -1 and the counter at 0, so the first read always builds. Each build empties the
+                // dictionary and refills it from the list.
                 if (_localFunctionsDictionarySyncEvent != _localFunctionsSyncEvent)
                 {
+                    _localFunctionsDictionary.Clear();
                     // Each entry goes in by indexer rather than Add, so a duplicate name
                     // overwrites instead of throwing.
                     foreach (LocalFunction lf in _localFunctions)

@@ -49,5 +49,18 @@ namespace TGDLib.Tests
                 File.Delete(newer);
             }
         }
+
+        [Fact]
+        public void RemovedLocalFunctionIsNoLongerLookedUp()
+        {
+            var tgt = new TGT();
+            var speed = new LocalFunction { BasicCode = "FUNCTION Speed(axis AS Integer) AS Double" };
+            tgt.LocalFunctions.Add(speed);
+            tgt.LocalFunctions.Add(new LocalFunction { BasicCode = "FUNCTION Home()" });
+            Assert.Same(speed, tgt.LocalFunctionsDictionary["speed"]);
+
+            tgt.LocalFunctions.Remove(speed);
+            Assert.Equal(new[] { "home" }, tgt.LocalFunctionsDictionary.Keys);
+        }
     }
 }
