@@ -237,7 +237,8 @@ namespace Jalvador.TGDLib
         public void WriteAttributeString(string prefix, string localName, string ns, string value)
         {
             WriteAttributeString(prefix + ":" + localName, value);
-            WriteAttributeString("xmlns:" + prefix, ns);
+            if (ns != null)
+                WriteAttributeString("xmlns:" + prefix, ns);
         }
 
         public System.Xml.WriteState WriteState

@@ -237,7 +237,7 @@ namespace Jalvador.TGDLib {
             // xml:space can only be added while the writer is still in an open start tag. It keeps
             // leading and trailing whitespace from being dropped when the file is read back.
             if( writer.WriteState == System.Xml.WriteState.Element && Utilities.HasWhiteSpaces(Value) ) { 
-                writer.WriteAttributeString("xml:space", "preserve");
+                writer.WriteAttributeString("xml", "space", null, "preserve");
             }
             writer.WriteValue(Value);
         }

@@ -102,5 +102,27 @@ namespace TGDLib.Tests
                 File.Delete(bin);
             }
         }
+
+        [Fact]
+        public void TextWithSpacesIsWrittenAsAValueAndAsABinaryPage()
+        {
+            var label = new ComponentDescriptor { Name = "Label1", ControlType = "Jalvador.HMI.Controls.TVBLabel" };
+            label.Properties.Add(new ComponentDescriptor.Property { Name = "Text", PropertyType = "System.String", Value = new SimpleValueHolder("Motor on") });
+            Assert.Contains("xml:space=\"preserve\">Motor on<", Jalvador.TGDLib.Serializers.SerializeValueHolder(new ComponentValueHolder(label)));
+
+            var page = new TGDData { Compatibility = TGDData.Compatibility_Panels };
+            page.Components.Add(label);
+            string bin = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".btgd");
+            try
+            {
+                page.Save(bin, binary: true);
+                using (var r = OpenClientReader("BinTGDReader", bin, -1))
+                    Assert.Contains(Walk(r), n => n.EndsWith(":Motor on"));
+            }
+            finally
+            {
+                File.Delete(bin);
+            }
+        }
     }
 }
