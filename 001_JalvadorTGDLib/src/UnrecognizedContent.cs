@@ -53,11 +53,11 @@ namespace Jalvador.TGDLib
 
                             List<Tuple<string, string>> l;
                             // Attributes sharing the same insertAfter key keep the order in which
-                            // they were added. A null key throws here.
-                            if (!_attributesLevel_0.TryGetValue(attr.Item1, out l))
+                            // they were added. A null key is stored as "".
+                            if (!_attributesLevel_0.TryGetValue(attr.Item1 ?? "", out l))
                             {
                                 l = new List<Tuple<string, string>>();
-                                _attributesLevel_0.Add(attr.Item1, l);
+                                _attributesLevel_0.Add(attr.Item1 ?? "", l);
                             }
                             l.Add(attr.Item2);
                         }
@@ -71,10 +71,10 @@ namespace Jalvador.TGDLib
                                 _elementsLevel_0 = new Dictionary<string, List<string>>();
 
                             List<string> l;
-                            if (!_elementsLevel_0.TryGetValue(elem.Item1, out l))
+                            if (!_elementsLevel_0.TryGetValue(elem.Item1 ?? "", out l))
                             {
                                 l = new List<string>();
-                                _elementsLevel_0.Add(elem.Item1, l);
+                                _elementsLevel_0.Add(elem.Item1 ?? "", l);
                             }
                             l.Add(elem.Item2);
                         }
@@ -85,6 +85,7 @@ namespace Jalvador.TGDLib
             public void WriteAttribsAfter(TGDXmlWriter writer, string after)
             {
                 List<Tuple<string, string>> l;
+                after = after ?? "";
                 if (_attributesLevel_0 != null && _attributesLevel_0.TryGetValue(after, out l))
                 {
                     foreach (Tuple<string, string> attr in l)
@@ -100,6 +101,7 @@ namespace Jalvador.TGDLib
             public void WriteElementsAfter(TGDXmlWriter writer, string after)
             {
                 List<string> l;
+                after = after ?? "";
                 if (_elementsLevel_0 != null && _elementsLevel_0.TryGetValue(after, out l))
                 {
                     foreach (string elem in l)
