@@ -748,7 +748,7 @@ namespace Jalvador.TGDLib
                     {
                         // A quote inside the literal must be doubled, as in "a""b". A lone quote,
                         // or a quote after a reference end was found, makes it not a constant.
-                        if (exprEnd >= 0 || s[st + 1] != '"')
+                        if (exprEnd >= 0 || st + 1 >= len || s[st + 1] != '"')
                         {
                             return TypeCode.Empty;
                         }

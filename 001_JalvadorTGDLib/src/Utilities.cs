@@ -19,11 +19,11 @@ namespace Jalvador.TGDLib
         /// </summary>
         public static void TrimSpaces(this string str, ref int startIndex, ref int length)
         {
-            // A negative length, or one running past the string end, is replaced by the whole
-            // string length.
+            // A negative length, or one running past the string end, is replaced by the length
+            // from startIndex to the string end.
             if (length < 0 || startIndex + length > str.Length)
             {
-                length = str.Length;
+                length = str.Length - startIndex;
             }
             int i = startIndex + length;
             if (!String.IsNullOrEmpty(str))
@@ -64,7 +64,7 @@ namespace Jalvador.TGDLib
         {
             if (length < 0 || startIndex + length > str.Length)
             {
-                length = str.Length;
+                length = str.Length - startIndex;
             }
             int i = startIndex + length;
             if (!String.IsNullOrEmpty(str))
@@ -304,7 +304,7 @@ namespace Jalvador.TGDLib
                         }
                     }
                 }
-                return true;
+                return !lastIsQuote;
             }
             return false;
         }
