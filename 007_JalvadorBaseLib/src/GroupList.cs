@@ -186,10 +186,14 @@ namespace Jalvador.BaseLib
         public IEnumerator<T> GetEnumerator()
         {
             Monitor.Enter(_groups);
+            bool locked = true;
+            try
+            {
             int ver = _version;
             foreach (var g in _groups)
             {
                 Monitor.Exit(_groups);
+                locked = false;
                 foreach (var t in g)
                 {
                     // Only group-level changes are detected; items added to or removed from a
@@ -201,8 +205,16 @@ namespace Jalvador.BaseLib
                     yield return t;
                 }
                 Monitor.Enter(_groups);
+                locked = true;
             }
-            Monitor.Exit(_groups);
+            }
+            finally
+            {
+                if (locked)
+                {
+                    Monitor.Exit(_groups);
+                }
+            }
         }
 
         #endregion Implement IList<T>

@@ -38,6 +38,22 @@ namespace JalvadorBaseLib.Tests
         }
 
         [Fact]
+        public void GroupListIsFreedWhenAGroupIsAddedDuringEnumeration()
+        {
+            var list = new GroupList<string>();
+            list.AddGroup(new List<string> { "Axis 0" });
+            list.AddGroup(new List<string> { "SPEED" });
+
+            using (var items = list.GetEnumerator())
+            {
+                Assert.True(items.MoveNext());
+                list.AddGroup(new List<string> { "Axis 1" });
+                Assert.Throws<System.InvalidOperationException>(() => items.MoveNext());
+            }
+            Assert.True(System.Threading.Tasks.Task.Run(() => list.IndexOfGroup(null)).Wait(5000));
+        }
+
+        [Fact]
         public void CircularBufferKeepsTheNewestItemsOldestFirst()
         {
             var history = new CircularBuffer<double>(3);
