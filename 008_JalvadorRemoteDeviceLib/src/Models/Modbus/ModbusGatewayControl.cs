@@ -176,18 +176,26 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
 
             IDisposable restore_suspender = _gateway.SuspendDataLinks();
 
-            // Throws KeyNotFoundException if Initialize was never called for this drive.
-            UInt32 device_address = _devices[drive]._address;
+            try
+            {
+                // Throws KeyNotFoundException if Initialize was never called for this drive.
+                UInt32 device_address = _devices[drive]._address;
 
-            _devices[drive]._state.UpdateIsConnected(false);
+                _devices[drive]._state.UpdateIsConnected(false);
 
-            ModbusGatewayDataLink gateway_link = _gateway.GetLink(drive);
+                ModbusGatewayDataLink gateway_link = _gateway.GetLink(drive);
 
-            resetBehaviour.WaitForReset(drive, this, context);
+                resetBehaviour.WaitForReset(drive, this, context);
 
-            // Now tear down the existing modbus connection so that a new connection and hearbeat are established when
-            //  the data link is reused later.
-            gateway_link.Close(context);
+                // Now tear down the existing modbus connection so that a new connection and hearbeat are established when
+                //  the data link is reused later.
+                gateway_link.Close(context);
+            }
+            catch
+            {
+                restore_suspender.Dispose();
+                throw;
+            }
 
             return restore_suspender;
         }
