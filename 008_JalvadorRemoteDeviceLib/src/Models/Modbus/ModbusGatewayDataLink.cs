@@ -86,8 +86,8 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
 
         private void ReleaseTcpChannel()
         {
-            // Callers release in a finally block even when AcquireTcpChannel threw. In that case
-            // _busy is also reset, which can free a channel held by another thread.
+            // Callers release in a finally block only after AcquireTcpChannel has succeeded, so
+            // a channel held by another thread is never freed here.
             Interlocked.Exchange(ref _busy, 0);
         }
 
@@ -458,9 +458,9 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
             // That yields "0" values rather than an error.
             if (_gateway != null)
             {
+                this.AcquireTcpChannel(context, false);
                 try
                 {
-                    this.AcquireTcpChannel(context, false);
                     using (_readTracker.BeginUpdateValue())
                     {
                         // Addresses and register counts are truncated to 16 bits, so an index
@@ -561,9 +561,9 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
             if (!IsMediumAvailable)
                 throw new ApplicationException(DrivesLib.Properties.Localizable.StrCanNotWriteObjectsInThisNetworkState);
 
+            AcquireTcpChannel(context, true);
             try
             {
-                AcquireTcpChannel(context, true);
                 using (_writeTracker.BeginUpdateValue())
                 {
                     // A one-register value always uses function 6. Longer values use function 16
@@ -654,19 +654,20 @@ namespace Jalvador.RemoteDeviceLib.Models.Modbus
                 paramDataType_t dataType = pn.First().Info.dataType;
                 bool fullsequence = false;
                 int size = ModbusDataSize(dataType);
-                // Batching is tried only for one-register types. The first item gives a delta of
-                // 0, and each later item must be exactly one register after the previous one and
-                // of the same type.
+                // Batching is tried only for one-register types. The first item is measured from
+                // one register before itself, and each later item must be exactly one register
+                // after the previous one and of the same type.
                 if (size == 1) 
                 {
                     fullsequence = true;
+                    cnt -= size;
                     foreach (var i in pn) {
                         if (i.Info.modbusAddressInfo == null)
                         {
                             throw new ApplicationException(string.Format(DrivesLib.Properties.Localizable.StrMissingModbusConfigurationFor_0_, i.DisplayName));
                         }
                         int delta = (int)i.Info.modbusAddressInfo.index - cnt;
-                        if (delta != size && delta != 0) {
+                        if (delta != size) {
                             fullsequence = false;
                             break;
                         } else if (i.Info.dataType != dataType) {

@@ -114,11 +114,11 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			object value;
 			using (_readTracker.BeginUpdateValue())
 			{
+				// Write transfers pass true here and reads pass false; the channel is released
+				// in finally even when the transfer throws.
+				_channelLock?.AcquireSdoChannel(context, false, _mediumState);
 				try
 				{
-					// Write transfers pass true here and reads pass false; the channel is released
-					// in finally even when the transfer throws.
-					_channelLock?.AcquireSdoChannel(context, false, _mediumState);
 					if (dataType != DataType.OCTETSTRINGType)
 					{
 						value = null;
@@ -158,9 +158,9 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			string[] values = null;
 			using (_readTracker.BeginUpdateValue())
 			{
+				_channelLock?.AcquireSdoChannel(context, false, _mediumState);
 				try
 				{
-					_channelLock?.AcquireSdoChannel(context, false, _mediumState);
 					CO.ExecuteCANOpenReadMultiple(_controller.CommandQueue, _moduleSlot, _deviceAddress, address, subAddress, dataType, out values, context);
 				}
 				finally
@@ -179,9 +179,9 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 
 			using (_writeTracker.BeginUpdateValue())
 			{
+				_channelLock?.AcquireSdoChannel(context, true, _mediumState);
 				try
 				{
-					_channelLock?.AcquireSdoChannel(context, true, _mediumState);
 					return CO.ExecuteCANOpenWriteMultiple(_controller.CommandQueue, _moduleSlot, _deviceAddress, address, subAddress, dataType, values, context);
 				}
 				finally
@@ -199,9 +199,9 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 
 			using (_writeTracker.BeginUpdateValue())
 			{
+				_channelLock?.AcquireSdoChannel(context, true, _mediumState);
 				try
 				{
-					_channelLock?.AcquireSdoChannel(context, true, _mediumState);
 					if (CO.ExecuteCANOpenWrite(_controller.CommandQueue, _moduleSlot, _deviceAddress, address, subAddress, dataType, value, context) == false)
 						throw new ApplicationException(string.IsNullOrEmpty(context.ErrorStringOrCancelReason()) ? Localizable.StrDriveFailedToExecuteCommand : context.ErrorStringOrCancelReason());
 				}
