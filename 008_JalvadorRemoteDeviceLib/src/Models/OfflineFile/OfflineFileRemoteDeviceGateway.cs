@@ -137,15 +137,15 @@ namespace Jalvador.RemoteDeviceLib.Models.OfflineFile
             if (!(IsInitialized ?? false))
                 throw new Exception("File not selected!");
 
-            foreach (var item in Devices.ToList())
-            {
-                RemoveDevice(item);
-                item.Dispose();
-            }
             // Start in new thread to prevent connection logic problem
             CancelableOperation.ExecuteInThread((SimpleCommunicationsContext oc) =>
             {
                 Close(oc);
+                foreach (var item in Devices.ToList())
+                {
+                    RemoveDevice(item);
+                    item.Dispose();
+                }
                 Open(Configuration, true, oc);
             }, new SimpleCommunicationsContext(), 500);
         }
