@@ -366,7 +366,15 @@ class PCEcatGatewayControl : IDriveControl
         //wait the delay
         if (delayOfReset > 0)
             Thread.Sleep(delayOfReset);
-        context.CheckForCancelAndThrow();
+        try
+        {
+            context.CheckForCancelAndThrow();
+        }
+        catch
+        {
+            resumeAction?.Dispose();
+            throw;
+        }
 
         onlineFlag = false;
         // After a five second pause, polls once a second until the device is back; cancelling or a
