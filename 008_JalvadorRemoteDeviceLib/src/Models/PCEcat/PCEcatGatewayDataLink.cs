@@ -480,9 +480,9 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                     return value.ToString();
                 }
                 default:
-                    // Decodes the whole buffer and ignores dataLen. Unused bytes of the 32-byte
-                    // string buffer appear as '\0' characters in the result.
-                    return new string(_encoding.GetChars(data));
+                    // Decodes only the first dataLen bytes of the 32-byte string buffer, so unused
+                    // bytes do not appear in the result.
+                    return new string(_encoding.GetChars(data, 0, (int)dataLen));
             }
         }
 
@@ -503,12 +503,11 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
             var gw     = _gateway;
             if (gw != null)
             {
+                // The channel is acquired before the second availability check, because the
+                // state can change while waiting for the channel.
+                gw.AcquireSdoChannel(communicationsContext, false);
                 try
                 {
-                    // The channel is acquired before the second availability check, because the
-                    // state can change while waiting for the channel.
-                    gw.AcquireSdoChannel(communicationsContext, false);
-
                     if (!IsMediumAvailable)
                     {
                         throw new InvalidOperationException("Protocol not running.");
@@ -614,10 +613,9 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
             }
 
             var data   = (byte[])null;
+            _gateway.AcquireSdoChannel(communicationsContext, true);
             try
             {
-                _gateway.AcquireSdoChannel(communicationsContext, true);
-
                 if (!IsMediumAvailable)
                 {
                     throw new InvalidOperationException("Protocol not running.");
@@ -932,10 +930,13 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
         /// </summary>
         private bool DeferredWrite(DriveValue value)
         {
-            if (_deferredWriteRequests != null)
+            lock (this)
             {
-                _deferredWriteRequests.Push(value);
-                return true;
+                if (_deferredWriteRequests != null)
+                {
+                    _deferredWriteRequests.Push(value);
+                    return true;
+                }
             }
             return false;
         }
