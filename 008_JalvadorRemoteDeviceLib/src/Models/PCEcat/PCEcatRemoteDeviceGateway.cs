@@ -180,7 +180,7 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
 
         /// <summary>
         /// Order matters: background updates stop and listeners hear of the shutdown before any
-        /// device is disposed. The protocol closes only while this call holds the SDO channel.
+        /// device is disposed. The protocol closes even if the SDO channel cannot be taken.
         /// </summary>
         public override void Close(ICommunicationsContext oc)
         {
@@ -198,11 +198,19 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
 
                 if (_handle != INVALID_HANDLE)
                 {
+                    bool acquired = false;
                     try
                     {
-                        // Takes the channel at write priority so no SDO transfer is running when
-                        // the protocol closes.
-                        AcquireSdoChannel(oc, true);
+                        // Tries to take the channel at write priority so no SDO transfer is running
+                        // when the protocol closes; the protocol closes even if the wait is cancelled.
+                        try
+                        {
+                            AcquireSdoChannel(oc, true);
+                            acquired = true;
+                        }
+                        catch (OperationCanceledException)
+                        {
+                        }
                         CancelableOperation.Progress.LogMessage(Resources.StrEtherCATNetworkShuttingDown_);
                             
                         string iMestReply = string.Empty;
@@ -211,8 +219,9 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                     }
                     finally
                     {
-                        // Runs even when CloseProtocol throws, so the channel is never left busy.
-                        ReleaseSdoChannel();
+                        // Runs even when CloseProtocol throws, so a channel taken here is never left busy.
+                        if (acquired)
+                            ReleaseSdoChannel();
                     }
                 }
                 
@@ -383,14 +392,14 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                                             var child = (childIndex >= 0) && (childIndex < device.Children.Count()) ?
                                                         device.Children.ElementAt(childIndex) :
                                                         device;
-                                            // Dictionary.Add throws if two axes resolve to the
-                                            // same key, for example when there are more axes than
-                                            // children.
-                                            properties.Add(child ?? device, ctrlProps);
+                                            // Axes that resolve to the same key, for example when
+                                            // there are more axes than children, share one list.
+                                            var key = child ?? device;
+                                            properties[key] = properties.ContainsKey(key) ? properties[key].Concat(ctrlProps).ToList() : ctrlProps;
                                         }
                                         else
                                         {
-                                            properties.Add(device, ctrlProps);
+                                            properties[device] = properties.ContainsKey(device) ? properties[device].Concat(ctrlProps).ToList() : ctrlProps;
                                         }
                                     }
                                 }
