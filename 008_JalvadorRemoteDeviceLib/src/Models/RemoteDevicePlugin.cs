@@ -54,6 +54,9 @@ namespace Jalvador.RemoteDeviceLib.Models
 				_components.Clear();
 				_components = null;
 			}
+			foreach (var m in _modules)
+				m.Dispose();
+			_modules.Clear();
 			_viewFactory = null;
 		}
 
