@@ -69,7 +69,7 @@ internal class RemoteDeviceSerializer : IComponentVisitor<XElement>
         }
 
         // create element for the component
-        XElement node = new XElement(module.DisplayName);
+        XElement node = new XElement(module.DisplayName.Replace(' ', '_'));
 
         // for each parameter
         foreach (Parameter param in module.Parameters)
