@@ -28,6 +28,7 @@ namespace Jalvador.RemoteDeviceLib.ViewModels
                 if (_interface != value)
                 {
                     _interface = value;
+                    NotifyPropertyChanged(nameof(SelectedInterface));
                     NotifyPropertyChanged(nameof(HasConfiguration));
                 }
             }
