@@ -223,7 +223,7 @@ namespace Jalvador.PlugIns.JalraZo
                 {
                     try
                     {
-                        Initialize(force: false, remote: true, context: context);
+                        Initialize(force: false, remote: false, context: context);
                     }
                     catch (Exception exc)
                     {
@@ -423,7 +423,7 @@ namespace Jalvador.PlugIns.JalraZo
 
                 // A successful change rescans devices and restores the diagnostics setting saved
                 // before the switch.
-                Initialize(force: false, remote: true, context: oc);
+                Initialize(force: false, remote: newState != State_e.Stopped, context: oc);
                 IsDiagnosticsEnabled = enableDiagnostics;
             }, new SimpleCommunicationsContext(), 0);
         }
