@@ -253,6 +253,8 @@ namespace Jalvador.PlugIns.RoboTool
         // The new row is taken to be the last one; if nothing was added this points at the row
         // that was already last.
         var ndx = axis.UserParameters.Count - 1;
+        if (ndx < 0)
+          return;
 
         foreach (var col in __propAxisParameters.Columns)
         {
