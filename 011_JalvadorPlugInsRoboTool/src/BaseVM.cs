@@ -117,8 +117,8 @@ namespace Jalvador.PlugIns.RoboTool
                     NotifyPropertyChanged("Error");
                 }
                 // Set on every call, even when the text is unchanged, so HasError always follows
-                // Error.
-                HasError = !String.IsNullOrEmpty(_errorString);
+                // Error and the children's state.
+                UpdateHasError();
             }
         }
 
@@ -263,13 +263,13 @@ namespace Jalvador.PlugIns.RoboTool
         {
             // Direct children are checked first, then each subtree in turn, so a nearer match
             // beats a deeper one in an earlier branch.
-            foreach (BaseVM child in Children)
+            foreach (var child in Children.OfType<BaseVM>())
             {
                 var instance = child as T;
                 if (instance != null) return instance;
             }
 
-            foreach (BaseVM child in Children)
+            foreach (var child in Children.OfType<BaseVM>())
             {
                 var instance = child.GetChildInstance<T>();
                 if (instance != null) return instance;

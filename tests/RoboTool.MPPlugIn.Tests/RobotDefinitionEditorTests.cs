@@ -45,5 +45,28 @@ namespace RoboTool.MPPlugIn.Tests
             Assert.False(repeated.CheckValidity());
             Assert.Equal(Localizable.StrWrongAxisCount, repeated.Error);
         }
+
+        private class PageVM : BaseVM
+        {
+            public PageVM(BaseVM parent) : base(parent) { }
+        }
+
+        // the editor's viewmodel tree (RobotVM keeps an unknown robot itself among its children): a
+        // page's error keeps its parent in error when the parent's own fields are checked and found
+        // valid, and a child that is no viewmodel is passed over when a page is looked up
+        [Fact]
+        public void ChildErrorStaysWithTheParentAndOtherChildrenAreSkipped()
+        {
+            var robot = new PageVM(null);
+            var page = new PageVM(robot);
+            robot.Children.Add(new object());
+            robot.Children.Add(page);
+
+            page.Error = "bad";
+            Assert.True(robot.HasError);
+            Assert.Equal(string.Empty, robot["Name"]);
+            Assert.True(robot.HasError);
+            Assert.Same(page, robot.GetChildInstance<PageVM>());
+        }
     }
 }
