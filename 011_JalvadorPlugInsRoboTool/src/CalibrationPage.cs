@@ -158,7 +158,7 @@ namespace Jalvador.PlugIns.RoboTool
         public void Cmd_Apply_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // Apply is enabled only for modified data with no validation errors.
-            e.CanExecute = !this.Model.HasError && this.Model.IsModified;
+            e.CanExecute = this.Model != null && !this.Model.HasError && this.Model.IsModified;
             e.ContinueRouting = false;
             e.Handled = true;
         }
