@@ -192,7 +192,13 @@ namespace Jalvador.PlugIns.RoboTool
                             axis0.Normalize();
                             // If all three points lie on one line, the cross product has zero
                             // length, and normalizing it gives a normal that cannot be used.
+                            // Such a frame is not accepted.
                             DVector3 normal = DVector3.Cross(axis, axis0);
+                            if (DMathUtil.IsZero(normal.Length()))
+                            {
+                                frameOk = false;
+                                break;
+                            }
                             normal.Normalize();
                             if (this.AlignAxisX)
                             {
