@@ -360,6 +360,8 @@ namespace Jalvador.PlugIns.RoboTool
 
         private static int AxisSortComparer(AxisIntEx a, AxisIntEx b)
         {
+            if (a == null || b == null)
+                return (a == null ? 0 : 1) - (b == null ? 0 : 1);
             return a.Axis.Index.CompareTo(b.Axis.Index);
         }
 
@@ -382,7 +384,7 @@ namespace Jalvador.PlugIns.RoboTool
         /// </summary>
         private List<AxisIntEx> SuggestAxisList(int[] initialAxisList, IReadOnlyList<AxisInt> allAxes, RoboPreset presets)
         {
-            RobotType robotType = presets.RobotType;
+            RobotType robotType = SafeGetRobotType(presets);
             // The count comes from the current preset, not the presets argument, so both must
             // describe the same type.
             int robotAxisCount = SafeGetAxisCount(PredefinedConfigFile);
@@ -507,8 +509,9 @@ namespace Jalvador.PlugIns.RoboTool
                     // default is then replaced by the axis default.
                     if (removedItem != null && !removedItem.Used)
                     {
+                        bool wasDefaultName = _axisDefaultNameCheck != null && _axisDefaultNameCheck(removedItem.Name);
                         removedItem.ResetName(false);
-                        if (_axisDefaultNameCheck != null && _axisDefaultNameCheck(removedItem.Name))
+                        if (wasDefaultName)
                             removedItem.ResetName(true);
                     }
                 }
