@@ -187,6 +187,7 @@ namespace Jalvador.PlugIns.RoboTool
             MPSingletons.MainWindow.RunTryCatchBlock(() =>
               {
                 RoboDataService data = this.GetDataContext<RoboDataService>();
+                bool written = false;
                 CancelableOperation.ExecuteInThread(oc =>
                 {
 
@@ -208,11 +209,13 @@ namespace Jalvador.PlugIns.RoboTool
                     {
                       oc.ThrowCommandError();
                     }
+                  written = true;
 
                 }, new SimpleCommunicationsContext(), 500);
-                // The local copy is updated after the thread operation returns. This assumes an
-                // error there surfaces as an exception that skips this line.
-                target.Set(newData);
+                // The local copy is updated after the thread operation returns, and only when the
+                // controller write succeeded.
+                if (written)
+                    target.Set(newData);
               });
           }
 
@@ -326,7 +329,9 @@ namespace Jalvador.PlugIns.RoboTool
           {
             // Cleared first so that a change arriving during the refresh schedules another one.
             _refreshDeferred = false;
-            CollectionViewSource.GetDefaultView(__dataGrid.ItemsSource).Refresh();
+            var view = CollectionViewSource.GetDefaultView(__dataGrid.ItemsSource);
+            if (view != null)
+                view.Refresh();
           }
 
         NextNameHelper _nextNameHelper = new NextNameHelper("co", 1);
