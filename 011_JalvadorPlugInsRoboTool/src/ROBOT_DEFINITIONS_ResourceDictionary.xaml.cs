@@ -205,8 +205,11 @@ namespace Jalvador.PlugIns.RoboTool
                 }
             }
 #region catch (Exception)
-            catch (Exception)
+            catch (Exception exception)
             {
+                Logger.LogMessage(LogMessageType.Error, exception.Message, exception);
+                SharedLibrary.MPMessageBox.Show(SharedLibrary.MPMessageBox.Outlook.Ignore,
+                    mainWindow.Window, SharedLibrary.Properties.Localizable.StrError, exception.Message, true);
                 // On failure the copy is removed only if the name still maps to the item created
                 // here, so an existing item with that name is never deleted. Errors during removal
                 // are logged as warnings.
