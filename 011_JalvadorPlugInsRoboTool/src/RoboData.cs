@@ -1388,7 +1388,7 @@ namespace Jalvador.PlugIns.RoboTool
                      // The check compares robot indexes, not references.
                      foreach (RuntimeRobotDef robot in Robot.Context.Robots)
                      {
-                        if (robot.Index != Robot.Index)
+                        if (robot.IsDefined && robot.Index != Robot.Index)
                         {
                            foreach (RuntimeAxisInfo otherAxis in Robot.Axes)
                            {
