@@ -370,7 +370,7 @@ namespace Jalvador.PlugIns.RoboTool
             {
                 int inout = axisd.FwdJog.Input;
                 IOLineUsage ioitem;
-                if (_availableInputs.TryGetValue(inout, out ioitem))
+                if (inout >= 0 && _availableInputs.TryGetValue(inout, out ioitem))
                 {
                     // A second claim on the same line within one pass is a collision. In that case
                     // the first owner is kept, and the line is not reassigned.
@@ -380,7 +380,7 @@ namespace Jalvador.PlugIns.RoboTool
                     ioitem.SyncPass = _inputsSyncPass;
                 }
                 inout = axisd.RevJog.Input;
-                if (_availableInputs.TryGetValue(inout, out ioitem))
+                if (inout >= 0 && _availableInputs.TryGetValue(inout, out ioitem))
                 {
                     ioitem.Collision = (ioitem.SyncPass == _inputsSyncPass) && (ioitem.OwnerAxis >= 0);
                     if (!ioitem.Collision)
