@@ -196,6 +196,8 @@ namespace Jalvador.PlugIns.RoboTool
         if (ad.FwdJog == null)
           ad.FwdJog = new axis_data.Jog() { IOLine = ioLine };
 
+        ioLine = errVal;
+
         if (ad.Params.TryGetValue("REV_JOG", out ioStr) && int.TryParse(ioStr, out ioLine))
         {
           ad.Params.Remove("REV_JOG");  //the value auto inserted by BAS, not configured by user
@@ -540,8 +542,11 @@ namespace Jalvador.PlugIns.RoboTool
       }
 
       result.param_values = robotParams;
-      // flatTable is null if the block had no TABLE line. ToArray then throws
-      // NullReferenceException instead of an ApplicationException.
+      // flatTable is null if the block had no TABLE line, which is reported as a TABLE error.
+      if (flatTable == null)
+      {
+        throw new ApplicationException(string.Format(Localizable.StrRobot_0_TABLEDataErrorAtLine_1_, robot, i));
+      }
       result.table_data = flatTable.ToArray();
       result.kgio = kgio;
       result.robot_name = robotName;
