@@ -562,13 +562,13 @@ namespace Jalvador.PlugIns.RoboTool
         private void OnController_ConnectionStateChanged(object sender, ConnectionStateChangeArgs e)
         {
             // Reads the flag again only on an actual transition from disconnected to connected.
-            // Any other change, including connected to connected, clears it.
+            // A change to a disconnected state clears it; connected to connected keeps it.
             if (e.NewState >= ConnectionState.Connected
                 && e.OldState < ConnectionState.Connected)
             {
                 IsRPS2_Enabled = ReadRPS2EnabledState();
             }
-            else
+            else if (e.NewState < ConnectionState.Connected)
             {
                 IsRPS2_Enabled = false;
             }
