@@ -234,6 +234,13 @@ namespace Jalvador.PlugIns.RoboTool
                     return true;
                 }
 
+                if (string.Equals(strVal, "FALSE", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(strVal, "OFF", StringComparison.OrdinalIgnoreCase))
+                {
+                    result = false;
+                    return true;
+                }
+
                 // Any other number counts as true only when above zero, e.g. "2.5" is true and
                 // "-1" or "0" is false.
                 double val_Nr = 0;
