@@ -99,7 +99,7 @@ namespace Jalvador.PlugIns.RoboTool
             {
                 ReleaseJogModelReference();
             }
-            else if (e.AddedItems.Contains(__TabItemPointManager))
+            if (e.AddedItems.Contains(__TabItemPointManager))
             {
                 StartMoveToPointUpdate(); // We can safely assume that Jog is not in use here.
             }
