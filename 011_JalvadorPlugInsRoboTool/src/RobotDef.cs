@@ -690,15 +690,15 @@ namespace Jalvador.PlugIns.RoboTool
 			}
 
 			/// <summary>
-			/// This overload does not set AxisType, IsRealAxis or MCAxis; Clone fills them in
-			/// through CopyFrom. The isRealAxis argument is not stored, and CopyFrom does not copy
-			/// IsRealAxis, so a clone keeps IsRealAxis false.
+			/// This overload does not set AxisType or MCAxis; Clone fills them in through CopyFrom.
+			/// IsRealAxis is taken from the isRealAxis argument.
 			/// </summary>
 			protected AxisBase(int index, RobotDef robot, bool isRеalAxis)
 			{
 				if (robot == null) throw new ArgumentNullException(null, Properties.Localizable.StrRobotCannotBeNull);
 				_index = index;
 				_robot = robot;
+				IsRealAxis = isRеalAxis;
 
 				_fwdJog = new JogInput();
 				_revJog = new JogInput();
