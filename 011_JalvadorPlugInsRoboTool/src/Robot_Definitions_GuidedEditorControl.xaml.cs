@@ -1246,9 +1246,10 @@ namespace Jalvador.PlugIns.RoboTool
                 }
                 catch (Exception x)
                 {
-                    // User canceled, return null or safe partial result...
+                    // User canceled, return null; other errors go to the caller...
                     if (x.IsCancel())
                         return null;
+                    throw;
                 }
             }
             return newRobot;
@@ -1360,7 +1361,9 @@ namespace Jalvador.PlugIns.RoboTool
                 var srcRobot = robot.Robot;
                 // The dialog is seeded with the source robot's RefModelName. CopyFrom then copies
                 // the source onto the new robot.
-                var newRobot = AddRobot(srcRobot.RefModelName);
+                // Errors while adding, as in Cmd_Add, are reported by RunTryCatchBlock.
+                RobotDef newRobot = null;
+                MPSingletons.MainWindow.RunTryCatchBlock(() => newRobot = AddRobot(srcRobot.RefModelName));
                 if (newRobot != null)
                 {
                     newRobot.CopyFrom(srcRobot);
