@@ -40,8 +40,8 @@ namespace Jalvador.PlugIns.RoboTool
       var programItem = project.Items.FirstOrDefault(x => x.ItemName == programName);
       if(null == programItem)
       {
-        // Asks before creating the program; any answer other than Cancel continues.
-        if(TaskDialogResult.Cancel == MPMessageBox.Show(MPMessageBox.Outlook.Question,
+        // Asks before creating the program; only a Yes answer continues.
+        if(TaskDialogResult.Yes != MPMessageBox.Show(MPMessageBox.Outlook.Question,
           MPSingletons.MainWindow.Window,
           Localizable.StrCreateROBOT_DEFINITIONS,
           Localizable.StrTheRobotSet_upProgramROBOT_DEFINITIONSIsNotPresentInTheProject,
