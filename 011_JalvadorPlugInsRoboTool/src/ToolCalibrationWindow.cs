@@ -283,11 +283,11 @@ namespace Jalvador.PlugIns.RoboTool
                 }
                 finally
                 {
-                    // The range removed here ends at start + size + 1, one past the size that was
+                    // The range removed here ends at start + size - 1, the last entry that was
                     // reserved.
-                    if (tableStartIndex >= 0 && Singleton<TableRangeHeap>.Instance.CheckShouldBeRemoved(tableStartIndex, tableStartIndex + tableSize0 + 1, true))
+                    if (tableStartIndex >= 0 && Singleton<TableRangeHeap>.Instance.CheckShouldBeRemoved(tableStartIndex, tableStartIndex + tableSize0 - 1, true))
                     {
-                        Singleton<TableRangeHeap>.Instance.RemoveRange(tableStartIndex, tableStartIndex + tableSize0 + 1);
+                        Singleton<TableRangeHeap>.Instance.RemoveRange(tableStartIndex, tableStartIndex + tableSize0 - 1);
                     }
                 }
             }
