@@ -33,7 +33,7 @@ namespace Jalvador.PlugIns.RoboTool
                 return DependencyProperty.UnsetValue;
             }
 
-            int index = (int)values[0];
+            int index = values[0] is int ? (int)values[0] : -1;
 
             // if the index is invalid or beyond the end of the list then return unset value
             if (index < 0 || targets == null || index >= targets.Length)
