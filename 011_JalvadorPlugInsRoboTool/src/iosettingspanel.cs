@@ -278,6 +278,7 @@ namespace Jalvador.PlugIns.RoboTool
 					{
 						Owner = new OwnerInfo(axisIndex, mcAxis, robot, context);
 					}
+					Collision = false;
 				}
 				else
 				{

@@ -68,5 +68,19 @@ namespace RoboTool.MPPlugIn.Tests
             Assert.True(robot.HasError);
             Assert.Same(page, robot.GetChildInstance<PageVM>());
         }
+
+        // the I/O page's line usage (IOLineUsage.UpdateState numbers each pass): a jog line that two
+        // axes claim is flagged, and when one of them gives it up the next pass clears the flag
+        [Fact]
+        public void LineClaimedOnceInANewPassHasNoCollision()
+        {
+            var line = new IOLineUsage.LineData(null, "5");
+            line.UpdateUsageData(1, 0, 3, 0, IOUsage.FwdJog);
+            line.UpdateUsageData(1, 1, 4, 0, IOUsage.RevJog);
+            Assert.True(line.Collision);
+
+            line.UpdateUsageData(2, 0, 3, 0, IOUsage.FwdJog);
+            Assert.False(line.Collision);
+        }
     }
 }
