@@ -110,7 +110,7 @@ namespace Jalvador.PlugIns.RoboTool
 			// The flag is cleared first so that a settings change during the refresh can queue
 			// another one.
 			_refreshDeferred = false;
-			CollectionViewSource.GetDefaultView(__dataGrid.ItemsSource).Refresh();
+			CollectionViewSource.GetDefaultView(__dataGrid.ItemsSource)?.Refresh();
 		}
 
 		private void Cmd_Delete_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -255,6 +255,7 @@ namespace Jalvador.PlugIns.RoboTool
 			MPSingletons.MainWindow.RunTryCatchBlock(() =>
 			{
 				var data = this.GetDataContext<RoboDataService>();
+				bool written = false;
 				CancelableOperation.ExecuteInThread(oc =>
 				{
 					// The checks run again on the worker thread, because a robot may have started
@@ -274,9 +275,13 @@ namespace Jalvador.PlugIns.RoboTool
 						Extensions.ThrowCommandError(oc);
 						return;
 					}
+					written = true;
 				}, new SimpleCommunicationsContext(), 500);
 				// This line runs on the calling thread after ExecuteInThread returns.
-				target.Set(newData);
+				if (written)
+				{
+					target.Set(newData);
+				}
 			});
 		}
 
