@@ -52,11 +52,13 @@ namespace Jalvador.PlugIns.CamGenTool
             {
                 {
                     // A string is turned into a colour by the WPF ColorConverter. That yields a
-                    // WPF colour, not a System.Drawing.Color, so the check below drops it and the
-                    // stored colour stays as it was.
+                    // WPF colour, which is then copied into a System.Drawing.Color.
                     var strValue = value as string;
                     if (strValue != null)
-                        value = System.Windows.Media.ColorConverter.ConvertFromString(strValue);
+                    {
+                        var wpfColor = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(strValue);
+                        value = System.Drawing.Color.FromArgb(wpfColor.A, wpfColor.R, wpfColor.G, wpfColor.B);
+                    }
                 }
                 // Any other type is ignored. Change is only raised when the colour really differs,
                 // which avoids needless refreshes.
