@@ -102,22 +102,26 @@ namespace Jalvador.PlugIns.CamGenTool
 					Curve sector = CurveFactory.CreateSector(_profileType, Parent as ICurveContainer);
 					if (sector != null)
 						sector.UpdateCurve();
+					OutputType outputType = _outputType;
+					string programmingLanguage = _programmingLanguage;
 					Profile = sector;
 					if (Profile != null)
 					{
-						// The new curve takes this item's output type, language, name and ID;
-						// UpdateCurve runs only if output type or language actually differed from
-						// the curve's defaults.
+						// The new curve takes this item's output type (where the curve can write
+						// it), language, name and ID; UpdateCurve runs only if output type or
+						// language actually differed from the curve's defaults.
 						bool changed = false;
-						if (Profile.OutputType != OutputType)
+						if (Profile.OutputType != outputType && OutputTypes.Cast<OutputType>().Contains(outputType))
 						{
-							Profile.OutputType = OutputType;
+							Profile.OutputType = outputType;
+							_outputType = Profile.OutputType;
 							changed = true;
 						}
 						Profile.Name = _profileName;
-						if (Profile.ProgrammingLanguage != _programmingLanguage)
+						if (Profile.ProgrammingLanguage != programmingLanguage)
 						{
-							Profile.ProgrammingLanguage = _programmingLanguage;
+							Profile.ProgrammingLanguage = programmingLanguage;
+							_programmingLanguage = Profile.ProgrammingLanguage;
 							changed = true;
 						}
 						Profile.ID = _id;
