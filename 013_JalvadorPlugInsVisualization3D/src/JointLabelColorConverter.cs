@@ -68,9 +68,9 @@ namespace Jalvador.PlugIns.Visualization3D
             c = Colors3D.SelectionColor;
             _colorsLinear[5] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             c = Color4.SmoothStep(Colors3D.LinearJointColor, (Color4)SharpDX.Color.Black, DarkenLevel);
-            _colorsLinear[6] = new SolidColorBrush(ColorFromArgb(c));
+            _colorsLinear[6] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             c = Color4.SmoothStep(Colors3D.SelectionColor, (Color4)SharpDX.Color.Black, DarkenLevel);
-            _colorsLinear[7] = new SolidColorBrush(ColorFromArgb(c));
+            _colorsLinear[7] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             for (int i = 0; i < _colorsLinear.Length; i++)
             {
                 // Frozen brushes can be shared across all bindings and threads without change
@@ -92,9 +92,9 @@ namespace Jalvador.PlugIns.Visualization3D
             c = Colors3D.SelectionColor;
             _colorsRotary[5] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             c = Color4.SmoothStep(Colors3D.RotaryJointColor, (Color4)SharpDX.Color.Black, DarkenLevel);
-            _colorsRotary[6] = new SolidColorBrush(ColorFromArgb(c));
+            _colorsRotary[6] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             c = Color4.SmoothStep(Colors3D.SelectionColor, (Color4)SharpDX.Color.Black, DarkenLevel);
-            _colorsRotary[7] = new SolidColorBrush(ColorFromArgb(c));
+            _colorsRotary[7] = new SolidColorBrush(ColorFromArgb(c.Alpha * AlphaLevel, c.Red, c.Green, c.Blue));
             for (int i = 0; i < _colorsRotary.Length; i++)
             {
                 _colorsRotary[i].Freeze();
