@@ -101,7 +101,20 @@ namespace Jalvador.PlugIns.Visualization3D
 		/// JointModifier.
 		/// </summary>
 		public JointPropertiesPanel() {
-			this.DataContextChanged += (s,e) => { _joint = this.DataContext as JointModifier; };
+			this.DataContextChanged += (s,e) => {
+				_joint = this.DataContext as JointModifier;
+				// Proxies belong to the previous joint; drop them so the next expansion rebuilds
+				// the list for the new one.
+				if (_assocProxyList != null) {
+					foreach (var i in _assocProxyList) {
+						i.Dispose();
+					}
+					_assocProxyList = null;
+					if (__lstAssociation != null) {
+						__lstAssociation.ItemsSource = null;
+					}
+				}
+			};
 			// Disposing the proxies unhooks their PropertyChanged handlers from each Assoc, which
 			// would otherwise keep them referenced. Nulling the list makes the next expansion
 			// rebuild it, and clearing ItemsSource keeps the ListBox off disposed proxies.
@@ -406,7 +419,7 @@ namespace Jalvador.PlugIns.Visualization3D
 		private void UpdatePartListFiltering(PartsView partsViewMode) {
 			_partsViewMode = partsViewMode;
 			if (__lstAssociation != null)
-				CollectionViewSource.GetDefaultView(__lstAssociation.ItemsSource).Refresh();
+				CollectionViewSource.GetDefaultView(__lstAssociation.ItemsSource)?.Refresh();
 		}
 		
 		/// <summary>
