@@ -28,6 +28,7 @@ namespace Jalvador.PlugIns.Visualization3D {
           if (_joint != null) {
             TrackMovement = !_joint.IsFrozen;
             if(_trackMovement) {
+              _joint.MovementChanged -= OnMovementChanged;
               _joint.MovementChanged += OnMovementChanged;
               _joint.NameChanged += OnJointNameChanged;
             }

@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Jalvador.Lib3D.Model;
 using Jalvador.PlugIns.Visualization3D;
 using Xunit;
 
@@ -37,6 +38,23 @@ namespace Visualization3D.MPPlugIn.Tests
             Assert.Equal(0.0, read.Offset);
             Assert.Equal(1.0, read.Scale);
             Assert.Equal(string.Empty, read.JointID);
+        }
+
+        [Fact]
+        public void AnEntryNoLongerFollowsAJointItWasUnboundFrom()
+        {
+            var robot = new CadRobo();
+            var elbow = new Joint(Joint.JointType.Rotary, 90f, -90f) { Name = "Elbow" };
+            robot.AddChild(elbow);
+            var map = new JointToAxisMap(elbow, 1, "MPOS");
+            elbow.MoveTo(10f);
+            Assert.Equal(10f.ToString(), map.MovementStr);
+
+            elbow.Parent = null;
+            Assert.False(map.MapJoint(new Joint[0]));
+            elbow.MoveTo(45f);
+
+            Assert.Equal(10f.ToString(), map.MovementStr);
         }
     }
 }
