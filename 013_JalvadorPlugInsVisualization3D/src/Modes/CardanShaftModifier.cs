@@ -28,10 +28,10 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             ModLinear = context.AllJoints.FirstOrDefault(j => j.Target == cardan.Linear);
             ModHinge3 = context.AllJoints.FirstOrDefault(j => j.Target == cardan.Hinge3);
             ModHinge4 = context.AllJoints.FirstOrDefault(j => j.Target == cardan.Hinge4);
-            // Without the null-conditional used by the other editors, a missing joint modifier
-            // makes this throw a NullReferenceException.
+            // With the null-conditional used by the other editors, a missing joint modifier
+            // passes a null joint instead of throwing.
             Edited = new CardanShaft(cardan.Name,
-                (Joint)ModActive.Edited, (Joint)ModHinge1.Edited, (Joint)ModHinge2.Edited, (Joint)ModLinear.Edited, (Joint)ModHinge3.Edited, (Joint)ModHinge4.Edited);
+                (Joint)ModActive?.Edited, (Joint)ModHinge1?.Edited, (Joint)ModHinge2?.Edited, (Joint)ModLinear?.Edited, (Joint)ModHinge3?.Edited, (Joint)ModHinge4?.Edited);
             // The copy is built on the joint modifiers' edited joints, so edits to those joints
             // show up in this copy; CopyTo then takes the group's remaining settings from the
             // original.
