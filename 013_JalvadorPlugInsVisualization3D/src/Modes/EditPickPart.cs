@@ -133,8 +133,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         public override void OnKeyUp(KeyEventArgs e)
         {
             UpdateStateOnKey(e);
-            // A key release is forwarded to the base as a key press, not as a key release.
-            base.OnKeyDown(e);
+            // A key release is forwarded to the base as a key release.
+            base.OnKeyUp(e);
         }
 
         string _title;
