@@ -81,9 +81,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         }
         public override void OnKeyUp(KeyEventArgs e)
         {
-            // Key-up is forwarded to the base key-down handler, so a released key is handled like
-            // a pressed one.
-            base.OnKeyDown(e);
+            // Key-up is forwarded to the base key-up handler.
+            base.OnKeyUp(e);
         }
 
         public override void Dispose()
