@@ -97,6 +97,18 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             base.Start(track);
             _nav.UIHolder.Children.Add((PickCardanShaftWindow)_panel);
 
+            if (_hinge1BaseDefined && _hinge1DirDefined)
+                ActivateAxisMarker(ref _hinge1Marker, ref _hinge1Base, ref _hinge1Dir);
+            if (_hinge2BaseDefined && _hinge2DirDefined)
+                ActivateAxisMarker(ref _hinge2Marker, ref _hinge2Base, ref _hinge2Dir);
+            if (_hinge3BaseDefined && _hinge3DirDefined)
+                ActivateAxisMarker(ref _hinge3Marker, ref _hinge3Base, ref _hinge3Dir);
+            if (_hinge4BaseDefined && _hinge4DirDefined)
+                ActivateAxisMarker(ref _hinge4Marker, ref _hinge4Base, ref _hinge4Dir);
+            ActivateActiveAxisMarker();
+            ActivateLinearAxisMarker();
+            ActivateOutputAxisMarker();
+
             // The part-picking mode runs alongside this mode with focus kept, so the user can pick
             // model geometry while the panel stays open.
             _defaultMode = new PickPartInfo(_nav, MouseButton.Left, Context, false) { Behaviour = ViewModeBehaviour.KeepFocus };
@@ -769,11 +781,13 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             // opposite sense also reports this error.
             var p = (h1Check + h2Check - (h3Check + h4Check));
             p.Normalize();
+            var lDir = _linearDir;
+            lDir.Normalize();
             // This check runs only when all four hinges are fully defined. Until then the check
             // points stay at zero and would give a meaningless direction.
             _errorHelper.AddOrRemoveError(
                 _hinge1BaseDefined && _hinge2BaseDefined && _hinge1DirDefined && _hinge2DirDefined && _hinge3BaseDefined && _hinge4BaseDefined && _hinge3DirDefined && _hinge4DirDefined 
-                && !p.WithinEpsilon(ref _linearDir, 0.0001f), Localizable.StrLinearAxisIsNotCo_linearWithTheCentersOfTheTwoUniversalJoints, "Validate");
+                && !p.WithinEpsilon(ref lDir, 0.0001f), Localizable.StrLinearAxisIsNotCo_linearWithTheCentersOfTheTwoUniversalJoints, "Validate");
             #endregion
             #region Validate output axis
             _errorHelper.AddOrRemoveError(!_outputDirDefined,             Localizable.StrOutputAxisDirectionNotDefined, nameof(this.OutputDir));

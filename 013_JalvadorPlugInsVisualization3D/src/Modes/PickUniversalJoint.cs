@@ -437,7 +437,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             {
                 _modifier = modifier;
                 // Loading order does not matter for markers here, because the mode has not started
-                // yet and ActivateAxisMarker returns early.
+                // yet and ActivateAxisMarker returns early; Start draws them.
                 _initFromModifier = true;
                 NamePrefix = modifier.Edited.Name;
                 Hinge1Base = modifier.Edited.Hinge1.BasePoint;
@@ -467,6 +467,21 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             base.Start(track);
             // The panel is added to the scene UI only on Start; End removes it again.
             _nav.UIHolder.Children.Add(_panel);
+
+            if (_hinge1BaseDefined && _hinge1DirDefined)
+                ActivateAxisMarker(ref _hinge1Marker, ref _hinge1Base, ref _hinge1Dir);
+            if (_hinge2BaseDefined && _hinge2DirDefined)
+                ActivateAxisMarker(ref _hinge2Marker, ref _hinge2Base, ref _hinge2Dir);
+            if (_hinge1BaseDefined && _hinge2BaseDefined && _hinge1DirDefined && _hinge2DirDefined
+                && Vector3Extensions.IntersectTwoVectors(ref _hinge1Base, ref _hinge1Dir, ref _hinge2Base, ref _hinge2Dir, out var c1, out var c2))
+            {
+                var c = (c1 + c2) / 2;
+                if (_activeDirDefined)
+                    ActivateAxisMarker(ref _activeMarker, ref c, ref _activeDir);
+                if (_outputDirDefined)
+                    ActivateAxisMarker(ref _outputMarker, ref c, ref _outputDir);
+            }
+
             // A separate mode handles ordinary picking and navigation while this mode is active;
             // End ends and disposes it.
             _defaultMode = new PickPartInfo(_nav, MouseButton.Left, Context, false);
