@@ -75,7 +75,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         private void AddNextPoint(Vector3 point, IRenderTarget parent)
         {
             int maxPick = (int)PickMode;
-            int index = 0;
+            int index = maxPick;
             for (int i = 0; i < maxPick; i++)
             {
                 if (_pickMarker[i].Point == point)
@@ -88,8 +88,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                 }
             }
 
-            // The search loop leaves index at 0 when no slot is free, so this check only fires if
-            // index reaches maxPick.
+            // The search loop leaves index at maxPick when no slot is free, so this check only
+            // fires when every slot is full.
             if (index >= maxPick)
                 index = (maxPick - 1);
 
