@@ -61,7 +61,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                 // Objects that already carry the selection flag are skipped, so clicking a picked
                 // object again hits what lies behind it.
                 var hit = engine.HitTest(HitMode.Closest, (float)p.X, (float)p.Y,hitArea, 
-                    c => (c.CombinedCustomState & _selectedEntityFlag) == 0 ? TraverseState.SelectedSkip : TraverseState.Active);
+                    c => (c.CombinedCustomState & _selectedEntityFlag) != 0 ? TraverseState.SelectedSkip : TraverseState.Active);
                 if (hit != null && hit.Object.DataOrigin != null )
                 {
                     // Duplicates are not added, and the flag is set only when the object is added,
