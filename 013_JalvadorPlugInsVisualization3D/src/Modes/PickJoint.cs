@@ -79,8 +79,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                         Stack<IRenderTarget> path = e1.FindPath(state.Object);
                         if (path != null)
                         {
-                            while (!(path.Peek().DataOrigin is Joint)) path.Pop();
-                            joint = path.Peek().DataOrigin as Joint;
+                            while (path.Count > 0 && !(path.Peek().DataOrigin is Joint)) path.Pop();
+                            joint = path.Count > 0 ? path.Peek().DataOrigin as Joint : null;
                         }
                     }
                 }
