@@ -323,10 +323,9 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             {
                 _errorHelper.AddError(kgErrorMsg, nameof(RobotNamePrefix));
             }
-            // The missing base direction reports under Axis1Base with the left active origin
-            // message, and the next line then re-evaluates the same key and message, so its result
-            // decides this entry.
-            _errorHelper.AddOrRemoveError(!_baseDirDefined, Localizable.StrLeftActiveAxisOriginNotDefined, nameof(Axis1Base));
+            // The missing base direction reports under BaseDir with the left active origin
+            // message, kept apart from the Axis1Base entry checked on the next line.
+            _errorHelper.AddOrRemoveError(!_baseDirDefined, Localizable.StrLeftActiveAxisOriginNotDefined, nameof(BaseDir));
             // Active axis origins are required only for rotary active axes; other joint types do
             // not need them.
             _errorHelper.AddOrRemoveError(ActiveAxisType == Joint.JointType.Rotary && !_axis1BaseDefined, Localizable.StrLeftActiveAxisOriginNotDefined, nameof(Axis1Base));
@@ -789,7 +788,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                     foreach (var auxAxis in AuxAxes)
                     {
                         // A None or unknown parent alias gives a null parent modifier; the
-                        // new-joint branch below dereferences TargetVisual on it without a check.
+                        // new-joint branch below then passes no parent visual.
                         var parentAxis = MainAxisToJointModifier(_modifier, auxAxis.ParentJoint);
                         Joint aux;
                         var auxMod = auxAxis.Modifier;
@@ -801,7 +800,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                             var newJoint = new Joint(Joint.JointType.Rotary, 60f, -60f, 0f);
                             newJoint.SetWorldToLocal(auxAxis.Center, BaseDir);
                             newJoint.Parent = parentAxis?.Target;
-                            auxMod = new JointModifier(newJoint.CreateRenderTarget(Navigator.Engine) as RenderJoint, parentAxis.TargetVisual, this.Context, Navigator.Engine);
+                            auxMod = new JointModifier(newJoint.CreateRenderTarget(Navigator.Engine) as RenderJoint, parentAxis?.TargetVisual, this.Context, Navigator.Engine);
                             Context.AllJoints.Add(auxMod);
                             aux = auxMod.Edited;
                         }
@@ -821,10 +820,10 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                             Axis = MainAxisToJointModifier(_modifier, rf.Axis),
                             Offset = rf.Offset,
                             Scale = rf.Scale,
-                        }).ToArray();
+                        }).Where(rf => rf.Axis != null).ToArray();
                         // The physical reference list is derived from the modifier references
-                        // after resolution, so an unresolvable reference alias leaves a null
-                        // modifier and reading Edited fails here.
+                        // after resolution; references whose alias resolves to no modifier are
+                        // left out above.
                         var phyRefs = refs.Select(rf => new ParallelRobot.RefAxisInfo
                         {
                             Axis = rf.Axis.Edited,
