@@ -174,7 +174,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes {
 
         public override void OnKeyUp(KeyEventArgs e) {
             UpdateStateOnKey(e);
-            base.OnKeyDown(e);
+            base.OnKeyUp(e);
         }
 
         string _title;
