@@ -82,7 +82,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         {
             for (int i = fromIndex; i < _pickMarker.Length; i++)
             {
-                _pickMarker[i].Hide();
+                _pickMarker[i]?.Hide();
             }
         }
 
