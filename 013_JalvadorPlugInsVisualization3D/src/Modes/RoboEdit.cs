@@ -600,14 +600,15 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 		}
 
 		/// <summary>
-		/// A pick sub-mode's changes are always applied when it ends; unlike
-		/// KinematicGroupEditMode_Ended, IsCanceled is not checked here.
+		/// A pick sub-mode's changes are applied when it ends unless it was cancelled, as in
+		/// KinematicGroupEditMode_Ended.
 		/// </summary>
 		void OnPickKinematicGroupModeEnded(object sender, EventArgs e)
 		{
 			var gola = sender as IKinematiGroupEditMode;
 			OnSubModeEnd(gola);
-			gola.ApplyChanges();
+			if (!gola.IsCanceled)
+				gola.ApplyChanges();
 			gola.Dispose();
 		}
 
