@@ -57,7 +57,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 
             // A joint matched to an existing segment is blanked in newList, so only joints without
             // a segment remain to be added.
-            foreach(var segment in _segments)
+            foreach(var segment in oldList)
             {
                 int index = System.Array.IndexOf(newList, segment.Label.DataSource);
                 if (index >= 0)
