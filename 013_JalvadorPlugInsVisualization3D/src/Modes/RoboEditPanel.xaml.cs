@@ -92,7 +92,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
 			{
 				if (MPMessageBox.Show(MPMessageBox.Outlook.YesNo, Window.GetWindow(this), Properties.Localizable.StrDiscardChanges,
 					Properties.Localizable.StrDiscardChangesMsg, new string[] { Properties.Localizable.StrDiscardChanges, SharedLibrary.Properties.Localizable.StrCancel },
-					Pelrorix.Windows.Controls.TaskDialogResult.Yes, true) == Pelrorix.Windows.Controls.TaskDialogResult.Yes)
+					Pelrorix.Windows.Controls.TaskDialogResult.Yes, true) != Pelrorix.Windows.Controls.TaskDialogResult.Custom1)
 					return false;
 			}
 
