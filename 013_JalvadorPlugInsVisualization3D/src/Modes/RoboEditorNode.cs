@@ -111,12 +111,11 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             get { return _propagatedStateMask; }
             set
             {
+                long propagateToParent = value & ~_propagatedStateMask & _customState;
                 _propagatedStateMask = value;
-
-                long propagateToParent = _propagatedStateMask & ~value & _customState;
                 if (propagateToParent != 0 && _parent != null)
                 {
-                    long present = _parent.CustomState & propagateToParent;
+                    long present = ~_parent.CustomState & propagateToParent;
                     if (present != 0)
                         _parent.CustomState |= present;
                 }
