@@ -23,7 +23,7 @@ namespace Jalvador.PlugIns.Visualization3D
 			{
 				var val = (Vector3)value;
 				// Prefixes 1 to 3 come before X, Y and Z in turn. For example, "X=1,Y=2,Z=3".
-				return string.Format("{4}{1}{0}{5}{2}{0}{6}{3}",
+				return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{4}{1}{0}{5}{2}{0}{6}{3}",
 					_preferredDelimiter,
 					this.FormatNumber(val.X),
 					this.FormatNumber(val.Y),
@@ -37,9 +37,9 @@ namespace Jalvador.PlugIns.Visualization3D
 		{
 			if (!string.IsNullOrEmpty(this.NumberFormat))
 			{
-				// Formatting uses the current thread culture, not the culture the binding passes
-				// in.
-				return number.ToString(this.NumberFormat);
+				// Formatting uses the invariant culture, so the decimal mark never clashes with
+				// the delimiter.
+				return number.ToString(this.NumberFormat, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			// With no NumberFormat the float is returned and string.Format formats it.
 			return number;
@@ -56,11 +56,10 @@ namespace Jalvador.PlugIns.Visualization3D
 			float x;
 			float y, z;
 
-			// Parsing uses the current culture, so where the decimal mark is a comma, "1,5" gets
-			// split as a separator.
-			if (float.TryParse(split[0].Trim(), out x) &&
-				float.TryParse(split[1].Trim(), out y) &&
-					float.TryParse(split[2].Trim(), out z))
+			// Parsing uses the invariant culture, so the decimal mark is always a point.
+			if (float.TryParse(split[0].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x) &&
+				float.TryParse(split[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y) &&
+					float.TryParse(split[2].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out z))
 				return new Vector3(x, y, z);
 
 			return null;
