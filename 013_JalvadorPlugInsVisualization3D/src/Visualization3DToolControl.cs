@@ -1092,7 +1092,7 @@ namespace Jalvador.PlugIns.Visualization3D
 
 		private void Cmd_ImportGeometry_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = this.ToolInstance.ModelHasJoints;
+			e.CanExecute = true;
 		}
 
 		#endregion
