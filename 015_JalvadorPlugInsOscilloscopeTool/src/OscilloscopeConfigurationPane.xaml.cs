@@ -50,6 +50,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 				r.PropertyChanged -= OnRange_PropertyChanged;
 	
 			Settings.BlockDataRanges.CollectionChanging -= OnBlockDataRanges_CollectionChanging;
+			Settings.RemoveBlockRangesFromGlobalExcludeList();
 		}
 
 		void OnBlockDataRanges_CollectionChanging(object sender, NotifyCollectionChangingEventArgs args)

@@ -163,6 +163,10 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 		private void OpenSettings()
 		{
 			_tool.UpdateSamplesRange();
+			// The dialog takes its copies of the block ranges off the global exclusion list when it
+			// closes, and so the same addresses of these ranges; they go back on when triggering
+			// starts.
+			_tool.CaptureSettings.RemoveBlockRangesFromGlobalExcludeList();
 			var oldValues						= _tool.CaptureSettings.Clone();
 
 			var dlg                             = new OscilloscopeSettings(oldValues, __ScopeView.Settings, __ScopeView3D.Settings);
