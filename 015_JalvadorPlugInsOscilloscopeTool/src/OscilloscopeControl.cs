@@ -1102,9 +1102,10 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 												else
 												{
 													lastCapturedPos					= overflow;
+													overflow						= 0;
 												}
 
-											} while (overflow > captureCount);
+											} while (overflow > 0);
 										}
 										else
 										{
