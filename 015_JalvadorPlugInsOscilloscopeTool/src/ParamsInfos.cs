@@ -113,12 +113,12 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
                                     // The right item is already there, so just adjust its age:
                                     child._recentAge = age;
                                     needsToBeAdded = false;
-                                    break;
                                 } else if (comparison > 0 && needsToBeAdded) {
                                     // The name omes before the current item's Name, so insert it here:
                                     _children.Insert(i, new TreeParamItem(name) { _recentAge = age });
                                     needsToBeAdded = false;
-                                    break;
+                                    // Skip the current item, already aged, now moved to i + 1:
+                                    i++;
                                 }
                             }
                         }
@@ -416,7 +416,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
                     }
 
                     IEnumerable<string> extras = gruppedByType.Select(pi => new { pi, name = pi.Name })
-                        .Where(a => axisGroups.All(grp => grp.Params.All(param => param.Name != a.name)))
+                        .Where(a => axisGroups.All(grp => grp.Params == null || grp.Params.All(param => param.Name != a.name)))
                         .OrderBy(a => a.name).Select(a => a.name);
                     if (extras.Any()) {
                         axisItem.Add(Localizable.StrOther).AddRange(extras);
