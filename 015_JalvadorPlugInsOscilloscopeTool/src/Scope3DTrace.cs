@@ -222,7 +222,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                         // Stops at the last index every trace can still supply. Lengths 101, 51
                         // and 101 with factorY 0.5 give min(100, 50/0.5=100, 100) = 100, so 101
                         // points.
-                        int count1 = (int)Math.Min(dlenX * factorX, Math.Min(dlenY * factorY, dlenZ * factorZ));
+                        int count1 = (int)Math.Min(dlenX / factorX, Math.Min(dlenY / factorY, dlenZ / factorZ));
                         maxIndex = count1;
                         maxCount = count1 + 1;
                     }
