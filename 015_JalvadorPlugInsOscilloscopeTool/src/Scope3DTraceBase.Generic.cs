@@ -115,6 +115,7 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 					SetModified();
 					break;
 				case "GridCount":
+					UpdateScales();
 					_needUpdate = true;
 					SetModified();
 					break;
