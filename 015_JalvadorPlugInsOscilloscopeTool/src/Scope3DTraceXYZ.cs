@@ -57,6 +57,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             // of being rebuilt.
             List<ControlPointsBlockXYZ> oldControlBlocks = new List<ControlPointsBlockXYZ>();
             ClearControlPointBlocks(oldControlBlocks);
+            try
+            {
 
             var traceX = traces.GetTrace(LeadTraceIndex);
             if (traceX == null)
@@ -221,6 +223,17 @@ namespace Jalvador.PlugIns.OscilloscopeTool
 
                 _controlPointBlocks.Add(block);
                 _extents.Update(block.Extents);
+            }
+            }
+            finally
+            {
+                // Blocks left over are no longer part of the trace, so the buffers they hold are released.
+                foreach (var unused in oldControlBlocks)
+                {
+                    unused.SourceX.Release();
+                    unused.SourceY.Release();
+                    unused.SourceZ.Release();
+                }
             }
         }
     };

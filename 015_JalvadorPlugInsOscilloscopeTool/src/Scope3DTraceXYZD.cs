@@ -107,6 +107,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             // trace.
             List<ControlPointsBlockXYZD> unusedBlocks = new List<ControlPointsBlockXYZD>();
             ClearControlPointBlocks(unusedBlocks);
+            try
+            {
 
 
             var sourceTraceX = view2D.GetTrace(LeadTraceIndex);
@@ -239,6 +241,18 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                 }
                 _controlPointBlocks.Add(block);
                 _extents.Update(block.Extents);
+            }
+            }
+            finally
+            {
+                // Blocks left over are no longer part of the trace, so the buffers they hold are released.
+                foreach (var unused in unusedBlocks)
+                {
+                    unused.SourceX.Release();
+                    unused.SourceY.Release();
+                    unused.SourceZ.Release();
+                    unused.SourceD.Release();
+                }
             }
         }
     }

@@ -194,6 +194,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             // trace.
             List<ControlPointsBlockXYZUVW> unusedBlocks = new List<ControlPointsBlockXYZUVW>();
             ClearControlPointBlocks(unusedBlocks);
+            try
+            {
 
             var sourceTraceX = view2D.GetTrace(LeadTraceIndex);
             if (sourceTraceX == null) return;
@@ -356,6 +358,20 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                 }
                 _controlPointBlocks.Add(block);
                 _extents.Update(block.Extents);
+            }
+            }
+            finally
+            {
+                // Blocks left over are no longer part of the trace, so the buffers they hold are released.
+                foreach (var unused in unusedBlocks)
+                {
+                    unused.SourceX.Release();
+                    unused.SourceY.Release();
+                    unused.SourceZ.Release();
+                    unused.SourceU.Release();
+                    unused.SourceV.Release();
+                    unused.SourceW.Release();
+                }
             }
         }
     }
