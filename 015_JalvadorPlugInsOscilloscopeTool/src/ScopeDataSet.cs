@@ -44,6 +44,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
                 } else {
                     buf._refCount = 1;
                     Array.Clear(buf._values, 0, buf._values.Length);
+                    buf._timeStamp = Environment.TickCount;
+                    buf._minNotFound = buf._maxNotFound = buf._hasValidPointsNotFound = true;
                 }
                 return buf;
             }
@@ -128,9 +130,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
                     if (_refCount > 1) {
                         --_refCount;
                         var result = Allocate(Count);
-                        // Only the samples before rangeOffset are carried over; those after the
-                        // written range stay null in the new buffer.
-                        Array.Copy(this._values, result._values, rangeOffset);
+                        // All samples are carried over, then the written range is overwritten.
+                        Array.Copy(this._values, result._values, Count);
                         Array.Copy(data, dataOffset, result._values, rangeOffset, count);
                         result._timeStamp = Environment.TickCount;
                         // A freshly allocated or recycled buffer may hold stale cached flags from
