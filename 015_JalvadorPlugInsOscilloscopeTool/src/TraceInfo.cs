@@ -422,8 +422,8 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
 					ContextIndex = (!int.TryParse(contextIndex, out i)) ? null : (int?)  i;
 					Trace.Range = range;
 					Trace.LockRanges = lockRanges;
-					// Unlike FromXML, this sets Offset rather than ManualOffset.
-					Trace.Offset = offset;
+					// As in FromXML, this sets ManualOffset.
+					Trace.ManualOffset = offset;
 					Trace.AutoCentre = autoCentre;
 					Trace.SamplesPerBlock = samplesPerBlock;
 					Trace.SamplesPerSecond = samplesPerSecond;
