@@ -158,15 +158,14 @@ namespace Jalvador.CustomControlsLib
         #region Bit Banks
         private void ManageBanks()
         {
-            // Reads CurrentValuePresenter without a null check, so a presenter must already be
-            // chosen when this runs.
-            if (CurrentValuePresenter.Mask == ValuePresenterMask.Bits)
+            // With no presenter chosen this behaves like any non-Bits presenter.
+            if (CurrentValuePresenter != null && CurrentValuePresenter.Mask == ValuePresenterMask.Bits)
             {
                 // Banks are built once per Bits session; a later ValueModel change does not
                 // rebuild them while they exist.
                 if (ValueModel != null && Banks == null)
                 {
-                    ulong value = ConvertRawValueToUlong(ValueModel);
+                    ulong value = ValueModel.HasErrors ? 0 : ConvertRawValueToUlong(ValueModel);
 
                     Banks = new BitBanks(value, ValueModel.ValueType, BitDescriptions);
                     Banks.PropertyChanged += BanksPropertyChanged;
@@ -204,7 +203,7 @@ namespace Jalvador.CustomControlsLib
 
         private void ManageBitBanksDescriptions()
         {
-            if (CurrentValuePresenter.Mask == ValuePresenterMask.Bits && Banks != null)
+            if (CurrentValuePresenter != null && CurrentValuePresenter.Mask == ValuePresenterMask.Bits && Banks != null)
             {
                 // With no bit edited yet the whole list is taken; afterwards it is reloaded only
                 // when the list disagrees with the edited bit, so a user's own edit is not echoed
@@ -245,7 +244,7 @@ namespace Jalvador.CustomControlsLib
         {
             // Only valid text is pushed into the banks; while the model has errors the bits keep
             // their last good value.
-            if (CurrentValuePresenter.Mask == ValuePresenterMask.Bits && ValueModel != null && !ValueModel.HasErrors)
+            if (CurrentValuePresenter != null && CurrentValuePresenter.Mask == ValuePresenterMask.Bits && ValueModel != null && !ValueModel.HasErrors)
             {
                 ulong value = ConvertRawValueToUlong(ValueModel);
 
@@ -261,11 +260,11 @@ namespace Jalvador.CustomControlsLib
         private ulong ConvertRawValueToUlong(RawValueModel model)
         {
             ulong value = 0;
-            // Null or empty text counts as 0.
-            if (!string.IsNullOrEmpty(model.RawValue))
+            // Null, empty or negative text counts as 0.
+            if (!string.IsNullOrEmpty(model.RawValue) && !model.RawValue.Trim().StartsWith("-"))
             {
-                // Doubles are parsed then converted, so "3.7" becomes 4 after rounding; negative
-                // or oversized input throws from Convert.
+                // Doubles are parsed then converted, so "3.7" becomes 4 after rounding; oversized
+                // input throws from Convert.
                 if (model.ValueType == typeof(double))
                     value = Convert.ToUInt64(Convert.ToDouble(model.RawValue));
                 else
