@@ -266,7 +266,7 @@ namespace Jalvador.CustomControlsLib
                 // Doubles are parsed then converted, so "3.7" becomes 4 after rounding; oversized
                 // input throws from Convert.
                 if (model.ValueType == typeof(double))
-                    value = Convert.ToUInt64(Convert.ToDouble(model.RawValue));
+                    value = Convert.ToUInt64(Convert.ToDouble(model.RawValue, System.Globalization.CultureInfo.InvariantCulture));
                 else
                     value = Convert.ToUInt64(model.RawValue);
             }

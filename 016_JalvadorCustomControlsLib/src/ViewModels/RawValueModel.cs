@@ -140,7 +140,7 @@ namespace Jalvador.CustomControlsLib.ViewModels {
                 }
                 // Returns null when the text cannot be converted. This cannot be told apart from a
                 // genuine null value.
-                try { return System.ComponentModel.TypeDescriptor.GetConverter(_valueType).ConvertFrom(RawValue); }
+                try { return System.ComponentModel.TypeDescriptor.GetConverter(_valueType).ConvertFrom(null, CultureInfo.InvariantCulture, RawValue); }
                 catch (Exception) { return null; }
             }
         }
@@ -189,7 +189,7 @@ namespace Jalvador.CustomControlsLib.ViewModels {
 
             // The conversion is done only to detect failure, and its result is discarded. Errors
             // always go to slot 0, and a clean parse clears that slot.
-            try { System.ComponentModel.TypeDescriptor.GetConverter(ValueType).ConvertFrom(value.RawValue); }
+            try { System.ComponentModel.TypeDescriptor.GetConverter(ValueType).ConvertFrom(null, CultureInfo.InvariantCulture, value.RawValue); }
 
             catch (Exception ex)
             {
