@@ -129,37 +129,49 @@ namespace Jalvador.CommunicationsLibrary
         /// <returns></returns>
         public static UInt16 Compute(string asciiString)
         {
+            lock (_defaultCRC)
+            {
             // Initialize
             _defaultCRC.Initialize();
 
             // The string is encoded with CommunicationsPort.GetEncoding() before hashing, so the
             // checksum depends on that encoding.
             return ToUint16(_defaultCRC.ComputeHash(asciiString));
+            }
         }
 
         public static UInt16 Compute(Stream inputStream)
         {
+            lock (_defaultCRC)
+            {
             // Initialize
             _defaultCRC.Initialize();
 
             return ToUint16(_defaultCRC.ComputeHash(inputStream));
+            }
         }
 
         public static UInt16 Compute(byte[] buffer)
         {
+            lock (_defaultCRC)
+            {
             // Initialize
             _defaultCRC.Initialize();
 
             return ToUint16(_defaultCRC.ComputeHash(buffer));
+            }
         }
 
 
         public static UInt16 Compute(byte[] buffer, int offset, int count)
         {
+            lock (_defaultCRC)
+            {
             // Initialize
             _defaultCRC.Initialize();
 
             return ToUint16(_defaultCRC.ComputeHash(buffer, offset, count));
+            }
         }
 
         #endregion
