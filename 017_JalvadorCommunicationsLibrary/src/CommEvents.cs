@@ -72,9 +72,9 @@ namespace Jalvador.CommunicationsLibrary
                 int events = (int)eventType & 0xFFFFFF;
                 
                 int i = 0;
-                // This loop has no bound on the slot count, so a bit at index 19 or above goes
-                // past the end of the array.
-                while (events != 0)
+                // This loop stops at the slot count, so a bit at index 19 or above is not
+                // visited.
+                while (events != 0 && i < _handlers.Length)
                 {
                     if ((events & 0x1) != 0)
                     {
