@@ -216,7 +216,7 @@ namespace Jalvador.CommunicationsLibrary
         public static Regex runErrorExpression = new Regex(@"%\[(((?<t>COMMAND) (?<n>[0-9]+)\])|((?<t>(COMPILE|LINK)) Line ((?<p>.*):)?(?<l>[0-9]+)\] \((?<n>[0-9]*)\) -)) (((?<s>.*) ##(?<pe>.*):(?<pl>.*)##)|(?<s>[^\r\n]*))",
         RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
 
-        public static Regex fullErrorExpression = new Regex(@"%\[(((?<t>COMMAND) (?<n>[0-9]+)\])|((?<t>(COMPILE|LINK)) Line ((?<p>.*):)?(?<l>[0-9]+)\] \((?<n>[0-9]*)\) -)((?<t>Autorun) failed \((?<n>[0-9]+)\)\])|((?<t>Error) (?<n>[0-9]+)\])) (?<s>[^\r\n]+)",
+        public static Regex fullErrorExpression = new Regex(@"%\[(((?<t>COMMAND) (?<n>[0-9]+)\])|((?<t>(COMPILE|LINK)) Line ((?<p>.*):)?(?<l>[0-9]+)\] \((?<n>[0-9]*)\) -)|((?<t>Autorun) failed \((?<n>[0-9]+)\)\])|((?<t>Error) (?<n>[0-9]+)\])) (?<s>[^\r\n]+)",
         RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
 
         public void RaiseJalvadorMessageEvent(string message)
