@@ -178,7 +178,7 @@ namespace Jalvador.CommunicationsLibrary
                 }
 
                 // A seventh field gives the autorun flag directly; without it, any autorun process
-                // other than 0 counts as autorun, including -1.
+                // of 0 or more counts as autorun, and -1 means none.
                 if (fields.Length > 6)
                 {
                     int v3 = Int32.Parse(fields[6]);
@@ -186,7 +186,7 @@ namespace Jalvador.CommunicationsLibrary
                 }
                 else
                 {
-                    isAutorun = (autoRunProcess != 0);
+                    isAutorun = (autoRunProcess >= 0);
                 }
 
                 mask |= FieldsValidity.IsAutoRun;

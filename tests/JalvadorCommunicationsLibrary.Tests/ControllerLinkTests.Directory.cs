@@ -66,6 +66,17 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.Equal(new[] { "ONE", "TWO" }, Dir(queue));
         }
 
+        // a DIR X line without the autorun flag: process 0 is a program's autorun process, -1 none
+        [Fact]
+        public void ADirLineWithoutTheAutorunFlagTakesItFromTheAutorunProcess()
+        {
+            DIR.Extended.ParseLine("MAIN,10,20,0,1,1".Split(','), out _, out _, out _, out int process, out _, out _, out bool isAutorun, out _);
+            Assert.Equal(0, process);
+            Assert.True(isAutorun);
+            DIR.Extended.ParseLine("IDLE,10,20,-1,1,1".Split(','), out _, out _, out _, out _, out _, out _, out isAutorun, out _);
+            Assert.False(isAutorun);
+        }
+
         [Fact]
         public void ReportsTheSecurityCodeAndRefusesAFeatureCode()
         {
