@@ -1180,7 +1180,7 @@ namespace Jalvador.CommunicationsLibrary
                 bufferOffset = 0;
                 bufferLength = s.Receive(buffer);
                 // A Read operation takes care of its own error handling
-                if (-1 == bufferLength)
+                if (bufferLength <= 0)
                 {
                     context.Error.Add(new ErrorContext.MinoLinError(ToString(),
                             Properties.Resources.ErrErrorInReceive));

@@ -217,6 +217,20 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.Equal((int)CommonErrorCodes.ValueIsReadOnly, context.Error.ErrorNumber);
         }
 
+        // the controller closing the connection is a failed read, not an endless read of nothing
+        [Fact]
+        public void FailsToReadOnceTheControllerClosesTheConnection()
+        {
+            ConnectInChannelMode();
+            controller.Stop();
+            var context = Context();
+
+            bool read = true;
+            for (var deadline = DateTime.UtcNow.AddSeconds(3); read && DateTime.UtcNow < deadline; )
+                read = port.Read(Channel_t.channel0, out string _, context);
+            Assert.False(read);
+        }
+
         [Fact]
         public void FailsToConnectToAClosedPort()
         {
