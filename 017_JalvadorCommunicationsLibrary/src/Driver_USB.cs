@@ -163,15 +163,16 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
-        /// Reads whatever the driver has into buffer from offset 0. bufferLength goes in as the
-        /// requested size and comes back as the count read. With nothing read it sleeps for the
+        /// Reads whatever the driver has into buffer from offset 0. The full buffer length is
+        /// requested and bufferLength comes back as the count read. With nothing read it sleeps for the
         /// poll timeout, which gives callers that poll in a loop their blocking delay.
         /// </summary>
         private bool ReadUSB(IntPtr port, ref byte[] buffer, ref int bufferOffset, ref int bufferLength, ICommunicationsContext context) {
             try {
                 bufferOffset = 0;
-                // bufferLength is passed through as given, so the caller must set the request
-                // size. MpeProtocol passes 0 here.
+                // The full buffer length is requested, so the caller's bufferLength is ignored on
+                // input.
+                bufferLength = buffer.Length;
                 PInvoke.ReadFile(port, buffer, ref bufferLength);
             }
             catch (Exception e) {
@@ -198,8 +199,7 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
-        /// Returns true only when the byte count written equals the whole array length, not
-        /// bufferLength. A partial write of a larger array therefore reports failure.
+        /// Returns true only when the byte count written equals the requested bufferLength.
         /// </summary>
         private bool WriteUSB(IntPtr port, byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context) {
             int bytesWritten = 0;
@@ -210,7 +210,7 @@ namespace Jalvador.CommunicationsLibrary
                 context.Error.Add(new ErrorContext.MinoLinError(ToString(), e.Message));
                 return false;
             }
-            return bytesWritten == buffer.Length;
+            return bytesWritten == bufferLength;
         }
 
         protected override bool WriteMPE(byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context) {
@@ -357,7 +357,7 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
-        /// Unlike ReadUSB, this always asks for the full buffer length, so the caller's
+        /// Like ReadUSB, this always asks for the full buffer length, so the caller's
         /// bufferLength is ignored on input.
         /// </summary>
         private bool ReadPCI(IntPtr port, ref byte[] buffer, ref int bufferOffset, ref int bufferLength, ICommunicationsContext context) {
@@ -390,8 +390,7 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
-        /// As with WriteUSB, success needs bytesWritten to equal buffer.Length, not the requested
-        /// bufferLength.
+        /// As with WriteUSB, success needs bytesWritten to equal the requested bufferLength.
         /// </summary>
         private bool WritePCI(IntPtr port, byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context) {
             int bytesWritten = 0;
@@ -402,7 +401,7 @@ namespace Jalvador.CommunicationsLibrary
                 context.Error.Add(new ErrorContext.MinoLinError(ToString(), e.Message));
                 return false;
             }
-            return bytesWritten == buffer.Length;
+            return bytesWritten == bufferLength;
         }
 
         protected override bool WriteMPE(byte[] buffer, int bufferOffset, int bufferLength, ICommunicationsContext context) {
