@@ -105,9 +105,11 @@ namespace Jalvador.CommunicationsLibrary
                         continue;
                     }
 
-                    // A failed match still adds an entry, with empty name and value, so blank
-                    // lines from the CR/LF split show up in the result as empty globals.
+                    // A failed match adds no entry, so blank lines from the CR/LF split are
+                    // skipped.
                     match = s_regexName.Match(entry);
+                    if (!match.Success)
+                        continue;
                     globalInfos.Add(
                         new GlobalInfo(
                             match.Groups["name"].Value.Trim() /*remove trailing space */,

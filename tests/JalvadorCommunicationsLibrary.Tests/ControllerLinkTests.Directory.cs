@@ -77,6 +77,22 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.False(isAutorun);
         }
 
+        // LIST_GLOBAL's globals and constants, and no entry for the blank lines between them
+        [Fact]
+        public void ListsTheDeclaredGlobalsAndConstantsOnly()
+        {
+            var queue = Connect(controller.CommandPort);
+            string source = Path.Combine(folder, "DECL.BAS");
+            File.WriteAllText(source, "GLOBAL \"SPEED\", 1.5\r\nCONSTANT \"MAXC\", 10\r\n");
+            var context = Context();
+            Assert.True(port.ProgramFromPcToController(new[] { new ProgramProtocol.ProgramEntry(source, "DECL", ProgramType_t.basic) },
+                PROJECT_ENCRYPTION.KeyType_t.NoKey, null, true, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+
+            context = Context();
+            Assert.True(GLOBAL_LIST.Execute(queue, out IEnumerable<GLOBAL_LIST.GlobalInfo> globals, context), context.Error.ErrorString);
+            Assert.Equal(new[] { "SPEED 1.5 False", "MAXC 10 True" }, globals.Select(g => g.Name + " " + g.Value + " " + g.IsConstant));
+        }
+
         [Fact]
         public void ReportsTheSecurityCodeAndRefusesAFeatureCode()
         {
