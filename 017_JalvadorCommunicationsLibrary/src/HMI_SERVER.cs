@@ -109,9 +109,8 @@ namespace Jalvador.CommunicationsLibrary
             public static HmiClientData FromString(string value)
             {
                 string s = value.Trim();
-                // Throws IndexOutOfRange when the trimmed value is empty; this happens outside the
-                // try block.
-                if (s[s.Length - 1] == ':')
+                // An empty trimmed value has fewer than 6 fields, so null is returned.
+                if (s.Length > 0 && s[s.Length - 1] == ':')
                 {
                     s = s.Substring(0, s.Length - 1);
                 }

@@ -123,6 +123,13 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.Equal("9.0\r\n", command.data);
         }
 
+        // a line of blanks in the HMI client data is skipped like any line that does not parse
+        [Fact]
+        public void SkipsABlankHmiClientDataLine()
+        {
+            Assert.Null(HMI_SERVER.HmiClientData.FromString(" \t"));
+        }
+
         [Fact]
         public void DownloadsListsUploadsAndComparesAProgram()
         {
