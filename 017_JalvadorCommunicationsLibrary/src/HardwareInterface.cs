@@ -482,26 +482,25 @@ namespace Jalvador.CommunicationsLibrary
 
 		/// <summary>
 		/// Non-blocking mode returns false at once while Open or Close runs. Blocking mode polls
-		/// every 10 ms, then increments useCount; an Open can still slip in between the check and
-		/// the increment.
+		/// every 10 ms. useCount is incremented before lockCount is checked and undone if an Open
+		/// or Close is pending.
 		/// </summary>
 		bool Enter()
 		{
-			if (blocking_mode)
+			while (true)
 			{
-				while (System.Threading.Interlocked.Read(ref lockCount) != 0)
+				System.Threading.Interlocked.Increment(ref useCount);
+				if (System.Threading.Interlocked.Read(ref lockCount) == 0)
 				{
-					System.Threading.Thread.Sleep(10);
+					return true;
 				}
+				System.Threading.Interlocked.Decrement(ref useCount);
+				if (!blocking_mode)
+				{
+					return false;
+				}
+				System.Threading.Thread.Sleep(10);
 			}
-			else if (System.Threading.Interlocked.Read(ref lockCount) != 0)
-			{
-				return false;
-			}
-
-			System.Threading.Interlocked.Increment(ref useCount);
-
-			return true;
 		}
 
 		void Leave()
