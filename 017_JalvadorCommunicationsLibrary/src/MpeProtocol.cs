@@ -313,9 +313,9 @@ namespace Jalvador.CommunicationsLibrary
 					int putLength = 0;
 
 					if (channelMode != ChannelMode_t.on) {
-						// The count passed is the total bufferLength, not the part that remains,
-						// so Put is trusted to limit itself to what fits.
-						putLength = channelBuffer[0, (int)ChannelToBuffer(channel)].Put(buffer, position, bufferLength);
+						// The count passed is the part that remains, and Put limits itself to
+						// what fits.
+						putLength = channelBuffer[0, (int)ChannelToBuffer(channel)].Put(buffer, position, bufferLength - position);
 					}
 					else {
 						// Find next ESC char
@@ -523,9 +523,11 @@ namespace Jalvador.CommunicationsLibrary
 								}
 								// Not a special ESC sequence, so just pass the data to the receive handler queue directly.
 								else {
-									// An ESC followed by any other byte is passed through as both
-									// bytes.
-									mpeReceiveBuffer.Receive((byte)Protocol.MPE_ESCAPE_CHAR, false);
+									// A doubled ESC carries one literal ESC. An ESC followed by any
+									// other byte is passed through as both bytes.
+									if ((byte)Protocol.MPE_ESCAPE_CHAR != data) {
+										mpeReceiveBuffer.Receive((byte)Protocol.MPE_ESCAPE_CHAR, false);
+									}
 									mpeReceiveBuffer.Receive(data, i == bufferLength - 1);
 								}
 							}
@@ -734,9 +736,9 @@ namespace Jalvador.CommunicationsLibrary
 				} while (hadData);
 
 				if (forceACK) {
-					// outBuffer.Length is the array capacity, never the fill count, so this check
-					// and the one below do not depend on how many characters were queued.
-					if (port.forceACK_timeout > 0 && outBuffer.Length == 0 && enableForceACK) {
+					// outBufferIndex is the fill count, so this check and the one below depend on
+					// how many characters were queued.
+					if (port.forceACK_timeout > 0 && outBufferIndex == 0 && enableForceACK) {
 						var now = DateTime.Now;
 						TimeSpan ts = now - forceACK_timestamp;
 						if (ts.Milliseconds > port.forceACK_timeout) {
@@ -748,7 +750,7 @@ namespace Jalvador.CommunicationsLibrary
 				}
 
 				// Anything to send?
-				if (outBuffer.Length != 0 && !port.cancel && !context.Cancel) {
+				if (outBufferIndex != 0 && !port.cancel && !context.Cancel) {
 					forceACK_timestamp = DateTime.Now;
 
 					// Only flush on complete data sequences

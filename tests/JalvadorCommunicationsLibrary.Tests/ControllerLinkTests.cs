@@ -123,6 +123,24 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.Equal("9.0\r\n", command.data);
         }
 
+        // in channel mode the controller doubles a literal ESC, and a terminal reads one back
+        [Fact]
+        public void ReadsALiteralEscapeOnAChannelInChannelMode()
+        {
+            Connect(controller.CommandPort);
+            var context = Context();
+            Assert.True(port.SetChannelMode(ChannelMode_t.on, false, false, context), context.Error.ErrorString);
+            Assert.True(port.Write(Channel_t.channel0, "PRINT \"A\u001BB\"\r", context), context.Error.ErrorString);
+
+            string text = "";
+            for (var deadline = DateTime.UtcNow.AddSeconds(5); !text.Contains("B\r\n") && DateTime.UtcNow < deadline; )
+            {
+                Assert.True(port.Read(Channel_t.channel0, out string part, context), context.Error.ErrorString);
+                text += part;
+            }
+            Assert.Contains("\r\nA\u001BB\r\n", text);
+        }
+
         // a line of blanks in the HMI client data is skipped like any line that does not parse
         [Fact]
         public void SkipsABlankHmiClientDataLine()
