@@ -110,8 +110,8 @@ namespace Jalvador.CommunicationsLibrary
                                         receiveThread.Start(context);
                                         LoadTransmitThreadFast(programTransferType, programList, context);
                                         receiveThread.Join();
-                                        MpeProtocol.enableForceACK = true;
                                     }
+                                    MpeProtocol.enableForceACK = true;
                                     break;
                                 case ProgramTransferType_t.slowEdProg1:
                                 case ProgramTransferType_t.slowEdProg:
@@ -150,7 +150,7 @@ namespace Jalvador.CommunicationsLibrary
             ProgramTransferType_t programTransferType,
             ICommunicationsContext context)
         {
-            bool success = true;
+            bool success = false;
             if (System.Threading.Monitor.TryEnter(protocolLock))
             {
                 try
@@ -161,6 +161,7 @@ namespace Jalvador.CommunicationsLibrary
                     port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressCreate));
 
                     SaveTransmitThread(programList, programTransferType, context);
+                    success = true;
 
                     port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressDestroy));
                     AnalyzeExitStatus(context);
@@ -603,7 +604,7 @@ namespace Jalvador.CommunicationsLibrary
 
                             encodedCRCLength = encode64(ref encodedCRC, checksum, true);
                             runFlags &= ~(ProgramRunFlags_t.acknowledge);
-                            mpeProtocol.Write(channel, string.Format("{0}{1}", (char)0x03, new string(encodedCRC)), context);
+                            mpeProtocol.Write(channel, string.Format("{0}{1}", (char)0x03, new string(encodedCRC, 0, encodedCRCLength)), context);
 
                             while (((runFlags & ProgramRunFlags_t.acknowledge) == 0) && (exitFlags == 0) && !context.Cancel && !port.cancel)
                             {
