@@ -171,7 +171,7 @@ namespace Jalvador.CommunicationsLibrary
 				if (count == 1)
 				{
 					return string.Format(
-						(numFractionalDigits >= 0) ? "?TABLE({0})[1];" : "?TABLE({0});",
+						(numFractionalDigits >= 0) ? "?TABLE({0})[{1}];" : "?TABLE({0});",
 						startAddress, numFractionalDigits);
 				}
 
