@@ -71,8 +71,9 @@ namespace Jalvador.CommunicationsLibrary
                 return false;
             }
 
-            // Only scopePos is parsed from the reply; scopeCycleCount is left at -1.
-            return int.TryParse(sRes, out scopePos);
+            // The reply holds scopePos followed by scopeCycleCount, separated by whitespace.
+            string[] parts = sRes.Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+            return parts.Length >= 2 && int.TryParse(parts[0], out scopePos) && int.TryParse(parts[1], out scopeCycleCount);
         }
     }
 }
