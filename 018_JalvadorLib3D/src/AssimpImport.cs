@@ -194,7 +194,10 @@ namespace Jalvador.Lib3D
                 !aMesh.HasFaces ||
                 (vertexCount <= 0) ||
                 (faceCount <= 0))
+            {
+                meshData.meshes.Add(null);
                 return;
+            }
             
             FaceList.Format fmt = FaceList.Format.Vertex | FaceList.Format.AllIndicesAreSame;
             
@@ -622,7 +625,7 @@ namespace Jalvador.Lib3D
             mat.Diffuse = dicProps.TryGetValue("$clr.diffuse,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(1f, 1f, 1f);
             mat.Ambient = dicProps.TryGetValue("$clr.ambient,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0.2f, 0.2f, 0.2f);
             mat.Specular = dicProps.TryGetValue("$clr.specular,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0f, 0f, 0f);
-            mat.Emissive = dicProps.TryGetValue("$clr.emmisive,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0f, 0f, 0f);
+            mat.Emissive = dicProps.TryGetValue("$clr.emissive,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0f, 0f, 0f);
             mat.Alpha = dicProps.TryGetValue("$mat.opacity,0,0", out outProp) && GetFromPropNative(ref outProp, ref flt1) ? flt1 : 1f;
             mat.Power = dicProps.TryGetValue("$mat.shininess,0,0", out outProp) && GetFromPropNative(ref outProp, ref flt1) ? flt1 : 1f;
 
@@ -660,7 +663,10 @@ namespace Jalvador.Lib3D
                 (numVertices == 0) ||
                 (aiMesh.Faces == IntPtr.Zero) ||
                 (numFaces == 0))
+            {
+                meshData.meshes.Add(null);
                 return;
+            }
 
             FaceList.Format fmt = FaceList.Format.Vertex | FaceList.Format.AllIndicesAreSame;
 
@@ -848,7 +854,7 @@ namespace Jalvador.Lib3D
 
             ImportMeshesFromSceneNative(ref aiScene, ref meshData, meshesOnly);
 
-            if (meshData.meshes.Any())
+            if (meshData.meshes.Any(m => m != null))
             {
                 if (meshesOnly)
                 {
