@@ -388,7 +388,7 @@ namespace Jalvador.Lib3D
                     }
                     return objCount;
                 });
-                _map[typeof(DataSet)] = new SharedObjectType(this, Int32ArrRefTemplate, 4, (BinaryWriter writer, Dictionary<object, string> objSet, SharedObjectType context) =>
+                _map[typeof(DataSet)] = new SharedObjectType(this, DataSetRefTemplate, 4, (BinaryWriter writer, Dictionary<object, string> objSet, SharedObjectType context) =>
                 {
                     uint objCount = 0;
                     foreach (var pair in objSet)
