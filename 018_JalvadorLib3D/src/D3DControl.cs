@@ -43,6 +43,13 @@ namespace Jalvador.Lib3D
             {
                 Focus();
             };
+            Loaded += (o, e) =>
+            {
+                CompositionTarget.Rendering -= CompositionTarget_Rendering;
+                if (Engine != null && Engine.Device is not null)
+                    CompositionTarget.Rendering += CompositionTarget_Rendering;
+            };
+            Unloaded += (o, e) => CompositionTarget.Rendering -= CompositionTarget_Rendering;
             // Renders again when the front buffer returns, so the image is restored.
             _D3DImage.IsFrontBufferAvailableChanged += new DependencyPropertyChangedEventHandler(D3DImage_IsFrontBufferAvailableChanged);
         }
@@ -70,7 +77,7 @@ namespace Jalvador.Lib3D
         /// </summary>
         private void DeferredRender()
         {
-            if (_notRendering && (_lastTime == 0 || Environment.TickCount > _lastTime))  // not render too often to leave otehr UI widgets enough time to react
+            if (_notRendering && (_lastTime == 0 || unchecked(Environment.TickCount - (int)_lastTime) > 0))  // not render too often to leave otehr UI widgets enough time to react
             {
                 _notRendering = false;
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
