@@ -520,9 +520,10 @@ namespace Jalvador.Lib3D
                         _renderScene = _scene.CreateRenderTarget(this);
                         _renderRoot.AddChild(_renderScene);
                     }
-                    // Takes the new scene's current count as already rendered, so a scene change
-                    // by itself does not trigger a redraw.
+                    // Takes the new scene's current count as already rendered; the scene change
+                    // itself requests a redraw through SetModified.
                     _lastSceneWriteId = value != null ? value.ModificationCount : (int?)null;
+                    SetModified();
                 }
             }
         }
