@@ -218,14 +218,14 @@ namespace Jalvador.Lib3D
                     {
                         for (int v = 0; v < faceVertexCount; v++)
                         {
-                            int iii = this.Values[dbg_readOffset + v];
+                            int iii = this.Values[dbg_readOffset + v * componentsCount];
                             if (iii > dbg_max)
                                 dbg_max = iii;
                         }
                                               
-                        // The read position steps by VerticesPerFace per face, not by
-                        // VerticesPerFace times ComponentsPerVertex.
-                        dbg_readOffset += faceVertexCount;
+                        // The read position steps by VerticesPerFace times ComponentsPerVertex
+                        // per face.
+                        dbg_readOffset += faceVertexCount * componentsCount;
                     }
 
                     BitArray ba = new BitArray(dbg_max + 1);
@@ -237,7 +237,7 @@ namespace Jalvador.Lib3D
                     {
                         for (int v = 0; v < faceVertexCount; v++)
                         {
-                            int ndx = this.Values[readOffset + v];
+                            int ndx = this.Values[readOffset + v * componentsCount];
                             
                             if (!ba[ndx])
                             {
@@ -246,7 +246,7 @@ namespace Jalvador.Lib3D
                             }
                         }
 
-                        readOffset += faceVertexCount;
+                        readOffset += faceVertexCount * componentsCount;
                     }
 
                     if (ndxCount > 0)

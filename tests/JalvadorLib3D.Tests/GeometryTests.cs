@@ -1,4 +1,6 @@
+using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
+using Jalvador.MathLib;
 using SharpDX;
 using Xunit;
 
@@ -29,6 +31,16 @@ namespace JalvadorLib3D.Tests
 
             Assert.False(Vector3Extensions.IntersectTwoVectors(ref b1, ref d1, ref b2, ref d2, out var r1, out var r2));
             Assert.Equal(Vector3.Zero, r1);
+        }
+
+        [Fact]
+        public void IndicesOfOneComponentSkipTheOtherComponents()
+        {
+            // one triangle with a vertex and a normal index at each corner
+            var faces = new FaceList(FaceList.Format.Vertex | FaceList.Format.Normal, new[] { 0, 5, 1, 6, 2, 7 }, 3);
+
+            Assert.Equal(new[] { 0, 1, 2 }, faces.GetIndicesOf(FaceList.Format.Vertex));
+            Assert.Equal(new[] { 5, 6, 7 }, faces.GetIndicesOf(FaceList.Format.Normal));
         }
     }
 }
