@@ -42,5 +42,19 @@ namespace JalvadorLib3D.Tests
             Assert.Equal(new[] { 0, 1, 2 }, faces.GetIndicesOf(FaceList.Format.Vertex));
             Assert.Equal(new[] { 5, 6, 7 }, faces.GetIndicesOf(FaceList.Format.Normal));
         }
+
+        [Fact]
+        public void CardanShaftBuiltOrCopiedFromPlacedJointsKeepsItsSlide()
+        {
+            var shaft = new CardanShaft("s");
+            shaft.SetJoints(Vector3.UnitZ, Vector3.Zero, Vector3.UnitX, Vector3.UnitY,
+                            new Vector3(0, 0, -100), Vector3.UnitY, Vector3.UnitX, Vector3.UnitZ);
+            var copy = new CardanShaft("c");
+            shaft.CopyTo(copy);
+            var rebuilt = new CardanShaft("r", shaft.Active, shaft.Hinge1, shaft.Hinge2, shaft.Linear, shaft.Hinge3, shaft.Hinge4);
+
+            Assert.Equal(0f, copy.Linear.Movement, 3);
+            Assert.Equal(0f, rebuilt.Linear.Movement, 3);
+        }
     }
 }

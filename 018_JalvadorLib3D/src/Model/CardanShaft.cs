@@ -250,6 +250,7 @@ namespace Jalvador.Lib3D.Model
 
                 // The targets are copied after the joints, so any recompute they cause sees the
                 // copied joints.
+                to._length = _length;
                 to.TargetDir = TargetDir;
                 to.TargetPos = TargetPos;
             }
@@ -292,9 +293,9 @@ namespace Jalvador.Lib3D.Model
 
             // The output target is taken from Hinge4's current axis and base point, so the shaft
             // starts aimed where it already is.
+            _length = (Hinge1.BasePoint - Hinge3.BasePoint).Length();
             TargetDir = Hinge4.AxisX;
             TargetPos = Hinge4.BasePoint;
-            _length = (Hinge1.BasePoint - Hinge3.BasePoint).Length();
         }
         #endregion
 
