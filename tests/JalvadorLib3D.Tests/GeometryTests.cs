@@ -56,5 +56,27 @@ namespace JalvadorLib3D.Tests
             Assert.Equal(0f, copy.Linear.Movement, 3);
             Assert.Equal(0f, rebuilt.Linear.Movement, 3);
         }
+
+        [Fact]
+        public void MovedConeAndCylinderKeepTheirHeightAndTheirExtentsTheirRadius()
+        {
+            var move = new DMatrix { Row1 = new DVector4(1, 0, 0, 0), Row2 = new DVector4(0, 1, 0, 0), Row3 = new DVector4(0, 0, 1, 0), Row4 = new DVector4(5, 0, 0, 1) };
+            var cone = new Cone(8) { Orientation = new Vector3(0, 0, 2), Diameter = 1 };
+            var cylinder = new Cylinder(8) { Orientation = new Vector3(0, 0, 2), Diameter = 1 };
+
+            cone.TransformGeometry(move);
+            cylinder.TransformGeometry(move);
+            var coneExt = new Extents3D();
+            cone.AddExtents(ref coneExt);
+            var cylinderExt = new Extents3D();
+            cylinder.AddExtents(ref cylinderExt);
+
+            Assert.Equal(new Vector3(5, 0, 2), cone.BasePoint);
+            Assert.Equal(new Vector3(5, 0, 2), cylinder.TopPoint);
+            Assert.Equal(new Vector3(4.5f, -0.5f, 0), coneExt.Min);
+            Assert.Equal(new Vector3(5.5f, 0.5f, 2.5f), coneExt.Max);
+            Assert.Equal(new Vector3(4.5f, -0.5f, -0.5f), cylinderExt.Min);
+            Assert.Equal(new Vector3(5.5f, 0.5f, 2.5f), cylinderExt.Max);
+        }
     }
 }

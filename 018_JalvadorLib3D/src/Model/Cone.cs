@@ -23,7 +23,7 @@ namespace Jalvador.Lib3D.Model {
     public Vector3 TipPoint { get => _tipPoint; set { _tipPoint = value; _writeID++; } }
     public Vector3 Orientation { get => _orientation; set { _orientation = value; _writeID++; } }
     public float Diameter { get => _diameter; set { _diameter = value; _writeID++; } }
-    public bool HasCap { get => _hasCap; set => _hasCap = value; }
+    public bool HasCap { get => _hasCap; set { _hasCap = value; _writeID++; } }
     public Vector3 BasePoint => TipPoint + Orientation;
     public int Segments => _segments;
 
@@ -32,6 +32,8 @@ namespace Jalvador.Lib3D.Model {
 
     public override void AddExtents(ref Extents3D ext) {
       ext.Update(TipPoint); ext.Update(BasePoint);
+      float r = Diameter / 2;
+      ext.Update(BasePoint - new Vector3(r)); ext.Update(BasePoint + new Vector3(r));
       base.AddExtents(ref ext);
     }
     public override bool HasContent => false;
@@ -54,9 +56,8 @@ namespace Jalvador.Lib3D.Model {
       DVector3.Transform(ref orientation, ref transform, ref pT);
 
       // Example: a translation of (5,0,0) maps orientation (0,0,2) to (5,0,2); minus the origin
-      // (5,0,0) that is (0,0,2), normalized to (0,0,1).
+      // (5,0,0) that is (0,0,2).
       Vector3 v = new Vector3((float)(pT.X - pB.X), (float)(pT.Y - pB.Y), (float)(pT.Z - pB.Z));
-      v.Normalize();
       Orientation = v;
     }
 

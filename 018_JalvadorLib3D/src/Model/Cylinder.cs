@@ -32,10 +32,13 @@ namespace Jalvador.Lib3D.Model {
     public int HasCap { get => _hasCap; set => _hasCap = value; }
 
     /// <summary>
-    /// Only the two axis end points are added; the diameter does not widen the extents.
+    /// The two axis end points are added, each widened by the radius.
     /// </summary>
     public override void AddExtents(ref Extents3D ext) {
       ext.Update(BasePoint); ext.Update(BasePoint + Orientation);
+      float r = Diameter / 2;
+      ext.Update(BasePoint - new Vector3(r)); ext.Update(BasePoint + new Vector3(r));
+      ext.Update(TopPoint - new Vector3(r)); ext.Update(TopPoint + new Vector3(r));
       base.AddExtents(ref ext);
     }
     public override bool HasContent => false;
@@ -45,8 +48,7 @@ namespace Jalvador.Lib3D.Model {
 
     /// <summary>
     /// The base moves as a full point. The orientation is transformed as a point minus the
-    /// transformed origin, so translation cancels; it is then normalized, so TopPoint ends one unit
-    /// from the base.
+    /// transformed origin, so translation cancels and its length, the height, is kept.
     /// </summary>
     public void TransformGeometry(DMatrix transform) {
       DVector4 pT = new DVector4();
@@ -60,7 +62,6 @@ namespace Jalvador.Lib3D.Model {
       DVector3.Transform(ref orientation, ref transform, ref pT);
 
       Vector3 v = new Vector3((float)(pT.X - pB.X), (float)(pT.Y - pB.Y), (float)(pT.Z - pB.Z));
-      v.Normalize();
       Orientation = v;
     }
   }
