@@ -144,7 +144,7 @@ namespace Jalvador.Lib3D.Model {
 
           g = Graphics.FromImage(img);
 
-          Array.Resize(ref _drawEntriesSizes, _drawEntries.Count);
+          Array.Resize(ref _drawEntriesSizes, entriesCount);
           var fs = SizeF.Empty;
           for (int i = 0; i < entriesCount; i++) {
             var entry = _drawEntriesRefs[i];
@@ -183,7 +183,7 @@ namespace Jalvador.Lib3D.Model {
           // Starting at 1 skips the frame pixel. Positions and advances are floored to whole
           // pixels.
           float cx = 1, cy = 1;
-          for (int i = 0; i < _drawEntries.Count; i++) {
+          for (int i = 0; i < entriesCount; i++) {
             var entry = _drawEntriesRefs[i];
             var measure = _drawEntriesSizes[i];
             var r1 = r;
