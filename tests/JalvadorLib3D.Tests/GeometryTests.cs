@@ -9,6 +9,18 @@ namespace JalvadorLib3D.Tests
     public class GeometryTests
     {
         [Fact]
+        public void NodeTransformationFollowsANewWorldToLocalMatrix()
+        {
+            var node = new Node { MatMovement = Matrix.Translation(0, 0, 1) };
+            node.GetTransformation(out _);
+
+            node.MatWorldToLocal = Matrix.Scaling(2);
+            node.GetTransformation(out var t);
+
+            Assert.Equal(new Vector3(0, 0, 0.5f), t.TranslationVector);
+        }
+
+        [Fact]
         public void SkewLinesGiveTheirClosestPoints()
         {
             // the X axis and a line parallel to Y through (1, 0, 2): closest points (1,0,0) and (1,0,2)

@@ -76,6 +76,7 @@ namespace Jalvador.Lib3D.Model
                     _matWorldToLocal = value;
                     // Only flagged here; the inverse is computed lazily in MatLocalToWorld.
                     _worldToLocalChanged = true;
+                    _writeId++;
                 }
             }
         }
