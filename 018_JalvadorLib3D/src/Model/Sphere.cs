@@ -55,8 +55,8 @@ namespace Jalvador.Lib3D.Model
         {
             get
             {
-                // Reports no content even though it renders a sphere.
-                return false;
+                // Always has content since it renders a sphere.
+                return true;
             }
         }
 
