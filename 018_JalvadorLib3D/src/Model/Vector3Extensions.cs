@@ -134,6 +134,12 @@ namespace Jalvador.Lib3D.Model
                 return false;
             }
 
+            if (!WithinEpsilon(ref v1Res, ref v1Res_) || !WithinEpsilon(ref v1Res, ref v1Res__))
+            {
+                center = Vector3.Zero;
+                return false;
+            }
+
             // Averages one point from each pair; these can only be identical once the equality
             // checks pass.
             center = (v1Res + v1Res_ + v3Res_) / 3.0f;
