@@ -122,9 +122,9 @@ namespace Jalvador.Lib3D.Model
                 public override Render.DeviceState Render (Render.IFrameParameters fp, ref SharpDX.Matrix matTransform, Render.DeviceState inheritedStates)
                 {
                     fp.Device.Material = _axis._material;
-                    // Adds the WorldTransform and Material flags to the inherited states because
+                    // Adds the Material flag to the inherited states because
                     // this node has just set the device material.
-                    return base.Render (fp, ref matTransform, inheritedStates | Jalvador.Lib3D.Render.DeviceState.WorldTransform | Jalvador.Lib3D.Render.DeviceState.Material);
+                    return base.Render (fp, ref matTransform, inheritedStates | Jalvador.Lib3D.Render.DeviceState.Material);
                 }
             }
         }
