@@ -399,12 +399,20 @@ namespace Jalvador.Lib3D
                         case "s": // face smoothing group
                             {
                                 // Any argument other than "0" or "off" turns smoothing on. A bare
-                                // "s" with no argument overruns strings.
+                                // "s" with no argument counts as a damaged tag.
+                                if (strings.Length < 2)
+                                {
+                                    damagedTags++;
+                                    break;
+                                }
                                 bool ss = !"0".Equals(strings[1]) && !"off".Equals(strings[1], StringComparison.InvariantCultureIgnoreCase);
-                                // The tracked smoothing value never changes here, so the
-                                // comparison is always against the initial true. A smoothing line
-                                // before any group has no effect.
-                                if (ss == smoothing || currentGroup == null)
+                                // The tracked smoothing value is updated here and applies to
+                                // groups created later. A smoothing line before any group changes
+                                // no existing group.
+                                if (ss == smoothing)
+                                    break;
+                                smoothing = ss;
+                                if (currentGroup == null)
                                     break;
 
                                 // Once a group already has faces, a smoothing change splits it
@@ -461,7 +469,7 @@ namespace Jalvador.Lib3D
                             {
                                 // Takes the text after "g " as one name, so a name containing
                                 // spaces is kept whole.
-                                string nameGroup = line.Trim().Substring(2);
+                                string nameGroup = line.Trim().Length > 2 ? line.Trim().Substring(2) : string.Empty;
                                 currentGroup = currentObject.NextGroup(string.IsNullOrEmpty(nameGroup) ? string.Empty : nameGroup);
                                 currentGroup.MaterialName = currentMaterial;
                                 currentGroup.Smoothing = smoothing;
@@ -469,7 +477,7 @@ namespace Jalvador.Lib3D
                             }
                         case "o": // object
                             {
-                                string nameObject = line.Trim().Substring(2);
+                                string nameObject = line.Trim().Length > 2 ? line.Trim().Substring(2) : string.Empty;
                                 currentObject = new objObjectConstructor(string.IsNullOrEmpty(nameObject) ? string.Empty : nameObject);
                                 allObjects.Add(currentObject);
                                 currentGroup = null;

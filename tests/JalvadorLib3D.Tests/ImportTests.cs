@@ -103,6 +103,17 @@ namespace JalvadorLib3D.Tests
         }
 
         [Fact]
+        public void ObjWithBareSmoothingAndGroupLinesKeepsSmoothingOff()
+        {
+            var obj = WriteFile("bare.obj", "v 0 0 0\nv 1 0 0\nv 1 1 0\ns\ns off\ng\nf 1 2 3\n");
+
+            var mesh = Assert.Single(OBJImport.FromOBJ(obj, null, new List<string>()));
+
+            Assert.Equal(1, mesh.Faces.FaceCount);
+            Assert.False(mesh.SmoothShading);
+        }
+
+        [Fact]
         public void BinaryGeometryFileReadsBackWhatWasWritten()
         {
             var mesh = STLImport.FromSTL(WriteFile("square.stl", AsciiSquare), null, new List<string>());
