@@ -40,7 +40,7 @@ namespace Jalvador.Lib3D.Render
         {
             public static VerticesAndIndices GetOrCreate(FaceList.Format writeMask, int segments,bool withCap)
             {
-                string key = $@"cone {segments},{writeMask.GetShortString()}";
+                string key = $@"cone {segments},{writeMask.GetShortString()},{withCap}";
                 return PrimitiveGenerator<TVertex>.GetOrCreateGeometry(key, () => 
                 new PrimitiveGenerator<TVertex>.VerticesAndIndices(key, GetVertices(writeMask,segments,withCap), GetIndices(segments, withCap)));
             }
@@ -73,9 +73,15 @@ namespace Jalvador.Lib3D.Render
                 n += BufferDataGenerator.WriteRingVertices(segments, array, n, writeMask);
                 // n becomes 2·ring count, past both body rings, where the cap ring starts.
                 n += n;
+                int capVtxCt = BufferDataGenerator.GetRingVertexCount(segments);
+                for (int i = 0; i < capVtxCt; i++)
+                {
+                    // The apex twin starts as a copy of its base vertex and sits at the tip.
+                    array[capVtxCt + i] = array[i];
+                    array[capVtxCt + i].Position = Vector3.UnitZ;
+                }
                 if (writeMask.HasFlag(FaceList.Format.Normal))
                 {
-                    int capVtxCt = BufferDataGenerator.GetRingVertexCount(segments);
                     for (int i = 0; i < capVtxCt; i++)
                     {
                         Vector3 normal = array[i].Normal;
@@ -114,10 +120,11 @@ namespace Jalvador.Lib3D.Render
             {
                 if (segments <= 2) throw new ArgumentException(Localizable.StrConeSegmentsMustBeGreaterThan2);
                 // The two extra indices join the body strip to the cap strip.
-                int[] array = new int[BufferDataGenerator.GetCylinderIndexStripCount(segments) + BufferDataGenerator.GetCapIndexStripCount(segments) + 2];
+                int[] array = new int[BufferDataGenerator.GetCylinderIndexStripCount(segments) + (writeCap ? BufferDataGenerator.GetCapIndexStripCount(segments) + 2 : 0)];
                 int capVtxCt = GetCapVtxCount(segments);
 
                 int n = BufferDataGenerator.WriteCylinderIndexStrip(segments, 0, capVtxCt, array, 0);
+                if (!writeCap) return array;
                 int m = n;
                 // Repeating the last body index and then the first cap index joins the two strips
                 // with zero-area triangles. The sequence becomes …p, p, q, q….
@@ -928,9 +935,9 @@ namespace Jalvador.Lib3D.Render
                                 0
                                 );
                             Vector3 v2 = new Vector3(
-                               -sinLatitude * cosLongitude,
-                               -sinLatitude * sinLongitude,
-                               cosLatitude
+                               -cosLatitude * cosLongitude,
+                               -cosLatitude * sinLongitude,
+                               sinLatitude
                                 );
                             v2.Normalize();
                             vt.BiTangent = v2;
