@@ -53,9 +53,9 @@ namespace Jalvador.Lib3D.Render
             if ((merged_states & DeviceState.FillMode) == 0) d.Fill = RenderDevice.FillMode.Solid;
             if ((merged_states & DeviceState.SmoothShading) == 0) d.SmoothShading = true;
 
-            // Children get only the inherited states; fill, shading and lighting are then reported
+            // Children get the inherited, override and axis states; fill, shading and lighting are then reported
             // as already set.
-            return base.Render(fp, ref matLocalToWorld, inheritedStates) 
+            return base.Render(fp, ref matLocalToWorld, mask) 
                     | DeviceState.FillMode | DeviceState.SmoothShading | DeviceState.LightingEnable;
         }
 
