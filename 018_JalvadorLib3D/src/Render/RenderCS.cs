@@ -156,6 +156,7 @@ namespace Jalvador.Lib3D.Render
                     device.Material = _letterMaterial;
                 }
                 v.X = axisScale;
+                v = Vector3.TransformCoordinate( v, matLocalToWorld );
                 // Depth for the letter is the viewport z of the axis tip, so depth testing treats
                 // the letter as lying at the tip.
                 VMat.M43 = viewport.M13 * v.X + viewport.M23 * v.Y + viewport.M33 * v.Z + viewport.M43;
@@ -203,6 +204,7 @@ namespace Jalvador.Lib3D.Render
                     device.Material = _letterMaterial;
                 }
                 v.Y = axisScale;
+                v = Vector3.TransformCoordinate( v, matLocalToWorld );
                 VMat.M43 = viewport.M13 * v.X + viewport.M23 * v.Y + viewport.M33 * v.Z + viewport.M43;
 
                 v = fp.CameraParameters.WorldToScreen( v );
@@ -243,6 +245,7 @@ namespace Jalvador.Lib3D.Render
                     device.Material = _letterMaterial;
                 }
                 v.Z = axisScale;
+                v = Vector3.TransformCoordinate( v, matLocalToWorld );
                 VMat.M43 = viewport.M13 * v.X + viewport.M23 * v.Y + viewport.M33 * v.Z + viewport.M43;
 
                 v = fp.CameraParameters.WorldToScreen( v );
