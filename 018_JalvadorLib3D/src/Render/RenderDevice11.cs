@@ -192,9 +192,9 @@ namespace Jalvador.Lib3D.Render
         public override void Dispose()
         {
             // release states
-            _rasterizerStateHelper.Dispose();
-            _depthStencilStateHelper.Dispose();
-            _blendStateHelper.Dispose();
+            if (_rasterizerStateHelper != null) _rasterizerStateHelper.Dispose();
+            if (_depthStencilStateHelper != null) _depthStencilStateHelper.Dispose();
+            if (_blendStateHelper != null) _blendStateHelper.Dispose();
 
             // release rendering direct3d objects
             global::SharpDX.Utilities.Dispose(ref _renderTargetStage);
@@ -614,12 +614,13 @@ namespace Jalvador.Lib3D.Render
                     global::SharpDX.Direct3D11.ResourceUsage.Dynamic, global::SharpDX.Direct3D11.CpuAccessFlags.Write)));
 
             int stride = Marshal.SizeOf(typeof(T));
-            int size = primitiveCount * stride;
+            int vertexCount = CalcVertexCountFromPrimitiveCount(primitiveType, primitiveCount);
+            int size = vertexCount * stride;
             global::SharpDX.Direct3D11.Buffer buffer = _poolUserBuffers.GetOrCreateBuffer(size);
 
             global::SharpDX.DataStream ds;
             _deviceContext.MapSubresource(buffer, global::SharpDX.Direct3D11.MapMode.WriteDiscard, global::SharpDX.Direct3D11.MapFlags.None, out ds);
-            ds.WriteRange(primitives, 0, primitiveCount);
+            ds.WriteRange(primitives, 0, vertexCount);
             ds.Close();
             ds.Dispose();
             _deviceContext.UnmapSubresource(buffer, 0);
@@ -958,7 +959,7 @@ namespace Jalvador.Lib3D.Render
         {
             if (_renderTargetStage == null)
                 return null;
-            if (settings.MultiSampleCount != 1)
+            if (settings.MultiSampleCount > 1)
             {
                 _deviceContext.ResolveSubresource(_renderTarget, 0, _renderTargetSS, 0, _renderTargetSS.Description.Format);
                 _deviceContext.CopyResource(_renderTargetSS, _renderTargetStage);
