@@ -1377,11 +1377,12 @@ namespace Jalvador.Lib3D.Render
                 _poolUserBuffers = _disposables.Collect(new BufferPool<Resource>(size => _device.CreateCommittedResource(new HeapProperties(HeapType.Upload, 1, 1), HeapFlags.None, ResourceDescription.Buffer(size), ResourceStates.GenericRead | ResourceStates.PixelShaderResource | ResourceStates.IndexBuffer | ResourceStates.NonPixelShaderResource, null)));
             }
             var strideInBytes = System.Runtime.InteropServices.Marshal.SizeOf(typeof(T));
-            // The buffer holds primitiveCount elements of T. The same count is what the draw call
-            // receives as its primitive count.
-            var sizeInBytes = primitiveCount * strideInBytes;
+            // The buffer holds the vertices of primitiveCount primitives, one element of T per
+            // vertex. The draw call receives primitiveCount as its primitive count.
+            var vertexCount = CalcVertexCountFromPrimitiveCount(primitiveType, primitiveCount);
+            var sizeInBytes = vertexCount * strideInBytes;
             var buffer = _poolUserBuffers.GetOrCreateBuffer(sizeInBytes);
-            SharpDX.Utilities.Write(buffer.Map(0), primitives, 0, primitiveCount);
+            SharpDX.Utilities.Write(buffer.Map(0), primitives, 0, vertexCount);
             buffer.Unmap(0);
             // Selects the layout and shaders for T before the draw picks its pipeline state.
             RenderInputLayout12.GetOrCreateAndRegister<T>(this, shaderNormal, shaderHitTest).SetCurrent();
