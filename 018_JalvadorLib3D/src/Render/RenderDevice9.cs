@@ -179,7 +179,7 @@ namespace Jalvador.Lib3D.Render
                 // A negative sample count is clamped to 0 (no multisampling). Multisampling is
                 // applied only on the Ex path and only when the adapter reports support for the
                 // current display format. The requested quality is clamped to the range
-                // 0..reported maximum.
+                // 0..one below the reported number of quality levels.
                 var multisampleType = (MultisampleType)Math.Max(0, settings.MultiSampleCount);
                 int multisampleQuality;
                 if (multisampleType > MultisampleType.None &&
@@ -187,7 +187,7 @@ namespace Jalvador.Lib3D.Render
                                                         format, true, multisampleType, out multisampleQuality))
                 {
                     _presentParams.MultiSampleType = multisampleType;
-                    _presentParams.MultiSampleQuality = Math.Max(0, Math.Min(settings.MultiSampleQuality, multisampleQuality));
+                    _presentParams.MultiSampleQuality = Math.Max(0, Math.Min(settings.MultiSampleQuality, multisampleQuality - 1));
                 }
 
                 _device = new DeviceEx(direct3DEx, 0, DeviceType.Hardware, IntPtr.Zero,
@@ -288,17 +288,17 @@ namespace Jalvador.Lib3D.Render
             if (height <= 0)
                 height = 1;
 
-            // A reset recreates the back buffer at the exact size. The hit-test surfaces are then
-            // disposed so they are rebuilt at the new size on next use.
+            // A reset recreates the back buffer at the exact size. The hit-test surfaces are
+            // disposed first so they are rebuilt at the new size on next use.
             if (reset)
             {
                 _presentParams.BackBufferWidth = width;
                 _presentParams.BackBufferHeight = height;
 
-                _device.Reset(_presentParams);
-
                 Utilities.Dispose(ref _renderTargetHitTest);
                 Utilities.Dispose(ref _depthHitTest);
+
+                _device.Reset(_presentParams);
             }
             else
             {
