@@ -244,9 +244,9 @@ namespace Jalvador.Lib3D.Render
                 case VertexFieldFormat.Float2: return SharpDX.DXGI.Format.R32G32_Float;
                 case VertexFieldFormat.Float3: return SharpDX.DXGI.Format.R32G32B32_Float;
                 case VertexFieldFormat.Float4: return SharpDX.DXGI.Format.R32G32B32A32_Float;
-                // ColorBGRA maps to an RGBA format here, while the Auto mapping for the ColorBGRA
-                // type yields B8G8R8A8_UNorm.
-                case VertexFieldFormat.ColorBGRA: return SharpDX.DXGI.Format.R8G8B8A8_UNorm;
+                // ColorBGRA maps to B8G8R8A8_UNorm, the same format the Auto mapping for the
+                // ColorBGRA type yields.
+                case VertexFieldFormat.ColorBGRA: return SharpDX.DXGI.Format.B8G8R8A8_UNorm;
                 // Auto resolves through the field's CLR type. A type that has no entry falls
                 // through to the exception below.
                 case VertexFieldFormat.Auto:
