@@ -18,6 +18,7 @@ namespace Jalvador.Lib3D.Render
     {
         PointMarker _dataSource;
         IRenderTarget _marker;
+        float _lastPixelToWorldScale;
 
         public RenderMarker( PointMarker marker, I3DEngine	engine )
             : base( engine )
@@ -45,6 +46,7 @@ namespace Jalvador.Lib3D.Render
                 | DeviceState.FillMode 
                 | DeviceState.Material );
             float pixelToWorldScale = fp.CameraParameters.PixelToWorldScale;
+            _lastPixelToWorldScale = pixelToWorldScale;
             Matrix mat;
             GetScalingAndPosition( pixelToWorldScale, out mat );
 
@@ -144,9 +146,12 @@ namespace Jalvador.Lib3D.Render
             IHitTest hitTest = _marker as IHitTest;
             if( hitTest != null)
             {
-                // The marker's own scale and position matrix is not applied here, unlike in the
-                // other hit-test paths.
-                hitTest.UpdateHitExtents(hitArea, ref viewPort, ref matLocalToScreen, hit );
+                // The marker's own scale and position matrix is applied here, using the pixel
+                // scale from the most recent render.
+                Matrix mat;
+                GetScalingAndPosition( _lastPixelToWorldScale, out mat );
+                mat *= matLocalToScreen;
+                hitTest.UpdateHitExtents(hitArea, ref viewPort, ref mat, hit );
             }
         }
         #endregion
