@@ -339,7 +339,7 @@ namespace Jalvador.Lib3D.Render
                 indexData = new int[faces.FaceCount * 3];
                 int iIndexData = 0;
                 bool takeTex = (format & FaceList.Format.TexCoord) != 0;
-                bool takeNormals = (format & FaceList.Format.Normal) != 0;
+                bool takeNormals = (faces.DataFormat & FaceList.Format.Normal) != 0;
 
                 for (int i = 0; i < faces.Values.Length; i += faces.ComponentsPerVertex)
                 {
@@ -393,7 +393,7 @@ namespace Jalvador.Lib3D.Render
                 }
 
                 renderVList = new VertexChunkBuffer(vertices.Count, format, data, false);
-                renderVList.Add(vertices, 0, format);
+                renderVList.Add(vertices, 0, faces.DataFormat);
             }
 
             if (calcNormals | calcTangents)
