@@ -144,7 +144,7 @@ namespace Jalvador.Lib3D.Render
 			if(!_vertices.IsBuilt) _vertices.Build(s_Vertices, true);
 			// A separate texture for each object, keyed by hash code. The vertex buffer is shared
 			// through a fixed key.
-			if(_texture == null) _texture = Device.GetOrCreateTexture("texture text " + ((uint)GetHashCode()));
+			if(_texture == null) { _texture = Device.GetOrCreateTexture("texture text " + ((uint)GetHashCode())); _dataModifiedID = -1; }
 		}
 
 		public override void DestroyRenderObjects()

@@ -95,7 +95,7 @@ namespace Jalvador.Lib3D.Render
 			// The hash code in the key gives each object its own dynamic instance buffer, because
 			// the instance data differs for each circle.
 			if(_instances == null) _instances = Device.GetOrCreateVertexBuffer("insb sphere shader " + ((uint)GetHashCode()));
-			if(!_instances.IsBuilt) _instances.BuildDynamic<InstanceOffsetAndColor>(1, false);
+			if(!_instances.IsBuilt) { _instances.BuildDynamic<InstanceOffsetAndColor>(1, false); _dataModifiedID = -1; }
 
 			// The quad vertex and index buffers use fixed keys from _vertexData and may be shared
 			// by every shader circle.
@@ -146,7 +146,8 @@ namespace Jalvador.Lib3D.Render
 			v.X -= rad / 2; v.Y -= rad / 2; v.Z -= rad / 2;
 			viewPort.Project(ref v, ref matLocalToScreen, out v);
 			if(hitArea.IsHit(v.X, v.Y)) hit.Update(v);
-			v.X += rad; v.Y += rad; v.Z += rad;
+			v = _dataSource.Center;
+			v.X += rad / 2; v.Y += rad / 2; v.Z += rad / 2;
 			viewPort.Project(ref v, ref matLocalToScreen, out v);
 			if(hitArea.IsHit(v.X, v.Y)) hit.Update(v);
 		}

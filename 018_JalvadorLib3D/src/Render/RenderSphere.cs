@@ -185,6 +185,8 @@ namespace Jalvador.Lib3D.Render
                     // Dynamic, one element, because UpdateData rewrites the offset whenever the
                     // sphere changes.
                     this._instances.BuildDynamic<InstanceOffset>(1, false, null, null);
+                    // A fresh buffer holds no offset yet, so UpdateData must write it again.
+                    this._dataModifiedID = -1;
                 }
                 
             }
