@@ -287,10 +287,11 @@ namespace Jalvador.Lib3D.Render
             v.X -= diamiter / 2;
             v.Y -= diamiter / 2;
             v.Z -= diamiter / 2;
-            viewPort.Project(ref v, ref matLocalToScreen, out v);
-            if (hitArea.IsHit(v.X, v.Y))
+            Vector3 p;
+            viewPort.Project(ref v, ref matLocalToScreen, out p);
+            if (hitArea.IsHit(p.X, p.Y))
             {
-                hit.Update(v);
+                hit.Update(p);
             }
 
             // Adding one full diameter moves from the min corner to the max corner; center 0 and
