@@ -94,7 +94,7 @@ namespace Jalvador.Lib3D.Render
                 Width = texture_width,
                 Height = texture_height,
                 ArraySize = arraySize,
-                MipLevels = 1,
+                MipLevels = 0,
                 BindFlags = BindFlags.ShaderResource | BindFlags.RenderTarget,
                 Format = sRGB ? Format.B8G8R8A8_UNorm_SRgb : Format.B8G8R8A8_UNorm,
                 Usage = ResourceUsage.Default,
@@ -119,7 +119,7 @@ namespace Jalvador.Lib3D.Render
                                 bmpData.Stride,
                                 0),
                     _texture,
-                    i);
+                    i * _texture.Description.MipLevels);
             }
 
             // The bits must stay locked until every face has been copied, since each DataBox
@@ -162,7 +162,7 @@ namespace Jalvador.Lib3D.Render
 
             _description = new Texture2DDescription()
                                {
-                                   Width = w, Height = h, ArraySize = 1, MipLevels = 1, Format = format,
+                                   Width = w, Height = h, ArraySize = ((optionFlags & ResourceOptionFlags.TextureCube) != 0) ? 6 : 1, MipLevels = 1, Format = format,
                                    Usage = usage, BindFlags = flags, CpuAccessFlags = cpuFlags, OptionFlags = optionFlags,
                                    SampleDescription = new SampleDescription(1,0)
                                };
