@@ -111,9 +111,9 @@ namespace Jalvador.Lib3D.Render
                 float tangentY = (uv2Dif.Y * vecEdge1.Y - uv1Dif.Y * vecEdge2.Y) * div;
                 float tangentZ = (uv2Dif.Y * vecEdge1.Z - uv1Dif.Y * vecEdge2.Z) * div;
 
-                float biTangentX = (uv1Dif.X * vecEdge1.X - uv2Dif.X * vecEdge2.X) * div;
-                float biTangentY = (uv1Dif.X * vecEdge1.Y - uv2Dif.X * vecEdge2.Y) * div;
-                float biTangentZ = (uv1Dif.X * vecEdge1.Z - uv2Dif.X * vecEdge2.Z) * div;
+                float biTangentX = (uv1Dif.X * vecEdge2.X - uv2Dif.X * vecEdge1.X) * div;
+                float biTangentY = (uv1Dif.X * vecEdge2.Y - uv2Dif.X * vecEdge1.Y) * div;
+                float biTangentZ = (uv1Dif.X * vecEdge2.Z - uv2Dif.X * vecEdge1.Z) * div;
 
                 Vector3 vecTangent = new Vector3(tangentX, tangentY, tangentZ);
                 vecTangent.Normalize();
