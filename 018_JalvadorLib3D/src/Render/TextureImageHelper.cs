@@ -69,18 +69,19 @@ namespace Jalvador.Lib3D.Render
 		public static System.Drawing.Bitmap ConvertToBitmap(ImageSource img)
 		{
             BitmapImage bmpi = img as BitmapImage;
-            if (bmpi != null)
+            if (bmpi != null && bmpi.UriSource != null && (!bmpi.UriSource.IsAbsoluteUri || bmpi.UriSource.Scheme == "pack"))
             {
-                // BitmapImage is reloaded from its source URI as an application resource rather
+                // A BitmapImage with a resource URI is reloaded from that URI as an application resource rather
                 // than from decoded pixels.
                 var sir = System.Windows.Application.GetResourceStream(bmpi.UriSource);
                 //and then load the image
                 System.Drawing.Bitmap bm;
                 using (Stream frameworkResource = sir.Stream)
+                using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(frameworkResource))
                 {
-                    // Decoding happens inside the using block because the stream is closed
-                    // afterwards; the result is null if the image is not a Bitmap.
-                    bm = System.Drawing.Image.FromStream(frameworkResource) as System.Drawing.Bitmap;
+                    // The decoded image is copied, because the copy does not need the stream,
+                    // which is closed afterwards.
+                    bm = new System.Drawing.Bitmap(decoded);
                 }
                 return bm;
             }
@@ -96,7 +97,8 @@ namespace Jalvador.Lib3D.Render
                     encoder.Frames.Add(BitmapFrame.Create((BitmapSource)bmps));
 
                     encoder.Save(ms);
-                    return System.Drawing.Image.FromStream(ms) as System.Drawing.Bitmap;
+                    using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(ms))
+                        return new System.Drawing.Bitmap(decoded);
                 }
 			
 			// http://stackoverflow.com/questions/3734150/how-to-convert-an-imagesource-to-system-drawing-image/5692067#5692067
@@ -128,7 +130,8 @@ namespace Jalvador.Lib3D.Render
                 encoder.Frames.Add(BitmapFrame.Create(bitmap));
 
                 encoder.Save(ms);
-                return System.Drawing.Image.FromStream(ms) as System.Drawing.Bitmap;
+                using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(ms))
+                    return new System.Drawing.Bitmap(decoded);
             }
 		}
 
