@@ -99,6 +99,12 @@ namespace Jalvador.Lib3D
 
 				if (isBinary.GetValueOrDefault())
 				{
+					if (fs.Position == 0)
+					{
+						fs.Read(header, 0, headerSize);
+						fs.Read(fourBytes, 0, 4);
+						numElements = BitConverter.ToInt32(fourBytes, 0);
+					}
 					options?.ParseBinaryHeader(header);
 
 					using (BinaryReader br = new BinaryReader(fs))

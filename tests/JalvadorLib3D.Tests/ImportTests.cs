@@ -81,6 +81,24 @@ namespace JalvadorLib3D.Tests
         }
 
         [Fact]
+        public void BinaryStlReadsItsTrianglesWhenTheOptionsSayBinary()
+        {
+            var path = Path.Combine(_dir, "tri.stl");
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(new byte[80]);
+                w.Write(1);
+                foreach (var f in new float[] { 0, 0, 1, /* corners */ 0, 0, 0, 2, 0, 0, 0, 3, 0 })
+                    w.Write(f);
+                w.Write((ushort)0);
+            }
+
+            var mesh = STLImport.FromSTL(path, new STLImport.Options { is_binary = true }, new List<string>());
+
+            Assert.Equal(1, mesh.Faces.FaceCount);
+        }
+
+        [Fact]
         public void ObjGroupsBecomeMeshesWithTheirMaterial()
         {
             WriteFile("quad.mtl", "newmtl red\nKd 1 0 0\n");
