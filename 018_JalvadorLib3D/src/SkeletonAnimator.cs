@@ -41,7 +41,7 @@ namespace Jalvador.Lib3D
     public bool IsRunning
     {
       // Running means a start tick is stored; zero is the stopped state.
-      get { return _lastFrameTicks > 0; }
+      get { return _lastFrameTicks != 0; }
       set
       {
         _lastFrameTicks = (value? Environment.TickCount: 0);
@@ -50,7 +50,7 @@ namespace Jalvador.Lib3D
 
     public void NextFrame()
     {
-      if (_lastFrameTicks > 0)
+      if (_lastFrameTicks != 0)
       {
         int currentTicks = Environment.TickCount;
         int fp = FramePeriod > 0? FramePeriod: 100;
