@@ -139,16 +139,17 @@ namespace Jalvador.Lib3D
             get { return _propagatedStateMask; }
             set
             {
-                // The mask is stored before the bits are computed, so the expression below works
-                // on the new mask.
+                // The old mask is kept before the new one is stored, so the expression below can
+                // find the bits newly added to the mask.
+                long oldPropagatedStateMask = _propagatedStateMask;
                 _propagatedStateMask = value;
 
                 SetModified();
 
-                long propagatedBitsToClear = _propagatedStateMask & ~value & _customState;
+                long propagatedBitsToClear = value & ~oldPropagatedStateMask & _customState;
                 if (propagatedBitsToClear != 0 && _parent != null)
                 {
-                    long parentBitsToClear = _parent.CustomState & propagatedBitsToClear;
+                    long parentBitsToClear = ~_parent.CustomState & propagatedBitsToClear;
                     if (parentBitsToClear != 0)
                     {
                         _parent.CustomState |= parentBitsToClear;

@@ -90,5 +90,18 @@ namespace JalvadorLib3D.Tests
             Assert.Equal(new Vector3(4.5f, -0.5f, -0.5f), cylinderExt.Min);
             Assert.Equal(new Vector3(5.5f, 0.5f, 2.5f), cylinderExt.Max);
         }
+
+        [Fact]
+        public void StateBitsTakenIntoThePropagatedMaskReachTheParent()
+        {
+            var parent = new Node();
+            var child = new Node();
+            parent.AddChild(child);
+            child.CustomState |= (long)EntityFlags.Reserved.Selected;
+
+            child.PropagatedStateMask = (long)EntityFlags.Reserved.Selected;
+
+            Assert.NotEqual(0, parent.CustomState & (long)EntityFlags.Reserved.Selected);
+        }
     }
 }
