@@ -219,7 +219,10 @@ namespace PluginLibrary
 
     private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
     {
-      SetEnableStyleRow(e.RowIndex);
+      if (e.RowIndex >= 0)
+      {
+        SetEnableStyleRow(e.RowIndex);
+      }
       GC.KeepAlive(this);
     }
 
