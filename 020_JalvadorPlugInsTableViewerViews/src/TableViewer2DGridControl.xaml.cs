@@ -543,7 +543,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
                                 {
                                     break;
                                 }
-                                b.ReleaseBlock(context);
+                                b?.ReleaseBlock(context);
                             }
                         }
                         catch (ApplicationException e)
