@@ -531,6 +531,11 @@ namespace Jalvador.PlugIns.TableViewer.Views
                     _edited = null;
                 }
             }
+            else if (e.Column == __columnValue)
+            {
+                tde.IsEdited = false;
+                _edited = null;
+            }
         }
 
         #region vertical scrolling support
