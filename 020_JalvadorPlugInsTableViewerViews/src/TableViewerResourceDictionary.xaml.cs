@@ -91,12 +91,13 @@ namespace Jalvador.PlugIns.TableViewer.Views
                 ToolTip = TableViewer.Properties.Localizable.StrClickForAdvancedEdit
             };
 
-            // Star width with weight 0 and an Auto column; textBox and openEditorButton are not
-            // added to g.Children, so the returned grid is empty.
-            g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, GridUnitType.Star) });
+            // Star column for textBox and an Auto column for openEditorButton.
+            g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             g.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             Grid.SetColumn(textBox, 0);
             Grid.SetColumn(openEditorButton, 1);
+            g.Children.Add(textBox);
+            g.Children.Add(openEditorButton);
 
             return g;
         }
@@ -148,7 +149,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
 
         protected override object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs)
         {
-            var textBox = editingElement as TextBox;
+            var textBox = editingElement as TextBox ?? (editingElement is Grid ? ((Grid)editingElement).Children.OfType<TextBox>().FirstOrDefault() : null);
             if (textBox != null)
             {
                 // Runs only for TextBox editors; the stored character is used once and then
