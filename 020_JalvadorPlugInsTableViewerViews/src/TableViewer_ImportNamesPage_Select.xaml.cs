@@ -96,6 +96,14 @@ namespace Jalvador.PlugIns.TableViewer.Views {
             if (dataWidth > 1)
             {
 
+                var importColumn = new DataGridTemplateColumn
+                {
+                    Header = new TextBlock { Text = TableViewer.Properties.Localizable.StrImport },
+                    IsReadOnly = false,
+                    CellTemplate = Resources["ImportCheckBoxColumn"] as DataTemplate
+                };
+                __grid.Columns.Add(importColumn);
+
                 //check index columns
                 int firstColumnWithValue = -1; //for preselection
                 for (int i = 0; i < dataWidth; ++i)
