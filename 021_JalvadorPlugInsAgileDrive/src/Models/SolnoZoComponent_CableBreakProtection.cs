@@ -145,7 +145,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                     _cmdSafetyParameterEnable.Value.RawValue = "1";
                     this._paramEditor.Module.DataLink.WriteObjectValue(_cmdSafetyParameterEnable, context);
                     // Monitoring starts only after both writes succeed. If either write throws,
-                    // the exception is swallowed and monitoring is not started.
+                    // the exception is passed to the caller and monitoring is not started.
                     StartMonitoring();
                 }
                 else
@@ -156,7 +156,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models
                     this._paramEditor.Module.DataLink.WriteObjectValue(_cmdSafetyParameterEnable, context);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { if (turnOn) throw; }
         }
 
         /// <summary>

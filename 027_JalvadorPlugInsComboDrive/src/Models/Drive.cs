@@ -116,6 +116,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
             }
             catch (Exception)
             {
+                if (turnOn) throw;
             }
         }
 
