@@ -135,9 +135,13 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
                 var componentEditor = _manualTuning.Module.GetComponent<Component_Parameters>();
                 if (componentEditor != null)
                 {
-                    // FirstOrDefault can return null here, and the next line dereferences the
-                    // result without a check.
+                    // FirstOrDefault can return null here, so the result is checked before it
+                    // is used.
                     _gainSwitchParameter = componentEditor.Parameters.FirstOrDefault(item => item.Info.number == DX5Parameters.Instance.Gain_Switch_Mode);
+                    if (_gainSwitchParameter == null)
+                    {
+                        return;
+                    }
 
                     // The subscription lets the UI pick up the value once the background read
                     // below completes.
@@ -172,9 +176,9 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
         {
             base.SaveManualTuninigState(settings);
 
-            // Only writes when the caller included GainSwitchMode in the flags; this relies on
-            // LoadManualTuninigState having set _gainSwitchParameter first.
-            if ((settings & ManualTuning.ManualTuneSetting.GainSwitchMode) == ManualTuning.ManualTuneSetting.GainSwitchMode)
+            // Only writes when the caller included GainSwitchMode in the flags and
+            // LoadManualTuninigState found the parameter.
+            if (((settings & ManualTuning.ManualTuneSetting.GainSwitchMode) == ManualTuning.ManualTuneSetting.GainSwitchMode) && _gainSwitchParameter != null)
             {
                 _gainSwitchParameter.Value.DisplayValue = _manualTuning.GainSwitchMode;
                 var componentEditor = _manualTuning.Module.GetComponent<Component_Parameters>();
@@ -195,7 +199,7 @@ namespace Jalvador.PlugIns.AgileDrive.Models.Tuning
                 // The damping selection is sub-parameter 3 of the tuning function selection
                 // parameter, so state checks and reads use the parent.
                 var parentparameter = componentEditor.Parameters.FirstOrDefault(item => item.Info.number == DX5Parameters.Instance.Tuning_Function_Selection);
-                _dampingSelectionParameter = parentparameter.Children.FirstOrDefault(item => item.SubIndex == Pn100_3_DampingSelection_SubParameter);
+                _dampingSelectionParameter = parentparameter?.Children.FirstOrDefault(item => item.SubIndex == Pn100_3_DampingSelection_SubParameter);
 
                 if (_dampingSelectionParameter != null)
                 {
