@@ -296,10 +296,11 @@ namespace Jalvador.PlugIns.AgileDrive
 								// bytes.
 								var bytes = Math.Min(128, num);
 								FirmwareUpdate.ReadIntoByteBuffer(buffers, _stream, bytes, context);
-								FirmwareUpdate.BytesToModbusRegisters(buffers, 0, bytes, registers, 0);
-								// The register count is the byte count halved, so a 128-byte chunk
-								// writes 64 registers to the DFU buffer address.
-								modbusClient.WriteMultipleRegisters(DFU_BUFFER_ADDR, (ushort)(bytes / 2), registers, context);
+								if (bytes % 2 != 0) { buffers[bytes] = 0; }
+								FirmwareUpdate.BytesToModbusRegisters(buffers, 0, (bytes + 1) / 2 * 2, registers, 0);
+								// The register count is the byte count halved and rounded up, so a
+								// 128-byte chunk writes 64 registers to the DFU buffer address.
+								modbusClient.WriteMultipleRegisters(DFU_BUFFER_ADDR, (ushort)((bytes + 1) / 2), registers, context);
 								num -= bytes;
 								// Progress is the share of bytes already sent. For a 1000-byte
 								// file, after the first chunk num is 872, so (1 - 872/1000) * 100

@@ -727,8 +727,9 @@ namespace Jalvador.PlugIns.ComboDrive
                 // at 0 and is sent with each program command.
                 var transferSize = Math.Min(128, remSize);
                 FirmwareUpdate.ReadIntoByteBuffer(byteBuffer, _stream, transferSize, context);
-                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, transferSize, regBuffer, 0);
-                modbus.WriteMultipleRegisters(DFU_BUFFER_ADDR_START, (ushort)(transferSize / sizeof(ushort)), regBuffer, context);
+                if (transferSize % 2 != 0) { byteBuffer[transferSize] = 0; }
+                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, (transferSize + 1) / 2 * 2, regBuffer, 0);
+                modbus.WriteMultipleRegisters(DFU_BUFFER_ADDR_START, (ushort)((transferSize + 1) / sizeof(ushort)), regBuffer, context);
                 regBuffer[0] = (ushort)counter++;
                 remSize -= transferSize;
                 modbus.WriteMultipleRegisters(DFU_PROG_CMD_ADDR, 1, regBuffer, context);
