@@ -1238,7 +1238,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         canCacheResult = false;
                     }
 
-                    if (errorReport != null)
+                    // The error text is built whether or not an error list was passed.
                     {
                         if (ccr.IsTimeout())
                             error = Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout;
@@ -1258,9 +1258,8 @@ namespace Jalvador.PlugIns.HMIDesigner
                     ri.SetCachedCommand(tocheck, error);
             }
 
-            // Unlike the earlier checks, this path assumes errorReport is non-null whenever there
-            // is an error to report.
-            if (error != null)
+            // The error is added to errorReport only when a list was passed.
+            if (error != null && errorReport != null)
                 errorReport.AddError(error);
 
             return error == null;

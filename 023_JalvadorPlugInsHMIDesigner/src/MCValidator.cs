@@ -603,7 +603,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // controller round trip entirely.
             if (!RootItem.TryGetCachedCommand(vCmd, out error))
             {
-                CheckEXECCommand(vCmd, errorReport != null, out error, out canCache);
+                CheckEXECCommand(vCmd, true, out error, out canCache);
                 // Failures caused by a cancel or timeout are not cached, so the command is retried
                 // next time.
                 if (canCache)
