@@ -440,9 +440,9 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
 
             var mis = newBinding as MCSourceToIN_OUT;
-            // In EditableOnly mode a new digital I/O source starts as IN.
+            // In EditableOnly mode a new digital I/O source starts as OUT.
             if (mis != null && EditableOnly)
-                mis.IOType = MCSourceToIN_OUT.DigitalIOType.IN;
+                mis.IOType = MCSourceToIN_OUT.DigitalIOType.OUT;
 
             mcs = newBinding;
             return true;
