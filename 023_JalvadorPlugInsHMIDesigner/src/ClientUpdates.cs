@@ -198,6 +198,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                                 Logger.LogMessage(LogMessageType.Warning, string.Format(Properties.Localizable.StrLoadingDifferentVersionsOfUniplayDesignerCoreComponentNotSupported_UsingPreviouslyLoadedVersion_0_, _u2c_Context.DllVersion), LogMessageSystemInfo.None);
                             }
 
+                            Jalvador.TGDLib.Serializers.ControlBaseType = _u2c_Context.WidgetBaseType;
                             TGDLib.LoadedAssembly.RegisterLoadedAssembly(_u2c_Context.DynAssembly, exportTGD, "System.Windows.Forms", "HMIComponents");
                             return _u2c_Context.DynAssembly;
                         }
@@ -400,11 +401,11 @@ namespace Jalvador.PlugIns.HMIDesigner
         {
             if(Properties.Settings.Default.SuggestMPUpgrades)
             {
-                // Major 1 and 2 are compared against the matching installed client; these
-                // dereference the installed clients, so one must exist for the version being
-                // checked. Any major above 2 always warns.
-                if (version.Major == 1 && InstalledUniplay1Client._version < version ||
-                    version.Major == 2 && InstalledUniplay2Client._version < version ||
+                // Major 1 and 2 are compared against the matching installed client; no warning
+                // is given when no client of that major version is installed. Any major above 2
+                // always warns.
+                if (version.Major == 1 && InstalledUniplay1Client != null && InstalledUniplay1Client._version < version ||
+                    version.Major == 2 && InstalledUniplay2Client != null && InstalledUniplay2Client._version < version ||
                     version.Major > 2)
                 {
                     var mw = (Window)MPSingletons.MainWindow.Window;
