@@ -710,7 +710,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib {
         /// </summary>
         internal void RegisterFileDelete(string localPath) {
             try {
-                var t = Environment.TickCount;
+                var t = unchecked((uint)Environment.TickCount);
                 using (File.Create(string.Format("{0}.{1}.delete", localPath, t))) { }
             }
             catch(Exception) { }
@@ -723,7 +723,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib {
         /// </summary>
         internal string RegisterFileReplace(string localPath, string sourcePath) {
             try {
-                var t = Environment.TickCount;
+                var t = unchecked((uint)Environment.TickCount);
                 var path = string.Format("{0}.{1}.replace", localPath, t);
                 File.Copy(sourcePath, path, true);
                 return path;
