@@ -275,7 +275,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
             // Each pair is (name inside the package, file on disk).
             if (Icon != null && Icon.UriSource.IsFile)
             {
-                string relFileName = HMIComponentLibrary.GenerateIconFileName(Id, Parent.ResourceFolder);
+                string relFileName = HMIComponentLibrary.GenerateIconFileName(Id, null);
                 string absFileName = Icon.UriSource.LocalPath;
                 yield return new Tuple<string, string>(relFileName, absFileName);
             }

@@ -294,7 +294,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
             if (Icon != null && Icon.UriSource.IsFile)
             {
                 // The icon file is named after the component ID.
-                string relFileName = HMIComponentLibrary.GenerateIconFileName(Id, category.Parent.ResourceFolder);
+                string relFileName = HMIComponentLibrary.GenerateIconFileName(Id, null);
                 string absFileName = Icon.UriSource.LocalPath;
                 yield return new Tuple<string, string>(relFileName, absFileName);
             }
@@ -302,7 +302,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
             // Preview may exist as a file, only included if it actually exists.
             if (Preview != null && Preview.IsFile)
             {
-                string relFileName = HMIComponentLibrary.GeneratePreviewFileName(Id, category.Parent.ResourceFolder);
+                string relFileName = HMIComponentLibrary.GeneratePreviewFileName(Id, null);
                 string absFileName = Preview.LocalPath;
                 // Checked at enumeration time, so a preview file that was deleted from disk is
                 // silently left out of the package.
