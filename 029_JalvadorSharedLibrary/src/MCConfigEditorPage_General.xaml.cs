@@ -518,7 +518,7 @@ namespace Jalvador.SharedLibrary
             bool _isUser;
             Boolean _selected;
             IFindReplaceTextParams _filter;
-            Boolean _matchFilter;
+            Boolean _matchFilter = true;
 
             String _value = String.Empty;
 

@@ -347,6 +347,6 @@ namespace Jalvador.PlugIns.HMIDesigner.ComponentLib
         /// <summary>Storage for the Filter property.</summary>
         private IFindReplaceTextParams _filter;
         /// <summary>The cached Matches filter state.</summary>
-        private bool _matchFilter;
+        private bool _matchFilter = true;
     }
 }

@@ -20,7 +20,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         private Boolean _isSelected;
         private IFindReplaceTextParams _filter;
         private Boolean _isVisible = true;
-        private Boolean _matchesFilter;
+        private Boolean _matchesFilter = true;
         private ResourceDictionary _resources;
         private ResourceKey _iconKey;
 

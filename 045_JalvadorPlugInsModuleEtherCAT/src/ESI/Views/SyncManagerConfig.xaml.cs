@@ -413,7 +413,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
                 get { return _matchesFilter; }
             }
 
-            private bool _matchesFilter;
+            private bool _matchesFilter = true;
 
             public void DoDragDrop(DependencyObject source)
             {

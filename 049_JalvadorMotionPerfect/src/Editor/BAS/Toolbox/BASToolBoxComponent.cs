@@ -77,10 +77,9 @@ namespace Jalvador.MotionPerfect.Editor.BAS.Toolbox
 
         private IFindReplaceTextParams _filter;
         /// <summary>
-        /// False until a filter is first assigned, even though a null filter would count as a
-        /// match.
+        /// True until a filter is first assigned, as a null filter counts as a match.
         /// </summary>
-        private bool _matchFilter;
+        private bool _matchFilter = true;
 
         public bool MatchesFilter
         {
