@@ -128,7 +128,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (!(i is PageItem)) break;
                 // The item itself is skipped when it is already in the list, so a rename can be
                 // measured against the others. Comparison is culture-sensitive.
-                if (!object.ReferenceEquals(i, p) && string.Compare(p.Page.Name, (i as PageItem).Page.Name) < 0) break;
+                if (!object.ReferenceEquals(i, p) && string.Compare(p.Page?.Name, (i as PageItem).Page?.Name) < 0) break;
                 pos++;
             }
 
@@ -250,9 +250,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (oldPos >= 0) // can have been removed from elsewhere in the meantime
                 {
                     int newPos = FindSortedPos(p);
-                    // Moves of at most one place are skipped, since the position found counts the
-                    // item itself.
-                    if (Math.Abs(oldPos - newPos) > 1)
+                    // A position found one past the item means it stays in place, since the position
+                    // found counts the item itself.
+                    if (newPos < oldPos || newPos - oldPos > 1)
                     {
                         if (newPos > oldPos)
                         {
