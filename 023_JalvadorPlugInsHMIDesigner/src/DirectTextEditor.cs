@@ -689,7 +689,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // CopyItems is called twice, once to size the list and once to fill it. The count only
             // affects capacity, so a change between the two calls does no harm.
             var functionsCount = iItemMgr != null ? iItemMgr.CopyItems().Count() : 0;
-            var mcSources = MCSources;
+            var mcSources = MCSources ?? new List<SimpleCompletionData>();
             var newCapacity = mcSources.Count + functionsCount;
             var includeEventActions = EditingEventActions;
             if (includeEventActions)
@@ -903,8 +903,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                 foreach (var tagname in validator.MC.HmiTags)
                     items.Add(new TagCompletionData(tagname, displayedText, null));
 
-                foreach (var globalVar in validator.PrivateTGT.ParentTGT.GlobalVariables)
-                    items.Add(new PropertyCompletionData(globalVar.Name, displayedText, null, true));
+                if (validator.PrivateTGT.ParentTGT != null)
+                    foreach (var globalVar in validator.PrivateTGT.ParentTGT.GlobalVariables)
+                        items.Add(new PropertyCompletionData(globalVar.Name, displayedText, null, true));
             }
 
             startPos = lineStartPos;
@@ -923,7 +924,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     else
                     {
                         // we have a page name from another file
-                        var ienum = (validator.PageEditor.Page.Owner as RootItem).EnumPageControlsNames(pageName);
+                        var ienum = (validator.PageEditor.Page.Owner as RootItem)?.EnumPageControlsNames(pageName);
                         if (ienum != null)
                             foreach (var tuple in ienum)
                             {
