@@ -118,6 +118,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     eac._eventListListener.Dispose();
                     eac._eventListListener = null;
                 }
+                eac._isDirectModeInitialized = false;
                 eac.SelectEditorView();
                 if (e.NewValue is EventActionList eventActionList)
                 {
@@ -318,7 +319,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         {
             if (!Properties.Settings.Default.DirectEdit)
             {
-                if (ActionList == null || !ActionList.Actions.Any())
+                if (ActionList != null && !ActionList.Actions.Any())
                 {
                     var fe = e.Source as FrameworkElement;
                     if (AddActionFromKeyGesture(e.Key, ActionList.Actions.IndexOf(fe?.DataContext as EventActionBase)))
