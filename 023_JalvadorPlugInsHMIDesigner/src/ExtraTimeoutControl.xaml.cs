@@ -34,8 +34,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             if (objControl != null)
             {
                 // The first change callback supplies the baseline for IsModified. Setting the
-                // default 0 raises no callback, so a bound 0 is not taken as the baseline until
-                // some later change arrives.
+                // default 0 raises no callback, so a bound 0 is taken as the baseline when the
+                // control loads.
                 if (!objControl._initialValueRemembered)
                 {
                     objControl._initialValueRemembered = true;
@@ -88,7 +88,18 @@ namespace Jalvador.PlugIns.HMIDesigner
 		public ExtraTimeoutControl()
 		{
 			InitializeComponent();
+			Loaded += OnControl_Loaded;
 		}
+
+        private void OnControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_initialValueRemembered)
+            {
+                _initialValueRemembered = true;
+                _extraTimeoutIntialValue = ExtraTimeout;
+                __enabled.IsChecked = _extraTimeoutIntialValue != 0;
+            }
+        }
 
         private void OnExtraTimeout_Clicked(object sender, RoutedEventArgs e)
         {
