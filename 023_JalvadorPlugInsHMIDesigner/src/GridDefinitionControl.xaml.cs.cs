@@ -482,7 +482,8 @@ namespace Jalvador.PlugIns.HMIDesigner {
 		}
 
 		/// <summary>
-		/// Writes only the first RowSpan row headers and ColumnSpan column headers, trimmed. For
+		/// In GridEdit writes only the first RowSpan row headers and ColumnSpan column headers, and
+		/// in CellEdit all headers, trimmed. For
 		/// example spans 2x1 with headers "*", " 40 " and "" give "*,40;". A zero span writes an
 		/// empty string.
 		/// </summary>
@@ -492,8 +493,11 @@ namespace Jalvador.PlugIns.HMIDesigner {
 
 			StringBuilder sb = new StringBuilder();
 
+			int rowCount = _editMode == Mode.CellEdit ? _rowHeaders.Count : RowSpan;
+			int columnCount = _editMode == Mode.CellEdit ? _columnHeaders.Count : ColumnSpan;
+
 			// Don't write the nonsensical 0x0 specification.
-			if (RowSpan > 0 && ColumnSpan > 0) {
+			if (rowCount > 0 && columnCount > 0) {
 
 				// Counts every header, not just those written, plus one separator each, so the
 				// capacity is an upper bound.
@@ -505,7 +509,7 @@ namespace Jalvador.PlugIns.HMIDesigner {
 				sb.Capacity = estimatedLength;
 
 				// Row values
-				for (int i = 0; i < RowSpan; ++i) {
+				for (int i = 0; i < rowCount; ++i) {
 					if (i > 0)
 						sb.Append(',');
 					sb.Append(_rowHeaders != null && i < _rowHeaders.Count
@@ -516,7 +520,7 @@ namespace Jalvador.PlugIns.HMIDesigner {
 				sb.Append(';');
 
 				// Columns Values
-				for (int i = 0; i < ColumnSpan; ++i) {
+				for (int i = 0; i < columnCount; ++i) {
 					if (i > 0)
 						sb.Append(',');
 					sb.Append(_columnHeaders != null && i < _columnHeaders.Count
