@@ -46,7 +46,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // Only the first host is observed, so changes on other selected hosts do not refresh
             // this entry.
             if (_firstEventHost != null)
-                _firstEventHost.PropertyChanged += EventHost_PropertyChanged;
+                WeakEventManager<EventHost, System.ComponentModel.PropertyChangedEventArgs>.AddHandler(_firstEventHost, "PropertyChanged", EventHost_PropertyChanged);
 
             Editor = editor;
 
@@ -57,8 +57,8 @@ namespace Jalvador.PlugIns.HMIDesigner
         }
 
         /// <summary>
-        /// The handler is also removed here, but the finalizer only runs once nothing references
-        /// this descriptor, including the host's event list, so it cannot serve as the only unhook.
+        /// The handler is attached through a weak event manager, so the host does not keep this
+        /// descriptor alive; the removal here only covers a direct subscription.
         /// </summary>
         ~HMIEventItemDescriptor()
         {
