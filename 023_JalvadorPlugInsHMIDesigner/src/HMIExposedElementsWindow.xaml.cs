@@ -301,7 +301,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     // The virtual keyboard is never listed, and its children are skipped as well.
                     if ((node as ComponentDescriptor).ControlType != "Jalvador.HMI.Controls.TVBVirtKeyBoard")
                     {
-                        component = new Item(page, Append(component.ContentChain, node), SearchPathPresentation.SearchKeyToIconConverter.KeyToImage(location.ValuePath.Last().NodeName), location.ValuePath.Last().Selected.ToString());
+                        var child = new Item(page, Append(component.ContentChain, node), SearchPathPresentation.SearchKeyToIconConverter.KeyToImage(location.ValuePath.Last().NodeName), location.ValuePath.Last().Selected.ToString());
 
                         // The counters are saved and reset around the recursion, so the nested
                         // control's counts do not leak into this level.
@@ -309,21 +309,21 @@ namespace Jalvador.PlugIns.HMIDesigner
                        
                         var oSelected = selectedChildren.Other;
                         selectedChildren.Reset();
-                        TraverseTree((IPathNode)node, location, component, page, selected, selectedChildren);
+                        TraverseTree((IPathNode)node, location, child, page, selected, selectedChildren);
 
                         // A selected control with some selected properties or variables shows as
                         // partial (null). Only one with none of them shows as fully true.
                         if (selected != null && selected.Contains(node))
                         {
                             if (selectedChildren.Other > 0)
-                                component.IsSelected = null;
+                                child.IsSelected = null;
                             else
-                                component.IsSelected = true;
+                                child.IsSelected = true;
                         }
 
                         // Restores the saved counts and adds this control when it is selected or
                         // partial.
-                        selectedChildren.Controls = scBefore + (component.IsSelected != false ? 1 : 0);
+                        selectedChildren.Controls = scBefore + (child.IsSelected != false ? 1 : 0);
                         selectedChildren.Other = oSelected;
                     }
                     // The nested call already walked this control's children, so the outer walk
