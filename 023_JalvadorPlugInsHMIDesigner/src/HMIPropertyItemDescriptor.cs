@@ -62,8 +62,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             _dtBindingEditor = HMIResourceDictionary.Instance["dtBindingEditor"] as DataTemplate;
             _dtStyled = HMIResourceDictionary.Instance["dtStyled"] as DataTemplate;
 
-            // Unlike the null checks around it, this line throws if propHosts is null.
-            if (_propHosts.Any(ph => ph.Host.Content is System.Windows.Forms.Control))
+            // Like the null checks around it, this line skips a null propHosts.
+            if (_propHosts != null && _propHosts.Any(ph => ph.Host.Content is System.Windows.Forms.Control))
                 PatchSizeAndLocationNotifications();
 
             // A bound property gets its binding validated asynchronously; the content name is
