@@ -400,13 +400,16 @@ namespace Jalvador.PlugIns.HMIDesigner
             if (sourceFilePath != null)
             {
                Dictionary<string, string> exportedResources = new Dictionary<string, string>();
+               int libIndex = 0;
                //build lib file
                foreach (HMIComponentLibrary componentLib in libs)
                {
                   //save lib file
+                  string libSuffix = libIndex == 0 ? string.Empty : "_" + libIndex;
+                  libIndex++;
                   string libFileName = Path.GetFileName(sourceFilePath);
                   libFileName = Path.Combine(tempExportContentFolder,
-                     Path.GetFileNameWithoutExtension(libFileName) + HMIComponentLibrary.FileExtension);
+                     Path.GetFileNameWithoutExtension(libFileName) + libSuffix + HMIComponentLibrary.FileExtension);
                   componentLib.Save(libFileName);
 
                   //prepare resources
