@@ -236,6 +236,7 @@ namespace Jalvador.PlugIns.HMIDesigner.ImageLibrary
                 }
                 else
                 {
+                    s_lastSelectedSize = v.PixelSize;
                     SetSinglePicked(v);
                 }
             }
