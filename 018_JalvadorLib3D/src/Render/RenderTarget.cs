@@ -566,7 +566,8 @@ namespace Jalvador.Lib3D.Render
                 }
             }
 
-            // True when this node or any descendant reported true.
+            // True when this node was hit and no child reported true: a child's hit records this
+            // node as its parent, and the caller one level up then leaves Parent as it is.
             return notFound;
         }
 
