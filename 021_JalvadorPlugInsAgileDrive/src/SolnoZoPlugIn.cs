@@ -296,8 +296,7 @@ namespace Jalvador.PlugIns.AgileDrive
 								// bytes.
 								var bytes = Math.Min(128, num);
 								FirmwareUpdate.ReadIntoByteBuffer(buffers, _stream, bytes, context);
-								if (bytes % 2 != 0) { buffers[bytes] = 0; }
-								FirmwareUpdate.BytesToModbusRegisters(buffers, 0, (bytes + 1) / 2 * 2, registers, 0);
+								FirmwareUpdate.BytesToModbusRegisters(buffers, 0, bytes, registers, 0);
 								// The register count is the byte count halved and rounded up, so a
 								// 128-byte chunk writes 64 registers to the DFU buffer address.
 								modbusClient.WriteMultipleRegisters(DFU_BUFFER_ADDR, (ushort)((bytes + 1) / 2), registers, context);

@@ -727,8 +727,7 @@ namespace Jalvador.PlugIns.ComboDrive
                 // at 0 and is sent with each program command.
                 var transferSize = Math.Min(128, remSize);
                 FirmwareUpdate.ReadIntoByteBuffer(byteBuffer, _stream, transferSize, context);
-                if (transferSize % 2 != 0) { byteBuffer[transferSize] = 0; }
-                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, (transferSize + 1) / 2 * 2, regBuffer, 0);
+                FirmwareUpdate.BytesToModbusRegisters(byteBuffer, 0, transferSize, regBuffer, 0);
                 modbus.WriteMultipleRegisters(DFU_BUFFER_ADDR_START, (ushort)((transferSize + 1) / sizeof(ushort)), regBuffer, context);
                 regBuffer[0] = (ushort)counter++;
                 remSize -= transferSize;

@@ -27,14 +27,15 @@ namespace Jalvador.DrivesLib.Models.Modbus
         }
 
         /// <summary>
-        /// Packs byte pairs into registers; an odd trailing byte is dropped, e.g. 5 bytes fill 2
-        /// registers.
+        /// Packs byte pairs into registers; an odd trailing byte is paired with 0, e.g. 5 bytes
+        /// fill 3 registers.
         /// </summary>
         public static void BytesToModbusRegisters(byte[] byteBuffer, int byteOffset, int byteCount, ushort[] buffer, int bufferOffset)
         {
-            for (int i = 0; i < byteCount / 2; i++)
+            for (int i = 0; i < (byteCount + 1) / 2; i++)
             {
-                buffer[bufferOffset + i] = Jalvador.ModbusLib.Models.Core.Encoder.Word(byteBuffer[byteOffset + 2 * i], byteBuffer[byteOffset + 2 * i + 1]);
+                byte second = 2 * i + 1 < byteCount ? byteBuffer[byteOffset + 2 * i + 1] : (byte)0;
+                buffer[bufferOffset + i] = Jalvador.ModbusLib.Models.Core.Encoder.Word(byteBuffer[byteOffset + 2 * i], second);
             }
         }
 
