@@ -36,14 +36,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 // The first change callback supplies the baseline for IsModified. Setting the
                 // default 0 raises no callback, so a bound 0 is taken as the baseline when the
                 // control loads.
-                if (!objControl._initialValueRemembered)
-                {
-                    objControl._initialValueRemembered = true;
-                    objControl._extraTimeoutIntialValue = objControl.ExtraTimeout;
-                    // The toggle starts checked only when the baseline is nonzero; zero means no
-                    // extra timeout.
-                    objControl.__enabled.IsChecked = objControl._extraTimeoutIntialValue != 0;
-                }
+                objControl.RememberInitialValue();
 
                 objControl.UpdateIsModified();
             }
@@ -93,10 +86,20 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         private void OnControl_Loaded(object sender, RoutedEventArgs e)
         {
+            RememberInitialValue();
+        }
+
+        /// <summary>
+        /// Takes the first value seen, from a change or at load, as the baseline for IsModified.
+        /// </summary>
+        private void RememberInitialValue()
+        {
             if (!_initialValueRemembered)
             {
                 _initialValueRemembered = true;
                 _extraTimeoutIntialValue = ExtraTimeout;
+                // The toggle starts checked only when the baseline is nonzero; zero means no
+                // extra timeout.
                 __enabled.IsChecked = _extraTimeoutIntialValue != 0;
             }
         }
