@@ -55,6 +55,8 @@ namespace Jalvador.PlugIns.HMIDesigner.ImageLibrary
                         _folders.Add(f);
                     }
                 }
+
+                NotifyPropertyChanged("Folders");
             }
         }
 
