@@ -59,8 +59,8 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
             var newCfg = config.ToDataModel();
             var newCfgVM = new ModbusConfigVM(this, newCfg);
             newCfgVM.Name = newCfgName;
-            // Unlike AddConfig, this path does not call SetContentModified.
             _configs.Add(newCfgVM);
+            Design?.SetContentModified();
             return newCfgVM;
         }
 
