@@ -343,8 +343,8 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
 					name = GenerateNextName(itemType, _timers);
 					name = ChooseName(fe, _timers, name, null,
 						Localizable.StrCreateTimer, Localizable.StrEnterNewTimerName);
-					// Unlike the device cases, an empty or cancelled name is not checked here;
-					// AddNewTimer then keeps the name the timer got from FromDataModel(null).
+					// As in the device cases, an empty or cancelled name adds no timer.
+					if (string.IsNullOrEmpty(name)) return null;
 					return AddNewTimer(name);
 			}
 			return null;
@@ -415,8 +415,8 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
 			var name = GenerateNextName(original.Name, _timers);
 			name = ChooseName(fe, _timers, name, null,
 				Localizable.StrCreateTimer, Localizable.StrEnterNewTimerName);
-			// No check for a cancelled or empty name here either; an empty name leaves the copied
-			// timer with the original's name.
+			// A cancelled or empty name adds no copy.
+			if (string.IsNullOrEmpty(name)) return null;
 			return AddNewTimer(name, original.ToDataModel());
 		}
 
