@@ -196,6 +196,7 @@ namespace Jalvador.PlugIns.HMIDesigner.Modbus
                 {
                     _registerStartIndex = value;
                     NotifyPropertyChanged(nameof(RegisterStartIndex));
+                    if(_strRegisterStartIndex == null) NotifyPropertyChanged(nameof(StrRegisterStartIndex));
                     Validate(nameof(RegisterStartIndex));
                     Validate(nameof(Count));
                 }
