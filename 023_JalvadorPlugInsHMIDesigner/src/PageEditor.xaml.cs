@@ -2325,7 +2325,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     b2 = true;
                     ch = list[i].Item1 as ControlHost;
                     b = false;
-                    if (list.Count > 1)
+                    if (i < list.Count - 1)
                         continue;
                 }
                 // The target control is selected only once, on the first entry after its host.
