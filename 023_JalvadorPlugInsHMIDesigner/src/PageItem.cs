@@ -252,12 +252,13 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         public void LoadFromXml(XmlReader reader)
         {
+            string template = null;
             reader.ReadXmlNode(
                 // reads attributes...
                 (n, v) =>
                 {
-                    // Only the File attribute is accepted; any other attribute ends the read with
-                    // DenySubnodes. This reader overload never sets TGTTemplate.
+                    // Only the File and Template attributes are accepted; any other attribute ends
+                    // the read with DenySubnodes.
                     if (n == _keyFileName)
                     {
                         string pageFileName = reader.Value;
@@ -267,6 +268,8 @@ namespace Jalvador.PlugIns.HMIDesigner
 
                         this._page = _design.Owner.GetOrCreatePageFor(pageFileName);
                     }
+                    else if (n == _keyTemplate)
+                        template = reader.Value;
                     else
                         return XmlNodeReadResult.DenySubnodes;
 
@@ -274,6 +277,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                 },
                 // reads child nodes
                 null);
+
+            if (template != null && this._page != null)
+                this._page.TGTTemplate = template;
         }
 
         public static PageItem FromXML(DesignItem parent, XmlElement element)
