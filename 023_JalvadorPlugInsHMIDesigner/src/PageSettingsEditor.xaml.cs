@@ -197,9 +197,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             set
             {
                 this._hmiClientVersionFieldCheck = value;
-                // Notifies a name that no binding uses, so the checkbox bound to
-                // SettingIsExendedHMIVersionCheck is not updated on reload.
-                NotifyPropertyChanged(nameof(HmiClientVersionFieldCheck));
+                // Notifies the property the checkbox is bound to, so it is updated on reload.
+                NotifyPropertyChanged(nameof(SettingIsExendedHMIVersionCheck));
             }
         }
 
