@@ -227,6 +227,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         // The combo shows only a single selection. No selection or several
                         // selected elements leave it empty.
                         _comboBox.SelectedItem = (objects != null && objects.Count() == 1) ? objects.FirstOrDefault() : null;
+                        ValidatorHelper.SetControlNameContext(_InstanceHost, (objects != null && objects.Count() == 1) ? new ContentHostNameProxy(objects.FirstOrDefault() as ContentHost) : null);
                         _selectionChangedInComboBox = true;
                         IActiveElementProviderWithValidator withValidator = _context as IActiveElementProviderWithValidator;
                         // Without a validator-capable context, the validator stays null.
@@ -241,6 +242,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                         _InstanceHost.Instances = null;
                         _InstanceHost.PropertyDescriptorsProvider = null;
                         this.ComboItems = null;
+                        ValidatorHelper.SetControlNameContext(_InstanceHost, null);
                     }
                 }
             }
