@@ -146,9 +146,8 @@ namespace Jalvador.PlugIns.HMIDesigner
             }
             foreach (ComponentDescriptor.Property prop in cd.Properties)
             {
-                // A property with only a binding and no value is skipped, so its binding is not
-                // scanned from here.
-                if (prop.Value != null)
+                // A property with a value or a binding is scanned; one with neither is skipped.
+                if (prop.Value != null || prop.Binding.HasValue)
                     QueryElementsInUse(prop);
             }
             foreach (TGDData.Style style in cd.Styles)
