@@ -59,7 +59,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				{
 					// Unmapped names fall back to the selection's text, so the selection is what
 					// gets displayed, not the node name.
-					uiNodeName = node.Selected != null ? node.Selected.ToString () : node.NodeName;
+					uiNodeName = (node.Selected != null ? node.Selected.ToString () : node.NodeName).Replace ("{", "{{").Replace ("}", "}}");
 				}
 				// Mapped names are format strings that take the selection as {0}; a name holding
 				// braces that are not a valid placeholder makes AppendFormat throw.
@@ -126,7 +126,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 					// If we hit this behavior, move on to the next node to get the effective calue
 					if (node.NodeName [0] == '@' && node.Selector != "#")
 						continue;
-					lastUINodeName = node.Selected != null ? node.Selected.ToString () : node.NodeName;
+					lastUINodeName = (node.Selected != null ? node.Selected.ToString () : node.NodeName).Replace ("{", "{{").Replace ("}", "}}");
 				}
 				lastUINodeName = string.Format (lastUINodeName, node.Selected);
 
