@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 			// MouseUp closely following MouseDoubleClick, within 200 ms, counts as the double
 			// click, so the event fires after the button is released. TickCount subtraction stays
 			// correct across wraparound.
-			if (System.Environment.TickCount - _lastMouseDblClick < 200)
+			if (unchecked ((uint)(System.Environment.TickCount - _lastMouseDblClick)) < 200)
 			{
 				if (ItemDoubleClick != null)
 				{
