@@ -362,8 +362,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                     Locked = wasLocked;
                 }
             }
-            // Runs even with null input, clearing the selection because firstAdded stays null.
-            SelectedImage = firstAdded;
+            // Keeps the current selection when nothing was added, e.g. after a cancelled dialog.
+            if (firstAdded != null)
+                SelectedImage = firstAdded;
             __imageSelector.ScrollIntoView(SelectedImage);
         }
 
