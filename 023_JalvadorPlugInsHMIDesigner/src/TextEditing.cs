@@ -139,10 +139,12 @@ namespace Jalvador.PlugIns.HMIDesigner
     {
       if (c == null) throw new NullReferenceException("c");
 
-      // The definition comes from an application-wide pool, so _mainRuleSet is the rule set of
-      // that shared instance.
+      // The definition comes from an application-wide pool, so _mainRuleSet is a copy of the rule
+      // set of that shared instance, and the controller rules below stay with this instance.
       _source = GetStaticDefinition(Get_XSD_Schema_DirectEditor());
-      _mainRuleSet = _source.MainRuleSet;
+      _mainRuleSet = new HighlightingRuleSet { Name = _source.MainRuleSet.Name };
+      foreach (var span in _source.MainRuleSet.Spans) _mainRuleSet.Spans.Add(span);
+      foreach (var rule in _source.MainRuleSet.Rules) _mainRuleSet.Rules.Add(rule);
 
       // Cached rules are reused only when their id matches this controller's unique id. Otherwise
       // they are built again from the token table.
