@@ -149,6 +149,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // changed flags false.
             IconFile = iconImageFile;
             ItemName = name;
+            ItemDescription = description;
             InitializeComponent();
             // The icon holder is sized from the named element, which exists only after
             // InitializeComponent.
