@@ -8,7 +8,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         public static bool IsIPAddress(string s)
         {
             IPAddress iPAddress;
-            if (IPAddress.TryParse(s, out iPAddress) && String.IsNullOrEmpty(s))
+            if (!IPAddress.TryParse(s, out iPAddress) && String.IsNullOrEmpty(s))
                 return false;
             string[] strArray = s.Split('.');
             if (strArray.Length != 4)
