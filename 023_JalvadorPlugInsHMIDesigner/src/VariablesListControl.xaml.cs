@@ -274,7 +274,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             {
                 var v = _varCtrl.Variables.FirstOrDefault(v1 => string.Equals(v1.Name, propVarName, StringComparison.OrdinalIgnoreCase));
                 // A missing variable still sets valueType, using the conversion of a null type.
-                valueType = UserVariableBase.TypeToVariableType(v == null? null: v.TypeInfo.Type);
+                valueType = UserVariableBase.TypeToVariableType(v == null || v.TypeInfo == null ? null: v.TypeInfo.Type);
                 return v != null;
             }
 
