@@ -34,12 +34,12 @@ namespace Jalvador.PlugIns.HMIDesigner
                     return true;
                 }
                 // Build subversion: check if versions are defined (value > -1)
-                else if (fieldCheck > 2 && currentVersion.Build >= 0 && updateVersion.Build >= 0 && currentVersion.Build < updateVersion.Build)
+                else if (fieldCheck > 2 && currentVersion.Minor == updateVersion.Minor && currentVersion.Build >= 0 && updateVersion.Build >= 0 && currentVersion.Build < updateVersion.Build)
                 {
                     return true;
                 }
                 // Revision subversion: check if versions are defined (value > -1)
-                else if (fieldCheck > 3 && currentVersion.Revision >= 0 && updateVersion.Revision >= 0 && currentVersion.Revision < updateVersion.Revision)
+                else if (fieldCheck > 3 && currentVersion.Minor == updateVersion.Minor && currentVersion.Build == updateVersion.Build && currentVersion.Revision >= 0 && updateVersion.Revision >= 0 && currentVersion.Revision < updateVersion.Revision)
                 {
                     return true;
                 }

@@ -19,5 +19,12 @@ namespace HMIDesigner.MPPlugIn.Tests
             Assert.Equal(VersionCheck.VersionCompare.Lesser, VersionCheck.Compare(new Version(2, 3, 0), device, 3));
             Assert.Equal(VersionCheck.VersionCompare.Greater, VersionCheck.Compare(new Version(3, 0), device, 3));
         }
+
+        // a device newer than the update (higher minor, lower build) is not advised to go back
+        [Fact]
+        public void NoUpdateAdvisedForOlderVersion()
+        {
+            Assert.False(VersionCheck.IsDeviceUpdateAdvised(new Version(2, 3, 5), new Version(2, 4, 1), 3));
+        }
     }
 }
