@@ -168,7 +168,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
         /// Name is shrunk to 0 so the fixed columns can take their recorded widths, layout is
         /// forced so the skipped (auto) column measures its content, and that measured width is
         /// then pinned and its cap removed. Name goes back to star last so it takes the rest.
-        /// Throws if columnToSkip has no recorded size.
+        /// Without a recorded size, the column's current ActualWidth is used.
         /// </summary>
         public void UpdateParamColumnWidths(DataGridColumn columnToSkip) {
             _notInUCW = false;
@@ -179,7 +179,8 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
             SetColumnWidth(columnToSkip, __colParamUnits);
             __dgParams.UpdateLayout();
             if (columnToSkip != null) {
-                columnToSkip.Width = _columnSizes[columnToSkip];
+                double recordedWidth;
+                columnToSkip.Width = _columnSizes.TryGetValue(columnToSkip, out recordedWidth) ? recordedWidth : columnToSkip.ActualWidth;
                 columnToSkip.ClearValue(DataGridColumn.MaxWidthProperty);
             }
             __colParamName.Width = new DataGridLength(1.0, DataGridLengthUnitType.Star);
