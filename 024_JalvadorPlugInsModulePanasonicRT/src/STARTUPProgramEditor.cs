@@ -365,7 +365,7 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
                 var drive = axis.Drive;
                 string series = drive.Series;
 
-                var dm = _driveMetadatas.FirstOrDefault(x => x.AxisIndex == axisIndex);
+                var dm = _driveMetadatas.FirstOrDefault(x => x.AxisIndex == axisIndex && x.DriveSeries == series);
                 // If the same axis now has a drive of a different series, a new entry is added and
                 // the old one stays unlinked. Its values then never mix with the new series'
                 // parameters.
@@ -948,9 +948,9 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
                             if (groups["an"].Success)
                             {
                                 // A DRIVE_WRITE aimed at naxis belongs to the shared pan_xxx_set
-                                // subroutine, so it is applied to every drive metadata known so
-                                // far, including those of other series.
-                                foreach (var dm in _driveMetadatas)
+                                // subroutine, so it is applied to every drive metadata of this
+                                // series known so far.
+                                foreach (var dm in _driveMetadatas.Where(d => d.DriveSeries == driveSeries))
                                 {
                                     // The result of HasValueForAddress is discarded here; the
                                     // entry is always overwritten.
