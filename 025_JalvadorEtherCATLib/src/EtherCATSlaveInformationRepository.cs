@@ -303,7 +303,8 @@ namespace Jalvador.EtherCATLib
                 // cleared first so the deletes can succeed.
                 using (FileCleanupList cleanUp = new FileCleanupList(false))
                 {
-                    cleanUp.AddRange(MakeFilesReadWrite(GetReferencedFiles(fullPath)));
+                    HashSet<string> sharedFiles = new HashSet<string>(_files.Where(f => f != file).SelectMany(f => GetReferencedFiles(IO.Path.Combine(_root, f.FileName))), StringComparer.OrdinalIgnoreCase);
+                    cleanUp.AddRange(MakeFilesReadWrite(GetReferencedFiles(fullPath).Where(f => !sharedFiles.Contains(f))));
                 }
 
                 _files.Remove(file);
