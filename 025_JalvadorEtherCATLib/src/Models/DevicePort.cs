@@ -97,8 +97,8 @@ namespace Jalvador.EtherCATLib.Models
             _ports[0] = new DevicePort(0, "A", ' ');
             _ports[1] = new DevicePort(1, "B", ' ');
             _ports[2] = new DevicePort(2, "C", ' ');
-            // Port D is created with index 0, the same as port A.
-            _ports[3] = new DevicePort(0, "D", ' ');
+            // Port D is created with index 3.
+            _ports[3] = new DevicePort(3, "D", ' ');
         }
 
         /// <summary>
