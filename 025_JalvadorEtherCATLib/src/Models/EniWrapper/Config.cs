@@ -175,7 +175,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             }
             set
             {
-                if (_isModified != value)
+                if (_isModified != value || IsModified != value)
                 {
                     _isModified = value;
 
