@@ -98,6 +98,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             }
             if (index2 != -1)
                 this.Address = this._config.Items[index2];
+            this._addressSpecified = index2 != -1;
             if (index1 != -1)
                 this.Ado = this._config.Items[index1];
             if (index3 != -1)
