@@ -391,15 +391,15 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                         SyncManager sm = slave.Device.SyncManagers.FirstOrDefault(i => i.Function.Equals(fmmu_function, StringComparison.OrdinalIgnoreCase));
                         if (fmmu_function.Equals("OUTPUTS", StringComparison.OrdinalIgnoreCase))
                         {
-                            // Length is in bytes, rounded down. For example, 12 bits give 1.
-                            length = s.Device.RxPDO.BitLengthLocal / 8;
+                            // Length is in bytes, rounded up. For example, 12 bits give 2.
+                            length = ((s.Device.RxPDO?.BitLengthLocal ?? 0) + 7) / 8;
                             physical_address = (sm != null) ? (int)Device.ParseHexDecValue(sm.Startaddress) : 0;
                             physical_address_bit = 0;
                             type = 2; // write access
                         }
                         else
                         {
-                            length = s.Device.TxPDO.BitLengthLocal / 8;
+                            length = ((s.Device.TxPDO?.BitLengthLocal ?? 0) + 7) / 8;
                             physical_address = (sm != null) ? (int)Device.ParseHexDecValue(sm.Startaddress) : 0;
                             physical_address_bit = 0;
                             type = 1; //read access
@@ -428,7 +428,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                         // The address advances by the byte size of each preceding slave. For
                         // example, outputs of 16 and 24 bits in front give 0x10000000 + 2 + 3 =
                         // 0x10000005.
-                        address += pdo.BitLengthLocal / 8;
+                        address += (pdo.BitLengthLocal + 7) / 8;
                     }
                 }
             }
