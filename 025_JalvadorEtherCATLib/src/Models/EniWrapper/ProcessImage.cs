@@ -189,7 +189,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             get
             {
                 int bitSize = 0;
-                foreach (VariableType variable in _config.Outputs.Variable)
+                foreach (VariableType variable in _config.Outputs?.Variable ?? new VariableType[0])
                 {
                     // Only the last variable counts: the size is its BitOffs + BitSize, so this
                     // relies on the variables being in ascending offset order, as Save writes
@@ -209,7 +209,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             get
             {
                 int bitSize = 0;
-                foreach (VariableType variable in _config.Inputs.Variable)
+                foreach (VariableType variable in _config.Inputs?.Variable ?? new VariableType[0])
                 {
                     // Only the last variable counts: the size is its BitOffs + BitSize, so this
                     // relies on the variables being in ascending offset order, as Save writes
@@ -298,8 +298,8 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
             // Automated Padding,
             // added 2 bytes for EtherCat state
-            int byteSize = System.Math.Max(System.Math.Max(1, inputBitOffset / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize,
-                                           System.Math.Max(1, outputBitOffset / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize);
+            int byteSize = System.Math.Max(System.Math.Max(1, (inputBitOffset + 7) / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize,
+                                           System.Math.Max(1, (outputBitOffset + 7) / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize);
 
             // Set config
             _config = new EtherCATConfigConfigProcessImage
