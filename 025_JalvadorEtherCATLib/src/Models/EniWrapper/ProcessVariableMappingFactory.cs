@@ -472,6 +472,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                     // The axis offset comes from the entry as text. int.Parse throws if it is not
                     // a number.
                     var axisOffset = int.Parse(pdo.AxisOffset);
+                    if(axisOffset < 0)
+                    {
+                        return null;
+                    }
 
                     var axesCollection = resourceManager.GetAxesFor(slave.Device);
                     // Axes are appended to the device until the offset exists. For example, offset
@@ -540,7 +544,8 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 var mask = isRx ? _maskRx : _maskTx;
                 // TryGetValue replaces the factory mask with the keyword's own mask. This is how
                 // NeedIndex and the category bits reach the mapping.
-                _keywords.TryGetValue(target, out mask);
+                var keyword = _keywords.Keys.FirstOrDefault(k => string.Equals(k, target, StringComparison.OrdinalIgnoreCase)) ?? target;
+                _keywords.TryGetValue(keyword, out mask);
                 // The keyword's direction bit is overridden so the mapping's direction always
                 // matches isRx.
                 if(isRx)
