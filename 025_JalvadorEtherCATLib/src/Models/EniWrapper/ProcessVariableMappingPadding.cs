@@ -11,13 +11,14 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         {
         }
         /// <summary>
-        /// Unlike the other mappings, Index is not copied, so the clone keeps whatever Index the
-        /// constructor leaves; Pdo and errors are copied.
+        /// Like the other mappings, Index is copied, so the clone keeps the original's Index;
+        /// Pdo and errors are copied.
         /// </summary>
         public override ProcessVariableMapping Clone()
         {
             var pvm = new ProcessVariableMappingPadding(ResourceManager, Slave, CoeAddress, Target, Mask)
             {
+                Index = Index,
                 Pdo = Pdo
             };
             pvm.CopyErrorsFrom(this);
