@@ -850,8 +850,8 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             try
             {
                 // Revision is used as an upper bound. The newest catalogue revision not above the
-                // saved one is picked, but the first VID/PID match found is accepted even if it is
-                // newer.
+                // saved one is picked; the first VID/PID match found is kept, even if it is newer,
+                // only when no revision fits.
                 uint vid = (uint)_config.Info.VendorId;
                 uint pid = (uint)_config.Info.ProductCode;
                 int rev = _config.Info.RevisionNo;
@@ -878,8 +878,9 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                         {
                             // check if revision is ok or newer
                             if (deviceOriginal == null ||
-                                (Device.ParseHexDecValue(deviceOriginal.Revision) < Device.ParseHexDecValue(candidate.Revision) &&
-                                 Device.ParseHexDecValue(candidate.Revision) <= rev))
+                                (Device.ParseHexDecValue(candidate.Revision) <= rev &&
+                                 (Device.ParseHexDecValue(deviceOriginal.Revision) > rev ||
+                                  Device.ParseHexDecValue(deviceOriginal.Revision) < Device.ParseHexDecValue(candidate.Revision))))
                             {
                                 deviceOriginal = candidate;
                             }
@@ -901,6 +902,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 //BEGIN INIT DEVICE
                 if (_device != null) {
                     _device.PropertyChanged -= OnDevicePropertyChanged;
+                    if (_device.DCSettings != null)
+                    {
+                        _device.DCSettings.PropertyChanged -= OnDeviceDCSettingsChanged;
+                    }
                 }
                 _device = device;
                 if (!string.IsNullOrEmpty(typeFromName))
@@ -909,6 +914,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 }
                 if (_device != null) {
                     _device.PropertyChanged += OnDevicePropertyChanged;
+                    if (_device.DCSettings != null)
+                    {
+                        _device.DCSettings.PropertyChanged += OnDeviceDCSettingsChanged;
+                    }
 
                     _device.MappingFactory = _master.PdoMappingFactory;
 
@@ -982,7 +991,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                     for (int i = 0; i < _config.ProcessData.Items.Length; ++i) {
                         // Any item that is not marked RxPdo is treated as TxPdo.
                         if (_config.ProcessData.ItemsElementName[i] == ItemsChoiceType1.RxPdo) {
-                            if (_config.ProcessData.Items[i].Sm > 0 &&
+                            if (_config.ProcessData.Items[i].Sm >= 0 &&
                                _config.ProcessData.Items[i].SmSpecified) {
                                 PDOMapping ch = _device.RxPDO.Channels.FirstOrDefault(
                                     pdoCh => Device.ParseHexDecValue(pdoCh.AddressEffective) == Device.ParseHexDecValue(_config.ProcessData.Items[i].Index.Value));
@@ -994,7 +1003,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                             }
                         }
                         else {
-                            if (_config.ProcessData.Items[i].Sm > 0 &&
+                            if (_config.ProcessData.Items[i].Sm >= 0 &&
                                _config.ProcessData.Items[i].SmSpecified) {
                                 PDOMapping ch = _device.TxPDO.Channels.FirstOrDefault(
                                     pdoCh => Device.ParseHexDecValue(pdoCh.AddressEffective) == Device.ParseHexDecValue(_config.ProcessData.Items[i].Index.Value));
