@@ -142,6 +142,14 @@ namespace JalvadorEtherCATLib.Tests
         }
 
         [Fact]
+        public void ACopyKeepsTheFixedChannelInUse()
+        {
+            Device copy = ReadDevice().Clone(copyProcessData: true, copySlots: false);
+
+            Assert.True(copy.TxPDO.Channels.Single().IsUsed);
+        }
+
+        [Fact]
         public void ProfileGeneratorWritesTheDeviceAndKeepsNamesUnique()
         {
             Device device = ReadDevice().WithServo();

@@ -238,7 +238,7 @@ namespace Jalvador.EtherCATLib.Models
             {
                 // Fixed channels are not copied; a used source channel still marks a fixed target
                 // channel used without copying entries.
-                if(channel.IsUsed && !channel.IsFixed)
+                if(channel.IsUsed)
                 {
                     var d = other.Channels.FirstOrDefault(ch => ch.AddressEffective == channel.AddressEffective);
                     if(d != null)
