@@ -184,10 +184,14 @@ namespace Jalvador.EtherCATLib.Models
 
             _entries.Move(oldIndex, newIndex);
 
-            // After the move oldIndex holds the shifted neighbour, so both positions are refreshed
-            // to fix IsLast.
+            // After the move oldIndex holds the shifted neighbour, and a forward move shifts the
+            // former occupant of newIndex back one slot, so these positions are refreshed to fix IsLast.
             _entries[oldIndex].UpdateIsLast();
             _entries[newIndex].UpdateIsLast();
+            if (newIndex > oldIndex)
+            {
+                _entries[newIndex - 1].UpdateIsLast();
+            }
         }
 
         /// <summary>
