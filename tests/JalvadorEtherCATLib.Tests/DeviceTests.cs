@@ -150,6 +150,16 @@ namespace JalvadorEtherCATLib.Tests
         }
 
         [Fact]
+        public void AnEntryTakesTheEffectiveIndexItIsGiven()
+        {
+            Pdo entry = ReadDevice().RxPDO.Channels.First().Entries.First();
+
+            entry.IndexEffective = "0x6041";
+
+            Assert.Equal("0x6041", entry.Index);
+        }
+
+        [Fact]
         public void ProfileGeneratorWritesTheDeviceAndKeepsNamesUnique()
         {
             Device device = ReadDevice().WithServo();

@@ -294,7 +294,7 @@ namespace Jalvador.EtherCATLib.Models
                     {
                         // The value shown in the UI includes the slot offset; the offset is
                         // subtracted again so Index holds the raw value.
-                        value = Device.FormatIndex(Index,-(int)_config.SlotIndexOffset);
+                        value = Device.FormatIndex(value,-(int)_config.SlotIndexOffset);
                     }
                     if (Index != value)
                     {
