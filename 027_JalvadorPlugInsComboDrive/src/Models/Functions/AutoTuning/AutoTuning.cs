@@ -106,6 +106,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
         private InfoField _infoNotchFilter2;
         private InfoField _infoNotchFilter3;
         private AutoTuneCommandStates CurrentState { get; set; }
+        private bool _stopMoveFailed;
         private bool _loadingInertiaPassed;
         public override string HelpKeyword
         {
@@ -491,10 +492,10 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
 
         void _cableBreakProtection_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only reacts while a procedure is open, meaning states from OpenTool up to but not
-            // including CloseTool by numeric value. Abort then runs CloseTool, which switches the
+            // Only reacts while a procedure is open, meaning any state from OpenTool onwards except
+            // CloseTool. Abort then runs CloseTool, which switches the
             // safety operation off again.
-            if ((string)e.PropertyName == "BreakProtectionActivated" && _cableBreakProtection.BreakProtectionActivated && this.CurrentState >= AutoTuneCommandStates.OpenTool && this.CurrentState < AutoTuneCommandStates.CloseTool)
+            if ((string)e.PropertyName == "BreakProtectionActivated" && _cableBreakProtection.BreakProtectionActivated && this.CurrentState >= AutoTuneCommandStates.OpenTool && this.CurrentState != AutoTuneCommandStates.CloseTool)
             {
                 this.PushError(new Exception(Jalvador.DrivesLib.Properties.Localizable.StrTheProcedureWasStoppedBecauseCableBreakProtectionHasBeenActivated_));
                 Abort();
@@ -650,6 +651,8 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
                         if (CurrentState != AutoTuneCommandStates.ServoOn && CurrentState != AutoTuneCommandStates.StartToMove)
                             return;
 
+                        _stopMoveFailed = false;
+
                         Jalvador.SharedLibrary.CancelableOperation.Progress.LogMessage(Localizable.StrStopMoving_);
 
                         ExecuteCommand(AutoTuneCommandStates.ServoOff, oc);
@@ -696,6 +699,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
                     }
                     catch (Exception ex)
                     {
+                        _stopMoveFailed = true;
                         PushError(ex);
                     }
                 }, new SimpleCommunicationsContext());
@@ -717,6 +721,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models.Functions.AutoTuning
 
                     // The move must be stopped and the results read before SaveResults is sent.
                     StopMove();
+
+                    if (_stopMoveFailed)
+                        return;
 
                     Jalvador.SharedLibrary.CancelableOperation.Progress.LogMessage(Localizable.StrSavingResults_);
 
