@@ -143,9 +143,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 machineState = machineState >> (int)DriveStateMask.ServoStateMachineOffset;
                 _state.UpdateIsDisabled(machineState == 1);
 
-                // True when the busy bit is clear, so the flag passed on is the inverse of the
+                // True when the busy bit is set, so the flag passed on follows the
                 // busy bit.
-                bool restoringParameters = (v & DriveStateMask.RestoringParametersBusy) == 0;
+                bool restoringParameters = (v & DriveStateMask.RestoringParametersBusy) == DriveStateMask.RestoringParametersBusy;
                 _state.UpdateRestoringParameters(restoringParameters);
             }
         }
