@@ -98,9 +98,13 @@ namespace Jalvador.PlugIns.ComboDrive.Views
                 // and IsDisabled.
                 if (e.PropertyName == nameof(IModuleState.IsSON) || e.PropertyName == nameof(IModuleState.IsReady) || e.PropertyName == nameof(IModuleState.AlarmState) || e.PropertyName == nameof(IModuleState.IsDisabled))
                 {
-                    // Raises the state property name as is, so AlarmState is announced but not
+                    // Raises the state property name as is; an AlarmState change also announces
                     // HasAlarm.
                     NotifyPropertyChanged(e.PropertyName);
+                    if (e.PropertyName == nameof(IModuleState.AlarmState))
+                    {
+                        NotifyPropertyChanged(nameof(HasAlarm));
+                    }
                 }
             }
 
