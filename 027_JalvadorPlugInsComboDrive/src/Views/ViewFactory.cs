@@ -127,8 +127,8 @@ namespace Jalvador.PlugIns.ComboDrive.Views
 			}
 			UIElement IComponentVisitor<UIElement>.Visit(Component_Parameters module)
 			{
-				// Unlike Advanced, this dereferences host directly and throws when it is null.
-				return new ParameterEditor(module, _host.MainWindow);
+				// Like Advanced, a null host passes a null window.
+				return new ParameterEditor(module, _host?.MainWindow);
 			}
 			UIElement IComponentVisitor<UIElement>.Visit(Component_Tuning module)
 			{
