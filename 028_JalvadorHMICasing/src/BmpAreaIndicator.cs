@@ -243,10 +243,10 @@ namespace Jalvador.HMI.Casing
             Point pt = PointToClient(Control.MousePosition);
             if (pt.X >= 0 && pt.X < Width)
             {
-                // Integer division: with a width of 100, w is 33 and x=99 gives index 3, so the
-                // last pixel columns map past the third area.
+                // Integer division: with a width of 100, w is 33 and x=99 would give index 3, so the
+                // last pixel columns are kept in the third area.
                 int w = Width / 3;
-                int activeKey = pt.X / w;
+                int activeKey = Math.Min(pt.X / w, 2);
                 if (_key != activeKey)
                 {
                     _key = activeKey;
@@ -302,10 +302,13 @@ namespace Jalvador.HMI.Casing
 
         protected override void OnMouseUp(MouseEventArgs mevent)
         {
-            _isChecked = !_isChecked;
-            var handler = CheckedChanged;
-            if (handler != null)
-                handler(this, EventArgs.Empty);
+            if (this.ClientRectangle.Contains(mevent.Location))
+            {
+                _isChecked = !_isChecked;
+                var handler = CheckedChanged;
+                if (handler != null)
+                    handler(this, EventArgs.Empty);
+            }
             base.OnMouseUp(mevent);
         }
         public event EventHandler CheckedChanged;

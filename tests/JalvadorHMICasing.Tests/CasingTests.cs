@@ -60,6 +60,18 @@ namespace JalvadorHMICasing.Tests
         }
 
         [Fact]
+        public void AToggleReleasedOutsideKeepsItsState()
+        {
+            InCasing((screen, casing) =>
+            {
+                Control emergency = casing.Controls["chkEmergency"];
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(emergency, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(emergency, new object[] { new MouseEventArgs(MouseButtons.Left, 1, -20, -20, 0) });
+                Assert.False((bool)emergency.GetType().GetProperty("Checked").GetValue(emergency, null));
+            });
+        }
+
+        [Fact]
         public void IndicatorsFollowTeachBoxDataChanged()
         {
             InCasing((screen, casing) =>
