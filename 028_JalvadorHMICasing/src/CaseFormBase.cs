@@ -77,8 +77,8 @@ namespace Jalvador.HMI.Casing
 
             Assembly asm = _screen.GetType().Assembly;
             Type tbType = asm.GetType("Jalvador.HMIClient.TeachBox");
-            _miKeyPressed = tbType.GetMethod("KeyPressed", BindingFlags.NonPublic | BindingFlags.Static);
-            _eiDataChanged = tbType.GetEvent("DataChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            _miKeyPressed = tbType != null ? tbType.GetMethod("KeyPressed", BindingFlags.NonPublic | BindingFlags.Static) : null;
+            _eiDataChanged = tbType != null ? tbType.GetEvent("DataChanged", BindingFlags.NonPublic | BindingFlags.Static) : null;
             if (_eiDataChanged != null)
             {
                 MethodInfo addEventHandlerMethod = _eiDataChanged.GetAddMethod(true);
@@ -149,7 +149,7 @@ namespace Jalvador.HMI.Casing
             {
                 // Cut-outs use the same coordinates on the form and on the skin image, so the skin
                 // images must line up with the form layout.
-                Bitmap part = new Bitmap(area.Width, area.Height, img.PixelFormat);
+                Bitmap part = new Bitmap(area.Width, area.Height);
                 using (Graphics g = Graphics.FromImage(part))
                 {
                     g.DrawImage(img, new Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, GraphicsUnit.Pixel);
