@@ -323,10 +323,10 @@ namespace Jalvador.SharedLibrary
                     {
                         #region Enable button Mechanism
 
-                        Binding isEnableButtonMechanism = new Binding("Enable") { Source = DataContext };
+                        Binding isEnableButtonMechanism = new Binding("Enable");
                         BindingOperations.SetBinding(this, IsEnabledProperty, isEnableButtonMechanism);
 
-                        Binding isEnableTextBlockMechanism = new Binding("Enable") { Source = DataContext };
+                        Binding isEnableTextBlockMechanism = new Binding("Enable");
                         BindingOperations.SetBinding(_textContent, IsEnabledProperty, isEnableTextBlockMechanism); // REMARK: Trigger results more consistent than DataTrigger and equal amount of code
                         #region  Disable Style
                         Style newStyle = new Style();
@@ -355,7 +355,7 @@ namespace Jalvador.SharedLibrary
 
                         if (Content is FrameworkElement contentFrameworkElement)
                         {
-                            Binding toolTipBinding = new Binding("ToolTip") { Source = DataContext };
+                            Binding toolTipBinding = new Binding("ToolTip");
                             BindingOperations.SetBinding(contentFrameworkElement, ToolTipProperty, toolTipBinding);
                             // Disabled entries still show their tooltip.
                             ToolTipService.SetShowOnDisabled(contentFrameworkElement, true);
@@ -710,6 +710,11 @@ namespace Jalvador.SharedLibrary
                 _itemsSource.View.Refresh();
                 _ignoreSelectionChangeEvents = false;
                 _showAllSuggestions = false;
+            }
+            else
+            {
+                // Text typed while the list was closed was not filtered yet.
+                UpdateSuggestions(false, true);
             }
         }
 
