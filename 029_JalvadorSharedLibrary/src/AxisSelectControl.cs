@@ -269,8 +269,8 @@ namespace Jalvador.SharedLibrary
                 __cbShowActivatedOnly.IsChecked = false;
             }
             if (itemConstructor == null)
-                _axesAll = controller.Axes?.Select(item => new AxisInt(item)).ToList();
-            else _axesAll = controller.Axes?.Select(item => itemConstructor(item)).ToList();
+                _axesAll = controller.Axes?.Select(item => new AxisInt(item)).ToList() ?? new List<AxisInt>();
+            else _axesAll = controller.Axes?.Select(item => itemConstructor(item)).ToList() ?? new List<AxisInt>();
 
             // SetAxesInUse walks this list and the requested indices together, so this ascending
             // order by Axis.Index is required.
@@ -298,7 +298,7 @@ namespace Jalvador.SharedLibrary
                 {
                     while (i < axesCount && _axesAll[i].Axis.Index < axesInUse[ai])
                         _axesAll[i++].Used = false;
-                    if (i < axesCount)
+                    if (i < axesCount && _axesAll[i].Axis.Index == axesInUse[ai])
                         _axesAll[i++].Used = true;
                 }
                 while (i < axesCount)
@@ -414,15 +414,19 @@ namespace Jalvador.SharedLibrary
                     axisItem.Name = axesNames[i];
                 else
                 {
-                    var args = axesNames[i].Split(',');
-                    axisItem.Name = args.Length == 0 ? args[0] : args[1];
+                    var args = axesNames[i].Split(new[] { ',' }, 2);
+                    axisItem.Name = args.Length == 1 ? args[0] : args[1];
                 }
             }
         }
 
         void Selection_CheckUncheck(object sender, RoutedEventArgs e)
         {
+            var oldUsedItemsMap = this.SelectionChanged == null ? null : GetAxesInUseMap();
             UIExtensions.MultiSelection_ApplyValue(_pdUsed, sender, e);
+            _axesInUseChanged++;
+            if (oldUsedItemsMap != null)
+                FireSelectionChanged(oldUsedItemsMap);
         }
 
         public void ApplyChanges()
