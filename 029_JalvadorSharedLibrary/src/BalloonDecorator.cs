@@ -184,7 +184,9 @@ namespace Jalvador.SharedLibrary
 			System.Windows.UIElement child = this.Child;
 			if( child != null )
 			{
-				child.Measure(constraint);
+				child.Measure(new System.Windows.Size(
+					System.Math.Max(0, constraint.Width - ((2 * BorderThickness) + horizontalPadding)),
+					System.Math.Max(0, constraint.Height - ((2 * BorderThickness) + verticalPadding))));
 				desired.Width += child.DesiredSize.Width;
 				desired.Height += child.DesiredSize.Height;
 			}
@@ -212,9 +214,6 @@ namespace Jalvador.SharedLibrary
 		private System.Windows.Media.StreamGeometry CreateBalloonGeometry(System.Windows.Rect rect)
 		{
 			double cornerRadius = this.CornerRadius;
-			// The radius is capped at half the width and height so opposite arcs never overlap.
-			cornerRadius = System.Math.Min(cornerRadius, rect.Width/2);
-			cornerRadius = System.Math.Min(cornerRadius, rect.Height/2);
 			BalloonPointerPosition pointerPosition = this.PointerPosition;
 			System.Windows.Controls.Orientation pointerOrientation = this.PointerOrientation;
 			double pointerLength = this.PointerLength;
@@ -222,6 +221,9 @@ namespace Jalvador.SharedLibrary
 			
 			System.Windows.Rect bodyRect = GetBodyRect(rect.Size);
 			bodyRect.Inflate(-borderThickness / 2, -borderThickness / 2);
+			// The radius is capped at half the body width and height so opposite arcs never overlap.
+			cornerRadius = System.Math.Min(cornerRadius, bodyRect.Width/2);
+			cornerRadius = System.Math.Min(cornerRadius, bodyRect.Height/2);
             System.Windows.Point[] pnts = new System.Windows.Point[] {
 				new System.Windows.Point(bodyRect.Left + cornerRadius,  bodyRect.Top),
 				new System.Windows.Point(bodyRect.Right - cornerRadius, bodyRect.Top),
