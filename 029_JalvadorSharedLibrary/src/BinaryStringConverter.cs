@@ -8,7 +8,7 @@ using Jalvador.BaseLib;
 namespace Jalvador.SharedLibrary
 {
 	// ReSharper disable once UnusedMember.Global
-	public class BinaryStringConverter : Singleton<HexStringConverter>, IValueConverter
+	public class BinaryStringConverter : Singleton<BinaryStringConverter>, IValueConverter
 	{
 		#region Constructors
 
