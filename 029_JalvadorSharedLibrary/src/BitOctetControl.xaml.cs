@@ -105,6 +105,17 @@ namespace Jalvador.SharedLibrary
                     tb.Tag = msk << (disabledBtns--);
                 }
             }
+
+            b8c.CoerceValue(SelectionProperty);
+            uint sel = b8c.Selection;
+            foreach (var b in b8c.__btnStack.Children)
+            {
+                if (b is ToggleButton tb && tb.IsChecked != ((sel & (uint)tb.Tag) != 0))
+                {
+                    tb.IsChecked = (sel & (uint)tb.Tag) != 0;
+                }
+            }
+            b8c.__valueStr.GetBindingExpression(TextBlock.TextProperty)?.UpdateTarget();
         }
         #endregion
 
