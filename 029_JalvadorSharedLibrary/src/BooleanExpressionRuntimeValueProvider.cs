@@ -103,8 +103,9 @@ namespace Jalvador.SharedLibrary
                     // Only bool or literal results count as valid; any other type clears the value
                     // so RuntimeValue shows not-available.
                     if (value == null || !value.HasValidValue || (value.Type != BoolValue._Type && value.Type != LiteralValue._Type)) { _value = null; }
-                    else { _value = value.Value.ToString(); return true; }
+                    else { _value = value.Value.ToString(); }
                     OnValueChanged(_value, LOOKUP.SymbolType_t.VT_BOOL);
+                    if (_value != null) { return true; }
                 }
                 catch (Exception) { }
             }
