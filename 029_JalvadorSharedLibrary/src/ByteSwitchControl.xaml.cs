@@ -113,7 +113,7 @@ namespace Jalvador.SharedLibrary
                     // Subscribed only after construction, so setting the child's initial Selection
                     // does not call ReadSelection while the list is incomplete.
                     byte4.BitOctetCtrl.SelectionChanged += OnByteSelectionChanged;
-                    _bytes.Add(byte4);
+                    _bytes.Insert(deltaCount - i - 1, byte4);
                 }
             }
             else if (deltaCount < 0)
