@@ -269,7 +269,7 @@ namespace Jalvador.SharedLibrary
         {
             // Pads every row to the longest row. When defaultValue is null the new cells stay
             // null. A null row throws at its Length.
-            if (array != null)
+            if (array != null && array.Length > 0)
             {
                 int length = array.Max ((item) => item?.Length ?? 0);
                 for (int i = 0; i < array.Length; ++i)
