@@ -316,20 +316,17 @@ namespace Jalvador.SharedLibrary
         {
             get
             {
+                // The window must be built on the application's UI thread; other threads
+                // ask that thread for it without holding the instance lock.
+                Dispatcher dispatcher = Application.Current.Dispatcher;
                 lock (_instanceLock)
                 {
-                    if (_instance == null)
-                    {
-                        // The window must be built on the application's UI thread; other threads
-                        // wait on Invoke while holding the instance lock.
-                        Dispatcher dispatcher = Application.Current.Dispatcher;
-                        if (Thread.CurrentThread == dispatcher.Thread)
-                            _instance = new CancelableOperationDlg();
-                        else
-                            dispatcher.Invoke(() => { _instance = new CancelableOperationDlg(); });
-                    }
-                    return _instance;
+                    if (_instance == null && Thread.CurrentThread == dispatcher.Thread)
+                        _instance = new CancelableOperationDlg();
+                    if (_instance != null)
+                        return _instance;
                 }
+                return dispatcher.Invoke(() => Instance);
             }
         }
         void CancelableOperation.IUIHelper.ShowUIAndContinue()
