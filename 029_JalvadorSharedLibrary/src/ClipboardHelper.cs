@@ -35,9 +35,12 @@ namespace Jalvador.SharedLibrary
 		{
 			StringBuilder		result	= new StringBuilder();
 
-			// If "<body>" is missing, IndexOf returns -1 and this becomes 5, not a tag position.
-			int					startBodyTag		= htmlIn.IndexOf("<body>", StringComparison.OrdinalIgnoreCase) + 6;	//Start after the '<body>' tag.
+			// If the opening body tag is missing, the fragment starts at the beginning of the input.
+			int					bodyOpenTag			= htmlIn.IndexOf("<body", StringComparison.OrdinalIgnoreCase);
+			int					startBodyTag		= bodyOpenTag < 0 ? 0 : htmlIn.IndexOf('>', bodyOpenTag) + 1;	//Start after the '<body>' tag.
 			int					endBodyTag			= htmlIn.IndexOf("</body>", StringComparison.OrdinalIgnoreCase);		//End before the '</body>' tag.
+			if (endBodyTag < startBodyTag)
+				endBodyTag = htmlIn.Length;
 
 			var				   strUTF8			= Encoding.UTF8;	// Determine byte count in UTF-8 format - NOTE: .NET strings are always UTF-16.
 			int					utf8ByteCount		= strUTF8.GetByteCount(htmlIn);
