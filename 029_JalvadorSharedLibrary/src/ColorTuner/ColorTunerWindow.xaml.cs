@@ -332,7 +332,7 @@ namespace Jalvador.SharedLibrary.ColorTuner
 
             // System color keys are resolved from the target so values reached only through the
             // element tree are listed as well.
-            foreach (PropertyInfo pi in typeof(SystemColors).GetProperties(BindingFlags.Static))
+            foreach (PropertyInfo pi in typeof(SystemColors).GetProperties(BindingFlags.Static | BindingFlags.Public))
             {
                 if (typeof(ResourceKey).IsAssignableFrom(pi.PropertyType))
                 {
