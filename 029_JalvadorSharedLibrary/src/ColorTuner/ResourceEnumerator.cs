@@ -129,7 +129,8 @@ namespace Jalvador.SharedLibrary.ColorTuner
         {
             DictionaryInstance instances = EnumerateDictionaries(leaf.Resources);
             DependencyObject parent;
-            while((parent=VisualTreeHelper.GetParent(leaf)) != null)
+            DependencyObject current = leaf;
+            while((parent=VisualTreeHelper.GetParent(current)) != null)
             {
                 if(parent is FrameworkElement s)
                 {
@@ -137,6 +138,7 @@ namespace Jalvador.SharedLibrary.ColorTuner
                     next.Children.Add(instances);
                     return next;
                 }
+                current = parent;
             }
             return instances;
         }
