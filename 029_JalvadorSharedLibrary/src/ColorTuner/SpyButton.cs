@@ -60,12 +60,16 @@ namespace Jalvador.SharedLibrary.ColorTuner
 				{
 					if (fe == null || fe is Window)
 					{
+						RemoveCurrentAdorner();
+						_element = fe;
 						return;
 					}
 
 					AdornerLayer layer = AdornerLayer.GetAdornerLayer(fe);
 					if (layer == null)
 					{
+						RemoveCurrentAdorner();
+						_element = fe;
 						return;
 					}
 
@@ -169,6 +173,7 @@ namespace Jalvador.SharedLibrary.ColorTuner
 		private void SetTrackingOn()
 		{
 			_target.Reset();
+			_target._element = null;
 			// Tracking starts only if the mouse capture succeeds, because mouse moves outside the
 			// button arrive only while captured.
 			this.IsTracking = this.CaptureMouse();
@@ -197,7 +202,7 @@ namespace Jalvador.SharedLibrary.ColorTuner
 		/// </summary>
 		protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
 		{
-			if (_target._element != null)
+			if (this.IsTracking && _target._element != null)
 			{
 				SpyTarget?.Invoke(this, new SpyEventArgs(_target._element));
 			}
