@@ -25,7 +25,7 @@ namespace Jalvador.SharedLibrary
         {
             // Width is coerced rather than overwritten, so the assigned Width survives hiding and
             // comes back once IsVisible turns true.
-            WidthProperty.OverrideMetadata(_myType, new FrameworkPropertyMetadata(default(GridLength), null, OnWidthCoerceValue));
+            WidthProperty.OverrideMetadata(_myType, new FrameworkPropertyMetadata(new GridLength(1, GridUnitType.Star), null, OnWidthCoerceValue));
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
