@@ -19,10 +19,9 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private static void OnAddCommandBindingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			// The cast throws if the property is set on, or inherited by, a DependencyObject that
-			// is not a UIElement.
-			UIElement element = (UIElement)d;
-			if(e.NewValue is CommandBinding[] newbindings)
+			// A DependencyObject that is not a UIElement, whether the property is set on it or
+			// inherited by it (such as a text run), is skipped.
+			if(d is UIElement element && e.NewValue is CommandBinding[] newbindings)
 				element.CommandBindings.AddRange(newbindings);
 		}
 		public static CommandBinding[] GetAddCommandBindings(DependencyObject obj) => obj.GetValue(AddCommandBindingsProperty) as CommandBinding[];
