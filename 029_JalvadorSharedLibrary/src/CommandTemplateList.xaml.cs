@@ -225,10 +225,11 @@ namespace Jalvador.SharedLibrary
 
             //Итоговое перенаправление окна дополнения после фильтра
             IList items = Items;
-            // The new list is shown only when its count differs from the displayed items. An
-            // equal-sized result is discarded, and currentList keeps the previous list.
+            // The new list is shown only when it differs from the displayed items. An
+            // identical result is discarded, and currentList keeps the previous list.
             if (items == null ||
-                newList.Count != items.Count)
+                newList.Count != items.Count ||
+                !items.Cast<object>().SequenceEqual(newList.Cast<object>()))
             {
                 currentList = newList;
                 // ItemsSource is cleared and the index is set before the new list is assigned, so
