@@ -306,7 +306,7 @@ namespace Jalvador.SharedLibrary
         /// <summary>
         /// Null when no highlighting color is set.
         /// </summary>
-        public Brush Foreground { get { return Color?.Foreground.GetBrush(null); } }
+        public Brush Foreground { get { return Color?.Foreground?.GetBrush(null); } }
 
         /// <summary>
         /// Case-insensitive with the invariant culture; null items throw instead of sorting.
