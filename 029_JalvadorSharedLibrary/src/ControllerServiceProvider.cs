@@ -139,9 +139,8 @@ public class ControllerServiceProvider: IControllerServiceProvider<ControllerSer
 
         public bool Register<U>(Type implementingType, bool singleton) where U : ControllerServiceBase
         {
-            // Keyed by the implementing type, not U, so GetService<U> finds it only when the two
-            // are the same type.
-            return _services.TryAdd(implementingType, new ServiceInfo(implementingType, singleton));
+            // Keyed by U, so GetService<U> finds it whatever the implementing type.
+            return _services.TryAdd(typeof(U), new ServiceInfo(implementingType, singleton));
         }
 
         /// <summary>
