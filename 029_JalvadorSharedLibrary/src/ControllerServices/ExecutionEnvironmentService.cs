@@ -118,7 +118,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
                         }
                         catch (Exception) {}
 
-                        _refreshGlobalsListCacheTimer.Dispose();
+                        _refreshGlobalsListCacheTimer?.Dispose();
                         _refreshGlobalsListCacheTimer = null;
                     }
                     );
@@ -150,7 +150,8 @@ namespace Jalvador.SharedLibrary.ControllerServices
                             // Runs only after the fill method returns; both fill methods catch
                             // their own exceptions, so the slot is always released.
                             lock (_fillGlobalsLock)
-                                _fillGlobalsContext = null;
+                                if (_fillGlobalsContext == newContext)
+                                    _fillGlobalsContext = null;
                         });
                 }
             }
@@ -168,8 +169,8 @@ namespace Jalvador.SharedLibrary.ControllerServices
                 // context.
                 while (moreGlobals && context == _fillGlobalsContext && !context.Cancel)
                 {
-                    // A failed request leaves the offset unchanged, so the same chunk is requested
-                    // again until it succeeds or the fill is cancelled or replaced.
+                    // A failed request that was not cancelled ends the fill through the catch
+                    // below, which schedules a retry through the refresh timer.
                     if (GLOBAL_LIST.Execute(Controller.CommandQueue, offset, LIST_GLOBAL_CHUNK_SIZE, out globalInfos, context))
                     {
                         // A chunk of exactly 20 means more may follow. With 40 globals a third,
@@ -192,9 +193,24 @@ namespace Jalvador.SharedLibrary.ControllerServices
                                 }
                             }
                         }
+                        else if (!moreGlobals && !context.Cancel)
+                        {
+                            lock (_globalInfos)
+                            {
+                                if (context == _fillGlobalsContext)
+                                {
+                                    if (_globalsListCacheState == CacheState.NotValid)
+                                        _globalInfos.Clear();
+
+                                    _globalsListCacheState = CacheState.Valid;
+                                }
+                            }
+                        }
 
                         offset += LIST_GLOBAL_CHUNK_SIZE;
                     }
+                    else if (!context.Cancel)
+                        throw new ApplicationException(context.Error.ErrorString);
                 }
             }
             catch (Exception)
