@@ -108,7 +108,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
                 {
                     AddVariables(vars, context, completed);
                 }
-                else
+                else if (context == ActiveContext)
                 {
                     Invalidate();
                 }
@@ -210,7 +210,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
                 while (!context.Cancel)
                 {
                     var task = _cacheEdprog?.ActiveTask;
-                    if (task == null)
+                    if (task == null || task.IsCompleted)
                     {
                         break;
                     }
@@ -308,7 +308,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
             // mark our cache buckets to say we are done
             lock (_programsVariables)
             {
-                if (_programsVariables.TryGetValue(programName, out CacheEdprogItem cacheItem))
+                if (_programsVariables.TryGetValue(programName, out CacheEdprogItem cacheItem) && cacheItem.ActiveContext == context)
                 {
                     cacheItem.ActiveContext = null;
                 }
@@ -339,7 +339,7 @@ namespace Jalvador.SharedLibrary.ControllerServices
                     // Changes here must also be done ExecuteListVariables U. Until we integrat this file,
                     // it is easier not send this code to another function.
                     // Note that even when result is false, variableEntries might not be null.
-                    variablesFetchedHandler(variableEntries, context, true, (!result));
+                    variablesFetchedHandler(variableEntries, context, (!result) || to >= numberOfItems, (!result));
 
                     from += EDPROG_ITEMS_PER_COMMAND;
                     
