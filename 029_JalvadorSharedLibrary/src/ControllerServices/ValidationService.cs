@@ -48,9 +48,9 @@ namespace Jalvador.SharedLibrary.ControllerServices
         /// </summary>
         private void ValidatorWorker()
         {
-            // The unlocked count check only decides whether to keep looping; the item is taken
-            // under the lock, and a null item just retries the test.
-            while (_queue.Count > 0)
+            // The item is taken under the lock; when the queue is empty the worker clears its
+            // reference under the same lock and ends, so the next request starts a new worker.
+            while (true)
             {
                 QueueItem item = null;
 
@@ -62,6 +62,11 @@ namespace Jalvador.SharedLibrary.ControllerServices
                         // from shifting the other entries.
                         item = _queue[_queue.Count - 1];
                         _queue.RemoveAt(_queue.Count - 1);
+                    }
+                    else
+                    {
+                        this._worker = null;
+                        return;
                     }
                 }
 
