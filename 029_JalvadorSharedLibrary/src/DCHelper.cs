@@ -18,11 +18,15 @@ namespace Jalvador.SharedLibrary
 
 		[DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
 		private static extern IntPtr ReleaseDC(IntPtr hWnd, IntPtr hDC); 
+
+		[DllImport("gdi32.dll", SetLastError = true)]
+		private static extern bool DeleteDC(IntPtr hdc);
 		#endregion
 
 		private IntPtr _hWnd = IntPtr.Zero;
 		private IntPtr _hDC = IntPtr.Zero;
 		private Thread _instanceThread;
+		private bool _isMemoryDC;
 
 		public DCHelper(IntPtr hWnd, bool clientDC)
 		{
@@ -42,6 +46,7 @@ namespace Jalvador.SharedLibrary
 		public DCHelper(DCHelper dc)
 		{
 			_hDC = CreateCompatibleDC(dc._hDC);
+			_isMemoryDC = true;
 			_hWnd = dc._hWnd;
 			// The copy is bound to the source's owner thread.
 			_instanceThread = dc._instanceThread;
@@ -60,7 +65,10 @@ namespace Jalvador.SharedLibrary
 				// Has it been disposed yet?
 				if (_hDC != IntPtr.Zero && _instanceThread == Thread.CurrentThread)
 				{
-					ReleaseDC(_hWnd, _hDC);
+					if (_isMemoryDC)
+						DeleteDC(_hDC);
+					else
+						ReleaseDC(_hWnd, _hDC);
 					_hDC = _hWnd = IntPtr.Zero;
 				}
 			}
