@@ -27,7 +27,8 @@ namespace Jalvador.SharedLibrary
       // ItemsSource is a binding, not a list. It is applied to the suggestion source of each new
       // editor.
       _ = BindingOperations.SetBinding(combo, ComboBox.TextProperty, Binding);
-      _ = BindingOperations.SetBinding(combo, AutoCompleteTextBox.AutoSuggestionSourceProperty, ItemsSource);
+      if (ItemsSource != null)
+        _ = BindingOperations.SetBinding(combo, AutoCompleteTextBox.AutoSuggestionSourceProperty, ItemsSource);
       combo.Style = EditingElementStyle;
 
       // the combo box control has an embedded textbox (see styles) but we don't want to involved it in the cell editing process so fake a null return of textbox
