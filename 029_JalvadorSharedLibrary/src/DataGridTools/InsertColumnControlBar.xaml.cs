@@ -145,7 +145,7 @@ namespace Jalvador.SharedLibrary.DataGridTools
                 if (hitHeader != null && hitHeader.DisplayIndex >= 0)
                 {
                     var colHeaderWidth = hitHeader.ActualWidth;
-                    areaFarthestBordersX = colHeaderWidth / 2;
+                    areaFarthestBordersX = hitHeader.PointToScreen(new System.Windows.Point(colHeaderWidth / 2, 0)).X;
                     area = Area.Mid;
                     hitSplitter = -1;
 
@@ -182,8 +182,8 @@ namespace Jalvador.SharedLibrary.DataGridTools
             {
                 if (area != Area.None)
                 {
-                    // For Mid the stored X is half the header width, not a screen coordinate, so
-                    // the button is placed relative to the screen origin.
+                    // For Mid the stored X is the screen X of the header's middle, so the button
+                    // is centred on the header.
                     var pos = this.PART_Bar.PointFromScreen(new System.Windows.Point(areaFarthestBordersX, 0));
                     var m = this.PART_InsertButton.Margin;
                     var btnW = this.PART_InsertButton.ActualWidth;
