@@ -131,7 +131,7 @@ namespace Jalvador.SharedLibrary.DataGridTools
                 {                    
                     var dgRowHitPos = hitRow.PointFromScreen(dgModelPointInScreen);
                     var rowHeight = hitRow.ActualHeight;
-                    areaFarthestBordersY = rowHeight / 2;
+                    areaFarthestBordersY = hitRow.PointToScreen(new System.Windows.Point(0, rowHeight / 2)).Y;
                     area = Area.Mid;
                     hitSplitter = -1;
 
