@@ -290,7 +290,7 @@ public class DiagramWiringAdorner : Adorner
     /// </summary>
     protected virtual void ProcessNode(DrawingContext drawingContext, IDiagramModuleViewModel model)
     {
-        var wirings = model.Module.InterconnectionInfos;
+        var wirings = model?.Module.InterconnectionInfos;
         if (wirings != null && wirings.Any())
         {
             foreach (var wire in wirings)
