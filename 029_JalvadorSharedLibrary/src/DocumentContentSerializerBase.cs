@@ -92,7 +92,8 @@ namespace Jalvador.SharedLibrary
         if (content != null)
         {
           XElement root = content.Element(_keyDocument);
-          if ((root != null && document.Settings != null) || userSettings)
+          // User settings with no stored Document get FromXml(null), which sets their defaults.
+          if ((root != null || userSettings) && document.Settings != null)
           {
             var serializable = userSettings ? document.Settings.UserSettings : document.Settings.ProjectSettings;
             if (serializable != null)
