@@ -130,7 +130,7 @@ namespace Jalvador.SharedLibrary
         {
             get
             {
-                if (_bindingManager != null)
+                if (_bindingManager?.Project != null)
                 {
                     // A running item blocks every field before any range check is made.
                     if (_bindingManager.Project.Items.OfType<IRunnableItem>().Any(item => item.IsRunning))
@@ -230,7 +230,7 @@ namespace Jalvador.SharedLibrary
                         {
                             variable.APIAccess = apiaccess_t.none;
                             variable.IsRetain = false;
-                            if (variable?.Binding.IsAuto == true)
+                            if (variable?.Binding?.IsAuto == true)
                             {
                                 GlobalData_ResourceDictionary.SetBindingToAuto(variable, variable.Manager?.Project);
                             }
@@ -245,7 +245,7 @@ namespace Jalvador.SharedLibrary
                                 {
                                     symbol.APIAccess = apiaccess_t.none;
                                     symbol.IsRetain = false;
-                                    if (symbol != null && symbol.Binding.IsAuto)
+                                    if (symbol != null && symbol.Binding?.IsAuto == true)
                                     {
                                         GlobalData_ResourceDictionary.SetBindingToAuto(symbol, symbol.Manager?.Project);
                                     }
