@@ -66,10 +66,11 @@ namespace Jalvador.SharedLibrary
             _tooltipContent.MouseLeave += new MouseEventHandler(OnContent_MouseLeave);
 
             // Any close, whether by timer, mouse leave or StaysOpen=false, drops the window
-            // listeners.
+            // listeners, except a close caused by host deactivation, so activation can reopen it.
             _tooltip.Closed += (s, e) =>
             {
-                UnhookWindow();
+                if (!_wasOpen)
+                    UnhookWindow();
             };
         }
 
@@ -211,12 +212,14 @@ namespace Jalvador.SharedLibrary
                     _tooltip.IsOpen = true;
                 }
 
-                // Once created, the timer is reused and restarted on every Show, even when
-                // millisecondsAutoClose is 0. A zero interval makes it fire on the next dispatcher
-                // pass.
+                // Once created, the timer is reused and restarted on every Show with a positive
+                // millisecondsAutoClose. A Show with millisecondsAutoClose of 0 stops and drops it,
+                // so that popup stays open.
                 if (_closeTimer != null)
                 {
                     _closeTimer.Stop();
+                    if (millisecondsAutoClose <= 0)
+                        _closeTimer = null;
                 }
                 else if (millisecondsAutoClose > 0)
                 {
@@ -293,9 +296,13 @@ namespace Jalvador.SharedLibrary
             if (managerType == typeof(WindowWeakEventManager.Closed)
                 || managerType == typeof(WindowWeakEventManager.Deactivated))
             {
-                // Hide clears _wasOpen, so it is captured first and then restored after Hide.
-                _wasOpen = _tooltip != null ? _tooltip.IsOpen : false;
+                // Hide clears _wasOpen, so it is captured first and then restored after Hide. Only
+                // a deactivation keeps it; for a closed host window it stays false, so the popup's
+                // Closed handler drops the window listeners.
+                bool wasOpen = _tooltip != null && managerType == typeof(WindowWeakEventManager.Deactivated) ? _tooltip.IsOpen : false;
+                _wasOpen = wasOpen;
                 Hide();
+                _wasOpen = wasOpen;
                 return true;
             }
             else if (managerType == typeof(WindowWeakEventManager.Activated))
@@ -307,6 +314,8 @@ namespace Jalvador.SharedLibrary
 
                     if (_closeTimer != null)
                         _closeTimer.Start();
+
+                    _wasOpen = false;
                 }
                 return true;
             }
