@@ -308,8 +308,8 @@ namespace Jalvador.SharedLibrary
 
             /// <summary>
             /// Joins the chosen columns with commas. For example, Index and Description give
-            /// "3,Input A". Field text is written unquoted, so a comma inside it adds an extra
-            /// field. A column of a different line type leaves its field empty but keeps the comma,
+            /// "3,Input A". A field holding a comma or a quote is wrapped in quotes, with inner
+            /// quotes doubled. A column of a different line type leaves its field empty but keeps the comma,
             /// which preserves the column count. With no columns chosen the result is an empty
             /// string.
             /// </summary>
@@ -330,7 +330,7 @@ namespace Jalvador.SharedLibrary
                     var exportProp = prop as ExportProperty<T>;
                     if (exportProp != null)
                     {
-                        sb.Append(exportProp.GetFormattedText(line));
+                        sb.Append(CSVFile.Encode(exportProp.GetFormattedText(line), ','));
                     }
                 }
 
