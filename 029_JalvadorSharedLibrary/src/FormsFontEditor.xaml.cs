@@ -49,14 +49,14 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private void UpdateSizeList()
 		{
-			_sizes.Clear();
+			_sizes = new List<float>();
 			for (int i = _minFontSizeDisplay; i < _maxFontSizeDisplay; )
 			{
 				int interval = (int)XMath.Log(i - _minFontSizeDisplay, 4);
 				_sizes.Add(i);
 				i += interval < 1 ? 1 : interval * 2;
 			}
-			// The same list instance is refilled before "Sizes" is announced.
+			// A new list instance is filled before "Sizes" is announced.
 			NotifyPropertyChanged("Sizes");
 		}
 
