@@ -82,8 +82,8 @@ namespace Jalvador.SharedLibrary.Functionalities
             var functionalityItem = values[1] as FunctionalityItem;
 
             // Join keeps settings in the order of Settings and drops keys with no matching
-            // setting; a null key list makes Join throw.
-            if (functionalityItem != null)
+            // setting; a null key list leaves the result null.
+            if (functionalityItem != null && functionalityKeys != null)
                 result = functionalityItem.Settings.Join(functionalityKeys, item => item.Key, funcKey => funcKey, (toolFunc, key) => toolFunc)
                                           .ToList()
                 ;
