@@ -46,5 +46,16 @@ namespace JalvadorSharedLibrary.Tests
             Assert.Null(xml.Attribute("Name"));
             Assert.Equal(string.Empty, read.Name);
         }
+
+        [Fact]
+        public void ASettingMadeFromKeyAndDefaultIsSavedInFull()
+        {
+            var setting = new FunctionalitySettingItem("QuickFind", true);
+
+            XElement xml = setting.ToXml("Setting");
+
+            Assert.Equal("QuickFind", (string)xml.Attribute("Key"));
+            Assert.Equal(string.Empty, (string)xml.Attribute("Name"));
+        }
     }
 }

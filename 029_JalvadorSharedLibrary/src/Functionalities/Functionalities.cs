@@ -290,8 +290,8 @@ namespace Jalvador.SharedLibrary.Functionalities
       if (!onlySettings)
       {
         element.Add(
-                    new XAttribute(XName.Get(XmlAttribute_Name), Name),
-                    new XAttribute(XName.Get(XmlAttribute_Description), Description)
+                    new XAttribute(XName.Get(XmlAttribute_Name), Name ?? string.Empty),
+                    new XAttribute(XName.Get(XmlAttribute_Description), Description ?? string.Empty)
                     );
       }
 
