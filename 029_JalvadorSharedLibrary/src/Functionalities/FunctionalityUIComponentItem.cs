@@ -182,9 +182,9 @@ namespace Jalvador.SharedLibrary.Functionalities
                  FunctionalitiesConfigurationBase.SerializeCollection(XmlAttribute_Functionalities, XmlAttribute_FN, this.Functionalities, onlySettings));
 
             if (!onlySettings) root.Add(
-                   new XAttribute(XmlAttribute_Target, this.Target),
-                   new XAttribute(XmlAttribute_Text, this.Text),
-                   new XAttribute(XmlAttribute_Description, this.Description));
+                   new XAttribute(XmlAttribute_Target, this.Target ?? string.Empty),
+                   new XAttribute(XmlAttribute_Text, this.Text ?? string.Empty),
+                   new XAttribute(XmlAttribute_Description, this.Description ?? string.Empty));
 
             return root;
         }
