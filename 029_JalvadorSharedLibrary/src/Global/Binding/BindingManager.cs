@@ -449,9 +449,9 @@ namespace Jalvador.SharedLibrary.Global.Binding
                         this._startIndex = 0;
                         this._count = 65535;                       
                     }
-                    // Returning once the element is found means the change notifications below are
-                    // raised only when no matching element exists.
-                    return;
+                    // Leaving the loop once the element is found still raises the change
+                    // notifications below.
+                    break;
                 }
             }
 
