@@ -141,7 +141,7 @@ namespace Jalvador.SharedLibrary.Global
 				if (structMember != null)
 				{
 					// If it is different, check all the members recursively
-					if (structMember.Type == Name) { structMember.ReinitializeMembers(); }
+					if (CompareDataTypeName(structMember.Type, Name)) { structMember.ReinitializeMembers(); }
 					else if (structMember.HasMembers)
 					{
 						// recursive call to ReinitializeDependOn
