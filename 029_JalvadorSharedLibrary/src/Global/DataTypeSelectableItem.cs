@@ -85,10 +85,10 @@ namespace Jalvador.SharedLibrary.Global
                 System.Text.RegularExpressions.RegexOptions.Compiled);
 
         /// <summary>
-        /// Only anchored at the start, so IsValid is the place that checks the size range.
+        /// Anchored at both ends; IsValid is the place that checks the size range.
         /// </summary>
         private static readonly System.Text.RegularExpressions.Regex _validateExpressoin =
-            new System.Text.RegularExpressions.Regex(@"^STRING\[(?<size>(\d{1,3}))\]",
+            new System.Text.RegularExpressions.Regex(@"^STRING\[(?<size>(\d{1,3}))\]\z",
                 System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         private readonly StringDataType _stringDataType;
@@ -215,7 +215,7 @@ namespace Jalvador.SharedLibrary.Global
             tBox.SelectionStart = sStart;
             tBox.CaretIndex = tBox.SelectionStart;
 
-            tBox.SelectionLength = text.Length - sStart;
+            tBox.SelectionLength = Math.Max(0, text.Length - sStart);
         }
 
         public override MatchLevel IsMatch(string expression)
@@ -249,7 +249,7 @@ namespace Jalvador.SharedLibrary.Global
                     if (expression[openBracketPosition + digitsOffset] == ']')
                     {
                         // "STRING[]" has no digits and is rejected.
-                        if (digitsOffset == 2)
+                        if (digitsOffset == 1)
                             return MatchLevel.None;
 
                         if (openBracketPosition + digitsOffset != expression.Length - 1)
