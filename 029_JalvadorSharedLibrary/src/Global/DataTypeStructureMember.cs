@@ -295,7 +295,9 @@ namespace Jalvador.SharedLibrary.Global
       {
         // Non-empty Dimensions takes priority over the type, so an array of a structure expands
         // into elements first and each element expands its own type.
-        TraverseArray(new List<int>(), this.GetArrayDimensions(Dimensions).ToList(), true, Name, Type);
+        var arrayDims = this.GetArrayDimensions(Dimensions).ToList();
+        if (arrayDims.Any())
+          TraverseArray(new List<int>(), arrayDims, true, Name, Type);
       }
       // The current text value is spread onto the freshly built children, because new children
       // start without values.
@@ -473,7 +475,7 @@ namespace Jalvador.SharedLibrary.Global
         return;
       }
 
-      if (this.TypeDefinition?.IsSimpleType ?? false)
+      if (this.TypeDefinition?.IsSimpleType ?? true)
       {
         if (string.IsNullOrEmpty(Dimensions))
         {
@@ -617,16 +619,16 @@ namespace Jalvador.SharedLibrary.Global
             int count = 0;
             foreach (var kv in memValue)
             {
-              // A child of a non-array structure wraps each pair in brackets. The root wraps the
-              // whole list once, at the line below.
-              if (_parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
+              // A child of a non-array structure wraps its list of pairs in brackets once. The root
+              // wraps the whole list once, at the line below.
+              if (count == 0 && _parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
                 strBuilder.Append("(");
               strBuilder.Append(kv.Key);
               strBuilder.Append(" := ");
               strBuilder.Append(kv.Value);
               if (_members.Count > 1 && count != memValue.Count() - 1)
                 strBuilder.Append(", ");
-              if (_parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
+              if (count == memValue.Count() - 1 && _parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
                 strBuilder.Append(")");
               count++;
             }
