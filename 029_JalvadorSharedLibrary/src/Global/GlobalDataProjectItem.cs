@@ -448,8 +448,8 @@ namespace Jalvador.SharedLibrary.Global
             if (data == null)
             {
                 System.IO.File.Delete(FileNameAndPath);
-                // LoadContent returns at once while _globalData is still set, so the old data
-                // stays in memory.
+                // _globalData is cleared first, so LoadContent reads the file again.
+                _globalData = null;
                 LoadContent();
             }
             else
@@ -504,6 +504,7 @@ namespace Jalvador.SharedLibrary.Global
             if (data == null)
             {
                 System.IO.File.Delete(FileNameAndPath);
+                _globalData = null;
                 LoadContent();
             }
             else
@@ -537,7 +538,7 @@ namespace Jalvador.SharedLibrary.Global
                 catch (Exception ex)
                 {
                     Logger.LogMessage(LogMessageType.Message, ex.Message);
-                    newData = new global_t();
+                    return;
                 }
 
                 // Only the variables are swapped; the types stay as they were.
