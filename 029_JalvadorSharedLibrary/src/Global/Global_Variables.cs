@@ -224,15 +224,16 @@ namespace Jalvador.SharedLibrary.Global
 
 					_type = value;
 					IBindingManager bindingManager = Manager != null && HasBinding && Binding != null ? Manager.Project.GetBindingManager(Binding.VariableBindingType) : null;
-					// STRING variables are not reallocated here; their size follows StringLength,
-					// and that setter does the reallocation.
-					if (bindingManager != null && !String.Equals(value, "STRING", StringComparison.OrdinalIgnoreCase)) bindingManager.ReallocateBinding(this, _oldSize, newSize);
+					// Later StringLength changes on STRING variables are reallocated by that
+					// setter.
+					if (bindingManager != null) bindingManager.ReallocateBinding(this, _oldSize, newSize);
 
 					// Setting TypeDefinition rebuilds the child member list, so this step must
 					// come after _type has been assigned.
 					UpdateTypeDefinition();
 					NotifyPropertyChanged(nameof(Type));
 					NotifyPropertyChanged(nameof(VariableType));
+					_isTypeChanged = false;
 				}
 				else
 				{
@@ -284,8 +285,8 @@ namespace Jalvador.SharedLibrary.Global
 					// newSize stays 0 and no reallocation is done.
 					if (String.Equals(VariableType, "STRING", StringComparison.OrdinalIgnoreCase) && Manager != null && VariableType != null && StringLength != null)
 					{
-						// Right after a Type change, _oldSize already holds the size from before
-						// that change; taking it again here would pick up the new type's size.
+						// While a Type change is in progress, _oldSize already holds the size from
+						// before that change; taking it again here would pick up the new type's size.
 						if (!_isTypeChanged) _oldSize = Size;
 						// This uses the incoming value; for a STRING of length 20 the calculated
 						// bit count is divided by 8 the same way as in Size.
@@ -486,7 +487,7 @@ namespace Jalvador.SharedLibrary.Global
 			else
 			{
 				// Dimension text that cannot be parsed is skipped. If nothing parses,
-				// TraverseArray reads element 0 of an empty list.
+				// TraverseArray creates no elements.
 				TraverseArray(new List<int>(), GetArrayDimensions(Dimensions).ToList(), true, Name, Type);
 			}
 			RaiseBindingChanged();
@@ -505,7 +506,7 @@ namespace Jalvador.SharedLibrary.Global
 			// child elements.
 			List<int> newRemainingDimensions = remainingDimensions.Any() ? remainingDimensions.Skip(1).ToList() : new List<int>();
 
-			for (var i = 0; i < remainingDimensions[0]; ++i)
+			for (var i = 0; i < (remainingDimensions.Any() ? remainingDimensions[0] : 0); ++i)
 			{
 				var fixedIndexes = fixedIndeces.ToList();
 				fixedIndexes.Add(i);
