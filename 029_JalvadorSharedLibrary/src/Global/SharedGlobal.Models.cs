@@ -242,6 +242,7 @@ namespace Jalvador.SharedLibrary.Global
                             // constructor.
                             innerContainerLoaded = new VariablesContainer(programName, v, false, _globalDataManager);
                             _innerContainers.Add(innerContainerLoaded);
+                            v.PropertyChanged += Variable_PropertyChanged;
                         }
                         else
                         {
@@ -256,7 +257,8 @@ namespace Jalvador.SharedLibrary.Global
         }
 
         /// <summary>
-        /// Delete removes the variable only if it is present. AddOrUpdate always calls AddVaraible.
+        /// Delete removes the variable only if it is present. AddOrUpdate calls AddVaraible unless a
+        /// global variable is already present.
         /// Any other modification type changes nothing. None of this happens unless this container
         /// is a parent.
         /// </summary>
@@ -271,7 +273,7 @@ namespace Jalvador.SharedLibrary.Global
                         _variables.Remove(bindingTargetChanged);
                         bindingTargetChanged.PropertyChanged -= Variable_PropertyChanged;
                     }
-                    else if (modificationType == GlobalDataManager.ModificationType.AddOrUpdate)
+                    else if (modificationType == GlobalDataManager.ModificationType.AddOrUpdate && !_variables.Contains(bindingTargetChanged))
                     {
                         AddVaraible(bindingTargetChanged);
                     }
