@@ -260,6 +260,10 @@ namespace Jalvador.SharedLibrary.Global
                             }
                         }
                     }
+                    else
+                    {
+                        return false;
+                    }
 
                     index += symbolSize;
                     if (skipDelimiter)
@@ -309,9 +313,9 @@ namespace Jalvador.SharedLibrary.Global
                 return false;
             }
 
-            // The sum is capped per unit and compared against the ms overflow limit, which is
-            // uint.MaxValue, so the total may not exceed 4294967295 ms.
-            return TimeUnits.Milliseconds.IsValidOverflowValue(TimeUnits.Hours.ToBaseOverflow(hours.Value) + TimeUnits.Minutes.ToBaseOverflow(minutes.Value) + TimeUnits.Seconds.ToBaseOverflow(seconds.Value) + microseconds.Value);
+            // The sum is taken in ulong and compared against uint.MaxValue, so the total may not
+            // exceed 4294967295 ms.
+            return (ulong)TimeUnits.Hours.ToBaseOverflow(hours.Value) + TimeUnits.Minutes.ToBaseOverflow(minutes.Value) + TimeUnits.Seconds.ToBaseOverflow(seconds.Value) + microseconds.Value <= uint.MaxValue;
         }
 
         public static class TimeUnits
@@ -358,7 +362,7 @@ namespace Jalvador.SharedLibrary.Global
                     // Matches digits directly followed by the symbol and then a digit, '_' or end
                     // of text. A later digit is required so that "m" inside "ms" does not count as
                     // minutes.
-                    _searchPattern = new Regex("_?(?<value>\\d+)" + symbol + "(\\d+|_|$)", RegexOptions.Compiled);
+                    _searchPattern = new Regex("_?(?<value>\\d+)" + symbol + "(\\d+|_|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
                 }
 
                 public string Symbol { get; }
