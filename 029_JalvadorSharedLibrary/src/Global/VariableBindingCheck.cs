@@ -46,16 +46,16 @@ namespace Jalvador.SharedLibrary.Global
             {
                 if (binding is VariableBindingVRBit vrbit)
                 {
-                    // The shift is done in 32-bit int before widening, so bit indexes 31 and above
-                    // do not give the matching 64-bit mask. Bit 3 gives 8.
-                    return (ulong)(1 << vrbit.BitIndex);
+                    // The shift is done in 64-bit ulong, so bit indexes up to 63 give the
+                    // matching 64-bit mask. Bit 3 gives 8.
+                    return (ulong)(1UL << vrbit.BitIndex);
                 }
             }
             else if (binding.VariableBindingType == BindingType.TABLE_BIT)
             {
                 if (binding is VariableBindingTableBit tbit)
                 {
-                    return (ulong)(1 << tbit.BitIndex);
+                    return (ulong)(1UL << tbit.BitIndex);
                 }
             }
 
