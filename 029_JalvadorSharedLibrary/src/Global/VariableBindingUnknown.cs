@@ -10,12 +10,12 @@ namespace Jalvador.SharedLibrary.Global
         public string EmbeddedProfile => _profile;
 
         /// <summary>
-        /// profileName is unused. The stored name is the factory's ProfileName.
+        /// The stored name is the given profileName.
         /// </summary>
         public VariableBindingUnknown(VariableBindingFactory factory, string profileName)
           : base(factory)
         {
-            _profileName = ProfileName;
+            _profileName = profileName;
         }
 
         public override void LoadFrom(string profile)
@@ -45,7 +45,7 @@ namespace Jalvador.SharedLibrary.Global
         {
             var var = Factory.CreateBinding(ProfileName, manager) as VariableBindingUnknown;
             var._profile = EmbeddedProfile;
-            var._profileName = var.ProfileName;
+            var._profileName = EmbeddedProfileName;
             return var;
         }
 
