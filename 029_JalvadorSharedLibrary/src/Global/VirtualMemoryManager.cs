@@ -118,6 +118,10 @@ namespace Jalvador.SharedLibrary.Global
 				if (offset >= 0)
 				{
 					item.CompiledOffest = offset;
+					if (_compiledSegments.Contains(item))
+					{
+						_compiledSegments = new Stack<MemorySegment>(_compiledSegments.Where(s => s != item).Reverse());
+					}
 					// The stack keeps the highest offset on top. Segments above the loaded offset
 					// are lifted off, the loaded one is pushed, and they go back on. Loading
 					// offsets 0, 50 and then 20 leaves the order 0, 20, 50 from bottom to top.
