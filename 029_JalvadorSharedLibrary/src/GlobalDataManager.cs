@@ -1582,8 +1582,12 @@ namespace Jalvador.SharedLibrary
                     conflictMsg = string.Format(Localizable.StrSizeMismatchFor0_1_Vs_2_, v1.Name, v1.SizeInBytes, v2.SizeInBytes);
                     action = Action.Cancel;
                 }
+                else
+                {
+                    action = Compare((BaseVariable)v1, (BaseVariable)v2, out conflictMsg);
+                    return action;
+                }
 
-                Compare((BaseVariable)v1, (BaseVariable)v2, out conflictMsg);
                 return action;
             }
             //Compares att all except offsets
@@ -1611,9 +1615,9 @@ namespace Jalvador.SharedLibrary
                     conflictMsg = string.Format(Localizable.StrStringLengthMismatchFor0_1_Vs_2_, v1.Name, v1.StringLength, v2.StringLength);
                     action = Action.Cancel;
                 }
-                else if (v1.Binding.ToGlobalData() != v2.Binding.ToGlobalData())
+                else if (v1.Binding?.ToGlobalData() != v2.Binding?.ToGlobalData())
                 {
-                    conflictMsg = string.Format(Localizable.StrBindingMismatchFor0_1_Vs_2_, v1.Name, v1.Binding.ToGlobalData(), v2.Binding.ToGlobalData());
+                    conflictMsg = string.Format(Localizable.StrBindingMismatchFor0_1_Vs_2_, v1.Name, v1.Binding?.ToGlobalData(), v2.Binding?.ToGlobalData());
                     action = Action.Cancel;
                 }
                 else if (v1.InitialValue != v2.InitialValue)
@@ -1639,11 +1643,11 @@ namespace Jalvador.SharedLibrary
                     // comparison.
                     while (enumSrc.MoveNext() & enumDest.MoveNext())
                     {
-                        var member1 = enumSrc.Current as Variable;
-                        var member2 = enumDest.Current as Variable;
+                        var member1 = enumSrc.Current as BaseVariable;
+                        var member2 = enumDest.Current as BaseVariable;
                         action = Compare(member1, member2, out conflictMsg);
-                        // Identical members return null, which also counts as a mismatch here.
-                        if (action != Action.KeepDest)
+                        // Identical members return null and are accepted like KeepDest.
+                        if (action.HasValue && action != Action.KeepDest)
                         {
                             action = Action.Cancel;
                             conflictMsg = string.Format(Localizable.StrMemberMismatchFor0_1_Vs_2_, v1.Name, member1.Name, member2.Name);
