@@ -46,6 +46,8 @@ namespace Jalvador.SharedLibrary
         {
             // Internally bind to controller for friendly names and port numbers
             _controller = controller;
+            _bankPairs = new List<BankPair>();
+            _devices = new List<Device>();
 
             // Banks must be paired before devices are built, because devices are built from
             // _bankPairs.
@@ -649,7 +651,7 @@ namespace Jalvador.SharedLibrary
                     return false;
                 }
 
-                return (bank as ModuleBank).slot == _slot;
+                return ((bank is ModuleBank) ? (bank as ModuleBank).slot : -1) == _slot;
             }
         }
 
