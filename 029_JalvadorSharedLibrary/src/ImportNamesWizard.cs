@@ -69,8 +69,8 @@ namespace Jalvador.SharedLibrary
             {
                 // Matches on the line's Index value, not its array position, because LineIndex
                 // holds the number taken from the file or from the line itself.
-                AnalogueIOLine? line = Bank.Lines.FirstOrDefault(line => line.Index == LineIndex);
-                line!.IOLine.FriendlyName = Description;
+                AnalogueIOLine? line = Bank?.Lines.FirstOrDefault(line => line.Index == LineIndex);
+                if (line is not null) line.IOLine.FriendlyName = Description;
             }
         }
 
@@ -139,7 +139,7 @@ namespace Jalvador.SharedLibrary
                         }
                         string? typeColumn = BankIndexColumn >= 0 ? Data[i][BankIndexColumn] : null;
 
-                        result.Add(new ImportedEntry_AnalogueIO(line1.Index, Data[i][DescriptionColumn].Trim(), BankFromLineIndex(Banks, line1.Index, typeColumn)));
+                        result.Add(new ImportedEntry_AnalogueIO(line1.Index, Data[i][DescriptionColumn].Trim(), Banks[currentBank]));
                     }
                 }
                 return result;
@@ -200,8 +200,8 @@ namespace Jalvador.SharedLibrary
 
             public override void Apply()
             {
-                DigitalIOLine? line = Bank.Lines.FirstOrDefault(line => line.Index == LineIndex);
-                line!.IOLine.FriendlyName = Description;
+                DigitalIOLine? line = Bank?.Lines.FirstOrDefault(line => line.Index == LineIndex);
+                if (line is not null) line.IOLine.FriendlyName = Description;
             }
         }
 
@@ -268,6 +268,10 @@ namespace Jalvador.SharedLibrary
             private static DigitalIOBank? BankFromLineIndex(DigitalIOBank[] banks, int lowerBankIndex, int upperBankIndex, int lineIndex)
             {
                 // Binary search over banks, which must be sorted by ascending line-index range.
+                if (lowerBankIndex >= upperBankIndex)
+                {
+                    return null;
+                }
                 int mid = (int)((upperBankIndex + lowerBankIndex) * 0.5);
                 DigitalIOBank bank = banks[mid];
                 if (lineIndex < bank.Lines.First().Index)
@@ -276,7 +280,7 @@ namespace Jalvador.SharedLibrary
                 }
                 if (lineIndex > bank.Lines.Last().Index)
                 {
-                    return BankFromLineIndex(banks, mid, upperBankIndex, lineIndex);
+                    return BankFromLineIndex(banks, mid + 1, upperBankIndex, lineIndex);
                 }
                 return bank;
             }
