@@ -102,9 +102,20 @@ namespace Jalvador.SharedLibrary
 
         private static void UpdateSourceTriggerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            BindingExpression expression = ((InPlacePointEditorControl)d).GetBindingExpression(InPlacePointEditorControl.UpdateSourceTriggerProperty);
+            var control = (InPlacePointEditorControl)d;
+            BindingExpression expression = control.__Editor.GetBindingExpression(TextBox.TextProperty);
             if (expression != null)
-                expression.ParentBinding.UpdateSourceTrigger = (UpdateSourceTrigger)e.NewValue;
+            {
+                Binding oldBinding = expression.ParentBinding;
+                control.__Editor.SetBinding(TextBox.TextProperty, new Binding("Value")
+                {
+                    UpdateSourceTrigger = (UpdateSourceTrigger)e.NewValue,
+                    ValidatesOnExceptions = oldBinding.ValidatesOnExceptions,
+                    NotifyOnValidationError = oldBinding.NotifyOnValidationError,
+                    Converter = oldBinding.Converter,
+                    Source = control
+                });
+            }
         }
 
         public UpdateSourceTrigger UpdateSourceTrigger
