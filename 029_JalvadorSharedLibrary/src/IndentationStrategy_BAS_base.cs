@@ -676,7 +676,7 @@ namespace Jalvador.SharedLibrary
             int caretLine = _editor.TextArea.Caret.Line;
             // The caret line's indent change is measured before the pending edits are written, so
             // the caret can be shifted by the same number of columns afterwards.
-            if (caretLine <= lineCount)
+            if (caretLine <= docLinesCount)
             {
                 int idx = caretLine - 1;
                 string theLine = document.GetText(document.GetLineByNumber(caretLine));
