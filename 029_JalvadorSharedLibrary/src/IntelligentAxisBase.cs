@@ -135,6 +135,7 @@ namespace Jalvador.SharedLibrary
         protected override void DisposeCore()
         {
             base.DisposeCore();
+            _drive.PropertyChanged -= OnDrivePropertyChanged;
             this.Axis = null;
         }
 
