@@ -86,6 +86,8 @@ namespace Jalvador.SharedLibrary
             // Storing null forces GetFunctionalitySettings to parse the configuration XML again;
             // UseDefault stores an empty FunctionalityItemBase instead, so that parsing is
             // skipped.
+            foreach (var existing in _functionalityConfigurationSettings.Keys.Where(k => k.Key == configuration.Key).ToList())
+                _functionalityConfigurationSettings.Remove(existing);
             _functionalityConfigurationSettings[configuration] = configuration.UseDefault ? new FunctionalityItemBase() : null;
 
             // The entry was just added, so the lookup is expected to find a key with the same Key
