@@ -38,8 +38,7 @@ namespace Jalvador.SharedLibrary
         public void Clear()
         {
             _device = null;
-            // With no device, InitLines must not call GetLines, because GetLines would dereference
-            // a null _device.
+            // With no device, GetLines yields no lines, so InitLines shows an empty list.
             _digital.InitLines();
             _analog.InitLines();
         }
@@ -55,6 +54,8 @@ namespace Jalvador.SharedLibrary
 
         private IEnumerable<IIOLine> GetLines(IEnumerable<IIOLine> all)
         {
+            if (_device == null)
+                return new IIOLine[0];
             return _device.GetDeviceIO(all);
         }
 
