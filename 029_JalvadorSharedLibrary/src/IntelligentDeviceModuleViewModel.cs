@@ -287,7 +287,8 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private bool AddDeviceErrors(IModuleControl device, bool dummy, out bool result)
         {
-            var entries = device.ErrorLog;
+            var entries = device?.ErrorLog;
+            if (entries != null)
             foreach (var entry in entries)
             {
                 _allErrors.Add(entry);
@@ -302,6 +303,7 @@ namespace Jalvador.SharedLibrary
         private bool HookForErrors(IModuleControl device, bool dummy, out bool unused)
         {
             unused = true;
+            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
             device.PropertyChanged += OnDevicePropertyChanged;
 
