@@ -55,7 +55,7 @@ namespace Jalvador.SharedLibrary
         }
         /// <summary>
         /// A negative index is derived from the name: IN gives 0 and OUT gives 1. TOUT gives 2 if
-        /// OUT exists, else 1. TIN gives 2 with IN and OUT, 3 with IN only, and 0 without IN. Other
+        /// OUT exists, else 1. TIN gives 3 with IN and OUT, 2 with IN only, and 0 without IN. Other
         /// names keep the negative index.
         /// </summary>
         private static int PortIndex(int index, string name, IEnumerable<connectorInfo_t> connectorsInfo)
@@ -72,8 +72,8 @@ namespace Jalvador.SharedLibrary
             {
                 if (connectorsInfo.FirstOrDefault(c => c.Name == "IN") != null)
                 {
-                    if (connectorsInfo.FirstOrDefault(c => c.Name == "OUT") != null) return 2;
-                    return 3;
+                    if (connectorsInfo.FirstOrDefault(c => c.Name == "OUT") != null) return 3;
+                    return 2;
                 }
                 return 0;
             }
