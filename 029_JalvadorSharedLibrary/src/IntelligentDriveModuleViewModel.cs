@@ -47,7 +47,7 @@ namespace Jalvador.SharedLibrary
             _dispatcher = Dispatcher.CurrentDispatcher;
 
             // Control is required; the other view models may be null and every later use of them
-            // is null-guarded except DiagramViewModel in ToXml and FromXml.
+            // is null-guarded.
             if (control == null) throw new ArgumentNullException(nameof(control));
             Control = control;
             DiagramViewModel = diagramViewModel;
@@ -359,7 +359,8 @@ namespace Jalvador.SharedLibrary
             // Always returns an element, even with no view, so older settings stay readable.
             if (element == null)
                 element = new XElement(elementName); // So that we can manage backwards compatibility without nulls everywhere
-            element.Add(new XAttribute(s_keyUseBigImages, DiagramViewModel.UseBigImages));
+            if (DiagramViewModel != null)
+                element.Add(new XAttribute(s_keyUseBigImages, DiagramViewModel.UseBigImages));
             return element;
         }
 
@@ -367,7 +368,8 @@ namespace Jalvador.SharedLibrary
         {
             View?.FromXml(content);
             bool useBigImages = content.GetAttributeValueOrDefault(s_keyUseBigImages, false);
-            DiagramViewModel.UseBigImages = useBigImages;
+            if (DiagramViewModel != null)
+                DiagramViewModel.UseBigImages = useBigImages;
             // Kept so a view created later can apply the same layout.
             _mostRecentSettings = content;
         }
