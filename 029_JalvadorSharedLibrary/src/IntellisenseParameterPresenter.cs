@@ -68,7 +68,9 @@ namespace Jalvador.SharedLibrary
         private void InitContent(IntellisenseItem.ParamList parms)
         {
             _params = parms;
+            _selected = -1;
             HighlightIndex(ActiveIndex);
+            SetActiveIndex(ActiveIndex);
         }
 
         private void SetActiveIndex(int index)
