@@ -162,8 +162,9 @@ namespace Jalvador.SharedLibrary
                 
 			    if (encryptableItem != null && encryptableItem.IsCompiled)
 			    {
-				    // Runs on another thread; functions are added to _items later, after this
-				    // method has returned, and the 500 is passed on to the operation.
+				    // Runs on another thread while this one waits; the functions are gathered there and
+				    // added to _items here once it has finished, and the 500 is passed on to the operation.
+				    List<LibraryFunction> newItems = null;
 				    CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc =>
 					    {
 						    CancelableOperation.Progress.LogMessage(string.Format(Localizable.StrLoadingListOfAvailableFunctionsFrom_0, program.ItemName));
@@ -175,6 +176,7 @@ namespace Jalvador.SharedLibrary
 
 							    if (functions != null && functions.Items.Any())
 							    {
+								    newItems = new List<LibraryFunction>();
 								    foreach (var fi in functions.Items)
 								    {
 									    var parameters = new List<ProgramVariable>();
@@ -208,18 +210,31 @@ namespace Jalvador.SharedLibrary
 
 									    // A line offset of -1 marks a function that has no
 									    // position in any text.
-									    _items.Add(new LibraryFunction(fi.Line, -1, fi.Name, program, parameters, fi.ReturnType));
-								    }
-
-								    // Bumps only when nothing else did during this update.
-								    if (startToken == _itemToken)
-								    {
-									    _itemToken++;
+									    newItems.Add(new LibraryFunction(fi.Line, -1, fi.Name, program, parameters, fi.ReturnType));
 								    }
 							    }
 						    }
 						    CancelableOperation.Progress.LogMessage(Localizable.StrReady, MessageDisplayTarget.StatusBar);
 					    }, new SimpleCommunicationsContext(), 500);
+
+				    // An update of this program nested in the wait may have added its functions
+				    // already, so they are replaced.
+				    if (newItems != null)
+				    {
+					    foreach (var stale in _items.Where(item => item.Location == program).ToList())
+					    {
+						    _items.Remove(stale);
+					    }
+					    foreach (var item in newItems)
+					    {
+						    _items.Add(item);
+					    }
+					    // Bumps only when nothing else did during this update.
+					    if (startToken == _itemToken)
+					    {
+						    _itemToken++;
+					    }
+				    }
             }
 			#endregion
 		    }
