@@ -84,19 +84,27 @@ namespace Jalvador.SharedLibrary {
         /// </summary>
         /// <param name="message">message to be append to log</param>
         public void AsyncAppendMessage(string message, DispatcherPriority priority) {
+            bool scheduleAppend;
             lock (_logBuffer) {
                 _logBuffer.Enqueue(message);
+                scheduleAppend = _noPendingAsyncAppend;
+                _noPendingAsyncAppend = false;
             }
 
             // At most one dispatcher callback is queued at a time; later messages just join the
             // buffer and are drained by that callback.
-            if (_noPendingAsyncAppend) {
-                _noPendingAsyncAppend = false;
+            if (scheduleAppend) {
                 Dispatcher.BeginInvoke(priority, (Action)delegate {
-                    AppendAsyncMessages();
-                    // Reset only after the drain, so messages enqueued while draining are either
-                    // picked up by the running loop or trigger a new callback.
-                    _noPendingAsyncAppend = true;
+                    bool morePending;
+                    do {
+                        AppendAsyncMessages();
+                        // Reset only after the drain, so messages enqueued while draining are either
+                        // picked up by the running loop or trigger a new callback.
+                        lock (_logBuffer) {
+                            morePending = _logBuffer.Count > 0;
+                            _noPendingAsyncAppend = !morePending;
+                        }
+                    } while (morePending);
                 });
             }
         }
