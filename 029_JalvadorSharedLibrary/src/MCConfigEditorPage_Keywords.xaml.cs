@@ -247,13 +247,14 @@ namespace Jalvador.SharedLibrary
 			{
 				foreach (var param in _context.Parameters)
 				{
-					++index;
+					if (param is MCConfigKeywordFunc)
+						++index;
 					if (param == e.Parameter)
 						break;
 				}
 			}
-			// When the context has no parameters, the entry is appended.
-			_keywords.Insert(index > -1 ? index : _keywords.Count, new KeywordEntry(e.Parameter, _context, this));
+			// When the context has no keyword parameters, the entry is appended.
+			_keywords.Insert(index > -1 ? Math.Min(index, _keywords.Count) : _keywords.Count, new KeywordEntry(e.Parameter, _context, this));
 		}
 
 		private void OnCollectionChanged(object sender, EventArgs e)
