@@ -27,5 +27,15 @@ namespace JalvadorSharedLibrary.Tests
 
             Assert.Equal(parameters.Select(p => p.ToString()), reparsed.Select(p => p.ToString()));
         }
+
+        [Fact]
+        public void AModifierEndsAtItsOwnParenthesisSoValueAndCommentAreKept()
+        {
+            var p = MCConfigParameterBase.Parse(new LineIteratorText("DRIVE_TYPE AXIS(1) = 5 ' see (manual)\n"), null).Single(x => !x.IsCommentSection);
+
+            Assert.Equal("AXIS(1)", p.Modifier.ToString());
+            Assert.Equal("5", p.Value);
+            Assert.Contains("see (manual)", p.Comment);
+        }
     }
 }

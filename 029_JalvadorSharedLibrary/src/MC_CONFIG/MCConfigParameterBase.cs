@@ -155,7 +155,7 @@ namespace Jalvador.SharedLibrary.MC_CONFIG
         /// </summary>
         private static readonly Regex _regexParameterWithModifier =
             new Regex(@"^\s*(?<Name>[\w\d_]+(?<ArrayIndeces>\s*\(\s*[\d\s\w"",]+\s*\))?)\s*" +
-                        @"(?<Modifier>\S+?\(.*\))?" +
+                        @"(?<Modifier>\S+?\(.*?\))?" +
                         @"(?<optional_value>\s*\=\s*(?<Value>[-\w.,""""\$]+)?)?" +
                         @"(\s*\'(?<Comment>.*))?",
                         RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
