@@ -37,5 +37,13 @@ namespace JalvadorSharedLibrary.Tests
             Assert.Equal("5", p.Value);
             Assert.Contains("see (manual)", p.Comment);
         }
+
+        [Fact]
+        public void ADeregisterKeywordLineStaysADeregister()
+        {
+            var p = MCConfigParameterBase.Parse(new LineIteratorText("DEREGISTER_KEYWORD(my_kw)\n"), null).Single(x => !x.IsCommentSection);
+
+            Assert.Equal("DEREGISTER_KEYWORD(\"my_kw\")", p.Name);
+        }
     }
 }

@@ -634,7 +634,7 @@ namespace Jalvador.SharedLibrary.MC_CONFIG
             return p;
         }
 
-        private static readonly System.Text.RegularExpressions.Regex s_regexREGISTER_KEYWORD = new System.Text.RegularExpressions.Regex(@"REGISTER_KEYWORD\s*\(\s*(?<name>[\w_\d""]+)\s*(?<values>(?<value>\s*\,\s*[\w_\d""]+\s*)+)?\)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        private static readonly System.Text.RegularExpressions.Regex s_regexREGISTER_KEYWORD = new System.Text.RegularExpressions.Regex(@"\bREGISTER_KEYWORD\s*\(\s*(?<name>[\w_\d""]+)\s*(?<values>(?<value>\s*\,\s*[\w_\d""]+\s*)+)?\)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         private static readonly System.Text.RegularExpressions.Regex s_regexDEREGISTER_KEYWORD = new System.Text.RegularExpressions.Regex(@"DEREGISTER_KEYWORD\s*\(\s*(?<name>[\w\d]+)\s*\)", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
     }
 
