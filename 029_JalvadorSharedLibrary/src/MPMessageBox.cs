@@ -189,8 +189,8 @@ namespace Jalvador.SharedLibrary {
 			Window parent = null;
 
 			// An element not connected to a presentation source has no window to center on, so the
-			// main window is used as both parent and anchor; if that is also null, later calls
-			// receive a null element.
+			// main window is used as both parent and anchor; if that is also null, the dialog is
+			// shown without an anchor.
 			if (PresentationSource.FromVisual(ui) != null) {
 				parent = Window.GetWindow(ui);
 			} else {
@@ -210,7 +210,7 @@ namespace Jalvador.SharedLibrary {
 
 			// make sure the window is focused again when dialog closes
 			tdw.Closed += delegate {
-				if (Window.GetWindow(ui) != null)
+				if (ui != null && Window.GetWindow(ui) != null)
 					Window.GetWindow(ui).Activate();
 			};
 			
