@@ -13,6 +13,7 @@ namespace Jalvador.SharedLibrary
     {
         public double Interval { get; set; } = 50;
         private System.Timers.Timer _clickTimer = new System.Timers.Timer();
+        private bool _repeating;
 
         public MPRepeatButton() : base()
         {
@@ -45,7 +46,7 @@ namespace Jalvador.SharedLibrary
                 }
                 // Repeating stops as soon as the command reports that it can no longer run, for
                 // example at a limit.
-                if (canExecute)
+                if (canExecute && this._repeating)
                 {
                     this._clickTimer.Start();
                 }
@@ -55,11 +56,13 @@ namespace Jalvador.SharedLibrary
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
+            this._repeating = true;
             this._clickTimer.Start();
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
+            this._repeating = false;
             this._clickTimer.Stop();
             base.OnMouseLeftButtonUp(e);
         }
@@ -70,6 +73,7 @@ namespace Jalvador.SharedLibrary
             // arrive in those cases.
             if (e.Property.Name == "IsEnabled" || e.Property.Name == "IsVisible")
             {
+                this._repeating = false;
                 this._clickTimer.Stop();
             }
             base.OnPropertyChanged(e);
@@ -79,6 +83,7 @@ namespace Jalvador.SharedLibrary
         {
             // A change of the pressed state, such as the pointer leaving while held, stops the
             // repeat.
+            this._repeating = false;
             this._clickTimer.Stop();
             base.OnIsPressedChanged(e);
         }
