@@ -73,6 +73,8 @@ namespace Jalvador.SharedLibrary.Modules.Views
             }
             _rootItems.Clear();
             AllItems.Clear();
+            _navigationHistory.Clear();
+            _navigationHistoryPos = -1;
         }
         /// <summary>
         /// Determine if the page exists in the Tabs
