@@ -22,9 +22,9 @@ namespace Jalvador.SharedLibrary.Modules.Views
 
             IRemoteDeviceModule remoteDevice = values[0] as IRemoteDeviceModule;
             IIntelligentDevice intelligentDevice = values[0] as IIntelligentDevice;
-            // Both casts must succeed, so values[0] has to implement both interfaces; otherwise no
-            // icon is produced.
-            if (remoteDevice == null || intelligentDevice == null)
+            // At least one cast must succeed, so values[0] has to implement one of the interfaces;
+            // otherwise no icon is produced.
+            if (remoteDevice == null && intelligentDevice == null)
                 return null;
 
             int index = 0;
