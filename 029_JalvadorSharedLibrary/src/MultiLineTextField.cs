@@ -202,7 +202,7 @@ namespace Jalvador.SharedLibrary
                     e.Handled = true;
                     SetValue(IsDropDownOpenProperty, false);
 
-                    _editableTextBox.Focus();
+                    _editableTextBox?.Focus();
                 }
                 else if (e.Key == Key.Return)
                 {
