@@ -21,13 +21,13 @@ namespace Jalvador.SharedLibrary {
 
 
 		/// <summary>
-		/// A null value throws here, because GetType is called without a check.
+		/// A null value gives UnsetValue.
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
 			double valueNum, parameterNum = 1;
 			// Primitives and strings are read with the invariant culture, so "1.5" parses the same
 			// in every locale. Any other type gives UnsetValue.
-			if (value.GetType().IsPrimitive) {
+			if (value != null && value.GetType().IsPrimitive) {
 				valueNum = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
 			} else if (value is string) {
 				if (!double.TryParse(value as string, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out valueNum)) {
