@@ -70,8 +70,8 @@ namespace Jalvador.SharedLibrary
     public class NameAndIconAggregate : NameAndIconInfoProviderBase
     {
         /// <summary>
-        /// Only change notifications are forwarded; the base keeps the name and icon copied at
-        /// construction, so the getters do not follow later changes of the aggregated provider.
+        /// The name and icon are copied at construction and copied again whenever the aggregated
+        /// provider reports a change of either, so the getters follow the aggregated provider.
         /// </summary>
         private INameAndIconInfoProvider _aggregated;
 
@@ -103,7 +103,8 @@ namespace Jalvador.SharedLibrary
         {
             if (e.PropertyName == "DisplayName" || e.PropertyName == "Icon")
             {
-                NotifyPropertyChanged(e.PropertyName);
+                DisplayName = _aggregated.DisplayName;
+                Icon = _aggregated.Icon;
             }
         }
     }
