@@ -80,9 +80,9 @@ namespace Jalvador.SharedLibrary
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     int removeIndex = e.OldStartingIndex;
-                    // Each removal shifts later items down, so removeIndex + i skips items
-                    // whenever more than one is removed at once.
-                    ExecuteInTargetContext(() => { for (int i = 0; i < e.OldItems.Count; i++) _target.RemoveAt(removeIndex + i); });
+                    // Each removal shifts later items down, so every item is removed at
+                    // removeIndex.
+                    ExecuteInTargetContext(() => { for (int i = 0; i < e.OldItems.Count; i++) _target.RemoveAt(removeIndex); });
                     break;
                 case NotifyCollectionChangedAction.Move:
                     removeIndex = e.OldStartingIndex;
