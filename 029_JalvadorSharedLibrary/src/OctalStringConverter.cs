@@ -7,7 +7,7 @@ using Jalvador.BaseLib;
 namespace Jalvador.SharedLibrary
 {
 	// ReSharper disable once UnusedMember.Global
-	public class OctalStringConverter : Singleton<HexStringConverter>, IValueConverter
+	public class OctalStringConverter : Singleton<OctalStringConverter>, IValueConverter
 	{
 		#region Constructors
 
@@ -54,7 +54,7 @@ namespace Jalvador.SharedLibrary
 			}
 			if (vType == typeof(sbyte))
 			{
-				return octalPrefix + OptionalNibblize(Convert.ToString((sbyte)value, 8), printInNibbles);
+				return octalPrefix + OptionalNibblize(Convert.ToString((byte)(sbyte)value, 8), printInNibbles);
 			}
 			if (vType == typeof(ushort))
 			{
