@@ -674,10 +674,8 @@ namespace Jalvador.SharedLibrary
                         }
                         var propType = propSource.PropertyType;
 
-                        // Only primitives and string count as simple. Enums, decimal and DateTime
-                        // go to the recursive branch, which copies only their own flagged
-                        // properties, so a differing value of those types replaces nothing.
-                        if (propType.IsSimpleValue())
+                        // Primitives, string, enums, decimal and DateTime are copied directly.
+                        if (propType.IsSimpleValue() || propType.IsEnum || propType == typeof(decimal) || propType == typeof(DateTime))
                         {
                             SetTargetValue(propSource, propSourceSpec, target, sourceValue);
                             result++;
@@ -724,6 +722,7 @@ namespace Jalvador.SharedLibrary
                                 if (keySpecs.Count() > 0)
                                 {
                                     var destinationList = new ArrayList();
+                                    var mergedElements = (Array)sourceElements.Clone();
                                     foreach (var tElement in targetElements)
                                     {
                                         var tKeyValues = from pi in keySpecs
@@ -739,10 +738,11 @@ namespace Jalvador.SharedLibrary
                                             // keys the first match wins.
                                             if (tKeyValues.SequenceEqual(sKeyValues))
                                             {
-                                                // The matching target element is merged into here,
-                                                // but the final array below holds the source element
-                                                // in its place.
+                                                // The matching target element is merged into here
+                                                // and takes the source element's place in the final
+                                                // array below.
                                                 result += Merge(propElementType, sElement, tElement);
+                                                mergedElements.SetValue(tElement, Array.IndexOf(sourceElements, sElement));
                                                 sElementFound = sElement;
                                                 break;
                                             }
@@ -758,7 +758,7 @@ namespace Jalvador.SharedLibrary
                                         // elements. Example: target keys {A, B} and source keys
                                         // {B, C} give {B, C, A}, length 2 + 1 = 3.
                                         var destinationElements = Array.CreateInstance(propElementType, sourceElements.Length + destinationList.Count);
-                                        sourceElements.CopyTo(destinationElements, 0);
+                                        mergedElements.CopyTo(destinationElements, 0);
                                         destinationList.CopyTo(destinationElements, sourceElements.Length);
                                         result += destinationList.Count;
                                         SetTargetValue(propSource, propSourceSpec, target, destinationElements);
@@ -766,9 +766,9 @@ namespace Jalvador.SharedLibrary
                                     else
                                     {
                                         // Every target element matched, so the target now holds
-                                        // the source array itself, and the replacement counts no
-                                        // change.
-                                        SetTargetValue(propSource, propSourceSpec, target, sourceElements);
+                                        // the source order with merged elements, and the
+                                        // replacement counts no change.
+                                        SetTargetValue(propSource, propSourceSpec, target, mergedElements);
                                     }
                                 }
                                 else
