@@ -424,6 +424,10 @@ namespace Jalvador.SharedLibrary
                         backsearchPos = wordStart + wordLength;
                     }
                 }
+                else
+                {
+                    backsearchPos = reversePos + 1;
+                }
             }
 
             if (currentLine.Length > 0)
@@ -2192,11 +2196,14 @@ namespace Jalvador.SharedLibrary
 
             public void SetValue(string value, int line, int offset)
             {
-                // The position stored last is that of the value, so the handler receives the
-                // value's line and offset, not the name's.
-                _value = value;
-                _line = line;
-                _offset = offset;
+                // The position of the first value token replaces that of the name, so the handler
+                // receives the value's line and offset, not the name's.
+                if (string.IsNullOrEmpty(_value))
+                {
+                    _line = line;
+                    _offset = offset;
+                }
+                _value = _value + value;
             }
             /// <summary>
             /// 
@@ -2258,7 +2265,7 @@ namespace Jalvador.SharedLibrary
                     return false;
                 }
 
-                // Each further token replaces the value, so only the last token is kept.
+                // Each further token is appended to the value.
                 _owner.SetValue(word, _currentLine, wordOffset);
                 return true;
             }
@@ -2336,7 +2343,7 @@ namespace Jalvador.SharedLibrary
                 char ch = text[i];
                 if ((countQuotes & 1) == 1)
                 {
-                    i = text.IndexOf('"', i);
+                    i = text.LastIndexOf('"', i);
                     if (i < 0)
                     {
                         break;
@@ -2385,9 +2392,9 @@ namespace Jalvador.SharedLibrary
                 {
                     return -1;
                 }
-                startPos++;
             }
-            return text.IndexOf('"', startPos, maxCheckLen);
+            startPos++;
+            return text.IndexOf('"', startPos, endPos - startPos);
         }
 
         /// <summary>
@@ -3594,7 +3601,11 @@ namespace Jalvador.SharedLibrary
                     }
                     else if (inCommentsOrQuotes == InQuoteOrComment.InQuotes)
                     {
-                        pos = in_scope_end;
+                        pos = text.IndexOf('"', pos);
+                        if (pos < 0)
+                        {
+                            break;
+                        }
                         prevEnd = pos + 1;
                     }
                 }
