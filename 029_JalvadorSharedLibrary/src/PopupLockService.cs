@@ -139,7 +139,7 @@ namespace Jalvador.SharedLibrary
       IPopup root = parent;
       while (parent != null)
       {
-        if (FindLockStateFor(parent) != null)
+        if (FindLockStateFor(popup) != null)
           break;
         // Stored under the child, so FindLockStateFor(child) returns the state that covers its
         // parent.
@@ -176,7 +176,7 @@ namespace Jalvador.SharedLibrary
       }
       lockState.Dispose();
       if (_lockStates.Count > 0)
-        _lockStates.RemoveAt(0);
+        _lockStates.RemoveAll(s => s.Key == popup);
     }
 
     public static IDisposable CreateLockStateForPopup(Popup target)
