@@ -40,7 +40,7 @@ namespace Jalvador.SharedLibrary
         {
             // Quotes the value and doubles inner quotes, e.g. a"b becomes "a""b". A null value
             // gives "key=" with nothing after the separator, which differs from AddKey.
-            string v = value == null ? string.Empty : "\"" + value.Replace("\"", "\"\"") + "\"";
+            string v = value == null ? string.Empty : "\"" + value.Replace("\"", "\"\"") + new string('\\', value.Length - value.TrimEnd('\\').Length) + "\"";
             AddKeyValueArgument(key, v);
         }
 
