@@ -33,9 +33,9 @@ namespace Jalvador.SharedLibrary
                 // Dictionary.Add throws ArgumentException if the same program name and process id
                 // are already subscribed.
                 _lineChangeSubscriptions.Add( GenerateKey( programName, processId ), handler );
-                // Polling starts only when the first subscription arrives; later subscriptions
-                // share the running timer.
-                if (_lineChangeSubscriptions.Count == 1)
+                // Polling is started whenever a subscription arrives; StartUpdate keeps a single
+                // timer that all subscriptions share.
+                if (_lineChangeSubscriptions.Any())
                 {
                     StartUpdate();
                 }
@@ -284,9 +284,9 @@ namespace Jalvador.SharedLibrary
                             if (processInfo != null)
                             {
                                 var programFinishedState = (  processInfo.processStatus == ProcessEntry.ProcessStatus.Stopped || processInfo.processStatus == ProcessEntry.ProcessStatus.Errorstopped);
-                                // A process still running keeps polling suspended; a Stopped or
-                                // Errorstopped process re-enables it.
-                                subscription.Key.SuspendStateCheck = !programFinishedState;
+                                // A Stopped or Errorstopped process suspends polling; a process
+                                // still running keeps it enabled.
+                                subscription.Key.SuspendStateCheck = programFinishedState;
 
                             }
                         }
@@ -297,7 +297,7 @@ namespace Jalvador.SharedLibrary
                         //fire notification on execution line change
                         if ( !StateIsEqual( change.ActiveProcess, change.LastStatus ) )
                         {
-                            var executing =  (change.ActiveProcess.processStatus == ProcessEntry.ProcessStatus.Stopped || change.ActiveProcess.processStatus == ProcessEntry.ProcessStatus.Errorstopped);
+                            var executing =  !(change.ActiveProcess.processStatus == ProcessEntry.ProcessStatus.Stopped || change.ActiveProcess.processStatus == ProcessEntry.ProcessStatus.Errorstopped);
                             Notify(change.Handler, change.ActiveProcess.programLineNumber, change.ActiveProcess.moduleName, executing ); 
                         }
                     }
