@@ -918,8 +918,10 @@ namespace Jalvador.SharedLibrary
       {
          if (current != null && current.SubItemDescriptors != null && current.SubItemDescriptors.Any())
          {
-            // First throws when a node has children but none of them is creatable.
-            return CreatableDescriptors(current.SubItemDescriptors).First();
+            // When none of the children is creatable, the next sibling is used instead.
+            var first = CreatableDescriptors(current.SubItemDescriptors).FirstOrDefault();
+            if (first != null)
+               return first;
          }
 
          return GetNextSibling(current, items);
