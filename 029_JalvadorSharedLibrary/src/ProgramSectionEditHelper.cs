@@ -63,7 +63,15 @@ namespace Jalvador.SharedLibrary
             {
                 // Another Create for the same name may have registered while Init ran without the
                 // lock.
-                ValidateInstanceByProgram(programName);
+                try
+                {
+                    ValidateInstanceByProgram(programName);
+                }
+                catch
+                {
+                    instance.Dispose();
+                    throw;
+                }
                 _instances[programName] = instance;
                 instance._registered = true;
             }
@@ -290,9 +298,8 @@ namespace Jalvador.SharedLibrary
                 return;
             }
 
-            // Cleared before saving. If the save throws, a repeated SaveChanges returns without
-            // retrying.
-            this.IsModified = false;
+            // Cleared only after the save succeeds, so a repeated SaveChanges retries a failed
+            // save.
 
             IController controller = _controller;
             bool success = true;
@@ -374,6 +381,7 @@ namespace Jalvador.SharedLibrary
                 // current directory.
                 File.WriteAllText(_programName, this.ProgramCode);
             }
+            this.IsModified = false;
         }
 
         /// <summary>
@@ -387,7 +395,11 @@ namespace Jalvador.SharedLibrary
             {
                 if (this._programName != null)
                 {
-                    _instances.Remove(this._programName);
+                    if (this._registered)
+                    {
+                        _instances.Remove(this._programName);
+                        this._registered = false;
+                    }
                     this._programName = null;
                     ClearProgramCode();
                 }
