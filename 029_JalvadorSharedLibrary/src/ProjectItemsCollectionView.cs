@@ -72,6 +72,11 @@ namespace Jalvador.SharedLibrary
 		{
 			if (_items != null)
 			{
+				if (_items is INotifyCollectionChanged collChangedItems)
+				{
+					collChangedItems.CollectionChanged -= this.OnSourceChanged;
+				}
+
 				foreach (var itemd in _items)
 				{
 					this.UnhookItem(itemd);
@@ -80,6 +85,11 @@ namespace Jalvador.SharedLibrary
 
 			if (_groups != null)
 			{
+				if (_groups is INotifyCollectionChanged collChangedGroups)
+				{
+					collChangedGroups.CollectionChanged -= this.OnSourceChanged;
+				}
+
 				foreach (var itemd in _groups)
 				{
 					UnhookItem(itemd);
