@@ -33,7 +33,7 @@ namespace Jalvador.SharedLibrary.PropertyGrid.ContentAlignmentEditor
         {
             get
             {
-                return (System.Drawing.ContentAlignment)(GetValue(ValueProperty));
+                return GetValue(ValueProperty);
             }
             set
             {
