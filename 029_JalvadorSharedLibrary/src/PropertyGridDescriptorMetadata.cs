@@ -52,11 +52,14 @@ namespace Jalvador.SharedLibrary
             if ((value == null) ||
                 (targetType == typeof(Object)))
                 return value;
-            // The converter is chosen from the runtime value, not from targetType; ConvertTo
-            // throws if that converter cannot produce targetType.
+            // The converter of the runtime value is tried first; when it cannot produce targetType,
+            // the converter of targetType is asked to convert from the value instead.
             System.ComponentModel.TypeConverter converter = TypeDescriptor.GetConverter(value);
-            if (converter != null)
+            if (converter != null && converter.CanConvertTo(targetType))
                 return converter.ConvertTo(value, targetType);
+            converter = TypeDescriptor.GetConverter(targetType);
+            if (converter != null && converter.CanConvertFrom(value.GetType()))
+                return converter.ConvertFrom(value);
             // UnsetValue tells the binding to fall back to its default instead of applying null.
             return DependencyProperty.UnsetValue;
         }
