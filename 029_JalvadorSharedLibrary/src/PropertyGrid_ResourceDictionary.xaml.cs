@@ -93,6 +93,8 @@ namespace Jalvador.SharedLibrary
       Jalvador.SharedLibrary.PropertyGrid.ContentAlignmentEditor.Alignment2ObjectConverter converter = this[converterKey] as Jalvador.SharedLibrary.PropertyGrid.ContentAlignmentEditor.Alignment2ObjectConverter;
       if (converter == null) return;
       AlignmentEditorPopup popup;
+      if (_popup_AlignmentEditors == null)
+        _popup_AlignmentEditors = new Dictionary<String, AlignmentEditorPopup>();
       if (!_popup_AlignmentEditors.TryGetValue(converterKey, out popup))
       {
         popup = new AlignmentEditorPopup(propItemDesc.DisplayName, converter, (AlignmentEditorPopup p, object value) =>
