@@ -40,8 +40,8 @@ namespace Jalvador.SharedLibrary.Scripting.Models.Parsers
                     i = Start(text, i, endPos);
                     // Only a bracket may follow whitespace after the name, otherwise the text is
                     // not a call. When whitespace runs to the end of the text, i equals endPos and
-                    // indexing throws.
-                    if (text[i] != '(')
+                    // the text is not a call either.
+                    if (i >= endPos || text[i] != '(')
                     {
                         return null;
                     }
