@@ -163,6 +163,7 @@ namespace Jalvador.SharedLibrary
                 foreach (var item in control.InternalItems)
                     item.MyGroupSelected = 0;
             }
+            control.SelectedTags?.Clear();
         }
 
         /// <summary>
@@ -202,6 +203,13 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private void OnSelectedTagsChanged(IList<object> old)
         {
+            if (InternalTags != null)
+            {
+                foreach (var t in InternalTags)
+                    if (t.IsSelected && (SelectedTags == null || !SelectedTags.Any(s => s == t.Source)))
+                        t.IsSelected = false;
+            }
+
             foreach (var item in InternalItems)
                 item.MyGroupSelected = 0;
 
@@ -218,7 +226,10 @@ namespace Jalvador.SharedLibrary
                     var tagItem = InternalTags.FirstOrDefault(x => x.Source == tag);
                     if (tagItem != null)
                     {
-                        tagItem.IsSelected = true;
+                        if (tagItem.IsSelected)
+                            SelectTag(tag, true);
+                        else
+                            tagItem.IsSelected = true;
                     }
                 }
             }
