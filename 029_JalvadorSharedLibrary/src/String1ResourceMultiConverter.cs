@@ -33,8 +33,8 @@ namespace Jalvador.SharedLibrary
         public object Convert(object[] values, System.Type targetType, object parameter, CultureInfo culture)
         {
             if (parameter == null) {
-                // Without a format string no key can be built, so the binding fails loudly.
-                throw new Exception("'parameter' not set to a formatting string");
+                // Without a format string the configured ResourceKeyFormat is used.
+                parameter = ResourceKeyFormat;
             }
 
             string key = string.Format(parameter.ToString(), values[0]);
