@@ -98,7 +98,10 @@ namespace Jalvador.SharedLibrary
                         {
                             // This only sends the protection to the controller. _protectedRanges
                             // is updated by the controller's notice (OnTableProtectChanged).
-                            CheckIfAvailable(start, size, protect);
+                            if (!CheckIfAvailable(start, size, protect))
+                            {
+                                return -1;
+                            }
                             return start;
                         }
 
@@ -207,9 +210,13 @@ namespace Jalvador.SharedLibrary
 
                 if (protect)
                 {
-                    CancelableOperation.ExecuteInThread(context => TABLE_PROTECT.ExecuteSet(MPSingletons.CommandQueue, start, end, true, context),
+                    bool isProtected = false;
+
+                    CancelableOperation.ExecuteInThread(context => isProtected = TABLE_PROTECT.ExecuteSet(MPSingletons.CommandQueue, start, end, true, context),
                                                         new SimpleCommunicationsContext(),
                                                         500);
+
+                    return isProtected;
                 }
 
                 return true;
@@ -257,7 +264,10 @@ namespace Jalvador.SharedLibrary
         
         public void AllocateRange(int start, int end)
         {
-            AlocateRange(_protectedRanges, start, end);
+            lock (_lock)
+            {
+                AlocateRange(_protectedRanges, start, end);
+            }
         }
 
         /// <summary>
@@ -334,7 +344,10 @@ namespace Jalvador.SharedLibrary
 
         public void RemoveRange(int start, int end)
         {
-            RemoveRange(_protectedRanges, start, end);
+            lock (_lock)
+            {
+                RemoveRange(_protectedRanges, start, end);
+            }
         }
 
         /// <summary>

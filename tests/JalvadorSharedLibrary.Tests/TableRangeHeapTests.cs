@@ -51,5 +51,21 @@ namespace JalvadorSharedLibrary.Tests
                 heap.Reset();
             }
         }
+
+        [Fact]
+        public void AProtectTheControllerDoesNotConfirmHandsOutNoRange()
+        {
+            var heap = TableRangeHeap.Instance;
+            try
+            {
+                heap.Init(1000);
+
+                Assert.Equal(-1, heap.ProtectOrGetStartIndexOfRange(100, true));
+            }
+            finally
+            {
+                heap.Reset();
+            }
+        }
     }
 }
