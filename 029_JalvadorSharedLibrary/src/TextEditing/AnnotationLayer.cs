@@ -416,16 +416,16 @@ namespace Jalvador.SharedLibrary.TextEditing
       AnnotationBehaviour behaviour,
       int minLifeTimeMilliseconds)
     {
-      // One pass finds an existing entry for this visual and the sorted insert index. The index is
-      // the first non-deleted child on a later line, which keeps the list ordered by line.
-      Child oldChild = null;
+      // An existing entry for this visual is taken out of the list, then one pass finds the sorted
+      // insert index. The index is the first non-deleted child on a later line, which keeps the
+      // list ordered by line.
+      Child oldChild = this.FindChild(visualMessage);
       var               taLineNumber = ta.Line;
       var               i            = 0;
+      if(oldChild != null)
+        this._children.Remove(oldChild);
       foreach(var c in this._children)
       {
-        if(c._visual == visualMessage)
-          oldChild = c;
-
         if(!c._textAnchor.IsDeleted && c._textAnchor.Line > taLineNumber)
           break;
 
@@ -440,9 +440,10 @@ namespace Jalvador.SharedLibrary.TextEditing
           this.UnsubscribeFromEvents(visualMessage, removedBehaviour);
 
         oldChild._behaviour = behaviour;
-        // A re-added visual keeps its list position even if the new anchor is on another line. The
+        // A re-added visual moves to the sorted position of its new anchor line. The
         // _length and _minLifeTimeMilliseconds values are not updated.
         oldChild._textAnchor = ta;
+        this._children.Insert(i, oldChild);
       }
       else
       {
