@@ -254,8 +254,8 @@ namespace Jalvador.SharedLibrary.TextEditing
       if (this._lastTextViewEventSource != null)
       {
         this._lastTextViewEventSource.VisualLinesChanged -= TextViewVisualLinesChanged;
-        // Passing the old view as newTextView reverses the base class's view subscription.
-        base.OnTextViewChanged(null, _lastTextViewEventSource);
+        // Passing the old view as oldTextView reverses the base class's view subscription.
+        base.OnTextViewChanged(_lastTextViewEventSource, null);
         _lastTextViewEventSource = null;
       }
     }
