@@ -381,6 +381,9 @@ namespace Jalvador.SharedLibrary.TextEditing
                                         line = newLine;
                                     } while (newLine != null);
 
+                                    if (line == null)
+                                        break;
+
                                     // Skips one folding that starts before the new target line.
                                     if (e.Current.StartOffset < line.Offset)
                                         if (!e.MoveNext())
