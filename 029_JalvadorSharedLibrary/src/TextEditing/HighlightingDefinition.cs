@@ -82,7 +82,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                 var copy = new HighlightingRule();
                 // Unnamed colours cannot be looked up, so they are shared with the source as they
                 // are.
-                if (rule.Color != null && rule.Color.Name.Length > 0)
+                if (rule.Color != null && !string.IsNullOrEmpty(rule.Color.Name))
                 {
                     copy.Color = GetNamedColor(rule.Color.Name);
                 }
@@ -97,7 +97,7 @@ namespace Jalvador.SharedLibrary.TextEditing
             foreach (var span in source.MainRuleSet.Spans)
             {
                 HighlightingSpan spanCopy = new HighlightingSpan();
-                if (span.SpanColor != null && span.SpanColor.Name.Length > 0)
+                if (span.SpanColor != null && !string.IsNullOrEmpty(span.SpanColor.Name))
                 {
                     spanCopy.SpanColor = GetNamedColor(span.SpanColor.Name);
                 }
@@ -106,7 +106,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                     spanCopy.SpanColor = span.SpanColor;
                 }
 
-                if (span.StartColor != null && span.StartColor.Name.Length > 0)
+                if (span.StartColor != null && !string.IsNullOrEmpty(span.StartColor.Name))
                 {
                     spanCopy.StartColor = GetNamedColor(span.StartColor.Name);
                 }
@@ -115,7 +115,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                     spanCopy.StartColor = span.StartColor;
                 }
 
-                if (span.EndColor != null && span.EndColor.Name.Length > 0)
+                if (span.EndColor != null && !string.IsNullOrEmpty(span.EndColor.Name))
                 {
                     spanCopy.EndColor = GetNamedColor(span.EndColor.Name);
                 }
