@@ -171,7 +171,8 @@ namespace Jalvador.SharedLibrary.TextEditing
 
           // The index expression has to produce a double; a fractional value is truncated, so 3.7
           // reads IN(3).
-          int index = (int)(value.Value as double?).Value;
+          double? indexValue = value?.Value as double?;
+          int index = indexValue.HasValue ? (int)indexValue.Value : -1;
 
           bool tmp = false;
 
