@@ -401,6 +401,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                                     if (service.GetProcessVariable(ProgramName, varName, _process.ProcessID, out double value, context))
                                     {
                                         _variableValue = value.ToString();
+                                        OnValueChanged(_variableValue, SymbolType);
                                         valueUpdated = true;
                                     }
                                     else
@@ -902,9 +903,10 @@ namespace Jalvador.SharedLibrary.TextEditing
 
                         using (var service = Controller.ProgrammingServices.GetService<ExecutionEnvironmentService>())
                         {
-                            // Only ST_VARIANT, INT64, BOOLEAN and STRING are read; DOUBLE, ULONG64
-                            // and ALIAS_BOOLEAN show N/A here.
-                            if (SymbolType == LOOKUP.SymbolType_t.ST_VARIANT)
+                            // ST_VARIANT, DOUBLE, INT64, ULONG64, BOOLEAN, ALIAS_BOOLEAN and STRING
+                            // are read; other types show N/A here.
+                            if (SymbolType == LOOKUP.SymbolType_t.ST_VARIANT ||
+                                SymbolType == LOOKUP.SymbolType_t.DOUBLE)
                             {
                                 if (service.GetProcessVariable(ProgramName, GetVariableName(Controller, _functionName, VariableName), _process.ProcessID, out double value, context))
                                 {
@@ -913,7 +915,8 @@ namespace Jalvador.SharedLibrary.TextEditing
                                     valueUpdated = true;
                                 }
                             }
-                            else if (SymbolType == LOOKUP.SymbolType_t.INT64)
+                            else if (SymbolType == LOOKUP.SymbolType_t.INT64 ||
+                                     SymbolType == LOOKUP.SymbolType_t.ULONG64)
                             {
                                 if (service.GetProcessVariable(ProgramName, GetVariableName(Controller, _functionName, VariableName), _process.ProcessID, out long value, context))
                                 {
@@ -922,7 +925,8 @@ namespace Jalvador.SharedLibrary.TextEditing
                                     valueUpdated = true;
                                 }
                             }
-                            else if (SymbolType == LOOKUP.SymbolType_t.BOOLEAN)
+                            else if (SymbolType == LOOKUP.SymbolType_t.BOOLEAN ||
+                                     SymbolType == LOOKUP.SymbolType_t.ALIAS_BOOLEAN)
                             {
                                 if (service.GetProcessVariable(ProgramName, GetVariableName(Controller, _functionName, VariableName), _process.ProcessID, out bool value, context))
                                 {
