@@ -141,7 +141,10 @@ namespace Jalvador.SharedLibrary.TextEditing
 			_colorHighlightedCode = LineBackgroundDecorator.s_colorHighlightedCode;
 			_colorLineCompileError = LineBackgroundDecorator.s_colorLineCompileError;
 			_colorLineCompileWarning = LineBackgroundDecorator.s_colorLineCompileWarning;
-			_colorLineRuntimeError = LineBackgroundDecorator.s_colorLineRuntimeError;
+			if (_colorLineRuntimeError == null)
+			{
+				_colorLineRuntimeError = LineBackgroundDecorator.s_colorLineRuntimeError;
+			}
 			_colorCurrenExecutionLine = LineBackgroundDecorator.s_colorCurrentExecutionLine;
 
 			_editor = editor;
