@@ -170,7 +170,7 @@ namespace Jalvador.SharedLibrary.TextEditing
 				int line = entry.Line + 1;
 				if (line < 1 || line > _editor.Document.LineCount)
 				{
-					return;
+					continue;
 				}
 				// Add error text marker
 				var errorTextMarker = _editor.Document.CreateAnchor(_editor.Document.GetLineByNumber(line).Offset);
