@@ -39,6 +39,12 @@ namespace Jalvador.SharedLibrary.TextEditing
 			{
 				_valueConverter = ToBoolValue;
 			}
+			else if (_processVariable.Type == typeof(double) || _processVariable.Type == typeof(float))
+			{
+				// Floating-point text such as "2.5" is read as a double first, because the bit
+				// operator takes whole numbers and Convert.ToInt64 rejects a fractional string.
+				_valueConverter = value => ToLongValue(value == null ? null : (object)System.Convert.ToDouble(value));
+			}
 			else
 			{
 				_valueConverter = ToLongValue;
