@@ -189,6 +189,8 @@ namespace Jalvador.SharedLibrary.TextEditing
             if (_typeDetected == false)
             {
               DetectType(_info.value);
+
+              _typeDetected = true;
             }
 
             if (Type == typeof(string))
