@@ -148,7 +148,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                 {
                     if (!Success)
                         return -1;
-                    var lineStartOffset = ToEditorOffset(_match.Index);
+                    var lineStartOffset = _match.Index < Text.Length ? ToEditorOffset(_match.Index + 1) - 1 : ToEditorOffset(_match.Index);
                     return lineStartOffset;
                 }
             }
@@ -353,6 +353,8 @@ namespace Jalvador.SharedLibrary.TextEditing
                     // off.
                     segmentText = GetText(document, curPos, curLine.EndOffset, surroundingScope, searchForward);
                     curLine = segmentText.DocumentLine;
+                    if (curLine == null)
+                        return;
                 }
             }
             else
@@ -468,8 +470,8 @@ namespace Jalvador.SharedLibrary.TextEditing
                 foreach (var curSeg in segs)
                 {
                     // Overlays that only partly overlap the scope produce pieces reaching outside
-                    // it; those pieces are dropped.
-                    if ((scope.Begin.Offset <= curSeg.Item1) && (curSeg.Item2 <= scope.End.Offset))
+                    // it or ending before they begin; those pieces are dropped.
+                    if ((scope.Begin.Offset <= curSeg.Item1) && (curSeg.Item2 <= scope.End.Offset) && (curSeg.Item1 <= curSeg.Item2))
                     {
                         // The scope's own anchors are reused where a piece shares its boundary, so
                         // only inner boundaries get new anchors.
@@ -2058,7 +2060,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                 var docColumn = line.Offset + column;
                 foreach (var r in rtv.Where((item) => item.Offset < docColumn))
                 {
-                    if (r.Offset + r.Length < docColumn)
+                    if (r.Offset + r.Length <= docColumn)
                         column -= r.Length;
                     else if ((r.Offset < docColumn) && (docColumn < r.Offset + r.Length))
                         column -= (docColumn - r.Offset);
