@@ -449,8 +449,12 @@ namespace Jalvador.SharedLibrary.TextEditing
         {
             if (IsProgramDirty)
             {
-                // The save result is not checked; the content is unloaded even if saving failed.
-                SaveProgram(true);
+                // The close is cancelled and the content kept when saving fails.
+                if (!SaveProgram(true))
+                {
+                    e.Cancel = true;
+                    return;
+                }
             }
             UnloadContent();
         }
