@@ -189,7 +189,7 @@ namespace Jalvador.SharedLibrary
                         {
                         }                        
                     }
-                    else
+                    else if (dc != null)
                     {
                         // The container does not hold a text editor. Subclasses may select in
                         // another kind of editor; the base implementation reports success.
