@@ -114,9 +114,8 @@ namespace Jalvador.SharedLibrary
                 return null;
             lock (items)
             {
-                // The query is lazy, so it is enumerated after the lock is released; the lock
-                // covers only building it.
-                return items.OfType<TRes>().Where(token => filter(token));
+                // The query is enumerated into a list while the lock is held.
+                return items.OfType<TRes>().Where(token => filter(token)).ToList();
             }
         }
 
