@@ -226,6 +226,7 @@ namespace Jalvador.SharedLibrary.ToolBox.SettingsModel
             if (swapPos >= 0)
             {
                 targetTab.Categories.Move(swapPos, insAt);
+                targetTab.IsModified = true;
             }
             else
             {
@@ -336,6 +337,8 @@ namespace Jalvador.SharedLibrary.ToolBox.SettingsModel
                     // extra increment, because Move already shifts the items.
                     if (side == VerticalAlignment.Bottom && targetIndex < ndx)
                         ++targetIndex;
+                    if (side == VerticalAlignment.Top && targetIndex > ndx)
+                        --targetIndex;
                     DropComponent(dragComponent, com.MyCategory(), targetIndex, uiPlacement);
                 }
             }
