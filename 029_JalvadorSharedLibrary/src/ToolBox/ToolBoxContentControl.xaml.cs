@@ -131,7 +131,7 @@ namespace Jalvador.SharedLibrary.ToolBox
                     if (tab.Id == null)
                         groupMode = _keyExclude;
                     else
-                        elementTab.Add(new XAttribute(XName.Get(_keyId), _settingsSectionId));
+                        elementTab.Add(new XAttribute(XName.Get(_keyId), tab.Id));
 
                     foreach (ToolBoxCategory category in tab.Categories)
                     {
@@ -223,7 +223,8 @@ namespace Jalvador.SharedLibrary.ToolBox
                                 }
                                 else
                                 {
-                                    tab = new Tab() { Name = grpName };
+                                    tab = new Tab() { Name = grpName, Id = grpName, Categories = new ObservableCollectionEx<ToolBoxCategory>() };
+                                    dstTabs.Add(tab);
                                 }
 
                                 foreach (XElement elementGroup in elementTab.XPathSelectElements("./" + _keyGroup))
@@ -273,11 +274,13 @@ namespace Jalvador.SharedLibrary.ToolBox
                                         }
 
                                         ToolBoxCategory category2 = new ToolBoxCategory(catName, new ObservableCollectionEx<IToolBoxComponent>());
-                                        foreach (XElement elementComponent in element.XPathSelectElements("./" + _keyComponent))
+                                        foreach (XElement elementComponent in elementGroup.XPathSelectElements("./" + _keyComponent))
                                         {
                                             string ComponentId = elementComponent.GetAttributeValueOrDefault(XName.Get(_keyId), string.Empty);
                                             IToolBoxComponent component;
                                             indexedComponents.TryGetValue(ComponentId, out component);
+                                            if (component != null)
+                                                category2.Components.Add(component);
                                         }
                                         // An empty category is not added to the tab, which mirrors
                                         // SaveConfig skipping empty categories.
