@@ -369,10 +369,15 @@ namespace Jalvador.SharedLibrary.ToolBox
          // Config the button does nothing.
          if (Config != null && Config.RunConfigUI(this, sender as FrameworkElement))
          {
+            // The filter is lifted while saving so that tools it hides are stored too, then applied
+            // again to the reloaded tabs.
+            IFindReplaceTextParams filter = Filter;
+            Filter = null;
             Config.SaveConfig(this);
             // Reloading rebuilds every tab from the saved string with the categories and label
             // from the last load.
             Config.LoadConfig(this, AllCategories, ConfigLabel);
+            Filter = filter;
          }
       }
 
@@ -558,9 +563,15 @@ namespace Jalvador.SharedLibrary.ToolBox
       {
          if (ActiveTab != null)
          {
-            // The filter pending or current for the old tab is reapplied to the new tab straight
-            // away.
-            DeferredQuickFind();
+            // The current filter is reapplied to the new tab straight away; a pending filter is
+            // left to the pass already queued.
+            IFindReplaceTextParams current = _filter;
+            _filter = null;
+            if (_quickFindDeferredFilter == null)
+            {
+               _quickFindDeferredFilter = current;
+               DeferredQuickFind();
+            }
          }
       }
 
