@@ -199,10 +199,10 @@ namespace Jalvador.SharedLibrary.ToolBox
 				// leftover-removal pass below never deletes the "all tools" tab.
 				originTabs.Remove(target);
 
-				// n is the target position in _target.Tabs, counted only over tabs that have
-				// categories. A tab with zero categories is skipped, gets no slot, stays in
-				// originTabs and is removed from the toolbox below.
-				int n = 0;
+				// n is the target position in _target.Tabs, starting after the "all tools" tab and
+				// counted only over tabs that have categories. A tab with zero categories is skipped,
+				// gets no slot, stays in originTabs and is removed from the toolbox below.
+				int n = _target.Tabs.IndexOf(target) + 1;
 				foreach (SettingsModel.Tab tab in CustomTabs)
 				{
 					if (tab.Categories.Count > 0)
