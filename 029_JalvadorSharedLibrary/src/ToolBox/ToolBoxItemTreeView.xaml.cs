@@ -467,6 +467,7 @@ namespace Jalvador.SharedLibrary.ToolBox
                 if(treeViewItem != null)
                 {
                     var pos = e.GetPosition(treeViewItem);
+                    result.DragEffect = DragDropEffects.Move;
 
                     if(result.LandData is SettingsModel.Component)
                     {
