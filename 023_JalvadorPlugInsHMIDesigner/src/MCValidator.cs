@@ -243,9 +243,9 @@ namespace Jalvador.PlugIns.HMIDesigner
                         new SimpleCommunicationsContext(),
                         500
                     );
-                    // Relies on variables being set by the call above; the result is matched by
-                    // name ignoring case.
-                    return variables.FirstOrDefault(v => string.Equals(v.name, variableName, StringComparison.OrdinalIgnoreCase));
+                    // A call that does not finish leaves variables null, giving null; the result is
+                    // matched by name ignoring case.
+                    return variables == null ? null : variables.FirstOrDefault(v => string.Equals(v.name, variableName, StringComparison.OrdinalIgnoreCase));
                 }
             }
 
