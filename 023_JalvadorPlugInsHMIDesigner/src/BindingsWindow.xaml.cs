@@ -128,7 +128,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (vars != null)
                 {
                     var varEntry = vars.Variables.FirstOrDefault(v => string.Equals(v.Name, variableName, StringComparison.OrdinalIgnoreCase));
-                    valueType = HMIComponents.Editor.UserVariableBase.TypeToVariableType(varEntry == null ? null : varEntry.TypeInfo.Type);
+                    valueType = HMIComponents.Editor.UserVariableBase.TypeToVariableType(varEntry == null || varEntry.TypeInfo == null ? null : varEntry.TypeInfo.Type);
                     return varEntry != null;
                 }
                 else

@@ -541,7 +541,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				if (vl != null)
 				{
 					var v = vl.Variables.FirstOrDefault(vx => string.Equals(vx.Name, variableName, StringComparison.OrdinalIgnoreCase));
-					valueType = UserVariableBase.TypeToVariableType(v?.TypeInfo.Type);
+					valueType = UserVariableBase.TypeToVariableType(v?.TypeInfo?.Type);
 					return v != null;
 				}
 				else
