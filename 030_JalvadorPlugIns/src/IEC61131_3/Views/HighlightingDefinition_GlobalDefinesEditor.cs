@@ -8,6 +8,7 @@ using System.Windows;
 using System.Xml;
 using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.Themes;
+using Jalvador.SharedLibrary.TextEditing;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
@@ -73,9 +74,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             _source = GetStaticDefinition(string.Format(@"Themes/{0}/HighlightingSyntaxGlobalDefinesEditor.xshd",
                 SkinService.Instance.SkinId));
 
-            // Rules are added to the cached scheme's own rule set, so every instance built from
-            // the same theme adds to the same shared list.
-            _mainRuleSet = _source.MainRuleSet;
+            // Rules are added to a copy of the cached scheme's rule set, so each instance keeps
+            // its own list.
+            _mainRuleSet = _source.MainRuleSet.ShallowCopy();
 
             var sb = new StringBuilder(1024);
 

@@ -10,6 +10,7 @@ using Jalvador.PlugIns.IEC61131_3.Models;
 using Jalvador.PlugIns.IEC61131_3.Services;
 using Jalvador.SharedLibrary;
 using Jalvador.Themes;
+using Jalvador.SharedLibrary.TextEditing;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
@@ -78,7 +79,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             _source = GetStaticDefinition(string.Format(@"Themes/{0}/HighlightingSyntaxPreviewST.xshd", 
                 SkinService.Instance.SkinId));
 
-            _mainRuleSet = _source.MainRuleSet;
+            _mainRuleSet = _source.MainRuleSet.ShallowCopy();
 
             var sb = new StringBuilder(1024);
 

@@ -20,6 +20,7 @@ using Jalvador.SharedLibrary;
 using static Jalvador.SharedLibrary.GlobalDataManager;
 using Jalvador.SharedLibrary.Properties;
 using Jalvador.Themes;
+using Jalvador.SharedLibrary.TextEditing;
 
 namespace Jalvador.PlugIns.IEC61131_3.Views
 {
@@ -691,8 +692,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             // load the default definition from an embedded resource
             _source = GetStaticDefinition(string.Format("Themes/{0}/HighlightingSyntaxVariablesTextEditor.xshd", SkinService.Instance.SkinId));
 
-            // retId a reference to the main rule set
-            _mainRuleSet = _source.MainRuleSet;
+            // retId a copy of the main rule set
+            _mainRuleSet = _source.MainRuleSet.ShallowCopy();
 
             StringBuilder sb = new StringBuilder(1024);
             
