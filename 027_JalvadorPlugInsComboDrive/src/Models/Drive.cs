@@ -204,6 +204,7 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 _safetyParameterPoller.Dispose();
                 _safetyParameterPoller = null;
             }
+            BreakProtectionActivated = false;
         }
 
         /// <summary>
