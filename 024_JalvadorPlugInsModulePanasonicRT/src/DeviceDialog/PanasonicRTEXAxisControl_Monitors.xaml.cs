@@ -155,8 +155,10 @@ using Jalvador.SharedLibrary;
 
 			if (columnToSkip != null)
 			{
-				// Assumes OnColumnActualWidthChanged has already stored an entry for this column.
-				columnToSkip.Width = new DataGridLength(_columnSizes[columnToSkip]);
+				// Without an entry stored by OnColumnActualWidthChanged, the column's current
+				// ActualWidth is used.
+				double recordedWidth;
+				columnToSkip.Width = new DataGridLength(_columnSizes.TryGetValue(columnToSkip, out recordedWidth) ? recordedWidth : columnToSkip.ActualWidth);
 				columnToSkip.ClearValue(DataGridColumn.MaxWidthProperty);
 			}
 

@@ -201,7 +201,8 @@ using Jalvador.SharedLibrary.XSD;
 			{
 				// Freezes the Auto column at the width it had from the layout pass and lifts its
 				// temporary MaxWidth cap.
-				columnToSkip.Width = _columnSizes[columnToSkip];
+				double recordedWidth;
+				columnToSkip.Width = _columnSizes.TryGetValue(columnToSkip, out recordedWidth) ? recordedWidth : columnToSkip.ActualWidth;
 				columnToSkip.ClearValue(DataGridColumn.MaxWidthProperty);
 			}
 

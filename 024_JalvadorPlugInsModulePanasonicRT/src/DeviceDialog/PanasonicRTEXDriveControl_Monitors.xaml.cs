@@ -153,8 +153,8 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
         /// <summary>
         /// Name is set to 0 before the layout pass, so the auto column is measured without the star
         /// column's space. The recorded widths are then restored, the skipped column is pinned to
-        /// its measured width, and Name goes back to star last. Throws if columnToSkip has no
-        /// recorded size.
+        /// its measured width, and Name goes back to star last. Without a recorded size, the
+        /// column's current ActualWidth is used.
         /// </summary>
         public void UpdateMonitorColumnWidths(DataGridColumn columnToSkip) {
             _notInUCW = false;
@@ -163,7 +163,8 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX.DeviceDialog {
             SetColumnWidth(columnToSkip, __colMonitorValue);
             SetColumnWidth(columnToSkip, __colMonitorUnits);
             if (columnToSkip != null) {
-                columnToSkip.Width = _columnSizes[columnToSkip];
+                double recordedWidth;
+                columnToSkip.Width = _columnSizes.TryGetValue(columnToSkip, out recordedWidth) ? recordedWidth : columnToSkip.ActualWidth;
                 columnToSkip.ClearValue(DataGridColumn.MaxWidthProperty);
             }
             __colMonitorName.Width = new DataGridLength(1.0, DataGridLengthUnitType.Star);
