@@ -439,8 +439,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 
 			if (columnToSkip != null)
 			{
-				// Throws if columnToSkip has no recorded ActualWidth yet.
-				columnToSkip.Width = _columnSizes[columnToSkip];
+				// Without a recorded ActualWidth, the column's current ActualWidth is used.
+				double recordedWidth;
+				columnToSkip.Width = _columnSizes.TryGetValue(columnToSkip, out recordedWidth) ? recordedWidth : columnToSkip.ActualWidth;
 				columnToSkip.ClearValue(DataGridColumn.MaxWidthProperty);
 			}
 
