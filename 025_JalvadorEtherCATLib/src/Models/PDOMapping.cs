@@ -211,8 +211,8 @@ namespace Jalvador.EtherCATLib.Models
         }
 
         /// <summary>
-        /// Indices follow ObservableCollection.Move and throw if out of range; only the two
-        /// positions are refreshed afterwards.
+        /// Indices follow ObservableCollection.Move and throw if out of range; the positions
+        /// whose IsLast can change are refreshed afterwards.
         /// </summary>
         public void MoveEntry(int oldIndex, int newIndex)
         {
@@ -223,10 +223,14 @@ namespace Jalvador.EtherCATLib.Models
 
             _entries.Move(oldIndex, newIndex);
 
-            // After the move oldIndex holds the shifted neighbour, so both positions are refreshed
-            // to fix IsLast.
+            // After the move oldIndex holds the shifted neighbour, and a forward move shifts the
+            // former occupant of newIndex back one slot, so these positions are refreshed to fix IsLast.
             _entries[oldIndex].UpdateIsLast();
             _entries[newIndex].UpdateIsLast();
+            if (newIndex > oldIndex)
+            {
+                _entries[newIndex - 1].UpdateIsLast();
+            }
 
             IsPredefinedConfig = false;
 
