@@ -618,10 +618,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
                             if (pdomappings.Any())
                             {
-                                // Length sums whole bytes per channel, so bit lengths below 8 add
-                                // nothing; Math.Max keeps it at least 1, so three 1-bit channels
-                                // still give a 1-byte area. OpOnly sync managers are set on SO
-                                // instead of PS.
+                                // Length is the channels' bits rounded up to whole bytes, so three
+                                // 1-bit channels give a 1-byte area and 12 bits give 2; Math.Max
+                                // keeps it at least 1. OpOnly sync managers are set on SO instead
+                                // of PS.
                                 initCommands.Add(new InitCommand
                                 {
                                     Comment = string.Format(Localizable.StrSetSm_0_1_, sm.Index, sm.Function),
@@ -629,7 +629,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                                     Cmd = 5,
                                     Adp = slave.PhysAddr,
                                     Ado = SM_FIRST_REGISTER_ADDRESS + (sm.Index * 0x8),
-                                    Data = FormatSMData(sm, Math.Max(1, pdomappings.Aggregate(0, (c, p) => c + (p.BitLengthLocal / 8)))),
+                                    Data = FormatSMData(sm, Math.Max(1, (pdomappings.Aggregate(0, (c, p) => c + p.BitLengthLocal) + 7) / 8)),
                                     Cnt = 1,
                                     Retries = 3
                                 });

@@ -193,11 +193,11 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 {
                     // Only the last variable counts: the size is its BitOffs + BitSize, so this
                     // relies on the variables being in ascending offset order, as Save writes
-                    // them. The division truncates, so 1 to 7 trailing bits are not counted
-                    // (offset 16, size 4 gives 20 / 8 = 2 bytes).
+                    // them. The division rounds up, so 1 to 7 trailing bits take a whole byte
+                    // (offset 16, size 4 gives 20 bits, 3 bytes).
                     bitSize = (int)(variable.BitOffs + variable.BitSize);
                 }
-                return bitSize / 8;
+                return (bitSize + 7) / 8;
             }
         }
 
@@ -213,10 +213,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 {
                     // Only the last variable counts: the size is its BitOffs + BitSize, so this
                     // relies on the variables being in ascending offset order, as Save writes
-                    // them. The division truncates, so 1 to 7 trailing bits are not counted.
+                    // them. The division rounds up, so 1 to 7 trailing bits take a whole byte.
                     bitSize = (int)(variable.BitOffs + variable.BitSize);
                 }
-                return bitSize / 8;
+                return (bitSize + 7) / 8;
             }
         }
 
