@@ -308,8 +308,9 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         /// <returns></returns>
         public int GetProcessDataOffsetFor(Slave slave, bool receiveData)
         {
-            // Sums only slaves before the given one. For example, Rx lengths of 16 and 8 bits in
-            // front give 24. If the slave is not found, the total of all slaves is returned.
+            // Sums only slaves before the given one, each rounded up to whole bytes as its FMMU
+            // is. For example, Rx lengths of 16 and 12 bits in front give 32. If the slave is not
+            // found, the total of all slaves is returned.
             int result = 0;
             foreach (Slave s in _slaveConfigs)
             {
@@ -320,7 +321,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                 PDOAssignment pdos = receiveData ? s.Device.RxPDO : s.Device.TxPDO;
                 if (pdos != null)
                 {
-                    result += pdos.BitLengthLocal;
+                    result += (pdos.BitLengthLocal + 7) / 8 * 8;
                 }
             }
             return result;

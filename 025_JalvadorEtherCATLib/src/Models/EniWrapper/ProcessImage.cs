@@ -294,6 +294,10 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                         }
                     }
                 }
+
+                // Each slave's data starts on a whole byte, as its FMMU does.
+                inputBitOffset = (inputBitOffset + 7) / 8 * 8;
+                outputBitOffset = (outputBitOffset + 7) / 8 * 8;
             }
 
             // Automated Padding,
