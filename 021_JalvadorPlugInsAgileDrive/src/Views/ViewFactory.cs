@@ -55,7 +55,7 @@ namespace Jalvador.PlugIns.AgileDrive.Views
 
       UIElement IComponentVisitor<UIElement>.Visit(Component_Parameters module)
         {
-        return new Jalvador.DrivesLib.Views.ParameterEditor(module, _host.MainWindow);
+        return new Jalvador.DrivesLib.Views.ParameterEditor(module, _host?.MainWindow);
         }
 
       /// <summary>
