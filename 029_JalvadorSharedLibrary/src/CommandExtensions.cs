@@ -37,8 +37,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private static void OnRemoveCommandBindingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			UIElement element = (UIElement)d;
-			if(e.NewValue is CommandBinding[] oldbindings)
+			if(d is UIElement element && e.NewValue is CommandBinding[] oldbindings)
 				foreach (var newBinding in oldbindings)
 				{
 					var removeBinding = element.CommandBindings.OfType<CommandBinding>().FirstOrDefault(x_ => x_.Command == newBinding.Command);
@@ -59,8 +58,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private static void OnAddInputBindingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			UIElement element = (UIElement)d;
-			if(e.NewValue is InputBinding[] newbindings)
+			if(d is UIElement element && e.NewValue is InputBinding[] newbindings)
 				element.InputBindings.AddRange(newbindings);
 		}
 		public static InputBinding[] GetAddInputBindings(DependencyObject obj) => obj.GetValue(AddInputBindingsProperty) as InputBinding[];
@@ -77,8 +75,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		private static void OnRemoveInputBindingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			UIElement element = (UIElement)d;
-			if(e.NewValue is InputBinding[] oldbindings)
+			if(d is UIElement element && e.NewValue is InputBinding[] oldbindings)
 				foreach (var newBinding in oldbindings)
 				{
 					//Can only remove InputBindings they once belonged to the extended UIElement before
