@@ -44,7 +44,7 @@ namespace Jalvador.SharedLibrary.TextEditing
 
         public Brush Foreground
         {
-            get { return Color?.Foreground.GetBrush(null); }
+            get { return Color?.Foreground?.GetBrush(null); }
         }
 
         public System.Windows.ResourceKey ImageKey { get; }
