@@ -170,7 +170,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         protected override void ProcessDiagram(System.Windows.Media.DrawingContext drawingContext, IDiagramViewModel modelDiagram)
         {
             // get the module control
-            var moduleControl = modelDiagram?.Root.Module as EtherCATModuleControl;
+            var moduleControl = modelDiagram?.Root?.Module as EtherCATModuleControl;
 
             // if the diagnostics are turned on, use the network topology to connect the modules, o.w. just
             // connect as a chain
