@@ -484,9 +484,8 @@ namespace Jalvador.SharedLibrary.Global
                 catch (Exception ex)
                 {
                     Logger.LogMessage(LogMessageType.Message, ex.Message);
-                    // Invalid input replaces the types with those of an empty global_t, without
-                    // raising an error.
-                    newData = new global_t();
+                    // Invalid input is only logged; the types in memory stay as they were.
+                    return;
                 }
 
                 // Only the types are swapped; the variables in memory stay as they were.
