@@ -301,6 +301,8 @@ namespace Jalvador.SharedLibrary
 		{
 			// UseDefault stores an empty item. Otherwise null is stored, so that
 			// GetFunctionalitySettings parses the configuration XML again on the next read.
+			foreach (var existing in this._functionalityConfigurationSettings.Keys.Where(k => k.Key == configuration.Key).ToList())
+				this._functionalityConfigurationSettings.Remove(existing);
 			this._functionalityConfigurationSettings[configuration] = configuration.UseDefault ? new Jalvador.SharedLibrary.Functionalities.FunctionalityItemBase() : null;
 
 			var tuple = GetFunctionalitySettings(configuration.Key);
