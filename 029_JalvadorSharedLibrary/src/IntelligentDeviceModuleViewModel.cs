@@ -339,6 +339,7 @@ namespace Jalvador.SharedLibrary
         private bool UnHookForErrors(IModuleControl device, bool dispatchUpdate, out bool unused)
         {
             unused = true;
+            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
 
             var collection = device.ErrorLog as INotifyCollectionChanged;

@@ -206,7 +206,7 @@ namespace Jalvador.SharedLibrary
         {
             // Runs on the UI thread via the dispatcher, so adding to the bound
             // ObservableCollection is allowed here.
-            foreach (ErrorEntry entry in device.ErrorLog)
+            foreach (ErrorEntry entry in device?.ErrorLog ?? Enumerable.Empty<ErrorEntry>())
                 _allErrors.Add(entry);
             return result = true;
         }
@@ -220,6 +220,7 @@ namespace Jalvador.SharedLibrary
         private bool HookForErrors(IModuleControl device, bool dummy, out bool unused)
         {
             unused = true;
+            if (device == null) return true;
             // Removing first keeps a device from being subscribed twice when the tree is hooked
             // again.
             device.PropertyChanged -= OnDevicePropertyChanged;
@@ -255,6 +256,7 @@ namespace Jalvador.SharedLibrary
         private bool UnHookForErrors(IModuleControl device, bool dispatchUpdate, out bool unused)
         {
             unused = true;
+            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
 
             if (device.ErrorLog is INotifyCollectionChanged m_collection)
