@@ -977,8 +977,9 @@ namespace Jalvador.SharedLibrary
       {
          if (current != null && current.SubItemDescriptors != null && current.SubItemDescriptors.Any())
          {
-            var last = CreatableDescriptors(current.SubItemDescriptors).Last();
-            return GetLast(last);
+            var last = CreatableDescriptors(current.SubItemDescriptors).LastOrDefault();
+            if (last != null)
+               return GetLast(last);
          }
          return current;
       }
