@@ -223,7 +223,7 @@ namespace Jalvador.SharedLibrary.TextEditing
 			if (_lastTextViewEventSource != null)
 			{
 				_lastTextViewEventSource.VisualLinesChanged -= TextViewVisualLinesChanged;
-				base.OnTextViewChanged(null, _lastTextViewEventSource); // This is a bit of a hack but I need top make sure the event will be unhooked.
+				base.OnTextViewChanged(_lastTextViewEventSource, null); // This is a bit of a hack but I need top make sure the event will be unhooked.
 				_lastTextViewEventSource = null;
 			}
 		}
