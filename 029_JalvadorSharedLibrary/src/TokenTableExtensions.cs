@@ -126,7 +126,7 @@ namespace Jalvador.SharedLibrary
                 return null;
             lock (items)
             {
-                return items.OfType<TRes>();
+                return items.OfType<TRes>().ToList();
             }
         }
     }
