@@ -70,7 +70,7 @@ namespace Jalvador.SharedLibrary
 			}
 			if (vType == typeof(sbyte))
 			{
-				return binaryPrefix + OptionalNibblize(Convert.ToString((sbyte)value, 2), printInNibbles, 2);
+				return binaryPrefix + OptionalNibblize(Convert.ToString((byte)(sbyte)value, 2), printInNibbles, 2);
 			}
 			if (vType == typeof(ushort))
 			{
