@@ -532,7 +532,7 @@ namespace Jalvador.SharedLibrary.Global
 		{
 			// A match on the type name alone is enough, even when no TypeDefinition has been
 			// resolved.
-			if (Type == dataType.Name || TypeDefinition?.DataType?.Name == dataType.Name) return true;
+			if (DataType.CompareDataTypeName(Type, dataType.Name) || TypeDefinition?.DataType?.Name == dataType.Name) return true;
 			if (TypeDefinition?.DataType is DataTypeSequential dataTypeSequential)
 			{
 				// This recurses through nested structure members, so a dependency at any depth
@@ -548,7 +548,7 @@ namespace Jalvador.SharedLibrary.Global
 			foreach (var o in members)
 			{
 				DataTypeStructureMember structMember = o as DataTypeStructureMember;
-				if (structMember.Type == dataType.Name) return true;
+				if (DataType.CompareDataTypeName(structMember.Type, dataType.Name)) return true;
 				if (structMember.HasMembers && MemberDependsOn(dataType, structMember.Members)) return true;
 			}
 
