@@ -162,14 +162,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             HighlightingColor color = EditorColorScheme.Instance.GetColor("Common", "Text");
             // The colour scheme overrides a colour only when it defines one; otherwise the WPF
             // default brush is kept.
-            if (color != null && Foreground != null)
+            if (color != null && color.Foreground != null)
             {
                 Foreground = color.Foreground.GetBrush(null);
             }
 
             // Set the default text editor background colour from the color scheme
             color = EditorColorScheme.Instance.GetColor("Common", "Background");
-            if (color != null && Background != null)
+            if (color != null && color.Background != null)
             {
                 Background = color.Background.GetBrush(null);
             }
