@@ -196,7 +196,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 
         /// <summary>
         /// Field initializers of a ThreadStatic field run only on the thread that first loads the
-        /// type; on any other thread this field starts as null.
+        /// type; on any other thread this field starts as null, and DefaultToolBoxContent creates it.
         /// </summary>
         [ThreadStatic]
         protected static Dictionary<string, IECToolboxContent> s_toolboxContentPerEditorType = new Dictionary<string, IECToolboxContent>();
@@ -1094,6 +1094,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 					// The cast to IToolBoxContentProvider always succeeds here; the GetType().Name
 					// fallback is reached only when ToolBoxId itself is null.
 					string toolBoxId = (this as IToolBoxContentProvider)?.ToolBoxId ?? this.GetType().Name;
+					if (s_toolboxContentPerEditorType == null)
+						s_toolboxContentPerEditorType = new Dictionary<string, IECToolboxContent>();
 					if (!s_toolboxContentPerEditorType.TryGetValue(toolBoxId, out _toolboxContent))
 						_toolboxContent = s_toolboxContentPerEditorType[toolBoxId] = new IECToolboxContent();
                 }
