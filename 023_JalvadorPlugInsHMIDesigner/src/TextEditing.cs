@@ -13,6 +13,7 @@ using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 
 using Jalvador.CommunicationsLibrary;
 using Jalvador.SharedLibrary;
+using Jalvador.SharedLibrary.TextEditing;
 
 using TokenBase_t = Jalvador.CommunicationsLibrary.TOKENTABLE.TokenBase_t;
 using TokenType_t = Jalvador.CommunicationsLibrary.TOKENTABLE.TokenType_t;
@@ -142,9 +143,7 @@ namespace Jalvador.PlugIns.HMIDesigner
       // The definition comes from an application-wide pool, so _mainRuleSet is a copy of the rule
       // set of that shared instance, and the controller rules below stay with this instance.
       _source = GetStaticDefinition(Get_XSD_Schema_DirectEditor());
-      _mainRuleSet = new HighlightingRuleSet { Name = _source.MainRuleSet.Name };
-      foreach (var span in _source.MainRuleSet.Spans) _mainRuleSet.Spans.Add(span);
-      foreach (var rule in _source.MainRuleSet.Rules) _mainRuleSet.Rules.Add(rule);
+      _mainRuleSet = _source.MainRuleSet.ShallowCopy();
 
       // Cached rules are reused only when their id matches this controller's unique id. Otherwise
       // they are built again from the token table.
