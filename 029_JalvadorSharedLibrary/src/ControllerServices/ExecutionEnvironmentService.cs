@@ -177,7 +177,8 @@ namespace Jalvador.SharedLibrary.ControllerServices
                         // empty request is needed to see the end.
                         moreGlobals = globalInfos.Count() == LIST_GLOBAL_CHUNK_SIZE;
 
-                        if (globalInfos != null && globalInfos.Any() && !context.Cancel)
+                        // An empty last chunk adds nothing but still marks the cache Valid.
+                        if (globalInfos != null && !context.Cancel)
                         {
                             lock (_globalInfos)
                             {
@@ -190,19 +191,6 @@ namespace Jalvador.SharedLibrary.ControllerServices
 
                                     _globalInfos.AddRange(globalInfos);
                                     _globalsListCacheState = moreGlobals ? CacheState.Fetching : CacheState.Valid;
-                                }
-                            }
-                        }
-                        else if (!moreGlobals && !context.Cancel)
-                        {
-                            lock (_globalInfos)
-                            {
-                                if (context == _fillGlobalsContext)
-                                {
-                                    if (_globalsListCacheState == CacheState.NotValid)
-                                        _globalInfos.Clear();
-
-                                    _globalsListCacheState = CacheState.Valid;
                                 }
                             }
                         }
