@@ -91,18 +91,19 @@ namespace Jalvador.PlugIns.TableViewer.Views {
             int addressIndex = -1; //first column that has address
 
             int descriptionIndex = 0;
+            // Both layouts start with the import check box column.
+            var checkBox = new DataGridTemplateColumn
+            {
+                Header = new TextBlock { Text = TableViewer.Properties.Localizable.StrImport },
+                IsReadOnly = false,
+                CellTemplate = Resources["ImportCheckBoxColumn"] as DataTemplate
+            };
+            __grid.Columns.Add(checkBox);
+
             // With a single column there is no address column, so addressIndex stays -1 and the
             // page shows the format error.
             if (dataWidth > 1)
             {
-
-                var importColumn = new DataGridTemplateColumn
-                {
-                    Header = new TextBlock { Text = TableViewer.Properties.Localizable.StrImport },
-                    IsReadOnly = false,
-                    CellTemplate = Resources["ImportCheckBoxColumn"] as DataTemplate
-                };
-                __grid.Columns.Add(importColumn);
 
                 //check index columns
                 int firstColumnWithValue = -1; //for preselection
@@ -153,14 +154,6 @@ namespace Jalvador.PlugIns.TableViewer.Views {
             }
             else
             {
-                
-                var checkBox = new DataGridTemplateColumn
-                {
-                    Header = new TextBlock { Text = TableViewer.Properties.Localizable.StrImport },
-                    IsReadOnly = false,
-                    CellTemplate = Resources["ImportCheckBoxColumn"] as DataTemplate
-                };
-                __grid.Columns.Add(checkBox);
                 
                 var description2 = new DataGridTextColumn();
                 description2.Header = new TextBlock { Text = TableViewer.Properties.Localizable.StrDescription_ };
