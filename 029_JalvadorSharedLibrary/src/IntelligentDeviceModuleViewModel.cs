@@ -215,6 +215,8 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private bool TraverseDeviceTree<T, TParam>(IModuleControl device, TParam parameter, out T result, TraverseDeviceTreeHandler<T, TParam> deviceHandler)
         {
+            // A null device is passed over, so no handler has to check for one.
+            if (device == null) { result = default(T); return true; }
             if (!deviceHandler(device, parameter, out result)) return false;
 
             var children = (device != null ? device.Children : null);
@@ -287,7 +289,7 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private bool AddDeviceErrors(IModuleControl device, bool dummy, out bool result)
         {
-            var entries = device?.ErrorLog;
+            var entries = device.ErrorLog;
             if (entries != null)
             foreach (var entry in entries)
             {
@@ -303,7 +305,6 @@ namespace Jalvador.SharedLibrary
         private bool HookForErrors(IModuleControl device, bool dummy, out bool unused)
         {
             unused = true;
-            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
             device.PropertyChanged += OnDevicePropertyChanged;
 
@@ -339,7 +340,6 @@ namespace Jalvador.SharedLibrary
         private bool UnHookForErrors(IModuleControl device, bool dispatchUpdate, out bool unused)
         {
             unused = true;
-            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
 
             var collection = device.ErrorLog as INotifyCollectionChanged;

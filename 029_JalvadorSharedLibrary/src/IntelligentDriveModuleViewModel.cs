@@ -141,6 +141,8 @@ namespace Jalvador.SharedLibrary
         /// </summary>
         private bool TraverseDeviceTree<T, TParam>(IModuleControl device, TParam parameter, out T result, TraverseDeviceTreeHandler<T, TParam> deviceHandler)
         {
+            // A null device is passed over, so no handler has to check for one.
+            if (device == null) { result = default(T); return true; }
             // Abort if parent fails
             if (!deviceHandler(device, parameter, out result))
                 return false;
@@ -206,7 +208,7 @@ namespace Jalvador.SharedLibrary
         {
             // Runs on the UI thread via the dispatcher, so adding to the bound
             // ObservableCollection is allowed here.
-            foreach (ErrorEntry entry in device?.ErrorLog ?? Enumerable.Empty<ErrorEntry>())
+            foreach (ErrorEntry entry in device.ErrorLog ?? Enumerable.Empty<ErrorEntry>())
                 _allErrors.Add(entry);
             return result = true;
         }
@@ -220,7 +222,6 @@ namespace Jalvador.SharedLibrary
         private bool HookForErrors(IModuleControl device, bool dummy, out bool unused)
         {
             unused = true;
-            if (device == null) return true;
             // Removing first keeps a device from being subscribed twice when the tree is hooked
             // again.
             device.PropertyChanged -= OnDevicePropertyChanged;
@@ -256,7 +257,6 @@ namespace Jalvador.SharedLibrary
         private bool UnHookForErrors(IModuleControl device, bool dispatchUpdate, out bool unused)
         {
             unused = true;
-            if (device == null) return true;
             device.PropertyChanged -= OnDevicePropertyChanged;
 
             if (device.ErrorLog is INotifyCollectionChanged m_collection)
