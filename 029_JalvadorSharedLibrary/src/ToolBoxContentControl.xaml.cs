@@ -351,7 +351,7 @@ namespace Jalvador.SharedLibrary
                         where !component.IsVisible
                         select new XElement(_keyComponent, new XAttribute(_keyName, component.Keyword)));
                     var visibleComponents = components.Where(component => component.IsVisible).ToList();
-                    DetailedInfo = visibleComponents.SingleOrDefault(component => component.IsSelected)?.Description;
+                    DetailedInfo = visibleComponents.FirstOrDefault(component => component.IsSelected)?.Description;
                     SharedLibSettings.Default.ToolBoxContentSettings = toolBoxContentSettings.ToString();
                     SharedLibSettings.Default.Save();
                     IFindReplaceTextParams filter = Filter;
