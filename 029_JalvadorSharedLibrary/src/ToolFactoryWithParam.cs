@@ -76,9 +76,17 @@ namespace Jalvador.SharedLibrary
             string encodedValueStr = toolName.Substring(_toolNameBase.Length).Substring(1);
             string valueStr = XmlConvert.DecodeName(encodedValueStr);
 
-            // A value that cannot be converted throws from the converter instead of reaching the
-            // suffix error branch.
-            object value; if ((value = _converterParam.ConvertFromString(null, CultureInfo.InvariantCulture, valueStr)) is TParam)
+            // A value that cannot be converted reaches the suffix error branch.
+            object value;
+            try
+            {
+                value = _converterParam.ConvertFromString(null, CultureInfo.InvariantCulture, valueStr);
+            }
+            catch (Exception)
+            {
+                value = null;
+            }
+            if (value is TParam)
             {
                 param = (TParam)value;
 
