@@ -98,9 +98,8 @@ namespace Jalvador.SharedLibrary
         protected override bool ToXml(XElement xeContent, bool userSettings)
         {
             bool ret = base.ToXml(xeContent, userSettings);
-            // The flag is written only in machine settings and only when true; a disabled state
-            // leaves no attribute, so reload keeps the current value.
-            if (this.IsPeriodicUpdateEnabled && !userSettings)
+            // The flag is written only in machine settings, whether it is true or false.
+            if (!userSettings)
             {
                 xeContent.SetAttributeValue(_keyIsPeriodicUpdateEnabled, this.IsPeriodicUpdateEnabled);
                 ret = true;
