@@ -107,9 +107,9 @@ namespace Jalvador.SharedLibrary
             else if (index > 0)
             {
                 res = parent.ItemContainerGenerator.ContainerFromIndex(index - 1) as TreeViewItem;
-                // If the previous sibling is expanded, the step goes to its last child container,
-                // one level down only.
-                if (res.IsExpanded && res.Items.Count > 0)
+                // If the previous sibling is expanded, the step goes down through last child
+                // containers to the deepest visible one.
+                while (res != null && res.IsExpanded && res.Items.Count > 0)
                 {
                     res = res.ItemContainerGenerator.ContainerFromIndex(res.Items.Count - 1) as TreeViewItem;
                 }
@@ -141,7 +141,7 @@ namespace Jalvador.SharedLibrary
                     // True only right after the current node is visited, so the item visited next
                     // in the walk becomes the result.
                     selectNext = currentNode == tvi;
-                    return TreeViewHelper.VisitChildrenContinue.All;
+                    return selectNext ? TreeViewHelper.VisitChildrenContinue.OnlySiblings : TreeViewHelper.VisitChildrenContinue.All;
                 });
                 if (directionSubling != null) break;
             }
@@ -289,8 +289,8 @@ namespace Jalvador.SharedLibrary
         private static bool SelectVisibleChildren(TreeViewItem parent, object startFrom, object stopAt)
         {
             bool stopItemFound = false;
-            // A null startFrom selects from the first child on. When nothing is selected yet, a
-            // collapsed item skips its subtree, so hidden items are never picked up.
+            // A null startFrom selects from the first child on. A collapsed item always skips
+            // its subtree, so hidden items are never picked up.
             bool startSelection = startFrom == null;
             TreeViewHelper.VisitChildren(parent, tvi =>
             {
@@ -308,7 +308,7 @@ namespace Jalvador.SharedLibrary
                             res = TreeViewHelper.VisitChildrenContinue.Stop;
                         }
                     }
-                    else if (!tvi.IsExpanded)
+                    if (!stopItemFound && !tvi.IsExpanded)
                     {
                         res = TreeViewHelper.VisitChildrenContinue.OnlySiblings;
                     }
