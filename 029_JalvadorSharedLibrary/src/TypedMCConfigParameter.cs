@@ -539,6 +539,7 @@ namespace Jalvador.SharedLibrary
 				// applied.
 				if (_parameterValue != null
 				    && value != null
+				    && (_parameterValue == NotSetValue) == (value == NotSetValue)
 				    && CompareValues(_parameterValue.Value, value.Value))
 				{
 					return;
