@@ -106,7 +106,7 @@ namespace Jalvador.SharedLibrary.UI
                 new string[] { Jalvador.SharedLibrary.Properties.Localizable.StrSelect, Jalvador.SharedLibrary.Properties.Localizable.StrCancel }, 
                 SelectButtonResult, true) == SelectButtonResult)
             {
-                // Index into the columns as built, which match data[0] order unless the user
+                // Index into the columns as built, which match data[0] order even if the user
                 // reorders columns.
                 return content.SelectedColumn;
             }
@@ -126,7 +126,7 @@ namespace Jalvador.SharedLibrary.UI
             if (e.AddedCells != null && e.AddedCells.Count > 0)
             {
                 // Set column
-                SelectedColumn = e.AddedCells[0].Column.DisplayIndex;
+                SelectedColumn = this.__grid.Columns.IndexOf(e.AddedCells[0].Column);
             }
         }
         /// <summary>
