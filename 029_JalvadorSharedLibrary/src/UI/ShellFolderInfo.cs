@@ -267,11 +267,11 @@ namespace Jalvador.SharedLibrary.UI
                     {
                         if (IsRenamingCancelled)
                         {
-                            // Restoring the old value re-enters this setter; IsRenamingCancelled
-                            // is still true then, so the nested call restores again harmlessly
-                            // before the flag is cleared.
-                            EditName = oldValue;
+                            // Restoring the old value re-enters this setter; rename mode and the
+                            // cancel flag are cleared first, so the nested call only stores it.
                             IsRenamingCancelled = false;
+                            IsRenaming = false;
+                            EditName = oldValue;
                         }
                         else
                         {
