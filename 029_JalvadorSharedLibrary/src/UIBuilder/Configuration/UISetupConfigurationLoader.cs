@@ -92,7 +92,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.Configuration
 				return null;
 			}
 
-			double diff = Math.Abs(foundConfiguration.Version - fwVersion);
+			double diff = foundConfiguration.Version > fwVersion ? double.MaxValue : Math.Abs(foundConfiguration.Version - fwVersion);
 
 			foreach (var version in versions)
 			{
