@@ -91,7 +91,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
             }
             else
             {
-                _valueShiftX = 0;
+                _valueShiftX = -Context.GraphicStart;
             }
 
             // GraphicPadding 0.1 leaves 10% of each dimension free, 5% on each side. Example:
@@ -110,8 +110,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
 
         protected double CalculateX(double value)
         {
-            // The shift only works out when GraphicStart is zero or negative; a positive start is
-            // not moved to the left edge.
+            // The shift moves GraphicStart, whether negative or positive, to the left edge.
             return _coordinateCenterX + ((value + _valueShiftX) * _widthFactor);
         }
 
