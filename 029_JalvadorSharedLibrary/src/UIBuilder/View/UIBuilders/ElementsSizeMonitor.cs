@@ -249,14 +249,20 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             private void Element_SizeChanged(object sender, SizeChangedEventArgs e)
             {
                 // Only the dimensions this element is monitored for trigger a group update.
+                var changed = default(SizeMonitorType);
                 if ((this.Type & SizeMonitorType.Height) == SizeMonitorType.Height && e.HeightChanged)
                 {
-                    this.NotifySizeChanged(SizeMonitorType.Height);
+                    changed |= SizeMonitorType.Height;
                 }
 
                 if ((this.Type & SizeMonitorType.Width) == SizeMonitorType.Width && e.WidthChanged)
                 {
-                    this.NotifySizeChanged(SizeMonitorType.Width);
+                    changed |= SizeMonitorType.Width;
+                }
+
+                if (changed != default(SizeMonitorType))
+                {
+                    this.NotifySizeChanged(changed);
                 }
             }
 
