@@ -108,6 +108,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             }
             private string _value;
             private readonly List<T> _monitoredValues = new List<T>();
+            private readonly List<T?> _arguments = new List<T?>();
 
             internal FunctionLabelDataContext(UIBuilderContext context, UISetupParameter parameter, IUIBuilderDataContext<T> dataContext, IUIBuilderItemManager<T> itemManager)
             {
@@ -117,8 +118,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                 _itemManager = itemManager;
 
                 // Inputs that cannot be resolved, or whose type is not Parameter, InfoEncoder or
-                // Monitor, are dropped. This shifts the positions of the later arguments passed to
-                // the function.
+                // Monitor, are not monitored and are passed to the function as null, so the later
+                // arguments keep their positions.
                 foreach (UISetupFunctionParameter functionParameter in parameter.Presentation.Function.Parameters)
                 {
                     T? valueToMonitor = null;
@@ -135,6 +136,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                             break;
                     }
 
+                    _arguments.Add(valueToMonitor);
                     if (valueToMonitor != null)
                     {
                         _itemManager.AttachValueChangeHandler(valueToMonitor, Value_PropertyChanged);
@@ -164,7 +166,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
 
                 // The raw value is preferred. The display value is used only when the raw value is
                 // null. Arguments keep the order of the function's parameter list.
-                IEnumerable<string> parameters = _monitoredValues.Select(item => _itemManager.GetItemRawValue(item) ?? _itemManager.GetItemValue(item));
+                IEnumerable<string> parameters = _arguments.Select(item => item == null ? null : _itemManager.GetItemRawValue(item) ?? _itemManager.GetItemValue(item));
                 object result = _context.ScripsEngine.EvaluateFunction(_basicSetupParameters.Presentation.Function.FunctionName, parameters.ToArray());
 
                 // A null function result shows as an empty string.
