@@ -70,7 +70,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             // Old containers are disposed only after being removed from the observable collection,
             // inside the suspend scope. This way the dynamic item does not refresh against a
             // half-built list.
-            List<ValueContainer<T>> oldValues = _values.ToList();
+            List<ValueContainer<T>> oldValues = _values.Where(item => !ReferenceEquals(item, DynamicValue)).ToList();
 
             using (DynamicValue.SuspendRefresh())
             {
@@ -334,7 +334,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             _subscriptions.Clear();
             subscriptions.ForEach(item => _itemManager.DetachValueChangeHandler(item, Value_PropertyChanged));
 
-            _values.ToList().ForEach(item => item.Dispose());
+            _values.Where(item => !ReferenceEquals(item, DynamicValue)).ToList().ForEach(item => item.Dispose());
+            DynamicValue.Dispose();
             _values.Clear();
         }
 
