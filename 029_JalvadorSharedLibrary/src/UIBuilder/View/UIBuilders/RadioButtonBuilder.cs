@@ -35,11 +35,11 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         public override void Validate(IUIBuilderDataContext<T> dataContext)
         {
             // The base validation covers only the first parameter and runs only when nothing is
-            // merged; merged parameters from the second onward are always validated individually.
+            // merged; when parameters are merged, each of them, the first included, is validated individually.
             if (_parameters.Count == 1)
                 base.Validate(dataContext);
 
-            for (int i = 1; i < _parameters.Count; i++)
+            for (int i = _parameters.Count == 1 ? 1 : 0; i < _parameters.Count; i++)
             {
                 dataContext.Validate(_parameters[i]);
             }
