@@ -176,10 +176,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                     result.Add(naLabel);
                     p.AddChild(naLabel);
                     UpdatePosition(valueItem.Parent as FrameworkElement, valueItem, naLabel);
-                    // invert is true, and AddVisibleDependence negates it again. The visibility
-                    // converter therefore ends up with visibleInList = false, so the N/A label has
-                    // the opposite visibility to the value, whatever each condition's NOT flag
-                    // says.
+                    // invert is true, so AddVisibleDependence flips each condition's NOT flag,
+                    // and the N/A label has the opposite visibility to the value.
                     AddVisibleDependence(d, new[] {naLabel}, dataContext, itemManager, true);
                     AddAccessibleDependence(d, new[] {naLabel}, dataContext, itemManager);
                 }
@@ -296,18 +294,22 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
 
             // Two or more AND-joined conditions are combined in one MultiValueProxy. The proxy
             // turns each item value into a bool and passes the array to the caller's And
-            // converter.
+            // converter. When the caller's converter asks for the inverted result, each bool is
+            // negated and the caller's Or converter is used instead.
             var groupPns = new List<T>();
             var groupConverters = new List<IValueConverter>();
+            var inverted = false;
             foreach (var c in conditions)
             {
                 var pn = dataContext.GetItem(c);
                 groupPns.Add(pn);
-                groupConverters.Add(new ListParametersValuesConverter(c.Values, c.NOT));
+                var probe = converterFactory(c).Convert(null, typeof(bool), null, null);
+                inverted = (probe is Visibility vis ? vis == Visibility.Visible : probe as bool? == true) != c.NOT;
+                groupConverters.Add(new ListParametersValuesConverter(c.Values, c.NOT != inverted));
             }
 
             var proxy = new MultiValueProxy(groupPns, itemManager, groupConverters,
-                multiConverterFactory(UISetupCondition.LogicalOperator.And));
+                multiConverterFactory(inverted ? UISetupCondition.LogicalOperator.Or : UISetupCondition.LogicalOperator.And));
             // The proxy raises Value whenever any of its items changes its value property, so a
             // plain one-way binding on "Value" is enough to re-evaluate the whole AND group.
             return new Binding("Value")
@@ -329,8 +331,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         protected static void AddVisibleDependence(ConditionsGroupBase d, IEnumerable<FrameworkElement> containers, IUIBuilderDataContext<T> dataContext, IUIBuilderItemManager<T> itemManager, bool? invert = null)
         {
             // By default visibleInList = !NOT, so the element is shown when the value is in the
-            // list. If the caller passes invert, it replaces every condition's NOT flag.
-            AddDependence(d, dataContext, itemManager, containers, c => new ListParametersValueToVisibleConverter(c.Values, !(invert ?? c.NOT)), GetVisibilityMultiValueConverter, UIElement.VisibilityProperty);
+            // list. If the caller passes invert = true, it flips every condition's NOT flag.
+            AddDependence(d, dataContext, itemManager, containers, c => new ListParametersValueToVisibleConverter(c.Values, !(c.NOT != (invert ?? false))), GetVisibilityMultiValueConverter, UIElement.VisibilityProperty);
         }
 
         private static IMultiValueConverter GetVisibilityMultiValueConverter(UISetupCondition.LogicalOperator lOperator)
