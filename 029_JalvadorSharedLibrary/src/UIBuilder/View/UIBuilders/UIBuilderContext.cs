@@ -62,6 +62,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         public class UIBuilderScrips
         {
             private readonly object _instance;
+            private readonly string _compileErrors;
             public UIBuilderScrips(UISetupScript basicSetupScript)
             {
                 CSharpCodeProvider provider = new CSharpCodeProvider();
@@ -80,10 +81,13 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                 }
 
                 CompilerResults results = provider.CompileAssemblyFromSource(parameters, basicSetupScript.Source);
-                // On any compile error the constructor returns without an instance, so
-                // EvaluateFunction has nothing to call.
-                if(results.Errors.Count > 0)
+                // On a compile error (warnings aside) the constructor keeps the messages and returns
+                // without an instance, so EvaluateFunction has nothing to call and reports them.
+                if(results.Errors.HasErrors)
+                {
+                    _compileErrors = String.Join(Environment.NewLine, results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
                     return;
+                }
                 Assembly assembly = results.CompiledAssembly;
 
                 _instance = assembly.CreateInstance(basicSetupScript.ClassName);
@@ -93,6 +97,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             {
                 // The method is looked up by name only, so the parameter count and types must
                 // match what the script declares.
+                if(_instance == null && _compileErrors != null)
+                    throw new InvalidOperationException("The setup script failed to compile:" + Environment.NewLine + _compileErrors);
                 return _instance.GetType().GetMethod(functionName).Invoke(_instance, parameters);
             }
         }
