@@ -44,7 +44,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
                 else
                 {
                     // Seconds if group do not exist, ignore grouping
-                    builders.Add(SectionBuilder(builders, context, conditionsContainer, parametersGroup.Value, null, itemManger));
+                    SectionBuilder(builders, context, conditionsContainer, parametersGroup.Value, null, itemManger);
                 }
             }
 
