@@ -473,9 +473,9 @@ namespace Jalvador.SharedLibrary
                     return child;
             }
 
-            // Casts each logical child to DependencyObject, so a non-DependencyObject child such
-            // as a string content throws InvalidCastException here.
-            foreach(DependencyObject child in LogicalTreeHelper.GetChildren(obj))
+            // Only logical children that are DependencyObjects are searched; others, such as a
+            // string content, are skipped.
+            foreach(DependencyObject child in LogicalTreeHelper.GetChildren(obj).OfType<DependencyObject>())
             {
                 T childOfChild = FindLogicalChildByType<T>(child, allowInheritors);
                 if(childOfChild != null)
@@ -522,14 +522,14 @@ namespace Jalvador.SharedLibrary
                 var v = IsVisual(child);
                 var maybeParent = (v ? VisualTreeHelper.GetParent(child) : null);
 
+                var p = child as T;
+                if(p != null)
+                    parent = p;
+
                 // If we dont have a parent that means we are in the root node of the tree
                 // thus return the last result and break out
                 if(maybeParent == null)
                     break;
-
-                var p = child as T;
-                if(p != null)
-                    parent = p;
 
                 child = maybeParent;
             }
@@ -1214,7 +1214,8 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
-        /// The default collection is a single instance shared by all elements. The callback only
+        /// The default is null; until a value is set, the getter returns the element's own
+        /// InputBindings, so items added to it reach the element directly. The callback only
         /// appends, so setting the property again adds more bindings and never removes the earlier
         /// ones.
         /// </summary>
@@ -1223,11 +1224,11 @@ namespace Jalvador.SharedLibrary
                 typeof (InputBindingCollection),
                 MyType,
                 new FrameworkPropertyMetadata(
-                    new InputBindingCollection(),
+                    null,
                     (sender, e) =>
                     {
                         var el = sender as UIElement;
-                        if(el == null)
+                        if(el == null || e.NewValue == null)
                             return;
                         el.InputBindings.AddRange((InputBindingCollection) e.NewValue);
                     }));
@@ -1239,23 +1240,23 @@ namespace Jalvador.SharedLibrary
 
         public static InputBindingCollection GetInputBindings(UIElement element)
         {
-            return (InputBindingCollection) element.GetValue(InputBindingsProperty);
+            return (InputBindingCollection) element.GetValue(InputBindingsProperty) ?? element.InputBindings;
         }
 
         /// <summary>
-        /// Works like InputBindings: one shared default instance, and each set appends to the
-        /// element's CommandBindings without removing earlier ones.
+        /// Works like InputBindings: the getter falls back to the element's own CommandBindings,
+        /// and each set appends to the element's CommandBindings without removing earlier ones.
         /// </summary>
         public static readonly DependencyProperty CommandBindingsProperty =
             DependencyProperty.RegisterAttached("CommandBindings",
                 typeof (CommandBindingCollection),
                 MyType,
                 new FrameworkPropertyMetadata(
-                    new CommandBindingCollection(),
+                    null,
                     (sender, e) =>
                     {
                         var el = sender as UIElement;
-                        if(el == null)
+                        if(el == null || e.NewValue == null)
                             return;
                         el.CommandBindings.AddRange((CommandBindingCollection) e.NewValue);
                     }));
@@ -1267,7 +1268,7 @@ namespace Jalvador.SharedLibrary
 
         public static CommandBindingCollection GetCommandBindings(UIElement element)
         {
-            return (CommandBindingCollection) element.GetValue(CommandBindingsProperty);
+            return (CommandBindingCollection) element.GetValue(CommandBindingsProperty) ?? element.CommandBindings;
         }
 
         /// <summary>
