@@ -109,7 +109,7 @@ namespace Jalvador.SharedLibrary
 
                     if(null == child)
                     {
-                        new ApplicationException(
+                        throw new ApplicationException(
                             string.Format(Properties.Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot,
                             childName));
                     }
@@ -187,7 +187,7 @@ namespace Jalvador.SharedLibrary
 
                     if(null == child)
                     {
-                        new ApplicationException(
+                        throw new ApplicationException(
                             string.Format(Properties.Localizable.Str_0_NotFoundInLogicalTreeOfTheRoot,
                             childName));
                     }
