@@ -124,6 +124,8 @@ namespace Jalvador.SharedLibrary
 					{
 						PushAction(_undoGroup, _undoStack);
 						_redoStack.Clear();
+						NotifyPropertyChanged("CanUndo");
+						NotifyPropertyChanged("CanRedo");
 					}
 					catch (Exception exception)
 					{
