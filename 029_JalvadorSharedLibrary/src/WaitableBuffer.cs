@@ -112,12 +112,12 @@ namespace Jalvador.SharedLibrary {
 					elemsRead = 0;
 					return false;
 				}
-				if (chunk == null || chunk.Length < this._elemsInBuffer) {
+				int copyLength = this._elemsInBuffer;
+				if (chunk == null || chunk.Length < copyLength) {
 					// The array grows to hold everything buffered; a larger array given by the
 					// caller is kept as is.
-					Array.Resize(ref chunk, this._elemsInBuffer);
+					Array.Resize(ref chunk, copyLength);
 				}
-				int copyLength = this._elemsInBuffer;
 				// Elements up to the physical end of the array are read first; the remainder wraps
 				// to index 0.
 				int source_length = this._bufferSize - this._tail;
