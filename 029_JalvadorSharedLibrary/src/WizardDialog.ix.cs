@@ -138,6 +138,7 @@ namespace Jalvador.SharedLibrary {
             if (page == CurrentPage)
                 CurrentPage = null;
             _pages.Remove(page);
+            RaisePropertyChangedEvents();
             if (page != null) {
                 page.PropertyChanged -= OnPagePropertyChanged;
                 page.Dispose();
