@@ -47,6 +47,17 @@ namespace JalvadorSharedLibrary.Tests
         }
 
         [Fact]
+        public void ControllerTableSizeOf160000ReadsBackUnchanged()
+        {
+            var data = new controllerStaticData_t { Memory = new memoryConfig_t { MaxTableEntries = 160000, MaxTableEntriesSpecified = true }, MemorySpecified = true };
+
+            var read = RoundTrip(data, "ControllerData.Common.ControllerDefsCommon.xsd", "RefSchemas.DiagramData.xsd",
+                "ControllerData.Static.ProductData.xsd");
+
+            Assert.Equal(160000u, read.Memory.MaxTableEntries);
+        }
+
+        [Fact]
         public void DriveDataKeepsItsParametersTypesAndLimits()
         {
             var drive = new driveData_t

@@ -1732,7 +1732,7 @@ public class memoryConfig_t {
     /// DefaultValue is built from a type and string because attribute arguments cannot be uint
     /// literals in every case. The string is converted to uint when the attribute is read.
     /// </summary>
-    [System.ComponentModel.DefaultValueAttribute(typeof(uint), "160000")]
+    [System.ComponentModel.DefaultValueAttribute(typeof(uint), "16000")]
     public uint MaxTableEntries {
         get {
             return this.maxTableEntriesField;
