@@ -87,5 +87,20 @@ namespace JalvadorSharedLibrary.Tests
             Assert.Equal(paramDataType_t.@uint, read.parameters[1].dataType);
             Assert.True(read.parameters[1].showable);
         }
+
+        [Fact]
+        public void AnAdvancedParameterWithoutAMaskKeepsTheFullMaskWhenReadBack()
+        {
+            var drive = new driveData_t
+            {
+                Name = "Drive",
+                parameters = new[] { new deviceParameter_t { name = "Gain", number = 8, isAdvancedParameter = true } }
+            };
+
+            var read = RoundTrip(drive, "RefSchemas.DiagramData.xsd", "RefSchemas.Descriptions.xsd", "DriveData.UnifiedDriveData.xsd",
+                "ControllerFirmware.controller_firmware.xsd");
+
+            Assert.Equal(-1, read.parameters[0].advancedAccessMask);
+        }
     }
 }

@@ -1018,6 +1018,7 @@ namespace Jalvador.SharedLibrary.XSD {
             this.canOpenAddressInfo = null;
             this.modbusAddressInfo = null;
             this.presentation = valuePresentation_t.@decimal;
+            this.advancedAccessMask = -1;
         }
 
         /// <summary>
