@@ -102,5 +102,14 @@ namespace JalvadorSharedLibrary.Tests
 
             Assert.Equal(-1, read.parameters[0].advancedAccessMask);
         }
+
+        [Fact]
+        public void AnEnumListGivesTheValuesOfItsFirstAndLastEntriesAsMinAndMax()
+        {
+            var list = new enumList_t { @enum = new[] { new enumEntry_t { value = 2, name = "Off" }, new enumEntry_t { value = 9, name = "On" } } };
+
+            Assert.Equal("2", list.minAsString);
+            Assert.Equal("9", list.maxAsString);
+        }
     }
 }

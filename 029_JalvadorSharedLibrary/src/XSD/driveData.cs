@@ -111,8 +111,8 @@ namespace Jalvador.SharedLibrary.XSD
 
 
         /// <summary>
-        /// Builds a driveData_t, so a rtexDriveData_t loses its type and absoluteEncoderInfoId when
-        /// cloned.
+        /// Builds a driveData_t; rtexDriveData_t overrides this to keep its type and
+        /// absoluteEncoderInfoId when cloned.
         /// </summary>
         public override deviceData_t clone()
         {
@@ -157,6 +157,13 @@ namespace Jalvador.SharedLibrary.XSD
         }
 
         public int absoluteEncoderInfoId { get; set; }
+
+        public override deviceData_t clone()
+        {
+            rtexDriveData_t copy = (rtexDriveData_t)MemberwiseClone();
+            copy.parameters = parameters.Select(p => p.clone()).ToArray();
+            return copy;
+        }
     }
 
 
@@ -248,8 +255,8 @@ namespace Jalvador.SharedLibrary.XSD
         /// Uses the entries in file order and not by value. Both properties throw when the list is
         /// empty or null.
         /// </summary>
-        public string minAsString => @enum.First().ToString();
-        public string maxAsString => @enum.Last().ToString();
+        public string minAsString => @enum.First().value.ToString();
+        public string maxAsString => @enum.Last().value.ToString();
 
         public bool IsValidValue(string value)
         {
