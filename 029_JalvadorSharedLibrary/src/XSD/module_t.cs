@@ -31,6 +31,8 @@ namespace Jalvador.SharedLibrary.XSD
             this.txPdoMapping = "0x1A00";
             this.maxRxPdoObjects = 5;
             this.maxTxPdoLength = 20;
+            this.maxRxPdoLength = -1;
+            this.maxTxPdoObjects = -1;
             this.autoDetectPdo = true;
             this.ModuleType = moduleType_t.Generic;
         }
