@@ -193,13 +193,13 @@ namespace Jalvador.SharedLibrary.XSD
                     // Adding 97 back gives the test form again. The call only re-rounds it to 4
                     // digits and lowers it by 97.
                     IsTestFirmwareBuild(versionA + CONVENTIONAL_BUILD_VERSION_CORRECTION, FeaturesHelper.NUM_FRACTIONAL_DIGITS_DEV_VERSION, out ver);
-                    return (ver <= versionB) ? 1 : -1;
+                    return (ver >= versionB) ? 1 : -1;
                 }
                 else
                 {
                     ver = versionB;
                     IsTestFirmwareBuild(versionB + CONVENTIONAL_BUILD_VERSION_CORRECTION, FeaturesHelper.NUM_FRACTIONAL_DIGITS_DEV_VERSION, out ver);
-                    return (ver <= versionA) ? -1 : 1;
+                    return (ver >= versionA) ? -1 : 1;
                 }
             }
 
@@ -272,7 +272,7 @@ namespace Jalvador.SharedLibrary.XSD
                 decimal minVer = -1.0M;
                 foreach (var versionRange in feature.Version)
                 {
-                    if (minVer == -1.0M || FeaturesHelper.CompareFirmwareVersions((double)minVer, (double)versionRange.Min) < 0)
+                    if (minVer == -1.0M || FeaturesHelper.CompareFirmwareVersions((double)minVer, (double)versionRange.Min) > 0)
                     {
                         minVer = versionRange.Min;
                     }
