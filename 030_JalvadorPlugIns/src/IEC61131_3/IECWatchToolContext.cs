@@ -104,7 +104,7 @@ namespace Jalvador.PlugIns.IEC61131_3
                 }
                 UpdateRuntimeValue(null, false, null);
                 if (!string.IsNullOrEmpty(_variablePath))
-                    _variable = _context.FindVariable(_variablePath, _context);
+                    _variable = _context.FindVariable(string.IsNullOrEmpty(_groupName) ? _variablePath : _groupName + "\\" + _variablePath.Substring(_groupName.Length + 1), _context);
             }
 
             public void BindTo(ContainerTask task)
