@@ -258,14 +258,14 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             throw new ArgumentException(string.Format(Properties.Localizable.StrUnrecognizedToken_0_, token));
                         }
                         
-                        token = token.Substring(0, pos);
+                        string arrayName = token.Substring(0, pos);
                         if (indecesProvider != null)
                         {
                             path.Add(new ProcessVariablePathElement() { ArrayIndeces = indecesProvider });
                         }
                         else
                         {
-                            throw new ApplicationException(string.Format(Properties.Localizable.StrUnsupportedArrayIndecesExpression_0_, token));
+                            throw new ApplicationException(string.Format(Properties.Localizable.StrUnsupportedArrayIndecesExpression_0_, arrayName));
                         }                            
                         ProcessComplexToken(token, match_pos + 1, path);
                         return;
