@@ -17,6 +17,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         {
             // Text of the binding the variable currently has, which is the one kept on resolve.
             _this                   = _var.Binding.Factory.InlineText(_var.Binding, _var.VariableType);
+            _other                  = binding.Factory.InlineText(binding, _var.VariableType);
+            _newBinding             = _var.Binding;
         }
 
         public override string Description
