@@ -834,16 +834,17 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             iecVariable.Comment = globalVar.Comment ?? string.Empty;
 
             // Update Local Variable IO mapping
-            if ((globalVar.Binding == null || globalVar.Binding.VariableBindingType == BindingType.Normal)
-                && iecVariable.Binding.Index != globalVar.Offset / 8)
+            if (globalVar.Binding == null || globalVar.Binding.VariableBindingType == BindingType.Normal)
             {
-                iecVariable.Binding.Index = globalVar.Offset / 8;
-                iecVariable.Binding.ApplyTo(iecVariable);
+                if (iecVariable.Binding.Index != globalVar.Offset / 8)
+                {
+                    iecVariable.Binding.Index = globalVar.Offset / 8;
+                    iecVariable.Binding.ApplyTo(iecVariable);
+                }
             }
             else
             {
-                // Reached for non-Normal bindings, and also for Normal ones whose index already
-                // matches; in that case a new binding is still built and applied.
+                // Reached for non-Normal bindings; a new binding is built and applied.
                 var factory = VariableBindingFactory.GetFactoryFor(globalVar.Binding.VariableBindingType, IECBindingIsSupportedBy.GetIECBindingIsSupportedBy(iecVariable.Container.Controller, iecVariable));
 
                 var newBindingIEC = factory.CreateBinding(factory.ProfileName, iecVariable.Manager);
@@ -984,7 +985,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 // For string variable compare also dimension
                 if ((globalVar.Type == VT_STRING)
                         &&
-                        globalVar.Dimensions != iecVariable.StringLength.ToString())
+                        globalVar.StringLength != iecVariable.StringLength.ToString())
                 {
                     return false;
                 }
@@ -1404,6 +1405,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     {
                         //Type changed
                         localMembers.Remove(iecVariable);
+                        iecVariable.RemoveFromProject();
+                        iecVariable.Dispose();
                     }
                     iecVariable = targetType.Group.ForceCreateVariable(type,
                                             /* string_length = */ size, false,
