@@ -133,10 +133,28 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
 					foreach(var newType in e.NewItems.OfType<IECObjectType>())
 					{
-						// Only Add and Reset refresh the lookup, keyed by display name; a later
+						// The lookup is keyed by display name; a later
 						// type with the same display name replaces the earlier entry instead of
 						// throwing.
 						_quickFindTypes[newType.DisplayName] = newType;
+					}
+					break;
+
+				case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
+				case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+					foreach (var oldType in e.OldItems.OfType<IECObjectType>())
+					{
+						foreach (var key in _quickFindTypes.Where(p => p.Value == oldType).Select(p => p.Key).ToList())
+						{
+							_quickFindTypes.Remove(key);
+						}
+					}
+					if (e.NewItems != null)
+					{
+						foreach (var newType in e.NewItems.OfType<IECObjectType>())
+						{
+							_quickFindTypes[newType.DisplayName] = newType;
+						}
 					}
 					break;
 
