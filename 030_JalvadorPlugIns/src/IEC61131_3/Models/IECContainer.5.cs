@@ -720,6 +720,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
 			uint dwFlags = 0;
 			uint kind = DBSrv.GetKindOfObject(progId);
+			if (kind == (uint)DBConstants.LD_ENUMDATATYPE)
+			{
+				using (DBSrv.LockStringValueBuffer())
+					DBSrv.GetTypeDesc(DbClient, ProjectID, progId, out dwFlags);
+			}
 			if (kind != (uint)DBConstants.LD_ENUMDATATYPE)
 			{
 				string desc = DBSrv.GetProperty(DbClient, ProjectID, progId, (int)DBProps.TYPE_DESC);
