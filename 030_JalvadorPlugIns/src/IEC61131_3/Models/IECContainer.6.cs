@@ -400,11 +400,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                           "K5DBEV_FILERENAMED")
                                          + "," + lParam + ")");
                     }
-                    else if (notif == (uint)XmlPropertiesSrvCode.PRGSRV_LANGUAGECHANGE)
+                    else if (notif == (uint)XmlPropertiesSrvCode.PRGSRV_LANGUAGECHANGE || notif == (uint)XmlPropertiesSrvCode.PRGSRV_PROPCHANGE)
                     {
-                        // This branch is entered only for PRGSRV_LANGUAGECHANGE, so the
-                        // PRGSRV_PROPCHANGE test inside it is always false and the event text is
-                        // always K5DBEV_COMMLANGCHANGED.
+                        // The event text is K5DBEV_EXTPROPCHANGED for a property change and
+                        // K5DBEV_COMMLANGCHANGED for a language change.
                         Project.SetDirty("EVENT(" +
                                          (notif == (uint)XmlPropertiesSrvCode.PRGSRV_PROPCHANGE ? "K5DBEV_EXTPROPCHANGED" : "K5DBEV_COMMLANGCHANGED")
                                          + "," + lParam + ")");
