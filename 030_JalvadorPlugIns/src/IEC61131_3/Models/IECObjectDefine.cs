@@ -1,6 +1,7 @@
 namespace Jalvador.PlugIns.IEC61131_3.Models
 {
     using System;
+	using System.Globalization;
 	using Jalvador.CommunicationsLibrary;
 	using Jalvador.PlugIns.IEC61131_3.NativeAPI;
 
@@ -48,9 +49,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 				if (_isString == null)
 				{
 					double d = 0;
-					// Double.TryParse uses the current culture, so a constant such as 1.5 may be
-					// seen as text on a system that uses a comma as decimal separator.
-					if (Double.TryParse(Value, out d))
+					// The invariant culture is used so that a constant such as 1.5 is read as a
+					// number whatever the decimal separator of the system.
+					if (Double.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
 						_isString = false;
 					else
 						_isString = true;
