@@ -50,13 +50,15 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 {
                     // move file
                     string oldFileName = FileName;
+                    string oldDisplayName = _displayName;
                     _displayName = displayName;
                     if (System.IO.File.Exists(oldFileName))
                     {
-                        // An existing file at the new name is deleted so the move does not fail.
-                        if (File.Exists(FileName))
+                        // An existing other file at the new name is kept and the rename is not done.
+                        if (File.Exists(FileName) && !string.Equals(oldFileName, FileName, System.StringComparison.OrdinalIgnoreCase))
                         {
-                            File.Delete(FileName);
+                            _displayName = oldDisplayName;
+                            return;
                         }
                         File.Move(oldFileName, FileName);
                     }
