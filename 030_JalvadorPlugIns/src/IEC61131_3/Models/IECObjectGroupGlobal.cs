@@ -102,7 +102,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             uint varID = InsertFromSerializedCore(serializedVar, index);
             if (varID != 0)
             {
-                return CreateInsertVariable(varID, null);
+                var pasted = new IECObjectVariable(Container, varID, this);
+                return CreateInsertVariable(varID, null, pasted.Comment, pasted.IsReadOnly, pasted.ArrayMultyDimension,
+                    pasted.InitialValue, pasted.IsRetain, pasted.APIAccess);
             }
             return null;
         }
