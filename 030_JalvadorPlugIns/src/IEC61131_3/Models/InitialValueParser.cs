@@ -407,6 +407,22 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 						index++; left--;
 						startPos = index;
 					}
+					else if (initialValue[index] == '\'' || initialValue[index] == '"')
+					{
+						// Skips a string literal, so commas inside quotes do not split the element.
+						// '$' escapes the next character.
+						char quote = initialValue[index];
+						index++; left--;
+						while (left > 0 && initialValue[index] != quote)
+						{
+							int step = initialValue[index] == '$' && left > 1 ? 2 : 1;
+							index += step; left -= step;
+						}
+						if (left > 0)
+						{
+							index++; left--;
+						}
+					}
 					else if (initialValue[index] == '(')
 					{
 						// Jumps to the matching bracket, so commas inside nested values do not
