@@ -164,7 +164,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 }
             }
             _items.Clear();
-            _items.BulkAdd(_project.EnumGroupables(this));
+            if (_project != null)
+                _items.BulkAdd(_project.EnumGroupables(this));
             NotifyPropertyChanged("IsVisible");
         }
         public void LoadFromXml(XmlElement xmlItem)
