@@ -65,14 +65,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                                                                               ProjectItemTypeCapabilities.FFLD);
 
         /// <summary>
-        /// Uses the same ".LD" extension and icon as DescriptorLD but another language. Its
-        /// importer resolves the TaskDescriptor, while the other POU descriptors resolve the
-        /// LibraryDescriptor.
+        /// Uses the same ".LD" extension and icon as DescriptorLD but another language. Like the
+        /// other POU descriptors, its importer resolves the LibraryDescriptor.
         /// </summary>
         public static readonly POUDescriptor DescriptorFFLD = new POUDescriptor(IconSet.Program_LD,
                                                                               Jalvador.PlugIns.IEC61131_3.Properties.Localizable.Descr_LD,
                                                                               (prj, name, stg, context, grp) => IECObjectFactory.CreateSubItem(prj, name, stg, grp, DescriptorFFLD, context),
-                                                                              (prj, name, fileName, stg, grp) => IECObjectFactory.ImportSubItem(prj, name, fileName, stg, grp, ServiceManager.GetService<TaskDescriptor>(), DescriptorFFLD),
+                                                                              (prj, name, fileName, stg, grp) => IECObjectFactory.ImportSubItem(prj, name, fileName, stg, grp, ServiceManager.GetService<LibraryDescriptor>(), DescriptorFFLD),
                                                                               POULanguage.FFLD,
                                                                               ".LD",
                                                                               0,
