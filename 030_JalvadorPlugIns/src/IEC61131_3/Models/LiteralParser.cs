@@ -70,7 +70,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 				{
 					if(value.StartsWith(pre, StringComparison.InvariantCultureIgnoreCase ))
 					{
-						return this.TryParse(value.Substring(pre.Length),out result);
+						return this.TryParse(value.Substring(index + 1),out result);
 					}
 				}
                 // other literals (binaries, hexas)
