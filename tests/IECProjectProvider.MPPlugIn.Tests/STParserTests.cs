@@ -47,6 +47,18 @@ namespace IECProjectProvider.MPPlugIn.Tests
             Assert.True(vars.Single(v => v.Name.ToString() == "Done").IsOutput);
         }
 
+        // a comment on its own line belongs to the next declaration and cuts nothing off it; a
+        // VAR RETAIN block makes its variables retain
+        [Fact]
+        public void CommentLineAndRetainBlockReachTheDeclaration()
+        {
+            string text = "VAR RETAIN\n(*count of parts*)\nCount : DINT;\nEND_VAR\n";
+            var vars = STParser.ParseVariables(text, null, null).SelectMany(s => s.Variables).ToList();
+            Assert.Equal(new[] { "Count" }, vars.Select(v => v.Name.ToString()).ToArray());
+            Assert.Equal("count of parts", vars[0].Comments.Single().ToString());
+            Assert.NotNull(vars[0].IsRetain);
+        }
+
         [Fact]
         public void RepeatedTypeNameIsRefused()
         {

@@ -110,6 +110,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         Definition definition = new Definition(text, match.Index, match.Length) { Scope = this };
                         if (match.Groups["retain"].Success)
                             definition.IsRetain = new TextSegment(text, match.Groups["retain"].Index, match.Groups["retain"].Length);
+                        else if (this.IsRetain)
+                            definition.IsRetain = new TextSegment(text, SegmentPos, StartTag.Length);
                         if (match.Groups["unified_api_access"].Success)
                             definition.UnifiedApiAccess = new TextSegment(text, match.Groups["unified_api_access"].Index, match.Groups["unified_api_access"].Length);
                         if (match.Groups["const"].Success)
@@ -194,10 +196,12 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                             string comment = STParser.EatComment(text, wordStart,
                                                            length - (wordStart - startAt));
                             // The stored segment starts after the comment marker, so wordStart +
-                            // wordLength skips "//" or "(*", but its length is taken from the
-                            // whole eaten comment, which still includes the opening marker.
-                            comments.Add(new TextSegment(text, wordStart + wordLength, comment.Length));
-                            RecalcLength(wordStart + wordLength + comment.Length, ref length, ref startAt);
+                            // wordLength skips "//" or "(*", and its length leaves out both the
+                            // opening and the closing marker.
+                            string closer = word == "(*" ? "*)" : "\n";
+                            int closerLength = comment.EndsWith(closer) ? closer.Length : 0;
+                            comments.Add(new TextSegment(text, wordStart + wordLength, Math.Max(0, comment.Length - wordLength - closerLength)));
+                            RecalcLength(wordStart + comment.Length, ref length, ref startAt);
                             if (length > 0)
                                 match = Definition.s_RegexDefinition.Match(text, startAt, length);
                         }
@@ -2863,8 +2867,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 {
                     if (openBracket == '(' && i < (endPos - 1) && text[i + 1] == '*')
                     {
-                        string c = EatComment(text, i, endPos - i + 1);
-                        i += c.Length;
+                        string c = EatComment(text, i, endPos - i);
+                        i += c.Length - 1;
                     }
                     else
                         openBrackets++;
