@@ -636,6 +636,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             scope_open = "(";
             scope_close = ")";
             int remainingLength = pos + 1;
+            int closedLevel = 0;
 
             while (remainingLength > 0)
             {
@@ -650,27 +651,32 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     return false;
 
                 {
-                    if (word == "(")
+                    if (word == ")" || word == "]")
                     {
-                        // Skips a "(" followed by "*" so a comment opener is not taken as a
-                        // bracket. A "(" in the last character is also skipped.
-                        if (wordStart < (lineText.Length - 1) && lineText[wordStart + 1] != '*')
+                        // A closer at the cursor itself is left to the forward search, which
+                        // counts a cursor on the closer as outside.
+                        if (wordStart < current)
+                            closedLevel++;
+                    }
+                    // Skips a "(" followed by "*" so a comment opener is not taken as a bracket.
+                    // A "(" in the last character is also skipped.
+                    else if ((word == "(" && wordStart < (lineText.Length - 1) && lineText[wordStart + 1] != '*') || word == "[")
+                    {
+                        if (closedLevel > 0)
+                        {
+                            closedLevel--;
+                        }
+                        else
                         {
                             scope_start = wordStart;
                             scope_open = word;
                             break;
                         }
                     }
-                    else if (word == "[")
-                    {
-                        scope_start = wordStart;
-                        scope_open = word;
-                        break;
-                    }
                 }
 
-                // The backward search does not count nesting: any ")" or "]" passed on the way is
-                // ignored, so the first "(" or "[" found to the left is taken as the opener.
+                // The backward search counts nesting: each ")" or "]" passed on the way skips one
+                // "(" or "[" further left, so the first unclosed opener is taken.
                 pos = wordStart - 1;
                 remainingLength = pos + 1;
 
