@@ -118,25 +118,25 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 				if (_programs.Count > 0)
 				{
 					//move each one
-					string lastProgramName = _programs[_programs.Count - 1].Name;
+					string lastProgramName = null;
 					// Walking backwards, each program is moved up until it sits before the one
 					// placed after it. For list A,B,C: B is raised above C, then A above B.
-					for (int i = _programs.Count - 2; i >= 0; i--)
+					for (int i = _programs.Count - 1; i >= 0; i--)
 					{
 						IECObjectPOU proj = task.FindProgram(_programs[i].Name);
 
 						if (proj != null && !proj.IsSubProgram && !proj.IsUDFB && !proj.IsAction)
 						{
-							while (ProgramIsAfter(proj.DisplayName, lastProgramName, task))
+							while (lastProgramName != null && ProgramIsAfter(proj.DisplayName, lastProgramName, task))
 							{
 								// A failed move would otherwise loop forever, so it aborts the
 								// whole apply.
 								if (!proj.Move(true))
 									throw new ApplicationException(string.Format(Localizable.StrFailedToMoveProgram_0_, proj.DisplayName));
 							}
-						}
 
-						lastProgramName = _programs[i].Name;
+							lastProgramName = _programs[i].Name;
+						}
 					}
 				}
 			}
