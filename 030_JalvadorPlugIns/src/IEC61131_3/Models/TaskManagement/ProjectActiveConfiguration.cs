@@ -131,12 +131,12 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 				{
 					if (configuration.IsAutorun)
 					{
-						if (cfg.IsAutorun || cfg.AutorunProcess != configuration.AutorunProcess)
+						if (!cfg.IsAutorun || cfg.AutorunProcess != configuration.AutorunProcess)
 							_controller.SetAutorun(cfg, configuration.AutorunProcess);
 					}
 					else
 					{
-						if (!cfg.IsAutorun)
+						if (cfg.IsAutorun)
 							_controller.ClearAutorun(cfg);
 					}
 				}
