@@ -265,9 +265,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
         /// </summary>
         public void LoadFromTask()
         {
-            // Values are read from the task under a disabler, so they are not written straight
-            // back to the task or serialized.
-            using (DisableApplyBack())
+            // Values are read from the task with apply-back switched off, so they are not written
+            // straight back to the task or serialized.
+            var oldApplyBack = EnableApplyBack;
+            EnableApplyBack = false;
+            try
             {
                 if (_task.IsContentLoaded)
                 {
@@ -277,6 +279,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
                 }
                 AutorunProcess = _task.AutorunProcess;
                 IsAutorun = _task.IsAutorun;
+            }
+            finally
+            {
+                EnableApplyBack = oldApplyBack;
             }
             
             if (_task.IsContentLoaded)
