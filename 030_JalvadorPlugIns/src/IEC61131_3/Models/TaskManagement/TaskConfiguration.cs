@@ -81,7 +81,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 			IsFreeRun = element.GetAttributeValueOrDefault<bool>(s_keyIsFreeRun, true);
 			// Defaults when missing: free run on, timing 200, autorun process -1 with autorun off.
 			// The field's own default timing is 10.0.
-			CycleTiming = element.GetAttributeValueOrDefault<int>(s_keyCycleTiming, 200);
+			CycleTiming = element.GetAttributeValueOrDefault<double>(s_keyCycleTiming, 200);
 			AutorunProcess = element.GetAttributeValueOrDefault<int>(s_keyAutoRunProcess, -1);
 			IsAutorun = element.GetAttributeValueOrDefault<bool>(s_keyIsAutoRun, false);
 
