@@ -148,7 +148,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         /// </summary>
         private void CheckForIndexInAutoRange(VariableBinding binding)
         {
-            if (binding != null && binding.IsComplete && !binding.IsAuto)
+            if (_var != null && _group != null && binding != null && binding.IsComplete && !binding.IsAuto)
             {
                 switch (Jalvador.SharedLibrary.Global.VariableBindingCheck.VariableFactoryToBindingType(binding.Factory))
                 {
