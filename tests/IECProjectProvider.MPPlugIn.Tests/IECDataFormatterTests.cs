@@ -14,5 +14,15 @@ namespace IECProjectProvider.MPPlugIn.Tests
             Assert.Equal("5", formatter.FromIECSignedInteger32bits("2#101"));
             Assert.False(formatter.IsValidIECSignedInteger32bits("3#12"));
         }
+
+        // a STRING value already quoted and escaped is passed on as it is, and a time without a
+        // prefix is left unchanged by the short form
+        [Fact]
+        public void FormattedValuesAreKept()
+        {
+            var formatter = new IECDataFormatter();
+            Assert.Equal("'it$'s 5$$'", formatter.ToIECConstantExpresions("STRING", "'it$'s 5$$'"));
+            Assert.Equal("5s", formatter.ToShortTimeFormat("5s"));
+        }
     }
 }

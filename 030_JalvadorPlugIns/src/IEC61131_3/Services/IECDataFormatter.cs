@@ -369,7 +369,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
 
             for (int i = 1; i < value.Length - 1; i++)
             {
-                if (StringEscapeSequenceHelper.NeedEscape(value, i))
+                if (StringEscapeSequenceHelper.EscapeAtPos(value, i))
+                    i++;
+                else if (StringEscapeSequenceHelper.NeedEscape(value, i))
                     return false;
             }
 
@@ -400,7 +402,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (String.IsNullOrWhiteSpace(time))
                 return time;
 
-            if (time.StartsWith("TIME#", StringComparison.InvariantCultureIgnoreCase) || !time.StartsWith("T#", StringComparison.InvariantCultureIgnoreCase))
+            if (time.StartsWith("TIME#", StringComparison.InvariantCultureIgnoreCase))
                 return "T" + time.Substring(4);
 
             return time;
