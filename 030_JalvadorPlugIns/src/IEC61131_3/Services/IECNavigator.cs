@@ -96,8 +96,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                         {
                             // A local variable was found in the program editor, so the method
                             // returns null even though a window was opened.
-                            view.__localVariables.NavigateTo(entry.VariableName);
-                            return null;
+                            if (view.__localVariables.NavigateTo(entry.VariableName))
+                                return null;
                         }
 
                     }
