@@ -82,12 +82,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 DBReg.GetTypes("*", ids);
 
                 var types = ids.Select((uint tId) => new RegType() { ID = tId }).ToList();
-                // The text parsing runs on a worker thread while names and comments load on this
-                // one. Each step writes different fields of the same RegType objects, but
-                // ParceTypeText reads Name to build enum members and writes Name for structures,
-                // so it can overlap with LoadTypeInfoCore setting Name.
-                var texts = Task.Run(() => ParceTypesText(types));
+                // Names and comments load on this thread first; the text parsing then runs on a
+                // worker thread. ParceTypeText reads Name to build enum members and writes Name
+                // for structures, so it starts only after LoadTypeInfoCore has set Name.
                 LoadTypeInfoCore(types);
+                var texts = Task.Run(() => ParceTypesText(types));
                 // Wait rethrows a failure from the text parsing as an AggregateException, and it
                 // must finish before the list is returned.
                 texts.Wait();
@@ -238,7 +237,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                         // A structure can wait under more than one key across passes, so Distinct
                         // keeps it from being retried twice in one round.
                         var list = missingTypes.Values.SelectMany((List<RegType> item) => item).Distinct().ToList();
-                        foreach (var key in missingTypes.Keys)
+                        var keys = missingTypes.Keys.Where((string k) => !list.Any((RegType t) => string.Equals(t.Name, k, StringComparison.OrdinalIgnoreCase))).ToList();
+                        foreach (var key in keys.Count > 0 ? keys : missingTypes.Keys.ToList())
                         {
                             Types.Add(new UnknowType(key));
                         }
