@@ -73,9 +73,9 @@ namespace Jalvador.PlugIns.IEC61131_3.ViewModels
 
         private void NotifyCollectionChanged(NotifyCollectionChangedAction action)
         {
-            // Raised as a bare action with no items, which listeners must treat as a generic
+            // Raised as a Reset with no items, which listeners must treat as a generic
             // change.
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(action));
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void Dispose()
