@@ -201,10 +201,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                                 // the rest stay in place.
                                 if (operationContext.Cancel) throw new System.OperationCanceledException();
                                 // Variables are looked up by group and name because the snapshots
-                                // hold no live references; a variable that is already gone is
+                                // hold no live references; a variable that is already gone, or
+                                // whose type is deleted too (the type's snapshot keeps it), is
                                 // skipped.
                                 IECObjectVariable toRemove = variable.Project.FindVariable(variable.GroupName, variable.VarName);
-                                if (toRemove != null)
+                                if (toRemove != null && !_groups.Any(g => g.GroupName == variable.GroupName))
                                 {
                                     progress.Percentage = currentFileIndex / _variables.Count * 100;
                                     // The UI is refreshed only every 16 removed items to keep bulk
