@@ -29,10 +29,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
          string text = textArea.Document.Text;
          bool mustUseVariable = false;
 
-         // Walks back from the start of the word being completed to the first character that is
-         // not whitespace. The loop stops before index 0, so that character is never checked.
+         // Walks back from the start of the word being completed to the first newline or character
+         // that is not whitespace. The loop stops before index 0, so that character is never checked.
          for(int i = completionSegment.Offset - 1; i > 0; i--) {
             var ch = text[i];
+            if(ch == '\n') { break; }
             if(!char.IsWhiteSpace(ch)) {
                // A ';' or a newline means the call starts a statement of its own. Any other
                // character means it is part of an expression, so the call is generated in its
