@@ -81,7 +81,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if(e is PropertyChangedEventArgs pce) {
                // The brush itself is changed, so text that already uses it is recoloured without a
                // new brush.
-               _brush.Color = SettingToColor(pce.PropertyName);
+               _brush.Color = SettingToColor(_settingName);
             }
          }
          // Returns true for every event, including ones it did not act on.
