@@ -163,7 +163,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             }
             catch (Exception e)
             {
-                Content = e.Message;
+                MPMessageBox.Show(MPMessageBox.Outlook.Error, this, Localizable.StrError, e.Message, true);
             }            
         }
 
