@@ -42,9 +42,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         }
         private string SfcChildNameFromEditor(SFCChildContext context)
         {
-            // Yields names like "2_15" for level 2, item 15; because it starts with a digit it is
-            // not a valid XML name, so creating this element would throw.
-            return string.Format("{0}_{1}",context.Level, context.ItemID);
+            // Builds names like "2_15" for level 2, item 15; a leading digit is not legal in an
+            // XML name, so the name is passed through EncodeName like program names are.
+            return XmlConvert.EncodeName(string.Format("{0}_{1}",context.Level, context.ItemID));
         }
         /// <summary>
         /// When create is true, a missing entry is written as empty and then read back until it
