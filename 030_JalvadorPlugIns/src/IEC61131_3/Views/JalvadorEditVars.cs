@@ -353,9 +353,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     int pos = text.IndexOf(closeTag, keywordPos + openTag.Length, StringComparison.InvariantCultureIgnoreCase);
                     if(pos < 0)
                     {
-                        // A block without a matching close tag replaces the whole document with a
-                        // new block.
-                        __Editor.Document.Text = newText;
+                        // A block without a matching close tag is kept and a new block is added at
+                        // the end.
+                        __Editor.Document.Text = text + "\r\n" + newText;
                     }
                     else
                     {
