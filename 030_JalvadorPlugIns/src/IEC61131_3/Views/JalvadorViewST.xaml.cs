@@ -2134,7 +2134,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
     public virtual void PushCaret()
     {
-      var caret = new CaretPos() { Line = (int)CaretLine, Column = (int)CaretColumn };
+      var caret = new CaretPos() { Line = (int)CaretLine - 1, Column = (int)CaretColumn - 1 };
       _caretStack.Push(caret);
     }
 
