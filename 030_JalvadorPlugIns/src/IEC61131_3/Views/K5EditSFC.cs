@@ -263,7 +263,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         /// </summary>
         public static IItemView CreateViewFromContext(SFCChildContext context)
         {
-            // Transition notes have no case here, so a context at that level yields null.
+            // A context at any level without a case here yields null.
             switch (context.Level)
             {
                 case Level2Item.L2I_STEP_DEFAULT:
@@ -278,6 +278,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     return context.Parent.CreatePopupEditor_P1(context.ItemID, context.LangType);
                 case Level2Item.L2I_TRAN_CODE:
                     return context.Parent.CreatePopupEditor_Transition(context.ItemID, context.LangType);
+                case Level2Item.L2I_TRAN_NOTES:
+                    return context.Parent.CreatePopupEditorCommon(context.ItemID, Level2Item.L2I_TRAN_NOTES);
                 default:
                     return null;
             }
@@ -1105,7 +1107,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             _controlCommands.Add(new ControlCommand_OpenElement(this, Localizable.StrOpenP0,              IconSet.SFC_Open_P0,        Level2Item.L2I_STEP_P0,      true));
             _controlCommands.Add(new ControlCommand_OpenElement(this, Localizable.StrOpenStepNotes,       IconSet.SFC_Open_Notes,     Level2Item.L2I_STEP_NOTES,   true));
             _controlCommands.Add(new ControlCommand_OpenElement(this, Localizable.StrOpenCondition,       IconSet.SFC_Open_Condition, Level2Item.L2I_TRAN_CODE,    false));
-            _controlCommands.Add(new ControlCommand_OpenElement(this, Localizable.StrOpenTransitionNotes, IconSet.SFC_Open_Notes,     Level2Item.L2I_STEP_DEFAULT, false));
+            _controlCommands.Add(new ControlCommand_OpenElement(this, Localizable.StrOpenTransitionNotes, IconSet.SFC_Open_Notes,     Level2Item.L2I_TRAN_NOTES,   false));
             #endregion Sfc Editor InitCommands override
             #endregion Toolbar specific comands, Menu Items and Context Menu Commands
         }
