@@ -317,7 +317,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
 		private bool SetItemText(IntPtr item, int column, string newText)
 		{
-			return new IntPtr(this.ExecuteCommand(3, new[] { "SETITEMTEXT", item.ToString(), column.ToString(), newText })) != IntPtr.Zero;
+			return new IntPtr(this.ExecuteCommand(4, new[] { "SETITEMTEXT", item.ToString(), column.ToString(), newText })) != IntPtr.Zero;
 		}
 
 		private bool SelectItem(IntPtr item)
@@ -392,7 +392,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
 		private bool SetItemColor(IntPtr item, int color)
 		{
-			return new IntPtr(this.ExecuteCommand(2, new string[] { "SETITEMCOLOR", item.ToString(), color.ToString() })) != IntPtr.Zero;
+			return new IntPtr(this.ExecuteCommand(3, new string[] { "SETITEMCOLOR", item.ToString(), color.ToString() })) != IntPtr.Zero;
 		}
 
 		private bool SetItemColor(IntPtr item, Color color)
@@ -622,7 +622,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
 					if (tmpResult == null)
 					{
-						tmpResult = ReplaceItem(item, m, line, searchParameters);
+						tmpResult = ReplaceItem(item, m, GetItemIndex(item), searchParameters);
 						return true;
 					}
 					this.SelectItem(item);
