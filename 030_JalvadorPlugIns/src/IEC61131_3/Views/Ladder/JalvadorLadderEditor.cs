@@ -1335,6 +1335,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.Ladder
 				Model = null;
 			}
 
+			if (__timer != null)
+			{
+				__timer.Stop();
+				__timer.Tick -= UpdateRuntimeValues;
+				__timer = null;
+			}
+
 			if(_editor != null)
             {
 				_editor.BlockNavigate -= OnEditorBlockNavigate;
