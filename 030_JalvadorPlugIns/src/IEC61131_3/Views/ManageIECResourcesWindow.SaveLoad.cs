@@ -89,6 +89,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
       }
     }
     private Dictionary<string, string> _versionMap = new Dictionary<string, string>();
+    private string _rootNamespace = string.Empty;
 
     #endregion
     #endregion
@@ -106,11 +107,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
       // Version when it is saved.
       _versionMap.Clear();
 
-      foreach (XmlElement child in root.ChildNodes) {
+      foreach (XmlElement child in root.ChildNodes.OfType<XmlElement>()) {
         if (string.Compare(child.Name, BlockTag, true) == 0) {
           string blockName = null;
           string blockVersion = null;
-          foreach (XmlElement subChild in child.ChildNodes) {
+          foreach (XmlElement subChild in child.ChildNodes.OfType<XmlElement>()) {
             if (string.Compare(subChild.Name, BlockNameTag, true) == 0) {
               blockName = subChild.InnerText;
               continue;
@@ -206,10 +207,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
           }
           // Stored so that a later export writes the same root element back.
           this.RootTag = xmlDoc.DocumentElement.Name;
+          _rootNamespace = xmlDoc.DocumentElement.NamespaceURI;
           // Only the first IEC61131 element and its first Functions child are read.
-          foreach (XmlElement element in xmlDoc.DocumentElement.ChildNodes) {
+          foreach (XmlElement element in xmlDoc.DocumentElement.ChildNodes.OfType<XmlElement>()) {
             if (string.Equals(element.Name, "IEC61131", StringComparison.OrdinalIgnoreCase)) {
-              foreach (XmlElement funcs in element.ChildNodes) {
+              foreach (XmlElement funcs in element.ChildNodes.OfType<XmlElement>()) {
                 if (string.Equals(funcs.Name, "Functions", StringComparison.OrdinalIgnoreCase)) {
                   LoadFromXml(funcs);
                   break;
@@ -218,8 +220,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
               break;
             }
           }
-        } catch (Exception) {
-
+        } catch (Exception ex) {
+          MPErrorReport.ReportError(this, "Error", ex);
         }
       }
     }
@@ -247,7 +249,12 @@ namespace Jalvador.PlugIns.IEC61131_3.Views {
             this.LibNameTag = string.Empty;
 
             // Output shape: RootTag > IEC61131 > Functions > one Function element per block.
-            writer.WriteStartElement(RootTag);
+            int colon = RootTag.IndexOf(':');
+            if (colon > 0) {
+              writer.WriteStartElement(RootTag.Substring(0, colon), RootTag.Substring(colon + 1), _rootNamespace);
+            } else {
+              writer.WriteStartElement(RootTag);
+            }
             writer.WriteStartElement("IEC61131");
 
             writer.WriteStartElement("Functions");
