@@ -34,10 +34,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     return string.Format("{0} (FUN)", baseName);
                 case POUType.UDFB:
                     return string.Format("{0} (FB)", baseName);
-                // Types without a suffix leave the target value unchanged, instead of falling back
-                // to the plain name.
+                // Types without a suffix fall back to the plain name.
                 default:
-                    return Binding.DoNothing;
+                    return baseName;
             }
         }
 
