@@ -225,6 +225,10 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
          // Setting the name runs the validator at once, so a bad starting name shows its tooltip
          // as soon as the dialog opens.
          dlg.ItemName = name;
+         if (!string.IsNullOrEmpty(delimiter))
+         {
+            dlg.FileDelimiter = delimiter;
+         }
 
          // The ref values are written back only when the dialog returns true; on cancel both keep
          // what the caller passed.
