@@ -1291,10 +1291,21 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                 if (Model != null)
                 {
                     Model.Container.PropertyChanged -= OnProjectPropertyChanged;
+                    Model.Container.AddVariable -= OnVariablesChanged;
+                    Model.Container.RenameVariable -= OnVariablesChanged;
+                    Model.Container.DeleteVariable -= OnVariablesChanged;
+                    Model.Container.ChangeVariable -= OnVariablesChanged;
+                    if (Model.Container.GlobalDefines != null)
+                    {
+                        Model.Container.GlobalDefines.PropertyChanged -= GlobalDefines_PropertyChanged;
+                    }
                 }
                 __View.__Editor.TextArea.Caret.PositionChanged -= CaretPositionChangedHandler;
                 __View.__Editor.TextArea.TextEntered -= TextAreaTextEntered;
+                __View.__Editor.TextArea.KeyDown -= TextAreaKeyDown;
                 __View.__Editor.TextArea.PreviewKeyDown -= TextArea_PreviewKeyDown;
+                __View.__Editor.MouseHover -= EditorMouseHover;
+                __View.__Editor.MouseHoverStopped -= EditorMouseHoverStopped;
                 __View = null;
             }
             var sms = _snippets;
