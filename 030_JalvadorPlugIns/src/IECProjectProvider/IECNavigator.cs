@@ -178,7 +178,7 @@ namespace Jalvador.PlugIns.IECProjectProvider
 
             // Breakpoint file names are compared case-insensitively with the program's display
             // name. Editors whose context is not a program never match.
-            if (window.Control.Context is ProjectItemProgram && string.Compare(window.Control.Context.DisplayName, bpt.BkpFile, true) == 0) {
+            if (window.Control != null && window.Control.Context is ProjectItemProgram && string.Compare(window.Control.Context.DisplayName, bpt.BkpFile, true) == 0) {
                 return true;
             }
 
