@@ -57,12 +57,12 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
         }
 
         /// <summary>
-        /// Combines level and item id, e.g. level 2 and item 17 give "2_17"; a name starting with a
-        /// digit is not a valid XML name, so XElement rejects it.
+        /// Combines level and item id behind a letter prefix, e.g. level 2 and item 17 give "L2_17",
+        /// so the result is a valid XML name.
         /// </summary>
         private string SfcChildNameFromEditor(SFCChildContext context)
         {
-            return string.Format("{0}_{1}", context.Level, context.ItemID);
+            return string.Format("L{0}_{1}", context.Level, context.ItemID);
         }
 
         /// <summary>
