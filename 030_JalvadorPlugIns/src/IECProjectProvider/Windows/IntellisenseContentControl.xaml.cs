@@ -690,11 +690,11 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                 {
                     //the preferred type is not valid object, try to take variable type from global variables or variables of current program
                     preferredSymbolType = string.Empty;
-                    string contextGroup = _context.DisplayName;
+                    string contextGroup = _context != null ? _context.DisplayName : null;
                     var variableGroups = new List<ProjectItemGroup>() 
-                                        { _context.IECProject.FindGroup(contextGroup), 
-                                          _context.IECProject.TaskVariables, 
-                                          _context.IECProject.RetainVariables };
+                                        { contextGroup != null ? _parentProject.FindGroup(contextGroup) : null, 
+                                          _parentProject.TaskVariables, 
+                                          _parentProject.RetainVariables };
                     foreach (var group in variableGroups)
                     {
                         if (group != null)
