@@ -106,7 +106,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
             bool up = IsMoveUp(e.Parameter);
             // Enables a move only when the selection can go that way: moving up is blocked on the
             // first item and moving down on the last.
-            e.CanExecute = (_task.IsEditable ) && (this.__programs.SelectedItem != null) && (((this.__programs.SelectedItem == this.Programs.First()) != up) || ((this.__programs.SelectedItem == this.Programs.Last()) == up));
+            e.CanExecute = (_task.IsEditable ) && (this.__programs.SelectedItem != null) && (up ? (this.__programs.SelectedItem != this.Programs.First()) : (this.__programs.SelectedItem != this.Programs.Last()));
         }
 
         private void Cmd_Move_Executed(object sender, ExecutedRoutedEventArgs e)
