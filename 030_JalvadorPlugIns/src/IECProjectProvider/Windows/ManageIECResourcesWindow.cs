@@ -276,6 +276,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
         private string _blockNameTag = "BlockName";
         private string _libNameTag = "LibName";
         private string _libTag = "Library";
+        private string _rootNamespace = string.Empty;
         private Dictionary<string, string> _versionMap = new Dictionary<string, string>();
 
         private void OnCategoryChecked(object sender, RoutedEventArgs e)
@@ -825,14 +826,15 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                     // Remembered so a later export writes the same root element name, which import
                     // accepts again.
                     this.RootTag = doc.DocumentElement.Name;
+                    this._rootNamespace = doc.DocumentElement.NamespaceURI;
 
                     // Only the first IEC61131 element and its first Functions child are read, and
                     // later ones are ignored. Names are compared ignoring case.
-                    foreach (XmlElement b in doc.DocumentElement.ChildNodes)
+                    foreach (XmlElement b in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
                     {
                         if (string.Compare(b.Name, "IEC61131", true) == 0)
                         {
-                            foreach (XmlElement c in b.ChildNodes)
+                            foreach (XmlElement c in b.ChildNodes.OfType<XmlElement>())
                             {
                                 if (string.Compare(c.Name, "Functions", true) == 0)
                                 {
@@ -884,7 +886,15 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                             // Produces Root/IEC61131/Functions/Function, each Function holding a
                             // Name element and an optional Version element with a Min attribute,
                             // which is the same shape the import reads.
-                            writer.WriteStartElement(this.RootTag);
+                            var rootParts = this.RootTag.Split(':');
+                            if (rootParts.Length == 2)
+                            {
+                                writer.WriteStartElement(rootParts[0], rootParts[1], this._rootNamespace);
+                            }
+                            else
+                            {
+                                writer.WriteStartElement(this.RootTag, this._rootNamespace);
+                            }
                             writer.WriteStartElement("IEC61131");
                             writer.WriteStartElement("Functions");
                             SaveAsXml(writer);
