@@ -96,6 +96,29 @@ namespace JalvadorProfilesLib.Tests
             Assert.Equal(curve.ControlPoints.Count, read.ControlPoints.Count);
         }
 
+        // a profile saved where the decimal separator is a comma
+        [Fact]
+        public void AccelerationProfileSavedUnderADecimalCommaReadsBackItsIntervals()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var curve = (AccelerationCurve)CurveFactory.CreateSector("AccelerationCurve", new Container());
+                curve.UpdateCurve();
+                ((IntervalControlPoint)curve.ControlPoints.Last()).Delta = 0.5;
+
+                var generator = new ProfileBasicCodeGenerator();
+                var read = (AccelerationCurve)SectorReader.ReadSector(SectorWriter.WriteSector(curve, true, null, generator), generator, new Container());
+
+                Assert.Equal(0.5, ((IntervalControlPoint)read.ControlPoints.Last()).Delta, 6);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         private static string[] Generate(Curve curve)
         {
             string code = SectorWriter.WriteSector(curve, true, null, new ProfileBasicCodeGenerator());
