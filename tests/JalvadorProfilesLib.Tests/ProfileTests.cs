@@ -166,6 +166,29 @@ namespace JalvadorProfilesLib.Tests
             Assert.Equal("'Stop CamGen Sector" + curve.Index, lines.Last(l => l.Length > 0));
         }
 
+        // copying a sine profile onto one with a long lead-out and the two axes the other way round
+        [Fact]
+        public void CopiedSineProfileTakesLeadInAndSwappedAxes()
+        {
+            var source = (OffsetSinCurve)CurveFactory.CreateSector("OffsetSinCurve", new Container());
+            source.LeadOut = 20;
+            source.LeadIn = 50;
+            source.LinkAxis = 3;
+            source.MoveAxis = 2;
+            source.LinkAxis = 1;
+            var dest = (OffsetSinCurve)CurveFactory.CreateSector("OffsetSinCurve", new Container());
+            dest.LeadIn = 10;
+            dest.LeadOut = 80;
+            dest.LinkAxis = 2;
+
+            source.CopyTo(dest);
+
+            Assert.Equal(50.0, dest.LeadIn);
+            Assert.Equal(20.0, dest.LeadOut);
+            Assert.Equal(2, dest.MoveAxis);
+            Assert.Equal(1, dest.LinkAxis);
+        }
+
         // a piecewise profile as a cam link run by CAMBOX: its control points go into the table
         // records, the interpolation loop follows, and CAMBOX names the link axis and options
         [Fact]

@@ -306,12 +306,15 @@ namespace Jalvador.ProfilesLib.Models
             dest.TableLength = source.TableLength;
             dest.BaseDistance = source.BaseDistance;
             dest.ExcitationDistance = source.ExcitationDistance;
-            // LeadIn and LeadOut clamp against each other, so a copy may be cut short if dest
-            // still has a large LeadOut, e.g. dest LeadOut 80 caps LeadIn at 20.
+            // LeadIn and LeadOut clamp against each other, so LeadIn is applied again after
+            // LeadOut in case dest still had a large LeadOut, e.g. dest LeadOut 80 caps the first LeadIn at 20.
             dest.LeadIn = source.LeadIn;
             dest.LeadOut = source.LeadOut;
-            // MoveAxis and LinkAxis refuse equal values, so swapping axes from source may leave
-            // one unchanged.
+            dest.LeadIn = source.LeadIn;
+            // MoveAxis and LinkAxis refuse equal values, so when the axes are swapped LinkAxis
+            // first moves to a value used by neither axis.
+            if (dest.LinkAxis == source.MoveAxis)
+                dest.LinkAxis = Math.Max(source.MoveAxis, dest.MoveAxis) + 1;
             dest.MoveAxis = source.MoveAxis;
             dest.LinkAxis = source.LinkAxis;
             dest.LinkDistance = source.LinkDistance;
