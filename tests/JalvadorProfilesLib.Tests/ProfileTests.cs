@@ -54,6 +54,26 @@ namespace JalvadorProfilesLib.Tests
             Assert.False(edit.CanRedo);
         }
 
+        // a listener that sets another property of the curve while it is told of a change
+        [Fact]
+        public void PropertySetByAListenerDuringANotificationIsRaisedToo()
+        {
+            var curve = new PiecewiseCurve(new Container());
+            curve.UpdateCurve();
+            var raised = new List<string>();
+            curve.PropertyChanged += (s, e) =>
+            {
+                raised.Add(e.PropertyName);
+                if (e.PropertyName == "Name")
+                    curve.TableStart = 500;
+            };
+
+            curve.Name = "cam2";
+
+            Assert.Equal(500u, curve.TableStart);
+            Assert.Contains("TableStart", raised);
+        }
+
         [Fact]
         public void SectorWriterWritesControlPointsAndSampledTable()
         {

@@ -350,7 +350,12 @@ namespace Jalvador.ProfilesLib.Models {
             if (_eventSuppress.Count == 0) {
                 bool notify = false;
 
-                foreach (string propertyName in _pendingPropertiesChanged) {
+                // The batch is taken out of the set first, so a subscriber that sets another
+                // property queues it in a fresh batch instead of altering the one being raised.
+                List<string> pending = new List<string>(_pendingPropertiesChanged);
+                _pendingPropertiesChanged.Clear();
+
+                foreach (string propertyName in pending) {
                     base.NotifyPropertyChanged(propertyName);
 
                     // CanUndo and CanRedo changes do not alter the curve, so on their own they do
