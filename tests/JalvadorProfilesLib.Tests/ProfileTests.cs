@@ -234,6 +234,26 @@ namespace JalvadorProfilesLib.Tests
             Assert.Contains("CAMBOX(tablestart, tablestart + points - 1, 1, 400, 5, link_options, 0) AXIS(2)", lines);
         }
 
+        // copying a CAMBOX profile onto one whose move and link axes are the other way round
+        [Fact]
+        public void CopiedCamboxMoveTakesSwappedAxes()
+        {
+            var source = (PiecewiseCurve)CurveFactory.CreateSector("PiecewiseCurve", new Container());
+            source.MoveType = MovementType.CAMBOX;
+            var from = (Movement_CAMBOX)source.Move;
+            from.MoveAxis = 2;
+            from.LinkAxis = 1;
+            var dest = (PiecewiseCurve)CurveFactory.CreateSector("PiecewiseCurve", new Container());
+            dest.MoveType = MovementType.CAMBOX;
+            var to = (Movement_CAMBOX)dest.Move;
+            to.LinkAxis = 2;
+
+            source.CopyTo(dest);
+
+            Assert.Equal(2, to.MoveAxis);
+            Assert.Equal(1, to.LinkAxis);
+        }
+
         // every output and move writer fills its embedded template: each combination that the
         // writer factories offer is written (a writer whose template is missing fails in its type
         // initializer, and the factories then offer nothing for the curve), and no malformed

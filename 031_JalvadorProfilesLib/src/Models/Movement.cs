@@ -285,8 +285,10 @@ namespace Jalvador.ProfilesLib.Models
             if (!(other is Movement_CAMBOX))
                 throw new ArgumentException("other");
             dest.LinkDistance = LinkDistance;
-            // LinkAxis is copied before MoveAxis, so an axis swap can be refused while dest still
-            // holds the old move axis.
+            // LinkAxis is copied before MoveAxis; when dest still holds this link axis as its move
+            // axis, its MoveAxis first moves to a value used by neither axis.
+            if (LinkAxis == dest.MoveAxis)
+                dest.MoveAxis = Math.Max(LinkAxis, dest.LinkAxis) + 1;
             dest.LinkAxis = LinkAxis;
             dest.LinkOptions = LinkOptions;
             dest.CamboxStartPos = CamboxStartPos;
