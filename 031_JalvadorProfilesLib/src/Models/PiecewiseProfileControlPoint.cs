@@ -141,6 +141,10 @@ namespace Jalvador.ProfilesLib.Models
                     {
                         if (Type == ProfilePointType.LineEnd && x != previous.X)
                         {
+                            if (count >= 2 && x <= (Owner.ControlPoints[count - 2] as PiecewiseProfileControlPoint).X)
+                            {
+                                return false;
+                            }
                             swapWith = previous;    // This will trigger a reordering of the points
                             return true;
                         }
