@@ -28,15 +28,16 @@ namespace Jalvador.ProfilesLib.Views {
         private void EnsureObjects() {
             if (_plot != null && _plot.View.CurvesSource != null) {
                 while (_labels.Count < _plot.View.CurvesSource.Curves.Count()) {
-                    foreach (ICurve curve in _plot.View.CurvesSource.Curves) {
-                        CanvasObjectLabel label = null;
-                        CanvasObjectLine line = null;
-                        CreateLabel(ref label, ref line, curve.DisplayName);
-                        _labels.Add(label);
-                        _lines.Add(line);
-                    }
+                    ICurve curve = _plot.View.CurvesSource.Curves.ElementAt(_labels.Count);
+                    CanvasObjectLabel label = null;
+                    CanvasObjectLine line = null;
+                    CreateLabel(ref label, ref line, curve.DisplayName);
+                    _labels.Add(label);
+                    _lines.Add(line);
                 }
                 while (_labels.Count > _plot.View.CurvesSource.Curves.Count()) {
+                    RemoveChild(_labels.Last());
+                    RemoveChild(_lines.Last());
                     _labels.Remove(_labels.Last());
                     _lines.Remove(_lines.Last());
                 }
