@@ -211,8 +211,8 @@ namespace Jalvador.ProfilesLib.Views
                     double tempB = 2;
                     double tempC = 5;
 
-                    // Alternately doubling and multiplying by five gives 2, 10, 20, 100 and so on,
-                    // until ten steps reach half the range. E.g. range 70 ends at step 10.
+                    // Alternately multiplying by five and doubling gives 5, 10, 50, 100 and so on,
+                    // until ten steps reach half the range. E.g. range 70 ends at step 5.
                     while (step * 10 < dif * 0.5)
                     {
                         step *= tempC;
@@ -355,7 +355,7 @@ namespace Jalvador.ProfilesLib.Views
 
         /// <summary>
         /// One transform and color per visible curve, at least two entries. With no visible curve
-        /// the first curve is used, which needs at least one curve in the source.
+        /// the first curve is used, or identity when the source has no curves.
         /// </summary>
         private KeyValuePair<ICoordTransform, string>[] CreateHorizontalGridLineLabelInfo()
         {
@@ -373,7 +373,9 @@ namespace Jalvador.ProfilesLib.Views
 
                 if (info.Count < 1)
                 {
-                    info.Add(new KeyValuePair<ICoordTransform, string>(View.CurvesSource.Curves.First().CoordTransform, View.CurvesSource.Curves.First().DisplayColorName));
+                    ICurve firstCurve = View.CurvesSource.Curves.FirstOrDefault();
+                    info.Add(firstCurve != null ? new KeyValuePair<ICoordTransform, string>(firstCurve.CoordTransform, firstCurve.DisplayColorName)
+                                                : new KeyValuePair<ICoordTransform, string>(CoordTransform.Identity, string.Empty));
                 }
             }
             else
