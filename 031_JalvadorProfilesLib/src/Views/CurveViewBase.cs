@@ -76,9 +76,9 @@ namespace Jalvador.ProfilesLib.Views
         /// </summary>
         public void DeferredInvalidate(bool fullUpdate = false)
         {
-            // Only the fullUpdate flag of the first call is kept; a later call asking for a full
-            // update before the dispatch runs has no effect.
-            if (_invalidateDispatched) return;
+            // A later call asking for a full update before the dispatch runs is merged into the
+            // pending request.
+            if (_invalidateDispatched) { _deferredFullUpdate |= fullUpdate; return; }
             _invalidateDispatched = true;
             _deferredFullUpdate = fullUpdate;
             Dispatcher.BeginInvoke(new Action(DeferredInvalidateExecute));
