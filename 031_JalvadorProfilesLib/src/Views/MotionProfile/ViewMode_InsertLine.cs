@@ -257,6 +257,8 @@ namespace Jalvador.ProfilesLib.Views.MotionProfile
                     foreach (ICurve curve in _view.CurvesSource.Curves)
                     {
                         ICanvasObject o = _view.Root.FindChild(curve.Id);
+                        if (o != null)
+                            o.IsVisible = curve.IsVisible;
                         // Real polylines are rebuilt only on commit; after a cancel they are left
                         // as they were.
                         if (o != null && !cancel && curve.IsValid)
