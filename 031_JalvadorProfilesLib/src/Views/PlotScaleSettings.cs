@@ -271,11 +271,15 @@ namespace Jalvador.ProfilesLib.Views
             get { return _profile; }
             set
             {
+                var previous = _profile;
                 _profile = value;
-                // Curves are added and never removed, so assigning a profile again adds its curves
-                // again.
+                // The curve of the previous profile is removed before the curve of the new one is
+                // added.
                 foreach (var s in _scales)
                 {
+                    var old = previous != null ? previous.Curves.FirstOrDefault(c => c.Id == s.Id) : null;
+                    if (old != null)
+                        s.Profiles.Remove(old);
                     var curve = value != null ? value.Curves.FirstOrDefault(c => c.Id == s.Id) : null;
                     if (curve != null)
                         s.Profiles.Add(curve);
