@@ -116,6 +116,13 @@ namespace Jalvador.PlugIns.RecipeSupport {
                 new ValueProvider(TypeINTEGER, (i,r) => "0", (i,r) => "-10000", (i, r) => "10000", (ingr, recipe, val)=> {
                     // check against min/max values
                     var ival = TryParseInt(val);
+                    if (ival==null) {
+                        var fv = TryParseFloat(val);
+                        if (fv!=null) {
+                            ival=(int)Math.Round(fv.Value);
+                            val=ival.Value.ToString();
+                        }
+                    }
                     if (ival==null)
                         return (ingr.Min?.RawValue);
 
