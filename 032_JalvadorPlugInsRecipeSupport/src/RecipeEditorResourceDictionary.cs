@@ -246,7 +246,7 @@ namespace Jalvador.PlugIns.RecipeSupport
 			public static Regex OwnValidator = new Regex(@"^\s*TABLE\((\d+)\)\s*$"
                                                          , RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 			public MCTarget_TABLE()
-				: base(IconSet.TableViewer_16, Localizable.StrTABLE, "TABLE(?).?", OwnDetector, OwnValidator)
+				: base(IconSet.TableViewer_16, Localizable.StrTABLE, "TABLE(?)", OwnDetector, OwnValidator)
 			{
 			}
 		} // MCTarget_TABLE
