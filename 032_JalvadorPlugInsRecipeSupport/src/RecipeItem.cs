@@ -458,17 +458,19 @@ namespace Jalvador.PlugIns.RecipeSupport
                 );
 
             string rollbackName = string.Empty;
+            bool copied = false;
             try
             {
                 System.IO.File.Copy(oldPath, newPath);
+                copied = true;
                 base.RenameContent(newName);
-                // Set only after base.RenameContent succeeds; if the copy or the base rename
-                // throws, the new copy is deleted instead.
+                // Set only after base.RenameContent succeeds; if the base rename throws after
+                // the copy, the new copy is deleted instead.
                 rollbackName = oldPath;
             }
             catch (System.Exception ex)
             {
-                rollbackName = newPath;
+                rollbackName = copied ? newPath : string.Empty;
                 Logger.LogMessage(LogMessageType.Error, ex.Message, ex);
             }
             finally
