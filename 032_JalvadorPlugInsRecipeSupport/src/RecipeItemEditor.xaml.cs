@@ -1072,6 +1072,7 @@ namespace Jalvador.PlugIns.RecipeSupport
                                     continue;
 
                                 int idx_override = items[i].Overwrites;
+                                if (idx_override >= 0) idx_override = Recipes.IndexOf(item.Name);
                                 // Existing plain recipes are overwritten in place; existing
                                 // attributes are left unchanged.
                                 if (idx_override >= 0)
