@@ -37,9 +37,8 @@ namespace  Jalvador.PlugIns.RecipeSupport
             {
                 // Accepts ticks as a string or a boxed long. For example "0" becomes 0001-01-01
                 // 00:00:00.
-                if (long.TryParse(textValue, out var ticks))
+                if (long.TryParse(textValue, out var ticks) && ticks >= DateTime.MinValue.Ticks && ticks <= DateTime.MaxValue.Ticks)
                 {
-                    // A tick count outside the DateTime range makes this constructor throw.
                     return new DateTime(ticks);
                 }
             }
@@ -47,15 +46,15 @@ namespace  Jalvador.PlugIns.RecipeSupport
             {
                 // Only a boxed long is accepted; an int or other numeric type falls through to
                 // UnsetValue.
-                if (value is long)
+                if (value is long && (long)value >= DateTime.MinValue.Ticks && (long)value <= DateTime.MaxValue.Ticks)
                 {
                     var ticks = (long)value;
                     return new DateTime(ticks);
                 }
             }
 
-            // Non-numeric text or an unsupported type gives UnsetValue, so the binding uses its
-            // fallback.
+            // Non-numeric text, ticks outside the DateTime range or an unsupported type give
+            // UnsetValue, so the binding uses its fallback.
             return DependencyProperty.UnsetValue;
         }
 
