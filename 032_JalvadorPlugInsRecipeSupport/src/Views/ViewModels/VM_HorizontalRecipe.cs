@@ -276,9 +276,9 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
             DataGridColumn column = e.Column;
             if (column is DataGridRecipeColumn verCol && _dragColumnDisplayIndex >= 0)
             {
-                // A drop onto the last display slot, the add-new column, is undone by restoring
-                // the position from drag start.
-                if (verCol.DisplayIndex == sender.Columns.Count - 1)
+                // A drop onto the last display slot, the add-new column, or onto one of the three
+                // fixed leading columns is undone by restoring the position from drag start.
+                if (verCol.DisplayIndex == sender.Columns.Count - 1 || verCol.DisplayIndex < 3)
                 {   // Do not pass last static column...
                     verCol.DisplayIndex = _dragColumnDisplayIndex;
                 }
