@@ -424,6 +424,10 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
 							DataGridRecipeColumn.DisplayIndex = _dragColumnDisplayIndex;
 						}
 					}
+					else // out of range, move back
+					{
+						DataGridRecipeColumn.DisplayIndex = _dragColumnDisplayIndex;
+					}
 				}
 			}
 			_dragColumnDisplayIndex = -1;
