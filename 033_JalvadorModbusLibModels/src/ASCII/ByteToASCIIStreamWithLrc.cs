@@ -185,19 +185,26 @@ namespace Jalvador.ModbusLib.Models.ASCII
         StringBuilder _readBuilder;
 
         /// <summary>
-        /// Reads count*2 ASCII characters for count bytes. It returns the number of characters
-        /// read, not the number of decoded bytes, so callers that add up the return value count
-        /// twice as fast.
+        /// Reads count*2 ASCII characters for count bytes. It returns the number of decoded
+        /// bytes, not the number of characters read.
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {
             var bytesRead = _aggregatedStream.Read(EnsureReadBuffer(count * 2), 0, count * 2);
+            while ((bytesRead % 2) != 0)
+            {
+                int more = _aggregatedStream.Read(_readBuffer, bytesRead, 1);
+                if (more <= 0)
+                {
+                    break;
+                }
+                bytesRead += more;
+            }
 
             if (bytesRead >= 2)
             {
-                // This assumes bytesRead is even. An odd count would index one character past the
-                // data that was read.
-                for (int n = 0; n < bytesRead; n += 2)
+                // Only complete character pairs are decoded.
+                for (int n = 0; n + 1 < bytesRead; n += 2)
                 {
                     byte b1 = _readBuffer[n + 0];
                     byte b2 = _readBuffer[n + 1];
@@ -224,7 +231,7 @@ namespace Jalvador.ModbusLib.Models.ASCII
                 DumpBytes(true, _dump.Length == 0, buffer, (uint)offset, (uint)(bytesRead / 2));
             }
 
-            return bytesRead;
+            return bytesRead / 2;
         }
 
         public override long Seek(long offset, System.IO.SeekOrigin origin)
