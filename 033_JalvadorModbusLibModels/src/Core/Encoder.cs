@@ -56,8 +56,8 @@ namespace Jalvador.ModbusLib.Models.Core
         }
 
         /// <summary>
-        /// Loops until 2 bytes arrive. A stream that keeps returning 0 at the end makes this spin
-        /// forever.
+        /// Loops until 2 bytes arrive. Throws EndOfStreamException if the stream ends before
+        /// that.
         /// </summary>
         public static ushort ReadWord(Stream stream, byte[] buffer)
         {
@@ -66,6 +66,8 @@ namespace Jalvador.ModbusLib.Models.Core
             while (n < 2)
             {
                 int bytesRead = stream.Read(buffer, n, 2 - n);
+                if (bytesRead == 0)
+                    throw new EndOfStreamException();
                 n += bytesRead;
             }
 
@@ -220,14 +222,14 @@ namespace Jalvador.ModbusLib.Models.Core
 
         public static ulong ToUInt64(ushort[] registers, int offset)
         {
-            // The low 32 bits come from registers 0 and 1 and go into the high half of the result.
-            // So ToUInt64 does not invert GetRegisterValues(ulong).
-            return Encoder.QWord(registers[offset + 1], registers[offset + 0], registers[offset + 3], registers[offset + 2]);
+            // The low 32 bits come from registers 0 and 1 and go into the low half of the result.
+            // So ToUInt64 inverts GetRegisterValues(ulong).
+            return Encoder.QWord(registers[offset + 3], registers[offset + 2], registers[offset + 1], registers[offset + 0]);
         }
 
         public static long ToInt64(ushort[] registers, int offset)
         {
-            return (long)Encoder.QWord(registers[offset + 1], registers[offset + 0], registers[offset + 3], registers[offset + 2]);
+            return (long)Encoder.QWord(registers[offset + 3], registers[offset + 2], registers[offset + 1], registers[offset + 0]);
         }
 
         public static float ToSingle(ushort[] registers, int offset)
