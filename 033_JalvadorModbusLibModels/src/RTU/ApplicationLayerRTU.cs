@@ -239,7 +239,18 @@ namespace Jalvador.ModbusLib.Models.RTU
         {
             AcquireChannel(context);
 
-            using (_transport.BeginIO(context))
+            IDisposable io;
+            try
+            {
+                io = _transport.BeginIO(context);
+            }
+            catch
+            {
+                ReleaseChannel();
+                throw;
+            }
+
+            using (io)
             {
                 try
                 {
