@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.ModbusLib.Models.Client;
 using Jalvador.ModbusLib.Models.Interfaces;
@@ -89,6 +91,64 @@ namespace JalvadorModbusLibModels.Tests
             Assert.Equal(buffer, Enumerable.Range(0, 300).Select(i => (ushort)(read[2 * i] | (read[2 * i + 1] << 8))).ToArray());
             // 300 registers in segments of 120, 120 and 60: offset and size are written before each one
             Assert.Equal((ushort)60, _device[0x5242]);
+        }
+    }
+
+    // A peer on 127.0.0.1 that answers one read holding registers request by the bytes given, in parts.
+    public class ModbusTcpPeerTests
+    {
+        private static Task<ushort> ReadOneRegister(Action<NetworkStream, byte[]> answer)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task peer = Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    byte[] request = new byte[12];
+                    for (int n = 0; n < request.Length;) n += stream.Read(request, n, request.Length - n);
+                    answer(stream, request);
+                }
+                listener.Stop();
+            });
+            return Task.Run(() =>
+            {
+                ICommunicationsContext context = new SimpleCommunicationsContext();
+                using (IModbusClient client = ModbusClient.CreateModbusTcpClient("127.0.0.1", port, 1, false, Capabilities.All, context))
+                {
+                    ushort[] values = new ushort[1];
+                    client.ReadHoldingRegisters(0, 1, values, context);
+                    peer.Wait();
+                    return values[0];
+                }
+            });
+        }
+
+        [Fact]
+        public void ReplyWhoseBodyComesLaterIsRead()
+        {
+            Task<ushort> read = ReadOneRegister((stream, request) =>
+            {
+                // the request's transaction, protocol 0, 5 bytes follow: unit 1, 0x03, 2 bytes, 42
+                stream.Write(new byte[] { request[0], request[1], 0, 0, 0, 5, 1 }, 0, 7);
+                Thread.Sleep(300);
+                stream.Write(new byte[] { 0x03, 0x02, 0x00, 0x2A }, 0, 4);
+            });
+
+            Assert.True(read.Wait(10000));
+            Assert.Equal(42, read.Result);
+        }
+
+        [Fact]
+        public void PeerClosingInTheHeaderFailsTheRead()
+        {
+            Task<ushort> read = ReadOneRegister((stream, request) => stream.Write(request, 0, 3));
+
+            // the read ends, with the error, instead of spinning on the closed socket
+            Assert.Throws<AggregateException>(() => read.Wait(10000));
+            Assert.IsType<ApplicationException>(read.Exception.InnerException);
         }
     }
 

@@ -311,6 +311,22 @@ namespace Jalvador.ModbusLib.Models.TCP
         }
 
         /// <summary>
+        /// The socket does not block, so a read gives 0 both when nothing has arrived yet and when
+        /// the peer has closed. A socket that polls readable and still reads 0 is closed: -1.
+        /// </summary>
+        static int Receive(TcpTransport transport, byte[] buffer, int offset, int count)
+        {
+            int received = transport.Reader.Read(buffer, offset, count);
+            if ((received == 0) && transport.WaitForRead(20))
+            {
+                received = transport.Reader.Read(buffer, offset, count);
+                if (received == 0)
+                    return -1;
+            }
+            return received;
+        }
+
+        /// <summary>
         /// Reads one MBAP header and routes the frame to its pending request. An unknown
         /// transaction id is read through and discarded so the stream stays aligned on frame
         /// boundaries.
@@ -337,7 +353,13 @@ namespace Jalvador.ModbusLib.Models.TCP
                 {
                     try
                     {
-                        received += transport.Reader.Read(headerBuffer, received, headerLengthWithoutUnit - received);
+                        int count = Receive(transport, headerBuffer, received, headerLengthWithoutUnit - received);
+                        if (count < 0)
+                        {
+                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
+                            return false;
+                        }
+                        received += count;
                         if (CheckForAbort(shutdownEvent, context))
                         {
                             error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -368,7 +390,13 @@ namespace Jalvador.ModbusLib.Models.TCP
                     {
                         try
                         {
-                            received += transport.Reader.Read(headerBuffer, received, MBAP_LENGTH - received);
+                            int count = Receive(transport, headerBuffer, received, MBAP_LENGTH - received);
+                            if (count < 0)
+                            {
+                                error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
+                                return false;
+                            }
+                            received += count;
                             if (CheckForAbort(shutdownEvent, context))
                             {
                                 error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -427,7 +455,13 @@ namespace Jalvador.ModbusLib.Models.TCP
                     try
                     {
                         // Discards one byte at a time, reusing the header buffer as scratch space.
-                        received += transport.Reader.Read(headerBuffer, 0, 1);
+                        int count = Receive(transport, headerBuffer, 0, 1);
+                        if (count < 0)
+                        {
+                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
+                            return false;
+                        }
+                        received += count;
                         if (CheckForAbort(shutdownEvent, context))
                         {
                             error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -468,7 +502,13 @@ namespace Jalvador.ModbusLib.Models.TCP
                 {
                     try
                     {
-                        received += transport.Reader.Read(buffer, MBAP_LENGTH, Math.Min(capacity, bodyLength - received));
+                        int count = Receive(transport, buffer, MBAP_LENGTH, Math.Min(capacity, bodyLength - received));
+                        if (count < 0)
+                        {
+                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
+                            return false;
+                        }
+                        received += count;
                     }
                     catch (Exception ex)
                     {
@@ -491,7 +531,13 @@ namespace Jalvador.ModbusLib.Models.TCP
             {
                 try
                 {
-                    received += transport.Reader.Read(buffer, MBAP_LENGTH + received, bodyLength - received);
+                    int count = Receive(transport, buffer, MBAP_LENGTH + received, bodyLength - received);
+                    if (count < 0)
+                    {
+                        error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
+                        return false;
+                    }
+                    received += count;
                     if (CheckForAbort(shutdownEvent, context))
                     {
                         error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
