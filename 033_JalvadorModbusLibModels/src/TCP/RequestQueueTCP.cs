@@ -91,6 +91,8 @@ namespace Jalvador.ModbusLib.Models.TCP
                 // wait for the response to arrive and be written to the pending request buffer
 				if (!_app.ReceiveResponseSync(this, context, out error))
                 {
+                    lock (_queueLock)
+                        _queue.RemoveAll(p => p.Key == request);
                     response.Signal(false, string.Format(Jalvador.ModbusLib.Properties.Resources.StrFailedToReceiveResponse_0_, error));
                 }
             }
