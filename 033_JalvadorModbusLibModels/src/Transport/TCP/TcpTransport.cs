@@ -125,7 +125,14 @@ namespace Jalvador.ModbusLib.Models.Transport.TCP
 					throw ex.PreserveStack();
 
 				// Wait until cancelled, or connected:
-				while (!(context.Cancel) && !_socket.Poll(1000000, SelectMode.SelectWrite)) ;
+				while (!(context.Cancel) && !_socket.Poll(1000000, SelectMode.SelectWrite))
+					if (_socket.Poll(0, SelectMode.SelectError))
+					{
+						int error = (int)_socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+						_socket.Close();
+						_socket = null;
+						throw new SocketException(error);
+					}
 
 				if (context.Cancel)
 				{
@@ -158,9 +165,15 @@ namespace Jalvador.ModbusLib.Models.Transport.TCP
 				_writer.Dispose();
 				_writer = null;
 
-				// Shutdown throws if the socket never finished connecting; _socket is left set in
-				// that case.
-				_socket.Shutdown(SocketShutdown.Both);
+				// Shutdown throws if the socket never finished connecting or was reset; the socket
+				// is still closed in that case.
+				try
+				{
+					_socket.Shutdown(SocketShutdown.Both);
+				}
+				catch (SocketException)
+				{
+				}
 				_socket.Close();
 				_socket.Dispose();
 			}
