@@ -106,7 +106,7 @@ namespace SimulatorForm
                 string message = "";
                 // The third argument is passed as true and message starts empty; any text shown
                 // comes from store.
-                if (!parameters.store("position", position, true, message))
+                if (!parameters.store("position", position, true, ref message))
                 {
                     MessageBox.Show(message, "MC400Simulator",
                                           MessageBoxButtons.OK,
@@ -561,7 +561,7 @@ namespace SimulatorForm
             *sdcard = (0 == *sdcard) ? 1 : 0;
             sdcardToolStripMenuItem.Checked = (0 != *sdcard);
             string message = "";
-            if (!parameters.store("sdvard_present", (*sdcard).ToString(), true, message))
+            if (!parameters.store("sdvard_present", (*sdcard).ToString(), true, ref message))
             {
                 MessageBox.Show(message, "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -579,7 +579,7 @@ namespace SimulatorForm
             if (dialog.ShowDialog(this) == DialogResult.OK)
             {
                 string message = "";
-                if (!parameters.store("sdcard_directory", dialog.path, true, message))
+                if (!parameters.store("sdcard_directory", dialog.path, true, ref message))
                 {
                     MessageBox.Show(message, "MC400Simulator", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }

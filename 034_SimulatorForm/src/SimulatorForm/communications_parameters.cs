@@ -370,7 +370,7 @@ namespace SimulatorForm
             return ip;
         }
 
-        public bool store(string name, string value, bool permanent, string reason)
+        public bool store(string name, string value, bool permanent, ref string reason)
         {
             int i;
             XmlNode node, root;
@@ -426,7 +426,7 @@ namespace SimulatorForm
                         string ip_name;
                         ip = resolve_hostname(value);
                         ip_name = "ip_address";
-                        ok = store(ip_name, ip.ToString(), permanent, reason);
+                        ok = store(ip_name, ip.ToString(), permanent, ref reason);
                     }
                     else
                     {
@@ -534,7 +534,7 @@ namespace SimulatorForm
                         if (j < tag.Length)
                         {
                             value = option[1];
-                            ok &= store(tag[j].xml_tag, value, false, reason);
+                            ok &= store(tag[j].xml_tag, value, false, ref reason);
                         }
                         else
                         {
@@ -617,13 +617,12 @@ namespace SimulatorForm
                         if (null == port)
                         {
                             port_value = simulator_registry.read_string("Ports", "MPE", "23");
-                            store("mpe_port", port_value, false, reason);
+                            store("mpe_port", port_value, false, ref reason);
                         }
                         if (null == ip)
                         {
-                            port_value = simulator_registry.read_string("Ports", "Hostname", "127.0.0.1");
-                            ip_text = "127.0.0.1";
-                            store("ip_address", ip_text, false, reason);
+                            ip_text = simulator_registry.read_string("Ports", "Hostname", "127.0.0.1");
+                            store("hostname", ip_text, false, ref reason);
                         }
                     }
                     // The flash and SD card defaults depend on sub_key, so they must be set before
@@ -670,7 +669,7 @@ namespace SimulatorForm
 
                                 // A value stored in the registry takes precedence, and
                                 // default_value is used only when the registry has none.
-                                store(xml_tag, simulator_registry.read_string(registry_key, registry_value, value), false, reason);
+                                store(xml_tag, simulator_registry.read_string(registry_key, registry_value, value), false, ref reason);
                             }
                         }
                     }
