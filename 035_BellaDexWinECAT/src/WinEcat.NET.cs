@@ -235,13 +235,16 @@ namespace BellaDex.WinECAT
         public WinECAT()
         {
             // Creating an instance resets the shared static state, including the open flag and
-            // timer references, even if a protocol is already running.
-            m_nAdapterHandle = 0;
-            m_bProtocolOpen = false;
-            m_microTimer = null;
-            m_queuedTimer = null;
-            m_systemTimer = null;
-            m_nTimerCounter = 0;
+            // timer references, unless a protocol is already running.
+            if (!m_bProtocolOpen)
+            {
+                m_nAdapterHandle = 0;
+                m_bProtocolOpen = false;
+                m_microTimer = null;
+                m_queuedTimer = null;
+                m_systemTimer = null;
+                m_nTimerCounter = 0;
+            }
         }
         //----------------------------------------------------------------------------
         ~WinECAT()
@@ -291,7 +294,7 @@ namespace BellaDex.WinECAT
         {
             if (m_microTimer != null)
             {
-                  // Only disables the timer, which stays allocated for the next StartMicroTimer.
+                  // Disabling stops the timer and waits for a running tick; it stays allocated for the next StartMicroTimer.
                   m_microTimer.Enabled = false;
             }
         }
@@ -711,11 +714,11 @@ namespace BellaDex.WinECAT
                     return nStatus;
                 }
 
+                // The scheduler stops before Stop, whatever Stop returns.
+                StopScheduler();
+
                 /* Close the communication channel to the IPA */
                 nStatus = Stop(m_nAdapterHandle);
-
-                // The scheduler stops whatever Stop returned.
-                StopScheduler();
 
                 // If Stop failed, the flag stays true. The handle is still cleared, so timer
                 // callbacks no longer dispatch.
