@@ -94,7 +94,7 @@ namespace Jalvador.HMIComponents
                 {
                     _inUse.Remove(oldest._name);
                     NotifyPropertyChanged(nameof(Items));
-                    if (!oldest._readonly)
+                    if (!oldest._readonly || !item._readonly)
                         NotifyPropertyChanged(nameof(EditableItems));
                 }
             }
