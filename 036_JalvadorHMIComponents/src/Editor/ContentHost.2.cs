@@ -882,7 +882,7 @@ namespace Jalvador.HMIComponents.Editor
 			// order is kept.
 			this._styles.RemoveAt (index);  // remove the old one
 			this._styles.Insert (index, style);
-            this._editor.IsPageModified = !oldStyle.Equals (style);
+            this._editor.IsPageModified |= !oldStyle.Equals (style);
 			}
 
 		public void RemoveStyle (Style style)
