@@ -226,6 +226,8 @@ namespace Jalvador.HMIComponents.Editor
 
 		protected virtual void Dispose(bool disposing)
 		{
+			if (!disposing)
+				return;
 			// Runs while the content is still set; Clear goes through the Variables setter and may
 			// record undo.
 			this.Clear();
@@ -474,6 +476,7 @@ namespace Jalvador.HMIComponents.Editor
 						actionList.Actions.Add(handler);
 					}
 					actionList.ExtraExecTimeout = ev.ExtraExecTimeout;
+					actionList.ContinueOnExecuteError = ev.ContinueOnExecuteError;
 					eh_.ActionList = actionList;
 				}
 			}
@@ -837,7 +840,7 @@ namespace Jalvador.HMIComponents.Editor
 				// The replacement takes the old style's index so style order is preserved.
 				this._styles.RemoveAt(index);
 				this._styles.Insert(index, style);
-				this._editor.IsPageModified = !old.Equals(style);
+				this._editor.IsPageModified |= !old.Equals(style);
 			}
 		}
 
@@ -917,10 +920,10 @@ namespace Jalvador.HMIComponents.Editor
 				string typeName = ph.TGTInfo.TypeName;
 				if (typeName.IsImageType()) {
 					var image = ph.Value as Image;
-					// Matches by reference or by Tag string, ignoring case. When neither image has
-					// a string Tag, both sides are null and string.Equals treats them as equal.
+					// Matches by reference or by Tag string, ignoring case. The Tag is only compared
+					// when the old image has a string Tag.
 					if ((image == oldImage) ||
-						string.Equals(image?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase)) {
+						((oldImage?.Tag is string) && string.Equals(image?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase))) {
 						ph.Value = newImage;
 						result = true;
 					}
@@ -931,7 +934,7 @@ namespace Jalvador.HMIComponents.Editor
 						bool modified = false;
 						for (int i = 0; i < imageArray.Length; i++) {
 							if ((imageArray[i] == oldImage) ||
-								string.Equals(imageArray[i]?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase)) {
+								((oldImage?.Tag is string) && string.Equals(imageArray[i]?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase))) {
 								// The array is changed in place and then assigned back, so the
 								// property setter sees the change.
 								imageArray[i] = newImage;
