@@ -100,6 +100,7 @@ namespace Jalvador.HMIComponents.Editor
             var ch = _propertyChangedDispatcher;
             if (ch != null)
             {
+                bool wasGeneratingEvents = _isGeneratingEvents;
                 try
                 {
                     if (!_isGeneratingEvents)
@@ -131,7 +132,7 @@ namespace Jalvador.HMIComponents.Editor
                 }
                 finally
                 {
-                    _isGeneratingEvents = false;
+                    _isGeneratingEvents = wasGeneratingEvents;
                 }
             }
 
@@ -179,7 +180,7 @@ namespace Jalvador.HMIComponents.Editor
 
         ~ControlHost()
         {
-            Dispose(true);
+            Dispose(false);
         }
 
         /// <summary>
@@ -254,9 +255,9 @@ namespace Jalvador.HMIComponents.Editor
         protected override void Dispose(bool disposing)
         {
             // Clearing the handler here also clears the cached descriptors.
-            ContentPropertyChanged = null;
+            if (disposing) ContentPropertyChanged = null;
 
-            if (_control != null)
+            if (disposing && _control != null)
             {
                 _control.SizeChanged -= OnContentSizeChanged;
                 _control.LocationChanged -= OnContentLocationChanged;
