@@ -713,6 +713,7 @@ namespace Jalvador.HMIComponents.Editor
             PropertyChangedHandler handler = _propertyChangedDispatcher;
             if (handler != null)
             {
+                bool wasGeneratingEvents = _isGeneratingEvents;
                 try
                 {
                     // The guard stops re-entry while handlers run, because the wrapper raises
@@ -727,7 +728,7 @@ namespace Jalvador.HMIComponents.Editor
                 }
                 finally
                 {
-                    _isGeneratingEvents = false;
+                    _isGeneratingEvents = wasGeneratingEvents;
                 }
             }
             // The name bookkeeping, the style application and the image invalidation run even when
