@@ -694,9 +694,9 @@ namespace Jalvador.HMIComponents.Editor
 				// int.MaxValue means the selection cannot fit the page on that axis, so that delta
 				// is left as requested.
 				if (reduce.X != 0 && reduce.X != int.MaxValue)
-					dx = dx != -reduce.X ? reduce.X : 0;
+					dx += reduce.X;
 				if (reduce.Y != 0 && reduce.Y != int.MaxValue)
-					dy = dy != -reduce.Y ? reduce.Y : 0;
+					dy += reduce.Y;
 			}
 			if (dx == 0 && dy == 0)
 				return;
