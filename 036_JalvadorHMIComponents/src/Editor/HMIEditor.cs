@@ -3409,7 +3409,8 @@ namespace Jalvador.HMIComponents.Editor
                User32.SetClipboardData(s_clipboardDataID, hGlobal);
                User32.CloseClipboard();
             }
-            Kernel32.GlobalFree(hGlobal);
+            else
+               Kernel32.GlobalFree(hGlobal);
          }
 
          public static byte[] GetClipboardData()
