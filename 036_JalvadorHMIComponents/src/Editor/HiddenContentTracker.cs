@@ -79,10 +79,11 @@ namespace Jalvador.HMIComponents.Editor
                     if (changed) RaiseInvisibleHostsChanged();
                 };
 
-            // Hosts that exist before the tracker is created are counted, but only hosts that
-            // arrive through ControlHostAdded get the PropertyChanged handler.
+            // Hosts that exist before the tracker is created are counted and also get the
+            // PropertyChanged handler.
             foreach (var child in _editor.Hosts)
             {
+                child.PropertyChanged += OnControlHostPropertyChanged;
                 if (!child.VisibleInEditor)
                     _hidden.Add(child.GetHashCode());
             }
