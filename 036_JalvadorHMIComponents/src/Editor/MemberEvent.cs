@@ -155,7 +155,7 @@ namespace Jalvador.HMIComponents.Editor
                 {
                     addedAttrNode = location.SafeAdd("@Actions");
                 }
-                handler(ActionList, location);
+                result = handler(ActionList, location);
                 if (result == TraverseResult.Stop)
                 {
                     return result;
