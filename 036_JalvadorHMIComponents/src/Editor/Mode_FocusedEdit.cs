@@ -20,6 +20,7 @@ namespace Jalvador.HMIComponents.Editor
         List<object> _originalSelection;
         bool _inStop;
         private bool _wasClipboardCommandAllowed;
+        private ControlHost.VisualEffect _originalVisualEffects;
 
         public Mode_FocusedEdit(HMIEditor editor)
             : base(editor)
@@ -111,6 +112,7 @@ namespace Jalvador.HMIComponents.Editor
             _controlToEdit = controlToEdit;
             // Colour, content and font effects are turned off for the edited control while it is
             // focused.
+            _originalVisualEffects = _controlToEdit.AllowedVisualEffects;
             _controlToEdit.AllowedVisualEffects &= ~(ControlHost.VisualEffect.Color | ControlHost.VisualEffect.Content | ControlHost.VisualEffect.Font);
             _controlToEdit.ContentVisible = true;
             _controlToEditHolder = provider.ExtendUI(this);
@@ -165,6 +167,7 @@ namespace Jalvador.HMIComponents.Editor
                     base.Stop(cancel);
 
                     //forget
+                    _controlToEdit.AllowedVisualEffects = _originalVisualEffects;
                     _controlToEdit = null;
                 }
             }
