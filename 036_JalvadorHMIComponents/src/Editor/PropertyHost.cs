@@ -91,9 +91,9 @@ namespace Jalvador.HMIComponents.Editor
 						}
 					else
 						obj = valueHolder != null ? valueHolder.ConstructValue (context) : null;
-					// Null is written only to class-typed properties, so a null value leaves value
+					// Null is written only to reference-typed properties, so a null value leaves value
 					// types, including nullable ones, unchanged.
-					if (obj != null || Descriptor.PropertyType.IsClass)
+					if (obj != null || !Descriptor.PropertyType.IsValueType)
 						Host.SetValueThroughDescriptor (obj, Descriptor);
 					}
 				finally
@@ -273,18 +273,20 @@ namespace Jalvador.HMIComponents.Editor
 				if (_valueHost != null)
 					{
 					var editor = host.Editor;
-					var collecting = editor.IsCollectingUndo;
+					var collecting = editor != null && editor.IsCollectingUndo;
 					try
 						{
 						// Undo is switched off so copying the value into the clone adds no undo
 						// entries. The earlier state is restored even on failure.
-						editor.IsCollectingUndo = false;
+						if (editor != null)
+							editor.IsCollectingUndo = false;
 						var valueHolder = _valueHost.ToTGDValue ();
 						copy._valueHost.FromTGDValue (valueHolder, editor);
 						}
 					finally
 						{
-						editor.IsCollectingUndo = collecting;
+						if (editor != null)
+							editor.IsCollectingUndo = collecting;
 						}
 					}
 				if (_binding != null)
