@@ -234,12 +234,16 @@ namespace Jalvador.HMIComponents.Editor
 		// Array elements are stored in the Selected slot, since there is no other place to put it in the SearchPath.Node.
 		public IPathNode NextPathNode(SearchPath.Node node)
 		{
-			// NextPathNode matches Selected against ContentName, while WalkChildren stores the
-			// running index there.
+			// Selected holds the running index stored by WalkChildren, or a ContentName.
 			var selected = node.Selected as string;
 
 			if (node.NodeName == "@Array")
 			{
+				if (node.Selected is int)
+				{
+					int index = (int)node.Selected;
+					return index >= 0 && index < _columnHosts.Count ? _columnHosts[index] : null;
+				}
 				return _columnHosts.FirstOrDefault(ch => ch.ContentName == selected);
 			}
 
