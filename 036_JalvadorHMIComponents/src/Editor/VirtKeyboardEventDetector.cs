@@ -42,6 +42,11 @@ namespace Jalvador.HMIComponents.Editor
         /// true exactly when this set is non-empty.
         /// </summary>
         private HashSet<ContentHost.EventHost> _virtKbdEventHolders = new HashSet<ContentHost.EventHost>();
+        /// <summary>
+        /// Every event host that has been parsed and is still subscribed, with or without an
+        /// open-keypad action.
+        /// </summary>
+        private HashSet<ContentHost.EventHost> _trackedEventHosts = new HashSet<ContentHost.EventHost>();
         private List<ControlHost> _highlighted = new List<ControlHost>();
 
 
@@ -81,6 +86,7 @@ namespace Jalvador.HMIComponents.Editor
         private void ParseActions(ContentHost.EventHost eh, bool generateEvent)
         {
             bool oldIsUsed = IsVirtKbdUsed;
+            _trackedEventHosts.Add(eh);
 
             bool hasVirtKbd = false;
             var actionList = eh.ActionList;
@@ -120,17 +126,16 @@ namespace Jalvador.HMIComponents.Editor
         }
 
         /// <summary>
-        /// Only hosts already in the set are found here, so adding an open-keypad action to a list
-        /// with none yet is picked up through the ActionList property or event host list changes,
-        /// not this handler.
+        /// Any tracked event host whose action list raised the change is parsed again, so adding an
+        /// open-keypad action to a list with none yet is picked up here as well.
         /// </summary>
         private void OnActionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var collection = sender as ObservableCollection<EventActionBase>;
             if (collection != null)
             {
-                ContentHost.EventHost eh = _virtKbdEventHolders.FirstOrDefault(
-                    (evh) => evh.ActionList.Actions == collection);
+                ContentHost.EventHost eh = _trackedEventHosts.FirstOrDefault(
+                    (evh) => evh.ActionList != null && evh.ActionList.Actions == collection);
 
                 if (eh != null)
                 {
@@ -170,7 +175,7 @@ namespace Jalvador.HMIComponents.Editor
             bool oldIsUsed = IsVirtKbdUsed;
 
             owner.EventHostsChanged -= OnEventHostListChanged;
-            foreach (var host in owner.EventHosts)
+            foreach (var host in _trackedEventHosts.ToList())
             {
                 if (host.Host == owner)
                 {
@@ -181,6 +186,7 @@ namespace Jalvador.HMIComponents.Editor
                         actionList.Actions.CollectionChanged -= OnActionCollectionChanged;
                     }
                     _virtKbdEventHolders.Remove(host);
+                    _trackedEventHosts.Remove(host);
                 }
             }
             if (generateEvent && oldIsUsed != IsVirtKbdUsed)
