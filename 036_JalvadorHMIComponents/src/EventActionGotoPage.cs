@@ -190,9 +190,9 @@ namespace Jalvador.HMIComponents
 		public virtual bool ApplyControlNameChange(string oldName, string newName)
 		{
 			bool	has_change = false;
-			if ((!string.IsNullOrEmpty(oldName)) && oldName[0] != ':')
+			if ((!string.IsNullOrEmpty(oldName)) && oldName[0] != ':' && _pageName != null)
 			{
-				// Throws when _pageName is null. A trailing ':' on oldName is excluded from the
+				// Skipped when _pageName is null. A trailing ':' on oldName is excluded from the
 				// comparison, so "Main:" matches a page "Main".
 				int	pageNameLength = _pageName.Length;
 				int	oldNameLength = oldName.Length;
