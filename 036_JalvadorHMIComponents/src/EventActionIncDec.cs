@@ -423,12 +423,13 @@ namespace Jalvador.HMIComponents
                     // A numeric target given a value that is empty or not a constant is written as
                     // a quoted escaped string. For example, the value abc becomes "abc", while 5
                     // stays 5.
-                    TypeCode tc = Serializers.DetectConst(Value, 0, Value.Length);
+                    string value = Value ?? string.Empty;
+                    TypeCode tc = Serializers.DetectConst(value, 0, value.Length);
                     if (tc == TypeCode.Empty || tc == TypeCode.String)
                     {
                         const int start = 0;
-                        int count = Value.Length;
-                        val = string.Format("\"{0}\"", Utilities.EscapeSpecialChars(Value, false, start, count));
+                        int count = value.Length;
+                        val = string.Format("\"{0}\"", Utilities.EscapeSpecialChars(value, false, start, count));
                     }
                     else
                     {

@@ -37,6 +37,14 @@ namespace HMIComponents.Tests
             Assert.False(MCSourceBase.IsExpressionWritable("(VR(1)"));
         }
 
+        // An increment added in the designer has no value until the user types one.
+        [Fact]
+        public void IncrementWithoutValueStillSerialises()
+        {
+            var action = new EventActionIncDec { Target = MCSourceBase.FromExpression("VR(1)") };
+            Assert.Equal("Exec;VR(1)=VR(1)+\"\"", action.TGDString);
+        }
+
         // Event actions are stored in the design as TGD action strings, with their comment.
         [Fact]
         public void EventActionsSerialiseToTheirStoredForms()
