@@ -264,11 +264,11 @@ namespace Jalvador.HMIComponents
 				return null;
 			try
 			{
-				// Old syntax is "VS;target;value". Because of Split(';') a value containing ';' is
-				// cut at the first one, and any further parts are ignored.
+				// Old syntax is "VS;target;value". The value is everything after the second ';',
+				// including any further ';'.
 				if (s.StartsWith("VS;", StringComparison.OrdinalIgnoreCase))
 				{
-					string[] parts = s.Split(';');
+					string[] parts = s.Split(new[] { ';' }, 3);
 					if (parts.Length < 3)
 					{
 						throw new ApplicationException(string.Format(Properties.Localizable.StrInvalidFormatForVSAction_0_, s));

@@ -55,6 +55,14 @@ namespace HMIComponents.Tests
             Assert.Equal("TABLE(5,7)", new TGDValidator(null).TGDActionToExpression(table.TGDString));
         }
 
+        // A stored "VS;target;value" action keeps a value that holds ';' when it is loaded again.
+        [Fact]
+        public void SetVariableActionKeepsSemicolonsInItsValue()
+        {
+            const string stored = "VS;PROGRAM:name:MAIN:-1;a;b";
+            Assert.Equal(stored, EventActionBase.FromTGDAction(stored).TGDString);
+        }
+
         // An IF block left open is reported by the event's action list.
         [Fact]
         public void ActionListReportsUnclosedBlock()
