@@ -17,7 +17,7 @@ namespace Jalvador.HMIComponents
         /// only when an opening one was captured.
         /// </summary>
         static Regex s_pattern = new Regex(
-            @"\G\s*([^=]+?)\s*=(\s*\()?\s*\1\s*=\s*0(?(2)\s*\)|)\s*",
+            @"\G\s*([^=]+?)\s*=(\s*\()?\s*\1\s*=\s*0(?(2)\s*\)|)\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant
             );
 
@@ -154,7 +154,7 @@ namespace Jalvador.HMIComponents
             {
                 return new EventActionToggleValue()
                 {
-                    _target = new MCSourceToTABLE()
+                    Target = new MCSourceToTABLE()
                     {
                         Index = int.Parse(match.Groups[1].Value),
                     }
@@ -174,7 +174,7 @@ namespace Jalvador.HMIComponents
                     MCSourceBase source = MCSourceToProgramVariable.CreateFromExpression(match);
                     if (source == null) return null;
 
-                    return new EventActionToggleValue() { _target = source };
+                    return new EventActionToggleValue() { Target = source };
                 }
             }
 
@@ -192,7 +192,7 @@ namespace Jalvador.HMIComponents
                     int bitToToggle = int.Parse(match.Groups["bit_to_toggle"].Value);
                     source.BitNumber = bitToToggle;
 
-                    return new EventActionToggleValue() { _target = source };
+                    return new EventActionToggleValue() { Target = source };
                 }
             }
 
@@ -206,7 +206,7 @@ namespace Jalvador.HMIComponents
                     IsRange = false,
                 };
 
-                return new EventActionToggleValue() { _target = source };
+                return new EventActionToggleValue() { Target = source };
             }
 
             match = s_special_TABLE_Bit_Parser.Match(s, start, count);
@@ -218,7 +218,7 @@ namespace Jalvador.HMIComponents
 
                 return new EventActionToggleValue()
                 {
-                    _target = new MCSourceToTABLE()
+                    Target = new MCSourceToTABLE()
                     {
                         Index = int.Parse(match.Groups[1].Value),
                         BitNumber = bitToToggle,
@@ -235,7 +235,7 @@ namespace Jalvador.HMIComponents
                 source.IsRange = false;
                 source.BitNumber = int.Parse(match.Groups[3].Value);
 
-                return new EventActionToggleValue() { _target = source };
+                return new EventActionToggleValue() { Target = source };
             }
 
             if ((match = s_special_DV_Bit_Parser.Match(s, start, count)).Success)
@@ -250,7 +250,7 @@ namespace Jalvador.HMIComponents
                     Index = index,
                     BitNumber = bitToToggle,
                 };
-                return new EventActionToggleValue() { _target = source };
+                return new EventActionToggleValue() { Target = source };
             }
 
 
@@ -265,7 +265,7 @@ namespace Jalvador.HMIComponents
                     Index = index,
                     BitNumber = bitToToggle,
                 };
-                return new EventActionToggleValue() { _target = source };
+                return new EventActionToggleValue() { Target = source };
             }
 
             return null;

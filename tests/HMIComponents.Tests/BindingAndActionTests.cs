@@ -74,6 +74,13 @@ namespace HMIComponents.Tests
             Assert.Contains("Missing ENDIF statement", list.PrivateValidationErrors);
         }
 
+        // A toggle followed by more text is no toggle: the whole statement is kept.
+        [Fact]
+        public void ToggleWithTrailingTextKeepsTheWholeStatement()
+        {
+            Assert.Equal("Exec;VR(1)=VR(1)=0+5", EventActionBase.FromExpression("VR(1)=VR(1)=0+5", 0).TGDString);
+        }
+
         // A bracketed sub-expression ends at its closing bracket, and "$" starts a hexadecimal
         // number, also at the end of the text.
         [Fact]
