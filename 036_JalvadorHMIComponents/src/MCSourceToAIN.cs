@@ -120,11 +120,11 @@ namespace Jalvador.HMIComponents
         #endregion
 
         /// <summary>
-        /// Anchored with ^, so CreateFromExpression matches only when start is 0 or the text before
-        /// it still satisfies ^; e.g. AOUT(2).3 yields bit 3.
+        /// Anchored with \G, so CreateFromExpression matches starting exactly at start; e.g.
+        /// AOUT(2).3 yields bit 3.
         /// </summary>
         private static System.Text.RegularExpressions.Regex _regexSourceParser = new System.Text.RegularExpressions.Regex(
-            @"^(AIN|AOUT)\s*\(\s*(\d+)\s*\)\s*(?:\.\s*(\d+)\s*)?$",
+            @"\G(AIN|AOUT)\s*\(\s*(\d+)\s*\)\s*(?:\.\s*(\d+)\s*)?$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         public enum AnalogIOType
