@@ -417,9 +417,14 @@ namespace Jalvador.HMIComponents
 						// The bracket contents are analysed as an independent expression,
 						// excluding both brackets.
 						pos += 1;
-						res = AnalyzeExpr(s, pos, bracket - pos, null);
-						if (res.error != Parser.VCheck.Error.NoError)
+						Parser.VCheck inner = AnalyzeExpr(s, pos, bracket - pos, null);
+						if (inner.error != Parser.VCheck.Error.NoError)
+							return inner;
+						if (!res.SetType(inner.type))
+						{
+							res.SetError(pos, Parser.VCheck.Error.TypeMismatch);
 							return res;
+						}
 						pos = bracket + 1;
 						isOperandExp = false;
 						continue;
@@ -466,9 +471,10 @@ namespace Jalvador.HMIComponents
 
 						pos = el.End;
 						pos += Utilities.CountSpaces(s, pos, realLength - pos);
+						isOperandExp = false;
 						if (kw.Bracket == '(')
 						{
-							if (s[pos] != '(')
+							if (pos >= realLength || s[pos] != '(')
 							{
 								res.SetError(pos, Parser.VCheck.Error.OpeningBracketExpected);
 								return res;
@@ -493,9 +499,9 @@ namespace Jalvador.HMIComponents
 									return res;
 								}
 								// analyze this argument. Skip comment to be valid
-								res = AnalyzeExpr(s, arg.InnerStart, arg.InnerLength, null);
-								if (res.error != Parser.VCheck.Error.NoError)
-									return res;
+								Parser.VCheck argRes = AnalyzeExpr(s, arg.InnerStart, arg.InnerLength, null);
+								if (argRes.error != Parser.VCheck.Error.NoError)
+									return argRes;
 								// Step past the separating comma to the next argument.
 								argPos = arg.End;
 								if (arg.End < realLength && s[arg.End] == ',')
@@ -518,6 +524,8 @@ namespace Jalvador.HMIComponents
 						return res;
 					}
 				}
+				if (isOperandExp)
+					res.SetError(pos, Parser.VCheck.Error.OperandExpected);
 				return res;
 			}
 
@@ -529,7 +537,7 @@ namespace Jalvador.HMIComponents
 			/// <summary>
 			/// Digits with an optional fraction and exponent, e.g. 12, 1.5, .5 or 2.5E3.
 			/// </summary>
-			Regex _rxNum = new Regex(@"[+-]?\d*(\.\d*([+-]?[Ee]\d+)?)?", RegexOptions.Compiled);
+			Regex _rxNum = new Regex(@"[+-]?\d*(\.\d*)?([Ee][+-]?\d+)?", RegexOptions.Compiled);
 			Regex _rxHexNum = new Regex(@"^[\daAbBcCdDeEfF]+", RegexOptions.Compiled);
 		} //Analyzer
 	}
