@@ -86,7 +86,7 @@ namespace Jalvador.HMIComponents
 
         public void FireValidationEvent()
         {
-            if (ValidationEvent != null)
+            if (_validationEventEnabled && ValidationEvent != null)
             {
                 ValidationEvent(this, EventArgs.Empty);
             }
@@ -103,6 +103,7 @@ namespace Jalvador.HMIComponents
         protected override object MemberwiseCloneNoEvents()
         {
             ValidatableNode that = base.MemberwiseCloneNoEvents() as ValidatableNode;
+            that._error = new List<string>(_error);
             that.RemoveAllValidatedHandlers();
             that.RemoveAllValidationEventHandlers();
             return that;
