@@ -38,12 +38,12 @@ namespace Jalvador.HMIComponents
     public virtual IEnumerable<Error> ValidationError { get { return _error; } }
 
     /// <summary>
-    /// This replaces the current list with a fresh one before adding, so after this call only the
-    /// new message is present; earlier errors are dropped, not appended to.
+    /// This appends the new message to the current list, so earlier errors of the same
+    /// validation run are kept.
     /// </summary>
     public void AddError(string errorMsg) 
     { 
-      _error = new ErrorList(); 
+      if (_error == null) _error = new ErrorList(); 
       ValidationErrorExtensions.AddError(_error, errorMsg); 
     }
 
