@@ -87,8 +87,8 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
                     default:
                         // remove duplicate values
                         var final_result = contents.ToString().Split('\n').ToList().Distinct().ToList();
-                        final_result.ForEach(x => x.Replace("\r", String.Empty));
-                        var final_string = string.Join(string.Empty, final_result);
+                        final_result = final_result.Select(x => x.Replace("\r", String.Empty)).ToList();
+                        var final_string = string.Join(Environment.NewLine, final_result);
                         File.WriteAllText(Context.FileName, final_string, Encoding.GetEncoding("GB2312"));
                         break;
                 }
@@ -273,11 +273,11 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
                                 var addr = bindingInfo.Binding;
                                 if (bindingInfo.Binding.Contains("VR"))
                                 {
-                                    bindingInfo.Binding.Replace("VR", "VR_BIT");
+                                    addr = bindingInfo.Binding.Replace("VR", "VR_BIT");
                                 }
                                 else if (bindingInfo.Binding.Contains("TABLE"))
                                 {
-                                    bindingInfo.Binding.Replace("TABLE", "TABLE_BIT");
+                                    addr = bindingInfo.Binding.Replace("TABLE", "TABLE_BIT");
                                 }
                                 // Each bit becomes a BOOL variable whose address carries the bit
                                 // after a dot. For example, "VR(10)" with bit 3 gives "VR(10).3",
