@@ -50,6 +50,7 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
 
             if (canMoveToNextPage)
             {
+                var visibleBefore = Context.Selection.Select(s => s.IsVisible).ToList();
                 foreach (Context.Entry item in Context.Selection)
                 {
                     // ExportType is compared as an int, so it must hold the numeric value of an
@@ -104,6 +105,12 @@ namespace Jalvador.PlugIns.TagFileSupport.Views
                         }
                         item.IsVisible = false;
                     }
+                }
+
+                // Re-run the view filter only when visibility changed, so group headers keep their state otherwise.
+                if (!visibleBefore.SequenceEqual(Context.Selection.Select(s => s.IsVisible)))
+                {
+                    CollectionViewSource.GetDefaultView(_dataGrid.ItemsSource)?.Refresh();
                 }
 
                 // Only entries that are both visible and selected count, so selections hidden by a
