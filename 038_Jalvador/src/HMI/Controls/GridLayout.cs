@@ -456,7 +456,7 @@ namespace Jalvador.HMI.Controls
                 {   // in case we have no autosize entries, pick the last element
                     remainderIdx = (Int16)(verifiedSpan + safeStart - 1);
                 }
-                layout[remainderIdx] = (Int16)(width - sum);
+                layout[remainderIdx] = (Int16)(width - sum + Math.Max((int)layout[remainderIdx], 0));
             }
 
             // assuming our algo won't fail on span==1
