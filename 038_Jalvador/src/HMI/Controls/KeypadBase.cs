@@ -691,6 +691,7 @@ namespace Jalvador.HMI.Controls
         internal virtual void LoadLayoutDef(LayoutDef layout)
         {
             this._lastKeyDown = null;
+            this._layout = layout;
             if (_renderer != null)
             {
                 RenderParamDictionary masterParam 
@@ -948,7 +949,7 @@ namespace Jalvador.HMI.Controls
 
             public static string NextParam(string cmd, int startPos, out int nextPos)
             {
-                int pos = 0;
+                int pos = startPos;
                 bool skipSpaces = true;
                 while (pos < cmd.Length)
                 {
@@ -972,7 +973,7 @@ namespace Jalvador.HMI.Controls
                 if (pos > startPos)
                 {
                     nextPos = 1;
-                    return cmd.Substring(startPos, pos - startPos);
+                    return cmd.Substring(startPos, pos - startPos).TrimStart();
                 }
                 else
                 {
@@ -1692,7 +1693,7 @@ namespace Jalvador.HMI.Controls
 
         internal virtual Key GetEnterKey()
         {
-            return this.Renderer.FindKeyByCommand(StrCmd.Enter, true);
+            return this.Renderer == null ? null : this.Renderer.FindKeyByCommand(StrCmd.Enter, true);
         }
 
 
