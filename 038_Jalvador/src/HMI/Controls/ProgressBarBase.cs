@@ -6,7 +6,7 @@ namespace Jalvador.HMI.Controls
 		public ProgressBarBase()
 		{
 			_paint.NonProgressColor = this.BackColor = System.Drawing.SystemColors.Control;
-			_paint.NonProgressColor = System.Drawing.SystemColors.ControlDark;
+			_paint.BorderColor = System.Drawing.SystemColors.ControlDark;
 
 			_paint.ProgressColor = this.ForeColor = System.Drawing.Color.DarkBlue;
         }
@@ -484,12 +484,12 @@ namespace Jalvador.HMI.Controls
 				{
 					case System.Windows.Forms.Orientation.Horizontal:
 						half = (_paint.ProgressImage.Height >> 1) + 1;
-						span.Length += half; span.Start -= half;
+						span.Length += half << 1; span.Start -= half;
 						break;
 					case System.Windows.Forms.Orientation.Vertical:
 						half = (_paint.ProgressImage.Width >> 1) + 1;
-						span.Length += half;
-						span.Start = rect.X + rect.Height - System.Math.Max(o, n);
+						span.Length += half << 1;
+						span.Start = rect.X + rect.Height - System.Math.Max(o, n) - half;
 						break;
 				}
 			}
