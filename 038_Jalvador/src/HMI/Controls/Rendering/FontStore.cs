@@ -68,6 +68,7 @@ namespace Jalvador.HMI.Controls.Rendering {
                 throw new ArgumentNullException("defaultFont");
             }            
 
+            this.SetFontPixelSizeHint(FontCache.GetFontPixelSize(defaultFont));
             _fonts[0] = defaultFont;
             _scales[0] = 1.0f;
             _keys[0] = _fonts[0].Name;            
