@@ -434,6 +434,10 @@ namespace Jalvador.HMI.Controls.Rendering {
 			
 			sw.WriteStartElement(s_keyRender);
 			
+			if (!String.IsNullOrEmpty(this.Name)) {
+				sw.WriteAttributeString(s_keyName, this.Name);
+			}
+			
 			if (!String.IsNullOrEmpty(this.BasedOn)) {
 				sw.WriteAttributeString(s_keyBasedOn, this.BasedOn);
 			}
