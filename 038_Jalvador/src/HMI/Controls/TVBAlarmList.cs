@@ -8,7 +8,7 @@ namespace Jalvador.HMI.Controls {
 	/// reads the values back.
 	/// </summary>
 	public	class	TVBAlarmList : TVBDataGrid {
-		private		string				_dateTimeFormat = "yyyy-MM-dd hh:mm:ss";
+		private		string				_dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
 		private		string				_alarmFile;
 		/// <summary>
 		/// -1 is the starting value for both selections, matching the DefaultValue(-1) on
@@ -60,7 +60,7 @@ namespace Jalvador.HMI.Controls {
 		}
 
 		[Description("Date and time format.")]
-		[DefaultValue("yyyy-MM-dd hh:mm:ss")]
+		[DefaultValue("yyyy-MM-dd HH:mm:ss")]
 		public string DateTimeFormat {
 			get {
 				return _dateTimeFormat;
