@@ -1723,6 +1723,12 @@ namespace Jalvador.HMI.Controls
             {
                 this._vSBar.MaxScroll = 0;
                 this._vSBar.Visible = false;
+                if (this._vScroll != 0f)
+                {
+                    this._vScroll = 0f;
+                    this.Invalidate();
+                    this.ScheduleLineFetch();
+                }
             }
 
             if (showHBar)
