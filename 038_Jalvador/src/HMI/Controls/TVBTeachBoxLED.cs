@@ -132,7 +132,8 @@ namespace Jalvador.HMI.Controls
 		
 		private void ApplyStyle()
 		{
-			_styledProperties = _styleProvider( this, _customStyle, NavigationProvider.CustomStyles.For_Mobile );
+			if ( _styleProvider != null )
+				_styledProperties = _styleProvider( this, _customStyle, NavigationProvider.CustomStyles.For_Mobile );
 		}
 		
 		#endregion	
