@@ -105,10 +105,12 @@ namespace Jalvador.HMI.Controls
 				if (dbl > z_MaxVal)
 				{
 					Result = FormatResult.OutOfRangeUpper;
+					return null;
 				}
 				else if (dbl < z_MinVal)
 				{
 					Result = FormatResult.OutOfRangeLower;
+					return null;
 				}
 			}
 
