@@ -106,13 +106,9 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             _width = width;
             _height = height;
 
-            // Negative ranges are shifted so GraphicStart maps to the left padding edge, e.g.
-            // start -5 gives a shift of 5 and CalculateX(-5) equals _coordinateCenterX.
-            if (Context.GraphicStart < 0)
-            {
-                // A non-negative start leaves any earlier shift in place.
-                _valueShiftX = Math.Abs(Context.GraphicStart);
-            }
+            // The range is shifted so GraphicStart, negative or positive, maps to the left padding
+            // edge, e.g. start -5 gives a shift of 5 and CalculateX(-5) equals _coordinateCenterX.
+            _valueShiftX = -Context.GraphicStart;
 
             // Ten percent of each dimension is reserved as padding, half on each side: width 200
             // gives a 180 drawing width and a 10 left offset.
