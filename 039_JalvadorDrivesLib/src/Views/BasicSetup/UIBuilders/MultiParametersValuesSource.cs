@@ -45,7 +45,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
             var valuesList = new List<ValueContainer>();
             MergeValues(_module, valuesList, _parameters);
 
-            var previousValues = _values.ToList();
+            var previousValues = _values.Where(item => !ReferenceEquals(item, this.DynamicValue)).ToList();
             // Suspended so the dynamic entry does not recompute on each Clear and Add; it is
             // refreshed once below, after the list is complete.
             using (this.DynamicValue.SuspendRefres())
@@ -294,7 +294,8 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
             _sbscriptions.Clear();
             valueSubscriptons.ForEach(item => item.PropertyChanged -= Value_PropertyChanged);
 
-            _values.ToList().ForEach(item => item.Dispose());
+            _values.Where(item => !ReferenceEquals(item, this.DynamicValue)).ToList().ForEach(item => item.Dispose());
+            this.DynamicValue.Dispose();
             _values.Clear();
         }
 
