@@ -35,15 +35,15 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
 
         public override void Validate(Module module)
         {
-            // With a single parameter the base validation covers it; otherwise only the merged
-            // ones from index 1 on are checked.
+            // With a single parameter the base validation covers it; otherwise each merged
+            // parameter, the first included, is checked.
             if (_parameters.Count == 1)
             {
                 base.Validate(module);
             }
             else
             {
-                for (int i = 1; i < _parameters.Count; ++i)
+                for (int i = 0; i < _parameters.Count; ++i)
                 {
                     ValidateParameter(_parameters[i], module);
                 }
