@@ -223,13 +223,18 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
             /// </summary>
             private void Element_SizeChanged(object sender, SizeChangedEventArgs e)
             {
+                var changed = SizeMonitorType.None;
                 if ((Type & SizeMonitorType.Height) == SizeMonitorType.Height && e.HeightChanged)
                 {
-                    NotifySizeChanged(sender as FrameworkElement, SizeMonitorType.Height);
+                    changed |= SizeMonitorType.Height;
                 }
                 if ((Type & SizeMonitorType.Width) == SizeMonitorType.Width && e.WidthChanged)
                 {
-                    NotifySizeChanged(sender as FrameworkElement, SizeMonitorType.Width);
+                    changed |= SizeMonitorType.Width;
+                }
+                if (changed != SizeMonitorType.None)
+                {
+                    NotifySizeChanged(sender as FrameworkElement, changed);
                 }
             }
 
