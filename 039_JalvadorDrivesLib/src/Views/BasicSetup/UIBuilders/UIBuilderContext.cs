@@ -13,6 +13,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
         public class UIBulderScrips
         {
             private object _instance;
+            private string _compileErrors;
 
             public UIBulderScrips(BasicSetupScript basicSetupScript)
             {
@@ -27,8 +28,9 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
                 }
 
                 CompilerResults results =  _provider.CompileAssemblyFromSource(parameters, basicSetupScript.Source);
-                if (results.Errors.Count > 0)
+                if (results.Errors.HasErrors)
                 {
+                    _compileErrors = string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
                     return;
                 }
                 Assembly compiledAssembly = results.CompiledAssembly;
@@ -37,6 +39,8 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
 
             public object EvaluateFunction(string functioName, object[] parameters)
             {
+                if (_instance == null && _compileErrors != null)
+                    throw new InvalidOperationException("The setup script failed to compile:" + Environment.NewLine + _compileErrors);
                 return _instance.GetType().GetMethod(functioName).Invoke(_instance, parameters);
             }
         }
