@@ -196,7 +196,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                         // chosen. When the first entry already fits best, or no entry fits, the
                         // first entry is used. An empty list throws here because FirstOrDefault
                         // returns null.
-                        double bestDistance = Math.Abs(drivesData.FirstOrDefault().firmware_version - driveVersion);
+                        double bestDistance = drivesData.FirstOrDefault().firmware_version > driveVersion ? double.MaxValue : Math.Abs(drivesData.FirstOrDefault().firmware_version - driveVersion);
                         foreach (var d in drivesData)
                         {
                             double distance = Math.Abs(d.firmware_version - driveVersion);
