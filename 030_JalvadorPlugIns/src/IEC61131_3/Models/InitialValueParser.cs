@@ -37,6 +37,25 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 			}
 		}
 
+		/// <summary>
+		/// Moves index (and left, the characters still to read) past the string literal that opens
+		/// at index; '$' escapes the next character.
+		/// </summary>
+		private static void SkipStringLiteral(string initialValue, ref int index, ref int left)
+		{
+			char quote = initialValue[index];
+			index++; left--;
+			while (left > 0 && initialValue[index] != quote)
+			{
+				int step = initialValue[index] == '$' && left > 1 ? 2 : 1;
+				index += step; left -= step;
+			}
+			if (left > 0)
+			{
+				index++; left--;
+			}
+		}
+
 		private class PathNode : IDisposable
 		{
 			public string Symbol { get; private set; }
@@ -410,18 +429,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 					else if (initialValue[index] == '\'' || initialValue[index] == '"')
 					{
 						// Skips a string literal, so commas inside quotes do not split the element.
-						// '$' escapes the next character.
-						char quote = initialValue[index];
-						index++; left--;
-						while (left > 0 && initialValue[index] != quote)
-						{
-							int step = initialValue[index] == '$' && left > 1 ? 2 : 1;
-							index += step; left -= step;
-						}
-						if (left > 0)
-						{
-							index++; left--;
-						}
+						SkipStringLiteral(initialValue, ref index, ref left);
 					}
 					else if (initialValue[index] == '(')
 					{
@@ -603,6 +611,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 							name.Append(initialValue[index]);
 							index++; left--;
 						}
+					}
+					else if (initialValue[index] == '\'' || initialValue[index] == '"')
+					{
+						// Skips a string literal, so commas inside quotes do not split the member.
+						SkipStringLiteral(initialValue, ref index, ref left);
 					}
 					else if (initialValue[index] == '(')
 					{
