@@ -2024,13 +2024,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         }
 
         /// <summary>
-        /// Splits only on top-level commas, so "[1, 2]" gives two items. Element counts must match,
-        /// and nested or quoted commas are not handled.
+        /// Splits only on top-level commas, so "[1, 2]" gives two items. Element counts must match;
+        /// nested commas are not handled, and commas inside quoted strings do not split.
         /// </summary>
         private static bool CompareArrayInitialValue(string globalInitialValue, string iecInitialValue, IECDataFormatter formatter, Func<string, string, IECDataFormatter, bool> comparator)
         {
-            var globalArrValues = globalInitialValue.TrimStart('[').TrimEnd(']').Split(',');
-            var localArrValues = iecInitialValue.TrimStart('[').TrimEnd(']').Split(',');
+            var globalArrValues = IECDataFormatter.SplitArrayElements(globalInitialValue);
+            var localArrValues = IECDataFormatter.SplitArrayElements(iecInitialValue);
 
             if (globalArrValues.Length != localArrValues.Length)
             {

@@ -14,9 +14,40 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
     class IECDataFormatter
     {
         /// <summary>
+        /// Splits the elements of an array value "[a,b]" at its commas; a comma inside a quoted
+        /// string literal ('$' escapes the next character) does not split it.
+        /// </summary>
+        internal static string[] SplitArrayElements(string value)
+        {
+            string text = value.TrimStart('[').TrimEnd(']');
+            var elements = new List<string>();
+            int start = 0;
+            char quote = '\0';
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (quote != '\0')
+                {
+                    if (text[i] == '$')
+                        i++;
+                    else if (text[i] == quote)
+                        quote = '\0';
+                }
+                else if (text[i] == '\'' || text[i] == '"')
+                    quote = text[i];
+                else if (text[i] == ',')
+                {
+                    elements.Add(text.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            elements.Add(text.Substring(start));
+            return elements.ToArray();
+        }
+
+        /// <summary>
         /// Arrays are "[a,b,c]"; each element is converted on its own and the result rejoined with
         /// commas and no spaces. String elements keep their whitespace because it is part of the
-        /// value. A comma inside a string element also splits it.
+        /// value. A comma inside a quoted string element does not split it.
         /// </summary>
         public string ToIECConstantExpresions(string type, string value)
         {
@@ -28,7 +59,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if (String.IsNullOrWhiteSpace(value)) return value;
             else if (IsArray)
             {
-                string[] split = value.TrimStart('[').TrimEnd(']').Split(new[] { "," }, StringSplitOptions.None);
+                string[] split = SplitArrayElements(value);
                 for (int i = 0; i < split.Length; i++)
                 {
                     split[i] = ToIECBasicTypesConstantExpresions(type, type == Global.SystemDataTypes.String.Name ? split[i] : split[i].Trim(), isEnum);
@@ -77,7 +108,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 {
                     return true;
                 }
-                string[] split = value.TrimStart('[').TrimEnd(']').Split(new[] { "," }, StringSplitOptions.None);
+                string[] split = SplitArrayElements(value);
                 for (int i = 0; i < split.Length; i++)
                 {
                     if (!IsExpressionValid(type, type == Global.SystemDataTypes.String.Name ? split[i] : split[i].Trim()))
@@ -120,7 +151,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if(string.IsNullOrWhiteSpace(value)) return value;
             if(isArray)
             {
-                string[] split = value.TrimStart('[').TrimEnd(']').Split(new[] { "," }, StringSplitOptions.None);
+                string[] split = SplitArrayElements(value);
                 for (int i = 0; i < split.Length; i++)
                 {
                     split[i] = GetValueFromBasicTypeConstantExpressions(type, type == Global.SystemDataTypes.String.Name ? split[i] : split[i].Trim());
