@@ -112,9 +112,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
             var constantNameRule = new HighlightingNamedRule(s_ColorID_Constants);
 
-            // The group is atomic, so alternatives are tried in sorted order without backtracking,
-            // and the trailing \b rejects a match that ends mid-word.
-            sb.Append(@"\b(?>");
+            // Alternatives are tried in sorted order with backtracking, and the trailing \b
+            // rejects a match that ends mid-word.
+            sb.Append(@"\b(?:");
             constantNames.Sort();
          
             int i = 0;
@@ -139,7 +139,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
             var typesRule = new HighlightingNamedRule(s_nameRuleTypes);
 
-            sb.Append(@"\b(?>");
+            sb.Append(@"\b(?:");
 
            
             int j=0;
