@@ -113,9 +113,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
             var constantNameRule = new HighlightingNamedRule(s_ColorID_Constants);
 
-            // The atomic group tries names in sorted order without backtracking; \b stops a match
+            // The group tries names in sorted order and backtracks to later names; \b stops a match
             // from ending inside a longer identifier.
-            sb.Append(@"\b(?>");
+            sb.Append(@"\b(?:");
             constantNames.Sort();
 
             int i = 0;
@@ -128,8 +128,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             sb.Append(@")\b");
             constantNameRule.Regex = new Regex(sb.ToString(), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);
             constantNameRule.Color = GetNamedColor(s_ColorID_Constants) ?? new HighlightingColor();
-            // Added to the cached scheme's shared rule set, so every instance for the same theme
-            // adds more rules to it.
+            // Added to this instance's copy of the cached scheme's rule set.
             MainRuleSet.Rules.Add(constantNameRule);
             sb.Clear();
 
@@ -140,7 +139,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
             var typesRule = new HighlightingNamedRule(s_nameRuleTypes);
 
-            sb.Append(@"\b(?>");
+            sb.Append(@"\b(?:");
 
 
             int j = 0;
@@ -165,7 +164,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
             var fnBlocksRule = new HighlightingNamedRule(s_nameRuleFunctions);
 
-            // This group is not atomic, unlike the constant and type groups.
             sb.Append(@"\b(");
 
             int k = 0;
@@ -195,10 +193,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             }
             sb.Append(@")\b");
             // With no valid blocks the pattern becomes "\b()\b", whose empty alternative matches
-            // at word boundaries.
+            // at word boundaries, so the rule is only added when a block is listed.
             fnBlocksRule.Regex = new Regex(sb.ToString(), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);
             fnBlocksRule.Color = GetNamedColor("Keywords") ?? new HighlightingColor();
-            MainRuleSet.Rules.Add(fnBlocksRule);
+            if (k > 0)
+                MainRuleSet.Rules.Add(fnBlocksRule);
             sb.Clear();
         }
 
