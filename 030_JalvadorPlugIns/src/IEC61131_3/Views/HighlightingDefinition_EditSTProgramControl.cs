@@ -24,7 +24,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             if (!names.Any())
                 return;
             HighlightingNamedRule rule = new HighlightingNamedRule(s_nameRuleProjectBlocks);
-            StringBuilder pattern = new StringBuilder(@"\b(?>");
+            StringBuilder pattern = new StringBuilder(@"\b(?:");
             pattern.Append(string.Join("|", names.Select(Regex.Escape)));
             pattern.Append(@")\b");
             rule.Regex = new Regex(pattern.ToString(), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);

@@ -716,9 +716,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
                 // Add named constants to the variables highlighting
                 HighlightingNamedRule constantsRule = new HighlightingNamedRule(s_ColorID_Constants);
-                // Atomic group with word boundaries: a match must be a whole word and the
-                // alternation never backtracks into shorter alternatives.
-                sb.Append(@"\b(?>");
+                // Group with word boundaries: a match must be a whole word, and a shorter name
+                // that is a prefix of a longer one gives way to it.
+                sb.Append(@"\b(?:");
 
                 // order the constant names
                 constantNames.Sort();
@@ -743,7 +743,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 
                 // highlighting named rule 
                 HighlightingNamedRule typesRule = new HighlightingNamedRule(s_nameRuleTypes);
-                sb.Append(@"\b(?>");
+                sb.Append(@"\b(?:");
 
                 // add the items into a "|" list
                 for (int i = 0; i < items.Count; ++i)
