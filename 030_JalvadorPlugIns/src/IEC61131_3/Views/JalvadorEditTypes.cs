@@ -346,8 +346,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     // goes just before it, keeping the section's existing lines.
                     var secEnd = prolog.IndexOf(closeTag, posKeyword + openTag.Length, StringComparison.InvariantCultureIgnoreCase);
                     if (secEnd < 0)
-                        // something is top balance - need to wipe what we had and inject what we want 
-                        __Editor.Document.Text = sectionText;
+                        // a section without its close tag is kept - inject what we want at the end
+                        __Editor.Document.Text = prolog + "\r\n" + sectionText;
                     else
                         __Editor.Document.Text = prolog.Insert(secEnd, varDecl);
                 }
