@@ -685,14 +685,14 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
 
             // Blocks are only selected here, never cleared. Callers deselect first when the file
             // should be the complete list.
-            foreach (XmlElement block in root.ChildNodes)
+            foreach (XmlElement block in root.ChildNodes.OfType<XmlElement>())
             {
                 if (string.Compare(block.Name, BlockTag, true) == 0)
                 {
                     string name = null;
                     string version = null;
 
-                    foreach (XmlElement element in block.ChildNodes)
+                    foreach (XmlElement element in block.ChildNodes.OfType<XmlElement>())
                     {
                         if (string.Compare(element.Name, BlockNameTag, true) == 0)
                         {
@@ -810,7 +810,7 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
 
                     // Everything is cleared before the root is checked, so only blocks listed in
                     // the file end up selected. A rejected or unreadable file leaves the tree
-                    // fully deselected, and the catch below shows no message.
+                    // fully deselected, and the catch below reports the error.
                     OnDeselectAll(null, null);
 
                     // The import format uses Function and Name elements, and LoadFromXml matches
@@ -846,9 +846,9 @@ namespace Jalvador.PlugIns.IECProjectProvider.Windows
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception exp)
                 {
-
+                    MPErrorReport.ReportError(this, "Error", exp);
                 }
             }
         }
