@@ -110,8 +110,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 			// is the last; with one item, neither is allowed.
 			e.CanExecute = IsEditEnabled && _task.IsEditable
 				&& __programs.SelectedItem != null
-				&& ((__programs.SelectedItem == (object)Programs.First()) != up
-				|| (__programs.SelectedItem == (object)Programs.Last()) == up);
+				&& (up ? __programs.SelectedItem != (object)Programs.First()
+				: __programs.SelectedItem != (object)Programs.Last());
 		}
 
 		private void Cmd_Move_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -131,7 +131,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views.TaskManagement
             // has at least one entry.
             e.CanExecute = (__list != null) &&
                 (__list.SelectedItem != null) &&
-                ((__list.SelectedItem != _copy.ProgramEntries.First()) == up || (__list.SelectedItem != _copy.ProgramEntries.Last()) != up);
+                (up ? __list.SelectedItem != _copy.ProgramEntries.First() : __list.SelectedItem != _copy.ProgramEntries.Last());
         }
 
         private void Cmd_Move_Executed(object sender, ExecutedRoutedEventArgs e)
