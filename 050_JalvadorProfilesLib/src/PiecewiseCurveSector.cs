@@ -754,11 +754,11 @@ namespace Jalvador.ProfilesLib
 
             /// <summary>
             /// Writes id, relative X, position, speed, acceleration and type separated by
-            /// semicolons; relative X is not put through the F4 formatting used for the others.
+            /// semicolons; relative X is written in full precision, the others with F4.
             /// </summary>
             public string ToString(uint id)
             {
-                return string.Format("{0};{1};{2};{3};{4};{5}", id, RelativeX, BasicCodeHelper.DoubleToString(Position, "F4"), BasicCodeHelper.DoubleToString(Speed, "F4"),
+                return string.Format("{0};{1};{2};{3};{4};{5}", id, BasicCodeHelper.DoubleToString(RelativeX), BasicCodeHelper.DoubleToString(Position, "F4"), BasicCodeHelper.DoubleToString(Speed, "F4"),
                     BasicCodeHelper.DoubleToString(Acceleration, "F4"), PiecewiseCurveSector.PiecewiseProfileControlPoint.ConvertPoint(this, this.Owner));
 
 

@@ -219,10 +219,10 @@ namespace Jalvador.ProfilesLib.Models
 
         public override string ToString(uint id)
         {
-            // T is written with default formatting while the motion values use four decimals.
+            // T is written in full precision while the motion values use four decimals.
             return string.Format("{0};{1};{2};{3};{4};{5};{6}",
                 id,
-                T,
+                SectorWriter.DoubleToString(T),
                 SectorWriter.DoubleToString(Position, "F4"),
                 SectorWriter.DoubleToString(Speed, "F4"),
                 SectorWriter.DoubleToString(Acceleration, "F4"),

@@ -37,7 +37,7 @@ namespace Jalvador.ProfilesLib.Models
 
         public override string ToString(uint id)
         {
-            return string.Format("{0};{1};{2}", id, Delta,
+            return string.Format("{0};{1};{2}", id, SectorWriter.DoubleToString(Delta, "F4"),
                 SectorWriter.DoubleToString(Position, "F4"));
         }
         public override double Position

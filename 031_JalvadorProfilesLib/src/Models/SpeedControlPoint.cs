@@ -44,9 +44,7 @@ namespace Jalvador.ProfilesLib.Models
         
         public override string ToString(uint id)
         {
-            // Delta is written with default formatting, unlike Speed which is fixed to four
-            // decimals.
-            return string.Format("{0};{1};{2}", id, Delta, SectorWriter.DoubleToString(Speed, "F4"));
+            return string.Format("{0};{1};{2}", id, SectorWriter.DoubleToString(Delta, "F4"), SectorWriter.DoubleToString(Speed, "F4"));
         }
 
         #endregion
