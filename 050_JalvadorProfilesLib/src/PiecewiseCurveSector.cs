@@ -534,6 +534,9 @@ namespace Jalvador.ProfilesLib
                             // if we aren't allowed to change the predecessor, this is no valid change
                             if (this.Type != ProfilePointType.LineEnd || (x == pred.X))
                                 return false;
+                            // nor may it pass the point before the predecessor
+                            if (thisIndex >= 2 && x <= _owner.ControlPoints[thisIndex - 2].X)
+                                return false;
 
                             // this is a swap operation
                             swapWith = pred;
@@ -549,6 +552,9 @@ namespace Jalvador.ProfilesLib
                         {
                             // if we aren't allowed to change the successor, this is no valid change
                             if (this.Type != ProfilePointType.LineStart || (x == succ.X))
+                                return false;
+                            // nor may it pass the point after the successor
+                            if (thisIndex + 2 < _owner.ControlPoints.Count && x >= _owner.ControlPoints[thisIndex + 2].X)
                                 return false;
 
                             // this is a swap operation

@@ -162,6 +162,10 @@ namespace Jalvador.ProfilesLib.Models
                     {
                         if (Type == ProfilePointType.LineStart && x != next.X)
                         {
+                            if (count + 2 < Owner.ControlPoints.Count && x >= (Owner.ControlPoints[count + 2] as PiecewiseProfileControlPoint).X)
+                            {
+                                return false;
+                            }
                             swapWith = next;    // This will trigger a reordering of the points
                             return true;
                         }
