@@ -255,12 +255,15 @@ namespace Jalvador.ProfilesLib
       dest.TableLength    = source.TableLength;
       dest.BaseDistance   = source.BaseDistance;
       dest.ExcitationDistance = source.ExcitationDistance;
-      // LeadIn is applied before LeadOut while dest still holds its old LeadOut, so the clamp can
-      // cut LeadIn short.
+      // LeadIn is applied again after LeadOut, as the first one may be clamped by dest's old
+      // LeadOut.
       dest.LeadIn         = source.LeadIn;
       dest.LeadOut        = source.LeadOut;
-      // MoveAxis before LinkAxis: if source's MoveAxis equals dest's current LinkAxis, it is
-      // refused and dest keeps its old axis.
+      dest.LeadIn         = source.LeadIn;
+      // MoveAxis before LinkAxis: if source's MoveAxis equals dest's current LinkAxis, LinkAxis
+      // first moves to a value used by neither axis.
+      if (dest.LinkAxis == source.MoveAxis)
+        dest.LinkAxis     = Math.Max(source.MoveAxis, dest.MoveAxis) + 1;
       dest.MoveAxis       = source.MoveAxis;
       dest.LinkAxis       = source.LinkAxis;
       dest.LinkDistance   = source.LinkDistance;
