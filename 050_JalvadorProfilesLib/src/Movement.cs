@@ -154,9 +154,11 @@ namespace Jalvador.ProfilesLib
       Movement_CAMBOX otherCambox = other as Movement_CAMBOX;
       if (otherCambox == null) throw new ArgumentException("other");
 
-      // LinkAxis is copied before MoveAxis (via base.CopyTo); a LinkAxis equal to the target's
-      // current MoveAxis is refused and left unchanged.
+      // LinkAxis is copied before MoveAxis (via base.CopyTo); when the target still holds this
+      // link axis as its move axis, its MoveAxis first moves to a value used by neither axis.
       otherCambox.LinkDistance  = LinkDistance;
+      if (LinkAxis == otherCambox.MoveAxis)
+        otherCambox.MoveAxis    = Math.Max(LinkAxis, otherCambox.LinkAxis) + 1;
       otherCambox.LinkAxis      = LinkAxis;
       otherCambox.LinkOptions   = LinkOptions;
       otherCambox.CamboxStartPos = CamboxStartPos;
