@@ -38,8 +38,11 @@ namespace Jalvador.ProfilesLib
 
       bool toUpdateCanvas = false;
 
-      // Invoke all pending PropertyChanged events
-      foreach (var property in _pendingPropertiesChanged)
+      // Invoke all pending PropertyChanged events; the batch is taken out of the set first, so a
+      // handler that sets another property queues it in a fresh batch
+      var pending = new List<string>(_pendingPropertiesChanged);
+      _pendingPropertiesChanged.Clear();
+      foreach (var property in pending)
       {
         base.NotifyPropertyChanged(property);
 
