@@ -14,8 +14,8 @@ namespace Jalvador.PlugIns.AlarmSupport
 
         /// <summary>
         /// A string holding ticks and a boxed long both convert. Any other type, or text that does
-        /// not parse, gives UnsetValue so the binding uses its fallback. Ticks outside the DateTime
-        /// range throw.
+        /// not parse, or ticks outside the DateTime range give UnsetValue so the binding uses its
+        /// fallback.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -29,12 +29,12 @@ namespace Jalvador.PlugIns.AlarmSupport
             if (data != null)
             {
                 long ticks;
-                if (long.TryParse(data, out ticks))
+                if (long.TryParse(data, out ticks) && ticks >= DateTime.MinValue.Ticks && ticks <= DateTime.MaxValue.Ticks)
                 {
                     return new DateTime(ticks);
                 }
             }
-            else if (value is long)
+            else if (value is long && (long)value >= DateTime.MinValue.Ticks && (long)value <= DateTime.MaxValue.Ticks)
             {
                 long ticks = (long)value;
                 return new DateTime(ticks);
