@@ -335,7 +335,18 @@ namespace Jalvador.ModbusLib.Models.ASCII
         {
             AcquireChannel(context);
 
-            using (_transport.BeginIO(context))
+            IDisposable io;
+            try
+            {
+                io = _transport.BeginIO(context);
+            }
+            catch
+            {
+                ReleaseChannel();
+                throw;
+            }
+
+            using (io)
             {
                 try
                 {
