@@ -430,6 +430,7 @@ namespace Jalvador.HMIComponents.Editor
 						eventActionList.Actions.Add (action);
 						}
 					eventActionList.ExtraExecTimeout = ev.ExtraExecTimeout;
+					eventActionList.ContinueOnExecuteError = ev.ContinueOnExecuteError;
 					eh.ActionList = eventActionList;
 					}
 				}
