@@ -1065,7 +1065,7 @@ namespace Jalvador.HMIComponents.Editor
 
 					// A null cannot be assigned to a value type, so a null value only reaches
 					// reference-type properties, where it clears them.
-					if (value != null || Descriptor.PropertyType.IsClass) {
+					if (value != null || !Descriptor.PropertyType.IsValueType) {
 						Host.SetValueThroughDescriptor(value, Descriptor);
 					}
 				}
