@@ -501,7 +501,7 @@ namespace Jalvador.HMIComponents.Editor
         {
             base.Dispose(disposing);
 
-            if (_wrapper != null)
+            if (disposing && _wrapper != null)
             {
                 _wrapper.Dispose();
                 _wrapper = null;
