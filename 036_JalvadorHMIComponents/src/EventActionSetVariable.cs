@@ -321,7 +321,7 @@ namespace Jalvador.HMIComponents
 				int bitnum  = int.Parse(match.Groups[4].Value);
 				return new EventActionSetVariable
 				{
-					_target = new MCSourceToTABLE { Index = index, BitNumber = bitnum },
+					Target = new MCSourceToTABLE { Index = index, BitNumber = bitnum },
 					_value  = "OR".Equals(match.Groups[3].Value, StringComparison.OrdinalIgnoreCase) ? "1" : "0"
 				};
 			}
@@ -333,7 +333,7 @@ namespace Jalvador.HMIComponents
 				EventActionSetVariable	action = new EventActionSetVariable();
 
 				string	dv_name = match.Groups["name"].Value;
-				action._target = new MCSourceToDV_XXX { Name = dv_name, Index = index, BitNumber = bit_to_set };
+				action.Target = new MCSourceToDV_XXX { Name = dv_name, Index = index, BitNumber = bit_to_set };
 				action._value = "OR".Equals(match.Groups["set_op"].Value, StringComparison.OrdinalIgnoreCase) ? "1" : "0";
 				return action;
 			}
@@ -344,7 +344,7 @@ namespace Jalvador.HMIComponents
 
 				return new EventActionSetVariable
 				{
-					_target = new MCSourceToAIN { IOType = MCSourceToAIN.AnalogIOType.OUT, Index = index, BitNumber = bit_to_set },
+					Target = new MCSourceToAIN { IOType = MCSourceToAIN.AnalogIOType.OUT, Index = index, BitNumber = bit_to_set },
 					_value = "OR".Equals(match.Groups["set_op"].Value, StringComparison.OrdinalIgnoreCase) ? "1" : "0"
 				};
 			}
@@ -365,7 +365,7 @@ namespace Jalvador.HMIComponents
 
 				var action = new EventActionSetVariable
 					{
-						_target = mcsource_prog,
+						Target = mcsource_prog,
 						_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 					};
 				return action;
@@ -389,7 +389,7 @@ namespace Jalvador.HMIComponents
 
 				var action = new EventActionSetVariable
 					{
-						_target = mcsource_prog,
+						Target = mcsource_prog,
 						_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 					};
 				return action;
@@ -409,7 +409,7 @@ namespace Jalvador.HMIComponents
 				{
 					var action = new EventActionSetVariable
 						{
-							_target = mcsource_prog,
+							Target = mcsource_prog,
 							_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 						};
 					return action;
@@ -427,7 +427,7 @@ namespace Jalvador.HMIComponents
 
 					var action = new EventActionSetVariable
 						{
-							_target = mcsource_prog,
+							Target = mcsource_prog,
 							_value = "OR".Equals(match.Groups["set_op"].Value, StringComparison.OrdinalIgnoreCase) ? "1" : "0"
 						};
 					return action;
@@ -446,7 +446,7 @@ namespace Jalvador.HMIComponents
 				{
 					var action = new EventActionSetVariable
 						{
-							_target = mcsource_prog,
+							Target = mcsource_prog,
 							_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 						};
 					return action;
