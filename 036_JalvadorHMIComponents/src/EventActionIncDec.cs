@@ -372,11 +372,9 @@ namespace Jalvador.HMIComponents
                     // CreateFromExpression.
                     int index = int.Parse(m.Groups[1].Value);
 
-                    // Fields are set directly, so no validation event handlers are hooked to this
-                    // TABLE target and no change notifications are raised.
                     return new EventActionIncDec()
                     {
-                        _target = new MCSourceToTABLE() {Index = index },
+                        Target = new MCSourceToTABLE() {Index = index },
                         _operation = m.Groups["op"].Value[0],
                         _value = Utilities.UnescapeSpecialChars(valConst, 0, -1),
                     };
