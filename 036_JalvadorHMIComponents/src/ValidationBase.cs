@@ -107,12 +107,11 @@ namespace Jalvador.HMIComponents
     }
 
     /// <summary>
-    /// Raises ValidationEvent without checking ValidationEventEnabled; that check is left to
-    /// callers.
+    /// Raises ValidationEvent only while ValidationEventEnabled is set.
     /// </summary>
     public void FireValidationEvent()
     {
-      if (ValidationEvent != null)
+      if (_validationEventEnabled && ValidationEvent != null)
         ValidationEvent(this, EventArgs.Empty);
     }
     /// <summary>
@@ -122,6 +121,8 @@ namespace Jalvador.HMIComponents
     protected override object MemberwiseCloneNoEvents()
     {
       var clone = base.MemberwiseCloneNoEvents() as ValidationBase;
+      clone._error = new ErrorList();
+      clone._error.AddRange(_error);
       clone.RemoveAllValidatedHandlers();
       clone.RemoveAllValidationEventHandlers();
       return clone;
