@@ -155,7 +155,7 @@ namespace Jalvador.HMI.Controls {
     /// Date and time format.
     /// </summary>
     [Description("Date and time format.")]
-    [DefaultValue("yyyy-MM-dd hh:mm:ss")]
+    [DefaultValue("yyyy-MM-dd HH:mm:ss")]
     public string DateTimeFormat {
       get {
         return _dateTimeFormat;
