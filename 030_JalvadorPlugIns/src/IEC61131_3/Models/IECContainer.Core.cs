@@ -429,38 +429,35 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
         /// <summary>
         /// True when the name is a function or function block (of the project, its libraries or
-        /// the system); isBlock tells which (a block needs an instance). A program that is not
-        /// such a unit is counted only with includePrograms.
+        /// the system); isFunction tells which (a block needs an instance, a function does not). A
+        /// program that is not such a unit is counted only with includePrograms, as a function.
         /// </summary>
-        public bool IsBlockOrFunction(IECObjectPOU caller, string name, out bool isBlock, bool includePrograms)
+        public bool IsBlockOrFunction(IECObjectPOU caller, string name, out bool isFunction, bool includePrograms)
         {
-            isBlock = false;
+            isFunction = false;
             if (string.IsNullOrEmpty(name))
                 return false;
             IECObjectPOU program = FindProgram(name);
             if (program != null && program != caller)
             {
                 if (program.IsUDFB)
+                    return true;
+                if (program.IsSubProgram || includePrograms)
                 {
-                    isBlock = true;
+                    isFunction = true;
                     return true;
                 }
-                if (program.IsSubProgram || includePrograms)
-                    return true;
             }
             Func<FunctionBlockInfo, bool> named = fb => string.Compare(fb.DisplayName, name, true) == 0;
             FunctionBlockInfo lib = _udfbs.FirstOrDefault(named) ?? _libFBs.FirstOrDefault(named);
             if (lib != null)
             {
-                isBlock = lib.IsInstanciable;
+                isFunction = !lib.IsInstanciable;
                 return true;
             }
             uint flags = GetTypeFlags(name);
             if ((flags & (uint)PerseusBaseTypes.BlockType) != 0)
-            {
-                isBlock = true;
                 return true;
-            }
             // A system function of the block registry.
             uint blockID = DBReg.FindBlock(name);
             if (blockID != 0)
@@ -468,7 +465,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 uint category = 0, taskMask = 0, nbInputs = 0, nbOutputs = 0;
                 using (DBReg.LockStringValueBuffer())
                     DBReg.GetBlockDesc(blockID, ref category, ref taskMask, ref nbInputs, ref nbOutputs);
-                isBlock = (category & DBReg.CATEGORY_FUNCTIONBLOCK) != 0;
+                isFunction = (category & DBReg.CATEGORY_FUNCTIONBLOCK) == 0;
                 return true;
             }
             return false;
