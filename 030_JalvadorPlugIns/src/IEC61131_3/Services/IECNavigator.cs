@@ -328,7 +328,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             ItemViewControl ctrlEditor = ctrlDocument.Content as ItemViewControl; 
             if (ctrlEditor == null)
                 return false;
-            if (ctrlEditor.View.Model is IECObjectPOU && string.Compare(ctrlEditor.View.Model.DisplayName, bkp.BkpFile, true) == 0) return true;
+            if (ctrlEditor.View?.Model is IECObjectPOU && string.Compare(ctrlEditor.View.Model.DisplayName, bkp.BkpFile, true) == 0) return true;
 
             return false;
         }
