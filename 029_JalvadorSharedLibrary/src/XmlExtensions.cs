@@ -75,7 +75,7 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
-        /// Estimates a 1-based line number, assuming one node per line and the declaration on its
+        /// Estimates a 0-based line number, assuming one node per line and the declaration on its
         /// own line.
         /// </summary>
         public static int SafeCalcLineNum(this XNode node)
