@@ -1183,6 +1183,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                     _uiControl = uiControl;
                     _uiMember = uiMember;
                     ExtraExecTimeout = original.ExtraExecTimeout;
+                    ContinueOnExecuteError = original.ContinueOnExecuteError;
                     _namedOwnerProxy = new NamedOwnerProxy(this);
                 }
             }

@@ -612,6 +612,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 					_uiControl = uiControl;
 					_uiMember = uiMember;
 					this.ExtraExecTimeout = original.ExtraExecTimeout;
+					this.ContinueOnExecuteError = original.ContinueOnExecuteError;
 
 					_namedOwnerProxy = new NamedOwnerProxy(this);
 				}
