@@ -224,7 +224,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             return null;
         }
 
-        private static void AddDependence(ConditionsGroupBase d, IUIBuilderDataContext<T> dataContext, IUIBuilderItemManager<T> itemManager, IEnumerable<FrameworkElement> containers, Func<UISetupCondition, IValueConverter> converterFactory, Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory, DependencyProperty dp)
+        private static void AddDependence(ConditionsGroupBase d, IUIBuilderDataContext<T> dataContext, IUIBuilderItemManager<T> itemManager, IEnumerable<FrameworkElement> containers, Func<UISetupCondition, IValueConverter> converterFactory, Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory, DependencyProperty dp, bool invert = false)
         {
             // Conditions are grouped once, but each container gets its own binding graph and
             // proxies. A WPF binding instance is attached to a single target, so one binding is
@@ -234,7 +234,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             foreach (var container in containers)
             {
                 var binding = CreateBindingsForConditionsGroups(conditionsGroups, dataContext, itemManager,
-                    converterFactory, multiConverterFactory);
+                    converterFactory, multiConverterFactory, invert);
                 if (binding != null)
                 {
                     BindingOperations.SetBinding(container, dp, binding);
@@ -245,7 +245,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         protected static BindingBase CreateBindingsForConditionsGroups(IList<IList<UISetupCondition>> conditionsGroups,
             IUIBuilderDataContext<T> dataContext,
             IUIBuilderItemManager<T> itemManager, Func<UISetupCondition, IValueConverter> converterFactory,
-            Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory)
+            Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory, bool invert = false)
         {
             // With exactly one group the caller's converter factories are used, so a Visible
             // dependence gets Visibility values and an Accessible one gets bools. When there are
@@ -255,7 +255,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             {
                 var conditions = conditionsGroups.First();
                 return CreateBindingsForConditions(conditions, dataContext, itemManager,
-                    converterFactory, multiConverterFactory);
+                    converterFactory, multiConverterFactory, invert);
                 
             }
 
@@ -281,7 +281,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         protected static BindingBase CreateBindingsForConditions(IList<UISetupCondition> conditions,
             IUIBuilderDataContext<T> dataContext,
             IUIBuilderItemManager<T> itemManager, Func<UISetupCondition, IValueConverter> converterFactory,
-            Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory)
+            Func<UISetupCondition.LogicalOperator, IMultiValueConverter> multiConverterFactory, bool invert = false)
         {
             // A single condition binds straight to its item's value through the caller's
             // converter. If the item is null, no binding is returned and the container keeps its
@@ -294,22 +294,19 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
 
             // Two or more AND-joined conditions are combined in one MultiValueProxy. The proxy
             // turns each item value into a bool and passes the array to the caller's And
-            // converter. When the caller's converter asks for the inverted result, each bool is
-            // negated and the caller's Or converter is used instead.
+            // converter. With invert, each bool is negated and the caller's Or converter is used
+            // instead.
             var groupPns = new List<T>();
             var groupConverters = new List<IValueConverter>();
-            var inverted = false;
             foreach (var c in conditions)
             {
                 var pn = dataContext.GetItem(c);
                 groupPns.Add(pn);
-                var probe = converterFactory(c).Convert(null, typeof(bool), null, null);
-                inverted = (probe is Visibility vis ? vis == Visibility.Visible : probe as bool? == true) != c.NOT;
-                groupConverters.Add(new ListParametersValuesConverter(c.Values, c.NOT != inverted));
+                groupConverters.Add(new ListParametersValuesConverter(c.Values, c.NOT != invert));
             }
 
             var proxy = new MultiValueProxy(groupPns, itemManager, groupConverters,
-                multiConverterFactory(inverted ? UISetupCondition.LogicalOperator.Or : UISetupCondition.LogicalOperator.And));
+                multiConverterFactory(invert ? UISetupCondition.LogicalOperator.Or : UISetupCondition.LogicalOperator.And));
             // The proxy raises Value whenever any of its items changes its value property, so a
             // plain one-way binding on "Value" is enough to re-evaluate the whole AND group.
             return new Binding("Value")
@@ -332,7 +329,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
         {
             // By default visibleInList = !NOT, so the element is shown when the value is in the
             // list. If the caller passes invert = true, it flips every condition's NOT flag.
-            AddDependence(d, dataContext, itemManager, containers, c => new ListParametersValueToVisibleConverter(c.Values, !(c.NOT != (invert ?? false))), GetVisibilityMultiValueConverter, UIElement.VisibilityProperty);
+            AddDependence(d, dataContext, itemManager, containers, c => new ListParametersValueToVisibleConverter(c.Values, !(c.NOT != (invert ?? false))), GetVisibilityMultiValueConverter, UIElement.VisibilityProperty, invert ?? false);
         }
 
         private static IMultiValueConverter GetVisibilityMultiValueConverter(UISetupCondition.LogicalOperator lOperator)
