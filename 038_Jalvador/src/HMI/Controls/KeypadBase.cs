@@ -697,7 +697,6 @@ namespace Jalvador.HMI.Controls
                 RenderParamDictionary masterParam 
                     = _layouts == null ? null : _layouts.RenderParams;
                 this._renderer.InitContent(layout, masterParam);
-                this._layout = layout;
                 if (this._renderer.HasContent)
                 {
                     Rectangle paintingArea = this.GetKeypadArea();
