@@ -1020,7 +1020,7 @@ namespace Jalvador.SharedLibrary.UI
             // upper case.
             Char i = (Char)KeyInterop.VirtualKeyFromKey(e.Key);
 
-            if (i.IsASCIINoControl() && (i == ' ' || (i >= '0' && i <= '9') || (i >= 'A' && i <= 'Z')))
+            if (i == ' ' || (i >= '0' && i <= '9') || (i >= 'A' && i <= 'Z'))
             {
                 _keyStrokes.Append(i);
 
