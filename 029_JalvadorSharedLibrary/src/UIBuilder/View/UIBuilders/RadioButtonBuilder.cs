@@ -38,11 +38,8 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
             // merged; when parameters are merged, each of them, the first included, is validated individually.
             if (_parameters.Count == 1)
                 base.Validate(dataContext);
-
-            for (int i = _parameters.Count == 1 ? 1 : 0; i < _parameters.Count; i++)
-            {
-                dataContext.Validate(_parameters[i]);
-            }
+            else
+                _parameters.ForEach(item => dataContext.Validate(item));
         }
 
 
