@@ -916,6 +916,7 @@ namespace Jalvador.HMIComponents.Editor
 		public bool OnExternalImageUpdated(Image oldImage, Image newImage)
 		{
 			bool result = false;
+			string oldTag = oldImage?.Tag as string;
 			foreach (var ph in this.PropertyHosts) {
 				string typeName = ph.TGTInfo.TypeName;
 				if (typeName.IsImageType()) {
@@ -923,7 +924,7 @@ namespace Jalvador.HMIComponents.Editor
 					// Matches by reference or by Tag string, ignoring case. The Tag is only compared
 					// when the old image has a string Tag.
 					if ((image == oldImage) ||
-						((oldImage?.Tag is string) && string.Equals(image?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase))) {
+						(oldTag != null && string.Equals(image?.Tag as string, oldTag, StringComparison.OrdinalIgnoreCase))) {
 						ph.Value = newImage;
 						result = true;
 					}
@@ -934,7 +935,7 @@ namespace Jalvador.HMIComponents.Editor
 						bool modified = false;
 						for (int i = 0; i < imageArray.Length; i++) {
 							if ((imageArray[i] == oldImage) ||
-								((oldImage?.Tag is string) && string.Equals(imageArray[i]?.Tag as string, oldImage?.Tag as string, StringComparison.OrdinalIgnoreCase))) {
+								(oldTag != null && string.Equals(imageArray[i]?.Tag as string, oldTag, StringComparison.OrdinalIgnoreCase))) {
 								// The array is changed in place and then assigned back, so the
 								// property setter sees the change.
 								imageArray[i] = newImage;
