@@ -41,7 +41,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 		/// Moves index (and left, the characters still to read) past the string literal that opens
 		/// at index; '$' escapes the next character.
 		/// </summary>
-		private static void SkipStringLiteral(string initialValue, ref int index, ref int left)
+		internal static void SkipStringLiteral(string initialValue, ref int index, ref int left)
 		{
 			char quote = initialValue[index];
 			index++; left--;

@@ -21,23 +21,19 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
         {
             string text = value.TrimStart('[').TrimEnd(']');
             var elements = new List<string>();
-            int start = 0;
-            char quote = '\0';
-            for (int i = 0; i < text.Length; i++)
+            int start = 0, i = 0, left = text.Length;
+            while (left > 0)
             {
-                if (quote != '\0')
+                if (text[i] == '\'' || text[i] == '"')
+                    InitialValueParser.SkipStringLiteral(text, ref i, ref left);
+                else
                 {
-                    if (text[i] == '$')
-                        i++;
-                    else if (text[i] == quote)
-                        quote = '\0';
-                }
-                else if (text[i] == '\'' || text[i] == '"')
-                    quote = text[i];
-                else if (text[i] == ',')
-                {
-                    elements.Add(text.Substring(start, i - start));
-                    start = i + 1;
+                    if (text[i] == ',')
+                    {
+                        elements.Add(text.Substring(start, i - start));
+                        start = i + 1;
+                    }
+                    i++; left--;
                 }
             }
             elements.Add(text.Substring(start));
