@@ -131,28 +131,24 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 			switch(e.Action)
 			{
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
-					foreach(var newType in e.NewItems.OfType<IECObjectType>())
-					{
-						// The lookup is keyed by display name; a later
-						// type with the same display name replaces the earlier entry instead of
-						// throwing.
-						_quickFindTypes[newType.DisplayName] = newType;
-					}
-					break;
-
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
-					foreach (var oldType in e.OldItems.OfType<IECObjectType>())
+					if (e.OldItems != null)
 					{
-						foreach (var key in _quickFindTypes.Where(p => p.Value == oldType).Select(p => p.Key).ToList())
+						foreach (var oldType in e.OldItems.OfType<IECObjectType>())
 						{
-							_quickFindTypes.Remove(key);
+							foreach (var key in _quickFindTypes.Where(p => p.Value == oldType).Select(p => p.Key).ToList())
+							{
+								_quickFindTypes.Remove(key);
+							}
 						}
 					}
 					if (e.NewItems != null)
 					{
 						foreach (var newType in e.NewItems.OfType<IECObjectType>())
 						{
+							// The lookup is keyed by display name; a later type with the same
+							// display name replaces the earlier entry instead of throwing.
 							_quickFindTypes[newType.DisplayName] = newType;
 						}
 					}
