@@ -54,7 +54,7 @@ namespace Jalvador.PlugIns.IEC61131_3.ViewModels
             _values.Add(_value);
             _value = new RecipeValue();
 
-            NotifyCollectionChanged(NotifyCollectionChangedAction.Add);
+            NotifyCollectionChanged();
             NotifyPropertyChanged(nameof(Count));
             // Returns the fresh placeholder, not the value just appended.
             return _value;
@@ -66,12 +66,12 @@ namespace Jalvador.PlugIns.IEC61131_3.ViewModels
             if (idx < _values.Count)
             {
                 _values.RemoveAt(idx);
-                NotifyCollectionChanged(NotifyCollectionChangedAction.Remove);
+                NotifyCollectionChanged();
                 NotifyPropertyChanged(nameof(Count));
             }
         }
 
-        private void NotifyCollectionChanged(NotifyCollectionChangedAction action)
+        private void NotifyCollectionChanged()
         {
             // Raised as a Reset with no items, which listeners must treat as a generic
             // change.
