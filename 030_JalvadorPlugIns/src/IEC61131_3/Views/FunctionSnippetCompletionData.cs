@@ -33,13 +33,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
          // that is not whitespace. The loop stops before index 0, so that character is never checked.
          for(int i = completionSegment.Offset - 1; i > 0; i--) {
             var ch = text[i];
-            if(ch == '\n') { break; }
+            // A ';' or a newline means the call starts a statement of its own. Any other
+            // character that is not whitespace means it is part of an expression, so the call is
+            // generated in its other form.
+            if(ch == ';' || ch == '\n') { break; }
             if(!char.IsWhiteSpace(ch)) {
-               // A ';' or a newline means the call starts a statement of its own. Any other
-               // character means it is part of an expression, so the call is generated in its
-               // other form.
-               if(ch == ';' || ch == '\n') { break; }
-
                mustUseVariable = true;
                break;
             }
