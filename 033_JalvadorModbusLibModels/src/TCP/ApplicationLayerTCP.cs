@@ -312,7 +312,8 @@ namespace Jalvador.ModbusLib.Models.TCP
 
         /// <summary>
         /// The socket does not block, so a read gives 0 both when nothing has arrived yet and when
-        /// the peer has closed. A socket that polls readable and still reads 0 is closed: -1.
+        /// the peer has closed. A socket that polls readable and still reads 0 is closed, which
+        /// throws; the callers' catch gives its message, connection closed, as the error.
         /// </summary>
         static int Receive(TcpTransport transport, byte[] buffer, int offset, int count)
         {
@@ -321,7 +322,7 @@ namespace Jalvador.ModbusLib.Models.TCP
             {
                 received = transport.Reader.Read(buffer, offset, count);
                 if (received == 0)
-                    return -1;
+                    throw new System.IO.EndOfStreamException(Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_);
             }
             return received;
         }
@@ -353,13 +354,7 @@ namespace Jalvador.ModbusLib.Models.TCP
                 {
                     try
                     {
-                        int count = Receive(transport, headerBuffer, received, headerLengthWithoutUnit - received);
-                        if (count < 0)
-                        {
-                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
-                            return false;
-                        }
-                        received += count;
+                        received += Receive(transport, headerBuffer, received, headerLengthWithoutUnit - received);
                         if (CheckForAbort(shutdownEvent, context))
                         {
                             error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -390,13 +385,7 @@ namespace Jalvador.ModbusLib.Models.TCP
                     {
                         try
                         {
-                            int count = Receive(transport, headerBuffer, received, MBAP_LENGTH - received);
-                            if (count < 0)
-                            {
-                                error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
-                                return false;
-                            }
-                            received += count;
+                            received += Receive(transport, headerBuffer, received, MBAP_LENGTH - received);
                             if (CheckForAbort(shutdownEvent, context))
                             {
                                 error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -455,13 +444,7 @@ namespace Jalvador.ModbusLib.Models.TCP
                     try
                     {
                         // Discards one byte at a time, reusing the header buffer as scratch space.
-                        int count = Receive(transport, headerBuffer, 0, 1);
-                        if (count < 0)
-                        {
-                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
-                            return false;
-                        }
-                        received += count;
+                        received += Receive(transport, headerBuffer, 0, 1);
                         if (CheckForAbort(shutdownEvent, context))
                         {
                             error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
@@ -502,13 +485,7 @@ namespace Jalvador.ModbusLib.Models.TCP
                 {
                     try
                     {
-                        int count = Receive(transport, buffer, MBAP_LENGTH, Math.Min(capacity, bodyLength - received));
-                        if (count < 0)
-                        {
-                            error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
-                            return false;
-                        }
-                        received += count;
+                        received += Receive(transport, buffer, MBAP_LENGTH, Math.Min(capacity, bodyLength - received));
                     }
                     catch (Exception ex)
                     {
@@ -531,13 +508,7 @@ namespace Jalvador.ModbusLib.Models.TCP
             {
                 try
                 {
-                    int count = Receive(transport, buffer, MBAP_LENGTH + received, bodyLength - received);
-                    if (count < 0)
-                    {
-                        error = Jalvador.ModbusLib.Properties.Resources.StrConnectionClosed_;
-                        return false;
-                    }
-                    received += count;
+                    received += Receive(transport, buffer, MBAP_LENGTH + received, bodyLength - received);
                     if (CheckForAbort(shutdownEvent, context))
                     {
                         error = Jalvador.ModbusLib.Properties.Resources.StrOperationCanceled_;
