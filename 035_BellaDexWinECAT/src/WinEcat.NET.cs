@@ -234,12 +234,11 @@ namespace BellaDex.WinECAT
         //----------------------------------------------------------------------------
         public WinECAT()
         {
-            // Creating an instance resets the shared static state, including the open flag and
-            // timer references, unless a protocol is already running.
+            // Creating an instance resets the shared static state, the handle and timer
+            // references, unless a protocol is already running.
             if (!m_bProtocolOpen)
             {
                 m_nAdapterHandle = 0;
-                m_bProtocolOpen = false;
                 m_microTimer = null;
                 m_queuedTimer = null;
                 m_systemTimer = null;
