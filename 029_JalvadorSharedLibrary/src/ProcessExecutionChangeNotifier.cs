@@ -35,10 +35,7 @@ namespace Jalvador.SharedLibrary
                 _lineChangeSubscriptions.Add( GenerateKey( programName, processId ), handler );
                 // Polling is started whenever a subscription arrives; StartUpdate keeps a single
                 // timer that all subscriptions share.
-                if (_lineChangeSubscriptions.Any())
-                {
-                    StartUpdate();
-                }
+                StartUpdate();
             }
         }
 
