@@ -1585,7 +1585,6 @@ namespace Jalvador.SharedLibrary
                 else
                 {
                     action = Compare((BaseVariable)v1, (BaseVariable)v2, out conflictMsg);
-                    return action;
                 }
 
                 return action;
