@@ -175,8 +175,7 @@ namespace Jalvador.SharedLibrary
         p.Child.IsHitTestVisible = true;
       }
       lockState.Dispose();
-      if (_lockStates.Count > 0)
-        _lockStates.RemoveAll(s => s.Key == popup);
+      _lockStates.RemoveAll(s => s.Key == popup);
     }
 
     public static IDisposable CreateLockStateForPopup(Popup target)
