@@ -49,9 +49,18 @@ namespace Jalvador.SharedLibrary
         private static void OnSelectedValue_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             BitOctetControl b8c = (BitOctetControl)d;
-            uint newVal = (uint)e.NewValue;
+            b8c.UpdateButtons((uint)e.NewValue);
 
-            foreach (var b in b8c.__btnStack.Children)
+            b8c.SelectionChanged?.Invoke(b8c, EventArgs.Empty);
+        }
+        public event EventHandler SelectionChanged;
+
+        /// <summary>
+        /// Checks the buttons whose Tag bit is set in newVal and unchecks the others.
+        /// </summary>
+        private void UpdateButtons(uint newVal)
+        {
+            foreach (var b in __btnStack.Children)
             {
                 if (b is ToggleButton tb)
                 {
@@ -67,10 +76,7 @@ namespace Jalvador.SharedLibrary
                     }
                 }
             }
-
-            b8c.SelectionChanged?.Invoke(b8c, EventArgs.Empty);
         }
-        public event EventHandler SelectionChanged;
         #endregion
 
         #region DependencyProperty StartRange
@@ -107,14 +113,7 @@ namespace Jalvador.SharedLibrary
             }
 
             b8c.CoerceValue(SelectionProperty);
-            uint sel = b8c.Selection;
-            foreach (var b in b8c.__btnStack.Children)
-            {
-                if (b is ToggleButton tb && tb.IsChecked != ((sel & (uint)tb.Tag) != 0))
-                {
-                    tb.IsChecked = (sel & (uint)tb.Tag) != 0;
-                }
-            }
+            b8c.UpdateButtons(b8c.Selection);
             b8c.__valueStr.GetBindingExpression(TextBlock.TextProperty)?.UpdateTarget();
         }
         #endregion
