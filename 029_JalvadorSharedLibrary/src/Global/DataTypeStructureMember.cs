@@ -617,21 +617,22 @@ namespace Jalvador.SharedLibrary.Global
           if (memValue.Any())
           {
             int count = 0;
+            // A child of a non-array structure wraps its list of pairs in brackets once. The root
+            // wraps the whole list once, below the loop.
+            bool wrap = _parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions);
+            if (wrap)
+              strBuilder.Append("(");
             foreach (var kv in memValue)
             {
-              // A child of a non-array structure wraps its list of pairs in brackets once. The root
-              // wraps the whole list once, at the line below.
-              if (count == 0 && _parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
-                strBuilder.Append("(");
               strBuilder.Append(kv.Key);
               strBuilder.Append(" := ");
               strBuilder.Append(kv.Value);
               if (_members.Count > 1 && count != memValue.Count() - 1)
                 strBuilder.Append(", ");
-              if (count == memValue.Count() - 1 && _parent?.TypeDefinition != null && string.IsNullOrEmpty(_parent.Dimensions))
-                strBuilder.Append(")");
               count++;
             }
+            if (wrap)
+              strBuilder.Append(")");
           }
           _initialValue = _parent == null && memValue.Any() ? "(" + strBuilder.ToString() + ")" : strBuilder.ToString();
         }
