@@ -242,15 +242,14 @@ namespace Jalvador.SharedLibrary.Global
                             // constructor.
                             innerContainerLoaded = new VariablesContainer(programName, v, false, _globalDataManager);
                             _innerContainers.Add(innerContainerLoaded);
-                            v.PropertyChanged += Variable_PropertyChanged;
                         }
                         else
                         {
                             innerContainerLoaded.AddVaraible(v);
-                            // The parent also listens, so its unified access is re-announced when
-                            // this variable's access changes.
-                            v.PropertyChanged += Variable_PropertyChanged;
                         }
+                        // The parent also listens, so its unified access is re-announced when
+                        // this variable's access changes.
+                        v.PropertyChanged += Variable_PropertyChanged;
                     }
                 }
             }
