@@ -1752,14 +1752,23 @@ DONE:
             public Event Clone()
             {
                 Event newEvent = new Event();
-                newEvent.Name = Name;
-                newEvent.ExtraExecTimeout = ExtraExecTimeout;
-                newEvent.ContinueOnExecuteError = ContinueOnExecuteError;
+                CopyDataTo(newEvent);
+                return newEvent;
+            }
+
+            /// <summary>
+            /// Name, timeout and error flag are copied; each action is cloned and added to the
+            /// target's actions.
+            /// </summary>
+            public void CopyDataTo(Event target)
+            {
+                target.Name = Name;
+                target.ExtraExecTimeout = ExtraExecTimeout;
+                target.ContinueOnExecuteError = ContinueOnExecuteError;
                 foreach (EventAction action in Actions)
                 {
-                    newEvent.Actions.Add(action.Clone());
+                    target.Actions.Add(action.Clone());
                 }
-                return newEvent;
             }
 
             #endregion // Called Externally
@@ -1904,11 +1913,7 @@ DONE:
                 Type = toClone.Type;
                 Value = toClone.Value;
                 toClone.Binding.CopyDataTo(Binding);
-                ValueChanged.Name = toClone.ValueChanged.Name;
-                ValueChanged.ExtraExecTimeout = toClone.ValueChanged.ExtraExecTimeout;
-                ValueChanged.ContinueOnExecuteError = toClone.ValueChanged.ContinueOnExecuteError;
-                foreach (EventAction action in toClone.ValueChanged.Actions)
-                    ValueChanged.Actions.Add(action.Clone());
+                toClone.ValueChanged.CopyDataTo(ValueChanged);
             }
 
             protected void WriteElements(IXmlWriter writer, HashSet<object> filter = null)
