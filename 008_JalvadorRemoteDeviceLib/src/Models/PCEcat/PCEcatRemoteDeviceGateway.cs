@@ -384,6 +384,7 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                                         ctrlProps.Add(new DeviceProperty_CtrlStatusWord("STATUS_WORD", "STATUS_WORD",
                                             string.Format("Axis({0})", axis), axis, false));
 
+                                        IRemoteDeviceModule key = device;
                                         if (device.Children != null)
                                         {
                                             int childIndex = axis - baseAxis;
@@ -392,15 +393,11 @@ namespace Jalvador.RemoteDeviceLib.Models.PCEcat
                                             var child = (childIndex >= 0) && (childIndex < device.Children.Count()) ?
                                                         device.Children.ElementAt(childIndex) :
                                                         device;
-                                            // Axes that resolve to the same key, for example when
-                                            // there are more axes than children, share one list.
-                                            var key = child ?? device;
-                                            properties[key] = properties.ContainsKey(key) ? properties[key].Concat(ctrlProps).ToList() : ctrlProps;
+                                            key = child ?? device;
                                         }
-                                        else
-                                        {
-                                            properties[device] = properties.ContainsKey(device) ? properties[device].Concat(ctrlProps).ToList() : ctrlProps;
-                                        }
+                                        // Axes that resolve to the same key, for example when
+                                        // there are more axes than children, share one list.
+                                        properties[key] = properties.ContainsKey(key) ? properties[key].Concat(ctrlProps).ToList() : ctrlProps;
                                     }
                                 }
 
