@@ -105,32 +105,28 @@ namespace Jalvador.PlugIns.Visualization3D
 				_joint = this.DataContext as JointModifier;
 				// Proxies belong to the previous joint; drop them so the next expansion rebuilds
 				// the list for the new one.
-				if (_assocProxyList != null) {
-					foreach (var i in _assocProxyList) {
-						i.Dispose();
-					}
-					_assocProxyList = null;
-					if (__lstAssociation != null) {
-						__lstAssociation.ItemsSource = null;
-					}
-				}
+				DropAssocProxies();
 			};
-			// Disposing the proxies unhooks their PropertyChanged handlers from each Assoc, which
-			// would otherwise keep them referenced. Nulling the list makes the next expansion
-			// rebuild it, and clearing ItemsSource keeps the ListBox off disposed proxies.
-			this.Unloaded += (s, e) => {
-				if (_assocProxyList != null) {
-					foreach (var i in _assocProxyList) {
-						i.Dispose();
-					}
-					_assocProxyList.Clear();
-					_assocProxyList = null;
-					if (__lstAssociation != null) {
-						__lstAssociation.ItemsSource = null;
-					}
-				}
-			};
+			this.Unloaded += (s, e) => DropAssocProxies();
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Disposing the proxies unhooks their PropertyChanged handlers from each Assoc, which
+		/// would otherwise keep them referenced. Nulling the list makes the next expansion
+		/// rebuild it, and clearing ItemsSource keeps the ListBox off disposed proxies.
+		/// </summary>
+		private void DropAssocProxies() {
+			if (_assocProxyList != null) {
+				foreach (var i in _assocProxyList) {
+					i.Dispose();
+				}
+				_assocProxyList.Clear();
+				_assocProxyList = null;
+				if (__lstAssociation != null) {
+					__lstAssociation.ItemsSource = null;
+				}
+			}
 		}
 
 		private void OnVisualsModify_Clicked(object sender, RoutedEventArgs e) {
