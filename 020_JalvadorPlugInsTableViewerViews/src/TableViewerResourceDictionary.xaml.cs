@@ -149,7 +149,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
 
         protected override object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs)
         {
-            var textBox = editingElement as TextBox ?? (editingElement is Grid ? ((Grid)editingElement).Children.OfType<TextBox>().FirstOrDefault() : null);
+            var textBox = Jalvador.SharedLibrary.DataGridTextColumnEx.TextBoxFromEditingElement(editingElement);
             if (textBox != null)
             {
                 // Runs only for TextBox editors; the stored character is used once and then
