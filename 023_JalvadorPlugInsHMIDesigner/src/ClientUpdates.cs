@@ -191,7 +191,6 @@ namespace Jalvador.PlugIns.HMIDesigner
                             if (_u2c_Context == null)
                             {
                                 _u2c_Context = new U2C_Context(exePath);
-                                Jalvador.TGDLib.Serializers.ControlBaseType = _u2c_Context.WidgetBaseType;
                             }
                             else if (!string.Equals(_u2c_Context.DllPath, exePath, StringComparison.OrdinalIgnoreCase))
                             {
