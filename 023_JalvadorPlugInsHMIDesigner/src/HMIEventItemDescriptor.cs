@@ -57,16 +57,6 @@ namespace Jalvador.PlugIns.HMIDesigner
         }
 
         /// <summary>
-        /// The handler is attached through a weak event manager, so the host does not keep this
-        /// descriptor alive; the removal here only covers a direct subscription.
-        /// </summary>
-        ~HMIEventItemDescriptor()
-        {
-            if (_firstEventHost != null)
-                _firstEventHost.PropertyChanged -= EventHost_PropertyChanged;
-        }
-
-        /// <summary>
         /// An action-list change can switch between the button and text-block templates, so the
         /// template is re-announced along with the list.
         /// </summary>
