@@ -603,7 +603,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             // controller round trip entirely.
             if (!RootItem.TryGetCachedCommand(vCmd, out error))
             {
-                CheckEXECCommand(vCmd, true, out error, out canCache);
+                CheckEXECCommand(vCmd, out error, out canCache);
                 // Failures caused by a cancel or timeout are not cached, so the command is retried
                 // next time.
                 if (canCache)
@@ -621,7 +621,7 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// text, a generic message, or the controller text after "Error message=" (14 characters),
         /// in that order of precedence.
         /// </summary>
-        private static bool CheckEXECCommand(string cmd, bool generateErrorString, out string error, out bool canCacheCommand)
+        private static bool CheckEXECCommand(string cmd, out string error, out bool canCacheCommand)
         {
             error = null;
             IController c = MPSingletons.Controller;
@@ -635,17 +635,14 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (cr != CancelReasons.None)
                     canCacheCommand = false;
 
-                if (generateErrorString)
+                if (cr.IsTimeout())
+                    error = Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout;
+                else if (string.IsNullOrEmpty(ctx.Error.ErrorString))
+                    error = string.Format(Jalvador.SharedLibrary.Properties.Localizable.StrIncorrectExpressionX, cmd.Trim());
+                else
                 {
-                    if (cr.IsTimeout())
-                        error = Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout;
-                    else if (string.IsNullOrEmpty(ctx.Error.ErrorString))
-                        error = string.Format(Jalvador.SharedLibrary.Properties.Localizable.StrIncorrectExpressionX, cmd.Trim());
-                    else
-                    {
-                        int idx = ctx.Error.ErrorString.IndexOf("Error message=");
-                        error = idx >= 0 ? ctx.Error.ErrorString.Substring(idx + 14) : ctx.Error.ErrorString;
-                    }
+                    int idx = ctx.Error.ErrorString.IndexOf("Error message=");
+                    error = idx >= 0 ? ctx.Error.ErrorString.Substring(idx + 14) : ctx.Error.ErrorString;
                 }
 
                 return false;
