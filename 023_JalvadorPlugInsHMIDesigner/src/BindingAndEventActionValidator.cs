@@ -1239,18 +1239,16 @@ namespace Jalvador.PlugIns.HMIDesigner
                     }
 
                     // The error text is built whether or not an error list was passed.
+                    if (ccr.IsTimeout())
+                        error = Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout;
+                    else if (string.IsNullOrEmpty(context.Error.ErrorString))
+                        error = string.Format(Localizable.StrIncorrectExpressionX, cmd.Trim());
+                    else
                     {
-                        if (ccr.IsTimeout())
-                            error = Jalvador.SharedLibrary.Properties.Localizable.ErrReceiveCmdResponseTimeout;
-                        else if (string.IsNullOrEmpty(context.Error.ErrorString))
-                            error = string.Format(Localizable.StrIncorrectExpressionX, cmd.Trim());
-                        else
-                        {
-                            // Only the part after the "Error message=" marker is reported; if the
-                            // marker is absent, the full controller error text is kept.
-                            int idxMsg = context.Error.ErrorString.IndexOf("Error message=");
-                            error = idxMsg < 0 ? context.Error.ErrorString : context.Error.ErrorString.Substring(idxMsg + "Error message=".Length);
-                        }
+                        // Only the part after the "Error message=" marker is reported; if the
+                        // marker is absent, the full controller error text is kept.
+                        int idxMsg = context.Error.ErrorString.IndexOf("Error message=");
+                        error = idxMsg < 0 ? context.Error.ErrorString : context.Error.ErrorString.Substring(idxMsg + "Error message=".Length);
                     }
                 }
 
