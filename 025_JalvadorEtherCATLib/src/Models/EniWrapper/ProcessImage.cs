@@ -302,8 +302,8 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
             // Automated Padding,
             // added 2 bytes for EtherCat state
-            int byteSize = System.Math.Max(System.Math.Max(1, (inputBitOffset + 7) / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize,
-                                           System.Math.Max(1, (outputBitOffset + 7) / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize);
+            int byteSize = System.Math.Max(System.Math.Max(1, inputBitOffset / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize,
+                                           System.Math.Max(1, outputBitOffset / 8) + ALStatusSize + DCRegistersSize + MailBoxSlavesByteSize);
 
             // Set config
             _config = new EtherCATConfigConfigProcessImage
