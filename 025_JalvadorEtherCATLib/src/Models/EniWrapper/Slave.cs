@@ -491,23 +491,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             {
 
                 //BEGIN INIT DEVICE
-                if (_device != null) {
-                    // Handlers are unhooked from the old device before swapping, so a replaced
-                    // device no longer drives this slave.
-                    _device.PropertyChanged -= OnDevicePropertyChanged;
-                    if (_device.DCSettings != null)
-                    {
-                        _device.DCSettings.PropertyChanged -= OnDeviceDCSettingsChanged;
-                    }
-                }
-                _device = device;
-                if (_device != null) {
-                    _device.PropertyChanged += OnDevicePropertyChanged;
-                    if (_device.DCSettings != null)
-                    {
-                        _device.DCSettings.PropertyChanged += OnDeviceDCSettingsChanged;
-                    }
-                }
+                SetDevice(device);
 
                 // RxPDO is always added before TxPDO. This matches the order in
                 // InitDeviceFromSlaveConfig.
@@ -803,6 +787,29 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
         }
 
+        /// <summary>
+        /// Handlers are unhooked from the old device before swapping, so a replaced device no
+        /// longer drives this slave.
+        /// </summary>
+        private void SetDevice(Device device)
+        {
+            if (_device != null) {
+                _device.PropertyChanged -= OnDevicePropertyChanged;
+                if (_device.DCSettings != null)
+                {
+                    _device.DCSettings.PropertyChanged -= OnDeviceDCSettingsChanged;
+                }
+            }
+            _device = device;
+            if (_device != null) {
+                _device.PropertyChanged += OnDevicePropertyChanged;
+                if (_device.DCSettings != null)
+                {
+                    _device.DCSettings.PropertyChanged += OnDeviceDCSettingsChanged;
+                }
+            }
+        }
+
         private void OnDeviceDCSettingsChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only one reference clock may exist on the network. Turning it on here turns it off
@@ -898,27 +905,14 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
                 // Works on a copy so that changes never alter the shared catalogue entry.
                 Device device = deviceOriginal.Clone(false, false);
-
-                //BEGIN INIT DEVICE
-                if (_device != null) {
-                    _device.PropertyChanged -= OnDevicePropertyChanged;
-                    if (_device.DCSettings != null)
-                    {
-                        _device.DCSettings.PropertyChanged -= OnDeviceDCSettingsChanged;
-                    }
-                }
-                _device = device;
                 if (!string.IsNullOrEmpty(typeFromName))
                 {
-                    _device.SlaveType = typeFromName;
+                    device.SlaveType = typeFromName;
                 }
-                if (_device != null) {
-                    _device.PropertyChanged += OnDevicePropertyChanged;
-                    if (_device.DCSettings != null)
-                    {
-                        _device.DCSettings.PropertyChanged += OnDeviceDCSettingsChanged;
-                    }
 
+                //BEGIN INIT DEVICE
+                SetDevice(device);
+                if (_device != null) {
                     _device.MappingFactory = _master.PdoMappingFactory;
 
                     _device.ResourceManager = _master.ResourceManager;
