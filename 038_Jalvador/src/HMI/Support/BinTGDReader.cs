@@ -64,7 +64,7 @@ namespace Jalvador.HMI.Support {
         public string Name {
             get {
                 int nh = ECD_Helper.__btgd_n(_handle);
-                if (nh < 0) { _name = string.Empty; }
+                if (nh < 0) { _name = string.Empty; _lastNameHandle = -1; }
                 else if (nh != _lastNameHandle) {
                     var ptr = ECD_Helper.__btgd_getn(_handle, nh);
                     _name = Marshal.PtrToStringUni(ptr);
@@ -81,7 +81,7 @@ namespace Jalvador.HMI.Support {
         public string Value {
             get {
                 int nv = ECD_Helper.__btgd_v(_handle);
-                if (nv < 0) { _value = string.Empty; }
+                if (nv < 0) { _value = string.Empty; _lastValueHandle = -1; }
                 else if (nv != _lastValueHandle) {
                     var ptr = ECD_Helper.__btgd_getv(_handle, nv);
                     _value = Marshal.PtrToStringUni(ptr);
