@@ -809,6 +809,7 @@ namespace Jalvador.HMI.Support
                 Win32.RoundRect(hDC, emptyFillRect.X, emptyFillRect.Y, emptyFillRect.Right, emptyFillRect.Bottom, 2 * rounding, 2 * rounding);
                 if (brush != null)
                 {
+                    Win32.SelectObject(hDC, brushNull);
                     brush.Dispose();
                     brush = null;
                 }
