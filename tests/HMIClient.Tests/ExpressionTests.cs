@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using Jalvador.HMI.Support;
 using Xunit;
 
@@ -44,6 +46,22 @@ namespace HMIClient.Tests
             Assert.Equal(3.0, Convert.ToDouble(Eval("INT(3.9)")));
             Assert.Equal(65.0, Convert.ToDouble(Eval("ASC(\"A\")")));
             Assert.Equal("A", Eval("CHR(65)"));
+        }
+
+        [Fact]
+        public void DecimalConstantUnderCommaCulture()
+        {
+            // expressions write decimals with a point whatever the machine's culture
+            CultureInfo old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, Convert.ToDouble(Eval("2.5"), CultureInfo.InvariantCulture));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = old;
+            }
         }
 
         [Fact]

@@ -164,7 +164,7 @@ namespace Jalvador.HMI.Support
 					}
 					if (result == TypeCode.Decimal || result == TypeCode.Double || result == TypeCode.Single)
 					{
-						return new ConstData(double.Parse(z_expr.Substring(valueStart, valueLength)));
+						return new ConstData(double.Parse(z_expr.Substring(valueStart, valueLength), CultureInfo.InvariantCulture));
 					}
 				}
 				catch (Exception e)
