@@ -51,7 +51,11 @@ namespace Jalvador.HMI.Support
                 if (string.IsNullOrEmpty(strVal))
                     TGDParseException.ThrowBadArgumentList(expr, owner);
 
-                return new ControlReference(strVal, owner);
+                ComponentMetadata cConst = owner.GetControlByPath(strVal, 0, strVal.Length);
+                if (cConst == null)
+                    TGDParseException.ThrowBadArgumentList(expr, owner);
+
+                return new ControlReference(strVal, cConst.Component, owner);
             }
             
             return new ControlReference(
