@@ -835,6 +835,8 @@ namespace Jalvador.HMI.Support
 
         _rowsUpdated = arr;
       }
+      else if (count > _lastRowCount)
+        Array.Clear(_rowsUpdated, _lastRowCount, count - _lastRowCount);
 
       _lastRowCount = count;
 
@@ -920,7 +922,7 @@ namespace Jalvador.HMI.Support
               {
                 boundColumn[r] = columnMetadata.EvaluateCellExpressionForRow(r);
               }
-              else if (_cellExpression != null)
+              else if (_cellExpression != null && _cellExpression.DataPoint != null)
               {
                 int qualifier;
                 boundColumn[r] = _cellExpression.DataPoint.GetValue(out qualifier);
