@@ -1430,7 +1430,7 @@ namespace Jalvador.HMI.Support
 			int end = start + length;
 			int i = start;
 
-			if(expr[i] == ':' && end - i > 1)
+			if(end - i > 1 && expr[i] == ':')
 			{
 				i = i + 1 + Utilities.CountSpaces(expr, i + 1, end - i - 1);
 				r1.length = NextWord(expr, i, end - i,':');
@@ -1702,7 +1702,7 @@ namespace Jalvador.HMI.Support
 								{
 									r.span1.start = i;
 									r.span1.length = t;
-									r.token = ExprParser.Code.SystemIndexedRO;
+									r.token = ExprParser.Code.SystemIndexedRW;
 									return i + l - start + t;
 								}
 							}
