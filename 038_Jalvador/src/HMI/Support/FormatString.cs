@@ -86,14 +86,11 @@ namespace Jalvador.HMI.Support
 				{
 					// end depth node.
 					// Now, go up the stack
-					while (i >= 0)
+					while (nodes.Count > 1 && nodes[nodes.Count - 1].Key.depth > pair.depth)
 					{
-						if (nodes[i].Key.depth <= lastDepth)
-						{
-							break;
-						}
-						--i;
+						nodes.RemoveAt(nodes.Count - 1);
 					}
+					lastDepth = nodes[nodes.Count - 1].Key.depth;
 				}
 			}
 
