@@ -59,6 +59,9 @@ namespace Jalvador.HMI.Support {
         }
       }
 
+      if (_lastToBeSearchedValue == null || _lastToLookForValue == null)
+        return TGD.UndefinedValue;
+
       if (updParam1 || updParam2 || updParam3) {
         // An empty text always gives -1. An empty pattern gives the clamped start, so
         // INSTR(2,"abc","") is 2.
