@@ -498,9 +498,10 @@ namespace Jalvador.HMI.Support
 				case ParamBlockType.PB_SYS:
 					if (GetIndexedSysSourceWithOffset(source.m_VarName, offset, ref varName))
 					{
+						index += offset;
 						if (pollRegistry != null)
 						{
-							pollData = pollRegistry.GetOrCreateSysVariableSource(varName, index + offset, true);
+							pollData = pollRegistry.GetOrCreateSysVariableSource(varName, index, true);
 						}
 					}
 					else throw new TGDRuntimeException(null, "Source binding is not of range type e.g. VR, TABLE, IN, READ_OP, AIN, AOUT, DV_XXX or one dimensional array variable");
