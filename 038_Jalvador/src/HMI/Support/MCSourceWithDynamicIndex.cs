@@ -56,9 +56,9 @@ namespace Jalvador.HMI.Support
       Page page = SharedEnvironment.Instance.Dynamic.PageManager.SelectedPage;
       PollRegistry pollRegistry = page == null ? null : page.PollRegistry;
 
-      // The poll source is swapped only when the index changes; a negative index or no selected
-      // page leaves it null, so reads keep returning the last cached value.
-      if (newIndex != _lastIndex)
+      // The poll source is swapped when the index changes or none is held yet; a negative index or
+      // no selected page leaves it null, so reads keep returning the last cached value.
+      if (newIndex != _lastIndex || (m_PollData == null && newIndex >= 0 && pollRegistry != null))
       {
         _lastIndex = newIndex;
         if (newIndex >= 0 && pollRegistry != null)
@@ -116,10 +116,11 @@ namespace Jalvador.HMI.Support
         {
           _lastValue = m_PollData.GetValue();
           _lastPollEntrySessionId = m_PollData.SessionID;
+          _lastValueSessionId = _lastValueSessionId + 1;
         }
       }
 
-      // The reported session id comes from the last write, not from the poll source; SessionID
+      // The reported session id advances on each write or poll refresh; SessionID
       // reports the pending change as that id + 1.
       sessionID = _lastValueSessionId;
       return _lastValue;
