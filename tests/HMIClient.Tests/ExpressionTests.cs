@@ -49,6 +49,15 @@ namespace HMIClient.Tests
         }
 
         [Fact]
+        public void NegatedOperandsOnBothSidesOfComparison()
+        {
+            // each unary minus takes one operand; counting it as two stopped the reduction early
+            // and returned the right side alone (-2)
+            Assert.Equal(false, Eval("-1 < -2"));
+            Assert.Equal(true, Eval("-2*3=-6"));
+        }
+
+        [Fact]
         public void DecimalConstantUnderCommaCulture()
         {
             // expressions write decimals with a point whatever the machine's culture

@@ -914,7 +914,8 @@ namespace Jalvador.HMI.Support
 								nextPos = -1;
 								TGDParseException.ThrowCannotParseExpression(expr, -1, context);
 							}
-							operands--;
+							if (operand1 != null)
+								operands--;
 						}
 						else
 						{
