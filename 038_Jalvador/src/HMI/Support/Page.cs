@@ -372,8 +372,8 @@ namespace Jalvador.HMI.Support
 
         protected override void OnHandleCreated(EventArgs e)
         {
-            IntPtr currentStyle = new IntPtr(Win32.GetWindowLong(this.Handle, -12) | 0x02000000 | 0x02000000);
-            Win32.SetWindowLong(this.Handle, -12, currentStyle);
+            IntPtr currentStyle = new IntPtr(Win32.GetWindowLong(this.Handle, -20) | 0x02000000 | 0x02000000);
+            Win32.SetWindowLong(this.Handle, -20, currentStyle);
             base.OnHandleCreated(e);
         }
 
