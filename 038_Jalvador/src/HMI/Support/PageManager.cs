@@ -746,13 +746,17 @@ namespace Jalvador.HMI.Support
 		{
 			
 			EventInfo evt = null;
-			// The Click event info is cached by declaring type, so only a lookup reuses it.
+			// The Click event info is cached by declaring type and reused while that type repeats.
 			// Removing before adding keeps one subscription when called twice.
 			if (m_lastEventInfo == null || !object.ReferenceEquals(m_lastEventInfo.DeclaringType, root.GetType()))
 			{
 				evt = ComponentMetadata.GetEvents(root.GetType()).Get("Click");
 				if (evt != null)
 					m_lastEventInfo = evt;
+			}
+			else
+			{
+				evt = m_lastEventInfo;
 			}
 			if (evt != null)
 			{
