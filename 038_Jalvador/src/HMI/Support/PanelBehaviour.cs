@@ -171,7 +171,7 @@ namespace Jalvador.HMI.Support {
                     objChanged = true;
                 }
             }
-            else {
+            else if (pgMngr != null) {
                 // Every hide is reported here, whatever the behaviour, not just message panels.
                 pgMngr.HideMessagePanel(m_Panel);
             }
