@@ -251,10 +251,16 @@ namespace Jalvador.HMI.Support
 			{
 				if (m_Btn != null && m_ctrl.Parent != null) {
 					Point p = m_ctrl.Parent.PointToScreen(m_ctrl.Location);
-					
+					UpdatePosition(new Rectangle(p, m_ctrl.Size));
+				}
+			}
+
+			private void UpdatePosition(Rectangle ctrlScreenRect)
+			{
+				if (m_Btn != null && m_ctrl.Parent != null) {
 					Rectangle r = new Rectangle();
-					r.X = p.X + m_ctrl.Width - m_Btn.Size.Width / 2;
-					r.Y = p.Y - m_Btn.Size.Height / 2;
+					r.X = ctrlScreenRect.X + ctrlScreenRect.Width - m_Btn.Size.Width / 2;
+					r.Y = ctrlScreenRect.Y - m_Btn.Size.Height / 2;
 					r.Size = m_Btn.Size;
 					r = s_PageManager.RectangleToClient(r);
 					m_Btn.Bounds = BringInside(r, s_PageManager.ClientRectangle);
@@ -569,7 +575,7 @@ namespace Jalvador.HMI.Support
 						}
 
 						if (m_Btn != null) { // no need to recreate ui, just adjust the locations
-							UpdatePosition();
+							UpdatePosition(rect);
 						} else {
 							if (Enabled && m_Messages.Count > 0) {
 								CreateUI();
@@ -647,7 +653,7 @@ namespace Jalvador.HMI.Support
 				// parsed as placeholders.
 				string msg = (args == null || args.Length == 0) ? format : string.Format(format, args);
 
-				var subject = FindInstance(target);
+				var subject = FindInstance(target) ?? s_PageManager.Metadata;
 				// Reports can be added from several threads; locking on the metadata serialises
 				// additions to one target.
 				lock (subject) {
