@@ -28,9 +28,9 @@ namespace Jalvador.HMI.Support
         /// </summary>
         public Dictionary<PropertyInfo> GetProperties(Type t)
         {
-            // The key is the simple type name, not the full name, so any types whose Name matches
-            // share one cached entry.
-            string key = t.Name;
+            // The key is the full type name, so types that share a simple Name in different
+            // namespaces get separate cached entries.
+            string key = t.FullName ?? t.Name;
             Dictionary<PropertyInfo> props = _propCache.Get(key);
             if (props == null)
             {
@@ -49,7 +49,7 @@ namespace Jalvador.HMI.Support
         /// </summary>
         public Dictionary<EventInfo> GetEvents(Type t)
         {
-            string key = t.Name;
+            string key = t.FullName ?? t.Name;
             Dictionary<EventInfo> evts = _evtCache.Get(key);
             if (evts == null)
             {
