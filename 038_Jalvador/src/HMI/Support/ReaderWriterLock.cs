@@ -77,8 +77,8 @@ namespace Jalvador.HMI.Support
 
             try
             {
-                // Incremented outside _lock, so concurrent writers may race on this count.
-                _writeWaitCount++;
+                // Updated outside _lock, so the count is changed atomically.
+                Interlocked.Increment(ref _writeWaitCount);
 
                 while (true)
                 {
@@ -119,7 +119,7 @@ namespace Jalvador.HMI.Support
             }
             finally
             {
-                _writeWaitCount--;
+                Interlocked.Decrement(ref _writeWaitCount);
                 if (bReleaseMonitor)
                 {
                     Monitor.Exit(_lock);
@@ -138,7 +138,7 @@ namespace Jalvador.HMI.Support
 
             try
             {
-                _readWaitCount++;
+                Interlocked.Increment(ref _readWaitCount);
 
                 while (true)
                 {
@@ -151,6 +151,9 @@ namespace Jalvador.HMI.Support
                     {
                         break;
                     }
+
+                    if (_writeThread == Thread.CurrentThread)
+                        throw new ApplicationException("AcquireReaderLock() - writer lock held by current thread");
 
                     // We've locked the object thru a ReaderWriterLock, so we have to
                     // fail here.
@@ -175,7 +178,7 @@ namespace Jalvador.HMI.Support
             {
                 // The manual-reset read event is cleared once the last waiting reader has gone, so
                 // later readers block again until the next writer release.
-                if (--_readWaitCount == 0)
+                if (Interlocked.Decrement(ref _readWaitCount) == 0)
                 {
                     _eventReadAvailable.Reset();
                 }
