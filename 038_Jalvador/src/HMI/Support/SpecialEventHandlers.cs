@@ -473,9 +473,11 @@ namespace Jalvador.HMI.Support
                 if (ParseAnchor(expr, loc, end - loc, out dock, out dummy))
                 {
                     loc += dummy;
-                    if (ParseAnchor(expr, loc, end - loc, out align, out dummy))
+                    AnchorStyles parsedAlign;
+                    if (loc < end && expr[loc] == ';' && ParseAnchor(expr, loc + 1, end - loc - 1, out parsedAlign, out dummy))
                     {
-                        loc += dummy;
+                        align = parsedAlign;
+                        loc += 1 + dummy;
                     }
                 }
             }
