@@ -254,7 +254,10 @@ namespace Jalvador.HMI.Support
                         m_oldBinding = null;
                     }
                     else if (m_binding != null)
+                    {
                         m_target.RemoveBinding(m_binding);
+                        m_binding.Dispose();
+                    }
 
                     // Properties are tried before local variables; a name matching neither throws,
                     // since the memo would otherwise silently restore nothing.
@@ -449,9 +452,9 @@ namespace Jalvador.HMI.Support
 					ControlMetadata md = ControlMetadata.GetMetadata(t);
 					if (md != null)
 						md.AddResolvable(_value);
-					// Non-string values count as resolved only when their runtime type matches the
-					// property exactly.
-					_isResolved = (_value.GetType() == pi.PropertyType);
+					// Non-string values count as resolved only when they can be assigned to the
+					// property type.
+					_isResolved = pi.PropertyType.IsInstanceOfType(_value);
 				}
 				return _isResolved;
 			}
@@ -498,6 +501,14 @@ namespace Jalvador.HMI.Support
 					{
 						ProblemReport.AddMsgAndLog(t, "Style property '{0}' failed to apply to '{1}' ({2}) : {3}",
 							PropertyName, t.Name, t.GetType().FullName, ex.Message);
+						ControlMetadata cmd = ControlMetadata.GetMetadata(t);
+						if (cmd != null)
+						{
+							if (cvm.m_binding != null)
+								cmd.RemoveBinding(cvm.m_binding);
+							if (cvm.m_oldBinding != null && cmd.GetBinding(cvm.m_name) != cvm.m_oldBinding)
+								cmd.AddBinding(cvm.m_oldBinding);
+						}
 						cvm.Reset(true);
 					}
 				}
