@@ -1021,7 +1021,7 @@ namespace Jalvador.HMI.Support {
                 dest = bitOp;
             }
 
-            if (otherData.op.m_strBAS == "=")
+            if (otherData.op.m_strBAS == "=" || dest != null)
             {
                 if(!ExprParser.IsWritable(destData.token))
                     throw new TGDParseException(context, string.Format("Left side not assignable: {0}", exec));
@@ -1627,8 +1627,8 @@ namespace Jalvador.HMI.Support {
                                     // indices (1,2).
                                     for(; curInd < rank; curInd++)
                                     {
-                                        int remainder = curVal/ranges[curInd];
-                                        indices[rank-curInd-1] = curVal-remainder*ranges[curInd];
+                                        int remainder = curVal/ranges[rank-curInd-1];
+                                        indices[rank-curInd-1] = curVal-remainder*ranges[rank-curInd-1];
                                         curVal = remainder;
                                     }
 
