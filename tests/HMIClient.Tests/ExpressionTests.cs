@@ -79,5 +79,14 @@ namespace HMIClient.Tests
             Assert.Equal(2, Convert.ToInt32(Eval("INSTR(1,\"abcdef\",\"cd\")")));
             Assert.Equal(-1, Convert.ToInt32(Eval("INSTR(\"abc\",\"x\")")));
         }
+
+        [Fact]
+        public void CaseTakesEachConstantOfItsList()
+        {
+            // the statement ends where its comment starts
+            const string line = "CASE 1, 3, 7 ' odd";
+            var handler = (StatementEventHandler_CASE)StatementEventHandler.FromString(line, 0, line.IndexOf('\''), null, 0);
+            Assert.Equal(new long[] { 1, 3, 7 }, handler.Values.ToArray());
+        }
     }
 }

@@ -361,13 +361,14 @@ namespace Jalvador.HMI.Support
                         // this is still not foolproof - it will parse VAR = 5 as a comparison to VAR, and the operational assignment will never happen
                         // but nobody needs CASE to find an equation it can compare with
                         List<long> list = null;
+                        int valEnd = valBeg + valLen;
                         // Reads a comma-separated list of constants. NextParam returns a position
                         // of 0 or less when no further constant can be read, which ends the loop.
                         // For example, "CASE 1, 3, 7" gives [1, 3, 7].
                         while(valBeg > 0) 
                         {
                             long val;
-                            valBeg = ExprParser.NextParam(actionString, valBeg, valBeg + valLen, out val);
+                            valBeg = ExprParser.NextParam(actionString, valBeg, valEnd, out val);
                             if (valBeg > 0)
                             {
                                 if (list == null)
@@ -606,13 +607,12 @@ namespace Jalvador.HMI.Support
             {
                 return base.Next;
             }
-            // Both branches do the same assignment, so setting Next is the same with or without a
-            // ThenAction.
+            // An inline ThenAction continues with the same Next as the IF itself.
             set
             {
                 base.Next = value;
                 if (ThenAction != null)
-                    base.Next = value;
+                    ThenAction.Next = value;
             }
         }
 
@@ -1095,7 +1095,7 @@ namespace Jalvador.HMI.Support
                     }
                     if (String.Compare(expr, 3, "SYSTEM:", 0, 7, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        int varEnd = expr.IndexOf(':', 10);
+                        int varEnd = idEnd;
                         if (varEnd > 0)
                         {
                             // Everything from index 10 up to the second ';' is copied as the
@@ -1120,6 +1120,7 @@ namespace Jalvador.HMI.Support
             if (String.IsNullOrEmpty(expr))
                 return null;
 
+            if (b == null) b = new StringBuilder();
             string translated = ParseOldFmt(expr, b);
             if (translated == null) translated = expr;
 
