@@ -861,18 +861,23 @@ namespace Jalvador.HMI.Support
 				!Serializers.TryParseInt32(_lastParam3Value.ToString(), 0, -1, out day))
 					throw new TGDRuntimeException(null, "lcDate set date expects valid day as 3rd parameter");
 			// The day is checked only against 1 to 31, not against the length of the month, so an
-			// impossible date such as 31 February is left to SetSystemTime to refuse.
+			// impossible date such as 31 February is refused below with a false result.
 			if(day < 1 || day > 31)
 				throw new TGDRuntimeException(null, "lcDate date time expects day of month in range [1..31]");
 
-			Win32.SYSTEMTIME systime;
-			// The current UTC system time is read first so that only the date fields change and
-			// the time of day is kept.
-			Win32.GetSystemTime(out systime);
-			
-			systime.Day = (Int16)day;
-			systime.Month = (Int16)month;
-			systime.Year = (Int16)year;
+			// The requested local date is combined with the current local time of day and
+			// converted to UTC, so only the local date changes and the time of day is kept.
+			DateTime now = DateTime.Now;
+			DateTime utc;
+			try
+			{
+				utc = new DateTime(year, month, day, now.Hour, now.Minute, now.Second, DateTimeKind.Local).ToUniversalTime();
+			}
+			catch(ArgumentOutOfRangeException)
+			{
+				return false;
+			}
+			Win32.SYSTEMTIME systime = new Win32.SYSTEMTIME(utc);
 
 			// SetSystemTime takes UTC, and its result is returned directly as the value of the
 			// call.
@@ -966,13 +971,10 @@ namespace Jalvador.HMI.Support
 					throw new TGDRuntimeException(null, "lcTime set time expects second in range [0..59]");
 			}
 
-			Win32.SYSTEMTIME systime;
-			// The current UTC time is read first so that the date is kept; the given hour is
-			// written as a UTC hour, not local time.
-			Win32.GetSystemTime(out systime);
-			systime.Hour = (Int16)hour;
-			systime.Minute = (Int16)minute;
-			systime.Second = (Int16)second;
+			// The given local time on the current local date is converted to UTC, so the date is
+			// kept and the given hour is taken as local time.
+			DateTime now = DateTime.Now;
+			Win32.SYSTEMTIME systime = new Win32.SYSTEMTIME(new DateTime(now.Year, now.Month, now.Day, hour, minute, second, DateTimeKind.Local).ToUniversalTime());
 
 			return Win32.SetSystemTime(ref systime);
 		}
