@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using Jalvador.HMI.Support;
 using Jalvador.HMIClient;
 using Xunit;
 
@@ -74,6 +75,18 @@ namespace HMIClient.Tests
             doc.Load(_file);
             Assert.Equal("10.0.0.2", doc.DocumentElement["MCAddress"].InnerText);
             Assert.False(JalvadorEngineConfig.ValidateAddress("10.0.0"));
+        }
+
+        [Fact]
+        public void ManifestPagesAfterAnUnknownElementAreRead()
+        {
+            // the design's manifest (.tgm): an element the client does not know sits between two
+            // page lists
+            File.WriteAllText(_file, "<TGM VerMajor=\"1\" VerMinor=\"0\"><Device><Pages><Page File=\"a.tgd\"/></Pages>"
+                + "<Extra/><Pages><Page File=\"b.tgd\"/></Pages></Device></TGM>");
+            TGM tgm = new TGM();
+            Assert.Equal(TGD.ErrorCode.NO_ERROR, tgm.Load(_file));
+            Assert.Equal(new[] { "a.tgd", "b.tgd" }, tgm.getPageFilesToLoad().ToArray());
         }
     }
 }

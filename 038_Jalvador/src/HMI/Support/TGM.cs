@@ -118,6 +118,7 @@ namespace Jalvador.HMI.Support
                                 {
                                     tagStack.Pop();
                                 }
+                                ourDepth = m_reader.Depth - 1;
                             }
                             TGMTag tagFound = null;
                             TGMTag[] acceptedTags = tagStack.Peek().m_possibleTags;
@@ -172,6 +173,12 @@ namespace Jalvador.HMI.Support
                 TelteRix.WriteLine("Exception occurred while parsing TGM file");
                 TelteRix.WriteLine(o.ToString());
                 return TGD.ErrorCode.XML_READ_ERROR;
+            }
+            catch (IOException e)
+            {
+                TelteRix.WriteLine("IOException occurred when opening file {0}", z_AbsolutePath);
+                TelteRix.WriteLine(e.ToString());
+                return TGD.ErrorCode.READ_EXCEPTION;
             }
             finally
             {
