@@ -62,6 +62,10 @@ namespace Jalvador.HMI.Support
             if ((subsystem & LogSubsystem) != subsystem)
                 return;
 
+            //write out to debug output
+            if ((Mode & LoggingMode.DebugOutput) == LoggingMode.DebugOutput)
+                Debug.WriteLine(message);
+
             //write out to debug console
             if ((Mode & LoggingMode.Console) == LoggingMode.Console)
             {                
