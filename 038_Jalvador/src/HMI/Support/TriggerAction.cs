@@ -581,7 +581,13 @@ namespace Jalvador.HMI.Support
 
         public DataUIProperty(object target, PropertyDescriptor propDescriptor)
             : base(target, propDescriptor)
-        { }
+        {
+            Control c = target as Control;
+            if (c != null && propDescriptor.Name == "BackColor")
+            {
+                m_SupportsBkgTrnsparency = IsBkgTransparencyEnabledFor(c);
+            }
+        }
 
         protected override void SetValueCore(object val)
         {
