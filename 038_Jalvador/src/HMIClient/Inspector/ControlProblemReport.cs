@@ -177,7 +177,7 @@ namespace Jalvador.HMIClient.Inspector
         {
             // The metadata itself will never go away, so we need to clear both it, and our local copy with one action.
             // That way the control will stay clear on tree selection as well as not reappear after a scan.
-            ControlMetadata parent_cm = DataFromPath(_controlPath, _pageManager);
+            ControlMetadata parent_cm = _controlPath != null ? DataFromPath(_controlPath, _pageManager) : null;
             // Clearing the stored report as well keeps the problems from coming back when the
             // panel is rebuilt.
             if (parent_cm != null && parent_cm.spyProblemReport != null && parent_cm.spyProblemReport.spyMessages != null)
