@@ -164,6 +164,8 @@ namespace Jalvador.HMIClient
 					if (! Utilities.CalculateFileCrc(local_temp_firmware_filename, out actual_filecrc) || (ushort)z_CRC != actual_filecrc) {
 						this.Invoke(m_ShowInformationDialogDelegate,
 						            new object[]{string.Format("{0} download error (CRC check failed)", z_FirmwareRemoteName), 10});
+						if (! m_WorkQueue.ShutdownRequested)
+							m_TECPClient.Reconnect(this);
 						return;
 					}
 
