@@ -209,7 +209,7 @@ namespace Jalvador.HMIClient
 			TECPErrorCode curStatus = 
                 m_TECPClient.CurrentStatus(   1 // 0:Error, 1:Running
 					    , selectIndex   // Notify current index
-					    , selectedPage.PageID
+					    , selectedPage != null ? selectedPage.PageID : String.Empty
 					    , TECPClient.SyncMode.ASYNC
 					    , 0
 					    , out strErrorMessage);
@@ -219,11 +219,11 @@ namespace Jalvador.HMIClient
                 TelteRix.WriteLine("Setting current status to running failed: ({0}) {1}", curStatus, strErrorMessage);
             }
 
-            m_TECPClient.ServerHMIPageChanged(selectedPage.PageID);
+            m_TECPClient.ServerHMIPageChanged(selectedPage != null ? selectedPage.PageID : String.Empty);
 
             // Only in developer mode and only when this form is top-level. A page manager with a
             // fixed size is never resized to the page.
-            if (Program.config.DesignDeveloperMode && Parent == null)
+            if (Program.config.DesignDeveloperMode && Parent == null && selectedPage != null)
             {
                 Size size = m_PageManager.FixedSize;
 
