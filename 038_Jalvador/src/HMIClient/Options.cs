@@ -718,6 +718,7 @@ namespace Jalvador.HMIClient
             {
                 components.Dispose();
             }
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
