@@ -306,6 +306,8 @@ namespace Jalvador.TECP {
         /// <returns>Returns a reference to an entry or null, if it's missing and createIfMissing is false.</returns>
         public PollEntry GetOrCreateAxisParameter(int axis, string parameter, bool createIfMissing)
         {
+            lock (m_AxisBindingsLock)
+            {
             if (m_AxisBindings == null)
             {
                 if (createIfMissing)
@@ -344,6 +346,7 @@ namespace Jalvador.TECP {
                 ModificationID++;
             m_AxisBindings[axis] = list;
             return res;
+            }
         }
 
         /// <summary>
@@ -667,6 +670,12 @@ namespace Jalvador.TECP {
 
         internal List<PollEntry> GetAllItems()
         {
+            lock ( m_VRBindingsLock )
+            lock ( m_TableBindingsLock )
+            lock ( m_AxisBindingsLock )
+            lock ( m_SystemBindingsLock )
+            lock ( m_ProgVarBindingsLock )
+            {
             int capacity = 0;
             if ( m_VRBindings != null )
                 capacity += m_VRBindings.Count;
@@ -720,6 +729,7 @@ namespace Jalvador.TECP {
                 }
             }
             return all;
+            }
         }
 
     }
