@@ -165,5 +165,22 @@ namespace HMIClient.Tests
             Assert.Equal(TECPErrorCode.SERVER_ERROR, rc);
             Assert.Contains("not served", error);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ServerErrorToAVariableListEndsTheWait()
+        {
+            string hmiName;
+            int hmiSize;
+            TECPClient client = Connect(out hmiName, out hmiSize);
+            var call = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Collections.ArrayList list = null;
+                string error;
+                return client.ListVars("MAIN", ref list, TECPClient.SyncMode.SYNC_TIMEOUT, 3000, out error);
+            });
+            Assert.True(await System.Threading.Tasks.Task.WhenAny(call, System.Threading.Tasks.Task.Delay(5000)) == call,
+                "ListVars still waits after the error reply");
+            Assert.Equal(TECPErrorCode.SERVER_ERROR, await call);
+        }
     }
 }

@@ -1078,7 +1078,7 @@ namespace Jalvador.TECP
                     cmd.m_DataItem[1].m_SelectedListFormatIdx = 0;
                     cmd.m_DataItem[1].m_ListFormatOptions[0].m_ListItems[0].Value = z_type.ToString();
                     cmd.m_DataItem[1].m_ListFormatOptions[0].m_ListItems[0].SelectedDataFormat = DataFormat.DF_INT32;
-                    cmd.m_DataItem[2].Value = "1";  // One item to be filled in. The data type.
+                    cmd.m_DataItem[1].Value = "1";  // One item to be filled in. The data type.
                     break;
                 case 4:
                     cmd.m_DataItem[1].m_SelectedListFormatIdx = 1;
@@ -1088,7 +1088,7 @@ namespace Jalvador.TECP
                     cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[1].SelectedDataFormat = DataFormat.DF_TRIOSTRING;
                     cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[2].Value = z_processNumber.ToString();
                     cmd.m_DataItem[1].m_ListFormatOptions[1].m_ListItems[2].SelectedDataFormat = DataFormat.DF_INT32;
-                    cmd.m_DataItem[2].Value = "3";  // Three items to be filled. Type, progname, and process number.
+                    cmd.m_DataItem[1].Value = "3";  // Three items to be filled. Type, progname, and process number.
                     break;
                 default:
                     break;
@@ -2240,6 +2240,7 @@ namespace Jalvador.TECP
                     {
                         if (transMsg.m_useCallback && (transMsg.m_callbacks != null))
                         {
+                            transMsg.SetError(TECPErrorCode.TIMEOUT_ERROR, transMsg.m_cmd.m_Description);
                             transMsg.m_callbacks.ErrorCallback(this, null, transMsg.m_cmd, transMsg, TECPErrorCode.TIMEOUT_ERROR);
                         }
                         else
@@ -3219,7 +3220,10 @@ namespace Jalvador.TECP
                     else
                     {
                         list = (ArrayList)z_trans.m_extra;
-                        list.Clear();
+                        if (z_mesg.m_cmd.Equals("fl"))
+                        {
+                            list.Clear();
+                        }
                     }
                     string[] dirInfoStr = z_mesg.m_data[3].m_Value.ToString().Split(new char[] { ',' });
                     int num = int.Parse(dirInfoStr[0]);
@@ -3427,6 +3431,10 @@ namespace Jalvador.TECP
                 else
                 {
                     TelteRix.WriteLine("Unknown error reponse from 'VG'");
+                }
+                if ((z_trans.m_syncMode == SyncMode.SYNC) || (z_trans.m_syncMode == SyncMode.SYNC_TIMEOUT))
+                {
+                    z_trans.m_SyncEvent.Set();
                 }
             }
         }
