@@ -227,7 +227,7 @@ namespace Jalvador.TECP
                         if ((activeRegistry != null) && (pollChange != activeRegistry.ChangeID))
                         {
                             pollChange = activeRegistry.ChangeID;
-                            if (this.UpdatePollList1(activeRegistry.Entries))
+                            if (this.UpdatePollList1(activeRegistry.Entries) || (this.m_prmblk != null))
                             {
                                 foreach (ParamBlockPollStructure block in this.m_prmblk)
                                 {
@@ -241,6 +241,10 @@ namespace Jalvador.TECP
                                     {
                                         block.BindToController(this.m_Client, this.m_Timeout);
                                     }
+                                }
+                                if (this.m_cancelFlag)
+                                {
+                                    pollChange = activeRegistry.GetDifferentChanged();
                                 }
                             }
                         }
@@ -329,7 +333,7 @@ namespace Jalvador.TECP
                     this.ResetSignal(0);
                     this.m_cancelFlag = false;
                     this.SetCurrentPollRegistry(pollData);
-                    this.m_isRunning = false;
+                    this.m_isRunning = true;
                     this.m_Thread = new Thread(new ThreadStart(this.Poll));
                     this.m_Thread.IsBackground = true;
                     this.m_Thread.Start();
@@ -667,12 +671,13 @@ namespace Jalvador.TECP
             /// </summary>
             public void ReadDataFromController(TECPParamBlockPoller poller)
             {
+                bool getAllValues = this.m_GetAllValues;
                 foreach (KeyValuePair<int, List<PollEntry>> pair in this.m_PollEntryList)
                 {
                     TECPErrorCode error = TECPErrorCode.NO_ERROR;
                     int count;
                     string message;
-                    if (this.m_GetAllValues)
+                    if (getAllValues)
                     {
                         error = poller.m_Client.ParamBlockP3((int) this.m_BlockNo, pair.Key, ref poller._responseBuffer, out count, TECPClient.SyncMode.SYNC_TIMEOUT, poller.m_Timeout, out message);
                     }
