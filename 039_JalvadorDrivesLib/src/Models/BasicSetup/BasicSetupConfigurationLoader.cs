@@ -108,9 +108,9 @@ namespace Jalvador.DrivesLib.Models.BasicSetup
           }
           else
           {
-            // The branch is chosen by the tooltip's LocalizationId but the key uses the
-            // parameter's, which may be empty and yield "BS_PN_TT_LI_".
-            LocalizeBasicSetupItem(parameter.Presentation.ToolTip, "BS_PN_TT_LI_" + parameter.LocalizationId, resourceManagers);
+            // The branch is chosen by the tooltip's LocalizationId and the key uses the same
+            // tooltip LocalizationId.
+            LocalizeBasicSetupItem(parameter.Presentation.ToolTip, "BS_PN_TT_LI_" + parameter.Presentation.ToolTip.LocalizationId, resourceManagers);
           }
         }
         
