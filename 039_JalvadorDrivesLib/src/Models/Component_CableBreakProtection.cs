@@ -90,24 +90,30 @@ namespace Jalvador.DrivesLib.Models
 
 			public void Dispose()
 			{
-				try
+				Exception firstError = null;
+				foreach(var brkProtection in _components.Keys)
 				{
-					foreach(var brkProtection in _components.Keys)
+					var originalValue = _components[brkProtection];
+					if (!string.IsNullOrEmpty(originalValue))
 					{
-						var originalValue = _components[brkProtection];
-						if (!string.IsNullOrEmpty(originalValue))
+						try
 						{
 							brkProtection.RestoreBreakProtectionTimeout(originalValue, _context);
 						}
+						catch(Exception ex)
+						{
+							if (firstError == null)
+								firstError = ex;
+						}
 					}
+				}
 
-					// Clearing makes a second Dispose do nothing, which matters because a failed
-					// constructor already disposed once.
-					_components.Clear();
-				}
-				catch(Exception)
-				{
-				}
+				// Clearing makes a second Dispose do nothing, which matters because a failed
+				// constructor already disposed once.
+				_components.Clear();
+
+				if (firstError != null)
+					throw new Exception(firstError.Message, firstError);
 			}
 		}
 	}
