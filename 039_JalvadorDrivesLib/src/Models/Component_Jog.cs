@@ -337,6 +337,7 @@ namespace Jalvador.DrivesLib.Models
                             var index = p.GetAttributeValueOrDefault<int>("Index");
                             var value = p.GetAttributeValueOrDefault<string>("Value");
                             var parameter = ParameterEditor.Parameters.FirstOrDefault(x => x.Index == index);
+                            if (parameter == null) continue;
                             parameter.Value.DisplayValue = value;
                             Module.DataLink.WriteObjectValue(parameter, oc);
                         }
