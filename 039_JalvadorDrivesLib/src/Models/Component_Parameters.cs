@@ -869,13 +869,14 @@ namespace Jalvador.DrivesLib.Models
         }
 
         /// <summary>
-        /// The event handlers are not moved, so handlers stay attached to the old parameters and
-        /// are not added to the new ones.
+        /// The event handlers are moved from the old parameters to the new ones.
         /// </summary>
         public void ChangeParameters(IEnumerable<Parameter> newParameters)
         {
+            DetachFromParametersEvents();
             _parameters.Clear();
             _parameters.AddRange(newParameters);
+            AttachToParametersEvents();
         }
 
         public override void Dispose()
