@@ -269,10 +269,10 @@ namespace Jalvador.DrivesLib.Models
             // as the firmware string.
             if (fwVersionParamInfo != null && fwVersionParamInfo.Any())
             {
-                // The query is deferred, but each pass makes new DriveValue objects. The values
-                // read in the loop below are not the ones the converter sees.
+                // The DriveValue objects are made once, so the values read in the loop below are
+                // the ones the converter sees.
                 var paramValues = fwVersionParamInfo.Select(
-                    pi => new DriveValue(pi, new ParameterValue_Direct(pi, null), null));
+                    pi => new DriveValue(pi, new ParameterValue_Direct(pi, null), null)).ToList();
                 try
                 {
                     foreach (DriveValue fwValue in paramValues)
@@ -297,9 +297,9 @@ namespace Jalvador.DrivesLib.Models
                                         CultureInfo.InvariantCulture,
                                         out value))
                     {
-                        // Starts from the distance to the newest version and only accepts closer
-                        // ones. If the drive is older than every file, the newest one is kept.
-                        double fdiff = Math.Abs(device.firmware_version - value);
+                        // Starts from no distance limit and only accepts closer ones. If the drive
+                        // is older than every file, the newest one is kept.
+                        double fdiff = double.MaxValue;
                         foreach (var driveData in driveLoader.SupportedDrives.Where(
                             d => d.vendorID == vendorId && d.productID == productId))
                         {
