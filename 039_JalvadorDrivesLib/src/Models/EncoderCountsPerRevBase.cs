@@ -246,7 +246,9 @@ namespace Jalvador.DrivesLib.Models
                 if (_encoderResolution != null
                     && !string.IsNullOrEmpty(_encoderResolution.Value)
                     && (_motorRevolutions == null || !string.IsNullOrEmpty(_motorRevolutions.Value))
-                    && State == ValueState.Sync)
+                    && State == ValueState.Sync
+                    && decimal.Parse(_nominator.Value.RawValue) != 0
+                    && (_motorRevolutions == null || decimal.Parse(_motorRevolutions.Value) != 0))
                 {
                     return EvaluateValueBase().ToString();
                 }
