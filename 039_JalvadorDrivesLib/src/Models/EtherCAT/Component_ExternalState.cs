@@ -62,7 +62,8 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 {
                     // The axis is looked up at initialization rather than in the constructor, so
                     // it reflects the module's current axis binding.
-                    _axis = _axisProvider.GetAxisFor(Module).Axis;
+                    IIntelligentAxis intelligentAxis = _axisProvider.GetAxisFor(Module);
+                    _axis = intelligentAxis != null ? intelligentAxis.Axis : null;
                 }
 
                 if (_axis != null)
