@@ -50,7 +50,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			_driveState.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(_driveState_PropertyChanged);
 			// The jog command parameter is taken from the full external editor, not the subset
 			// editor, because index 0 is not in the subset.
-			_cmdJog = _externalParameterEditor.Parameters.FirstOrDefault(p => p.Index == 0);
+			_cmdJog = _externalParameterEditor?.Parameters.FirstOrDefault(p => p.Index == 0);
 		}
 
 		public override bool Initialize()
