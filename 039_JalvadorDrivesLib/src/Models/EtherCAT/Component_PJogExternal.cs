@@ -111,8 +111,8 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 
             // Both lookups give null when the index is absent; _cmdPJOG is used without a null
             // check in ExecutePJogCommand.
-            _cmdPJOG = _externalParameterEditor.Parameters.FirstOrDefault(p => p.Index == 10);
-            _remoteLocalFlag = _parameterEditor.Parameters.FirstOrDefault(p => p.Index == 1125);
+            _cmdPJOG = _externalParameterEditor?.Parameters.FirstOrDefault(p => p.Index == 10);
+            _remoteLocalFlag = _parameterEditor?.Parameters.FirstOrDefault(p => p.Index == 1125);
 
             // The handler is shared by module state and axis events; both are filtered by property
             // name.
