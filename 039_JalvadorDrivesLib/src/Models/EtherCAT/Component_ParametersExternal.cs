@@ -61,6 +61,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         private Component_ParametersExternal(Module module, ModuleState driveState, IEnumerable<Parameter> parameters, IDataLink dataLink, bool simpleMode, int ioTimeout = 0, AsyncActionHelper asyncHelper = null)
             : base(module, driveState, parameters, simpleMode, ioTimeout, asyncHelper)
         {
+            _driveState = driveState;
             _parameters = parameters;
             _dataLink = dataLink;
         }
