@@ -247,10 +247,10 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                     // use move test mode
                     decimal a0 = decimal.Parse(accel0) / 1000; //rate
                     decimal a1 = decimal.Parse(accel1) / 1000;
-                    a0 = decimal.Parse(speed0) / a0; //time
-                    a1 = decimal.Parse(speed1) / a1;
+                    a0 = decimal.Parse(speed0, CultureInfo.InvariantCulture) / a0; //time
+                    a1 = decimal.Parse(speed1, CultureInfo.InvariantCulture) / a1;
 
-                    if (!d.MOVETEST.ExecuteStart(_controller.CommandQueue, axisNum, double.Parse(dist0), (double)a0, double.Parse(speed0), double.Parse(wait0), double.Parse(dist1), (double)a1, double.Parse(speed1), double.Parse(wait1), oc))
+                    if (!d.MOVETEST.ExecuteStart(_controller.CommandQueue, axisNum, double.Parse(dist0, CultureInfo.InvariantCulture), (double)a0, double.Parse(speed0, CultureInfo.InvariantCulture), double.Parse(wait0), double.Parse(dist1, CultureInfo.InvariantCulture), (double)a1, double.Parse(speed1, CultureInfo.InvariantCulture), double.Parse(wait1), oc))
                     {
                         CheckErrorAndThrow(oc);
                     }
@@ -260,7 +260,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 {
                     // not supported use regular stepping function
                     decimal tTime = decimal.Parse(accel0) / 1000; //rate
-                    tTime = decimal.Parse(speed0) / tTime; //time
+                    tTime = decimal.Parse(speed0, CultureInfo.InvariantCulture) / tTime; //time
 
                     if (!d.AxisManipulate.ExecuteSet(_controller.CommandQueue, "ACCEL", axisNum, tTime.ToString(CultureInfo.InvariantCulture), oc))
                     {
@@ -275,7 +275,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                         CheckErrorAndThrow(oc);
                     }
 
-                    if (!d.MOVE.Execute(_controller.CommandQueue, axisNum, double.Parse(dist0), oc))
+                    if (!d.MOVE.Execute(_controller.CommandQueue, axisNum, double.Parse(dist0, CultureInfo.InvariantCulture), oc))
                     {
                         CheckErrorAndThrow(oc);
                     }
