@@ -96,7 +96,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 decimal units;
                 GetConversionFactors(out countsPerRev, out units, oc);
 
-                double limitRevSec = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), countsPerRev, units));
+                double limitRevSec = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), countsPerRev, units), CultureInfo.InvariantCulture);
                 if (!d.AxisManipulate.ExecuteSet(_controller.CommandQueue, "FE_LIMIT", axisNum, limitRevSec.ToString(CultureInfo.InvariantCulture), oc) ||
                     !d.AxisManipulate.ExecuteSet(_controller.CommandQueue, "DRIVE_FE_LIMIT", axisNum, limitRevSec.ToString(CultureInfo.InvariantCulture), oc))
                 {
