@@ -339,6 +339,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			UInt32[] subIndices = new UInt32[count];
 			DataType[] types = new DataType[count];
 			string[] values = new string[count];
+			bool[] parsed = new bool[count];
 
 			int n = 0;
 			foreach (DriveValue param in pn)
@@ -346,8 +347,8 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 				if (param.Info.canOpenAddressInfo == null)
 					throw new ApplicationException(string.Format(Localizable.StrMissingCoEConfigurationFor_0_, param.DisplayName));
 
-				// A parameter that fails to parse keeps its default slot entry and is still sent
-				// in the batch with a null value.
+				// A parameter that fails to parse keeps its default slot entry and is left out
+				// of the batch.
 				try
 				{
 					UInt32 index = param.Info.canOpenAddressInfo.index;
@@ -358,6 +359,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 					subIndices[n] = subIndex;
 					types[n] = type;
 					values[n] = param.Value.Formatter.ParseValue(param.Value.DisplayValue);
+					parsed[n] = true;
 				}
 				catch (Exception ex)
 				{
@@ -369,7 +371,14 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 			// A failure of the whole batch raises an error on each parameter and is not rethrown.
 			try
 			{
-				bool[] writeResults = LowLevelMultipleWrite(indices, subIndices, types, values, context);
+				int[] sendIdx = Enumerable.Range(0, count).Where(i => parsed[i]).ToArray();
+				bool[] writeResults = new bool[count];
+				if (sendIdx.Length > 0)
+				{
+					bool[] sentResults = LowLevelMultipleWrite(sendIdx.Select(i => indices[i]).ToArray(), sendIdx.Select(i => subIndices[i]).ToArray(), sendIdx.Select(i => types[i]).ToArray(), sendIdx.Select(i => values[i]).ToArray(), context);
+					for (int k = 0; k < sendIdx.Length; k++)
+						writeResults[sendIdx[k]] = sentResults[k];
+				}
 
 				// Store result in param objects
 				n = 0;
@@ -377,9 +386,9 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 				{
 					// A parameter whose write fails keeps its previous state; only successful
 					// writes become Sync.
-					if (!writeResults[n])
+					if (parsed[n] && !writeResults[n])
 						param.RaiseError(Localizable.StrFailedToWriteValueToDrive);
-					else
+					else if (parsed[n])
 						param.Value.State = ValueState.Sync;
 					n++;
 				}
