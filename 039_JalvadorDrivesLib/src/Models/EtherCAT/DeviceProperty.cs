@@ -725,7 +725,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             {
                 string rawValue;
                 value.ReadValue(oc, out rawValue);
-                return true;
+                return !string.IsNullOrEmpty(rawValue);
             }
             catch (Exception x)
             {
