@@ -29,6 +29,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         /// </summary>
         private volatile int[] _prioritiesWaitingCounters = new int[3];
         private const string SDO_CHANNEL_LOCK_NAME = "43D04563-1C51-4FF5-BF4E-E406B2951442";
+        private static readonly object _attachLock = new object();
 
         /// <summary>
         /// Gets or creates the SDO lock instance of the indicated controller.
@@ -36,19 +37,22 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         /// <param name="controller">The controller instance.</param>
         public static SdoChannelLock GetOrCreate(IController controller)
         {
-            var instance = controller.GetAttachedObject(SDO_CHANNEL_LOCK_NAME) as SdoChannelLock;
-            // Lookup and creation are not atomic, so two first callers for the same controller can
-            // each create and attach an instance.
-            if (instance == null)
+            lock (_attachLock)
             {
-                instance = new SdoChannelLock(controller);
-            }
-            else
-            {
-                Interlocked.Increment(ref instance._refCount);
-            }
+                var instance = controller.GetAttachedObject(SDO_CHANNEL_LOCK_NAME) as SdoChannelLock;
+                // Lookup and creation run under one lock, so only one instance is attached per
+                // controller.
+                if (instance == null)
+                {
+                    instance = new SdoChannelLock(controller);
+                }
+                else
+                {
+                    Interlocked.Increment(ref instance._refCount);
+                }
 
-            return instance;
+                return instance;
+            }
         }
 
         /// <summary>
@@ -66,12 +70,15 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         /// </summary>
         public void Dispose()
         {
-            if (Interlocked.Decrement(ref _refCount) == 0)
+            lock (_attachLock)
             {
-                // Detaching at zero lets the next GetOrCreate build a fresh lock for this
-                // controller.
-                _controller.SetAttachedObject(SDO_CHANNEL_LOCK_NAME, (SdoChannelLock) null);
-                _controller = null;
+                if (Interlocked.Decrement(ref _refCount) == 0)
+                {
+                    // Detaching at zero lets the next GetOrCreate build a fresh lock for this
+                    // controller.
+                    _controller.SetAttachedObject(SDO_CHANNEL_LOCK_NAME, (SdoChannelLock) null);
+                    _controller = null;
+                }
             }
         }
         
