@@ -301,8 +301,8 @@ namespace Jalvador.DrivesLib.Models
             // down. A child changed through its own Update methods is forwarded.
             if (!_suppressChildEvents)
             {
-                // IsDisabled is not in this list, so a child's IsDisabled change raises no
-                // notification on the parent.
+                // A child's change to any rolled-up property raises the same notification on the
+                // parent.
                 if (e.PropertyName == nameof(IsHighAuthority) ||
                     e.PropertyName == nameof(CurrentAccessMask) ||
                     e.PropertyName == nameof(IsSON) ||
@@ -311,7 +311,8 @@ namespace Jalvador.DrivesLib.Models
                     e.PropertyName == nameof(IsConnected) ||
                     e.PropertyName == nameof(IsBootstrap) ||
                     e.PropertyName == nameof(NeedRestart) ||
-                    e.PropertyName == nameof(IsReady))
+                    e.PropertyName == nameof(IsReady) ||
+                    e.PropertyName == nameof(IsDisabled))
                 {
                     NotifyPropertyChanged(e.PropertyName);
                 }
