@@ -52,8 +52,8 @@ namespace Jalvador.DrivesLib.Models
             {
                 var valueInfo = Info.Item as valueInfo_i;
                 // An empty or unbounded value counts as valid. Otherwise the parsed raw value is
-                // checked against the range.
-                return valueInfo == null || _value == null || valueInfo.IsValidValue(Formatter.ParseValue(_value));
+                // checked against the range, or the value itself when no formatter is set.
+                return valueInfo == null || _value == null || valueInfo.IsValidValue(Formatter != null ? Formatter.ParseValue(_value) : _value);
             }
         }
 
