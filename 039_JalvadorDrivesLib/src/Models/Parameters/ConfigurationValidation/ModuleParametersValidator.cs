@@ -233,8 +233,8 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 		}
 
 		/// <summary>
-		/// Strings that are equal, including both null, match. Otherwise leading and trailing zeros
-		/// are ignored, so "1.50" matches "1.5" and "007" matches "7". Null or blank values on only
+		/// Strings that are equal, including both null, match. Otherwise leading zeros, and trailing
+		/// zeros after a decimal point, are ignored, so "1.50" matches "1.5" and "007" matches "7". Null or blank values on only
 		/// one side never match.
 		/// </summary>
 		private bool CompareDisplayValues(string value1, string value2)
@@ -242,9 +242,15 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 			var res = value1 == value2;
 			if (!res && !string.IsNullOrWhiteSpace(value1) && !string.IsNullOrWhiteSpace(value2))
 			{
-				res= value1.Trim('0') == value2.Trim('0');
+				res= TrimZeros(value1) == TrimZeros(value2);
 			}
 			return res;
+		}
+
+		private static string TrimZeros(string value)
+		{
+			value = value.TrimStart('0');
+			return value.Contains(".") ? value.TrimEnd('0') : value;
 		}
 
 		private void ValidateParameterWithChildren(Parameter parameter, ParametersValidationLogger.ValidationLogger parrentLogger, CommunicationsLibrary.ICommunicationsContext oc)
@@ -355,7 +361,7 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 			if (_types.Contains(type) && Int64.TryParse(parameter.Value.Formatter.ParseValue(value), out long number))
 			{
 				number += 1;
-				return number.ToString(CultureInfo.InvariantCulture);
+				return parameter.Value.Formatter.FormatValue(number.ToString(CultureInfo.InvariantCulture));
 			}
 			return string.Empty;
 		}
@@ -372,7 +378,7 @@ namespace Jalvador.DrivesLib.Models.Parameters.ConfigurationValidation
 				number -= 1;
 				if (number >= 0 || _typesCanBeNegative.Contains(type))
 				{
-					return number.ToString(CultureInfo.InvariantCulture);
+					return parameter.Value.Formatter.FormatValue(number.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			return string.Empty;
