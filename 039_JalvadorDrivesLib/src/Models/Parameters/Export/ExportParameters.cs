@@ -371,8 +371,11 @@ namespace Jalvador.DrivesLib.Models.Parameters.Export
                 _moduleExport = null;
             }
 
-            if(_controller != null)            
-                _controller = null;            
+            if(_controller != null)
+            {
+                _controller.PropertyChanged -= Controller_PropertyChanged;
+                _controller = null;
+            }
 
             base.Dispose();
         }
