@@ -39,8 +39,12 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             // supply a list.
             foreach (UISetupParameter bsParameter in configuration.Parameters)
             {
-                // This check guards only the tooltip step; the later steps dereference bsParameter
-                // without it, so a null entry still fails further down.
+                if (bsParameter == null)
+                {
+                    continue;
+                }
+
+                // Null entries are skipped above, so this check always passes here.
                 if (bsParameter != null)
                 {
                     UISetupParameter uiSetupParameter = bsParameter;
