@@ -239,6 +239,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             // The DataContext is cleared before disposing the view model so bindings stop using it
             // while it tears down.
             var disposable = this.DataContext as IDisposable;
+            (this.DataContext as BasicSetupViewModel)?.StopUpdatingMonitors();
             this.DataContext = null;
             disposable?.Dispose();
             this.IsVisibleChanged -= BasicSetupPage_IsVisibleChanged;
