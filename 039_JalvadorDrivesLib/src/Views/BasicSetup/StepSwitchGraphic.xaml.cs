@@ -51,7 +51,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             __lSwitch.Height = Math.Abs(_endLevelY - _initialLevelY) + __lEnd.StrokeThickness;
             Canvas.SetTop(__lEnd, _endLevelY);
 
-            var sp = CalculateX(Context.SwitchPosition);
+            var sp = CalculateX(Math.Abs(Context.SwitchPosition));
             if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
             {
                 __lBegin.Width = sp - _graphicBeginX + __lSwitch.StrokeThickness;
