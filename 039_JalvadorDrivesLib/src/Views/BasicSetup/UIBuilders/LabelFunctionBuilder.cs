@@ -116,19 +116,19 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
                         case BasicSetupParameterBase.ParameterType.Parameter:
                             value = UIBuilderParametersHelper.GetParameter(reference.ObjectId,
                                     String.IsNullOrWhiteSpace(reference.ObjectIndex) == true ? 0 : Int32.Parse(reference.ObjectIndex),
-                                    module).Value;
+                                    module)?.Value;
                             break;
 
                         case BasicSetupParameterBase.ParameterType.InfoEncoder:
                             value = UIBuilderEncoderHelper.GetEncoderInfo(UInt32.Parse(reference.ObjectId),
                                     String.IsNullOrWhiteSpace(reference.ObjectIndex) == true ? 0 : UInt32.Parse(reference.ObjectIndex),
-                                    module).Value;
+                                    module)?.Value;
                             break;
 
                         case BasicSetupParameterBase.ParameterType.Monitor:
                             value = UIBuilderMonitorHelper.GetMonitor(UInt32.Parse(reference.ObjectId),
                                     String.IsNullOrWhiteSpace(reference.ObjectIndex) == true ? 0 : UInt32.Parse(reference.ObjectIndex),
-                                    module).Value;
+                                    module)?.Value;
                             break;
                     }
 
