@@ -298,7 +298,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
 
         protected static void AddVisibleDepenedence(BasicSetupItemDependence d, IEnumerable<FrameworkElement> containers, Module module, bool invert = false)
         {
-            AddDependence(d, module, containers, c => new ListParametersValueToVisibleConverter(c.Values, !invert), BooleanMultiConverter.MultiBooleanOR2VisibleCollapsedConverter, UIElement.VisibilityProperty);
+            AddDependence(d, module, containers, c => new ListParametersValueToVisibleConverter(c.Values, !invert), invert ? BooleanMultiConverter.MultiBooleanOR2CollapsedVisibleConverter : BooleanMultiConverter.MultiBooleanOR2VisibleCollapsedConverter, UIElement.VisibilityProperty);
         }
 
         internal class ListParametersValuesConverter : IValueConverter
