@@ -129,7 +129,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
             var clone = this.MemberwiseClone() as ValueContainer;
             clone._values = _values.ToList();
             clone.Id = newId;
-            clone._values.ForEach(item => item.Parameter.PropertyChanged += ParameterValue_PropertyChanged);
+            clone._values.ForEach(item => item.Parameter.Value.PropertyChanged += clone.ParameterValue_PropertyChanged);
             return clone;
         }
         #region IDisposable
