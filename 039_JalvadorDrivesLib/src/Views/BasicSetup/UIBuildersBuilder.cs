@@ -32,6 +32,11 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
 
                 if (groupInfo != null)
                 {
+                    // A section already made as an ancestor of an earlier group carries these
+                    // parameters.
+                    if (FindGroupBuilder(topBuilder, groupInfo.GroupId) != null)
+                        continue;
+
                     var builder = SectionBuilder(context, parametersGroup.Value, groupInfo);
 
                     if (string.IsNullOrWhiteSpace(groupInfo.ParentGroupId))
@@ -76,7 +81,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             BasicSetupParameterGroup parentGroupInfo = groups.FirstOrDefault(g => g.GroupId == groupId);
             if (parentGroupInfo != null)
             {
-                SectionBuilder parent = new SectionBuilder(context, parentGroupInfo);
+                SectionBuilder parent = SectionBuilder(context, context.Configuration.Parameters.Where(p => p.GroupId == parentGroupInfo.GroupId).ToList(), parentGroupInfo);
                 SectionBuilder ret = parent;
                 // A cycle in ParentGroupId with no existing section on it keeps adding wrappers
                 // without end. The loop relies on group definitions forming a tree.
@@ -88,7 +93,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                         parentGroupInfo = groups.FirstOrDefault(g => g.GroupId == parentGroupInfo.ParentGroupId);
                         if (parentGroupInfo != null)
                         {
-                            var bu = new SectionBuilder(context, parentGroupInfo);
+                            var bu = SectionBuilder(context, context.Configuration.Parameters.Where(p => p.GroupId == parentGroupInfo.GroupId).ToList(), parentGroupInfo);
                             bu.AddBuilder(parent);
                             parent = bu;
                         }
@@ -122,7 +127,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
         {
             foreach (var b in builders)
             {
-                if (b.Group.GroupId == groupId)
+                if (b.Group != null && b.Group.GroupId == groupId)
                     return b;
                 else
                 {
