@@ -48,7 +48,7 @@ namespace Jalvador.DrivesLib.Views.Converters
 			var val = (int) d;
 			var valMask = val;
 			if (MainValueInvertMask != 0)
-				valMask |= MainValueInvertMask;
+				valMask ^= MainValueInvertMask;
 			// A non-zero MainMask replaces the invert-mask result, because it is applied to the
 			// original value rather than to valMask.
 			if (MainMask != 0)
