@@ -38,7 +38,7 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             "ElementVisibility",
             typeof(Visibility),
             typeof(ManualTuningBlocks),
-            new FrameworkPropertyMetadata(Visibility.Hidden, FrameworkPropertyMetadataOptions.AffectsRender)
+            new FrameworkPropertyMetadata(Visibility.Visible, FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
         public static void SetElementVisibility(UIElement element, Visibility value)
