@@ -70,10 +70,11 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
         {
             try
             {
-                // The mask is cleared only after a successful save, so after a failure the flags
-                // stay set.
-                Context.SaveSettings(_delayedSettingWriteMask);
+                // The mask is cleared before the save, so later changes queue a new write even
+                // after a failure.
+                var mask = _delayedSettingWriteMask;
                 _delayedSettingWriteMask = ManualTuning.ManualTuneSetting.None;
+                Context.SaveSettings(mask);
             }
             catch (Exception exp)
             {
