@@ -166,10 +166,11 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
         {
             try
             {
-                // The mask is cleared only after SaveSettings returns, so after a failure the
-                // flags stay set.
-                Context?.SaveSettings(_delayedSettingWriteMask);
+                // The mask is cleared before SaveSettings runs, so a failed save does not keep
+                // later changes from queuing a new write.
+                var mask = _delayedSettingWriteMask;
                 _delayedSettingWriteMask = OneParameterAutoTuning.AutoTuneSetting.None;
+                Context?.SaveSettings(mask);
             }
             catch (Exception exp)
             {
