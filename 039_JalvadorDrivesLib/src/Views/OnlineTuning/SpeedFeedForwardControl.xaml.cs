@@ -97,7 +97,7 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             // are compared as long.
             if (int.Parse(e.Parameter.ToString()) > 0)
             {
-                e.CanExecute = (ViewModel != null) && ViewModel.SpeedFeedforward < ViewModel.SpeedFeedforwardMax;
+                e.CanExecute = (ViewModel != null) && ViewModel.SpeedFeedforward != int.MinValue && ViewModel.SpeedFeedforward < ViewModel.SpeedFeedforwardMax;
             }
             else
             {
@@ -316,6 +316,10 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
 
             private void PrepareSpeedFeedforwardWarninigColors()
             {
+                if (SpeedFeedforwardRanges == null)
+                {
+                    return;
+                }
                 var warningSteps = new Dictionary<double, Color>();
                 foreach (var range in SpeedFeedforwardRanges)
                 {
@@ -335,7 +339,7 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             {
                 // A new brush is created on every read. The SpeedFeedforward setter raises the
                 // notification for it.
-                get { return new SolidColorBrush(_speedFeedforwardWarninigColors.GetColor(SpeedFeedforward)); }
+                get { return _speedFeedforwardWarninigColors == null ? null : new SolidColorBrush(_speedFeedforwardWarninigColors.GetColor(SpeedFeedforward)); }
             }
 
             public Brush SliderBackground { get; private set; }
