@@ -21,6 +21,11 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
         private ParameterEditor _parametersEditor;
 
         /// <summary>
+        /// The context editor object that the hosted editor was built from.
+        /// </summary>
+        private object _parametersEditorSource;
+
+        /// <summary>
         /// Set while a refresh is queued so that a burst of change notifications collapses into a
         /// single rebuild.
         /// </summary>
@@ -104,10 +109,18 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             {
                 if (this.Context != null && this.Context.ParameterEditor != null)
                 {
-                    // An existing editor is kept even if the context now holds a different editor
+                    // An existing editor is replaced when the context now holds a different editor
                     // object.
+                    if (_parametersEditor != null && !ReferenceEquals(_parametersEditorSource, this.Context.ParameterEditor))
+                    {
+                        _parametersEditor.Dispose();
+                        _parametersEditor = null;
+                        __gbAdvancedMode.Content = null;
+                    }
+
                     if (_parametersEditor == null)
                     {
+                        _parametersEditorSource = this.Context.ParameterEditor;
                         _parametersEditor = new ParameterEditor(this.Context.ParameterEditor);
 
                         // The editor opens with its info panel collapsed.
