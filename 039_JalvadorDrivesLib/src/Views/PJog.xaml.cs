@@ -165,6 +165,11 @@ namespace Jalvador.DrivesLib.Views
             }
 
             public void Dispose(object owner) {
+                List<object> remainingOwners;
+                if(owner != null && _viewOwnersMap.TryGetValue(this, out remainingOwners) && remainingOwners.Any(item => item != owner)) {
+                    remainingOwners.Remove(owner);
+                    return;
+                }
                 if(asyncHelper != null) {
                     asyncHelper.Stop();
                     asyncHelper = null;
@@ -267,7 +272,7 @@ namespace Jalvador.DrivesLib.Views
                     // refreshes the lock.
                     if(e.PropertyName != nameof(State.IsSON))
                         try {
-                            if(IsReadOnly)
+                            if(!State.IsConnected || State.AlarmState > 1)
                                 if(Module != null)
                                     if(Module.Drive != null)
                                         if(Module.Drive.DataLink != null)
