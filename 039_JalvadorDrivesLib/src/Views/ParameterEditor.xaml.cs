@@ -1506,6 +1506,8 @@ namespace Jalvador.DrivesLib.Views
             bool numberMatches = true;
             if (show && _quickFindTextUpperCase != null)
             {
+                nameMatches = false;
+                numberMatches = false;
                 // A field takes part in the search only while its column is visible. The number is
                 // tested only when the name did not match. The comparison ignores case, so the
                 // upper-casing in QuickFind does not change the result.
