@@ -25,7 +25,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     {
       InitializeComponent();
       CloseButtonText = Jalvador.DrivesLib.Properties.Localizable.btnTextAbort;
-      // Progress is subscribed only on the first context and is not moved when the DataContext
+      // Progress is subscribed on the current context and is moved when the DataContext
       // changes.
       Context.PropertyChanged += this.Context_PropertyChanged;
       Context.Progress += this.Context_ImportParametersProgress;
@@ -44,7 +44,9 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     {
       // Unhooks the old context first so the page does not react to two contexts.
       _exportParameters.PropertyChanged -= this.Context_PropertyChanged; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed (issue #129)
+      _exportParameters.Progress -= this.Context_ImportParametersProgress;
       _exportParameters = Context;
+      _exportParameters.Progress += this.Context_ImportParametersProgress;
 
       _exportParameters.PropertyChanged += this.Context_PropertyChanged; 
     }
