@@ -75,7 +75,11 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
 
         private void State_LoadDriveParameters_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_exportParameters != null)
+                _exportParameters.Progress -= Context_Progress;
             _exportParameters = Context;
+            if (_exportParameters != null)
+                _exportParameters.Progress += Context_Progress;
         }
 
         protected override bool RecognizeState(IFunctionState state) => state is State_LoadDriveParameters;
