@@ -19,10 +19,10 @@ namespace Jalvador.DrivesLib.Views
         #region Public properties
 
         /// <summary>
-        /// Items are read back through the view, so the caller sees the edited IsVisible flags of
-        /// the same wrapper objects the grid shows.
+        /// Items are read back from the view's source collection, so the caller sees the edited
+        /// IsVisible flags of the same wrapper objects the grid shows, including filtered-out rows.
         /// </summary>
-        public IEnumerable<ParametersVisibility> ParametersVisibility => _view.OfType<ParametersVisibility>();
+        public IEnumerable<ParametersVisibility> ParametersVisibility => _view.SourceCollection.OfType<ParametersVisibility>();
 
         #endregion Public properties
 
