@@ -53,7 +53,11 @@ namespace Jalvador.DrivesLib.Views.Scope
 				// Strings are converted first so text from settings or an editor becomes a color.
 				var strVal = value as string;
 				if (strVal != null)
-					value = ColorConverter.ConvertFromString( strVal );
+				{
+					var mediaColor = ColorConverter.ConvertFromString( strVal ) as System.Windows.Media.Color?;
+					if (mediaColor.HasValue)
+						value = Color.FromArgb( mediaColor.Value.A, mediaColor.Value.R, mediaColor.Value.G, mediaColor.Value.B );
+				}
 
 				// Values that are not a System.Drawing color after conversion are ignored, leaving
 				// the current color.
