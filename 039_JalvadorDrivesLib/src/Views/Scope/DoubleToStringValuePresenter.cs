@@ -34,7 +34,7 @@ namespace Jalvador.DrivesLib.Views.Scope
 
         /// <summary>
         /// Keeps the user's own text (for example "0.5") while it still parses to the same value.
-        /// Otherwise it formats with four decimals, e.g. 2 gives "2.0000" in the current culture.
+        /// Otherwise it formats with four decimals, e.g. 2 gives "2.0000" in the invariant culture.
         /// </summary>
         public static string DoubleToString(double value, string current)
         {
@@ -47,7 +47,7 @@ namespace Jalvador.DrivesLib.Views.Scope
                 }
             }
 
-            return value.ToString("F4");
+            return value.ToString("F4", CultureInfo.InvariantCulture);
         }
     }
 }
