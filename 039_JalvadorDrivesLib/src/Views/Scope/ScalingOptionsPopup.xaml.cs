@@ -173,8 +173,9 @@ namespace Jalvador.DrivesLib.Views.Scope
 				_channel.PlotSettings.Offset = YOffset;
 				_channel.PlotSettings.Amplitude = YAmplitude;
 			}
+			var owner = _owner;
 			ForceClose( false );
-			_owner.__View.DeferredInvalidate( true );
+			owner.__View.DeferredInvalidate( true );
 		}
 	}
 }
