@@ -58,7 +58,10 @@ namespace Jalvador.DrivesLib.Views.Scope
             // whatever thread raised the change.
             _targets.Dispatcher.BeginInvoke(new Action(() =>
              {
-                _targets.View.Refresh();
+                if (_targets != null)
+                {
+                   _targets.View.Refresh();
+                }
              }));
          }
       }
