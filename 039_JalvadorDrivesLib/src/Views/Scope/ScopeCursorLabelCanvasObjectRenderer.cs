@@ -104,9 +104,9 @@ namespace Jalvador.DrivesLib.Views.Scope
                             brush = _brush = new SolidBrush(_renderTarget.ForegroundColor);
                         }
 
-                        // Built from _brush, not brush, so a parent brush with no parent pen
-                        // leaves _brush null here.
-                        pen = _pen = new System.Drawing.Pen(_brush, BORDER_THICKNESS);
+                        // Built from brush, so a parent brush with no parent pen is reused for
+                        // the border.
+                        pen = _pen = new System.Drawing.Pen(brush, BORDER_THICKNESS);
                     }
 
                     // pass down our colors to our 'children' since we are not really one...
