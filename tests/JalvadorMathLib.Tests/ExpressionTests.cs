@@ -43,6 +43,16 @@ namespace JalvadorMathLib.Tests
         }
 
         [Fact]
+        public void ModuloByADivisorBelowOneGivesNaNAsDivisionByZeroDoes()
+        {
+            var tokens = new[] { "7", "MOD", "0.5" };
+            IValue value = ArithmeticExpressionBuilder.BuildExpression(tokens, 0, tokens.Length - 1, null, null).ProvideValue();
+
+            Assert.True(value.HasValidValue);
+            Assert.True(double.IsNaN((double)value.Value));
+        }
+
+        [Fact]
         public void MalformedExpressionsThrowTheirMessages()
         {
             var e = Assert.Throws<ArgumentException>(() =>

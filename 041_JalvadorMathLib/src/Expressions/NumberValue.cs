@@ -110,6 +110,14 @@ namespace Jalvador.MathLib.Expressions
 
             var mod = 0;
             // Both operands are truncated to Int32 first, so 7.9 % 2.5 becomes 7 % 2 = 1.
+            if ((Int32)right._value == 0)
+            {
+                // A divisor that truncates to zero gives NaN, as double modulo would.
+                result._value = Double.NaN;
+                result.HasValidValue = true;
+                return result;
+            }
+
             Math.DivRem((Int32)left._value, (Int32)right._value, out mod);
             result._value = mod;
             result.HasValidValue = true;
