@@ -55,7 +55,7 @@ namespace Jalvador.MathLib
             var periods_Hertz = periods_Seconds / frequency;
             // Truncated to whole samples. It must be at least 1, or the modulo below divides by
             // zero.
-            int periods = (int)(periods_Hertz);
+            int periods = Math.Max(1, (int)(periods_Hertz));
 
             var result = new double[points];
 
@@ -88,7 +88,7 @@ namespace Jalvador.MathLib
             var periods_Hertz = periods_Seconds / frequency;
             // The same samples-per-period derivation as SineWave, with the same rule that it must
             // be at least 1.
-            int periods = (int)(periods_Hertz);
+            int periods = Math.Max(1, (int)(periods_Hertz));
 
             var result = new double[points];
 

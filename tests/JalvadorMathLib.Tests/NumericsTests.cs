@@ -72,6 +72,14 @@ namespace JalvadorMathLib.Tests
         }
 
         [Fact]
+        public void WavesSampledBelowOncePerPeriodStayAtTheirStartValue()
+        {
+            // a resolution of 1 mm is one sample a second, a tenth of a 10 Hz period
+            Assert.Equal(new double[] { 2, 2, 2, 2, 2 }, WaveGenerator.SineWave(5, 1, 10, 2, 3));
+            Assert.Equal(new double[] { 5, 5, 5, 5, 5 }, WaveGenerator.CosineWave(5, 1, 10, 2, 3));
+        }
+
+        [Fact]
         public void XorEncryptionRoundTrips()
         {
             const string secret = "Drive-FW pass 42!";
