@@ -171,7 +171,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             public DataValue(AlarmClass owner, string rawValue)
             {
                 _owner = owner;
-                RawValue = rawValue;
+                _rawValue = rawValue;
             }
 
             public AlarmClass Owner => _owner;
