@@ -251,7 +251,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             : MCTarget
         {
             public MCTarget_TABLE()
-                : base(IconSet.TableViewer_16, Jalvador.SharedLibrary.Properties.Localizable.StrTABLE, "TABLE(?).?", OwnDetector, OwnValidator)
+                : base(IconSet.TableViewer_16, Jalvador.SharedLibrary.Properties.Localizable.StrTABLE, "TABLE(?)", OwnDetector, OwnValidator)
             {
             }
 
