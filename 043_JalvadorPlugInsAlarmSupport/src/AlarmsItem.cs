@@ -314,7 +314,11 @@ namespace Jalvador.PlugIns.AlarmSupport
                     Logger.LogMessage(LogMessageType.Error, ex.Message, ex, LogMessageSystemInfo.None);
                 }
             }
-            if (!contentsOnly) { SaveMetaData(null); }
+            if (!contentsOnly)
+            {
+                if (path != null) { MetaData.Save(GetMetaDataFileName(path)); }
+                SaveMetaData(null);
+            }
             // We don't save any runable program here.
         }
 
@@ -336,6 +340,7 @@ namespace Jalvador.PlugIns.AlarmSupport
         {
             if (IsModified)
             {
+                SaveData();
                 SaveContentTo(); // store configuration if user didn't explicitly save
             }
         }
@@ -421,18 +426,20 @@ namespace Jalvador.PlugIns.AlarmSupport
             string contentFile = FileNameAndPath;
             string newContentFile = Path.Combine(Path.GetDirectoryName(contentFile), Descriptor.GetFileName(newName));
             string toDelete = string.Empty;
+            bool copied = false;
             // The new copy is made before the base rename. On success the old file is deleted; on
             // failure the partial new copy is deleted, so only one of the two files survives
             // either way.
             try
             {
                 File.Copy(contentFile, newContentFile);
+                copied = true;
                 base.RenameContent(newName);    // This ensures we delay until we're sure the content has been renamed
                 toDelete = contentFile;
             }
             catch (Exception ex)
             {
-                toDelete = newContentFile;
+                toDelete = copied ? newContentFile : string.Empty;
                 Logger.LogMessage(LogMessageType.Error, ex.Message, ex, LogMessageSystemInfo.None);
             }
             finally
@@ -492,7 +499,7 @@ namespace Jalvador.PlugIns.AlarmSupport
             var generator = MetaData.GetServerGenerator();
             // No regeneration happens when there is no program name or when the alarms contain
             // errors.
-            if (!string.IsNullOrEmpty(generator.ProgramName) && !Data.HasAlarmError)
+            if (generator != null && !string.IsNullOrEmpty(generator.ProgramName) && !Data.HasAlarmError)
             {
                 result = generator.UpdateAlarmServerProgram(wasModified, this, uiReference);
             }
