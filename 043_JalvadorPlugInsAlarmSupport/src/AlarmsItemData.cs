@@ -391,11 +391,11 @@ namespace Jalvador.PlugIns.AlarmSupport
 					for (; pos < texts.Length; pos++)
 					{
 						char c = texts[pos];
-						// Every control character below 0x0F except the value separator starts a
+						// Every control character below 0x09 except the value separator starts a
 						// new record. The character stays as the first character of that record,
 						// and a record with no text is dropped. For "\x08hdr\x01a\x03b", the
 						// records are "\x08hdr" and "\x01a\x03b".
-						if (c < 0x0F && c != val_sep)
+						if (c < 0x09 && c != val_sep)
 						{
 							if (pos > start) { lines.Add(texts.Substring(start, pos - start)); }
 							start = pos;
