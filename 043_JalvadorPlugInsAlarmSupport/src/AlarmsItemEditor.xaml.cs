@@ -707,12 +707,11 @@ namespace Jalvador.PlugIns.AlarmSupport
                     retVal = new AlarmsItemEditor(container, item);
 					mw.Window.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        // LoadData runs before the sync check, so the sync check works on an
-                        // editor that already has data; if the sync step transfers the file again
-                        // it only reloads Item content, not the editor data.
-                        if (!retVal.LoadData())
+                        // The sync check runs before LoadData, so the editor data is loaded from
+                        // the local file after any transfer from the controller.
+                        if (!retVal.EnsureInSyncWithController())
                             retVal = null;
-                        else if (!retVal.EnsureInSyncWithController())
+                        else if (!retVal.LoadData())
                             retVal = null;
                         if (retVal == null)
                         {
