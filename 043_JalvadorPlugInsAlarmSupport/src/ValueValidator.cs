@@ -179,9 +179,9 @@ namespace Jalvador.PlugIns.AlarmSupport
 
 						if (chunkStart < cursor)
 							sb.Append(rawValue, chunkStart, cursor - chunkStart);
-					}
 
-					chunkStart = cursor + 1;
+						chunkStart = cursor + 1;
+					}
 				} else if (c == '"')
 					++quoted;
 			}
@@ -233,6 +233,18 @@ namespace Jalvador.PlugIns.AlarmSupport
 	{
 		public Code_ValueValidator()
 			: base(true, SharedLibrary.Properties.Localizable.StrCannotBeEmpty, SharedLibrary.Properties.Localizable.StrValueDuplicated) { }
+
+		public override void ValidateAll(IList<DataValue> targets)
+		{
+			base.ValidateAll(targets);
+
+			foreach (IRawValue iRaw in targets) {
+				int n;
+
+				if (String.IsNullOrEmpty(iRaw.RawValue) || !Int32.TryParse(iRaw.RawValue, out n))
+					iRaw.SetValueError(String.Format(SharedLibrary.Properties.Localizable.StrValueBetween0and1Expected, 0, 65535), (int)ErrorSlot.ValueError);
+			}
+		}
 
 		/// <summary>
 		/// Empty or non-integer codes get a value error and skip the collision check; the range
