@@ -121,7 +121,8 @@ namespace Jalvador.PlugIns.AlarmSupport.Views.ViewModels
                     }
                     else
                     {
-                        oldColumns[existingIdx] = null; // consume this column                        
+                        var oldIdx = Array.IndexOf(oldColumns, uiCollection[existingIdx]);
+                        if(oldIdx >= 0) oldColumns[oldIdx] = null; // consume this column
                         uiCollection.Move(existingIdx, uiIdx);
                     }
 
