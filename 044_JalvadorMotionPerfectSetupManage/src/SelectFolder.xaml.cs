@@ -152,8 +152,8 @@ namespace Jalvador.MotionPerfectSetupManagedBootstrapper
 			DrawingVisual vis = new DrawingVisual();
 			using (DrawingContext dc = vis.RenderOpen())
 			{
-				dc.DrawImage(src, new Rect(w - src.PixelWidth, h - src.PixelHeight, w, h));
-				dc.DrawImage(overlay, new Rect(w - overlay.PixelWidth, h - overlay.PixelHeight, w, h));
+				dc.DrawImage(src, new Rect(w - src.PixelWidth, h - src.PixelHeight, src.PixelWidth, src.PixelHeight));
+				dc.DrawImage(overlay, new Rect(w - overlay.PixelWidth, h - overlay.PixelHeight, overlay.PixelWidth, overlay.PixelHeight));
 			}
 
 			bmp.Render(vis);
