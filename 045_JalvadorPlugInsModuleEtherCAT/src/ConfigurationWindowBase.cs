@@ -119,7 +119,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             // The same ConfigurationBulk instances are stored in the fields and handed to the data
             // context, so the reads below and the command handlers act on the objects the bindings
             // display.
-            DataContext = new EtherCatConfiguration(device, _startupConfiguration = startupConfiguration, _currentConfiguration = currentConfiguration, device);
+            DataContext = new EtherCatConfiguration(device, _startupConfiguration = startupConfiguration, _currentConfiguration = currentConfiguration, etherCATdevice);
             // Both bulks are filled only after the data context exists; IsModified is then cleared
             // so values loaded from the file or the controller do not count as user edits and do
             // not enable Apply or Store.
