@@ -403,7 +403,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
                                     offset = axisOffsets.ElementAt(index);
                                     // Axis indexes come from the configured axes where they exist.
                                     // Axes beyond the configured count get -1.
-                                    AxisIndexConfig ac = EnsureAxisConfig(axisConfigs, index, activeAxis, offset, _indeces, index < _deviceRef.Axes.Count() ? _deviceRef.Axes.ElementAt(index).AxisIndex : -1, true);
+                                    AxisIndexConfig ac = EnsureAxisConfig(axisConfigs, index, activeAxis, offset, _indeces, _deviceRef.Axes != null && index < _deviceRef.Axes.Count() ? _deviceRef.Axes.ElementAt(index).AxisIndex : -1, true);
                                     ProfileInfo clone = profileInfo.Clone(ac, -1);
                                     mcs[index] = new EtherCATModuleProfileConfig(clone, offset, index);
                                     if (activeAxis < 0)
