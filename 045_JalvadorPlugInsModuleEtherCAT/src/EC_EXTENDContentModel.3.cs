@@ -279,6 +279,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             private Regex _currentRegex;
             private Match _currentMatch;
             private int _currentNode;
+            private int _currentPart;
             private int _resetInhibitCount;
             private bool _lastForward;
 
@@ -455,26 +456,39 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                             if (element == null)
                                 continue;
 
-                            if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeName))
+                            int part = 0;
+                            if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeName) && (_currentMatch == null || _currentPart == part))
                             {
                                 if (FindMatch(element.Name.LocalName, ts => new EC_EXTEND_FindReplaceResultElementName(this, element, search, ts), out result))
+                                {
+                                    _currentPart = part;
                                     return true;
+                                }
                             }
 
                             foreach (var xAttrib in element.Attributes())
                             {
-                                if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeName))
+                                part++;
+                                if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeName) && (_currentMatch == null || _currentPart == part))
                                 {
                                     if (FindMatch(xAttrib.Name.LocalName, ts => new EC_EXTEND_FindReplaceResultAttributeName(this, xAttrib, search, ts), out result))
+                                    {
+                                        _currentPart = part;
                                         return true;
+                                    }
                                 }
 
-                                if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeContent))
+                                part++;
+                                if (scope.HasFlag(FindReplaceContentScope.ElementAndAttributeContent) && (_currentMatch == null || _currentPart == part))
                                 {
                                     if (FindMatch(xAttrib.Value, ts => new EC_EXTEND_FindReplaceResultAttributeText(this, xAttrib, search, ts), out result))
+                                    {
+                                        _currentPart = part;
                                         return true;
+                                    }
                                 }
                             }
+                            _currentMatch = null;
                             break;
                         case System.Xml.XmlNodeType.Text:
                             var text = node as XText;
