@@ -187,8 +187,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 {
                     if (_vendor != value)
                     {
-                        (_vendor as Vendor)?.RaiseCanBeRemovedChanged();
+                        var oldVendor = _vendor;
                         _vendor = value;
+                        (oldVendor as Vendor)?.RaiseCanBeRemovedChanged();
                         (value as Vendor)?.RaiseCanBeRemovedChanged();
 
                         NotifyPropertyChanged(_keyVendor);
