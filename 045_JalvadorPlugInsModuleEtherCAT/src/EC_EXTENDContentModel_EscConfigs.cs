@@ -266,6 +266,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             public EscEntry AddNewEntry() => CreateNewSubEntry(Localizable.StrAddESCEntry, entry =>
             {
                 var nextIndex = FindUniqueIndex(Entries);
+                entry.Index.IntValue = nextIndex;
             });
 
             public void DoDrop(DragEventArgs e)

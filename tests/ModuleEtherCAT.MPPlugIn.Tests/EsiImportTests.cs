@@ -90,5 +90,19 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
             reloaded.LoadText(model.RawXML.ToString());
             Assert.Equal(16, reloaded.Root.SlaveConfigs.Entries.Single().Din.IntValue);
         }
+
+        [Fact]
+        public void AnEscEntryAddedToAnEscConfigGetsTheNextFreeIndex()
+        {
+            var model = new EC_EXTENDContentModel();
+            model.LoadText("<EtherCAT><Version>1.0.0</Version><EscCfgs><EscCfg><Index>0</Index>" +
+                           "<Sm><Index>0</Index><Startaddress>0x1000</Startaddress><Function>MBXOUT</Function></Sm>" +
+                           "</EscCfg></EscCfgs></EtherCAT>");
+            EC_EXTENDContentModel.EscConfig config = model.Root.EscConfigs.Entries.Single();
+
+            EC_EXTENDContentModel.EscEntry added = config.AddNewEntry();
+
+            Assert.Equal(1, added.Index.IntValue);
+        }
     }
 }
