@@ -196,7 +196,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT {
 		XNode FindClosestNodeAtPos(XNode node, int lineNum, int linePos) {
 			XNode result = null;
 
-			while (IsBeforePos(node, lineNum, linePos)) {
+			while (node != null && IsBeforePos(node, lineNum, linePos)) {
 				result = node;
 				node = node.NextNode;
 				if (node == null)
@@ -227,7 +227,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT {
 					return false;
 				int depth = 0;
 				while (reader.Read()) {
-					if (reader.NodeType == XmlNodeType.Element) ++depth;
+					if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement) ++depth;
 					else if (reader.NodeType == XmlNodeType.EndElement) {
 						if (--depth == 0)
 							return IsBeforePos(liReader, lineNum, linePos);
