@@ -52,8 +52,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT {
 		/// </summary>
 		public static readonly RoutedEvent ClickEvent = Hyperlink.ClickEvent.AddOwner(_myType);
 		public event EventHandler Click {
-			add { AddHandler(ClickEvent, value); }
-			remove { RemoveHandler(ClickEvent, value); }
+			add { AddHandler(ClickEvent, (RoutedEventHandler)Delegate.CreateDelegate(typeof(RoutedEventHandler), value.Target, value.Method)); }
+			remove { RemoveHandler(ClickEvent, (RoutedEventHandler)Delegate.CreateDelegate(typeof(RoutedEventHandler), value.Target, value.Method)); }
 		}
 
 		public EC_EXTEND_Hyperlink() {
