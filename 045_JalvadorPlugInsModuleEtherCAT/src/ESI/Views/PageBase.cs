@@ -137,8 +137,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
                 }
                 Context.OpenTargetAction = () => {
                     // The editor is opened on the item found before storing; when none was found
-                    // it is null.
-                    Context.Project.MainWindow.OpenDefaultEditor(ec_extend, true);
+                    // the item added by storing is looked up.
+                    IProjectItem target = ec_extend ?? Context.Project.FindItemByName<EC_EXTENDItem>("EC_EXTEND");
+                    Context.Project.MainWindow.OpenDefaultEditor(target, true);
                 };
             }
         }
