@@ -46,7 +46,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
         {
             // The popup is prefilled with the first template's name and adds the slot itself when
             // the choice is applied.
-            var control = new SlotPopupEditor(Context.SlotTemplates.FirstOrDefault().DisplayName, Context.SlotTemplates, Context);
+            var firstTemplate = Context.SlotTemplates.FirstOrDefault();
+            if (firstTemplate == null)
+            {
+                return;
+            }
+            var control = new SlotPopupEditor(firstTemplate.DisplayName, Context.SlotTemplates, Context);
             control.Title = Localizable.StrSelectSlot;
             control.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
             control.PlacementTarget = this;
