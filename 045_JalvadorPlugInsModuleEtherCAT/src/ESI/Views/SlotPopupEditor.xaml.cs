@@ -93,7 +93,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
             _fullPath = _slotName = address;
             var item = FindListBoxItem(address, items, true) as SlotTemplate;
             if (item != null)
-                _fullPath = item.DisplayName;
+                _fullPath = _slotName = item.DisplayName;
 
             _device = device;
 
