@@ -38,12 +38,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
 
         public SyncManagerConfig()
         {
-            // Subscribed before InitializeComponent so a DataContext set while the XAML loads
-            // still builds the toolbox. The toolbox config is assigned only after
-            // InitializeComponent, once __toolBox exists.
-            this.DataContextChanged += OnDataContextChanged;
+            // Subscribed after the toolbox config is assigned, once __toolBox exists; a DataContext
+            // set while the XAML loads still builds the toolbox right after.
             InitializeComponent();
             __toolBox.Config = new PDOToolBoxConfig();
+            this.DataContextChanged += OnDataContextChanged;
+            if (this.DataContext != null)
+                BuildToolBox(this.DataContext as PDOAssignment, __toolBox);
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -396,11 +397,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Views
                     {
                         _filter = value;
                         this.NotifyPropertyChanged("Filter");
-                        // A null filter shows every item, but a filter with an empty or whitespace
-                        // search string hides every item. Matching is case-insensitive on the
+                        // A null filter, or one with an empty or whitespace search string, shows
+                        // every item. Matching is case-insensitive on the
                         // "address - name" text.
                         _matchesFilter = _filter == null ||
-                                         !string.IsNullOrWhiteSpace(_filter.SearchString) &&
+                                         string.IsNullOrWhiteSpace(_filter.SearchString) ||
                                          Name.ToUpperInvariant().Contains(_filter.SearchString.ToUpperInvariant());
                         this.NotifyPropertyChanged("MatchesFilter");
                     }
