@@ -52,9 +52,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 
 		HasPSU = 0x04,
 		/// <summary>
-		/// Slice shares bit 0x04 with HasPSU, so the two flags cannot be told apart.
+		/// Slice uses its own bit, separate from HasPSU.
 		/// </summary>
-		Slice = 0x04,
+		Slice = 0x08,
 		/// <summary>Another name the axes use for Encoder.</summary>
 		EncoderMode = Encoder,
 	}
