@@ -117,7 +117,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 							throw new ApplicationException(context.Error.ErrorString);
 						ESCValue = value;
 
-						IsOK = true;
+						IsOK = !context.Cancel;
 
 					}, new SimpleCommunicationsContext(), 500);
 					// True only means no exception reached this method; IsOK tells whether the
