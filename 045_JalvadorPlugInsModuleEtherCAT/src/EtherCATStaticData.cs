@@ -109,7 +109,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         {
             FetchKnownVendorsIfNeeded(context);
 
-            return s_VendorsProductsAndProfiles.Select(vap => vap.Item1).ToList();
+            lock (s_VendorsProductsAndProfiles)
+            {
+                return s_VendorsProductsAndProfiles.Select(vap => vap.Item1).ToList();
+            }
         }
 
         #region Products
@@ -177,7 +180,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             FetchKnownVendorsIfNeeded(context);
 
             // Looking for the vendor entry that matches. 
-            return s_VendorsProductsAndProfiles.FirstOrDefault(vap => vap.Item1.Id == vid);
+            lock (s_VendorsProductsAndProfiles)
+            {
+                return s_VendorsProductsAndProfiles.FirstOrDefault(vap => vap.Item1.Id == vid);
+            }
         }
 
         static private void FetchKnownVendorsIfNeeded(ICommunicationsContext context)
