@@ -671,6 +671,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				{
 					SelectedCategory = cc[i];
 				}
+				else
+				{
+					SelectedCategory = null;
+				}
 			}
 
 			#endregion Commands
