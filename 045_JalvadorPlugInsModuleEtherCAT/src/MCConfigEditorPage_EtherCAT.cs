@@ -434,7 +434,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
           MPMessageBox.Show(MPMessageBox.Outlook.Error, _context.Controller.MainWindow.Window, Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrNoSlotsDetected, (object)Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrControllerDoesNotSupportAnySlots, TaskDialogButton.OK, TaskDialogResult.OK, true);
           return false;
         }
-        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, _context.Controller.MainWindow.Window, Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrNoEtherCATSlotsDetected, (object)Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrPromptNoEtherCatModules, TaskDialogButton.YesNo, TaskDialogResult.OK, true) != TaskDialogResult.OK)
+        if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, _context.Controller.MainWindow.Window, Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrNoEtherCATSlotsDetected, (object)Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrPromptNoEtherCatModules, TaskDialogButton.YesNo, TaskDialogResult.OK, true) != TaskDialogResult.Yes)
           return false;
         // Tells the node window that the controller has no EtherCAT module.
         flag = false;
