@@ -137,6 +137,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             private Regex _currentRegex;
             private Match _currentMatch;
             private int _currentNode;
+            private int _currentPart;
             private int _resetInhibitCount = 0;
             private bool _lastForward;
 
@@ -308,23 +309,34 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                             XElement xElement = node as XElement;
                             if (xElement == null)
                                 continue;
-                            if (scope.HasFlag(FindReplaceContentScope.ElementName))
+                            int part = 0;
+                            if (scope.HasFlag(FindReplaceContentScope.ElementName) && (_currentMatch == null || _currentPart == part))
                                 if (FindMatch(xElement.Name.LocalName, ts => new ENI_FindReplaceResultElementName(this, xElement, search, ts), out result))
+                                {
+                                    _currentPart = part;
                                     return true;
+                                }
                             // Each attribute gets a fresh Match because FindMatch clears
                             // _currentMatch after a failed search. A later call on the same
-                            // element resumes at the element name with NextMatch on the stored
-                            // match, which may not belong to that text.
+                            // element resumes at the part that held the stored match.
                             foreach (XAttribute xAttrib in xElement.Attributes())
                             {
                                 // Attribute names are searched under the ElementName scope flag,
                                 // so that flag covers both element and attribute names.
-                                if (scope.HasFlag(FindReplaceContentScope.ElementName))
+                                ++part;
+                                if (scope.HasFlag(FindReplaceContentScope.ElementName) && (_currentMatch == null || _currentPart == part))
                                     if (FindMatch(xAttrib.Name.LocalName, ts => new ENI_FindReplaceResultAttributeName(this, xAttrib, search, ts), out result))
+                                    {
+                                        _currentPart = part;
                                         return true;
-                                if (scope.HasFlag(FindReplaceContentScope.Text))
+                                    }
+                                ++part;
+                                if (scope.HasFlag(FindReplaceContentScope.Text) && (_currentMatch == null || _currentPart == part))
                                     if (FindMatch(xAttrib.Value, ts => new ENI_FindReplaceResultAttributeText(this, xAttrib, search, ts), out result))
+                                    {
+                                        _currentPart = part;
                                         return true;
+                                    }
                             }
                             break;
 
