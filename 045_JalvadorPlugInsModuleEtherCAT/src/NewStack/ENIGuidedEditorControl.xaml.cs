@@ -133,7 +133,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 					var result = MPMessageBox.Show(MPMessageBox.Outlook.Default, mainWindow.Window,
 						string.Format(Properties::Localizable.Str_0_AlreadyOpenInAnotherEditor, "EC_ENI"),
 						string.Format(Properties::Localizable.Str_0_FileIsAlreadyOpenInAnotherEditor___, "EC_ENI", Singleton<HibernationManager>.Instance.EditorTitle),
-						TaskDialogButton.No, TaskDialogResult.No, true);
+						TaskDialogButton.YesNo, TaskDialogResult.No, true);
 					
 					if (TaskDialogResult.Yes != result)
 					{
@@ -460,12 +460,14 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
 		private void EtherCATSlaveInformationRegistry_DeviceRemoved(object sender, IEtherCATSlaveInformation e)
 		{
-			RebuildToolBox();
+			if (null != _toolboxContent)
+				RebuildToolBox();
 		}
 
 		private void EtherCATSlaveInformationRegistry_DeviceAdded(object sender, IEtherCATSlaveInformation e)
 		{
-			RebuildToolBox();
+			if (null != _toolboxContent)
+				RebuildToolBox();
 		}
 
 		private void OnDeviceAddRequested(object sender, string portDisplayName)
