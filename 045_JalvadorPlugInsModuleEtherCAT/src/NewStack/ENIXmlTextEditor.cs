@@ -199,7 +199,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         private XNode FindClosestNodeAtPos(XNode node, int lineNum, int linePos)
         {
             XNode ans = null;
-            while (IsBeforePos(node, lineNum, linePos))
+            while (node != null && IsBeforePos(node, lineNum, linePos))
             {
                 // the node we found is on/before pos
                 ans = node;
@@ -248,7 +248,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
                 while (rdr.Read())
                 {
-                    if (rdr.NodeType == XmlNodeType.Element)
+                    if (rdr.NodeType == XmlNodeType.Element && !rdr.IsEmptyElement)
                     {
                         dp++;
                     }
