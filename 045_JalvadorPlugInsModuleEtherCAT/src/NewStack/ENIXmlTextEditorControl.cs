@@ -465,6 +465,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             _container = null;
 
             __Editor.PropertyChanged -= new PropertyChangedEventHandler(OnEditorPropertyChanged);
+
+            EditorColorScheme.Instance.SchemeChanged -= new EventHandler(OnColorSchemeChanged);
+            Properties.Settings.Default.PropertyChanged -= new PropertyChangedEventHandler(OnSettingsPropertyChanged);
         }
 
         #endregion
