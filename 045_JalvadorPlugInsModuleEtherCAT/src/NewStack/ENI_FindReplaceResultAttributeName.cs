@@ -15,6 +15,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
     {
         private XAttribute[] _oldAttributes;
         private XAttribute[] _newAttributes;
+        private XElement _parent;
 
         public ENI_FindReplaceResultAttributeName(IXmlFindReplaceIterator iterator, XAttribute xAttrib, IFindReplaceTextParams search, TextSegment match)
             : base(iterator, xAttrib, search, match)
@@ -49,6 +50,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                 // and the result ends as not found.
                 if (idx >= 0)
                 {
+                    _parent = Obj.Parent;
                     _newAttributes = xAttribs;
                     // A separate copy is needed because the next line changes the array that
                     // becomes the new list.
@@ -75,7 +77,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             if (_oldAttributes != null)
             {
                 // Restores the full original list, including the original attribute object.
-                Obj.Parent.ReplaceAttributes(_oldAttributes);
+                _parent.ReplaceAttributes(_oldAttributes);
             }
 
             base.ReplaceUndo();
