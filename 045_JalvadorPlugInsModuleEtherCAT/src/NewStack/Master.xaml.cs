@@ -63,7 +63,11 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         /// </summary>
         private void ApplyCycleTime(IRawValueModel model)
         {
-            (DataContext as ENIContentModel).Root.MasterConfig.CycleTime = uint.Parse(model.RawValue);
+            uint cycleTime;
+            if (uint.TryParse(model.RawValue, out cycleTime))
+            {
+                (DataContext as ENIContentModel).Root.MasterConfig.CycleTime = cycleTime;
+            }
         }
 
         #endregion
