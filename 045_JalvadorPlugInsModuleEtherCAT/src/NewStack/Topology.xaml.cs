@@ -735,6 +735,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
                         }
                     }
                 }
+                else
+                {
+                    value.SetValueError(Jalvador.SharedLibrary.Properties.Localizable.StrInvalidFormat, 0);
+                }
             }
         }
 
