@@ -330,8 +330,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
             // Port D in use
             if (parent.PortDLink != null)
             {
-                // This branch does not call MoveNext: after the C and B subtrees are traversed,
-                // Current is expected to already be the device on port D.
+                // After the C and B subtrees are traversed, the next device is the one on port D.
+                if (!deviceEnumerator.MoveNext())
+                    return;
+
                 if (parent.PortCLink != null || parent.Device.Ports.C.IsUsed)
                 {
                     // Port Node
