@@ -1,5 +1,11 @@
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
+using Jalvador.CommunicationsLibrary;
+using Jalvador.PlugIns.ModuleEtherCAT;
 using Jalvador.PlugIns.ModuleEtherCAT.XML;
 using Xunit;
 
@@ -38,6 +44,29 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
             var function = Assert.Single(config.functions);
             Assert.Equal("bits", function.name);
             Assert.Equal("%v%", Assert.IsType<func_EnumBits>(function.body).input);
+        }
+
+        [Fact]
+        public void AStepThatFailsInALoopsSubSectionIsReportedAfterTheSubSection()
+        {
+            const string xml =
+                "<diagnostics_config>" +
+                "<sections><section name='Master'>" +
+                "<for variable='i' values='1,2'><sub_section name='Slave'><execute function='missing' /></sub_section></for>" +
+                "<sub_section name='Summary' />" +
+                "</section></sections>" +
+                "</diagnostics_config>";
+            var config = (diagnostics_config)new XmlSerializer(typeof(diagnostics_config)).Deserialize(new StringReader(xml));
+
+            var report = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(report, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                var range = new ProgressRange(null, position => { }, 0, 100, new[] { 1 });
+                config.sections[0].Execute(new execution_context(writer, config, range, new SimpleCommunicationsContext()));
+            }
+
+            XElement master = XElement.Parse(report.ToString());
+            Assert.Equal(new[] { "Slave", "entry", "Summary" }, master.Elements().Select(e => e.Name.LocalName));
         }
     }
 }

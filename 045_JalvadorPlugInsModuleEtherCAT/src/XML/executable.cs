@@ -98,9 +98,14 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.XML
                 context.writer.WriteAttributeString("header", headerValue);
             }
 
-            ExecuteEntries(this.entries, context);
-
-            context.writer.WriteEndElement();
+            try
+            {
+                ExecuteEntries(this.entries, context);
+            }
+            finally
+            {
+                context.writer.WriteEndElement();
+            }
         }
     
         internal override int EstimateSteps()
