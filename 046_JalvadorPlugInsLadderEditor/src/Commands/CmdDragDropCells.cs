@@ -68,7 +68,7 @@ namespace Jalvador.PlugIns.LadderEditor.Commands
         public override bool Undo(UI.FFLDEditor context)
         {
             // reconstruct network
-            if (RestoreSnapshot(context.ProgramView, context.Host) && FindOriginNode(context) == null)
+            if (!RestoreSnapshot(context.ProgramView, context.Host) || FindOriginNode(context) == null)
             {
                 return false;
             }
