@@ -122,9 +122,9 @@ namespace Jalvador.PlugIns.LadderEditor.UI
         if (originalNode == null)
           return false;
 
-        // The snapshot covers only the first selected network. With nothing selected no snapshot
-        // is taken, and Undo then has nothing to restore.
-        var selectedNetwork = context.ProgramView.SelectedNetworks.FirstOrDefault();
+        // The snapshot covers the network that holds the origin cell, so Undo restores the cells
+        // removed from it.
+        var selectedNetwork = originalNode.NetworkView;
         if (selectedNetwork != null)
         {
           MakeSnapshot(selectedNetwork);
