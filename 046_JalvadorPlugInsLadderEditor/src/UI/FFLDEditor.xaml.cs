@@ -255,6 +255,8 @@ namespace Jalvador.PlugIns.LadderEditor.UI
 
         public void SetCompilerErrors(IEnumerable<KeyValuePair<NavigationPosition, string>?> errors)
         {
+            _compilerErrors = errors?.ToList();
+
             // First, marks are cleared on every cell in a real position, i.e. VisualColumn > 0 and
             // VisualRow >= 0. ClearErrors is also used for warnings, so this call removes warnings
             // set earlier as well.
@@ -323,8 +325,8 @@ namespace Jalvador.PlugIns.LadderEditor.UI
 
         public void SetCompilerWarnings(IEnumerable<KeyValuePair<NavigationPosition, string>?> warnings)
         {
-            // This clears in the same way as SetCompilerErrors, so errors set earlier are removed
-            // too. Whichever of the two runs last decides what stays marked.
+            // This clears in the same way as SetCompilerErrors, then marks the errors set last
+            // again before the warnings are added.
             foreach (var network in _globalViewModel.NetworkViews)
             {
                 foreach (var rows in network.Cells)
@@ -342,6 +344,8 @@ namespace Jalvador.PlugIns.LadderEditor.UI
                     }
                 }
             }
+
+            SetCompilerErrors(_compilerErrors);
 
             if (warnings != null)
             {
@@ -825,6 +829,7 @@ namespace Jalvador.PlugIns.LadderEditor.UI
 
         // ProgramView members
         private ProgramView _globalViewModel;
+        private List<KeyValuePair<NavigationPosition, string>?> _compilerErrors;
 
         private UndoManager<FFLDEditor> _undoManager;
         private bool _showGridLines = false;
