@@ -89,6 +89,10 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                                                                     // The upgrade wizard is given EnumSameDevices lazily
                                                                     // so the set of matching devices is taken when the
                                                                     // upgrade runs.
+                                                                    if (advancedModule == null)
+                                                                    {
+                                                                        return;
+                                                                    }
                                                                     global::Jalvador.DrivesLib.Views.FirmwareUpgrade.Wizard.Run(fe, advancedModule.CreateFirmwareUpgrade_DSP(() => EnumSameDevices()), w);
                                                                 },
                                                                 null),
@@ -104,6 +108,10 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                                                             new DevicePropertyEditor(global::Jalvador.DrivesLib.Properties.Localizable.StrReprogramFPGA_, global::Jalvador.DrivesLib.Properties.Localizable.StrUpdateDeviceFPGA_, null,
                                                                 (w, fe) =>
                                                                 {
+                                                                    if (advancedModule == null)
+                                                                    {
+                                                                        return;
+                                                                    }
                                                                     global::Jalvador.DrivesLib.Views.FirmwareUpgrade.Wizard.Run(fe, advancedModule.CreateFirmwareUpgrade_FPGA(() => EnumSameDevices()), w);
                                                                 },
                                                                 null),
@@ -228,7 +236,7 @@ namespace Jalvador.PlugIns.Slices.Models.EtherCAT
                                                 // looking at the value here only after it's retrieved (initialized) gives better experience - the default is 0
                                                 // both of these conditions need to be checked - the HB Time could be negative, which is also not OK
                                                 if (heartbeatTimeParam.Value.State == ValueState.Sync &&
-                                                    int.Parse(heartbeatTimeParam.Value.Formatter.ParseValue(heartbeatTimeParam.Value.DisplayValue)) < 0)
+                                                    int.Parse(heartbeatTimeParam.Value.Formatter.ParseValue(heartbeatTimeParam.Value.DisplayValue)) <= 0)
                                                 {
                                                     return string.Empty;
                                                 }
