@@ -13,7 +13,7 @@ using Jalvador.SharedLibrary;
 using Jalvador.SharedLibrary.XSD;
 
 namespace Jalvador.PlugIns.Slices.Views {
-    public partial class ThermocoupleBasicSetup : System.Windows.Controls.UserControl, INotifyPropertyChanging {
+    public partial class ThermocoupleBasicSetup : System.Windows.Controls.UserControl, INotifyPropertyChanging, INotifyPropertyChanged {
         private uint _vrEtherCATStateAddress;
 
         private ushort _errorPrintChannel = 5;
@@ -33,11 +33,21 @@ namespace Jalvador.PlugIns.Slices.Views {
             // subscription so the controller does not keep the page alive.
             controller.PropertyChanged += Controller_PropertyChanged;
             Unloaded += ThermocoupleBasicSetup_Unloaded;
+            Loaded += ThermocoupleBasicSetup_Loaded;
 
             InitializeComponent();
 
             BasicSetupPage basicSetupPage = new BasicSetupPage(model);
             __container.Children.Add(basicSetupPage);
+        }
+
+        private void ThermocoupleBasicSetup_Loaded(object sender, RoutedEventArgs e) {
+            IController controller = MPSingletons.MainWindow?.Controller;
+            if (controller != null) {
+                controller.PropertyChanged -= Controller_PropertyChanged;
+                controller.PropertyChanged += Controller_PropertyChanged;
+                CanExportToStartupProgram = controller.IsConnected;
+            }
         }
 
         private void ThermocoupleBasicSetup_Unloaded(object sender, RoutedEventArgs e) {
@@ -56,8 +66,8 @@ namespace Jalvador.PlugIns.Slices.Views {
         }
 
         /// <summary>
-        /// Changes raise PropertyChanging after the field is updated, which is what the page's
-        /// listeners are given.
+        /// Changes raise PropertyChanging and PropertyChanged after the field is updated, so the
+        /// page's bindings follow them.
         /// </summary>
         public uint VREtherCATStateAddress {
             get {
@@ -122,8 +132,10 @@ namespace Jalvador.PlugIns.Slices.Views {
         }
 
         public event PropertyChangingEventHandler PropertyChanging;
+        public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanging([CallerMemberName] string propertyName = null) {
             PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
