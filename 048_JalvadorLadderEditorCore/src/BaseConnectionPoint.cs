@@ -84,7 +84,7 @@ namespace Jalvador.LadderEditorCore
 					// starting one row under it.
 					return DestinationView.LogicalRow + Index + 1;
 				}
-				return SourceView?.VisualRow ?? 0;
+				return SourceView?.LogicalRow ?? 0;
 			}
 		}
 
