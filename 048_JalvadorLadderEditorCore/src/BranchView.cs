@@ -175,13 +175,13 @@ namespace Jalvador.LadderEditorCore
             // row's centre line.
             IsMouseOverAddElement = x >= Right - 5.0 &&
                 x <= Right + imageSize.Width + 5.0 &&
-                OutputConnectionPoints.Any()
+                (OutputConnectionPoints.Any()
                 ? (OutputConnectionPoints.Any(oc => (oc?.DestinationView?.VisualRow ?? 0) == _mouseOverRow) ||
                     _mouseOverRow == ConnectionPointHolder.VisualRow) &&
                   (y >= _mouseOverRow * shortSize.Height + shortSize.Height / 2 - imageSize.Height - 5 &&
                    y <= _mouseOverRow * shortSize.Height + shortSize.Height / 2 + imageSize.Height + 5)
                 : y >= _mouseOverRow * shortSize.Height + shortSize.Height / 2 - imageSize.Height - 5 &&
-                  y <= _mouseOverRow * shortSize.Height + shortSize.Height / 2 + imageSize.Height + 5;
+                  y <= _mouseOverRow * shortSize.Height + shortSize.Height / 2 + imageSize.Height + 5);
 
 
             IsMouseOverVariable = false;
