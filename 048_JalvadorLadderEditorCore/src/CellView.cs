@@ -20,6 +20,7 @@ namespace Jalvador.LadderEditorCore
   internal abstract class CellView : View, ICellView, IDisposable
   {
     private bool _subscribed;
+    private int _subscriptionGeneration;
     protected IProcessVariable _rightValue;
     protected IProcessVariable _leftValue;
     protected IProcessVariable _vertValue;
@@ -380,19 +381,24 @@ namespace Jalvador.LadderEditorCore
       // provider and duplicate redraws.
       if (_subscribed) return;
       CreateValueProviders(_valueProviders);
+      int generation = ++_subscriptionGeneration;
 
       // Provider subscription runs on a worker thread with a 500 value as its last argument;
       // handlers are attached there too, so events may arrive on that thread.
       CancelableOperation.ExecuteInThread(oc =>
       {
-        foreach (var vp in _valueProviders)
+        lock (_valueProviders)
         {
-          vp.Subscribe(oc);
-          vp.RuntimeValueChanged += OnRuntimeValueChanged;
+          if (generation != _subscriptionGeneration) return;
+          foreach (var vp in _valueProviders)
+          {
+            vp.Subscribe(oc);
+            vp.RuntimeValueChanged += OnRuntimeValueChanged;
+          }
         }
       }, new SimpleCommunicationsContext(), 500);
-      // The flag is set here without waiting on the thread work, so Unsubscribe may run before
-      // every provider has finished subscribing.
+      // The flag is set here without waiting on the thread work; a worker that runs after
+      // Unsubscribe sees a newer generation and subscribes nothing.
       _subscribed = true;
       // Forces one redraw at once so the display does not wait for the first value change.
       OnRuntimeValueChanged(this, EventArgs.Empty);
@@ -415,15 +421,19 @@ namespace Jalvador.LadderEditorCore
     private void Unsubscribe()
     {
       if (!_subscribed) return;
-      foreach (var vp in _valueProviders)
+      lock (_valueProviders)
       {
-        // Providers are handed back to the host before detaching, and the list is cleared so the
-        // next Subscribe builds fresh ones.
-        _networkView.ProgramView.Editor.Host.ReleaseValueProvider(vp);
-        vp.RuntimeValueChanged -= OnRuntimeValueChanged;
-        vp.Unsubscribe();
+        _subscriptionGeneration++;
+        foreach (var vp in _valueProviders)
+        {
+          // Providers are handed back to the host before detaching, and the list is cleared so the
+          // next Subscribe builds fresh ones.
+          _networkView.ProgramView.Editor.Host.ReleaseValueProvider(vp);
+          vp.RuntimeValueChanged -= OnRuntimeValueChanged;
+          vp.Unsubscribe();
+        }
+        _valueProviders.Clear();
       }
-      _valueProviders.Clear();
       _subscribed = false;
     }
 
@@ -1011,6 +1021,10 @@ namespace Jalvador.LadderEditorCore
       // In debug mode padding lines are kept, because InsertHLines refuses to rebuild them then.
       if (!IsDebugging)
       {
+        foreach (var h in _paddingLeftHLines)
+          h.Dispose();
+        foreach (var h in _paddingRightHLines)
+          h.Dispose();
         _paddingLeftHLines.Clear();
         _paddingRightHLines.Clear();
       }
@@ -1105,7 +1119,7 @@ namespace Jalvador.LadderEditorCore
     }
     protected double GetLeftWithPadding()
     {
-      return _left + this.PaddingLeft * GetPreferredSize().Width;
+      return _left - this.PaddingLeft * GetPreferredSize().Width;
     }
 
     private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
