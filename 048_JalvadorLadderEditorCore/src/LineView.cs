@@ -80,9 +80,9 @@ namespace Jalvador.LadderEditorCore
 
 				foreach (var item in this.OutputConnectionPoints)
 				{
-					if (item != null && item.DestinationView != null)
+					if (item != null)
 					{
-						var size = GetAddImageButtonSize(item.DestinationView.VisualRow);
+						var size = item.DestinationView != null ? GetAddImageButtonSize(item.DestinationView.VisualRow) : sizeAddImageIcon;
 						item.ReDrawCore(dc, size, this.GetRightWithPadding(), (this.Top + 0.5f * availableSize.Height));
 					}
 				}
