@@ -240,9 +240,10 @@ namespace Jalvador.LadderEditorCore.Models
                     stCode = stCode.Substring(0, stCode.Length - 2);
                 }
 
-                // Every "ST:" is removed from the remaining text, not only the one at the start of
-                // each line.
-                return stCode.Replace("ST:", string.Empty).Trim();
+                // The "ST:" prefix is removed from the start of each line only.
+                return string.Join(Environment.NewLine,
+                    stCode.Split(new[] { Environment.NewLine }, StringSplitOptions.None)
+                        .Select(s => s.StartsWith("ST:") ? s.Substring(3) : s)).Trim();
             }
 
             set
