@@ -140,9 +140,11 @@ namespace Jalvador.LadderEditorCore.Models
         {
             try
             {
-                // At the end rail the old point is only removed and no output is created, so the
-                // branch is left without an output.
+                // At the end rail the old point is removed and the branch's new output is added
+                // as a rail input in its place.
+                this._viewToInsert.AddOutput(new BranchConnectionPoint(this._viewToInsert, rail));
                 rail.RemoveInput(this._connectionPoint);
+                rail.AddInput(this._viewToInsert.OutputConnectionPoints.ElementAt(0));
 
                 return true;
             }
