@@ -179,12 +179,15 @@ namespace Jalvador.LadderEditorCore.Models
         {
             try
             {
-                // The old point is taken off the rail and routed into the new branch. No branch
-                // output is created here.
+                // The old point is taken off the rail and routed into the new branch. The branch's
+                // output then feeds the rail in its place.
                 rail.RemoveInput(this._connectionPoint);
                 CellView branchView = ViewFactory.CreateView(new Branch(rail.NetworkView.Network, this._viewToInsert.Model), rail.NetworkView as NetworkView) as CellView;
                 this._connectionPoint.SetDestinationView(branchView);
                 branchView.AddInput(this._connectionPoint);
+                BranchConnectionPoint branchConnectionPoint = new BranchConnectionPoint(branchView, rail);
+                branchView.AddOutput(branchConnectionPoint);
+                rail.AddInput(branchConnectionPoint);
 
                 this._viewToInsert.OutputConnectionPoints.ElementAt(0).SetDestinationView(branchView);
                 branchView.AddInput(this._viewToInsert.OutputConnectionPoints.ElementAt(0));
