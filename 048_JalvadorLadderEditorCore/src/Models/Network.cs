@@ -255,8 +255,8 @@ namespace Jalvador.LadderEditorCore.Models
         }
 
         /// <summary>
-        /// Orders by column, then row, with a Branch first at equal positions. If both cells are
-        /// branches, the result is -1 in either order, which is not a consistent comparison.
+        /// Orders by column, then row, with a Branch first at equal positions. Two cells of the
+        /// same kind at one position compare as equal.
         /// </summary>
         private static int SortElementsByColumn(Cell a, Cell b)
         {
@@ -268,9 +268,11 @@ namespace Jalvador.LadderEditorCore.Models
             if (rowCompare != 0)
                 return rowCompare;
             /* If branchs are at same column and row, branches must be the first. */
-            if (a is Branch)
-                return -1;
-            return 1;
+            bool aIsBranch = a is Branch;
+            bool bIsBranch = b is Branch;
+            if (aIsBranch == bIsBranch)
+                return 0;
+            return aIsBranch ? -1 : 1;
         }
 
         private static int SortLinesByRow(Line a, Line b)
