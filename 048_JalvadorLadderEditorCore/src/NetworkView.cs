@@ -1212,7 +1212,7 @@ namespace Jalvador.LadderEditorCore
             while (branchesAndLinesToVisit.Count > 0)
             {
                 var next = branchesAndLinesToVisit.Pop();
-                var nextNode = next.OutputConnectionPoints.Select(x => x.DestinationView);
+                var nextNode = next.OutputConnectionPoints.Select(x => x.DestinationView).Where(x => x != null);
                 foreach (CellView output in nextNode)
                 {
                     (bool all, CellView destination)
@@ -2465,7 +2465,7 @@ namespace Jalvador.LadderEditorCore
                             sourceCell.PaddingRight = padding + sourceCell.PaddingRight;
                             sourceCell.ReDraw(sourceCell.GetPreferredSize());
                         }
-                        else if (padding >= 0 && sourceCell.PaddingLeft != padding)
+                        else if (padding >= 0 && destCell.PaddingLeft != padding)
                         {
                             destCell.PaddingLeft = padding;
                             destCell.ReDraw(destCell.GetPreferredSize());
@@ -2535,7 +2535,7 @@ namespace Jalvador.LadderEditorCore
                             sourceCell.InsertHLines(padding + sourceCell.PaddingRightHLines.Count(), false);
                             sourceCell.ReDraw(sourceCell.GetPreferredSize());
                         }
-                        else if (padding >= 0 && sourceCell.PaddingLeftHLines.Count() != padding)
+                        else if (padding >= 0 && destCell.PaddingLeftHLines.Count() != padding)
                         {
                             destCell.InsertHLines(padding, true);
                             destCell.ReDraw(destCell.GetPreferredSize());
@@ -3064,6 +3064,7 @@ namespace Jalvador.LadderEditorCore
             if (!ProgramView.IsEditable)
             {
                 e.Effects = DragDropEffects.None;
+                return;
             }
 
             _hits.Clear();
@@ -3164,7 +3165,7 @@ namespace Jalvador.LadderEditorCore
             {
                 e.Effects = DragDropEffects.None;
             }
-            if (_lastOver != null && _dragObject != null && _dragObject.Any())
+            if (ProgramView.IsEditable && _lastOver != null && _dragObject != null && _dragObject.Any())
             {
                 var dragObjectBackup = _dragObject.ToList();
                 _dragObject.Clear();
