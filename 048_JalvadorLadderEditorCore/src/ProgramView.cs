@@ -482,6 +482,8 @@ namespace Jalvador.LadderEditorCore
                 networkView.Dispose();
             }
 
+            _selectedNetworks.Clear();
+
             UpdateNetworksView();
             // RecalcuteGridHeight is not called here, so surplus grid rows stay until another
             // operation resizes the grids.
