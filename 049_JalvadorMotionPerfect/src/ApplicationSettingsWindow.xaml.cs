@@ -512,7 +512,7 @@ namespace Jalvador.MotionPerfect
       SearchIntoPages(p, __treeView.Items, searchResults);
 
       FoundedMatches = searchResults
-        .Where(searchResult => searchResults != null && searchResults.Any(res => res.FoundedMatch != null))
+        .Where(searchResult => searchResult != null && searchResult.FoundedMatch != null)
         .ToObservableCollectionEx();
 
       // Highlighting is deferred to ApplicationIdle so the list has generated item TextBlocks for
