@@ -93,13 +93,21 @@ namespace Jalvador.MotionPerfect
 			if ( MPMessageBox.Show( MPMessageBox.Outlook.Question , this , LocalResources.StringTable.TitleDeleteBackup , LocalResources.StringTable.AskDeleteSelectedBackups , TaskDialogButton.OKCancel , TaskDialogResult.Cancel , true ) != TaskDialogResult.OK )
 				return;
 
-			CancelableOperation.ExecuteInUIContext( delegate ( CommunicationsLibrary.ICommunicationsContext oc )
+			try
 			{
-				// Copy the selection first so that removal works on a fixed list even if removing
-				// backups changes the selection.
-				List<ProjectBackup> backupsToDelete = new List<ProjectBackup>( __BackupList.SelectedItems.OfType<ProjectBackup>() );
-				MainWindow.Instance.Project.RemoveBackups( backupsToDelete , oc );
-			} , 500 );
+				CancelableOperation.ExecuteInUIContext( delegate ( CommunicationsLibrary.ICommunicationsContext oc )
+				{
+					// Copy the selection first so that removal works on a fixed list even if removing
+					// backups changes the selection.
+					List<ProjectBackup> backupsToDelete = new List<ProjectBackup>( __BackupList.SelectedItems.OfType<ProjectBackup>() );
+					MainWindow.Instance.Project.RemoveBackups( backupsToDelete , oc );
+				} , 500 );
+			}
+			catch ( CancelableOperationException ) { }
+			catch ( Exception ex )
+			{
+				MPErrorReport.ReportError( MainWindow.Instance , Localizable.StrError , ex );
+			}
 		}
 
 		private void Cmd_ArchiveSelected_CanExecute( object sender , CanExecuteRoutedEventArgs e )
