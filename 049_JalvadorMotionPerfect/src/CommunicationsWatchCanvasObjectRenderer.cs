@@ -38,7 +38,7 @@ namespace Jalvador.MotionPerfect
             if (brush == null)
               _brush = brush = new SolidBrush(_renderTarget.ForegroundColor);
 
-            _pen = pen = new Pen(_brush, LINE_WIDTH);
+            _pen = pen = new Pen(brush, LINE_WIDTH);
           }
           CurrentBrush = brush;
           CurrentPen = pen;
