@@ -202,7 +202,9 @@ namespace Jalvador.MotionPerfect
             /// </summary>
             public void GetData(object dataSource)
             {
-                CurrentData = _getData(dataSource);
+                double? data = _getData(dataSource);
+                // The sample is stored and the redraw requested on the control's UI thread.
+                _control.Dispatcher.BeginInvoke(new Action(() => CurrentData = data));
             }
 
             public void Dispose()
@@ -331,9 +333,10 @@ namespace Jalvador.MotionPerfect
                     });
                 }
 
-                // First() throws if the registry held no trackers. The control constructor also
-                // needs a checked model, so it relies on this.
-                ViewModels.First().IsChecked = true;   // Make the 1st one checked
+                // Nothing is checked if the registry held no trackers. The control constructor
+                // looks for the checked model, so it relies on this.
+                if (ViewModels.Any())
+                    ViewModels.First().IsChecked = true;   // Make the 1st one checked
                 NotifyPropertyChanged("ViewModels");
             }
 
@@ -395,13 +398,15 @@ namespace Jalvador.MotionPerfect
                                 //Uncheck the viewModel
                                 viewModel.IsChecked = false;
                                 //if it was the last checked one - the view should be cleared
-                                if (!ViewModels.Any())
+                                if (!ViewModels.Any(model => model != viewModel))
                                 {
                                     _control.ClearView();
                                 }
-
-                                //Check the top most one
-                                ViewModels.First().IsChecked = true;
+                                else
+                                {
+                                    //Check the top most one
+                                    ViewModels.First(model => model != viewModel).IsChecked = true;
+                                }
                             }
 
                             // The removed view model is not disposed here.
@@ -524,8 +529,8 @@ namespace Jalvador.MotionPerfect
             InitializeComponent();
 
             this.DataContext = this._tool;
-            // Needs a checked model; the first one was checked in MyTool's constructor.
-            this.__ScrollViewer.DataContext = _tool.ViewModels.First(m => m.IsChecked);
+            // Uses the checked model, if any; the first one was checked in MyTool's constructor.
+            this.__ScrollViewer.DataContext = _tool.ViewModels.FirstOrDefault(m => m.IsChecked);
         }
 
         /// <summary>
