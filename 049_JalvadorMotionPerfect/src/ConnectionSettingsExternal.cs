@@ -117,12 +117,15 @@ namespace Jalvador.MotionPerfect
 		}
 
 		/// <summary>
-		/// Returns the base hash rather than one built from Type and Configuration, so two equal
-		/// instances are not guaranteed matching hash codes.
+		/// Returns a hash built from Type and Configuration, so two equal instances have matching
+		/// hash codes.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				return ((Type?.GetHashCode() ?? 0) * 397) ^ (Configuration?.GetHashCode() ?? 0);
+			}
 		}
 		#endregion
 	}
