@@ -95,8 +95,11 @@ namespace Jalvador.MotionPerfect
                 throw ex.PreserveStack();
             }
 
-            if (prs == null)
-                eventArgs.RaiseCommandFailed(prs);
+            if (prs != null)
+            {
+                eventArgs.CommandStage = DebugProgramCommandStage.Started;
+                prs.RaiseProgramDebugCommandExecution(eventArgs);
+            }
         }
 
         public void StepProgram(IProjectItemRemoteState prs)
