@@ -144,9 +144,11 @@ namespace Jalvador.MotionPerfect
 #nullable disable
             private void OnAxisParamUpdated(IParamBlock block, ParamInfo param)
             {
-                // The parameter's axis index is used directly as an index into the axis
-                // collection, so it must fall within it.
-                Axis axis = _ctrl._axes[param.AxisIndex];
+                // The axis is looked up by its index, since the collection may start at an
+                // axis other than zero.
+                Axis axis = _ctrl._axes.FirstOrDefault(a => a.Index == param.AxisIndex);
+                if (axis is null)
+                    return;
                 switch (param.Alias)
                 {
                     case "AXISSTATUS":
