@@ -202,8 +202,10 @@ namespace Jalvador.MotionPerfect
             {
             if (_messageError.IsOpen)
                 {
+                _messageError.Closed -= ShowErrorTooltip_Closed;
                 _messageError.IsOpen = false;
                 _messageError.IsOpen = true;
+                _messageError.Closed += ShowErrorTooltip_Closed;
                 }
             }
         #endregion Tooltips
