@@ -344,7 +344,7 @@ namespace Jalvador.MotionPerfect
             // Matches by item type or by the shared remote state, so the check is found whether it
             // was built from the project side or the controller side.
             foreach (var pc in item.ProgChecks)
-                if ((pc.ProjectItem is RemoteProjectDataItem) || (pc.RemoteState == this.RemoteState))
+                if ((pc.ProjectItem is RemoteProjectDataItem) || ((this.RemoteState != null) && (pc.RemoteState == this.RemoteState)))
                     pc.Action = action;
         }
 
