@@ -50,7 +50,7 @@ namespace Jalvador.MotionPerfect
 
                 // Named colours are redirected to the copies so rules share the remappable
                 // instances; unnamed colours keep the source object.
-                if (r.Color != null && r.Color.Name.Length > 0)
+                if (r.Color != null && !string.IsNullOrEmpty(r.Color.Name))
                 {
                     nr.Color = GetNamedColor(r.Color.Name);
                 }
@@ -66,7 +66,7 @@ namespace Jalvador.MotionPerfect
             foreach (HighlightingSpan r in source.MainRuleSet.Spans)
             {
                 HighlightingSpan ns = new HighlightingSpan();
-                if (r.SpanColor != null && r.SpanColor.Name.Length > 0)
+                if (r.SpanColor != null && !string.IsNullOrEmpty(r.SpanColor.Name))
                 {
                     ns.SpanColor = GetNamedColor(r.SpanColor.Name);
                 }
@@ -75,7 +75,7 @@ namespace Jalvador.MotionPerfect
                     ns.SpanColor = r.SpanColor;
                 }
 
-                if (r.StartColor != null && r.StartColor.Name.Length > 0)
+                if (r.StartColor != null && !string.IsNullOrEmpty(r.StartColor.Name))
                 {
                     ns.StartColor = GetNamedColor(r.StartColor.Name);
                 }
@@ -84,7 +84,7 @@ namespace Jalvador.MotionPerfect
                     ns.StartColor = r.StartColor;
                 }
 
-                if (r.EndColor != null && r.EndColor.Name.Length > 0)
+                if (r.EndColor != null && !string.IsNullOrEmpty(r.EndColor.Name))
                 {
                     ns.EndColor = GetNamedColor(r.EndColor.Name);
                 }
