@@ -135,10 +135,18 @@ namespace Jalvador.MotionPerfect
 
 									if (_textFileListener != null)
 									{
-										_textFileListener.WriteLine(message);
-										// Flushing after every line keeps the file current with
-										// what has been written.
-										_textFileListener.Flush();
+										try
+										{
+											_textFileListener.WriteLine(message);
+											// Flushing after every line keeps the file current with
+											// what has been written.
+											_textFileListener.Flush();
+										}
+										catch (Exception)
+										{
+											// A failed write drops this event only; the thread keeps
+											// writing later events.
+										}
 									}
 								}
 							}
