@@ -62,6 +62,11 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
         /// </summary>
         CancellationTokenSource _createNewFoldingsCancellationToken;
 
+        /// <summary>
+        /// The most recent background request, cancelled when a newer request arrives.
+        /// </summary>
+        CancellationTokenSource _pendingFoldingsCancellation;
+
 
         public override IEnumerable<NewFolding> CreateNewFoldings(TextDocument document, out int firstErrorOffset)
         {
@@ -74,14 +79,19 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
 
             // Cancels any pending background run, so its callbacks stop early and it does not
             // dispatch its markers.
-            if (_createNewFoldingsCancellationToken != null)
-                _createNewFoldingsCancellationToken.Cancel();
+            var pending = _pendingFoldingsCancellation;
+            if (pending != null)
+                pending.Cancel();
 
-            FillNewFoldings(dp, _editor.EnableSectionsFolding, _editor.MaxCharsPerLine, ruleLabelDeclaration);
+            lock (_executionLock)
+            {
+                _createNewFoldingsCancellationToken = null;
+                FillNewFoldings(dp, _editor.EnableSectionsFolding, _editor.MaxCharsPerLine, ruleLabelDeclaration);
 
-            firstErrorOffset = _firstErrorOffset;
-            // The returned list is the shared field, which the next fill clears and refills.
-            return _foldMarkers;
+                firstErrorOffset = _firstErrorOffset;
+                // The returned list is a copy of the shared field, which the next fill clears and refills.
+                return _foldMarkers.ToList();
+            }
         }
 
         /// <summary>
@@ -137,10 +147,11 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             // calling thread. The worker only uses these copies.
             lock (_updateFoldingsLock)
             {
-                if (_createNewFoldingsCancellationToken != null)
-                    _createNewFoldingsCancellationToken.Cancel();
+                if (_pendingFoldingsCancellation != null)
+                    _pendingFoldingsCancellation.Cancel();
 
-                _createNewFoldingsCancellationToken = new CancellationTokenSource();
+                var cts = new CancellationTokenSource();
+                _pendingFoldingsCancellation = cts;
 
                 dp = new DocumentProxy(document, 0, document.LineCount);
                 maxOffset = document.TextLength;
@@ -156,15 +167,21 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
                 {
                     try
                     {
-                        FillNewFoldings(dp, enableSectionsFoldings, maxCharsPerLine, ruleLabelDeclaration);
-                        // Folds ending past the text length captured at request time are dropped.
-                        // Example: with 120 characters, a fold ending at offset 130 is left out.
-                        var folderMarkers = _foldMarkers.Where(item => item.EndOffset <= maxOffset).ToList();
-                        var firstErrorOffset = _firstErrorOffset;
+                        List<NewFolding> folderMarkers;
+                        int firstErrorOffset;
+                        lock (_executionLock)
+                        {
+                            _createNewFoldingsCancellationToken = cts;
+                            FillNewFoldings(dp, enableSectionsFoldings, maxCharsPerLine, ruleLabelDeclaration);
+                            // Folds ending past the text length captured at request time are dropped.
+                            // Example: with 120 characters, a fold ending at offset 130 is left out.
+                            folderMarkers = _foldMarkers.Where(item => item.EndOffset <= maxOffset).ToList();
+                            firstErrorOffset = _firstErrorOffset;
+                        }
 
                         // A run cancelled by a newer request still finishes, but it does not hand
                         // its markers to the manager.
-                        if (_createNewFoldingsCancellationToken != null && _createNewFoldingsCancellationToken.IsCancellationRequested)
+                        if (cts.IsCancellationRequested)
                             return;
 
                         // The manager is updated on the dispatcher of the thread that made the
