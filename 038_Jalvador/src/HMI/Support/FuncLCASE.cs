@@ -24,7 +24,7 @@ namespace Jalvador.HMI.Support {
 			String src=_lastParam1Value as String;
 			return(src==null?TGD.UndefinedValue:src.ToLower(System.Globalization.CultureInfo.InvariantCulture));
 		}
-		public override System.Type ValueType { get { return typeof(int); } }
+		public override System.Type ValueType { get { return typeof(string); } }
 		public override string Description { get { return String.Format("Function call: {0}({1})", "LCASE", Param1Expr.Description); } }
 	}
 }
