@@ -66,7 +66,7 @@ namespace Jalvador.HMIClient
         dt = new DateTime(_dateTimePicker.SelectionStart.Year, _dateTimePicker.SelectionStart.Month, _dateTimePicker.SelectionStart.Day, 
                           dt.Hour, dt.Minute, dt.Second);
 
-        Jalvador.HMI.Support.Win32.SYSTEMTIME sysTime = new Jalvador.HMI.Support.Win32.SYSTEMTIME(dt);
+        Jalvador.HMI.Support.Win32.SYSTEMTIME sysTime = new Jalvador.HMI.Support.Win32.SYSTEMTIME(dt.ToUniversalTime());
 
         if (!Jalvador.HMI.Support.Win32.SetSystemTime(ref sysTime))
         {
