@@ -736,6 +736,13 @@ namespace Jalvador.HMI.Support
                 catch (Exception ex) {
                     ProblemReport.AddMsgAndLog(t,"Style custom property '{0}' failed to apply to '{1}' ({2}) : {3}", 
 				    VariableName, t.Name, t.GetType().FullName, ex.Message);
+                    ControlMetadata cmd = ControlMetadata.GetMetadata(t);
+                    if (cmd != null) {
+                        if (cvm.m_binding != null)
+                            cmd.RemoveBinding(cvm.m_binding);
+                        if (cvm.m_oldBinding != null && cmd.GetBinding(cvm.m_name) != cvm.m_oldBinding)
+                            cmd.AddBinding(cvm.m_oldBinding);
+                    }
                     cvm.Reset(true);
                 }
                 return cvm;
