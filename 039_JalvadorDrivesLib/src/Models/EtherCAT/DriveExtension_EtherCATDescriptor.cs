@@ -8,6 +8,7 @@ using System.Windows;
 using Jalvador.CommunicationsLibrary;
 using Jalvador.BaseLib;
 using System.Windows.Data;
+using System.Globalization;
 using DataType = Jalvador.CommunicationsLibrary.CO.DataType;
 
 namespace Jalvador.DrivesLib.Models.EtherCAT
@@ -104,7 +105,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 string driveFirmwareVersion = "0.0";
                 if (intelligentDevice.FirmwareVersion.HasValue == true)
                 {
-                    driveFirmwareVersion = intelligentDevice.FirmwareVersion.Value.ToString();
+                    driveFirmwareVersion = intelligentDevice.FirmwareVersion.Value.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -188,8 +189,8 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                     double driveVersion = 0;
                     driveData_t selectedDriveData = null;
                     // The letters A and B are turned into 0 before parsing, for example "2.1A"
-                    // becomes 2.10. The parse uses the current culture.
-                    if (double.TryParse(driveFirmwareVersion.Replace('A', '0').Replace('B', '0').Replace('a', '0').Replace('b', '0'), out driveVersion))
+                    // becomes 2.10. The parse uses the invariant culture.
+                    if (double.TryParse(driveFirmwareVersion.Replace('A', '0').Replace('B', '0').Replace('a', '0').Replace('b', '0'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out driveVersion))
                     {
                         // Picks the entry with the highest version not above the drive's. For
                         // example, with entries 1.0, 2.0 and 3.0 and a drive at 2.5, 2.0 is
