@@ -153,7 +153,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
             // differently on different locales; empty text throws FormatException.
             double accelTimeVal = double.Parse(_accelTime);
             double deccelTimeVal = double.Parse(_deccelTime);
-            double speedVal = double.Parse(RpmToUnitsPerSec(_jogSpeed, cNumerator, cDenominator));
+            double speedVal = double.Parse(RpmToUnitsPerSec(_jogSpeed, cNumerator, cDenominator), CultureInfo.InvariantCulture);
 
             //convert to Sec
             accelTimeVal /= 1000.0;
@@ -181,7 +181,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 
             // FE_LIMIT is given in revolutions and converted with the same factors as the speed,
             // then written to both the controller and the drive following-error limits.
-            double maxSpeed = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), cNumerator, cDenominator));
+            double maxSpeed = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), cNumerator, cDenominator), CultureInfo.InvariantCulture);
 
             // The || stops at the first failure, so DRIVE_FE_LIMIT is not written when FE_LIMIT is
             // rejected.

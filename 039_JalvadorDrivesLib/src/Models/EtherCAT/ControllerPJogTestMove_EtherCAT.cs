@@ -235,7 +235,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
                 // The following-error limit is converted from revolutions to controller units and
                 // written both to the controller and to the drive before the move starts. Example:
                 // 0.5 revs with 10000 counts/rev and UNITS 1 gives 5000.
-                limitRevSec = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), countsPerRev, units));
+                limitRevSec = double.Parse(RevsToUnits(FE_LIMIT.ToString(CultureInfo.InvariantCulture), countsPerRev, units), CultureInfo.InvariantCulture);
 
                 if (!d.AxisManipulate.ExecuteSet(_controller.CommandQueue, "FE_LIMIT", axisNum, limitRevSec.ToString(CultureInfo.InvariantCulture), oc) ||
                     !d.AxisManipulate.ExecuteSet(_controller.CommandQueue, "DRIVE_FE_LIMIT", axisNum, limitRevSec.ToString(CultureInfo.InvariantCulture), oc))
