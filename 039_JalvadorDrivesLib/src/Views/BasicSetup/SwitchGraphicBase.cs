@@ -97,8 +97,11 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             Context = this.DataContext as T;
             // Init runs with the last stored size, which is zero until a derived class calls Init
             // with real dimensions; it also dereferences Context, so a DataContext that is not a T
-            // reaches Init with a null Context.
-            Init(_width, _height);
+            // skips Init.
+            if (Context != null)
+            {
+                Init(_width, _height);
+            }
         }
 
         protected virtual void Init(double width, double height)
