@@ -219,6 +219,11 @@ namespace Jalvador.DrivesLib.Views.BasicSetup.UIBuilders
                     case BasicSetupCondition.ConditionType.ParameterValues:
                         {
                             var pn = UIBuilderParametersHelper.GetParameter(condition.ObjectId, condition.ObjectIndex, module);
+                            if (pn == null)
+                            {
+                                result = false;
+                                break;
+                            }
                             // Subscribing means any change to a value a filter depends on rebuilds
                             // the choices.
                             SubscribeForChanges(pn.Value);
