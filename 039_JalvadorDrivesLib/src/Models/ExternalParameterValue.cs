@@ -102,7 +102,7 @@ namespace Jalvador.DrivesLib.Models
 
                 // A null DisplayValue counts as valid; otherwise it is parsed and checked against
                 // the value info range.
-                return value == null || (DisplayValue == null || value.IsValidValue(this.Formatter.ParseValue(DisplayValue)));
+                return value == null || (DisplayValue == null || value.IsValidValue(this.Formatter != null ? this.Formatter.ParseValue(DisplayValue) : DisplayValue));
             }
         }
 

@@ -80,7 +80,7 @@ namespace Jalvador.DrivesLib.Models
                 {
                     // The stored text is parsed back to raw form before the range check; a parse
                     // failure makes the value invalid.
-                    var raw = Formatter.ParseValue(_value[_index]);
+                    var raw = Formatter != null ? Formatter.ParseValue(_value[_index]) : _value[_index];
                     return info.IsValidValue(raw);
                 }
                 catch
