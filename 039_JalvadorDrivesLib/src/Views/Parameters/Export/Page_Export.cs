@@ -32,7 +32,17 @@ namespace Jalvador.DrivesLib.Views.Parameters.Export
         /// <param name="e">Event Arguments</param>
         private void Page_Export_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_exportParameters != null)
+            {
+                _exportParameters.ExportParametersProgress -= Context_ExportParametersProgress;
+                _exportParameters.PropertyChanged -= Context_PropertyChanged;
+            }
             _exportParameters = Context;
+            if (_exportParameters != null)
+            {
+                _exportParameters.ExportParametersProgress += Context_ExportParametersProgress;
+                _exportParameters.PropertyChanged += Context_PropertyChanged;
+            }
         }
 
         /// <summary>
