@@ -206,9 +206,10 @@ namespace Jalvador.DrivesLib.Views.Scope
 				_channel.Cursor2 = Cursor2;
 				_channel.AutoLabelPosition = AutoLabelPosition;
 			}
+			var owner = _owner;
 			ForceClose( false );
 			// Redraws the scope so the new cursor state is visible.
-			_owner.__View.DeferredInvalidate( true );
+			owner.__View.DeferredInvalidate( true );
 		}
 	}
 }
