@@ -379,13 +379,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.XML
 
         internal override void Execute(execution_context context)
         {
-            context.writer.WriteStartElement("copy");
             // The slot value is always read from the variable named "slt". An unset variable gives
             // an empty attribute.
             object slt = context.GetVariableValue("slt");
             // A missing from attribute is looked up as an empty name, and GetVariableValue throws
             // on an empty name.
             object val_from = context.GetVariableValue(this.from != null ? this.from: String.Empty);
+            context.writer.WriteStartElement("copy");
             context.writer.WriteAttributeString("slot", slt != null ? slt.ToString() : String.Empty );
             context.writer.WriteAttributeString("slave_position", val_from != null ? val_from.ToString() : String.Empty);
             context.writer.WriteAttributeString("section", this.section != null ? this.section : String.Empty);
