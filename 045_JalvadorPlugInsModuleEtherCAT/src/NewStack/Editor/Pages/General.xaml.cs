@@ -53,8 +53,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack.Editor.Pages
                 base.ValidateValue(value);
 
                 int current = 0;
-                // Text that does not parse gets no error here; only the base validation can flag
-                // it.
+                // Text that does not parse as a decimal integer (such as hex text the base
+                // validation accepts) gets an error here, so ApplyValue never parses it.
                 if (int.TryParse(value.RawValue, out current))
                 {
                     if (current < 0)
@@ -76,6 +76,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack.Editor.Pages
                         }
                     }
                 }
+                else
+                    value.SetValueError(Jalvador.SharedLibrary.Properties.Localizable.StrInvalidFormat, 0);
             }
         }
 
