@@ -44,12 +44,16 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
         }
 
         /// <summary>
-        /// Runs when the popup commits; uint.Parse throws on text that is empty, negative or above
-        /// 4294967295.
+        /// Runs when the popup commits; text that is not a decimal unsigned integer leaves the
+        /// cycle time unchanged.
         /// </summary>
         private void ApplyCycleTime(IRawValueModel model)
         {
-            (DataContext as Jalvador.EtherCATLib.Models.EniWrapper.Master).CycleTime = uint.Parse(model.RawValue);
+            uint cycleTime;
+            if (uint.TryParse(model.RawValue, out cycleTime))
+            {
+                (DataContext as Jalvador.EtherCATLib.Models.EniWrapper.Master).CycleTime = cycleTime;
+            }
         }
 
         #endregion
