@@ -507,6 +507,7 @@ namespace Jalvador.LadderEditorCore
             Network network = Program.RemoveNetwork(networkView.Network);
             networkView.PropertyChanged -= ToppologyView_PropertyChanged;
             networkView.IsSelected = false;
+            _selectedNetworks.RemoveAll(n => n == networkView);
             _networkTopologyViews.Remove(networkView);
             
             networkView.Dispose();
