@@ -120,7 +120,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>The hashcode of object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 0;
         }
         #endregion
 
@@ -391,7 +391,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>The hashcode of object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Port, PortMode).GetHashCode();
         }
         #endregion
     }
@@ -574,7 +574,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>The hashcode of object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return BoardNumber.GetHashCode();
         }
         #endregion
     }
@@ -743,7 +743,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>The hashcode of object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return DeviceID?.GetHashCode() ?? 0;
         }
         #endregion
     }
@@ -980,7 +980,7 @@ namespace Jalvador.MotionPerfect
         /// <returns>The hashcode of object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IP, Port, Address).GetHashCode();
         }
         #endregion
     }

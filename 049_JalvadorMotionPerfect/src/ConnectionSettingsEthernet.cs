@@ -294,7 +294,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IP, Port, RemotePort).GetHashCode();
         }
         #endregion
     }

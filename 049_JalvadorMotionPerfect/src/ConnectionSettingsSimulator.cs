@@ -448,7 +448,7 @@ namespace Jalvador.MotionPerfect
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IP, Port, RemotePort, Version, PathToImage).GetHashCode();
         }
         #endregion
     }
