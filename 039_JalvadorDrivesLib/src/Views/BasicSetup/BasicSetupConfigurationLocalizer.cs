@@ -50,9 +50,8 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                     UISetupParameter uiSetupParameter = bsParameter;
                     if (uiSetupParameter.Presentation.ToolTip != null)
                     {
-                        // The tooltip key uses the parameter's own LocalizationId rather than the
-                        // tooltip's, so the tooltip's id only chooses which key family applies;
-                        // e.g. parameter "12" index 3 gives "BS_PN_TT_12_3".
+                        // A tooltip without its own LocalizationId is keyed by the parameter, e.g.
+                        // parameter "12" index 3 gives "BS_PN_TT_12_3"; else by the tooltip's id.
                         if (string.IsNullOrWhiteSpace(bsParameter.Presentation.ToolTip.LocalizationId))
                         {
                             LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
@@ -61,7 +60,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                         else
                         {
                             LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
-                                "BS_PN_TT_LI_" + bsParameter.LocalizationId);
+                                "BS_PN_TT_LI_" + bsParameter.Presentation.ToolTip.LocalizationId);
                         }
                     }
                 }
