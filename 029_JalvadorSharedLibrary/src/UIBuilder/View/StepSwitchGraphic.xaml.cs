@@ -61,7 +61,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
 
             Canvas.SetTop(__lEnd, _endLevelY);
 
-            double switchX = CalculateX(Context.SwitchPosition);
+            double switchX = CalculateX(Math.Abs(Context.SwitchPosition));
 
             if (Context.Orientation == GraphicOrientation.LeftToRight)
             {
