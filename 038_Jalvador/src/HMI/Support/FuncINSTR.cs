@@ -80,7 +80,7 @@ namespace Jalvador.HMI.Support {
       return _lastValue;
     }
 
-    public override Type ValueType { get { return typeof(string); } }
+    public override Type ValueType { get { return typeof(int); } }
     public override string Description { get { return Param3Expr==null?String.Format("Function call: {0}({1},{2})", "INSTR", Param1Expr.Description, Param2Expr.Description):String.Format("Function call: {0}({1},{2},{3})", "INSTR", Param1Expr.Description, Param2Expr.Description, Param3Expr.Description); } }
     private string _lastToBeSearchedValue = String.Empty;
     private string _lastToLookForValue = String.Empty;
