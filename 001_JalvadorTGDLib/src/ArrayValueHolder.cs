@@ -79,8 +79,8 @@ namespace Jalvador.TGDLib {
             int rank = dims.Length;
             int[] indices = new int[rank];
             for (int i = 0; i < rank; i++) {
-                indices[rank - i - 1] = flatIndex % dims[i];
-                flatIndex /= dims[i];
+                indices[rank - i - 1] = flatIndex % dims[rank - i - 1];
+                flatIndex /= dims[rank - i - 1];
             }
             return indices;
         }

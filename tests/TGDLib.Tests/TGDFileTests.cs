@@ -111,5 +111,15 @@ namespace TGDLib.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void ArrayWithUnequalSidesKeepsEachElementInItsPlace()
+        {
+            var array = new int[2, 3] { { 1, 2, 3 }, { 4, 5, 6 } };
+
+            var rebuilt = (int[,])TGDValueHolderFactory.Create(array, array.GetType().FullName).ConstructValue(null);
+
+            Assert.Equal(array, rebuilt);
+        }
     }
 }
