@@ -34,8 +34,8 @@ namespace Jalvador.LadderEditorCore.Models
 
         void _sameCellElement_CollectionChanging(object sender, NotifyCollectionChangingEventArgs args)
         {
-            // Both cases read from the collection before it changes, using the start index and
-            // count given by the changing event.
+            // Add is raised once the new cells are in and Remove before the cell goes, so both
+            // read the cells at the start index and count given by the changing event.
             var cells = sender as IEnumerable<Cell>;
             switch (args.Action)
             {
