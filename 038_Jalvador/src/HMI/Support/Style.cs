@@ -274,6 +274,20 @@ namespace Jalvador.HMI.Support
                 }
 
                 /// <summary>
+                /// Used after a failed apply, before Reset: takes this memo's binding off the
+                /// control and puts back the binding that the apply removed.
+                /// </summary>
+                public void RestoreBindings(ComponentMetadata md)
+                {
+                    if (md == null)
+                        return;
+                    if (m_binding != null)
+                        md.RemoveBinding(m_binding);
+                    if (m_oldBinding != null && md.GetBinding(m_name) != m_oldBinding)
+                        md.AddBinding(m_oldBinding);
+                }
+
+                /// <summary>
                 /// Used after a failed apply; dispose only when this memo created the binding.
                 /// </summary>
                 public void Reset(Boolean dispose)
@@ -501,14 +515,7 @@ namespace Jalvador.HMI.Support
 					{
 						ProblemReport.AddMsgAndLog(t, "Style property '{0}' failed to apply to '{1}' ({2}) : {3}",
 							PropertyName, t.Name, t.GetType().FullName, ex.Message);
-						ControlMetadata cmd = ControlMetadata.GetMetadata(t);
-						if (cmd != null)
-						{
-							if (cvm.m_binding != null)
-								cmd.RemoveBinding(cvm.m_binding);
-							if (cvm.m_oldBinding != null && cmd.GetBinding(cvm.m_name) != cvm.m_oldBinding)
-								cmd.AddBinding(cvm.m_oldBinding);
-						}
+						cvm.RestoreBindings(ControlMetadata.GetMetadata(t));
 						cvm.Reset(true);
 					}
 				}
@@ -736,13 +743,7 @@ namespace Jalvador.HMI.Support
                 catch (Exception ex) {
                     ProblemReport.AddMsgAndLog(t,"Style custom property '{0}' failed to apply to '{1}' ({2}) : {3}", 
 				    VariableName, t.Name, t.GetType().FullName, ex.Message);
-                    ControlMetadata cmd = ControlMetadata.GetMetadata(t);
-                    if (cmd != null) {
-                        if (cvm.m_binding != null)
-                            cmd.RemoveBinding(cvm.m_binding);
-                        if (cvm.m_oldBinding != null && cmd.GetBinding(cvm.m_name) != cvm.m_oldBinding)
-                            cmd.AddBinding(cvm.m_oldBinding);
-                    }
+                    cvm.RestoreBindings(ControlMetadata.GetMetadata(t));
                     cvm.Reset(true);
                 }
                 return cvm;
