@@ -120,8 +120,7 @@ namespace Jalvador.DrivesLib.Models
             protected override string EvaluateValue()
             {
                 if (_encoderResolution != null && !string.IsNullOrEmpty(_encoderResolution.Value) && State == ValueState.Sync
-                    && decimal.Parse(_nominator.Value.RawValue) != 0
-                    && (_motorRevolutions == null || decimal.Parse(_motorRevolutions.Value) != 0))
+                    && HasNonZeroDivisors)
                 {
                     // && binds before ||, so this reads as incremental encoder, or absolute
                     // encoder used as incremental. Either case has no absolute count.

@@ -247,14 +247,26 @@ namespace Jalvador.DrivesLib.Models
                     && !string.IsNullOrEmpty(_encoderResolution.Value)
                     && (_motorRevolutions == null || !string.IsNullOrEmpty(_motorRevolutions.Value))
                     && State == ValueState.Sync
-                    && decimal.Parse(_nominator.Value.RawValue) != 0
-                    && (_motorRevolutions == null || decimal.Parse(_motorRevolutions.Value) != 0))
+                    && HasNonZeroDivisors)
                 {
                     return EvaluateValueBase().ToString();
                 }
 
                 return string.Empty;
 
+            }
+
+            /// <summary>
+            /// EvaluateValueBase divides by the nominator and the motor revolutions, so it is only
+            /// called when this is true.
+            /// </summary>
+            protected bool HasNonZeroDivisors
+            {
+                get
+                {
+                    return decimal.Parse(_nominator.Value.RawValue) != 0
+                        && (_motorRevolutions == null || decimal.Parse(_motorRevolutions.Value) != 0);
+                }
             }
 
             /// <summary>
