@@ -44,24 +44,20 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
                     continue;
                 }
 
-                // Null entries are skipped above, so this check always passes here.
-                if (bsParameter != null)
+                UISetupParameter uiSetupParameter = bsParameter;
+                if (uiSetupParameter.Presentation.ToolTip != null)
                 {
-                    UISetupParameter uiSetupParameter = bsParameter;
-                    if (uiSetupParameter.Presentation.ToolTip != null)
+                    // A tooltip without its own LocalizationId is keyed by the parameter, e.g.
+                    // parameter "12" index 3 gives "BS_PN_TT_12_3"; else by the tooltip's id.
+                    if (string.IsNullOrWhiteSpace(bsParameter.Presentation.ToolTip.LocalizationId))
                     {
-                        // A tooltip without its own LocalizationId is keyed by the parameter, e.g.
-                        // parameter "12" index 3 gives "BS_PN_TT_12_3"; else by the tooltip's id.
-                        if (string.IsNullOrWhiteSpace(bsParameter.Presentation.ToolTip.LocalizationId))
-                        {
-                            LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
-                                string.Format("BS_PN_TT_{0}_{1}", bsParameter.Id, bsParameter.Index));
-                        }
-                        else
-                        {
-                            LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
-                                "BS_PN_TT_LI_" + bsParameter.Presentation.ToolTip.LocalizationId);
-                        }
+                        LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
+                            string.Format("BS_PN_TT_{0}_{1}", bsParameter.Id, bsParameter.Index));
+                    }
+                    else
+                    {
+                        LocalizeBasicSetupItem(bsParameter.Presentation.ToolTip,
+                            "BS_PN_TT_LI_" + bsParameter.Presentation.ToolTip.LocalizationId);
                     }
                 }
 
