@@ -241,7 +241,7 @@ namespace Jalvador.PlugIns.AlarmSupport
 			foreach (IRawValue iRaw in targets) {
 				int n;
 
-				if (String.IsNullOrEmpty(iRaw.RawValue) || !Int32.TryParse(iRaw.RawValue, out n))
+				if (!Int32.TryParse(iRaw.RawValue, out n))
 					iRaw.SetValueError(String.Format(SharedLibrary.Properties.Localizable.StrValueBetween0and1Expected, 0, 65535), (int)ErrorSlot.ValueError);
 			}
 		}
