@@ -38,11 +38,12 @@ namespace Jalvador.MotionPerfect.Editor.BASIC
             // Includes whose program can't be found by name are skipped and get no entry.
             foreach (var inc in _editor.Program.Includes)
             {
-                var prg = _editor.Program.Controller.FindItemByName<Program>(inc.IncludedProgram);
+                var prg = _editor.Program.Controller?.FindItemByName<Program>(inc.IncludedProgram);
                 if (prg != null)
                 {
                     ProgramEditorControl pec = null;
-                    foreach (var d in _editor.Program.Controller.MainWindow.OpenDocuments)
+                    if (mw != null)
+                    foreach (var d in mw.OpenDocuments)
                     {
                         // Only editors whose context is a BASIC context can supply live parsed
                         // data, so other open documents are ignored.
