@@ -150,9 +150,9 @@ namespace Jalvador.MotionPerfect.Editor
                         // The +1 copies the '\n' as well; the clamp stops the copy from running
                         // past the end of the string when the last line has no newline.
                         int length = next - lastPos + 1;
-                        if (lastPos + length >= line.Length)
+                        if (lastPos + length > line.Length)
                         {
-                            length = line.Length - lastPos - 1;
+                            length = line.Length - lastPos;
                         }
                         result.Append(line, lastPos, length);
                     }
@@ -187,8 +187,8 @@ namespace Jalvador.MotionPerfect.Editor
                 }
                 while (size > 0);
 
-                // Skips past the '\n'. A split line's own newline and any '\r' before it are not
-                // appended here, so only lines that fit keep their original line ending.
+                // Copies the split line's own ending (any '\r' and the '\n') and skips past the '\n'.
+                result.Append(line, lastPos, Math.Min(next + 1, len) - lastPos);
                 lastPos = next + 1;
             }
 
