@@ -268,7 +268,7 @@ namespace Jalvador.MotionPerfect
             StartIndex = data._startIndex;
             ValueCount = data._count;
             // EndIndex is derived from the two values above, so they must be assigned first.
-            EndIndex = StartIndex + ValueCount;
+            EndIndex = StartIndex + ValueCount - 1;
             MCObject = data._mcObject;
             UseValueCount = data._isCountEnabled;
         }
