@@ -22,8 +22,8 @@ namespace Jalvador.MotionPerfect
 		/// created lazily in their getters on each thread.
 		/// </summary>
 		[ThreadStatic]
-		private static SearchParams _params = new SearchParams();
-		public static SearchParams Params => _params;
+		private static SearchParams _params;
+		public static SearchParams Params => _params ??= new SearchParams();
 
 		private const string s_keyOptions = "Options";
 		private const string s_keyMatchWholeWord = "MatchWholeWord";
