@@ -55,6 +55,7 @@ namespace Jalvador.MotionPerfect
 		}
 		protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
 		{
+			base.OnItemsChanged(e);
 			// Any change to the items raises a MatchCount notification so bound counts refresh.
 			NotifyPropertyChanged(nameof(MatchCount));
 		}
