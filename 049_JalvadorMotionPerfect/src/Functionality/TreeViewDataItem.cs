@@ -213,6 +213,7 @@ namespace Jalvador.MotionPerfect.Functionality
         {
             if (e.PropertyName == nameof(FunctionalityConfiguration.Enable))
             {
+                _isChecked = _configuration.Enable;
                 NotifyPropertyChanged("IsChecked");
                 if (_settingsPage != null)
                 {
