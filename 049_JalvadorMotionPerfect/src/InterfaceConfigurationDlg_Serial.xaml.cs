@@ -274,10 +274,12 @@ namespace Jalvador.MotionPerfect
                     int intMode = (int)Enum.Parse(typeof(serialPortMode_t), GetValue(_values[Parameter_t.OperatingMode]._dp).ToString(), true);
                     p.mode = (CommunicationsMode_t)(int)Enum.Parse(typeof(serialPortMode_t), GetValue(_values[Parameter_t.OperatingMode]._dp).ToString(), true);
                     p.variable = (CommunicationsModbusDestination_t)(int)Enum.Parse(typeof(dataArea_t), GetValue(_values[Parameter_t.ModbusTarget]._dp).ToString(), true);
-                    // Timeout is free text; a non-numeric entry makes Int32.Parse throw a
-                    // FormatException, which the ApplicationException handler below does not
-                    // catch.
-                    p.timeout = Int32.Parse(GetValue(_values[Parameter_t.Timeout_ms]._dp).ToString());
+                    // Timeout is free text; a non-numeric entry is reported through the
+                    // ApplicationException handler below.
+                    int timeout;
+                    if (!Int32.TryParse(GetValue(_values[Parameter_t.Timeout_ms]._dp).ToString(), out timeout))
+                        throw new ApplicationException(StringTable.StrErrorOnApplyingParameters);
+                    p.timeout = timeout;
                     // When the defaults mark the line type as "don't care", 0 is sent regardless
                     // of what the combo shows.
                     int intLineType = (_params.Defaults.DefaultParameters.Item as serialParameters_t).LineType == 
