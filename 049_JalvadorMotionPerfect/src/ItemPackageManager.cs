@@ -316,7 +316,10 @@ namespace Jalvador.MotionPerfect
 
                 for (int i = 0; i < pkgs.Length; i++)
                 {
-                    pkgs[i].Dispose();
+                    if (pkgs[i] != null)
+                    {
+                        pkgs[i].Dispose();
+                    }
                 }
             }
         }
@@ -367,7 +370,7 @@ namespace Jalvador.MotionPerfect
 
                 foreach (var item in pkgs)
                 {
-                    ret |= DeletePackage(item, false);
+                    ret &= DeletePackage(item, false);
                 }
 
                 if(ret)
