@@ -152,9 +152,9 @@ namespace Jalvador.MotionPerfect
             // projected inside the block.
             using (Singleton<ItemPackageManagerImpl>.Instance.BeginUse())
             {
-                // The projection is left lazy, so each enumeration builds new entry objects.
+                // Materialised with ToList so the entries are built once while the manager is in use.
                 Packages = Singleton<ItemPackageManagerImpl>.Instance.GetPackages(false).Select<ItemPackage, GroupsAndPackages.PackageUIEntry>(
-                    (p) => new GroupsAndPackages.PackageUIEntry(p, controller, project));
+                    (p) => new GroupsAndPackages.PackageUIEntry(p, controller, project)).ToList();
             }
 
 
@@ -285,9 +285,11 @@ namespace Jalvador.MotionPerfect
         {
             if(__packages.SelectedItem != null)
             {
-                // Returns null when the selection is a group and not a single entry, so
-                // refiltering then falls back to the first item.
+                // A selected group is resolved to its first entry, as SelectPackage matches groups.
                 GroupsAndPackages.PackageUIEntry package = __packages.SelectedItem as GroupsAndPackages.PackageUIEntry;
+                CollectionViewGroup group = __packages.SelectedItem as CollectionViewGroup;
+                if (package == null && group != null && group.Items.Count > 0)
+                    package = group.Items[0] as GroupsAndPackages.PackageUIEntry;
                 if(package != null)
                 {
                     return package.Package.Id;
