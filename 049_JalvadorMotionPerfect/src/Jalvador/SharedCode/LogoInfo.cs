@@ -102,7 +102,7 @@ namespace Jalvador.SharedCode
 		public MPColor color { get; set; }
 
 		public MPSolidColorBrush() {}
-		public MPSolidColorBrush(System.Windows.Media.SolidColorBrush brush) : base(brush) { color.SetFromWPFColor(brush.Color); }
+		public MPSolidColorBrush(System.Windows.Media.SolidColorBrush brush) : base(brush) { MPColor c = color; c.SetFromWPFColor(brush.Color); color = c; }
 
 		public override System.Windows.Media.Brush CreateWPFBrush() { return new System.Windows.Media.SolidColorBrush(color.ToWPFColor()); }
 
