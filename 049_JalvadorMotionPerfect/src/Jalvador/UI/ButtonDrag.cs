@@ -169,9 +169,9 @@ namespace Jalvador.UI
 
             // turn point into to selected button's coordinates
             Vector buttonVector = VisualTreeHelper.GetOffset(button);
-            // Starts from the button's offset inside its visual parent before it is transformed
+            // Starts from the button's own origin before it is transformed
             // into scope coordinates.
-            Point buttonPoint = new Point(buttonVector.X, buttonVector.Y);
+            Point buttonPoint = new Point(0, 0);
 
             var width = button.ActualWidth;
             var height = button.ActualHeight;
