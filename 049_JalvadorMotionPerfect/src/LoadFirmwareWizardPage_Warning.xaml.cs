@@ -134,8 +134,8 @@ namespace Jalvador.MotionPerfect
                     NotifyPropertyChanged("ConfirmationDone");
 
                     // Assigns and tests at once: clearing the confirmation disables Next and hides
-                    // the prompt again.
-                    if (CanMoveToNextPage = _confirmationDone)
+                    // the prompt again, unless no confirmation is needed.
+                    if (CanMoveToNextPage = !_needsConfirmation || _confirmationDone)
                         PromptText = DefaultPromptText;
                     else
                         PromptText = string.Empty;
