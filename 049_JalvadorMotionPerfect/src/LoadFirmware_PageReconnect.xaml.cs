@@ -258,15 +258,15 @@ namespace Jalvador.MotionPerfect
 		{
 			Context.ProgramFPGA = false;
 			// Second pass after a failed first attempt: ask for a power cycle, then retry once;
-			// any answer but Ok cancels the wizard.
+			// any answer but Yes cancels the wizard.
 			if (Context.ReconnectionPhase == LoadFirmwareContext.ReconnectPhase.ConfirmSecondAttempt)
 			{
 				Context.ReconnectionPhase = LoadFirmwareContext.ReconnectPhase.SecondAttempt;
 				__TextBox.AsyncAppendMessage(LocalResources.StringTable.MsgPowerCycleAndReconnect + "\n");
 				var outlook = MPMessageBox.Outlook.Question;
 				var button = TaskDialogButton.YesNo;
-				var result = TaskDialogResult.Ok;
-				if (MPMessageBox.Show(outlook, Wizard, LocalResources.StringTable.TitleLoadSystemSoftware, LocalResources.StringTable.MsgPowerCycleAndReconnect, button, result, true) == TaskDialogResult.Ok)
+				var result = TaskDialogResult.Yes;
+				if (MPMessageBox.Show(outlook, Wizard, LocalResources.StringTable.TitleLoadSystemSoftware, LocalResources.StringTable.MsgPowerCycleAndReconnect, button, result, true) == TaskDialogResult.Yes)
 				{
 					// retry
 					Reconnect();
