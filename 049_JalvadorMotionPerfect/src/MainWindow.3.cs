@@ -506,7 +506,7 @@ namespace Jalvador.MotionPerfect
                     string selectedDir = Project.FolderFromFile(e.ProjectPath);
 
                     // Project and archive are in the same folder, this is not allowed
-                    if (_isArchive && !string.IsNullOrEmpty(selectedDir) && prjPath.StartsWith(selectedDir))
+                    if (_isArchive && !string.IsNullOrEmpty(selectedDir) && (prjPath + System.IO.Path.DirectorySeparatorChar).StartsWith(selectedDir.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar))
                     {
                         e.AddIssue(LocalResources.StringTable.StrYouCanNotSaveABackupInItsContainingProjectFolder, true);
                     }
