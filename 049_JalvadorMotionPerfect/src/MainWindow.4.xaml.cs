@@ -123,19 +123,25 @@ namespace Jalvador.MotionPerfect {
 			bool? result = dlg.ShowDialog(this);
 
 			if (result == true) {
-				// Check the name and extract the target to a similarly named folder:
+				// Check the name and extract the target to a temporary folder:
 				string name = Path.GetFileNameWithoutExtension(dlg.FileName);
-				// The archive is extracted into a folder beside the archive named after it, and
-				// the layout file inside carries that same name, e.g. "a.mpv4lout" gives
-				// "a\a.mpv3dlt".
-				string folder = Path.Combine(Path.GetDirectoryName(dlg.FileName), name);
+				// The archive is extracted into a new temporary folder, and the layout file
+				// inside carries the archive's name, e.g. "a.mpv4lout" gives "a.mpv3dlt".
+				string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 				string file = Path.Combine(folder, name + ".mpv3dlt");
-				// Decompress the file into folder:
-				new FastZip().ExtractZip(dlg.FileName, folder, FastZip.Overwrite.Always, null, null, null, true);
-				// Now load the layout and related files:
-				LoadLayoutAndToolConfigurationQuestion(file);
-				// Remove the temporary directory:
-				Directory.Delete(folder, true);
+				RunTryCatchBlock(delegate() {
+					try {
+						// Decompress the file into folder:
+						new FastZip().ExtractZip(dlg.FileName, folder, FastZip.Overwrite.Always, null, null, null, true);
+						// Now load the layout and related files:
+						LoadLayoutAndToolConfigurationQuestion(file);
+					}
+					finally {
+						// Remove the temporary directory:
+						if (Directory.Exists(folder))
+							Directory.Delete(folder, true);
+					}
+				});
 			}
 		}
 
@@ -154,7 +160,7 @@ namespace Jalvador.MotionPerfect {
 				RunTryCatchBlock(delegate() {
 					// Setup temporary folder and file names:
 					string name = Path.GetFileNameWithoutExtension(sfd.FileName);
-					string folder = Path.Combine(Path.GetDirectoryName(sfd.FileName), name);
+					string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 					// Any existing folder of that name is wiped first so that no stale files end
 					// up in the archive.
 					if (Directory.Exists(folder))
@@ -557,16 +563,16 @@ namespace Jalvador.MotionPerfect {
 				Controller ctrl = Controller;
 				ConnectionState state = ctrl.ConnectionState;
 				// The following interface is out-of-date and there is no point in pursuing any sort of comunication with the controller.
-				bool extraPrompt = state >= ConnectionState.Connected && ctrl.StaticData.ID == 400;
+				bool extraPrompt = state >= ConnectionState.Connected && ctrl.StaticData?.ID == 400;
 
 				// Perform the actual reset (on a UI context):
 				bool cleared = CancelableOperation.ExecuteWithResultInUIContext(delegate(ICommunicationsContext oc) {
 					if (!BootModeCommand.IsInBootMode(ctrl, oc)) {
 						BootModeCommand.ExecuteBootModeCommand(ctrl, oc);
 					}
-					// The delegate always returns false, so the caller always returns false right
-					// after it and the saved connection state is not restored here.
-					return false;
+					// The delegate returns true once the reset command has been sent, so the saved
+					// connection state is restored below.
+					return true;
 				}, 0);
 				if (!cleared)
 					return false;
