@@ -94,7 +94,7 @@ namespace Jalvador.MotionPerfect
                 }
             }
 
-            UpdatePackageCore(packagesToUpdate, key, StringTable.StrBeforePackagesUpdate);
+            UpdatePackageCore(packagesToUpdate.Where(p => p.Package.UpdateAction == ItemGroupPackage.UpdateType.Update).ToList(), key, StringTable.StrBeforePackagesUpdate);
         }
 
         
