@@ -660,7 +660,7 @@ namespace Jalvador.MotionPerfect
                     {
                         // Only a cancel triggers the restore. The folder lock is released first so
                         // the backup can be written over the project files. Any other application
-                        // exception is swallowed here without a restore.
+                        // exception is passed on to the caller without a restore.
                         if (ex.IsCancel())
                         {
                             if (backup != null)
@@ -669,6 +669,8 @@ namespace Jalvador.MotionPerfect
                                 ProjectBackup.RestoreBackup(this.Project.FileName, backup.FolderName, ProjectComponent.All);
                             }
                         }
+                        else
+                            throw;
                     }
                 }, 0);
             }
