@@ -252,8 +252,8 @@ namespace Jalvador.MotionPerfect
         private void InsertByOrder(string destinationPath, System.Windows.Controls.ItemsControl control, object key, object component)
         {
             object comp1 = component;
-            // A delegate is called with the target control to build the actual UI object, but the
-            // delegate itself is what gets recorded as the component.
+            // A delegate is called with the target control to build the actual UI object, and
+            // that UI object is what gets recorded as the component.
             if (component is SharedLibrary.FetchUIObjectDelegate del)
             {
                 comp1 = del(control);
@@ -262,7 +262,7 @@ namespace Jalvador.MotionPerfect
             SharedLibrary.ItemsControlExtesions.InsertByOrder(control, comp1);
             // Every insert is recorded, so installing the same path and key twice leaves two
             // entries and the lookups below find only the first.
-            _installedComponents.Add(new SharedLibrary.InstalledUIComponentInfo(destinationPath, control, key, component));
+            _installedComponents.Add(new SharedLibrary.InstalledUIComponentInfo(destinationPath, control, key, comp1));
         }
 
         public void UninstallComponent(string destinationPath, object key)
@@ -278,7 +278,7 @@ namespace Jalvador.MotionPerfect
             if (item != null)
             {
                 // The recorded component is removed; when it was a FetchUIObjectDelegate this is
-                // the delegate, not the object inserted into the control.
+                // the object the delegate inserted into the control.
                 item.TargetControl.Items.Remove(item.Component);
                 _installedComponents.Remove(item);
             }
