@@ -1002,7 +1002,6 @@ namespace Jalvador.MotionPerfect
                                     programName,
                                     programType,
                                     f.Size);
-                                toTransfer.Add(ex);
 
                                 if (_mainWindow.Project.IsProject)
                                 {
@@ -1054,6 +1053,8 @@ namespace Jalvador.MotionPerfect
                             // Load the file
                             //
                             c.mcLoadFile(f.Name);
+                            if (ex != null)
+                                toTransfer.Add(ex);
 
                             //
                             // Here we'll try to determine whether the loaded item was
