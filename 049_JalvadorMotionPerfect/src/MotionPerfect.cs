@@ -3,11 +3,11 @@ public override void LoadFromXml(XmlElement element){ }
 public override bool CreateContent(){ return true;}
 /// <summary>
 /// Moves a PROJECT_DATA.prj file left in the project folder onto this item's file, then deletes the
-/// source so it is taken only once. File.Copy here does not overwrite, so it throws if the target
-/// file already exists. The registry is then always loaded from FileNameAndPath, whether or not a
+/// source so it is taken only once. File.Copy here overwrites the target file if it already
+/// exists. The registry is then always loaded from FileNameAndPath, whether or not a
 /// .prj was found.
 /// </summary>
-public override void LoadContent(){string prjPath=IO.Path.ChangeExtension(IO.Path.Combine(IO.Path.GetDirectoryName(this.Project.FileName),"PROJECT_DATA"),".prj");if(IO.File.Exists(prjPath)){ IO.File.Copy(prjPath,FileNameAndPath);IO.File.Delete(prjPath);}
+public override void LoadContent(){string prjPath=IO.Path.ChangeExtension(IO.Path.Combine(IO.Path.GetDirectoryName(this.Project.FileName),"PROJECT_DATA"),".prj");if(IO.File.Exists(prjPath)){ IO.File.Copy(prjPath,FileNameAndPath,true);IO.File.Delete(prjPath);}
 _xmlRegistry=new XmlRegistry();_xmlRegistry.Load(FileNameAndPath);}
 public override void SaveContentTo(string path,bool contentsOnly=false){ }
 public override void EraseContent(){ }
