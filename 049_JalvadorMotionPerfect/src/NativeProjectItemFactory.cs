@@ -43,6 +43,7 @@ namespace Jalvador.MotionPerfect
                         project.RemoveItem(item, false, updateFiles: true);
                         project.AddItem(targetItem, new SelectItemGroupInfo(false, g));
                     }
+                    return targetItem;
                 }
             }
             return item;
