@@ -164,6 +164,8 @@ namespace Jalvador.MotionPerfect
 
     private void Button_Click(object sender, RoutedEventArgs e)
     {
+        if (SelectedFunction == null)
+            return;
         // The command runs on a worker thread under a cancelable operation with a new context,
         // keeping the UI free while the controller replies.
         CancelableOperation.ExecuteInThread<SimpleCommunicationsContext>(oc => 
