@@ -390,6 +390,11 @@ namespace Jalvador.MotionPerfect
                         newParamNames = tableIndices.ToArray();
                     }
 
+                    if (newParamNames.Length + (removeOld ? 0 : NumParams) > _maxParams)
+                    {
+                        throw new ApplicationException(StringTable.ErrNoneOrInvalidParams);
+                    }
+
                     if (removeOld || emptyBlock)
                     {
                         _blockType = blockType;
@@ -937,10 +942,13 @@ namespace Jalvador.MotionPerfect
                         // builder at 74 chars that grows to 90 is cut back to 74 and sent.
                         if (_commandBuilder.Length >= _maxCommandSize)
                         {
-                            _commandBuilder.Length = lastCmdIndex;
+                            if (lastCmdIndex > 0)
+                            {
+                                _commandBuilder.Length = lastCmdIndex;
+                                paramIndex--;
+                            }
                             listGetCommands.Add(_commandBuilder.ToString());
                             _commandBuilder.Length = 0;
-                            paramIndex--;
                         }
                     }
 
@@ -1222,6 +1230,7 @@ namespace Jalvador.MotionPerfect
                     throw new ApplicationException(StringTable.StrAddingParametersToDifferentBlockType);
                 }
 
+                _mgc.ResetCache();
                 _mgc.Init(items, context);
             }
 
