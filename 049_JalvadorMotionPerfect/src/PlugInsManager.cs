@@ -830,7 +830,7 @@ namespace Jalvador.MotionPerfect
         {
             if (!Path.IsPathRooted(path))
             {
-                return Path.Combine(isSystem ? s_MPSystemPlugInsSubFolder : s_MPUserPlugInsSubFolder, path);
+                return Path.Combine(isSystem ? s_MPSystemPlugInsSubFolder : s_MPUserPlugInsSubFolder, Uri.UnescapeDataString(path));
             }
             else
             {
