@@ -1342,7 +1342,7 @@ namespace Jalvador.MotionPerfect
 				if (program != null)
 					{
 					// Get document
-					IDocumentContainer dc = program.Controller.MainWindow.HasOpenedDocumentFor(program);
+					IDocumentContainer dc = program.Controller != null ? program.Controller.MainWindow.HasOpenedDocumentFor(program) : null;
 					if (dc == null)
 						{
 						// Open document
