@@ -178,16 +178,16 @@ namespace Jalvador.MotionPerfect
         #endregion
 
         /// <summary>
-        /// On load, counts programs per positive startup process. For example, two programs both on
-        /// process 3 give a count of 2 and lead to the reset prompt. Process 0 is not counted here,
-        /// although UpdateComboListItem still marks it used.
+        /// On load, counts programs per non-negative startup process. For example, two programs both on
+        /// process 3 give a count of 2 and lead to the reset prompt. Process 0 is counted as well,
+        /// as UpdateComboListItem also marks it used.
         /// </summary>
         private void __Window_Loaded(object sender, RoutedEventArgs e)
         {
             var dictionary = new Dictionary<int, int>();
             foreach (var item in ProgramItems)
             {
-                if (item.StartupProcess > 0) // only 1 can flag as the boot startup process - however no-startup process is supported with multiple settings to that option (less than zero)
+                if (item.StartupProcess >= 0) // only 1 can flag as the boot startup process - however no-startup process is supported with multiple settings to that option (less than zero)
                 {
                     if (dictionary.Keys.Contains(item.StartupProcess))  // identify the duplicate process flags on item.StartupProcess
                     {
