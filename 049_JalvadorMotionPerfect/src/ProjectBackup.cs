@@ -426,13 +426,13 @@ namespace Jalvador.MotionPerfect
 					int maxBackupCount = Properties.ProjectBackupSettings.Default.MaxProjectBackupCount;
 					if(directories.Length > maxBackupCount)
 					{
-						// ordinal comparison sorts the folder names from the oldest to the newest one
+						// ordinal comparison of the timestamps sorts the folders from the oldest to the newest one
 						using(SimpleProgressHelper progressHelper = new SimpleProgressHelper(CancelableOperation.Progress, true, true))
 						{
-							// Names share a prefix and a fixed-width timestamp, so ordinal sort
-							// puts the oldest first and the first Length minus maxBackupCount
-							// entries are deleted.
-							Array.Sort(directories, StringComparer.OrdinalIgnoreCase);
+							// Names end with a fixed-width timestamp, so ordinal sort of that
+							// ending puts the oldest first and the first Length minus
+							// maxBackupCount entries are deleted.
+							Array.Sort(directories, (a, b) => string.CompareOrdinal(GetFolderTimeKey(a), GetFolderTimeKey(b)));
 							// remove the oldest n projects
 							for(int i = 0, count = directories.Length - maxBackupCount; i < count; i++)
 							{
@@ -565,6 +565,11 @@ namespace Jalvador.MotionPerfect
 			// disk.
 			MoveBackupFolder(GetBackupFolderPath(), newName);
 			FolderName = newName;
+		}
+		private static string GetFolderTimeKey(string folderPath)
+		{
+			string name = Path.GetFileName(folderPath);
+			return name.Length >= _timeFormat.Length ? name.Substring(name.Length - _timeFormat.Length) : name;
 		}
 		private string GetFolderPrefix(bool isUserBackup)
 		{
