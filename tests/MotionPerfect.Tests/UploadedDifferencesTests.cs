@@ -53,5 +53,25 @@ namespace MotionPerfect.Tests
 
             Assert.Equal("a = 1\r\nb = 7\r\nc = 3\r\n", mi.Document.Text);
         }
+
+        [Fact]
+        public void ResolvingAgainAfterAFailedResolveWasRolledBackGivesTheControllerText()
+        {
+            const string controllerText = "BASE(0)\r\nMOVE(100)\r\nPRINT x\r\n\r\n";
+            FileMismatch mi = Compare("base(0)\r\nmove(100)  \r\nprint  x\r\n", controllerText);
+            // a failed resolve is undone and its flags reset (ProgramUploadCheck.Resolve)
+            mi.Document.UndoStack.StartUndoGroup(mi);
+            foreach (Difference d in mi.Differences)
+                d.Resolve();
+            mi.Document.UndoStack.EndUndoGroup();
+            mi.Document.UndoStack.Undo();
+            foreach (Difference d in mi.Differences)
+                d.IsResolved = false;
+
+            foreach (Difference d in mi.Differences)
+                d.Resolve();
+
+            Assert.Equal(controllerText, mi.Document.Text);
+        }
     }
 }

@@ -61,6 +61,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                     foreach (Segment segment in _occurences)
                         segment.IsReplaced = value;
                     _isResolved = value;
+                    NotifyPropertyChanged("IsResolved");
                 }
             }
         }
@@ -80,6 +81,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                     foreach (Segment segment in _occurences)
                         segment.IsSelected = value;
                     _isSelected = value;
+                    NotifyPropertyChanged("IsSelected");
                 }
             }
         }
@@ -117,6 +119,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             foreach (Segment occur in _occurences)
                 occur.Replace(occur.Replacement);
             _isResolved = true;
+            NotifyPropertyChanged("IsResolved");
         }
 
         /// <summary>
@@ -238,6 +241,9 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                 if (!_anchor.IsDeleted && !IsReplaced)
                 {
                     this.IsReplaced = true;
+                    // The anchor stays at the start of the replaced text, so an undo puts the
+                    // original text back behind it.
+                    _anchor.MovementType = AnchorMovementType.BeforeInsertion;
                     // Uses the anchor's current offset but the original length, so edits made
                     // inside the segment are not accounted for.
                     _anchor.Document.Replace(_anchor.Offset, _length, replacement);
@@ -317,6 +323,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             foreach (Segment segment in _occurences)
                 segment.Replace(replacement);
             _isResolved = true;
+            NotifyPropertyChanged("IsResolved");
         }
     }
 
