@@ -59,8 +59,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
                         }
                         else
                         {
-                            // Sized from the line count when the analysis is assigned; lines
-                            // beyond it are skipped by ColorizeLine.
+                            // Sized from the line count when the analysis is assigned.
                             int lineCount = _analisys.Document.LineCount;
                             _segments = new List<Difference.Segment>[lineCount];
                             foreach (var d in _analisys.Differences)
@@ -103,12 +102,13 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             protected override void ColorizeLine(DocumentLine line)
             {
                 int lineNumber = line.LineNumber - 1;
-                if (_segments != null && lineNumber < _segments.Length && _segments[lineNumber] != null)
+                if (_segments != null)
                 {
-                    foreach (var s in _segments[lineNumber])
+                    foreach (var s in _segments.Where(segs => segs != null).SelectMany(segs => segs))
                     {
-                        // Skip if the difference is in the other side (or if it has been deleted).
-                        if (!s.IsReplaced && !s.Anchor.IsDeleted)
+                        // Skip if the difference is in the other side (or if it has been deleted),
+                        // or if its anchor is not on this line.
+                        if (!s.IsReplaced && !s.Anchor.IsDeleted && s.Anchor.Line - 1 == lineNumber)
                         {
                             // The end is clipped to the line so a segment never colours past it;
                             // for example, offset 100 with length 30 on a line ending at 120
