@@ -295,6 +295,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 				using (FileCleanupList fileCleanupList = new FileCleanupList(true))
 				{
 					List<CompareEntry> foundDifferencesOnControllerSyncBack = new List<CompareEntry>();
+					List<CheckOnUpload> chosenActions = new List<CheckOnUpload>();
 					// Per-item actions come from actionsOnUpload in the same order as items. When
 					// it runs out, or is null, the descriptor's default is used.
 					using (var e = (actionsOnUpload != null) ? actionsOnUpload.GetEnumerator() : null)
@@ -311,6 +312,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 							{
 								var cmpEntry = new CompareEntry(item);
 								foundDifferencesOnControllerSyncBack.Add(cmpEntry);
+								chosenActions.Add(act);
 								// The project file is snapshotted now, so resolving works on a
 								// copy and the project stays untouched until re-upload succeeds.
 								File.Copy(item.FileNameAndPath, cmpEntry.TmpProjectFile, true);
@@ -336,10 +338,9 @@ namespace Jalvador.MotionPerfect.ProjectCheck
 							{
 								if (!foundDifferencesOnControllerSyncBack[i].success)
 								{
-									// Sorting uses the descriptor's default action, not the action
-									// chosen above, so an overridden action does not decide how a
-									// mismatch is handled.
-									switch (foundDifferencesOnControllerSyncBack[i].ProjectItem.Descriptor.ActionOnUpload)
+									// Sorting uses the action chosen above for each item, so an
+									// overridden action decides how a mismatch is handled.
+									switch (chosenActions[i])
 									{
 										case CheckOnUpload.CheckCRCAndSyncFromController:
 											if (dataToOverwrite == null)
