@@ -211,16 +211,16 @@ namespace Jalvador.MotionPerfect.ProjectCheck
             // Determine startup process for next available process if selectProjectValue not specified
             if (selectProjectValue == null)
             {
-                // Starts from FirstProcessIndex, takes the highest ProcessNum in the list, and
-                // adds one. For example, if FirstProcessIndex is 2 and the list goes up to 9,
-                // startup is 10.
+                // Starts from FirstProcessIndex and takes the highest ProcessNum in the list that
+                // no other program already uses. For example, if FirstProcessIndex is 2, the list
+                // goes up to 9 and 9 is in use, startup is 8.
                 int startup = this.Controller.StaticData.Programs.FirstProcessIndex;
                 foreach (var item in _comboItems)
                 {
-                    if (startup < item.ProcessNum)
+                    UpdateComboListItem(item);
+                    if (!item.IsUsed && startup < item.ProcessNum)
                         startup = item.ProcessNum;
                 }
-                startup++;
                 StartupProcess = startup;
             }
             else
