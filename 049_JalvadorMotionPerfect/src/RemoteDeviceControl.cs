@@ -115,16 +115,16 @@ namespace Jalvador.MotionPerfect
       }
 
       /// <summary>
-      /// Attaching handlers after InitAll adds a second subscription to handlers InitAll has
-      /// already attached; OnHibernate and Dispose remove one subscription each.
+      /// Handlers InitAll has already attached are detached before attaching again, so one
+      /// subscription remains; OnHibernate and Dispose remove it.
       /// </summary>
       protected override void OnWakeUp()
       {
         base.OnWakeUp();
         InitAll();
         ((IFunctionalityProvider)base.Factory).OnFunctionalityConfigurationChanged += FunctionalityConfigurationChangeHandler;
-        if (_gateway != null) _gateway.PropertyChanged += Device_PropertyChanged;
-        if (Device != null) Device.PropertyChanged += Device_PropertyChanged;
+        if (_gateway != null) { _gateway.PropertyChanged -= Device_PropertyChanged; _gateway.PropertyChanged += Device_PropertyChanged; }
+        if (Device != null) { Device.PropertyChanged -= Device_PropertyChanged; Device.PropertyChanged += Device_PropertyChanged; }
       }
 
       protected override void OnHibernate()
@@ -297,6 +297,8 @@ namespace Jalvador.MotionPerfect
           // device.
           if (Device != null)
             Device.PropertyChanged -= Device_PropertyChanged;
+          if (_gateway != null)
+            _gateway.PropertyChanged -= Device_PropertyChanged;
 
           if (!string.IsNullOrEmpty(gatewayConfig))
           {
