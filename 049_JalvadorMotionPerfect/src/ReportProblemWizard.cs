@@ -431,7 +431,7 @@ namespace Jalvador.MotionPerfect
 
                 // Recipients may be separated by commas, semicolons or spaces; RecipientList must
                 // be non-null here.
-                foreach (var recipient in options.RecipientList.Split(new char[] { ',', ';', ' '}))
+                foreach (var recipient in options.RecipientList.Split(new char[] { ',', ';', ' '}, StringSplitOptions.RemoveEmptyEntries))
                 {
                     message.AddRecepientTO(recipient.Trim());
                 }
