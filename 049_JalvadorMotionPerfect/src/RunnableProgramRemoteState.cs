@@ -543,6 +543,7 @@ namespace Jalvador.MotionPerfect
                 else
                 {
                     _lastOperationStartToken = Guid.Empty;
+                    ReleaseAsyncHandlers();
                 }
             }
             finally
