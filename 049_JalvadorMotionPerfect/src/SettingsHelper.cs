@@ -385,7 +385,7 @@ namespace Jalvador.MotionPerfect
                                 int group_minorVer = -1;
                                 if (int.TryParse(minorGroup.Value, out group_minorVer))
                                 {
-                                    if (minorVer <= 0 || minorVer < group_minorVer)
+                                    if (group_majorVer == majorVer && (minorVer <= 0 || minorVer < group_minorVer))
                                     {
                                         minorVer = group_minorVer;
                                         highestBellaDexDataFolder = aBellaDexDataFolder;
