@@ -163,7 +163,9 @@ namespace Jalvador.MotionPerfect
             }
             // Closing before reopening makes the popup place itself again at the current mouse
             // point.
-            _popup.IsOpen = false;
+            var popup = _popup;
+            popup.IsOpen = false;
+            _popup = popup;
             _popup.InitWith(applyHandler, validateHandler, currentSettings, instances, sm, isConnectionSettingsMode);
 
             _popup.PlacementTarget = relativeTo;
