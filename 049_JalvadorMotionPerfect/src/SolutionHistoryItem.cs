@@ -72,6 +72,10 @@ namespace Jalvador.MotionPerfect
             {
                 _fileName = element.GetAttribute(_keyFileName);
             }
+            else
+            {
+                _fileName = string.Empty;
+            }
             // False tells the caller that the named file no longer exists on disk.
             return IsDefault || File.Exists(FileName);
         }
