@@ -163,7 +163,7 @@ namespace Jalvador.MotionPerfect
             if (MainWindow.Instance?.Project != null)
             {
                 // Invoke blocks the caller until the download finishes on the UI thread. Nothing
-                // happens without an open project, and exceptions do not reach the caller.
+                // happens without an open project, and exceptions reach the caller.
                 MainWindow.Instance.Dispatcher.Invoke(() =>
                 {
                     try
@@ -171,7 +171,7 @@ namespace Jalvador.MotionPerfect
                         Controller.DownloadContents(destinationFolder, downloadPrograms, downloadHidenContent);
                     }
                     catch (System.Exception)
-                    { }
+                    { throw; }
                 });
             }
         }
@@ -185,7 +185,7 @@ namespace Jalvador.MotionPerfect
             if (MainWindow.Instance?.Project != null)
             {
                 // Same rules as ControllerDownloadContents: synchronous, requires an open project,
-                // and exceptions stay on the UI thread.
+                // and exceptions reach the caller.
                 MainWindow.Instance.Dispatcher.Invoke(() =>
                 {
                     try
@@ -193,7 +193,7 @@ namespace Jalvador.MotionPerfect
                         MainWindow.Instance.Project.SaveContentToFolder(folderName, components, cleanupMode);
                     }
                     catch (System.Exception)
-                    { }
+                    { throw; }
                 });
             }
         }
