@@ -130,7 +130,7 @@ namespace Jalvador.MotionPerfect
                                     if (runnable != null && runnable.IsRunning)
                                     {
                                         if (MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
-                                                              string.Format(LocalResources.StringTable.StrProgram0IsRunningAskStopExecution, projectItem.DisplayName),
+                                                              string.Format(LocalResources.StringTable.StrProgram0IsRunningAskStopExecution, projectItem != null ? projectItem.DisplayName : item.RemoteState.ItemName),
                                                               TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Ok)
                                             throw new OperationCanceledException();
 
