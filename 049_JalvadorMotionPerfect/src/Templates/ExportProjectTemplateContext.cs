@@ -904,6 +904,7 @@ namespace Jalvador.MotionPerfect.Templates
         {
             // Check if template with same display name exists and ask to replace it.
             IEnumerable<ProjectTemplate> templates = Singleton<ProjectTemplateManagerImpl>.Instance.GetTemplates(PredefinedObject.PredefinedObjectType.USER, true);
+            ProjectTemplate replacedTemplate = null;
 
             if (templates != null)
             {
@@ -921,9 +922,8 @@ namespace Jalvador.MotionPerfect.Templates
                         throw new OperationCanceledException();
                     }
 
-                    // The old template is deleted before validation and saving, so a later
-                    // validation or save failure leaves neither the old nor the new template.
-                    Singleton<ProjectTemplateManagerImpl>.Instance.DeleteCustomTemplate(template);
+                    // The old template is deleted only after validation, just before saving.
+                    replacedTemplate = template;
                 }
             }
 
@@ -962,6 +962,11 @@ namespace Jalvador.MotionPerfect.Templates
             if (SpecifyMinFwVersion)
             {
                 minFwVersion = MinFwVersion;
+            }
+
+            if (replacedTemplate != null)
+            {
+                Singleton<ProjectTemplateManagerImpl>.Instance.DeleteCustomTemplate(replacedTemplate);
             }
 
             // Notify Templatemanager to create a template
