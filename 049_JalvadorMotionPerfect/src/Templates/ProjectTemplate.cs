@@ -498,7 +498,8 @@ namespace Jalvador.MotionPerfect.Templates
 
 			// A name change renames the template folder, deleting any folder already using the new
 			// name.
-			if (string.Compare(templateName, DisplayName, true) != 0)
+			if ((string.Compare(templateName, DisplayName, true) != 0) &&
+				(string.Compare(templateName, new DirectoryInfo(_path).Name, true) != 0))
 			{
 				string dstLocation = Path.Combine(Directory.GetParent(_path).FullName, templateName);
 				if (Directory.Exists(dstLocation))
