@@ -222,7 +222,7 @@ namespace Jalvador.MotionPerfect.Templates {
         private void Cmd_Delete_Execute(object sender, ExecutedRoutedEventArgs e) {
             ProjectTemplate template = __templates.SelectedItem as ProjectTemplate;
             if (template != null) {
-                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.StrDeleteTemplate, StringTable.StrAreYouSureYouWantToDeleteThisTemplate, TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Ok) {
+                if (MPMessageBox.Show(MPMessageBox.Outlook.Question, _mw.Window, StringTable.StrDeleteTemplate, StringTable.StrAreYouSureYouWantToDeleteThisTemplate, TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Yes) {
                     return;
                 }
                 if (!MainWindowExtensions.RunTryCatchBlock(_mw, new Action(() => {
