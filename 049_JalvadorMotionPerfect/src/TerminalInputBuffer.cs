@@ -73,12 +73,16 @@ namespace Jalvador.MotionPerfect
 						int free = _bufferSize - _elemsInBuffer;
 						int overflowLen = length - free;
 						// At least a tenth of the buffer (1638 of 16384) or the overflow amount is
-						// dropped, whichever is larger. With 16000 stored and 1000 incoming, free
+						// dropped, whichever is larger, but never more than is stored. With 16000 stored and 1000 incoming, free
 						// is 384, overflow is 616, and 1638 are dropped.
 						int filling = _bufferSize / 10;
 						if (filling < overflowLen)
 						{
 							filling = overflowLen;
+						}
+						if (filling > _elemsInBuffer)
+						{
+							filling = _elemsInBuffer;
 						}
 						_tail += filling;
 						_elemsInBuffer -= filling;
