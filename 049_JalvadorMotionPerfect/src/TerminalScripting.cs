@@ -234,7 +234,7 @@ namespace Jalvador.MotionPerfect
             TimeSpan max = TimeSpan.MaxValue;
             WaitFor(condition, max.TotalMilliseconds);
 
-            _continue = true;
+            _continue = !IsScriptRunning;
             _isStopping = false;
         }
 
