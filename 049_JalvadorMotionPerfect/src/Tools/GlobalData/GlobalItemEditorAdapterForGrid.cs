@@ -214,13 +214,14 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
       public bool NavigateTo(IGlobalItem target)
       {
+         GlobalItemDataGridTree previousTree = this.SelectedTree;
+
          // Select tree
          if (target is DataTypeStructure)
          {
             // This check is a plain "if", not part of the else-if chain below. A structure is
             // matched only here and falls through the later checks unchanged. In Variables mode no
-            // tree has these names, so FirstOrDefault returns null and the NavigateTo call after
-            // the chain would throw.
+            // tree has these names, so FirstOrDefault returns null and the previous tree is kept.
             this.SelectedTree = _trees.FirstOrDefault(t => t.Name == StringTable.StrStructure);
          }
 
@@ -240,6 +241,12 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
          {
             // Variables mode has exactly one tree, so index 0 is the variables tree.
             this.SelectedTree = _trees[0];
+         }
+
+         if (this.SelectedTree == null)
+         {
+            this.SelectedTree = previousTree;
+            return false;
          }
 
          // Let the tree to navigate to a specific item
