@@ -1330,7 +1330,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 IDataTypeSelectableItem itemByName = GetItemByName(supportedType);
                 // For Direct and Table bindings, module struct and class types are left out of the
                 // type choices.
-                if (member is IBindingTarget bindingTarget && (bindingTarget.Binding.VariableBindingType == BindingType.Direct || bindingTarget.Binding.VariableBindingType == BindingType.Table))
+                if (member is IBindingTarget bindingTarget && bindingTarget.Binding != null && (bindingTarget.Binding.VariableBindingType == BindingType.Direct || bindingTarget.Binding.VariableBindingType == BindingType.Table))
                 {
                     if (itemByName.Group != TypeGroup.ModuleStruct && itemByName.Group != TypeGroup.ModuleClass)
                     {
