@@ -88,8 +88,8 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                 if (_selectedType != value)
                 {
                     // This flag tells the StringLength setter to keep the _oldSize captured here.
-                    // It stays set until the next VariableType assignment, which either clears it
-                    // (same value) or sets it again.
+                    // It stays set until a StringLength change is stored, or until the next
+                    // VariableType assignment, which either clears it (same value) or sets it again.
                     _isTypeChanged = true;
 
                     var newSize = 0;
@@ -188,6 +188,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                     }
 
                     _stringLength = value;
+                    _isTypeChanged = false;
 
 
                     IBindingManager bindManager = Manager != null ? (HasBinding && Binding != null ? Manager.Project.GetBindingManager(Binding.VariableBindingType) : null) : null;
@@ -829,10 +830,10 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData.Views
                         return;
                     }
 
-                    // The length is assigned before the type. Each setter then runs its own
+                    // The type is assigned before the length. Each setter then runs its own
                     // free-space check, in addition to the combined check above.
-                    StringLength = newSize;
                     VariableType = newName;
+                    StringLength = newSize;
                 }
             }
         }
