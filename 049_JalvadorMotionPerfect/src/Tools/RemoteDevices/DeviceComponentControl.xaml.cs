@@ -196,7 +196,7 @@ namespace Jalvador.MotionPerfect.Tools.RemoteDevices
             }
 
             /// <summary>
-            /// OnWakeUp subscribes to gateway events, but this method never unsubscribes from them.
+            /// OnWakeUp subscribes to gateway events, and this method unsubscribes from them.
             /// </summary>
             protected override void OnHibernate()
             {
@@ -205,6 +205,8 @@ namespace Jalvador.MotionPerfect.Tools.RemoteDevices
                 var notifyCollectionChanged = RemoteDeviceManager.Gateways as System.Collections.Specialized.INotifyCollectionChanged;
                 if (notifyCollectionChanged != null)
                     notifyCollectionChanged.CollectionChanged -= OnGatewaysChanged;
+
+                UnsubscribeForGatewayEvents();
 
                 // Clearing the component also destroys the view.
                 Component = null;
