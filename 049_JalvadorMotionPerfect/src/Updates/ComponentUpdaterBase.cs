@@ -146,6 +146,9 @@ namespace Jalvador.MotionPerfect.Updates
                     catch (Exception)
                     {
                     }
+
+                    if (!x.IsCancel())
+                        MessageBox.Show(x.Message, title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -227,9 +230,11 @@ namespace Jalvador.MotionPerfect.Updates
         {
             operationCanceled = false;
             bool downloading = true;
+            Exception downloadError = null;
 
             client.DownloadFileCompleted += (o, e) =>
             {
+                downloadError = e.Error;
                 downloading = false;
             };
 
@@ -261,6 +266,9 @@ namespace Jalvador.MotionPerfect.Updates
                                 throw new CancelableOperationException();
                             }
                         }
+
+                        if (downloadError != null)
+                            throw new ApplicationException(downloadError.Message, downloadError);
                     }, new SimpleCommunicationsContext(), 500);
                 }
                 catch (Exception x)
