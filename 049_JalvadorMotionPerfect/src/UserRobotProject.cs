@@ -342,10 +342,15 @@ namespace Jalvador.MotionPerfect
                 if (Loaded != null)
                     Loaded(this, EventArgs.Empty);
             }
+            catch (ProjectLoadException)
+            {
+                Reset();
+                throw;
+            }
             catch (XmlException ex)
             {
-                // Only XML and IO errors are handled here. A ProjectLoadException thrown by
-                // LoadFromXml passes straight through without this Reset.
+                // XML and IO errors are wrapped here. A ProjectLoadException thrown by
+                // LoadFromXml is rethrown after its own Reset.
                 Reset();
                 throw new ProjectLoadException(ex.Message, ex);
             }
@@ -569,8 +574,9 @@ namespace Jalvador.MotionPerfect
             if (newItemName == item.ItemName)
                 return;
 
-            // The duplicate check asks the controller, not this project.
-            if (Controller.FindItemByName<IProjectItem>(newItemName) != null)
+            // The duplicate check asks this project, ignoring the item itself.
+            IProjectItem existingItem = FindItemByName<IProjectItem>(newItemName);
+            if (existingItem != null && existingItem != item)
                 throw new ApplicationException(StringTable.StrItemWithSuchNameAlreadyExistInTheProject);
 
             if (RegistryProjectItemDescriptors.IsNameReserved(newItemName, itemDescriptor))
