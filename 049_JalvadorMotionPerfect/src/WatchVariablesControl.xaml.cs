@@ -1141,6 +1141,7 @@ namespace Jalvador.MotionPerfect
             lock (this._contexts)
             {
                 contextCopy.AddRange(this._contexts);
+                this._contexts.Clear();
             }
             this.DisposeContext(contextCopy);
         }
@@ -2200,8 +2201,8 @@ namespace Jalvador.MotionPerfect
             {
                 // The bit selection is removed before matching, so "VR(3).2" can be recognised as
                 // VR(3).
-                compositeName = _simpleContext.GetVariableFromExpresion( tool, compositeName, out string _);
-                return _simpleContext.RecogniseComposedVariableName(tool, compositeName,
+                string variableName = _simpleContext.GetVariableFromExpresion( tool, compositeName, out string _);
+                return _simpleContext.RecogniseComposedVariableName(tool, variableName,
                     out baseName, ref contextName, locationInfo, out contextError, out contextErrorCanBeCleared);
             }
 
