@@ -351,12 +351,15 @@ namespace Jalvador.MotionPerfect
                 baseController_t staticData = (baseController_t)Tool.Controller.StaticData;
                 if (staticData != null)
                 {
-                    AddItem(items, StringTable.StrMaxAxes, staticData.Axes.MaxAxes.ToString(), StringTable.StrDescriptionInfoMaxAxes);
-                    if (staticData.Axes.MaxPhysicalAxesSpecified)
+                    if (staticData.Axes != null)
+                    {
+                        AddItem(items, StringTable.StrMaxAxes, staticData.Axes.MaxAxes.ToString(), StringTable.StrDescriptionInfoMaxAxes);
+                    }
+                    if (staticData.Axes != null && staticData.Axes.MaxPhysicalAxesSpecified)
                     {
                         AddItem(items, StringTable.StrMaxPhysicalAxes, staticData.Axes.MaxPhysicalAxes.ToString(), StringTable.StrDescriptionInfoMaxPhysicalAxes);
                     }
-                    if (staticData.Axes.ModuleAxesSpecified)
+                    if (staticData.Axes != null && staticData.Axes.ModuleAxesSpecified)
                     {
                         AddItem(items, StringTable.StrModuleAxes, staticData.Axes.ModuleAxes.ToString(), StringTable.StrModuleAxesDescription);
                     }
@@ -1603,8 +1606,13 @@ namespace Jalvador.MotionPerfect
                 Controller controller = base.Controller as Controller;
                 _control.AddModulesTreeViewItems(controller);
                 _control.BeginRobotTracking();
+                if (_control._itemsSyncMultiSelectManager == null)
+                {
+                    _control._itemsSyncMultiSelectManager = new TreeViewMultiSelectManager(_control.__treeView, _control.__tviItemsSync);
+                }
                 // WatchdogRefresh is in seconds and StartUpdate takes milliseconds. For example, 2
                 // gives 2000.
+                _updater?.Dispose();
                 _updater = base.Controller.PeriodicUpdater.StartUpdate(Properties.Settings.Default.WatchdogRefresh * 1000);
                 controller.TimeInterpolator.Enable();
                 AsyncUpdate(true);
@@ -1694,6 +1702,11 @@ namespace Jalvador.MotionPerfect
                 }
                 controller.ActiveAxisListChanged -= OnAxisListChanged;
                 controller.TimeInterpolator.Disable();
+                if (_updater != null)
+                {
+                    _updater.Dispose();
+                    _updater = null;
+                }
                 // Removes and disposes every axis row, which also drops their axis subscriptions.
                 SyncAxesItems(true);
 
@@ -2061,8 +2074,8 @@ namespace Jalvador.MotionPerfect
                 }
 
                 /// <summary>
-                /// Disposing the row also disposes the wrapped axis object, not only the
-                /// PropertyChanged subscription. Afterwards _axis is null, so a second Dispose does
+                /// Disposing the row drops the PropertyChanged subscription. The wrapped axis object
+                /// belongs to the controller. Afterwards _axis is null, so a second Dispose does
                 /// nothing.
                 /// </summary>
                 public override void Dispose()
@@ -2070,7 +2083,6 @@ namespace Jalvador.MotionPerfect
                     if (_axis != null)
                     {
                         ((INotifyPropertyChanged)_axis).PropertyChanged -= OnAxisPropertyChanged;
-                        ((IDisposable)_axis).Dispose();
                         _axis = null;
                     }
                 }
