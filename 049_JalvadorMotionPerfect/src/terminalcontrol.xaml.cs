@@ -1195,7 +1195,7 @@ namespace Jalvador.MotionPerfect
             Factory.AddUICreator(ToolBarParentKey, ToolbarButtonKey, () => MyResources[ButtonStaticResourceKey],
                                  configuration, settings);
 
-            if (menuAccessible)
+            if (dropDownAccessible)
             {
                 Factory.AddUICreator(ToolBarParentKey, ToolbarDropDownButtonKey, () =>
                 {
