@@ -37,7 +37,7 @@ CAMBOX(tablestart,tablestop,1,l_dist,l_axis,options,start_pos) AXIS(m_axis)
             BasicCodeHelper.WriteProperty("-->LinkAxis", _move.LinkAxis, stream);
             BasicCodeHelper.WriteProperty("-->LinkDistance", _move.LinkDistance, stream);
             // The header writes the four start-condition flags as an integer. The program text
-            // below uses only start_on_mark, start_on_pos and repeat.
+            // below adds all four start-condition flags and repeat to options.
             BasicCodeHelper.WriteProperty("-->LinkOptions", (int)(_move.LinkOptions & (LinkOptionsValues.start_on_mark | LinkOptionsValues.start_on_markb | LinkOptionsValues.start_on_r_mark | LinkOptionsValues.start_on_pos)), stream);
             BasicCodeHelper.WriteProperty("-->LinkRepeat", _move.LinkOptions.HasFlag(LinkOptionsValues.repeat), stream);
         }
@@ -56,7 +56,7 @@ CAMBOX(tablestart,tablestop,1,l_dist,l_axis,options,start_pos) AXIS(m_axis)
                     ((_move.LinkOptions & LinkOptionsValues.start_on_mark) == LinkOptionsValues.start_on_mark) ? string.Empty : "no",
                     ((_move.LinkOptions & LinkOptionsValues.start_on_pos) == LinkOptionsValues.start_on_pos) ? string.Empty : "no",
                     ((_move.LinkOptions & LinkOptionsValues.repeat) == LinkOptionsValues.repeat) ? string.Empty : "no",
-                    (int)(_move.LinkOptions & LinkOptionsValues.start_on_mark),
+                    (int)(_move.LinkOptions & (LinkOptionsValues.start_on_mark | LinkOptionsValues.start_on_markb | LinkOptionsValues.start_on_r_mark)),
                     (int)(_move.LinkOptions & LinkOptionsValues.start_on_pos),
                     (int)(_move.LinkOptions & LinkOptionsValues.repeat),
                     _move.CamboxStartPos));
