@@ -142,7 +142,7 @@ k3 = x_out(4)
 FOR i = 0 TO (points-1)
 	x = i / (points-1)
 	IF x < x1 THEN
-		y = start_y
+		y = 0.0
 	ELSE
 		IF x < x2 THEN
 			factor = PI / (x2 - x1)
