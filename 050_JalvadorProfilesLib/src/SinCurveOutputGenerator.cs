@@ -60,12 +60,12 @@ NEXT i
                     // at twice excitationDistance at x = 0.5.
                     var x = (double)i / (tableLength - 1);
                     var arg2pix = 2 * Math.PI * x;
-                    // Speed and acceleration are derivatives with respect to x; acceleration omits
+                    // Speed and acceleration are derivatives with respect to x; acceleration includes
                     // the 2*PI factor of the true derivative.
                     positions[i] = new ProfilePoint(x, this,
                         offset + excitationDistance * (x - Math.Sin(arg2pix) / (2 * Math.PI)),
                         excitationDistance * (1 - Math.Cos(arg2pix)),
-                        excitationDistance * Math.Sin(arg2pix));
+                        excitationDistance * 2 * Math.PI * Math.Sin(arg2pix));
                 }
 
                 MaxTablePointValue = ProfileHorizontalDimension.FindMaxValue(sector, sector.Move);
