@@ -62,7 +62,7 @@ NEXT i
                     positions[i] = new ProfilePoint(x, this,
                         offset + baseDist * x + excitationDist * (x - Math.Sin(arg2pix) / 2 / Math.PI),
                         baseDist + excitationDist * (1 - Math.Cos(arg2pix)),
-                        excitationDist * Math.Sin(arg2pix));
+                        excitationDist * 2 * Math.PI * Math.Sin(arg2pix));
                 }
 
                 MaxTablePointValue = ProfileHorizontalDimension.FindMaxValue(sector, sector.Move);
