@@ -42,6 +42,14 @@ namespace Jalvador.Lib3D
             // Focus on any click so keyboard handlers such as Escape in the view tools reach this
             // control.
             MouseDown += (o, e) => Focus();
+            // The static Rendering event is only hooked while the control is in the visual tree.
+            Unloaded += (o, e) => CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            Loaded += (o, e) =>
+            {
+                CompositionTarget.Rendering -= CompositionTarget_Rendering;
+                if (Engine != null && Engine.Device != null)
+                    CompositionTarget.Rendering += CompositionTarget_Rendering;
+            };
             _D3DImage = new D3DImage();
             // When the front buffer comes back (for example after a device loss), render at once
             // so the image is not left blank.
