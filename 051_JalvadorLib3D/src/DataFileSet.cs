@@ -66,9 +66,12 @@ namespace Jalvador.Lib3D
 		public string RemoveRootPath(string file)
 		{
 			string relativeOrAbsolutePath;
-			// Only the leading characters are compared, ignoring case, so a sibling folder whose
-			// name starts with the root name also matches.
-			if (String.Compare(file, 0, RootPath, 0, RootPath.Length, StringComparison.OrdinalIgnoreCase) == 0)
+			// Only the leading characters are compared, ignoring case, and the match must end at
+			// a folder boundary so a sibling folder whose name starts with the root name is excluded.
+			if (String.Compare(file, 0, RootPath, 0, RootPath.Length, StringComparison.OrdinalIgnoreCase) == 0
+				&& (RootPath.Length == 0 || file.Length == RootPath.Length
+					|| IsDirectorySeparator(file[RootPath.Length])
+					|| IsDirectorySeparator(RootPath[RootPath.Length - 1])))
 			{
 				int start = RootPath.Length;
 				while (start < file.Length && (file[start] == System.IO.Path.DirectorySeparatorChar || file[start] == System.IO.Path.AltDirectorySeparatorChar))
@@ -90,6 +93,11 @@ namespace Jalvador.Lib3D
 				relativeOrAbsolutePath = file;
 			}
 			return relativeOrAbsolutePath;
+		}
+
+		private static bool IsDirectorySeparator(char c)
+		{
+			return c == System.IO.Path.DirectorySeparatorChar || c == System.IO.Path.AltDirectorySeparatorChar;
 		}
 		#endregion
 

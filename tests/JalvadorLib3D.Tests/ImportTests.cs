@@ -231,5 +231,13 @@ namespace JalvadorLib3D.Tests
 
             Assert.Throws<IOException>(() => CadRobo.FromFile(robo, new List<string>()));
         }
+
+        [Fact]
+        public void FileInASiblingFolderStartingWithTheRootNameIsOutsideTheSet()
+        {
+            var files = new DataFileSet(Path.Combine(_dir, "robot", "arm.mprobo"));
+
+            Assert.Throws<ArgumentException>(() => files.RemoveRootPath(Path.Combine(_dir, "robot2", "arm.stl")));
+        }
     }
 }
