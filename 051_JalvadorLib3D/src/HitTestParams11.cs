@@ -4,6 +4,7 @@ using SharpDX.Direct3D11;
 using Jalvador.Lib3D.Render;
 using SharpDX.DXGI;
 using MapMode = SharpDX.Direct3D11.MapMode;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 
 namespace Jalvador.Lib3D
 {
