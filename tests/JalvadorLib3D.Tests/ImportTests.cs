@@ -222,6 +222,17 @@ namespace JalvadorLib3D.Tests
         }
 
         [Fact]
+        public void LegacyTextRobotFindsAParentJointWhoseNameHasSpaces()
+        {
+            var robo = WriteFile("arm.mprobo", "joint Base Link\ntype Rotary\n\njoint Lower Arm\ntype Linear\nparent Base Link\n");
+
+            var cad = CadRobo.FromFile(robo, new List<string>());
+
+            var joint = Assert.IsType<Joint>(Assert.Single(cad.Children));
+            Assert.Equal("Lower Arm", Assert.Single(joint.Children).Name);
+        }
+
+        [Fact]
         public void RobotGeometryOutsideTheRobotFolderIsRejected()
         {
             WriteFile("outside.stl", AsciiSquare);

@@ -64,7 +64,7 @@ namespace Jalvador.Lib3D.Model
                         }
                         else if (tokens[0].Equals("parent"))
                         {
-                            jc.parentName = tokens[1];
+                            jc.parentName = line.Substring(6).Trim();
                         }
                         else if (tokens[0].Equals("type"))
                         {
