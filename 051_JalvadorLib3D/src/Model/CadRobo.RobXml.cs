@@ -71,6 +71,8 @@ namespace Jalvador.Lib3D.Model
             using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 var roboXml = _xmlSerializer.Deserialize(fs) as XML.robo;
+                if (roboXml.geometries == null)
+                    return Enumerable.Empty<string>();
                 return roboXml.geometries.Select(g => g.file);
             }
         }
@@ -495,6 +497,8 @@ namespace Jalvador.Lib3D.Model
             var geoms = rokisimDef.Geometries;
             var path = Path.GetDirectoryName(fileName);
             var result = new List<string>();
+            if (geoms == null)
+                return result;
             foreach (var geom in geoms)
             {
                 var objFiles = Directory.GetFiles(path, geom.geo + "*.STL");
