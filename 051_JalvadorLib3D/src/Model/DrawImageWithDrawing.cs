@@ -473,6 +473,8 @@ namespace Jalvador.Lib3D.Model
                     {
                         var de = _drawEntriesRefs[i];
                         var r2 = _drawEntriesSizes[i];
+                        if (r2.IsEmpty)
+                            continue;
                         var r3 = rectRes;
                         if (_stackHorizontally)
                         {
