@@ -88,8 +88,8 @@ namespace Jalvador.Lib3D
 							if (verts == null)
 							{
 								verts = new ArrayList(4096);
-								norms = new ArrayList(4096);
-								texcs = new ArrayList(4096);
+								norms = norms ?? new ArrayList(4096);
+								texcs = texcs ?? new ArrayList(4096);
 							}
 
 							verts.Add(new SharpDX.Vector3(
@@ -101,6 +101,8 @@ namespace Jalvador.Lib3D
 						case "vt":
 							// Texture coordinate vertices
 							// Example: vt 0.500000 1 
+							if (texcs == null)
+								texcs = new ArrayList(4096);
 							texcs.Add(new SharpDX.Vector2(
 								float.Parse(els[1], CultureInfo.InvariantCulture),
 								float.Parse(els[2], CultureInfo.InvariantCulture)));
@@ -108,6 +110,8 @@ namespace Jalvador.Lib3D
 
 						case "vn": // Vertex normals
 							// Example: vn 0.000000 0.000000 -1.000000
+							if (norms == null)
+								norms = new ArrayList(4096);
 							norms.Add(new SharpDX.Vector3(
 								float.Parse(els[1], CultureInfo.InvariantCulture),
 								float.Parse(els[2], CultureInfo.InvariantCulture),
