@@ -1,5 +1,6 @@
 using Jalvador.Lib3D;
 using Jalvador.Lib3D.Model;
+using Jalvador.Lib3D.Render;
 using Jalvador.MathLib;
 using SharpDX;
 using Xunit;
@@ -102,6 +103,16 @@ namespace JalvadorLib3D.Tests
             child.PropagatedStateMask = (long)EntityFlags.Reserved.Selected;
 
             Assert.NotEqual(0, parent.CustomState & (long)EntityFlags.Reserved.Selected);
+        }
+
+        [Fact]
+        public void FanWithItsTipInsideAnOffsetRimStepsPastTheTip()
+        {
+            var output = new int[9];
+
+            BufferDataGenerator.WriteFanIndexList(3, 2, 3, output, 0);
+
+            Assert.Equal(new[] { 2, 4, 3, 4, 5, 3, 5, 6, 3 }, output);
         }
     }
 }

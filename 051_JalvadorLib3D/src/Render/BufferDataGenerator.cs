@@ -46,7 +46,7 @@ namespace Jalvador.Lib3D.Render
 			// the tip equals startIndex, the run starts one later so the tip is not reused as a
 			// rim vertex. E.g. segments 3, start 0, tip 4 gives (0,1,4),(1,2,4),(2,3,4). The rim
 			// needs segments+1 vertices.
-			if (tipIndex <= startIndex || tipIndex >= segments)
+			if (tipIndex <= startIndex || tipIndex > startIndex + segments)
 			{
 				int start = (tipIndex == startIndex) ? startIndex + 1 : startIndex;
 				for(int i = 0; i < segments; i++)
@@ -64,11 +64,11 @@ namespace Jalvador.Lib3D.Render
 				{
 					// Here the tip sits inside the rim run, and indices step past it once they
 					// reach it.
-					int offs = (i * 3) + writeAt + startIndex;
-					if (i == tipIndex)
+					int offs = (i * 3) + writeAt;
+					if (i + startIndex == tipIndex)
 						start = startIndex + 1;
 					output[offs] = i + start;
-					if (i + 1 == tipIndex) start = startIndex + 1;
+					if (i + 1 + startIndex == tipIndex) start = startIndex + 1;
 					output[offs + 1] = i + 1 + start;
 					output[offs + 2] = tipIndex;
 				}
