@@ -163,10 +163,10 @@ namespace Jalvador.Lib3D.Render
                         vertex.TextureCoord = new Vector2(u, w);
                         if (calcTangents)
                         {
-                            // st holds the cosine and ct the sine. The bitangent uses the same
+                            // st holds the sine and ct the cosine of the polar angle. The bitangent uses the same
                             // formula as the ring vertices of the UV sphere.
-                            float st = (float)Math.Cos(theta);
-                            float ct = (float)Math.Sin(theta);
+                            float st = (float)Math.Sin(theta);
+                            float ct = (float)Math.Cos(theta);
                             float sp = (float)Math.Cos(phi);
                             float cp = (float)Math.Sin(phi);
                             Vector3 tangent = new Vector3(-cp, sp, 0);
@@ -852,6 +852,14 @@ namespace Jalvador.Lib3D.Render
                         vertices[2 * vtxRingCnt + i].Normal = tmp;
                         // The third ring is collapsed onto the apex at +Z, keeping one vertex for
                         // each ring position so each has its own normal.
+                        vertices[2 * vtxRingCnt + i].Position = Vector3.UnitZ;
+                    }
+                }
+                else
+                {
+                    int vtxRingCnt = BufferDataGenerator.GetRingVertexCount(segments);
+                    for (int i = 0; i < vtxRingCnt; ++i)
+                    {
                         vertices[2 * vtxRingCnt + i].Position = Vector3.UnitZ;
                     }
                 }
