@@ -163,7 +163,7 @@ namespace Jalvador.Lib3D.Render
 				*/
 
 				Matrix matWorldLetter = Matrix.Scaling(letterHeight);
-				Matrix vp1 = fp.CameraParameters.Viewport;
+				Matrix vp1 = matLocalToWorld * fp.CameraParameters.Viewport;
 
 				Vector3 D = Vector3.Zero;
 				Vector3 s0, s1;
@@ -220,7 +220,7 @@ namespace Jalvador.Lib3D.Render
 				// The letter's depth is the camera-space Z of the axis tip, so the depth test
 				// against the scene still applies in the orthographic pass.
 				matWorldLetter.M43 = vp1.M13 * D.X + vp1.M23 * D.Y + vp1.M33 * D.Z + vp1.M43;
-				D = fp.CameraParameters.WorldToScreen(D);
+				D = fp.CameraParameters.WorldToScreen(Vector3.TransformCoordinate(D, matLocalToWorld));
 				matWorldLetter.M41 = (float)Math.Round(D.X) + offset + shift.X;
 				// Screen Y points down while camera-space Y points up, so the vertical shift is
 				// subtracted.
@@ -267,7 +267,7 @@ namespace Jalvador.Lib3D.Render
 
 				D.Y = scale;
 				matWorldLetter.M43 = vp1.M13 * D.X + vp1.M23 * D.Y + vp1.M33 * D.Z + vp1.M43;
-				D = fp.CameraParameters.WorldToScreen(D);
+				D = fp.CameraParameters.WorldToScreen(Vector3.TransformCoordinate(D, matLocalToWorld));
 				matWorldLetter.M41 = (float)Math.Round(D.X) + offset + shift.X;
 				matWorldLetter.M42 = (float)Math.Round(D.Y) + offset - shift.Y;
 
@@ -309,7 +309,7 @@ namespace Jalvador.Lib3D.Render
 
 				D.Z = scale;
 				matWorldLetter.M43 = vp1.M13 * D.X + vp1.M23 * D.Y + vp1.M33 * D.Z + vp1.M43;
-				D = fp.CameraParameters.WorldToScreen(D);
+				D = fp.CameraParameters.WorldToScreen(Vector3.TransformCoordinate(D, matLocalToWorld));
 				matWorldLetter.M41 = (float)Math.Round(D.X) + offset + shift.X;
 				matWorldLetter.M42 = (float)Math.Round(D.Y) + offset - shift.Y;
 
