@@ -403,6 +403,7 @@ namespace Jalvador.Lib3D.Render
                 int newHeight = reset || _renderTarget == null ? height : BiggerOrRounded(_renderTarget.Description.Height, height);
 
                 // Remove old buffers and resize
+                _deviceContext.OutputMerger.SetRenderTargets((DepthStencilView)null, (RenderTargetView)null);
                 Utilities.Dispose(ref _surface9);
                 Utilities.Dispose(ref _texture9);
 
@@ -721,7 +722,7 @@ namespace Jalvador.Lib3D.Render
 
         public override Boolean IsLightEnabled(Int32 index)
         {
-            return _lightControl.enabledLights[index];
+            return _lightControl.enabledLights[index + 1];
         }
 
         void SetBooleanFlagInLightControl(ref SharpDX.Bool4 booleanFlag, int index, bool value)
@@ -821,7 +822,8 @@ namespace Jalvador.Lib3D.Render
             int sizeOfVertex = Marshal.SizeOf(typeof(T));
 
             // Create or initialize the DX resource
-            int requiredSizeInBytes = primitiveCount * sizeOfVertex;
+            int vertexCount = CalcVertexCountFromPrimitiveCount(primitiveType, primitiveCount);
+            int requiredSizeInBytes = vertexCount * sizeOfVertex;
             if (_bufUserVertices == null || _bufUserVertices.Description.SizeInBytes < requiredSizeInBytes)
             {
                 Utilities.Dispose(ref _bufUserVertices);
@@ -831,7 +833,7 @@ namespace Jalvador.Lib3D.Render
             {
                 DataStream data;
                 _deviceContext.MapSubresource(_bufUserVertices, MapMode.WriteDiscard, MapFlags.None, out data);
-                data.WriteRange((T[])primitives, 0, primitiveCount);
+                data.WriteRange((T[])primitives, 0, vertexCount);
                 data.Close();
                 data.Dispose();
                 _deviceContext.UnmapSubresource(_bufUserVertices, 0);
@@ -1000,7 +1002,10 @@ namespace Jalvador.Lib3D.Render
             if (_surface9 == null)
                 return IntPtr.Zero;
 
-            _deviceContext.ResolveSubresource(_renderTarget, 0, _renderTargetSS, 0, _renderTargetSS.Description.Format);
+            if (settings.MultiSampleCount > 1)
+                _deviceContext.ResolveSubresource(_renderTarget, 0, _renderTargetSS, 0, _renderTargetSS.Description.Format);
+            else
+                _deviceContext.CopyResource(_renderTarget, _renderTargetSS);
             _deviceContext.Flush();
 
             return _surface9.NativePointer;
