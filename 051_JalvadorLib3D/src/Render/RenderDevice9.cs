@@ -119,12 +119,12 @@ namespace Jalvador.Lib3D.Render
 				// In addition, if you want to use render targets and rendering device targets, you need to specify Lockable = False in an extended device"
 				MultisampleType multisampleType = (MultisampleType)Math.Max(0, settings.MultiSampleCount);
 				// Multisampling is applied only when the setting is above 0 and the adapter
-				// supports it for the current display format. The requested quality is clamped to
-				// the reported quality level count.
+				// supports it for the current display format. The requested quality is clamped
+				// below the reported quality level count.
 				if (multisampleType > 0 && direct3DEx.CheckDeviceMultisampleType(0, DeviceType.Hardware, displayFormat, true, multisampleType, out int qualityLevels))
 				{
 					_presentParams.MultiSampleType = multisampleType;
-					_presentParams.MultiSampleQuality = Math.Max(0, Math.Min(settings.MultiSampleQuality, qualityLevels));
+					_presentParams.MultiSampleQuality = Math.Max(0, Math.Min(settings.MultiSampleQuality, qualityLevels - 1));
 				}
 
 				_device = new DeviceEx(direct3DEx, 0, DeviceType.Hardware, IntPtr.Zero, CreateFlags.HardwareVertexProcessing | CreateFlags.Multithreaded | CreateFlags.FpuPreserve, _presentParams);
@@ -224,10 +224,10 @@ namespace Jalvador.Lib3D.Render
 				_presentParams.BackBufferHeight = height;
 				// After a Reset the hit-test surfaces no longer match the back buffer. They are
 				// released here and recreated on next use by GetHitTestRenderTarget.
-				_device.Reset(_presentParams);
-
 				Utilities.Dispose(ref _renderTargetHitTest);
 				Utilities.Dispose(ref _depthHitTest);
+
+				_device.Reset(_presentParams);
 			}
 			else
 			{
