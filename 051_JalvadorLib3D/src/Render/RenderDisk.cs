@@ -165,7 +165,7 @@ namespace Jalvador.Lib3D.Render
                 _matDirection.M42 += _dataSource.Center.Y;
                 _matDirection.M43 += _dataSource.Center.Z;
 
-                _dataValid = true;
+                _dataValid = !MathUtil.IsZero(length);
             }
         }
 
