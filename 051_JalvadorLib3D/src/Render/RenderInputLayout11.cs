@@ -121,8 +121,8 @@ namespace Jalvador.Lib3D.Render {
                 case VertexFieldFormat.Float2: return Format.R32G32_Float;
                 case VertexFieldFormat.Float3: return Format.R32G32B32_Float;
                 case VertexFieldFormat.Float4: return Format.R32G32B32A32_Float;
-                // ColorBGRA is mapped to R8G8B8A8_UNorm, not to the B8G8R8A8 format.
-                case VertexFieldFormat.ColorBGRA: return Format.R8G8B8A8_UNorm;
+                // ColorBGRA is mapped to the B8G8R8A8 format.
+                case VertexFieldFormat.ColorBGRA: return Format.B8G8R8A8_UNorm;
                 // Auto infers the format from the field's declared type; types that are not in
                 // s_mapType2Format fall through to the exception below.
                 case VertexFieldFormat.Auto:
