@@ -11,6 +11,7 @@ namespace Jalvador.Lib3D.Render
 		private PointMarker _dataSource;
 		private IRenderTarget _marker;
 		private Matrix matIdentity = Matrix.Identity;
+		private float _lastPixelToWorldScale;
 		public RenderMarker(PointMarker marker, RenderDevice device) : base(device) 
 		{
 			_dataSource = marker;
@@ -33,6 +34,7 @@ namespace Jalvador.Lib3D.Render
 			device.RestoreStatesExcept(inheritedStates | DeviceState.LightingEnable | DeviceState.FillMode | DeviceState.Material);
 
 			float pixelToWorldRatio = fp.CameraParameters.PixelToWorldScale;
+			_lastPixelToWorldScale = pixelToWorldRatio;
 			Matrix matScaleNTranslation;
 			GetScalingAndPosition(pixelToWorldRatio, out matScaleNTranslation);
 			Matrix matRender = matScaleNTranslation * matLocalToWorld;
@@ -120,9 +122,11 @@ namespace Jalvador.Lib3D.Render
 			IHitTest testMarker = _marker as IHitTest;
 			if (testMarker != null)
 			{
-				// The extents use the caller's matrix directly, without the marker's scaling and
-				// position.
-				testMarker.UpdateHitExtents(hitArea, ref viewPort, ref matLocalToScreen, hit);
+				// The extents use the marker's scaling and position from the last rendered frame.
+				Matrix matScaling, matRender;
+				GetScalingAndPosition(_lastPixelToWorldScale, out matScaling);
+				matRender = matScaling * matLocalToScreen;
+				testMarker.UpdateHitExtents(hitArea, ref viewPort, ref matRender, hit);
 			}
 		}
 
