@@ -166,7 +166,8 @@ namespace Jalvador.Lib3D.Render
 					if ((format & FaceList.Format.Normal) != 0 && _data.HasNormals)
 					{
 						int n = fv[pointer].N;
-						this[FaceList.Format.Normal, _pointer] = _data.Normals[n];
+						if (n >= 0)
+							this[FaceList.Format.Normal, _pointer] = _data.Normals[n];
 					}
 					if ((format & FaceList.Format.TexCoord) != 0 && _data.HasUVPoints)
 					{
