@@ -169,10 +169,11 @@ namespace Jalvador.Lib3D.Render
 			// Each corner counts only if its projection falls within the hit area.
 			if(hitArea.IsHit(v.X, v.Y)) hit.Update(v);
 
-			// Adding the full diameter moves from the minimum corner to the maximum corner.
-			v.X += r;
-			v.Y += r;
-			v.Z += r;
+			// Adding half the diameter to the center gives the maximum corner.
+			v = o;
+			v.X += r / 2;
+			v.Y += r / 2;
+			v.Z += r / 2;
 			viewPort.Project(ref v, ref matLocalToScreen, out v);
 			if(hitArea.IsHit(v.X, v.Y)) hit.Update(v);
 		}
