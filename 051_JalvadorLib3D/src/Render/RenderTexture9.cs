@@ -80,9 +80,9 @@ namespace Jalvador.Lib3D.Render
 		static private void SetData( Texture texture, uint[] data, int start, int stride, int w, int h )
 		{
 			DataStream s;
-			// The start offset is turned into a locked region: x = start % w and y = start /
+			// The start offset is turned into a locked region: x = start % stride and y = start /
 			// stride. For example, start 130 with w = 64 and stride 64 locks from (2,2).
-			DataRectangle r = texture.LockRectangle( 0, new Rectangle( start % w, start / stride, w, h ), LockFlags.None, out s );
+			DataRectangle r = texture.LockRectangle( 0, new Rectangle( start % stride, start / stride, w, h ), LockFlags.None, out s );
 			for( int i = 0; i < h; ++i )
 			{
 				// Each row is placed by the texture's own pitch, which can be larger than the row
