@@ -125,7 +125,9 @@ namespace Jalvador.Lib3D.Render {
             DataStream stream;
             
             // We obtain a data stream which we can write directly to.
-            _device.MapSubresource(_vertexBuffer, 0, MapMode.WriteDiscard, MapFlags.None, out stream);
+            // A full rewrite may discard the old contents; a partial one must keep the rest.
+            MapMode mode = (offset == 0 && count >= _vertexCount) ? MapMode.WriteDiscard : MapMode.WriteNoOverwrite;
+            _device.MapSubresource(_vertexBuffer, 0, mode, MapFlags.None, out stream);
             // offset selects both the byte position in the buffer and the start element in
             // vertices, so the source array is laid out the same way as the buffer.
             stream.Seek(size * offset, SeekOrigin.Begin);
