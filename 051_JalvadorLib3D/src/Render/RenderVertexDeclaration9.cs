@@ -170,8 +170,8 @@ namespace Jalvador.Lib3D.Render
 
         public static String GenerateKey(SharpDX.Direct3D9.VertexElement[] vertexDecls)
         {
-            // The key pairs each usage with its type, for example "vd P:F3|N:F3|" for position and
-            // normal.
+            // The key pairs each usage with its type, stream and offset, for example
+            // "vd P:F3|0.0|N:F3|0.12|" for position and normal.
             StringBuilder sb = new StringBuilder("vd ", 3 + vertexDecls.Length * 6);
             int i= 0;
             foreach (var e in vertexDecls)
@@ -183,6 +183,7 @@ namespace Jalvador.Lib3D.Render
                 }
                 sb.Append(s_DeclarationUsage[e.Usage]);
                 sb.Append(s_DeclarationType[e.Type]);
+                sb.Append(e.Stream).Append('.').Append(e.Offset).Append('|');
             }
             return sb.ToString();
         }
@@ -316,7 +317,7 @@ namespace Jalvador.Lib3D.Render
                 case VertexFieldUsage.Tangent:
                     return SharpDX.Direct3D9.DeclarationUsage.Tangent;
                 case VertexFieldUsage.BiTangent:
-                    return SharpDX.Direct3D9.DeclarationUsage.Normal;
+                    return SharpDX.Direct3D9.DeclarationUsage.BiNormal;
                 default:
                     throw new System.ArgumentException(string.Format(Jalvador.Lib3D.Properties.Localizable.StrUnsupportedUsageFlag_0_,
                         usage));
@@ -443,7 +444,7 @@ namespace Jalvador.Lib3D.Render
             s_mapType2DeclType[typeof(SharpDX.Vector4)] = SharpDX.Direct3D9.DeclarationType.Float4;
             s_mapType2DeclType[typeof(SharpDX.Color3)] = SharpDX.Direct3D9.DeclarationType.Float3;
             s_mapType2DeclType[typeof(SharpDX.Color4)] = SharpDX.Direct3D9.DeclarationType.Float4;
-            s_mapType2DeclType[typeof(SharpDX.Color)] = SharpDX.Direct3D9.DeclarationType.Float1;
+            s_mapType2DeclType[typeof(SharpDX.Color)] = SharpDX.Direct3D9.DeclarationType.UByte4N;
             s_mapType2DeclType[typeof(SharpDX.ColorBGRA)] = SharpDX.Direct3D9.DeclarationType.Color;
         }
     }
