@@ -76,9 +76,9 @@ namespace Jalvador.Lib3D.Render {
 				float tu = (st1.Y * dP0.X - st0.Y * dP1.X) * f;
 				float tv = (st1.Y * dP0.Y - st0.Y * dP1.Y) * f;
 				float tw = (st1.Y * dP0.Z - st0.Y * dP1.Z) * f;
-				float bu = (st0.X * dP0.X - st1.X * dP1.X) * f;
-				float bv = (st0.X * dP0.Y - st1.X * dP1.Y) * f;
-				float bw = (st0.X * dP0.Z - st1.X * dP1.Z) * f;
+				float bu = (st0.X * dP1.X - st1.X * dP0.X) * f;
+				float bv = (st0.X * dP1.Y - st1.X * dP0.Y) * f;
+				float bw = (st0.X * dP1.Z - st1.X * dP0.Z) * f;
 				var t = new SDX.Vector3(tu, tv, tw);
 				t.Normalize();
 				vertices[i1].Tangent += t;
