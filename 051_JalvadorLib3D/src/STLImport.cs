@@ -67,9 +67,9 @@ namespace Jalvador.Lib3D {
                 var header = new byte[headerSize];
                 int lineNum;
 
+                stream.Read(header, 0, headerSize);
                 if (is_binary == null) {
                     if (bytes >= headerAndTriCount) {
-                        stream.Read(header, 0, headerSize);
                         is_binary = true;
                         for (int i = 0, j = solid.Length; i < headerSize - j; i ++) {
                             int k = 0;
@@ -80,6 +80,8 @@ namespace Jalvador.Lib3D {
                                 is_binary = false;
                                 break;
                             }
+                            if (!char.IsWhiteSpace((char)header[i]))
+                                break;
                         }
                     } else
                         is_binary = false;
