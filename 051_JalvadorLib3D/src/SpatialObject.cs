@@ -166,10 +166,10 @@ namespace Jalvador.Lib3D
 			}
 			set
 			{
-				_propagatedStateMask = value;
-
 				// Check if we have something to propagate to the parent control
-				var toPropagate = _propagatedStateMask & (~value) & _customState;
+				var toPropagate = value & (~_propagatedStateMask) & _customState;
+
+				_propagatedStateMask = value;
 				if (toPropagate == 0 || _parent == null)
 				{
 					// Nothing to propagate
@@ -177,7 +177,7 @@ namespace Jalvador.Lib3D
 				}
 
 				// Check to see what has already been reported back to the parent
-				var toPropagateMissing = _parent.CustomState & toPropagate;
+				var toPropagateMissing = (~_parent.CustomState) & toPropagate;
 
 				if (toPropagateMissing != 0)
 				{
