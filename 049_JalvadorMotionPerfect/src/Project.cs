@@ -532,7 +532,7 @@ namespace Jalvador.MotionPerfect
         public string GetItemFileAndPath(IProjectItem item)
         {
             string folder = FolderFromFile(FileName);
-            return string.IsNullOrEmpty(folder) ? string.Empty : Path.Combine(folder, item.FileName);
+            return string.IsNullOrEmpty(folder) ? string.Empty : Path.Combine(folder, item?.FileName ?? string.Empty);
         }
 
         /// <summary>

@@ -651,7 +651,7 @@ namespace Jalvador.MotionPerfect
             string path = Project.FolderFromFile(FileName);
             // With no project file, an empty string is returned, not a bare file name.
             if (!string.IsNullOrEmpty(path))
-                return Path.Combine(path, item.FileName);
+                return Path.Combine(path, item?.FileName ?? string.Empty);
             return string.Empty;
         }
         /// <summary>
