@@ -212,7 +212,7 @@ namespace Jalvador.MotionPerfect
             {
                 var ig = GetItemGroupFromDataContext(e.OriginalSource);
                 var p = mw.Project;
-                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.OK)
+                if (mw is object && MPMessageBox.Show(MPMessageBox.Outlook.Exclamation, mw, Localizable.StrDeleteGroup, Localizable.StrAreYouSureYouWantMoveAllProjectItemsOutOfTheGroupAndToDeleteIt_, TaskDialogButton.Yes, TaskDialogResult.Yes, true) == TaskDialogResult.Yes)
                 {
                     if (p is object && ig is object && ig.CanBeModified)
                     {

@@ -131,7 +131,7 @@ namespace Jalvador.MotionPerfect
                                     {
                                         if (MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
                                                               string.Format(LocalResources.StringTable.StrProgram0IsRunningAskStopExecution, projectItem != null ? projectItem.DisplayName : item.RemoteState.ItemName),
-                                                              TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Ok)
+                                                              TaskDialogButton.YesNo, TaskDialogResult.Ok, true) != TaskDialogResult.Yes)
                                             throw new OperationCanceledException();
 
                                         runnable.Stop(-1);
@@ -272,7 +272,7 @@ namespace Jalvador.MotionPerfect
                                         if (fileCRC != 0 && fileCRC != controllerCRC
                                             && MPMessageBox.Show(MPMessageBox.Outlook.Default, mw, MainWindow.MotionPerfectVX,
                                                                  string.Format(LocalResources.StringTable.StrPotentialProblemWithProgramImportX, projectItem.DisplayName),
-                                                                 TaskDialogButton.YesNo, TaskDialogResult.Ok, true) == TaskDialogResult.Cancel)
+                                                                 TaskDialogButton.YesNo, TaskDialogResult.Ok, true) == TaskDialogResult.No)
                                             throw new OperationCanceledException();
                                     }
 
