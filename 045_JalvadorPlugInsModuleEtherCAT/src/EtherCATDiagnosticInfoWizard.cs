@@ -357,9 +357,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
 				mapi.Subject = Localizable.StrReportEtherCATDiagnosticsInfo;
 				mapi.Body = Jalvador.SharedLibrary.Properties.Localizable.StrThisMailWasGeneratedByMotionPerfectReportSystem;
 				// The address setting may list recipients separated by comma, semicolon or space.
-				// Splitting on adjacent separators such as ", " yields empty entries, which are
-				// passed on as recipients.
-				foreach (string recepient in SharedLib_SettingsProxy.Default.UserProblemReportEmail.Split(',', ';', ' '))
+				foreach (string recepient in SharedLib_SettingsProxy.Default.UserProblemReportEmail.Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
 					mapi.AddRecepientTO(recepient.Trim());
 				}
