@@ -112,6 +112,7 @@ namespace Jalvador.MotionPerfect
                     ItemsSource = new ProjectItemsCollectionView(proj.Items, proj.Groups);
                 }
 
+                _documentTracker?.Dispose();
                 // The selection is synced to the active document right away rather than waiting
                 // for the next document change.
                 _documentTracker = new ProgramTreeCommands.ActiveDocumentTracker(this.MainWindow, _control.__tviItems);

@@ -1599,6 +1599,7 @@ namespace Jalvador.MotionPerfect
                 // OnWakeUp can run repeatedly. The -= before += keeps one subscription per event.
                 base.Controller.ConnectionStateChanged -= Controller_ConnectionStateChanged;
                 base.Controller.ConnectionStateChanged += Controller_ConnectionStateChanged;
+                _documentTracker?.Dispose();
                 // The tracker is created before the items source is assigned below, and
                 // UpdateSelectedItem runs once the source is in place.
                 _documentTracker = new ProgramTreeCommands.ActiveDocumentTracker(base.MainWindow, _control.__tviItemsSync);
