@@ -234,6 +234,18 @@ namespace JalvadorProfilesLib.Tests
             Assert.Contains("CAMBOX(tablestart, tablestart + points - 1, 1, 400, 5, link_options, 0) AXIS(2)", lines);
         }
 
+        // a CAMBOX move set to start on the MARKB registration event
+        [Fact]
+        public void CamboxStartingOnMarkBPutsThatBitIntoItsLinkOptions()
+        {
+            var curve = (PiecewiseCurve)CurveFactory.CreateSector("PiecewiseCurve", new Container());
+            curve.UpdateCurve();
+            curve.MoveType = MovementType.CAMBOX;
+            ((Movement_CAMBOX)curve.Move).LinkOptions = LinkOptionsValues.start_on_markb;
+
+            Assert.Contains("link_options = 256 + 0 + 0", Generate(curve));
+        }
+
         // copying a CAMBOX profile onto one whose move and link axes are the other way round
         [Fact]
         public void CopiedCamboxMoveTakesSwappedAxes()

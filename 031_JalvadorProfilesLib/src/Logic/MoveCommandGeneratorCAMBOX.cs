@@ -45,7 +45,7 @@ namespace Jalvador.ProfilesLib.Logic
                 , move.LinkOptions.HasFlag(LinkOptionsValues.start_on_mark) ? "" : "no "
                 , move.LinkOptions.HasFlag(LinkOptionsValues.start_on_pos) ? "" : "no "
                 , move.LinkOptions.HasFlag(LinkOptionsValues.repeat) ? "" : "no "
-                , (int)move.LinkOptions & 0x01
+                , (int)move.LinkOptions & 0x0301
                 , (int)move.LinkOptions & 0x02
                 , (int)move.LinkOptions & 0x04
                 , move.CamboxStartPos
