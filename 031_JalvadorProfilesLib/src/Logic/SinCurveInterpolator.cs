@@ -34,10 +34,8 @@ namespace Jalvador.ProfilesLib.Logic
                 double angle = 2.0 * Math.PI * x;
                 double position = start_y + dist * (x - Math.Sin(angle) / (2.0 * Math.PI));    // Position of the sine shaped move
                 double speed = (dist * (1.0 - Math.Cos(angle)));                  // Speed
-                // The acceleration and jerk are not the exact derivatives of the speed above; they
-                // lack the factor 2*PI and (2*PI)^2 respectively.
-                double acceleration = (dist * Math.Sin(angle));                   // Acceleration
-                double jerk = (dist * 2.0 * Math.PI * Math.Cos(angle));        // Derivation of the acceleration
+                double acceleration = (dist * 2.0 * Math.PI * Math.Sin(angle));   // Acceleration
+                double jerk = (dist * Math.Pow(2.0 * Math.PI, 2.0) * Math.Cos(angle));        // Derivation of the acceleration
                 positions[i] = new ProfilePoint(
                         x, this,
                         position, speed, acceleration, jerk

@@ -36,8 +36,8 @@ namespace Jalvador.ProfilesLib.Logic
                     xp, this,
                     start_position + (dwell_distance * xp) + (accel_distance * (xp - Math.Sin(a) / 2 / Math.PI)),
                     dwell_distance + (accel_distance * (1 - Math.Cos(a))),
-                    (accel_distance * Math.Sin(a)),
-                    (accel_distance * Math.Cos(a)));
+                    (accel_distance * 2 * Math.PI * Math.Sin(a)),
+                    (accel_distance * Math.Pow(2 * Math.PI, 2) * Math.Cos(a)));
             }
 
             MaxLogicalX = CurveInterpolatorBase<SinSpeedCurve>.ProfileHorizontalDimension.FindMaxValue(_sector, _sector.Move);
