@@ -7,6 +7,7 @@ using JalvadorBaseLib;
 using SharpDX;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 
 namespace Jalvador.Lib3D.Render {
     /// <summary>

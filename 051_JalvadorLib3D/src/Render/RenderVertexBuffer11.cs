@@ -4,6 +4,7 @@ using System.IO;
 using SharpDX;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 using System.Runtime.InteropServices;
 
 namespace Jalvador.Lib3D.Render {
