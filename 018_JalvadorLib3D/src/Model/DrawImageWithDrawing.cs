@@ -186,6 +186,7 @@ namespace Jalvador.Lib3D.Model {
           for (int i = 0; i < entriesCount; i++) {
             var entry = _drawEntriesRefs[i];
             var measure = _drawEntriesSizes[i];
+            if (measure.IsEmpty) { continue; }
             var r1 = r;
             if (_stackHorizontally) {
               r1.X = (float)Math.Floor(cx + entry.Margin); r1.Y = (float)Math.Floor(cy + entry.Margin);
