@@ -304,8 +304,8 @@ namespace Jalvador.Lib3D
             Dictionary<string, ObjectMaterial> allMaterials = null;
 
             ArrayList allVertices = null;
-            ArrayList allNormals = null;
-            ArrayList allTextureCoords = null;
+            ArrayList allNormals = new ArrayList(1024 * 4);
+            ArrayList allTextureCoords = new ArrayList(1024 * 4);
             bool unsupportedTags = false;
             int damagedTags = 0;
 
@@ -351,13 +351,9 @@ namespace Jalvador.Lib3D
                     {
                         case "v": // vertex
                             {
-                                // All three lists are created on the first "v", so "vt" or "vn"
-                                // lines before any "v" would hit null lists.
                                 if (allVertices == null)
                                 {
                                     allVertices = new ArrayList(1024 * 4);
-                                    allNormals = new ArrayList(1024 * 4);
-                                    allTextureCoords = new ArrayList(1024 * 4);
                                 }
 
                                 float x = 0, y = 0, z = 0;

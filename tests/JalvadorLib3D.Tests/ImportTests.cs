@@ -132,6 +132,16 @@ namespace JalvadorLib3D.Tests
         }
 
         [Fact]
+        public void ObjWithNormalsAndTextureCoordinatesBeforeTheVerticesImports()
+        {
+            var obj = WriteFile("first.obj", "vt 0 0\nvn 0 0 1\nv 0 0 0\nv 1 0 0\nv 1 1 0\nf 1/1/1 2/1/1 3/1/1\n");
+
+            var mesh = Assert.Single(OBJImport.FromOBJ(obj, null, new List<string>()));
+
+            Assert.Equal(1, mesh.Faces.FaceCount);
+        }
+
+        [Fact]
         public void BinaryGeometryFileReadsBackWhatWasWritten()
         {
             var mesh = STLImport.FromSTL(WriteFile("square.stl", AsciiSquare), null, new List<string>());
