@@ -149,9 +149,7 @@ namespace Jalvador.Lib3D.Render
                 _matDirection.M42 += _dataSource.Center.Y;
                 _matDirection.M43 += _dataSource.Center.Z;
 
-                // This also marks a zero-length orientation as valid, using the unrotated identity
-                // frame scaled by the diameter.
-                _dataValid = true;
+                _dataValid = !SharpDX.MathUtil.IsZero(orientation.Length());
             }
         }
 
