@@ -277,6 +277,7 @@ namespace Jalvador.Lib3D.Render
                 
                 int minWidth = (reset || _renderTarget == null) ? width : BiggerOrRounded(_renderTarget.Description.Width, width);
                 int minHeight = (reset || _renderTarget == null) ? height :BiggerOrRounded(_renderTarget.Description.Height, height);
+                _deviceContext.OutputMerger.SetRenderTargets((global::SharpDX.Direct3D11.DepthStencilView)null, (global::SharpDX.Direct3D11.RenderTargetView)null);
                 global::SharpDX.Utilities.Dispose(ref _surface9);
                 global::SharpDX.Utilities.Dispose(ref _texture9);
 
@@ -942,7 +943,10 @@ namespace Jalvador.Lib3D.Render
             if (_surface9 == null)
                 return IntPtr.Zero;
 
-            _deviceContext.ResolveSubresource(_renderTarget, 0, _renderTargetSS, 0, _renderTargetSS.Description.Format);
+            if (settings.MultiSampleCount > 1)
+                _deviceContext.ResolveSubresource(_renderTarget, 0, _renderTargetSS, 0, _renderTargetSS.Description.Format);
+            else
+                _deviceContext.CopyResource(_renderTarget, _renderTargetSS);
             _deviceContext.End(_query);
             int deadline = Environment.TickCount + 300;
             int data;
