@@ -157,9 +157,9 @@ namespace Jalvador.Lib3D.Render
             var bytesPerVertex = Marshal.SizeOf(typeof(T));
             
             DataStream stream;
-            // WriteDiscard drops all prior contents, so vertices outside the written range become
-            // undefined after each call.
-            _device.MapSubresource(_vertexBuffer, 0, MapMode.WriteDiscard, MapFlags.None, out stream);
+            // A full rewrite may discard the old contents; a partial one must keep the rest.
+            MapMode mode = (offset == 0 && count >= _vertexCount) ? MapMode.WriteDiscard : MapMode.WriteNoOverwrite;
+            _device.MapSubresource(_vertexBuffer, 0, mode, MapFlags.None, out stream);
             // The same offset is used into the source array and the buffer, so element i lands at
             // vertex slot i.
             stream.Seek(bytesPerVertex*offset, SeekOrigin.Begin);
