@@ -80,9 +80,8 @@ namespace Jalvador.Lib3D.Render
         public void SetData<T>( T[] vertices, int offset, int count ) where T : struct
         {
             int elementSize = Marshal.SizeOf( typeof( T ) );
-            // Discard drops the previous contents, so every vertex to be drawn must be written
-            // again in each call.
-            SharpDX.DataStream ds = _vertexBuffer.Lock( 0, 0, LockFlags.Discard );
+            // A full rewrite may discard the old contents; a partial one must keep the rest.
+            SharpDX.DataStream ds = _vertexBuffer.Lock( 0, 0, ( offset == 0 && count >= _vertexCount ) ? LockFlags.Discard : LockFlags.NoOverwrite );
             // The offset counts in elements of T. It places the write at the same index in the
             // buffer as in the array.
             ds.Seek( offset * elementSize, System.IO.SeekOrigin.Begin );
