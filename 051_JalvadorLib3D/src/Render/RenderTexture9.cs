@@ -103,7 +103,7 @@ namespace Jalvador.Lib3D.Render
 		static private void SetData( Texture texture, IntPtr data, int start, int stride, int w, int h )
 		{
 			DataStream s;
-			DataRectangle r = texture.LockRectangle( 0, new Rectangle( start % w, start / stride, w, h ), LockFlags.None, out s );
+			DataRectangle r = texture.LockRectangle( 0, new Rectangle( start % stride / 4, start / stride, w, h ), LockFlags.None, out s );
 			for( int i = 0; i < h; ++i )
 			{
 				s.Seek( i * r.Pitch, System.IO.SeekOrigin.Begin );
