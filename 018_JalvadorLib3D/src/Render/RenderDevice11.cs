@@ -644,6 +644,7 @@ namespace Jalvador.Lib3D.Render
                     sb.Append(s_mapFormat[inputs[i].Format]);
                     sb.Append(s_mapSemantics[inputs[i].SemanticName]);
                     sb.Append(inputs[i].SemanticIndex);
+                    sb.Append('|').Append(inputs[i].Slot).Append('.').Append(inputs[i].AlignedByteOffset);
                 }
                 return sb.ToString();
             }

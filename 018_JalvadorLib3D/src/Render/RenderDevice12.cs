@@ -1786,6 +1786,7 @@ namespace Jalvador.Lib3D.Render
                     key.Append(s_mapFormat[inputs[i].Format]);
                     key.Append(s_mapSemantics[inputs[i].SemanticName]);
                     key.Append(inputs[i].SemanticIndex);
+                    key.Append('|').Append(inputs[i].Slot).Append('.').Append(inputs[i].AlignedByteOffset);
                 }
                 return key.ToString();
             }
