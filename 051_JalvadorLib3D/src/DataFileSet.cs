@@ -74,7 +74,7 @@ namespace Jalvador.Lib3D
 					|| IsDirectorySeparator(RootPath[RootPath.Length - 1])))
 			{
 				int start = RootPath.Length;
-				while (start < file.Length && (file[start] == System.IO.Path.DirectorySeparatorChar || file[start] == System.IO.Path.AltDirectorySeparatorChar))
+				while (start < file.Length && IsDirectorySeparator(file[start]))
 					start++;
 
 				// A path that is the root itself, with or without trailing separators, is
