@@ -354,14 +354,14 @@ namespace Jalvador.MotionPerfect
                     if (staticData.Axes != null)
                     {
                         AddItem(items, StringTable.StrMaxAxes, staticData.Axes.MaxAxes.ToString(), StringTable.StrDescriptionInfoMaxAxes);
-                    }
-                    if (staticData.Axes != null && staticData.Axes.MaxPhysicalAxesSpecified)
-                    {
-                        AddItem(items, StringTable.StrMaxPhysicalAxes, staticData.Axes.MaxPhysicalAxes.ToString(), StringTable.StrDescriptionInfoMaxPhysicalAxes);
-                    }
-                    if (staticData.Axes != null && staticData.Axes.ModuleAxesSpecified)
-                    {
-                        AddItem(items, StringTable.StrModuleAxes, staticData.Axes.ModuleAxes.ToString(), StringTable.StrModuleAxesDescription);
+                        if (staticData.Axes.MaxPhysicalAxesSpecified)
+                        {
+                            AddItem(items, StringTable.StrMaxPhysicalAxes, staticData.Axes.MaxPhysicalAxes.ToString(), StringTable.StrDescriptionInfoMaxPhysicalAxes);
+                        }
+                        if (staticData.Axes.ModuleAxesSpecified)
+                        {
+                            AddItem(items, StringTable.StrModuleAxes, staticData.Axes.ModuleAxes.ToString(), StringTable.StrModuleAxesDescription);
+                        }
                     }
                     if (staticData.FEC != null)
                     {
