@@ -31,8 +31,8 @@ namespace Jalvador.Lib3D
 			Dictionary<string, ObjectMaterial> mtlMap = null;
 
 			ArrayList verts = null;
-			ArrayList norms = null;
-			ArrayList texcs = null;
+			ArrayList norms = new ArrayList(4096);
+			ArrayList texcs = new ArrayList(4096);
 
 			var group_conflict = false;
 			var bad_cmds = false;
@@ -88,8 +88,6 @@ namespace Jalvador.Lib3D
 							if (verts == null)
 							{
 								verts = new ArrayList(4096);
-								norms = norms ?? new ArrayList(4096);
-								texcs = texcs ?? new ArrayList(4096);
 							}
 
 							verts.Add(new SharpDX.Vector3(
@@ -101,8 +99,6 @@ namespace Jalvador.Lib3D
 						case "vt":
 							// Texture coordinate vertices
 							// Example: vt 0.500000 1 
-							if (texcs == null)
-								texcs = new ArrayList(4096);
 							texcs.Add(new SharpDX.Vector2(
 								float.Parse(els[1], CultureInfo.InvariantCulture),
 								float.Parse(els[2], CultureInfo.InvariantCulture)));
@@ -110,8 +106,6 @@ namespace Jalvador.Lib3D
 
 						case "vn": // Vertex normals
 							// Example: vn 0.000000 0.000000 -1.000000
-							if (norms == null)
-								norms = new ArrayList(4096);
 							norms.Add(new SharpDX.Vector3(
 								float.Parse(els[1], CultureInfo.InvariantCulture),
 								float.Parse(els[2], CultureInfo.InvariantCulture),
