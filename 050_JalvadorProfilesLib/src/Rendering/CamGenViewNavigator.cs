@@ -483,31 +483,31 @@ namespace Jalvador.ProfilesLib.Rendering
                 {
                     // The picked object is the root for empty space, the control point's data for
                     // a control point, and the profile for any other hit.
-                    object obj2 = obj;
-                    if (obj2 == null)
+                    object contextObj = obj;
+                    if (contextObj == null)
                     {
                         // With no hit, HitTest leaves no useful position, so the raw mouse
                         // position is converted instead.
                         hitX = mousePos.X;
                         hitY = mousePos.Y;
                         _view.Root.Transform.ConvertBack(ref hitX, ref hitY);
-                        obj2 = _view.Root;
+                        contextObj = _view.Root;
 
                     }
-                    else if (obj2 is CanvasObjectControlPoint)
+                    else if (contextObj is CanvasObjectControlPoint)
                     {
-                        obj2 = (obj2 as CanvasObjectControlPoint).ControlPoint;
+                        contextObj = (contextObj as CanvasObjectControlPoint).ControlPoint;
                     }
                     else
                     {
-                        obj2 = _view.Profile;
+                        contextObj = _view.Profile;
                     }
-                    if (obj2 != null)
+                    if (contextObj != null)
                     {
                         // note that the _view.Root.Transform (and thus hitX, hitY) applies to the position transform and not the physical transform.
                         // See ProfilesLibNET.Profile.Profile.Create for clarification.
                         _view.Root.PositionTransform.ConvertBack(ref hitX, ref hitY);
-                        _view.RaiseObjectPickedEvent(mousePos, hitX, hitY, obj2);
+                        _view.RaiseObjectPickedEvent(mousePos, hitX, hitY, contextObj);
                         
                         e.Handled = true;
                     }
