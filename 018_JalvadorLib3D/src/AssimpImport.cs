@@ -611,37 +611,37 @@ namespace Jalvador.Lib3D
                 }
             }
 
-            var col1 = new SharpDX.Color3();
-            float flt1 = 0;
-            string str1 = null;
+            var colorValue = new SharpDX.Color3();
+            float floatValue = 0;
+            string stringValue = null;
 
             var oMat = new ObjectMaterial(Path.GetDirectoryName(_fileName))
             {
-                Name = dicProps.TryGetValue("?mat.name,0,0", out var outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null
+                Name = dicProps.TryGetValue("?mat.name,0,0", out var outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null
             };
 
             var mat = new Render.Material();
 
-            mat.Diffuse = dicProps.TryGetValue("$clr.diffuse,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(1f, 1f, 1f);
-            mat.Ambient = dicProps.TryGetValue("$clr.ambient,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0.2f, 0.2f, 0.2f);
-            mat.Specular = dicProps.TryGetValue("$clr.specular,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0f, 0f, 0f);
-            mat.Emissive = dicProps.TryGetValue("$clr.emissive,0,0", out outProp) && GetFromPropNative(ref outProp, ref col1) ? col1 : new SharpDX.Color3(0f, 0f, 0f);
-            mat.Alpha = dicProps.TryGetValue("$mat.opacity,0,0", out outProp) && GetFromPropNative(ref outProp, ref flt1) ? flt1 : 1f;
-            mat.Power = dicProps.TryGetValue("$mat.shininess,0,0", out outProp) && GetFromPropNative(ref outProp, ref flt1) ? flt1 : 1f;
+            mat.Diffuse = dicProps.TryGetValue("$clr.diffuse,0,0", out outProp) && GetFromPropNative(ref outProp, ref colorValue) ? colorValue : new SharpDX.Color3(1f, 1f, 1f);
+            mat.Ambient = dicProps.TryGetValue("$clr.ambient,0,0", out outProp) && GetFromPropNative(ref outProp, ref colorValue) ? colorValue : new SharpDX.Color3(0.2f, 0.2f, 0.2f);
+            mat.Specular = dicProps.TryGetValue("$clr.specular,0,0", out outProp) && GetFromPropNative(ref outProp, ref colorValue) ? colorValue : new SharpDX.Color3(0f, 0f, 0f);
+            mat.Emissive = dicProps.TryGetValue("$clr.emissive,0,0", out outProp) && GetFromPropNative(ref outProp, ref colorValue) ? colorValue : new SharpDX.Color3(0f, 0f, 0f);
+            mat.Alpha = dicProps.TryGetValue("$mat.opacity,0,0", out outProp) && GetFromPropNative(ref outProp, ref floatValue) ? floatValue : 1f;
+            mat.Power = dicProps.TryGetValue("$mat.shininess,0,0", out outProp) && GetFromPropNative(ref outProp, ref floatValue) ? floatValue : 1f;
 
             oMat.Material = new BoxedMaterial(mat);
 
-            oMat.DiffuseTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Diffuse), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
-            oMat.AmbientTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Ambient), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
-            oMat.EmissiveTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Emissive), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
-            oMat.SpecularTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Specular), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
-            oMat.AlphaTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Opacity), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
+            oMat.DiffuseTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Diffuse), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
+            oMat.AmbientTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Ambient), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
+            oMat.EmissiveTexture = dicProps.TryGetValue(GetTexPropName(TextureType.Emissive), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
+            oMat.SpecularTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Specular), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
+            oMat.AlphaTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Opacity), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
 
             oMat.BumpTextureMap =
-                dicProps.TryGetValue(GetTexPropName(TextureType.Normals), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 :
-                dicProps.TryGetValue(GetTexPropName(TextureType.Height), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
+                dicProps.TryGetValue(GetTexPropName(TextureType.Normals), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue :
+                dicProps.TryGetValue(GetTexPropName(TextureType.Height), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
 
-            oMat.DisplacemenTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Displacement), out outProp) && GetFromPropNative(ref outProp, ref str1) ? str1 : null;
+            oMat.DisplacemenTextureMap = dicProps.TryGetValue(GetTexPropName(TextureType.Displacement), out outProp) && GetFromPropNative(ref outProp, ref stringValue) ? stringValue : null;
 
             if (_dataFiles != null)
                 _dataFiles.AddDataNames(oMat.GetDataFiles(), _problemLog);
