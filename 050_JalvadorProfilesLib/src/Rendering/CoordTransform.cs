@@ -74,8 +74,7 @@ namespace Jalvador.ProfilesLib.Rendering
         /// </summary>
         private double CalculateActualValue(double factor, double min, double max)
         {
-            double val = min + ((max - min) * factor);
-            return val;
+            return min + ((max - min) * factor);
         }
 
         /// <summary>
@@ -84,8 +83,7 @@ namespace Jalvador.ProfilesLib.Rendering
         /// </summary>
         private double CalculatePercentageValue(double actualValue, double min, double max)
         {
-            double val = ((actualValue - min) / (max - min));
-            return val;
+            return ((actualValue - min) / (max - min));
         }
 
         private void CalculateActialZoomWindow()
