@@ -375,8 +375,7 @@ namespace Jalvador.Lib3D
 		public static string GenerateKeyName(string prefix, object obj)
 		{
 			// Built from the hash code, so two objects can get the same key.
-			var lookupKey = prefix + obj.GetHashCode();
-			return lookupKey;
+			return prefix + obj.GetHashCode();
 		}
 		
 		public static T FindParentOfType<T>(ISpatialObject obj) where T : class 

@@ -1302,8 +1302,7 @@ namespace Jalvador.Lib3D.Render
                 color = color >> 1;
             }
 
-            Color nextColor = new Color(red, green, blue);
-            return nextColor;
+            return new Color(red, green, blue);
         }
 
         /// <summary>
