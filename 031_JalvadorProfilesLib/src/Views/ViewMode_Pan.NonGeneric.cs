@@ -24,17 +24,15 @@ namespace Jalvador.ProfilesLib.Views
         {
             // This constructor leaves both hints empty; the two-argument public constructor then
             // sets the left-button hint.
-            string lmbHint = null;
             RMBHint = null;
-            LMBHint = lmbHint;
+            LMBHint = null;
         }
 
         public ViewMode_Pan(CamGenViewNavigator nav, MouseButton defaultTrackBtn, bool autoEnd)
             : this(nav, ViewCursors.Pan, defaultTrackBtn, autoEnd)
         {
-            string lmbHint = null;
             RMBHint = null;
-            LMBHint = lmbHint;
+            LMBHint = null;
         }
 
         public override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
