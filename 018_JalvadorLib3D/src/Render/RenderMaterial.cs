@@ -172,12 +172,12 @@ namespace Jalvador.Lib3D.Render
 
         private void SetTextures()
         {
-            _device.SetTexture( 0, _textureEmissive );
-            _device.SetTexture( 1, _textureAmbient );
-            _device.SetTexture( 2, _textureDiffuse );
-            _device.SetTexture( 3, _textureSpecular );
-            _device.SetTexture( 4, _textureSpecularHighlight );
-            _device.SetTexture( 5, _textureBump );
+            _device.SetTexture( TextureEmissive, _textureEmissive );
+            _device.SetTexture( TextureAmbient, _textureAmbient );
+            _device.SetTexture( TextureDiffuse, _textureDiffuse );
+            _device.SetTexture( TextureSpecular, _textureSpecular );
+            _device.SetTexture( TextureSpecularPower, _textureSpecularHighlight );
+            _device.SetTexture( TextureBumpMap, _textureBump );
 
             // Every material draw uses the flipped texture transform, so callers rely on this to
             // overwrite the identity transform left by other draws.
