@@ -271,13 +271,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                         }
                         else
                         {
-                            var obj1 = Model.Container.FindProgram(objectName);
-                            if (obj1 != null)
+                            var program = Model.Container.FindProgram(objectName);
+                            if (program != null)
                             {
                                 // A program qualifier lists only that program's group variables
                                 // and skips the general variable list below.
                                 filterOutByPrograms = true;
-                                var cd = obj1.Group.Variables.Select(pv => new SimpleCompletionData(pv.DisplayName, string.Empty));
+                                var cd = program.Group.Variables.Select(pv => new SimpleCompletionData(pv.DisplayName, string.Empty));
                                 list.AddRange(cd);
                             }
                         }
