@@ -50,7 +50,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             // A test firmware build is mapped to its matching release version before comparison.
             // Otherwise the version is used as given.
             double matchingVersion = version;
-            FeaturesHelper.IsTestFirmwareBuild(version, out matchingVersion); // IECMP-2367
+            FeaturesHelper.IsTestFirmwareBuild(version, out matchingVersion);
             iec61131Feature_t f = iecConfig.Functions.Function.FirstOrDefault<iec61131Feature_t>(item => string.Equals(item.Name, functionName, StringComparison.OrdinalIgnoreCase));
             if (f == null)
                 return false;
@@ -61,14 +61,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             decimal v = (decimal)matchingVersion;
             // The version must fall within some range where Min is at most v, and where Max is at
             // least v when Max is given. An empty range list means the feature is unsupported.
-            var result = f.Version.Any(ver => FeaturesHelper.CompareFirmwareVersions((double)ver.Min, (double)v) <= 0 && (!ver.MaxSpecified || FeaturesHelper.CompareFirmwareVersions((double)ver.Max, (double)v) >= 0));
-            return result;
+            return f.Version.Any(ver => FeaturesHelper.CompareFirmwareVersions((double)ver.Min, (double)v) <= 0 && (!ver.MaxSpecified || FeaturesHelper.CompareFirmwareVersions((double)ver.Max, (double)v) >= 0));
         }
 
         public bool IsIECProfileSupported(string profileName, double version, UInt64 hwdef_features, iec61131Config_t iecConfig)
         {
             double matchingVersion = version;
-            FeaturesHelper.IsTestFirmwareBuild(version, out matchingVersion); // IECMP-2367
+            FeaturesHelper.IsTestFirmwareBuild(version, out matchingVersion);
             // The name is matched without regard to case, using culture-sensitive comparison.
             iec61131Feature_t f = iecConfig.Profiles.Profile.FirstOrDefault<iec61131Feature_t>(item => string.Compare(item.Name, profileName, true) == 0);
             if (f == null)
@@ -76,8 +75,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
             if ((f.HWDEF_FEATURES & hwdef_features) != f.HWDEF_FEATURES)
                 return false;
             decimal v = (decimal)matchingVersion;
-            var result = f.Version.Any(ver => FeaturesHelper.CompareFirmwareVersions((double)ver.Min, (double)v) <= 0 && (!ver.MaxSpecified || FeaturesHelper.CompareFirmwareVersions((double)ver.Max, (double)v) >= 0));
-            return result;
+            return f.Version.Any(ver => FeaturesHelper.CompareFirmwareVersions((double)ver.Min, (double)v) <= 0 && (!ver.MaxSpecified || FeaturesHelper.CompareFirmwareVersions((double)ver.Max, (double)v) >= 0));
         }
 
         public bool SupportsIECFunction(IController controller, string functionName)

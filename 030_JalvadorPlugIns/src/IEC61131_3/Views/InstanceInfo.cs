@@ -49,8 +49,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 			if (other == null && string.IsNullOrEmpty(this.Instance))
 				return true;
 
-			var retVal = other != null && this.Instance == other.Instance;
-			return retVal;
+			return other != null && this.Instance == other.Instance;
 		}
 	}
 }

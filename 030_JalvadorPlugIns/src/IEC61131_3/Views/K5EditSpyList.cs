@@ -856,8 +856,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
 				nextIdx = forward ? 0 : _selectedItems.Count - 1;
 			}
 
-			IntPtr item = _selectedItems[nextIdx];
-			return item;
+			return _selectedItems[nextIdx];
 		}
 
 		private void ClearSearchInSelectionHighlight()

@@ -52,8 +52,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         {
             _lineFeaturesManager?.SetCompilerWarnings(warnings, () =>
             {
-                var tooltip = GetToolTipErrorMessage(EditorProgramErrorMessage.IconId.Warning);
-                return tooltip;
+                return GetToolTipErrorMessage(EditorProgramErrorMessage.IconId.Warning);
             });
         }
 
