@@ -73,13 +73,13 @@ namespace Jalvador.PlugIns.IEC61131_3.Services
                 // used instead.
                 if (PathHasNonASCIICharacters(appData))
                 {
-                    StringBuilder sb = new StringBuilder(260);
+                    StringBuilder sb = new StringBuilder(NativeConstants.MAX_PATH);
                     // The buffer holds 260 characters, which is MAX_PATH. A longer short path
                     // leaves the builder empty and triggers the fallback.
-                    Kernel32.GetShortPathName(appData, sb, 260);
+                    Kernel32.GetShortPathName(appData, sb, NativeConstants.MAX_PATH);
                     appData = sb.ToString();
                     if (PathHasNonASCIICharacters(appData) || string.IsNullOrWhiteSpace(appData))
-                        appData = AppFolders.s_AppCommonApplicationData; //IECEN-45: If short path is not available we use CommonApplicationData & no Any Version Folder
+                        appData = AppFolders.s_AppCommonApplicationData; //If short path is not available we use CommonApplicationData & no Any Version Folder
                 }
 
                 _localAppDataPath = System.IO.Path.Combine(appData, @"RuntimeContents");
