@@ -392,8 +392,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                     {
                         AddAndLink(recipe, realIndex, collection, _editor.Recipes, valueIndex =>
                         {
-                            RecipeValue rv = new RecipeValue(ingredient, _editor.Recipes[valueIndex], null);
-                            return rv;
+                            return new RecipeValue(ingredient, _editor.Recipes[valueIndex], null);
                         });
 
                         // When a recipe row named "@type" exists, a new ingredient takes its value
@@ -413,8 +412,7 @@ namespace Jalvador.PlugIns.RecipeSupport.Views.ViewModels
                 {
                     AddAndLink(recipe, realIndex, collection, _editor.Ingredients, valueIndex =>
                     {
-                        RecipeValue rv = new RecipeValue(_editor.Ingredients[valueIndex], recipe, null);
-                        return rv;
+                        return new RecipeValue(_editor.Ingredients[valueIndex], recipe, null);
                     });
                 }
                 //Update all raw values to indicate they have changed...
