@@ -234,8 +234,7 @@ namespace Jalvador.LadderEditorCore
                 return connectionPoint;
 
 
-            IBaseConnectionPoint cp = ConnectionPointHolder;
-            return cp;
+            return ConnectionPointHolder;
         }
 
         public override bool CouldAddToLeftSide(ICellView cellView, int index)
