@@ -118,7 +118,7 @@ namespace Jalvador.PlugIns.TableViewer.Views
                     if (!cell.IsEditing)
                     {
                         // prevent cell from sending already-selected value
-                        // (normally preventing input when not in edit-mode does not work for certain keys like Delete and Escape (QAR-11263)
+                        // (normally preventing input when not in edit-mode does not work for certain keys like Delete and Escape)
                         e.Handled = true;
                     }
                 }
