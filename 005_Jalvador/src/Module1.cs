@@ -14,7 +14,7 @@ internal static class Module1
     /// <summary>
     /// Whether the native API of that version can update a single cached image.
     /// </summary>
-    internal static bool fc(Version apiVersion)
+    internal static bool SupportsUpdateCachedImage(Version apiVersion)
     {
         return apiVersion != null && apiVersion >= UpdateCachedImageApiVersion;
     }
