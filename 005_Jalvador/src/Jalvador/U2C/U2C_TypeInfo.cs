@@ -18,8 +18,7 @@ namespace Jalvador.U2C
 		// Called from native code
 		internal unsafe static U2C_PropInfo Create(U2C_TypeInfo typeInfo, U2N_PropInfo* pi, U2C_DynBuildContext* buildContext)
 		{
-			U2C_PropInfo prop = new U2C_PropInfo(typeInfo, pi, buildContext);
-			return prop;
+			return new U2C_PropInfo(typeInfo, pi, buildContext);
 		}
 
 		internal unsafe void OnPropertyChanged(int instance, void* context)
@@ -140,8 +139,7 @@ namespace Jalvador.U2C
 		// Called from native code
 		internal unsafe static U2C_EventInfo Create(U2C_TypeInfo typeInfo, U2N_EventInfo* ei, U2C_DynBuildContext* buildContext)
 		{
-			U2C_EventInfo ev = new U2C_EventInfo(typeInfo, ei, buildContext);
-			return ev;
+			return new U2C_EventInfo(typeInfo, ei, buildContext);
 		}
 
 		private unsafe void ReturnResources()
@@ -183,8 +181,7 @@ namespace Jalvador.U2C
 		// Called from native code
 		internal unsafe static U2C_TypeInfo Create(U2C_Context context, U2N_TypeInfo* ti, U2C_DynBuildContext* buildContext)
 		{
-			U2C_TypeInfo type = context.GetOrCreateType(ti, buildContext);
-			return type;
+			return context.GetOrCreateType(ti, buildContext);
 		}
 
 		internal U2C_PropInfo PropName { get { return _piName; } }
