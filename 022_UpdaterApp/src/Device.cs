@@ -243,8 +243,7 @@ namespace UpdaterApp
             // The resource name joins product, "CE" and the OS major version, e.g. "Pendant" on
             // major 6 looks up "PendantCE6"; a missing or non-byte-array resource gives null.
             Object obj = Payload.ResourceManager.GetObject(String.Format("{0}CE{1}", productID, System.Environment.OSVersion.Version.Major), Payload.Culture);
-            var file = obj as byte[];
-            return file;
+            return obj as byte[];
         }
 
         #region Reboot
