@@ -1748,12 +1748,11 @@ namespace Jalvador.PlugIns.HMIDesigner
             // builds descriptors for controls that are gone.
             var hs0 = from h in hosts.OfType<ContentHost>() where !h.IsDisposed && (h.Content != null) select h;
             var hs1 = hs0.ToArray();
-            var props = DescriptorsProvider<ContentHost.PropertyHost, IPropertyItemDescriptor>(hs1,
+            return DescriptorsProvider<ContentHost.PropertyHost, IPropertyItemDescriptor>(hs1,
                 (host) => host.PropertyHosts, // This function list the public properties and the syntax nodes which are associated
                 (iss, phs) => new HMIPropertyItemDescriptor(iss, phs, this, null) // Provided a list of instances, and a list of hosts. Create a descriptor item that
                 //     we'll use to display the user interface.
                 );
-            return props;
         }
 
 
@@ -1762,12 +1761,10 @@ namespace Jalvador.PlugIns.HMIDesigner
             var hosts1 = from h in hosts.OfType<ContentHost>() where !h.IsDisposed && h.Content != null select h;
             var hosts2 = hosts1.ToArray();
 
-            var props = DescriptorsProvider<ContentHost.EventHost, IEventItemDescriptor>(hosts2,
+            return DescriptorsProvider<ContentHost.EventHost, IEventItemDescriptor>(hosts2,
                 (host) => host.EventHosts,
                 (iss, ehs) => new HMIEventItemDescriptor(iss, ehs, this, null)
                 );
-
-            return props;
         }
 
 
@@ -1825,8 +1822,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                          orderby desc.Category
                          select creator(iss, m);
 
-            var props = propsx.ToArray();
-            return props;
+            return propsx.ToArray();
         }
 
         #endregion
@@ -3542,7 +3538,7 @@ namespace Jalvador.PlugIns.HMIDesigner
                 TemplateStandartCategory = HMIToolboxControlResourceDictionary.Instance["HMIComponentLibraryToolBoxCategory_Standart"] as DataTemplate,
                 TemplateStandartComponent = HMIToolboxControlResourceDictionary.Instance["HMIToolBoxLibraryComponent_Standart"] as DataTemplate
             };
-            var result = new ToolBoxContentControlEx()
+            return new ToolBoxContentControlEx()
             {
                 AllowDrag = true,
                 AllowDrop = false,
@@ -3554,7 +3550,6 @@ namespace Jalvador.PlugIns.HMIDesigner
                 Resources = { MergedDictionaries = { HMIToolboxControlResourceDictionary.Instance} },
                 ToolBoxDynamicDictionary = ComponentLib.HMIComponentLibrary.ComponentLibraries.LibraryWpfResources
             };
-            return result;
         }
 
         [ThreadStatic]

@@ -768,8 +768,7 @@ namespace Jalvador.PlugIns.HMIDesigner
 				UserVariableBase.SupportedTypeInfo typeInfo;
 				typeInfo = UserVariableBase.SupportedTypes.FirstOrDefault(ti => ti.Type.FullName.Equals(typeName, StringComparison.OrdinalIgnoreCase));
 
-				var result = new VarEntryEx(varName, typeInfo, value, binding, actionList, this, validator);
-				return result;
+				return new VarEntryEx(varName, typeInfo, value, binding, actionList, this, validator);
 			}
 
 			/// <summary>
