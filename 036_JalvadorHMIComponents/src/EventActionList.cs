@@ -601,8 +601,7 @@ namespace Jalvador.HMIComponents
         /// <returns></returns>
         public virtual EventActionBase Clone()
         {
-            var action = this.MemberwiseCloneNoEvents() as EventActionBase;
-            return action;
+            return this.MemberwiseCloneNoEvents() as EventActionBase;
         }
 
         /// <summary>

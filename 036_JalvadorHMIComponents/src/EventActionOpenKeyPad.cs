@@ -126,9 +126,7 @@ namespace Jalvador.HMIComponents
                 HasValidControlName = _commandValidationCache.ValidateCommand(validator, _controlName, contextControlName, true, _error);
             }
 
-            bool res = HasValidInputType && HasValidControlName;
-
-            return res;
+            return HasValidInputType && HasValidControlName;
         }
         #endregion
 

@@ -363,12 +363,11 @@ namespace Jalvador.HMIComponents
 						Index = index
 					};
 
-				var action = new EventActionSetVariable
+				return new EventActionSetVariable
 					{
 						Target = mcsource_prog,
 						_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 					};
-				return action;
 			}
 			else if ((match = s_special_OP_Parser.Match(s, start, count)).Success)
 			{
@@ -387,12 +386,11 @@ namespace Jalvador.HMIComponents
 						IsRange = false
 					};
 
-				var action = new EventActionSetVariable
+				return new EventActionSetVariable
 					{
 						Target = mcsource_prog,
 						_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 					};
-				return action;
 			}
 			else if ((match = s_patternStringNewProgramVariable.Match(s, start, count)).Success ||
 				     (match = s_patternStringOldProgramVariable.Match(s, start, count)).Success)
@@ -407,12 +405,11 @@ namespace Jalvador.HMIComponents
 
 				if (mcsource_prog != null)
 				{
-					var action = new EventActionSetVariable
+					return new EventActionSetVariable
 						{
 							Target = mcsource_prog,
 							_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 						};
-					return action;
 				}
 			}
 			// This is an if and not an else-if: when the string branch matched but produced no
@@ -425,12 +422,11 @@ namespace Jalvador.HMIComponents
 				{
 					mcsource_prog.BitNumber = int.Parse(match.Groups["bit_to_set"].Value);
 
-					var action = new EventActionSetVariable
+					return new EventActionSetVariable
 						{
 							Target = mcsource_prog,
 							_value = "OR".Equals(match.Groups["set_op"].Value, StringComparison.OrdinalIgnoreCase) ? "1" : "0"
 						};
-					return action;
 				}
 			}
 			if ((match = s_patternNumericNewProgramVariable.Match(s, start, count)).Success ||
@@ -444,12 +440,11 @@ namespace Jalvador.HMIComponents
 
 				if (mcsource_prog != null)
 				{
-					var action = new EventActionSetVariable
+					return new EventActionSetVariable
 						{
 							Target = mcsource_prog,
 							_value = Utilities.UnescapeSpecialChars(value, 0, -1)
 						};
-					return action;
 				}
 			}
 			return null;

@@ -103,9 +103,7 @@ namespace Jalvador.HMIComponents
                 return null;
             }
 
-            var axis = new T { Index = index, SysVariableName = match.Groups["name"].Captures[0].Value.ToUpper() };
-
-            return axis;
+            return new T { Index = index, SysVariableName = match.Groups["name"].Captures[0].Value.ToUpper() };
         }
 
         protected static Regex CreateRegexMinoLinSourceParser(string modifier)
@@ -143,9 +141,7 @@ namespace Jalvador.HMIComponents
                 bit = -1;
             }
 
-            var axis = new T { SysVariableName = match.Groups["name"].Captures[0].Value.ToUpper(), Index = index, BitNumber = bit };
-
-            return axis;
+            return new T { SysVariableName = match.Groups["name"].Captures[0].Value.ToUpper(), Index = index, BitNumber = bit };
         }
     }
 }

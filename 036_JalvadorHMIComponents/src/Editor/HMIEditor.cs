@@ -3384,8 +3384,7 @@ namespace Jalvador.HMIComponents.Editor
                   // No external resource named in the clipboard XML is fetched while loading.
                   doc.XmlResolver = null;
                   doc.Load(mem);
-                  PasteData res = PasteData.FromXmlElement(doc.DocumentElement);
-                  return res;
+                  return PasteData.FromXmlElement(doc.DocumentElement);
                }
             }
             return null;
