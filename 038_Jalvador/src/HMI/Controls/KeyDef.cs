@@ -144,10 +144,8 @@ namespace Jalvador.HMI.Controls {
                 displayText = KeyDef.GetFirstStringCmd(cmd);
             }
 
-            var inst = new KeyDef(displayText, altText, cmd, holdCmd, 
+            return new KeyDef(displayText, altText, cmd, holdCmd, 
                 width, height, extraGapWidth, extraGapHeight, renderParams, inheritedRenderName);
-
-            return inst;
         }
 
         /// <summary>
