@@ -183,7 +183,7 @@ namespace Jalvador.HMIComponents.Editor
         /// Coordinates of -InfiniteRange-1 are used as "absent" features; they sit so far away that
         /// they never fall within any snap range.
         /// </summary>
-        public const int InfiniteRange = ((int)1 << 30) - 1;
+        public const int InfiniteRange = (1 << 30) - 1;
 
         Line _lastSnapV;
         Line _lastSnapH;
