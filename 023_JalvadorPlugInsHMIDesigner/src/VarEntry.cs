@@ -151,13 +151,13 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         #region Binding and actions (the editors' descriptors)
 
-        public bool IsBound => (object)_binding != null;
+        public bool IsBound => _binding != null;
 
         public bool IsBindable => true;
 
         public PropertyDataBinding GetBindingCopy()
         {
-            return (object)_binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.ReadWrite, HMIBindingMode.ReadWrite, null, 0);
+            return _binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.ReadWrite, HMIBindingMode.ReadWrite, null, 0);
         }
 
         public bool HasSingleInstance => true;
@@ -201,9 +201,9 @@ namespace Jalvador.PlugIns.HMIDesigner
 
         public override TraverseResult WalkChildren(NodeWalkerDelegate handler, SearchPath location)
         {
-            if ((object)_binding != null && handler(_binding, location) == TraverseResult.Stop)
+            if (_binding != null && handler(_binding, location) == TraverseResult.Stop)
                 return TraverseResult.Stop;
-            if ((object)_actionList != null && handler(_actionList, location) == TraverseResult.Stop)
+            if (_actionList != null && handler(_actionList, location) == TraverseResult.Stop)
                 return TraverseResult.Stop;
             return TraverseResult.Continue;
         }

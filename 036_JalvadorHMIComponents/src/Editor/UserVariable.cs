@@ -38,8 +38,8 @@ namespace Jalvador.HMIComponents.Editor
 			var clone = new UserVariable(contentHost, Name, Type, Value);
 			// The binding is cloned into the field directly, so the clone raises no change
 			// notification; the action list goes through the property setter instead.
-			if ((object)_binding != null) clone._binding = _binding.Clone();
-			if ((object)ActionList != null) clone.ActionList = ActionList.Clone();
+			if (_binding != null) clone._binding = _binding.Clone();
+			if (ActionList != null) clone.ActionList = ActionList.Clone();
 			return clone;
 		}
 	}

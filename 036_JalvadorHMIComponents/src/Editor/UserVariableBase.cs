@@ -134,13 +134,13 @@ namespace Jalvador.HMIComponents.Editor
 		/// is raised too because it derives from _binding.
 		/// </summary>
 		public virtual PropertyDataBinding Binding { get { return _binding; } set { if ((object)_binding != (object)value) { _binding = value; NotifyPropertyChanged("Binding"); NotifyPropertyChanged("IsBound"); } } }
-		public bool IsBound { get { return (object)_binding != null; } }
+		public bool IsBound { get { return _binding != null; } }
 		public bool IsBindable { get { return true; } }
 		public PropertyDataBinding GetBindingCopy()
 		{
 			// With no binding, a fresh default binding is returned instead of null, so callers can
 			// edit the copy without checking.
-			return (object)_binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.ReadWrite, HMIBindingMode.ReadWrite, null, 0, null);
+			return _binding != null ? _binding.Clone() : new PropertyDataBinding(null, HMIBindingMode.ReadWrite, HMIBindingMode.ReadWrite, null, 0, null);
 		}
 
 		public virtual EventActionList ActionList
@@ -196,7 +196,7 @@ namespace Jalvador.HMIComponents.Editor
 			// end, so the path is left as it was on entry.
 			SearchPath.Node localNode = null;
 
-			if ((object)Binding != null)
+			if (Binding != null)
 			{
 				if (localNode == null) localNode = location.SafeAdd();
 				localNode.SafeSet("binding");
@@ -205,7 +205,7 @@ namespace Jalvador.HMIComponents.Editor
 
 			// A Stop from an earlier handler skips the remaining children and is returned to the
 			// caller.
-			if (result != TraverseResult.Stop && (object)ActionList != null)
+			if (result != TraverseResult.Stop && ActionList != null)
 			{
 				if (localNode == null) localNode = location.SafeAdd();
 				localNode.SafeSet("event", ValueChangedEvent.Name);
