@@ -2309,45 +2309,45 @@ namespace Jalvador.PlugIns.HMIDesigner
             var list = peditor.EditorControl.PageHost.ResolvePath(path.ValuePath);
             if (list == null)
                 return;
-            bool b = false;
-            bool b2 = false;
+            bool selected = false;
+            bool hosted = false;
             ControlHost ch = peditor.EditorControl.PageHost;
             for (int i = 0; i < list.Count; i++)
             {
-                // Each control host in the path replaces ch and clears b, so the control that gets
+                // Each control host in the path replaces ch and clears selected, so the control that gets
                 // selected is the innermost one named by the path.
                 if (list[i].Item1 is ControlHost)
                 {
-                    b2 = true;
+                    hosted = true;
                     ch = list[i].Item1 as ControlHost;
-                    b = false;
+                    selected = false;
                     if (i < list.Count - 1)
                         continue;
                 }
                 // The target control is selected only once, on the first entry after its host.
-                if (!b && b2) // select
+                if (!selected && hosted) // select
                 {
                     peditor.SelectedNames = ch != null ? new string[] { ch.ContentName } : null;
-                    b = true;
+                    selected = true;
                 }
 
                 // A path made of a single control host only selects the control and opens no
                 // popup.
-                if ((list.Count == 1) && b2) // last and hosted 
+                if ((list.Count == 1) && hosted) // last and hosted 
                     break;
 
                 var host = peditor.EditorControl.ContainerControlFromHost(ch);
                 var me = ch == peditor.EditorControl.PageHost ? PlacementMode.Center : PlacementMode.Bottom;
 
                 // see if an active element item descriptor can point out
-                HMIEventItemDescriptor list2;
+                HMIEventItemDescriptor descriptor;
                 if (list[i].Item1 is ContentHost.EventHost eh)
                 {
-                    list2 = new HMIEventItemDescriptor(new object[] { ch.Content }, new[] { eh }, peditor, peditor.Validator);
+                    descriptor = new HMIEventItemDescriptor(new object[] { ch.Content }, new[] { eh }, peditor, peditor.Validator);
                     // All popups here are opened deferred, so they appear after dispatcher work of
                     // higher priority that is already queued, such as that of an editor just
                     // opened by GetEditorFromPath.
-                    OpenEventActionPopupEditor(list2, host, me, false, list.Skip(i).Select(p => p.Item2), selectAsError, true);
+                    OpenEventActionPopupEditor(descriptor, host, me, false, list.Skip(i).Select(p => p.Item2), selectAsError, true);
                     return;
                 }
                 // An action entry sits two steps below its event host (event, then "@Actions",
@@ -2356,8 +2356,8 @@ namespace Jalvador.PlugIns.HMIDesigner
                 {
                     if (list[i - 2].Item1 is ContentHost.EventHost eh2)
                     {
-                        list2 = new HMIEventItemDescriptor(new object[] { ch.Content }, new[] { eh2 }, peditor, peditor.Validator);
-                        OpenEventActionPopupEditor(list2, host, me, false, list.Skip(i).Select(p => p.Item2), selectAsError, true);
+                        descriptor = new HMIEventItemDescriptor(new object[] { ch.Content }, new[] { eh2 }, peditor, peditor.Validator);
+                        OpenEventActionPopupEditor(descriptor, host, me, false, list.Skip(i).Select(p => p.Item2), selectAsError, true);
                         return;
                     }
                 }
