@@ -947,15 +947,15 @@ namespace Jalvador.PlugIns.HMIDesigner
                     {
                         return string.Format(Properties.Localizable.ErrNameContainsInvalidSymbols);
                     }
-                    int i1 = 0;
+                    int i = 0;
                     foreach (VarEntryEx v in _variables)
                     {
-                        if (i1 != index && string.Compare(v.Name, name, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (i != index && string.Compare(v.Name, name, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             result = Properties.Localizable.StrNameIsAlreadyPresent;
                             break;
                         }
-                        i1++;
+                        i++;
                     }
                 }
                 return result;

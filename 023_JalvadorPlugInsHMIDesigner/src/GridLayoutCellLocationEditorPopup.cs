@@ -81,9 +81,9 @@ public partial class GridLayoutCellLocationEditorPopup : EditorPopup
                     if (pi != null)
                     {
                         var val = pi.GetValue(parent);
-                        var val2 = val == null ? null : val as string;
-                        if (!string.IsNullOrWhiteSpace(val2))
-                            s = val2;
+                        var layout = val == null ? null : val as string;
+                        if (!string.IsNullOrWhiteSpace(layout))
+                            s = layout;
                     }
                 }
             }

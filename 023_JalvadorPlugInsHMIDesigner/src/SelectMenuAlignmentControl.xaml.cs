@@ -279,9 +279,9 @@ namespace Jalvador.PlugIns.HMIDesigner
         /// </summary>
         private System.Windows.Size CalcSize(System.Windows.Size constraint)
         {
-            double val = __CallerAnchor.ActualWidth + 2.0 * __Target.ActualWidth + 2.0;
-            double val2 = __CallerAnchor.ActualHeight + 2.0 * __Target.ActualHeight + 2.0;
-            return new System.Windows.Size(Math.Min(constraint.Width, val), Math.Min(constraint.Height, val2));
+            double width = __CallerAnchor.ActualWidth + 2.0 * __Target.ActualWidth + 2.0;
+            double height = __CallerAnchor.ActualHeight + 2.0 * __Target.ActualHeight + 2.0;
+            return new System.Windows.Size(Math.Min(constraint.Width, width), Math.Min(constraint.Height, height));
         }
 
         protected override System.Windows.Size MeasureOverride(System.Windows.Size constraint)
