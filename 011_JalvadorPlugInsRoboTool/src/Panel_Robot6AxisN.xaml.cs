@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace Jalvador.PlugIns.RoboTool
 {
     /// <summary>
-    /// Interaction logic for Panel_Robot6Axis.xaml
+    /// Interaction logic for Panel_Robot6AxisN.xaml
     /// </summary>
 
 
