@@ -3,7 +3,7 @@ using System.Windows;
 namespace Jalvador.PlugIns.RoboTool
 {
 /// <summary>
-/// Interaction logic for Panel_RobotScara4.xaml
+/// Interaction logic for Panel_RobotScara4N.xaml
 /// </summary>
 internal partial class Panel_RobotScara4N : RobotDefPage
 {
