@@ -418,12 +418,12 @@ namespace Jalvador.PlugIns.RoboTool
       // the availability flags are refreshed on every open.
       if (_axisParametersSourceItems == null)
       {
-        var flag = MPSingletons.Controller.TokenTable.GetModifierMask("AXIS");
+        var axisModifierMask = MPSingletons.Controller.TokenTable.GetModifierMask("AXIS");
         var axisTokens = MPSingletons.Controller.TokenTable.FilterTokens<TokenSystemVariable_t>(t =>
               {
                 // Only system variables that carry every bit of the AXIS modifier mask count as
                 // axis parameters.
-                return (t._modifierSet & flag) == flag;
+                return (t._modifierSet & axisModifierMask) == axisModifierMask;
               });
 
         var commonItems = new List<AxisParamSourceItem>(64);

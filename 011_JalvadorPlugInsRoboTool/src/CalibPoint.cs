@@ -64,11 +64,11 @@ namespace Jalvador.PlugIns.RoboTool
 			}
 			set
 			{
-				double? num = this._deviation;
-				double? num2 = value;
+				double? oldDeviation = this._deviation;
+				double? newDeviation = value;
 				// Equal only when both are null or both hold the same number; null and 0 count as
 				// different.
-				if ((num.GetValueOrDefault() == num2.GetValueOrDefault()) && (num != null) == (num2 != null))
+				if ((oldDeviation.GetValueOrDefault() == newDeviation.GetValueOrDefault()) && (oldDeviation != null) == (newDeviation != null))
 				{
 					return;
 				}

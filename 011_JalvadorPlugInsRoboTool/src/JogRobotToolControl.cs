@@ -144,17 +144,17 @@ public partial class JogRobotToolControl : UserControl, IToolControl, IHelp
         /// </summary>
         protected override bool ToXml(XElement xeContent, bool userSettings)
         {
-            bool num = base.ToXml(xeContent, userSettings);
+            bool hasContent = base.ToXml(xeContent, userSettings);
             if (!userSettings)
             {
                 _settingsToStore = Container.JogModel.SaveConfigToXML();
                 if (_settingsToStore != null)
                 {
-                    num = true;
+                    hasContent = true;
                     xeContent.Add(_settingsToStore);
                 }
             }
-            return num;
+            return hasContent;
         }
     }
 
