@@ -585,8 +585,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
         public virtual void PinAllLabels(Rect dockArea)
         {
             // Initial Version: No rotation of the area
-            int num = _segments.Count;
-            if (num == 0)
+            int numLabels = _segments.Count;
+            if (numLabels == 0)
                 return;
 
             double areaH = dockArea.Height;
@@ -602,10 +602,10 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
             }
             double cellHCpEx = maxLabelW + 8;
             double cellVCpEx = maxLabelH + 8;
-            double areaPlaceV = num * cellVCpEx + 8;
+            double areaPlaceV = numLabels * cellVCpEx + 8;
 
             int numCols = 1;
-            int numRows = num;
+            int numRows = numLabels;
 
             // Areas under 1 high keep a single column, which avoids dividing by zero or a tiny
             // height.

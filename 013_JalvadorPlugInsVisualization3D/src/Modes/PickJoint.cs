@@ -58,10 +58,10 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                 
           
                 Point p = _nav.PixelTransform.GetMousePixelPosition(e);
-                Engine e1 = _nav.Engine;
+                Engine engine = _nav.Engine;
                 // Objects matching the visibility mask are not traversed; objects with state bit
                 // 16 are skipped as hits but their children are still visited.
-                var state = e1.HitTest(HitMode.Closest, (float)p.X, (float)p.Y,hitArea, 
+                var state = engine.HitTest(HitMode.Closest, (float)p.X, (float)p.Y,hitArea, 
                         c => (c.CombinedCustomState & _visibilityMask) == 0? 
                             (c.CombinedCustomState & 16L) != 0? TraverseState.SelectedSkip: TraverseState.Active
                             : TraverseState.Inactive);
@@ -76,7 +76,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                     }
                     else
                     {
-                        Stack<IRenderTarget> path = e1.FindPath(state.Object);
+                        Stack<IRenderTarget> path = engine.FindPath(state.Object);
                         if (path != null)
                         {
                             while (path.Count > 0 && !(path.Peek().DataOrigin is Joint)) path.Pop();
