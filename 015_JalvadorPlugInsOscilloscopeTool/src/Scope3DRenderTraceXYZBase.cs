@@ -559,36 +559,36 @@ namespace Jalvador.PlugIns.OscilloscopeTool
                 l5);
 
             sb.Append("X: ");
-            sb.Append(' ', (int)len - l1);
+            sb.Append(' ', len - l1);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.X));
             sb.AppendLine();
 
             sb.Append("Y: ");
-            sb.Append(' ', (int)len - l2);
+            sb.Append(' ', len - l2);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Y));
             sb.AppendLine();
 
             sb.Append("Z: ");
-            sb.Append(' ', (int)len - l3);
+            sb.Append(' ', len - l3);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Z));
             sb.AppendLine();
 
             sb.Append("D: ");
-            sb.Append(' ', (int)len - l4);
+            sb.Append(' ', len - l4);
             sb.AppendFormat(string.Format("{0:F3}", point.D));
             sb.AppendLine();
 
             if (trace.IsTimeBasedTrace)
             { 
                 sb.Append("t: ");
-                sb.Append(' ', (int)len - l5);
+                sb.Append(' ', len - l5);
                 sb.AppendFormat(string.Format("{0:F3}", tracePointInfo.PointTimeStamp));
                 sb.Append('s');
             }
             else
             {
                 sb.Append("P: ");
-                sb.Append(' ', (int)len - l5);
+                sb.Append(' ', len - l5);
                 sb.Append(pointIndex);
             }
             return sb.ToString();
