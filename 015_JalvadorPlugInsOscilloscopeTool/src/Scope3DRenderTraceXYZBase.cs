@@ -532,63 +532,63 @@ namespace Jalvador.PlugIns.OscilloscopeTool
             var sb = new System.Text.StringBuilder(128);
 
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.X));
-            int l1 = sb.Length;
+            int width1 = sb.Length;
             sb.Length = 0;
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Y));
-            int l2 = sb.Length;
+            int width2 = sb.Length;
             sb.Length = 0;
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Z));
-            int l3 = sb.Length;
+            int width3 = sb.Length;
             sb.Length = 0;
             sb.AppendFormat(string.Format("{0:F3}", point.D));
-            int l4 = sb.Length;
+            int width4 = sb.Length;
             sb.Length = 0;
 
-            int l5 = 0;
+            int width5 = 0;
             if (trace.IsTimeBasedTrace)
                 sb.AppendFormat(string.Format("{0:F3}", tracePointInfo.PointTimeStamp)); 
             else
                 sb.Append(pointIndex);
-            l5 = sb.Length;
+            width5 = sb.Length;
             sb.Length = 0;
 
-            int len = Math.Max(
+            int maxWidth = Math.Max(
                 Math.Max(
-                    Math.Max(l1, l2),
-                    Math.Max(l3, l4)),
-                l5);
+                    Math.Max(width1, width2),
+                    Math.Max(width3, width4)),
+                width5);
 
             sb.Append("X: ");
-            sb.Append(' ', len - l1);
+            sb.Append(' ', maxWidth - width1);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.X));
             sb.AppendLine();
 
             sb.Append("Y: ");
-            sb.Append(' ', len - l2);
+            sb.Append(' ', maxWidth - width2);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Y));
             sb.AppendLine();
 
             sb.Append("Z: ");
-            sb.Append(' ', len - l3);
+            sb.Append(' ', maxWidth - width3);
             sb.AppendFormat(string.Format("{0:F3}", point.XYZ.Z));
             sb.AppendLine();
 
             sb.Append("D: ");
-            sb.Append(' ', len - l4);
+            sb.Append(' ', maxWidth - width4);
             sb.AppendFormat(string.Format("{0:F3}", point.D));
             sb.AppendLine();
 
             if (trace.IsTimeBasedTrace)
             { 
                 sb.Append("t: ");
-                sb.Append(' ', len - l5);
+                sb.Append(' ', maxWidth - width5);
                 sb.AppendFormat(string.Format("{0:F3}", tracePointInfo.PointTimeStamp));
                 sb.Append('s');
             }
             else
             {
                 sb.Append("P: ");
-                sb.Append(' ', len - l5);
+                sb.Append(' ', maxWidth - width5);
                 sb.Append(pointIndex);
             }
             return sb.ToString();
