@@ -155,15 +155,15 @@ namespace Jalvador.PlugIns.RoboTool
       var canMoveDownSelected = true;
       var canDeleteAxisParams = true;
 
-      var robot0 = Context;
+      var axis = Context;
       // No axis, no selection or an empty selection turns all three flags off.
-      if (robot0 != null && sel != null && (sel.Any()))
+      if (axis != null && sel != null && (sel.Any()))
       {
-        var numParams = robot0.UserParameters.Count;
+        var numParams = axis.UserParameters.Count;
 
         foreach (var param in sel)
         {
-          var ndx = robot0.UserParameters.IndexOf(param);
+          var ndx = axis.UserParameters.IndexOf(param);
           // Every selected item must be able to move, so one row at the top turns Move Up off for
           // the whole selection.
           canMoveUpSelected &= ndx > 0;
