@@ -76,13 +76,13 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                     var joins = aa.Refs.Select(rf => new { rf, axis = context.AllJoints.FirstOrDefault(j => j.Target == rf.Axis) }).Where(a => a.axis!=null).Select(a=> new RefAxisInfo { Axis = a.axis, Offset = a.rf.Offset, Scale = a.rf.Scale }).ToArray();
                     // Same refs pointing at the edited joints, in the same order, for the edited
                     // copy.
-                    var joins2= joins.Select(rf => new Jalvador.Lib3D.Model.ParallelRobot.RefAxisInfo { Axis = (Joint)rf.Axis.Edited, Offset = rf.Offset, Scale = rf.Scale }).ToArray();
+                    var editedJoins= joins.Select(rf => new Jalvador.Lib3D.Model.ParallelRobot.RefAxisInfo { Axis = (Joint)rf.Axis.Edited, Offset = rf.Offset, Scale = rf.Scale }).ToArray();
                     // An aux axis whose own joint has no modifier is dropped entirely, refs
                     // included.
                     if (axisMod != null)
                     {
                         AuxAxes.Add(new AuxAxisInfo { Axis = axisMod, Refs = joins });
-                        Edited.AddAuxAxis((Joint)axisMod.Edited, joins2);
+                        Edited.AddAuxAxis((Joint)axisMod.Edited, editedJoins);
                     }
                 }
             }
@@ -109,8 +109,8 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                 {
                     // Maps the refs back to the original joints so Target never references edited
                     // copies.
-                    var joins2 = mod.Refs.Select(rf => new Jalvador.Lib3D.Model.ParallelRobot.RefAxisInfo { Axis = (Joint)rf.Axis.Target, Offset = rf.Offset, Scale = rf.Scale }).ToArray();
-                    Target.AddAuxAxis((Joint)mod.Axis.Target, joins2);
+                    var targetJoins = mod.Refs.Select(rf => new Jalvador.Lib3D.Model.ParallelRobot.RefAxisInfo { Axis = (Joint)rf.Axis.Target, Offset = rf.Offset, Scale = rf.Scale }).ToArray();
+                    Target.AddAuxAxis((Joint)mod.Axis.Target, targetJoins);
                 }
             }
         }
