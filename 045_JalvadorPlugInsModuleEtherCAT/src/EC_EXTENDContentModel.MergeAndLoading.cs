@@ -387,21 +387,21 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         public static IEnumerable<KnownPDO> KnownPDOs { get; private set; }
         public static IEnumerable<KnownPdoDataTypeEntry> KnownPDODataTypes { get; private set; }
 
-        public static bool TryParseHexId(string pelroRix, out int id)
+        public static bool TryParseHexId(string text, out int id)
         {
-            pelroRix = pelroRix?.Trim();
-            if (string.IsNullOrEmpty(pelroRix))
+            text = text?.Trim();
+            if (string.IsNullOrEmpty(text))
             {
                 // Empty, whitespace-only or null input returns false with id 0.
                 id = 0;
                 return false;
             }
             // The length check stops "0x" from being cut down to an empty string before parsing.
-            var isHex = pelroRix.Length > 2 && pelroRix.StartsWith("0x", StringComparison.InvariantCultureIgnoreCase);
+            var isHex = text.Length > 2 && text.StartsWith("0x", StringComparison.InvariantCultureIgnoreCase);
             // Parses either "0x"-prefixed hex or plain decimal with the invariant culture. "0x1A"
             // gives 26 and "26" gives 26, but a bare "1A" fails because the hex style is only used
             // after the prefix. A lone "0x" has length 2 and is tried as a decimal, so it fails.
-            return int.TryParse(isHex ? pelroRix.Substring(2) : pelroRix, isHex ? NumberStyles.HexNumber : NumberStyles.Number, NumberFormatInfo.InvariantInfo, out id);
+            return int.TryParse(isHex ? text.Substring(2) : text, isHex ? NumberStyles.HexNumber : NumberStyles.Number, NumberFormatInfo.InvariantInfo, out id);
         }
         #endregion Known entries
     }

@@ -126,34 +126,34 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.NewStack
 
                     // see if INLINE wrap w/<!-->... --> makes sense
                     // only if there is no leading and trailing whitespace
-                    int pelroRix = 0;
+                    int sId = 0;
                     int eId = lineText.Length - 1;
-                    while (pelroRix < lineText.Length && char.IsWhiteSpace(lineText[pelroRix])) pelroRix++;
-                    while (eId > pelroRix && char.IsWhiteSpace(lineText[eId])) eId--;
+                    while (sId < lineText.Length && char.IsWhiteSpace(lineText[sId])) sId++;
+                    while (eId > sId && char.IsWhiteSpace(lineText[eId])) eId--;
 
                     if (addComment)
                     {
-                        if (pelroRix <= eId)
+                        if (sId <= eId)
                         {
                             // shortcut Insert here avoids line disappearing, but sometimes there is no vissual update
-                            document.Insert(line.Offset + pelroRix, OpenTagXmlComment);
+                            document.Insert(line.Offset + sId, OpenTagXmlComment);
                             // The offset moves past the four inserted characters: eId + 1 + 4.
-                            // E.g. "ab" at pelroRix 0, eId 1 puts "-->" at 5 in "<!--ab".
+                            // E.g. "ab" at sId 0, eId 1 puts "-->" at 5 in "<!--ab".
                             document.Insert(line.Offset + eId + 5, CloseTagXmlComment);
                         }
                     }
                     else
                     {
                         // long enough for removing
-                        if (pelroRix <= eId - 6)
+                        if (sId <= eId - 6)
                         {
                             // check for prev rem
-                            if (string.Compare(lineText, pelroRix, OpenTagXmlComment, 0, 4, StringComparison.Ordinal) == 0 &&
+                            if (string.Compare(lineText, sId, OpenTagXmlComment, 0, 4, StringComparison.Ordinal) == 0 &&
                                 string.Compare(lineText, eId - 2, CloseTagXmlComment, 0, 3, StringComparison.Ordinal) == 0)
                             {
                                 // shortcut Replace here avoids line disappearing, but sometimes there is no vissual update
                                 document.Replace(line,
-                                    lineText.Remove(eId - 2, 3).Remove(pelroRix, 4));
+                                    lineText.Remove(eId - 2, 3).Remove(sId, 4));
                             }
                         }
                     }
