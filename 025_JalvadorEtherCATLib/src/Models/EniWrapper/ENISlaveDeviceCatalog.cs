@@ -18,15 +18,14 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
 
         public string ReadAddress(int index, int subIndex, ICommunicationsContext oc)
         {
-            string str = (string)null;
             // Searches from the end so that the last matching write wins. Only commands with Ccs 1
             // count, and null is returned when nothing matches.
-            for (int index1 = this._initCmds.Length - 1; index1 >= 0; --index1)
+            for (int i = this._initCmds.Length - 1; i >= 0; --i)
             {
-                if (this._initCmds[index1].Index == index && this._initCmds[index1].SubIndex == subIndex && this._initCmds[index1].Ccs == (byte)1)
-                    return Device.ByteArrToString(this._initCmds[index1].Data, true, true);
+                if (this._initCmds[i].Index == index && this._initCmds[i].SubIndex == subIndex && this._initCmds[i].Ccs == 1)
+                    return Device.ByteArrToString(this._initCmds[i].Data, true, true);
             }
-            return str;
+            return null;
         }
     }
 }

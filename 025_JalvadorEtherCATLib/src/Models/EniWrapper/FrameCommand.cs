@@ -66,16 +66,16 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         /// </summary>
         public static int GetADO(EtherCATConfigConfigCyclicFrameCmd cmd)
         {
-            int num1 = -1;
+            int adoIndex = -1;
             for (int index = 0; index < cmd.ItemsElementName.Length; ++index)
             {
                 if (cmd.ItemsElementName[index] == ItemsChoiceType2.Ado)
                 {
-                    num1 = index;
+                    adoIndex = index;
                     break;
                 }
             }
-            return num1 != -1 ? cmd.Items[num1] : -1;
+            return adoIndex != -1 ? cmd.Items[adoIndex] : -1;
         }
 
         /// <summary>
@@ -84,25 +84,25 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         public override void Load(EtherCATConfigConfigCyclicFrameCmd config)
         {
             base.Load(config);
-            int index1 = -1;
-            int index2 = -1;
-            int index3 = -1;
-            for (int index4 = 0; index4 < this._config.ItemsElementName.Length; ++index4)
+            int adoIndex = -1;
+            int addrIndex = -1;
+            int adpIndex = -1;
+            for (int i = 0; i < this._config.ItemsElementName.Length; ++i)
             {
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType2.Ado)
-                    index1 = index4;
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType2.Adp)
-                    index3 = index4;
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType2.Addr)
-                    index2 = index4;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType2.Ado)
+                    adoIndex = i;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType2.Adp)
+                    adpIndex = i;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType2.Addr)
+                    addrIndex = i;
             }
-            if (index2 != -1)
-                this.Address = this._config.Items[index2];
-            this._addressSpecified = index2 != -1;
-            if (index1 != -1)
-                this.Ado = this._config.Items[index1];
-            if (index3 != -1)
-                this.Adp = this._config.Items[index3];
+            if (addrIndex != -1)
+                this.Address = this._config.Items[addrIndex];
+            this._addressSpecified = addrIndex != -1;
+            if (adoIndex != -1)
+                this.Ado = this._config.Items[adoIndex];
+            if (adpIndex != -1)
+                this.Adp = this._config.Items[adpIndex];
             // A byte-array payload fills Data with DataLength set to 0, while an int payload is a
             // length only.
             if (this._config.Item != null)
@@ -172,11 +172,11 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             // Non-empty Data wins over DataLength. If Data is empty and DataLength is 0 or less,
             // no payload is written.
             if (!string.IsNullOrEmpty(this.Data))
-                this._config.Item = (object)Device.StringToByteArr(this.Data, false);
+                this._config.Item = Device.StringToByteArr(this.Data, false);
             else if (this.DataLength > 0)
-                this._config.Item = (object)this.DataLength;
+                this._config.Item = this.DataLength;
             else
-                this._config.Item = (object)null;
+                this._config.Item = null;
             // Each token must exactly match a state name, or Enum.Parse throws out of Save.
             if (!string.IsNullOrEmpty(this.States))
                 this._config.State = this.States.TryRead<EtherCATConfigConfigCyclicFrameCmdState>(',', (System.Func<string, EtherCATConfigConfigCyclicFrameCmdState>)(s => (EtherCATConfigConfigCyclicFrameCmdState)System.Enum.Parse(typeof(EtherCATConfigConfigCyclicFrameCmdState), s))).ToArray<EtherCATConfigConfigCyclicFrameCmdState>();

@@ -83,16 +83,16 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         /// </summary>
         public static int GetADO(ECatCmdType cmd)
         {
-            int num1 = -1;
+            int adoIndex = -1;
             for (int index = 0; index < cmd.ItemsElementName.Length; ++index)
             {
                 if (cmd.ItemsElementName[index] == ItemsChoiceType.Ado)
                 {
-                    num1 = index;
+                    adoIndex = index;
                     break;
                 }
             }
-            return num1 != -1 ? cmd.Items[num1] : -1;
+            return adoIndex != -1 ? cmd.Items[adoIndex] : -1;
         }
 
         /// <summary>
@@ -102,26 +102,26 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
         public override void Load(ECatCmdType config)
         {
             base.Load(config);
-            int index1 = -1;
-            int index2 = -1;
-            int index3 = -1;
-            for (int index4 = 0; index4 < this._config.ItemsElementName.Length; ++index4)
+            int adoIndex = -1;
+            int addrIndex = -1;
+            int adpIndex = -1;
+            for (int i = 0; i < this._config.ItemsElementName.Length; ++i)
             {
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType.Ado)
-                    index1 = index4;
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType.Adp)
-                    index3 = index4;
-                if (this._config.ItemsElementName[index4] == ItemsChoiceType.Addr)
-                    index2 = index4;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType.Ado)
+                    adoIndex = i;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType.Adp)
+                    adpIndex = i;
+                if (this._config.ItemsElementName[i] == ItemsChoiceType.Addr)
+                    addrIndex = i;
             }
             // Address is only assigned when present, and assigning it sets _addrSpecified, so a
             // loaded command with Addr saves the three-element form.
-            if (index2 != -1)
-                this.Address = this._config.Items[index2];
-            if (index1 != -1)
-                this.Ado = this._config.Items[index1];
-            if (index3 != -1)
-                this.Adp = this._config.Items[index3];
+            if (addrIndex != -1)
+                this.Address = this._config.Items[addrIndex];
+            if (adoIndex != -1)
+                this.Ado = this._config.Items[adoIndex];
+            if (adpIndex != -1)
+                this.Adp = this._config.Items[adpIndex];
             // The payload is either literal bytes, shown as a string with Data and DataLength
             // forced to 0, or just a byte count with Data cleared. Any other payload type clears
             // both.
@@ -155,9 +155,8 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             // Item1 holds either a plain timeout or a validation block, never both, so both are
             // cleared first and then at most one is set.
             this.Timeout = new int?();
-            this.Validation = (CommandValidationData)null;
-            object obj = this._config.Item1;
-            switch (obj)
+            this.Validation = null;
+            switch (this._config.Item1)
             {
                 case int num:
                     this.Timeout = new int?(num);
@@ -213,11 +212,11 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             // Data takes priority over DataLength. A non-empty Data string makes any DataLength
             // ignored, and a DataLength of 0 or less with empty Data writes no payload at all.
             if (!string.IsNullOrEmpty(this.Data))
-                this._config.Item = (object)Device.StringToByteArr(this.Data, false);
+                this._config.Item = Device.StringToByteArr(this.Data, false);
             else if (this.DataLength > 0)
-                this._config.Item = (object)this.DataLength;
+                this._config.Item = this.DataLength;
             else
-                this._config.Item = (object)null;
+                this._config.Item = null;
             // Each comma-separated token must exactly match a TransitionType name. Enum.Parse
             // throws on an unknown name, and that propagates out of Save.
             if (!string.IsNullOrEmpty(this.Transitions))
@@ -230,7 +229,7 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
             {
                 if (this.Validation == null)
                 {
-                    this._config.Item1 = (object)null;
+                    this._config.Item1 = null;
                 }
                 else
                 {
@@ -238,14 +237,14 @@ namespace Jalvador.EtherCATLib.Models.EniWrapper
                     catCmdTypeValidate.Data = Device.StringToByteArr(this.Validation.Data, false);
                     // An empty mask string is saved as no mask rather than as a zero-length byte
                     // array.
-                    catCmdTypeValidate.DataMask = string.IsNullOrEmpty(this.Validation.DataMask) ? (byte[])null : Device.StringToByteArr(this.Validation.DataMask, false);
+                    catCmdTypeValidate.DataMask = string.IsNullOrEmpty(this.Validation.DataMask) ? null : Device.StringToByteArr(this.Validation.DataMask, false);
                     catCmdTypeValidate.Timeout = this.Validation.Timeout;
                     catCmdTypeValidate.Type = this.Validation.Type;
-                    this._config.Item1 = (object)catCmdTypeValidate;
+                    this._config.Item1 = catCmdTypeValidate;
                 }
             }
             else
-                this._config.Item1 = (object)this.Timeout;
+                this._config.Item1 = this.Timeout;
             return base.Save();
         }
 
