@@ -308,10 +308,9 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             {
               EtherCATModuleControl moduleControl = module.Control as EtherCATModuleControl;
               bool? isInitialized = ((ModuleControlBase<EtherCATDevice>)moduleControl).IsInitialized;
-              bool flag = false;
               // Initializes only when IsInitialized is exactly false. A null (unknown) state is
               // left alone.
-              if ((bool)(isInitialized.GetValueOrDefault() == flag & isInitialized.HasValue))
+              if (isInitialized.GetValueOrDefault() == false & isInitialized.HasValue)
                 ((ModuleControlBase<EtherCATDevice>)moduleControl).Initialize(false, false, (ICommunicationsContext)oc);
             }
           }
@@ -326,21 +325,20 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
               IEnumerable<EtherCATDevice> children = ((ModuleControlBase<EtherCATDevice>)moduleControl).Children;
               if (children != null)
               {
-                foreach (EtherCATDevice ethercatDevice in children)
+                foreach (EtherCATDevice device in children)
                 {
-                  EtherCATDevice device = ethercatDevice;
                   DeviceConfigurationBulk startupConfiguration = new DeviceConfigurationBulk(module.Slot, (int)device.Position, _context.Controller, device.VendorID, device.ProductID);
                   startupConfiguration.BindToContext(_context);
                   _nodes.Add(new EtherCatConfiguration((IIntelligentDevice)device, (ConfigurationBulk)startupConfiguration, device));
-                  IEnumerable<IIntelligentDevice> children1 = ((ModuleControlBase<IIntelligentDevice>)device).Children;
-                  if (children1 != null)
+                  IEnumerable<IIntelligentDevice> axisChildren = ((ModuleControlBase<IIntelligentDevice>)device).Children;
+                  if (axisChildren != null)
                   {
-                    foreach (EtherCATAxis child in children1)
+                    foreach (EtherCATAxis child in axisChildren)
                     {
                       // An axis object with no Axis assigned is listed under index -1.
-                      AxisConfigurationBulk startupConfiguration1 = new AxisConfigurationBulk(child.Axis == null ? -1 : child.Axis.Index, _context.Controller, device.VendorID, device.ProductID);
-                      startupConfiguration1.BindToContext(_context);
-                      _axes.Add(new EtherCatConfiguration((IIntelligentDevice)child, (ConfigurationBulk)startupConfiguration1, device));
+                      AxisConfigurationBulk axisConfiguration = new AxisConfigurationBulk(child.Axis == null ? -1 : child.Axis.Index, _context.Controller, device.VendorID, device.ProductID);
+                      axisConfiguration.BindToContext(_context);
+                      _axes.Add(new EtherCatConfiguration((IIntelligentDevice)child, (ConfigurationBulk)axisConfiguration, device));
                     }
                   }
                 }
@@ -424,7 +422,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
     private bool PromptForNode(out int slave, out int slot)
     {
       slot = slave = 0;
-      bool flag = true;
+      bool hasEtherCATModules = true;
       if (_context.Controller.Modules.FirstOrDefault<Jalvador.SharedLibrary.ControllerModule>((Func<Jalvador.SharedLibrary.ControllerModule, bool>)(m => m.Control is EtherCATModuleControl)) == null)
       {
         // No communications slots at all means no node can be placed, so the command stops with an
@@ -437,14 +435,14 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
         if (MPMessageBox.Show(MPMessageBox.Outlook.Warning, _context.Controller.MainWindow.Window, Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrNoEtherCATSlotsDetected, (object)Jalvador.PlugIns.ModuleEtherCAT.Properties.Localizable.StrPromptNoEtherCatModules, TaskDialogButton.YesNo, TaskDialogResult.OK, true) != TaskDialogResult.Yes)
           return false;
         // Tells the node window that the controller has no EtherCAT module.
-        flag = false;
+        hasEtherCATModules = false;
       }
       // Existing slot/slave pairs go to the window so it can avoid duplicates.
       List<KeyValuePair<int, int>> exisitingSlavesSlots = new List<KeyValuePair<int, int>>();
       PromptForNodeWindow window;
       foreach (EtherCatConfiguration node in Nodes)
         exisitingSlavesSlots.Add(new KeyValuePair<int, int>((node.StartupConfiguration as DeviceConfigurationBulk).Slot, (node.StartupConfiguration as DeviceConfigurationBulk).Slave));
-      window = new PromptForNodeWindow(_context.Controller, exisitingSlavesSlots, flag);
+      window = new PromptForNodeWindow(_context.Controller, exisitingSlavesSlots, hasEtherCATModules);
       // A null dialog result counts as cancel.
       if (!_context.Controller.MainWindow.ShowChildDialog((FrameworkElement)this, (Window)window, true, WindowLocation.CenterOwner).GetValueOrDefault())
         return false;
