@@ -146,10 +146,10 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 objectInfo.Name = attrName.Value;
                 objectInfo.ValidFields |= InfoFields.Name;
             }
-            var attr1 = xeObjectInfo.Attribute(_keyMaxSubIndex);
-            if (attr1 != null)
+            var attrMaxSubIndex = xeObjectInfo.Attribute(_keyMaxSubIndex);
+            if (attrMaxSubIndex != null)
             {
-                objectInfo.MaxSubIndex = (uint)attr1;
+                objectInfo.MaxSubIndex = (uint)attrMaxSubIndex;
                 objectInfo.ValidFields |= InfoFields.MaxSubIndex;
             }
             return objectInfo;
@@ -191,35 +191,35 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             var attr = xeEntryInfo.Attribute(_keyIndex);
             if (attr == null)
                 return null;
-            var attr1 = xeEntryInfo.Attribute(_keySubIndex);
-            if (attr1 == null)
+            var attrSubIndex = xeEntryInfo.Attribute(_keySubIndex);
+            if (attrSubIndex == null)
                 return null;
-            var attr2 = xeEntryInfo.Attribute(_keyDataType);
-            if (attr2 == null)
+            var attrDataType = xeEntryInfo.Attribute(_keyDataType);
+            if (attrDataType == null)
                 return null;
             var entryInfo = new EntryInfo
             {
                 Index = (uint)attr,
-                SubIndex = (uint)attr1,
-                DataType = (DataType)(int)attr2,
+                SubIndex = (uint)attrSubIndex,
+                DataType = (DataType)(int)attrDataType,
                 ValidFields = InfoFields.Index | InfoFields.SubIndex | InfoFields.DataType,
             };
-            var attr3 = xeEntryInfo.Attribute(_keyData);
-            if (attr3 != null)
+            var attrData = xeEntryInfo.Attribute(_keyData);
+            if (attrData != null)
             {
-                entryInfo.Data = attr3.Value;
+                entryInfo.Data = attrData.Value;
                 entryInfo.ValidFields |= InfoFields.Data;
             }
-            var attr4 = xeEntryInfo.Attribute(_keyAccess);
-            if (attr4 != null)
+            var attrAccess = xeEntryInfo.Attribute(_keyAccess);
+            if (attrAccess != null)
             {
-                entryInfo.Access = (Access)(uint)attr4;
+                entryInfo.Access = (Access)(uint)attrAccess;
                 entryInfo.ValidFields |= InfoFields.Access;
             }
-            var attr5 = xeEntryInfo.Attribute(_keyBitLength);
-            if (attr5 != null)
+            var attrBitLength = xeEntryInfo.Attribute(_keyBitLength);
+            if (attrBitLength != null)
             {
-                entryInfo.BitLength = (uint)attr5;
+                entryInfo.BitLength = (uint)attrBitLength;
                 entryInfo.ValidFields |= InfoFields.BitLength;
             }
             var attrValueInfo = xeEntryInfo.Attribute(_keyValueInfo);

@@ -59,14 +59,14 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
         {
             while (axes.Count <= index)
             {
-                int index2 = allocatedIndex.HasValue && allocatedIndex.HasValue ? allocatedIndex.Value : (indeces.Count > index ? indeces[index] : -1);
+                int axisIndex = allocatedIndex.HasValue && allocatedIndex.HasValue ? allocatedIndex.Value : (indeces.Count > index ? indeces[index] : -1);
                 if (index == axes.Count)
                 {
-                    axes.Add(new AxisIndexConfig(index2, baseAxis >= 0 && baseAxis < axes.Count ? axes[baseAxis] : null, baseAxis >= 0 && baseAxis < axes.Count ? offset : 0, indeces, index, forcedReadOnly));
+                    axes.Add(new AxisIndexConfig(axisIndex, baseAxis >= 0 && baseAxis < axes.Count ? axes[baseAxis] : null, baseAxis >= 0 && baseAxis < axes.Count ? offset : 0, indeces, index, forcedReadOnly));
                 }
                 else
                 {
-                    axes.Add(new AxisIndexConfig(index2, null, 0, indeces, index, forcedReadOnly));
+                    axes.Add(new AxisIndexConfig(axisIndex, null, 0, indeces, index, forcedReadOnly));
                 }
             }
 
