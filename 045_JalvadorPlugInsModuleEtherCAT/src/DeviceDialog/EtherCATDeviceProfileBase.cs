@@ -157,12 +157,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
 
             // A single NODE_INDEX property is added when any module maps a VR-capable PDO entry;
             // break stops it being added twice for modular devices.
-            foreach (var config1 in instance._configs)
+            foreach (var moduleConfig in instance._configs)
             {
-                if (config1 != null && config1.Profile != null)
+                if (moduleConfig != null && moduleConfig.Profile != null)
                 {
-                    if (config1.Profile.RxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null ||
-                        config1.Profile.TxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null)
+                    if (moduleConfig.Profile.RxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null ||
+                        moduleConfig.Profile.TxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null)
                     {
                         // For NODE_INDEX any value of 0 or more counts as set, unlike the I/O
                         // indices, which need 8 or more.
@@ -210,12 +210,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.DeviceDialog
             if (config.NumAnaIn > 0 || config.NumAnaOut > 0)
                 target.Add(new ProfileParameter("NODE_AIO", new int[] { dev.Slot, (int)dev.Position }, null, null, NodeIndecesConfig.NODE_AIO >= 8 ? NodeIndecesConfig.NODE_AIO.ToString() : "0", string.Format(Localizable.Str_0_AnalogueI_OIndex, dev.ProductName), true));
 
-            foreach (var config1 in _configs)
+            foreach (var moduleConfig in _configs)
             {
-                if (config1 == null || config1.Profile == null)
+                if (moduleConfig == null || moduleConfig.Profile == null)
                     continue;
-                if (config1.Profile.RxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null ||
-                    config1.Profile.TxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null)
+                if (moduleConfig.Profile.RxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null ||
+                    moduleConfig.Profile.TxPDOEntries.FirstOrDefault(e => IsVRMappedEntry(e.Type)) != null)
                 {
                     // This mirrors DevicePropertiesFromProfile: at most one NODE_INDEX, written
                     // with its raw value, even -1.
