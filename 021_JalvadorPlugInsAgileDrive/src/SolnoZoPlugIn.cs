@@ -462,12 +462,8 @@ namespace Jalvador.PlugIns.AgileDrive
 					// only for the DX5 product ID.
 					if (productId == DX5_PRODUCT_ID)
 					{
-						var driveVendorId = vendorId;
-						var driveProductId = productId;
-						var drivesName = productName;
-						var resourceKey = imgRes;
 						var newRDPluginFactory =
-							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(driveVendorId, driveProductId, drivesName, resourceKey, RemoteDeviceGatewayManager.FactoryPCEcat,
+							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(vendorId, productId, productName, imgRes, RemoteDeviceGatewayManager.FactoryPCEcat,
 							                                                      productId == FSD_PRODUCT_ID
 								                                                      ? (Func<uint, uint, uint, IRemoteDeviceGateway, IDataLink, IDriveControl, ICommunicationsContext, IRemoteDevice>)CreateRemoteDevicePlugin_EtherCAT_FSD
 								                                                      : productId == DX5_PRODUCT_ID
@@ -476,12 +472,8 @@ namespace Jalvador.PlugIns.AgileDrive
 						RemoteDevicePluginFactoryRegistry.RegisterFactory(newRDPluginFactory);
 						_registeredRemoteDeviceFactories.Add(newRDPluginFactory);
 
-						var vendorId1 = vendorId;
-						var productId1 = productId;
-						var driveName = productName;
-						var resourceKey1 = imgRes;
 						newRDPluginFactory =
-							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(vendorId1, productId1, driveName, resourceKey1, RemoteDeviceGatewayManager.FactoryOfflineFile,
+							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(vendorId, productId, productName, imgRes, RemoteDeviceGatewayManager.FactoryOfflineFile,
 							                                                      productId == FSD_PRODUCT_ID
 								                                                      ? (Func<uint, uint, uint, IRemoteDeviceGateway, IDataLink, IDriveControl, ICommunicationsContext, IRemoteDevice>)CreateRemoteDevicePlugin_File_FSD
 								                                                      : productId == DX5_PRODUCT_ID
@@ -490,12 +482,8 @@ namespace Jalvador.PlugIns.AgileDrive
 						RemoteDevicePluginFactoryRegistry.RegisterFactory(newRDPluginFactory);
 						_registeredRemoteDeviceFactories.Add(newRDPluginFactory);
 
-						var vendorId2 = vendorId;
-						var productId2 = productId;
-						var driveName1 = productName;
-						var resourceKey2 = imgRes;
 						newRDPluginFactory =
-							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(vendorId2, productId2, driveName1, resourceKey2, RemoteDeviceGatewayManager.FactoryModbus,
+							new RemoteDevicePluginFactoryImpl<RemoteDevicePlugin>(vendorId, productId, productName, imgRes, RemoteDeviceGatewayManager.FactoryModbus,
 							                                                       productId == FSD_PRODUCT_ID
 								                                                       ? (Func<uint, uint, uint, IRemoteDeviceGateway, IDataLink, IDriveControl, ICommunicationsContext, IRemoteDevice>)
 								                                                       CreateRemoteDevicePlugin_Modbus_FSD
