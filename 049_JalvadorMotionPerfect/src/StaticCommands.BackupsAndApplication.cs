@@ -159,7 +159,7 @@ namespace Jalvador.MotionPerfect
                                 // The new item is pushed to the controller right away. Items with
                                 // no embedded storage go to Flash, and the rest go to non-volatile
                                 // storage.
-                                using (var context = controller.BeginTransfer((string)null, true, (newItem.Storage == ProgramStorage_t.None) ? StorageMask.internalStorage : StorageMask.all))
+                                using (var context = controller.BeginTransfer(null, true, (newItem.Storage == ProgramStorage_t.None) ? StorageMask.internalStorage : StorageMask.all))
                                 {
                                     // The transfer is forced and marked as user-initiated. A
                                     // failure is logged with the controller's error text, or with
