@@ -103,7 +103,7 @@ namespace Jalvador.MotionPerfect
             if (context.Cancel)
               throw new OperationCanceledException();
             if (maxConnectionAttempts > 1U)
-              CancelableOperation.Progress.LogMessage(string.Format(StringTable.StrFormatConnAttempt_X, (object) (index + 1U)));
+              CancelableOperation.Progress.LogMessage(string.Format(StringTable.StrFormatConnAttempt_X, index + 1U));
             // The returned handle is not kept, but its constructor has already added it to
             // _capLocks, so the commands capability stays recorded as open.
             if (this.OpenCapability(CommunicationsCapability_t.mpe, context) != null)
@@ -240,19 +240,19 @@ namespace Jalvador.MotionPerfect
     {
       lock(this._commLock)
       {
-        bool flag = false;
-        string length;
+        bool bootDetected = false;
+        string received;
         TimeoutCommunicationsContext context = new TimeoutCommunicationsContext(1000);
         context.PollTimeoutMilliSeconds = 250;
         int tickCount = Environment.TickCount;
         // Stops early when a read fails or returns empty text, which reports not flooding.
-        while (!context.IsExpired && this._comm.Read(Channel_t.channelDefault, out length, (ICommunicationsContext) context) && length.Length > 0)
+        while (!context.IsExpired && this._comm.Read(Channel_t.channelDefault, out received, context) && received.Length > 0)
         {
-          if (length.IndexOf("Compiling", StringComparison.OrdinalIgnoreCase) >= 0 || length.IndexOf("Linking", StringComparison.OrdinalIgnoreCase) >= 0)
+          if (received.IndexOf("Compiling", StringComparison.OrdinalIgnoreCase) >= 0 || received.IndexOf("Linking", StringComparison.OrdinalIgnoreCase) >= 0)
           {
-            if (!flag)
+            if (!bootDetected)
             {
-              flag = true;
+              bootDetected = true;
               Logger.LogMessage(LogMessageType.Message, StringTable.StrBootSequenceDetected_WaitingToComplete___);
               Progress.LogMessage(StringTable.StrBootSequenceDetected_WaitingToComplete___);
             }
@@ -260,7 +260,7 @@ namespace Jalvador.MotionPerfect
               context.InitTimeout(500);
           }
         }
-        if (context.IsExpired & flag)
+        if (context.IsExpired & bootDetected)
         {
           Logger.LogMessage(LogMessageType.CriticalError, StringTable.StrBootSequenceIsTakingTooMuchTime_GivingUp___);
           Progress.LogMessage(StringTable.StrBootSequenceIsTakingTooMuchTime_GivingUp___);
@@ -295,20 +295,20 @@ namespace Jalvador.MotionPerfect
         if (!this.IsConnected)
           throw new ApplicationException(StringTable.ErrNoConnection);
         context.InitTimeout(500);
-        for (int index1 = 1; index1 <= retryCount; ++index1)
+        for (int attempt = 1; attempt <= retryCount; ++attempt)
         {
-          if (!this._comm.Write(Channel_t.channelDefault, command, (ICommunicationsContext) context))
+          if (!this._comm.Write(Channel_t.channelDefault, command, context))
             throw new ApplicationException(StringTable.ErrSendCmdString + command);
           // The deadline is compared with TickCount directly, so a TickCount wrap can end the wait
           // early or stretch it.
-          int num1 = Environment.TickCount + timeoutPerRetry;
+          int deadline = Environment.TickCount + timeoutPerRetry;
           StringBuilder stringBuilder = new StringBuilder(1024);
           char[] data = new char[256];
-          while (!context.Cancel && Environment.TickCount < num1)
+          while (!context.Cancel && Environment.TickCount < deadline)
           {
             context.InitTimeout(500);
             int length;
-            if (!this._comm.Read(Channel_t.channelDefault, ref data, out length, (ICommunicationsContext) context))
+            if (!this._comm.Read(Channel_t.channelDefault, ref data, out length, context))
               throw new ApplicationException(Localizable.ErrReceiveCmdResponseTimeout);
             if (length == 0)
             {
@@ -321,23 +321,23 @@ namespace Jalvador.MotionPerfect
               stringBuilder.Append(data, 0, length);
               foreach (string str in responses)
               {
-                int length1 = str.Length;
-                int length2 = stringBuilder.Length - length1;
-                int index3 = 0;
-                int index2 = 0;
+                int responseLength = str.Length;
+                int lastStart = stringBuilder.Length - responseLength;
+                int start = 0;
+                int matched = 0;
                 // This naive scan restarts one position later after a mismatch. An empty response
                 // string would throw on str[0].
-                while (index3 <= length2)
+                while (start <= lastStart)
                 {
-                  if ((int) str[index2] == (int) stringBuilder[index3 + index2])
+                  if (str[matched] == stringBuilder[start + matched])
                   {
-                    if (++index2 == length1)
+                    if (++matched == responseLength)
                       return Array.IndexOf<string>(responses, str);
                   }
                   else
                   {
-                    ++index3;
-                    index2 = 0;
+                    ++start;
+                    matched = 0;
                   }
                 }
               }
