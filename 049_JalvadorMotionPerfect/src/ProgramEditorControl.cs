@@ -1734,9 +1734,9 @@ namespace Jalvador.MotionPerfect
 								if (processIndex >= 0 //Only check neighbor if processindex is >=0 meaning we want a no process (local) editor.
 									&& content.__Editor.RunningProcess == null) //And we want a non-process (local) editor but there is a process editor
 								{ //So look for the editor that has the position
-									foreach (var item2 in main.DocumentContainers) //Try to find neighbor editor.
+									foreach (var neighborContainer in main.DocumentContainers) //Try to find neighbor editor.
 									{
-										var neighbor = item2.Content as ProgramEditorControl;
+										var neighbor = neighborContainer.Content as ProgramEditorControl;
 										if (neighbor != null && neighbor != content && neighbor.DataContext == program
 											&& neighbor.__Editor.RunningProcess != null
 											&& neighbor.__Editor.RunningProcess.ProcessID == processIndex)
@@ -1746,7 +1746,7 @@ namespace Jalvador.MotionPerfect
 											if (!activate)
 												break; //Should not be here at all the document is not active or we are not allowed to change the active document.
 
-											ActivateAndGoToStepLine(item2, processIndex); // activate neigbor instead...
+											ActivateAndGoToStepLine(neighborContainer, processIndex); // activate neigbor instead...
 											break;
 										}
 									}

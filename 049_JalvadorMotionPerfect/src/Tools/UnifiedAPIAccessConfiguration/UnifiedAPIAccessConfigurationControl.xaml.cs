@@ -462,13 +462,13 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
             {
                 foreach (var item in e)
                 {
-                    if (item is IVariableBindingInfoService item2)
+                    if (item is IVariableBindingInfoService source)
                     {
                         // A new program is tracked and subscribed before its container is added,
                         // so its later data changes reach this panel.
-                        this._varibalesSources.Add(item2);
-                        item2.DataChanged += Item_DataChanged;
-                        this.Control.UpdateContent(item2, default, UpdateAction.AddContainer, ModificationType.StateChanged);
+                        this._varibalesSources.Add(source);
+                        source.DataChanged += Item_DataChanged;
+                        this.Control.UpdateContent(source, default, UpdateAction.AddContainer, ModificationType.StateChanged);
                     }
                 }
             }
@@ -477,15 +477,15 @@ namespace Jalvador.MotionPerfect.Tools.UnifiedAPIAccessConfiguration
             {
                 foreach (var item in e)
                 {
-                    if (item is IVariableBindingInfoService item2)
+                    if (item is IVariableBindingInfoService source)
                     {
                         // The program is found by display name, and the handler is removed from
                         // the stored instance, which is the one that was subscribed.
-                        IVariableBindingInfoService variableBindingInfoService = this._varibalesSources.FirstOrDefault(i => ((IProjectItem)i).DisplayName == ((IProjectItem)item2).DisplayName);
+                        IVariableBindingInfoService variableBindingInfoService = this._varibalesSources.FirstOrDefault(i => ((IProjectItem)i).DisplayName == ((IProjectItem)source).DisplayName);
                         if (variableBindingInfoService != null)
                         {
                             variableBindingInfoService.DataChanged -= Item_DataChanged;
-                            this.Control.UpdateContent(item2, default, UpdateAction.RemoveContainer, ModificationType.StateChanged);
+                            this.Control.UpdateContent(source, default, UpdateAction.RemoveContainer, ModificationType.StateChanged);
                             this._varibalesSources.Remove(variableBindingInfoService);
                         }
                     }
