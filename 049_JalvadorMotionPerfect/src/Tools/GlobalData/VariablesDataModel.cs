@@ -154,10 +154,10 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             {
                                 // A reference order of -1 stays -1 for every item, which appends.
                                 // Otherwise items go to consecutive slots from the reference.
-                                int num2 = _refOrder;
+                                int order = _refOrder;
                                 if (_refOrder >= 0)
                                 {
-                                    num2 = _refOrder + i;
+                                    order = _refOrder + i;
                                 }
                                 if (operationContext.Cancel)
                                 {
@@ -172,7 +172,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                 }
                                 // This assigns by index into the list filled on the first Do. The
                                 // list length must still match the stored XML count.
-                                _addedVariables[i] = context.AddVariableFromXml(_addedVariablesXml[i], num2);
+                                _addedVariables[i] = context.AddVariableFromXml(_addedVariablesXml[i], order);
                                 num += 1.0;
                             }
                             CancelableOperation.Progress.ClearLog();
@@ -218,7 +218,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             }
                             // Reverse order mirrors creation order, so earlier positions stay
                             // valid while later items are removed.
-                            for (int num2 = _addedVariablesXml.Count - 1; num2 >= 0; num2--)
+                            for (int index = _addedVariablesXml.Count - 1; index >= 0; index--)
                             {
                                 if (operationContext.Cancel)
                                 {
@@ -231,8 +231,8 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                 }
                                 // Passing null forces a lookup by name instead of trusting the
                                 // instance held from Do.
-                                _addedVariables[num2] = ReloadVariable(context, null, _addedVariablesXml[num2].name);
-                                context._variableEditor.DeleteVariable(_addedVariables[num2]);
+                                _addedVariables[index] = ReloadVariable(context, null, _addedVariablesXml[index].name);
+                                context._variableEditor.DeleteVariable(_addedVariables[index]);
                                 num += 1.0;
                             }
                             CancelableOperation.Progress.ClearLog();
@@ -342,7 +342,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             CancelableOperation.Progress.LogMessage(message);
                             CancelableOperation.UpdateUI();
                         }
-                        for (int num2 = _variablesXmlToDelete.Count - 1; num2 >= 0; num2--)
+                        for (int index = _variablesXmlToDelete.Count - 1; index >= 0; index--)
                         {
                             if (operationContext.Cancel)
                             {
@@ -358,7 +358,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             // AddVariableFromXml may rename the XML if the name is now taken. This
                             // updates the snapshot, so later redo deletes the name actually in
                             // use.
-                            _variablesToDelete[num2] = context.AddVariableFromXml(_variablesXmlToDelete[num2], _refOrders[num2]);
+                            _variablesToDelete[index] = context.AddVariableFromXml(_variablesXmlToDelete[index], _refOrders[index]);
                             result = true;
                             num += 1.0;
                         }
@@ -1146,21 +1146,21 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 {
                     return null;
                 }
-                IList<IGlobalItem> list2 = new List<IGlobalItem>();
+                IList<IGlobalItem> members = new List<IGlobalItem>();
                 foreach (TreeNode item in list)
                 {
                     // Members are nodes whose parent has a tag, so they are nested under a
                     // variable rather than under the root.
                     if (item.Tag is Variable variable && !(variable is INewItemPlaceHolder) && item.Parent != null && item.Parent.Tag != null)
                     {
-                        list2.Add(variable);
+                        members.Add(variable);
                     }
                 }
-                if (!list2.Any())
+                if (!members.Any())
                 {
                     return null;
                 }
-                return list2;
+                return members;
             }
             set
             {
@@ -1172,29 +1172,29 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     return;
                 }
                 IList<TreeNode> list = new List<TreeNode>();
-                foreach (TreeNode item2 in _tree.SelectedItems)
+                foreach (TreeNode selectedNode in _tree.SelectedItems)
                 {
-                    if (item2.Tag is BaseVariable && item2.Parent != null && item2.Parent.Tag != null)
+                    if (selectedNode.Tag is BaseVariable && selectedNode.Parent != null && selectedNode.Parent.Tag != null)
                     {
-                        list.Add(item2);
+                        list.Add(selectedNode);
                     }
                 }
-                foreach (TreeNode item3 in list)
+                foreach (TreeNode memberNode in list)
                 {
-                    _tree.SelectedItems.Remove(item3);
+                    _tree.SelectedItems.Remove(memberNode);
                 }
-                IList<TreeNode> list2 = new List<TreeNode>();
+                IList<TreeNode> ancestors = new List<TreeNode>();
                 bool flag = false;
                 foreach (TreeNode node in CurrentTree.Nodes)
                 {
-                    foreach (IGlobalItem item4 in value)
+                    foreach (IGlobalItem wanted in value)
                     {
-                        if (node.Tag is BaseVariable && IsNodeChildParent(node, item4 as BaseVariable))
+                        if (node.Tag is BaseVariable && IsNodeChildParent(node, wanted as BaseVariable))
                         {
                             CurrentTree.ScrollIntoView(node);
                             node.IsExpanded = true;
-                            list2.Add(node);
-                            if (list2.Count == value.Count)
+                            ancestors.Add(node);
+                            if (ancestors.Count == value.Count)
                             {
                                 flag = true;
                                 break;
@@ -1206,25 +1206,25 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                         break;
                     }
                 }
-                if (!list2.Any())
+                if (!ancestors.Any())
                 {
                     return;
                 }
                 int num = 0;
                 flag = false;
-                foreach (TreeNode item5 in list2)
+                foreach (TreeNode ancestor in ancestors)
                 {
-                    foreach (TreeNode node2 in item5.Nodes)
+                    foreach (TreeNode child in ancestor.Nodes)
                     {
-                        foreach (IGlobalItem item6 in value)
+                        foreach (IGlobalItem wanted in value)
                         {
                             // Only the direct children of each found ancestor are checked, so a
                             // member deeper than one level is matched through its ancestor chain.
-                            if (node2.Tag == item6 || IsNodeChildParent(node2, item6 as Variable))
+                            if (child.Tag == wanted || IsNodeChildParent(child, wanted as Variable))
                             {
-                                CurrentTree.ScrollIntoView(node2);
-                                node2.IsExpanded = true;
-                                CurrentTree.SelectedItems.Add(node2);
+                                CurrentTree.ScrollIntoView(child);
+                                child.IsExpanded = true;
+                                CurrentTree.SelectedItems.Add(child);
                                 num++;
                                 if (num == value.Count)
                                 {
@@ -1684,7 +1684,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
         protected List<Variable> DoAddVariables(List<variable_t> variablesToAdd, int index, ICommunicationsContext operationContext)
         {
             List<Variable> list = new List<Variable>();
-            IList<IGlobalItem> list2 = new List<IGlobalItem>();
+            IList<IGlobalItem> newItems = new List<IGlobalItem>();
             // A null list creates one BOOL variable with a unique default name.
             if (variablesToAdd == null)
             {
@@ -1703,7 +1703,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                 }
                 Variable variable = _variableEditor.CreateVariable(xmlData, index);
                 list.Add(variable);
-                list2.Add(variable);
+                newItems.Add(variable);
             }
             else
             {
@@ -1730,15 +1730,15 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                         }
                         // An index of -1 appends each item. Otherwise items are placed
                         // consecutively, so index 5 with three items uses 5, 6 and 7.
-                        Variable variable2 = _variableEditor.CreateVariable(variablesToAdd[i], (index == -1) ? index : (index + i));
-                        list.Add(variable2);
-                        list2.Add(variable2);
+                        Variable variable = _variableEditor.CreateVariable(variablesToAdd[i], (index == -1) ? index : (index + i));
+                        list.Add(variable);
+                        newItems.Add(variable);
                         num += 1.0;
                     }
                     CancelableOperation.Progress.ClearLog();
                 }
             }
-            SelectedItems = list2;
+            SelectedItems = newItems;
             // Only the first add in this model's lifetime starts a rename of the new variable. It
             // is deferred through the dispatcher so the row exists first.
             if (_isFirstExecute)
