@@ -152,16 +152,16 @@ namespace Jalvador.MotionPerfect
         // after disconnect does nothing.
         if (this._comm == null || !this._capLocks.Contains(capabilityLock))
           return;
-        CommunicationsCapability_t capability1 = CommunicationsCapability_t.none;
-        CommunicationsCapability_t capability2 = CommunicationsCapability_t.none;
+        CommunicationsCapability_t heldCapabilities = CommunicationsCapability_t.none;
+        CommunicationsCapability_t keptCapabilities = CommunicationsCapability_t.none;
         foreach (Connection.CapabilityLock capLock in this._capLocks)
         {
-          capability1 |= capLock.Capability;
+          heldCapabilities |= capLock.Capability;
           if (capLock != capabilityLock)
-            capability2 |= capLock.Capability;
+            keptCapabilities |= capLock.Capability;
         }
         this._capLocks.Remove(capabilityLock);
-        this._comm.Close(capability1 & (CommunicationsCapability_t) ~(int) capability2);
+        this._comm.Close(heldCapabilities & ~keptCapabilities);
       }
     }
 
@@ -478,26 +478,26 @@ namespace Jalvador.MotionPerfect
       {
         try
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressCreate));
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrInitiateFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressCreate));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrInitiateFTPTransfer_));
           ftpConnection.Open();
           ftpConnection.Login();
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrBeginFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrBeginFTPTransfer_));
           // Without a directory the file goes to the login's default directory.
           if (!string.IsNullOrEmpty(directory))
             ftpConnection.SetCurrentDirectory(directory);
           ftpConnection.PutFile(fileName, destination);
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrCompletedFTPTransfer_));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, StringTable.StrCompletedFTPTransfer_));
         }
         catch (Exception ex)
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, ex.Message));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.message, ex.Message));
           Logger.LogMessage(LogMessageType.CriticalError, ex.Message, ex);
           return false;
         }
         finally
         {
-          this._comm.port.RaiseJalvadorEvent((object) this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressDestroy));
+          this._comm.port.RaiseJalvadorEvent(this, new JalvadorEventArgs(JalvadorEventArgs.JalvadorEventType_t.progressDestroy));
         }
       }
       return true;
@@ -546,7 +546,7 @@ namespace Jalvador.MotionPerfect
         case ConnectionState.Disconnected:
           return StringTable.ttDisconnected;
         default:
-          return (string) null;
+          return null;
       }
     }
 
