@@ -71,11 +71,11 @@ namespace Jalvador.MotionPerfect
       if (OnDataInChannel[chanIdx] != null)
       {
         OnDataInChannel[chanIdx](buffer, offset, length);
-        return (int) length;
+        return length;
       }
       else
       {
-        return (int) length;
+        return length;
       }
     }
 

@@ -28,7 +28,7 @@ namespace Jalvador.MotionPerfect
             dialog.TaskDialogWindow.IsCloseButtonEnabled = true;
             dialog.TaskDialogWindow.ShowInTaskbar = false;
             MPMessageBox.SetOutlook(dialog, MPMessageBox.Outlook.Warning);
-            dialog.Detail = (string) null;
+            dialog.Detail = null;
             // Owning the dialog by the main window keeps it modal to that window.
             dialog.ParentWindowHandle = new WindowInteropHelper(mainWindow.Window).Handle;
             // No standard buttons; the choice comes only from the three buttons in this content.
