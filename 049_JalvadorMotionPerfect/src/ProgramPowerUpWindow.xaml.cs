@@ -200,17 +200,17 @@ namespace Jalvador.MotionPerfect
                 }
             }
 
-            bool flag = false;  // code to determine if any duplicate exists in the list of programs requesting control as the "desired" process to boot
+            bool hasDuplicates = false;  // code to determine if any duplicate exists in the list of programs requesting control as the "desired" process to boot
             foreach (var key in dictionary.Keys)
             {
                 if (dictionary[key] > 1)
                 {
-                    flag = true;
+                    hasDuplicates = true;
                     break;
                 }
             }
 
-            if (flag)  // there are duplicates in the list
+            if (hasDuplicates)  // there are duplicates in the list
             {
                 string title = SharedLibrary.Properties.Localizable.StrError;
                 string meassge = LocalResources.StringTable.StrDuplicateProcessesFoundDoYouWantToResetAll;

@@ -1023,7 +1023,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     return true;
                 }
 
-                var flag = base.QuickFilter(globalItem) ||
+                var matches = base.QuickFilter(globalItem) ||
                            globalItem.Members.OfType<DataTypeStructureMember>().Any((m) => m.InitialValue != null && m.InitialValue.IndexOf(_quickFindTextUpperCase, StringComparison.CurrentCultureIgnoreCase) != -1 );
 
                 // An item also matches when it depends on the first type whose name contains the
@@ -1034,11 +1034,11 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     DataType dependentType = globalItem as DataType;
                     if (dependentType != null)
                     {
-                        flag = flag || dependentType.DependsOn(type);
+                        matches = matches || dependentType.DependsOn(type);
                     }
                 }
 
-                return flag;
+                return matches;
             }
             catch
             {

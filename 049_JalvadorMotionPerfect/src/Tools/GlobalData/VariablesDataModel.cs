@@ -83,26 +83,26 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
 
             public override bool ActionUndo(VariablesDataModel dataModel)
             {
-                bool flag = false;
+                bool anySucceeded = false;
                 foreach (BaseAction action in _actions.Reverse<BaseAction>())
                 {
-                    // The step runs before the "|| flag" test, so every step is undone even after
+                    // The step runs before the "|| anySucceeded" test, so every step is undone even after
                     // one reports success. The group reports success if any single step did.
-                    flag = action.ActionUndo(dataModel) || flag;
+                    anySucceeded = action.ActionUndo(dataModel) || anySucceeded;
                 }
-                return flag;
+                return anySucceeded;
             }
 
             public override bool ActionDo(VariablesDataModel dataModel)
             {
-                bool flag = false;
+                bool anySucceeded = false;
                 foreach (BaseAction action in _actions)
                 {
                     // As in undo, each step runs regardless of earlier results. The group succeeds
                     // if at least one step succeeds.
-                    flag = (action.ActionDo(dataModel) || flag);
+                    anySucceeded = (action.ActionDo(dataModel) || anySucceeded);
                 }
-                return flag;
+                return anySucceeded;
             }
         }
 
@@ -1184,7 +1184,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     _tree.SelectedItems.Remove(memberNode);
                 }
                 IList<TreeNode> ancestors = new List<TreeNode>();
-                bool flag = false;
+                bool allFound = false;
                 foreach (TreeNode node in CurrentTree.Nodes)
                 {
                     foreach (IGlobalItem wanted in value)
@@ -1196,12 +1196,12 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             ancestors.Add(node);
                             if (ancestors.Count == value.Count)
                             {
-                                flag = true;
+                                allFound = true;
                                 break;
                             }
                         }
                     }
-                    if (flag)
+                    if (allFound)
                     {
                         break;
                     }
@@ -1211,7 +1211,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                     return;
                 }
                 int num = 0;
-                flag = false;
+                allFound = false;
                 foreach (TreeNode ancestor in ancestors)
                 {
                     foreach (TreeNode child in ancestor.Nodes)
@@ -1228,17 +1228,17 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                 num++;
                                 if (num == value.Count)
                                 {
-                                    flag = true;
+                                    allFound = true;
                                     break;
                                 }
                             }
                         }
-                        if (flag)
+                        if (allFound)
                         {
                             break;
                         }
                     }
-                    if (flag)
+                    if (allFound)
                     {
                         break;
                     }
