@@ -113,7 +113,7 @@ namespace Jalvador.MotionPerfect
 
 					// An empty path means the user must pick a folder, except for NewProject,
 					// which chooses its own folder after the template dialog.
-					bool selectFolder = string.IsNullOrEmpty(projectFileLocation); //ID120702_23
+					bool selectFolder = string.IsNullOrEmpty(projectFileLocation);
 					if (!selectFolder)
 					{
 						// Only the loading and syncing actions need an existing project on disk; a
@@ -156,14 +156,14 @@ namespace Jalvador.MotionPerfect
 
 					#endregion
 
-					#region ID110927_74 - Selecting Project Folder
+					#region Selecting Project Folder
 
 					FolderCleanupMode folderMode = FolderCleanupMode.None;
 					bool userPromptedToRevertBackup = false;
 					bool revertBackup = false;
 					bool isArchive = false;
 					bool isCurrentFormat = true;
-					if (selectFolder) //ID120702_23
+					if (selectFolder)
 					{
 						// Selecting a folder always needs a dialog, so a non-interactive call
 						// stops here.
@@ -204,7 +204,7 @@ namespace Jalvador.MotionPerfect
 						ProjectFolderBrowserDescriptor pfbResult =
 							ProjectSelectFolder(pFolderBrowserMode, projectFileLocation, initialName, delegate(object senderMismatch, CancelEventArgs cancelEventArgs)
 							{
-								/// ID110907_88 - If there are no UI's present then, no point in checking sync 
+								/// If there are no UI's present then, no point in checking sync 
 								/// status. It is assumed that model torture app being one of that type, developer 
 								/// is aware that controller is not synchronized with app.
 								if (senderMismatch is Controller && this.RemoteWindows.Count == 0)
