@@ -138,7 +138,7 @@ namespace Jalvador.MotionPerfect
         private class UpdateSchemeNormal : UpdateScheme
         {
             public override UpdateSpeed UpdateSpeed => UpdateSpeed.Normal;
-            public override long PeriodicUpdateRateMS => (long)500;
+            public override long PeriodicUpdateRateMS => 500;
             public override void InitProcess(ProcessItem pi)
             {
                 pi.ProgramLineMonitor = new ProgramLineMonitorBasic(-1, pi.ProcessStatus, ProgramLineMonitor.GetNAStringForProcess(pi));
@@ -148,7 +148,7 @@ namespace Jalvador.MotionPerfect
         private class UpdateSchemeHigh : UpdateScheme
         {
             public override UpdateSpeed UpdateSpeed => UpdateSpeed.High;
-            public override long PeriodicUpdateRateMS => (long)100;
+            public override long PeriodicUpdateRateMS => 100;
 
             public override void InitProcess(ProcessItem pi)
             {
