@@ -163,7 +163,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                 {
                                     throw new OperationCanceledException();
                                 }
-                                progress.Percentage = num / (double)_addedVariablesXml.Count * 100.0;
+                                progress.Percentage = num / _addedVariablesXml.Count * 100.0;
                                 // The UI is refreshed only on every 16th item, to keep long runs
                                 // from repainting each step.
                                 if (num % 16.0 == 0.0)
@@ -224,7 +224,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                                 {
                                     throw new OperationCanceledException();
                                 }
-                                progress.Percentage = num / (double)_addedVariablesXml.Count * 100.0;
+                                progress.Percentage = num / _addedVariablesXml.Count * 100.0;
                                 if (num % 16.0 == 0.0)
                                 {
                                     CancelableOperation.UpdateUI();
@@ -301,7 +301,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                             }
                             if (context._variableEditor != null && _variablesXmlToDelete[i] != null)
                             {
-                                progress.Percentage = num / (double)_variablesXmlToDelete.Count * 100.0;
+                                progress.Percentage = num / _variablesXmlToDelete.Count * 100.0;
                                 if (num % 16.0 == 0.0)
                                 {
                                     CancelableOperation.UpdateUI();
@@ -1723,7 +1723,7 @@ namespace Jalvador.MotionPerfect.Tools.GlobalData
                         {
                             throw new OperationCanceledException();
                         }
-                        progress.Percentage = num / (double)variablesToAdd.Count * 100.0;
+                        progress.Percentage = num / variablesToAdd.Count * 100.0;
                         if (num % 16.0 == 0.0)
                         {
                             CancelableOperation.UpdateUI();
