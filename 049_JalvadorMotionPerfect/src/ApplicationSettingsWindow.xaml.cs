@@ -70,7 +70,7 @@ namespace Jalvador.MotionPerfect
       //always display 3d settings page
       AddPage(typeof(PageSettings3DRepresentation));
       
-      // SCL-8998: To Hide under alt
+      // To Hide under alt
       if (Keyboard.Modifiers.HasFlag(ModifierKeys.Alt))
       {
         AddPage(typeof(PageSettings_IntelligentDrives));

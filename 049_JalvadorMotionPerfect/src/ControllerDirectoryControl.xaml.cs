@@ -327,7 +327,6 @@ namespace Jalvador.MotionPerfect
                                     }
                                 }
                                 // Exception thrown when trying to make a project item descriptor. Not sure why.
-                                // See SCARA-2024
                                 catch (Exception)
                                 {
                                     remoteProgram = null;
@@ -402,7 +401,6 @@ namespace Jalvador.MotionPerfect
                                         }
                                     }
                                     // Exception thrown when trying to make a project item descriptor. Not sure why.
-                                    // See SCARA-2024
                                     catch (Exception)
                                     {
                                         remoteProgram = null;

@@ -362,7 +362,7 @@ namespace Jalvador.MotionPerfect
       {
          if (string.IsNullOrEmpty(name))
             return Localizable.ErrEmptyName;
-         if (!ProjectItemNameChecker.IsNameOK(name, true))       // Bug 1842
+         if (!ProjectItemNameChecker.IsNameOK(name, true))
             return Localizable.StrNameDoesNotConform;
          if (packages != null && packages.Any(pkg => (skipPackage == null || skipPackage != pkg) && string.Equals(pkg.DisplayName, name, StringComparison.OrdinalIgnoreCase)))
             return StringTable.StrPackageWithSuchNameAlreadyExists;

@@ -243,7 +243,7 @@ namespace Jalvador.MotionPerfect {
 					// We were unsynchronized when we started we are either editing the controller directly
 					//  or in offline edit mode.  Either way, no changes were made that require an update
 					//  so don't send one refresh the system view and return
-					// This fixes issue MPP-647 ("Problem programming to disk when in offline mode")
+					// This fixes "Problem programming to disk when in offline mode"
 					Project.Reset();
 				}
 			}
@@ -327,9 +327,9 @@ namespace Jalvador.MotionPerfect {
 			else {
 				try {
 					bool isInBootMode = false;
-					// MDEKK-136. For some reason, this command is called 5 times during initial application load. Directory.Exists helps,
-					//            but it doesn't work for the P1010 and perhaps others.
-					//            On the first call pass the hard-coded values from the settings to stop the long delay waiting for timeout.
+					// For some reason, this command is called 5 times during initial application load. Directory.Exists helps,
+					// but it doesn't work for the P1010 and perhaps others.
+					// On the first call pass the hard-coded values from the settings to stop the long delay waiting for timeout.
 					if (_isCmd_ProgramFPGAFirstCall && sender == this) {
 						_isCmd_ProgramFPGAFirstCall = false;
 						// This is the command which was taking a lot of time when the app was first started
@@ -364,7 +364,7 @@ namespace Jalvador.MotionPerfect {
 							//We are in boot mode it is not possible yet to determine the FPGA it may be forbidden.
 							return false;
 					}, new TimeoutCommunicationsContext(Controller.ConnectionSettings.TimeoutCommand),
-					// Updated by MDEKK-136. Previous value was 1500.
+					// Previous value was 1500.
 					//
 					// This was a value expecting the worst case, something was slowing the communication with the controller.
 					Controller.ConnectionSettings.TimeoutCommand * 5); // 5 = 5 x 3 sec
@@ -431,8 +431,8 @@ namespace Jalvador.MotionPerfect {
 				}
 			}
 
-			// MDEKK-117 Do not ask for a code in direct mode before all the controllers support 
-			//           MC_GET LOCK_HINT
+			// Do not ask for a code in direct mode before all the controllers support 
+			// MC_GET LOCK_HINT
 			if (string.IsNullOrEmpty(lockHint) && Controller.ConnectionState == ConnectionState.ConnDirect) {
 				lockHint = StringTable.MsgNotAvailableInDirectMode;
 			}

@@ -297,7 +297,7 @@ namespace Jalvador.MotionPerfect.ProjectCheck
         private void UpdateComboListItem(ProcessAffinityItem pai)
         {
 			// Should make modifications to RemoteStateCollection so property access is given
-			// through some method other than the View (see bug # 12584)
+			// through some method other than the View
             string programName = null;
             foreach (RemoteStateBase rs in this.Controller.RemoteStates)
             {
