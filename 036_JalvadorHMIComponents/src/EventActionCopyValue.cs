@@ -69,7 +69,7 @@ namespace Jalvador.HMIComponents
         /// </summary>
         private void OnTarget_PropertyChanged(Object sender, PropertyChangedEventArgs e)
         {
-            // STK-22079 force update again, in case the Value Type changed when it was child of another source
+            // force update again, in case the Value Type changed when it was child of another source
             if (e.PropertyName == "ValueType")
                 UpdateSourceControlOnly();
         }
@@ -394,7 +394,7 @@ namespace Jalvador.HMIComponents
 
         public override EventActionBase Clone()
         {
-            // STK-18870 need to clone the child item...
+            // need to clone the child item...
             var obj = base.Clone() as EventActionCopyValue;
             // The sources are cloned so the copy does not share source objects with this action.
             // Assigning through the setters also moves the target handler onto the cloned target.
