@@ -1754,7 +1754,7 @@ namespace Jalvador.PlugIns.RecipeSupport
             var m = Model;
             if (m != null) m.Deactivate();
 
-            //Reloads from controller if needed; and fire event on exit - to check out this module - bug 83   
+            //Reloads from controller if needed; and fire event on exit - to check out this module
             if (EnsureInSyncWithController()) //aka GetFileCrc ask controller to check integrity
             {
                 Load();

@@ -231,7 +231,6 @@ namespace  Jalvador.ProfilesLib.Logic {
             }
 
             private string ConvertPointType(string pointType) {
-                // Issue_#2633
                 // Start and End point types are converted to Point for back compatibility.
                 if (pointType == "Start")
                     return "Point";
