@@ -128,7 +128,7 @@ namespace FolderBrowserDialogEx
 					{
 						num2 = -1;
 					}
-					char* ptr = (char*)Module1.jc((uint)num2);
+					char* ptr = (char*)FolderBrowserNativeModule.@new((uint)num2);
 					if (ptr == null)
 					{
 						GC.KeepAlive(this);
@@ -140,7 +140,7 @@ namespace FolderBrowserDialogEx
 						// BFFM_SETSELECTIONW with wParam 1 treats the text as a path, so the
 						// browser tree moves to the typed folder.
 						FolderBrowserDialog.SendMessage(parent, 1127u, 1u, ptr);
-						Module1.delete(ptr, 2u);
+						FolderBrowserNativeModule.delete(ptr, 2u);
 						GC.KeepAlive(this);
 					}
 				}

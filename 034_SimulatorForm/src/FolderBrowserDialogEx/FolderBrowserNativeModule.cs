@@ -2,14 +2,14 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// The module-level native functions the folder browser uses: operator new (jc) and delete.
+/// The module-level native functions the folder browser uses: operator new and delete.
 /// </summary>
-internal static class Module1
+internal static class FolderBrowserNativeModule
 {
 	/// <summary>
 	/// Allocates size bytes of native memory, or returns null when that fails.
 	/// </summary>
-	internal static unsafe void* jc(uint size)
+	internal static unsafe void* @new(uint size)
 	{
 		if (size > int.MaxValue)
 		{
