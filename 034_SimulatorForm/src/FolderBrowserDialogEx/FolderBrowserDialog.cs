@@ -110,32 +110,32 @@ namespace FolderBrowserDialogEx
 			{
 				// WM_GETTEXTLENGTH counts characters without the terminator, so one is added. An
 				// empty box gives 1.
-				int num = FolderBrowserDialog.SendMessage(Handle, 14u, 0u, 0) + 1;
-				if (num <= 0)
+				int length = FolderBrowserDialog.SendMessage(Handle, 14u, 0u, 0) + 1;
+				if (length <= 0)
 				{
 					GC.KeepAlive(this);
 				}
 				else
 				{
-					int num2;
-					if ((uint)num <= 2147483647u)
+					int byteCount;
+					if ((uint)length <= 2147483647u)
 					{
 						// The size is in bytes for UTF-16 characters. For example, 5 characters
 						// plus the terminator give 6, which becomes 12 bytes.
-						num2 = num << 1;
+						byteCount = length << 1;
 					}
 					else
 					{
-						num2 = -1;
+						byteCount = -1;
 					}
-					char* ptr = (char*)FolderBrowserNativeModule.@new((uint)num2);
+					char* ptr = (char*)FolderBrowserNativeModule.@new((uint)byteCount);
 					if (ptr == null)
 					{
 						GC.KeepAlive(this);
 					}
 					else
 					{
-						FolderBrowserDialog.SendMessage(Handle, 0xDu, (uint)num, ptr);
+						FolderBrowserDialog.SendMessage(Handle, 0xDu, (uint)length, ptr);
 						Trace.WriteLine(string.Format("validator_path={0}", new string(ptr)));
 						// BFFM_SETSELECTIONW with wParam 1 treats the text as a path, so the
 						// browser tree moves to the typed folder.
