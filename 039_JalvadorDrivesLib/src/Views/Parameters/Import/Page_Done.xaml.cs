@@ -18,7 +18,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     /// Holds the instance whose PropertyChanged handler is attached, so it can be detached after
     /// the DataContext changes.
     /// </summary>
-    private ImportParameters _exportParameters; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed (issue #129)
+    private ImportParameters _exportParameters; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
     private string _progressText;
 
     public Page_Done(WizardDialog parent) : base(Jalvador.SharedLibrary.Properties.Localizable.StrFinish, string.Empty, parent, isProgressPage: true)
@@ -43,7 +43,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     private void Page_Done_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       // Unhooks the old context first so the page does not react to two contexts.
-      _exportParameters.PropertyChanged -= this.Context_PropertyChanged; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed (issue #129)
+      _exportParameters.PropertyChanged -= this.Context_PropertyChanged; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
       _exportParameters.Progress -= this.Context_ImportParametersProgress;
       _exportParameters = Context;
       _exportParameters.Progress += this.Context_ImportParametersProgress;
