@@ -18,7 +18,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     /// Holds the instance whose PropertyChanged handler is attached, so it can be detached after
     /// the DataContext changes.
     /// </summary>
-    private ImportParameters _exportParameters; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
+    private ImportParameters _importParameters; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
     private string _progressText;
 
     public Page_Done(WizardDialog parent) : base(Jalvador.SharedLibrary.Properties.Localizable.StrFinish, string.Empty, parent, isProgressPage: true)
@@ -31,7 +31,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
       Context.Progress += this.Context_ImportParametersProgress;
 
       DataContextChanged += Page_Done_DataContextChanged;
-      _exportParameters = Context;
+      _importParameters = Context;
     }
 
     public override bool CanMoveToPrevPage
@@ -43,12 +43,12 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     private void Page_Done_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       // Unhooks the old context first so the page does not react to two contexts.
-      _exportParameters.PropertyChanged -= this.Context_PropertyChanged; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
-      _exportParameters.Progress -= this.Context_ImportParametersProgress;
-      _exportParameters = Context;
-      _exportParameters.Progress += this.Context_ImportParametersProgress;
+      _importParameters.PropertyChanged -= this.Context_PropertyChanged; // keep a reference since the Parent.EnableCancel may be wrong if DataContext is changed
+      _importParameters.Progress -= this.Context_ImportParametersProgress;
+      _importParameters = Context;
+      _importParameters.Progress += this.Context_ImportParametersProgress;
 
-      _exportParameters.PropertyChanged += this.Context_PropertyChanged; 
+      _importParameters.PropertyChanged += this.Context_PropertyChanged; 
     }
 
     protected override bool RecognizeState(IFunctionState state)
@@ -62,7 +62,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
       {
         // Close reads "Abort" while applying is running and the default text once it has
         // completed.
-        CloseButtonText = _exportParameters.ApplyImportValuesCompleted  ? WizardPageBase.DefaultCloseButtonText : Jalvador.DrivesLib.Properties.Localizable.btnTextAbort;
+        CloseButtonText = _importParameters.ApplyImportValuesCompleted  ? WizardPageBase.DefaultCloseButtonText : Jalvador.DrivesLib.Properties.Localizable.btnTextAbort;
         // CanMoveToPrevPage depends on ApplyImportValuesCompleted, so its binding must be
         // refreshed too.
         NotifyPropertyChanged(nameof(CanMoveToPrevPage));

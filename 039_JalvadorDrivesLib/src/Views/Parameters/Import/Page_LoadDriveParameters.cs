@@ -11,7 +11,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
     {
         private string _progressText;
 
-        private ImportParameters _exportParameters;
+        private ImportParameters _importParameters;
         
         /// <summary>
         /// Text indicating progress - bound to the message text in xaml
@@ -38,7 +38,7 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
             DataContextChanged += State_LoadDriveParameters_DataContextChanged;
             // The context is cached here and refreshed whenever the DataContext changes, so the
             // field follows the current model.
-            _exportParameters = Context;
+            _importParameters = Context;
         }
 
         /// <summary>
@@ -75,11 +75,11 @@ namespace Jalvador.DrivesLib.Views.Parameters.Import
 
         private void State_LoadDriveParameters_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (_exportParameters != null)
-                _exportParameters.Progress -= Context_Progress;
-            _exportParameters = Context;
-            if (_exportParameters != null)
-                _exportParameters.Progress += Context_Progress;
+            if (_importParameters != null)
+                _importParameters.Progress -= Context_Progress;
+            _importParameters = Context;
+            if (_importParameters != null)
+                _importParameters.Progress += Context_Progress;
         }
 
         protected override bool RecognizeState(IFunctionState state) => state is State_LoadDriveParameters;
