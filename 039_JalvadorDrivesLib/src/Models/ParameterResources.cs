@@ -122,12 +122,12 @@ namespace Jalvador.DrivesLib.Models
             {
                 try
                 {
-                    string str2 = rm.GetString(str);
-                    if (!string.IsNullOrEmpty(str2))
+                    string description = rm.GetString(str);
+                    if (!string.IsNullOrEmpty(description))
                     {
                         // The localized description replaces the definition's description before
                         // it is returned.
-                        return ((pn.Info.description = new anyDescription_t { Item = str2 }));
+                        return ((pn.Info.description = new anyDescription_t { Item = description }));
                     }
                 }
                 catch (Exception )
