@@ -28,17 +28,17 @@ namespace Jalvador.DrivesLib.Views.OnlineTuning
             // editors; an unknown or null context clears the area.
             switch (DataContext)
             {
-                case Models.Tuning.ManualTuningPositionCtrlMode item1:
-                    _mtParameterEditor.Content = new ManualTuningPositionCtrlMode(item1.Editors.Select(item => item.Key).ToList());
+                case Models.Tuning.ManualTuningPositionCtrlMode positionCtrlMode:
+                    _mtParameterEditor.Content = new ManualTuningPositionCtrlMode(positionCtrlMode.Editors.Select(item => item.Key).ToList());
                     break;
-                case Models.Tuning.ManualTuningSpeedCtrlMode item2:
-                    _mtParameterEditor.Content = new ManualTuningSpeedCtrlMode(item2.Editors.Select(item => item.Key).ToList());
+                case Models.Tuning.ManualTuningSpeedCtrlMode speedCtrlMode:
+                    _mtParameterEditor.Content = new ManualTuningSpeedCtrlMode(speedCtrlMode.Editors.Select(item => item.Key).ToList());
                     break;
-                case Models.Tuning.ManualTuningFullClosedMode item3:
-                    _mtParameterEditor.Content = new ManualTuningFullClosedMode(item3.Editors.Select(item => item.Key).ToList());
+                case Models.Tuning.ManualTuningFullClosedMode fullClosedMode:
+                    _mtParameterEditor.Content = new ManualTuningFullClosedMode(fullClosedMode.Editors.Select(item => item.Key).ToList());
                     break;
-                case Models.Tuning.ManualTuningModelFollowMode item4:
-                    _mtParameterEditor.Content = new ManualTuningModelFollowMode(item4.Editors.Select(item => item.Key).ToList());
+                case Models.Tuning.ManualTuningModelFollowMode modelFollowMode:
+                    _mtParameterEditor.Content = new ManualTuningModelFollowMode(modelFollowMode.Editors.Select(item => item.Key).ToList());
                     break;
                 default:
                     _mtParameterEditor.Content = null;
