@@ -341,8 +341,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 
             position = (int)me._deviceRef.Position;
 
-            var drive = me.Drive;
-            return drive;
+            return me.Drive;
         }
         /// <summary>
         /// Lists the drives of sibling devices under the same parent that share this device's
