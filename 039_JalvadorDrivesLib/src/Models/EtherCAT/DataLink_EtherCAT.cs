@@ -131,12 +131,12 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
 					}
 					else
 					{
-						object value1 = null;
+						object octetString = null;
 						// Octet strings are read with a fixed size argument of 32 instead of a
 						// data type.
-						if (CO.ExecuteCANOpenRead(_controller.CommandQueue, _moduleSlot, _deviceAddress, address, subAddress, 32, out value1, context))
+						if (CO.ExecuteCANOpenRead(_controller.CommandQueue, _moduleSlot, _deviceAddress, address, subAddress, 32, out octetString, context))
 						{
-							return value1.ToString();
+							return octetString.ToString();
 						}
 						else
 							throw new ApplicationException(context.ErrorStringOrCancelReason() ?? Localizable.StrDriveFailedToExecuteCommand);
