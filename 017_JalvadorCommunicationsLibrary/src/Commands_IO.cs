@@ -168,8 +168,8 @@ namespace Jalvador.CommunicationsLibrary
 
                 if (fields.Length >= 6)
                 {
-                    int v2 = Int32.Parse(fields[5]);
-                    isEditable = v2 != 0;
+                    int editableValue = Int32.Parse(fields[5]);
+                    isEditable = editableValue != 0;
                     mask |= FieldsValidity.IsEditable;
                 }
                 else
@@ -181,8 +181,8 @@ namespace Jalvador.CommunicationsLibrary
                 // of 0 or more counts as autorun, and -1 means none.
                 if (fields.Length > 6)
                 {
-                    int v3 = Int32.Parse(fields[6]);
-                    isAutorun = v3 != 0;
+                    int autorunValue = Int32.Parse(fields[6]);
+                    isAutorun = autorunValue != 0;
                 }
                 else
                 {
