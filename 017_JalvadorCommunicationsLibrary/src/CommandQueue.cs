@@ -539,7 +539,7 @@ namespace Jalvador.CommunicationsLibrary
                                     lastRawResponse = response;
                                     finished = true;
 
-                                    if (response.IndexOf("%[") != -1)
+                                    if (response.IndexOf("%[") != Constants.NotFound)
                                     {
                                         var match = errorExpression.Match(response);
                                         if (match.Success)
