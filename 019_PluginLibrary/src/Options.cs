@@ -9,7 +9,7 @@ namespace PluginLibrary
       System.ComponentModel.Container container = components;
       if (container != null)
       {
-        ((IDisposable)container).Dispose();
+        container.Dispose();
       }
       GC.KeepAlive(this);
     }
