@@ -254,14 +254,10 @@ namespace PluginLibrary
       }
       set
       {
-        Boolean IsVirtual = (0x00 != (value & 0x01));
-        Settings[index].IsVirtual = IsVirtual;
-        Boolean DoesInputFollowOutput = (0x00 != (value & 0x02));
-        Settings[index].DoesInputFollowOutput = DoesInputFollowOutput;
-        Boolean IsInput = (0x00 != (value & 0x04));
-        Settings[index].IsInput = IsInput;
-        Boolean IsOutput = (0x00 != (value & 0x08));
-        Settings[index].IsOutput = IsOutput;
+        Settings[index].IsVirtual = (0x00 != (value & 0x01));
+        Settings[index].DoesInputFollowOutput = (0x00 != (value & 0x02));
+        Settings[index].IsInput = (0x00 != (value & 0x04));
+        Settings[index].IsOutput = (0x00 != (value & 0x08));
         GC.KeepAlive(this);
       }
     }
