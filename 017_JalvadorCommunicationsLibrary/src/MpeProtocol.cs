@@ -255,17 +255,17 @@ namespace Jalvador.CommunicationsLibrary
 
 			if( channelMode == ChannelMode_t.on ){
 				// Add ESCape characters for ESCape characters
-				if( buffer.IndexOf( (char)Protocol.MPE_ESCAPE_CHAR ) != Constants.NotFound ){
+				if( buffer.IndexOf( Protocol.MPE_ESCAPE_CHAR ) != Constants.NotFound ){
 					StringBuilder temp = new StringBuilder( buffer );
-					int index = buffer.IndexOf( (char)Protocol.MPE_ESCAPE_CHAR );
+					int index = buffer.IndexOf( Protocol.MPE_ESCAPE_CHAR );
 					int inserted = 0;
 					while( index != Constants.NotFound ){
 						// Positions come from the original string, so each earlier insertion
 						// shifts later targets by one; inserted makes up for that. For example,
 						// "aEbE" has ESCs at 1 and 3, which are inserted at 1 and 4.
-						temp.Insert( index + inserted, (char)Protocol.MPE_ESCAPE_CHAR );
+						temp.Insert( index + inserted, Protocol.MPE_ESCAPE_CHAR );
 						inserted++;
-						index = buffer.IndexOf( (char)Protocol.MPE_ESCAPE_CHAR, index + 1);
+						index = buffer.IndexOf( Protocol.MPE_ESCAPE_CHAR, index + 1);
 					}
 					buffer = temp.ToString();
 				}
