@@ -8,7 +8,7 @@ namespace Jalvador.DrivesLib.Models.Parameters.Import
     /// </summary>
     internal class State_Done : FunctionState<ImportParameters>
     {
-        private IBackgroundOperation _exportOp;
+        private IBackgroundOperation _applyOp;
 
         public State_Done(ImportParameters importParameters)
             : base(importParameters, null)
@@ -28,16 +28,16 @@ namespace Jalvador.DrivesLib.Models.Parameters.Import
         {
             base.OnEnter(movingBack);
 
-            // After an abort no apply operation is started, so _exportOp stays null.
+            // After an abort no apply operation is started, so _applyOp stays null.
             if (!Owner.WasAborted)
-                _exportOp = Owner.BeginOperation(Owner.ApplyImportedValies);
+                _applyOp = Owner.BeginOperation(Owner.ApplyImportedValies);
         }
 
         public override void Abort()
         {
             // Stops a running apply before the base abort handling.
-            if (_exportOp != null)
-                _exportOp.Abort();
+            if (_applyOp != null)
+                _applyOp.Abort();
 
             base.Abort();
         }
