@@ -412,8 +412,7 @@ namespace Jalvador.DrivesLib.Models.EtherCAT
         {
             if (!String.IsNullOrEmpty(setting))
             {
-                IEnumerable<string> ret = setting.Split(';');
-                return ret;
+                return setting.Split(';');
             }
             else
             {
