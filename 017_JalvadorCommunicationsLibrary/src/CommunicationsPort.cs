@@ -901,10 +901,10 @@ namespace Jalvador.CommunicationsLibrary
         private const int mpeFifoLength = 128;
         private const int downloadFifoLength = 64;
 
-        protected short mpePortNumber = 23;
-        protected short remotePortNumber = 3240;
-        protected short tflPortNumber = 10001;
-        protected short tflnpPortNumber = 3241;
+        protected short mpePortNumber = JalvadorData_t.TcpMPEPort;
+        protected short remotePortNumber = JalvadorData_t.TcpREMOTEPort;
+        protected short tflPortNumber = JalvadorData_t.TcpTFLPort;
+        protected short tflnpPortNumber = JalvadorData_t.TcpTFLNPPort;
         protected uint keepaliveTimeout = 500;
         protected int connectTimeout = 5000;
 
