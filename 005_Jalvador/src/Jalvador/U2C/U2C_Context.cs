@@ -137,7 +137,7 @@ namespace Jalvador.U2C {
         /// <summary>
         /// Whether cached images can be updated depends on the native API version.
         /// </summary>
-        public Boolean IsUpdateCachedImageSupported => Module1.SupportsUpdateCachedImage(_apiVersion);
+        public Boolean IsUpdateCachedImageSupported => U2NApi.SupportsUpdateCachedImage(_apiVersion);
         public System.Type WidgetBaseType => _typeWinFormsControl;
         public System.Version ApiVersion => _apiVersion;
         public System.Reflection.Assembly DynAssembly => _assBld;

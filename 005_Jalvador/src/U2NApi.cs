@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Module-level functions of the bridge.
+/// What the native U2N API of a version offers.
 /// </summary>
-internal static class Module1
+internal static class U2NApi
 {
     /// <summary>
     /// First native API version that refreshes one cached image (U2N_UpdateCachedImage); API 1.0
