@@ -1,63 +1,101 @@
-using System;
-using System.IO.Compression;
-using ICSharpCode.AvalonEdit.Editing;
-using Jalvador.BaseLib;
-using Jalvador.CommunicationsLibrary;
-using Jalvador.SharedLibrary.Interfaces;
-using Jalvador.SharedLibrary.Properties;
+namespace Jalvador.SharedLibrary
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Jalvador.CommunicationsLibrary;
+    using Jalvador.SharedLibrary.Properties;
 
 
-
-namespace Jalvador.SharedLibrary {
-  public class BreakpointEventArgs {
-    public enum Action : int { Set = 0, Remove = 1, RemoveAll = 2 }
-    public readonly Program program;
-    public readonly int line;
-    public readonly Action action;
-
-    public BreakpointEventArgs(Program p, int l, Action a) {
-      program = p;
-      line = l;
-      action = a;
-    }
-  }
-
-  /// <summary>Represents an INCLUDE statement in a CVP program.</summary>
-  public class Include : CodeLineElement {
-    private string _includedProgram;
     /// <summary>
-    /// Held weakly so that an Include does not keep its including program alive.
+    /// Provides useful extensions to IProject interface.
     /// </summary>
-    private WeakReference _includer;
-
-    /// <summary>Provides the name of the program that will be included.</summary>
-    public string IncludedProgram {
-      get { return _includedProgram; }
-      set {
-        if (value != _includedProgram) {
-          _includedProgram = value;
-          NotifyPropertyChanged("IncludedProgram");
+    public static class ProjectExtensions
+    {
+        /// <summary>
+        /// Returns a list of all project items that includes an item.
+        /// </summary>
+        /// <param name="project"></param>
+        /// <param name="programName"></param>
+        /// <returns></returns>
+        public static List<IProjectItem> GetIncludersOf(this IProject project, string programName)
+        {
+            // Locks the item list so it cannot change while includes are collected.
+            lock (project.Items)
+            {
+                // Returns null, not an empty list, when nothing includes the program.
+                List<IProjectItem> ret = null;
+                foreach (var program in project.Items.OfType<Program>())
+                {
+                    foreach (Include inc in program.Includes)
+                    {
+                        Program includer = inc.Includer;
+                        // Compared case-sensitively, unlike IsProgramIncluded.
+                        if (includer != null && inc.IncludedProgram == programName)
+                        {
+                            if (ret == null)
+                                ret = new List<IProjectItem>();
+                            ret.Add(includer);
+                        }
+                    }
+                }
+                return ret;
+            }
         }
-      }
-    }
 
-    /// <summary>Creates the base include object.</summary>
-    public Include(Program p, string includedProgram, int line) {
-      _includedProgram = includedProgram;
-      Line = line;
-      // The name and line are assigned before the null check, but the exception still aborts
-      // construction.
-      if (p == null) throw new ArgumentNullException("p");
-      _includer = new WeakReference(p);
-    }
+        /// <summary>
+        /// Checks if a specified name is valid for a project item with specified descriptor.
+        /// </summary>
+        /// <param name="project"></param>
+        /// <param name="name"></param>
+        /// <param name="descriptor"></param>
+        /// <param name="canOverrideExisting"></param>
+        /// <returns>null if the name is valid, othewise returns a reason why the name is invalid.</returns>
+        public static string CanBeItemName(this IProject project, string name, IItemDescriptorBase descriptor, bool canOverrideExisting)
+        {
+            string reason = null;
+            if (string.IsNullOrEmpty(name))
+            {
+                return Localizable.ErrEmptyName;
+            }
 
-    /// <summary>Provides the program object, which includes the external program.</summary>
-    public Program Includer {
-      get {
-        // Returns null once the including program has been collected.
-        if (!_includer.IsAlive) return null;
-        return (Program)_includer.Target;
-      }
+            if (descriptor != null)
+            {
+                if (!descriptor.CanBeItemName(project, null, name, out reason))
+                    return reason;
+
+                IProjectItemDescriptor pid = descriptor as IProjectItemDescriptor;
+                if (pid != null)
+                {
+                    // Assumes the project has a controller; a null controller throws here.
+                    IController controller = project.Controller;
+
+                    // The name cannot be already existing program name on controller
+                    if (!controller.CanBeItemName(name, !canOverrideExisting, out reason))
+                        return reason;
+
+                    // The name cannot be neither name of an existing program in the project nor a name of name of a program on the controller.
+                    if (!canOverrideExisting)
+                    {
+                        if (controller.FindItemByName<IProjectItem>(name) != null)
+                            return Localizable.ErrProgramWithSuchNameExists;
+                        // Remote state names are compared case-sensitively with the current
+                        // culture.
+                        if (controller.RemoteStates.FirstOrDefault(rs => string.Compare(rs.ItemName, name) == 0) != null)
+                            return Localizable.ErrProgramWithSuchNameExists;
+
+                        string displayName = descriptor.GetDisplayName(name);
+                        // Display names are compared without case, so two items cannot differ only
+                        // by case on screen.
+                        if( project.Items.Any(x => string.Compare(x.DisplayName, displayName, System.StringComparison.OrdinalIgnoreCase) == 0) )
+                            return Localizable.ErrProgramWithSuchNameExists;
+                    }
+
+                    // The name cannot be reserved for a program of a type that dos not support the name.
+                    if(RegistryProjectItemDescriptors.IsNameReserved(name, pid))
+                        return Localizable.StrNameIsReservedForItemOfOtherType;
+                }
+            }
+            return null;
+        }
     }
-  }
 }
