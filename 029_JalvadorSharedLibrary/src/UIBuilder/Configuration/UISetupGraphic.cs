@@ -1,71 +1,148 @@
-using Jalvador.BaseLib;
-using System;
-using Jalvador.SharedLibrary.UIBuilder.View.UIBuilders;
-using Jalvador.SharedLibrary.UIBuilder.Expressions;
-
 namespace Jalvador.SharedLibrary.UIBuilder.Configuration
 {
-    /// <summary>
-    /// The switch range spans the parameter's limits and always includes the configured switch
-    /// value.
-    /// </summary>
-    public class CurveSwitchGraphicData<T> : SwitchGraphicDataBase<T>, ICurveSwitchGraphicDataContext
-        where T : class
-    {
-        public CurveSwitchGraphicData(UISetupGraphic configuration, T parameter, IUIBuilderItemManager<T> itemManager) : base(configuration, parameter, itemManager)
-        {
-            _ = configuration ?? throw new ArgumentNullException(nameof(configuration));
-            if (parameter != null)
-            {
-                // Each limit is applied only if the item manager reports one, e.g. min 10 and
-                // switch value 5 give a start of 5; without a limit the position stays 0.
-                if (itemManager.GetMinValue(parameter, out int min))
-                    SwitchStartPosition = Math.Min(min, configuration.SwitchValue);
-                if (itemManager.GetMaxValue(parameter, out int max))
-                    SwitchEndPosition = Math.Max(max, configuration.SwitchValue);
-            }
-        }
+	using System;
+	using System.ComponentModel;
+	using System.Xml.Serialization;
 
-        private int _switchStartPosition;
-        public int SwitchStartPosition
-        {
-            get { return _switchStartPosition; }
-            set
-            {
-                if (_switchStartPosition != value)
-                {
-                    _switchStartPosition = value;
-                    NotifyPropertyChanged(nameof(SwitchStartPosition));
-                }
-            }
-        }
+	/// <summary>
+	/// Contains configuration for different cases structure switch graphic representation.
+	/// </summary>
+	[Serializable]
+	public class UISetupGraphic : UISetupObject
+	{
+		#region Types
 
-        private int _switchEndPosition;
-        public int SwitchEndPosition
-        {
-            get { return _switchEndPosition; }
-            set
-            {
-                if (_switchEndPosition != value)
-                {
-                    _switchEndPosition = value;
-                    NotifyPropertyChanged(nameof(SwitchEndPosition));
-                }
-            }
-        }
-    }
+		/// <summary>
+		/// Contains different cases constants.
+		/// </summary>
+		public enum GraphicType
+		{
+			/// <summary>
+			/// Step switch graphic.
+			/// </summary>
+			[XmlEnum(@"StepSwitch")]
+			StepSwitch,
 
-    /// <summary>
-    /// Plain variant whose positions are set by callers; the constructor leaves them at 0.
-    /// </summary>
-    public class SwitchGraphicData<T> : SwitchGraphicDataBase<T>, ICurveSwitchGraphicDataContext where T : class
-    {
-        public int SwitchStartPosition { get; set; }
+			/// <summary>
+			/// Curve switch graphic.
+			/// </summary>
+			[XmlEnum(@"CurveSwitch")]
+			CurveSwitch
+		}
 
-        public int SwitchEndPosition { get; set; }
+		/// <summary>
+		/// Contains change constants.
+		/// </summary>
+		public enum ChangeType
+		{
+			/// <summary>
+			/// The switch never changes.
+			/// </summary>
+			[XmlEnum(@"No")]
+			No,
 
-        public SwitchGraphicData(UISetupGraphic configuration, T parameter, IUIBuilderItemManager<T> itemManager) : base(configuration, parameter, itemManager)
-        {
-        }
-    }
+			/// <summary>
+			/// The switch changes of value is positive.
+			/// </summary>
+			[XmlEnum(@"WhenPositive")]
+			WhenPositive,
+
+			/// <summary>
+			/// The switch changes of value is negative.
+			/// </summary>
+			[XmlEnum(@"WhenNegative")]
+			WhenNegative
+		}
+
+		/// <summary>
+		/// Contains orientation constants.
+		/// </summary>
+		public enum GraphicOrientation
+		{
+			/// <summary>
+			/// Left to right orientation.
+			/// </summary>
+			[XmlEnum(@"LeftToRight")]
+			LeftToRight,
+
+			/// <summary>
+			/// Right to left orientation.
+			/// </summary>
+			[XmlEnum(@"RightToLeft")]
+			RightToLeft
+		}
+
+		/// <summary>
+		/// Contains colour constants.
+		/// </summary>
+		public enum GraphicColours
+		{
+			/// <summary>
+			/// Standard line colour.
+			/// </summary>
+			Standard,
+
+			/// <summary>
+			/// Line colour indicating a trigger.
+			/// </summary>
+			Trigger
+		}
+
+		#endregion Types
+
+		#region Properties
+
+		/// <summary>
+		/// Gets the type of graphic.
+		/// </summary>
+		[XmlAttribute("Type")]
+		public GraphicType TypeOfGraphic { get; set; }
+
+		/// <summary>
+		/// Gets the change type of the switch position.
+		/// </summary>
+		[XmlAttribute("Change")]
+		public ChangeType Change { get; set; }
+
+		/// <summary>
+		/// Gets a flag indicating whether show axes.
+		/// </summary>
+		[XmlAttribute("ShowAxes")]
+		[DefaultValue(false)]
+		public bool ShowAxes { get; set; }
+
+		/// <summary>
+		/// Gets the beginning graph level.
+		/// </summary>
+		[XmlAttribute("InitialLevel")]
+		public int InitialLevel { get; set; }
+
+		/// <summary>
+		/// Gets the ending graph level.
+		/// </summary>
+		[XmlAttribute("EndLevel")]
+		public int EndLevel { get; set; }
+
+		/// <summary>
+		/// Gets the value at which switch happens.
+		/// </summary>
+		[XmlAttribute("SwitchValue")]
+		public int SwitchValue { get; set; }
+
+		/// <summary>
+		/// Gets the graphic orientation.
+		/// </summary>
+		[XmlAttribute("Orientation")]
+		[DefaultValue(GraphicOrientation.LeftToRight)]
+		public GraphicOrientation Orientation { get; set; }
+
+		/// <summary>
+		/// Gets the graphic colour.
+		/// </summary>
+		[XmlAttribute("Colour")]
+		[DefaultValue(GraphicColours.Standard)]
+		public GraphicColours Colour { get; set; }
+
+		#endregion Properties
+	}
 }
