@@ -23,7 +23,7 @@ namespace Jalvador.SharedLibrary
 
             var fe = container as FrameworkElement;
             var templatedParent = fe != null 
-                ? fe.TemplatedParent as DependencyObject
+                ? fe.TemplatedParent
                 : null;
 
             // Any container that is not a FrameworkElement, or has no ComboBox parent, gets

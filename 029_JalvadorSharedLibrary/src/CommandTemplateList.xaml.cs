@@ -19,7 +19,7 @@ namespace Jalvador.SharedLibrary
                                         typeof(CommandTemplateList), new FrameworkPropertyMetadata());
         public object EmptyContent
         {
-            get { return (object) GetValue(EmptyContentProperty); }
+            get { return GetValue(EmptyContentProperty); }
             set { SetValue(EmptyContentProperty, value); }
         }
 

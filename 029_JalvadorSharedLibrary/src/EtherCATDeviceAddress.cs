@@ -28,7 +28,7 @@ namespace Jalvador.SharedLibrary
         public EtherCATDeviceAddress(UInt32 combinedAddress)
         {
             this.combinedAddress = combinedAddress;
-            this.deviceAddress = ((uint)(combinedAddress & 0xFFFF));
+            this.deviceAddress = combinedAddress & 0xFFFF;
             this.slotIndex = (sbyte)((combinedAddress >> 16) & 0xff);
             this.axisIndex = (sbyte)((combinedAddress >> 24) & 0xff);
         }
@@ -42,7 +42,7 @@ namespace Jalvador.SharedLibrary
             this.slotIndex = slotIndex;
             this.deviceAddress = deviceAddress;
             this.axisIndex = axisIndex;
-            this.combinedAddress = ((uint)(deviceAddress & 0xFFFF)) | (uint)((slotIndex << 16) & 0x00FF0000) | (uint)((axisIndex << 24) & 0xFF000000);
+            this.combinedAddress = (deviceAddress & 0xFFFF) | (uint)((slotIndex << 16) & 0x00FF0000) | (uint)((axisIndex << 24) & 0xFF000000);
         }
 
         /// <summary>

@@ -106,7 +106,7 @@ namespace Jalvador.SharedLibrary
 		public Boolean IsInEditMode
 		{
 			get { return (Boolean)GetValue(IsInEditModeProperty); }
-			set { SetValue(IsInEditModeProperty, (Boolean)value); }
+			set { SetValue(IsInEditModeProperty, value); }
 		}
 
 		/// <summary>

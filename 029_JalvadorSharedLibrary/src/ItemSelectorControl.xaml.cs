@@ -70,7 +70,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		public Object Header
 		{
-			get { return (Object)GetValue(HeaderProperty); }
+			get { return GetValue(HeaderProperty); }
 			set { SetValue(HeaderProperty, value); }
 		}
 
@@ -139,7 +139,7 @@ namespace Jalvador.SharedLibrary
 		/// </summary>
 		public Object Footer
 		{
-			get { return (Object)GetValue(FooterProperty); }
+			get { return GetValue(FooterProperty); }
 			set { SetValue(FooterProperty, value); }
 		}
 

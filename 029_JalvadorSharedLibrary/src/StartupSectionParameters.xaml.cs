@@ -38,7 +38,7 @@ namespace Jalvador.SharedLibrary
         public static readonly DependencyProperty NoteProperty = DependencyProperty.Register("Note", typeof(object), MyType, new PropertyMetadata(null));
         public object Note
         {
-            get { return (object)GetValue(NoteProperty); }
+            get { return GetValue(NoteProperty); }
             set { SetValue(NoteProperty, value); }
         }
 

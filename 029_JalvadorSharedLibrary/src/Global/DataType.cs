@@ -296,7 +296,7 @@ namespace Jalvador.SharedLibrary.Global
 			}
 			else
 			{
-				var sourceMember = memberStructure as DataTypeMember;
+				var sourceMember = memberStructure;
 				if (sourceMember != null)
 				{
 					// The drop is refused when this type already has a member of that name or

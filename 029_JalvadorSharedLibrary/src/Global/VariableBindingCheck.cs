@@ -48,14 +48,14 @@ namespace Jalvador.SharedLibrary.Global
                 {
                     // The shift is done in 64-bit ulong, so bit indexes up to 63 give the
                     // matching 64-bit mask. Bit 3 gives 8.
-                    return (ulong)(1UL << vrbit.BitIndex);
+                    return 1UL << vrbit.BitIndex;
                 }
             }
             else if (binding.VariableBindingType == BindingType.TABLE_BIT)
             {
                 if (binding is VariableBindingTableBit tbit)
                 {
-                    return (ulong)(1UL << tbit.BitIndex);
+                    return 1UL << tbit.BitIndex;
                 }
             }
 
