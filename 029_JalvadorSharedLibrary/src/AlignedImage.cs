@@ -181,8 +181,7 @@ namespace Jalvador.SharedLibrary
       if (transformToVisual == null)
         return new Point();
 
-      var transformedPointOffset = transformToVisual.Transform(transformedPoint);
-      return transformedPointOffset;
+      return transformToVisual.Transform(transformedPoint);
     }
 
     protected override void OnRender(DrawingContext dc)

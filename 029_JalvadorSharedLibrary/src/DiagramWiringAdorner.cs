@@ -641,8 +641,7 @@ public class DiagramWiringAdorner : Adorner
     {
         var inModule = (inCon?.ModuleView as FrameworkElement)?.DataContext as IDiagramModuleViewModel;
         var outModule = (outCon?.ModuleView as FrameworkElement)?.DataContext as IDiagramModuleViewModel;
-        var result = (inModule == null || outModule == null || (!inModule.Module.HasCommsIssuesOnPort(inCon.Index) && !outModule.Module.HasCommsIssuesOnPort(outCon.Index)));
-        return result;
+        return inModule == null || outModule == null || (!inModule.Module.HasCommsIssuesOnPort(inCon.Index) && !outModule.Module.HasCommsIssuesOnPort(outCon.Index));
     }
 
     static IEnumerable<T> ItemAsEnumerable<T>(T t)

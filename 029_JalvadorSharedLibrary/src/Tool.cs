@@ -149,8 +149,7 @@ namespace Jalvador.SharedLibrary
 
         public static XElement CreateToolContent(string toolName)
         {
-            var xeContent = new XElement(_keyTool);
-            return xeContent;
+            return new XElement(_keyTool);
         }
 
         public void Deserialize()

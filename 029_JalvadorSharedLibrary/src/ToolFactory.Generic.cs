@@ -43,8 +43,7 @@ namespace Jalvador.SharedLibrary
             // Validates ownership first, so a foreign name throws instead of creating a control.
             CheckToolName(toolName);
             // Creates new instance of the control used by the tool.
-            TControl control = new TControl();
-            return control;
+            return new TControl();
         }
     }
 }

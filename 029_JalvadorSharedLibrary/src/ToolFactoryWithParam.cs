@@ -122,8 +122,7 @@ namespace Jalvador.SharedLibrary
                 return null;
             if (_creator != null)
             {
-                TControl control = _creator(param);
-                return control;
+                return _creator(param);
             }
             return null;
         }

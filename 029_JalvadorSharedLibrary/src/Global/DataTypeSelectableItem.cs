@@ -31,8 +31,7 @@ namespace Jalvador.SharedLibrary.Global
         /// </summary>
         public static IDataTypeSelectableItem FromName(string name, TypeGroup group)
         {
-            var result = new DataTypeSelectableItemBase(name, group, name, string.Empty);
-            return result;
+            return new DataTypeSelectableItemBase(name, group, name, string.Empty);
         }
 
         public static IDataTypeSelectableItem FromSystemDataType(ISystemDataType systemDataType)

@@ -148,8 +148,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                 {
                     if (!Success)
                         return -1;
-                    var lineStartOffset = _match.Index < Text.Length ? ToEditorOffset(_match.Index + 1) - 1 : ToEditorOffset(_match.Index);
-                    return lineStartOffset;
+                    return _match.Index < Text.Length ? ToEditorOffset(_match.Index + 1) - 1 : ToEditorOffset(_match.Index);
                 }
             }
 
@@ -504,8 +503,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         private string GetLineTextWithoutRuntimeValues(IDocument document, IDocumentLine line)
         {
             var textScopes = GetTextSegmentsWithoutRuntimeValues(document, new TextEditorWorkScope.ScopeSegment(document.CreateAnchor(line.Offset), document.CreateAnchor(line.EndOffset)));
-            var text = GetTextByScopes(document, textScopes);
-            return text;
+            return GetTextByScopes(document, textScopes);
         }
 
         /// <summary>
@@ -735,8 +733,7 @@ namespace Jalvador.SharedLibrary.TextEditing
         /// </summary>
         private TextEditorWorkScope GetEditorWorkScope(IFindReplaceTextParams search)
         {
-            var workingScope = _selectionWorkScope != null && search.Scope != null && search.Scope.Scope == FindReplaceScope.Selection ? _selectionWorkScope : new TextEditorWorkScope(TextArea.Document);
-            return workingScope;
+            return _selectionWorkScope != null && search.Scope != null && search.Scope.Scope == FindReplaceScope.Selection ? _selectionWorkScope : new TextEditorWorkScope(TextArea.Document);
         }
 
         /// <summary>
@@ -1813,8 +1810,7 @@ namespace Jalvador.SharedLibrary.TextEditing
             if (vl != null)
             {
                 visualColumn = vl.GetVisualColumn(pos);
-                int off = vl.GetRelativeOffset(visualColumn) + vl.FirstDocumentLine.Offset;
-                return off;
+                return vl.GetRelativeOffset(visualColumn) + vl.FirstDocumentLine.Offset;
             }
             return -1;
         }

@@ -606,8 +606,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View.UIBuilders
                 if (parameter is P)
                 {
                     var pn = (P) parameter;
-                    var v = _itemManager.GetItemValue(pn);
-                    return v;
+                    return _itemManager.GetItemValue(pn);
                 }
                 return Binding.DoNothing;
             }
