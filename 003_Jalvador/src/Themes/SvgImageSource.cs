@@ -114,8 +114,7 @@ using SharpVectors.Runtime;
                                 {
                                     using (var reader = new FileSvgReader(settings, false))
                                     {
-                                        var drawing = reader.Read(gzipStream);
-                                        return drawing;
+                                        return reader.Read(gzipStream);
                                     }
                                 }
                             }
@@ -126,8 +125,7 @@ using SharpVectors.Runtime;
                             {
                                 using (var reader = new FileSvgReader(settings, false))
                                 {
-                                    var drawing = reader.Read(stream);
-                                    return drawing;
+                                    return reader.Read(stream);
                                 }
                             }
                         }
