@@ -1340,23 +1340,23 @@ namespace Jalvador.SharedLibrary
         {
             string text_orig = dp.GetLine(lineNumber);
 
-            string text1 = text_orig;
+            string lineText = text_orig;
 
             // Char limit derived from the byte limit. It also sizes the builder and guards the
             // result at 1457.
-            int totalUtf8Chars = GetMaxCharsPerLine(text1.ToCharArray(), 0, text1.Length, maxLength, Encoding.UTF8);
+            int totalUtf8Chars = GetMaxCharsPerLine(lineText.ToCharArray(), 0, lineText.Length, maxLength, Encoding.UTF8);
 
             StringBuilder text = new StringBuilder(totalUtf8Chars);
-            int posNext = text1.Length;
+            int posNext = lineText.Length;
 
-            // indent here is the position in text1 already copied to the output, not an
+            // indent here is the position in lineText already copied to the output, not an
             // indentation width.
             int indent = 0;
             bool changed = false;
             try
             {
                 Match matchWord = null;
-                Match matchOpr = Parser_BAS.RegexOperatorOrSeparator.Match(text1);
+                Match matchOpr = Parser_BAS.RegexOperatorOrSeparator.Match(lineText);
                 while (matchOpr.Success)
                 {
                     if (matchOpr.Groups["operator"].Success)
@@ -1365,7 +1365,7 @@ namespace Jalvador.SharedLibrary
                         string op = groupOpr.Value;
                         int pos = groupOpr.Index;
 
-                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(text1, indent, pos);
+                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(lineText, indent, pos);
                         if (state == Parser_BAS.InQuoteOrComment.InComment) break;
                         if (state != Parser_BAS.InQuoteOrComment.InQuotes)
                         {
@@ -1373,10 +1373,10 @@ namespace Jalvador.SharedLibrary
 
                             // Move back not-whitespace
                             --pos;
-                            while (pos >= indent && Char.IsWhiteSpace(text1[pos])) --pos;
+                            while (pos >= indent && Char.IsWhiteSpace(lineText[pos])) --pos;
                             // Copies the text up to the last non-blank before the operator,
                             // dropping blanks the options will re-add.
-                            text.Append(text1.Substring(indent, pos + 1 - indent));
+                            text.Append(lineText.Substring(indent, pos + 1 - indent));
 
                             bool spaceAfter = options.SpaceAfterOperator(matchOpr.Groups["operator"].Value);
                             bool space = false;
@@ -1392,11 +1392,11 @@ namespace Jalvador.SharedLibrary
                                 // determine last keyword match -> matchWord
                                 matchWordUse = matchWord;
                                 matchWordIndex = matchOpr.Index;
-                                matchWordText = text1;
+                                matchWordText = lineText;
                             }
                             else
                             {
-                                text.Append(text1.Substring(0, groupOpr.Index));
+                                text.Append(lineText.Substring(0, groupOpr.Index));
                                 // A line that starts with '-' after a line ending with '_' is a
                                 // continuation. The char before '_' decides whether the minus is
                                 // unary.
@@ -1448,14 +1448,14 @@ namespace Jalvador.SharedLibrary
                             if (spaceAfter)
                                 text.Append(" ");
                             pos = groupOpr.Index + groupOpr.Length;
-                            while (pos < posNext && Char.IsWhiteSpace(text1[pos])) pos++;
+                            while (pos < posNext && Char.IsWhiteSpace(lineText[pos])) pos++;
                             indent = pos;
                         }
                     }
                     else if (matchOpr.Groups["separator"].Success)
                     {
                         int pos = matchOpr.Groups["separator"].Index;
-                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(text1, indent, pos);
+                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(lineText, indent, pos);
                         if (state == Parser_BAS.InQuoteOrComment.InComment) break;
                         if (state != Parser_BAS.InQuoteOrComment.InQuotes)
                         {
@@ -1463,25 +1463,25 @@ namespace Jalvador.SharedLibrary
 
                             // Move back not-whitespace
                             int posOrig = pos;
-                            while (pos > indent && Char.IsWhiteSpace(text1[pos])) --pos;
+                            while (pos > indent && Char.IsWhiteSpace(lineText[pos])) --pos;
                             // A separator at column 0 with nothing copied yet keeps its position,
                             // so the substring does not end before the start.
                             if (indent == 0 && pos == 0) pos = posOrig;
-                            text.Append(text1.Substring(indent, pos - indent));
+                            text.Append(lineText.Substring(indent, pos - indent));
 
                             text.Append(matchOpr.Groups["separator"].Value);
                             bool spaceAfter = options.WhiteSpaceAfterSeparators;
                             pos = matchOpr.Groups["separator"].Index;
                             pos += matchOpr.Groups["separator"].Value.Length;
-                            while (pos < posNext && Char.IsWhiteSpace(text1[pos])) pos++;
+                            while (pos < posNext && Char.IsWhiteSpace(lineText[pos])) pos++;
 
                             if (matchOpr.Groups["separator"].Value == ":") // statements separator - check for := operator followup
                             {
                                 if (pos < posNext)
                                 {
                                     int len = 1, pos0 = pos;
-                                    while (pos0 + len < posNext && !Char.IsWhiteSpace(text1[pos0 + len])) ++len;
-                                    string lookAhead = text1.Substring(pos0, len);
+                                    while (pos0 + len < posNext && !Char.IsWhiteSpace(lineText[pos0 + len])) ++len;
+                                    string lookAhead = lineText.Substring(pos0, len);
                                     // ':' followed by '=' stays a ':=' operator and gets no space
                                     // after the colon.
                                     if (lookAhead[0] == '=')
@@ -1499,7 +1499,7 @@ namespace Jalvador.SharedLibrary
                     else if (matchOpr.Groups["open_bracket"].Success)
                     {
                         int pos = matchOpr.Groups["open_bracket"].Index;
-                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(text1, indent, pos);
+                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(lineText, indent, pos);
                         if (state == Parser_BAS.InQuoteOrComment.InComment) break;
                         if (state != Parser_BAS.InQuoteOrComment.InQuotes)
                         {
@@ -1507,14 +1507,14 @@ namespace Jalvador.SharedLibrary
 
                             // Move back not-whitespace
                             --pos;
-                            while (pos > indent && Char.IsWhiteSpace(text1[pos])) pos--;
+                            while (pos > indent && Char.IsWhiteSpace(lineText[pos])) pos--;
 
                             // Determine if open_bracket is located after IF, ELSEIF, WHILE, UNTIL, TO, STEP keywords
                             int posWord, posWordLen;
                             bool separateOpeningBracket = false;
-                            if (Parser_BAS.GetWordAtPos(text1, pos, out posWord, out posWordLen))
+                            if (Parser_BAS.GetWordAtPos(lineText, pos, out posWord, out posWordLen))
                             {
-                                string word = text1.Substring(posWord, posWordLen).ToUpper();
+                                string word = lineText.Substring(posWord, posWordLen).ToUpper();
                                 // A bracket right after these keywords is an expression, not a
                                 // call, so it is separated by a space.
                                 if (word == "IF" || word == "ELSEIF" || word == "WHILE" || word == "UNTIL" || word == "TO" || word == "STEP")
@@ -1523,7 +1523,7 @@ namespace Jalvador.SharedLibrary
                                 }
                             }
 
-                            text.Append(text1.Substring(indent, pos + 1 - indent));
+                            text.Append(lineText.Substring(indent, pos + 1 - indent));
                             if (separateOpeningBracket)
                             {
                                 text.Append(" ");
@@ -1533,14 +1533,14 @@ namespace Jalvador.SharedLibrary
                                 text.Append(" ");
                             pos = matchOpr.Groups["open_bracket"].Index;
                             pos += matchOpr.Groups["open_bracket"].Value.Length;
-                            while (pos < posNext && Char.IsWhiteSpace(text1[pos])) pos++;
+                            while (pos < posNext && Char.IsWhiteSpace(lineText[pos])) pos++;
                             indent = pos;
                         }
                     }
                     else if (matchOpr.Groups["close_bracket"].Success)
                     {
                         int pos = matchOpr.Groups["close_bracket"].Index;
-                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(text1, indent, pos);
+                        Parser_BAS.InQuoteOrComment state = Parser_BAS.IsInCommentOrQuotedString(lineText, indent, pos);
                         if (state == Parser_BAS.InQuoteOrComment.InComment) break;
                         if (state != Parser_BAS.InQuoteOrComment.InQuotes)
                         {
@@ -1548,8 +1548,8 @@ namespace Jalvador.SharedLibrary
 
                             // Move back not-whitespace
                             --pos;
-                            while (pos > indent && Char.IsWhiteSpace(text1[pos])) pos--;
-                            text.Append(text1.Substring(indent, pos + 1 - indent));
+                            while (pos > indent && Char.IsWhiteSpace(lineText[pos])) pos--;
+                            text.Append(lineText.Substring(indent, pos + 1 - indent));
 
                             if (options.WhiteSpaceBeforeClosingBracket)
                                 text.Append(" ");
@@ -1557,7 +1557,7 @@ namespace Jalvador.SharedLibrary
                             pos = matchOpr.Groups["close_bracket"].Index;
                             pos += matchOpr.Groups["close_bracket"].Value.Length;
                             bool whiteSpaceFound = false;
-                            while (pos < posNext && Char.IsWhiteSpace(text1[pos]))
+                            while (pos < posNext && Char.IsWhiteSpace(lineText[pos]))
                             {
                                 pos++;
                                 whiteSpaceFound = true;
@@ -1567,8 +1567,8 @@ namespace Jalvador.SharedLibrary
                             {
                                 // Check for comment
                                 int len = 1, pos0 = pos;
-                                while (pos0 + len < posNext && !Char.IsWhiteSpace(text1[pos0 + len])) ++len;
-                                string lookAhead = text1.Substring(pos0, len);
+                                while (pos0 + len < posNext && !Char.IsWhiteSpace(lineText[pos0 + len])) ++len;
+                                string lookAhead = lineText.Substring(pos0, len);
                                 // A comment after ')' keeps a single space only if there was
                                 // whitespace before it.
                                 if (Parser_BAS.IsInComment(lookAhead, 0, 0))
@@ -1599,7 +1599,7 @@ namespace Jalvador.SharedLibrary
 
                 if (changed)
                 {
-                    if (indent < posNext) text.Append(text1.Substring(indent)); // remaining portion of the line
+                    if (indent < posNext) text.Append(lineText.Substring(indent)); // remaining portion of the line
                 }
 
                 if (changed)
