@@ -618,8 +618,7 @@ namespace Jalvador.SharedLibrary
                 for (int idx = 0; idx < target.Params.Count; idx++)
                 {
                     Param currentParam = target.Params[idx];
-                    var list1 = list;
-                    var found = list1.Where(item =>
+                    var found = list.Where(item =>
                                             idx < item.Params.Count && string.Compare(item.Params[idx].Name, currentParam.Name, true) == 0).ToList();
                     if (found.Count == 1)
                     {
