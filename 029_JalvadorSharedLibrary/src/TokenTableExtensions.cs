@@ -42,10 +42,10 @@ namespace Jalvador.SharedLibrary
         {
             modifier = null;
             uint mask;
-            bool flag = tokenTable.IsSystemVariable(strName, out isWritable, out isDisabled, out mask);
+            bool isSystemVariable = tokenTable.IsSystemVariable(strName, out isWritable, out isDisabled, out mask);
             if (mask > 0)
                 modifier = tokenTable.GetModifierName(mask);
-            return flag;
+            return isSystemVariable;
         }
         public static bool IsSystemVariable(this ITokenTable tokenTable, string strName, out bool isWritable, out bool isDisabled)
         {

@@ -30,14 +30,14 @@ namespace Jalvador.SharedLibrary.WhatsNew
     /// </summary>
     public int GetMaxOrderInList()
     {
-      int num = 0;
+      int maxOrder = 0;
       for (int index = 0; index < Count; ++index)
       {
         int orderInList = this[index].OrderInList;
-        if (num < orderInList)
-          num = orderInList;
+        if (maxOrder < orderInList)
+          maxOrder = orderInList;
       }
-      return num;
+      return maxOrder;
     }
 
     /// <summary>
@@ -81,9 +81,9 @@ namespace Jalvador.SharedLibrary.WhatsNew
     /// </summary>
     public void UpdateElementOrderInList()
     {
-      int num = Count;
+      int order = Count;
       for (int i = 0; i < Count; ++i)
-        this[i].OrderInList = --num;
+        this[i].OrderInList = --order;
     }
 
 
