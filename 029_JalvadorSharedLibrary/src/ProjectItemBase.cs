@@ -574,7 +574,7 @@ namespace Jalvador.SharedLibrary
         {
             // CRC16 with polynomial 0x8005 over the raw file bytes. A missing or unreadable file
             // throws.
-            CRC16 crc = new CRC16((ushort)0x8005);
+            CRC16 crc = new CRC16(CRC16.DefaultPolynomial);
 
             byte[] buffer = File.ReadAllBytes(pathAndFile);
 
@@ -592,7 +592,7 @@ namespace Jalvador.SharedLibrary
                     byte[] crc = null;
                     string line;
 
-                    CRC16 crcObject = new CRC16((ushort)0x8005);
+                    CRC16 crcObject = new CRC16(CRC16.DefaultPolynomial);
                     ((HashAlgorithm)crcObject).Initialize();
 
                     // A 0xAA byte is hashed after each line as a separator, so that "ab","c" and

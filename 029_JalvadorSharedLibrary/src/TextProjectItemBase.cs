@@ -571,7 +571,7 @@ namespace Jalvador.SharedLibrary
         {
             try
             {
-                var crc = new CRC16 (0x8005);
+                var crc = new CRC16 (CRC16.DefaultPolynomial);
                 crc.Initialize ();
                 byte[] fileBytes = IO.File.ReadAllBytes (programFile);
                 byte[] hash = crc.ComputeHash (fileBytes);

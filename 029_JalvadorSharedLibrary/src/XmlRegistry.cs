@@ -275,7 +275,7 @@ namespace Jalvador.SharedLibrary
         {
             try
             {
-                var crc16 = new CommunicationsLibrary.CRC16((ushort)0x8005);
+                var crc16 = new CommunicationsLibrary.CRC16(CommunicationsLibrary.CRC16.DefaultPolynomial);
                 crc16.Initialize();
                 var bytes = crc16.ComputeHash(_XMLContents.ToString());
                 // Only the low two bytes of the hash are used, so the value is 0..65535 and
