@@ -278,7 +278,7 @@ namespace Jalvador.CommunicationsLibrary
                     communicationsTransferType_t communicationsTransferType = GetCommunicationsTransferType(programTransferType, program);
                     byte[] checksum = null;
 
-                    CRC16 crc16 = new CRC16(0x8005);
+                    CRC16 crc16 = new CRC16(CRC16.DefaultPolynomial);
                     switch (communicationsTransferType)
                     {
                         case communicationsTransferType_t.line_by_line:
@@ -476,7 +476,7 @@ namespace Jalvador.CommunicationsLibrary
         {
             Channel_t channel = mpeProtocol.channelMode == ChannelMode_t.on ? Channel_t.channelMinus1 : Channel_t.channelDefault;
 
-            CRC16 crc16 = new CRC16(0x8005);
+            CRC16 crc16 = new CRC16(CRC16.DefaultPolynomial);
 
             while (((runFlags & ProgramRunFlags_t.start) == 0) && (exitFlags == 0) && !context.Cancel && !port.cancel)
             {

@@ -584,7 +584,7 @@ namespace Jalvador.MotionPerfect
 				{
 				// A CRC16 with polynomial 0x8005. The two-byte hash is read with BitConverter, so
 				// the result follows the machine's byte order, and a null hash gives 0.
-				CRC16 c = new CRC16(0x8005);
+				CRC16 c = new CRC16(CRC16.DefaultPolynomial);
 
 				c.Initialize();
 				byte[] progData = File.ReadAllBytes(programFile);

@@ -902,7 +902,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
         #region Utilities
         public static byte[] GetFileCRC(string pathAndFile) {
             // CRC-16 with polynomial 0x8005. The whole file is read into memory in one call.
-            CRC16 DataCRC = new CRC16(0x8005);
+            CRC16 DataCRC = new CRC16(CRC16.DefaultPolynomial);
             byte[] abtFileContents = File.ReadAllBytes(pathAndFile);
             return DataCRC.ComputeHash(abtFileContents);
         }
