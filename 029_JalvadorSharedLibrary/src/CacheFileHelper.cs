@@ -119,7 +119,7 @@ namespace Jalvador.SharedLibrary
 			{
 				action();
 			}
-			catch (DirectoryNotFoundException)	// Bug TDUI-857: Directory not found
+			catch (DirectoryNotFoundException)	// Directory not found
 			{
 				try
 				{
@@ -132,7 +132,7 @@ namespace Jalvador.SharedLibrary
 			}
 			catch (Exception)
 			{
-				// IO outside internal memory exceptions are not handled here #MP-1608
+				// IO outside internal memory exceptions are not handled here
 			}
 		}
 

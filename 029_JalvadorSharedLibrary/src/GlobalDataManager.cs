@@ -458,7 +458,6 @@ namespace Jalvador.SharedLibrary
                             //verify initial value
                             if (InitialValueValidation(member.InitialValue, member.Type, out var newValue))
                             {
-                                // See PFLA-156
                                 if (string.IsNullOrEmpty(member.Dimensions))
                                     member.InitialValue = newValue;
                             }
