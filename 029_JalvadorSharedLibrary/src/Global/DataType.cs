@@ -296,13 +296,12 @@ namespace Jalvador.SharedLibrary.Global
 			}
 			else
 			{
-				var sourceMember = memberStructure;
-				if (sourceMember != null)
+				if (memberStructure != null)
 				{
 					// The drop is refused when this type already has a member of that name or
 					// already depends on the member's owner, which would make a type contain
 					// itself.
-					validDrag &= !HasMemberWithSameName(memberStructure.Name, sourceMember, false) && !DependsOn(memberStructure.DataType);
+					validDrag &= !HasMemberWithSameName(memberStructure.Name, memberStructure, false) && !DependsOn(memberStructure.DataType);
 				}
 				effects = validDrag ? DragDropEffects.Move : DragDropEffects.None;
 			}
