@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Security.AccessControl;
 using System.Threading;
 using System.Windows;
@@ -377,10 +378,11 @@ namespace Jalvador.PlugIns.HMIDesigner
                 if (par.Owner.Project.MainWindow.ShowChildDialog(sender as FrameworkElement, dlg) != true)
                     return;
                 par.ClearFiltering();
-                // Selected entries are taken out of the list, so what remains are the libraries
-                // that were not selected, and only those references are removed. Selecting a
-                // library that was not referenced before does not add a reference here.
-                foreach (var item in dlg.Selected)
+                // ClearFiltering references every library again. Selected entries are taken out of
+                // the list, so what remains are the libraries that were not selected, and only
+                // those references are removed. The selection is read from that same list, so it
+                // is copied before the removals.
+                foreach (var item in dlg.Selected.ToList())
                     currentRefs.Remove(item);
                 foreach (var item in currentRefs)
                     par.RemoveReference(item.Element as DesignItem);
