@@ -145,7 +145,7 @@ namespace Jalvador.PlugIns.ComboDrive
     private static bool DriveSupportsFpgaUpdate(string fw_version)
     {
       var fw = 0.0;
-      var b = double.TryParse(fw_version, out fw);
+      var b = double.TryParse(fw_version, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fw);
       return b && fw >= 105;
     }
 

@@ -389,9 +389,9 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                 if (info != null)
                 {
                     info.UpdateOnce();
-                    // Parse uses the current culture, and any parse or read failure falls through
-                    // to 0.
-                    return double.Parse(info.GetField(RalvaToInfoConstants.DSP_VER, true).Value);
+                    // The version text always has a point, so it is parsed culture-invariantly;
+                    // any parse or read failure falls through to 0.
+                    return double.Parse(info.GetField(RalvaToInfoConstants.DSP_VER, true).Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception)
