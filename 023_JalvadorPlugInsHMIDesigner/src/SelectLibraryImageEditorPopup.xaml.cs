@@ -56,12 +56,12 @@ namespace Jalvador.PlugIns.HMIDesigner
             // The image loader is asynchronous, so there is a bit of latency
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                // Load all images of the standard library
+                __imageLibraryBrowser.AllItems = ImageLibraryManager.Instance.StdLib.EnumerateImages().ToList();
+
                 // Attached after the initial load so later selection changes mark the popup
                 // modified.
                 __imageLibraryBrowser.SelectionChanged += new EventHandler(OnDataChanged);
-
-                // Load all images of the standard library
-                __imageLibraryBrowser.AllItems = ImageLibraryManager.Instance.StdLib.EnumerateImages().ToList();
                 IsLoadingImages = false;
             }), DispatcherPriority.ContextIdle);
         }
