@@ -378,6 +378,8 @@ namespace Jalvador.SharedLibrary {
 							operation(); //CAN THROW
 						} finally {
 							try {
+								RemoveContext(context);
+							} finally {
 								DispatcherFrame p = null;
 								lock (ec) {
 									finish.Set();
@@ -385,8 +387,6 @@ namespace Jalvador.SharedLibrary {
 								}
 								if (p != null)
 									_dispatcherController.BeginInvoke(DispatcherPriority.Send, new Action(() => p.Continue = false));
-							} finally {
-								RemoveContext(context);
 							}
 						}
 					} else {
@@ -404,7 +404,11 @@ namespace Jalvador.SharedLibrary {
 									// thread after the wait.
 									exceptionWorker = ex;
 								} finally {
+									// The context is removed before finish is signalled, so an operation
+									// the UI thread starts next keeps its display deadline.
 									try {
+										RemoveContext(context);
+									} finally {
 										DispatcherFrame p = null;
 										lock (ec) {
 											fe.Set();
@@ -412,8 +416,6 @@ namespace Jalvador.SharedLibrary {
 										}
 										if (p != null)
 											_dispatcherController.BeginInvoke(DispatcherPriority.Send, new Action(() => p.Continue = false));
-									} finally {
-										RemoveContext(context);
 									}
 								}
 							} finally {
