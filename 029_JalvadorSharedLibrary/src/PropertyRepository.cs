@@ -143,19 +143,22 @@ namespace Jalvador.SharedLibrary
     /// </summary>
     public bool ToXml(XElement xeParent)
     {
-      if (_repository.Count == 0) return false;
-      xeParent.Add(new XElement(_keyPropertyRepository,
-        from item in _repository
-        select new XElement(_keyItem
-          , new XAttribute(_keyId, item.Key)
-          , from prop in item.Value
-            select new XElement(_keyProperty
-              , new XAttribute(_keyName, prop.Key)
-              , new XAttribute(_keyValue, prop.Value)
-              )
+      lock (_repository)
+      {
+        if (_repository.Count == 0) return false;
+        xeParent.Add(new XElement(_keyPropertyRepository,
+          from item in _repository
+          select new XElement(_keyItem
+            , new XAttribute(_keyId, item.Key)
+            , from prop in item.Value
+              select new XElement(_keyProperty
+                , new XAttribute(_keyName, prop.Key)
+                , new XAttribute(_keyValue, prop.Value)
+                )
+            )
           )
-        )
-      );
+        );
+      }
       return true;
     }
 
@@ -163,30 +166,33 @@ namespace Jalvador.SharedLibrary
     {
       // Replaces all contents. A missing PropertyRepository element leaves the repository empty.
       // Modified is not raised.
-      _repository.Clear();
-      XElement root = xeParent == null ? null : xeParent.Element(_keyPropertyRepository);
-      if (root != null)
+      lock (_repository)
       {
-        foreach (XElement xeItem in root.Elements(_keyItem))
+        _repository.Clear();
+        XElement root = xeParent == null ? null : xeParent.Element(_keyPropertyRepository);
+        if (root != null)
         {
-          string key = xeItem.GetAttributeValueOrDefault(_keyId, string.Empty);
-          // Items without an id are skipped. Items with no valid properties are still kept as
-          // empty entries.
-          if (!string.IsNullOrEmpty(key))
+          foreach (XElement xeItem in root.Elements(_keyItem))
           {
-            Dictionary<string, string> dict = new Dictionary<string, string>();
-            this._repository[key] = dict;
-            IEnumerable<XElement> properties = xeItem.Elements(_keyProperty);
-            if (properties.Any())
+            string key = xeItem.GetAttributeValueOrDefault(_keyId, string.Empty);
+            // Items without an id are skipped. Items with no valid properties are still kept as
+            // empty entries.
+            if (!string.IsNullOrEmpty(key))
             {
-              foreach (XElement xeProp in properties)
+              Dictionary<string, string> dict = new Dictionary<string, string>();
+              this._repository[key] = dict;
+              IEnumerable<XElement> properties = xeItem.Elements(_keyProperty);
+              if (properties.Any())
               {
-                string propertyName = xeProp.GetAttributeValueOrDefault(_keyName, string.Empty);
-                // The default is null so that a missing Value attribute is skipped, while Value=""
-                // is kept.
-                string propertyValue = xeProp.GetAttributeValueOrDefault(_keyValue, (string)null);
-                if (!string.IsNullOrEmpty(propertyName) && propertyValue != null)
-                  dict[propertyName] = propertyValue;
+                foreach (XElement xeProp in properties)
+                {
+                  string propertyName = xeProp.GetAttributeValueOrDefault(_keyName, string.Empty);
+                  // The default is null so that a missing Value attribute is skipped, while Value=""
+                  // is kept.
+                  string propertyValue = xeProp.GetAttributeValueOrDefault(_keyValue, (string)null);
+                  if (!string.IsNullOrEmpty(propertyName) && propertyValue != null)
+                    dict[propertyName] = propertyValue;
+                }
               }
             }
           }
