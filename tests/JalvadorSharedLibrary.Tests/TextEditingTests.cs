@@ -50,5 +50,16 @@ namespace JalvadorSharedLibrary.Tests
             edits.UpdateState();
             Assert.False(edits.LineCountChanged);
         }
+
+        [Fact]
+        public void EditAccumulatorMovesLaterAddedLinesUpWhenAnEarlierAddedLineIsRemoved()
+        {
+            var edits = new EditAccumulator();
+            edits.Add(EditAccumulator.EditType.Add, 2);
+            edits.Add(EditAccumulator.EditType.Add, 5);
+            edits.Add(EditAccumulator.EditType.Remove, 2);
+            Assert.Equal(-1, edits.Edits[0]._a);
+            Assert.Equal(4, edits.Edits[1]._a);
+        }
     }
 }

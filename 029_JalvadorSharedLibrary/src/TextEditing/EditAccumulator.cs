@@ -144,13 +144,12 @@ namespace Jalvador.SharedLibrary.TextEditing
                 changePos = 0;
                 for (; changePos < changeEndPos; changePos++)
                 {
-                    // Only the first changer whose _a matches the removed line is cleared; the
-                    // loop stops there, so later entries do not get their _a shifted.
+                    // A changer whose _a is the removed line is cleared; every _a below that line
+                    // moves up by one.
                     if (_edits[changePos]._a == line)
                     {
                         // an inserted line is now removed
                         _edits[changePos]._a = -1;
-                        break;
                     }
                     else if (_edits[changePos]._a > line)
                         _edits[changePos]._a--;
