@@ -50,9 +50,9 @@ namespace Jalvador.SharedLibrary
                     return EmptyValue;
             }
 
-            // Non-empty values are coerced to the binding target type; this throws if the value
-            // does not implement IConvertible for that type.
-            return System.Convert.ChangeType(value, targetType);
+            // Non-empty IConvertible values are coerced to the binding target type; other values
+            // pass through unchanged.
+            return value is IConvertible ? System.Convert.ChangeType(value, targetType) : value;
         }
 
         /// <summary>
