@@ -14,8 +14,8 @@ namespace Jalvador.SharedLibrary {
 		}
 		public bool IsEmpty() {
 			// The event is set while data is present, so this returns true when the buffer holds
-			// elements.
-			return _evtDataPresent.WaitOne(0);
+			// no elements.
+			return !_evtDataPresent.WaitOne(0);
 		}
 		public bool IsFull() {
 			lock (this) {
