@@ -9,11 +9,11 @@ using System.Xml.Serialization;
 public enum serialLine_t {
 
     /// <remarks/>
-    [System.Xml.Serialization.XmlEnumAttribute("RS-485, 2 wire")]
+    [System.Xml.Serialization.XmlEnumAttribute("RS-485, 4 wire")]
     RS_485_4_wire,
 
     /// <remarks/>
-    [System.Xml.Serialization.XmlEnumAttribute("RS-485, 4 wire")]
+    [System.Xml.Serialization.XmlEnumAttribute("RS-485, 2 wire")]
     RS_485_2_wire,
 
     /// <remarks/>
