@@ -947,11 +947,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
             _cachedName = null;
             // Clearing the cache first makes DisplayName read the name from the database.
             _cachedName = DisplayName;
-            // Unchanged names leave the old name unregistered, since RegisterAsNamedObject runs
-            // only inside this branch.
+            RegisterAsNamedObject();    // register the new name with the container.
             if (oldName != _cachedName)
             {
-                RegisterAsNamedObject();    // register the new name with the container.
                 Container.SetDirty("IECVariable.UpdateName");
                 NotifyPropertyChanged("DisplayName");
                 UpdateSubElements(true);
