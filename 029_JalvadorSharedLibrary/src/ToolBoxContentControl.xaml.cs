@@ -249,15 +249,13 @@ namespace Jalvador.SharedLibrary
         const string _keyName = "Name";
         /// <summary>
         /// The saved XML lists hidden components by Name. A component is visible exactly when no
-        /// entry matches its Keyword. With no saved settings, visibility is left as it is.
+        /// entry matches its Keyword. With no saved settings, every component is visible.
         /// </summary>
         public void SetComponentsVisibility(ObservableCollectionEx<ToolBoxCategory> categories)
         {
-            if(string.IsNullOrEmpty(SharedLibSettings.Default.ToolBoxContentSettings))
-            {
-                return;
-            }
-            var toolBoxContentSettings = XElement.Parse(SharedLibSettings.Default.ToolBoxContentSettings);
+            var toolBoxContentSettings = string.IsNullOrEmpty(SharedLibSettings.Default.ToolBoxContentSettings)
+                ? new XElement(_keyToolBoxContentSettings)
+                : XElement.Parse(SharedLibSettings.Default.ToolBoxContentSettings);
             foreach (IToolBoxComponent tool in categories.SelectMany((category) => { return category.Components; }))
             {
                 string xpath = "//" + _keyComponent + "[@" + _keyName + "='" + tool.Keyword + "']";
