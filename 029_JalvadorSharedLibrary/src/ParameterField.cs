@@ -72,9 +72,9 @@ namespace Jalvador.SharedLibrary
         /// <param name="other">Source</param>
         public virtual void CopyValueFrom(ParameterField other)
         {
-            // Only values of the same name can be copied; a registry may match by twin name, and a
-            // Name mismatch still throws.
-            if (Name != other.Name)
+            // Only values of the same parameter can be copied; a twin name counts as the same
+            // parameter, as the registry matches fields by it.
+            if (Name != other.Name && Name != other.TwinName && (!HasTwinName || (TwinName != other.Name && TwinName != other.TwinName)))
             {
                 throw new ApplicationException(Localizable.StrParameterNameMismatch);
             }

@@ -97,8 +97,8 @@ namespace Jalvador.SharedLibrary
                 while (iter.MoveNext())
                 {
                     var otherParameter = iter.Current;
-                    // Matches on any pairing of name and twin name; a match by twin name alone
-                    // reaches CopyValueFrom, which throws when the primary names differ.
+                    // Matches on any pairing of name and twin name, so a field still matches when
+                    // the source lists the pair in the other order.
                     var thisPF = _registeredParameters.FirstOrDefault(x => x.Name == otherParameter.Name
                         || x.Name == otherParameter.TwinName
                         || (x.HasTwinName && (x.TwinName == otherParameter.Name || x.TwinName == otherParameter.TwinName)));
