@@ -440,6 +440,7 @@ namespace Jalvador.PlugIns.Visualization3D.Modes
                 // yet and ActivateAxisMarker returns early; Start draws them.
                 _initFromModifier = true;
                 NamePrefix = modifier.Edited.Name;
+                ActiveAxisType = modifier.Edited.Active.Type;
                 Hinge1Base = modifier.Edited.Hinge1.BasePoint;
                 Hinge1Dir = modifier.Edited.Hinge1.Axis;
                 Hinge2Base = modifier.Edited.Hinge2.BasePoint;
