@@ -1006,11 +1006,11 @@ namespace Jalvador.PlugIns.Visualization3D
             var dlg = new TransformWindow();
             if (MPSingletons.MainWindow.ShowChildDialog(sender as FrameworkElement, dlg) == true)
             {
-                // The X, Y and Z angles are passed in as yaw, pitch and roll in that order;
-                // degrees are turned into radians first.
+                // Yaw turns about Y, pitch about X and roll about Z, so the Y, X and Z angles
+                // are passed in that order; degrees are turned into radians first.
                 var rotation = DQuaternion.RotationYawPitchRoll(
-                    DMathUtil.DegreesToRadians(dlg.RotationX),
                     DMathUtil.DegreesToRadians(dlg.RotationY),
+                    DMathUtil.DegreesToRadians(dlg.RotationX),
                     DMathUtil.DegreesToRadians(dlg.RotationZ));
 
                 // The scale is 1, so only rotation and translation are applied.
