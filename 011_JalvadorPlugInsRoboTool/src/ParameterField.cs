@@ -48,9 +48,9 @@ namespace Jalvador.PlugIns.RoboTool
 		/// <exception cref="ApplicationException">When the parameter names do not match.</exception> 
 		public virtual void CopyValueFrom(ParameterField other)
 		{
-			// Values are copied only between fields that describe the same BASIC parameter; the
-			// twin name is not compared here.
-			if (this.Name != other.Name)
+			// Values are copied only between fields that describe the same BASIC parameter; a
+			// twin name counts as the same parameter, as the registry matches fields by it.
+			if (this.Name != other.Name && this.Name != other.TwinName && (!this.HasTwinName || (this.TwinName != other.Name && this.TwinName != other.TwinName)))
 				throw new ApplicationException(Localizable.StrParameterNameMismatch);
 			base.CopyValueFrom(other);
 		}
