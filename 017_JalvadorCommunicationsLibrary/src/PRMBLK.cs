@@ -163,9 +163,10 @@ namespace Jalvador.CommunicationsLibrary
         }
 
         /// <summary>
-        /// Items are packed into as many commands as needed, each kept under 80 characters. Only
-        /// the first command uses the caller's append flag; every later one appends, so the block
-        /// is not cleared partway through.
+        /// Items are packed into as many commands as needed, each kept under 80 characters; an item
+        /// too long for that goes alone in a command of its own. Only the first command uses the
+        /// caller's append flag; every later one appends, so the block is not cleared partway
+        /// through.
         /// </summary>
         public static bool ExecuteSetItems(CommandQueue commandQueue, int blockIndex, ItemsList_t itemsList, bool append, ICommunicationsContext context)
         {
@@ -177,6 +178,7 @@ namespace Jalvador.CommunicationsLibrary
 
             //Generate full command with mulitple names list, up to 78 characters
             var commandLineSb = new StringBuilder(80);
+            int prefixLength = 0;
             // The loop runs one step past the last item, so the final partly filled command is
             // still flushed. The index only advances when an item is added.
             for (int i = 0; i <= itemNames.Length;)
@@ -187,6 +189,7 @@ namespace Jalvador.CommunicationsLibrary
                     if (commandLineSb.Length == 0)
                     {
                         itemsList.GenerateCommandPrefix(commandLineSb, blockIndex, append);
+                        prefixLength = commandLineSb.Length;
                         append = true;
                     }
 
@@ -199,7 +202,7 @@ namespace Jalvador.CommunicationsLibrary
                     }
 
                     //Check whether can we still add items into a single command
-                    if (commandLineSb.Length + itemNames[i].Length + 4 < 80)
+                    if (commandLineSb.Length + itemNames[i].Length + 4 < 80 || commandLineSb.Length == prefixLength)
                     {
                         commandLineSb.Append(',');
                         if (itemsList.blockType == BlockType_t.Locals)

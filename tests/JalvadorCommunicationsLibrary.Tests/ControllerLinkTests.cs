@@ -175,6 +175,24 @@ namespace JalvadorCommunicationsLibrary.Tests
             Assert.True(upload.success);
         }
 
+        // a variable whose name leaves no room beside the command's start goes in a command of its own
+        [Fact]
+        public void PutsAProgramVariableWithALongNameIntoAParameterBlock()
+        {
+            var queue = Connect(controller.CommandPort);
+            string variable = "POSITION_OF_THE_SECOND_CONVEYOR_BELT_AT_THE_LAST_LABEL_SCAN";
+            string source = Path.Combine(folder, "LOCALS.BAS");
+            File.WriteAllText(source, "DIM " + variable + " AS FLOAT\r\n");
+            var context = Context();
+            Assert.True(port.ProgramFromPcToController(new[] { new ProgramProtocol.ProgramEntry(source, "LOCALS", ProgramType_t.basic) },
+                PROJECT_ENCRYPTION.KeyType_t.NoKey, null, true, ProgramProtocol.ProgramTransferType_t.fast, context), context.Error.ErrorString);
+
+            context = Context();
+            Assert.True(PRMBLK.ExecuteSetItems(queue, 0, new PRMBLK.ItemsList_t("LOCALS", 0, variable), false, context), context.Error.ErrorString);
+            Assert.True(PRMBLK.ExecuteGetItemsList(queue, 0, out PRMBLK.ItemsList_t items, context), context.Error.ErrorString);
+            Assert.Equal(new[] { variable }, items.names);
+        }
+
         [Fact]
         public void SendsABinaryProgramAndReadsItBackUnchanged()
         {
