@@ -951,16 +951,16 @@ namespace Jalvador.CommunicationsLibrary
                     type = LOOKUP.SymbolType_t.SCALAR;
                     break;
                 case "TARGETARRAY":
-                    type = LOOKUP.SymbolType_t.TARGET;
-                    break;
-                case "TARGET":
                     type = LOOKUP.SymbolType_t.TARGET_ARRAY;
                     break;
+                case "TARGET":
+                    type = LOOKUP.SymbolType_t.TARGET;
+                    break;
                 case "TARGETJARRAY":
-                    type = LOOKUP.SymbolType_t.TARGETJ;
+                    type = LOOKUP.SymbolType_t.TARGETJ_ARRAY;
                     break;
                 case "TARGETJ":
-                    type = LOOKUP.SymbolType_t.TARGETJ_ARRAY;
+                    type = LOOKUP.SymbolType_t.TARGETJ;
                     break;
             }
 

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using Jalvador.CommunicationsLibrary;
 using MC400SimulatorLib;
@@ -146,6 +149,18 @@ namespace JalvadorCommunicationsLibrary.Tests
         public void SkipsABlankHmiClientDataLine()
         {
             Assert.Null(HMI_SERVER.HmiClientData.FromString(" \t"));
+        }
+
+        // the controller's variable listing names each type, scalar or array, as the variable is declared
+        [Fact]
+        public void ReadsTargetsAndTargetArraysOfAVariableListingAsDeclared()
+        {
+            MethodInfo parse = typeof(EDPROG).GetMethod("ParseProgramVariables_U", BindingFlags.NonPublic | BindingFlags.Static);
+            var listing = "P:DIM:TARGET:0():\r\nQ:DIM:TARGETARRAY:1(4):\r\nJ:DIM:TARGETJ:0():\r\nK:DIM:TARGETJARRAY:1(4):";
+            var variables = (IEnumerable<EDPROG.VariableEntry>)parse.Invoke(null, new object[] { listing, null });
+
+            Assert.Equal(new[] { LOOKUP.SymbolType_t.TARGET, LOOKUP.SymbolType_t.TARGET_ARRAY, LOOKUP.SymbolType_t.TARGETJ, LOOKUP.SymbolType_t.TARGETJ_ARRAY },
+                variables.Select(v => v.extended_type).ToArray());
         }
 
         [Fact]
