@@ -317,9 +317,9 @@ namespace Jalvador.PlugIns.OscilloscopeTool {
                 }
                 mat.TranslationVector = last;
                 _lines[setLinesIndex].Transform = mat;
-                var invMat3x3 = (Matrix3x3)mat;
                 mat.Transpose();
                 mat.Invert();
+                var invMat3x3 = (Matrix3x3)mat;
                 _lines[setLinesIndex].TransformInverseTranspose = invMat3x3;
                 setLinesIndex++;
               }
