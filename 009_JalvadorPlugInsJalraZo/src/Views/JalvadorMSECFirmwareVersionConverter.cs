@@ -7,8 +7,9 @@ using System.Windows.Data;
 namespace Jalvador.PlugIns.JalraZo.Views
 {
     /// <summary>
-    /// Takes the coupler's major and minor firmware bytes as a value list and shows them as
-    /// "major.minor", for bindings and for direct calls alike.
+    /// Takes the coupler's major firmware version and the entry whose low byte is the minor one
+    /// as a value list, as the descriptor reads them, and shows them as "major.minor", for
+    /// bindings and for direct calls alike.
     /// </summary>
     [ValueConversion(
                         // ReSharper disable once AssignNullToNotNullAttribute
@@ -18,15 +19,15 @@ namespace Jalvador.PlugIns.JalraZo.Views
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var major = (((IEnumerable<object>)values).FirstOrDefault() as byte?);
-            var minor = ((IEnumerable<object>)values).Skip(1).FirstOrDefault() as byte?;
+            var major = (((IEnumerable<object>)values).FirstOrDefault() as uint?);
+            var minor = ((IEnumerable<object>)values).Skip(1).FirstOrDefault() as ushort?;
 
-            // Anything but a byte in either slot, including a missing second value, shows the
+            // Anything but a uint then a ushort, including a missing second value, shows the
             // not-available text rather than a partial version.
             if (!major.HasValue || !minor.HasValue)
                 return SharedLibrary.Properties.Localizable.StrNA;
-            // For example, bytes 2 and 7 give "2.7".
-            return string.Format("{0}.{1}", major, minor);
+            // For example, 2 and 0x0307 give "2.7"; the high byte of the second is the FPGA version.
+            return string.Format("{0}.{1}", major, minor & 0xFF);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) { throw new NotSupportedException(); }
