@@ -48,11 +48,16 @@ namespace Jalvador.PlugIns.RoboTool
 		/// <exception cref="ApplicationException">When the parameter names do not match.</exception> 
 		public virtual void CopyValueFrom(ParameterField other)
 		{
-			// Values are copied only between fields that describe the same BASIC parameter; a
-			// twin name counts as the same parameter, as the registry matches fields by it.
-			if (this.Name != other.Name && this.Name != other.TwinName && (!this.HasTwinName || (this.TwinName != other.Name && this.TwinName != other.TwinName)))
+			// Values are copied only between fields that describe the same BASIC parameter.
+			if (!IsSameParameter(other))
 				throw new ApplicationException(Localizable.StrParameterNameMismatch);
 			base.CopyValueFrom(other);
+		}
+
+		/// <summary>True when any pairing of name and twin name matches, so a pair listed in the other order still does.</summary>
+		public bool IsSameParameter(ParameterField other)
+		{
+			return this.Name == other.Name || this.Name == other.TwinName || (this.HasTwinName && (this.TwinName == other.Name || this.TwinName == other.TwinName));
 		}
 
 		internal virtual void AddBASCommand(StringBuilder output)

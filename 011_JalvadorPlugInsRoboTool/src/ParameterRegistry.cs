@@ -57,7 +57,7 @@ namespace Jalvador.PlugIns.RoboTool
 			{
 				// Matches on any pairing of name and twin, so a field still matches when the
 				// source lists the pair in the other order.
-				var fo = _registeredParameters.FirstOrDefault(x => (x.Name == fi.Name || x.Name == fi.TwinName || (x.HasTwinName && (x.TwinName == fi.Name || x.TwinName == fi.TwinName))));
+				var fo = _registeredParameters.FirstOrDefault(x => x.IsSameParameter(fi));
 				// Source parameters with no counterpart here are skipped silently.
 				if (fo != null)
 					fo.CopyValueFrom(fi);

@@ -72,13 +72,21 @@ namespace Jalvador.SharedLibrary
         /// <param name="other">Source</param>
         public virtual void CopyValueFrom(ParameterField other)
         {
-            // Only values of the same parameter can be copied; a twin name counts as the same
-            // parameter, as the registry matches fields by it.
-            if (Name != other.Name && Name != other.TwinName && (!HasTwinName || (TwinName != other.Name && TwinName != other.TwinName)))
+            // Only values of the same parameter can be copied.
+            if (!IsSameParameter(other))
             {
                 throw new ApplicationException(Localizable.StrParameterNameMismatch);
             }
             base.CopyValueFrom(other);
+        }
+
+        /// <summary>
+        /// True when the two fields name the same parameter: any pairing of name and twin name
+        /// matches, so a pair listed in the other order still does.
+        /// </summary>
+        public bool IsSameParameter(ParameterField other)
+        {
+            return Name == other.Name || Name == other.TwinName || (HasTwinName && (TwinName == other.Name || TwinName == other.TwinName));
         }
 
         public virtual void AddBASCommand(StringBuilder output)

@@ -99,9 +99,7 @@ namespace Jalvador.SharedLibrary
                     var otherParameter = iter.Current;
                     // Matches on any pairing of name and twin name, so a field still matches when
                     // the source lists the pair in the other order.
-                    var thisPF = _registeredParameters.FirstOrDefault(x => x.Name == otherParameter.Name
-                        || x.Name == otherParameter.TwinName
-                        || (x.HasTwinName && (x.TwinName == otherParameter.Name || x.TwinName == otherParameter.TwinName)));
+                    var thisPF = _registeredParameters.FirstOrDefault(x => x.IsSameParameter(otherParameter));
                     if (thisPF != null)
                     {
                         thisPF.CopyValueFrom(otherParameter);
