@@ -44,7 +44,17 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 			if (task.IsContentLoaded == true)
 			{
 				task.Settings.IsDebugConfiguration = _isDebug;
+				task.Settings.IsFreeRun = _isFreeRun;
+				task.Settings.CycleTiming = _cycleTiming;
 				task.Settings.Apply();
+			}
+
+			task.AutorunProcess = _autorunProcess;
+			task.IsAutorun = _isAutorun;
+
+			if (task.IsContentLoaded == true)
+			{
+				_programs.ApplyTo(task);
 			}
 
 			task.SetDirty("TaskConfiguration.ApplyTo");
