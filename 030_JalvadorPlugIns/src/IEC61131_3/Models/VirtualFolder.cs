@@ -406,7 +406,6 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 }
                 if (_displayName != value)
                 {
-                    _displayName = value;
                     // A folder not yet in the database only changes in memory; the stored name
                     // comes from Create.
                     if (!IsRoot && IsCreated)
@@ -426,6 +425,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                         }
                         Container.SetDirty("VirtualFolder.DisplayName");
                     }
+                    _displayName = value;
                     NotifyPropertyChanged("DisplayName");
                 }
             }
