@@ -21,7 +21,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         private IECContainer _project;
         private bool _changed;
 
-        public EditVariableAction_ChangeType(IECObjectVariable var, string oldType, string newType, int newSize)
+        public EditVariableAction_ChangeType(IECObjectVariable var, string oldType, string newType, int oldSize, int newSize)
         {
             _variableName = var.DisplayName;
             _newVariableType = newType;
@@ -29,10 +29,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
             _groupName = var.Group.DisplayName;
             _project = var.Container;
             _newSize = newSize;
-            // The old size comes from the variable itself, not from the caller.
-            _oldSize = var.StringLength;
-            // Always false, because _oldSize has just been read from the same StringLength.
-            _changed = var.VariableType != oldType && var.StringLength != _oldSize;
+            _oldSize = oldSize;
+            // True when the editor has already applied the type or size, so Do only records it.
+            _changed = var.VariableType != oldType || var.StringLength != _oldSize;
         }
 
 
