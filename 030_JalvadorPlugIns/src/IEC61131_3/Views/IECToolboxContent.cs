@@ -115,7 +115,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     // FillCategories may create ToolboxListener, UdfbCats and _udfbCategory
                     // through the ref arguments. UdfbCats must come back non-null because it is
                     // added to below.
-                    FunctionBlockToolBoxComponent.FillCategories(ref UdfbCats, ref ToolboxListener, context.GetAllAvailableBlocks(null, false, true), false, ref _udfbCategory);
+                    FunctionBlockToolBoxComponent.FillCategories(ref UdfbCats, ref ToolboxListener, context?.GetAllAvailableBlocks(null, false, true) ?? new List<FunctionBlockInfo>(), false, ref _udfbCategory);
                     // Ensure a UDFB category exists even with no available blocks, because
                     // Activate always fills _udfbCategory.
                     if (_udfbCategory == null)
@@ -134,7 +134,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                         activeCategory = UdfbCats[0];
 
                     _uiContent.ComponentListener = ToolboxListener;
-                    _categoriesInitialized = true;
+                    // Without a container no blocks were read, so the next Activate builds them.
+                    _categoriesInitialized = context != null;
                 }
 
                 if (editor != null)
