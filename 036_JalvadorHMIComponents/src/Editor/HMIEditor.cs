@@ -229,6 +229,7 @@ namespace Jalvador.HMIComponents.Editor
                      {
                         try
                         {
+                           TGTEventHost.Host.ApplyEventValue(idEventSetter.EventData, Environment);
                            appliedEvents.Add(key);
                         }
                         catch (Exception)
