@@ -26,8 +26,8 @@ namespace Jalvador.HMIComponents
                 this.AddError(string.Format(Localizable.StrInvalidIOTypeX, this.IOType));
             }
 
-            // The index is checked with the digital input index rule.
-            this.HasValidIndex = validator.MC.IsINIndexValid(this.Index);
+            // The index is checked with the analog channel index rule.
+            this.HasValidIndex = validator.MC.IsAINIndexValid(this.Index);
             if (!this.HasValidIndex)
             {
                 this.AddError(string.Format(Localizable.StrInvalidIOIndexX, this.Index));
