@@ -226,7 +226,7 @@ namespace SimulatorForm
 				string caption = "MC400Simulator";
 				MessageBox.Show(ex.Message+ex.StackTrace, caption);
 			}
-			return(result.Replace(',','.'));
+			return(result?.Replace(',','.'));
 		}
 
 		public static bool register_application(string reason)
