@@ -299,15 +299,11 @@ namespace Jalvador.HMIComponents.Editor
                         _lastSnapH = null;
                     }
                 }
-                // The horizontal snap is only remembered when its move is below the current
-                // sensitivity; a fresh snap that equals or exceeds the vertical move is applied
-                // but not kept for stickiness.
-                if (Math.Abs(mv_h) < sensitivity)
-                {
-                    _lastSnapH = snap;
-                    _lastSnapSideH = snapped;
-                    sensitivity = Math.Abs(mv_h);
-                }
+                // As in the vertical pass, the line whose move is applied is the one remembered,
+                // so the guide and the next pass's stickiness follow it.
+                _lastSnapH = snap;
+                _lastSnapSideH = snapped;
+                sensitivity = Math.Abs(mv_h);
             }
             else
             {
