@@ -294,8 +294,7 @@ namespace Jalvador.LadderEditorCore
                 }
             }
 
-            // Always takes index 1; this stops only when RemoveOutput shrinks the list, so every
-            // output must have a destination.
+            // Always takes index 1; each pass removes that output, connected or not, so the list shrinks.
             while (branch.OutputConnectionPoints.Count() > 1)
             {
                 IBaseConnectionPoint cp = branch.OutputConnectionPoints.ElementAt(1);
@@ -304,9 +303,9 @@ namespace Jalvador.LadderEditorCore
                     if (cp.DestinationView != null)
                     {
                         RemoveNextCells(branch.NetworkView as NetworkView, cp.DestinationView as CellView);
-                        branch.RemoveOutput(cp);
                     }
                 }
+                branch.RemoveOutput(cp);
             }
 
             CellView prev = PrevElement(branch);
