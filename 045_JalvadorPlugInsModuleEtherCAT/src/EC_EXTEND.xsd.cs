@@ -313,9 +313,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
             {
                 using (new UndoGroupScope(Model.UndoStack, Localizable.StrMoveSDOEntry))
                 {
-                    this.MoveSubEntry(o, n, Localizable.StrMoveSDOEntry);
-                    // The Order fix is registered as its own undoable action inside the same
-                    // group, so undoing the move also reverts the renumbering as one step.
+                    // A group is undone in reverse, so this step, added before the move, refreshes
+                    // Order once the move is undone.
                     Model.AddSimpleUndoActionAndExecute(
                         Localizable.StrFixOrder,
                         delegate
@@ -328,10 +327,17 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                 col[i].FixOrder();
                             }
                         },
+                        delegate (bool first) { });
+                    this.MoveSubEntry(o, n, Localizable.StrMoveSDOEntry);
+                    // The Order fix is registered as its own undoable action inside the same
+                    // group, so undoing the move also reverts the renumbering as one step.
+                    Model.AddSimpleUndoActionAndExecute(
+                        Localizable.StrFixOrder,
+                        delegate { },
                         delegate (bool first)
                         {
-                            // After the move is undone, the same span again holds the shifted
-                            // entries, so the identical loop restores their Order values.
+                            // After the move is done or redone, the same span holds the shifted
+                            // entries, so the identical loop sets their Order values.
                             for (int i = Math.Min(o, n), lim = Math.Max(o, n); i <= lim; ++i)
                             {
                                 col[i].FixOrder();

@@ -284,10 +284,8 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 using (new UndoGroupScope(Model.UndoStack, Localizable.StrMoveESCEntry))
                 {
                     var model = Model;
-                    MoveSubEntry(o, n, Localizable.StrMoveESCEntry);
-                    // This step runs after MoveSubEntry inside the same undo group, so one undo
-                    // reverts both the move and the Order refresh, and col already holds the new
-                    // order when the loop reads it.
+                    // A group is undone in reverse, so this step, added before the move, refreshes
+                    // Order once the move is undone.
                     model.AddSimpleUndoActionAndExecute(Localizable.StrFixOrder,
                         () =>
                         {
@@ -299,6 +297,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                 col[i].FixOrder();
                             }
                         },
+                        (first) => { });
+                    MoveSubEntry(o, n, Localizable.StrMoveESCEntry);
+                    // This step runs after MoveSubEntry inside the same undo group, so one undo
+                    // reverts both the move and the Order refresh, and col already holds the new
+                    // order when the loop reads it.
+                    model.AddSimpleUndoActionAndExecute(Localizable.StrFixOrder,
+                        () => { },
                         (first) =>
                         {
                             for (var i = Math.Min(o, n); i <= Math.Max(o, n); i++)

@@ -38,11 +38,23 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                 // undo restores both the position and the Order values.
                 using (new UndoGroupScope(model.UndoStack, Localizable.StrMovePDOEntry))
                 {
+                    // A group is undone in reverse, so this step, added before the move, renumbers
+                    // Order from the collection position once the move is undone.
+                    model.AddSimpleUndoActionAndExecute(
+                        Localizable.StrFixOrder,
+                        redo: () => { },
+                        undo: first =>
+                        {
+                            for (int i = Math.Min(o, n), end = Math.Max(o, n); i <= end; i++)
+                            {
+                                col[i].FixOrder();
+                            }
+                        });
+
                     MoveSubEntry(o, n, Localizable.StrMovePDOEntry);
 
-                    // Order is recomputed from the collection position after the move; redo and
-                    // undo run the same loop because FixOrder reads the current index, which
-                    // already reflects whichever state the move left.
+                    // Order is recomputed from the collection position after the move is done or
+                    // redone; FixOrder reads the current index, which already reflects the move.
                     model.AddSimpleUndoActionAndExecute(
                         Localizable.StrFixOrder,
                         redo: () =>
@@ -55,13 +67,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT
                                 col[i].FixOrder();
                             }
                         },
-                        undo: first =>
-                        {
-                            for (int i = Math.Min(o, n), end = Math.Max(o, n); i <= end; i++)
-                            {
-                                col[i].FixOrder();
-                            }
-                        });
+                        undo: first => { });
                 }
             }
         }

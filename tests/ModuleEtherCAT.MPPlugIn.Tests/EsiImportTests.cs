@@ -104,5 +104,27 @@ namespace ModuleEtherCAT.MPPlugIn.Tests
 
             Assert.Equal(1, added.Index.IntValue);
         }
+
+        [Fact]
+        public void UndoingAPdoEntryMoveGivesTheEntriesTheirFormerOrder()
+        {
+            var model = new EC_EXTENDContentModel();
+            model.LoadText("<EtherCAT><Version>1.0.0</Version><RxPdos><RxPdo><Index>0</Index><Name>RXPDO_PROFILE</Name>" +
+                           "<Entry><Name>A</Name><Length>1</Length><Flags>0</Flags></Entry>" +
+                           "<Entry><Name>B</Name><Length>1</Length><Flags>0</Flags></Entry>" +
+                           "<Entry><Name>C</Name><Length>1</Length><Flags>0</Flags></Entry>" +
+                           "<Entry><Name>NULL</Name><Length>0</Length><Flags>0</Flags></Entry></RxPdo></RxPdos></EtherCAT>");
+            EC_EXTENDContentModel.PdoConfig config = model.Root.RxPdoConfigs.Entries.Single();
+            var entries = (System.Collections.ObjectModel.ObservableCollection<EC_EXTENDContentModel.PdoEntry>)config.Entries;
+
+            // as a drop of A below C moves it, through DoDrop
+            typeof(EC_EXTENDContentModel.PdoConfig).GetMethod("MovePdoEntry", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(config, new object[] { entries, 0, 2 });
+            Assert.Equal(new[] { "B 0", "C 1", "A 2" }, entries.Take(3).Select(e => e.Name.Value + " " + e.Order));
+
+            model.UndoStack.UndoLast();
+
+            Assert.Equal(new[] { "A 0", "B 1", "C 2" }, entries.Take(3).Select(e => e.Name.Value + " " + e.Order));
+        }
     }
 }
