@@ -450,11 +450,11 @@ namespace Jalvador.MotionPerfect.Editor
                             }
 
                             // Cancellation is checked only after the current entry has been sent.
-                            // The entry that was sent is not removed from the queue.
+                            // The entry that was sent is removed from the queue first.
+                            _edits.Edits.RemoveAt(0);
+
                             if (editsLeft > 0 && oc.Cancel)
                                 throw new OperationCanceledException();
-
-                            _edits.Edits.RemoveAt(0);
                         }
                     };  // end of lambda
 
