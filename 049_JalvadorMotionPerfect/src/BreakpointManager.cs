@@ -174,9 +174,9 @@ namespace Jalvador.MotionPerfect
                         RemoveProvider(existing[i]);
                     }
                 }
-
-                UpdateCollection();
             }
+
+            UpdateCollection();
         }
 
         /// <summary>
