@@ -21,6 +21,8 @@ namespace Jalvador.MotionPerfect
     /// </summary>
     class NativeProjectItemFactory : ItemFactoryBase
     {
+        public static readonly ItemDescriptor _cidBAL = new BASIC_Library_ItemDescriptor();
+        public static readonly ItemDescriptor _cidEBAL = new Encrypted_BASIC_Library_ItemDescriptor();
         /// <summary>
         /// The basic program item descriptor.
         /// </summary>
@@ -32,8 +34,6 @@ namespace Jalvador.MotionPerfect
         public static readonly ItemDescriptor _cidTempVolatile = new TEMPVolatile_ItemDescriptor();
         public static readonly ItemDescriptor _cidFIFO = new TEMPFIFO_ItemDescriptor();
         public static readonly ItemDescriptor _cidTempText = new TempText_ItemDescriptor();
-        public static readonly ItemDescriptor _cidBAL = new BASIC_Library_ItemDescriptor();
-        public static readonly ItemDescriptor _cidEBAL = new Encrypted_BASIC_Library_ItemDescriptor();
         public static readonly ItemDescriptor _cidROBOT = new RobotProgram_ItemDescriptor(ProgramType_t.robot);
         public static readonly ItemDescriptor _cidROBOT_BASIC = new RobotProgram_ItemDescriptor(ProgramType_t.robotBasic);
         public static readonly ItemDescriptor _cidROBOTLibrary = new RobotLibrary_ItemDescriptor(ProgramType_t.robotLibrary);
