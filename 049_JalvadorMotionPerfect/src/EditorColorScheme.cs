@@ -10,12 +10,6 @@ namespace Jalvador.MotionPerfect
 {
     public class EditorColorScheme
     {
-        /// <summary>
-        /// Created on first use of the class, which loads bundled defaults and the per-user file
-        /// for the common group.
-        /// </summary>
-        private static EditorColorScheme _instance = new EditorColorScheme();
-
         public static readonly string s_GroupID_Common = "Common";
         public static readonly string s_ColorID_Text = "Text";
         public static readonly string s_ColorID_Background = "Background";
@@ -25,6 +19,12 @@ namespace Jalvador.MotionPerfect
         public static readonly string s_ColorID_DebugStep = "DebugStep";
         public static readonly string s_ColorID_UnappliedChanges = "UnappliedChanges";
         public static readonly string s_ColorID_TextMatch = "TextMatch";
+
+        /// <summary>
+        /// Created on first use of the class, which loads bundled defaults and the per-user file
+        /// for the common group.
+        /// </summary>
+        private static EditorColorScheme _instance = new EditorColorScheme();
 
         public class ColorSet
         {
