@@ -321,9 +321,9 @@ namespace Jalvador.MotionPerfect
 
         private void SaveAllEntries()
         {
+            IEnumerable<LogEntry> entriesForSave = null;
             try
             {
-                IEnumerable<LogEntry> entriesForSave = null;
                 lock (_logEntries)
                 {
                     // A snapshot is taken and the list cleared under the lock. The file is written
@@ -335,6 +335,10 @@ namespace Jalvador.MotionPerfect
             }
             catch
             {
+                // As with a failed batch, the entries go back at the front and the next save
+                // retries them.
+                lock (_logEntries)
+                    _logEntries.InsertRange(0, entriesForSave);
             }
         }
 
