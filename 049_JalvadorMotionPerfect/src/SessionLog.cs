@@ -331,7 +331,8 @@ namespace Jalvador.MotionPerfect
                     entriesForSave = _logEntries.ToList();
                     _logEntries.Clear();
                 }
-                SaveEvents(entriesForSave);
+                // Written on the task chain, after any batch queued before it.
+                AddNewTask(() => SaveEvents(entriesForSave)).Wait();
             }
             catch
             {

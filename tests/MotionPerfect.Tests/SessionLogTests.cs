@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Jalvador.MotionPerfect;
 using Jalvador.SharedLibrary;
@@ -28,6 +29,30 @@ namespace MotionPerfect.Tests
                     Assert.False(SaveToFile(log, copy));
 
                 Assert.Contains(log.LogEntries, e => e.Message == text);
+            });
+        }
+
+        [Fact]
+        public void ASaveWaitsForTheBatchTheChainIsWriting()
+        {
+            OnSessionLog((log, file, copy) =>
+            {
+                var writing = new ManualResetEventSlim();
+                // a batch that the chain is writing, as a logged message queues it
+                typeof(SessionLog).GetMethod("AddNewTask", Member).Invoke(log, new object[] { (Action)(() =>
+                {
+                    using (new StreamWriter(file, true, Encoding.Unicode))
+                    {
+                        writing.Set();
+                        Thread.Sleep(1000);
+                    }
+                }) });
+                Assert.True(writing.Wait(10000));
+                string text = "saved " + Guid.NewGuid();
+                Logger.LogMessage(LogMessageType.Message, text);
+
+                Assert.True(SaveToFile(log, copy));
+                Assert.Contains(text, File.ReadAllText(copy, Encoding.Unicode));
             });
         }
 
