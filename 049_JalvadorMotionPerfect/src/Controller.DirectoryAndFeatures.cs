@@ -457,9 +457,9 @@ namespace Jalvador.MotionPerfect
 
 		/// <summary>
 		/// Nothing happens unless at least one kind is requested and the connection is in channel
-		/// mode. Errors while parsing entries are swallowed; a program whose transfer fails is
-		/// logged as an error and the rest are still downloaded. A name with no extension gets one
-		/// from its program type.
+		/// mode. Errors while parsing entries are swallowed; a program or hidden file whose transfer
+		/// fails is logged as an error and the rest are still downloaded. A name with no extension
+		/// gets one from its program type.
 		/// </summary>
 		public void DownloadContents(string destinationFolder, bool downloadPrograms, bool downloadHidenFiles)
 		{
@@ -488,7 +488,12 @@ namespace Jalvador.MotionPerfect
 										fileName = Path.ChangeExtension(fileName, ext);
 									}
 									if (IsPathInsideFolder(destinationFolder, fileName)) {
-										this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
+										try {
+											this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
+										}
+										catch (Exception ee) when (!ee.IsCancel()) {
+											Logger.LogMessage(LogMessageType.Error, string.Format(SharedLibrary.Properties.Localizable.StrCannotDownload_0_ProgramFromController, name), ee);
+										}
 									}
 								}
 							}, dirMode);
