@@ -19,6 +19,7 @@ namespace Jalvador.MotionPerfect
 	/// </summary>
 	public partial class ReleaseNotesControl : UserControl, IToolControl, IHelp
 	{
+		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Right);
 		/// <summary>
 		/// The menu item and help entry are registered once here, and this setting requires no
 		/// connection to the controller.
@@ -27,7 +28,6 @@ namespace Jalvador.MotionPerfect
 		private const string ReleaseNotesMenuItemKey = @"MainWindow.Help.Help.ReleaseNotes";
 		private const string MenuItemResourceKey = "miShowReleaseNotes";
 		private MyTool _tool;
-		private static ToolPositionSettings _defaultPosition = new ToolPositionSettings(DockHint.Right);
 
 
 		public string HelpKeyword
