@@ -35,18 +35,18 @@ namespace Jalvador.MotionPerfect
                 return new Project() { Controller = controller ?? MPSingletons.Controller as Controller };
             }
 
-            private string _programCode;
-            private string _rawProgramCode;
+            private string _programCode = string.Empty;
+            private string _rawProgramCode = string.Empty;
             public PreviewProgram(ProgramType_t programType, string sourceCode, bool loadDemoProgram, Uri programUri, Project project)
                 : base(project ?? CreatePreviewProject(null), (FixedSuffixItemDescriptor)NativeProjectItemFactory._cidBAS, "DEMO")
             {
                 if (loadDemoProgram)
                 {
                     // Only BASIC programs have a built-in sample; for other types the program
-                    // stays empty and its code stays null.
+                    // and its code stay empty.
                     if (programUri == null)
                     {
-                        if (Type == ProgramType_t.basic)
+                        if (programType == ProgramType_t.basic)
                         {
                             programUri = new Uri("/MotionPerfect;component/ApplicationSettings/SampleProgram.bas", UriKind.RelativeOrAbsolute);
                         }
