@@ -679,9 +679,8 @@ namespace Jalvador.MotionPerfect {
                     if (newName != variable.DisplayName) {
                         using (var editor = variable.Manager.CreateVariableEditor()) {
 
-                            // Only the new name and the type name "BOOL" are passed. No other
-                            // property of variable is read here.
-                            editor.CreateVariable(newName, "BOOL");
+                            // The copy takes the new name and the type of the copied variable.
+                            editor.CreateVariable(newName, variable.Type);
                         }
                     }
                 } catch (Exception exc) {
