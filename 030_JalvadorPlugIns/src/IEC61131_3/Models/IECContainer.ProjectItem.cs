@@ -339,6 +339,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 						this.DisplayName
 					);
 			}
+			matches.AddRange(this.FindInTypes(search, operationContext));
 			CancelableOperation.UpdateUI();
 
 			if (operationContext != null)
