@@ -165,16 +165,11 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
         }
 
         /// <summary>
-        /// Saving can still be cancelled by a Saving handler; on cancel neither DataContext nor the
-        /// manipulator is touched.
+        /// SaveContents has already raised Saving, so a cancel never gets here; the text is written
+        /// to DataContext and the manipulator is told.
         /// </summary>
         protected override void SaveContentsCore(string text, List<ParserException> warnings)
         {
-            CancelEventArgs args = new CancelEventArgs();
-            RaiseSaving(args);
-            if (args.Cancel)
-                return;
-
             DataContext = text;
 
             if (_manipulator != null)
