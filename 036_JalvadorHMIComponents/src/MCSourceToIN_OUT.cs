@@ -49,8 +49,8 @@ namespace Jalvador.HMIComponents
             }
 
             this.HasValidValueType = true;
-            // Digital I/O always reads as Boolean, whatever the range.
-            this.ValueType = VariableType.Boolean;
+            // A single bit reads as Boolean; a range reads as the number its bits make.
+            this.ValueType = this._isRange ? VariableType.Numeric : VariableType.Boolean;
 
             return this.HasValidIOType && this.HasValidIndex && this.HasValidCount;
         }
@@ -317,7 +317,7 @@ namespace Jalvador.HMIComponents
             // Any keyword other than IN, which can only be READ_OP, means an output.
             mcSourceToIOIn.IOType = "IN".Equals(match.Groups[1].Captures[0].Value, StringComparison.OrdinalIgnoreCase) ? DigitalIOType.IN : DigitalIOType.OUT;
             mcSourceToIOIn.HasValidValueType = true;
-            mcSourceToIOIn.ValueType = VariableType.Boolean;
+            mcSourceToIOIn.ValueType = mcSourceToIOIn.IsRange ? VariableType.Numeric : VariableType.Boolean;
 
             return mcSourceToIOIn;
         }

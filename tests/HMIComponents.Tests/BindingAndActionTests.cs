@@ -28,6 +28,15 @@ namespace HMIComponents.Tests
             Assert.False(MCSourceBase.FromExpression("DV_IN(2)", 0).IsEditable);
         }
 
+        // A single input bit reads as on or off; a range of inputs reads as the number its bits
+        // make.
+        [Fact]
+        public void InputRangeReadsAsANumber()
+        {
+            Assert.False(MCSourceBase.FromExpression("IN(4)", 0).IsNumericValueType);
+            Assert.True(MCSourceBase.FromExpression("IN(4,7)", 0).IsNumericValueType);
+        }
+
         // A binding expression is writable when it names one target, maybe scaled by constants.
         [Fact]
         public void OnlyAssignableExpressionsAreWritable()
