@@ -65,11 +65,12 @@ namespace Jalvador.HMI.Support
             public Hook(Control control)
             {
                 _control = control;
+                // Reading Handle makes the control's window if it has none yet, as a hook needs
+                // one: the keypads want theirs from their constructor on.
+                AssignHandle(_control.Handle);
                 _control.HandleCreated += OnHandleCreated;
                 _control.HandleDestroyed += OnHandleDestroyed;
                 _control.Disposed += OnDisposed;
-                if (_control.IsHandleCreated)
-                    AssignHandle(_control.Handle);
             }
 
             public void Detach()
