@@ -31,5 +31,17 @@ namespace HMIClient.Tests
                 Assert.Equal(Color.Gray, keypad.ButtonBackColor);
             }
         }
+
+        // Tapping the address box of the controller address form opens the form's keypad on it.
+        [Fact]
+        public void AddressFormOpensItsKeypadOnTap()
+        {
+            using (var form = new MCAddressForm(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), "127.0.0.1"))
+            {
+                var address = form.Controls["textBox_MCAddress"];
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(address, new object[] { EventArgs.Empty });
+                Assert.Single(form.Controls.OfType<TVBVirtKeyBoard>());
+            }
+        }
     }
 }

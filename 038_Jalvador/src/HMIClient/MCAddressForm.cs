@@ -100,6 +100,8 @@ namespace Jalvador.HMIClient
          ReadData(_dataFile, currentMCAddress);
 
          // [CER8681 - 2016FEB27 - Update Motion Coordinator IP Address pop-up to use Real Keypad]
+         _kbd = new TVBVirtKeyBoard();
+         DefaultUIStyling.Apply(_kbd);
          if (_kbd != null)
          {
             textBox_MCAddress.Tag = "REAL_NUMPAD_ENTER";
