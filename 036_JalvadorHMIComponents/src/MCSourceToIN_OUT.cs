@@ -42,10 +42,10 @@ namespace Jalvador.HMIComponents
 
             // A single bit never fails the range check; only a range is tested against the
             // controller.
-            this.HasValidCount = !this._isRange || validator.MC.IsINRangeValid(this.Index, this.Count);
+            this.HasValidCount = !this._isRange || validator.MC.IsINRangeValid(this.Index, this.EndIndex);
             if (!this.HasValidCount)
             {
-                this.AddError(string.Format(Localizable.StrInvalidIORangeXY, this.Index, this.Count));
+                this.AddError(string.Format(Localizable.StrInvalidIORangeXY, this.Index, this.EndIndex));
             }
 
             this.HasValidValueType = true;
