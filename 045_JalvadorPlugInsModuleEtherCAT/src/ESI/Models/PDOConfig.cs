@@ -18,11 +18,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
     {
         public const string NULL = "NULL";
 
-        public PDOEntry(string index, string subIndex, string length, string name, string mapTo, string dataType, string flags, IPDOList owner)
+        public PDOEntry(string index, string subIndex, string length, string name, string mapTo, string dataType, string flags, IPDOList owner, string bitLen = null)
         {
             Index = index;
             SubIndex = subIndex;
             Length = length;
+            _bitLen = bitLen;
             Name = name;
             MapTo = mapTo;
             DataType = dataType;
@@ -121,9 +122,12 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
             }
         }
         /// <summary>
-        /// Length is in bytes, so "2" gives "16". A non-numeric Length makes this throw.
+        /// Length is in bytes, so "2" gives "16", unless the entry keeps the bit length it was
+        /// made with (a 1-bit entry gives "1") and Length has not changed since. A non-numeric
+        /// Length makes this throw.
         /// </summary>
-        public string BitLen { get { return (int.Parse(_length) * 8).ToString(); } }
+        public string BitLen { get { return _bitLen ?? (int.Parse(_length) * 8).ToString(); } }
+        private string _bitLen;
         private string _length = string.Empty;
         public string Length
         {
@@ -133,6 +137,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
                 if (_length != value)
                 {
                     _length = value;
+                    _bitLen = null;
                     NotifyPropertyChanged("Length");
                     NotifyPropertyChanged("BitLen");
                     MappingError = string.Empty;
@@ -186,7 +191,7 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
         {
             // A null owner keeps the current owner. The copy subscribes to that owner's collection
             // in its own constructor.
-            return new PDOEntry(Index, SubIndex, Length, Name, MapTo, DataType, Flags, owner == null ? Config : owner);
+            return new PDOEntry(Index, SubIndex, Length, Name, MapTo, DataType, Flags, owner == null ? Config : owner, _bitLen);
         }
         public void Remove()
         {
@@ -284,12 +289,13 @@ namespace Jalvador.PlugIns.ModuleEtherCAT.ESI.Models
             return new PDOEntry(
                     entry.Index != null ? DeviceData.EsiHexToEcHex(entry.Index.Value, false) : string.Empty,
                     DeviceData.EsiHexToEcHex(entry.SubIndex, false),
-                    (entry.BitLen / 8).ToString(),
+                    Math.Max(1, entry.BitLen / 8).ToString(),
                     (entry.Name != null) ? entry.Name[0].Value : (entry.Index != null ? entry.Index.Value : string.Empty),
                     (entry.Index != null) ? (isRxPDO ? DeviceData.TranslateRxAddressToName(DeviceData.EsiHexToEcHex(entry.Index.Value, false)) : DeviceData.TranslateTxAddressToName(DeviceData.EsiHexToEcHex(entry.Index.Value, false))) : string.Empty,
                     (entry.DataType != null) ? entry.DataType.Value : string.Empty,
                     "0",
-                    null);
+                    null,
+                    entry.BitLen.ToString());
         }
 
         /// <summary>
