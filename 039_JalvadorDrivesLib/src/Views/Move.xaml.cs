@@ -333,11 +333,11 @@ namespace Jalvador.DrivesLib.Views
 
             private void AddJog(List<Component_Jog> jogs, Component_Jog jog)
             {
-                if (jog.IsSupported)
+                if (jog.IsSupported && !jog.IsOverriden(jogs, typeof(Component_Jog)))
                 {
-                    // Adding a supported jog drops every kept jog of lower priority, so only the
-                    // highest priority seen survives, ties included; e.g. priorities 1, 3, 3 leave
-                    // both 3s, and a later 2 is still added beside them.
+                    // Adding a supported jog drops every kept jog of lower priority, and a jog below
+                    // a kept one is not added, so only the highest priority seen survives, ties
+                    // included; e.g. priorities 1, 3, 3, 2 leave both 3s.
                     jogs.RemoveAll(j => j.Priority < jog.Priority);
                     jogs.Add(jog);
                 }
@@ -345,7 +345,7 @@ namespace Jalvador.DrivesLib.Views
 
             private void AddPJog(List<Component_PJog> jogs, Component_PJog jog)
             {
-                if (jog.IsSupported)
+                if (jog.IsSupported && !jog.IsOverriden(jogs, typeof(Component_PJog)))
                 {
                     jogs.RemoveAll(j => j.Priority < jog.Priority);
                     jogs.Add(jog);
