@@ -38,13 +38,11 @@ namespace Jalvador.Lib3D
             InitializeComponent();
         }
 
-        // Clears the cached original values while storing current user option values to this cache.
+        // Stores the current user option values. The baseline is kept, as the running renderer
+        // goes on using the values it was started with until the tool restarts.
         public override void SaveValues()
         {
             Properties.Settings.Default.Save();
-            // The baseline is updated before the check, so saved values no longer count as a
-            // pending restart.
-            UpdateOriginalRenderingValues();
             UpdateToolRestartNeeded();
         }
 
@@ -52,7 +50,6 @@ namespace Jalvador.Lib3D
         public override void ReloadValues()
         {
             Properties.Settings.Default.Reload();
-            UpdateOriginalRenderingValues();
             UpdateToolRestartNeeded();
         }
 

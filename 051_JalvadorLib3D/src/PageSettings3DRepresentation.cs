@@ -58,15 +58,13 @@ namespace Jalvador.Lib3D
         public override void SaveValues()
         {
             Settings.Default.Save();
-            // After a save the saved values become the new baseline, so the restart flag only
-            // reflects changes since the last save.
-            UpdateOriginalRenderingValues();
+            // The baseline is kept: the running renderer goes on using the values it was started
+            // with, so saved values that differ from them still require a restart.
             UpdateToolRestartNeeded();
         }
         public override void ReloadValues()
         {
             Settings.Default.Reload();
-            UpdateOriginalRenderingValues();
             UpdateToolRestartNeeded();
         }
         public override void ResetValues()
