@@ -237,8 +237,8 @@ namespace Jalvador.PlugIns.ComboDrive.Models
         /// <returns>returning the settings</returns>
         public override XElement SaveSettings()
         {
-            //Save Jog settings if it is not overridden.
-            if (!base.Module.IsComponentOverriden(this, typeof(Component_Jog)))
+            //Save Jog settings if it is not overridden and the module has a parameter editor.
+            if (!base.Module.IsComponentOverriden(this, typeof(Component_Jog)) && _parameterEditor != null)
             {
                 //Get paramters.
                 Parameter parameterJogSpeed = _parameterEditor.Parameters.FirstOrDefault(x => x.Index == (ushort)Known.DX4Parameters.Instance.Jog_Speed);
@@ -275,7 +275,8 @@ namespace Jalvador.PlugIns.ComboDrive.Models
                             new XAttribute("Index", (ushort)Parameters.Instance.Soft_Start_Deceleration),
                             new XAttribute("Value", parameterSoftStartDec.Value.DisplayValue)));
             }
-            // An overridden component saves nothing, and callers receive null.
+            // An overridden component, or one without a parameter editor, saves nothing, and
+            // callers receive null.
             return null;
         }
 
