@@ -153,12 +153,13 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
             }
 
             /// <summary>
-            /// Exact drive series, e.g., "A6ND", "A5N"...
+            /// Exact drive series, e.g., "A6ND", "A5N"... Null for an entry that a V2 section gives
+            /// for a drive other than A4N, until the drive on its axis is linked.
             /// </summary>
             public string DriveSeries
             {
                 get;
-                private set;
+                set;
             }
 
             public PanasonicRTEXAxis Axis
@@ -365,16 +366,18 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
                 var drive = axis.Drive;
                 string series = drive.Series;
 
-                var dm = _driveMetadatas.FirstOrDefault(x => x.AxisIndex == axisIndex && x.DriveSeries == series);
+                var dm = _driveMetadatas.FirstOrDefault(x => x.AxisIndex == axisIndex && (x.DriveSeries == series || x.DriveSeries == null && series != "A4N"));
                 // If the same axis now has a drive of a different series, a new entry is added and
                 // the old one stays unlinked. Its values then never mix with the new series'
-                // parameters.
-                if (dm == null || dm.DriveSeries != series)
+                // parameters. An entry without a series (from a V2 section) is taken by the drive
+                // on its axis, unless that is an A4N, and gets the drive's series.
+                if (dm == null)
                 {
                     _driveMetadatas.Add(new DriveMetadata(axisIndex, series, axis, drive));
                 }
                 else
                 {
+                    dm.DriveSeries = series;
                     dm.Axis = axis;
                     dm.Drive = drive;
                 }
@@ -1133,9 +1136,10 @@ namespace Jalvador.PlugIns.ModulePanasonicRTEX
                     {
                         // V2 lines carry a class part only for A4N drives, because AddDriveInfoV2
                         // writes ":class=0" after naxis just for A4N. So the presence of the class
-                        // group picks A4N; every other line is read as A5N, which includes A6N and
-                        // A6ND drives.
-                        var driveSeries = groups["class"].Success ? "A4N" : "A5N";
+                        // group picks A4N; every other line, written alike for A5N, A6N and A6ND
+                        // drives, leaves the series to the drive that AssignDevicesForProcessing
+                        // finds on the axis.
+                        var driveSeries = groups["class"].Success ? "A4N" : null;
 
                         dm = _driveMetadatas.FirstOrDefault(x => x.AxisIndex == axisIndex && x.DriveSeries == driveSeries);
                         if (dm == null)
