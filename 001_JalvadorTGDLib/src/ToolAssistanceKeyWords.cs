@@ -658,6 +658,14 @@ namespace Jalvador.TGDLib {
             _writer.WriteValue(value);
         }
 
+        public void WriteCData(string text) {
+            _writer.WriteCData(text);
+        }
+
+        public void WriteComment(string text) {
+            _writer.WriteComment(text);
+        }
+
         public void WriteAttributeString(string attribute, string value) {
             _writer.WriteAttributeString(attribute, value);
         }

@@ -131,11 +131,17 @@ namespace Jalvador.TGDLib
                     writer.WriteAttributeString(attr.Name, attr.Value);
                 }
 
-                // Only child elements are copied; text, comments and CDATA inside the element are
-                // not written.
-                foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
+                // Child elements, text, CDATA and comments are copied in their order.
+                foreach (XmlNode child in element.ChildNodes)
                 {
-                    WriteElement(writer, child);
+                    if (child is XmlElement)
+                        WriteElement(writer, (XmlElement)child);
+                    else if (child is XmlCDataSection)
+                        writer.WriteCData(child.Value);
+                    else if (child is XmlComment)
+                        writer.WriteComment(child.Value);
+                    else if (child is XmlCharacterData)
+                        writer.WriteValue(child.Value);
                 }
 
                 writer.WriteEndElement();

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Jalvador.TGDLib;
 using Xunit;
 
@@ -82,6 +83,22 @@ namespace TGDLib.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void UnrecognizedElementIsWrittenBackWithItsTextCDataAndComments()
+        {
+            var content = new UnrecognizedContent();
+            content.AddElement("size", "<extra a=\"1\">speed<!--note--><![CDATA[x<y]]><sub>2</sub></extra>");
+            var text = new StringWriter();
+            using (var writer = new TGDXmlWriter(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement("page");
+                new UnrecognizedContent.Writer(content).WriteElementsAfter(writer, "size");
+                writer.WriteEndElement();
+            }
+
+            Assert.Equal("<page><extra a=\"1\">speed<!--note--><![CDATA[x<y]]><sub>2</sub></extra></page>", text.ToString());
         }
 
         [Fact]
