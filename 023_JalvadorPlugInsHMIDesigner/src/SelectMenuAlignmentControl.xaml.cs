@@ -31,7 +31,7 @@ namespace Jalvador.PlugIns.HMIDesigner
             BindsTwoWayByDefault = true
         });
 
-        public static readonly DependencyProperty Anchor2Property = DependencyProperty.Register("Anchor2", typeof(AnchorStyles), typeof(SelectMenuAlignmentControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)AnchorStyles.Bottom, (PropertyChangedCallback)OnAnchor2Changed)
+        public static readonly DependencyProperty Anchor2Property = DependencyProperty.Register("Anchor2", typeof(AnchorStyles), typeof(SelectMenuAlignmentControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)AnchorStyles.Left, (PropertyChangedCallback)OnAnchor2Changed)
         {
             BindsTwoWayByDefault = true
         });
