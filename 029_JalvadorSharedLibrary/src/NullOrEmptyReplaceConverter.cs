@@ -56,12 +56,13 @@ namespace Jalvador.SharedLibrary
         }
 
         /// <summary>
-        /// A null value is returned as null by ChangeType for reference types; value types throw.
+        /// A null value is returned as null by ChangeType for reference types; value types, nullable
+        /// or not, throw.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // always convert any incoming value to the source type now
-            return System.Convert.ChangeType(value, targetType);
+            // always convert any incoming value to the source type now (a nullable one to its underlying type)
+            return System.Convert.ChangeType(value, Nullable.GetUnderlyingType(targetType) ?? targetType);
         }
 
         // shared converter on the null/empty strings, replaced them with null (useful when editing textboxes)
