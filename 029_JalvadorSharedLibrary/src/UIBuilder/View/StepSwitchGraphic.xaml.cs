@@ -61,7 +61,7 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
 
             Canvas.SetTop(__lEnd, _endLevelY);
 
-            double switchX = CalculateX(Math.Abs(Context.SwitchPosition));
+            double switchX = CalculateX(Context.SwitchPosition);
 
             if (Context.Orientation == GraphicOrientation.LeftToRight)
             {
@@ -104,10 +104,6 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
         {
             RegisterForLinearInterpolation(__lBegin, "Width", "SwitchPosition", newVal =>
             {
-                // Negative positions are treated like their absolute values in all four animation
-                // paths.
-                newVal = Math.Abs(newVal);
-
                 double to = 0;
 
                 if (Context.Orientation == GraphicOrientation.LeftToRight)
@@ -138,8 +134,6 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
 
             RegisterForLinearInterpolation(__lSwitch, "(Canvas.Left)", "SwitchPosition", newVal =>
             {
-                newVal = Math.Abs(newVal);
-
                 double to = 0;
 
                 if (Context.Orientation == GraphicOrientation.LeftToRight)
@@ -166,8 +160,6 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
                 //LeftLine Stretch (Canvas.Left = 0) and (Canvas.Top = initialLevel) and stretched over the entire canvas width
                 //This causes that lines overlaps each other to the right side, because they would move in different directions by changing their width.
                 //To avoid this behavior we must adjust the width value by the difference of position value and width value before we start the animation
-                newVal = Math.Abs(newVal);
-
                 double to = 0;
                 if (Context.Orientation == GraphicOrientation.LeftToRight)
                 {
@@ -192,8 +184,6 @@ namespace Jalvador.SharedLibrary.UIBuilder.View
 
             RegisterForLinearInterpolation(__lEnd, "(Canvas.Left)", "SwitchPosition", newVal =>
             {
-                newVal = Math.Abs(newVal);
-
                 double to = 0;
                 if (Context.Orientation == GraphicOrientation.LeftToRight)
                 {

@@ -51,7 +51,7 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
             __lSwitch.Height = Math.Abs(_endLevelY - _initialLevelY) + __lEnd.StrokeThickness;
             Canvas.SetTop(__lEnd, _endLevelY);
 
-            var sp = CalculateX(Math.Abs(Context.SwitchPosition));
+            var sp = CalculateX(Context.SwitchPosition);
             if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
             {
                 __lBegin.Width = sp - _graphicBeginX + __lSwitch.StrokeThickness;
@@ -101,9 +101,6 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
         {
             RegisterForLinearInterpolation(__lBegin, nameof(__lBegin.Width), nameof(Context.SwitchPosition), (double newVal) =>
             {
-                // Only the magnitude of the position is drawn, so negative values place the switch
-                // the same as positive ones.
-                newVal = Math.Abs(newVal);
                 double width = 0;
 
                 if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
@@ -122,7 +119,6 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
 
             RegisterForLinearInterpolation(__lSwitch, $"(Canvas.{Canvas.LeftProperty.Name})", nameof(Context.SwitchPosition), (double newVal) =>
             {
-                newVal = Math.Abs(newVal);
                 var left = 0.0;
                 if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
                     left = CalculateX(newVal);
@@ -138,7 +134,6 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
 
             RegisterForLinearInterpolation(__lEnd, nameof(__lEnd.Width), nameof(Context.SwitchPosition), (double newVal) =>
             {
-                newVal = Math.Abs(newVal);
                 var width = 0.0;
                 if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
                 {
@@ -163,7 +158,6 @@ namespace Jalvador.DrivesLib.Views.BasicSetup
 
             RegisterForLinearInterpolation(__lEnd, $"(Canvas.{Canvas.LeftProperty.Name})", nameof(Context.SwitchPosition), (double newVal) =>
             {
-                newVal = Math.Abs(newVal);
                 var left = 0.0;
                 if (Context.Orientation == BasicSetupGraphic.GraphicOrientation.LeftToRight)
                     left = CalculateX(newVal);
