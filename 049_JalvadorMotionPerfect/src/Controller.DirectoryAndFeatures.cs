@@ -456,6 +456,20 @@ namespace Jalvador.MotionPerfect
 		}
 
 		/// <summary>
+		/// A transfer that fails is logged as an error, so DownloadContents goes on with the next
+		/// file; a cancel still ends the download.
+		/// </summary>
+		private void DownloadOneFile(string fileName, string name, ProgramType_t type)
+		{
+			try {
+				this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
+			}
+			catch (Exception ee) when (!ee.IsCancel()) {
+				Logger.LogMessage(LogMessageType.Error, string.Format(SharedLibrary.Properties.Localizable.StrCannotDownload_0_ProgramFromController, name), ee);
+			}
+		}
+
+		/// <summary>
 		/// Nothing happens unless at least one kind is requested and the connection is in channel
 		/// mode. Errors while parsing entries are swallowed; a program or hidden file whose transfer
 		/// fails is logged as an error and the rest are still downloaded. A name with no extension
@@ -488,12 +502,7 @@ namespace Jalvador.MotionPerfect
 										fileName = Path.ChangeExtension(fileName, ext);
 									}
 									if (IsPathInsideFolder(destinationFolder, fileName)) {
-										try {
-											this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
-										}
-										catch (Exception ee) when (!ee.IsCancel()) {
-											Logger.LogMessage(LogMessageType.Error, string.Format(SharedLibrary.Properties.Localizable.StrCannotDownload_0_ProgramFromController, name), ee);
-										}
+										DownloadOneFile(fileName, name, type);
 									}
 								}
 							}, dirMode);
@@ -516,12 +525,7 @@ namespace Jalvador.MotionPerfect
 									fileName = Path.ChangeExtension(fileName, ext);
 								}
 								if (IsPathInsideFolder(destinationFolder, fileName)) {
-									try {
-										this.TransferFromController(fileName, name, type, ProgramStorage_t.internalStorage);
-									}
-									catch (Exception ee) when (!ee.IsCancel()) {
-										Logger.LogMessage(LogMessageType.Error, string.Format(SharedLibrary.Properties.Localizable.StrCannotDownload_0_ProgramFromController, name), ee);
-									}
+									DownloadOneFile(fileName, name, type);
 								}
 							}, dirMode);
 						}
