@@ -273,9 +273,9 @@ namespace Jalvador.MotionPerfect
                         if (c.Background != null && c.Background.GetColor(null) != null)
                         {
                             // both foreground and background
-                            CustomizableHighlightingBrush brush = new CustomizableHighlightingBrush((Color)c.Foreground.GetColor(null), c.Name, c, CustomizableHighlightingBrush.HCComponent.Foreground);
-                            // Keyed by UIName, so two brushes with the same UIName keep only the
-                            // last one added.
+                            CustomizableHighlightingBrush brush = new CustomizableHighlightingBrush((Color)c.Foreground.GetColor(null), c.Name + " (Foreground)", c, CustomizableHighlightingBrush.HCComponent.Foreground);
+                            // Keyed by UIName: the foreground brush's name differs from the
+                            // background one's, which keeps the colour's plain name.
                             Colors[brush.UIName] = brush;
                             // A color with both components yields two brushes that point at the
                             // same owner HighlightingColor, one per component.

@@ -743,8 +743,8 @@ namespace Jalvador.SharedLibrary.TextEditing
                 if (colors == null)
                     throw new ArgumentNullException("colors");
 
-                // A colour with both foreground and background gets two brushes under the same
-                // key, so the background brush replaces the foreground one in the dictionary.
+                // A colour with both foreground and background gets two brushes: the background one
+                // under the colour's name, the foreground one under the name with " (Foreground)".
                 foreach (var color in colors.Colors.Values)
                 {
                     if (color.Foreground != null)
@@ -755,7 +755,7 @@ namespace Jalvador.SharedLibrary.TextEditing
                             {
                                 if (color.Background.GetColor(null).HasValue)
                                 {
-                                    var cb = new CustomizableHighlightingBrush(color.Foreground.GetColor(null).Value, color.Name, color, CustomizableHighlightingBrush.HCComponent.Foreground);
+                                    var cb = new CustomizableHighlightingBrush(color.Foreground.GetColor(null).Value, color.Name + " (Foreground)", color, CustomizableHighlightingBrush.HCComponent.Foreground);
                                     Colors[cb.UIName] = cb;
                                     cb = new CustomizableHighlightingBrush(color.Background.GetColor(null).Value, color.Name, color, CustomizableHighlightingBrush.HCComponent.Background);
                                     Colors[cb.UIName] = cb;
