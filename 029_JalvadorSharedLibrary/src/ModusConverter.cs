@@ -43,16 +43,16 @@ namespace Jalvador.SharedLibrary
     {
       int x = 0;
 
-      // A null value or parameter throws NullReferenceException here, because neither is checked
-      // first.
-      if (!int.TryParse(value.ToString(), out x))
+      // A null value or parameter gives no text to parse, so it returns DoNothing like text that
+      // is no number.
+      if (!int.TryParse(value?.ToString(), out x))
       {
         return System.Windows.Data.Binding.DoNothing;
       }
 
       int param = 0;
 
-      if (!int.TryParse(parameter.ToString(), out param))
+      if (!int.TryParse(parameter?.ToString(), out param))
       {
         return System.Windows.Data.Binding.DoNothing;
       }
