@@ -70,5 +70,16 @@ namespace JalvadorSharedLibrary.Tests
             Assert.Empty(reloaded.RawXML.Root.Nodes().OfType<XComment>());
             Assert.Equal(2, reloaded.Root.Axes.IntValue);
         }
+
+        [Fact]
+        public void ASaveThatCannotOpenTheFileLeavesTheModelModified()
+        {
+            var model = new MachineModel();
+            model.LoadText("<Machine><Name>Press</Name></Machine>");
+            model.SetModified();
+
+            Assert.ThrowsAny<System.IO.IOException>(() => model.Save(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"), "machine.xml")));
+            Assert.True(model.IsModified);
+        }
     }
 }

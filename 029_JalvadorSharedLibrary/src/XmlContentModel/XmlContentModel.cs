@@ -186,8 +186,6 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 			// An unmodified model is never written, so the file on disk keeps its bytes.
 			if (IsModified)
 			{
-				IsModified = false;
-
 				using (System.IO.FileStream fs = System.IO.File.Open(path, System.IO.FileMode.Create))
 				{
 					var settings = new System.Xml.XmlWriterSettings
@@ -205,6 +203,7 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 						_rawXML.Save(writer);
 					}
 				}
+				IsModified = false;
 			}
 		}
 
