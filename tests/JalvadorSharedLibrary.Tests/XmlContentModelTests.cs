@@ -33,12 +33,31 @@ namespace JalvadorSharedLibrary.Tests
             {
                 public ValueEntry<RootEntry> Name { get; }
                 public IntValueEntry<RootEntry> Axes { get; }
+                public DriveList Drives { get; }
                 public RootEntry(MachineModel model) : base(model, null, null, "Machine")
                 {
                     Name = new ValueEntry<RootEntry>(this, null, "Name");
                     Axes = new IntValueEntry<RootEntry>(this, Name, "Axes");
+                    Drives = new DriveList(this);
                 }
-                public override bool IsKnownElement(string name) => name == "Name" || name == "Axes";
+                public override bool IsKnownElement(string name) => name == "Name" || name == "Axes" || name == "Drives";
+                public override void ValidateContent(List<ICompileCheckEntry> validationProblems) { }
+                public override void Remove() { }
+            }
+
+            public class DriveList : EntryWithSubEntries<RootEntry, DriveList, Drive, EntryBase>
+            {
+                public DriveList(RootEntry root) : base(root, root.Axes, "Drives", "Drive", true) { }
+                protected override Drive CreateSubEntry() => new Drive(this);
+                protected override void AddSubEntryInfoForToolTip(System.Text.StringBuilder sb, Drive drive) => sb.Append(drive.RawXML.Value);
+                public void Move(int oldIndex, int newIndex) => MoveSubEntry(oldIndex, newIndex, "Move");
+                public override void ValidateContent(List<ICompileCheckEntry> validationProblems) { }
+                public override void Remove() { }
+            }
+
+            public class Drive : ContainedEntry<DriveList, Drive>
+            {
+                public Drive(DriveList list) : base(list, null, "Drive", false) { }
                 public override void ValidateContent(List<ICompileCheckEntry> validationProblems) { }
                 public override void Remove() { }
             }
@@ -80,6 +99,18 @@ namespace JalvadorSharedLibrary.Tests
 
             Assert.ThrowsAny<System.IO.IOException>(() => model.Save(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"), "machine.xml")));
             Assert.True(model.IsModified);
+        }
+
+        [Fact]
+        public void MovingADriveToTheEntryCountPutsItLast()
+        {
+            var model = new MachineModel();
+            model.LoadText("<Machine><Drives><Drive>a</Drive><Drive>b</Drive><Drive>c</Drive></Drives></Machine>");
+
+            model.Root.Drives.Move(0, 3);
+
+            Assert.Equal(new[] { "b", "c", "a" }, model.Root.Drives.Entries.Select(d => d.RawXML.Value));
+            Assert.Equal(new[] { "b", "c", "a" }, model.RawXML.Root.Element("Drives").Elements("Drive").Select(d => d.Value));
         }
     }
 }

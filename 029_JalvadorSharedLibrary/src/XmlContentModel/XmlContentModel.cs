@@ -1140,13 +1140,16 @@ namespace Jalvador.SharedLibrary.XmlContentModel
 				return _entries.IndexOf(entry);
 			}
 			/// <summary>
-			/// newIndex may be anything from 0 to Count. Equal indexes and out-of-range values are
-			/// ignored. The element is placed before the one that will follow it after the move.
+			/// newIndex may be anything from 0 to Count; Count, like Count - 1, moves it to the end.
+			/// Equal indexes and out-of-range values are ignored. The element is placed before the
+			/// one that will follow it after the move.
 			/// With [a,b,c,d], moving 0 to 2 puts a before d, giving [b,c,a,d]. Moving 3 to 1 puts
 			/// d before b, giving [a,d,b,c].
 			/// </summary>
 			protected void MoveSubEntry(int oldIndex, int newIndex, string undoTitle)
 			{
+				if (newIndex == _entries.Count)
+					newIndex--;
 				if (oldIndex < 0 || oldIndex >= _entries.Count || newIndex < 0 || newIndex > _entries.Count || newIndex == oldIndex)
 					return;
 
