@@ -171,9 +171,10 @@ namespace Jalvador.SharedLibrary
 
         public void ValidateName()
         {
-            // The first validation records the starting name; later calls compare against it to
+            // The first validation, and any before the control is loaded (the name may arrive
+            // after the checker), records the starting name; later calls compare against it to
             // set IsModified.
-            if (_changes++ == 0)
+            if (_changes++ == 0 || !IsLoaded)
             {
                 _originalItemName = ItemName;
             }
