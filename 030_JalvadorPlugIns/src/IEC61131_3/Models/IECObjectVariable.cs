@@ -628,6 +628,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
 
                     if (Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.SetVarDesc(Container.DbClient, Container.ProjectID, Group.ItemID, ItemID, iTypeID, iSize, dwStringLen, dwFlags) == 0)           // attempt to allocate/deallocate requested array size
                     {
+                        _cachedArrayMultiDimensions = null;
                         NotifyPropertyChanged("IsArray");
                         NotifyPropertyChanged("CanHaveInitialValue");
                         NotifyPropertyChanged("ArrayMultyDimension");
@@ -783,8 +784,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                 if (_isSystem)
                     return string.Empty;
 
-                // The cache is cleared by the ArrayMultyDimension setter and by nothing else
-                // shown, so dimension changes made elsewhere are not seen until then.
+                // The cache is cleared by the ArrayMultyDimension and IsArray setters, so
+                // dimension changes made elsewhere are not seen until then.
                 if (_cachedArrayMultiDimensions != null)
                     return _cachedArrayMultiDimensions;
 
