@@ -1542,7 +1542,8 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     if (string.Equals(VariableType, "STRING", StringComparison.OrdinalIgnoreCase) && Manager != null)
                     {
                         // After a type change _oldSize already holds the size from before the type
-                        // change, and is kept so the whole change is reallocated at once.
+                        // change, and is kept for the first length change that follows so the whole
+                        // change is reallocated at once.
                         if (!_isTypeChanged)
                             _oldSize = Size;
                         newVariableSpan = Manager.CalculateSizeInBytes(VariableType, value.ToString(), ArrayMultyDimension) / 8;
@@ -1556,6 +1557,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models
                     }
 
                     iSize = (uint)value;
+                    _isTypeChanged = false;
                     _cachedTypeName = null;
                     _cachedStringLength = null;
                     if (Jalvador.PlugIns.IEC61131_3.NativeAPI.DBSrv.SetVarDesc(Container.DbClient, Container.ProjectID, Group.ItemID, ItemID, iTypeID, iArraySize, iSize, dwFlags) == 0)          // attempt to reallocate the variable size
