@@ -101,8 +101,7 @@ namespace Jalvador.PlugIns.IEC61131_3.Models.TaskManagement
 				if (name != _name)
 				{
 					_name = name;
-					// The notification name is "Update", not "ConfigurationName".
-					NotifyPropertyChanged("Update");
+					NotifyPropertyChanged("ConfigurationName");
 				}
 			}
 		}
