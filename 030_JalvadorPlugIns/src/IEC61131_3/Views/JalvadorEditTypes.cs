@@ -549,8 +549,9 @@ namespace Jalvador.PlugIns.IEC61131_3.Views
                     string key = _keyTypesEditHighlighting;
                     var h = project.GetAttachedObject(key) as HighlightingDefinition_TypesTextEditor;
                     // One definition is cached per project under a fixed key and shared by all
-                    // type editors; forceNew disposes the old one and rebuilds it.
-                    if (h == null | forceNew)
+                    // type editors; forceNew disposes the old one and rebuilds it once: an editor
+                    // that no longer shows the cached one takes the one another editor rebuilt.
+                    if (h == null | (forceNew && h == __View.__Editor.SyntaxHighlighting))
                     {
                         if (h != null)
                             h.Dispose();
