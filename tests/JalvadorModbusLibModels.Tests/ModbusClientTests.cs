@@ -56,6 +56,18 @@ namespace JalvadorModbusLibModels.Tests
         }
 
         [Fact]
+        public void ByteWrittenToARegisterReadsBackAsThatByte()
+        {
+            _device.SetRegisters(0x210, 0);
+
+            _client.WriteMultipleRegisters(0x210, 1, Jalvador.ModbusLib.Models.Core.Encoder.GetRegisterValues((byte)200), _context);
+            ushort[] values = new ushort[1];
+            _client.ReadHoldingRegisters(0x210, 1, values, _context);
+
+            Assert.Equal(200, Jalvador.ModbusLib.Models.Core.Encoder.ToUInt8(values, 0));
+        }
+
+        [Fact]
         public void AddressTheDeviceLacksGivesTheExceptionReply()
         {
             _device.SetRegisters(0x300, 1);

@@ -93,17 +93,17 @@ namespace Jalvador.ModbusLib.Models.Core
         }
 
         /// <summary>
-        /// Only the low byte of value is kept, moved into the high byte of the register. For
-        /// example, 0x12 becomes 0x1200.
+        /// The value goes into the low byte of the register, where ToUInt8 reads it. For
+        /// example, 0x12 becomes 0x0012.
         /// </summary>
         public static ushort[] GetRegisterValues(byte value)
         {
-            return new ushort[] { Word(BitConverter.GetBytes((short)value)[0], 0) };
+            return new ushort[] { Word(0, BitConverter.GetBytes((short)value)[0]) };
         }
 
         public static ushort[] GetRegisterValues(sbyte value)
         {
-            return new ushort[] { Word(BitConverter.GetBytes((short)value)[0], 0) };
+            return new ushort[] { Word(0, BitConverter.GetBytes((short)value)[0]) };
         }
 
         public static ushort[] GetRegisterValues(short value)
@@ -183,8 +183,7 @@ namespace Jalvador.ModbusLib.Models.Core
         }
 
         /// <summary>
-        /// Reads the low byte, which does not match the high-byte placement used by
-        /// GetRegisterValues(byte).
+        /// Reads the low byte, where GetRegisterValues(byte) places the value.
         /// </summary>
         public static byte ToUInt8(ushort[] registers, int offset)
         {
