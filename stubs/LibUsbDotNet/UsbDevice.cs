@@ -46,6 +46,18 @@ namespace LibUsbDotNet
         }
 
         /// <summary>
+        /// Opens the first present device that the predicate accepts, or returns null.
+        /// </summary>
+        public static UsbDevice OpenUsbDevice(Predicate<UsbRegistry> deviceRegistryPredicate)
+        {
+            lock (_plugged)
+                foreach (PluggedDevice device in _plugged)
+                    if (deviceRegistryPredicate(device.Registry))
+                        return new WinUsbDevice(device);
+            return null;
+        }
+
+        /// <summary>
         /// Plugs in a device (this host has none). answer gets every byte written to Ep01 since the last
         /// answer and returns the bytes the device then sends on Ep01, or null while the request is incomplete.
         /// Disposing the result unplugs it.

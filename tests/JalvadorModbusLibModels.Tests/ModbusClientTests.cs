@@ -208,5 +208,20 @@ namespace JalvadorModbusLibModels.Tests
             Assert.Equal(":010300000001FB\r\n", Encoding.ASCII.GetString(request));
             Assert.Equal(42, value);
         }
+
+        [Fact]
+        public void DevicePathPicksThatDeviceAmongIdenticalOnes()
+        {
+            ICommunicationsContext context = new SimpleCommunicationsContext();
+            Func<string, Func<byte[], byte[]>> answer = reply => written => written.Length < 17 ? null : Encoding.ASCII.GetBytes(reply);
+            using (LibUsbDotNet.UsbDevice.Plug(0x1234, 0x0042, "usb-1", answer(":0103020007F3\r\n")))
+            using (LibUsbDotNet.UsbDevice.Plug(0x1234, 0x0042, "usb-2", answer(":010302002AD0\r\n")))
+            using (IModbusClient client = ModbusClient.CreateModbusAsciiOverUsbClient(0x1234, 0x0042, "usb-2", 1, Capabilities.All, context))
+            {
+                ushort[] values = new ushort[1];
+                client.ReadHoldingRegisters(0, 1, values, context);
+                Assert.Equal(42, values[0]);
+            }
+        }
     }
 }

@@ -350,8 +350,8 @@ namespace Jalvador.ModbusLib.Models.Transport.Usb
 			UsbRegDeviceList devices = LibUsbDotNet.UsbDevice.AllWinUsbDevices;
 			LibUsbDotNet.UsbDevice usbDevice;
 
-			// Find and open the usb device.
-			usbDevice = LibUsbDotNet.UsbDevice.OpenUsbDevice(new UsbDeviceFinder(_VendorID, _ProductID));
+			// Find and open the usb device, matched as CanConnect matches it.
+			usbDevice = LibUsbDotNet.UsbDevice.OpenUsbDevice(r => r.Vid == _VendorID && r.Pid == _ProductID && ((_devicePath == "auto") || (r.DevicePath == _devicePath)));
 
 			// If the device is open and ready
 			if (usbDevice == null)
