@@ -156,9 +156,7 @@ namespace Jalvador.RemoteDeviceLib.Models.OfflineFile
             {
                 if (filePath == null || !File.Exists(filePath))
                 {
-                    _isOpen = true;
-                    NotifyPropertyChanged(nameof(IsInitialized));
-                    return;
+                    throw new Exception("No file selected");
                 }
                 _displayName = "Offline (" + Path.GetFileName(filePath) + ")";
                 NotifyPropertyChanged(nameof(DisplayName));
