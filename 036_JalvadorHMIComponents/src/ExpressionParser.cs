@@ -377,7 +377,7 @@ namespace Jalvador.HMIComponents
                 ++position;
             }
             // The mantissa takes digits and at most one dot. 'e' or 'E' switches to the exponent,
-            // and a separator ends the number.
+            // a separator ends the number, and any other character is an error.
             while (position < end)
             {
                 ch = s[position];
@@ -405,6 +405,11 @@ namespace Jalvador.HMIComponents
                 {
                     converted = true;
                     break;
+                }
+                else
+                {
+                    t.TokenType = TokenType.ErrDecimalNumber;
+                    return false;
                 }
                 ++position;
             }

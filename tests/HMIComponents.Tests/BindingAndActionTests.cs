@@ -103,5 +103,14 @@ namespace HMIComponents.Tests
                 tokens.Add(t.TokenType);
             Assert.Equal(new[] { ExpressionParser.TokenType.BracketExpr, ExpressionParser.TokenType.Add, ExpressionParser.TokenType.HexNum }, tokens.ToArray());
         }
+
+        // Letters straight after a number make it a bad number, not a longer one.
+        [Fact]
+        public void ExpressionParserRejectsANumberRunningIntoLetters()
+        {
+            var t = new ExpressionParser.Token();
+            Assert.True(new ExpressionParser().NextToken("12ab", 0, 4, ref t));
+            Assert.Equal(ExpressionParser.TokenType.ErrDecimalNumber, t.TokenType);
+        }
     }
 }
