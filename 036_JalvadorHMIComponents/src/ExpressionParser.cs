@@ -204,6 +204,7 @@ namespace Jalvador.HMIComponents
                 }
             }
             //no closing quote
+            t.TokenType = TokenType.Unknown;
             return false;
         }
 

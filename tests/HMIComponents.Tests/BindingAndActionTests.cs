@@ -112,5 +112,16 @@ namespace HMIComponents.Tests
             Assert.True(new ExpressionParser().NextToken("12ab", 0, 4, ref t));
             Assert.Equal(ExpressionParser.TokenType.ErrDecimalNumber, t.TokenType);
         }
+
+        // A quote that is never closed comes back Unknown, not as the type of the token before it.
+        [Fact]
+        public void ExpressionParserRejectsAnUnclosedQuote()
+        {
+            var parser = new ExpressionParser();
+            var t = new ExpressionParser.Token();
+            parser.NextToken("+ \"ab", 0, 5, ref t);
+            parser.NextToken("+ \"ab", 1, 5, ref t);
+            Assert.Equal(ExpressionParser.TokenType.Unknown, t.TokenType);
+        }
     }
 }
