@@ -87,11 +87,12 @@ namespace Jalvador.MotionPerfect
                         throw new OperationCanceledException();
                     }
                     // After a new project is created, the loop condition is checked again against
-                    // the same project argument.
+                    // the new project.
                     if (action.UserChoice == ControllerTypeResolveAction.Action.ChangeProject)
                     {
                         // Create a default project
                         ProjectCreate(null);
+                        project = Project;
                     }
                     else if (action.UserChoice == ControllerTypeResolveAction.Action.ModifyProject)
                     {
