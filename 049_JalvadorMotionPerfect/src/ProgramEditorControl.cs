@@ -1605,7 +1605,7 @@ namespace Jalvador.MotionPerfect
 				if (!this.IsEditorFor(program))
 					return null;
 
-				return new Hibernated(program.DisplayName, processID);
+				return new Hibernated(program.ItemName, processID);
 			}
 
 			public bool IsHibernatorOf(IDocumentControl doc)
