@@ -220,9 +220,7 @@ namespace Jalvador.MotionPerfect
                         foreach (IGroupableItem gi in ig.Items.ToList())
                         {
                             gi.Group = parentGroup;
-                            if (gi is IProjectItem)
-                                p.RemoveItem((IProjectItem)gi, true);
-                            else if (gi is DataType)
+                            if (gi is DataType)
                             {
                                 using var de = p.GlobalData.CreateDataTypeEditor();
                                 de.DeleteDataType((DataType)gi, false);
