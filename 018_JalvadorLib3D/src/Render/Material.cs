@@ -22,6 +22,10 @@ namespace Jalvador.Lib3D.Render
         /// </summary>
         public readonly bool LightingEnable;
         /// <summary>
+        /// Blend state
+        /// </summary>
+        public readonly bool BlendEnable;
+        /// <summary>
         /// Material state
         /// </summary>
         public Material Material;
@@ -42,8 +46,7 @@ namespace Jalvador.Lib3D.Render
         public static readonly RenderParamsOverride Empty = new RenderParamsOverride(DeviceState.None, false, false, false, new Material(), Material.Component.None, DeviceState.None);
 
         /// <summary>
-        /// The blendState argument is not stored; the blend state is applied only when Validity
-        /// holds BlendState.
+        /// The blend state is applied only when Validity holds BlendState.
         /// </summary>
         public RenderParamsOverride(DeviceState validity, bool zWriteEnable, bool lighting, bool blendState, Material material, Material.Component materialComponents, DeviceState inheritByChildren)
         {
@@ -52,6 +55,7 @@ namespace Jalvador.Lib3D.Render
             this.Material = material;
             this.MaterialComponents = materialComponents;
             this.LightingEnable = lighting;
+            this.BlendEnable = blendState;
             // Bits outside Validity are dropped, so a child can never inherit a state this
             // override does not set.
             this.InheritByChildren = validity & inheritByChildren;
@@ -70,7 +74,7 @@ namespace Jalvador.Lib3D.Render
                 if ((Validity & DeviceState.Material) != 0)
                     if (defaultMaterial != null) defaultMaterial.SetMerged(ref Material, MaterialComponents);
                     else d.Material = Material;
-                if ((Validity & DeviceState.BlendState) != 0) d.BlendState = d.StockBlendEnable;
+                if ((Validity & DeviceState.BlendState) != 0) d.BlendState = (BlendEnable ? d.StockBlendEnable : d.StockBlendDisable);
                 if ((Validity & DeviceState.LightingEnable) != 0) d.LightingEnable = LightingEnable;
                 
             }

@@ -95,6 +95,7 @@ namespace Jalvador.Lib3D.Render
         public readonly DeviceState Validity;
         public readonly bool ZWriteEnable;
         public readonly bool LightingEnable;
+        public readonly bool BlendEnable;
         public Material Material;
         public Material.Component MaterialComponents;
         public readonly DeviceState InheritByChildren;
@@ -106,6 +107,7 @@ namespace Jalvador.Lib3D.Render
             Material = material;
             MaterialComponents = materialComponents;
             LightingEnable = lighting;
+            BlendEnable = blendState;
             // Masking by validity means children can inherit only states that this override
             // actually sets.
             InheritByChildren = validity & inheritByChildren; 
@@ -125,7 +127,7 @@ namespace Jalvador.Lib3D.Render
                     if( defaultMaterial != null ) defaultMaterial.SetMerged( ref Material, MaterialComponents );
                     else d.Material = Material;
                 }
-                if( (Validity & DeviceState.BlendState) != 0 ) d.BlendState = d.StockBlendEnable;
+                if( (Validity & DeviceState.BlendState) != 0 ) d.BlendState = BlendEnable ? d.StockBlendEnable : d.StockBlendDisable;
                 if( (Validity & DeviceState.LightingEnable) != 0 ) d.LightingEnable = LightingEnable;
             }
             else
