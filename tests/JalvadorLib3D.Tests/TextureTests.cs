@@ -64,5 +64,16 @@ namespace JalvadorLib3D.Tests
             var t = Load(2, new byte[] { 255, 0, 0, 0, 0, 255, 0, 255, 0, 255, 255, 255 });
             Assert.True(t.Loaded);
         }
+
+        [Fact]
+        public void DrawingUpdatedWhileItsImageIsLockedIsDrawnOnTheNextUpdate()
+        {
+            var drawing = new Jalvador.Lib3D.Model.DrawImageWithDrawing();
+            using (new Jalvador.Lib3D.Model.DrawImage.Lock(drawing))
+                drawing.Update();
+            drawing.Update();
+            using (var l = new Jalvador.Lib3D.Model.DrawImage.Lock(drawing))
+                Assert.NotNull(l.Image);
+        }
     }
 }

@@ -135,6 +135,7 @@ namespace Jalvador.Lib3D.Model {
       }
 
       using (var l = new Lock(this)) {
+        if (!l.HasLock) { return; } // another lock holds the image; a later Update draws it
         l.RealSize = SizeF.Empty; // if drawing fails, the image will not be drawn as invalid
         var img = l.Image;
         // A 1x1 placeholder gives a Graphics to measure with before the final size is known.

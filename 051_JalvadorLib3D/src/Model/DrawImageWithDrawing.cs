@@ -387,6 +387,9 @@ namespace Jalvador.Lib3D.Model
 
             using (var l = new Lock(this))
             {
+                if (!l.HasLock) // another lock holds the image; a later Update draws it
+                    return;
+
                 l.RealSize = SizeF.Empty;
                 var bitmap = l.Image;
                 if (bitmap == null)
