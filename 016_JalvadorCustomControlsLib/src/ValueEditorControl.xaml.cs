@@ -192,7 +192,7 @@ namespace Jalvador.CustomControlsLib
                     ValueModel.RawValue = value;
             }
 
-            if (e.PropertyName == "DescriptionChangedBit")
+            if (e.PropertyName == "DescriptionChangedBit" && BitDescriptions != null)
             {
                 Bit bit = ((BitBanks)sender).DescriptionChangedBit;
                 // Writes into the caller's list in place; BitNumber must be inside BitDescriptions
