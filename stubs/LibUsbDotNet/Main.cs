@@ -1,5 +1,5 @@
 // Stands in for LibUsbDotNet's LibUsbDotNet.Main types that 033 uses: endpoint ids, error codes, the device
-// registry entry, the device list and the vendor/product finder.
+// registry entry and the device list.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -56,26 +56,6 @@ namespace LibUsbDotNet.Main
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-    }
-
-    /// <summary>
-    /// Matches a device by vendor and product id.
-    /// </summary>
-    public class UsbDeviceFinder
-    {
-        private readonly int _vid;
-        private readonly int _pid;
-
-        public UsbDeviceFinder(int vid, int pid)
-        {
-            _vid = vid;
-            _pid = pid;
-        }
-
-        internal bool Check(UsbRegistry registry)
-        {
-            return registry.Vid == _vid && registry.Pid == _pid;
         }
     }
 }

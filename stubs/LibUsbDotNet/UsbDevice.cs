@@ -34,18 +34,6 @@ namespace LibUsbDotNet
         }
 
         /// <summary>
-        /// Opens the first present device that the finder matches, or returns null.
-        /// </summary>
-        public static UsbDevice OpenUsbDevice(UsbDeviceFinder finder)
-        {
-            lock (_plugged)
-                foreach (PluggedDevice device in _plugged)
-                    if (finder.Check(device.Registry))
-                        return new WinUsbDevice(device);
-            return null;
-        }
-
-        /// <summary>
         /// Opens the first present device that the predicate accepts, or returns null.
         /// </summary>
         public static UsbDevice OpenUsbDevice(Predicate<UsbRegistry> deviceRegistryPredicate)
